@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.Ediscovery
+{
+    /// <summary>
+    /// Raised to browse folders on a machine.
+    /// </summary>
+    public delegate void MachineBrowseEventHandler(object sender, MachineBrowseEventArgs args);
+}

@@ -1,0 +1,32 @@
+using DBBaseClassPlatform;
+using DM2ContentIndexingCppSharp;
+using DM2ContentIndexingMsg;
+
+
+using com.pelvevel.CVEnumerations;
+using System.Timers;
+using Usage = com.pelvevel.CVEnumerations.Usage;
+using CvEntitiesMsg;
+using com.pelvevel.Data.model;
+using com.pelvevel.biz.exception;
+using Newtonsoft.Json.Serialization;
+using Newtonsoft.Json.Linq;
+using ErrorCode = com.pelvevel.CVEnumerations.ErrorCode;
+using com.pelvevel.biz;
+using com.pelvevel.biz.COMPLIANCE;
+using DM2WebDB;
+
+namespace com.pelvevel.biz.dataService {
+    using Newtonsoft.Json;
+
+    using System.Xml.Serialization;
+
+    public interface IDataService {
+        /// <summary>
+        /// The response is passed by ref so the implementation can fill or replace it; ccn and
+        /// userGUID scope the request.
+        /// </summary>
+        void execute(ref DM2ContentIndexingMsg.DataServiceResp resp, int ccn, string userGUID);
+        void refresh();
+    }
+}
