@@ -1,0 +1,39 @@
+using System;
+using System.IO;
+using System.Threading;
+using CV.WebServer.Services;
+using DM2WebLib;
+using com.pelvevel.biz.legacy;
+
+namespace com.pelvevel.biz.host
+{
+    /// <summary>
+    /// The start of the web back end: sets up logging and settings, loads the stand-ins' data and
+    /// serves the jobs on 127.0.0.1 at the port the settings name until it is stopped.
+    /// </summary>
+    public static class Program
+    {
+        public static WebServiceHost Start()
+        {
+            GlobalInitializer.Initialize("DM2Web", dmConf.GetSetting("InstanceName", "Instance001"), false);
+            string dataFolder = dmConf.GetFolderSetting("DataFolder", "stubs/data");
+            WebSessionInfoServiceImpl.LoadUsers(Path.Combine(dataFolder, "users.xml"));
+            int port = int.Parse(dmConf.GetSetting("WebServicePort", "8405"));
+            WebServiceHost host = new WebServiceHost(port, Routes.Table);
+            host.Start();
+            GlobalInitializer.getLogger().DebugLvl("Program:Start", 1, "Serving {0} routes on 127.0.0.1:{1}", Routes.Table.Count, port);
+            return host;
+        }
+
+        public static void Main(string[] args)
+        {
+            using (WebServiceHost host = Start())
+            {
+                ManualResetEvent stop = new ManualResetEvent(false);
+                Console.CancelKeyPress += (sender, e) => { e.Cancel = true; stop.Set(); };
+                Console.WriteLine("Serving on 127.0.0.1:" + dmConf.GetSetting("WebServicePort", "8405") + "; Ctrl+C stops.");
+                stop.WaitOne();
+            }
+        }
+    }
+}

@@ -1,0 +1,66 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml;
+using System.Xml.Serialization;
+
+namespace DM2WebLib
+{
+    /// <summary>
+    /// Reads message objects from XML with XmlSerializer: into an object of a known type, or, given
+    /// only the XML, into the type whose XML root name is the document's root element.
+    /// </summary>
+    public static class XMLDecoder
+    {
+        private static readonly ConcurrentDictionary<string, Type> rootTypes = new ConcurrentDictionary<string, Type>();
+
+        /// <summary>Fills target with what the XML holds; fields the XML lacks keep their values.</summary>
+        public static void ReadXml(string xml, object target)
+        {
+            object read = Decode(xml, target.GetType());
+            foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+            {
+                object value = field.GetValue(read);
+                if (value != null)
+                    field.SetValue(target, value);
+            }
+        }
+
+        public static T ReadXml<T>(string xml)
+        {
+            return (T)Decode(xml, typeof(T));
+        }
+
+        public static object Decode(string xml, Type type)
+        {
+            using (StringReader reader = new StringReader(xml))
+                return XMLEncoder.GetSerializer(type).Deserialize(reader);
+        }
+
+        /// <summary>Returns the message the XML holds, or null where no message type has its root name.</summary>
+        public static object ReadXml(string xml)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            Type type = FindRootType(doc.DocumentElement.LocalName);
+            return type == null ? null : Decode(xml, type);
+        }
+
+        private static Type FindRootType(string rootName)
+        {
+            return rootTypes.GetOrAdd(rootName, name =>
+            {
+                Type[] types = typeof(XMLDecoder).Assembly.GetTypes();
+                foreach (Type t in types)
+                {
+                    XmlRootAttribute root = t.GetCustomAttribute<XmlRootAttribute>();
+                    if (root != null && root.ElementName == name)
+                        return t;
+                }
+                return types.FirstOrDefault(t => t.IsPublic && t.IsClass && !t.IsAbstract && t.Name == name);
+            });
+        }
+    }
+}

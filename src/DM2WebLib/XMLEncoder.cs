@@ -1,0 +1,49 @@
+using System;
+using System.Collections.Concurrent;
+using System.IO;
+using System.Text;
+using System.Xml;
+using System.Xml.Serialization;
+
+namespace DM2WebLib
+{
+    /// <summary>
+    /// Writes message objects as XML with XmlSerializer, without the XML declaration and the
+    /// default xsi/xsd namespace declarations.
+    /// </summary>
+    public static class XMLEncoder
+    {
+        private static readonly ConcurrentDictionary<Type, XmlSerializer> serializers = new ConcurrentDictionary<Type, XmlSerializer>();
+
+        internal static XmlSerializer GetSerializer(Type type)
+        {
+            return serializers.GetOrAdd(type, t => new XmlSerializer(t));
+        }
+
+        public static string encode(object obj)
+        {
+            if (obj == null)
+                return string.Empty;
+            XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
+            ns.Add(string.Empty, string.Empty);
+            XmlWriterSettings settings = new XmlWriterSettings { OmitXmlDeclaration = true, Encoding = new UTF8Encoding(false) };
+            StringBuilder sb = new StringBuilder();
+            using (XmlWriter writer = XmlWriter.Create(sb, settings))
+                GetSerializer(obj.GetType()).Serialize(writer, obj, ns);
+            return sb.ToString();
+        }
+
+        /// <summary>As encode, but never throws: a log line must not fail its caller.</summary>
+        public static string encodeForLogging(object obj)
+        {
+            try
+            {
+                return encode(obj);
+            }
+            catch (Exception e)
+            {
+                return "(not encodable: " + e.Message + ")";
+            }
+        }
+    }
+}

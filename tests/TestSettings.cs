@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using DM2WebLib;
+
+namespace BackEnd.Tests
+{
+    /// <summary>
+    /// Points the settings at a folder of the test's own: a free loopback port, a log folder and the
+    /// stand-ins' data that ships beside the tests.
+    /// </summary>
+    public static class TestSettings
+    {
+        private static readonly object initLock = new object();
+        private static string folder;
+
+        public static string Folder
+        {
+            get
+            {
+                lock (initLock)
+                {
+                    if (folder == null)
+                    {
+                        folder = Path.Combine(Path.GetTempPath(), "backend-tests-" + Guid.NewGuid().ToString("N"));
+                        Directory.CreateDirectory(folder);
+                        string settings = Path.Combine(folder, dmConf.SettingsFileName);
+                        File.WriteAllText(settings,
+                            "<settings>" +
+                            "<add key=\"WebServicePort\" value=\"" + FreePort() + "\" />" +
+                            "<add key=\"LogFolder\" value=\"logs\" />" +
+                            "<add key=\"DebugLevel\" value=\"5\" />" +
+                            "<add key=\"DataFolder\" value=\"" + Path.Combine(AppContext.BaseDirectory, "stubs", "data") + "\" />" +
+                            "</settings>");
+                        dmConf.Load(settings);
+                    }
+                    return folder;
+                }
+            }
+        }
+
+        public static int FreePort()
+        {
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
+            return port;
+        }
+    }
+}
