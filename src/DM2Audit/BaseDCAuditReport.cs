@@ -74,7 +74,7 @@ namespace com.pelvevel.biz.DM2Audit
                                 int dataSourceId = ConfigureAndFetchDataSource();
                                 if (dataSourceId > 0)
                                 {
-                                    com.pelvevel.biz.sea.DCubeDataContract.DataSourceInfoWrap info = new com.pelvevel.biz.sea.DatasourceHandler().GetDataSourceInfoWrap(0, dataSourceId);
+                                    global::com.pelvevel.biz.sea.DCubeDataContract.DataSourceInfoWrap info = new global::com.pelvevel.biz.sea.DatasourceHandler().GetDataSourceInfoWrap(0, dataSourceId);
                                     // The id is accepted only when the data source has a solrUrl.
                                     // Otherwise the id is stored as 0 and the URL as empty.
                                     if (info.datasource != null && !string.IsNullOrWhiteSpace(info.datasource.solrUrl))
@@ -187,7 +187,7 @@ namespace com.pelvevel.biz.DM2Audit
                 string jsonData = string.Format("[{0}]", ((Newtonsoft.Json.Linq.JObject)data.GetJsonData()).ToString());
                 DM2WebLib.Utils.LogUtil.getLogger().DebugLvl(_methodName, 20, "Data {0}", jsonData);
 
-                PostDataResp resp = new com.pelvevel.biz.sea.PostDataHandler().PostJSONData(0, AuditDataSourceId, jsonData);
+                PostDataResp resp = new global::com.pelvevel.biz.sea.PostDataHandler().PostJSONData(0, AuditDataSourceId, jsonData);
                 if (resp.httpStatus != 200)
                 {
                     DM2WebLib.Utils.LogUtil.getLogger().DebugLvl(_methodName, 5, "Failed to post json data for datasource id {0} and returned error info {1} {2}", AuditDataSourceId, resp.httpStatus, SEACommonUtils.SerializeJson(resp.error));
@@ -242,7 +242,7 @@ namespace com.pelvevel.biz.DM2Audit
         {
             string _methodName = "BaseDCAuditReport:FetchDatasource";
             DataSourceInfo dsInfo = null;
-            com.pelvevel.biz.sea.DatasourceHandler dsH = new com.pelvevel.biz.sea.DatasourceHandler();
+            global::com.pelvevel.biz.sea.DatasourceHandler dsH = new global::com.pelvevel.biz.sea.DatasourceHandler();
             if (auditDataSourceId == 0)
             {
                 DataSourceBasicInfo info = dsH.GetDataSourcesBasicInfo(auditOwnerUserId, 0, 0, dsType);
@@ -290,7 +290,7 @@ namespace com.pelvevel.biz.DM2Audit
         protected int PostProcessFetchDatasource(int auditDataSourceId, int auditOwnerUserId, int auditCloudId, bool createNewDS, bool resetExistingDS)
         {
             string _methodName = "BaseDCAuditReport:PostProcessFetchDatasource";
-            com.pelvevel.biz.sea.DatasourceHandler dsH = new com.pelvevel.biz.sea.DatasourceHandler();
+            global::com.pelvevel.biz.sea.DatasourceHandler dsH = new global::com.pelvevel.biz.sea.DatasourceHandler();
             int retDSId = auditDataSourceId;
             if (resetExistingDS)
             {

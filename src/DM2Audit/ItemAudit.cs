@@ -14,7 +14,7 @@ namespace com.pelvevel.biz.DM2Audit
         /// <summary>
         /// Read once per instance, so a later log-level change does not affect existing instances.
         /// </summary>
-        private bool VERBOSE = com.pelvevel.biz.legacy.GlobalInitializer.getLogger().GetLogLevel() >= 5;
+        private bool VERBOSE = global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().GetLogLevel() >= 5;
 
         /// <summary>
         /// Queries Audit sql table for entries relevant to items within a collection

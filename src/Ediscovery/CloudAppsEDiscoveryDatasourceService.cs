@@ -153,7 +153,7 @@ namespace com.pelvevel.biz.Ediscovery
         protected override void LaunchLiveCrawl()
         {
             string methodName = "EDiscoveryDatasourceService:LauchContentIndexingJob";
-            var csResp = new com.pelvevel.biz.sea.CloudAppDatasourceCrawlJobManager(currentLoggedInUser.userId, createdDatasource.datasourceId, LocaleId, associatedSubClientIdList).LauchJob();
+            var csResp = new global::com.pelvevel.biz.sea.CloudAppDatasourceCrawlJobManager(currentLoggedInUser.userId, createdDatasource.datasourceId, LocaleId, associatedSubClientIdList).LauchJob();
             logger.DebugLvl(methodName, 5, "Live Crawl Job Submit JobId: [" + (csResp?.jobIds?.Count > 0 ? csResp.jobIds[0] : string.Empty) + "]");
         }
 

@@ -19,13 +19,13 @@ namespace com.pelvevel.biz.Ediscovery
             // positive.
             if (userId <= 0 || datasourceId <= 0 || localeId < 0)
             {
-                throw new com.pelvevel.biz.Ediscovery.EDiscoveryCreationException((int)ErrorsMsg.CvEDiscoveryException.E_INVALID_PARAMETER,
+                throw new global::com.pelvevel.biz.Ediscovery.EDiscoveryCreationException((int)ErrorsMsg.CvEDiscoveryException.E_INVALID_PARAMETER,
                     String.Format("Invalid user id: [{0}] or datasource id: [{1}] or locale id: [{2}]", userId, datasourceId, localeId));
             }
 
             try
             {
-                jobResp = (new com.pelvevel.biz.sea.DatasourceCrawlStatus(userId, datasourceId, localeId)).GetDSJobResponse();
+                jobResp = (new global::com.pelvevel.biz.sea.DatasourceCrawlStatus(userId, datasourceId, localeId)).GetDSJobResponse();
                    
             }
             catch (Exception exp)

@@ -207,14 +207,14 @@ namespace com.pelvevel.biz.Ediscovery
             EvDebugDM2Wrapper logger = LogUtil.getLogger();
             try
             {
-                List<com.pelvevel.biz.sea.DCubeDataContract.SecurityAssociationForEntity> associationForEntity = null;
-                com.pelvevel.biz.sea.DCubeDataContract.UpdateSecurityAssociationRequest updateSecurityAssociationRequest;
+                List<global::com.pelvevel.biz.sea.DCubeDataContract.SecurityAssociationForEntity> associationForEntity = null;
+                global::com.pelvevel.biz.sea.DCubeDataContract.UpdateSecurityAssociationRequest updateSecurityAssociationRequest;
 
                 if (fromPJ)
                 {
                     // Only the first entry of the returned client properties is read for its
                     // associations.
-                    com.pelvevel.biz.sea.DCubeDataContract.GetEDiscoveryClientPropertiesResponse resp = GetEDiscoveryClientProperties_wpr(clientId, false);
+                    global::com.pelvevel.biz.sea.DCubeDataContract.GetEDiscoveryClientPropertiesResponse resp = GetEDiscoveryClientProperties_wpr(clientId, false);
 
                     // A null or empty response leaves associationForEntity null. The method then
                     // logs "not available" further down and sends no request.
@@ -233,9 +233,9 @@ namespace com.pelvevel.biz.Ediscovery
                 }
                 
                 //create request for the association
-                updateSecurityAssociationRequest = new com.pelvevel.biz.sea.DCubeDataContract.UpdateSecurityAssociationRequest()
+                updateSecurityAssociationRequest = new global::com.pelvevel.biz.sea.DCubeDataContract.UpdateSecurityAssociationRequest()
                 {
-                    entityAssociated = new com.pelvevel.biz.sea.DCubeDataContract.Associations()
+                    entityAssociated = new global::com.pelvevel.biz.sea.DCubeDataContract.Associations()
                     {
                         entity = new List<CvEntitiesMsg.GenericEntity>()
                         {
@@ -259,7 +259,7 @@ namespace com.pelvevel.biz.Ediscovery
                 if (associationForEntity?.Count > 0)
                 {
                     
-                    foreach (com.pelvevel.biz.sea.DCubeDataContract.SecurityAssociationForEntity securityAssociation in associationForEntity)
+                    foreach (global::com.pelvevel.biz.sea.DCubeDataContract.SecurityAssociationForEntity securityAssociation in associationForEntity)
                     {
                         // Each association starts with an empty category list, so later code can
                         // assign to the list without null checks.
@@ -304,7 +304,7 @@ namespace com.pelvevel.biz.Ediscovery
 
                     // The request is sent once, covering all collected associations, as long as
                     // the source had at least one association.
-                    List<com.pelvevel.biz.sea.DCubeDataContract.GenericEntityResponse> updateSecResp = new DatasourceHandler().SharingDataSource(UserId, updateSecurityAssociationRequest);
+                    List<global::com.pelvevel.biz.sea.DCubeDataContract.GenericEntityResponse> updateSecResp = new DatasourceHandler().SharingDataSource(UserId, updateSecurityAssociationRequest);
                     // Only the first response entry is checked for an error. A non-zero errorCode
                     // is logged, not thrown.
                     if (updateSecResp?.Count > 0 && updateSecResp[0].errorCode != 0)

@@ -477,7 +477,7 @@ namespace com.pelvevel.biz.Ediscovery
                 string deleteAuditLogCmd = string.Format("<delete><query>ApplicationId:{0}</query></delete>", subclientId);
                 // commit=true makes Solr apply the delete at once; with no client on the audit
                 // server info, a client id of 0 is passed to the base URL lookup.
-                string url = com.pelvevel.biz.sea.SEACommonUtils.GetSolrBaseUrl(auditServerInfo.cloudId, auditServerInfo.client?.clientId ?? 0) + "/" + auditServerInfo.auditCoreName + "" + "/update?commit=true";
+                string url = global::com.pelvevel.biz.sea.SEACommonUtils.GetSolrBaseUrl(auditServerInfo.cloudId, auditServerInfo.client?.clientId ?? 0) + "/" + auditServerInfo.auditCoreName + "" + "/update?commit=true";
                 LogUtil.getLogger().DebugLvl(methodName, 2, " AuditCore URL : [{0}]", url);
                 LogUtil.getLogger().DebugLvl(methodName, 2, " Delete AuditCore Query: [{0}]", deleteAuditLogCmd);
                 string responseString = string.Empty;

@@ -36,7 +36,7 @@ namespace com.pelvevel.biz.Ediscovery
     /// <summary>
     /// Ediscovery helper 
     /// </summary>
-    public class EdiscoveryHelper : com.pelvevel.biz.http.HttpBaseModule
+    public class EdiscoveryHelper : global::com.pelvevel.biz.http.HttpBaseModule
     {
         #region Members ...
         public const string FQ = "fq";

@@ -556,7 +556,7 @@ namespace com.pelvevel.biz.Ediscovery
                 // and the method fails instead of going on.
                 if (isIntClientId > 0)
                 {
-                    var isCloudId = com.pelvevel.biz.common.AnalyticsEngineImpl.GetCloudIdByIndexServerClientId(isIntClientId);
+                    var isCloudId = global::com.pelvevel.biz.common.AnalyticsEngineImpl.GetCloudIdByIndexServerClientId(isIntClientId);
                     if (isCloudId > 0)
                     {
 
@@ -565,7 +565,7 @@ namespace com.pelvevel.biz.Ediscovery
                         string roleName = this.GetWebServerRoleName?.Invoke();
 
                         LogUtil.getLogger().DebugLvl(FN, 10, "Analytics cloudId[{0}] for planId[{1}].", isCloudId, planId);
-                        var isList = com.pelvevel.biz.common.AnalyticsEngineImpl.GetServers(roleName, isCloudId);
+                        var isList = global::com.pelvevel.biz.common.AnalyticsEngineImpl.GetServers(roleName, isCloudId);
                         // The role is added only when no servers are returned for roleName on this
                         // cloud. A null list and an empty list are both treated as "role missing",
                         // so running this again on a cloud that already has the role does nothing.

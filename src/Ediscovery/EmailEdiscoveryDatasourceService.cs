@@ -181,8 +181,8 @@ namespace com.pelvevel.biz.Ediscovery
 
         protected override void CreateDatasourceHandlers()
         {
-            eHelper.CreateFSHandlers(createdDatasource.datasourceId, createdDatasource.dsName, new List<com.pelvevel.biz.sea.DCubeDataContract.NameValuePair>
-                { new com.pelvevel.biz.sea.DCubeDataContract.NameValuePair {key="ItemState", value="1" } });
+            eHelper.CreateFSHandlers(createdDatasource.datasourceId, createdDatasource.dsName, new List<global::com.pelvevel.biz.sea.DCubeDataContract.NameValuePair>
+                { new global::com.pelvevel.biz.sea.DCubeDataContract.NameValuePair {key="ItemState", value="1" } });
         }
 
         protected override IEDiscoveryBrowseService GetBrowseAgent()

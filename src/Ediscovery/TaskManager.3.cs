@@ -549,12 +549,12 @@ namespace com.pelvevel.biz.Ediscovery
                                 // Configure is audited as Configure only when the progress
                                 // property marks the wizard complete; otherwise it counts as
                                 // Execute.
-                                var eDiscoveryOperationType = taskReq.tasks[0].taskProps.Any(t => t.attrName == "progress" && t.attrVal == WebReportMsg.EDiscoveryTaskProgress.TASK_WIZARD_COMPLETE.ToString()) ? com.pelvevel.biz.DM2Audit.EDiscoveryAudit.EDiscoveryOperationType.Configure : com.pelvevel.biz.DM2Audit.EDiscoveryAudit.EDiscoveryOperationType.Execute;
+                                var eDiscoveryOperationType = taskReq.tasks[0].taskProps.Any(t => t.attrName == "progress" && t.attrVal == WebReportMsg.EDiscoveryTaskProgress.TASK_WIZARD_COMPLETE.ToString()) ? global::com.pelvevel.biz.DM2Audit.EDiscoveryAudit.EDiscoveryOperationType.Configure : global::com.pelvevel.biz.DM2Audit.EDiscoveryAudit.EDiscoveryOperationType.Execute;
                                 AuditEDiscovery(userId, (int)CvEntitiesMsg.EntityType.EDISCOVERY_TASK_ENTITY, taskReq.tasks[0].taskInfo.taskId, taskReq.tasks[0].taskInfo.summary, eDiscoveryOperationType);
                             }
                             break;
-                        case GdprRequestType.Update: AuditEDiscovery(userId, (int)CvEntitiesMsg.EntityType.EDISCOVERY_TASK_ENTITY, taskReq.tasks[0].taskInfo.taskId, taskReq.tasks[0].taskInfo.summary, com.pelvevel.biz.DM2Audit.EDiscoveryAudit.EDiscoveryOperationType.Update); break;
-                        case GdprRequestType.Delete: AuditEDiscovery(userId, (int)CvEntitiesMsg.EntityType.EDISCOVERY_TASK_ENTITY, taskReq.tasks[0].taskInfo.taskId, taskReq.tasks[0].taskInfo.summary, com.pelvevel.biz.DM2Audit.EDiscoveryAudit.EDiscoveryOperationType.Delete); break;
+                        case GdprRequestType.Update: AuditEDiscovery(userId, (int)CvEntitiesMsg.EntityType.EDISCOVERY_TASK_ENTITY, taskReq.tasks[0].taskInfo.taskId, taskReq.tasks[0].taskInfo.summary, global::com.pelvevel.biz.DM2Audit.EDiscoveryAudit.EDiscoveryOperationType.Update); break;
+                        case GdprRequestType.Delete: AuditEDiscovery(userId, (int)CvEntitiesMsg.EntityType.EDISCOVERY_TASK_ENTITY, taskReq.tasks[0].taskInfo.taskId, taskReq.tasks[0].taskInfo.summary, global::com.pelvevel.biz.DM2Audit.EDiscoveryAudit.EDiscoveryOperationType.Delete); break;
                         default: logger.DebugLvl("CVWebSvc::SaveTaskToDatabase", (int)debugLevels.MinVerbose, "Failed to execute task operation. Response is empty."); break;
 
 
@@ -683,7 +683,7 @@ namespace com.pelvevel.biz.Ediscovery
                     // catch below.
                     Task.Run(() =>
                     {
-                        com.pelvevel.biz.EmailHandler.EmailMessage.SendAlertsEmailNotification(xmlReq);
+                        global::com.pelvevel.biz.EmailHandler.EmailMessage.SendAlertsEmailNotification(xmlReq);
                     });
                 }
                 else

@@ -33,8 +33,8 @@ namespace com.pelvevel.biz.Ediscovery
 
             try
             {
-                com.pelvevel.biz.sea.SearchHandler handlerS = new com.pelvevel.biz.sea.SearchHandler();
-                com.pelvevel.biz.sea.DatasourceHandler dhlr = new com.pelvevel.biz.sea.DatasourceHandler();
+                global::com.pelvevel.biz.sea.SearchHandler handlerS = new global::com.pelvevel.biz.sea.SearchHandler();
+                global::com.pelvevel.biz.sea.DatasourceHandler dhlr = new global::com.pelvevel.biz.sea.DatasourceHandler();
 
                 if (handlerInfos != null && handlerInfos.Count > 0)
                 {

@@ -502,7 +502,7 @@ namespace com.pelvevel.biz.Ediscovery
 
         private List<DM2ContentIndexingDataContract.GResultItem> ParseResponse(string response, out long totalHits)
         {
-            return new com.pelvevel.biz.sea.EdiscoveryQueryBuilder().ParseResponse(response, out totalHits);
+            return new global::com.pelvevel.biz.sea.EdiscoveryQueryBuilder().ParseResponse(response, out totalHits);
         }
 
         private void AddError(DM2ContentIndexingDataContract.DownloadResp exportResp, int errorCode, string errorMessage)

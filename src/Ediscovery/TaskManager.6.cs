@@ -1,7 +1,7 @@
 namespace com.pelvevel.biz.Ediscovery
 {
     using AppMgrCliWrapper;
-    using com.pelvevel.biz.sea.DCubeDataContract;
+    using global::com.pelvevel.biz.sea.DCubeDataContract;
     using CommonMsg;
     using cvEmailTemplateMgrCore;
     using Pelvevel.CVRecall.Messaging.SOLR;
@@ -277,7 +277,7 @@ namespace com.pelvevel.biz.Ediscovery
                         var profTaskProp = profileTask.taskProps.Find(x => string.Compare(x.attrName, "WorkflowId") == 0);
                         if (profTaskProp != null)
                         {
-                            com.pelvevel.biz.jobStatus.JobStatus jbstatus = new com.pelvevel.biz.jobStatus.JobStatus();
+                            global::com.pelvevel.biz.jobStatus.JobStatus jbstatus = new global::com.pelvevel.biz.jobStatus.JobStatus();
                             int jobId = 0;
                             // A WorkflowId that does not parse leaves jobId at 0, which is still
                             // queried.

@@ -1166,7 +1166,7 @@ namespace com.pelvevel.biz.cloud
             }
             else
             {
-                token = com.pelvevel.biz.security.TokenHelper.GetQsdkTokenForAnyTokenType();
+                token = global::com.pelvevel.biz.security.TokenHelper.GetQsdkTokenForAnyTokenType();
             }
             return token;
         }

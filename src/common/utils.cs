@@ -162,10 +162,10 @@ namespace com.pelvevel.biz.common
         }
 
 
-        public static com.pelvevel.biz.restore.UserSession GetUserSession(string userGuid)
+        public static global::com.pelvevel.biz.restore.UserSession GetUserSession(string userGuid)
         {
             dmUserSession us = new dmUserSession();
-            com.pelvevel.biz.restore.UserSession session = new com.pelvevel.biz.restore.UserSession();
+            global::com.pelvevel.biz.restore.UserSession session = new global::com.pelvevel.biz.restore.UserSession();
             string strFuncName = "GetUserSession";
             try
             {
@@ -1686,7 +1686,7 @@ namespace com.pelvevel.biz.common
             return Base64Encode(input).Replace("+", "-").Replace("/", "-").TrimEnd('=');
         }
 
-        public static string getStubInfo(com.pelvevel.biz.search.PreviewRequest previewInputs)
+        public static string getStubInfo(global::com.pelvevel.biz.search.PreviewRequest previewInputs)
         {
             string stubURL = string.Format("CVSTUB_V{0}\n-af {1}:{2}:{3}\n-of {4}\n-at 0\n-cn -1\n-es none\nCVSTUB_V{5}\n",
                           Constants.GALAXY_STUB_CURR_VERSION, previewInputs.commcellNumber, 0, previewInputs.ArchiveFileId, previewInputs.ArchiveFileOffSet, Constants.GALAXY_STUB_CURR_VERSION);

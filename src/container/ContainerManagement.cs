@@ -18,8 +18,8 @@ namespace com.pelvevel.biz.container
 {
     public class ContainerManagement
     {
-        protected bool VERBOSE = com.pelvevel.biz.legacy.GlobalInitializer.getLogger().GetLogLevel() >= 5;
-        protected bool LOG_LEVEL10 = com.pelvevel.biz.legacy.GlobalInitializer.getLogger().GetLogLevel() >= 10;
+        protected bool VERBOSE = global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().GetLogLevel() >= 5;
+        protected bool LOG_LEVEL10 = global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().GetLogLevel() >= 10;
 
         protected EventOperation eventOperation;
 
@@ -415,12 +415,12 @@ namespace com.pelvevel.biz.container
         {
             GenericResp resp = new GenericResp();
             List<DM2ContentIndexingDataContract.Error> errList = new List<DM2ContentIndexingDataContract.Error>();
-            com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("ContainerManagement.deleteContainers()", 3, "Request received..");
+            global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("ContainerManagement.deleteContainers()", 3, "Request received..");
             try
             {
                 if (VERBOSE)
                 {
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("ContainerManagement.deleteContainers()", 5, "Request : [{0}]", utils.EncodeWrapper(deletionRequest));
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("ContainerManagement.deleteContainers()", 5, "Request : [{0}]", utils.EncodeWrapper(deletionRequest));
                 }
 
 
@@ -539,14 +539,14 @@ namespace com.pelvevel.biz.container
                         }
                     }else
                     {
-                        com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("ContainerManagement.deleteContainers()", 5, "delete contianer count is 0 or null");
+                        global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("ContainerManagement.deleteContainers()", 5, "delete contianer count is 0 or null");
                     }
                 }
                 
             }
             catch (Exception ex)
             {
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException("ContainerManagement.deleteContainers()", ex);
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException("ContainerManagement.deleteContainers()", ex);
             }
             
             if (resp == null) resp = new GenericResp();
@@ -754,7 +754,7 @@ namespace com.pelvevel.biz.container
 
             if (LOG_LEVEL10)
             {
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl(funcName, 10, "Request : [{0}]", utils.EncodeWrapper(request));
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl(funcName, 10, "Request : [{0}]", utils.EncodeWrapper(request));
             }
 
             IContainerOperation container = ContainerFactory.getContainer(DM2EntityType.REVIEWSET);
@@ -877,7 +877,7 @@ namespace com.pelvevel.biz.container
         public bool CheckContainerAccess(GetContainerAccessReq request)
         {
 
-            return com.pelvevel.biz.common.utils.CheckForContainerAccess(request.userInfo.userGuid, request.ccn, (int)request.containerType, ConvertContainerAccess(request.accessType), request.ownerType);
+            return global::com.pelvevel.biz.common.utils.CheckForContainerAccess(request.userInfo.userGuid, request.ccn, (int)request.containerType, ConvertContainerAccess(request.accessType), request.ownerType);
         }
         DM2WebDB.dmContainer.Container_Access ConvertContainerAccess(DM2ContentIndexingDataContract.Container_Access accessType)
         {

@@ -1,10 +1,10 @@
 namespace com.pelvevel.biz.downloadFile
 {
-    using com.pelvevel.biz.common;
-    using com.pelvevel.biz.DM2Audit;
-    using com.pelvevel.biz.downloadCenter;
+    using global::com.pelvevel.biz.common;
+    using global::com.pelvevel.biz.DM2Audit;
+    using global::com.pelvevel.biz.downloadCenter;
     using com.pelvevel.biz.export;
-    using com.pelvevel.biz.legacy;
+    using global::com.pelvevel.biz.legacy;
     using DM2ContentIndexingDataContract;
     using DM2WebDB;
     using DM2WebDB.DownloadCenter;

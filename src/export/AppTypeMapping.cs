@@ -39,7 +39,7 @@ namespace com.pelvevel.biz.export
 
                 //create dm2dataServiceReq for AppTypeInfo
                 DataServiceReq cvReq = createDataServiceReq();
-                com.pelvevel.biz.dataService.DataServiceImpl dataSVC = new com.pelvevel.biz.dataService.DataServiceImpl();
+                global::com.pelvevel.biz.dataService.DataServiceImpl dataSVC = new global::com.pelvevel.biz.dataService.DataServiceImpl();
                 DataServiceResp cvResp = dataSVC.GetData(cvReq);
                 // Any reported error skips the whole list, even if some app types were returned.
                 if (cvResp != null && cvResp.errList != null && cvResp.errList.Count == 0)

@@ -263,7 +263,7 @@ namespace com.pelvevel.biz.helper
                 case FreqType.FREQ_DIFFERENT_DAYS_OF_WEEK:
                     // Weekly-by-day patterns store the chosen weekdays in daysToRun, not in
                     // freq_interval.
-                    schOptions.dayOfTheWeek = com.pelvevel.biz.common.utils.ConvertFromDaysToRun(pattern.daysToRun);
+                    schOptions.dayOfTheWeek = global::com.pelvevel.biz.common.utils.ConvertFromDaysToRun(pattern.daysToRun);
                     break;
                 case FreqType.FREQ_EVERY_MONTH:
                     schOptions.OnDayNr = (int)pattern.freq_interval;
@@ -347,7 +347,7 @@ namespace com.pelvevel.biz.helper
                         break;
                     case DM2FreqType.FREQ_DIFFERENT_DAYS_OF_WEEK:
                         pattern.freq_recurrence_factor = 1; //one every day
-                        pattern.daysToRun = com.pelvevel.biz.common.utils.ConvertToDaysToRun(schOptions.dayOfTheWeek);
+                        pattern.daysToRun = global::com.pelvevel.biz.common.utils.ConvertToDaysToRun(schOptions.dayOfTheWeek);
                         // One bit per weekday, Sunday first, so Sunday is bit 0 and Saturday bit
                         // 6.
                         BitArray ba = new BitArray(new bool[]{ pattern.daysToRun.Sunday, pattern.daysToRun.Monday, pattern.daysToRun.Tuesday,

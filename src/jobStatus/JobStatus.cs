@@ -86,7 +86,7 @@ namespace com.pelvevel.biz.jobStatus
                 GlobalInitializer.getLogger().DebugLvl(TAG, 5, "Request received.. ");
                 if (VERBOSE)
                 {
-                    GlobalInitializer.getLogger().DebugLvl(TAG, 5, " Job Status Request  : [{0}]", com.pelvevel.biz.common.utils.EncodeWrapper(jobRequest));
+                    GlobalInitializer.getLogger().DebugLvl(TAG, 5, " Job Status Request  : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(jobRequest));
                 }
 
                 jobResponse = new JobStatusResponse();
@@ -94,12 +94,12 @@ namespace com.pelvevel.biz.jobStatus
                 if (null == jobRequest)
                 {
                     GlobalInitializer.getLogger().DebugLvl(TAG, 1, "Request Object is null");
-                    errList.Add(com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_REQUEST_NULL, "Request Object is null"));
+                    errList.Add(global::com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_REQUEST_NULL, "Request Object is null"));
                 }
                 else if (null == jobRequest.userInfo && jobRequest.siteMode != SiteMode.ComplianceSearch)
                 {
                     GlobalInitializer.getLogger().DebugLvl(TAG, 1, "UserDetails is null.Also Sitemode is not compliance. No Job Details can be fetched");
-                    errList.Add(com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_REQUEST_NULL, "UserDetails is null.Also Sitemode is not compliance. No Job Details can be fetched"));
+                    errList.Add(global::com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_REQUEST_NULL, "UserDetails is null.Also Sitemode is not compliance. No Job Details can be fetched"));
                 }                
                 else
                 {
@@ -138,7 +138,7 @@ namespace com.pelvevel.biz.jobStatus
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException(TAG, e);
-                errList.Add(com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
+                errList.Add(global::com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
             }
 
             // A response is always returned. Errors and messages gathered during the call are
@@ -160,7 +160,7 @@ namespace com.pelvevel.biz.jobStatus
             
             if (LOG_DIAGNOSE)
             {
-                GlobalInitializer.getLogger().DebugLvl(TAG, 10, "Job Status Response : [{0}]", com.pelvevel.biz.common.utils.EncodeWrapper(jobResponse));
+                GlobalInitializer.getLogger().DebugLvl(TAG, 10, "Job Status Response : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(jobResponse));
             }
             GlobalInitializer.getLogger().DebugLvl(TAG, 5, "Response sent.. ");
 
@@ -290,7 +290,7 @@ namespace com.pelvevel.biz.jobStatus
 
                     // Order: first trim to the newest page-size jobs, then sort and page that
                     // subset, then convert the rows to response objects.
-                    jobResponse.jobStatusList = createJobDetailsObject(com.pelvevel.biz.common.utils.performPagingForDataTable(reduceDataTableSize(jobDetailsTable), jobRequest.pagingConfig, "", ref totalRecords).ToArray<DataRow>());
+                    jobResponse.jobStatusList = createJobDetailsObject(global::com.pelvevel.biz.common.utils.performPagingForDataTable(reduceDataTableSize(jobDetailsTable), jobRequest.pagingConfig, "", ref totalRecords).ToArray<DataRow>());
                     jobResponse.totalRecordsWithoutPaging = totalRecords;
                     
                     GlobalInitializer.getLogger().DebugLvl(TAG, 2, "Total number of records  : [{0}]", totalRecords);
@@ -304,7 +304,7 @@ namespace com.pelvevel.biz.jobStatus
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException(TAG, e);
-                errList.Add(com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
+                errList.Add(global::com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
                 retVal = false;
             }
 
@@ -332,7 +332,7 @@ namespace com.pelvevel.biz.jobStatus
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException(TAG, e);
-                errList.Add(com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
+                errList.Add(global::com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
             }
 
 
@@ -394,7 +394,7 @@ namespace com.pelvevel.biz.jobStatus
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException(TAG, e);
-                errList.Add(com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
+                errList.Add(global::com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
             }
 
             return legalHoldJobStatus;
@@ -438,7 +438,7 @@ namespace com.pelvevel.biz.jobStatus
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException(TAG, e);
-                errList.Add(com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
+                errList.Add(global::com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
             }
 
 
@@ -550,13 +550,13 @@ namespace com.pelvevel.biz.jobStatus
                             {
                                 // add error message.
                                 messages.Add("Kill Job Request Failed");
-                                errList.Add(com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_KILL_FAILED, "Kill Job Request Failed"));
+                                errList.Add(global::com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_KILL_FAILED, "Kill Job Request Failed"));
                                 GlobalInitializer.getLogger().DebugLvl(TAG, 1, string.Format("Requested job cannot be killed with JobId : [{0}]", jobRequest.jobDetails.jobId));
                             }
                         }
                         else
                         {
-                            errList.Add(com.pelvevel.biz.common.utils.AddError((int)EJobStatusErrorCode.JOB_STATUS_SP_USER_UNKNOWN, string.Format("User Unknown. Job :[{0}] camnot be killed",jobRequest.jobDetails.jobId), TAG));
+                            errList.Add(global::com.pelvevel.biz.common.utils.AddError((int)EJobStatusErrorCode.JOB_STATUS_SP_USER_UNKNOWN, string.Format("User Unknown. Job :[{0}] camnot be killed",jobRequest.jobDetails.jobId), TAG));
                         }
 
                     }
@@ -574,7 +574,7 @@ namespace com.pelvevel.biz.jobStatus
                 else
                 {
                     // Add error message.
-                    errList.Add(com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_REQUEST_NULL, "Invalid Jobdetails or null"));
+                    errList.Add(global::com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_REQUEST_NULL, "Invalid Jobdetails or null"));
                     GlobalInitializer.getLogger().DebugLvl(TAG, 1, "Invalid Jobdetails or null");
                 }
 
@@ -582,7 +582,7 @@ namespace com.pelvevel.biz.jobStatus
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException(TAG, e);
-                errList.Add(com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
+                errList.Add(global::com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
                 retVal = false;
             }
 
@@ -638,7 +638,7 @@ namespace com.pelvevel.biz.jobStatus
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException(TAG, e);
-                errList.Add(com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
+                errList.Add(global::com.pelvevel.biz.common.utils.createErrorObj((int)EJobStatusErrorCode.JOB_STATUS_SP_UNKNOWN_ERROR, e.Message));
                 retVal = false;
             }
 

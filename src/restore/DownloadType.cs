@@ -61,7 +61,7 @@ namespace com.pelvevel.biz.restore
         protected void CheckEditAccess(ContainerDetails containerDetails, string userGuid)
         {
             // Check if user has edit access to download Set
-            com.pelvevel.biz.container.type.DownLoadSet setObj = new com.pelvevel.biz.container.type.DownLoadSet();
+            global::com.pelvevel.biz.container.type.DownLoadSet setObj = new global::com.pelvevel.biz.container.type.DownLoadSet();
             if (!setObj.CheckForDownLoadAccess(userGuid, containerDetails.downloadContainer.containerId, DM2WebDB.dmContainer.Container_Access.DM_CONTAINER_ACCESS_EDIT))
             {
                 throw new DownloadException(4003u, "User does not have Edit previllage on the download set");
@@ -88,7 +88,7 @@ namespace com.pelvevel.biz.restore
         {
             string methodName = "DownloadType:UpdateDBBeforeSubmit";
 
-            com.pelvevel.biz.container.type.ReviewSet reviewSet = new com.pelvevel.biz.container.type.ReviewSet();
+            global::com.pelvevel.biz.container.type.ReviewSet reviewSet = new global::com.pelvevel.biz.container.type.ReviewSet();
 
             GlobalInitializer.getLogger().DebugLvl(methodName, 2, string.Format("Adding entries to DMResultSet with containerId {0}", containerDetails.resultSetContainer.containerId));
             DM2ContentIndexingDataContract.GenericResp response = reviewSet.InsertItemsToDB(resultItems.ResultItems, userGuid, containerDetails.resultSetContainer.containerGuid, false);

@@ -158,7 +158,7 @@ namespace com.pelvevel.biz.restore
                 if (response.errList == null)
                     response.errList = new System.Collections.Generic.List<DM2ContentIndexingDataContract.Error>();
 
-                response.errList.Add(com.pelvevel.biz.common.utils.AddError(9507, "Restore to Zip started successfully..", "EmailsDownloadManager:SubmitPowerRestore"));
+                response.errList.Add(global::com.pelvevel.biz.common.utils.AddError(9507, "Restore to Zip started successfully..", "EmailsDownloadManager:SubmitPowerRestore"));
             }
             else
             {

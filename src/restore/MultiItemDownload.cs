@@ -71,7 +71,7 @@ namespace com.pelvevel.biz.restore
         protected void UpdateRestoreJobID(string downloadId, string userGuid, int jobId)
         {
             // Update the restore job id in DMDownload 
-            com.pelvevel.biz.container.type.DownLoadSet dlObj = new com.pelvevel.biz.container.type.DownLoadSet(userGuid);
+            global::com.pelvevel.biz.container.type.DownLoadSet dlObj = new global::com.pelvevel.biz.container.type.DownLoadSet(userGuid);
 
             dlObj.UpdateRestoreJobID(downloadId, jobId);
             GlobalInitializer.getLogger().DebugLvl("DownloadType:UpdateRestoreJobID", 2,  "Successfully updated DMDownload table for downloadId {0} with JobId {1}", downloadId, jobId);

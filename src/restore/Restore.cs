@@ -99,7 +99,7 @@ namespace com.pelvevel.biz.restore
             };
         }
 
-        public static com.pelvevel.biz.search.PreviewRequest BuildPreviewRequest(GResultItem gResultItem)
+        public static global::com.pelvevel.biz.search.PreviewRequest BuildPreviewRequest(GResultItem gResultItem)
         {
              return new search.PreviewRequest()
              {
@@ -621,7 +621,7 @@ namespace com.pelvevel.biz.restore
                       //perform download audit only if jobId is 0 which means it is coming from client. 
                       if (jobId == 0)
                       {
-                          new com.pelvevel.biz.DM2Audit.Audit().performRestoreAudit(resItemList.userguid, restoredPrsItem.paths.Count, restoreType);
+                          new global::com.pelvevel.biz.DM2Audit.Audit().performRestoreAudit(resItemList.userguid, restoredPrsItem.paths.Count, restoreType);
                       }
 
                       totalItemsSubmitted = totalItemsSubmitted + restoredPrsItem.paths.Count;

@@ -591,7 +591,7 @@ namespace com.pelvevel.biz.restore
                 }
 
                 // get export table information, if there is none, we will create export set with default name
-                DM2ContentIndexingDataContract.Container exportSetInfo = com.pelvevel.biz.common.utils.GetDefaultExportSet(userGuid, -1);
+                DM2ContentIndexingDataContract.Container exportSetInfo = global::com.pelvevel.biz.common.utils.GetDefaultExportSet(userGuid, -1);
 
                 if (exportSetInfo != null && !string.IsNullOrEmpty(exportSetInfo.containerGuid))
                 {
@@ -672,7 +672,7 @@ namespace com.pelvevel.biz.restore
                 }
 
                 // get export table information, if there is none, we will create export set with default name
-                DM2ContentIndexingDataContract.Container exportSetInfo = com.pelvevel.biz.common.utils.GetDefaultExportSet(userGuid, -1);
+                DM2ContentIndexingDataContract.Container exportSetInfo = global::com.pelvevel.biz.common.utils.GetDefaultExportSet(userGuid, -1);
 
                 if (exportSetInfo != null && !string.IsNullOrEmpty(exportSetInfo.containerGuid))
                 {
@@ -766,7 +766,7 @@ namespace com.pelvevel.biz.restore
                 }
 
                 // get export table information, if there is none, we will create export set with default name
-                DM2ContentIndexingDataContract.Container exportSetInfo = com.pelvevel.biz.common.utils.GetDefaultExportSet(userGuid, -1);
+                DM2ContentIndexingDataContract.Container exportSetInfo = global::com.pelvevel.biz.common.utils.GetDefaultExportSet(userGuid, -1);
 
                 if (exportSetInfo != null && !string.IsNullOrEmpty(exportSetInfo.containerGuid))
                 {

@@ -395,7 +395,7 @@ namespace com.pelvevel.biz.restore
             userGuid = userId;
             fileOffset = offset;
             Container cnt = null;
-            cnt = com.pelvevel.biz.common.utils.GetDefaultReviewSet(userGuid, -1, false);
+            cnt = global::com.pelvevel.biz.common.utils.GetDefaultReviewSet(userGuid, -1, false);
             if (cnt != null) containerGuid = cnt.containerGuid;
         }
 

@@ -13,7 +13,7 @@ namespace com.pelvevel.biz.sea
     /// A handler for one post format supplies the handler path, query string, body and content type
     /// for the Solr update.
     /// </summary>
-    public abstract class BasePostType : com.pelvevel.biz.http.HttpBaseModule
+    public abstract class BasePostType : global::com.pelvevel.biz.http.HttpBaseModule
     {
         protected DataSourceInfo dsInfo;
         protected SEPostData postData;

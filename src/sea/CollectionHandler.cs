@@ -1,12 +1,12 @@
 namespace com.pelvevel.biz.sea
 {
-    using com.pelvevel.biz.cloud;
-    using com.pelvevel.biz.common;
+    using global::com.pelvevel.biz.cloud;
+    using global::com.pelvevel.biz.common;
     using com.pelvevel.biz.indexing;
-    using com.pelvevel.biz.indexing.internaldc;
-    using com.pelvevel.biz.indexing.role;
-    using com.pelvevel.biz.sea.customobjects;
-    using com.pelvevel.biz.sea.DCubeDataContract;
+    using global::com.pelvevel.biz.indexing.internaldc;
+    using global::com.pelvevel.biz.indexing.role;
+    using global::com.pelvevel.biz.sea.customobjects;
+    using global::com.pelvevel.biz.sea.DCubeDataContract;
     using DM2ContentIndexingMsg;
     using DM2WebDB;
     using DM2WebDB.sea;

@@ -9,7 +9,7 @@ using System.Web;
 using com.pelvevel.biz;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.com.pelvevel.biz.indexing;
-using com.pelvevel.biz.com.pelvevel.biz.resource.view;
+using global::com.pelvevel.biz.com.pelvevel.biz.resource.view;
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.helper.clientgroup;

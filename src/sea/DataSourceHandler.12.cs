@@ -64,7 +64,7 @@ namespace com.pelvevel.biz.sea
                     {
                         foreach (GenericEntity responseHandler in secReq.entityAssociated.entity)
                         {
-                            if (responseHandler.entityType == (int)com.pelvevel.constants.eSecureResource.eResponseHandler)
+                            if (responseHandler.entityType == (int)global::com.pelvevel.constants.eSecureResource.eResponseHandler)
                             {
                                 GenericEntity handlerEntity = new GenericEntity()
                                 {
@@ -307,7 +307,7 @@ namespace com.pelvevel.biz.sea
                     {
                         foreach (GenericEntity responseDS in secReq.entityAssociated.entity)
                         {
-                            if (responseDS.entityType == (int)com.pelvevel.constants.eSecureResource.eResponseHandler)
+                            if (responseDS.entityType == (int)global::com.pelvevel.constants.eSecureResource.eResponseHandler)
                             {
                                 GenericEntity dsEntity = new GenericEntity()
                                 {
@@ -541,7 +541,7 @@ namespace com.pelvevel.biz.sea
                     {
                         foreach (GenericEntity responseCVApp in secReq.entityAssociated.entity)
                         {
-                            if (responseCVApp.entityType == (int)com.pelvevel.constants.eSecureResource.eEntityCVApp)
+                            if (responseCVApp.entityType == (int)global::com.pelvevel.constants.eSecureResource.eEntityCVApp)
                             {
                                 GenericEntity CVAppEntity = new GenericEntity()
                                 {

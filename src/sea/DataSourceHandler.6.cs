@@ -117,7 +117,7 @@ namespace com.pelvevel.biz.sea
             var server = SEACommonUtils.getSEAServer(dsBasicInfo.cloudID, dsBasicInfo.clientId);
             if (server == null || server.cloudID <= 0)
             {
-                resp.error = com.pelvevel.biz.common.utils.AddMsgError(10555
+                resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(10555
                     , string.Format("CIServer not found for cloudid " + dsBasicInfo.cloudID.ToString()), "DataSourceHandler:GetStatusViaAnalytics");
             }
             else
@@ -147,7 +147,7 @@ namespace com.pelvevel.biz.sea
                     if (response == null || !string.IsNullOrWhiteSpace(exception))
                     {
                         string message = string.IsNullOrWhiteSpace(exception) ? "Response object is null or errorResp exists" : exception;
-                        resp.error = com.pelvevel.biz.common.utils.AddMsgError(10635, SEACommonUtils.GetUnformattedPrintString(message), "DataSourceHandler:GetStatusViaAnalytics");
+                        resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(10635, SEACommonUtils.GetUnformattedPrintString(message), "DataSourceHandler:GetStatusViaAnalytics");
                     }
                     else if (((errorCode = (int)(response[SeaConstants.SEARESTRespConsts.errorCode.ToString()] ?? 0)) > 0
                         || ((int)response[SeaConstants.SEARESTRespConsts.httpCode.ToString()]) != 200
@@ -159,7 +159,7 @@ namespace com.pelvevel.biz.sea
                         {
                             errorMessage = string.Format("Failed to fetch status for datasourceId {0}", dsBasicInfo.dataSourceId);
                         }
-                        resp.error = com.pelvevel.biz.common.utils.AddMsgError(errorCode, SEACommonUtils.GetUnformattedPrintString(errorMessage), "DataSourceHandler:GetStatusViaAnalytics");
+                        resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(errorCode, SEACommonUtils.GetUnformattedPrintString(errorMessage), "DataSourceHandler:GetStatusViaAnalytics");
                     }
                     else
                     {
@@ -211,7 +211,7 @@ namespace com.pelvevel.biz.sea
                                     }
                                 }
                                 if (errorCode != 0)
-                                    resp.status.error = com.pelvevel.biz.common.utils.AddMsgError(errorCode, errorMessage, "DataSourceHandler:GetStatusViaAnalytics");
+                                    resp.status.error = global::com.pelvevel.biz.common.utils.AddMsgError(errorCode, errorMessage, "DataSourceHandler:GetStatusViaAnalytics");
 
                                 SEJobState state = SEJobState.ERROR;
                                 string crawlState = !status.ContainsKey(SeaConstants.GetDSStatusConsts.crawlState.ToString())
@@ -249,7 +249,7 @@ namespace com.pelvevel.biz.sea
                 }
                 catch (Exception ex)
                 {
-                    resp.error = com.pelvevel.biz.common.utils.AddMsgError(1003,
+                    resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(1003,
                         "Error while parsing response. Error Msg: " + ex.Message, "DataSourceHandler:GetStatusViaAnalytics");
                     LogUtil.getLogger().logException("DataSourceHandler:GetStatusViaAnalytics", ex);
                 }
@@ -278,7 +278,7 @@ namespace com.pelvevel.biz.sea
             var server = SEACommonUtils.getSEAServer(info.cloudID, info.clientId);
             if (server == null || server.cloudID <= 0)
             {
-                resp.error = com.pelvevel.biz.common.utils.AddMsgError(10555
+                resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(10555
                     , string.Format("CIServer not found for cloudid " + info.cloudID.ToString()), "DataSourceHandler:JobOperationViaAnalytics");
             }
             else
@@ -307,7 +307,7 @@ namespace com.pelvevel.biz.sea
                         string message = string.IsNullOrWhiteSpace(exception) ? "Response object is null or errorResp exists" : exception;
                         // Failure codes depend on the operation: 10652 for stop and 10651 for
                         // start. The same split is the fallback for SeaErrorCodeUtil below.
-                        resp.error = com.pelvevel.biz.common.utils.AddMsgError(stopJob ? 
+                        resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(stopJob ? 
                             10652 :
                             10651, message, "DataSourceHandler:JobOperationViaAnalytics");
                     }
@@ -322,7 +322,7 @@ namespace com.pelvevel.biz.sea
                         {
                             errorMessage = string.Format("Failed to {0} the job for datasourceId {1}", stopJob ? "stop" : "start", info.dataSourceId);
                         }
-                        resp.error = com.pelvevel.biz.common.utils.AddMsgError(errorCode, errorMessage, "DataSourceHandler:JobOperationViaAnalytics");
+                        resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(errorCode, errorMessage, "DataSourceHandler:JobOperationViaAnalytics");
                     }
                     else
                     {
@@ -343,7 +343,7 @@ namespace com.pelvevel.biz.sea
                             // the status fields are filled.
                             if (error_code > 0)
                             {
-                                resp.status.error = com.pelvevel.biz.common.utils.AddMsgError(error_code, error_msg, "DataSourceHandler:JobOperationViaAnalytics");
+                                resp.status.error = global::com.pelvevel.biz.common.utils.AddMsgError(error_code, error_msg, "DataSourceHandler:JobOperationViaAnalytics");
                             }
                         }
                         // IsJTokenNullOrEmpty guards both missing and JSON-null counts, so either
@@ -380,7 +380,7 @@ namespace com.pelvevel.biz.sea
                 }
                 catch (Exception ex)
                 {
-                    resp.error = com.pelvevel.biz.common.utils.AddMsgError(1003,
+                    resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(1003,
                         "Error while parsing response. Error Msg: " + ex.Message, "DataSourceHandler:JobOperationViaAnalytics");
                     LogUtil.getLogger().logException("DataSourceHandler:JobOperationViaAnalytics", ex);
                 }
@@ -405,7 +405,7 @@ namespace com.pelvevel.biz.sea
             var server = SEACommonUtils.getSEAServer(info.cloudID, info.clientId);
             if (server == null || server.cloudID <= 0)
             {
-                resp.error = com.pelvevel.biz.common.utils.AddMsgError(10555
+                resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(10555
                     , string.Format("CIServer not found for cloudid " + info.cloudID.ToString()), "DataSourceHandler:GetDataSourceHistoryViaAnalytics");
             }
             else
@@ -421,7 +421,7 @@ namespace com.pelvevel.biz.sea
                     if (response == null || !string.IsNullOrWhiteSpace(exception))
                     {
                         string message = string.IsNullOrWhiteSpace(exception) ? "Response object is null or errorResp exists" : exception;
-                        resp.error = com.pelvevel.biz.common.utils.AddMsgError(10635, message, "DataSourceHandler:GetDataSourceHistoryViaAnalytics");
+                        resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(10635, message, "DataSourceHandler:GetDataSourceHistoryViaAnalytics");
                     }
                     else if (((errorCode = (int)(response[SeaConstants.SEARESTRespConsts.errorCode.ToString()] ?? 0)) > 0
                         || ((int)response[SeaConstants.SEARESTRespConsts.httpCode.ToString()]) != 200))
@@ -432,7 +432,7 @@ namespace com.pelvevel.biz.sea
                         {
                             errorMessage = "failed to fetch datasource history";
                         }
-                        resp.error = com.pelvevel.biz.common.utils.AddMsgError(errorCode, errorMessage, "DataSourceHandler:GetDataSourceHistoryViaAnalytics");
+                        resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(errorCode, errorMessage, "DataSourceHandler:GetDataSourceHistoryViaAnalytics");
                     }
                     else if(SEACommonUtils.IsJTokenNullOrEmpty(response[SeaConstants.SEARESTRespConsts.response.ToString()]))
                     {
@@ -497,7 +497,7 @@ namespace com.pelvevel.biz.sea
                             // record is still added either way.
                             if (errorCode > 0)
                             {
-                                currRec.error = com.pelvevel.biz.common.utils.AddMsgError(errorCode, exceptioninfo, "DataSourceHandler:GetDataSourceHistoryViaAnalytics");
+                                currRec.error = global::com.pelvevel.biz.common.utils.AddMsgError(errorCode, exceptioninfo, "DataSourceHandler:GetDataSourceHistoryViaAnalytics");
                             }
                             resp.status.Add(currRec);
                         }
@@ -508,7 +508,7 @@ namespace com.pelvevel.biz.sea
                 }
                 catch (Exception ex)
                 {
-                    resp.error = com.pelvevel.biz.common.utils.AddMsgError(1003,
+                    resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(1003,
                         "Error while parsing response. Error Msg: " + ex.Message, "DataSourceHandler:GetDataSourceHistoryViaAnalytics");
                     LogUtil.getLogger().logException("DataSourceHandler:GetDataSourceHistoryViaAnalytics", ex);
                 }

@@ -385,7 +385,7 @@ namespace com.pelvevel.biz.sea
             }
             else if (returnObject is TMMsgDataContract.CreateTaskResp)
             {
-                object actual = com.pelvevel.biz.common.GenericConverter.Convert(returnObject, typeof(TMMsgDataContract.CreateTaskResp), typeof(TMMsgMsg.CreateTaskResp));
+                object actual = global::com.pelvevel.biz.common.GenericConverter.Convert(returnObject, typeof(TMMsgDataContract.CreateTaskResp), typeof(TMMsgMsg.CreateTaskResp));
                 if (actual != null && actual is TMMsgMsg.CreateTaskResp)
                 {
                     createTaskResp = (TMMsgMsg.CreateTaskResp) actual;

@@ -50,7 +50,7 @@ namespace com.pelvevel.biz.sea
             // regardless of the configured debug level.
             LogUtil.getLogger().Error(functionname, "Performing delete of entire datasource and collection information under cloudId {0} by userId {1}", cloudId, userId);
             DM2ContentIndexingMsg.Error deleteResp = new dbDatasourceHandler().DeleteCloudDataSource(userId, cloudId);
-            LogUtil.getLogger().Error(functionname, "Response returned for delete cloud {0} is {1}", cloudId, com.pelvevel.biz.common.utils.EncodeWrapper(deleteResp));
+            LogUtil.getLogger().Error(functionname, "Response returned for delete cloud {0} is {1}", cloudId, global::com.pelvevel.biz.common.utils.EncodeWrapper(deleteResp));
             return deleteResp;
         }
 
@@ -183,12 +183,12 @@ namespace com.pelvevel.biz.sea
             // allowed.
             if (userId <= 0)
             {
-                error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UserInfoEmpty
+                error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UserInfoEmpty
                   , string.Format("Input userinformation is emtpy"), functionname);
             }
             else if (datasourceId <= 0 && coreId <= 0)
             {
-                error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
+                error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
                   , string.Format("Invalid datasource id and coreId  provided"), functionname);
             }
             else
@@ -246,7 +246,7 @@ namespace com.pelvevel.biz.sea
 
             if (userId <= 0)
             {
-                response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UserInfoEmpty
+                response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UserInfoEmpty
                   , string.Format("Input userinformation is emtpy"), functionName);
             }
             else
@@ -282,12 +282,12 @@ namespace com.pelvevel.biz.sea
             {
                 if (userId <= 0)
                 {
-                    response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UserInfoEmpty
+                    response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UserInfoEmpty
                       , string.Format("Input userinformation is emtpy"), functionName);
                 }
                 else if (datasourceId <= 0)
                 {
-                    response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
+                    response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
                       , string.Format("Invalid datasource id provided"), functionName);
                 }
                 else
@@ -297,7 +297,7 @@ namespace com.pelvevel.biz.sea
                     // rejected before any job lookup.
                     if (info != null && DataSourceTypeInfo.IsDBOnlyDataSourceType(info.dataSourceType.ToString()))
                     {
-                        response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.RestrictedDataSourceType
+                        response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.RestrictedDataSourceType
                             , string.Format("Database only datasource doesn't support scheduling. Id [{0}]", datasourceId), functionName);
                     }
                     else if (info != null && info.dataSourceId == datasourceId)
@@ -306,14 +306,14 @@ namespace com.pelvevel.biz.sea
                     }
                     else
                     {
-                        response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
+                        response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
                           , string.Format("Couldn't fetch Datasource information for id {0} and userid {1}", datasourceId, userId), functionName);
                     }
                 }
             }
             catch (Exception ex)
             {
-                response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InternalErrorCode
+                response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InternalErrorCode
                   , "Error in fetching datasource history.  Error Msg: " + ex.Message, functionName);
                 LogUtil.getLogger().logException(functionName, ex);
             }
@@ -330,12 +330,12 @@ namespace com.pelvevel.biz.sea
             {
                 if (userId <= 0)
                 {
-                    response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UserInfoEmpty
+                    response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UserInfoEmpty
                       , string.Format("Input userinformation is emtpy"), functionName);
                 }
                 else if (datasourceId <= 0)
                 {
-                    response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
+                    response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
                       , string.Format("Invalid datasource id provided"), functionName);
                 }
                 else
@@ -343,7 +343,7 @@ namespace com.pelvevel.biz.sea
                     DCubeDataContract.DataSourceInfo info = GetDataSourceInfo(userId, datasourceId);
                     if (info != null && DataSourceTypeInfo.IsDBOnlyDataSourceType(info.dataSourceType.ToString()))
                     {
-                        response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.RestrictedDataSourceType
+                        response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.RestrictedDataSourceType
                             , string.Format("Database only datasource doesn't support scheduling. Id [{0}]", datasourceId), functionName);
                     }
                     else if (info != null && info.dataSourceId == datasourceId)
@@ -352,14 +352,14 @@ namespace com.pelvevel.biz.sea
                     }
                     else
                     {
-                        response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
+                        response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
                           , string.Format("Couldn't fetch Datasource information for id {0} and userid {1}", datasourceId, userId), functionName);
                     }
                 }
             }
             catch (Exception ex)
             {
-                response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InternalErrorCode
+                response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InternalErrorCode
                   , "Error in fetching datasource status.  Error Msg: " + ex.Message, functionName);
                 LogUtil.getLogger().logException(functionName, ex);
             }
@@ -384,12 +384,12 @@ namespace com.pelvevel.biz.sea
             {
                 if (userId <= 0)
                 {
-                    response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UserInfoEmpty
+                    response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UserInfoEmpty
                       , string.Format("Input userinformation is emtpy"), functionName);
                 }
                 else if (datasourceId <= 0)
                 {
-                    response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
+                    response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
                       , string.Format("Invalid datasource id provided"), functionName);
                 }
                 else
@@ -400,7 +400,7 @@ namespace com.pelvevel.biz.sea
                     // below then also requires EDIT capability, so both checks must succeed.
                     if (!dmsecurity.CheckPermissionOnEntity(userId, (int)PermissionID.PROTECT_ENTITY_PROTECT, CvEntitiesMsg.EntityType.CLIENT_GROUP, datasourceId))
                     {
-                        response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UserNoPermissionForDS
+                        response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UserNoPermissionForDS
                           , string.Format("User doesn't have edit permission on the datasource [{0}] and userid [{1}]", datasourceId, userId), functionName);
                     }
                     else
@@ -425,13 +425,13 @@ namespace com.pelvevel.biz.sea
             }
             catch (CustomException ex)
             {
-                response.error = com.pelvevel.biz.common.utils.AddMsgError((int)ex.ErrorCode
+                response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)ex.ErrorCode
                   , "Error in job processing.  Error Msg: " + ex.Message, functionName);
                 LogUtil.getLogger().logException(functionName, ex);
             }
             catch (Exception ex)
             {
-                response.error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InternalErrorCode
+                response.error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InternalErrorCode
                   , "Error in job processing.  Error Msg: " + ex.Message, functionName);
                 LogUtil.getLogger().logException(functionName, ex);
             }
@@ -600,7 +600,7 @@ namespace com.pelvevel.biz.sea
                 }
                 else if (info == null || info.dataSourceId == 0)
                 {
-                    errResp = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
+                    errResp = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidDatasourceIdInput
                      , string.Format("Invalid datasource information provided"), functionName);
                 }
                 else
@@ -616,12 +616,12 @@ namespace com.pelvevel.biz.sea
                     DM2ContentIndexingMsg.CIServer server = SEACommonUtils.getSEAServer(info.cloudID);
                     if (server == null || server.cloudID <= 0)
                     {
-                        errResp = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidCIServer
+                        errResp = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InvalidCIServer
                           , string.Format("Not able to fetch server for cloudID [{0}] ", server != null ? server.cloudID : -1), functionName);
                     }
                     else if (!SEACommonUtils.SeaPingCheck(server))
                     {
-                        errResp = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.NodeRestUnreachable
+                        errResp = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.NodeRestUnreachable
                           , string.Format("Not able to reach server [{0}] ", server != null ? server.cIServerURL : "Empty/Null"), functionName);
                     }
                     else
@@ -704,7 +704,7 @@ namespace com.pelvevel.biz.sea
                                 // code for that case.
                                 errorCode = SeaErrorCodeUtil.GetErrorCode(errorCode, (int)IndexingErrorCodes.CollectionDataDelete);
                                 string errMsg = deserializedResp[SeaConstants.SEARESTRespConsts.errorMsg.ToString()] != null ? (string)deserializedResp[SeaConstants.SEARESTRespConsts.errorMsg.ToString()] : "Failed to delete data";
-                                errResp = com.pelvevel.biz.common.utils.AddMsgError(errorCode, errMsg, functionName);
+                                errResp = global::com.pelvevel.biz.common.utils.AddMsgError(errorCode, errMsg, functionName);
                             }
                             else
                             {
@@ -714,13 +714,13 @@ namespace com.pelvevel.biz.sea
                             if (unableToFetchResp)
                             {
                                 string errMsg = !string.IsNullOrWhiteSpace(errorResp) ? errorResp : "Response object is null or errorResp exists";
-                                errResp = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UnableToFindSolrResp, errMsg, functionName);
+                                errResp = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.UnableToFindSolrResp, errMsg, functionName);
                             }
 
                         }
                         catch (Exception ex2)
                         {
-                            errResp = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InternalErrorCode
+                            errResp = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InternalErrorCode
                                  , "Error while parsing response. Error Msg: " + ex2.Message, functionName);
                             LogUtil.getLogger().logException(functionName, ex2);
                         }
@@ -730,7 +730,7 @@ namespace com.pelvevel.biz.sea
             }
             catch (Exception ex)
             {
-                errResp = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InternalErrorCode
+                errResp = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.InternalErrorCode
                   , "Error in deleting data in datasource.  Error Msg: " + ex.Message, functionName);
                 LogUtil.getLogger().logException(functionName, ex);
 
@@ -759,7 +759,7 @@ namespace com.pelvevel.biz.sea
 
             if (coreavailability)
             {
-                error = com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.CoreAlreadyExistsErrorCode
+                error = global::com.pelvevel.biz.common.utils.AddMsgError((int)IndexingErrorCodes.CoreAlreadyExistsErrorCode
                , string.Format("Core already exists for corename {0}", datasourceName), "DatasourceHandler::isDataSourceNameExists");
             }
 

@@ -572,7 +572,7 @@ namespace com.pelvevel.biz.sea
         {
             String functionName = "DatasourceHandler:PostProcessDatasource";
 
-            using (com.pelvevel.biz.common.TimerLog timerLogLocal = new com.pelvevel.biz.common.TimerLog(LogUtil.getLogger(), functionName, 1, "Post process call ", true))
+            using (global::com.pelvevel.biz.common.TimerLog timerLogLocal = new global::com.pelvevel.biz.common.TimerLog(LogUtil.getLogger(), functionName, 1, "Post process call ", true))
             {
                 try
                 {

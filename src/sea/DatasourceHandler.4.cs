@@ -30,7 +30,7 @@ namespace com.pelvevel.biz.sea
         // a/c to requirement in other places
         private Error DeleteDatasource(int userId, 
            int datasourceId, int coreId, bool forceDelete,
-           bool orphanCoreIdDelete, List<com.pelvevel.biz.indexing.datacontract.NameValuePair> cloudProperty = null)
+           bool orphanCoreIdDelete, List<global::com.pelvevel.biz.indexing.datacontract.NameValuePair> cloudProperty = null)
         {
             // Starts with no error code set; any step below that reports a failure replaces it,
             // and the SQL delete further down runs only while it stays clean or forceDelete is
@@ -71,7 +71,7 @@ namespace com.pelvevel.biz.sea
                     // This branch returns on its own and never reaches the collection or SQL
                     // delete below. The cache is cleared only when the handler reports no error
                     // code above zero.
-                    com.pelvevel.biz.indexing.datacontract.ErrorInfo errorInfo = DataSource.DataSourceConfigurationFactory.GetInstance(dsInfo.Item1).DeleteDataSource(userId, datasourceId, coreId, forceDelete, cloudProperty);
+                    global::com.pelvevel.biz.indexing.datacontract.ErrorInfo errorInfo = DataSource.DataSourceConfigurationFactory.GetInstance(dsInfo.Item1).DeleteDataSource(userId, datasourceId, coreId, forceDelete, cloudProperty);
                     if ((errorInfo != null) && (errorInfo.errorCode > 0))
                     {
                         error.errorCode = errorInfo.errorCode;
@@ -473,7 +473,7 @@ namespace com.pelvevel.biz.sea
         /// Users with a positive id get an entry under their own user entity. Callers with id zero
         /// or less share one system entry per data source. Both entries expire after 300 seconds.
         /// </summary>
-        private com.pelvevel.biz.sea.DCubeDataContract.DataSourceInfoWrap GetDataSourceInfoFromCache(int datasourceId, int userId, bool ignoreCache = false)
+        private global::com.pelvevel.biz.sea.DCubeDataContract.DataSourceInfoWrap GetDataSourceInfoFromCache(int datasourceId, int userId, bool ignoreCache = false)
         {
             string logTag = "DatasourceHandler:GetDataSourceInfoFromCache";
             DCubeDataContract.DataSourceInfoWrap datasourceInfoWrap = null;
@@ -584,7 +584,7 @@ namespace com.pelvevel.biz.sea
         /// and otherwise a new collection is created. isCoreCreatedNew is true only in that last
         /// case, so a caller can tell it needs cleaning up.
         /// </summary>
-        private bool getCoreId(CreateDataSourceReq req, com.pelvevel.biz.indexing.internaldc.CollectionInternalReq
+        private bool getCoreId(CreateDataSourceReq req, global::com.pelvevel.biz.indexing.internaldc.CollectionInternalReq
             collectionInternalReq, int userId, 
             ref bool isCoreCreatedNew, ref int coreId, ref Error error)
         {

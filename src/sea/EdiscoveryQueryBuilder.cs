@@ -15,7 +15,7 @@ namespace com.pelvevel.biz.sea
         private DatacubeGraphQueryParameter graphQuery;
         private int _dsId;
         private int _userId;
-        private EvDebugDM2Wrapper logger = com.pelvevel.biz.legacy.GlobalInitializer.getLogger();
+        private EvDebugDM2Wrapper logger = global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger();
         private SEDSType _dsType = SEDSType.FILES;
 
         public EdiscoveryQueryBuilder(QueryLayerType type)

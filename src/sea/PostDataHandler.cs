@@ -13,7 +13,7 @@ namespace com.pelvevel.biz.sea
     /// HTTP entry point that checks posting rights and forwards records to the datasource's search
     /// index.
     /// </summary>
-    public class PostDataHandler : com.pelvevel.biz.http.HttpBaseModule
+    public class PostDataHandler : global::com.pelvevel.biz.http.HttpBaseModule
     {
         /// <summary>
         /// [POST] CSV data post to Datasource

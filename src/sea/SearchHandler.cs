@@ -2860,9 +2860,9 @@ namespace com.pelvevel.biz.sea
         /// <param name="searchViewInfo"></param>
         /// <returns></returns>
         public Error getSearchQuery(int userId, int handlerId, DCubeSearch.DCubeSearchType searchType, object dataObject,
-            ref String queryString, ref com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo)
+            ref String queryString, ref global::com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo)
         {
-            com.pelvevel.biz.sea.DCubeSearch dCube = new DCubeSearch();
+            global::com.pelvevel.biz.sea.DCubeSearch dCube = new DCubeSearch();
 
             DCubeSearch.BaseSearch search = dCube.getInstance(searchType);
 
@@ -2883,9 +2883,9 @@ namespace com.pelvevel.biz.sea
         /// <param name="searchParams"></param>
         /// <returns></returns>
         public Error getSearchQuery(int userId, int handlerId, DCubeSearch.DCubeSearchType searchType, object dataObject,
-           ref String queryString, ref com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo, ref List<NameValuePair> searchParams)
+           ref String queryString, ref global::com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo, ref List<NameValuePair> searchParams)
         {
-            com.pelvevel.biz.sea.DCubeSearch dCube = new DCubeSearch();
+            global::com.pelvevel.biz.sea.DCubeSearch dCube = new DCubeSearch();
 
             DCubeSearch.BaseSearch search = dCube.getInstance(searchType);
             search.init(dataObject);

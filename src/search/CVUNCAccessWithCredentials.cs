@@ -4,7 +4,7 @@ namespace com.pelvevel.biz.search
     using System;
     using System.Runtime.InteropServices;
     
-    using com.pelvevel.biz.legacy;
+    using global::com.pelvevel.biz.legacy;
     using DM2WebLib;
 
     /// <summary>

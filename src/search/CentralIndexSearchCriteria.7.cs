@@ -3,7 +3,7 @@ namespace com.pelvevel.biz.search
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using com.pelvevel.biz.legacy;
+    using global::com.pelvevel.biz.legacy;
     using System.IO;
     using Pelvevel.InfoRetrieval;
     using DM2ContentIndexingMsg;

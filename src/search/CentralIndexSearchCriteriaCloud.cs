@@ -6,7 +6,7 @@ namespace com.pelvevel.biz.search
     using System.Linq;
     using System.Threading.Tasks;
     using Pelvevel.InfoRetrieval;
-    using com.pelvevel.biz.legacy;
+    using global::com.pelvevel.biz.legacy;
     using DM2ContentIndexingMsg;
     using DM2WebLib.Utils;
     using SecondarySolr;

@@ -1,7 +1,7 @@
 namespace com.pelvevel.biz.search
 {
-    using com.pelvevel.biz.docmgr;
-    using com.pelvevel.biz.IndexCache;
+    using global::com.pelvevel.biz.docmgr;
+    using global::com.pelvevel.biz.IndexCache;
     using DM2ContentIndexingUtils;
     using System.Collections.Generic;
     using Pelvevel.InfoRetrieval;
@@ -10,9 +10,9 @@ namespace com.pelvevel.biz.search
     using DM2WebDB;
     using DM2WebLib;
     using IndexingMsg;
-    using com.pelvevel.biz.legacy;
-    using com.pelvevel.biz.Search;
-    using com.pelvevel.biz.Indexing;
+    using global::com.pelvevel.biz.legacy;
+    using global::com.pelvevel.biz.Search;
+    using global::com.pelvevel.biz.Indexing;
 
     /// <summary>
     /// Maps one cloud database backup record from the action log into the name/value pairs that

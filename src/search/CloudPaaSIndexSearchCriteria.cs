@@ -2,11 +2,11 @@ namespace com.pelvevel.biz.search
 {
     using System;
     using System.Collections.Generic;
-    using com.pelvevel.biz.docmgr;
-    using com.pelvevel.biz.legacy;
-    using com.pelvevel.biz.Search;
-    using com.pelvevel.biz.useractions;
-    using com.pelvevel.biz.useractions.indexmanagement;
+    using global::com.pelvevel.biz.docmgr;
+    using global::com.pelvevel.biz.legacy;
+    using global::com.pelvevel.biz.Search;
+    using global::com.pelvevel.biz.useractions;
+    using global::com.pelvevel.biz.useractions.indexmanagement;
     using Pelvevel.InfoRetrieval;
     using DM2ContentIndexingMsg;
 

@@ -28,7 +28,7 @@ namespace com.pelvevel.biz.search
         protected override void doTask(object task)
         { 
             // Any other task type is ignored without logging.
-            if (task != null && task is com.pelvevel.biz.search.EdgeMonitorItem)
+            if (task != null && task is global::com.pelvevel.biz.search.EdgeMonitorItem)
             {
                 string source = "EdgeOperationMonitor:LogWriter";
                 try
@@ -115,7 +115,7 @@ namespace com.pelvevel.biz.search
                 catch (Exception ex)
                 {
                     // Every failure is caught so that one bad item does not stop the queue thread.
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().Error(source, "Failed to write to log:{0}", ex);
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().Error(source, "Failed to write to log:{0}", ex);
                 }
 
             }
@@ -161,7 +161,7 @@ namespace com.pelvevel.biz.search
                         }
                         catch (Exception exception)
                         {
-                            com.pelvevel.biz.legacy.GlobalInitializer.getLogger().Error("EdgeOperationMonitor:GetLogger", "Failed to create logger object:{0}", exception);
+                            global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().Error("EdgeOperationMonitor:GetLogger", "Failed to create logger object:{0}", exception);
                         }
                     }
                 }
@@ -171,7 +171,7 @@ namespace com.pelvevel.biz.search
         }
         protected override void customDispose()
         {
-            com.pelvevel.biz.legacy.GlobalInitializer.getLogger().Error("EdgeTransLogTask:customDispose", "EdgeTransaction dispose!!");
+            global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().Error("EdgeTransLogTask:customDispose", "EdgeTransaction dispose!!");
         }
     }
     public class EdgeMonitorItem

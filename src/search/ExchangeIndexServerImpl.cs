@@ -298,7 +298,7 @@ namespace com.pelvevel.biz.search
         {
           userAndGroupGUIDs = SearchUtils.GetUserAndGroupGUIDS(req.userInformation.userName, req.userInformation.userGuid);
         }
-        var mbUserDelegates = new com.pelvevel.biz.dataService.MBUserDelegateMapImpl();
+        var mbUserDelegates = new global::com.pelvevel.biz.dataService.MBUserDelegateMapImpl();
         var dataServiceResult = new DataServiceResp();
         mbUserDelegates.execute(ref dataServiceResult, serviceType: 0, req.userInformation.userGuid, userAndGroupGUIDs);
         if (dataServiceResult != null)

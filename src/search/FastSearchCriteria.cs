@@ -1104,7 +1104,7 @@ namespace com.pelvevel.biz.search
             // search can still run.
             if (searchRequest.advSearchGrp.galaxyFilter == null)
             {
-                searchResponse.errList.Add(com.pelvevel.biz.common.utils.AddMsgError(3005, "Unable to proceed as appid list is null. No galaxy filter provided", tag));
+                searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(3005, "Unable to proceed as appid list is null. No galaxy filter provided", tag));
                 return;
             }
 

@@ -71,7 +71,7 @@ namespace com.pelvevel.biz.search
             CVSearchResp res = this.Search(msgSearchReq);
 
             object o = null;
-            using (new com.pelvevel.biz.common.TimerLog(GlobalInitializer.getLogger(), opname, 2, "Conversion of search response to data contract namespace", true))
+            using (new global::com.pelvevel.biz.common.TimerLog(GlobalInitializer.getLogger(), opname, 2, "Conversion of search response to data contract namespace", true))
             {
                 o = GenericConverter.Convert(res, typeof(CVSearchResp), typeof(DM2ContentIndexingDataContract.CVSearchResp));
             }

@@ -39,7 +39,7 @@ namespace com.pelvevel.biz.search
         /// </returns>
         private DM2ContentIndexingMsg.CVSimpleSearchResp ProcessDumpRestoreMetaDataHandlerResponse(Object objSearchResp)
         { 
-            EvDebugDM2Wrapper logger = com.pelvevel.biz.legacy.GlobalInitializer.getLogger();
+            EvDebugDM2Wrapper logger = global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger();
 
             DM2ContentIndexingMsg.CVSimpleSearchResp cVResponse = new DM2ContentIndexingMsg.CVSimpleSearchResp();
             bool requestProcessedSuccessfully = false;
@@ -172,7 +172,7 @@ namespace com.pelvevel.biz.search
 
         private static bool DumpHttpReponse(string uri, string filePath)
         {
-            EvDebugDM2Wrapper logger = com.pelvevel.biz.legacy.GlobalInitializer.getLogger();
+            EvDebugDM2Wrapper logger = global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger();
 
             bool isSuccess = false;
 
@@ -305,40 +305,40 @@ namespace com.pelvevel.biz.search
 
                 if (supportSolrOnlyCheckFailed(req))
                 {
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 1, "Search not supported on target search engine, as it is not of type SOLR.");
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 1, "Search not supported on target search engine, as it is not of type SOLR.");
                     AddSearchResponseError("Search not supported on target search engine, as it is not of type SOLR.", ErrType.OPERATION_NOT_SUPPORTED_ON_SEARCH_SUITE, finalResp);
                     return finalResp;
                 }
 
                 if (VERBOSE)
                 {
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 5, "Search Request after processing : [{0}]", com.pelvevel.biz.common.utils.EncodeWrapper(req));
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 5, "Search Request after processing : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(req));
                 }
 
                 baseSearchCriteria = this.GetSearchCriteria(req.mode);
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Initializing Base Search Criteria..");
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Initializing Base Search Criteria..");
                 baseSearchCriteria.init(req);
 
                 if ((baseSearchCriteria.SearchResponse.errList == null) || (baseSearchCriteria.SearchResponse.errList.Count == 0))
                 {
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 5, "Initializing Base Search Criteria completed..");
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 5, "Initializing Base Search Criteria completed..");
                     
                     if (dmConf.isFederation())
                     {
-                        com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Initiating Federated Search...");
+                        global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Initiating Federated Search...");
                         baseSearchCriteria.InitiateFederatedSearch();
                     }
                     else
                     {
-                        com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Initiating Search...");
+                        global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Initiating Search...");
                         baseSearchCriteria.InitiateSearch();
                     }
 
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 5, "Search Initiation completed...");
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 5, "Search Initiation completed...");
                 }
                 else
                 {
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "BaseCriteria returned with error..");
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "BaseCriteria returned with error..");
                 }
 
                 // The response built by the criteria replaces finalResp, so errors recorded during
@@ -414,7 +414,7 @@ namespace com.pelvevel.biz.search
             }
             catch (Exception e)
             {
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException("SearchImpl:Search", e);
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException("SearchImpl:Search", e);
 
                 Error commcellErr = new Error();
                 // The stack trace, not the exception message, is sent as the error text.
@@ -448,7 +448,7 @@ namespace com.pelvevel.biz.search
                 stopwatch.Stop();
 
                 // The time is logged even when the search failed.
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Time taken by Search [{0}]ms", stopwatch.ElapsedMilliseconds);
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Time taken by Search [{0}]ms", stopwatch.ElapsedMilliseconds);
             }
         }
 
@@ -498,43 +498,43 @@ namespace com.pelvevel.biz.search
 
                 if (supportSolrOnlyCheckFailed(req))
                 {
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 1, "Search not supported on target search engine, as it is not of type SOLR.");
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 1, "Search not supported on target search engine, as it is not of type SOLR.");
                     AddSearchResponseError("Search not supported on target search engine, as it is not of type SOLR.", ErrType.OPERATION_NOT_SUPPORTED_ON_SEARCH_SUITE, searchResp);
                     return;
                 }
 
                 if (VERBOSE)
                 {
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 5, "Search Request after processing : [{0}]", com.pelvevel.biz.common.utils.EncodeWrapper(req));
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 5, "Search Request after processing : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(req));
                 }
 
                 baseSearchCriteria = this.GetSearchCriteria(req.mode);
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Initializing Base Search Criteria..");
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Initializing Base Search Criteria..");
                 baseSearchCriteria.init(req);
 
                 if ((baseSearchCriteria.SearchResponse.errList == null) || (baseSearchCriteria.SearchResponse.errList.Count == 0))
                 {
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 5, "Initializing Base Search Criteria completed..");
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 5, "Initializing Base Search Criteria completed..");
 
                     if (dmConf.isFederation())
                     {
-                        com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Initiating Federated Search...");
+                        global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Initiating Federated Search...");
                         baseSearchCriteria.InitiateFederatedSearch();
                     }
                     else
                     {
-                        com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Initiating Search...");
+                        global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "Initiating Search...");
                         // query is set only on the non-federated path. The federated path leaves
                         // query as the caller passed it.
                         query = (baseSearchCriteria.InitiateSearch(executeSearch, cacheQueryBuilder, queryBuilderCacheKey));
                         searchResp = baseSearchCriteria.SearchResponse;
                     }
 
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 5, "Search Initiation completed...");
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 5, "Search Initiation completed...");
                 }
                 else
                 {
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "BaseCriteria returned with error..");
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "BaseCriteria returned with error..");
                 }
 
                 return;
@@ -597,7 +597,7 @@ namespace com.pelvevel.biz.search
             }
             catch (Exception e)
             {
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException("SearchImpl:Search", e);
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException("SearchImpl:Search", e);
 
                 Error commcellErr = new Error();
                 commcellErr.errLogMessage = e.StackTrace;
@@ -860,7 +860,7 @@ namespace com.pelvevel.biz.search
                 catch (CustomException customEx)
                 {
                     resp.error = new GenericResp() { errorCode = customEx.ErrorCode, errorMessage = customEx.Message };
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException(funcName, customEx);
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException(funcName, customEx);
                 }
                 catch (Exception ex)
                 {

@@ -47,7 +47,7 @@ namespace com.pelvevel.biz.search
                         // Dump the request if verbosity is on
                         if (VERBOSE)
                         {
-                            GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchExObj", 5, "Search Request after processing : [{0}]", com.pelvevel.biz.common.utils.EncodeWrapper(req));
+                            GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchExObj", 5, "Search Request after processing : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(req));
                         }
 
                         // Create an initiate search request

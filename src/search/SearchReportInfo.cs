@@ -39,12 +39,12 @@ namespace com.pelvevel.biz.search
             {
                 _searchTypeMap = new Dictionary<Type, SearchSourceType>();
                 _searchTypeMap.Add(typeof(SolrComplianceSearchCriteria), SearchSourceType.ComplianceSearch);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrDCAdminSearchCriteria), SearchSourceType.DownloadCenterAdmin);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrDCEndUserSearchCriteria), SearchSourceType.DownloadCenter);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrEndUserSearchCriteria), SearchSourceType.EndUser);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrReviewsetSearchCriteria), SearchSourceType.ReviewSet);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.CentralIndexSearchCriteria), SearchSourceType.Edge);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrBrowseSearchCriteria), SearchSourceType.WebConsole);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrDCAdminSearchCriteria), SearchSourceType.DownloadCenterAdmin);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrDCEndUserSearchCriteria), SearchSourceType.DownloadCenter);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrEndUserSearchCriteria), SearchSourceType.EndUser);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrReviewsetSearchCriteria), SearchSourceType.ReviewSet);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.CentralIndexSearchCriteria), SearchSourceType.Edge);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrBrowseSearchCriteria), SearchSourceType.WebConsole);
             }
             catch (Exception) { }
         }

@@ -26,7 +26,7 @@ namespace com.pelvevel.biz.search
 
     using DW_CI_Layer;
 
-    using com.pelvevel.biz.legacy;
+    using global::com.pelvevel.biz.legacy;
 
     /// <summary>
     /// Required to override base methods that aren't implemented and common code that needs to run across all search criteria.

@@ -6,18 +6,18 @@ namespace com.pelvevel.biz.search
     using System.Text.RegularExpressions;
     using Pelvevel.InfoRetrieval;
     using DM2WebLib.DM2Cache;
-    using com.pelvevel.utils;
-    using client = com.pelvevel.client;
+    using global::com.pelvevel.utils;
+    using client = global::com.pelvevel.client;
     using CommonDataServices;
     using System.Data;
     using DataManagementMsg = CVMessaging.DataManagementMsg;
-    using com.pelvevel.inf;
+    using global::com.pelvevel.inf;
     using Pelvevel.Utils;
     using DM2Schema;
-    using com.pelvevel.ContentIndexing;
-    using com.pelvevel.AppMsgs;
-    using com.pelvevel.ErrorMessages;
-    using com.pelvevel.biz.legacy;
+    using global::com.pelvevel.ContentIndexing;
+    using global::com.pelvevel.AppMsgs;
+    using global::com.pelvevel.ErrorMessages;
+    using global::com.pelvevel.biz.legacy;
     using DM2WebDB;
 
     public abstract partial class SolrBaseSearchCriteria: BaseSearchCriteria

@@ -27,7 +27,7 @@ namespace com.pelvevel.biz.userComment
 
         public UserCommentResp saveUserComment(UserCommentReq userCommentData)
         {
-            com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::saveUserComment", 3, "Request received.. ");
+            global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::saveUserComment", 3, "Request received.. ");
             string strCommentId = string.Empty;
             Error error = null;
             UserCommentResp commentResp = null;
@@ -39,12 +39,12 @@ namespace com.pelvevel.biz.userComment
                     this.userComment = userCommentData;
                     if (string.IsNullOrEmpty(userComment.commentID))
                     {
-                        com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::saveUserComment", 3, "Insert UserComment for the UserGuid :[{0}],Usercomment :[{1}]",userComment.userGUID,userComment.comment);
+                        global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::saveUserComment", 3, "Insert UserComment for the UserGuid :[{0}],Usercomment :[{1}]",userComment.userGUID,userComment.comment);
                         strCommentId = InsertUserComment();
                     }
                     else
                     {
-                        com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::saveUserComment", 3, "Update UserComment for CommentId :[{0}]", userComment.commentID);
+                        global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::saveUserComment", 3, "Update UserComment for CommentId :[{0}]", userComment.commentID);
                         strCommentId = UpdateUserComment();
                     }
                     Audit audit = new Audit();
@@ -55,14 +55,14 @@ namespace com.pelvevel.biz.userComment
                     error = new Error();
                     error.errorCode = 10;
                     error.errLogMessage = "UserCommonReq is null";
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::saveUserComment", 3, error.errLogMessage);
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::saveUserComment", 3, error.errLogMessage);
                     errList.Add(error);
                     strCommentId = string.Empty;
                 }
             }
             catch (Exception e)
             {
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException("UserComment::saveUserComment", e);
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException("UserComment::saveUserComment", e);
                 error = new Error();
                 error.errorCode = 10;
                 error.errLogMessage = e.Message;
@@ -70,7 +70,7 @@ namespace com.pelvevel.biz.userComment
             }
             commentResp.commentId = strCommentId;
             commentResp.errList = errList;
-            com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::saveUserComment", 3, "Response Sent.. ");
+            global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::saveUserComment", 3, "Response Sent.. ");
             return commentResp;
         }
 
@@ -78,7 +78,7 @@ namespace com.pelvevel.biz.userComment
 
         private string InsertUserComment()
         {
-            com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::InsertUserComment", 3, "Request received.. ");
+            global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::InsertUserComment", 3, "Request received.. ");
             string strCommentId = string.Empty;
 
             Error error = null;
@@ -89,7 +89,7 @@ namespace com.pelvevel.biz.userComment
                     error = new Error();
                     error.errorCode = 10;
                     error.errLogMessage = "Invalid Inputs or Mandatory Field is null";
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::InsertUserComment", 3, "Invalid Inputs or Mandatory Field is null for the Params UserGUid: [{0}], Comments :[{1}]", userComment.userGUID, userComment.comment);
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::InsertUserComment", 3, "Invalid Inputs or Mandatory Field is null for the Params UserGUid: [{0}], Comments :[{1}]", userComment.userGUID, userComment.comment);
                     errList.Add(error);
                     strCommentId = string.Empty;
                 }
@@ -114,7 +114,7 @@ namespace com.pelvevel.biz.userComment
                             error = new Error();
                             error.errorCode = 10;
                             error.errLogMessage = "Could not obtain CommentId for inserted record";
-                            com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::InsertUserComment", 3, error.errLogMessage);
+                            global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::InsertUserComment", 3, error.errLogMessage);
                             errList.Add(error);
                             strCommentId = string.Empty;
                         }
@@ -124,7 +124,7 @@ namespace com.pelvevel.biz.userComment
                         error = new Error();
                         error.errorCode = 10;
                         error.errLogMessage = "Could not Insert User Comments";
-                        com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::InsertUserComment", 3, error.errLogMessage);
+                        global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::InsertUserComment", 3, error.errLogMessage);
                         errList.Add(error);
                         strCommentId = string.Empty;
                     }
@@ -132,20 +132,20 @@ namespace com.pelvevel.biz.userComment
             }
             catch (Exception e)
             {
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException("UserComment::InsertUserComment", e);
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException("UserComment::InsertUserComment", e);
                 error = new Error();
                 error.errorCode = 10;
                 error.errLogMessage = e.Message;
                 errList.Add(error);
             }
-            com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::InsertUserComment", 3, "Response Sent.. ");
+            global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::InsertUserComment", 3, "Response Sent.. ");
             return strCommentId;
         }
 
 
         private string UpdateUserComment()
         {
-            com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::UpdateUserComment", 3, "Request received.. ");
+            global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::UpdateUserComment", 3, "Request received.. ");
             string strCommentId = string.Empty;
 
             Error error = null;
@@ -154,7 +154,7 @@ namespace com.pelvevel.biz.userComment
                 // comment can be nullified by calling updateUserComment service
                 if (userComment.comment == null || string.IsNullOrEmpty(userComment.commentID))
                 {
-                    com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::UpdateUserComment", 3, "Invalid Inputs or Mandatory Field is null for the Params CommentId: [{0}], Comments :[{1}]", userComment.commentID, userComment.comment);
+                    global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::UpdateUserComment", 3, "Invalid Inputs or Mandatory Field is null for the Params CommentId: [{0}], Comments :[{1}]", userComment.commentID, userComment.comment);
                     error = new Error();
                     error.errorCode = 10;
                     error.errLogMessage = "Invalid Inputs or Mandatory Field is null";
@@ -170,7 +170,7 @@ namespace com.pelvevel.biz.userComment
                     }
                     else
                     {
-                        com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::UpdateUserComment", 3, "Could not Update User Comments");
+                        global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::UpdateUserComment", 3, "Could not Update User Comments");
                         error = new Error();
                         error.errorCode = 10;
                         error.errLogMessage = "Could not Update User Comments";
@@ -182,13 +182,13 @@ namespace com.pelvevel.biz.userComment
             }
             catch (Exception e)
             {
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException("UserComment::UpdateUserComment", e);
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException("UserComment::UpdateUserComment", e);
                 error = new Error();
                 error.errorCode = 10;
                 error.errLogMessage = e.Message;
                 errList.Add(error);
             }
-            com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::UpdateUserComment", 3, "Response Sent.. ");
+            global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("UserComment::UpdateUserComment", 3, "Response Sent.. ");
             return strCommentId;
         }
 
@@ -247,7 +247,7 @@ namespace com.pelvevel.biz.userComment
             }
             catch (Exception ex)
             {
-                com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException(_function, ex);
+                global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().logException(_function, ex);
             }
             return lstUserCommentData;
         }

@@ -271,7 +271,7 @@ namespace com.pelvevel.biz.webanalytics
                     // so every later call for that site goes to the database again.
                     if (cloudId > 0)
                     {
-                        List<DM2ContentIndexingMsg.CIServer> targetServers = com.pelvevel.biz.common.AnalyticsEngineImpl.GetServers(cloudId);
+                        List<DM2ContentIndexingMsg.CIServer> targetServers = global::com.pelvevel.biz.common.AnalyticsEngineImpl.GetServers(cloudId);
                         if (targetServers != null && targetServers.Count > 0)
                         {
                             // Only the first server of the cloud is used. If the server order
@@ -667,7 +667,7 @@ namespace com.pelvevel.biz.webanalytics
             
             // The ping comes before the GET, so an unreachable engine gives 10571 without an HTTP
             // attempt. A reachable engine that returns an empty body gives 1013 instead.
-            if (com.pelvevel.biz.sea.SEACommonUtils.SeaPingCheck(engineUrl))
+            if (global::com.pelvevel.biz.sea.SEACommonUtils.SeaPingCheck(engineUrl))
             {
                 string response = HttpUtil.Get(uri, ref exceptionMsg);
                 if (string.IsNullOrEmpty(response)) // if response from URI is empty or null
@@ -715,7 +715,7 @@ namespace com.pelvevel.biz.webanalytics
                 int capabilityId = 1;
                 bool flag = false;
 
-                if (com.pelvevel.biz.common.utils.hasCapability(com.pelvevel.biz.common.utils.GetUserCapability(userGUID, userName, "", false), capabilityId))
+                if (global::com.pelvevel.biz.common.utils.hasCapability(global::com.pelvevel.biz.common.utils.GetUserCapability(userGUID, userName, "", false), capabilityId))
                 {
                     flag = true;
                 }
@@ -740,7 +740,7 @@ namespace com.pelvevel.biz.webanalytics
 
                     // A null response is treated as success. Only a non-zero errorCode is copied
                     // into the result.
-                    GenericResp resp = com.pelvevel.biz.cloud.CloudUtils.CreateLegacyCloud(userId, userGUID, clientID, roleType, indexPath, memory, 20000);
+                    GenericResp resp = global::com.pelvevel.biz.cloud.CloudUtils.CreateLegacyCloud(userId, userGUID, clientID, roleType, indexPath, memory, 20000);
 
                     if (resp != null && resp.errorCode != 0)
                     {

@@ -26,7 +26,7 @@ namespace com.pelvevel.biz.DataSource.util
         /// </summary>
         public static Dictionary<int, int> GetParticipatingClients(int cloudId, ClientDistribution clientDistributionObj, ref List<int> allAvailableClients)
         {
-            List<com.pelvevel.biz.common.DM2PreferredClientsInfo> clients = CIServerImpl.GetPreferredClientsForCloudId(cloudId,string.Empty, clientDistributionObj.ClientDistributionOrder);
+            List<global::com.pelvevel.biz.common.DM2PreferredClientsInfo> clients = CIServerImpl.GetPreferredClientsForCloudId(cloudId,string.Empty, clientDistributionObj.ClientDistributionOrder);
             if (clients == null || clients.Count == 0)
             {
                 throw new CustomException(12708, $"Could not fetch any clients for cloudId {cloudId}");

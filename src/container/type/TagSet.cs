@@ -12,7 +12,7 @@ using DM2WebDB;
 using DM2WebLib;
 namespace com.pelvevel.biz.container.type
 {
-   public class TagSet : com.pelvevel.biz.container.core.Container
+   public class TagSet : global::com.pelvevel.biz.container.core.Container
    {
       public override GenericResp AddITems(ContainerItemOpearationReq addItemsReq)
       {

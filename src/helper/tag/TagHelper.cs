@@ -303,7 +303,7 @@ namespace com.pelvevel.biz.helper.tag
             try
             {
                 GlobalInitializer.getLogger().DebugLvl("TagHelper:GetTagsFromUserInfo", CVLogger.LogLevel.VERBOSE, "Request: [{0}]", userGuid);
-                com.pelvevel.biz.container.ContainerManagement container = new com.pelvevel.biz.container.ContainerManagement();
+                global::com.pelvevel.biz.container.ContainerManagement container = new global::com.pelvevel.biz.container.ContainerManagement();
                 DM2ContentIndexingDataContract.GetContainersReq contReq = new DM2ContentIndexingDataContract.GetContainersReq();
                 contReq.entityType = DM2EntityType.DM2_ENTITY_TYPE_SPOTLIGHT;
                 contReq.userGuid = userGuid;
@@ -368,7 +368,7 @@ namespace com.pelvevel.biz.helper.tag
             }
             if (VERBOSE)
             {
-                GlobalInitializer.getLogger().DebugLvl("TagHelper:GetTagsFromUserInfo", CVLogger.LogLevel.VERBOSE, "Response : [{0}]", com.pelvevel.biz.common.utils.EncodeWrapper(resp));
+                GlobalInitializer.getLogger().DebugLvl("TagHelper:GetTagsFromUserInfo", CVLogger.LogLevel.VERBOSE, "Response : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(resp));
             }
             return resp;
 

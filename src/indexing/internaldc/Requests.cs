@@ -21,9 +21,9 @@ namespace com.pelvevel.biz.indexing.internaldc
 
         public DM2ContentIndexingMsg.CloudSubSourceType subSourceType;
 
-        public List<com.pelvevel.biz.indexing.datacontract.NameValuePair> collectionProperty;
+        public List<global::com.pelvevel.biz.indexing.datacontract.NameValuePair> collectionProperty;
 
-        public List<com.pelvevel.biz.indexing.datacontract.NameValuePair> datasourceProperty;
+        public List<global::com.pelvevel.biz.indexing.datacontract.NameValuePair> datasourceProperty;
 
         public CollectionAdditionalFlags additionalFlags;
     }

@@ -10,10 +10,10 @@ using Newtonsoft.Json.Linq;
 
 namespace com.pelvevel.biz.indexing.util
 {
-    using com.pelvevel.biz.common;
-    using com.pelvevel.biz.indexing.datacontract;
-    using com.pelvevel.biz.indexing.internaldc;
-    using com.pelvevel.biz.indexing.role;
+    using global::com.pelvevel.biz.common;
+    using global::com.pelvevel.biz.indexing.datacontract;
+    using global::com.pelvevel.biz.indexing.internaldc;
+    using global::com.pelvevel.biz.indexing.role;
     using DM2WebDB;
     using DM2WebLib;
     using DM2WebLib.DM2Cache;
@@ -216,7 +216,7 @@ namespace com.pelvevel.biz.indexing.util
             // Set to an empty list so the routing lookup and the final copy can run without null
             // checks.
             if (inpReq.additionalCollectionProperty == null)
-                inpReq.additionalCollectionProperty = new List<com.pelvevel.biz.indexing.datacontract.NameValuePair>();
+                inpReq.additionalCollectionProperty = new List<global::com.pelvevel.biz.indexing.datacontract.NameValuePair>();
 
             List<NameValuePair> collectionNamePair = new List<NameValuePair>();
             List<NameValuePair> datasourceNamePair = new List<NameValuePair>();

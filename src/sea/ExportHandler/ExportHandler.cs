@@ -57,20 +57,20 @@ namespace com.pelvevel.biz.sea.ExportHandler
                 // entry.
                 if(userId <= 0 )
                 {
-                    errorObj = com.pelvevel.biz.common.utils.AddMsgError(10551, "Input userinformation is emtpy", "ExportHandler:ExportCSV");
+                    errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(10551, "Input userinformation is emtpy", "ExportHandler:ExportCSV");
                     return errorObj;
                 }
 
                 if(string.IsNullOrEmpty(userGuid))
                 {
-                    errorObj = com.pelvevel.biz.common.utils.AddMsgError(10551, "Input userinformation is emtpy", "ExportHandler:ExportCSV");
+                    errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(10551, "Input userinformation is emtpy", "ExportHandler:ExportCSV");
                     return errorObj;
                 }
                 // Export needs a field list; an "fl" that is missing or empty is refused before
                 // any remote call is made.
                 if(string.IsNullOrEmpty(getParam(reqObj.searchParams, "fl")))
                 {
-                    errorObj = com.pelvevel.biz.common.utils.AddMsgError(10734, "Required parameter fl is not supplied", "ExportHandler:ExportCSV");
+                    errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(10734, "Required parameter fl is not supplied", "ExportHandler:ExportCSV");
                     return errorObj;
                 }
 
@@ -81,7 +81,7 @@ namespace com.pelvevel.biz.sea.ExportHandler
             }
             catch(Exception ex)
             {
-                errorObj = com.pelvevel.biz.common.utils.AddMsgError(1003, ex.Message, "ExportHandler:ExportCSV");
+                errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(1003, ex.Message, "ExportHandler:ExportCSV");
                 LogUtil.getLogger().logException("ExportHandler:ExportCSV", ex);
             }
 
@@ -96,18 +96,18 @@ namespace com.pelvevel.biz.sea.ExportHandler
             {
                 if(userId <= 0 )
                 {
-                    errorObj = com.pelvevel.biz.common.utils.AddMsgError(10551, "Input userinformation is emtpy", "ExportHandler:ExportCSV");
+                    errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(10551, "Input userinformation is emtpy", "ExportHandler:ExportCSV");
                     return errorObj;
                 }
 
                 if(string.IsNullOrEmpty(userGuid))
                 {
-                    errorObj = com.pelvevel.biz.common.utils.AddMsgError(10551, "Input userinformation is emtpy", "ExportHandler:ExportCSV");
+                    errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(10551, "Input userinformation is emtpy", "ExportHandler:ExportCSV");
                     return errorObj;
                 }
                 if(string.IsNullOrEmpty(getParam(reqObj.searchParams, "fl")))
                 {
-                    errorObj = com.pelvevel.biz.common.utils.AddMsgError(10734, "Required parameter fl is not supplied", "ExportHandler:ExportCSV");
+                    errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(10734, "Required parameter fl is not supplied", "ExportHandler:ExportCSV");
                     return errorObj;
                 }
 
@@ -118,7 +118,7 @@ namespace com.pelvevel.biz.sea.ExportHandler
             }
             catch(Exception ex)
             {
-                errorObj = com.pelvevel.biz.common.utils.AddMsgError(1003, ex.Message, "ExportHandler:ExportCSV");
+                errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(1003, ex.Message, "ExportHandler:ExportCSV");
                 LogUtil.getLogger().logException("ExportHandler:ExportCSV", ex);
             }
 
@@ -142,7 +142,7 @@ namespace com.pelvevel.biz.sea.ExportHandler
                     {
                         // An empty or missing status file means the token is unknown or its status
                         // was deleted after a failed download.
-                        errorObj = com.pelvevel.biz.common.utils.AddMsgError(10560, "Invalid token supplied", fileComponent);
+                        errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(10560, "Invalid token supplied", fileComponent);
                     }
                     else 
                     {
@@ -165,7 +165,7 @@ namespace com.pelvevel.biz.sea.ExportHandler
             }
             catch(Exception ex)
             {
-                errorObj = com.pelvevel.biz.common.utils.AddMsgError(10560, ex.Message, fileComponent);
+                errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(10560, ex.Message, fileComponent);
             }
 
             return errorObj;
@@ -268,13 +268,13 @@ namespace com.pelvevel.biz.sea.ExportHandler
                 }
                 else
                 {
-                    errorObj = com.pelvevel.biz.common.utils.AddMsgError(10559, errMsg, "ExportHandler:exportCSVdata");
+                    errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(10559, errMsg, "ExportHandler:exportCSVdata");
                 }
 
             }
             catch (Exception ex)
             {
-                errorObj = com.pelvevel.biz.common.utils.AddMsgError(10559, ex.Message, "ExportHandler:exportCSVdata");
+                errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(10559, ex.Message, "ExportHandler:exportCSVdata");
                 LogUtil.getLogger().logException("ExportHandler:exportCSVdata", ex);
             }
 
@@ -369,14 +369,14 @@ namespace com.pelvevel.biz.sea.ExportHandler
                     }
                     else
                     {
-                        errorObj = com.pelvevel.biz.common.utils.AddMsgError(10559, errMsg, "ExportHandler:exportCSVdata");
+                        errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(10559, errMsg, "ExportHandler:exportCSVdata");
                     }
                 }
 
             }
             catch (Exception ex)
             {
-                errorObj = com.pelvevel.biz.common.utils.AddMsgError(10559, ex.Message, "ExportHandler:exportCSVdata");
+                errorObj = global::com.pelvevel.biz.common.utils.AddMsgError(10559, ex.Message, "ExportHandler:exportCSVdata");
                 LogUtil.getLogger().logException("ExportHandler:exportCSVdata", ex);
             }
 
@@ -452,7 +452,7 @@ namespace com.pelvevel.biz.sea.ExportHandler
             string fileComponent = "ExportHandler:downloadExportedCsv";
             try
             {
-                string fileName = com.pelvevel.biz.security.TokenHelper.GetWebRequestHeaderValue("fileSaveAs");
+                string fileName = global::com.pelvevel.biz.security.TokenHelper.GetWebRequestHeaderValue("fileSaveAs");
                 if (string.IsNullOrEmpty(fileName))
                 {
                     fileName = token;
@@ -545,7 +545,7 @@ namespace com.pelvevel.biz.sea.ExportHandler
             string fileComponent = "AddExportEntry";
             try
             {
-                com.pelvevel.biz.container.type.DownLoadSet addNewSet = new com.pelvevel.biz.container.type.DownLoadSet(userGuid);
+                global::com.pelvevel.biz.container.type.DownLoadSet addNewSet = new global::com.pelvevel.biz.container.type.DownLoadSet(userGuid);
                 // Registers a new download set for the user; if the insert fails, null is returned
                 // and no file entry is made.
                 if (addNewSet.Insert(string.Empty, 12))
@@ -617,7 +617,7 @@ namespace com.pelvevel.biz.sea.ExportHandler
                     break;
                 case DCubeSearch.DCubeSearchType.csvExportByCoreAndViewList:
                 case DCubeSearch.DCubeSearchType.csvExportByViewList:
-                    bool isCloudMode = com.pelvevel.biz.common.AnalyticsEngineImpl.IsCloudMode(cloudId);
+                    bool isCloudMode = global::com.pelvevel.biz.common.AnalyticsEngineImpl.IsCloudMode(cloudId);
                     // Several views are queried across shards; in cloud mode this uses the leader
                     // node's empty shard, e.g. "cvemptyshard_" plus the leader's
                     // internalCloudName.
@@ -625,7 +625,7 @@ namespace com.pelvevel.biz.sea.ExportHandler
                     {
                         // view list case: for set, use cvbaseshards; for ex cvshardsquery 
                         handlerName = isCloudMode ? "/cvshardsquery" : "/cvbaseshards";
-                        coreName = isCloudMode ? "cvemptyshard_" + com.pelvevel.biz.common.AnalyticsEngineImpl.GetLeaderNode(cloudId).internalCloudName : "cvemptyshard";
+                        coreName = isCloudMode ? "cvemptyshard_" + global::com.pelvevel.biz.common.AnalyticsEngineImpl.GetLeaderNode(cloudId).internalCloudName : "cvemptyshard";
                     }
                     else
                     {
