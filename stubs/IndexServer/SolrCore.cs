@@ -1,0 +1,133 @@
+// Stand-in for the index server (it can't be had here): one core's documents, kept in memory.
+// Updates are visible at once, as with a short soft-commit interval; commit only acknowledges.
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace IndexServerStandIn
+{
+    public class SolrCore
+    {
+        public readonly string Name;
+        public string UniqueKey = "id";
+        private readonly List<JObject> docs = new List<JObject>();
+        private readonly object docsLock = new object();
+
+        public SolrCore(string name)
+        {
+            Name = name;
+        }
+
+        public int Count
+        {
+            get { lock (docsLock) return docs.Count; }
+        }
+
+        public List<JObject> Snapshot()
+        {
+            lock (docsLock) return docs.Select(d => (JObject)d.DeepClone()).ToList();
+        }
+
+        /// <summary>
+        /// Adds a document, replacing the one with the same key; a field given as {"set"|"add"|"remove"|"inc": v}
+        /// updates that field of the stored document (an atomic update).
+        /// </summary>
+        public void Add(JObject doc)
+        {
+            lock (docsLock)
+            {
+                string key = doc[UniqueKey] == null ? null : SolrQuery.Text(doc[UniqueKey]);
+                JObject stored = key == null ? null : docs.FirstOrDefault(d => d[UniqueKey] != null && SolrQuery.Text(d[UniqueKey]) == key);
+                bool atomic = doc.Properties().Any(p => IsModifier(p.Value));
+                if (!atomic || stored == null)
+                {
+                    if (stored != null) docs.Remove(stored);
+                    JObject fresh = new JObject();
+                    foreach (JProperty p in doc.Properties())
+                        fresh[p.Name] = IsModifier(p.Value) ? ((JObject)p.Value).Properties().First().Value.DeepClone() : p.Value.DeepClone();
+                    if (key == null)
+                        fresh[UniqueKey] = Guid.NewGuid().ToString();
+                    docs.Add(fresh);
+                    return;
+                }
+                foreach (JProperty p in doc.Properties())
+                {
+                    if (!IsModifier(p.Value)) { stored[p.Name] = p.Value.DeepClone(); continue; }
+                    JProperty op = ((JObject)p.Value).Properties().First();
+                    switch (op.Name)
+                    {
+                        case "set":
+                            if (op.Value.Type == JTokenType.Null) stored.Remove(p.Name); else stored[p.Name] = op.Value.DeepClone();
+                            break;
+                        case "inc":
+                            if (op.Value.Type == JTokenType.Integer && (stored[p.Name] == null || stored[p.Name].Type == JTokenType.Integer))
+                                stored[p.Name] = (stored[p.Name] == null ? 0L : (long)stored[p.Name]) + (long)op.Value;
+                            else
+                                stored[p.Name] = (stored[p.Name] == null ? 0 : (double)stored[p.Name]) + (double)op.Value;
+                            break;
+                        case "add":
+                        case "add-distinct":
+                            JArray list = stored[p.Name] as JArray ?? (stored[p.Name] == null ? new JArray() : new JArray(stored[p.Name]));
+                            foreach (JToken v in op.Value is JArray ? (JArray)op.Value : new JArray(op.Value))
+                                if (op.Name == "add" || !list.Any(x => JToken.DeepEquals(x, v))) list.Add(v.DeepClone());
+                            stored[p.Name] = list;
+                            break;
+                        case "remove":
+                            JArray from = stored[p.Name] as JArray;
+                            if (from != null)
+                                foreach (JToken v in op.Value is JArray ? (JArray)op.Value : new JArray(op.Value))
+                                    foreach (JToken x in from.Where(x => JToken.DeepEquals(x, v)).ToList()) x.Remove();
+                            else if (stored[p.Name] != null && JToken.DeepEquals(stored[p.Name], op.Value))
+                                stored.Remove(p.Name);
+                            break;
+                    }
+                }
+            }
+        }
+
+        private static bool IsModifier(JToken value)
+        {
+            JObject o = value as JObject;
+            return o != null && o.Count == 1 && new[] { "set", "add", "add-distinct", "remove", "inc" }.Contains(o.Properties().First().Name);
+        }
+
+        public int DeleteById(string id)
+        {
+            lock (docsLock) return docs.RemoveAll(d => d[UniqueKey] != null && SolrQuery.Text(d[UniqueKey]) == id);
+        }
+
+        public int DeleteByQuery(string query)
+        {
+            Func<JObject, bool> match = SolrQuery.Parse(query);
+            lock (docsLock) return docs.RemoveAll(d => match(d));
+        }
+
+        /// <summary>The documents every filter matches, sorted by "field asc|desc, ...".</summary>
+        public List<JObject> Search(string q, IEnumerable<string> filters, string sort)
+        {
+            List<Func<JObject, bool>> all = new List<Func<JObject, bool>> { SolrQuery.Parse(q) };
+            all.AddRange(filters.Select(SolrQuery.Parse));
+            List<JObject> hits;
+            lock (docsLock) hits = docs.Where(d => all.All(f => f(d))).ToList();
+            if (!string.IsNullOrWhiteSpace(sort))
+            {
+                IOrderedEnumerable<JObject> ordered = null;
+                foreach (string clause in sort.Split(','))
+                {
+                    string[] parts = clause.Trim().Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
+                    if (parts.Length == 0 || parts[0] == "score") continue;
+                    string field = parts[0];
+                    bool desc = parts.Length > 1 && parts[1].Equals("desc", StringComparison.OrdinalIgnoreCase);
+                    Func<JObject, string> key = d => SolrQuery.Values(d, field).FirstOrDefault();
+                    Comparer<string> cmp = Comparer<string>.Create((a, b) => a == null ? (b == null ? 0 : 1) : b == null ? -1 : SolrQuery.Compare(a, b));
+                    ordered = ordered == null
+                        ? (desc ? hits.OrderByDescending(key, cmp) : hits.OrderBy(key, cmp))
+                        : (desc ? ordered.ThenByDescending(key, cmp) : ordered.ThenBy(key, cmp));
+                }
+                if (ordered != null) hits = ordered.ToList();
+            }
+            return hits;
+        }
+    }
+}
