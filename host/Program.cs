@@ -3,6 +3,7 @@ using System.IO;
 using System.Threading;
 using CV.WebServer.Services;
 using DM2WebLib;
+using IndexServerStandIn;
 using com.pelvevel.biz.legacy;
 
 namespace com.pelvevel.biz.host
@@ -13,11 +14,18 @@ namespace com.pelvevel.biz.host
     /// </summary>
     public static class Program
     {
+        public static IndexServer IndexServer;
+
         public static WebServiceHost Start()
         {
             GlobalInitializer.Initialize("DM2Web", dmConf.GetSetting("InstanceName", "Instance001"), false);
             string dataFolder = dmConf.GetFolderSetting("DataFolder", "stubs/data");
             WebSessionInfoServiceImpl.LoadUsers(Path.Combine(dataFolder, "users.xml"));
+            if (IndexServer == null)
+            {
+                IndexServer = new IndexServer(int.Parse(dmConf.GetSetting("IndexServerPort", "20000")));
+                IndexServer.Start();
+            }
             int port = int.Parse(dmConf.GetSetting("WebServicePort", "8405"));
             WebServiceHost host = new WebServiceHost(port, Routes.Table);
             host.Start();

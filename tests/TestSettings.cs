@@ -29,6 +29,7 @@ namespace BackEnd.Tests
                         File.WriteAllText(settings,
                             "<settings>" +
                             "<add key=\"WebServicePort\" value=\"" + FreePort() + "\" />" +
+                            "<add key=\"IndexServerPort\" value=\"" + FreePort() + "\" />" +
                             "<add key=\"LogFolder\" value=\"logs\" />" +
                             "<add key=\"DebugLevel\" value=\"5\" />" +
                             "<add key=\"DataFolder\" value=\"" + Path.Combine(AppContext.BaseDirectory, "stubs", "data") + "\" />" +
