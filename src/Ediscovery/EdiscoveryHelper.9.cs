@@ -36,27 +36,14 @@ namespace com.pelvevel.biz.Ediscovery
     /// <summary>
     /// Ediscovery helper 
     /// </summary>
-    public class EdiscoveryHelper : global::com.pelvevel.biz.http.HttpBaseModule
+    public partial class EdiscoveryHelper : global::com.pelvevel.biz.http.HttpBaseModule
     {
         #region Members ...
-        public const string FQ = "fq";
-        public const string CI_STATE = "cistate";
-        public const string ITEM_STATE = "ItemState";
-        public const string GET_ALL_DATA = "Get_All_Data";
-        public const string PROPERTY_ISCA_ENABLED = "iscaenabled";
-        public const string PROPERTY_CA_TARGET_URL = "catargeturl";
-        public const string PROPERTY_INCLUDE_DIR_PATH = "includedirectoriespath";
-        public const string FIELD_DNS_HOSTNAME = "dNSHostName";
         
-        public const string FIELD_CLIENT_ID = "ClientId";
-        public const string FIELD_CI_STATUS = "ContentIndexingStatus";
 
-        private int cloudId = 0;
         #endregion
 
         #region Propert members
-        internal string datasourceName { get; set; }
-        internal SEDSType datasourceType { get; set; }
         #endregion
 
         #region Operations ...

@@ -461,13 +461,6 @@ namespace com.pelvevel.biz.Ediscovery
             }
         }
 
-        private class Investigator
-        {
-            public string Id { get; set; }
-            public string GUID { get; set; }
-            public string Name { get; set; }
-        }
-
         /// <summary>
         /// Push audit message by compare properties dictionary
         /// </summary>

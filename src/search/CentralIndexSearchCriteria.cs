@@ -32,7 +32,6 @@ namespace com.pelvevel.biz.search
         protected string dsName;
         protected string dsType;
         protected ExportResultsInput exportInput;
-        protected static EvDebugDM2Wrapper Logger;
 
         protected virtual bool IsIndexOperationSupported(CVIndexOperationReq indexOperationReq)
         {
