@@ -1,0 +1,6 @@
+namespace AppDataContract
+{
+    public enum DCEntityType
+    {
+    }
+}

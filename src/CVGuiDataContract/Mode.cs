@@ -1,0 +1,6 @@
+namespace CVGuiDataContract
+{
+    public enum Mode
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace CommonDataContract
+{
+    public enum OperationType
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace CvEntitiesDataContract
+{
+    public enum EntityType
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace JobManagerDataContract
+{
+    public enum JobListScope
+    {
+    }
+}
