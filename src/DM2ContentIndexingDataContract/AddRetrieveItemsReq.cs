@@ -1,9 +1,17 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class AddRetrieveItemsReq
     {
+        public List<InsertPowerRstCommCellInfo> commCellInfoList;
+        public Container container;
+        public string downloadURL;
+        public List<string> emailList;
+        public string emailShareMessage;
+        public GResultItems listOfItems;
+        public string reviewSetId;
+        public int type;
+        public string userguid;
     }
 }

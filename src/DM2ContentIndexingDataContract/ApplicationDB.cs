@@ -2,5 +2,6 @@ namespace DM2ContentIndexingDataContract
 {
     public enum ApplicationDB
     {
+        ClientCapId
     }
 }

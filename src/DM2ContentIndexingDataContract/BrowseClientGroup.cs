@@ -1,9 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class BrowseClientGroup
     {
+        public string appTypeName;
+        public List<CVBrowseClient> clients;
     }
 }

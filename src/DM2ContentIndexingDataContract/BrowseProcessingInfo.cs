@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class BrowseProcessingInfo
     {
+        public int archiveEmailContentsCount;
+        public int archiveFileClientsCount;
+        public int emailContentsCount;
+        public int fileClientsCount;
     }
 }

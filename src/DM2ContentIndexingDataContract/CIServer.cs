@@ -1,9 +1,16 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class CIServer
     {
+        public int basePort;
+        public string cIServerURL;
+        public int clientId;
+        public string clientName;
+        public int cloudID;
+        public string context;
+        public string hostName;
+        public bool isUnity;
+        public int serverType;
+        public int type;
     }
 }

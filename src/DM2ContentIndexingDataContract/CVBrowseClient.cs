@@ -1,9 +1,12 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class CVBrowseClient
     {
+        public string clientHostName;
+        public int clientId;
+        public List<Contents> contentList;
+        public string name;
     }
 }

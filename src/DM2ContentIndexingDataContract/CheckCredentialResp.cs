@@ -1,9 +1,11 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class CheckCredentialResp
     {
+        public List<Error> errList;
+        public bool forcePasswordChange;
+        public string userGUID;
     }
 }

@@ -1,9 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class ComplianceDirector
     {
+        public ComplianceSelection complianceSteps;
+        public EventOperation eventOper;
+        public ComplianceOptions options;
+        public long restoreFlags;
+        public string userId;
     }
 }

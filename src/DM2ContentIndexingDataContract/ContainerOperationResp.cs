@@ -1,9 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class ContainerOperationResp
     {
+        public Container container;
+        public List<Error> errList;
     }
 }

@@ -2,5 +2,7 @@ namespace DM2ContentIndexingDataContract
 {
     public enum DM2AppType
     {
+        LiveBrowse,
+        OfficeOnline
     }
 }

@@ -2,5 +2,33 @@ namespace DM2ContentIndexingDataContract
 {
     public enum DM2EntityType
     {
+        DM2_ENTITY_TYPE_SPOTLIGHT,
+        DMEntityTypeTagSetContainer,
+        DownLoadSet_file,
+        DownloadSet,
+        ENTITY,
+        ENTITY_ASYNC_EXPORT,
+        ENTITY_EXPORT,
+        ENTITY_LEGAL_HOLD,
+        ENTITY_QUERY,
+        ENTITY_REVIEW,
+        ENTITY_TAG,
+        EVENT,
+        EXCHANGE_MAILBOX,
+        EXPORTSET,
+        EXPORT_SET,
+        EXTENDED_CLASS_EDiscoveryREVIEWSET,
+        ExportSearchResult,
+        GETDOWNLOAD_EXPORT_ITEM,
+        LEGAL_HOLD,
+        OUTPUT_SET,
+        QUERYSET,
+        REVIEWSET,
+        REVIEW_SET,
+        REVIEW_SET_ENTITY,
+        ReviewSet,
+        Tag,
+        VIEW,
+        Webconsole_SP_FC_ContainerCompliance
     }
 }

@@ -2,5 +2,9 @@ namespace DM2ContentIndexingDataContract
 {
     public enum DM2OwnerType
     {
+        GLOBAL,
+        HANDLER,
+        LEGAL_HOLD,
+        USER_CONTAINER
     }
 }

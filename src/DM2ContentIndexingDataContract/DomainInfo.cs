@@ -1,9 +1,15 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class DomainInfo
     {
+        public string domainName;
+        public string hostName;
+        public int id;
+        public bool isCS;
+        public int port;
+        public bool secureLDAP;
+        public string servicePassword;
+        public ServiceType serviceType;
+        public string serviceUserName;
     }
 }

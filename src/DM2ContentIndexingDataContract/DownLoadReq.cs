@@ -1,9 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class DownLoadReq
     {
+        public Container container;
+        public string downLoadDesc;
+        public eGroupingField grouping;
+        public InsertPowerRstSearchPathReq insertPoerRstReq;
+        public int restoreType;
     }
 }

@@ -1,9 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class DownloadOptions
     {
+        public string downloadLink;
+        public bool folderHierarchy;
+        public bool isretentionInDaysSet;
+        public int retentionInDays;
+        public bool zipEML;
     }
 }

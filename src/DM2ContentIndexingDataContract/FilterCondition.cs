@@ -1,9 +1,11 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class FilterCondition
     {
+        public string columnName;
+        public bool ignorePrecise;
+        public List<string> values;
     }
 }

@@ -1,9 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class InsertPowerRstCommCellInfo
     {
+        public bool allItemRestored;
+        public int commcellNo;
+        public string downLoadId;
+        public CVGuiDataContract.RestoreAppType restoreAppType;
+        public long searchId;
     }
 }

@@ -2,5 +2,7 @@ namespace DM2ContentIndexingDataContract
 {
     public enum RestoreAppType
     {
+        NON_WBA,
+        WBA
     }
 }

@@ -1,9 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class UserInfo
     {
+        public string aliasName;
+        public string password;
+        public string smtpAddress;
+        public string userGuid;
+        public string userName;
     }
 }

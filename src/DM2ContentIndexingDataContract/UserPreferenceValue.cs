@@ -1,9 +1,13 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class UserPreferenceValue
     {
+        public long lastModifiedTime;
+        public string prefName;
+        public string prefValue;
+        public string setting;
+        public string userGUID;
+        public string userName;
+        public string viewName;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class WebConsoleDownloadRequest
     {
+        public int eDiscoveryTaskId;
+        public WebConsoleDownloadMode webconsoleDownloadMode;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class WebServiceLoginResp
     {
+        public Error error;
+        public bool status;
     }
 }

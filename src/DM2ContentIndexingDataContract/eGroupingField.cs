@@ -2,5 +2,8 @@ namespace DM2ContentIndexingDataContract
 {
     public enum eGroupingField
     {
+        RESULT_SET,
+        message,
+        thread
     }
 }

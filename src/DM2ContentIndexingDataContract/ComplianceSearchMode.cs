@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum ComplianceSearchMode
+    {
+        INDEX_CATALOGUE,
+        CaseManager
+    }
+}

@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class LegalHoldAction
+    {
+        public string legalHoldName;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class SearchParameters
+    {
+        public string param;
+        public string value;
+    }
+}
