@@ -14,5 +14,7 @@ namespace DM2ContentIndexingDataContract
         public string description;
         public LegalHold legalHold;
         public UserInfo ownerInfo;
+        public int dataSourceId;
+        public int handlerId;
     }
 }

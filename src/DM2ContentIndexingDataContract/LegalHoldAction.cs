@@ -2,6 +2,8 @@ namespace DM2ContentIndexingDataContract
 {
     public class LegalHoldAction
     {
+        public string extendedRetentionDate;
+        public int legalHoldSPId;
         public string legalHoldName;
     }
 }

@@ -4,7 +4,9 @@ namespace DM2ContentIndexingDataContract
 {
     public class SearchProcessingInfo
     {
+        public uint pageSize;
         public List<SearchParameters> queryParams;
+        public int resultOffset;
         public long totalHits;
     }
 }

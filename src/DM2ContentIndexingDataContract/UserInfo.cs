@@ -3,6 +3,7 @@ namespace DM2ContentIndexingDataContract
     public class UserInfo
     {
         public string aliasName;
+        public DomainInfo domain;
         public string password;
         public string smtpAddress;
         public string userGuid;

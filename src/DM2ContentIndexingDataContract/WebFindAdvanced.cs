@@ -2,6 +2,8 @@ namespace DM2ContentIndexingDataContract
 {
     public class WebFindAdvanced
     {
-
+        public bool caseInSensitive;
+        public string owners;
+        public bool sample;
     }
 }
