@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum CVSearchType
+    {
+        FILE_SYSTEM
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class FieldValue
+    {
+        public string field;
+        public Value fieldValues;
+    }
+}

@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum IRBooleanOperator
+    {
+        IR_BOOLEAN_OPERATOR_OR
+    }
+}
