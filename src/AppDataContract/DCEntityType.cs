@@ -2,5 +2,6 @@ namespace AppDataContract
 {
     public enum DCEntityType
     {
+        REVIEWSET
     }
 }

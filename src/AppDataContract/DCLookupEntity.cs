@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace AppDataContract
 {
     public class DCLookupEntity
     {
+        public string description;
+        public DCEntityType entityType;
+        public int id;
+        public string name;
     }
 }

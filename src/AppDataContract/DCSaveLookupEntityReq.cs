@@ -1,9 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace AppDataContract
 {
     public class DCSaveLookupEntityReq
     {
+        public List<DCLookupEntity> entitiesToSave;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace AppDataContract
 {
     public class GenericEntityResponse
     {
+        public int errorCode;
+        public string errorString;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace CVGuiDataContract
 {
     public class ErrorInfo
     {
+        public uint errorCode;
+        public string errorString;
     }
 }

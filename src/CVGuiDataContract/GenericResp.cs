@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace CVGuiDataContract
 {
     public class GenericResp
     {
+        public int errorCode;
+        public string errorMessage;
     }
 }

@@ -1,9 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace CVGuiDataContract
 {
     public class InsertPowerRstCommCellInfo
     {
+        public bool allItemRestored;
+        public int commcellNo;
+        public string downLoadId;
+        public RestoreAppType restoreAppType;
+        public long searchId;
     }
 }

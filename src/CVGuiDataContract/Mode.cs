@@ -2,5 +2,9 @@ namespace CVGuiDataContract
 {
     public enum Mode
     {
+        HOME,
+        SEARCH,
+        ADVANCED_SEARCH,
+        EDISCOVERY
     }
 }

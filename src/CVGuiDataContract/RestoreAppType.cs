@@ -2,5 +2,7 @@ namespace CVGuiDataContract
 {
     public enum RestoreAppType
     {
+        NON_WBA,
+        WBA
     }
 }

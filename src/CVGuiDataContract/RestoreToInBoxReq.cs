@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace CVGuiDataContract
 {
     public class RestoreToInBoxReq
     {
+        public string aliasName;
+        public int clientId;
+        public string smtpAddress;
+        public string userName;
     }
 }

@@ -1,9 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace CVGuiDataContract
 {
     public class StartPowerRestoreResp
     {
+        public List<ErrorInfo> errList;
+        public List<StartPowerRestoreRespData> startPowerRestoreRespData;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace CVGuiDataContract
 {
     public class StartPowerRestoreRespData
     {
+        public int commCellNo;
+        public int jobId;
     }
 }

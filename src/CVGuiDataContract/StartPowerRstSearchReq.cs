@@ -1,9 +1,18 @@
-using System;
-using System.Collections.Generic;
-
 namespace CVGuiDataContract
 {
     public class StartPowerRstSearchReq
     {
+        public string JobExpirationDate;
+        public int appType;
+        public int backupSetId;
+        public int destClientId;
+        public string destPath;
+        public string netUserName;
+        public string netUserPswd;
+        public bool restoreDeletedFiles;
+        public long searchId;
+        public int srcClientId;
+        public TimeRange timeRange;
+        public string userName;
     }
 }

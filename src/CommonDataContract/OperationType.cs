@@ -2,5 +2,16 @@ namespace CommonDataContract
 {
     public enum OperationType
     {
+        UNKNOWN,
+        ADD,
+        CREATE,
+        CreateContainer,
+        DELETE,
+        DMOperationTagAdd,
+        DMOperationTagRemove,
+        Get,
+        GetPaged,
+        REMOVE,
+        UPDATE
     }
 }

@@ -1,9 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 namespace CvEntitiesDataContract
 {
     public class GenericEntity
     {
+        public EntityType _type_;
+        public int clientId;
+        public int subclientId;
     }
 }

@@ -1,9 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace JobManagerDataContract
 {
     public class EDiscoveryArchClientInfoResponse
     {
+        public List<EDiscoveryArchClientInfo> archClients;
+        public GenericResp errorResp;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace JobManagerDataContract
 {
     public class Error
     {
+        public int errorCode;
+        public string errLogMessage;
     }
 }

@@ -1,9 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace JobManagerDataContract
 {
     public class GenericResp
     {
+        public List<Error> errList;
     }
 }

@@ -2,5 +2,14 @@ namespace JobManagerDataContract
 {
     public enum JobListCategory
     {
+        UNKNOWN,
+        ACTIVE,
+        ALL,
+        COMPLETED_JOBS,
+        DATAAGING,
+        Displayable,
+        EITHER,
+        HISTORY,
+        LatestJob
     }
 }

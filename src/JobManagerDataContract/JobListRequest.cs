@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace JobManagerDataContract
 {
     public class JobListRequest
     {
+        public JobListCategory category;
+        public JobFilter jobFilter;
+        public PagingConfig pagingConfig;
+        public JobListScope scope;
     }
 }

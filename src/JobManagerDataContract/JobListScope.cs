@@ -2,5 +2,9 @@ namespace JobManagerDataContract
 {
     public enum JobListScope
     {
+        ALL_CELLS,
+        OWNED,
+        REQUEST_GROUP_JOBS,
+        active
     }
 }

@@ -2,5 +2,7 @@ namespace JobManagerDataContract
 {
     public enum JobOperation
     {
+        RESUME,
+        STOP
     }
 }

@@ -2,5 +2,32 @@ namespace JobManagerDataContract
 {
     public enum JobSubState
     {
+        None,
+        BLOCK_PENDING,
+        COMMITCELL,
+        COMPLETED,
+        COMPLETED_WITH_ERRORS,
+        CVD_ON_NODE_IS_DOWN,
+        FAILED,
+        FAILED_TO_START,
+        JobIsResuming,
+        KILLED,
+        KILL_PENDING,
+        Kill,
+        KillPending,
+        PAUSED,
+        PENDING,
+        PENDING_CLUSTER,
+        QUEUED,
+        READY,
+        RESUME_PENDING,
+        RUNNING,
+        ResumePending,
+        SUSPENDED,
+        SUSPEND_PENDING,
+        SuspendPending,
+        Suspended,
+        WAIT,
+        WAITING
     }
 }

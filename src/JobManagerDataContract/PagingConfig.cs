@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace JobManagerDataContract
 {
     public class PagingConfig
     {
+        public int offset;
+        public int limit;
+        public string sortField;
+        public SortDir sortDirection;
     }
 }

@@ -2,5 +2,8 @@ namespace JobManagerDataContract
 {
     public enum SortDir
     {
+        ASCENDING,
+        DESC,
+        ORDER_BY_DESCENDING
     }
 }

@@ -1,0 +1,8 @@
+namespace CVGuiDataContract
+{
+    public class TimeRange
+    {
+        public long fromTime;
+        public long toTime;
+    }
+}

@@ -1,0 +1,7 @@
+namespace JobManagerDataContract
+{
+    public class Job
+    {
+        public JobSummary jobSummary;
+    }
+}

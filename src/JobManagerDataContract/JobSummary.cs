@@ -1,0 +1,8 @@
+namespace JobManagerDataContract
+{
+    public class JobSummary
+    {
+        public int jobId;
+        public string status;
+    }
+}
