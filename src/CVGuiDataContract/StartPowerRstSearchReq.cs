@@ -14,5 +14,7 @@ namespace CVGuiDataContract
         public int srcClientId;
         public TimeRange timeRange;
         public string userName;
+        public string LHJobExpirationDate;
+        public long extendedOpts;
     }
 }

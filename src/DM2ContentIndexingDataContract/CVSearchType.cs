@@ -2,6 +2,11 @@ namespace DM2ContentIndexingDataContract
 {
     public enum CVSearchType
     {
-        FILE_SYSTEM
+        FILE_SYSTEM,
+        ALL_TYPE,
+        EMAIL,
+        FILE,
+        MAIL_SYSTEM,
+        NOTIFICATION_SEARCH
     }
 }

@@ -5,5 +5,6 @@ namespace JobManagerDataContract
     public class GenericResp
     {
         public List<Error> errList;
+        public string genericRespObject;
     }
 }

@@ -4,5 +4,11 @@ namespace JobManagerDataContract
     {
         public int jobId;
         public string status;
+        public long jobEndTime;
+        public long jobStartTime;
+        public string pendingReason;
+        public string pendingReasonErrorCode;
+        public int totalFailedFiles;
+        public int totalNumOfFiles;
     }
 }
