@@ -1,0 +1,7 @@
+namespace AppDataContract
+{
+    public enum DCEntityType
+    {
+        REVIEWSET
+    }
+}

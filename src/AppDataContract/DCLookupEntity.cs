@@ -1,0 +1,10 @@
+namespace AppDataContract
+{
+    public class DCLookupEntity
+    {
+        public string description;
+        public DCEntityType entityType;
+        public int id;
+        public string name;
+    }
+}

@@ -1,0 +1,17 @@
+namespace CommonDataContract
+{
+    public enum OperationType
+    {
+        UNKNOWN,
+        ADD,
+        CREATE,
+        CreateContainer,
+        DELETE,
+        DMOperationTagAdd,
+        DMOperationTagRemove,
+        Get,
+        GetPaged,
+        REMOVE,
+        UPDATE
+    }
+}
