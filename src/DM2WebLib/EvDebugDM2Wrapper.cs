@@ -37,6 +37,22 @@ namespace DM2WebLib
             return logLevel;
         }
 
+        public bool IsLOG_10
+        {
+            get { return logLevel >= 10; }
+        }
+
+        public bool IsVerbose
+        {
+            get { return logLevel >= 10; }
+        }
+
+        /// <summary>The job the calling thread works for, 0 outside a job.</summary>
+        public ulong oJobId
+        {
+            get { return ThreadSpecific.JobId; }
+        }
+
         public void SetLogLevel(int level)
         {
             logLevel = level;

@@ -16,8 +16,8 @@ namespace DM2WebLib
     {
         private static readonly ConcurrentDictionary<string, Type> rootTypes = new ConcurrentDictionary<string, Type>();
 
-        /// <summary>Fills target with what the XML holds; fields the XML lacks keep their values.</summary>
-        public static void ReadXml(string xml, object target)
+        /// <summary>Fills target with what the XML holds (fields the XML lacks keep their values) and returns it.</summary>
+        public static object ReadXml(string xml, object target)
         {
             object read = Decode(xml, target.GetType());
             foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
@@ -26,6 +26,20 @@ namespace DM2WebLib
                 if (value != null)
                     field.SetValue(target, value);
             }
+            return target;
+        }
+
+        public static object Unserialize(string xml, object target)
+        {
+            return ReadXml(xml, target);
+        }
+
+        /// <summary>The name of the document's root element.</summary>
+        public static string getTagType(string xml)
+        {
+            XmlDocument doc = new XmlDocument();
+            doc.LoadXml(xml);
+            return doc.DocumentElement.LocalName;
         }
 
         public static T ReadXml<T>(string xml)

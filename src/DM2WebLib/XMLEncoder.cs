@@ -11,7 +11,7 @@ namespace DM2WebLib
     /// Writes message objects as XML with XmlSerializer, without the XML declaration and the
     /// default xsi/xsd namespace declarations.
     /// </summary>
-    public static class XMLEncoder
+    public class XMLEncoder
     {
         private static readonly ConcurrentDictionary<Type, XmlSerializer> serializers = new ConcurrentDictionary<Type, XmlSerializer>();
 
@@ -31,6 +31,16 @@ namespace DM2WebLib
             using (XmlWriter writer = XmlWriter.Create(sb, settings))
                 GetSerializer(obj.GetType()).Serialize(writer, obj, ns);
             return sb.ToString();
+        }
+
+        /// <summary>encode writes without indentation already.</summary>
+        public void SetNoIndent()
+        {
+        }
+
+        public string encodeObject(object obj)
+        {
+            return encode(obj);
         }
 
         /// <summary>As encode, but never throws: a log line must not fail its caller.</summary>

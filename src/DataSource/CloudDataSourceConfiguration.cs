@@ -12,7 +12,7 @@ using com.pelvevel.biz.sea;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
-using DM2WebLib.HttpUtil;
+using static DM2WebLib.HttpUtil;
 using DM2WebLib.Utils;
 
 

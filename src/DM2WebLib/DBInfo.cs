@@ -1,0 +1,9 @@
+namespace DM2WebLib
+{
+    /// <summary>Sign-in of a database.</summary>
+    public class DBInfo
+    {
+        public string sUser;
+        public string sCred;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2WebLib.DM2Cache
+{
+    public enum CacheCustomEntity
+    {
+        UserPreferences,
+        ALL_USERS
+    }
+}
