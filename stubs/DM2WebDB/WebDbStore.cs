@@ -1,0 +1,209 @@
+// Stand-in for the management server's database: tables of rows seeded from stubs/data/*.xml and kept in memory.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.IO;
+using System.Linq;
+using System.Xml.Linq;
+
+namespace DM2WebDB
+{
+    public static class WebDbStore
+    {
+        private static readonly object dbLock = new object();
+        private static DataSet db;
+
+        /// <summary>Loads every XML file of the folder: each child of a root is a row of the table named after it.</summary>
+        public static void Load(string folder)
+        {
+            DataSet data = new DataSet("WebDB");
+            foreach (string file in Directory.GetFiles(folder, "*.xml").OrderBy(f => f, StringComparer.Ordinal))
+            {
+                foreach (XElement e in XDocument.Load(file).Root.Elements())
+                {
+                    DataTable table = data.Tables.Contains(e.Name.LocalName) ? data.Tables[e.Name.LocalName] : data.Tables.Add(e.Name.LocalName);
+                    DataRow row = table.NewRow();
+                    foreach (XAttribute a in e.Attributes())
+                    {
+                        if (!table.Columns.Contains(a.Name.LocalName))
+                            table.Columns.Add(a.Name.LocalName, typeof(string));
+                        row[a.Name.LocalName] = a.Value;
+                    }
+                    table.Rows.Add(row);
+                }
+            }
+            lock (dbLock)
+                db = data;
+        }
+
+        private static DataSet Db
+        {
+            get
+            {
+                if (db == null)
+                    Load(Path.Combine(AppContext.BaseDirectory, "stubs", "data"));
+                return db;
+            }
+        }
+
+        private static DataTable Table(string name)
+        {
+            return Db.Tables.Contains(name) ? Db.Tables[name] : Db.Tables.Add(name);
+        }
+
+        /// <summary>Copies of the rows of a table whose columns equal the given values (all rows when none).</summary>
+        public static List<Dictionary<string, string>> Select(string table, params object[] columnValuePairs)
+        {
+            lock (dbLock)
+            {
+                return Where(Table(table), columnValuePairs).Select(ToDict).ToList();
+            }
+        }
+
+        /// <summary>The first matching row, or null.</summary>
+        public static Dictionary<string, string> Find(string table, params object[] columnValuePairs)
+        {
+            return Select(table, columnValuePairs).FirstOrDefault();
+        }
+
+        /// <summary>One column of the first matching row, or null.</summary>
+        public static string Value(string table, string column, params object[] columnValuePairs)
+        {
+            Dictionary<string, string> row = Find(table, columnValuePairs);
+            string value;
+            return row != null && row.TryGetValue(column, out value) ? value : null;
+        }
+
+        public static int IntValue(string table, string column, params object[] columnValuePairs)
+        {
+            int value;
+            return int.TryParse(Value(table, column, columnValuePairs), out value) ? value : 0;
+        }
+
+        /// <summary>Adds a row; when the table keys rows by "id" and none is given, the next id is handed out.</summary>
+        public static int Insert(string table, params object[] columnValuePairs)
+        {
+            lock (dbLock)
+            {
+                DataTable t = Table(table);
+                int id = 0;
+                Dictionary<string, string> values = Pairs(columnValuePairs);
+                if (!values.ContainsKey("id"))
+                {
+                    id = NextId(t);
+                    values["id"] = id.ToString();
+                }
+                else
+                    int.TryParse(values["id"], out id);
+                DataRow row = t.NewRow();
+                SetValues(t, row, values);
+                t.Rows.Add(row);
+                return id;
+            }
+        }
+
+        /// <summary>Sets columns of the rows that match; adds such a row when none does. Returns how many rows it touched.</summary>
+        public static int Upsert(string table, object[] match, params object[] columnValuePairs)
+        {
+            lock (dbLock)
+            {
+                int n = Update(table, match, columnValuePairs);
+                if (n == 0)
+                    Insert(table, match.Concat(columnValuePairs).ToArray());
+                return Math.Max(n, 1);
+            }
+        }
+
+        /// <summary>Sets columns of the rows that match; returns how many.</summary>
+        public static int Update(string table, object[] match, params object[] columnValuePairs)
+        {
+            lock (dbLock)
+            {
+                DataTable t = Table(table);
+                List<DataRow> rows = Where(t, match).ToList();
+                foreach (DataRow row in rows)
+                    SetValues(t, row, Pairs(columnValuePairs));
+                return rows.Count;
+            }
+        }
+
+        public static int Delete(string table, params object[] columnValuePairs)
+        {
+            lock (dbLock)
+            {
+                DataTable t = Table(table);
+                List<DataRow> rows = Where(t, columnValuePairs).ToList();
+                foreach (DataRow row in rows)
+                    t.Rows.Remove(row);
+                return rows.Count;
+            }
+        }
+
+        /// <summary>A table of the given columns holding the given rows, for results whose callers read columns by name.</summary>
+        public static DataTable ToTable(string name, IEnumerable<Dictionary<string, string>> rows, params string[] columns)
+        {
+            DataTable t = new DataTable(name);
+            foreach (string c in columns)
+                t.Columns.Add(c, typeof(string));
+            foreach (Dictionary<string, string> r in rows)
+            {
+                DataRow row = t.NewRow();
+                foreach (string c in columns)
+                {
+                    string v;
+                    row[c] = r.TryGetValue(c, out v) ? (object)v : DBNull.Value;
+                }
+                t.Rows.Add(row);
+            }
+            return t;
+        }
+
+        public static DataSet ToDataSet(DataTable table)
+        {
+            DataSet ds = new DataSet();
+            ds.Tables.Add(table);
+            return ds;
+        }
+
+        private static int NextId(DataTable t)
+        {
+            int max = 0, id;
+            if (t.Columns.Contains("id"))
+                foreach (DataRow r in t.Rows)
+                    if (int.TryParse(r["id"] as string, out id) && id > max)
+                        max = id;
+            return max + 1;
+        }
+
+        private static IEnumerable<DataRow> Where(DataTable t, object[] columnValuePairs)
+        {
+            Dictionary<string, string> match = Pairs(columnValuePairs);
+            return t.Rows.Cast<DataRow>().Where(r => match.All(m => t.Columns.Contains(m.Key)
+                ? string.Equals(r[m.Key] as string, m.Value, StringComparison.OrdinalIgnoreCase)
+                : m.Value == null)).ToList();
+        }
+
+        private static void SetValues(DataTable t, DataRow row, Dictionary<string, string> values)
+        {
+            foreach (KeyValuePair<string, string> v in values)
+            {
+                if (!t.Columns.Contains(v.Key))
+                    t.Columns.Add(v.Key, typeof(string));
+                row[v.Key] = (object)v.Value ?? DBNull.Value;
+            }
+        }
+
+        private static Dictionary<string, string> Pairs(object[] columnValuePairs)
+        {
+            Dictionary<string, string> d = new Dictionary<string, string>();
+            for (int i = 0; i + 1 < columnValuePairs.Length; i += 2)
+                d[(string)columnValuePairs[i]] = columnValuePairs[i + 1] == null ? null : Convert.ToString(columnValuePairs[i + 1], System.Globalization.CultureInfo.InvariantCulture);
+            return d;
+        }
+
+        private static Dictionary<string, string> ToDict(DataRow r)
+        {
+            return r.Table.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => r[c] as string);
+        }
+    }
+}

@@ -1,0 +1,26 @@
+// Stand-in for the management server's advanced-search fields table.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace DM2WebDB
+{
+    public class dmAdvSearchFieldData
+    {
+        public enum Columns
+        {
+            FieldGuid,
+            FieldName,
+            FieldLabel,
+            DataType,
+            Container,
+            MonikerType,
+            InitialDefaultValue,
+            IndexProfileFieldGuid,
+            IntraFieldOperators,
+            UIControlType,
+            DefaultValues
+        }
+    }
+}
