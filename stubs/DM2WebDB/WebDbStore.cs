@@ -165,6 +165,34 @@ namespace DM2WebDB
             return ds;
         }
 
+        /// <summary>An empty table with the given (name, type) columns.</summary>
+        public static DataTable NewTable(params object[] columnTypePairs)
+        {
+            DataTable t = new DataTable();
+            for (int i = 0; i + 1 < columnTypePairs.Length; i += 2)
+                t.Columns.Add((string)columnTypePairs[i], (Type)columnTypePairs[i + 1]);
+            return t;
+        }
+
+        public static int Int(Dictionary<string, string> row, string column)
+        {
+            string s;
+            int value;
+            return row != null && row.TryGetValue(column, out s) && int.TryParse(s, out value) ? value : 0;
+        }
+
+        public static string Str(Dictionary<string, string> row, string column)
+        {
+            string s;
+            return row != null && row.TryGetValue(column, out s) ? s : null;
+        }
+
+        /// <summary>The items of a list column (values separated by ';').</summary>
+        public static List<string> List(Dictionary<string, string> row, string column)
+        {
+            return (Str(row, column) ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(v => v.Trim()).ToList();
+        }
+
         private static int NextId(DataTable t)
         {
             int max = 0, id;

@@ -35,5 +35,422 @@ namespace DM2WebDB
             DataType,
             CloudId
         }
+
+        private static Dictionary<string, string> Client(int clientId)
+        {
+            return WebDbStore.Find("client", "id", clientId);
+        }
+
+        private static Dictionary<string, string> Subclient(int subclientId)
+        {
+            return WebDbStore.Find("subclient", "id", subclientId);
+        }
+
+        private static int SubInt(int subclientId, string column)
+        {
+            return WebDbStore.Int(Subclient(subclientId), column);
+        }
+
+        public static string GetClientHostName(int clientId)
+        {
+            return WebDbStore.Str(Client(clientId), "hostName");
+        }
+
+        public string GetClientName(int clientId)
+        {
+            return WebDbStore.Str(Client(clientId), "name");
+        }
+
+        public string GetClientGUID(int clientId)
+        {
+            return WebDbStore.Str(Client(clientId), "guid");
+        }
+
+        public void GetClient(out string friendlyClientName, int clientId)
+        {
+            friendlyClientName = WebDbStore.Str(Client(clientId), "displayName") ?? GetClientName(clientId);
+        }
+
+        /// <summary>Completes a client's name and id from whichever of them is known.</summary>
+        public bool GetClient(ref string clientName, ref int clientId)
+        {
+            Dictionary<string, string> client = clientId > 0 ? Client(clientId) : WebDbStore.Find("client", "name", clientName) ?? WebDbStore.Find("client", "hostName", clientName);
+            if (client == null)
+                return false;
+            clientId = WebDbStore.Int(client, "id");
+            clientName = WebDbStore.Str(client, "name");
+            return true;
+        }
+
+        public void GetClientID(string clientName, ref int clientId)
+        {
+            GetClient(ref clientName, ref clientId);
+        }
+
+        public bool GetClientInfo(ref string clientHostname, ref int clientId, ref int port)
+        {
+            Dictionary<string, string> client = clientId > 0 ? Client(clientId) : WebDbStore.Find("client", "hostName", clientHostname);
+            if (client == null)
+                return false;
+            clientId = WebDbStore.Int(client, "id");
+            clientHostname = WebDbStore.Str(client, "hostName");
+            port = WebDbStore.Int(client, "port");
+            return true;
+        }
+
+        /// <summary>The commcell's number and the host name of its management server (the client named in CommServClientName).</summary>
+        public bool GetCSInfo(ref int commCellNumber, ref string csHostName)
+        {
+            Dictionary<string, string> cs = WebDbStore.Find("client", "name", new dmGlobalParam().GetGlobalParam("CommServClientName"));
+            if (cs == null)
+                return false;
+            commCellNumber = WebDbStore.Int(cs, "commCellNumber");
+            csHostName = WebDbStore.Str(cs, "hostName");
+            return true;
+        }
+
+        public bool GetOEMID(ref int oemId)
+        {
+            string value = new dmGlobalParam().GetGlobalParam("OEMID") as string;
+            return value != null && int.TryParse(value, out oemId);
+        }
+
+        public DataTable GetAllClients()
+        {
+            DataTable t = WebDbStore.NewTable(Columns.CLIENT_ID.ToString(), typeof(int), Columns.CLIENT_NAME.ToString(), typeof(string), "id", typeof(int), "name", typeof(string));
+            foreach (Dictionary<string, string> c in WebDbStore.Select("client"))
+                t.Rows.Add(WebDbStore.Int(c, "id"), WebDbStore.Str(c, "name"), WebDbStore.Int(c, "id"), WebDbStore.Str(c, "name"));
+            return t;
+        }
+
+        public DataTable GetAllClientsAndSubClients()
+        {
+            DataTable t = WebDbStore.NewTable(Columns.APPID.ToString(), typeof(int), Columns.CLIENTID.ToString(), typeof(int), Columns.COMMCELLNUMBER.ToString(), typeof(int));
+            foreach (Dictionary<string, string> s in WebDbStore.Select("subclient"))
+                t.Rows.Add(WebDbStore.Int(s, "id"), WebDbStore.Int(s, "clientId"), WebDbStore.Int(Client(WebDbStore.Int(s, "clientId")), "commCellNumber"));
+            return t;
+        }
+
+        public DataTable getClientNameSuggestions(string name, int userId, int clientFilterType, int pageSize, int offset, bool exactMatch)
+        {
+            DataTable t = WebDbStore.NewTable("id", typeof(int), "name", typeof(string));
+            foreach (Dictionary<string, string> c in WebDbStore.Select("client")
+                .Where(c => exactMatch ? string.Equals(WebDbStore.Str(c, "name"), name, StringComparison.OrdinalIgnoreCase) : (WebDbStore.Str(c, "name") ?? string.Empty).IndexOf(name ?? string.Empty, StringComparison.OrdinalIgnoreCase) >= 0)
+                .Where(c => new dmSecurity().CheckPermissionOnEntity(userId, 1, 3, WebDbStore.Int(c, "id")))
+                .OrderBy(c => WebDbStore.Str(c, "name")).Skip(offset).Take(pageSize))
+                t.Rows.Add(WebDbStore.Int(c, "id"), WebDbStore.Str(c, "name"));
+            return t;
+        }
+
+        public DataTable GetVersionOfClient(int clientId)
+        {
+            DataTable t = WebDbStore.NewTable("clientId", typeof(int), "version", typeof(string));
+            Dictionary<string, string> client = Client(clientId);
+            if (client != null)
+                t.Rows.Add(clientId, WebDbStore.Str(client, "version"));
+            return t;
+        }
+
+        public string getClientTimeZoneName(int clientId)
+        {
+            return WebDbStore.Str(Client(clientId), "timeZone");
+        }
+
+        public string GetJobResultDirectory(int clientId)
+        {
+            return WebDbStore.Str(Client(clientId), "jobResultDirectory");
+        }
+
+        public bool IsNasClient(int clientId)
+        {
+            return WebDbStore.Int(Client(clientId), "isNas") != 0;
+        }
+
+        public bool IsNasOs(int osId)
+        {
+            return WebDbStore.Find("client", "osId", osId, "isNas", 1) != null;
+        }
+
+        public Tuple<int, bool> GetSimOsId(int clientId)
+        {
+            Dictionary<string, string> client = Client(clientId);
+            return Tuple.Create(WebDbStore.Int(client, "osId"), WebDbStore.Int(client, "isWindows") != 0);
+        }
+
+        public bool IsPackageInstalled(int clientId, int packageId)
+        {
+            return WebDbStore.List(Client(clientId), "packages").Contains(packageId.ToString());
+        }
+
+        public int GetFSAgentAppType(int clientId)
+        {
+            return WebDbStore.Select("subclient", "clientId", clientId).Select(s => WebDbStore.Int(s, "appTypeId")).FirstOrDefault(a => a == 29 || a == 33);
+        }
+
+        /// <summary>The first client of the list that is an LDAP access node, or 0.</summary>
+        public int GetValidLDAPAccessNode(List<int> clientIds)
+        {
+            return clientIds.FirstOrDefault(id => WebDbStore.Int(Client(id), "ldapAccessNode") != 0);
+        }
+
+        public List<int> GetLegacyCloudIds(int clientId)
+        {
+            return WebDbStore.Select("indexServer", "clientId", clientId).Select(s => WebDbStore.Int(s, "cloudId")).Distinct().ToList();
+        }
+
+        public bool GetDm2CacheInfo(int clientId, out string folderName, out string netUsername, out string netPswd)
+        {
+            Dictionary<string, string> client = Client(clientId);
+            folderName = WebDbStore.Str(client, "cacheFolder");
+            netUsername = WebDbStore.Str(client, "cacheUser");
+            netPswd = WebDbStore.Str(client, "cachePassword");
+            return !string.IsNullOrEmpty(folderName);
+        }
+
+        public bool GetUserInfo(int clientId, int subclientId, out int emailClientId, out int emailUserId, out string userEmail)
+        {
+            Dictionary<string, string> owner = WebDbStore.Find("user", "userGuid", WebDbStore.List(Subclient(subclientId), "ownerGuids").FirstOrDefault());
+            emailClientId = clientId;
+            emailUserId = WebDbStore.Int(owner, "userId");
+            userEmail = WebDbStore.Str(owner, "email");
+            return owner != null;
+        }
+
+        public int GetAppTypeForSubClient(int subclientId)
+        {
+            return SubInt(subclientId, "appTypeId");
+        }
+
+        public int GetClientIdBySubclient(int subclientId, bool includeDeleted)
+        {
+            return SubInt(subclientId, "clientId");
+        }
+
+        public int GetBackupSetIdForSubClient(int subclientId)
+        {
+            return SubInt(subclientId, "backupSetId");
+        }
+
+        public int GetBulkDeleteThreshold(int subclientId)
+        {
+            return SubInt(subclientId, "deleteThreshold");
+        }
+
+        public int GetSubClientIDByGUID(string subclientGuid)
+        {
+            return WebDbStore.IntValue("subclient", "id", "guid", subclientGuid);
+        }
+
+        public string GetSubClientNameById(int subclientId)
+        {
+            return WebDbStore.Str(Subclient(subclientId), "name");
+        }
+
+        public List<string> GetSubClientContentById(int subclientId, int contentType)
+        {
+            return WebDbStore.List(Subclient(subclientId), "content");
+        }
+
+        public string GetDelimiter(int subclientId)
+        {
+            return WebDbStore.Str(Subclient(subclientId), "delimiter") ?? "\\";
+        }
+
+        public bool GetCaseSensitivity(int subclientId)
+        {
+            return SubInt(subclientId, "caseSensitive") != 0;
+        }
+
+        public bool GetEnablePermissionCheck(int subclientId)
+        {
+            return SubInt(subclientId, "permissionCheck") != 0;
+        }
+
+        public bool IsSubclientValid(int subclientId)
+        {
+            return Subclient(subclientId) != null;
+        }
+
+        public bool IsCaseMgrSubclient(int subclientId)
+        {
+            return SubInt(subclientId, "caseManager") != 0;
+        }
+
+        public bool IsExchangeNewAgent(int subclientId)
+        {
+            return SubInt(subclientId, "appTypeId") == 137;
+        }
+
+        public bool IsHealthCareObjectStore(int subclientId)
+        {
+            return SubInt(subclientId, "healthCare") != 0;
+        }
+
+        public bool IsJournalOrEml(int subclientId)
+        {
+            int mailboxType = SubInt(subclientId, "mailboxType");
+            return mailboxType == 2 || mailboxType == 3;
+        }
+
+        public DM2WebLib.IndexingClientType GetIndexingClientType(int subclientId)
+        {
+            return (DM2WebLib.IndexingClientType)SubInt(subclientId, "indexingClientType");
+        }
+
+        public string GetCIPreviewLocDetails(int subclientId, string userGuid)
+        {
+            return WebDbStore.Str(Subclient(subclientId), "previewPath");
+        }
+
+        public List<int> GetSubclientIds(int appTypeId)
+        {
+            return WebDbStore.Select("subclient", "appTypeId", appTypeId).Select(s => WebDbStore.Int(s, "id")).ToList();
+        }
+
+        public List<int> GetSubclients(int indexServerClientId, int appTypeId)
+        {
+            return WebDbStore.Select("subclient", "appTypeId", appTypeId).Where(s => IndexServerClientOf(s) == indexServerClientId).Select(s => WebDbStore.Int(s, "id")).ToList();
+        }
+
+        private static int IndexServerClientOf(Dictionary<string, string> subclient)
+        {
+            return WebDbStore.IntValue("indexServer", "clientId", "cloudId", WebDbStore.Int(subclient, "cloudId"));
+        }
+
+        public Dictionary<int, string> GetSubclientGUIDs(List<int> subclientIds)
+        {
+            return subclientIds.Distinct().ToDictionary(id => id, id => WebDbStore.Str(Subclient(id), "guid"));
+        }
+
+        public Dictionary<int, string> GetBackupSetGUIDs(List<int> subclientIds)
+        {
+            return subclientIds.Distinct().ToDictionary(id => id, id => WebDbStore.Str(Subclient(id), "backupSetGuid"));
+        }
+
+        public Dictionary<int, int> GetSubclientsCloudId(List<int> subclientIds)
+        {
+            return subclientIds.Distinct().ToDictionary(id => id, id => SubInt(id, "cloudId"));
+        }
+
+        /// <summary>The latest prune time (seconds) of the subclients the user owns among those given.</summary>
+        public long GetSubClientPruneDetails(List<int> subclientIds, string userGuid)
+        {
+            return subclientIds.Select(Subclient).Where(s => s != null && (string.IsNullOrEmpty(userGuid) || WebDbStore.List(s, "ownerGuids").Contains(userGuid)))
+                .Select(s => (long)WebDbStore.Int(s, "pruneTime")).DefaultIfEmpty(0).Max();
+        }
+
+        public int GetBkpJobCycleStartTime(int subclientId, int toTime)
+        {
+            return WebDbStore.Select("job", "subclientId", subclientId).Select(j => WebDbStore.Int(j, "startTime")).Where(t => t <= toTime).DefaultIfEmpty(0).Max();
+        }
+
+        public int GetEdgeDriveSubClient(int userId)
+        {
+            string guid = dmSecurity.getUserGuidFromUserId(userId);
+            return WebDbStore.Select("subclient", "appTypeId", 200).Where(s => WebDbStore.List(s, "ownerGuids").Contains(guid)).Select(s => WebDbStore.Int(s, "id")).FirstOrDefault();
+        }
+
+        private static List<int> UserMailboxSubclients(IEnumerable<string> userGuids, bool active)
+        {
+            HashSet<string> guids = new HashSet<string>(userGuids, StringComparer.OrdinalIgnoreCase);
+            return WebDbStore.Select("subclient").Where(s => WebDbStore.Int(s, "mailboxType") > 0 && (WebDbStore.Int(s, "inactive") == 0) == active
+                && WebDbStore.List(s, "ownerGuids").Any(guids.Contains)).Select(s => WebDbStore.Int(s, "id")).ToList();
+        }
+
+        public List<int> GetVirtualExchangeSubClientsForUser(string userGuid, DM2WebLib.SearchProviderSubType subType)
+        {
+            return UserMailboxSubclients(new[] { userGuid }, true);
+        }
+
+        public List<int> GetVirtualExchangeSubClientsForUser(List<string> userGuids, DM2WebLib.SearchProviderSubType subType)
+        {
+            return UserMailboxSubclients(userGuids, true);
+        }
+
+        public List<int> GetInactiveVirtualExchangeSubclientForUser(string userGuid)
+        {
+            return UserMailboxSubclients(new[] { userGuid }, false);
+        }
+
+        public List<int> GetCoreIds(List<string> userGuids)
+        {
+            return UserMailboxSubclients(userGuids, true).Select(id => SubInt(id, "coreId")).Where(id => id > 0).Distinct().ToList();
+        }
+
+        public int GetExchangeCloudIdForEndUser(string userGuid)
+        {
+            return UserMailboxSubclients(new[] { userGuid }, true).Select(id => SubInt(id, "cloudId")).FirstOrDefault();
+        }
+
+        public List<int> GetExchangeBackupSetTypes(int cloudId)
+        {
+            return WebDbStore.Select("subclient", "cloudId", cloudId).Select(s => WebDbStore.Int(s, "mailboxType")).Where(t => t > 0).Distinct().ToList();
+        }
+
+        public string GetExchangeUserGUID(string userSearchValue)
+        {
+            Dictionary<string, string> user = WebDbStore.Find("user", "email", userSearchValue) ?? WebDbStore.Find("user", "userName", userSearchValue);
+            return WebDbStore.Str(user, "userGuid");
+        }
+
+        public string getClientPropertyValue(int clientId, string propertyName)
+        {
+            return WebDbStore.Value("clientProp", "value", "clientId", clientId, "name", propertyName);
+        }
+
+        public void SetClientProperty(int clientId, string propertyName, string value)
+        {
+            WebDbStore.Upsert("clientProp", new object[] { "clientId", clientId, "name", propertyName }, "value", value);
+        }
+
+        public string getClientGroupPropertyValue(int clientGroupId, string propertyName)
+        {
+            return WebDbStore.Value("clientGroupProp", "value", "clientGroupId", clientGroupId, "name", propertyName);
+        }
+
+        public bool SetClientGroupProperty(int clientGroupId, string propertyName, string value)
+        {
+            return WebDbStore.Upsert("clientGroupProp", new object[] { "clientGroupId", clientGroupId, "name", propertyName }, "value", value) > 0;
+        }
+
+        public string GetSubclientPropertyValue(int subclientId, string propertyName)
+        {
+            return WebDbStore.Value("subclientProp", "value", "subclientId", subclientId, "name", propertyName);
+        }
+
+        public string GetAttributeValueFromAPP_PlanProp(int planId, string propertyName)
+        {
+            return WebDbStore.Value("planProp", "value", "planId", planId, "name", propertyName);
+        }
+
+        public string getInstancePropertyValue(int instanceId, string propertyName)
+        {
+            return WebDbStore.Value("instanceProp", "value", "instanceId", instanceId, "name", propertyName);
+        }
+
+        public bool SetInstanceProperty(int instanceId, string propertyName, string value, int propertyType, int readWriteStatus)
+        {
+            return WebDbStore.Upsert("instanceProp", new object[] { "instanceId", instanceId, "name", propertyName }, "value", value, "type", propertyType, "rwStatus", readWriteStatus) > 0;
+        }
+
+        public string GetSharepointServiceAccount(int backupSetId)
+        {
+            return WebDbStore.Value("backupSetProp", "value", "backupSetId", backupSetId, "name", "Sharepoint Service Account");
+        }
+
+        public string GetIndexServerForArchGroup(string archGroupName)
+        {
+            return WebDbStore.Value("archGroup", "indexServer", "name", archGroupName);
+        }
+
+        public bool IsEdgeAuditNotificationFeaturedDisbled()
+        {
+            return new dmGlobalParam().GetGlobalParamAsBoolean("DisableEdgeAuditNotification", false);
+        }
+
+        public List<int> GetVSAFilteredClients(List<int> vsaClients)
+        {
+            return vsaClients.Where(id => WebDbStore.Select("subclient", "clientId", id).Any(s => WebDbStore.Int(s, "appTypeId") == 106)).ToList();
+        }
     }
 }

@@ -50,5 +50,97 @@ namespace DM2WebDB
             DLEDIR,
             FASTSERVERDIR
         }
+
+        // Column of the result -> attribute of an indexServer row of stubs/data; int columns are typed int.
+        private static readonly Dictionary<Columns_GetFastServers, string> ServerColumns = new Dictionary<Columns_GetFastServers, string>
+        {
+            { Columns_GetFastServers.SERVER_NAME, "engineName" }, { Columns_GetFastServers.SERVER_URL, "url" },
+            { Columns_GetFastServers.CLOUD_ID, "#cloudId" }, { Columns_GetFastServers.CLIENT_ID, "#clientId" },
+            { Columns_GetFastServers.CLIENT_NAME, "clientName" }, { Columns_GetFastServers.CLIENT_HOSTNAME, "hostName" },
+            { Columns_GetFastServers.CLIENT_VERSIONNAME, "version" }, { Columns_GetFastServers.SHARD_BASE_PORT, "port" },
+            { Columns_GetFastServers.INDEX_SERVER_CLIENT_ID, "#clientId" }, { Columns_GetFastServers.IDA_TYPE, "#engineType" },
+            { Columns_GetFastServers.SEC_ANALYTICS_ENGINE_SERVER_TYPE, "#engineType" }, { Columns_GetFastServers.CIServerURL, "url" },
+            { Columns_GetFastServers.ClientID, "#clientId" }, { Columns_GetFastServers.ClientName, "clientName" },
+            { Columns_GetFastServers.CloudID, "#cloudId" }, { Columns_GetFastServers.HostName, "hostName" },
+            { Columns_GetFastServers.FastServerHostName, "hostName" }, { Columns_GetFastServers.FSName, "engineName" },
+            { Columns_GetFastServers.EngineName, "engineName" }, { Columns_GetFastServers.IndexServerEngineName, "engineName" },
+            { Columns_GetFastServers.IndexEngineType, "#engineType" }, { Columns_GetFastServers.Version, "version" },
+            { Columns_GetFastServers.Port, "#port" }, { Columns_GetFastServers.BasePort, "#port" },
+            { Columns_GetFastServers.CloudId, "#cloudId" }, { Columns_GetFastServers.ClientId, "#clientId" }
+        };
+
+        public static dmFastServer instance()
+        {
+            return new dmFastServer();
+        }
+
+        internal static List<Dictionary<string, string>> Servers()
+        {
+            return WebDbStore.Select("indexServer");
+        }
+
+        internal static DataTable ServersTable(IEnumerable<Dictionary<string, string>> servers)
+        {
+            DataTable t = new DataTable("FastServers");
+            foreach (KeyValuePair<Columns_GetFastServers, string> c in ServerColumns)
+                t.Columns.Add(c.Key.ToString(), c.Value.StartsWith("#") ? typeof(int) : typeof(string));
+            foreach (Dictionary<string, string> s in servers)
+                t.Rows.Add(ServerColumns.Values.Select(v => v.StartsWith("#") ? (object)WebDbStore.Int(s, v.Substring(1)) : WebDbStore.Str(s, v)).ToArray());
+            return t;
+        }
+
+        /// <summary>The index servers; unless asked for, only those serving search (role "Search" or none).</summary>
+        public DataTable GetFastServers(bool includeNonAdminNodes = true, bool getAppType = true, bool isCIPage = false, string userGUID = null)
+        {
+            return ServersTable(Servers().Where(s => includeNonAdminNodes || string.IsNullOrEmpty(WebDbStore.Str(s, "role")) || WebDbStore.Str(s, "role") == "Search"));
+        }
+
+        public DataTable GetAnalyticsEngineByType(string type, int userId)
+        {
+            return ServersTable(Servers().Where(s => string.Equals(WebDbStore.Str(s, "role"), type, StringComparison.OrdinalIgnoreCase)));
+        }
+
+        public DataTable GetPreferredClientsForCloudId(int cloudId, string type, DM2WebLib.DM2PreferredClientSortClause sortClause)
+        {
+            DataTable t = WebDbStore.NewTable(Columns_GetPrefferedClients.CLIENT_ID.ToString(), typeof(int), Columns_GetPrefferedClients.CLOUD_ID.ToString(), typeof(int), Columns_GetPrefferedClients.TotalCvShardsCount.ToString(), typeof(int));
+            foreach (Dictionary<string, string> s in WebDbStore.Select("indexServer", "cloudId", cloudId).Where(s => string.IsNullOrEmpty(type) || string.Equals(WebDbStore.Str(s, "role"), type, StringComparison.OrdinalIgnoreCase)))
+                t.Rows.Add(WebDbStore.Int(s, "clientId"), cloudId, WebDbStore.Int(s, "shards"));
+            return t;
+        }
+
+        public string GetDefaultAnalyticsIndexPath(int clientId, string subFolder = "")
+        {
+            string dir = WebDbStore.Value("indexServer", "indexDirectory", "clientId", clientId);
+            return string.IsNullOrEmpty(subFolder) || dir == null ? dir : System.IO.Path.Combine(dir, subFolder);
+        }
+
+        public int getCloudIdForSubClient(int subclientId)
+        {
+            return WebDbStore.IntValue("subclient", "cloudId", "id", subclientId);
+        }
+
+        public DataTable GetShareNamePair(int clientId, int appTypeId)
+        {
+            DataTable t = WebDbStore.NewTable(Columns_GetShareNamePair.DLEDIR.ToString(), typeof(string), Columns_GetShareNamePair.FASTSERVERDIR.ToString(), typeof(string));
+            foreach (Dictionary<string, string> s in WebDbStore.Select("shareNamePair", "clientId", clientId, "appTypeId", appTypeId))
+                t.Rows.Add(WebDbStore.Str(s, "dleDir"), WebDbStore.Str(s, "fastServerDir"));
+            return t;
+        }
+
+        /// <summary>Whether the cloud is an Exchange index-server cloud (its mailbox subtype is set in the data).</summary>
+        public static bool IsExchangeIndexServerCloud(int cloudId, out DM2WebLib.SearchProviderSubType subType)
+        {
+            int value = WebDbStore.IntValue("indexServer", "exchangeSubType", "cloudId", cloudId);
+            subType = (DM2WebLib.SearchProviderSubType)value;
+            return value != 0;
+        }
+
+        public Dictionary<int, DM2WebLib.SearchProviderSubType> GetExchangeIndexServerClouds()
+        {
+            Dictionary<int, DM2WebLib.SearchProviderSubType> clouds = new Dictionary<int, DM2WebLib.SearchProviderSubType>();
+            foreach (Dictionary<string, string> s in Servers().Where(s => WebDbStore.Int(s, "exchangeSubType") != 0))
+                clouds[WebDbStore.Int(s, "cloudId")] = (DM2WebLib.SearchProviderSubType)WebDbStore.Int(s, "exchangeSubType");
+            return clouds;
+        }
     }
 }

@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace DM2WebDB
 {
-    public class dmSecurity
+    public class dmSecurity : dmInterface.IdmSecurity
     {
         public enum OutColumns_GetUserNameFromGUID
         {
@@ -27,6 +27,316 @@ namespace DM2WebDB
             USER_NAME,
             USER_GUID,
             DOMAIN
+        }
+
+        private static Dictionary<string, string> User(int userId)
+        {
+            return WebDbStore.Find("user", "userId", userId);
+        }
+
+        private static Dictionary<string, string> UserByGuid(string userGuid)
+        {
+            return WebDbStore.Find("user", "userGuid", userGuid);
+        }
+
+        public static dmInterface.IdmSecurity instance()
+        {
+            return new dmSecurity();
+        }
+
+        /// <summary>Completes a user's id, GUID and name from whichever of them is known.</summary>
+        public static bool GetUserInfo(ref int userId, ref string userGuid, ref string userName)
+        {
+            Dictionary<string, string> user = userId > 0 ? User(userId)
+                : !string.IsNullOrEmpty(userGuid) ? UserByGuid(userGuid)
+                : WebDbStore.Find("user", "userName", userName);
+            if (user == null)
+                return false;
+            userId = WebDbStore.Int(user, "userId");
+            userGuid = WebDbStore.Str(user, "userGuid");
+            userName = WebDbStore.Str(user, "userName");
+            return true;
+        }
+
+        public static Tuple<string, string, string> GetUserInfoFromUserId(int userId)
+        {
+            Dictionary<string, string> user = User(userId);
+            return user == null ? null : Tuple.Create(WebDbStore.Str(user, "userName"), WebDbStore.Str(user, "email"), WebDbStore.Str(user, "displayName"));
+        }
+
+        public static string getUserGuidFromUserId(int userId)
+        {
+            return WebDbStore.Str(User(userId), "userGuid");
+        }
+
+        public static string getUserNameFromUserId(int userId)
+        {
+            return WebDbStore.Str(User(userId), "userName");
+        }
+
+        public static string GetUserEmailFromUserId(int userId)
+        {
+            return WebDbStore.Str(User(userId), "email");
+        }
+
+        public static string GetUserDisplayNameFromUserId(int userId)
+        {
+            Dictionary<string, string> user = User(userId);
+            return WebDbStore.Str(user, "displayName") ?? WebDbStore.Str(user, "userName");
+        }
+
+        public static int getUserIdFromUserGuid(string userGuid)
+        {
+            return WebDbStore.Int(UserByGuid(userGuid), "userId");
+        }
+
+        public static int getUserIdFromUserName(string userName)
+        {
+            return WebDbStore.IntValue("user", "userId", "userName", userName);
+        }
+
+        public static string getUserGuid(string userName)
+        {
+            return WebDbStore.Value("user", "userGuid", "userName", userName);
+        }
+
+        public static string getUserName(string userGuid)
+        {
+            return WebDbStore.Str(UserByGuid(userGuid), "userName");
+        }
+
+        public static string GetCanonicalName(string userGuid)
+        {
+            Dictionary<string, string> user = UserByGuid(userGuid);
+            return WebDbStore.Str(user, "canonicalName") ?? WebDbStore.Str(user, "userName");
+        }
+
+        /// <summary>The id of the first user of the master group.</summary>
+        public static bool getAdminUserId(ref int adminUserId)
+        {
+            int masterGroup = new dmSecurity().GetMasterGroupID();
+            Dictionary<string, string> admin = WebDbStore.Select("user").FirstOrDefault(u => WebDbStore.List(u, "groupIds").Contains(masterGroup.ToString()));
+            adminUserId = WebDbStore.Int(admin, "userId");
+            return admin != null;
+        }
+
+        public static int GetPublicSharingUserId()
+        {
+            return getUserIdFromUserName(readGlobalParam("PublicSharingUser"));
+        }
+
+        public static string GetCommServerGuid()
+        {
+            return readGlobalParam("CommServGUID");
+        }
+
+        public static string readGlobalParam(string keyName)
+        {
+            return new dmGlobalParam().GetGlobalParam(keyName) as string;
+        }
+
+        public static int GetCloudIdForArchFile(long aFileId)
+        {
+            return WebDbStore.IntValue("archiveFile", "cloudId", "id", aFileId);
+        }
+
+        public static void ConfigureUserSID(int userId, string sid)
+        {
+            WebDbStore.Update("user", new object[] { "userId", userId }, "sid", sid);
+        }
+
+        public static void UpdateObjectID(int userId, string objectID)
+        {
+            WebDbStore.Update("user", new object[] { "userId", userId }, "objectId", objectID);
+        }
+
+        public static bool doesSAMLAppBelongToACompany(string samlAppKey)
+        {
+            return !string.IsNullOrEmpty(WebDbStore.Value("samlApp", "companyId", "appKey", samlAppKey));
+        }
+
+        public string getPropsOfTheSamlApp(string samlAppKey)
+        {
+            return WebDbStore.Value("samlApp", "props", "appKey", samlAppKey);
+        }
+
+        public bool checkAndGetLaptopUserGroupId(string samlAppKey, ref int userGroupId)
+        {
+            Dictionary<string, string> app = WebDbStore.Find("samlApp", "appKey", samlAppKey);
+            userGroupId = WebDbStore.Int(app, "laptopUserGroupId");
+            return userGroupId > 0;
+        }
+
+        public bool checkRedirectRuleEnabledOnSamlApp(string samlAppKey, string email, string username, ref bool isMappingToBeDone, ref int providerId, ref string providerNameFromSAMLApp, string companyNameFromSamlResponse)
+        {
+            Dictionary<string, string> app = WebDbStore.Find("samlApp", "appKey", samlAppKey);
+            if (app == null || WebDbStore.Int(app, "redirectRule") == 0)
+                return false;
+            providerId = WebDbStore.Int(app, "providerId");
+            providerNameFromSAMLApp = WebDbStore.Value("provider", "name", "id", providerId);
+            isMappingToBeDone = !string.IsNullOrEmpty(companyNameFromSamlResponse) || WebDbStore.Find("user", "email", email) == null;
+            return true;
+        }
+
+        public List<int> GetGroupIdsOfUser(int userId)
+        {
+            return WebDbStore.List(User(userId), "groupIds").Select(int.Parse).ToList();
+        }
+
+        public int GetMasterGroupID()
+        {
+            return WebDbStore.IntValue("group", "groupId", "groupName", "master");
+        }
+
+        public string GetCommCellGroupGuid(string groupName)
+        {
+            return WebDbStore.Value("group", "groupGuid", "groupName", groupName);
+        }
+
+        public int GetCommCellNumber()
+        {
+            int ccn;
+            return int.TryParse(readGlobalParam("CommCellNumber"), out ccn) ? ccn : 0;
+        }
+
+        public bool GetProviderIdOfUser(int userId, ref int providerId)
+        {
+            Dictionary<string, string> user = User(userId);
+            providerId = WebDbStore.Int(user, "providerId");
+            return user != null;
+        }
+
+        public bool CanUserManageAnnotation(string userGuid)
+        {
+            int userId = getUserIdFromUserGuid(userGuid);
+            return IsMaster(userId) || UserCapabilities(userId).Contains("ManageAnnotation");
+        }
+
+        private bool IsMaster(int userId)
+        {
+            return GetGroupIdsOfUser(userId).Contains(GetMasterGroupID());
+        }
+
+        private HashSet<string> UserCapabilities(int userId)
+        {
+            HashSet<string> caps = new HashSet<string>(WebDbStore.List(User(userId), "capabilities"), StringComparer.OrdinalIgnoreCase);
+            foreach (int groupId in GetGroupIdsOfUser(userId))
+                caps.UnionWith(WebDbStore.List(WebDbStore.Find("group", "groupId", groupId), "capabilities"));
+            return caps;
+        }
+
+        /// <summary>True for the master group, the entity's creator, or an association of the user or a group granting the permission.</summary>
+        public bool CheckPermissionOnEntity(int userId, int permissionId, object entityType, int entityId)
+        {
+            return CheckPermissionOnEntity(userId, new List<int> { permissionId }, entityType, entityId);
+        }
+
+        public bool CheckPermissionOnEntity(int userId, List<int> permissionIds, object entityType, int entityId)
+        {
+            if (userId <= 0)
+                return false;
+            if (IsMaster(userId) || GetCreatorForEntity(entityType, entityId) == userId)
+                return true;
+            List<int> groups = GetGroupIdsOfUser(userId);
+            int type = Convert.ToInt32(entityType);
+            return WebDbStore.Select("association", "entityType", type).Any(a =>
+                (WebDbStore.Int(a, "entityId") == entityId || WebDbStore.Int(a, "entityId") == 0)
+                && (WebDbStore.Int(a, "userId") == userId || groups.Contains(WebDbStore.Int(a, "groupId")))
+                && permissionIds.Any(p => WebDbStore.List(a, "permissions").Contains(p.ToString())));
+        }
+
+        public int GetCreatorForEntity(object entityType, int entityId)
+        {
+            return WebDbStore.IntValue("entity", "creatorId", "entityType", Convert.ToInt32(entityType), "entityId", entityId);
+        }
+
+        public List<string> GetCanonicalNames(string canonicalName, bool includeGroups)
+        {
+            Dictionary<string, string> user = WebDbStore.Find("user", "canonicalName", canonicalName);
+            List<string> names = new List<string> { canonicalName };
+            if (includeGroups && user != null)
+                names.AddRange(GetGroupIdsOfUser(WebDbStore.Int(user, "userId")).Select(g => WebDbStore.Value("group", "groupName", "groupId", g)));
+            return names;
+        }
+
+        public List<string> getPrimarySMTPAddresses(string userGuid)
+        {
+            Dictionary<string, string> user = UserByGuid(userGuid);
+            List<string> smtp = new List<string>();
+            if (user == null)
+                return smtp;
+            smtp.Add(WebDbStore.Str(user, "email"));
+            smtp.AddRange(GetGroupIdsOfUser(WebDbStore.Int(user, "userId")).Select(g => WebDbStore.Value("group", "email", "groupId", g)).Where(e => !string.IsNullOrEmpty(e)));
+            return smtp;
+        }
+
+        public Dictionary<string, List<string>> GetSmtpToGuidsMapping(List<string> userSmtpList)
+        {
+            Dictionary<string, List<string>> map = new Dictionary<string, List<string>>(StringComparer.OrdinalIgnoreCase);
+            foreach (string smtp in userSmtpList.Distinct(StringComparer.OrdinalIgnoreCase))
+                map[smtp] = WebDbStore.Select("user", "email", smtp).Select(u => WebDbStore.Str(u, "userGuid")).ToList();
+            return map;
+        }
+
+        public string getGroupsForUserAndServiceType(string userGuid, ref int authType)
+        {
+            Dictionary<string, string> user = UserByGuid(userGuid);
+            authType = WebDbStore.Int(user, "providerId") > 0 ? 2 : 1;
+            return string.Join(",", WebDbStore.List(user, "groupIds").Select(g => WebDbStore.Value("group", "groupGuid", "groupId", g)));
+        }
+
+        public DataTable GetUserInfoFromDNName(string dnName)
+        {
+            DataTable t = WebDbStore.NewTable(OutColumns_GetUserInfoFromDNName.USER_NAME.ToString(), typeof(string), OutColumns_GetUserInfoFromDNName.USER_GUID.ToString(), typeof(string), OutColumns_GetUserInfoFromDNName.DOMAIN.ToString(), typeof(string));
+            foreach (Dictionary<string, string> u in WebDbStore.Select("user", "dnName", dnName))
+                t.Rows.Add(WebDbStore.Str(u, "userName"), WebDbStore.Str(u, "userGuid"), WebDbStore.Str(u, "domain"));
+            return t;
+        }
+
+        /// <summary>Names of the users (and, when asked, groups) whose GUIDs are given, by GUID.</summary>
+        public Dictionary<string, string> GetUserNames(Dictionary<string, int> userGuids, bool includeGroups)
+        {
+            return GetUserOrGroupNames(userGuids, includeGroups).Rows.Cast<DataRow>().ToDictionary(r => (string)r[0], r => (string)r[1]);
+        }
+
+        public DataTable GetUserOrGroupNames(Dictionary<string, int> userGuids, bool includeGroups)
+        {
+            DataTable t = WebDbStore.NewTable(OutColumns_GetUserNameFromGUID.Id.ToString(), typeof(string), OutColumns_GetUserNameFromGUID.UserName.ToString(), typeof(string), OutColumns_GetUserNameFromGUID.EntityType.ToString(), typeof(int));
+            foreach (string guid in userGuids.Keys)
+            {
+                Dictionary<string, string> user = UserByGuid(guid);
+                Dictionary<string, string> group = includeGroups && user == null ? WebDbStore.Find("group", "groupGuid", guid) : null;
+                if (user != null)
+                    t.Rows.Add(guid, WebDbStore.Str(user, "userName"), 13);
+                else if (group != null)
+                    t.Rows.Add(guid, WebDbStore.Str(group, "groupName"), 15);
+            }
+            return t;
+        }
+
+        public bool updateUserCredential(int userId, bool isValid)
+        {
+            return WebDbStore.Update("user", new object[] { "userId", userId }, "credentialValid", isValid ? 1 : 0) > 0;
+        }
+
+        public DataTable getAllFLAServersList(List<int> clientIdList)
+        {
+            return dmFastServer.ServersTable(dmFastServer.Servers().Where(s => clientIdList.Count == 0 || clientIdList.Contains(WebDbStore.Int(s, "clientId"))));
+        }
+
+        public DataTable GetSuggestion(string name, int offset, int pageSize)
+        {
+            DataTable t = WebDbStore.NewTable("name", typeof(string));
+            foreach (string n in WebDbStore.Select("user").Select(u => WebDbStore.Str(u, "userName")).Concat(WebDbStore.Select("group").Select(g => WebDbStore.Str(g, "groupName")))
+                .Where(n => n != null && n.StartsWith(name ?? string.Empty, StringComparison.OrdinalIgnoreCase)).OrderBy(n => n).Skip(offset).Take(pageSize))
+                t.Rows.Add(n);
+            return t;
+        }
+
+        public DataRow[] GetProvider(string domainName)
+        {
+            DataTable t = WebDbStore.ToTable("provider", WebDbStore.Select("provider", "name", domainName), "id", "name", "serviceType", "userName", "password", "host");
+            return t.Select();
         }
     }
 }

@@ -1,0 +1,13 @@
+// Stand-in for the management server's security interface (implemented by dmSecurity).
+using System.Collections.Generic;
+using System.Data;
+
+namespace DM2WebDB.dmInterface
+{
+    public interface IdmSecurity
+    {
+        DataTable GetSuggestion(string name, int offset, int pageSize);
+
+        DataRow[] GetProvider(string domainName);
+    }
+}
