@@ -1,0 +1,26 @@
+using System;
+
+namespace Pelvevel.InfoRetrieval
+{
+    /// <summary>
+    /// Hands out query layers. Every search provider the callers name speaks the same HTTP API of
+    /// the index server, so the provider does not change the layer.
+    /// </summary>
+    public static class QueryLayerFactory
+    {
+        public static IQueryLayer GetQueryLayer(Enum provider, QueryLayerType type)
+        {
+            return GetQueryLayer(provider, type, false, false);
+        }
+
+        public static IQueryLayer GetQueryLayer(Enum provider, QueryLayerType type, bool isCloud, bool isV2Schema)
+        {
+            return new SolrQueryLayer(type, isCloud, isV2Schema);
+        }
+
+        public static IQueryLayer GetExportLayer(Enum provider, ExportType type, IQueryLayer baseLayer)
+        {
+            return new SolrQueryLayer((SolrQueryLayer)baseLayer, type);
+        }
+    }
+}

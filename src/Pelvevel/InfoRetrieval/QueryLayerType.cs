@@ -1,0 +1,57 @@
+namespace Pelvevel.InfoRetrieval
+{
+    /// <summary>
+    /// Which index a query layer is built for.
+    /// </summary>
+    public enum QueryLayerType
+    {
+        Normal = 0,
+        INVALID = 1,
+        AzureAD = 2,
+        AzureDevOps = 3,
+        CASE_INSENSITIVE_SEARCH = 4,
+        CASE_SENSITIVE_SEARCH = 5,
+        COMPLIANCE_SEARCH = 6,
+        CSDS_OS_ALERTS = 7,
+        CV = 8,
+        CVDAPP_D365_INDEX_COLLECTIONNAME = 9,
+        CloudEdge = 10,
+        DELETE_DOCS = 11,
+        DOWNLOAD_CENTER = 12,
+        Database = 13,
+        EMAIL = 14,
+        ERASE_AND_DELETE_DOCS = 15,
+        Edge = 16,
+        EvancciCloudPaaS = 17,
+        Exchange = 18,
+        FILE = 19,
+        FLA = 20,
+        FOLDER_BROWSE = 21,
+        HEALTH_CHECK = 22,
+        MFT_TRANSFER_LOGS = 23,
+        Mailbox = 24,
+        NON_PARTITIONED = 25,
+        NOTIFICATION = 26,
+        OneDrive = 27,
+        PLATFORM_ACTIVITY_CONTROL = 28,
+        PLATFORM_ALERTS = 29,
+        PLATFORM_AUDIT_LOGS = 30,
+        PLATFORM_LICENSE_REPORT = 31,
+        PLATFORM_PLANMANAGEMENT = 32,
+        REPORTING = 33,
+        ReviewSetType = 34,
+        SEARCH_ENGINE = 35,
+        SPOnline = 36,
+        SharePoint = 37,
+        TeamDiscussion = 38,
+        VMIndexCentral = 39,
+        solrBooleanQuery = 40,
+        Default = Normal,
+        DownloadCenter = DOWNLOAD_CENTER,
+        File = FILE,
+        FileTypeA = FILE,
+        FILE_SYSTEM = FILE,
+        solr = Normal,
+        QUERY_LAYER_4 = Edge
+    }
+}

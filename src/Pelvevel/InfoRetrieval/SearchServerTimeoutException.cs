@@ -1,0 +1,18 @@
+using System;
+
+namespace Pelvevel.InfoRetrieval
+{
+    /// <summary>
+    /// The index server did not answer in time.
+    /// </summary>
+    public class SearchServerTimeoutException : Exception
+    {
+        public SearchServerTimeoutException(string message) : base(message)
+        {
+        }
+
+        public SearchServerTimeoutException(string message, Exception inner) : base(message, inner)
+        {
+        }
+    }
+}

@@ -1,0 +1,850 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using DM2ContentIndexingMsg;
+using DM2WebLib;
+using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
+
+namespace Pelvevel.InfoRetrieval
+{
+    /// <summary>
+    /// Query layer over the index server's HTTP API: select, update (JSON commands), export and stream.
+    /// Update strings it builds are JSON: a field is "name":value, a command is
+    /// {"query":..,"recursive":..,"doc":{..}}, and a final update is an array of commands.
+    /// </summary>
+    public class SolrQueryLayer : IQueryLayer
+    {
+        private const string SpecialCharacters = "\\+-!():^[]\"{}~*?|&/; ";
+
+        private static readonly HttpClient client = new HttpClient();
+
+        private readonly QueryLayerType layerType;
+        private List<HostInfo> hosts = new List<HostInfo>();
+        private readonly List<string> filters = new List<string>();
+        private readonly List<string> postFilters = new List<string>();
+        private readonly Dictionary<string, FacetRequest> facets = new Dictionary<string, FacetRequest>();
+        private readonly List<object> stats = new List<object>();
+        private Dictionary<string, string> facetMethods = new Dictionary<string, string>();
+        private string graphPrefix;
+
+        private class FacetRequest
+        {
+            public object Filter;
+            public int Offset;
+            public int Count = -1;
+            public int SortOrder;
+        }
+
+        /// <summary>
+        /// An export layer over the same servers, fields, order and filters as the given layer.
+        /// </summary>
+        public SolrQueryLayer(SolrQueryLayer source, ExportType exportType) : this(source.layerType, source.IsCloud, source.IsV2Schema)
+        {
+            hosts = source.hosts;
+            Fields = source.Fields;
+            SortFields = source.SortFields;
+            ExtendedSearchParameters = source.ExtendedSearchParameters;
+            filters.AddRange(source.filters);
+            postFilters.AddRange(source.postFilters);
+            ExportMode = exportType;
+        }
+
+        public SolrQueryLayer(QueryLayerType type, bool isCloud, bool isV2Schema)
+        {
+            layerType = type;
+            IsCloud = isCloud;
+            IsV2Schema = isV2Schema;
+            Initialize();
+        }
+
+        public ExportType? ExportMode { get; private set; }
+        public bool IsCloud { get; private set; }
+        public bool IsV2Schema { get; private set; }
+        public List<string> Fields { get; set; }
+        public Dictionary<string, int> SortFields { get; set; }
+        public Dictionary<string, List<string>> ExtendedSearchParameters { get; set; }
+        public Dictionary<string, string> GroupingParameter { get; set; }
+        public List<string> Languages { get; set; }
+        public List<string> PrimaryKeys { get; private set; }
+        public bool CacheSolrFilters { get; set; }
+        public bool EnableHighlighting { get; set; }
+        public bool EnableDefaultFacets { get; set; }
+        public bool EnableFacetQuery { get; set; }
+        public bool EnableJSONFacets { get; set; }
+        public bool EnableSpellCheck { get; set; }
+        public bool EnableSimilaritySearch { get; set; }
+        public bool EnableSynonymSearch { get; set; }
+        public bool EnableLemmatization { get; set; }
+        public bool IsNonWindowsSystem { get; set; }
+        public bool ReturnOnlyDynamicProps { get; set; }
+        public bool IsPartialResultsAllowd { get; set; }
+        public int QueryTimeoutInMS { get; set; }
+        public int QueryLogLevel { get; set; }
+        public int SamplingRate { get; set; }
+        public IQueryLayer SourceQueryLayer { get; set; }
+        public EvDebugDM2Wrapper QueryLogger { get; set; }
+
+        /// <summary>
+        /// Resets every query setting; the servers stay.
+        /// </summary>
+        public void Initialize()
+        {
+            Fields = null;
+            SortFields = new Dictionary<string, int>();
+            ExtendedSearchParameters = new Dictionary<string, List<string>>();
+            GroupingParameter = new Dictionary<string, string>();
+            Languages = new List<string>();
+            PrimaryKeys = new List<string> { "CONTENTID" };
+            QueryTimeoutInMS = 60000;
+            CacheSolrFilters = true;
+            filters.Clear();
+            postFilters.Clear();
+            facets.Clear();
+            stats.Clear();
+            graphPrefix = null;
+        }
+
+        public void Initialize(List<HostInfo> hosts)
+        {
+            if (hosts == null || hosts.Count == 0)
+            {
+                throw new SolrServerInitializationFailedException("No index server was given to the query layer.");
+            }
+            this.hosts = hosts;
+        }
+
+        #region Query building
+
+        public string BuildQuery(string query)
+        {
+            return String.IsNullOrWhiteSpace(query) ? "*:*" : "(" + query + ")";
+        }
+
+        public string BuildQuery(string query, QueryOperator op)
+        {
+            if (op == QueryOperator.NOT || op == QueryOperator.AND_NOT)
+            {
+                return "(*:* -" + BuildQuery(query) + ")";
+            }
+            return BuildQuery(query);
+        }
+
+        public string BuildQuery(IEnumerable<string> queries, QueryOperator op = QueryOperator.AND)
+        {
+            List<string> parts = (queries ?? Enumerable.Empty<string>()).Where(q => !String.IsNullOrWhiteSpace(q)).ToList();
+            if (parts.Count == 0)
+            {
+                return String.Empty;
+            }
+            if (op == QueryOperator.NOT || op == QueryOperator.AND_NOT)
+            {
+                return BuildQuery(String.Join(" OR ", parts.Select(BuildQuery)), QueryOperator.NOT);
+            }
+            return parts.Count == 1 ? parts[0] : "(" + String.Join(JoinWord(op), parts.Select(BuildQuery)) + ")";
+        }
+
+        public string BuildQuery(string field, string value, QueryOperator op = QueryOperator.AND, bool isLiteral = true, bool isExact = false)
+        {
+            string term = field + ":" + FormatValue(value, isLiteral, isExact);
+            return op == QueryOperator.NOT || op == QueryOperator.AND_NOT ? BuildQuery(term, QueryOperator.NOT) : term;
+        }
+
+        public string BuildQuery(string field, IEnumerable<string> values, QueryOperator op = QueryOperator.OR, bool isLiteral = true, bool isExact = false)
+        {
+            List<string> list = (values ?? Enumerable.Empty<string>()).Select(v => FormatValue(v, isLiteral, isExact)).ToList();
+            if (list.Count == 0)
+            {
+                return String.Empty;
+            }
+            string term = field + ":(" + String.Join(op == QueryOperator.AND ? " AND " : " OR ", list) + ")";
+            return op == QueryOperator.NOT || op == QueryOperator.AND_NOT ? BuildQuery(term, QueryOperator.NOT) : term;
+        }
+
+        public string BuildRangeQuery(string field, string from, string to, bool isLiteral = true, bool isExact = true)
+        {
+            return String.Format("{0}:[{1} TO {2}]", field, RangeBound(from, isLiteral), RangeBound(to, isLiteral));
+        }
+
+        public string BuildLocationQuery(string field, string latitude, string longitude, int radius)
+        {
+            return String.Format("{{!geofilt sfield={0} pt={1},{2} d={3}}}", field, latitude, longitude, radius);
+        }
+
+        public string BuildLocationRangeQuery(string field, string latitude, string longitude, string distance)
+        {
+            return String.Format("{{!bbox sfield={0} pt={1},{2} d={3}}}", field, latitude, longitude, distance);
+        }
+
+        public string BuildQueryPrefix(string parser, List<string> names, List<string> values)
+        {
+            StringBuilder prefix = new StringBuilder("{!").Append(parser);
+            for (int i = 0; i < names.Count && i < values.Count; i++)
+            {
+                prefix.Append(' ').Append(names[i]).Append('=').Append(values[i]);
+            }
+            return prefix.Append('}').ToString();
+        }
+
+        public string BuildQueryForFacetField(string field, object stringParameter, QueryOperator op)
+        {
+            dynamic parameter = stringParameter;
+            string name = parameter == null ? null : (string)parameter.name;
+            return String.IsNullOrEmpty(name) ? BuildRangeQuery(field, "*", "*") : BuildQuery(field, name, op);
+        }
+
+        public string BuildGraphQueryParameter(string from, string to, string query, bool returnRoot, string traversalFilter = null)
+        {
+            string filter = String.IsNullOrEmpty(traversalFilter) ? String.Empty : " traversalFilter=" + Quote(traversalFilter);
+            return String.Format("{{!graph from={0} to={1} returnRoot={2}{3}}}{4}", from, to, returnRoot.ToString().ToLower(), filter, query);
+        }
+
+        /// <summary>
+        /// Later queries are sent as graph queries, e.g. to reach the children of what they match.
+        /// </summary>
+        public void AddGraphQueryParameter(string from, string to, string query = null, bool returnRoot = true)
+        {
+            graphPrefix = String.Format("{{!graph from={0} to={1} returnRoot={2}}}", from, to, returnRoot.ToString().ToLower());
+            if (!String.IsNullOrEmpty(query))
+            {
+                filters.Add(BuildGraphQueryParameter(from, to, query, returnRoot));
+            }
+        }
+
+        public string ProcessStringParameterPhrase(string phrase)
+        {
+            return "\"" + (phrase ?? String.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+        }
+
+        public string GetDefaultSolrFieldName(string field)
+        {
+            return String.IsNullOrWhiteSpace(field) ? null : field.Trim();
+        }
+
+        public void BuildQueryFilter(string filter)
+        {
+            if (!String.IsNullOrWhiteSpace(filter))
+            {
+                filters.Add(CacheSolrFilters ? filter : "{!cache=false}" + filter);
+            }
+        }
+
+        public void BuildPostQueryFilter(string filter)
+        {
+            if (!String.IsNullOrWhiteSpace(filter))
+            {
+                postFilters.Add("{!cache=false cost=200}" + filter);
+            }
+        }
+
+        public void BuildPostQueryFilter(string field, IEnumerable<string> values, QueryOperator op)
+        {
+            BuildPostQueryFilter(BuildQuery(field, values, op));
+        }
+
+        public string BuildCollapseQueryFilter(string field, string sortSpec, NullPolicy policy = NullPolicy.Default)
+        {
+            string nullPolicy = policy == NullPolicy.Collapse ? "collapse" : policy == NullPolicy.NONE ? "ignore" : "expand";
+            string collapse = String.Format("{{!collapse field={0} nullPolicy={1}{2}}}", field, nullPolicy,
+                String.IsNullOrEmpty(sortSpec) ? String.Empty : " sort=" + Quote(sortSpec));
+            postFilters.Add(collapse);
+            return collapse;
+        }
+
+        public string BuildFinalQueryWithFilters(string query)
+        {
+            return BuildQuery(new[] { query }.Concat(filters).Concat(postFilters.Where(f => !f.StartsWith("{!collapse"))), QueryOperator.AND);
+        }
+
+        #endregion
+
+        #region Facets and stats
+
+        /// <summary>
+        /// Takes a facet request message: its name, offset, count and order.
+        /// </summary>
+        public void AddFacet(object facetInfo)
+        {
+            dynamic facet = facetInfo;
+            AddFacet((string)facet.name, null, (int)facet.offset, (int)facet.count, (int)facet.identity);
+        }
+
+        public void AddFacet(string field, object filter)
+        {
+            AddFacet(field, filter, 0, -1, 0);
+        }
+
+        public void AddFacet(string field, object filter, int offset, int count, int sortOrder)
+        {
+            facets[field] = new FacetRequest { Filter = filter, Offset = offset, Count = count, SortOrder = sortOrder };
+        }
+
+        public void RemoveFacet(string field)
+        {
+            facets.Remove(field);
+        }
+
+        public void setFacetDefaultMethods(Dictionary<string, string> fieldMethods)
+        {
+            facetMethods = fieldMethods ?? new Dictionary<string, string>();
+        }
+
+        public void AddStats(object statsInfo)
+        {
+            stats.Add(statsInfo);
+        }
+
+        public void RemoveStats(object statsInfo)
+        {
+            stats.Remove(statsInfo);
+        }
+
+        #endregion
+
+        #region Update building
+
+        public string BuildUpdateQuery(string field, string value)
+        {
+            return JsonConvert.SerializeObject(field) + ":" + JsonConvert.SerializeObject(value);
+        }
+
+        /// <summary>
+        /// An atomic change of one field; an empty value with reset set removes the field.
+        /// </summary>
+        public string BuildAtomicUpdateQuery(string field, string value, string operation = "", bool reset = true)
+        {
+            JObject change = new JObject();
+            change[String.IsNullOrEmpty(operation) ? "set" : operation] = String.IsNullOrEmpty(value) && reset ? JValue.CreateNull() : new JValue(value);
+            return JsonConvert.SerializeObject(field) + ":" + change.ToString(Formatting.None);
+        }
+
+        public string BuildAtomicUpdateQuery(IEnumerable<string> fields, string matchQuery, bool recursive, bool atomic = true)
+        {
+            JObject command = new JObject();
+            command["query"] = matchQuery ?? String.Empty;
+            command["recursive"] = recursive;
+            command["atomic"] = atomic;
+            command["doc"] = JObject.Parse("{" + String.Join(",", fields ?? Enumerable.Empty<string>()) + "}");
+            return command.ToString(Formatting.None);
+        }
+
+        public string BuildRecursiveUpdateQuery(IEnumerable<string> fields, string matchQuery, string filterQuery, bool isHierarchical, bool increaseTicks = false)
+        {
+            JObject command = JObject.Parse(BuildAtomicUpdateQuery(fields, matchQuery, true));
+            command["filter"] = filterQuery ?? String.Empty;
+            command["hierarchical"] = isHierarchical;
+            if (increaseTicks)
+            {
+                ((JObject)command["doc"])["GLOBAL_TICKS"] = new JObject(new JProperty("inc", 1));
+            }
+            return command.ToString(Formatting.None);
+        }
+
+        public string BuildFinalAtomicUpdateQuery(IEnumerable<string> commands)
+        {
+            return "[" + String.Join(",", (commands ?? Enumerable.Empty<string>()).Where(c => !String.IsNullOrEmpty(c))) + "]";
+        }
+
+        public string BuildFinalUpdateQuery(string command)
+        {
+            return BuildFinalAtomicUpdateQuery(new[] { command });
+        }
+
+        public string BuildFinalDeleteQuery(IEnumerable<string> queries)
+        {
+            return new JObject(new JProperty("delete", new JObject(new JProperty("query", BuildQuery(queries, QueryOperator.OR))))).ToString(Formatting.None);
+        }
+
+        #endregion
+
+        #region Requests
+
+        public CVSearchResp Execute(string query)
+        {
+            return Execute(query, 10, 0);
+        }
+
+        public CVSearchResp Execute(string query, ulong rows)
+        {
+            return Execute(query, rows, 0);
+        }
+
+        public CVSearchResp Execute(string query, ulong rows, ulong offset)
+        {
+            return ToSearchResponse(Select(query, rows, offset));
+        }
+
+        /// <summary>
+        /// Requests named by an enum: facet counts come back as field value to count, the rest as
+        /// a search response.
+        /// </summary>
+        public object Execute(Enum requestType, string query, ulong rows = 0, ulong offset = 0)
+        {
+            string name = requestType.ToString().ToUpperInvariant();
+            if (name == "FACETS" || name == "FACET" || name == "EACH_JOB_CONTENTIDS")
+            {
+                if (name == "EACH_JOB_CONTENTIDS" && facets.Count == 0)
+                {
+                    AddFacet("JOBID", null);
+                }
+                JObject facetFields = Select(query, 0, 0)["facet_counts"]?["facet_fields"] as JObject;
+                Dictionary<string, int> counts = new Dictionary<string, int>();
+                JArray values = facetFields?.Properties().Select(p => p.Value).OfType<JArray>().FirstOrDefault();
+                for (int i = 0; values != null && i + 1 < values.Count; i += 2)
+                {
+                    counts[(string)values[i]] = (int)values[i + 1];
+                }
+                return counts;
+            }
+            return Execute(query, rows, offset);
+        }
+
+        public string GetSearchUrl(string query, ulong rows, ulong offset, bool cacheQueryBuilder = false, string cacheKey = "")
+        {
+            return Host().BaseUrl + "/select?" + String.Join("&", Pairs(SelectParameters(query, rows, offset)).Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
+        }
+
+        public CVSearchResp UpdateDocuments(string updateString, Dictionary<string, string> parameters)
+        {
+            return ToUpdateResponse(PostUpdate(updateString, parameters));
+        }
+
+        public CVSearchResp InsertDocuments(string insertString, Dictionary<string, string> parameters, int retries = 0)
+        {
+            for (int attempt = 0; ; attempt++)
+            {
+                try
+                {
+                    return UpdateDocuments(insertString, parameters);
+                }
+                catch (SearchServerException) when (attempt < retries)
+                {
+                }
+            }
+        }
+
+        public CVSearchResp InsertDocuments(string insertString, bool commit, bool overwrite, int retries)
+        {
+            Dictionary<string, string> parameters = new Dictionary<string, string> { { "commit", commit.ToString().ToLower() }, { "overwrite", overwrite.ToString().ToLower() } };
+            return InsertDocuments(insertString, parameters, retries);
+        }
+
+        public CVSearchResp SubmitTransaction(string insertString, Dictionary<string, string> parameters)
+        {
+            return UpdateDocuments(insertString, parameters);
+        }
+
+        public CVSearchResp DeleteDocuments(string deleteString, int retries)
+        {
+            return InsertDocuments(deleteString, new Dictionary<string, string>(), retries);
+        }
+
+        public CVSearchResp DeleteDocuments(string deleteString, Dictionary<string, string> parameters)
+        {
+            return UpdateDocuments(ToDeleteCommand(deleteString), parameters);
+        }
+
+        public CVSearchResp DeleteDocumentsFromAllCores(string deleteString, Dictionary<string, string> parameters)
+        {
+            int deleted = 0;
+            foreach (HostInfo host in hosts)
+            {
+                deleted += PostUpdate(host, ToDeleteCommand(deleteString), parameters);
+            }
+            return ToUpdateResponse(deleted);
+        }
+
+        /// <summary>
+        /// Deletes the older versions that the delete query matches.
+        /// </summary>
+        public CVSearchResp DeleteVersions(string deleteString, Dictionary<string, string> parameters)
+        {
+            return DeleteDocuments(deleteString, parameters);
+        }
+
+        public void Commit()
+        {
+            PostUpdate("[]", new Dictionary<string, string> { { "commit", "true" } });
+        }
+
+        public bool DeleteCore(string coreName, bool deleteIndex, bool deleteDataDir)
+        {
+            string baseUrl = Host().BaseUrl;
+            string admin = baseUrl.Substring(0, baseUrl.LastIndexOf('/')) + "/admin/cores";
+            if (baseUrl.EndsWith("/" + coreName))
+            {
+                admin = baseUrl.Substring(0, baseUrl.Length - coreName.Length - 1) + "/admin/cores";
+            }
+            string url = String.Format("{0}?action=UNLOAD&core={1}&deleteIndex={2}&deleteDataDir={3}&wt=json", admin, Uri.EscapeDataString(coreName),
+                deleteIndex.ToString().ToLower(), deleteDataDir.ToString().ToLower());
+            return Send(HttpMethod.Get, url, null, null)["error"] == null;
+        }
+
+        /// <summary>
+        /// Copies the documents the query matches into this layer's index with the handler's parameters.
+        /// </summary>
+        public CVImportIndexResp ImportIndex(string query, Dictionary<string, string> handlerParams, Dictionary<ImportIndexParams, object> importParams)
+        {
+            IQueryLayer source = SourceQueryLayer ?? this;
+            CVSearchResp found = source.Execute(query, int.MaxValue, 0);
+            JArray docs = new JArray();
+            foreach (GResultItem item in found?.searchResult?.resultItem ?? new List<GResultItem>())
+            {
+                JObject doc = new JObject();
+                foreach (NameValueMap map in item.customProperties?.nameValues ?? new List<NameValueMap>())
+                {
+                    doc[map.name] = map.value;
+                }
+                docs.Add(doc);
+            }
+            PostUpdate(Host(), docs.ToString(Formatting.None), handlerParams);
+            return new CVImportIndexResp();
+        }
+
+        public Stream Export(string query, ulong rows, ulong offset, ExportResultsInput exportInput)
+        {
+            Dictionary<string, string> parameters = SelectParameters(query, rows, offset);
+            if (exportInput?.fields != null && exportInput.fields.Length > 0)
+            {
+                parameters["fl"] = String.Join(",", exportInput.fields);
+            }
+            string handler = rows == 0 && ExportMode != ExportType.Paging ? "/export" : "/select";
+            if (rows == 0 && !parameters.ContainsKey("sort"))
+            {
+                parameters["sort"] = PrimaryKeys[0] + " asc";
+            }
+            return new MemoryStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + handler, parameters)));
+        }
+
+        public IStreamLayer GetStream(string query)
+        {
+            Dictionary<string, string> parameters = SelectParameters(query, 0, 0);
+            parameters.Remove("start");
+            parameters.Remove("rows");
+            parameters.Remove("wt");
+            if (!parameters.ContainsKey("sort"))
+            {
+                parameters["sort"] = PrimaryKeys[0] + " asc";
+            }
+            parameters["qt"] = "/export";
+            return new StreamLayer(StreamDecoratorTypes.SEARCH).BuildStream(CoreName(), parameters);
+        }
+
+        public IStreamLayer CreateStream(StreamDecoratorTypes type)
+        {
+            return new StreamLayer(type);
+        }
+
+        public Stream ExportStream(IStreamLayer stream, ExportResultsInput exportInput)
+        {
+            Dictionary<string, string> parameters = new Dictionary<string, string> { { "expr", stream.ToExpression() } };
+            return new MemoryStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + "/stream", parameters)));
+        }
+
+        #endregion
+
+        #region HTTP
+
+        private HostInfo Host()
+        {
+            if (hosts.Count == 0)
+            {
+                throw new SolrServerInitializationFailedException("The query layer was not initialised with an index server.");
+            }
+            return hosts[0];
+        }
+
+        private string CoreName()
+        {
+            string baseUrl = Host().BaseUrl;
+            return baseUrl.Substring(baseUrl.LastIndexOf('/') + 1);
+        }
+
+        private Dictionary<string, string> SelectParameters(string query, ulong rows, ulong offset)
+        {
+            Dictionary<string, string> parameters = new Dictionary<string, string>();
+            parameters["q"] = (graphPrefix ?? String.Empty) + (String.IsNullOrWhiteSpace(query) ? "*:*" : query);
+            parameters["start"] = offset.ToString();
+            parameters["rows"] = rows.ToString();
+            parameters["wt"] = "json";
+            List<string> allFilters = filters.Concat(postFilters).ToList();
+            for (int i = 0; i < allFilters.Count; i++)
+            {
+                parameters["fq" + (i == 0 ? String.Empty : "#" + i)] = allFilters[i];
+            }
+            if (Fields != null && Fields.Count > 0)
+            {
+                parameters["fl"] = String.Join(",", Fields);
+            }
+            if (SortFields != null && SortFields.Count > 0)
+            {
+                parameters["sort"] = String.Join(",", SortFields.Select(s => s.Key + (s.Value == 0 ? " asc" : " desc")));
+            }
+            if (EnableHighlighting)
+            {
+                parameters["hl"] = "true";
+            }
+            if (facets.Count > 0)
+            {
+                parameters["facet"] = "true";
+                int f = 0;
+                foreach (KeyValuePair<string, FacetRequest> facet in facets)
+                {
+                    string suffix = f++ == 0 ? String.Empty : "#" + f;
+                    parameters["facet.field" + suffix] = facet.Key;
+                    parameters["f." + facet.Key + ".facet.offset"] = facet.Value.Offset.ToString();
+                    parameters["f." + facet.Key + ".facet.limit"] = facet.Value.Count.ToString();
+                    parameters["f." + facet.Key + ".facet.mincount"] = "1";
+                    if (facetMethods.TryGetValue(facet.Key, out string method))
+                    {
+                        parameters["f." + facet.Key + ".facet.method"] = method;
+                    }
+                }
+            }
+            for (int i = 0; i < stats.Count; i++)
+            {
+                dynamic statsInfo = stats[i];
+                parameters["stats"] = "true";
+                parameters["stats.field" + (i == 0 ? String.Empty : "#" + i)] = (string)statsInfo.fieldName;
+            }
+            foreach (KeyValuePair<string, string> group in GroupingParameter ?? new Dictionary<string, string>())
+            {
+                parameters["group"] = "true";
+                parameters["group." + group.Key.Replace("GROUP_", String.Empty).ToLowerInvariant().Replace("_", ".")] = group.Value;
+            }
+            if (Languages != null && Languages.Count > 0)
+            {
+                parameters["lang"] = String.Join(",", Languages);
+            }
+            if (QueryTimeoutInMS > 0)
+            {
+                parameters["timeAllowed"] = QueryTimeoutInMS.ToString();
+            }
+            return parameters;
+        }
+
+        private JObject Select(string query, ulong rows, ulong offset)
+        {
+            Dictionary<string, string> parameters = SelectParameters(query, rows, offset);
+            QueryLogger?.DebugLvl("SolrQueryLayer::Select", Math.Max(QueryLogLevel, 1), "Query [{0}] rows [{1}] start [{2}]", parameters["q"], rows, offset);
+            return Send(HttpMethod.Post, Host().BaseUrl + "/select", parameters, null);
+        }
+
+        private int PostUpdate(string updateString, Dictionary<string, string> parameters)
+        {
+            int updated = 0;
+            foreach (HostInfo host in hosts.Take(1))
+            {
+                updated += PostUpdate(host, updateString, parameters);
+            }
+            return updated;
+        }
+
+        /// <summary>
+        /// Sends an update: XML and delete commands as they are, JSON commands as documents to add
+        /// or, where a command has a query, as atomic changes of every document the query matches.
+        /// </summary>
+        private int PostUpdate(HostInfo host, string updateString, Dictionary<string, string> parameters)
+        {
+            string url = host.BaseUrl + "/update?wt=json" + UpdateParameters(parameters);
+            string body = (updateString ?? String.Empty).Trim();
+            if (body.StartsWith("<") || body.StartsWith("{"))
+            {
+                Send(HttpMethod.Post, url, null, body.StartsWith("<") ? new StringContent(body, Encoding.UTF8, "application/xml") : new StringContent(body, Encoding.UTF8, "application/json"));
+                return 1;
+            }
+            JArray docs = new JArray();
+            foreach (JObject command in (body.Length == 0 ? new JArray() : JArray.Parse(body)).OfType<JObject>())
+            {
+                JObject doc = command["doc"] as JObject ?? command;
+                string query = (string)command["query"];
+                if (String.IsNullOrEmpty(query))
+                {
+                    docs.Add(doc);
+                    continue;
+                }
+                if ((bool?)command["recursive"] == true)
+                {
+                    query = BuildGraphQueryParameter("PARENT_GUID", "CV_OBJECT_GUID", query, true, (string)command["filter"]);
+                }
+                foreach (string id in MatchingIds(host, query))
+                {
+                    JObject change = new JObject(new JProperty(PrimaryKeys[0], id));
+                    foreach (JProperty field in doc.Properties())
+                    {
+                        change[field.Name] = field.Value is JObject ? field.Value : new JObject(new JProperty("set", field.Value));
+                    }
+                    docs.Add(change);
+                }
+            }
+            if (docs.Count > 0 || url.Contains("commit=true"))
+            {
+                Send(HttpMethod.Post, url, null, new StringContent(docs.ToString(Formatting.None), Encoding.UTF8, "application/json"));
+            }
+            return docs.Count;
+        }
+
+        private List<string> MatchingIds(HostInfo host, string query)
+        {
+            Dictionary<string, string> parameters = new Dictionary<string, string> { { "q", query }, { "fl", PrimaryKeys[0] }, { "rows", int.MaxValue.ToString() }, { "wt", "json" } };
+            JArray docs = Send(HttpMethod.Post, host.BaseUrl + "/select", parameters, null)["response"]?["docs"] as JArray;
+            return (docs ?? new JArray()).Select(d => (string)d[PrimaryKeys[0]]).Where(id => id != null).ToList();
+        }
+
+        private static string UpdateParameters(Dictionary<string, string> parameters)
+        {
+            StringBuilder query = new StringBuilder();
+            foreach (KeyValuePair<string, string> parameter in parameters ?? new Dictionary<string, string>())
+            {
+                string name = parameter.Key.Equals("COMMIT", StringComparison.OrdinalIgnoreCase) ? "commit" : parameter.Key;
+                string value = name == "commit" ? parameter.Value?.ToLowerInvariant() : parameter.Value;
+                query.Append('&').Append(Uri.EscapeDataString(name)).Append('=').Append(Uri.EscapeDataString(value ?? String.Empty));
+            }
+            return query.ToString();
+        }
+
+        private JObject Send(HttpMethod method, string url, Dictionary<string, string> form, HttpContent content)
+        {
+            string text = SendText(method, url, form, content);
+            try
+            {
+                return String.IsNullOrWhiteSpace(text) ? new JObject() : JObject.Parse(text);
+            }
+            catch (JsonReaderException e)
+            {
+                throw new SearchServerException("The index server's answer is not JSON: " + text, e);
+            }
+        }
+
+        private string SendText(HttpMethod method, string url, Dictionary<string, string> form, HttpContent content = null)
+        {
+            using (HttpRequestMessage request = new HttpRequestMessage(method, url))
+            {
+                if (form != null)
+                {
+                    request.Content = new FormUrlEncodedContent(Pairs(form));
+                }
+                else if (content != null)
+                {
+                    request.Content = content;
+                }
+                try
+                {
+                    using (System.Threading.CancellationTokenSource timeout = new System.Threading.CancellationTokenSource(QueryTimeoutInMS > 0 ? QueryTimeoutInMS : 60000))
+                    using (HttpResponseMessage response = client.SendAsync(request, timeout.Token).GetAwaiter().GetResult())
+                    {
+                        string text = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
+                        if (!response.IsSuccessStatusCode)
+                        {
+                            throw new SearchServerException(String.Format("The index server answered {0} for [{1}]: {2}", (int)response.StatusCode, url, text));
+                        }
+                        return text;
+                    }
+                }
+                catch (OperationCanceledException e)
+                {
+                    throw new SearchServerTimeoutException(String.Format("The index server did not answer [{0}] within {1} ms.", url, QueryTimeoutInMS), e);
+                }
+                catch (HttpRequestException e)
+                {
+                    throw new SearchServerException(String.Format("The index server at [{0}] cannot be reached: {1}", url, e.Message), e);
+                }
+            }
+        }
+
+        #endregion
+
+        #region Helpers
+
+        /// <summary>
+        /// Repeated parameters are kept under name#n keys; this gives them back their name.
+        /// </summary>
+        private static IEnumerable<KeyValuePair<string, string>> Pairs(Dictionary<string, string> parameters)
+        {
+            return parameters.Select(p => new KeyValuePair<string, string>(p.Key.Split('#')[0], p.Value));
+        }
+
+        private static string JoinWord(QueryOperator op)
+        {
+            return op == QueryOperator.OR ? " OR " : op == QueryOperator.None ? " " : " AND ";
+        }
+
+        private static string FormatValue(string value, bool isLiteral, bool isExact)
+        {
+            if (value == null || value == "*")
+            {
+                return "*";
+            }
+            if (isExact)
+            {
+                return Quote(value);
+            }
+            return isLiteral ? Escape(value) : value;
+        }
+
+        private static string RangeBound(string value, bool isLiteral)
+        {
+            return String.IsNullOrEmpty(value) || value == "*" ? "*" : isLiteral ? Escape(value) : value;
+        }
+
+        private static string Escape(string value)
+        {
+            StringBuilder escaped = new StringBuilder();
+            foreach (char c in value)
+            {
+                if (SpecialCharacters.IndexOf(c) >= 0)
+                {
+                    escaped.Append('\\');
+                }
+                escaped.Append(c);
+            }
+            return escaped.ToString();
+        }
+
+        private static string Quote(string value)
+        {
+            return "\"" + value.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+        }
+
+        private static string ToDeleteCommand(string deleteString)
+        {
+            string body = (deleteString ?? String.Empty).Trim();
+            return body.StartsWith("{") || body.StartsWith("<") ? body : new JObject(new JProperty("delete", new JObject(new JProperty("query", body)))).ToString(Formatting.None);
+        }
+
+        private static CVSearchResp ToUpdateResponse(int updated)
+        {
+            return new CVSearchResp { proccessingInfo = new SearchProcessingInfo { updatedRows = updated } };
+        }
+
+        /// <summary>
+        /// Each document becomes a result item carrying every returned field as a name/value pair.
+        /// </summary>
+        private static CVSearchResp ToSearchResponse(JObject answer)
+        {
+            CVSearchResp response = new CVSearchResp();
+            JToken result = answer["response"];
+            response.proccessingInfo = new SearchProcessingInfo { totalHits = (int)((long?)result?["numFound"] ?? 0) };
+            response.searchResult = new GResultItems { resultItem = new List<GResultItem>() };
+            foreach (JObject doc in (result?["docs"] as JArray ?? new JArray()).OfType<JObject>())
+            {
+                GResultItem item = new GResultItem { customProperties = new NameValueMaps { nameValues = new List<NameValueMap>() } };
+                foreach (JProperty field in doc.Properties())
+                {
+                    string value = field.Value is JArray values ? String.Join(",", values.Select(v => (string)v)) : (string)field.Value;
+                    item.customProperties.nameValues.Add(new NameValueMap { name = field.Name, value = value });
+                }
+                item.documentId = (string)doc["CONTENTID"];
+                item.parentGuid = (string)doc["PARENT_GUID"];
+                item.filePath = (string)doc["CI_URL"];
+                response.searchResult.resultItem.Add(item);
+            }
+            return response;
+        }
+
+        #endregion
+    }
+}
