@@ -1,0 +1,9 @@
+namespace Pelvevel.InfoRetrieval.Constants
+{
+    public enum DataTypeEnum
+    {
+        VM_DATA_INDEXING,
+        VM_DATA_FOLDER,
+        DataTypeDynamic365
+    }
+}

@@ -1,0 +1,12 @@
+namespace Pelvevel.InfoRetrieval.Constants
+{
+    public static class OutlookAddinConsts
+    {
+        public enum SyncVersion
+        {
+            V1 = 1,
+            V2 = 2,
+            SYNC_V2 = V2
+        }
+    }
+}

@@ -1,0 +1,10 @@
+namespace Pelvevel.InfoRetrieval.Constants
+{
+    /// <summary>
+    /// Content-indexing state of a document (the CISTATE field).
+    /// </summary>
+    public enum SearchCIStatus
+    {
+        CI_STATE_SUCCESS = 1
+    }
+}

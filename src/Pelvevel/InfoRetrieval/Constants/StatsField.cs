@@ -1,0 +1,11 @@
+namespace Pelvevel.InfoRetrieval.Constants
+{
+    /// <summary>
+    /// Index fields that statistics are asked on.
+    /// </summary>
+    public static class StatsField
+    {
+        public const string sizeField = "SIZEINKB";
+        public const string ciStatus = "CISTATE";
+    }
+}

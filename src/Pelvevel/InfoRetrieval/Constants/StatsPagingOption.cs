@@ -1,0 +1,7 @@
+namespace Pelvevel.InfoRetrieval.Constants
+{
+    public static class StatsPagingOption
+    {
+        public const string descending = "desc";
+    }
+}

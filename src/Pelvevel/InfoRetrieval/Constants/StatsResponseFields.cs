@@ -1,0 +1,11 @@
+namespace Pelvevel.InfoRetrieval.Constants
+{
+    /// <summary>
+    /// Names of the values a statistics answer carries per field.
+    /// </summary>
+    public static class StatsResponseFields
+    {
+        public const string responseCount = "count";
+        public const string responseSum = "sum";
+    }
+}
