@@ -1,13 +1,13 @@
 namespace Pelvevel.InfoRetrieval.Constants
 {
     /// <summary>
-    /// The filter group a search criterion belongs to.
+    /// Names of the filter groups a search criterion belongs to.
     /// </summary>
-    public enum FilterCriteriaGroup
+    public static class FilterCriteriaGroup
     {
-        COMMON,
-        EMAIL,
-        FILESYSTEM,
-        SECURITY
+        public const string COMMON = "COMMON";
+        public const string EMAIL = "EMAIL";
+        public const string FILESYSTEM = "FILESYSTEM";
+        public const string SECURITY = "SECURITY";
     }
 }

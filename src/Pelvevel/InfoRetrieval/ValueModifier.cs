@@ -1,0 +1,11 @@
+using DM2ContentIndexingMsg;
+
+namespace Pelvevel.InfoRetrieval
+{
+    public class ValueModifier
+    {
+        public string Key;
+        public string Val;
+        public ValueDataType Type;
+    }
+}
