@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using DM2ContentIndexingMsg;
-using com.pelvevel.biz.SearchUtils;
+using static com.pelvevel.biz.search.SearchUtils;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.common;

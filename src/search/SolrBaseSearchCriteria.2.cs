@@ -25,7 +25,7 @@ using ExceptionManager.ExceptionHandlers;
 using Pelvevel.InfoRetrieval;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.common.contract.Permissions;
-using static com.pelvevel.biz.common.SearchUtils;
+using static com.pelvevel.biz.search.SearchUtils;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 

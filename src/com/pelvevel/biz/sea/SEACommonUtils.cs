@@ -11,6 +11,7 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.dataService;
+using com.pelvevel.biz.search;
 
 namespace com.pelvevel.biz.sea
 {
@@ -216,15 +217,13 @@ namespace com.pelvevel.biz.sea
             {
                 return string.Empty;
             }
-            using (Authenticator security = new Authenticator())
+            using (Authenticator security = SearchUtils.AuthenticateUser(userAlias, domain))
             {
-                security.ADServerName = domain.hostName;
-                if (!security.AuthenticateAgainstAD(domain.serviceUserName, dmConf.GetDecryptedPassword(domain.servicePassword), domain.domainName, domain.secureLDAP, 0, ""))
+                if (security == null)
                 {
-                    LogUtil.getLogger().DebugLvl("SEACommonUtils:retrieveUserSidFromAD", 1, "Directory [{0}] refused the lookup of user [{1}]", domain.domainName, userGuid);
+                    LogUtil.getLogger().DebugLvl("SEACommonUtils:retrieveUserSidFromAD", 1, "No directory lookup of user [{0}]", userGuid);
                     return string.Empty;
                 }
-                security.SearchUserName = userAlias;
                 return security.UserSID;
             }
         }
