@@ -7,6 +7,7 @@ using System.Threading;
 using CV.WebServer.Services;
 using DM2WebLib;
 using com.pelvevel.biz.legacy;
+using XmlManagedMsg;
 
 namespace com.pelvevel.biz.host
 {

@@ -1,3 +1,5 @@
+using XmlManagedMsg;
+
 namespace DM2WebLib
 {
     /// <summary>XML reading and writing of message objects, as XMLEncoder and XMLDecoder do it.</summary>

@@ -8,6 +8,7 @@ using System.Text;
 using System.Xml.Linq;
 using DM2WebLib.CustomGen;
 using DM2WebLib.DM2Cache;
+using XmlManagedMsg;
 
 namespace DM2WebLib
 {

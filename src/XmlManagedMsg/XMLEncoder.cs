@@ -5,7 +5,7 @@ using System.Text;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace DM2WebLib
+namespace XmlManagedMsg
 {
     /// <summary>
     /// Writes message objects as XML with XmlSerializer, without the XML declaration and the

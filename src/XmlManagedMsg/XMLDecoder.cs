@@ -6,7 +6,7 @@ using System.Reflection;
 using System.Xml;
 using System.Xml.Serialization;
 
-namespace DM2WebLib
+namespace XmlManagedMsg
 {
     /// <summary>
     /// Reads message objects from XML with XmlSerializer: into an object of a known type, or, given
