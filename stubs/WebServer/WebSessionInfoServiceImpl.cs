@@ -15,6 +15,7 @@ namespace CV.WebServer.Services
             public string userName;
             public string userGuid;
             public string email;
+            public string sid;
         }
 
         private static readonly object usersLock = new object();
@@ -31,11 +32,23 @@ namespace CV.WebServer.Services
                     userId = (int)u.Attribute("userId"),
                     userName = (string)u.Attribute("userName"),
                     userGuid = (string)u.Attribute("userGuid"),
-                    email = (string)u.Attribute("email")
+                    email = (string)u.Attribute("email"),
+                    sid = (string)u.Attribute("sid")
                 };
             }
             lock (usersLock)
                 usersByToken = users;
+        }
+
+        /// <summary>The users of the data, by token.</summary>
+        public static IEnumerable<SignedInUser> Users
+        {
+            get
+            {
+                GetUserForToken(null);
+                lock (usersLock)
+                    return new List<SignedInUser>(usersByToken.Values);
+            }
         }
 
         /// <summary>The user the token names, or null.</summary>
