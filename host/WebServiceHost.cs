@@ -98,11 +98,22 @@ namespace com.pelvevel.biz.host
             }
             GlobalInitializer.getLogger().DebugLvl(source, 5, "{0} {1} -> {2}", http.Request.HttpMethod, http.Request.Url.AbsolutePath, status);
             byte[] bytes = Encoding.UTF8.GetBytes(body);
-            http.Response.StatusCode = status;
-            http.Response.ContentType = status == 200 ? "text/xml; charset=utf-8" : "text/plain; charset=utf-8";
-            http.Response.ContentLength64 = bytes.Length;
-            http.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            http.Response.OutputStream.Close();
+            try
+            {
+                http.Response.StatusCode = status;
+                http.Response.ContentType = status == 200 ? "text/xml; charset=utf-8" : "text/plain; charset=utf-8";
+                http.Response.ContentLength64 = bytes.Length;
+                http.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                http.Response.Close();
+            }
+            catch (ObjectDisposedException)
+            {
+                // the server was stopped while the answer was being sent
+            }
+            catch (HttpListenerException)
+            {
+                // the caller went away
+            }
         }
 
         public void Dispose()

@@ -102,11 +102,22 @@ namespace IndexServerStandIn
                 body = new JObject { ["responseHeader"] = new JObject { ["status"] = status }, ["error"] = new JObject { ["msg"] = e.Message, ["code"] = status } }.ToString(Newtonsoft.Json.Formatting.None);
             }
             byte[] bytes = Encoding.UTF8.GetBytes(body);
-            http.Response.StatusCode = status;
-            http.Response.ContentType = contentType + "; charset=utf-8";
-            http.Response.ContentLength64 = bytes.Length;
-            http.Response.OutputStream.Write(bytes, 0, bytes.Length);
-            http.Response.OutputStream.Close();
+            try
+            {
+                http.Response.StatusCode = status;
+                http.Response.ContentType = contentType + "; charset=utf-8";
+                http.Response.ContentLength64 = bytes.Length;
+                http.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                http.Response.Close();
+            }
+            catch (ObjectDisposedException)
+            {
+                // the server was stopped while the answer was being sent
+            }
+            catch (HttpListenerException)
+            {
+                // the caller went away
+            }
         }
 
         private JObject Handle(List<string> segments, NameValueCollection query, string content, ref int status)
