@@ -1,0 +1,14 @@
+namespace DM2WebLib.Utils
+{
+    /// <summary>How the searching user signed in.</summary>
+    public enum SearchLoginType
+    {
+        Unknown = 0,
+        CommCell,
+        ForestDomain,
+        ADFR,
+        eCVC,
+        eDOMINO,
+        GDPR
+    }
+}
