@@ -18,7 +18,7 @@ using DM2WebDBDataContract;
 using DM2WebDBEntities;
 using DM2WebDBEntities.SearchAndRecall;
 using DM2WebLib;
-using DM2WebLib.Constants;
+using static DM2WebLib.Constants;
 using DM2WebLib.Utils;
 using EsaDataContract.Constants;
 using EsaDataContract.CSharp;

@@ -1,0 +1,10 @@
+namespace DM2WebLib
+{
+    public enum DCEntityType
+    {
+        PLATFORM = 1,
+        CATEGORY,
+        SUBCATEGORY,
+        REVIEWSET
+    }
+}
