@@ -33,6 +33,22 @@ namespace DM2WebLib
             return sb.ToString();
         }
 
+        /// <summary>The text with each character XML cannot hold replaced by '?'.</summary>
+        public static string EncodeInvalidXMLChar(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+                return text;
+            StringBuilder sb = new StringBuilder(text.Length);
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (char.IsHighSurrogate(text[i]) && i + 1 < text.Length && XmlConvert.IsXmlSurrogatePair(text[i + 1], text[i]))
+                    sb.Append(text[i]).Append(text[++i]);
+                else
+                    sb.Append(XmlConvert.IsXmlChar(text[i]) ? text[i] : '?');
+            }
+            return sb.ToString();
+        }
+
         /// <summary>encode writes without indentation already.</summary>
         public void SetNoIndent()
         {
