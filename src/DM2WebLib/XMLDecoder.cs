@@ -34,6 +34,27 @@ namespace DM2WebLib
             return ReadXml(xml, target);
         }
 
+        /// <summary>
+        /// Into target where given; else into the type of the namespace (in this assembly, where the
+        /// data contracts are) whose name is the root element's, or any message type of that root name.
+        /// </summary>
+        public static object ReadXml(string xml, object target, string typeNamespace, string assemblyName)
+        {
+            if (target != null)
+                return ReadXml(xml, target);
+            string rootName = getTagType(xml);
+            Type type = string.IsNullOrEmpty(typeNamespace) ? null : typeof(XMLDecoder).Assembly.GetType(typeNamespace + "." + rootName);
+            return type != null ? Decode(xml, type) : ReadXml(xml);
+        }
+
+        /// <summary>Into the type named (in the namespace given), or, with no name, as ReadXml finds it by the root element.</summary>
+        public static object Unserialize(string xml, string typeName, string typeNamespace, string assemblyName)
+        {
+            Type type = string.IsNullOrEmpty(typeName) ? null
+                : typeof(XMLDecoder).Assembly.GetType(string.IsNullOrEmpty(typeNamespace) ? typeName : typeNamespace + "." + typeName);
+            return type != null ? Decode(xml, type) : ReadXml(xml, null, typeNamespace, assemblyName);
+        }
+
         /// <summary>The name of the document's root element.</summary>
         public static string getTagType(string xml)
         {
