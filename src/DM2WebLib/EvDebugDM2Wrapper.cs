@@ -27,6 +27,13 @@ namespace DM2WebLib
             this.logLevel = logLevel;
         }
 
+        /// <summary>The logger of an application of an instance: appName.log in the log folder, at the settings' level.</summary>
+        public EvDebugDM2Wrapper(string instanceName, string appName)
+            : this(Path.Combine(dmConf.getLogFolder(), appName + ".log"), dmConf.getLogLevel())
+        {
+            Directory.CreateDirectory(dmConf.getLogFolder());
+        }
+
         public string LogFilePath
         {
             get { return logFilePath; }
@@ -75,6 +82,16 @@ namespace DM2WebLib
             Write(level, source, format, args);
         }
 
+        public void DebugLvl(string source, int level, ulong jobId, string format, params object[] args)
+        {
+            LogFunction(level, source, jobId, format, args);
+        }
+
+        public void DebugLvl(string source, DM2WebLib.Utils.LogUtil.DebugLevel level, string format, params object[] args)
+        {
+            Write((int)level, source, format, args);
+        }
+
         /// <summary>Logs an object as XML.</summary>
         public void DebugLvl(string source, int level, object obj)
         {
@@ -85,6 +102,11 @@ namespace DM2WebLib
         public void debugLvl(string source, int level, string format, params object[] args)
         {
             Write(level, source, format, args);
+        }
+
+        public void debugLvl(int level, string format, params object[] args)
+        {
+            Write(level, string.Empty, format, args);
         }
 
         public void LogFunction(int level, string source, ulong jobId, string format, params object[] args)

@@ -182,9 +182,9 @@ namespace DM2WebLib
             return Get(url, urlParams, ref errorResp);
         }
 
-        public static string Post(string url, string data, string contentType, ref string errorResp, bool logReq = false)
+        public static string Post(string url, string data, string contentType, ref string errorResp, bool logReq = false, bool logResp = false)
         {
-            return Body(HttpPostString(new HttpReq { inputUrl = url, bodyData = data, contentType = contentType, logReq = logReq }), ref errorResp);
+            return Body(HttpPostString(new HttpReq { inputUrl = url, bodyData = data, contentType = contentType, logReq = logReq, logResp = logResp }), ref errorResp);
         }
 
         public static string Delete(string url, ref string errorResp)
