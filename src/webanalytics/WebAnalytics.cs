@@ -10,7 +10,6 @@ using com.pelvevel.biz.solrDataService;
 
 using DM2WebDB;
 using DM2WebLib;
-using DM2Log = DM2WebLib.DM2Log;
 using DM2ContentIndexing;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;

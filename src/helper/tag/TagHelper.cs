@@ -23,7 +23,6 @@ using DM2WebLib.Messaging;
 using DM2WebLib.Utils;
 using Newtonsoft.Json;
 using MSCore2;
-using GenericSolrController = DM2WebLib.Utils.GenericSolrController;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
