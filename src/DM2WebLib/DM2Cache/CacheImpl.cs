@@ -42,7 +42,8 @@ namespace DM2WebLib.DM2Cache
             USERINFO,
             LOCAL_USERINFO,
             DMCacheEntity,
-            CACHE_ENTITY_REGISTRY
+            CACHE_ENTITY_REGISTRY,
+            EDiscoveryFieldInfo
         }
 
         private const char Separator = '\u0001';
