@@ -87,9 +87,10 @@ namespace DM2WebLib
             LogFunction(level, source, jobId, format, args);
         }
 
-        public void DebugLvl(string source, DM2WebLib.Utils.LogUtil.DebugLevel level, string format, params object[] args)
+        /// <summary>The level given as one of the level enums (LogUtil.DebugLevel, LogUtil.DM2LogLevel, ...).</summary>
+        public void DebugLvl(string source, Enum level, string format, params object[] args)
         {
-            Write((int)level, source, format, args);
+            Write(Convert.ToInt32(level), source, format, args);
         }
 
         /// <summary>Logs an object as XML.</summary>

@@ -7,6 +7,7 @@ using System.Collections.Concurrent;
 using System.ServiceModel.Channels;
 
 using DM2WebLib;
+using Utils = DM2WebLib.Utils;
 using DM2WebLib.HttpService;
 using DM2WebDB;
 using DM2WebDB.sea;

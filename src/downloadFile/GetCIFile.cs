@@ -19,6 +19,7 @@ namespace com.pelvevel.biz.downloadFile
     using System.ComponentModel;
     using System.Data;
     using System.IO;
+    using Utils = DM2WebLib.Utils;
     using System.Linq;
     using System.Net;
     using System.Runtime.InteropServices;

@@ -5,6 +5,7 @@ using System.Runtime.Serialization.Json;
 using AppMsg = CVXmlManagedMsgBaseStandard;
 using System.Collections.Generic;
 using DM2WebLib;
+using Utils = DM2WebLib.Utils;
 using DM2WebLib.Utils;
 using System.Web;
 using Newtonsoft.Json.Linq;
