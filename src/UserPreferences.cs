@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;
 using com.pelvevel.biz.legacy;

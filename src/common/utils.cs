@@ -18,6 +18,7 @@ using com.pelvevel.biz.container;
 using com.pelvevel.biz.container.factory;
 using com.pelvevel.biz.legacy;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;
 using databrowseMsg = com.pelvevel.generated.databrowseMsg;
 using com.pelvevel.biz.container.type;

@@ -6,6 +6,8 @@ using AppMsg;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
+using CustomGen = DM2WebLib.CustomGen;
 using DM2WebLib.Utils;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;

@@ -6,6 +6,7 @@ using AppMsg = CVXmlManagedMsgBaseStandard;
 using System.Collections.Generic;
 using DM2WebLib;
 using Utils = DM2WebLib.Utils;
+using CustomGen = DM2WebLib.CustomGen;
 using DM2WebLib.Utils;
 using System.Web;
 using Newtonsoft.Json.Linq;

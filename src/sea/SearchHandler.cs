@@ -9,6 +9,7 @@ using com.pelvevel.biz.http;
 using DM2ContentIndexingMsg;
 using DM2WebDB.sea;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using Newtonsoft.Json;
 using System.Web;
 using System.Text;

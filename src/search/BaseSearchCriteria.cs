@@ -9,6 +9,7 @@ using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.common;
 using pelvevel.utils;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using DM2WebDB;
 using DM2WebLib.Security;
 using System.Collections;

@@ -18,6 +18,7 @@ using Pelvevel.InfoRetrieval.Vsa;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using DM2WebLib.CustomGen;
 using DM2WebLib.Utils;
 using pelvevel.utils;

@@ -5,6 +5,7 @@ using com.pelvevel.biz.legacy;
 using pelvevel.utils;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using DM2WebLib.CustomGen;
 using DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;

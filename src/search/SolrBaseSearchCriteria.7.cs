@@ -6,6 +6,7 @@ namespace com.pelvevel.biz.search
     using System.Text.RegularExpressions;
     using Pelvevel.InfoRetrieval;
     using DM2WebLib.DM2Cache;
+    using DM2Cache = DM2WebLib.DM2Cache;
     using com.pelvevel.utils;
     using client = com.pelvevel.client;
     using CommonDataServices;
