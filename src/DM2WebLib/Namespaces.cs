@@ -49,7 +49,6 @@ namespace DM2WebLib.Msg { }
 namespace DM2WebLib.NFSObjectStore { }
 namespace DM2WebLib.PluginManager { }
 namespace DM2WebLib.Provider { }
-namespace DM2WebLib.Query_XML_Classes { }
 namespace DM2WebLib.Recall { }
 namespace DM2WebLib.Result_XML_Classes { }
 namespace DM2WebLib.Search { }

@@ -63,6 +63,17 @@ namespace pelvevel.utils
             return dmConf.GetGenericBoolVal("SiteEndUser", false);
         }
 
+        /// <summary>The search option flags end-user sites add to every query.</summary>
+        public static int getOptions()
+        {
+            return dmConf.GetGenericIntVal("SiteEndUserSearchOptions", 0);
+        }
+
+        public static string getQueryLanguage()
+        {
+            return dmConf.GetGenericStringVal("QueryLanguage", "en");
+        }
+
         public static bool populateOwnerAsMailBoxOwner()
         {
             return dmConf.GetGenericBoolVal("PopulateOwnerAsMailBoxOwner", false);
