@@ -20,7 +20,6 @@ using DM2ContentIndexingMsg = com.pelvevel.ContentIndexingMessages;
 using System.Threading.Tasks;
 using TMMsgMsg = CVTMMessages;
 using DM2WebDB = CVDM2WebDB;
-using DM2WebLib = CVDM2WebLib;
 using CvEntitiesMsg = CVEntitiesMessages;
 using CvEntityMgrMsg = cvEntityManagementMessages;
 using DM2Db = com.pelvevel.dataService.database;
