@@ -87,6 +87,11 @@ namespace DM2WebLib
             LogFunction(level, source, jobId, format, args);
         }
 
+        public void DebugLvl(string source, long level, string format, params object[] args)
+        {
+            Write((int)level, source, format, args);
+        }
+
         /// <summary>The level given as one of the level enums (LogUtil.DebugLevel, LogUtil.DM2LogLevel, ...).</summary>
         public void DebugLvl(string source, Enum level, string format, params object[] args)
         {

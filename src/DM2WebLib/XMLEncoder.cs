@@ -22,11 +22,16 @@ namespace DM2WebLib
 
         public static string encode(object obj)
         {
+            return encode(obj, false);
+        }
+
+        public static string encode(object obj, bool indent)
+        {
             if (obj == null)
                 return string.Empty;
             XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
             ns.Add(string.Empty, string.Empty);
-            XmlWriterSettings settings = new XmlWriterSettings { OmitXmlDeclaration = true, Encoding = new UTF8Encoding(false) };
+            XmlWriterSettings settings = new XmlWriterSettings { OmitXmlDeclaration = true, Encoding = new UTF8Encoding(false), Indent = indent };
             StringBuilder sb = new StringBuilder();
             using (XmlWriter writer = XmlWriter.Create(sb, settings))
                 GetSerializer(obj.GetType()).Serialize(writer, obj, ns);
