@@ -1,7 +1,10 @@
 using System;
 using System.Collections;
+using System.Data;
 using System.IO;
+using System.Linq;
 using System.Text;
+using DM2ContentIndexingMsg;
 using DM2WebLib;
 
 namespace pelvevel.utils
@@ -123,6 +126,53 @@ namespace pelvevel.utils
                 DM2WebLib.Utils.LogUtil.getLogger().logException("WebUtilities:createTextWriter", e);
                 return null;
             }
+        }
+
+        /// <summary>A directory provider of the management server (a row of dmSecurity.GetProvider) as domain information.</summary>
+        public static DomainInfo GetDomainInfo(DataRow provider, bool includePassword)
+        {
+            return new DomainInfo
+            {
+                id = Convert.ToInt32(provider["id"]),
+                domainName = Convert.ToString(provider["name"]),
+                serviceType = Convert.ToInt32(provider["serviceType"]),
+                serviceUserName = Convert.ToString(provider["userName"]),
+                servicePassword = includePassword ? Convert.ToString(provider["password"]) : null,
+                hostName = Convert.ToString(provider["host"])
+            };
+        }
+
+        /// <summary>The provider of the domain, service password included; null where the domain is unknown.</summary>
+        public static DomainInfo GetFullDomainInfo(string domainName)
+        {
+            DataRow provider = new DM2WebDB.dmSecurity().GetProvider(domainName).FirstOrDefault();
+            return provider == null ? null : GetDomainInfo(provider, true);
+        }
+
+        public static DomainInfo GetDomainItem(string domainName)
+        {
+            DataRow provider = new DM2WebDB.dmSecurity().GetProvider(domainName).FirstOrDefault();
+            return provider == null ? null : GetDomainInfo(provider, false);
+        }
+
+        /// <summary>The domain information as the management server knows it, or as given where it knows no such domain.</summary>
+        public static DomainInfo populateUserDomainInformation(DomainInfo domain, bool includePassword)
+        {
+            DataRow provider = domain == null ? null : new DM2WebDB.dmSecurity().GetProvider(domain.domainName).FirstOrDefault();
+            return provider == null ? domain : GetDomainInfo(provider, includePassword);
+        }
+
+        /// <summary>The management server's own user directory (its local users), as a domain.</summary>
+        public static DomainInfo GetCSDomainInfo()
+        {
+            return new DomainInfo { domainName = dmConf.GetGenericStringVal("CommCellName", dmConf.getCommServHostName()), isCS = true };
+        }
+
+        /// <summary>The guids of the user's groups, separated by commas.</summary>
+        public static string GetUserGroups(string userGuid)
+        {
+            int authType = 0;
+            return new DM2WebDB.dmSecurity().getGroupsForUserAndServiceType(userGuid, ref authType);
         }
     }
 }
