@@ -126,7 +126,6 @@ namespace DM2WebLib
                 return null;
             return new CVFileInfo
             {
-                FullName = Path.GetFullPath(path),
                 Directory = Path.GetDirectoryName(Path.GetFullPath(path)),
                 FileName = Path.GetFileName(path),
                 Extension = Path.GetExtension(path),

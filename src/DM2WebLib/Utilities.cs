@@ -10,8 +10,8 @@ using System.Security;
 namespace DM2WebLib
 {
     /// <summary>
-    /// Time, guid, name and app-type helpers. The app types of each family are settings (ids
-    /// separated by commas) whose defaults are the ids the code itself names.
+    /// Time, guid, name and app-type helpers. The app types of each family (and the data types of
+    /// mail) are settings, ids separated by commas, whose defaults are the ids the code itself names.
     /// </summary>
     public static class Utilities
     {
@@ -19,7 +19,12 @@ namespace DM2WebLib
 
         private static HashSet<int> AppTypes(string family, string defaultIds)
         {
-            return new HashSet<int>(dmConf.GetGenericStringVal(family + "AppTypes", defaultIds)
+            return Ids(family + "AppTypes", defaultIds);
+        }
+
+        private static HashSet<int> Ids(string key, string defaultIds)
+        {
+            return new HashSet<int>(dmConf.GetGenericStringVal(key, defaultIds)
                 .Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(id => int.Parse(id.Trim(), CultureInfo.InvariantCulture)));
         }
 
@@ -45,7 +50,7 @@ namespace DM2WebLib
 
         public static bool isEmailTypeIDA(int appType, int dataType)
         {
-            return isEmailTypeIDA(appType) || AppTypes("EmailData", string.Empty).Contains(dataType);
+            return isEmailTypeIDA(appType) || Ids("EmailDataTypes", "5").Contains(dataType);
         }
 
         public static bool isLotusNotesTypeIDA(int appType) { return AppTypes("LotusNotes", "90").Contains(appType); }
