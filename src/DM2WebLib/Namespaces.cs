@@ -53,7 +53,6 @@ namespace DM2WebLib.Recall { }
 namespace DM2WebLib.Result_XML_Classes { }
 namespace DM2WebLib.Search { }
 namespace DM2WebLib.Search.Utils { }
-namespace DM2WebLib.Security { }
 namespace DM2WebLib.SolrInterface { }
 namespace DM2WebLib.UnManagedWrappers { }
 namespace DM2WebLib.Utils.Email { }

@@ -1,5 +1,6 @@
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using System.Linq;
@@ -155,11 +156,27 @@ namespace pelvevel.utils
             return provider == null ? null : GetDomainInfo(provider, false);
         }
 
-        /// <summary>The domain information as the management server knows it, or as given where it knows no such domain.</summary>
-        public static DomainInfo populateUserDomainInformation(DomainInfo domain, bool includePassword)
+        /// <summary>The user's domain filled in from the management server's provider of it; as given where it has none.</summary>
+        public static UserDomainItem populateUserDomainInformation(UserDomainItem item, bool includePassword)
         {
-            DataRow provider = domain == null ? null : new DM2WebDB.dmSecurity().GetProvider(domain.domainName).FirstOrDefault();
-            return provider == null ? domain : GetDomainInfo(provider, includePassword);
+            DomainInfo domain = includePassword ? GetFullDomainInfo(item.Domain) : GetDomainItem(item.Domain);
+            if (domain != null)
+            {
+                item.ServiceType = domain.serviceType;
+                item.ADServer = domain.hostName;
+                item.ServiceUser = domain.serviceUserName;
+                item.ServicePass = domain.servicePassword;
+                item.UseSecureLDAP = domain.secureLDAP;
+            }
+            return item;
+        }
+
+        /// <summary>The guids of the groups the directory found for the searched user (and of their member groups where asked).</summary>
+        public static List<string> getGroupsFromAD(DM2WebLib.Security.Authenticator directory, bool includeMemberGroups)
+        {
+            IEnumerable<string> guids = (directory.ADUserAndGroupGUIDs ?? string.Empty).Split(';')
+                .Concat(includeMemberGroups ? (directory.ADGroupMembersGUIDs ?? string.Empty).Split(';') : Enumerable.Empty<string>());
+            return guids.Where(g => g.Length > 0 && !string.Equals(g, directory.ADUserGUID, StringComparison.OrdinalIgnoreCase)).Distinct(StringComparer.OrdinalIgnoreCase).ToList();
         }
 
         /// <summary>The management server's own user directory (its local users), as a domain.</summary>
