@@ -191,5 +191,32 @@ namespace pelvevel.utils
             int authType = 0;
             return new DM2WebDB.dmSecurity().getGroupsForUserAndServiceType(userGuid, ref authType);
         }
+
+        /// <summary>
+        /// Connects the UNC share with the user (DOMAIN\user or user) and password (as stored where
+        /// isPasswordEncrypted); null, with the reason, where that fails.
+        /// </summary>
+        public static DM2WebLib.UnManagedWrappers.NetworkConnection MakeConnectionToSharedFolder(string path, string userName, string password,
+            bool isPasswordEncrypted, out bool isConnected, out string errorMessage)
+        {
+            string plainPassword = isPasswordEncrypted ? dmConf.GetDecryptedPassword(password) : password;
+            int slash = (userName ?? string.Empty).IndexOf('\\');
+            System.Net.NetworkCredential credential = slash < 0 ? new System.Net.NetworkCredential(userName, plainPassword)
+                : new System.Net.NetworkCredential(userName.Substring(slash + 1), plainPassword, userName.Substring(0, slash));
+            try
+            {
+                DM2WebLib.UnManagedWrappers.NetworkConnection connection = new DM2WebLib.UnManagedWrappers.NetworkConnection(path, credential);
+                isConnected = true;
+                errorMessage = string.Empty;
+                return connection;
+            }
+            catch (System.ComponentModel.Win32Exception e)
+            {
+                isConnected = false;
+                errorMessage = e.Message;
+                DM2WebLib.Utils.LogUtil.getLogger().DebugLvl("WebUtilities:MakeConnectionToSharedFolder", 1, "Connecting [{0}] as [{1}] failed: {2}", path, userName, e.Message);
+                return null;
+            }
+        }
     }
 }
