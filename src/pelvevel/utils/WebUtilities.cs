@@ -218,5 +218,12 @@ namespace pelvevel.utils
                 return null;
             }
         }
+
+        /// <summary>Sends the request to the management server's XML interface; its reply read into response, or null where the call fails.</summary>
+        public static T invokeAppMgrApi<T>(object request, T response, ref GenericResp resp, HandleXMLReqInterface appMgr, uint messageTag) where T : class
+        {
+            string reply = appMgr.Invoke(typeof(T).Name, XMLHelper.encode(request), messageTag, ref resp, string.Empty);
+            return string.IsNullOrEmpty(reply) ? null : (T)XMLHelper.ReadXml(reply, response);
+        }
     }
 }
