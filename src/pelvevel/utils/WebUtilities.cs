@@ -225,5 +225,19 @@ namespace pelvevel.utils
             string reply = appMgr.Invoke(typeof(T).Name, XMLHelper.encode(request), messageTag, ref resp, string.Empty);
             return string.IsNullOrEmpty(reply) ? null : (T)XMLHelper.ReadXml(reply, response);
         }
+
+        /// <summary>The index server a query layer talks to for the engine (under the context path where given).</summary>
+        public static Pelvevel.InfoRetrieval.HostInfo mapEngineInfo(CIServer engine, string context)
+        {
+            return new Pelvevel.InfoRetrieval.HostInfo
+            {
+                Name = engine.clientName,
+                ID = engine.cloudID.ToString(),
+                Host = engine.hostName,
+                Port = (uint)engine.basePort,
+                URL = engine.cIServerURL,
+                Context = context
+            };
+        }
     }
 }
