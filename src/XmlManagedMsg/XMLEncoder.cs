@@ -22,14 +22,35 @@ namespace XmlManagedMsg
 
         public static string encode(object obj)
         {
+            return encode(obj, false);
+        }
+
+        public static string encode(object obj, bool indent)
+        {
             if (obj == null)
                 return string.Empty;
             XmlSerializerNamespaces ns = new XmlSerializerNamespaces();
             ns.Add(string.Empty, string.Empty);
-            XmlWriterSettings settings = new XmlWriterSettings { OmitXmlDeclaration = true, Encoding = new UTF8Encoding(false) };
+            XmlWriterSettings settings = new XmlWriterSettings { OmitXmlDeclaration = true, Encoding = new UTF8Encoding(false), Indent = indent };
             StringBuilder sb = new StringBuilder();
             using (XmlWriter writer = XmlWriter.Create(sb, settings))
                 GetSerializer(obj.GetType()).Serialize(writer, obj, ns);
+            return sb.ToString();
+        }
+
+        /// <summary>The text with each character XML cannot hold replaced by '?'.</summary>
+        public static string EncodeInvalidXMLChar(string text)
+        {
+            if (string.IsNullOrEmpty(text))
+                return text;
+            StringBuilder sb = new StringBuilder(text.Length);
+            for (int i = 0; i < text.Length; i++)
+            {
+                if (char.IsHighSurrogate(text[i]) && i + 1 < text.Length && XmlConvert.IsXmlSurrogatePair(text[i + 1], text[i]))
+                    sb.Append(text[i]).Append(text[++i]);
+                else
+                    sb.Append(XmlConvert.IsXmlChar(text[i]) ? text[i] : '?');
+            }
             return sb.ToString();
         }
 

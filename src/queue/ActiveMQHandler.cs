@@ -5,6 +5,8 @@ using System.Runtime.Serialization.Json;
 using AppMsg = CVXmlManagedMsgBaseStandard;
 using System.Collections.Generic;
 using DM2WebLib;
+using Utils = DM2WebLib.Utils;
+using CustomGen = DM2WebLib.CustomGen;
 using DM2WebLib.Utils;
 using System.Web;
 using Newtonsoft.Json.Linq;

@@ -6,6 +6,7 @@ namespace com.pelvevel.biz.search
     using System.Text.RegularExpressions;
     using Pelvevel.InfoRetrieval;
     using DM2WebLib.DM2Cache;
+    using DM2Cache = DM2WebLib.DM2Cache;
     using global::com.pelvevel.utils;
     using client = global::com.pelvevel.client;
     using CommonDataServices;
