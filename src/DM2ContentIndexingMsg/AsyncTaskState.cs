@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum AsyncTaskState
+    {
+        COMPLETED,
+        IN_PROGERSS,
+        QUEUED
+    }
+}

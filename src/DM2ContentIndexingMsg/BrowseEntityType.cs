@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum BrowseEntityType
+    {
+        emailbrowser,
+        filebrowser
+    }
+}

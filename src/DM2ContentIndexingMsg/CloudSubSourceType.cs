@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum CloudSubSourceType
+    {
+        DATA_ANALYTICS_NONE,
+        SUBSOURCE_NONE
+    }
+}

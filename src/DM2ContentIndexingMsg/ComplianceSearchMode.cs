@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum ComplianceSearchMode
+    {
+        ARCHIVE_ONLY,
+        CASE_ONLY
+    }
+}

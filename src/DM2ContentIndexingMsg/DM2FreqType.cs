@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum DM2FreqType
+    {
+        FREQ_ONETIME,
+        FREQ_WEEKLY
+    }
+}

@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum DataFields
+    {
+        EDF_ADD_EDIT_DATA_SOURCE
+    }
+}

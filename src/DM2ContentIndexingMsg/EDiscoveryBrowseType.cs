@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum EDiscoveryBrowseType
+    {
+        BACKEDUP_SUBCLIENTS,
+        browseagents,
+        cvEDiscoveryBrowseType_BackupSet
+    }
+}

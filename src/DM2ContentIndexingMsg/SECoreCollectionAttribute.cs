@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum SECoreCollectionAttribute
+    {
+        SEARCH_UI_INDEX_COLLECTION
+    }
+}

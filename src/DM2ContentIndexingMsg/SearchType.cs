@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum SearchType
+    {
+        DM_SEARCH_INDEX_V2_ACS,
+        FACET
+    }
+}

@@ -1,0 +1,13 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum SiteMode
+    {
+        Browse,
+        COMPLIANCE,
+        ENDUSER,
+        EndUser,
+        NotSpecified,
+        SearchAdmin,
+        WebConsole
+    }
+}
