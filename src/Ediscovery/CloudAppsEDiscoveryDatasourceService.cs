@@ -5,7 +5,7 @@ using com.pelvevel.biz.common;
 using CvEntitiesMsg = CVXmlManagedMsg.CvEntitiesMsg;
 using TMMsg = CVXmlManagedMsg.XmlManagedTMMsg;
 using AppMsg = CVXmlManagedMsg.XmlManagedApplicationMsg;
-using DM2ContentIndexingMsg = CVXmlManagedMsg.XmlManagedDM2ContentIndexingMsg;
+using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -9,7 +9,7 @@ using CvXmlMessageAPI;
 using CvXmlMessageAPI.IndexingJobTask;
 using AppMsg = CvXmlMessageAPI.Application.Application;
 using CvEntitiesMsg = CvXmlMessageAPI.Application.Entities;
-using DM2ContentIndexingMsg = CvXmlMessageAPI.Application.ContentIndexing;
+using DM2ContentIndexingMsg;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.sea;
 using static com.pelvevel.biz.Ediscovery.Constants;

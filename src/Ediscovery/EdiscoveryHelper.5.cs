@@ -14,7 +14,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using XmlManagedMsg;
-using static DM2ContentIndexingMsg.UserAndGroupData;
 
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -7,7 +7,7 @@ namespace com.pelvevel.biz.Ediscovery
     using AppMsg = Appliance.XmlManagedMsg;
     using ApiMsg = ApiMsgModule;
     using DM2WebDB = DM2WebDBModule;
-    using DM2ContentIndexingMsg = DMWSDataContractModule;
+    using DM2ContentIndexingMsg;
     using IdaMsg = IdaMsgModule;
     using Newtonsoft.Json.Linq;
     using DM2WebLib;

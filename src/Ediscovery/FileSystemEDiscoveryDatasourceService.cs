@@ -15,7 +15,7 @@ using DM2WebLib;
 using AppMsg = CVXmlManagedMsg.XmlManagedApplicationMsg;
 using CVCommonEnum = CVIRWebServiceConstants.CVCommonEnumMsg;
 using DM2WebLib.Utils;
-using DM2ContentIndexingMsg = CVXmlManagedMsg.XmlManagedDM2ContentIndexingMsg;
+using DM2ContentIndexingMsg;
 using IndexingMsg = CVXmlManagedMsg.XmlManagedIndexingMsg;
 using CVRecall.Messaging.RecallServiceCore.DataContract;
 using CVWebServiceCore.ACLManager.DataContract;

@@ -7,7 +7,7 @@ using System.IO;
 using System.IO.Compression;
 
 using com.pelvevel.commonmsg;
-using DM2ContentIndexingMsg = com.pelvevel.contentindexing.message;
+using DM2ContentIndexingMsg;
 using WebReportMsg = com.pelvevel.webreportmsg;
 using DM2ContentIndexingDataContract = com.pelvevel.contentindexing.datacontract;
 using DM2WebDB = com.pelvevel.webreportsql;

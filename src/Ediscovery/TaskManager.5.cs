@@ -15,8 +15,7 @@ using DM2WebLib;
 using DM2WebLib.DM2Cache;
 using ICSharpCode.SharpZipLib.Zip;
 using AppMsg = CvXmlMsg.AppManagerResponse;
-using DM2ContentIndexingDataContract = DM2ContentIndexingMsg.DM2ContentIndexingDataContract;
-using CvXmlMsg.DM2ContentIndexingMsg;
+using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -7,8 +7,6 @@ using System.IO;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 using DM2ContentIndexingMsg;
-using DM2ContentIndexingMsg.Common;
-using DM2ContentIndexingMsg.Solr;
 using DM2WebDB;
 using DM2WebDB.sea;
 using Pelvevel.InfoRetrieval.Enums;

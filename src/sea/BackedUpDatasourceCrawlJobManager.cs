@@ -16,7 +16,7 @@ using Newtonsoft.Json;
 using JobManagerDataContract = Pelvevel.Modules.JobManager.Contracts.DataContractImplementation;
 using JobManagerInterface = Pelvevel.Modules.JobManager.Interface;
 using Pelvevel.Core.Infra.TransferObjects.ExceptionHandling;
-using DM2ContentIndexingMsg = com.pelvevel.ContentIndexingMessages;
+using DM2ContentIndexingMsg;
 using System.Threading.Tasks;
 using TMMsgMsg = CVTMMessages;
 using DM2WebDB = CVDM2WebDB;

@@ -18,7 +18,6 @@ using ServerCommonDef;
 using DM2WebLib.Utils;
 using QAPI.Constants;
 using com.pelvevel.ua.sea;
-using Constants = DM2ContentIndexingMsg.Constants;
 using com.pelvevel.constants;
 using WebScaleShared;
 using AppMsg;

@@ -20,7 +20,6 @@ using com.pelvevel.biz.sea.QAPIInt.DataProtection;
 using com.pelvevel.biz.common;
 using DM2GenericResp = DM2ContentIndexingMsg.DM2GenericResp;
 using static com.pelvevel.biz.sea.SeaConstants;
-using static DM2ContentIndexingMsg.SearchHealthConst;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using System.Net.Http;
 using ServiceRef = com.pelvevel.swig.csharp.proxies.process.ServiceRef;

@@ -14,7 +14,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Net.Http;
 using static com.pelvevel.biz.sea.SeaConstants;
-using static DM2ContentIndexingMsg.ContentIndexingMsg;
 using System.Data;
 using JobManagerDataContract;
 using DM2WebDB.sea;

@@ -15,7 +15,6 @@ using System.Text;
 using XmlManagedMsg;
 using static AppMsg;
 using static CvEntitiesMsg.ClientEntity;
-using static DM2ContentIndexingMsg.DM2ConstantsMsg;
 using static TMMsgMsg;
 
 namespace com.pelvevel.biz.sea

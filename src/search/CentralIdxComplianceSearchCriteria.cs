@@ -1,5 +1,5 @@
 using AppMsg = AppMsgStandard.SearchIndexMsg;
-using DM2ContentIndexingMsg = DM2ContentIndexingMsgStandard.DM2ContentIndexing;
+using DM2ContentIndexingMsg;
 using System.Xml.Serialization;
 using Pelvevel.SearchEngine;
 using Pelvevel.SearchIndex.Common;

@@ -9,7 +9,7 @@ using com.pelvevel.biz.legacy;
 using com.pelvevel.dm2w.lib;
 using AppMsg = Pelvevel.InfoRetrieval.InputMessages.Files;
 using DM2WebLib = com.pelvevel.dm2w.lib.dms2;
-using DM2ContentIndexingMsg = Pelvevel.InfoRetrieval.ContentIndexing.Messages;
+using DM2ContentIndexingMsg;
 using HPUtils = Pelvevel.InfoRetrieval.HPUtils;
 using System.Web;
 

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AppMsg = AppMsgStandard.SearchIndexMsg;
-using DM2ContentIndexingMsg = DM2ContentIndexingMsgStandard.DM2ContentIndexing;
+using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.InfoRetrieval.Requests;
 using DM2WebService;

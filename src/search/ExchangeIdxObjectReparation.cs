@@ -5,7 +5,7 @@ using Pelvevel.InfoRetrieval.Requests;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
 using DM2WebService;
-using DM2ContentIndexingMsg = DM2ContentIndexingMsgStandard.DM2ContentIndexing;
+using DM2ContentIndexingMsg;
 using AppMsg = AppMsgStandard.SearchIndexMsg;
 using XmlManagedMsg = CVXmlManagedMsgStandard.CVXmlManagedMsg;
 using System.Xml.Serialization;

@@ -9,7 +9,6 @@ using Constants = com.pelvevel.biz.util.Constants;
 using System.Linq;
 using DM2WebDB;
 using DM2WebLib;
-using DM2ContentIndexingMsg.IndexingHandler;
 
 namespace com.pelvevel.biz.search
 {

@@ -7,7 +7,7 @@ using DM2WebDB;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
 using DM2WebLib.Utils;
-using Msg::DM2ContentIndexingMsg;
+using DM2ContentIndexingMsg;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -19,11 +19,11 @@ using GResultItem = Contract::DM2ContentIndexingDataContract.GResultItem;
 using GResultItems = Contract::DM2ContentIndexingDataContract.GResultItems;
 using CVSearchResp = Contract::DM2ContentIndexingDataContract.CVSearchResp;
 using Error = Contract::DM2ContentIndexingDataContract.Error;
-using CVSearchGroup = Msg::DM2ContentIndexingMsg.CVSearchGroup;
-using CVSearchFilter = Msg::DM2ContentIndexingMsg.CVSearchFilter;
-using FieldValue = Msg::DM2ContentIndexingMsg.FieldValue;
-using Value = Msg::DM2ContentIndexingMsg.Value;
-using DMItemInfo = Msg::DM2ContentIndexingMsg.DMItemInfo;
+using CVSearchGroup = DM2ContentIndexingMsg.CVSearchGroup;
+using CVSearchFilter = DM2ContentIndexingMsg.CVSearchFilter;
+using FieldValue = DM2ContentIndexingMsg.FieldValue;
+using Value = DM2ContentIndexingMsg.Value;
+using DMItemInfo = DM2ContentIndexingMsg.DMItemInfo;
 
 namespace com.pelvevel.biz.search
 {

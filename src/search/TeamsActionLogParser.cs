@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using AppMsg=AppMsgStandard.SearchIndexMsg;
 using IndexingMsg=IndexingMsgStandard.DM2Indexing;
 using IdxMetadataMsg=IndexingMetadataMsgStandard.DM2IdxMetadata;
-using DM2ContentIndexingMsg=DM2ContentIndexingMsgStandard.DM2ContentIndexing;
+using DM2ContentIndexingMsg;
 using XmlManagedMsg=CVXmlManagedMsgStandard.CVXmlManagedMsg;
 using ICSharpCode.SharpZipLib.Tar;
 using Pelvevel.InfoRetrieval;

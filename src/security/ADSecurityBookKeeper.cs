@@ -4,7 +4,7 @@ using System.Linq;
 
 using ADEntitySearchMsg = com.pelvevel.wsobjects.ADEntitySearch;
 using CvAuthMsg = com.pelvevel.wsobjects.authentication;
-using DM2ContentIndexingMsg = com.pelvevel.wsobjects.contentindexing;
+using DM2ContentIndexingMsg;
 
 using DM2WebLib.Security;
 using com.pelvevel.biz.legacy;

@@ -30,8 +30,6 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Resources;
-using static com.pelvevel.indexingmsg.DM2ContentIndexingMsg;
-using static DM2ContentIndexingMsg.DM2ContentIndexingMsg;
 using com.pelvevel.biz.legacy.guimsg;
 using com.pelvevel.entities;
 using com.pelvevel.biz.extensions;

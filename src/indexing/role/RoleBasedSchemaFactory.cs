@@ -2,7 +2,7 @@ using DM2WebDB.dbIndexing;
 
 using com.pelvevel.biz.sea.DCubeDataContract;
 
-using static DM2ContentIndexingMsg.BaseMsg;
+using DM2ContentIndexingMsg;
 
 using static com.pelvevel.biz.indexing.schema.ContentStoreBaseSchemaAttribute;
 
