@@ -2,6 +2,7 @@ namespace DM2ContentIndexingMsg
 {
     public enum AnalyticsJobPhase
     {
-        TRAINING
+        TRAINING,
+        DATA_CREATION
     }
 }

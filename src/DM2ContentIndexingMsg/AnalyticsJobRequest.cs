@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class AnalyticsJobRequest
     {
+        public int id;
+        public AnalyticsJobPhase jobPhase;
+        public string name;
+        public string solrURL;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class AnalyzeDataReq
     {
+        public string analyzeDataOption;
+        public string containerId;
     }
 }

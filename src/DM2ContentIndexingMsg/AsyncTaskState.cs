@@ -4,6 +4,10 @@ namespace DM2ContentIndexingMsg
     {
         COMPLETED,
         IN_PROGERSS,
-        QUEUED
+        QUEUED,
+        ERROR,
+        FAILED,
+        IN_PROGRESS,
+        SUBMITTED
     }
 }

@@ -2,6 +2,7 @@ namespace DM2ContentIndexingMsg
 {
     public enum AsyncTaskType
     {
-        SEARCHUPDATE_TASK
+        SEARCHUPDATE_TASK,
+        SEARCH_AND_UPDATE_FOR_USER
     }
 }

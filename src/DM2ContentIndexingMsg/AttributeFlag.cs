@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class AttributeFlag
     {
+        public bool disabled;
+        public bool hidden;
+        public bool system;
     }
 }

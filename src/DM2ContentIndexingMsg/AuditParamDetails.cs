@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class AuditParamDetails
     {
+        public List<string> paramDatas;
+        public int paramMsgId;
     }
 }

@@ -5,5 +5,13 @@ namespace DM2ContentIndexingMsg
 {
     public class BrowseData
     {
+        public BrowseAdvancedData advancedData;
+        public List<BrowseData> browseData;
+        public BrowseItemFlags flags;
+        public string folderName;
+        public string fullPath;
+        public string modificationTime;
+        public string path;
+        public string size;
     }
 }

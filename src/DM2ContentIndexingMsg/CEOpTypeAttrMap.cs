@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class CEOpTypeAttrMap
     {
+        public string attrKey;
+        public string attrValue;
     }
 }

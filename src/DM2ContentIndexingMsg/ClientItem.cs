@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class ClientItem
     {
+        public uint id;
+        public string name;
     }
 }

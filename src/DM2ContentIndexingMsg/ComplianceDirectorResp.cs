@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class ComplianceDirectorResp
     {
+        public int errorCode;
+        public string errorString;
+        public int jobId;
     }
 }

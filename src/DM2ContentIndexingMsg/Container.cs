@@ -5,5 +5,12 @@ namespace DM2ContentIndexingMsg
 {
     public class Container
     {
+        public string attribute;
+        public int cloudId;
+        public string containerFullName;
+        public string containerGuid;
+        public int containerId;
+        public string containerName;
+        public string containerType;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class ContainerTags
     {
+        public Container container;
+        public List<Tag> tags;
     }
 }

@@ -5,5 +5,13 @@ namespace DM2ContentIndexingMsg
 {
     public class CreateCollectionReq
     {
+        public int attribute;
+        public CIServer ciserver;
+        public string collectionName;
+        public string description;
+        public string maxFieldCount;
+        public string schemaType;
+        public CloudSourceType sourceType;
+        public CloudSubSourceType subsourceType;
     }
 }

@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class CvAdvancedSearchGroup
     {
+        public List<CVSearchGroup> commonFilter;
+        public CVSearchKeyword cvSearchKeyword;
+        public List<CVSearchGroup> fileFilter;
+        public List<CVGalaxySecurityGroup> galaxyFilter;
     }
 }
