@@ -1,9 +1,12 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
-    public class CVComparisonOperator
+    public enum CVComparisonOperator
     {
+        OP_EQUALS,
+        OP_LESS,
+        OP_LESSOREQ,
+        OP_MORE,
+        OP_MOREOREQ,
+        OP_UNKNOWN
     }
 }

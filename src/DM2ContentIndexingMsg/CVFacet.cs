@@ -5,5 +5,11 @@ namespace DM2ContentIndexingMsg
 {
     public class CVFacet
     {
+        public List<CVFacetBin> bins;
+        public long count;
+        public string friendlyName;
+        public string ID;
+        public string name;
+        public string valType;
     }
 }

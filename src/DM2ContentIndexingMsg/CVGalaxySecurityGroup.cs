@@ -5,5 +5,11 @@ namespace DM2ContentIndexingMsg
 {
     public class CVGalaxySecurityGroup
     {
+        public List<int> appIdList;
+        public string applicationType;
+        public int ccn;
+        public List<CVGalaxySecurityClient> clients;
+        public bool searchByAppTypeGroupNames;
+        public SearchType searchType;
     }
 }

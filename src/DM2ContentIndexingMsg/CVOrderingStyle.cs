@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
-    public class CVOrderingStyle
+    public enum CVOrderingStyle
     {
+        OS_ALPHABETICALASC,
+        OS_NUMERIC,
+        OS_RECENCYBASED,
+        OS_UNKNOWN
     }
 }

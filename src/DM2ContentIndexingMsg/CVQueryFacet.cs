@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class CVQueryFacet
     {
+        public string binOp;
+        public CVFacet facet;
+        public CVOrderingStyle resultOrdering;
     }
 }

@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class CVResponseFacet
     {
+        public CVOrderingStyle appliedOrdering;
+        public CVFacet facet;
+        public string score;
     }
 }

@@ -5,5 +5,10 @@ namespace DM2ContentIndexingMsg
 {
     public class CVSchema
     {
+        public string defaultSearchField;
+        public List<CVSchemaField> dynSchemaFields;
+        public List<string> fieldTypes;
+        public List<CVSchemaField> schemaFields;
+        public string uniqueKey;
     }
 }

@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class CVSearchFilter
     {
+        public List<FieldValue> filters;
+        public IRBooleanOperator interFilterOP;
+        public global::DM2ContentIndexingDataContract.ShareFolder shareFolder;
     }
 }

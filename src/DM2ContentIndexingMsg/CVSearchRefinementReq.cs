@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class CVSearchRefinementReq
     {
+        public string engineID;
+        public string facetOp;
+        public List<CVQueryFacet> facets;
+        public string ID;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class CVSimpleSearchResp
     {
+        public List<Error> errList;
+        public string searchResult;
     }
 }

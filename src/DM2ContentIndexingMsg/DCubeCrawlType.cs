@@ -19,6 +19,22 @@ namespace DM2ContentIndexingMsg
         LIVE_CRAWL,
         LiveBrowse,
         LiveCrawl,
-        Unknown
+        Unknown,
+        BACKED_UP_V2_INDEXING,
+        CONTENT_EXTRACTION,
+        CRAWL_AZURE_FS,
+        DCCT_ACTIVEFULLCRAWL,
+        DCCT_FULLCRAWL,
+        DCCT_ONEDRIVEFULLCRAWLATTRIBUTE,
+        DCCT_SHAREFILE,
+        DCUBE_ONLINE_CRAWL,
+        FILE_ANALYTICS_ONLY,
+        FOLDERS,
+        FULL_CRAWL,
+        HUO2,
+        IMPORT_INDEX,
+        NONE,
+        ONLINE_CRAWL,
+        USERSGROUP_ORG
     }
 }

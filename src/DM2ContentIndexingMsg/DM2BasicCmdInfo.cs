@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2BasicCmdInfo
     {
+        public string createdByGuid;
+        public string createdByName;
+        public string modifiedByGuid;
+        public string modifiedByName;
     }
 }

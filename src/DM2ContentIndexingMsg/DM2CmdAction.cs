@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdAction
     {
+        public string actionName;
+        public string aid;
+        public string paramValues;
     }
 }

@@ -6,6 +6,23 @@ namespace DM2ContentIndexingMsg
         displayOptions,
         forceCopyOnOpen,
         messageActions,
-        openBehaviour
+        openBehaviour,
+        cacheDir,
+        cacheFiles,
+        cacheMedia,
+        ciLogLevel,
+        enableCaching,
+        install32BitHash,
+        installer32BitPath,
+        installerPath,
+        installHash,
+        maxCacheSize,
+        maxConcurrentCrawlers,
+        minAvailMemory,
+        minCacheStoreTime,
+        minMemoryUsage,
+        msiInstaller,
+        msiInstallerPath,
+        updateInterval
     }
 }

@@ -5,5 +5,6 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdDeleteReq
     {
+        public List<int> commandIds;
     }
 }

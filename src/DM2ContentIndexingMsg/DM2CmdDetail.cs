@@ -5,5 +5,11 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdDetail
     {
+        public string action;
+        public string commandId;
+        public string modifiedTime;
+        public List<DM2CmdRunInfo> otherRuns;
+        public string paramValues;
+        public int runid;
     }
 }

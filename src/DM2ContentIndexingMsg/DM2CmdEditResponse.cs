@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdEditResponse
     {
+        public GetAdvanceSearchGroupDataResp actions;
+        public string basicInfo;
+        public Error error;
+        public string users;
     }
 }

@@ -5,5 +5,10 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdInfo
     {
+        public List<DM2CmdAction> actions;
+        public DM2BasicCmdInfo basicInfo;
+        public Error error;
+        public List<string> runs;
+        public List<DM2CmdTarget> users;
     }
 }

@@ -5,5 +5,6 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdInfoList
     {
+        public List<DM2CmdInfo> cmds;
     }
 }

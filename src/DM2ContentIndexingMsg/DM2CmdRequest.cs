@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdRequest
     {
+        public string clientType;
+        public string modifiedTime;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdRunInfo
     {
+        public string runid;
+        public string runtime;
     }
 }

@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdValidateActionResp
     {
+        public Error error;
+        public List<DM2CmdValidateActionParamError> invalidParams;
+        public List<DM2CmdParameter> specialParams;
     }
 }

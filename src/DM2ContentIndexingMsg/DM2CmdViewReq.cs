@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdViewReq
     {
+        public string orderBy;
+        public string pagesize;
+        public string start;
     }
 }

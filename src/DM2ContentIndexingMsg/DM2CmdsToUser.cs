@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdsToUser
     {
+        public List<DM2CmdDetail> commands;
+        public bool forceADLookup;
+        public string ownerGuid;
+        public string users;
     }
 }

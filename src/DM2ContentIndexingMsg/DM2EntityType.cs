@@ -1,9 +1,13 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
-    public class DM2EntityType
+    public enum DM2EntityType
     {
+        DM2_ENTITY_TYPE_SPOTLIGHT,
+        EVENT,
+        EXCHANGE_MAILBOX,
+        EXPORTSET,
+        EXTENDED_CLASS_EDiscoveryREVIEWSET,
+        REVIEWSET,
+        VIEW
     }
 }

@@ -5,5 +5,22 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2ScheduleOptions
     {
+        public string dayOfTheWeek;
+        public bool enabled;
+        public string end_date;
+        public uint end_time_hour;
+        public uint end_time_min;
+        public string freq_type;
+        public int OnDayNr;
+        public bool OnDayNrFieldSpecified;
+        public int OnDayOfWeek;
+        public int OnWeekNr;
+        public string start_date;
+        public uint start_time_hour;
+        public uint start_time_min;
+        public string timeZone;
+        public string timeZoneFieldSpecified;
+        public string tzId;
+        public string tzIdFieldSpecified;
     }
 }

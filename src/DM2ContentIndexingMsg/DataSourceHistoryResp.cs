@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class DataSourceHistoryResp
     {
+        public Error error;
+        public List<SEDSStatus> status;
     }
 }

@@ -5,5 +5,15 @@ namespace DM2ContentIndexingMsg
 {
     public class DomainInfo
     {
+        public string domainName;
+        public string hostName;
+        public int id;
+        public bool isCS;
+        public string port;
+        public int resourceId;
+        public string secureLDAP;
+        public string servicePassword;
+        public int serviceType;
+        public string serviceUserName;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryBrowseDetailInput
     {
+        public int clientGroupId;
+        public int clientID;
     }
 }

@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryBrowseReq
     {
+        public EDiscoveryBrowseDetailInput browseItem;
+        public EDiscoveryBrowseType browseType;
+        public SEDSType datasourceType;
     }
 }

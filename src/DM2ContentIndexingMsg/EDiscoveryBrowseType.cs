@@ -4,6 +4,10 @@ namespace DM2ContentIndexingMsg
     {
         BACKEDUP_SUBCLIENTS,
         browseagents,
-        cvEDiscoveryBrowseType_BackupSet
+        cvEDiscoveryBrowseType_BackupSet,
+        ALL,
+        BACKUP,
+        LOCAL,
+        UNC
     }
 }

@@ -5,5 +5,12 @@ namespace DM2ContentIndexingMsg
 {
     public class FieldValue
     {
+        public string field;
+        public string fieldGuid;
+        public Value fieldValues;
+        public List<CommonDataItem> filterSubOptions;
+        public int groupType;
+        public IRBooleanOperator intraFieldOp;
+        public bool useCaching;
     }
 }

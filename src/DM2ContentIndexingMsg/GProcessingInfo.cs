@@ -5,5 +5,11 @@ namespace DM2ContentIndexingMsg
 {
     public class GProcessingInfo
     {
+        public long fromResultOffset;
+        public int pageSize;
+        public string queryString;
+        public string searchRequestId;
+        public string timeTakenSeconds;
+        public int totalHits;
     }
 }

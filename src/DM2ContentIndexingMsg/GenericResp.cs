@@ -5,5 +5,10 @@ namespace DM2ContentIndexingMsg
 {
     public class GenericResp
     {
+        public List<DM2ContentIndexingDataContract.Error> errList;
+        public int errorCode;
+        public string errorMessage;
+        public string messageName;
+        public string token;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GetAdvanceSearchGroupDataReq
     {
+        public int groupId;
+        public string ViewName;
     }
 }

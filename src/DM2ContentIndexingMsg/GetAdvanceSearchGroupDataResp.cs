@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GetAdvanceSearchGroupDataResp
     {
+        public Error err;
+        public List<AdvanceSearchGroupData> searchGroupData;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GetCollectionsResp
     {
+        public List<SECollectionInfo> collections;
+        public Error error;
     }
 }

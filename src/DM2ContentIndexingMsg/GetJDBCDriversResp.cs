@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GetJDBCDriversResp
     {
+        public List<string> drivers;
+        public Error error;
     }
 }

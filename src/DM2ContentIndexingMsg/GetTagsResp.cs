@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GetTagsResp
     {
+        public List<ContainerTags> containerTags;
+        public List<Error> errList;
     }
 }

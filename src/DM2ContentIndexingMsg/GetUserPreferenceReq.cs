@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class GetUserPreferenceReq
     {
+        public PagingConfig pagingConfig;
+        public SiteMode siteMode;
+        public List<string> userGUIDs;
+        public string viewName;
     }
 }

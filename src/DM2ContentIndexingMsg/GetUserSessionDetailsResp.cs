@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class GetUserSessionDetailsResp
     {
+        public Error err;
+        public long totalRecords;
+        public List<UserSessionDetail> userSessionList;
     }
 }

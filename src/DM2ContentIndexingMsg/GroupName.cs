@@ -3,6 +3,13 @@ namespace DM2ContentIndexingMsg
     public enum GroupName
     {
         Report,
-        clientGroup
+        clientGroup,
+        All,
+        ENTITIES,
+        EntityExtraction,
+        FILTER_COMMON,
+        FILTER_EMAIL,
+        FILTER_FILE,
+        LegalHold
     }
 }

@@ -11,6 +11,22 @@ namespace DM2ContentIndexingMsg
         NULL,
         OR,
         ORNOT,
-        eAND
+        eAND,
+        and,
+        BOOLEAN_OP_NOT,
+        BOOLEAN_OP_OR,
+        IR_AND,
+        IR_OR,
+        IRBOOLEAN_AND,
+        IRBOOLEAN_OPERATOR_OR,
+        IROP_AND,
+        IROP_NONE,
+        logAND,
+        NONE,
+        OP_AND,
+        OP_BOOL_AND,
+        OP_BOOL_NOT,
+        OP_OR,
+        or
     }
 }

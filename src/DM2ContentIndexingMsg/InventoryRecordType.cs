@@ -2,6 +2,8 @@ namespace DM2ContentIndexingMsg
 {
     public enum InventoryRecordType
     {
-        COMPUTER
+        COMPUTER,
+        Database,
+        FileSystem
     }
 }

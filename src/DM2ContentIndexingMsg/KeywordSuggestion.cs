@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class KeywordSuggestion
     {
+        public List<string> suggestedStrings;
+        public List<SuggestionInfo> suggestionInfos;
     }
 }

@@ -5,6 +5,7 @@ namespace DM2ContentIndexingMsg
         AnalysisLvl1,
         AnalysisLvl2,
         AnalysisLvl4,
-        AnalysisLvl5
+        AnalysisLvl5,
+        WFDebug
     }
 }

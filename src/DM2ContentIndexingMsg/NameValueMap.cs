@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class NameValueMap
     {
+        public bool isvalueSet;
+        public string name;
+        public string value;
+        public List<string> values;
     }
 }

@@ -5,5 +5,6 @@ namespace DM2ContentIndexingMsg
 {
     public class NameValueMaps
     {
+        public List<NameValueMap> nameValues;
     }
 }

@@ -1,9 +1,53 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
-    public class PreviewFields
+    public enum PreviewFields
     {
+        appType,
+        archFileID,
+        archFileOffset,
+        ATT_MARKUP_START,
+        ATT_TEMPLATE,
+        attachmentData,
+        ATTS_HEADER_TEMPLATE,
+        ATTS_LABEL,
+        ATTS_MARKUP_END,
+        ATTS_STYLE_MARKUP,
+        backupset,
+        ceTurboGUID,
+        client,
+        ClientType,
+        cloudId,
+        commcell,
+        CommCellId,
+        Datasource,
+        documentId,
+        EMAIL_HEADER_MARKUP_START,
+        encodedPath,
+        HEADER_FIELD_CC,
+        HEADER_FIELD_FROM,
+        HEADER_FIELD_SUBJECT,
+        HEADER_FIELD_TEMPLATE,
+        HEADER_FIELD_TO,
+        HEADER_MARKUP_END,
+        ICON_IMG_LINKS,
+        imgReplaceParam,
+        instanceId,
+        itemSize,
+        lcid,
+        legalHoldID,
+        locale,
+        mimetype,
+        parentID,
+        path,
+        PREVIEW_HTML_COLOR_ENGLISH_WORDS,
+        previewType,
+        responseType,
+        resultItemID,
+        reviewSetID,
+        siteMode,
+        SiteMode,
+        subclient,
+        subclientGuid,
+        timezoneOffset
     }
 }

@@ -5,5 +5,14 @@ namespace DM2ContentIndexingMsg
 {
     public class SECollectionInfo
     {
+        public int attribute;
+        public string clientId;
+        public int cloudId;
+        public string computedCoreName;
+        public int coreId;
+        public string coreName;
+        public List<SEDataSource> datasources;
+        public string ownerUserId;
+        public CVSchema schema;
     }
 }

@@ -5,5 +5,18 @@ namespace DM2ContentIndexingMsg
 {
     public class SEDataSource
     {
+        public List<string> accessNodes;
+        public int attribute;
+        public SEConnectionProperty connectionProperty;
+        public int datasourceId;
+        public string datasourceName;
+        public SEDSType datasourceType;
+        public string description;
+        public string displayName;
+        public string infoMsg;
+        public List<SEProperty> properties;
+        public SESchedule schedule;
+        public SEDSStatus status;
+        public int userId;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class SEDataSourceRoutesFDS
     {
+        public List<SEDataSourceRouteEntry> entries;
+        public int federatedDataSourceId;
     }
 }

@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class SEProperty
     {
+        public string propertyName;
+        public string propertyNameSEA;
+        public string propertyValue;
     }
 }

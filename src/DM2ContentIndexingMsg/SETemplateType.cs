@@ -2,6 +2,7 @@ namespace DM2ContentIndexingMsg
 {
     public enum SETemplateType
     {
-        DATA_BLENDING
+        DATA_BLENDING,
+        SETT_ACTIVE
     }
 }

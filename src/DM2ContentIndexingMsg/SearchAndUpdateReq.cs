@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class SearchAndUpdateReq
     {
+        public List<CIServer> ciServers;
+        public string searchParams;
+        public string updateFields;
     }
 }

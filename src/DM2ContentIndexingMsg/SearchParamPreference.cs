@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class SearchParamPreference
     {
+        public string paramName;
+        public string userGuid;
     }
 }

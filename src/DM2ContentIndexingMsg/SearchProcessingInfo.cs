@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class SearchProcessingInfo
     {
+        public uint pageSize;
+        public List<SearchParameters> queryParams;
+        public int resultOffset;
     }
 }

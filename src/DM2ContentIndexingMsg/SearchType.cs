@@ -3,6 +3,29 @@ namespace DM2ContentIndexingMsg
     public enum SearchType
     {
         DM_SEARCH_INDEX_V2_ACS,
-        FACET
+        FACET,
+        ALL_CONTENT_SEARCH,
+        BulkRestoreQuery,
+        COUNT,
+        CV_GROUPING_SEARCH_TYPE,
+        DataMigration,
+        DOWNLOAD_CENTER,
+        EACH_JOB_CONTENTIDS,
+        Facet,
+        FACETS,
+        FIND_COUNT,
+        GetFileContentFromBlobStore,
+        HttpPostForStats,
+        IDX_SC_STATS,
+        JsonSearch,
+        LatestExtentedMetadataSearch,
+        RAW_RESULT_STREAM,
+        SearchBrowse,
+        SearchSuggessions,
+        SearchSuggWCAmbigSuggestionQuery,
+        stats,
+        STATS_SEARCH,
+        UiSearch,
+        UninstallSubclientDatabaseCollect
     }
 }

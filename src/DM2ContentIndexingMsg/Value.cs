@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class Value
     {
+        public bool isRange;
+        public ValueType valtype;
+        public List<string> values;
     }
 }
