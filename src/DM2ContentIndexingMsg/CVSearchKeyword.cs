@@ -5,6 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class CVSearchKeyword
     {
+        public bool isExactWordsOptionSelected;
         public string keyword;
     }
 }

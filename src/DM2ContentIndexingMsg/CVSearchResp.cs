@@ -5,6 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class CVSearchResp
     {
+        public SearchFacetResults facetResults;
         public SearchProvider currCIEngineType;
         public string engineid;
         public List<Error> errList;

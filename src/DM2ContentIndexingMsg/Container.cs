@@ -5,6 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class Container
     {
+        public global::DM2ContentIndexingDataContract.DM2OwnerType containerOwnerType;
+        public UserInfo ownerInfo;
         public string attribute;
         public int cloudId;
         public string containerFullName;

@@ -5,6 +5,18 @@ namespace DM2ContentIndexingMsg
 {
     public class CvAdvancedSearchGroup
     {
+        public List<string> caseList;
+        public List<CVSearchGroup> customFilter;
+        public CVSearchCondition cvSearchCondition;
+        public List<CVDiscoveryFilter> discoveryFilter;
+        public List<DomainInfo> domainInfo;
+        public List<CVSearchGroup> emailFilter;
+        public CVSearchGroup emailSupplementaryGroup;
+        public string emailView;
+        public string graphFilter;
+        public string isemailViewSet;
+        public SearchMode modeOfQuerying;
+        public string rawQuery;
         public List<CVSearchGroup> commonFilter;
         public CVSearchKeyword cvSearchKeyword;
         public List<CVSearchGroup> fileFilter;

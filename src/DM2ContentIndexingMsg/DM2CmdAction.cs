@@ -5,6 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdAction
     {
+        public int actionId;
         public string actionName;
         public string aid;
         public string paramValues;

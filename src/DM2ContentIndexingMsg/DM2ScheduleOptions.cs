@@ -10,7 +10,7 @@ namespace DM2ContentIndexingMsg
         public string end_date;
         public uint end_time_hour;
         public uint end_time_min;
-        public string freq_type;
+        public DM2FreqType freq_type;
         public int OnDayNr;
         public bool OnDayNrFieldSpecified;
         public int OnDayOfWeek;

@@ -5,6 +5,12 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryBrowseDetailInput
     {
+        public AppTypeInfo apps;
+        public string path;
+        public string protocol;
+        public string showNetworkDrive;
+        public string showNetworkDriveFieldSpecified;
+        public string user;
         public int clientGroupId;
         public int clientID;
     }

@@ -5,6 +5,10 @@ namespace DM2ContentIndexingMsg
 {
     public class GProcessingInfo
     {
+        public string keywords;
+        public string nextCursorMark;
+        public string totalSize;
+        public long updatedRows;
         public long fromResultOffset;
         public int pageSize;
         public string queryString;

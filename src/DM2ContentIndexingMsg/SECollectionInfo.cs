@@ -5,6 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class SECollectionInfo
     {
+        public string createUTCTime;
         public int attribute;
         public string clientId;
         public int cloudId;

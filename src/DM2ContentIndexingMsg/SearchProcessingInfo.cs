@@ -5,6 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class SearchProcessingInfo
     {
+        public string sampleSize;
+        public List<PagingConfig> sortParams;
         public uint pageSize;
         public List<SearchParameters> queryParams;
         public int resultOffset;

@@ -5,6 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class Value
     {
+        public bool isMoniker;
         public bool isRange;
         public ValueType valtype;
         public List<string> values;

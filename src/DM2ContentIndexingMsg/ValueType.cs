@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class ValueType
     {
+        public List<Modifier> modifiers;
+        public string valTyp;
     }
 }

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class SearchParamValues
+    {
+        public List<string> values;
+    }
+}
