@@ -5,9 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class BrowseData
     {
-        public BrowseAdvancedData advancedData;
+        public global::databrowseMsg.BrowseAdvancedData advancedData;
         public List<BrowseData> browseData;
-        public BrowseItemFlags flags;
+        public global::databrowseMsg.BrowseItemFlags flags;
         public string folderName;
         public string fullPath;
         public string modificationTime;

@@ -28,8 +28,13 @@ namespace DM2ContentIndexingMsg
         public int multiNodeDataSourceId;
         public int recoveryPointId;
         public int schemaVersion;
-        public CloudServerType serverType;
+        public global::AppMsg.CloudServerType serverType;
         public SearchProvider type;
         public string version;
+
+        public CIServer Clone()
+        {
+            return (CIServer)MemberwiseClone();
+        }
     }
 }

@@ -12,11 +12,11 @@ namespace DM2ContentIndexingMsg
         public List<CIServer> listOfCIServer;
         public List<ClientItem> listOfClient;
         public List<ContainerItem> listofContainerItems;
-        public List<ContentEntity> listOfContentEntity;
+        public List<global::AppMsg.ContentEntity> listOfContentEntity;
         public List<MBUserDelegateMap> listOfDelegates;
         public List<string> listOfParameters;
         public int oemId;
         public DataServiceReq request;
-        public List<UserPreferenceValue> userPreferences;
+        public List<global::DM2ContentIndexingDataContract.UserPreferenceValue> userPreferences;
     }
 }
