@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class CVDiscoveryFilter
     {
+        public List<FieldValue> filters;
+        public DiscoveryFilterTypes filterType;
+        public IRBooleanOperator interFilterOP;
+        public DiscoveryOptions mode;
     }
 }

@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class CVGalaxySecurityClient
     {
+        public List<string> appTypeGroups;
+        public int clientId;
+        public string clientName;
     }
 }

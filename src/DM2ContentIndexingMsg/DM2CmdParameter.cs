@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdParameter
     {
+        public string paramGuid;
+        public NameValueMap valueMap;
     }
 }

@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class Modifier
     {
+        public string field;
+        public string valDataType;
+        public string value;
     }
 }

@@ -2,6 +2,6 @@ namespace DM2ContentIndexingMsg
 {
     public enum MonikerType
     {
-
+        None
     }
 }

@@ -5,5 +5,10 @@ namespace DM2ContentIndexingMsg
 {
     public class SEDataSourceRouteEntry
     {
+        public int attribute;
+        public int datasourceId;
+        public List<SEDataSourceRouteEntry> entries;
+        public SEDataSourceRouteType routeType;
+        public string routeValue;
     }
 }

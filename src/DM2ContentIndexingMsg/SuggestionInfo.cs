@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class SuggestionInfo
     {
+        public int count;
+        public string suggestionStr;
     }
 }

@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum DiscoveryFilterTypes
+    {
+        AccessOnly,
+        ForceUser,
+        UserOrGroup
+    }
+}

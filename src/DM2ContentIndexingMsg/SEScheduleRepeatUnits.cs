@@ -1,0 +1,10 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum SEScheduleRepeatUnits
+    {
+        DAILY,
+        HOURLY,
+        MINUTELY,
+        WEEKLY
+    }
+}
