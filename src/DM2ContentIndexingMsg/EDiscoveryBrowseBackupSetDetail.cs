@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryBrowseBackupSetDetail
     {
+        public int backupsetId;
+        public string backupsetName;
+        public int instanceId;
+        public List<EDiscoveryBrowseSubClientDetail> subClients;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryBrowseFSClientDetail
     {
+        public List<EDiscoveryBrowseBackupSetDetail> backupSets;
+        public bool backupSetsFieldSpecified;
     }
 }

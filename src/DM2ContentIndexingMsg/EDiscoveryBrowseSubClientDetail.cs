@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryBrowseSubClientDetail
     {
+        public int referenceTime;
+        public int subclientId;
+        public string subclientName;
+        public List<EUserMailbox> userMailBoxInfo;
     }
 }

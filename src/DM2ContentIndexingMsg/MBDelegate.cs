@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class MBDelegate
     {
+        public string delegatedMailboxName;
+        public List<string> folderNames;
+        public string userGUID;
     }
 }

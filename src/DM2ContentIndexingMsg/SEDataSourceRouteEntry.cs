@@ -5,6 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class SEDataSourceRouteEntry
     {
+        public string coreName;
+        public SEDataSourceRouteNode routeNode;
         public int attribute;
         public int datasourceId;
         public List<SEDataSourceRouteEntry> entries;

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class SEDataSourceRouteNode
+    {
+        public global::CvEntitiesMsg.ClientEntity clientEntity;
+        public int portNumber;
+    }
+}
