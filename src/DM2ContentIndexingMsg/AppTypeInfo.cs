@@ -5,9 +5,6 @@ namespace DM2ContentIndexingMsg
 {
     public class AppTypeInfo
     {
-        public int backupSetId;
-        public int instanceId;
-        public int instanceType;
         public int appTypeId;
         public string groupName;
         public string groupNameResourceKey;

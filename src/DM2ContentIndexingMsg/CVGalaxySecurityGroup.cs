@@ -10,6 +10,6 @@ namespace DM2ContentIndexingMsg
         public int ccn;
         public List<CVGalaxySecurityClient> clients;
         public bool searchByAppTypeGroupNames;
-        public SearchType searchType;
+        public global::DM2ContentIndexingDataContract.CVSearchType searchType;
     }
 }

@@ -6,8 +6,8 @@ namespace DM2ContentIndexingMsg
     public class DM2CmdEditResponse
     {
         public GetAdvanceSearchGroupDataResp actions;
-        public string basicInfo;
+        public DM2BasicCmdInfo basicInfo;
         public Error error;
-        public string users;
+        public List<DM2CmdTarget> users;
     }
 }

@@ -8,6 +8,6 @@ namespace DM2ContentIndexingMsg
         public List<DM2CmdDetail> commands;
         public bool forceADLookup;
         public string ownerGuid;
-        public string users;
+        public List<DM2CmdTarget> users;
     }
 }

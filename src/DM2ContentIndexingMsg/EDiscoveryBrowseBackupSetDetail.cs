@@ -5,6 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryBrowseBackupSetDetail
     {
+        public bool subClientsFieldSpecified;
         public int backupsetId;
         public string backupsetName;
         public int instanceId;

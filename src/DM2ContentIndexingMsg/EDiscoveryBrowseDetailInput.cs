@@ -5,7 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryBrowseDetailInput
     {
-        public AppTypeInfo apps;
+        public EDiscoveryBrowseAppsInfo apps;
         public string path;
         public string protocol;
         public string showNetworkDrive;

@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class EUserMailbox
     {
+        public string aliasName;
+        public string displayName;
+        public string smtpAdrress;
+        public string user;
     }
 }

@@ -1,11 +1,10 @@
 namespace DM2ContentIndexingMsg
 {
-    public enum LogLevel
+    public static class LogLevel
     {
-        AnalysisLvl1,
-        AnalysisLvl2,
-        AnalysisLvl4,
-        AnalysisLvl5,
-        WFDebug
+        public const int AnalysisLvl1 = 1;
+        public const int AnalysisLvl2 = 2;
+        public const int AnalysisLvl4 = 4;
+        public const int AnalysisLvl5 = 5;
     }
 }
