@@ -10,7 +10,7 @@ namespace DM2ContentIndexingMsg
         public int destinationClientId;
         public string importJobToken;
         public ImportIndexOpType importOpType;
-        public string jobId;
+        public long jobId;
         public string resumeJobMark;
         public CVSearchReq searchReq;
     }

@@ -13,6 +13,6 @@ namespace DM2ContentIndexingMsg
         public string containerGuid;
         public int containerId;
         public string containerName;
-        public string containerType;
+        public int containerType;
     }
 }

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
-    public class CvAdvancedSearchGroup
-    {
-        public List<string> caseList;
+    public List<CaseInfo> caseList;
         public List<CVSearchGroup> customFilter;
         public CVSearchCondition cvSearchCondition;
         public List<CVDiscoveryFilter> discoveryFilter;
@@ -13,8 +11,8 @@ namespace DM2ContentIndexingMsg
         public List<CVSearchGroup> emailFilter;
         public CVSearchGroup emailSupplementaryGroup;
         public string emailView;
-        public string graphFilter;
-        public string isemailViewSet;
+        public List<CVGraphSearchGroup> graphFilter;
+        public bool isemailViewSet;
         public SearchMode modeOfQuerying;
         public string rawQuery;
         public List<CVSearchGroup> commonFilter;

@@ -8,6 +8,6 @@ namespace DM2ContentIndexingMsg
         public int actionId;
         public string actionName;
         public string aid;
-        public string paramValues;
+        public List<DM2CmdParameter> paramValues;
     }
 }

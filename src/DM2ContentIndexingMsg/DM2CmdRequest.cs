@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
-    public class DM2CmdRequest
-    {
-        public string clientType;
+    public int clientType;
         public string modifiedTime;
     }
 }

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
-    public class DM2CmdRunInfo
-    {
-        public string runid;
-        public string runtime;
+    public int runid;
+        public long runtime;
     }
 }

@@ -7,7 +7,7 @@ namespace DM2ContentIndexingMsg
     {
         public string dayOfTheWeek;
         public bool enabled;
-        public string end_date;
+        public uint end_date;
         public uint end_time_hour;
         public uint end_time_min;
         public DM2FreqType freq_type;
@@ -15,12 +15,12 @@ namespace DM2ContentIndexingMsg
         public bool OnDayNrFieldSpecified;
         public int OnDayOfWeek;
         public int OnWeekNr;
-        public string start_date;
+        public uint start_date;
         public uint start_time_hour;
         public uint start_time_min;
         public string timeZone;
-        public string timeZoneFieldSpecified;
-        public string tzId;
-        public string tzIdFieldSpecified;
+        public bool timeZoneFieldSpecified;
+        public uint tzId;
+        public bool tzIdFieldSpecified;
     }
 }

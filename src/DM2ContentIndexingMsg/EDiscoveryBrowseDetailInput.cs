@@ -8,9 +8,9 @@ namespace DM2ContentIndexingMsg
         public EDiscoveryBrowseAppsInfo apps;
         public string path;
         public string protocol;
-        public string showNetworkDrive;
-        public string showNetworkDriveFieldSpecified;
-        public string user;
+        public bool showNetworkDrive;
+        public bool showNetworkDriveFieldSpecified;
+        public UserInfo user;
         public int clientGroupId;
         public int clientID;
     }

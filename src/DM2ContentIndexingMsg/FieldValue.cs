@@ -9,7 +9,7 @@ namespace DM2ContentIndexingMsg
         public string fieldGuid;
         public Value fieldValues;
         public List<CommonDataItem> filterSubOptions;
-        public int groupType;
+        public IRFilterGroupType groupType;
         public IRBooleanOperator intraFieldOp;
         public bool useCaching;
     }

@@ -7,7 +7,7 @@ namespace DM2ContentIndexingMsg
     {
         public string keywords;
         public string nextCursorMark;
-        public string totalSize;
+        public long totalSize;
         public long updatedRows;
         public long fromResultOffset;
         public int pageSize;

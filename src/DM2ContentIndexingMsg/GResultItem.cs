@@ -33,13 +33,13 @@ namespace DM2ContentIndexingMsg
         public long jobId;
         public global::DM2ContentIndexingDataContract.GResultItemMetaData metaData;
         public string MIMEType;
-        public string modifiedTime;
+        public long modifiedTime;
         public string parentGuid;
         public double rank;
         public int restoreStatus;
         public string ResultItemID;
         public string shareDetails;
-        public string shareFolder;
+        public global::DM2ContentIndexingDataContract.ShareFolder shareFolder;
         public string sizeKB;
         public string turboGuid;
         public string viewsourceurl;

@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
-    public class GenericResp
-    {
-        public List<DM2ContentIndexingDataContract.Error> errList;
+    public List<Error> errList;
         public int errorCode;
         public string errorMessage;
         public string messageName;

@@ -6,5 +6,6 @@ namespace DM2ContentIndexingMsg
         public const int AnalysisLvl2 = 2;
         public const int AnalysisLvl4 = 4;
         public const int AnalysisLvl5 = 5;
+        public const int WFDebug = 2;
     }
 }

@@ -7,7 +7,7 @@ namespace DM2ContentIndexingMsg
     {
         public string createUTCTime;
         public int attribute;
-        public string clientId;
+        public int clientId;
         public int cloudId;
         public string computedCoreName;
         public int coreId;

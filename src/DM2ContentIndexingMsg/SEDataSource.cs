@@ -3,9 +3,7 @@ using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
-    public class SEDataSource
-    {
-        public List<string> accessNodes;
+    public List<global::CvEntitiesMsg.ClientEntity> accessNodes;
         public int attribute;
         public SEConnectionProperty connectionProperty;
         public int datasourceId;

@@ -7,6 +7,6 @@ namespace DM2ContentIndexingMsg
     {
         public List<CIServer> ciServers;
         public string searchParams;
-        public string updateFields;
+        public SearchAndUpdateFields updateFields;
     }
 }

@@ -9,6 +9,6 @@ namespace DM2ContentIndexingMsg
         public List<PagingConfig> sortParams;
         public uint pageSize;
         public List<SearchParameters> queryParams;
-        public int resultOffset;
+        public long resultOffset;
     }
 }
