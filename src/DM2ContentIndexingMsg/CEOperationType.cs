@@ -1,15 +1,18 @@
+using System;
+
 namespace DM2ContentIndexingMsg
 {
+    [Flags]
     public enum CEOperationType
     {
-        kEDiscoveryRedactPreview,
-        CE_OP_PREVIEW_CONVERT_TO_PDF,
-        ceotExtractPreview,
-        ceotExtractPreviewAndSearchText,
-        FileContent,
-        GENERATE_PREVIEW_AND_REDACT,
-        getCEOperationTypeFullPreview,
-        OP_PREVIEW,
-        Text
+        kEDiscoveryRedactPreview = 1,
+        CE_OP_PREVIEW_CONVERT_TO_PDF = 2,
+        ceotExtractPreview = 4,
+        ceotExtractPreviewAndSearchText = 8,
+        FileContent = 16,
+        GENERATE_PREVIEW_AND_REDACT = 32,
+        getCEOperationTypeFullPreview = 64,
+        OP_PREVIEW = 128,
+        Text = 256
     }
 }

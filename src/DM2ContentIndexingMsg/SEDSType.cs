@@ -1,6 +1,7 @@
 namespace DM2ContentIndexingMsg
 {
-    public enum SEDSType
+        DsTypeNone,
+        public enum SEDSType
     {
         AmazonS3,
         CVFS_EDISCOVERY_FED_HANDLER,
@@ -12,6 +13,7 @@ namespace DM2ContentIndexingMsg
         DSEXCHANGEEDSVR,
         DSEXCHANGEMBX,
         DSFILE,
+        eDiscovery_Inventory,
         DSMYSQL,
         DSONE_DRIVE,
         DSORACLE,
@@ -86,9 +88,7 @@ namespace DM2ContentIndexingMsg
         DS_FILE_SYSTEM,
         DS_NULL,
         DSMultiNodeFederatedDataSource,
-        DsTypeNone,
         ECloudApp,
-        eDiscovery_Inventory,
         EFileSystem,
         EVENTLOGS,
         Exchange,
