@@ -1,8 +1,8 @@
 namespace DM2ContentIndexingMsg
 {
-        DsTypeNone,
-        public enum SEDSType
+    public enum SEDSType
     {
+        DsTypeNone,
         AmazonS3,
         CVFS_EDISCOVERY_FED_HANDLER,
         CVOD,
