@@ -6,6 +6,6 @@ namespace DM2ContentIndexingMsg
     public class ValueType
     {
         public List<Modifier> modifiers;
-        public string valTyp;
+        public ValueDataType valTyp;
     }
 }

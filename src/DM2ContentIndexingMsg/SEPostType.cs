@@ -1,0 +1,11 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum SEPostType
+    {
+        postTypeCSVData,
+        postTypeCSVString,
+        postTypeJSONData,
+        postTypeNone,
+        postTypeXMLData
+    }
+}
