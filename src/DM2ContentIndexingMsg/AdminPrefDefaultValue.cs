@@ -5,5 +5,10 @@ namespace DM2ContentIndexingMsg
 {
     public class AdminPrefDefaultValue
     {
+        public string dataType;
+        public List<DataItemObject> defaultValues;
+        public string fieldName;
+        public DataItemObject initialDefaultValue;
+        public eUIControlType UIControlType;
     }
 }

@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class CVDownloadCenterResp
     {
+        public List<Error> errList;
+        public SearchFacetResults facetResults;
+        public GProcessingInfo proccessingInfo;
+        public GDownloadCenterResultItems searchResult;
     }
 }

@@ -5,5 +5,6 @@ namespace DM2ContentIndexingMsg
 {
     public class CVImportIndexResp
     {
+        public Error error;
     }
 }

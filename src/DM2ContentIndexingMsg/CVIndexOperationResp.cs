@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class CVIndexOperationResp
     {
+        public List<Error> errList;
+        public List<long> jobIds;
+        public GProcessingInfo processingInfo;
     }
 }

@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class DataSourceCollectionInfo
     {
+        public int CloudId;
+        public string CollectionName;
+        public int MultiNodeDataSourceId;
+        public int SchemaVersion;
     }
 }

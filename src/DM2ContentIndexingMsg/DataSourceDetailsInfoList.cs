@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class DataSourceDetailsInfoList
     {
+        public bool islistofDataSourceDetailsInfoSet;
+        public List<DataSourceDetailsInfo> listofDataSourceDetailsInfo;
     }
 }

@@ -5,5 +5,6 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryAddDatasourceResp
     {
+        public GetCollectionsResp statusResp;
     }
 }

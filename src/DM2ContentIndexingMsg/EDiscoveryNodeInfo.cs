@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryNodeInfo
     {
+        public List<EDiscoveryChildInfo> childs;
+        public global::CvEntitiesMsg.ClientEntity clientEntity;
+        public NameValueMaps customProperties;
     }
 }

@@ -5,5 +5,9 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryNodeInfoList
     {
+        public Error error;
+        public List<EDiscoveryNodeInfo> nodeList;
+        public int totalClientCount;
+        public int totalDsCount;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GDPRDatasourceStatsResp
     {
+        public GetCollectionsResp statusResp;
+        public int totalCount;
     }
 }

@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class GetAdminDefaultPrefReq
     {
+        public bool isCustom;
+        public List<string> prefNames;
+        public SiteMode siteMode;
     }
 }

@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class GetAdminDefaultPrefResp
     {
+        public List<AdminPrefDefaultValue> adminDefPrefList;
+        public Error err;
+        public List<DataItemObject> viewNames;
     }
 }

@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class GetAdminPrefFilterReq
     {
+        public bool isCustom;
+        public List<string> prefsList;
+        public List<string> viewIdList;
     }
 }

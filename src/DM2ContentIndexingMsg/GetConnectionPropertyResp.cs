@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GetConnectionPropertyResp
     {
+        public List<SEConnectionProperty> connections;
+        public Error error;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GetDocCountResp
     {
+        public List<Error> errList;
+        public long totalHits;
     }
 }

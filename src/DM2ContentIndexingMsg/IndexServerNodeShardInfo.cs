@@ -5,5 +5,10 @@ namespace DM2ContentIndexingMsg
 {
     public class IndexServerNodeShardInfo
     {
+        public int basePort;
+        public int clientId;
+        public string coreName;
+        public List<SearchServerDataStat> dataStats;
+        public global::AppMsg.CloudServerType serverType;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class SEEngineStatsInfo
     {
+        public Error error;
+        public List<SETypeStatsInfo> typesStats;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class SEGetUploadInfoResp
     {
+        public Error error;
+        public string uploadPath;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class SEOutputInfo
     {
+        public List<string> rows;
+        public int rowsCnt;
     }
 }

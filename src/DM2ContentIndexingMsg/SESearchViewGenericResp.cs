@@ -5,5 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class SESearchViewGenericResp
     {
+        public Error error;
+        public List<SESearchView> searchViewList;
     }
 }

@@ -5,5 +5,10 @@ namespace DM2ContentIndexingMsg
 {
     public class SETableInfo
     {
+        public List<SEColumnsMetaInfo> columnNames;
+        public bool isIncremental;
+        public SEOutputInfo outputInfos;
+        public List<string> primaryKey;
+        public string tableName;
     }
 }

@@ -5,5 +5,10 @@ namespace DM2ContentIndexingMsg
 {
     public class SETypeStatsInfo
     {
+        public int active;
+        public int inactive;
+        public long totalDocs;
+        public long totalSizeInBytes;
+        public SEDSType type;
     }
 }

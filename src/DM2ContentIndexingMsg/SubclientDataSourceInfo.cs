@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class SubclientDataSourceInfo
     {
+        public global::AppMsg.CloudServerType CloudType;
+        public int DataSourceId;
+        public string Property;
     }
 }

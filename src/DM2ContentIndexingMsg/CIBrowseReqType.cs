@@ -1,0 +1,12 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum CIBrowseReqType
+    {
+        EMAIL,
+        EXCHANGERESTRORATOMAILBOX,
+        LN,
+        LOTUSNOTESRESTORETOMAILBOX,
+        NON_LN,
+        UNKNOWN
+    }
+}
