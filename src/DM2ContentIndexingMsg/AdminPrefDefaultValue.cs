@@ -6,9 +6,9 @@ namespace DM2ContentIndexingMsg
     public class AdminPrefDefaultValue
     {
         public string dataType;
-        public List<DataItemObject> defaultValues;
+        public List<dataitemdetails.DataItemObject> defaultValues;
         public string fieldName;
-        public DataItemObject initialDefaultValue;
+        public dataitemdetails.DataItemObject initialDefaultValue;
         public eUIControlType UIControlType;
     }
 }

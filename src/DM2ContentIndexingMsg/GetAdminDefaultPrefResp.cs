@@ -7,6 +7,6 @@ namespace DM2ContentIndexingMsg
     {
         public List<AdminPrefDefaultValue> adminDefPrefList;
         public Error err;
-        public List<DataItemObject> viewNames;
+        public List<dataitemdetails.DataItemObject> viewNames;
     }
 }
