@@ -3,7 +3,9 @@ using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
-    public List<CaseInfo> caseList;
+    public class CvAdvancedSearchGroup
+    {
+        public List<CaseInfo> caseList;
         public List<CVSearchGroup> customFilter;
         public CVSearchCondition cvSearchCondition;
         public List<CVDiscoveryFilter> discoveryFilter;

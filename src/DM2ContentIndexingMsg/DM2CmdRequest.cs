@@ -3,7 +3,9 @@ using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
-    public int clientType;
+    public class DM2CmdRequest
+    {
+        public int clientType;
         public string modifiedTime;
     }
 }

@@ -3,7 +3,9 @@ using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
-    public int runid;
+    public class DM2CmdRunInfo
+    {
+        public int runid;
         public long runtime;
     }
 }

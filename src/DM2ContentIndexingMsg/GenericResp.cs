@@ -3,7 +3,9 @@ using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
-    public List<Error> errList;
+    public class GenericResp
+    {
+        public List<Error> errList;
         public int errorCode;
         public string errorMessage;
         public string messageName;

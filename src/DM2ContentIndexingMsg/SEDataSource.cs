@@ -3,7 +3,9 @@ using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
-    public List<global::CvEntitiesMsg.ClientEntity> accessNodes;
+    public class SEDataSource
+    {
+        public List<global::CvEntitiesMsg.ClientEntity> accessNodes;
         public int attribute;
         public SEConnectionProperty connectionProperty;
         public int datasourceId;
