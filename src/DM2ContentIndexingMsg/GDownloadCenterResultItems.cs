@@ -5,5 +5,6 @@ namespace DM2ContentIndexingMsg
 {
     public class GDownloadCenterResultItems
     {
+        public List<global::AppMsg.DCPackage> packages;
     }
 }

@@ -5,5 +5,6 @@ namespace DM2ContentIndexingMsg
 {
     public class SEJSONData
     {
+        public string jsonString;
     }
 }

@@ -5,5 +5,6 @@ namespace DM2ContentIndexingMsg
 {
     public class SEXMLData
     {
+        public string xmlString;
     }
 }
