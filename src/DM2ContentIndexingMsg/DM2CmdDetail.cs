@@ -9,7 +9,7 @@ namespace DM2ContentIndexingMsg
         public string commandId;
         public string modifiedTime;
         public List<DM2CmdRunInfo> otherRuns;
-        public string paramValues;
+        public List<DM2CmdParameter> paramValues;
         public int runid;
     }
 }

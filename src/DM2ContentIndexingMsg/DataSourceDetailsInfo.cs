@@ -5,7 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class DataSourceDetailsInfo
     {
-        public string AppId;
+        public int AppId;
         public int basePort;
         public string CaConfig;
         public string cIServerURL;

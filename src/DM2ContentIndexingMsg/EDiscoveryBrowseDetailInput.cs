@@ -10,7 +10,7 @@ namespace DM2ContentIndexingMsg
         public string protocol;
         public bool showNetworkDrive;
         public bool showNetworkDriveFieldSpecified;
-        public UserInfo user;
+        public EDiscoveryBrowseUser user;
         public int clientGroupId;
         public int clientID;
     }

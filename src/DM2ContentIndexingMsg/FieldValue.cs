@@ -9,7 +9,7 @@ namespace DM2ContentIndexingMsg
         public string fieldGuid;
         public Value fieldValues;
         public List<CommonDataItem> filterSubOptions;
-        public IRFilterGroupType groupType;
+        public int groupType;
         public IRBooleanOperator intraFieldOp;
         public bool useCaching;
     }

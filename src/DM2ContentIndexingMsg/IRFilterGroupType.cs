@@ -1,7 +1,7 @@
 namespace DM2ContentIndexingMsg
 {
-    public enum IRFilterGroupType
+    public static class IRFilterGroupType
     {
-        HandleSpecialCharsForTag
+        public const int HandleSpecialCharsForTag = 1;
     }
 }

@@ -6,7 +6,7 @@ namespace DM2ContentIndexingMsg
     public class Modifier
     {
         public string field;
-        public string valDataType;
+        public ValueDataType valDataType;
         public string value;
     }
 }

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class EDiscoveryBrowseUser
+    {
+        public string userName;
+        public byte[] password;
+    }
+}
