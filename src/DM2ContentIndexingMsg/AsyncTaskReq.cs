@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class AsyncTaskReq
+    {
+        public SearchAndUpdateReq searchAndUpdateReq;
+        public string taskId;
+        public AsyncTaskType taskType;
+    }
+}

@@ -1,0 +1,10 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum CVOrderingStyle
+    {
+        OS_ALPHABETICALASC,
+        OS_NUMERIC,
+        OS_RECENCYBASED,
+        OS_UNKNOWN
+    }
+}

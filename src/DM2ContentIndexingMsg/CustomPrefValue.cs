@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class CustomPrefValue
+    {
+        public string prefName;
+        public string prefValue;
+        public SiteMode siteMode;
+    }
+}

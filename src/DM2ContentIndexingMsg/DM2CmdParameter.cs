@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class DM2CmdParameter
+    {
+        public string paramid;
+        public string paramGuid;
+        public NameValueMap valueMap;
+    }
+}

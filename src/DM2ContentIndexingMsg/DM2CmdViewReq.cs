@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class DM2CmdViewReq
+    {
+        public string orderBy;
+        public string pagesize;
+        public string start;
+    }
+}

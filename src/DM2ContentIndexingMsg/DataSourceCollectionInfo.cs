@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class DataSourceCollectionInfo
+    {
+        public int CloudId;
+        public string CollectionName;
+        public int MultiNodeDataSourceId;
+        public int SchemaVersion;
+    }
+}

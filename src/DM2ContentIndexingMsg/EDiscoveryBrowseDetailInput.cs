@@ -1,0 +1,17 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class EDiscoveryBrowseDetailInput
+    {
+        public EDiscoveryBrowseAppsInfo apps;
+        public string path;
+        public string protocol;
+        public bool showNetworkDrive;
+        public bool showNetworkDriveFieldSpecified;
+        public EDiscoveryBrowseUser user;
+        public int clientGroupId;
+        public int clientID;
+    }
+}

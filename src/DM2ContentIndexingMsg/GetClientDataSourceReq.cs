@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class GetClientDataSourceReq
+    {
+        public int clientId;
+        public global::CvEntitiesMsg.SubClientEntity subcliententity;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class KeywordSuggestion
+    {
+        public List<string> suggestedStrings;
+        public List<SuggestionInfo> suggestionInfos;
+    }
+}

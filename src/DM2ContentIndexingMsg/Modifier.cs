@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class Modifier
+    {
+        public string field;
+        public ValueDataType valDataType;
+        public string value;
+    }
+}

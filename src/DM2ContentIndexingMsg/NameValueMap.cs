@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class NameValueMap
+    {
+        public bool isvalueSet;
+        public string name;
+        public string value;
+        public List<string> values;
+    }
+}

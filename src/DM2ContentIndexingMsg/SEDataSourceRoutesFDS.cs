@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class SEDataSourceRoutesFDS
+    {
+        public List<SEDataSourceRouteEntry> entries;
+        public int federatedDataSourceId;
+    }
+}

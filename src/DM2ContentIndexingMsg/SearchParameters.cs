@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class SearchParameters
+    {
+        public string param;
+        public ValueType valtype;
+        public string value;
+    }
+}

@@ -1,0 +1,14 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class Tag
+    {
+        public AttributeFlag attribute;
+        public long flags;
+        public string fullName;
+        public string id;
+        public string name;
+    }
+}
