@@ -4,7 +4,7 @@ namespace DM2ContentIndexingDataContract
 {
     public class AddRetrieveItemsReq
     {
-        public List<InsertPowerRstCommCellInfo> commCellInfoList;
+        public AddRetrieveItemsResp commCellInfoList;
         public Container container;
         public string downloadURL;
         public List<string> emailList;

@@ -5,7 +5,5 @@ namespace DM2ContentIndexingDataContract
     public class AddRetrieveItemsResp
     {
         public List<InsertPowerRstCommCellInfo> commCellInfo;
-        public List<Error> errList;
-        public bool useRecallBasedRestore;
     }
 }

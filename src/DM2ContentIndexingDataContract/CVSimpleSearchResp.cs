@@ -5,6 +5,6 @@ namespace DM2ContentIndexingDataContract
     public class CVSimpleSearchResp
     {
         public List<Error> errList;
-        public GResultItems searchResult;
+        public string searchResult;
     }
 }
