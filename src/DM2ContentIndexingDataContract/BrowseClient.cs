@@ -1,9 +1,13 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class BrowseClient
     {
+        public List<AppType> appTypes;
+        public int ccn;
+        public string clientHostName;
+        public int id;
+        public string name;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class CommonDataItem
     {
+        public int id;
+        public string name;
     }
 }

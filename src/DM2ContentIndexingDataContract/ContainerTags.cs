@@ -1,9 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class ContainerTags
     {
+        public Container container;
+        public List<Tag> tags;
     }
 }

@@ -5,6 +5,6 @@ namespace DM2ContentIndexingDataContract
     public class CvAdvancedSearchGroup
     {
         public List<CVSearchGroup> commonFilter;
-        public List<CVSearchGroup> galaxyFilter;
+        public List<CVGalaxySecurityGroup> galaxyFilter;
     }
 }

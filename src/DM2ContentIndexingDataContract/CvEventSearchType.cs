@@ -2,5 +2,8 @@ namespace DM2ContentIndexingDataContract
 {
     public enum CvEventSearchType
     {
+        FutureEvents,
+        FuturePastRunningEvents,
+        HistricalEvents
     }
 }

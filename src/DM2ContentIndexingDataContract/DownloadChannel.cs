@@ -2,5 +2,7 @@ namespace DM2ContentIndexingDataContract
 {
     public enum DownloadChannel
     {
+        HTTP,
+        Stream
     }
 }

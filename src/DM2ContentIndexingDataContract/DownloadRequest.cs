@@ -2,7 +2,7 @@ namespace DM2ContentIndexingDataContract
 {
     public class DownloadRequest
     {
-        public RestoreAllReq complianceData;
+        public ComplianceDownloadRequest complianceData;
         public GResultItems listOfItems;
         public string userguid;
         public WebConsoleDownloadRequest webconsoleData;

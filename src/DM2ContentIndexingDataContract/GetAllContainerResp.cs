@@ -1,9 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class GetAllContainerResp
     {
+        public List<TagSetList> listOftagSetList;
     }
 }

@@ -1,9 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class GetAllUserAndGroupListResp
     {
+        public List<Error> errlist;
+        public ShareUserAndGroupCapabilityList shareUserAndGroupCapabilityList;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class GetAnnotationReq
     {
+        public string containerGuid;
+        public string resultSetID;
     }
 }

@@ -1,9 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class GetAnnotationResp
     {
+        public List<UserCommentReq> comments;
     }
 }

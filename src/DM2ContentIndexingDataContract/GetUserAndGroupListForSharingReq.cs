@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class GetUserAndGroupListForSharingReq
     {
+        public DM2EntityType entityType;
+        public string userGuid;
     }
 }

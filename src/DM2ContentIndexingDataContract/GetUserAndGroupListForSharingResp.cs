@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class GetUserAndGroupListForSharingResp
     {
+        public ShareUserAndGroupCapabilityList shareUserAndGroupCapabilityList;
     }
 }

@@ -1,9 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class LHStoragePolicyData
     {
+        public string LHDefRetentionDays;
+        public string LHSPName;
+        public string LegalHoldSPID;
     }
 }

@@ -1,9 +1,15 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class OpenFileReq
     {
+        public int appTypeId;
+        public ClientItem client;
+        public List<CommonDataItem> fileParams;
+        public long offset;
+        public string requestId;
+        public string responseFileName;
+        public UserInfo userInformation;
     }
 }

@@ -14,9 +14,5 @@ namespace DM2ContentIndexingDataContract
         public string srcDownLoadID;
         public int status;
         public UserInfo userInfo;
-        public Container destContainer;
-        public string destinationPath;
-        public SiteMode mode;
-        public Container originatingContainer;
     }
 }

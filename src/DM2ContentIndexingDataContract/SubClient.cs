@@ -1,9 +1,11 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class SubClient
     {
+        public List<string> content;
+        public int id;
+        public string name;
     }
 }

@@ -1,9 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingDataContract
 {
     public class TagOperationResp
     {
+        public List<Error> errList;
+        public Tag tag;
     }
 }

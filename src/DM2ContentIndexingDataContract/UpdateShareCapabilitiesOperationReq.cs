@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class UpdateShareCapabilitiesOperationReq
     {
+        public string entityId;
+        public DM2EntityType entityType;
+        public ShareUserAndGroupCapabilityList shareUserAndGroupCapabilityList;
+        public string userGuid;
     }
 }

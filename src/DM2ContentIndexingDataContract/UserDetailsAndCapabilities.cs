@@ -1,9 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingDataContract
 {
     public class UserDetailsAndCapabilities
     {
+        public long capabilities;
+        public int userId;
+        public string userName;
     }
 }

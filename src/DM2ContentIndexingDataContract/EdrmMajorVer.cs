@@ -1,7 +1,7 @@
 namespace DM2ContentIndexingDataContract
 {
-    public enum GroupName
+    public enum EdrmMajorVer
     {
-        LegalHold
+        _1
     }
 }

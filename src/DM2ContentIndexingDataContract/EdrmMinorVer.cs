@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum EdrmMinorVer
+    {
+        _1
+    }
+}

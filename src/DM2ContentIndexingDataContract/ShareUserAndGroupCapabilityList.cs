@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingDataContract
+{
+    public class ShareUserAndGroupCapabilityList
+    {
+        public List<UserDetailsAndCapabilities> userDetailsAndCapabilities;
+    }
+}
