@@ -16,5 +16,6 @@ namespace DM2ContentIndexingDataContract
         public UserInfo ownerInfo;
         public int dataSourceId;
         public int handlerId;
+        public bool isContainerView;
     }
 }

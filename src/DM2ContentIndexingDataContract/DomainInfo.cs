@@ -11,5 +11,6 @@ namespace DM2ContentIndexingDataContract
         public string servicePassword;
         public ServiceType serviceType;
         public string serviceUserName;
+        public string commServ;
     }
 }

@@ -5,5 +5,7 @@ namespace DM2ContentIndexingDataContract
         public long capabilities;
         public int userId;
         public string userName;
+        public bool exclude;
+        public string userGuid;
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace DM2ContentIndexingDataContract
 {
     public class UserInfo
@@ -8,5 +10,6 @@ namespace DM2ContentIndexingDataContract
         public string smtpAddress;
         public string userGuid;
         public string userName;
+        public List<string> groupList;
     }
 }

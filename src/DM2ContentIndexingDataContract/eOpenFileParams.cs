@@ -19,6 +19,7 @@ namespace DM2ContentIndexingDataContract
         RESPONSE_TYPE,
         SiteMode,
         SourcePath,
-        URL
+        URL,
+        IGNORE_CACHE
     }
 }

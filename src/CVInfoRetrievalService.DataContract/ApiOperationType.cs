@@ -1,0 +1,12 @@
+namespace CVInfoRetrievalService.DataContract
+{
+    public enum ApiOperationType
+    {
+        NONE,
+        ADD,
+        DELETE,
+        DISABLE,
+        ENABLE,
+        UPDATE
+    }
+}

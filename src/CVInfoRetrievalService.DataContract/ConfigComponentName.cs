@@ -1,0 +1,32 @@
+namespace CVInfoRetrievalService.DataContract
+{
+    public enum ConfigComponentName
+    {
+        BackupHandler,
+        ConfigComponentHandler,
+        ConfigComponentSearch,
+        ConfigComponentUpdate,
+        CoreIndexConfig,
+        CoreUpdateHandler,
+        DirectoryFactory,
+        INIT_PARAMS,
+        InitParam,
+        MergeModule,
+        MergeScheduler,
+        QUERY_PARSER,
+        REQUEST_HANDLER,
+        RequestHandler,
+        SEARCH_COMPONENT,
+        SearchComponent,
+        TRANSFORMER,
+        UPDATE_PROCESSOR,
+        UpdateProcessor,
+        initParams,
+        requestHandler,
+        searchComponent,
+        transformer,
+        updateProcessor,
+        updateProcessorChain,
+        updateRequestProcessorChain
+    }
+}

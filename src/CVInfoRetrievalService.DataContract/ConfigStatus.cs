@@ -1,0 +1,7 @@
+namespace CVInfoRetrievalService.DataContract
+{
+    public enum ConfigStatus
+    {
+        Pending
+    }
+}

@@ -1,0 +1,18 @@
+namespace CVInfoRetrievalService.DataContract
+{
+    public enum SchEntityType
+    {
+        NONE,
+        ApClAutoBackup,
+        ApClConfigAndIndexing,
+        ApClUserProperty,
+        CcSolrDirectoryFactory,
+        CcSolrIndexConfig,
+        CcSolrMergeModule,
+        CcSolrMergeScheduler,
+        CcSolrUpdateHandler,
+        CopyField,
+        DynamicField,
+        Field
+    }
+}
