@@ -1,9 +1,13 @@
-using System;
 using System.Collections.Generic;
 
 namespace CVInfoRetrievalService.DataContract
 {
     public class BaseComponentObject
     {
+        public string name;
+        public Dictionary<string, object> additionalParams;
+        public Dictionary<string, object> appendsParams;
+        public Dictionary<string, object> defaultParams;
+        public Dictionary<string, object> invariantsParams;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace CVInfoRetrievalService.DataContract
 {
     public class BasePropertyObject
     {
+        public string name;
+        public string value;
     }
 }

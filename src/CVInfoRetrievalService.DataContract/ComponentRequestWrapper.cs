@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace CVInfoRetrievalService.DataContract
 {
     public class ComponentRequestWrapper
     {
+        public BaseComponentObject componentInfo;
+        public ConfigComponentName configComponent;
+        public ApiOperationType operationType;
+        public int status;
     }
 }

@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace CVInfoRetrievalService.DataContract
 {
     public class HashAdditionalInfo
     {
+        public int status;
     }
 }

@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace CVInfoRetrievalService.DataContract
 {
     public class PropertyRequestWrapper
     {
+        public BasePropertyObject componentInfo;
+        public ConfigPropertyType configPropertyType;
+        public ApiOperationType operationType;
+        public int status;
     }
 }

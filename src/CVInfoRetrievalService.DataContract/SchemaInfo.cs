@@ -1,9 +1,12 @@
-using System;
 using System.Collections.Generic;
 
 namespace CVInfoRetrievalService.DataContract
 {
     public class SchemaInfo
     {
+        public string DefaultSearchFieldName;
+        public Dictionary<string, SchemaFieldInfo> SchemaField;
+        public List<string> SolrFieldDataType;
+        public List<SolrCopyField> solrCopyfield;
     }
 }

@@ -1,9 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace TMMsgDataContract
 {
     public class CreateTaskResp
     {
+        public int taskId;
+        public List<string> jobIds;
     }
 }

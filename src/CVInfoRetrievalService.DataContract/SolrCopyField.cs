@@ -1,0 +1,8 @@
+namespace CVInfoRetrievalService.DataContract
+{
+    public class SolrCopyField
+    {
+        public string DestField;
+        public string SourceField;
+    }
+}
