@@ -1,9 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace databrowseDataContract
 {
     public class BrowseResponseList
     {
+        public List<BrowseResponse> browseResponses;
     }
 }

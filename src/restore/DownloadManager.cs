@@ -29,8 +29,6 @@ using com.pelvevel.biz.legacy;
 using ApiMsg = PelveVel.WebApi.Messaging;
 using CvEntitiesMsg = CVXmlManagedMsgStandard.Entities.Messaging;
 using UICachedMsgs = CVGuiMsg;
-using DM2ContentIndexingMsg = pelvevel.imwsdatacontract;
-using DM2ContentIndexingDataContract = piqlib.datacontracts;
 using JobManagerMsg = CVXmlManagedMsgWebReport.JobManager.Messaging;
 namespace com.pelvevel.biz.restore
 {

@@ -1,0 +1,7 @@
+namespace databrowseDataContract
+{
+    public class BrowseError
+    {
+        public string errorMessage;
+    }
+}

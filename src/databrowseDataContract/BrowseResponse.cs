@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace databrowseDataContract
+{
+    public class BrowseResponse
+    {
+        public List<BrowseError> messages;
+    }
+}
