@@ -9,7 +9,7 @@ namespace DM2ContentIndexingDataContract
         public int port;
         public bool secureLDAP;
         public string servicePassword;
-        public ServiceType serviceType;
+        public int serviceType;
         public string serviceUserName;
         public string commServ;
     }

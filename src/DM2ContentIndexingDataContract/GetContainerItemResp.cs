@@ -11,7 +11,7 @@ namespace DM2ContentIndexingDataContract
         public GroupItemsResp localGroupItems;
         public GResultItems resultItems;
         public SearchQueries searchQueries;
-        public List<TagSetList> tagSetsAndItems;
+        public List<ContainerTags> tagSetsAndItems;
         public long totalHits;
     }
 }

@@ -5,7 +5,7 @@ namespace DM2ContentIndexingDataContract
         public bool allItemRestored;
         public int commcellNo;
         public string downLoadId;
-        public CVGuiDataContract.RestoreAppType restoreAppType;
+        public RestoreAppType restoreAppType;
         public long searchId;
     }
 }

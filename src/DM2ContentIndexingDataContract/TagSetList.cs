@@ -4,7 +4,6 @@ namespace DM2ContentIndexingDataContract
 {
     public class TagSetList
     {
-        public Container container;
-        public List<TagSetList> tagSetsAndItems;
+        public List<ContainerTags> tagSetsAndItems;
     }
 }

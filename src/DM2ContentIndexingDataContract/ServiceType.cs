@@ -1,8 +1,0 @@
-namespace DM2ContentIndexingDataContract
-{
-    public enum ServiceType
-    {
-        ActiveDirectory,
-        LotusNotes
-    }
-}
