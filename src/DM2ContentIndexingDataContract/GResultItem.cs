@@ -26,6 +26,7 @@ namespace DM2ContentIndexingDataContract
         public long itemAddedTime;
         public string itemHash;
         public long jobId;
+        public bool mediaIsPruned;
         public GResultItemMetaData metaData;
         public string MIMEType;
         public long modifiedTime;
@@ -36,5 +37,11 @@ namespace DM2ContentIndexingDataContract
         public long sizeKB;
         public string turboGuid;
         public string viewsourceurl;
+
+        public string ToLogString()
+        {
+            return string.Format("documentId:[{0}], commcellNo:[{1}], jobId:[{2}], aFileId:[{3}], aFileOffset:[{4}], filePath:[{5}]",
+                documentId, commcellNo, jobId, aFileId, aFileOffset, filePath);
+        }
     }
 }

@@ -42,6 +42,7 @@ namespace DM2ContentIndexingDataContract
         siteMode,
         subclient,
         subclientGuid,
-        timezoneOffset
+        timezoneOffset,
+        CommCellId
     }
 }
