@@ -5,7 +5,7 @@ namespace DM2ContentIndexingDataContract
         public Container container;
         public string downLoadDesc;
         public eGroupingField grouping;
-        public InsertPowerRstSearchPathReq insertPoerRstReq;
+        public AddRetrieveItemsReq insertPoerRstReq;
         public int restoreType;
     }
 }
