@@ -2,6 +2,7 @@ namespace DM2ContentIndexingDataContract
 {
     public enum EJobStatus
     {
+        EJOB_STATUS_NONE,
         ActiveStatus,
         CV_JOB_STATUS_COMPLETED,
         CV_JOB_STATUS_FAILED,
@@ -10,7 +11,6 @@ namespace DM2ContentIndexingDataContract
         Completed,
         CompletedWithErrors,
         Creating,
-        EJOB_STATUS_NONE,
         EJOB_STATUS_READY,
         EJOB_STATUS_RUNNING,
         EJOB_STATUS_SUBMITTED,
