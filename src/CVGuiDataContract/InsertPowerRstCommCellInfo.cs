@@ -6,6 +6,6 @@ namespace CVGuiDataContract
         public int commcellNo;
         public string downLoadId;
         public RestoreAppType restoreAppType;
-        public long searchId;
+        public int searchId;
     }
 }

@@ -4,7 +4,7 @@ namespace DM2ContentIndexingDataContract
 {
     public class AppType
     {
-        public int id;
+        public uint id;
         public List<SubClient> subclients;
     }
 }

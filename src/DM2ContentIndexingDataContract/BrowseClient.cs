@@ -7,7 +7,7 @@ namespace DM2ContentIndexingDataContract
         public List<AppType> appTypes;
         public int ccn;
         public string clientHostName;
-        public int id;
+        public uint id;
         public string name;
     }
 }

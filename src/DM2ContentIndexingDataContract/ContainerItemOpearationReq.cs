@@ -6,7 +6,7 @@ namespace DM2ContentIndexingDataContract
         public GDownLoadItems downloadItems;
         public AdvancedFilter filter;
         public bool isCompliancePolicy;
-        public long jobId;
+        public int jobId;
         public ContainerItemOpOn operationOn;
         public ContainerItemOpType operationType;
         public Container orgContainer;

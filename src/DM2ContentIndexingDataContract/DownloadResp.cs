@@ -5,7 +5,7 @@ namespace DM2ContentIndexingDataContract
     public class DownloadResp
     {
         public string downloadId;
-        public long jobId;
+        public int jobId;
         public List<Error> errList;
     }
 }

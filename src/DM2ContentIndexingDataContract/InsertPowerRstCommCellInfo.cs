@@ -6,6 +6,6 @@ namespace DM2ContentIndexingDataContract
         public int commcellNo;
         public string downLoadId;
         public RestoreAppType restoreAppType;
-        public long searchId;
+        public int searchId;
     }
 }

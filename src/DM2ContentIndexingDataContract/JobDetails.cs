@@ -4,7 +4,7 @@ namespace DM2ContentIndexingDataContract
     {
         public string destClientName;
         public long jobEndTime;
-        public long jobId;
+        public int jobId;
         public long jobStartTime;
         public string jobType;
         public string pendingReason;

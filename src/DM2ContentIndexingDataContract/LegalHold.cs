@@ -15,7 +15,7 @@ namespace DM2ContentIndexingDataContract
         public string name;
         public int retainReviewSet;
         public string retentionDate;
-        public string retentionPeriod;
+        public int retentionPeriod;
         public int storagePolicy;
         public string userId;
     }

@@ -2,7 +2,7 @@ namespace DM2ContentIndexingDataContract
 {
     public class LegalHoldAction
     {
-        public string extendedRetentionDate;
+        public int extendedRetentionDate;
         public int legalHoldSPId;
         public string legalHoldName;
     }

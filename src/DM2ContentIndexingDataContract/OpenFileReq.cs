@@ -7,7 +7,7 @@ namespace DM2ContentIndexingDataContract
         public int appTypeId;
         public ClientItem client;
         public List<CommonDataItem> fileParams;
-        public long offset;
+        public int offset;
         public string requestId;
         public string responseFileName;
         public UserInfo userInformation;
