@@ -10,7 +10,7 @@ namespace CVGuiDataContract
         public string netUserName;
         public string netUserPswd;
         public bool restoreDeletedFiles;
-        public long searchId;
+        public int searchId;
         public int srcClientId;
         public TimeRange timeRange;
         public string userName;

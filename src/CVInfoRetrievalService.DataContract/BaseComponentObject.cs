@@ -5,7 +5,7 @@ namespace CVInfoRetrievalService.DataContract
     public class BaseComponentObject
     {
         public string name;
-        public Dictionary<string, object> additionalParams;
+        public IDictionary<string, object> additionalParams;
         public Dictionary<string, object> appendsParams;
         public Dictionary<string, object> defaultParams;
         public Dictionary<string, object> invariantsParams;

@@ -2,7 +2,7 @@ namespace DM2ContentIndexingDataContract
 {
     public class UpdateShareCapabilitiesOperationReq
     {
-        public string entityId;
+        public int entityId;
         public DM2EntityType entityType;
         public ShareUserAndGroupCapabilityList shareUserAndGroupCapabilityList;
         public string userGuid;
