@@ -6,12 +6,22 @@ namespace DM2ContentIndexingDataContract
         public string attachmentName;
         public string attachments;
         public string bcc;
+        public string category;
         public string cc;
+        public string convtopic;
+        public string dataGUID;
+        public string entryId;
         public string from;
+        public bool hasAnyAttach;
+        public bool hasAttach;
+        public int importStatus;
+        public int importance;
         public string linkOwners;
         public string links;
         public string mailBox;
         public int messageFlags;
+        public bool migrated;
+        public long msgModifiedTime;
         public string owner;
         public string smtpBCC;
         public string smtpCC;
@@ -19,5 +29,6 @@ namespace DM2ContentIndexingDataContract
         public string smtpTo;
         public string subject;
         public string to;
+        public string toHTML;
     }
 }

@@ -2,6 +2,7 @@ namespace DM2ContentIndexingDataContract
 {
     public enum IRBooleanOperator
     {
-        IR_BOOLEAN_OPERATOR_OR
+        IR_BOOLEAN_OPERATOR_OR,
+        AND
     }
 }

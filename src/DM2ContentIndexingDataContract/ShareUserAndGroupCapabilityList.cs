@@ -4,6 +4,7 @@ namespace DM2ContentIndexingDataContract
 {
     public class ShareUserAndGroupCapabilityList
     {
+        public List<ExternalGroupDetailsAndCapabilities> externalGroupDetailsAndCapabilities;
         public List<UserDetailsAndCapabilities> userDetailsAndCapabilities;
     }
 }

@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class AppSpecificFlags
+    {
+        public bool deleted;
+    }
+}
