@@ -11,5 +11,6 @@ namespace DM2ContentIndexingDataContract
         public string sessionID;
         public long totalHits;
         public string userGuid;
+        public int attr;
     }
 }
