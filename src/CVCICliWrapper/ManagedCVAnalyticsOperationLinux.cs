@@ -5,7 +5,6 @@ namespace CVCICliWrapper
     using System.Runtime.InteropServices;
 
     // Wrapper for Name Spaces
-    using IDataAgentManagerDataContract;
 
     // Using TaskMgr definitions.
     using TMMsgMsg;
@@ -15,8 +14,6 @@ namespace CVCICliWrapper
     using System.Runtime.CompilerServices;
     using System.Security.Cryptography.X509Certificates;
     using System.Net.Security;
-    using IndexGatewayManagedDataContracts;
-    using IndexGatewayPBDataContracts;
     using System.Data.SqlTypes;
 
 

@@ -21,8 +21,6 @@ using System.Threading.Tasks;
 using MediaAgentMsg;
 using CVCRISSchemaWrapper;
 using cvOss;
-using com.pelvevel.globalparam.DataContract;
-using CVIMWSDataContract;
 using CvEntitiesMsg;
 
 namespace com.pelvevel.biz.DM2Audit

@@ -10,10 +10,8 @@ using DM2WebLib.CVStruct;
 using AppMsg;
 using MediaAgentMsg;
 using DM2ContentIndexingDataContract;
-using CVIMWSDataContract;
 using CVCRISSchemaWrapper;
 using cvOss;
-using com.pelvevel.globalparam.DataContract;
 using Newtonsoft.Json;
 
 namespace com.pelvevel.biz.DM2Audit

@@ -7,7 +7,6 @@ using DM2WebDB;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
 using DM2WebLib.Utils;
-using eDiscoveryMsgDataContract;
 using SharpXml.Xsl;
 using System;
 using System.Collections.Generic;

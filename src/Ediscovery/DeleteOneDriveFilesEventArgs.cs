@@ -1,5 +1,4 @@
 using CVAppMgr.Msg;
-using CVEntities.SDMS.Common.DataContracts;
 using System.Collections.Generic;
 
 namespace com.pelvevel.biz.Ediscovery

@@ -9,8 +9,6 @@ using DM2WebLib.Utils;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
 using PelvevelServices.Contracts.JobManagerEntitiesService;
-using CommServices.Infocube.DataContract;
-using PelvevelServices.SearchManagementService.DataContract.Federated;
 using com.pelvevel.biz.sea;
 using ApiMsg;
 using com.pelvevel.biz.sea.DCubeDataContract;

@@ -1,6 +1,5 @@
 using System;
 using CvEntitiesMsg;
-using CVIMWSDataContract.IM.DataContracts.TaskMgmt;
 using com.pelvevel.app.buslogic;
 using DM2WebDB.sea.dbSearchHandler;
 

@@ -17,8 +17,6 @@ using CVCommonEnum = CVIRWebServiceConstants.CVCommonEnumMsg;
 using DM2WebLib.Utils;
 using DM2ContentIndexingMsg = CVXmlManagedMsg.XmlManagedDM2ContentIndexingMsg;
 using IndexingMsg = CVXmlManagedMsg.XmlManagedIndexingMsg;
-using CVRecall.Messaging.RecallServiceCore.DataContract;
-using CVWebServiceCore.ACLManager.DataContract;
 
 
 namespace com.pelvevel.biz.Ediscovery

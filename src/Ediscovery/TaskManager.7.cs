@@ -22,7 +22,6 @@ using static com.pelvevel.biz.sea.DCubeSearch;
 using System.IO;
 using static com.pelvevel.biz.sea.SEACommonUtils;
 using DM2WebLib.UnManagedWrappers;
-using DM2ContentIndexingDataContract.Query;
 
 namespace com.pelvevel.biz.Ediscovery
 {

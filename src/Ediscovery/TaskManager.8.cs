@@ -11,7 +11,6 @@ using DM2CategoryFramework;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 using DM2SolrUtility;
-using DM2SolrUtility.DataContracts;
 using DM2WebLib;
 using DM2WebLib.Utils;
 using DM2WebLib.DataManagementPlugin;

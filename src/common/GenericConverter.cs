@@ -4,7 +4,6 @@ using DM2WebLib.Utils;
 using cvConverters;
 using System.Collections.Generic;
 using DM2ContentIndexingMsg;
-using DM2EngineDataContract;
 using DM2WebDB;
 using System.Linq;
 using XmlManagedMsg;

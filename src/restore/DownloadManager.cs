@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using pelvevel.Constants;
-using pelvevel.imwsdatacontract;
 using pelvevel.Messaging;
 using pelvevel.utils;
 using CVGuiMsg;

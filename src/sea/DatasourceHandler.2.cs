@@ -1,6 +1,5 @@
 using CVDCubeMessages;
 using CVStandardErrorMsg;
-using CVWSDataContract;
 using com.pelvevel.biz.indexing.datacontract;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,7 +1,6 @@
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.common.utils;
 using com.pelvevel.biz.sea.customobjects;
-using CommonWebServiceDataContract;
 using cv.security;
 using DM2ContentIndexingMsg;
 using DM2WebLib;

@@ -28,12 +28,10 @@ using com.pelvevel.biz.clientSettings;
 using System.Net.Http.Headers;
 using CVVaultDM2.AuthorizationManager.MessageObjs;
 using com.pelvevel.search.common;
-using com.pelvevel.biz.sea.PluginManagerDataContract;
 using com.pelvevel.util;
 using System.Data.SqlClient;
 using com.pelvevel.DataExchange.metadata;
 using DatasourceService.Feature;
-using PluginManagerDataContract;
 
 namespace com.pelvevel.biz.sea
 {

@@ -13,7 +13,6 @@ using DM2WebLib;
 
 using IdaMsg;
 using JobManagerDataContract;
-using JobManagerDataContract.Link.Constants;
 using Newtonsoft.Json.Linq;
 using TMMsgMsg;
 using XmlManagedMsg;

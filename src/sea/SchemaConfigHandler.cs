@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Net;
-using CVIMWSDataContract;
 using com.pelvevel.biz.legacy;
 using DM2WebLib.DataManagementObjects;
 using DM2WebLib.Utils;

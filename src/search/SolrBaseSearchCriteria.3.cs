@@ -4,7 +4,6 @@ namespace com.pelvevel.biz.search
     using Pelvevel.InfoRetrieval;
     using CVApplicationTypes;
     using CVAppMsgConstants;
-    using CVDM2WSDataContract;
     using DM2ContentIndexingMsg;
     using DM2FWMsg;
     using DM2WebLib;

@@ -1,5 +1,4 @@
 using com.pelvevel.biz.legacy;
-using DM2LogDataContract;
 
 using System.Collections.Generic;
 using System.Linq;

@@ -3,7 +3,6 @@ using System.Diagnostics;
 using System.IO;
 
 using DM2ContentIndexingMsg;
-using DM2ErrorDataContract;
 using DM2ContentIndexingDataContract;
 using DM2WebDB;
 using DM2WebLib;
@@ -16,7 +15,6 @@ using com.pelvevel.biz.search;
 using com.pelvevel.biz.service;
 using Pelvevel.InfoRetrieval;
 using com.pelvevel.biz.security;
-using DM2LogDataContract;
 using System.Collections.Generic;
 using DM2WebLib.Utils;
 
