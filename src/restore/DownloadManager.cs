@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.IO;
 using pelvevel.Constants;
-using pelvevel.imwsdatacontract;
 using pelvevel.Messaging;
 using pelvevel.utils;
 using CVGuiMsg;
@@ -29,8 +28,6 @@ using com.pelvevel.biz.legacy;
 using ApiMsg = PelveVel.WebApi.Messaging;
 using CvEntitiesMsg = CVXmlManagedMsgStandard.Entities.Messaging;
 using UICachedMsgs = CVGuiMsg;
-using DM2ContentIndexingMsg;
-using DM2ContentIndexingDataContract = piqlib.datacontracts;
 using JobManagerMsg = CVXmlManagedMsgWebReport.JobManager.Messaging;
 namespace com.pelvevel.biz.restore
 {

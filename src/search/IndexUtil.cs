@@ -1,6 +1,4 @@
-extern alias Contract;
-extern alias Msg;
-using Contract::DM2ContentIndexingDataContract;
+using DM2ContentIndexingDataContract;
 using CVCICliWrapper;
 using DM2ContentIndexingValidation;
 using DM2WebDB;
@@ -15,10 +13,10 @@ using System.Data;
 using System.Linq;
 using System.Linq.Expressions;
 using com.pelvevel.biz.legacy;
-using GResultItem = Contract::DM2ContentIndexingDataContract.GResultItem;
-using GResultItems = Contract::DM2ContentIndexingDataContract.GResultItems;
-using CVSearchResp = Contract::DM2ContentIndexingDataContract.CVSearchResp;
-using Error = Contract::DM2ContentIndexingDataContract.Error;
+using GResultItem = DM2ContentIndexingDataContract.GResultItem;
+using GResultItems = DM2ContentIndexingDataContract.GResultItems;
+using CVSearchResp = DM2ContentIndexingDataContract.CVSearchResp;
+using Error = DM2ContentIndexingDataContract.Error;
 using CVSearchGroup = DM2ContentIndexingMsg.CVSearchGroup;
 using CVSearchFilter = DM2ContentIndexingMsg.CVSearchFilter;
 using FieldValue = DM2ContentIndexingMsg.FieldValue;
@@ -111,7 +109,7 @@ namespace com.pelvevel.biz.search
         /// <summary>
         /// Same as the overload above, for message-contract result items.
         /// </summary>
-        public static string GetDistinctArchiveFileIds(List<Msg::DM2ContentIndexingMsg.GResultItem> items)
+        public static string GetDistinctArchiveFileIds(List<DM2ContentIndexingMsg.GResultItem> items)
         {
             var distinctIds = items.GroupBy(ii => ii.aFileId).Select(grp => grp.First());
 
@@ -414,7 +412,7 @@ namespace com.pelvevel.biz.search
         /// Path is filled from documentId rather than filePath. SyncStatus and ResultItemId stay
         /// DBNull.
         /// </summary>
-        public static DataTable ConvertItemsToDataTable(Msg::DM2ContentIndexingMsg.GResultItems items)
+        public static DataTable ConvertItemsToDataTable(DM2ContentIndexingMsg.GResultItems items)
         {
             DataTable retTable = makeDataTableSchema();
 
@@ -1029,7 +1027,7 @@ namespace com.pelvevel.biz.search
             }
         }
 
-        private static HashSet<long> GetInvalidArchFiles(List<Msg::DM2ContentIndexingMsg.GResultItem> resultItems)
+        private static HashSet<long> GetInvalidArchFiles(List<DM2ContentIndexingMsg.GResultItem> resultItems)
         {
             string archiveFilelist = GetDistinctArchiveFileIds(resultItems);
             var dmArchiveFile = new dmArchiveFile();
@@ -1096,7 +1094,7 @@ namespace com.pelvevel.biz.search
 
             // Results start at 0 with a limit of 50000, so any items past that limit are not
             // returned.
-            Msg::DM2ContentIndexingMsg.CVSearchResp response = searchImpl.Search(apids, grp, dagTags, 0, 50000, null);
+            DM2ContentIndexingMsg.CVSearchResp response = searchImpl.Search(apids, grp, dagTags, 0, 50000, null);
             
             int validItemCount = 0;
             int total = response?.searchResult?.resultItem != null ? response.searchResult.resultItem.Count : 0;
@@ -1132,7 +1130,7 @@ namespace com.pelvevel.biz.search
         /// applied only when its archive file is valid and its location differs from the item's.
         /// The return value counts each key once.
         /// </summary>
-        private static int ProcessSearchResponse(List<Msg::DM2ContentIndexingMsg.GResultItem> resultItems, Hashtable itemsMap, out int uniqueItemCount)
+        private static int ProcessSearchResponse(List<DM2ContentIndexingMsg.GResultItem> resultItems, Hashtable itemsMap, out int uniqueItemCount)
         {
             GResultItemDataRow dataRow;
             GResultItem item = null;
@@ -1147,7 +1145,7 @@ namespace com.pelvevel.biz.search
             bool isInvalidderef = true;
             HashSet<string> uniqueItemKeys = new HashSet<string>();
             uniqueItemCount = 0;
-            foreach (Msg::DM2ContentIndexingMsg.GResultItem eachItem in resultItems)
+            foreach (DM2ContentIndexingMsg.GResultItem eachItem in resultItems)
             {
                 // Response keys are built the same way as the map keys, so a GUID result matches
                 // case-insensitively.
@@ -1231,7 +1229,7 @@ namespace com.pelvevel.biz.search
 
             // The lookup starts at offset 0 and is capped at 50000 results, run on the given
             // cloud.
-            Msg::DM2ContentIndexingMsg.CVSearchResp response = searchImpl.FetchLatestBackupMetadata(0, turboGuids, lookUpTags, cloudid, 50000u);
+            DM2ContentIndexingMsg.CVSearchResp response = searchImpl.FetchLatestBackupMetadata(0, turboGuids, lookUpTags, cloudid, 50000u);
             int validuntagItemCount = 0;
             int total = response?.searchResult?.resultItem != null ? response.searchResult.resultItem.Count : 0;
             if (total > 0)

@@ -1,0 +1,7 @@
+namespace CVInfoRetrievalService.DataContract
+{
+    public class HashAdditionalInfo
+    {
+        public int status;
+    }
+}

@@ -1,0 +1,10 @@
+namespace CVInfoRetrievalService.DataContract
+{
+    public class PropertyRequestWrapper
+    {
+        public BasePropertyObject componentInfo;
+        public ConfigPropertyType configPropertyType;
+        public ApiOperationType operationType;
+        public int status;
+    }
+}

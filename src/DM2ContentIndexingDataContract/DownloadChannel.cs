@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum DownloadChannel
+    {
+        HTTP,
+        Stream
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class ExternalGroupDetailsAndCapabilities
+    {
+        public string groupName;
+        public bool exclude;
+    }
+}

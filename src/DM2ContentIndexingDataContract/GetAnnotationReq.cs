@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class GetAnnotationReq
+    {
+        public string containerGuid;
+        public string resultSetID;
+    }
+}

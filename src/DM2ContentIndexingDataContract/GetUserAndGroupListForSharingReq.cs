@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class GetUserAndGroupListForSharingReq
+    {
+        public DM2EntityType entityType;
+        public string userGuid;
+    }
+}
