@@ -4,7 +4,6 @@ using System.Linq;
 using com.pelvevel.biz.common;
 using CvEntitiesMsg = CVXmlManagedMsg.CvEntitiesMsg;
 using TMMsg = CVXmlManagedMsg.XmlManagedTMMsg;
-using AppMsg = CVXmlManagedMsg.XmlManagedApplicationMsg;
 using DM2ContentIndexingMsg = CVXmlManagedMsg.XmlManagedDM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.Ediscovery

@@ -1,7 +1,6 @@
 using DM2ContentIndexingMsg;
 using System;
 using System.Collections.Generic;
-using AppMsg = ApplicationMsg.V1;
 using DM2WebLib;
 using CvEntitiesMsg;
 using com.pelvevel.biz.sea;

@@ -6,7 +6,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.CompilerServices;
-using AppMsg = ApplicationMsg.V1;
 
 namespace com.pelvevel.biz.Ediscovery
 {

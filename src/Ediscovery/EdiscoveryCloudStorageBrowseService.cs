@@ -4,7 +4,6 @@ using databrowseDataContract;
 using DM2ContentIndexingMsg;
 using System.Collections.Generic;
 using System.Runtime.CompilerServices;
-using AppMsg = ApplicationMsg.V1;
 
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -12,7 +12,6 @@ using System.Collections.Generic;
 using System.Linq;
 using User = com.pelvevel.search.user.User;
 using AdvanceSearchHelper = cvEdiscoveryResultsCore.search.AdvanceSearchHelper;
-using AppMsg = com.pelvevel.biz.sea.DCubeDataContract;
 using cacheAlias = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.cacheAlias;
 using CVDataContract = com.pelvevel.search.user.DataContract;
 using CvEntitiesMsg = com.pelvevel.biz.sea.DCubeDataContract.GenericEntities;

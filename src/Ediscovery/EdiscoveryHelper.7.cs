@@ -4,7 +4,6 @@ namespace com.pelvevel.biz.Ediscovery
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
-    using AppMsg = Appliance.XmlManagedMsg;
     using ApiMsg = ApiMsgModule;
     using DM2WebDB = DM2WebDBModule;
     using DM2ContentIndexingMsg = DMWSDataContractModule;

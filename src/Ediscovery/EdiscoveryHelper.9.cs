@@ -11,7 +11,7 @@ using DM2WebDB;
 using DM2MemoryCache;
 
 using CvEntitiesMsg;
-using CvBizAppMsg;
+using AppMsg;
 using DMAppSchema;
 using DM2ContentIndexingMsg;
 using CVManagedLogger;

@@ -12,7 +12,6 @@ using TMMsg = CVXmlManagedMsg.XmlManagedTMMsg;
 using DM2WebDB;
 using CvEntitiesMsg = CVXmlManagedMsg.CvEntitiesMsg;
 using DM2WebLib;
-using AppMsg = CVXmlManagedMsg.XmlManagedApplicationMsg;
 using CVCommonEnum = CVIRWebServiceConstants.CVCommonEnumMsg;
 using DM2WebLib.Utils;
 using DM2ContentIndexingMsg = CVXmlManagedMsg.XmlManagedDM2ContentIndexingMsg;

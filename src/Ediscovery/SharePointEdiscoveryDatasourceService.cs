@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Web;
-using AppMsg = com.pelvevel.msgStructAppAgents;
 using CvEntitiesMsg = com.pelvevel.msgStructCvEntities;
 using DM2ContentIndexingMsg = com.pelvevel.msgStructDM2ContentIndexing;
 using EVGuiMsg = com.pelvevel.msgStructEVGui;

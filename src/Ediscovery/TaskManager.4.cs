@@ -5,7 +5,6 @@ using com.pelvevel.messages.AppMsg;
 using DM2AppMgrWrapper.CvXmlManagedMsg;
 using DM2WebDB;
 using WebReportMsg = com.pelvevel.message.AppMsgNS.WebReportMsg;
-using AppMsg = com.pelvevel.message.AppMsgNS.AppMsg;
 using ApiMsg = com.pelvevel.message.AppMsgNS.ApiMsg;
 using MiscMsg = com.pelvevel.message.AppMsgNS.MiscMsg;
 using DCubeMsg = com.pelvevel.message.DataSourceMsg.DCubeMsg;

@@ -14,7 +14,6 @@ using CvEntitiesMsg;
 using DM2WebLib;
 using DM2WebLib.DM2Cache;
 using ICSharpCode.SharpZipLib.Zip;
-using AppMsg = CvXmlMsg.AppManagerResponse;
 using DM2ContentIndexingDataContract = DM2ContentIndexingMsg.DM2ContentIndexingDataContract;
 using CvXmlMsg.DM2ContentIndexingMsg;
 

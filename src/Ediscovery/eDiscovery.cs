@@ -10,7 +10,6 @@ using FAAddUser.com.pelvevel.biz.iondemand.shared;
 using com.pelvevel.biz.http;
 using Microsoft.Win32;
 using ApiMsg= EvMsg;
-using AppMsg = EvMsg;
 using XmlManagedMsg;
 using CvEntitiesMsg = tbaseMsg;
 using NASMsg = NASOpsMsg;

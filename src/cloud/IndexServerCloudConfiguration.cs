@@ -1,5 +1,4 @@
 using System;
-using AppMsg = DM2AppMsg.DataMover.DataMoverMessages;
 using CVGuiMsg = DM2GUIMsg.DataMover.DataMoverMessages;
 using System.Linq;
 using System.Text;
@@ -13,7 +12,7 @@ using com.pelvevel.biz.sea;
 using com.pelvevel.biz.indexing;
 using com.pelvevel.biz.indexing.util;
 using com.pelvevel.biz.commcell;
-using DM2AppMsg.DataMover.DataMoverMessages;
+using AppMsg;
 using DM2WebLib.utils;
 using System.Threading.Tasks;
 using System.Data;

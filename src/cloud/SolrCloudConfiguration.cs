@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using static System.String;
-using AppMsg = CVXmlManagedMsgAppMgrStandard;
 using CvEntitiesMsg = CVXmlManagedMsgCvEntitiesStandard;
 using CommonMsg = CVXmlManagedMsgCommonStandard;
 using DM2WebDB;

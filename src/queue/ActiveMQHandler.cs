@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Text;
 using System.Runtime.Serialization.Json;
-using AppMsg = CVXmlManagedMsgBaseStandard;
 using System.Collections.Generic;
 using DM2WebLib;
 using DM2WebLib.Utils;

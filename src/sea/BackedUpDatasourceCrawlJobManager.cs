@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using com.pelvevel.dataIndexing.utils;
-using AppMsg = CvClientApplicationMessage;
 using pelvevel.core.interfaces;
 using com.pelvevel.Interfaces.EmailGovernor;
 using com.pelvevel.Interfaces;

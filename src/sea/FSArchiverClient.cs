@@ -13,7 +13,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using XmlManagedMsg;
-using static AppMsg;
+using AppMsg;
 using static CvEntitiesMsg.ClientEntity;
 using static DM2ContentIndexingMsg.DM2ConstantsMsg;
 using static TMMsgMsg;

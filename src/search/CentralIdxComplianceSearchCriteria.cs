@@ -1,4 +1,3 @@
-using AppMsg = AppMsgStandard.SearchIndexMsg;
 using DM2ContentIndexingMsg = DM2ContentIndexingMsgStandard.DM2ContentIndexing;
 using System.Xml.Serialization;
 using Pelvevel.SearchEngine;

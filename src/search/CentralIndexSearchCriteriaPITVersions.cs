@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AppMsg = AppMsgStandard.SearchIndexMsg;
 using DM2ContentIndexingMsg = DM2ContentIndexingMsgStandard.DM2ContentIndexing;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.InfoRetrieval.Requests;

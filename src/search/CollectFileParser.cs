@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Timers;
 using System.Linq;
-using AppMsg = com.pelvevel.msg.v2;
 using CvDotNetCoreStub;
 using CvEntitiesMsg = com.pelvevel.msg.entities;
 using Newtonsoft.Json;

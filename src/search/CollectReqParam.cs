@@ -1,4 +1,3 @@
-using AppMsg = com.pelvevel.msg.v2;
 
 namespace com.pelvevel.biz.search
 {

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AppMsg = SrvCommon.proto.AppMsg;
 using DM2WebLib.DBManager;
 using IndexingMsg = SrvCommon.proto.Indexing;
 using IdxMetadataMsg = SrvCommon.proto.Indexing.Metadata;

@@ -1,4 +1,3 @@
-using AppMsg = com.pelvevel.msg.v2;
 using DM2WebLib;
 using CvDotNetCoreStub;
 using CvMsgIndexingCore;

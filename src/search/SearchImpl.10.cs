@@ -14,7 +14,6 @@ using DM2WebDB;
 using DM2ContentIndexingMsg;
 using CvEntitiesMsg;
 using DM2WebLib.DM2Cache;
-using AppMsg = IndexingMsg.AppMsg;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.export;
 using com.pelvevel.biz.legacy;

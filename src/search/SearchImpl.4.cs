@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using AppMsg = CVXmlManagedMsg;
 using System.IO;
 using DM2WebLib;
 using Pelvevel.InfoRetrieval;

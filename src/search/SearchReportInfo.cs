@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.security;
-using AppMsg = com.pelvevel.wsobjects.app;
 using CvAuthMsg = com.pelvevel.wsobjects.authentication;
 using CvEntitiesMsg = com.pelvevel.wsobjects.entity;
 using DM2ContentIndexingMsg = com.pelvevel.wsobjects.contentindexing;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using AppMsg=AppMsgStandard.SearchIndexMsg;
 using IndexingMsg=IndexingMsgStandard.DM2Indexing;
 using IdxMetadataMsg=IndexingMetadataMsgStandard.DM2IdxMetadata;
 using DM2ContentIndexingMsg=DM2ContentIndexingMsgStandard.DM2ContentIndexing;

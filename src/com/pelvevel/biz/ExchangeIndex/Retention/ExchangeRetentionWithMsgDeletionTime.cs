@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using com.pelvevel.biz.search;
-using AppMsg = DM2Msg.AppMsg;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
 { 

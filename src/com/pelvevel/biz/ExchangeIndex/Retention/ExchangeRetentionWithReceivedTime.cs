@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AppMsg = DM2Msg.AppMsg;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
 {

@@ -4,7 +4,6 @@ using System.Linq;
 using com.pelvevel.biz.search;
 using DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;
-using AppMsg = DM2Msg.AppMsg;
 using databrowseMsg = DM2Msg.databrowseMsg;
 using DM2WebDB;
 

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public enum AnalyticsEngineType
+    {
+        Edge,
+        Typea
+    }
+}

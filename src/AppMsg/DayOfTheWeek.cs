@@ -1,0 +1,13 @@
+namespace AppMsg
+{
+    public enum DayOfTheWeek
+    {
+        Friday,
+        Monday,
+        Saturday,
+        Sunday,
+        Thursday,
+        Tuesday,
+        Wednesday
+    }
+}

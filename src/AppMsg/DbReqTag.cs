@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public enum DbReqTag
+    {
+        APP_GET_EXCHANGE_MBX_SUBCLIENTS
+    }
+}

@@ -1,0 +1,10 @@
+namespace AppMsg
+{
+    public enum EDiscoverySubType
+    {
+        GDPR,
+        Invalid,
+        Project,
+        eDiscoveryClient
+    }
+}

@@ -1,0 +1,10 @@
+namespace AppMsg
+{
+    public enum ExchangeIdxReparationType
+    {
+        ModifiedTime,
+        Path,
+        RemoveDuplicateMailbox,
+        StubCopy
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public enum IdxDbEngineType
+    {
+        INDEXING_V2
+    }
+}

@@ -1,0 +1,31 @@
+namespace AppMsg
+{
+    public enum IndexCoreType
+    {
+        AZUREAD,
+        BACKUP_CORE,
+        BACKUP_EXTENT_CORE,
+        CCCI,
+        CINDEXCENTRAL_CLOUD,
+        CINDEXCENTRAL_KUBERNETES,
+        CONTAINER_INDEX,
+        CURRENT_CORE,
+        CV_INDEX_NONE,
+        CiCoreServiceCloud,
+        CiCoreServiceCloudNfs,
+        CiCoreServiceCloudVersion,
+        EDGE,
+        IC_BROWSE_INDEX,
+        IC_SEARCH_INDEX,
+        INDEXCORE_LONGTERM,
+        IndexCore_COI,
+        IndexCore_Extents,
+        MASTER,
+        PrimaryCore,
+        Version,
+        eIndexCoreExtent,
+        eIndexCoreLive,
+        eIndexCoreVersion,
+        eSolrType
+    }
+}

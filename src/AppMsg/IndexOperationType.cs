@@ -1,0 +1,37 @@
+namespace AppMsg
+{
+    public enum IndexOperationType
+    {
+        ADD,
+        ATOMIC_PURGE_BY_RULES,
+        Aging,
+        All,
+        CLEANUP_AGED_INDEXES,
+        CREATE_OR_UPDATE_ON_MISMATCH,
+        CVIDX_DATA_AGING_TYPE,
+        CreateNewOnly,
+        DELETE_FOREVER,
+        DataAging,
+        DataAgingDeleteSubclient,
+        ESEARCH_INDEXING,
+        ES_OP_INDEX,
+        ExchangeOnline,
+        IndexOperationDataAgingOperation,
+        IndexOperationTypeTwitterMonitoring,
+        IndexOperationTypeUpdateSystemFields,
+        LOGBACKUPOP,
+        MEDIA_AGENT,
+        MSG_INDEX_DELETE,
+        None,
+        Operation_Modify,
+        REMOVE_CLIENT_ALL,
+        RENAME_ITEMS,
+        RENAME_STORE,
+        SENDINDEXEDITEMS_SYNTH_FULL,
+        SET_ACTIVE,
+        SET_INACTIVE,
+        START_TRANSACTION_SYNTH_FULL,
+        Sync,
+        UPDATE
+    }
+}

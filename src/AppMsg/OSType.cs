@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public enum OSType
+    {
+        NETAPP
+    }
+}

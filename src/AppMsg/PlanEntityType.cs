@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public enum PlanEntityType
+    {
+        PLAN_ENTITY_TYPE
+    }
+}

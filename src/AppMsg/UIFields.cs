@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public enum UIFields
+    {
+        DELETION_SEED
+    }
+}
