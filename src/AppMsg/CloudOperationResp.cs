@@ -1,6 +1,9 @@
 namespace AppMsg
 {
-    public class CloudOperationResp
+    public class CloudOperationResp : XmlMsg
     {
+        public int cloudId;
+        public int pseudoClientId;
+        public GenericResp genericResp;
     }
 }

@@ -2,5 +2,9 @@ namespace AppMsg
 {
     public class EDiscoveryActionResp
     {
+        public int errorCode;
+        public string errorMsg;
+        public long jobId;
+        public string files;
     }
 }

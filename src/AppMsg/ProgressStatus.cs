@@ -2,5 +2,11 @@ namespace AppMsg
 {
     public class ProgressStatus
     {
+        public ProcessingStatus status;
+        public string statusMsg;
+        public string parameter;
+        public CollectType collectType;
+        public int total;
+        public int processed;
     }
 }

@@ -1,0 +1,11 @@
+namespace AppMsg
+{
+    public class RecoveryPoint
+    {
+        public int recoveryPointId;
+        public bool isrecoveryPointIdSet
+        {
+            get { return recoveryPointId != 0; }
+        }
+    }
+}
