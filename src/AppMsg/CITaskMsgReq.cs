@@ -2,5 +2,8 @@ namespace AppMsg
 {
     public class CITaskMsgReq
     {
+        public CvEntitiesMsg.GenericEntity entity;
+        public string referenceKey;
+        public string restorePath;
     }
 }

@@ -1,6 +1,9 @@
 namespace AppMsg
 {
-    public class CreatePseudoClientRequest
+    public class CreatePseudoClientRequest : XmlMsg
     {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+        public PseudoClientsInfo clientInfo;
+        public CvEntitiesMsg.GenericEntity entity;
     }
 }

@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class CreatePseudoClientResponse
     {
+        public GenericEntityResponse response;
     }
 }

@@ -2,5 +2,8 @@ namespace AppMsg
 {
     public class GenericEntityResponse
     {
+        public long errorCode;
+        public string errorString;
+        public CvEntitiesMsg.GenericEntity entity;
     }
 }

@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
-    public class KeyInfoList
+    public class KeyInfoList : XmlMsg
     {
+        public List<RegistryKeyInfo> keyList;
     }
 }

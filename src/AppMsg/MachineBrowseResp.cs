@@ -1,6 +1,10 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
     public class MachineBrowseResp
     {
+        public string path;
+        public List<MachineBrowseItem> browseItems;
     }
 }

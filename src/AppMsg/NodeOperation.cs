@@ -1,6 +1,10 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
-    public class NodeOperation
+    public class NodeOperation : XmlMsg
     {
+        public int cloudId;
+        public List<CloudNodeInfo> nodes;
     }
 }

@@ -1,6 +1,10 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
-    public class RoleOperation
+    public class RoleOperation : XmlMsg
     {
+        public int cloudId;
+        public List<RoleBasedInfo> roles;
     }
 }

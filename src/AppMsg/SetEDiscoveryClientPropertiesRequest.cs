@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class SetEDiscoveryClientPropertiesRequest
     {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+        public EDiscoveryClientProperties eDiscoveryClientProp;
     }
 }
