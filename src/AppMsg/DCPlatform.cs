@@ -2,5 +2,11 @@ namespace AppMsg
 {
     public class DCPlatform
     {
+        public int pkgPlatformMapId;
+        public string location;
+        public string readMeLocation;
+        public DCPackageRepository pkgRepository;
+        public DCPackageRepository readmeRepository;
+        public GenericResp errorDetail;
     }
 }

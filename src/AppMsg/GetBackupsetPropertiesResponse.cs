@@ -1,6 +1,10 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
     public class GetBackupsetPropertiesResponse
     {
+        public List<BackupSetInfo> backupsetProperties;
+        public List<GenericEntityResponse> errors;
     }
 }

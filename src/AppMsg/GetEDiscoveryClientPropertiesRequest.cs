@@ -2,5 +2,9 @@ namespace AppMsg
 {
     public class GetEDiscoveryClientPropertiesRequest
     {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+        public ListOptions filterOptions;
+        public CvEntitiesMsg.ClientEntity eDiscoveryClient;
+        public EDiscoverySubType eDiscoverySubType;
     }
 }

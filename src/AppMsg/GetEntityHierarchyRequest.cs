@@ -2,5 +2,8 @@ namespace AppMsg
 {
     public class GetEntityHierarchyRequest
     {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+        public Associations association;
+        public bool withBackup;
     }
 }

@@ -1,6 +1,10 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
     public class GetInstancePropertiesResponse
     {
+        public List<InstanceProperties> instanceProperties;
+        public List<GenericEntityResponse> errors;
     }
 }

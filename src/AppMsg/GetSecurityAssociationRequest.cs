@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class GetSecurityAssociationRequest
     {
+        public int processHiddenPermission;
+        public Associations entityAssociated;
     }
 }

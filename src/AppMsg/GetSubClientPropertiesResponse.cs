@@ -1,6 +1,10 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
     public class GetSubClientPropertiesResponse
     {
+        public List<SubClientInfo> subClientProperties;
+        public List<GenericEntityResponse> errors;
     }
 }

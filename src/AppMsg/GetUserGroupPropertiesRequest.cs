@@ -2,5 +2,8 @@ namespace AppMsg
 {
     public class GetUserGroupPropertiesRequest
     {
+        public ListPropertyLevels level;
+        public UserGroupFilterFlag flag;
+        public CvEntitiesMsg.ProviderEntity parentProvider;
     }
 }

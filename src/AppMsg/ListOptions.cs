@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class ListOptions
     {
+        public ListPropertyLevels propertyLevel;
+        public bool allEntities;
     }
 }

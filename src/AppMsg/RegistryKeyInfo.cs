@@ -2,5 +2,8 @@ namespace AppMsg
 {
     public class RegistryKeyInfo
     {
+        public string keyName;
+        public string value;
+        public string type;
     }
 }

@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class SetArchivingPropertiesResponse
     {
+        public GenericResp errorResp;
     }
 }

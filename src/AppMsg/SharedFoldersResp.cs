@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class SharedFoldersResp
     {
+        public GenericResp resp;
+        public ShareInfo shareInfo;
     }
 }

@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class UserCapability
     {
+        public CvEntitiesMsg.UserEntity user;
     }
 }

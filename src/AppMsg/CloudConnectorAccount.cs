@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class CloudConnectorAccount
+    {
+        public string contentName;
+        public string contentValue;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class CloudConnectorContent
+    {
+        public CloudConnectorAccount includeAccounts;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class EntitySecurityAssociation
+    {
+        public SecurityAssociationForEntityList securityAssociations;
+    }
+}

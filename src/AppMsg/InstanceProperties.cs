@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class InstanceProperties
+    {
+        public CloudAppsInstance cloudAppsInstance;
+    }
+}

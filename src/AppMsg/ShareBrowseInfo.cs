@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class ShareBrowseInfo
+    {
+        public ShareEmailInfo emailInfo;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class ShareEmailInfo
+    {
+        public string browseUrl;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class ShareInfo
+    {
+        public ShareBrowseInfo browseInfo;
+    }
+}

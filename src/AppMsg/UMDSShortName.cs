@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class UMDSShortName
+    {
+        public string domainName;
+    }
+}
