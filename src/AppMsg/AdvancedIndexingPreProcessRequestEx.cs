@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class AdvancedIndexingPreProcessRequestEx
     {
+        public CvEntitiesMsg.StoragePolicyEntity storagePolicy;
+        public string roleName;
     }
 }

@@ -2,5 +2,8 @@ namespace AppMsg
 {
     public class BackupSetInfo
     {
+        public CvEntitiesMsg.BackupSetEntity backupSetEntity;
+        public SharepointBackupSetProps sharepointBackupSet;
+        public CommonBackupSetProps commonBackupSet;
     }
 }

@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class CloudAppsBrowseProperties
     {
+        public CvEntitiesMsg.InstanceEntity instance;
+        public CloudAppsInstance cloudAppInstanceProps;
     }
 }

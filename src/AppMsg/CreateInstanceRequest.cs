@@ -1,6 +1,8 @@
 namespace AppMsg
 {
-    public class CreateInstanceRequest
+    public class CreateInstanceRequest : XmlMsg
     {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+        public InstanceInformation instanceProperties;
     }
 }

@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class CreateInstanceResponse
     {
+        public GenericEntityResponse response;
     }
 }

@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class CreateSubClientRequest
     {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+        public SubClientInfo subClientProperties;
     }
 }

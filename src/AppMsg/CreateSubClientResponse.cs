@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class CreateSubClientResponse
     {
+        public GenericEntityResponse response;
     }
 }

@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class CreateSyncWebFolderResp
     {
+        public GenericEntityResponse response;
     }
 }

@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class DistributedClusterConfig
     {
+        public CloudInfo cloudInfo;
     }
 }

@@ -1,6 +1,10 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
     public class ExchSubclientInfo
     {
+        public int subclientId;
+        public List<CvEntitiesMsg.UserEntity> users;
     }
 }

@@ -2,5 +2,8 @@ namespace AppMsg
 {
     public class MachineBrowseReq
     {
+        public string path;
+        public CvEntitiesMsg.ClientEntity clientEntity;
+        public CloudAppsBrowseProperties cloudAppsProperties;
     }
 }

@@ -2,5 +2,9 @@ namespace AppMsg
 {
     public class SendEmailReq
     {
+        public string fromEmail;
+        public string toEmail;
+        public string subject;
+        public string body;
     }
 }

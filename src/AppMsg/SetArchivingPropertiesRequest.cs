@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class SetArchivingPropertiesRequest
     {
+        public TMMsgMsg.ArchiverDataSource archivingDataSource;
     }
 }

@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class SharePointContents
     {
+        public string ContentPath;
+        public SharePointContentType contentType;
     }
 }

@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class StorageDevice
     {
+        public CvEntitiesMsg.StoragePolicyEntity dataBackupStoragePolicy;
     }
 }
