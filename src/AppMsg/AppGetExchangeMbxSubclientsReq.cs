@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class AppGetExchangeMbxSubclientsReq
     {
+        public int mbxType;
     }
 }

@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class CaseManagerMetrics
     {
+        public string numberOfItems;
+        public string sizeOfItems;
     }
 }

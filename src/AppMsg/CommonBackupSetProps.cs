@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class CommonBackupSetProps
     {
+        public bool isDefaultBackupSet;
+        public bool isArchivingEnabled;
     }
 }

@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class CreateBackupSetRequest
     {
+        public BackupSetInfo backupSetInfo;
     }
 }

@@ -2,16 +2,8 @@ namespace AppMsg
 {
     public enum DataType
     {
-        DATATYPE_FILE,
-        DATATYPE_FOLDER,
-        DOCUMENT_FOLDER,
-        DT_FILE,
-        DT_FOLDER,
-        DT_SPITEM,
-        DT_SPSITE,
-        DT_SPSite,
-        MAILBOX,
-        OBJECT_DATA,
-        eBrowse
+        DATATYPE_FILE = 1,
+        DATATYPE_FOLDER = 4,
+        DOCUMENT_FOLDER = 4
     }
 }

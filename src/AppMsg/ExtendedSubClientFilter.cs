@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class ExtendedSubClientFilter
     {
+        public bool includeVMPseudoSubclients;
     }
 }

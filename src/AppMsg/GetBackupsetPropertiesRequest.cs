@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class GetBackupsetPropertiesRequest
     {
+        public Associations association;
+        public ListOptions filterOptions;
     }
 }

@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class GetClientPropertiesRequest
     {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+        public Associations association;
     }
 }

@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class GetInstancePropertiesRequest
     {
+        public Associations association;
+        public ListOptions filterOptions;
     }
 }

@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class GetSPMemberServersResponse
     {
+        public MemberServers spMemberServers;
     }
 }

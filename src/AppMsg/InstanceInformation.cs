@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class InstanceInformation
     {
+        public CvEntitiesMsg.InstanceEntity instance;
+        public DistributedClusterInstance distributedClusterInstance;
     }
 }

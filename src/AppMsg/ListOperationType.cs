@@ -18,6 +18,7 @@ namespace AppMsg
         SET,
         eAssociationAdd,
         eAssociationNOOP,
-        eAssociationReplace
+        eAssociationReplace,
+        Reset_All
     }
 }

@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class MemberServer
     {
+        public CvEntitiesMsg.GenericEntity client;
     }
 }

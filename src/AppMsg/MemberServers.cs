@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
     public class MemberServers
     {
+        public List<MemberServer> memberServers;
     }
 }

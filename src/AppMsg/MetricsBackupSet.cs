@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class MetricsBackupSet
     {
+        public string metrics;
     }
 }

@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class PseudoClientsInfo
     {
+        public ClientType clientType;
+        public DistributedClusterInstance distributedClusterInstanceProperties;
     }
 }

@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class SetEDiscoveryClientPropertiesResponse
     {
+        public GenericEntityResponse response;
     }
 }

@@ -2,5 +2,7 @@ namespace AppMsg
 {
     public class UpdateSubClientPropertiesRequest
     {
+        public Associations association;
+        public SubClientInfo subClientProperties;
     }
 }

@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
     public class UpdateUserGroupPropertiesRequest
     {
+        public List<GroupInfo> groups;
     }
 }

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class SharepointServiceAccount
+    {
+        public ServiceType serviceType;
+        public UserAccountCredentials userAccount;
+    }
+}

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class UserAccountCredentials
+    {
+        public string userName;
+        public byte[] password;
+    }
+}
