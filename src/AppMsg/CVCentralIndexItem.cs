@@ -23,5 +23,7 @@ namespace AppMsg
         public PassDownFlag passDownFlag;
         public NameValueMaps customProperties;
         public NameValueMaps oldProperties;
+        public string externalGuid;
+        public string searchGroupFilter;
     }
 }

@@ -8,5 +8,12 @@ namespace AppMsg
         public CvEntitiesMsg.SEADataSourceEntity federatedDataSource;
         public ListOperationType dataSourcesOperationType;
         public List<CvEntitiesMsg.SEADataSourceEntity> dataSources;
+        public CvEntitiesMsg.SEADataSourceEntity inventoryDataSource;
+        public CvEntitiesMsg.PlanEntity plan;
+        public CvEntitiesMsg.SearchCloudEntity contentAnalyzerCloud;
+        public CvEntitiesMsg.ClientEntity indexServer;
+        public ClientOwners clientOwners;
+        public SecurityAssociationForEntityList securityAssociations;
+        public List<UserCapability> userCapabilities;
     }
 }

@@ -6,5 +6,7 @@ namespace AppMsg
     {
         public int subclientId;
         public List<CvEntitiesMsg.UserEntity> users;
+        public ExchangeOnePassBackupsetType backupSetType;
+        public bool isbackupSetTypeSet;
     }
 }

@@ -3,5 +3,6 @@ namespace AppMsg
     public class InstanceProperties
     {
         public CloudAppsInstance cloudAppsInstance;
+        public CvEntitiesMsg.InstanceEntity instance;
     }
 }

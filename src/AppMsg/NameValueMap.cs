@@ -7,5 +7,20 @@ namespace AppMsg
         public string name;
         public string value;
         public List<string> values;
+
+        public bool isvaluesSet
+        {
+            get { return values != null; }
+        }
+
+        public string Name
+        {
+            get { return name; }
+        }
+
+        public string Value
+        {
+            get { return value; }
+        }
     }
 }

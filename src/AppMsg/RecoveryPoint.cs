@@ -7,5 +7,6 @@ namespace AppMsg
         {
             get { return recoveryPointId != 0; }
         }
+        public long recoveryPointTime;
     }
 }

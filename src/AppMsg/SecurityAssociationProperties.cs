@@ -8,5 +8,6 @@ namespace AppMsg
         public CvEntitiesMsg.RoleEntity role;
         public RoleCategoryPermission categoryPermission;
         public List<CvEntitiesMsg.PermissionEntity> permissions;
+        public bool isCreatorAssociation;
     }
 }

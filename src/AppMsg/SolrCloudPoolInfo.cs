@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class SolrCloudPoolInfo
     {
+        public CvEntitiesMsg.ClientGroupEntity zookerEntity;
     }
 }

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace AppMsg
+{
+    public class ClientOwners
+    {
+        public List<CvEntitiesMsg.GenericEntity> owners;
+    }
+}

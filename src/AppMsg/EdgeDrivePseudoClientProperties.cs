@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class EdgeDrivePseudoClientProperties
+    {
+        public EdgeDriveAssociation edgeDriveAssociations;
+        public EDiscoveryInfo eDiscoveryInfo;
+    }
+}
