@@ -2,7 +2,8 @@ namespace AppMsg
 {
     public enum AnalyticsEngineType
     {
-        Edge,
-        Typea
+        NONE,
+        Typea,
+        Edge
     }
 }

@@ -21,11 +21,7 @@ namespace AppMsg
                 result = (T)Convert.ChangeType(map.value, typeof(T));
                 return true;
             }
-            catch (FormatException)
-            {
-                return false;
-            }
-            catch (InvalidCastException)
+            catch (Exception e) when (e is FormatException || e is InvalidCastException || e is OverflowException)
             {
                 return false;
             }

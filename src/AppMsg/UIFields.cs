@@ -1,7 +1,7 @@
 namespace AppMsg
 {
-    public enum UIFields
+    public static class UIFields
     {
-        DELETION_SEED
+        public const string DELETION_SEED = "DELETION_SEED";
     }
 }
