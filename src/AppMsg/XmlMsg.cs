@@ -4,7 +4,7 @@ namespace AppMsg
     {
         public string EncodeWrapper()
         {
-            return XmlManagedMsg.XMLEncoder.encode(this);
+            return DM2WebLib.XMLEncoder.encode(this);
         }
     }
 }
