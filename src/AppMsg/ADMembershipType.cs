@@ -1,0 +1,14 @@
+namespace AppMsg
+{
+    public enum ADMembershipType
+    {
+        DIRECTGROUP,
+        DIRECTGROUPMEMBERS,
+        DIRECTROLE,
+        DIRECTROLEMEMBERS,
+        TRANSITIVEGROUPOWNERS,
+        TRANSITIVEGROUPS,
+        TRANSITIVEROLEOWNERS,
+        TRANSITIVEROLES
+    }
+}

@@ -1,0 +1,10 @@
+namespace AppMsg
+{
+    public enum ActivateSummaryType
+    {
+        ALL,
+        CASE_MANAGER,
+        FSO,
+        REQUEST_MANAGER
+    }
+}

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public enum AppCollectionVersion
+    {
+        AppCollectionVersion_V1,
+        AppCollectionVersion_V2
+    }
+}

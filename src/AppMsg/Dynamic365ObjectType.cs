@@ -1,0 +1,10 @@
+namespace AppMsg
+{
+    public enum Dynamic365ObjectType
+    {
+        DYNAMIC365_OBJECTTYPE_ENTITY,
+        DYNAMIC365_OBJECTTYPE_INSTANCE,
+        DYNAMIC365_OBJECTTYPE_INSTANCEBACKUPTASK,
+        DYNAMIC365_OBJECTTYPE_ITEM
+    }
+}

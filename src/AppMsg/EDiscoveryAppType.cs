@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public enum EDiscoveryAppType
+    {
+        GDPR,
+        INVENTORY
+    }
+}

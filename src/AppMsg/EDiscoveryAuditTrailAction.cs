@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public enum EDiscoveryAuditTrailAction
+    {
+        FoldersMarking
+    }
+}

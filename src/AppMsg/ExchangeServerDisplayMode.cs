@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public enum ExchangeServerDisplayMode
+    {
+        Clouds,
+        Engines
+    }
+}

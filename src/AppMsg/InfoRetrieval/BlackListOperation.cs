@@ -1,0 +1,7 @@
+namespace AppMsg.InfoRetrieval
+{
+    public enum BlackListOperation
+    {
+        ADD
+    }
+}
