@@ -2,6 +2,7 @@ namespace AppMsg
 {
     public class DCPlatform
     {
+        public int id;
         public int pkgPlatformMapId;
         public string location;
         public string readMeLocation;

@@ -1,6 +1,7 @@
 namespace AppMsg
 {
-    public class DCSubCategory
+    public class DCSubCategory : DCCategory
     {
+
     }
 }

@@ -1,6 +1,10 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
     public class GetEntityAuditDetailResp
     {
+        public GenericResp status;
+        public List<EntityAuditDetail> auditDetail;
     }
 }

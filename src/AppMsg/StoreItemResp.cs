@@ -1,6 +1,10 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
     public class StoreItemResp
     {
+        public GenericResp msg;
+        public List<StoreItem> items;
     }
 }

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class CloudAppsPolicy
+    {
+        public IdaMsg.CloudAppsRetentionPolicy retentionPolicy;
+    }
+}

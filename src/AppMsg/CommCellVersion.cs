@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class CommCellVersion
+    {
+        public int releaseID;
+        public int servicePack;
+    }
+}

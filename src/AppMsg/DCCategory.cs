@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class DCCategory
+    {
+        public int id;
+        public string name;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class DCPackageExtraProps
+    {
+        public CustomScriptDescription customScriptDescription;
+    }
+}

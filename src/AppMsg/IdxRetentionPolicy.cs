@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class IdxRetentionPolicy
+    {
+        public CloudAppsPolicy cloudAppPolicy;
+    }
+}

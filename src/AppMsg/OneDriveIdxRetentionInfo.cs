@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace AppMsg
+{
+    public class OneDriveIdxRetentionInfo
+    {
+        public IdxRetentionPolicy policy;
+        public List<string> userGUIDs;
+    }
+}

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace AppMsg
+{
+    public class SharePointIdxRetentionInfoResp
+    {
+        public CvEntitiesMsg.SubClientEntity subclient;
+        public List<SharePointIdxRetentionInfo> spSiteRetentionInfo;
+        public bool isspSiteRetentionInfoSet
+        {
+            get { return spSiteRetentionInfo != null; }
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class SharePointRetentionObject
+    {
+        public string objectGUID;
+    }
+}
