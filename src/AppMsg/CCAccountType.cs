@@ -2,6 +2,5 @@ namespace AppMsg
 {
     public enum CCAccountType
     {
-
     }
 }
