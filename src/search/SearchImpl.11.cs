@@ -24,7 +24,7 @@ using CvDAI.SearchExecution;
 using CvDAI.SearchExecution.Queries.Request;
 using SearchParameters = DM2ContentIndexingMsg.SearchParameters;
 using UserInfo = DM2ContentIndexingMsg.UserInfo;
-using SearchAndUpdateReq = AppMsg.SearchAndUpdateReq;
+using SearchAndUpdateReq = DM2ContentIndexingMsg.SearchAndUpdateReq;
 using ContentIndexingDataAccessLayer;
 using ContentIndexingDataAccessLayer.querystructure;
 

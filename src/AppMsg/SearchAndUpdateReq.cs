@@ -1,6 +1,0 @@
-namespace AppMsg
-{
-    public class SearchAndUpdateReq
-    {
-    }
-}
