@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public enum EDiscoveryRiskType
     {
+        Pii = 1
     }
 }

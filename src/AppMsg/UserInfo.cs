@@ -5,8 +5,6 @@ namespace AppMsg
     public class UserInfo
     {
         public CvEntitiesMsg.UserEntity userEntity;
-        public string userGuid;
-        public string userName;
         public string email;
         public byte[] password;
         public bool enableUser;
