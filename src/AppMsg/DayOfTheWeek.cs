@@ -2,12 +2,12 @@ namespace AppMsg
 {
     public enum DayOfTheWeek
     {
-        Friday,
-        Monday,
-        Saturday,
         Sunday,
-        Thursday,
+        Monday,
         Tuesday,
-        Wednesday
+        Wednesday,
+        Thursday,
+        Friday,
+        Saturday
     }
 }

@@ -1,8 +1,11 @@
+using System;
+
 namespace AppMsg
 {
+    [Flags]
     public enum ExchangeServerDisplayMode
     {
-        Clouds,
-        Engines
+        Clouds = 1,
+        Engines = 2
     }
 }
