@@ -9,5 +9,6 @@ namespace AppMsg
         public RoleCategoryPermission categoryPermission;
         public List<CvEntitiesMsg.PermissionEntity> permissions;
         public bool isCreatorAssociation;
+        public bool isisCreatorAssociationSet;
     }
 }

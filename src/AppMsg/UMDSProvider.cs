@@ -4,6 +4,7 @@ namespace AppMsg
     {
         public int serviceType;
         public int useSecureLdap;
+        public string connectName;
         public string login;
         public string password;
         public UMDSShortName shortName;
