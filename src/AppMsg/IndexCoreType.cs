@@ -2,6 +2,7 @@ namespace AppMsg
 {
     public enum IndexCoreType
     {
+        CV_INDEX_NONE,
         AZUREAD,
         BACKUP_CORE,
         BACKUP_EXTENT_CORE,
@@ -10,7 +11,6 @@ namespace AppMsg
         CINDEXCENTRAL_KUBERNETES,
         CONTAINER_INDEX,
         CURRENT_CORE,
-        CV_INDEX_NONE,
         CiCoreServiceCloud,
         CiCoreServiceCloudNfs,
         CiCoreServiceCloudVersion,

@@ -2,6 +2,7 @@ namespace AppMsg
 {
     public enum IndexOperationType
     {
+        None,
         ADD,
         ATOMIC_PURGE_BY_RULES,
         Aging,
@@ -22,7 +23,6 @@ namespace AppMsg
         LOGBACKUPOP,
         MEDIA_AGENT,
         MSG_INDEX_DELETE,
-        None,
         Operation_Modify,
         REMOVE_CLIENT_ALL,
         RENAME_ITEMS,

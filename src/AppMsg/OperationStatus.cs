@@ -2,12 +2,12 @@ namespace AppMsg
 {
     public enum OperationStatus
     {
+        NULL,
         COMPLETED,
         CONFIGURED,
         CV_CLOUD_CONFIGURED,
         CV_CLOUD_NOT_CONFIGURED,
         FAILED,
-        NULL,
         OK,
         PARTIAL,
         PARTIALLY_COMMITTED,

@@ -2,6 +2,7 @@ namespace AppMsg
 {
     public enum VersionFlags
     {
+        NONE,
         COPY_FLAG_DEFAULT,
         COPY_FLAG_HIDE_ONLY,
         COPY_FLAG_HISTORY,
@@ -10,7 +11,6 @@ namespace AppMsg
         INSERT_FOR_SEARCH,
         INSERT_FOR_VERSIONING,
         MIGRATED,
-        NONE,
         NON_VERSION,
         NonVersion,
         RefOnly,
