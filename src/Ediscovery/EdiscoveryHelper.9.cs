@@ -11,7 +11,8 @@ using DM2WebDB;
 using DM2MemoryCache;
 
 using CvEntitiesMsg;
-using AppMsg;
+using ComplianceAppImportSettings = AppMsg.ComplianceAppImportSettings;
+using GetSecurityAssociationResponse = AppMsg.GetSecurityAssociationResponse;
 using DMAppSchema;
 using DM2ContentIndexingMsg;
 using CVManagedLogger;
