@@ -1,4 +1,6 @@
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
+using NameValueMaps = AppMsg.NameValueMaps;
 using com.pelvevel.biz.common;
 using System;
 using System.Collections.Generic;

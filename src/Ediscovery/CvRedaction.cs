@@ -15,6 +15,7 @@ using com.pelvevel.biz.sea;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using CvEntitiesMsg;
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
 using com.pelvevel.biz.search;
 using System.Diagnostics;
 using System.IO.Compression;

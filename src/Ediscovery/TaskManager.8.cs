@@ -1,4 +1,5 @@
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
 using com.pelvevel.biz.ConductorConfig;
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.sea.DCubeDataContract;

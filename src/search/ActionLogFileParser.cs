@@ -6,6 +6,8 @@ using System.Net;
 using System.Text;
 using System.Linq;
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
+using NameValueMaps = AppMsg.NameValueMaps;
 using CvEntitiesMsg;
 using CvReturnValueMessagesMsg;
 using CvVendorMsg;

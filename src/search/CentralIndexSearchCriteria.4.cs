@@ -1,4 +1,6 @@
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
+using NameValueMaps = AppMsg.NameValueMaps;
 using CIQueryLib;
 using Pelvevel.Utils;
 using Pelvevel.InfoRetrieval;

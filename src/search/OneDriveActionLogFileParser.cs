@@ -1,4 +1,6 @@
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
+using NameValueMaps = AppMsg.NameValueMaps;
 using CVNetworkInterface;
 using DM2ContentIndexingMsg;
 using DM2WebLib;

@@ -13,6 +13,8 @@ namespace com.pelvevel.biz.search
     using Pelvevel.CommNet;
     using DM2ContentIndexingMsg;
     using AppMsg;
+    using NameValueMap = AppMsg.NameValueMap;
+    using NameValueMaps = AppMsg.NameValueMaps;
     using IDXUtils;
     using DM2WebLib;
     using XmlManagedMsg;

@@ -23,6 +23,8 @@ using com.pelvevel.biz.DM2Audit;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.Utils;
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
+using NameValueMaps = AppMsg.NameValueMaps;
 
 namespace com.pelvevel.biz.search
 {

@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
+using NameValueMaps = AppMsg.NameValueMaps;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;

@@ -1,4 +1,5 @@
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
 using Pelvevel;
 using Pelvevel.FileServices;
 using Pelvevel.FileServices.Native;

@@ -5,6 +5,8 @@ using Pelvevel.InfoRetrieval;
 using DM2WebLib;
 using DM2ContentIndexingMsg;
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
+using NameValueMaps = AppMsg.NameValueMaps;
 using com.pelvevel.biz.legacy;
 
 namespace com.pelvevel.biz.search

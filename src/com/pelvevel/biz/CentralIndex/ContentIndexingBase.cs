@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using com.pelvevel.ContentAnalyzer;
 using com.pelvevel.ContentAnalyzer.request;
 using AppMsg;
+using NameValueMaps = AppMsg.NameValueMaps;
 using CVIRConstants;
 using DM2ContentIndexingMsg;
 using DM2IndexRetrieval;

@@ -5,6 +5,8 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
+using NameValueMaps = AppMsg.NameValueMaps;
 using Pelvevel.InfoRetrieval.Constants;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.search;

@@ -1,4 +1,5 @@
 using AppMsg;
+using NameValueMaps = AppMsg.NameValueMaps;
 using System;
 using com.pelvevel.biz.search;
 using IndexingMsg;

@@ -1,4 +1,6 @@
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
+using NameValueMaps = AppMsg.NameValueMaps;
 using System;
 using com.pelvevel.biz.search;
 using IndexingMsg;
