@@ -1,4 +1,3 @@
-using AppMsg = AppMsgStandard.SearchIndexMsg;
 using DM2ContentIndexingMsg;
 using System.Xml.Serialization;
 using Pelvevel.SearchEngine;

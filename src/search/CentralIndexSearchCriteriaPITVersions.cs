@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AppMsg = AppMsgStandard.SearchIndexMsg;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.InfoRetrieval.Requests;

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class CreateInstanceResponse
+    {
+        public GenericEntityResponse response;
+    }
+}

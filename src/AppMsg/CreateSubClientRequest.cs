@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class CreateSubClientRequest
+    {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+        public SubClientInfo subClientProperties;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class CreateSubClientResponse
+    {
+        public GenericEntityResponse response;
+    }
+}

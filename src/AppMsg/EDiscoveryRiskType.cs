@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public enum EDiscoveryRiskType
+    {
+        Pii = 1
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+
+namespace AppMsg
+{
+    [Flags]
+    public enum ExchangeServerDisplayMode
+    {
+        Clouds = 1,
+        Engines = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class GetClientPropertiesRequest
+    {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+        public Associations association;
+    }
+}

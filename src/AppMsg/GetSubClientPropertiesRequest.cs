@@ -1,0 +1,9 @@
+namespace AppMsg
+{
+    public class GetSubClientPropertiesRequest
+    {
+        public Associations association;
+        public ListOptions filterOptions;
+        public ExtendedSubClientFilter extendedFilter;
+    }
+}

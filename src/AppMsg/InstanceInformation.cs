@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class InstanceInformation
+    {
+        public CvEntitiesMsg.InstanceEntity instance;
+        public DistributedClusterInstance distributedClusterInstance;
+    }
+}

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class InstanceProperties
+    {
+        public CloudAppsInstance cloudAppsInstance;
+        public CvEntitiesMsg.InstanceEntity instance;
+    }
+}

@@ -1,0 +1,9 @@
+namespace AppMsg
+{
+    public class MachineBrowseReq
+    {
+        public string path;
+        public CvEntitiesMsg.ClientEntity clientEntity;
+        public CloudAppsBrowseProperties cloudAppsProperties;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class MemberServer
+    {
+        public CvEntitiesMsg.GenericEntity client;
+    }
+}

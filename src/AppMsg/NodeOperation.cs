@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace AppMsg
+{
+    public class NodeOperation : XmlMsg
+    {
+        public int cloudId;
+        public List<CloudNodeInfo> nodes;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class SetEDiscoveryClientPropertiesResponse
+    {
+        public GenericEntityResponse response;
+    }
+}

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class SharedFoldersResp
+    {
+        public GenericResp resp;
+        public ShareInfo shareInfo;
+    }
+}

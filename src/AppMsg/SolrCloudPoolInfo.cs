@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class SolrCloudPoolInfo
+    {
+        public CvEntitiesMsg.ClientGroupEntity zookerEntity;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class StorageDevice
+    {
+        public CvEntitiesMsg.StoragePolicyEntity dataBackupStoragePolicy;
+    }
+}
