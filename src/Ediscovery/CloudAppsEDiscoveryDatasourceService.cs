@@ -2,8 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using com.pelvevel.biz.common;
-using CvEntitiesMsg = CVXmlManagedMsg.CvEntitiesMsg;
-using TMMsg = CVXmlManagedMsg.XmlManagedTMMsg;
+using TMMsg = TMMsgMsg;
 using AppMsg = CVXmlManagedMsg.XmlManagedApplicationMsg;
 using DM2ContentIndexingMsg = CVXmlManagedMsg.XmlManagedDM2ContentIndexingMsg;
 

@@ -8,7 +8,6 @@ using DM2WebLib.Utils;
 using CvXmlMessageAPI;
 using CvXmlMessageAPI.IndexingJobTask;
 using AppMsg = CvXmlMessageAPI.Application.Application;
-using CvEntitiesMsg = CvXmlMessageAPI.Application.Entities;
 using DM2ContentIndexingMsg = CvXmlMessageAPI.Application.ContentIndexing;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.sea;

@@ -15,7 +15,6 @@ using AdvanceSearchHelper = cvEdiscoveryResultsCore.search.AdvanceSearchHelper;
 using AppMsg = com.pelvevel.biz.sea.DCubeDataContract;
 using cacheAlias = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.cacheAlias;
 using CVDataContract = com.pelvevel.search.user.DataContract;
-using CvEntitiesMsg = com.pelvevel.biz.sea.DCubeDataContract.GenericEntities;
 using filter = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.filter;
 
 namespace com.pelvevel.biz.Ediscovery

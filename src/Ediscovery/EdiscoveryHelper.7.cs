@@ -5,10 +5,10 @@ namespace com.pelvevel.biz.Ediscovery
     using System.Linq;
     using System.Text;
     using AppMsg = Appliance.XmlManagedMsg;
-    using ApiMsg = ApiMsgModule;
+    using ApiMsg = global::ApiMsg;
     using DM2WebDB = DM2WebDBModule;
     using DM2ContentIndexingMsg = DMWSDataContractModule;
-    using IdaMsg = IdaMsgModule;
+    using IdaMsg = global::IdaMsg;
     using Newtonsoft.Json.Linq;
     using DM2WebLib;
     using DM2WebLib.Utils;

@@ -8,15 +8,13 @@ using com.pelvevel.biz.common;
 using Newtonsoft.Json.Linq;
 using System.IO;
 using CVManaged;
-using TMMsg = CVXmlManagedMsg.XmlManagedTMMsg;
+using TMMsg = TMMsgMsg;
 using DM2WebDB;
-using CvEntitiesMsg = CVXmlManagedMsg.CvEntitiesMsg;
 using DM2WebLib;
 using AppMsg = CVXmlManagedMsg.XmlManagedApplicationMsg;
 using CVCommonEnum = CVIRWebServiceConstants.CVCommonEnumMsg;
 using DM2WebLib.Utils;
 using DM2ContentIndexingMsg = CVXmlManagedMsg.XmlManagedDM2ContentIndexingMsg;
-using IndexingMsg = CVXmlManagedMsg.XmlManagedIndexingMsg;
 using CVRecall.Messaging.RecallServiceCore.DataContract;
 using CVWebServiceCore.ACLManager.DataContract;
 

@@ -3,10 +3,8 @@ using System.Linq;
 using System.Text;
 using System.Web;
 using AppMsg = com.pelvevel.msgStructAppAgents;
-using CvEntitiesMsg = com.pelvevel.msgStructCvEntities;
 using DM2ContentIndexingMsg = com.pelvevel.msgStructDM2ContentIndexing;
 using EVGuiMsg = com.pelvevel.msgStructEVGui;
-using XmlManagedMsg = com.pelvevel.xmlManagedMsg;
 using DM2Cache = DM2WebLib.DM2Cache.CacheImpl;
 using Newtonsoft.Json.Linq;
 

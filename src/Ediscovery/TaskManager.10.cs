@@ -8,7 +8,6 @@ using System.IO.Compression;
 
 using com.pelvevel.commonmsg;
 using DM2ContentIndexingMsg = com.pelvevel.contentindexing.message;
-using WebReportMsg = com.pelvevel.webreportmsg;
 using DM2ContentIndexingDataContract = com.pelvevel.contentindexing.datacontract;
 using DM2WebDB = com.pelvevel.webreportsql;
 using DM2WebLib;

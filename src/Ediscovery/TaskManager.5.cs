@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using System.IO;
 
-using WebReportMsg = CvXmlMsg.WebReportResponse;
 using DM2WebDB;
 using DM2WebBiz;
 using CvXmlMsg;

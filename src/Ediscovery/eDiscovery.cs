@@ -9,10 +9,8 @@ using DM2WebLib.Utils;
 using FAAddUser.com.pelvevel.biz.iondemand.shared;
 using com.pelvevel.biz.http;
 using Microsoft.Win32;
-using ApiMsg= EvMsg;
 using AppMsg = EvMsg;
 using XmlManagedMsg;
-using CvEntitiesMsg = tbaseMsg;
 using NASMsg = NASOpsMsg;
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -1,6 +1,5 @@
 using System;
 using AppMsg = DM2AppMsg.DataMover.DataMoverMessages;
-using CVGuiMsg = DM2GUIMsg.DataMover.DataMoverMessages;
 using System.Linq;
 using System.Text;
 using DM2WebLib;

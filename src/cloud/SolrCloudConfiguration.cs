@@ -4,8 +4,6 @@ using System.Linq;
 using System.Net;
 using static System.String;
 using AppMsg = CVXmlManagedMsgAppMgrStandard;
-using CvEntitiesMsg = CVXmlManagedMsgCvEntitiesStandard;
-using CommonMsg = CVXmlManagedMsgCommonStandard;
 using DM2WebDB;
 using DM2WebLib.Utils;
 

@@ -26,8 +26,6 @@ using pelvevel.biz.DM2Audit;
 using pelvevel.biz.search;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
-using ApiMsg = PelveVel.WebApi.Messaging;
-using CvEntitiesMsg = CVXmlManagedMsgStandard.Entities.Messaging;
 using UICachedMsgs = CVGuiMsg;
 using DM2ContentIndexingMsg = pelvevel.imwsdatacontract;
 using DM2ContentIndexingDataContract = piqlib.datacontracts;

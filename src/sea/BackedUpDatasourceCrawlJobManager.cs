@@ -18,13 +18,10 @@ using JobManagerInterface = Pelvevel.Modules.JobManager.Interface;
 using Pelvevel.Core.Infra.TransferObjects.ExceptionHandling;
 using DM2ContentIndexingMsg = com.pelvevel.ContentIndexingMessages;
 using System.Threading.Tasks;
-using TMMsgMsg = CVTMMessages;
 using DM2WebDB = CVDM2WebDB;
 using DM2WebLib = CVDM2WebLib;
-using CvEntitiesMsg = CVEntitiesMessages;
 using CvEntityMgrMsg = cvEntityManagementMessages;
 using DM2Db = com.pelvevel.dataService.database;
-using databrowseMsg = Pelvevel.Web.Comm.cs.Lordarel;
 using CvEntitiesDataContract = Pelvevel.Modules.Core.Management.Contracts.CommonObjects;
 
 namespace com.pelvevel.biz.sea

@@ -16,7 +16,7 @@ using XmlManagedMsg;
 using static AppMsg;
 using static CvEntitiesMsg.ClientEntity;
 using static DM2ContentIndexingMsg.DM2ConstantsMsg;
-using static TMMsgMsg;
+using TMMsgMsg;
 
 namespace com.pelvevel.biz.sea
 {

@@ -5,7 +5,7 @@ using CVXmlManagedMsgStandard;
 using com.pelvevel.biz.common;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
-using static IndexingMsg;
+using IndexingMsg;
 using databrowseMsg;
 using System.Linq;
 

@@ -4,7 +4,6 @@ using System.Xml.Serialization;
 using Pelvevel.SearchEngine;
 using Pelvevel.SearchIndex.Common;
 using Pelvevel.Utils;
-using XmlManagedMsg = CVXmlManagedMsgStandard.CVXmlManagedMsg;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.InfoRetrieval.Requests;
 using DM2WebService;

@@ -4,7 +4,6 @@ using System.Timers;
 using System.Linq;
 using AppMsg = com.pelvevel.msg.v2;
 using CvDotNetCoreStub;
-using CvEntitiesMsg = com.pelvevel.msg.entities;
 using Newtonsoft.Json;
 using DM2WebDB;
 using DM2WebLib;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using AppMsg = SrvCommon.proto.AppMsg;
 using DM2WebLib.DBManager;
-using IndexingMsg = SrvCommon.proto.Indexing;
-using IdxMetadataMsg = SrvCommon.proto.Indexing.Metadata;
 
 namespace com.pelvevel.biz.search
 {

@@ -7,7 +7,6 @@ using DM2WebLib.CustomGen;
 using DM2WebService;
 using DM2ContentIndexingMsg = DM2ContentIndexingMsgStandard.DM2ContentIndexing;
 using AppMsg = AppMsgStandard.SearchIndexMsg;
-using XmlManagedMsg = CVXmlManagedMsgStandard.CVXmlManagedMsg;
 using System.Xml.Serialization;
 using DataUtils = Pelvevel.Crypto.DataUtils;
 

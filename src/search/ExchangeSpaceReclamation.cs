@@ -2,7 +2,7 @@ using com.pelvevel.biz.search;
 using DM2ContentIndexingMsg;
 using DM2WebLib.Utils;
 using System.Collections.Generic;
-using static IndexingMsg;
+using IndexingMsg;
 
 namespace com.pelvevel.biz.search
 {

@@ -9,7 +9,6 @@ using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.security;
 using AppMsg = com.pelvevel.wsobjects.app;
 using CvAuthMsg = com.pelvevel.wsobjects.authentication;
-using CvEntitiesMsg = com.pelvevel.wsobjects.entity;
 using DM2ContentIndexingMsg = com.pelvevel.wsobjects.contentindexing;
 using DM2WebDB;
 using DM2WebLib;

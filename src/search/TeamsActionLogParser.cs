@@ -1,10 +1,7 @@
 using System;
 using System.Collections.Generic;
 using AppMsg=AppMsgStandard.SearchIndexMsg;
-using IndexingMsg=IndexingMsgStandard.DM2Indexing;
-using IdxMetadataMsg=IndexingMetadataMsgStandard.DM2IdxMetadata;
 using DM2ContentIndexingMsg=DM2ContentIndexingMsgStandard.DM2ContentIndexing;
-using XmlManagedMsg=CVXmlManagedMsgStandard.CVXmlManagedMsg;
 using ICSharpCode.SharpZipLib.Tar;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.Utils;

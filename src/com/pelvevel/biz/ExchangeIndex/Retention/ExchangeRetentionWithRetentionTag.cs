@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DM2WebLib.DM2Cache;
 using AppMsg = DM2Msg.AppMsg;
-using databrowseMsg = DM2Msg.databrowseMsg;
 using DM2WebDB;
 using DM2WebLib.Utils;
 

@@ -5,7 +5,6 @@ using com.pelvevel.biz.search;
 using DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;
 using AppMsg = DM2Msg.AppMsg;
-using databrowseMsg = DM2Msg.databrowseMsg;
 using DM2WebDB;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention

@@ -1,0 +1,8 @@
+namespace CvEntitiesMsg
+{
+    public class CVTimeZone
+    {
+        public int TimeZoneID;
+        public string TimeZoneName;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CvEntitiesMsg
+{
+    public class ClientGroupEntity
+    {
+        public int clientGroupId;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CvEntitiesMsg
+{
+    public class EntityFlags
+    {
+        public bool deleted;
+    }
+}

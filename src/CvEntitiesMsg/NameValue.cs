@@ -1,0 +1,7 @@
+namespace CvEntitiesMsg
+{
+    public class NameValue
+    {
+        public string name, value;
+    }
+}

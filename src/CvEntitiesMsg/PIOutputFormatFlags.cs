@@ -1,0 +1,7 @@
+namespace CvEntitiesMsg
+{
+    public class PIOutputFormatFlags
+    {
+        public bool ignoreUnknownTags, skipIdToNameConversion;
+    }
+}

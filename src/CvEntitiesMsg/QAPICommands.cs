@@ -1,0 +1,7 @@
+namespace CvEntitiesMsg
+{
+    public enum QAPICommands
+    {
+        QCOMMAND_UPDATESECURITYASSOCIATON = 1
+    }
+}

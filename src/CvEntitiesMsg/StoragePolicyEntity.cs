@@ -1,0 +1,7 @@
+namespace CvEntitiesMsg
+{
+    public class StoragePolicyEntity
+    {
+        public int storagePolicyId;
+    }
+}

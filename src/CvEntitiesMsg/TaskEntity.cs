@@ -1,0 +1,7 @@
+namespace CvEntitiesMsg
+{
+    public class TaskEntity
+    {
+        public int taskId;
+    }
+}

@@ -1,0 +1,8 @@
+namespace CvEntitiesMsg
+{
+    public class UserGroupEntity
+    {
+        public EntityType _type_;
+        public int userGroupId;
+    }
+}

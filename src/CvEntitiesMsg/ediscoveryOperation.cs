@@ -1,0 +1,6 @@
+namespace CvEntitiesMsg
+{
+    public enum ediscoveryOperation
+    {
+    }
+}

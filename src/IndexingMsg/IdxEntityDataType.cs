@@ -1,0 +1,6 @@
+namespace IndexingMsg
+{
+    public enum IdxEntityDataType
+    {
+    }
+}

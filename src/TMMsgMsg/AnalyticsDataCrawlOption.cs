@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace TMMsgMsg
+{
+    public class AnalyticsDataCrawlOption
+    {
+        public int dataSourceId;
+        public List<CvEntitiesMsg.ClientEntity> accessNodes;
+    }
+}

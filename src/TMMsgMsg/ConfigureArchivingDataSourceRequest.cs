@@ -1,0 +1,8 @@
+namespace TMMsgMsg
+{
+    public class ConfigureArchivingDataSourceRequest
+    {
+        public int flaDataSourceID;
+        public CvEntitiesMsg.ClientEntity indexingServer;
+    }
+}

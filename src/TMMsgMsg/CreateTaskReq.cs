@@ -1,0 +1,8 @@
+namespace TMMsgMsg
+{
+    public class CreateTaskReq
+    {
+        public TaskInfo taskInfo;
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+    }
+}

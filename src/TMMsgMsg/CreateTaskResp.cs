@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace TMMsgMsg
+{
+    public class CreateTaskResp
+    {
+        public uint taskId;
+        public List<string> jobIds;
+    }
+}

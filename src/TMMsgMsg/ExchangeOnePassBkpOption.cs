@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace TMMsgMsg
+{
+    public class ExchangeOnePassBkpOption
+    {
+        public List<UserMailBoxInfo> mailBoxes;
+        public List<ItemToDeleteFromMbx> listOfItemsToDeleteFromMbx;
+    }
+}

@@ -1,0 +1,8 @@
+namespace TMMsgMsg
+{
+    public class MediaBkpOption
+    {
+        public bool pickFailedItems, pickFailedItemsOnly;
+        public AuxcopyOption auxcopyJobOption;
+    }
+}

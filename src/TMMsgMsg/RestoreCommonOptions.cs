@@ -1,0 +1,7 @@
+namespace TMMsgMsg
+{
+    public class RestoreCommonOptions
+    {
+        public bool syncRestore, recoverToRecoveredItemsFolder, restoreDataInsteadOfStub, unconditionalOverwrite;
+    }
+}

@@ -1,0 +1,7 @@
+namespace TMMsgMsg
+{
+    public class TaskFlags
+    {
+        public bool disabled, isEdgeDrive, isEZOperation;
+    }
+}

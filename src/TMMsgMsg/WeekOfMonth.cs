@@ -1,0 +1,11 @@
+namespace TMMsgMsg
+{
+    public enum WeekOfMonth
+    {
+        First = 1,
+        Second = 2,
+        Third = 3,
+        Fourth = 4,
+        Last = 5
+    }
+}

@@ -1,0 +1,6 @@
+namespace databrowseMsg
+{
+    public enum BrowseOperation
+    {
+    }
+}
