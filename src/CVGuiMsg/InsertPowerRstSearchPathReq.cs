@@ -1,9 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace CVGuiMsg
 {
     public class InsertPowerRstSearchPathReq
     {
+        public long searchId;
+        public List<PowerRstSearchItem> paths;
     }
 }

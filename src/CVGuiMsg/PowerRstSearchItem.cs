@@ -1,9 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace CVGuiMsg
 {
     public class PowerRstSearchItem
     {
+        public uint ccNumber;
+        public int appType, appId, ccId, searchPathId, archiveFileId;
+        public long archiveFileOffset;
+        public string fileName, turboguid, exchLinkName, documentId;
     }
 }

@@ -2,7 +2,7 @@ namespace CvEntitiesMsg
 {
     public class CVTimeZone
     {
-        public int TimeZoneID;
+        public uint TimeZoneID;
         public string TimeZoneName;
     }
 }

@@ -3,7 +3,7 @@ namespace CvEntitiesMsg
     public class GenericEntity
     {
         public EntityType _type_;
-        public uint entityType;
+        public long entityType;
         public int entityId, clientId, clientGroupId, subclientId, instanceId, backupsetId, seaDataSourceId, storagePolicyId, mediaAgentId, applicationId, groupId, userId, reviewSetId;
         public uint permissionId, workflowId;
         public string clientName, backupsetName, permissionName, userName;

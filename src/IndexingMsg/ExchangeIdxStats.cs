@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IndexingMsg
 {
     public class ExchangeIdxStats
     {
+        public int subclientId;
+        public Stats stat;
     }
 }

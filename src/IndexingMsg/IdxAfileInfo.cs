@@ -1,9 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 namespace IndexingMsg
 {
     public class IdxAfileInfo
     {
+        public uint afileNumber, flags;
+        public long offset, creationTime;
+        public int agroupNumber;
     }
 }

@@ -1,9 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 namespace IndexingMsg
 {
     public class IdxCommand
     {
+        public IdxCmdType cmdType;
+        public IdxItem item;
+        public IdxAfileInfo afileInfo;
     }
 }

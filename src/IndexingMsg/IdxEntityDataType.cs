@@ -2,5 +2,6 @@ namespace IndexingMsg
 {
     public enum IdxEntityDataType
     {
+        CloudPaaS = 38
     }
 }

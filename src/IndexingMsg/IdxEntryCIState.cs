@@ -2,5 +2,6 @@ namespace IndexingMsg
 {
     public enum IdxEntryCIState
     {
+        Uptodate = 1
     }
 }

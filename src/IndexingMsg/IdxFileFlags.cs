@@ -2,5 +2,6 @@ namespace IndexingMsg
 {
     public enum IdxFileFlags
     {
+        FFL_DELETED = 1
     }
 }

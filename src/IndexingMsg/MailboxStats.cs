@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IndexingMsg
 {
     public class MailboxStats
     {
+        public string mbxGUID;
+        public long size, itemsIndexed, itemsContentIndexed;
     }
 }

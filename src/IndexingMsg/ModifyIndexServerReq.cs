@@ -1,9 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 namespace IndexingMsg
 {
     public class ModifyIndexServerReq
     {
+        public ModifyIndexServerReqOpType opType;
+        public AppMsg.IdxDbEngineType engineType;
+        public int idxServerClientId;
     }
 }

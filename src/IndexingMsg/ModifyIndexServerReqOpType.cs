@@ -2,5 +2,7 @@ namespace IndexingMsg
 {
     public enum ModifyIndexServerReqOpType
     {
+        ADD = 1,
+        DELETE = 2
     }
 }

@@ -1,9 +1,11 @@
-using System;
 using System.Collections.Generic;
 
 namespace IndexingMsg
 {
     public class PopulateIdxStatsReq
     {
+        public int appType;
+        public bool isappTypeSet;
+        public List<TeamsIdxStatsReq> teamsIdxStatsReq;
     }
 }

@@ -1,9 +1,11 @@
-using System;
 using System.Collections.Generic;
 
 namespace IndexingMsg
 {
     public class SetOffice365MailboxIdxStats
     {
+        public int subclientId;
+        public ulong collectionTime;
+        public List<MailboxStats> stats;
     }
 }

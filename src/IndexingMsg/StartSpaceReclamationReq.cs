@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace IndexingMsg
 {
     public class StartSpaceReclamationReq
     {
+        public int appType, subclientId, indexServerClientId;
     }
 }

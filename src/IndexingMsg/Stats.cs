@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace IndexingMsg
 {
     public class Stats
     {
+        public long itemsIndexed, itemsContentIndexed, applicationSize;
     }
 }

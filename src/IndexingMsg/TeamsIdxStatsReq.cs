@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IndexingMsg
 {
     public class TeamsIdxStatsReq
     {
+        public int subclientId;
+        public PopulateIdxStatsType type;
     }
 }

@@ -4,7 +4,7 @@ namespace TMMsgMsg
 {
     public class CreateTaskResp
     {
-        public uint taskId;
+        public int taskId;
         public List<string> jobIds;
     }
 }

@@ -2,5 +2,9 @@ namespace TMMsgMsg
 {
     public enum DataType
     {
+        FILESYSTEM = 1,
+        ALL_FILES = 2,
+        BACKUP_DATA = 3,
+        DBA_BACKUP_DATA = 4
     }
 }

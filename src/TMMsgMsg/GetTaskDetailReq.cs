@@ -2,6 +2,6 @@ namespace TMMsgMsg
 {
     public class GetTaskDetailReq
     {
-        public uint taskId;
+        public int taskId;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace databrowseMsg
 {
     public class BrowseError
     {
+        public BrowseErrorCode errorCode;
+        public string errorMessage;
     }
 }

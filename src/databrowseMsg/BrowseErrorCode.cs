@@ -2,5 +2,7 @@ namespace databrowseMsg
 {
     public enum BrowseErrorCode
     {
+        WARNING = 1,
+        ERROR = 2
     }
 }

@@ -2,5 +2,6 @@ namespace databrowseMsg
 {
     public enum BrowseOperation
     {
+        SUBCLIENT_CONTENT_SUMMARY = 1
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace databrowseMsg
 {
     public class BrowseRequest
     {
+        public BrowseOperation opType;
+        public CvEntitiesMsg.GenericEntity entity;
     }
 }

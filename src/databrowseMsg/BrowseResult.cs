@@ -1,9 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace databrowseMsg
 {
     public class BrowseResult
     {
+        public List<BrowseData> dataResultSet;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace databrowseMsg
 {
     public class ExchangeData
     {
+        public string FromRecipientInfo, ToRecipientInfo, ToDisplayName, CCRecipientInfo, BCCRecipientInfo, Subject, AttachmentList;
+        public int AttachmentCount;
     }
 }

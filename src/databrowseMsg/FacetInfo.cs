@@ -1,9 +1,13 @@
-using System;
 using System.Collections.Generic;
 
 namespace databrowseMsg
 {
     public class FacetInfo
     {
+        public string name;
+        public FacetIdentity identity;
+        public int count, offset;
+        public List<StringParameter> stringParameter;
+        public FacetInfoAdvOptions advOptions;
     }
 }

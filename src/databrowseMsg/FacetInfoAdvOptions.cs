@@ -1,9 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace databrowseMsg
 {
     public class FacetInfoAdvOptions
     {
+        public List<FacetInfo> subFacets;
     }
 }

@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace databrowseMsg
 {
     public class GroupItem
     {
+
     }
 }

@@ -2,5 +2,7 @@ namespace databrowseMsg
 {
     public enum ObjectType
     {
+        eFolder = 1,
+        eMessage = 2
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace databrowseMsg
 {
     public class StatsGroup
     {
+        public string groupName, sortField, sortStyle;
+        public int count, offset;
     }
 }

@@ -1,9 +1,11 @@
-using System;
 using System.Collections.Generic;
 
 namespace databrowseMsg
 {
     public class StatsInfo
     {
+        public string statsField;
+        public List<string> responseFields;
+        public List<StatsGroup> statsGroup;
     }
 }

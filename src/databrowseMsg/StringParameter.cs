@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace databrowseMsg
 {
     public class StringParameter
     {
+        public string name;
+        public int count, minCount;
     }
 }

@@ -1,0 +1,8 @@
+namespace IndexingMsg
+{
+    public enum IdxCmdType
+    {
+        EIdxAddCommand = 1,
+        EIdxDelCommand = 2
+    }
+}

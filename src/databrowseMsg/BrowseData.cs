@@ -1,0 +1,7 @@
+namespace databrowseMsg
+{
+    public class BrowseData
+    {
+
+    }
+}
