@@ -1,0 +1,6 @@
+namespace ApiMsg
+{
+    public enum ContentIndexing_Target_App
+    {
+    }
+}

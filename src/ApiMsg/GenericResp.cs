@@ -1,0 +1,8 @@
+namespace ApiMsg
+{
+    public class GenericResp
+    {
+        public int errorCode;
+        public string errorMessage;
+    }
+}

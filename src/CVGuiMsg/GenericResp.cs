@@ -1,0 +1,8 @@
+namespace CVGuiMsg
+{
+    public class GenericResp
+    {
+        public int errorCode;
+        public string errorMessage;
+    }
+}

@@ -1,0 +1,6 @@
+namespace CommonMsg
+{
+    public enum OperationType
+    {
+    }
+}

@@ -1,0 +1,6 @@
+namespace IdaMsg
+{
+    public enum MailboxType
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace IdxMetadataMsg
+{
+    public enum TeamsItemType
+    {
+        TEAMS_ITEM_TYPE_UNKNOWN = 0
+    }
+}

@@ -1,0 +1,7 @@
+namespace IndexingMsg
+{
+    public enum IdxFlags
+    {
+        IdxFlagIsDirectory = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace TMMsgMsg
+{
+    public class GenericResp
+    {
+        public int errorCode;
+        public string errorMessage;
+    }
+}

@@ -1,0 +1,6 @@
+namespace WebReportMsg
+{
+    public enum ProfileTaskStatus
+    {
+    }
+}
