@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace ApiMsg
 {
     public class GetProfileNotifierEmailReq
     {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
     }
 }

@@ -1,9 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 namespace ApiMsg
 {
     public class PlanInfo
     {
+        public bool iseDiscoveryInfoSet;
+        public PlanEDiscoveryInfo eDiscoveryInfo;
+        public PlanSummary summary;
     }
 }

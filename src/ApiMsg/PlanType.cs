@@ -2,5 +2,7 @@ namespace ApiMsg
 {
     public enum PlanType
     {
+        NONE = 0,
+        ce_plantype_unknown = 0
     }
 }

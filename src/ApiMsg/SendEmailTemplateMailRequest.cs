@@ -1,9 +1,11 @@
-using System;
 using System.Collections.Generic;
 
 namespace ApiMsg
 {
     public class SendEmailTemplateMailRequest
     {
+        public int templateTypeId;
+        public List<string> toEmails;
+        public List<CvEntitiesMsg.NameValue> tokenValues;
     }
 }

@@ -1,9 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 namespace ApiMsg
 {
     public class SetAuditRequest
     {
+        public int operationId, userId;
+        public string oldXml, newXml;
+        public AppMsg.AuditEvMessageContainerListXML auditXml;
     }
 }

@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace EVGuiMsg
 {
     public class Header
     {
+        public uint localeId, userId;
     }
 }

@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace EVGuiMsg
 {
     public class SharePointItem
     {
+        public string contentPath, fullPath, siteCollectionPath, relativePath;
     }
 }

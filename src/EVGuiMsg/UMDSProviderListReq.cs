@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace EVGuiMsg
 {
     public class UMDSProviderListReq
     {
+        public Header header;
+        public bool getPassword;
     }
 }

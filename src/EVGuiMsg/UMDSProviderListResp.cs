@@ -1,9 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace EVGuiMsg
 {
     public class UMDSProviderListResp
     {
+        public List<AppMsg.UMDSProvider> providers;
     }
 }

@@ -4,7 +4,6 @@ using System.Text;
 using System.Web;
 using AppMsg = com.pelvevel.msgStructAppAgents;
 using DM2ContentIndexingMsg = com.pelvevel.msgStructDM2ContentIndexing;
-using EVGuiMsg = com.pelvevel.msgStructEVGui;
 using DM2Cache = DM2WebLib.DM2Cache.CacheImpl;
 using Newtonsoft.Json.Linq;
 

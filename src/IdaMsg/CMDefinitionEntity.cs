@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdaMsg
 {
     public class CMDefinitionEntity
     {
+        public string name, caseName;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdaMsg
 {
     public class CMDefinitionReq
     {
+        public CMDefinitionOpType mode;
+        public CMDefinitionEntity cmDef;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdaMsg
 {
     public class CloudAppsRetentionPolicy
     {
+        public CloudAppsRetentionType type;
+        public int numOfDaysForMediaPruning;
     }
 }

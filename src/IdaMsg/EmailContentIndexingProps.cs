@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdaMsg
 {
     public class EmailContentIndexingProps
     {
+        public bool enableExactSearch;
+        public FilePath previewPathDir;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdaMsg
 {
     public class EmailPolicyAssociation
     {
+        public CvEntitiesMsg.SubClientEntity subclientEntity;
+        public UserMailBoxInfo userMailBoxInfo;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdaMsg
 {
     public class FilePath
     {
+        public string path;
+        public UserAccount userAccount;
     }
 }

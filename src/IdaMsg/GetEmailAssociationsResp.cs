@@ -1,9 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace IdaMsg
 {
     public class GetEmailAssociationsResp
     {
+        public List<EmailPolicyAssociation> associations;
     }
 }

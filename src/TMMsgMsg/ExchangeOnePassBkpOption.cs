@@ -4,7 +4,7 @@ namespace TMMsgMsg
 {
     public class ExchangeOnePassBkpOption
     {
-        public List<UserMailBoxInfo> mailBoxes;
-        public List<ItemToDeleteFromMbx> listOfItemsToDeleteFromMbx;
+        public List<IdaMsg.UserMailBoxInfo> mailBoxes;
+        public List<IdaMsg.ItemToDeleteFromMbx> listOfItemsToDeleteFromMbx;
     }
 }

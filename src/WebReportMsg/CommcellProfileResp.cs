@@ -1,9 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace WebReportMsg
 {
     public class CommcellProfileResp
     {
+        public CVGuiMsg.GenericResp msg;
+        public List<CommcellProfileTask> tasks;
     }
 }

@@ -1,9 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace WebReportMsg
 {
     public class CommcellProfileTask
     {
+        public ProfileTaskInfo taskInfo;
+        public List<ProfileTaskProp> taskProps;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace WebReportMsg
 {
     public class EDiscoveryCreateTaskReq
     {
+        public int clientId;
+        public CommcellProfileReq taskReq;
     }
 }

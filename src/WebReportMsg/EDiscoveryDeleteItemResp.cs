@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace WebReportMsg
 {
     public class EDiscoveryDeleteItemResp
     {
+        public int errorCode;
+        public string errorMessage;
     }
 }

@@ -1,9 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 namespace WebReportMsg
 {
     public class GetCommcellProfileReq
     {
+        public int userId;
+        public ProfileTaskProp prop;
+        public CommcellProfileTask taskBasicprop;
     }
 }

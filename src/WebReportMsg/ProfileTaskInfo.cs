@@ -1,9 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace WebReportMsg
 {
     public class ProfileTaskInfo
     {
+        public int taskId;
+        public string summary;
+        public ProfileTaskType taskType;
+        public ProfileTaskStatus status;
+        public CvEntitiesMsg.UserEntity user;
     }
 }

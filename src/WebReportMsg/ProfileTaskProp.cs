@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace WebReportMsg
 {
     public class ProfileTaskProp
     {
+        public string attrName, attrVal;
     }
 }

@@ -2,5 +2,6 @@ namespace WebReportMsg
 {
     public enum ProfileTaskStatus
     {
+        New = 0
     }
 }

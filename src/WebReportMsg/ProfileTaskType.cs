@@ -2,5 +2,8 @@ namespace WebReportMsg
 {
     public enum ProfileTaskType
     {
+        DATA_PROCESS = 1,
+        EDiscoveryTask = 2,
+        AUDIT_EDISCOVERY = 3
     }
 }

@@ -1,9 +1,29 @@
 using System;
-using System.Collections.Generic;
+using System.ComponentModel;
+using System.Reflection;
+using System.Xml.Serialization;
 
 namespace XmlManagedMsg
 {
-    public class UtilClass
+    public static class UtilClass
     {
+        /// <summary>
+        /// The text an enum member stands for: its XmlEnum name, else its Description, else the member name.
+        /// </summary>
+        public static string GetStringValue(Type enumType, string memberName)
+        {
+            FieldInfo field = enumType.GetField(memberName, BindingFlags.Public | BindingFlags.Static);
+            if (field == null)
+            {
+                return memberName;
+            }
+            XmlEnumAttribute xmlEnum = field.GetCustomAttribute<XmlEnumAttribute>();
+            if (xmlEnum != null && !string.IsNullOrEmpty(xmlEnum.Name))
+            {
+                return xmlEnum.Name;
+            }
+            DescriptionAttribute description = field.GetCustomAttribute<DescriptionAttribute>();
+            return description != null ? description.Description : memberName;
+        }
     }
 }

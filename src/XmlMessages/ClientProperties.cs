@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace XmlMessages
 {
-    public class ClientProperties
+    public enum ClientProperties
     {
+        PSEUDOCLIENTTYPE_DATACUBE = 1
     }
 }

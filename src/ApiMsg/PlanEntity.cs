@@ -1,0 +1,8 @@
+namespace ApiMsg
+{
+    public class PlanEntity
+    {
+        public int planId;
+        public string planName;
+    }
+}

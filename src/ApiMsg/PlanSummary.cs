@@ -1,0 +1,7 @@
+namespace ApiMsg
+{
+    public class PlanSummary
+    {
+        public PlanEntity plan;
+    }
+}

@@ -1,0 +1,7 @@
+namespace IdaMsg
+{
+    public enum EmailDiscoverByType
+    {
+        DiscoverUserMailBox = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace IdaMsg
+{
+    public class ItemToDeleteFromMbx
+    {
+        public databrowseMsg.ObjectType objectType;
+        public string itemPath;
+    }
+}

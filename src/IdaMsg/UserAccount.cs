@@ -1,0 +1,8 @@
+namespace IdaMsg
+{
+    public class UserAccount
+    {
+        public string userName, domainName;
+        public byte[] password;
+    }
+}

@@ -1,0 +1,7 @@
+namespace IdaMsg
+{
+    public class UserMailBoxInfo
+    {
+        public string smtpAdrress;
+    }
+}
