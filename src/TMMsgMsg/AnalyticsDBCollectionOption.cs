@@ -2,6 +2,6 @@ namespace TMMsgMsg
 {
     public class AnalyticsDBCollectionOption
     {
-
+        public CvEntitiesMsg.SubClientEntity subclient;
     }
 }

@@ -2,6 +2,7 @@ namespace TMMsgMsg
 {
     public class BrowseOption
     {
-
+        public uint commCellId;
+        public CvEntitiesMsg.BackupSetEntity backupset;
     }
 }

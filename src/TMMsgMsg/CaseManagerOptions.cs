@@ -2,6 +2,6 @@ namespace TMMsgMsg
 {
     public class CaseManagerOptions
     {
-
+        public CvEntitiesMsg.MediaAgentEntity mediaAgent;
     }
 }

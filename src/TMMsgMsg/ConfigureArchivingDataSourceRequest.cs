@@ -4,5 +4,6 @@ namespace TMMsgMsg
     {
         public int flaDataSourceID;
         public CvEntitiesMsg.ClientEntity indexingServer;
+        public ArchiverDataSource dataSource;
     }
 }

@@ -2,6 +2,8 @@ namespace TMMsgMsg
 {
     public class ConfigureArchivingDataSourceResponse
     {
-
+        public GenericResp errorResp;
+        public CvEntitiesMsg.ClientEntity dataSource;
+        public ArchiverFileServer fileServer;
     }
 }

@@ -4,7 +4,6 @@ namespace TMMsgMsg
     {
         FILESYSTEM = 1,
         ALL_FILES = 2,
-        BACKUP_DATA = 3,
-        DBA_BACKUP_DATA = 4
+        BACKUP_DATA = 3
     }
 }

@@ -2,6 +2,7 @@ namespace TMMsgMsg
 {
     public class IndexOperationOption
     {
-
+        public string searchReqXml;
+        public DM2ContentIndexingMsg.IndexOperationType indexOpType;
     }
 }

@@ -2,6 +2,6 @@ namespace TMMsgMsg
 {
     public class ModifyTaskReq
     {
-
+        public TaskInfo taskInfo;
     }
 }

@@ -2,6 +2,6 @@ namespace TMMsgMsg
 {
     public class RestoreCommonOptions
     {
-        public bool syncRestore, recoverToRecoveredItemsFolder, restoreDataInsteadOfStub, unconditionalOverwrite;
+        public bool syncRestore, recoverToRecoveredItemsFolder, restoreDataInsteadOfStub, unconditionalOverwrite, convertToPDF;
     }
 }

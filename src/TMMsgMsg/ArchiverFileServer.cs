@@ -1,0 +1,7 @@
+namespace TMMsgMsg
+{
+    public class ArchiverFileServer
+    {
+        public CvEntitiesMsg.SubClientEntity subclientInfo;
+    }
+}

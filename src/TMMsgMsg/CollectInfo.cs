@@ -1,0 +1,6 @@
+namespace TMMsgMsg
+{
+    public enum CollectInfo
+    {
+    }
+}

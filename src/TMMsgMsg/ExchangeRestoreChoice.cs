@@ -1,0 +1,8 @@
+namespace TMMsgMsg
+{
+    public enum ExchangeRestoreChoice
+    {
+        MAILBOX = 1,
+        ALLMAILS = 2
+    }
+}

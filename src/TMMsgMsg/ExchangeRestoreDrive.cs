@@ -1,0 +1,8 @@
+namespace TMMsgMsg
+{
+    public enum ExchangeRestoreDrive
+    {
+        AUTOMATIC = 0,
+        PRIMARY = 1
+    }
+}

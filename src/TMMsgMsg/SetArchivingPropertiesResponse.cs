@@ -1,0 +1,7 @@
+namespace TMMsgMsg
+{
+    public class SetArchivingPropertiesResponse
+    {
+        public GenericResp errorResp;
+    }
+}
