@@ -1,7 +1,7 @@
 using CVManagedLoggerStandard;
 using com.pelvevel.biz.downloadCenter;
 using AppMsg;
-using CVXmlManagedMsgStandard;
+using databrowseMsg;
 using DM2ContentIndexingMsg;
 using DM2WebDB.sea;
 using DM2WebLib;

@@ -10,6 +10,9 @@ namespace IdxMetadataMsg
         AzureADObjectTenant = 6,
         AzureADObjectDirectoryRoles = 7,
         AzureADObjectDirectoryRoleTemplate = 8,
-        AzureADObjectSubscribedSKU = 9
+        AzureADObjectSubscribedSKU = 9,
+        USER = 1,
+        GROUP = 2,
+        SERVICEPRINCIPAL = 4
     }
 }

@@ -8,5 +8,6 @@ namespace IndexingMsg
         public uint flags, afileNumber;
         public long offset, size, mediaSize, modifiedtime, changetime, backupTime;
         public bool issizeSet;
+        public uint mode;
     }
 }

@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+
 namespace IndexingMsg
 {
     public class ModifyIndexServerReq
@@ -5,5 +7,8 @@ namespace IndexingMsg
         public ModifyIndexServerReqOpType opType;
         public AppMsg.IdxDbEngineType engineType;
         public int idxServerClientId;
+        public bool isPrimary, skipIfPrimaryExistsForEngine;
+        public CvEntitiesMsg.EntityType entityType;
+        public List<int> entityIdList;
     }
 }

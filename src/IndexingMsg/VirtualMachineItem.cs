@@ -1,7 +1,82 @@
+using System;
+
 namespace IndexingMsg
 {
     public class VirtualMachineItem
     {
-
+        public bool isFolder;
+        public bool isHidden;
+        public bool isappTypeSet;
+        public bool isfileAccessTimeSet;
+        public bool isfileBackupStartTimeSet;
+        public bool isfileContentIdSet;
+        public bool isfileCreatedTimeSet;
+        public bool isfileCvObjectGuidSet;
+        public bool isfileExtensionSet;
+        public bool isfileModifiedTimeSet;
+        public bool isfileNameSet;
+        public bool isfileOwnerNameSet;
+        public bool isfileParentGuidSet;
+        public bool isfilePathSet;
+        public bool isfileSizeSet;
+        public bool isfileTurboGuidSet;
+        public bool isisFolderSet;
+        public bool isisHiddenSet;
+        public bool isvmAfileIdSet;
+        public bool isvmAppIdSet;
+        public bool isvmBackupJobIdSet;
+        public bool isvmClientIdSet;
+        public bool isvmClusterSet;
+        public bool isvmDataCenterSet;
+        public bool isvmGuestOSNameSet;
+        public bool isvmGuestSizeInBytesSet;
+        public bool isvmHostSet;
+        public bool isvmHostVersionSet;
+        public bool isvmHypervisorSet;
+        public bool isvmNameSet;
+        public bool isvmProvisionedSizeInBytesSet;
+        public bool isvmShapeSet;
+        public bool isvmToolsVersionSet;
+        public bool isvmUsedSizeInBytesSet;
+        public bool isvmUuidSet;
+        public bool isvmVersionSet;
+        public bool isvsaAppIdSet;
+        public bool isvsaClientIdSet;
+        public long appType;
+        public long fileSize;
+        public long vmAfileId;
+        public string fileAccessTime;
+        public string fileBackupStartTime;
+        public string fileContentId;
+        public string fileCreatedTime;
+        public string fileCvObjectGuid;
+        public string fileExtension;
+        public string fileModifiedTime;
+        public string fileName;
+        public string fileOwnerName;
+        public string fileParentGuid;
+        public string filePath;
+        public string fileTurboGuid;
+        public VirtualMachineRoutingParams routingParams;
+        public string vmAppId;
+        public string vmBackupJobId;
+        public string vmClientId;
+        public string vmClientName;
+        public string vmCluster;
+        public string vmDataCenter;
+        public string vmGuestOSName;
+        public string vmGuestSizeInBytes;
+        public string vmHost;
+        public string vmHostVersion;
+        public string vmHypervisor;
+        public string vmName;
+        public string vmProvisionedSizeInBytes;
+        public string vmShape;
+        public string vmToolsVersion;
+        public string vmUsedSizeInBytes;
+        public string vmUuid;
+        public string vmVersion;
+        public string vsaAppId;
+        public string vsaClientId;
     }
 }

@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace TMMsgMsg
 {
     public class SetArchivingPropertiesRequest
     {
+        public ArchiverDataSource archivingDataSource;
     }
 }

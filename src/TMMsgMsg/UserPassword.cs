@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace TMMsgMsg
 {
     public class UserPassword
     {
+        public string userName;
+        public byte[] password;
     }
 }

@@ -4,6 +4,7 @@ namespace WebReportMsg
     {
         public int taskId;
         public string summary;
+        public long startDate;
         public ProfileTaskType taskType;
         public ProfileTaskStatus status;
         public CvEntitiesMsg.UserEntity user;

@@ -20,7 +20,7 @@ using DM2ContentIndexingMsg = com.pelvevel.ContentIndexingMessages;
 using System.Threading.Tasks;
 using DM2WebDB = CVDM2WebDB;
 using DM2WebLib = CVDM2WebLib;
-using CvEntityMgrMsg = cvEntityManagementMessages;
+using CvEntityMgrMsg = CvEntitiesMsg;
 using DM2Db = com.pelvevel.dataService.database;
 using CvEntitiesDataContract = Pelvevel.Modules.Core.Management.Contracts.CommonObjects;
 

@@ -1,0 +1,7 @@
+namespace CvAppManagerMsg
+{
+    public static class ScheduleConstants
+    {
+
+    }
+}

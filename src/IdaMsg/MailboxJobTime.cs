@@ -1,0 +1,7 @@
+namespace IdaMsg
+{
+    public class MailboxJobTime
+    {
+        public long time;
+    }
+}

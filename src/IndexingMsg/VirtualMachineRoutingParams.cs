@@ -1,0 +1,9 @@
+using System;
+
+namespace IndexingMsg
+{
+    public class VirtualMachineRoutingParams
+    {
+        public string vmUuid, turboGuid;
+    }
+}
