@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace IndexingMsg
 {
     public class IdxArchiveFileIndexInfo
     {
+        public uint afileId, totalItemsCount, validItemsCount, maskedItemsCount, commcellNo;
     }
 }
