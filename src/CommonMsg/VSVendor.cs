@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace CommonMsg
 {
-    public class VSVendor
+    public enum VSVendor
     {
+        NONE = 0
     }
 }

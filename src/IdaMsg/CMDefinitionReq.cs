@@ -2,7 +2,7 @@ namespace IdaMsg
 {
     public class CMDefinitionReq
     {
-        public CMDefinitionOpType mode;
+        public int mode;
         public CMDefinitionEntity cmDef;
     }
 }

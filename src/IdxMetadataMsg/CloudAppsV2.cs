@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class CloudAppsV2
     {
+        public string cloudAppsV2NodeName;
+        public MbxInfo mbxInfo;
     }
 }

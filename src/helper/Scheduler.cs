@@ -3,7 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using CvEntitiesMsg;
-using CVGuiMsg;
+using GenericResp = CVGuiMsg.GenericResp;
 using CVIRAgentWSMsg;
 using DM2ContentIndexingMsg;
 using DM2WebDB;

@@ -1,0 +1,8 @@
+namespace IdxMetadataMsg
+{
+    public class CloudIdxMetadata
+    {
+        public bool iscommonMetadataSet;
+        public CloudCommonMetadata commonMetadata;
+    }
+}

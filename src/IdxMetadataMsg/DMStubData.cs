@@ -1,0 +1,7 @@
+namespace IdxMetadataMsg
+{
+    public class DMStubData
+    {
+        public long lastAppearance;
+    }
+}

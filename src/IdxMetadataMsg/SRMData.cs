@@ -1,0 +1,7 @@
+namespace IdxMetadataMsg
+{
+    public class SRMData
+    {
+        public SRMFSData fsDAta;
+    }
+}

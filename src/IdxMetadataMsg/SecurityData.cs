@@ -1,0 +1,7 @@
+namespace IdxMetadataMsg
+{
+    public class SecurityData
+    {
+        public string securityInfo;
+    }
+}

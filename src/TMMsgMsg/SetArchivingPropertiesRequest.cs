@@ -1,7 +1,0 @@
-namespace TMMsgMsg
-{
-    public class SetArchivingPropertiesRequest
-    {
-        public ArchiverDataSource archivingDataSource;
-    }
-}

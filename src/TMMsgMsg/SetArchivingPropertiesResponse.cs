@@ -1,7 +1,0 @@
-namespace TMMsgMsg
-{
-    public class SetArchivingPropertiesResponse
-    {
-        public GenericResp errorResp;
-    }
-}
