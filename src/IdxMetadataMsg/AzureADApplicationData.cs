@@ -1,9 +1,10 @@
 using System;
-using System.Collections.Generic;
 
 namespace IdxMetadataMsg
 {
     public class AzureADApplicationData
     {
+        public long createdDateTime;
+        public string applicationId, homePageUrl, identifiierUris, logoutUrl, redirectUris, supportedTypes, tags;
     }
 }

@@ -1,9 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class AzureADDirectoryRolesData
     {
+        public string description, members, roleTemplateId;
     }
 }

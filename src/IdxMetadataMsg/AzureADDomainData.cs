@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class AzureADDomainData
     {
+        public bool isAdminManaged, isDefault, isInitial, isRoot, isVerified;
+        public string authenticationType, availabilityStatus, supportedServices;
     }
 }

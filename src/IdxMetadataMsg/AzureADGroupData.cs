@@ -1,9 +1,12 @@
 using System;
-using System.Collections.Generic;
 
 namespace IdxMetadataMsg
 {
     public class AzureADGroupData
     {
+        public int? sourceType;
+        public bool mailEnabled;
+        public long createdDateTime;
+        public string description, groupTypes, proxyAddresses, users, visibility;
     }
 }

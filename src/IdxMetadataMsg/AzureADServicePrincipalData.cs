@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class AzureADServicePrincipalData
     {
+        public bool accountEnabled;
+        public string appDisplayName, appOwnerOrgId, applicationId, homePageUrl, publisherName, replyUrls, servicePrincipalNames, tags;
     }
 }

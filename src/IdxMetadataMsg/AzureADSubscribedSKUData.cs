@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class AzureADSubscribedSKUData
     {
+        public long capabilityStatus, consumedUnits;
+        public string appliesTo, id, prepaidUnits, skuPartNr;
     }
 }

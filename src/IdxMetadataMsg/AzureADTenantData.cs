@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class AzureADTenantData
     {
+        public bool dirSyncEnabled;
+        public string businessPhones, city, country, countryLetterCode, lastDirSyncTime, mktNotificationMails, objectType, postalCode, preferredLanguage, secNotificationMails, secNotificationPhones, state, street, techNotificationMails, telephoneNr;
     }
 }

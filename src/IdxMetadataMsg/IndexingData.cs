@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class IndexingData
     {
+        public long fileChangeTime, firstSeenTime;
+        public string symLinkTargetPath;
     }
 }

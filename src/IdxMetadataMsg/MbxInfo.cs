@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class MbxInfo
     {
+        public bool isnameSet, issmtpAddressSet;
+        public string name, smtpAddress;
     }
 }

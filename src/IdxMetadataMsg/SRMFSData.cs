@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class SRMFSData
     {
+        public long aTime, cTime;
+        public string groupName, userName;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class TeamsChannelData
     {
+        public bool ischannelTypeSet;
+        public string channelType;
     }
 }

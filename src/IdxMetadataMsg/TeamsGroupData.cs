@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class TeamsGroupData
     {
+        public bool isteamSmtpSet, isteamVisibilitySet;
+        public string teamSmtp, teamVisibility;
     }
 }

@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class TeamsSrcTeamInfo
     {
+        public bool issrcTeamGUIDSet, issrcTeamNameSet, issrcTeamSmtpAddressSet;
+        public string srcTeamGUID, srcTeamName, srcTeamSmtpAddress;
     }
 }

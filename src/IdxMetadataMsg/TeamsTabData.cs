@@ -1,9 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace IdxMetadataMsg
 {
     public class TeamsTabData
     {
+        public bool iscanvasIdSet, istabTypeSet;
+        public string canvasId, tabType;
     }
 }
