@@ -5,5 +5,6 @@ namespace ApiMsg
         public bool iseDiscoveryInfoSet;
         public PlanEDiscoveryInfo eDiscoveryInfo;
         public PlanSummary summary;
+        public PlanCIPolicy ciPolicy;
     }
 }

@@ -1,7 +1,6 @@
 using CVManagedLoggerStandard;
 using com.pelvevel.biz.downloadCenter;
 using AppMsg;
-using databrowseMsg;
 using DM2ContentIndexingMsg;
 using DM2WebDB.sea;
 using DM2WebLib;

@@ -2,7 +2,8 @@ namespace IdxMetadataMsg
 {
     public class CloudIdxMetadata
     {
-        public bool iscommonMetadataSet;
+        public bool iscommonMetadataSet, isuserdefinedDataSet;
         public CloudCommonMetadata commonMetadata;
+        public CloudUserDefinedData userdefinedData;
     }
 }

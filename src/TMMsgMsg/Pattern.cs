@@ -7,5 +7,6 @@ namespace TMMsgMsg
         public uint freq_interval, freq_recurrence_factor, freq_relative_interval, freq_subday_interval;
         public uint active_start_time, active_start_date, active_end_time, active_end_date;
         public CvEntitiesMsg.CVTimeZone timeZone;
+        public uint flags;
     }
 }

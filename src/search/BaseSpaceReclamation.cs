@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DM2WebLib.Utils;
-using IndexingMsg;
 using com.pelvevel.biz.common;
 using DM2ContentIndexingMsg;
 using DM2WebDB;

@@ -1,0 +1,7 @@
+namespace ApiMsg
+{
+    public class PlanCIPolicy
+    {
+        public PlanCIPolicyDetail detail;
+    }
+}

@@ -1,0 +1,7 @@
+namespace ApiMsg
+{
+    public class PlanCIPolicyDetail
+    {
+        public IdaMsg.ContentIndexingPolicy ciPolicy;
+    }
+}

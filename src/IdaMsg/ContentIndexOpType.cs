@@ -1,0 +1,7 @@
+namespace IdaMsg
+{
+    public enum ContentIndexOpType
+    {
+        ce_ciop_metadata = 1
+    }
+}

@@ -1,0 +1,7 @@
+namespace IdaMsg
+{
+    public class ContentIndexingPolicyFilters
+    {
+        public FileFilters fileFilters;
+    }
+}

@@ -1,0 +1,7 @@
+namespace IdaMsg
+{
+    public class FileFilters
+    {
+        public string includeDocTypes;
+    }
+}

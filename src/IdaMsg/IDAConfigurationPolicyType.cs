@@ -1,0 +1,7 @@
+namespace IdaMsg
+{
+    public enum IDAConfigurationPolicyType
+    {
+        ce_cint_policy_datadiscovery = 1
+    }
+}
