@@ -18,7 +18,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.Serialization;
 using System.Threading.Tasks;
-using MediaAgentMsg;
 using CVCRISSchemaWrapper;
 using cvOss;
 using com.pelvevel.globalparam.DataContract;

@@ -8,7 +8,6 @@ using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib.CVStruct;
 using AppMsg;
-using MediaAgentMsg;
 using DM2ContentIndexingDataContract;
 using CVIMWSDataContract;
 using CVCRISSchemaWrapper;

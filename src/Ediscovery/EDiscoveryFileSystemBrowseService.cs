@@ -8,7 +8,6 @@ using com.pelvevel.biz.utilities;
 using pelvevel.utils;
 using AppMsg;
 using CVManagedLoggerStandard;
-using CVXmlManagedMsgStandard;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebDB.sea;

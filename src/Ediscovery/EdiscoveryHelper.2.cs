@@ -1,6 +1,6 @@
 using com.pelvevel.biz.http;
-using TaskMgr = XmlManagedMsg.TASK;
-using App = XmlManagedMsg.CVC;
+using TaskMgr = TMMsgMsg;
+using App = AppMsg;
 using DM2WebDB;
 using DM2WebDB.sea;
 using DM2WebLib;

@@ -16,7 +16,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using WebReportMsgCM;
-using static CommonMsg.CommonConstants;
+using static XmlManagedMsg.CommonConstants;
 using com.pelvevel.biz.sea;
 using static com.pelvevel.biz.sea.DCubeSearch;
 using System.IO;

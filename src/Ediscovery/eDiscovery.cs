@@ -11,7 +11,6 @@ using com.pelvevel.biz.http;
 using Microsoft.Win32;
 using AppMsg = EvMsg;
 using XmlManagedMsg;
-using NASMsg = NASOpsMsg;
 namespace com.pelvevel.biz.Ediscovery
 {
     public class eDiscovery : HttpBaseModule

@@ -1,6 +1,5 @@
 using AppMsg;
 using CvAppManagerMsg;
-using CvAppManagerMsg.Jobs;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using System;

@@ -1,0 +1,9 @@
+namespace NASMsg
+{
+    public class NccMA_BrowseContent
+    {
+        public string content;
+        public bool isDirectory;
+        public long modifiedTime;
+    }
+}

@@ -1,0 +1,8 @@
+namespace NASMsg
+{
+    public class NccMA_SubclientContentBrowseReq
+    {
+        public int clientId;
+        public string browsePath;
+    }
+}

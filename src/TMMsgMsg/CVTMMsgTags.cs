@@ -1,0 +1,7 @@
+namespace TMMsgMsg
+{
+    public enum CVTMMsgTags
+    {
+        TM_CMD_CREATEPSEUDOCLIENT_RSP = 1
+    }
+}
