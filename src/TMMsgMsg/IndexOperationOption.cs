@@ -3,6 +3,6 @@ namespace TMMsgMsg
     public class IndexOperationOption
     {
         public string searchReqXml;
-        public DM2ContentIndexingMsg.IndexOperationType indexOpType;
+        public AppMsg.IndexOperationType indexOpType;
     }
 }
