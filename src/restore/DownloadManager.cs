@@ -29,7 +29,6 @@ using com.pelvevel.biz.legacy;
 using UICachedMsgs = CVGuiMsg;
 using DM2ContentIndexingMsg = pelvevel.imwsdatacontract;
 using DM2ContentIndexingDataContract = piqlib.datacontracts;
-using JobManagerMsg = CVXmlManagedMsgWebReport.JobManager.Messaging;
 namespace com.pelvevel.biz.restore
 {
     public abstract class DownloadManager

@@ -1,0 +1,8 @@
+namespace JobManagerMsg
+{
+    public class Error
+    {
+        public int errorCode;
+        public string errLogMessage;
+    }
+}

@@ -1,0 +1,8 @@
+namespace JobManagerMsg
+{
+    public class JobCompletionCallbackMsg
+    {
+        public long jobId;
+        public string param;
+    }
+}

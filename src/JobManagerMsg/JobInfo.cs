@@ -1,0 +1,7 @@
+namespace JobManagerMsg
+{
+    public class JobInfo
+    {
+        public JobSummary jobSummary;
+    }
+}

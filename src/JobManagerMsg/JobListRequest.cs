@@ -1,0 +1,7 @@
+namespace JobManagerMsg
+{
+    public class JobListRequest
+    {
+        public JobFilter jobFilter;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace JobManagerMsg
+{
+    public class JobListResponse
+    {
+        public List<JobInfo> jobs;
+    }
+}

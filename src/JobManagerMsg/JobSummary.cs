@@ -1,0 +1,7 @@
+namespace JobManagerMsg
+{
+    public class JobSummary
+    {
+        public string status;
+    }
+}
