@@ -7,6 +7,11 @@ namespace XmlManagedMsg
 {
     public static class UtilClass
     {
+        public static string GetStringValue(this Enum value)
+        {
+            return GetStringValue(value.GetType(), value.ToString());
+        }
+
         /// <summary>
         /// The text an enum member stands for: its XmlEnum name, else its Description, else the member name.
         /// </summary>

@@ -24,7 +24,6 @@ using AppMsg;
 using com.pelvevel.biz.indexing.datacontract;
 using com.pelvevel.biz.indexing.role; 
 using com.pelvevel.biz.indexing.util;
-using SchemaTypeCode = CVXmlManagedMsg.XmlTaskMsgE.SchemaViewCreationTaskInfo.SchemaTypeCode;
 using System.ServiceModel.Web;
 
 namespace com.pelvevel.biz.indexing

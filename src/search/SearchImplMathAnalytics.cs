@@ -20,14 +20,6 @@ using Pelvevel.InfoRetrieval.Core;
 using Pelvevel.Security.Crypto;
 using System.Security.Cryptography.X509Certificates;
 
-using InfoRetDataTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.DataTypes;
-using InfoRetCommonTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.Common;
-using InfoRetScopeTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.Scope;
-using InfoRetOperationTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.Operations;
-using DataAccessMsg = com.pelvevel.InfoRetrieval.Msg.Core.DataAccess;
-using ParserTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.Parser;
-using SupportMsg = com.pelvevel.InfoRetrieval.Msg.Core.Support;
-using LogPlayerMsg = com.pelvevel.InfoRetrieval.Msg.Core.DataTypes;
 
 namespace com.pelvevel.biz.search
 {

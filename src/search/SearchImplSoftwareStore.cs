@@ -21,17 +21,7 @@ using Pelvevel.Security.Crypto;
 using System.Security.Cryptography.X509Certificates;
 
 
-using InfoRetDataTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.DataTypes;
-using InfoRetCommonTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.Common;
-using InfoRetScopeTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.Scope;
-using InfoRetOperationTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.Operations;
-using DataAccessMsg = com.pelvevel.InfoRetrieval.Msg.Core.DataAccess;
-using ParserTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.Parser;
-using SupportMsg = com.pelvevel.InfoRetrieval.Msg.Core.Support;
-using LogPlayerMsg = com.pelvevel.InfoRetrieval.Msg.Core.DataTypes;
 
-using com.pelvevel.InfoRetrieval.Msg.Core.DataTypes;
-using com.pelvevel.InfoRetrieval.Msg.Core.Common;
 using WebscUtils;
 
 namespace com.pelvevel.biz.search
