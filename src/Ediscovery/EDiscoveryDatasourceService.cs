@@ -7,7 +7,6 @@ using DM2WebLib;
 using DM2WebLib.Utils;
 using CvXmlMessageAPI;
 using CvXmlMessageAPI.IndexingJobTask;
-using CvEntitiesMsg = CvXmlMessageAPI.Application.Entities;
 using DM2ContentIndexingMsg;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.sea;

@@ -13,7 +13,6 @@ using System.Linq;
 using User = com.pelvevel.search.user.User;
 using AdvanceSearchHelper = cvEdiscoveryResultsCore.search.AdvanceSearchHelper;
 using cacheAlias = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.cacheAlias;
-using CvEntitiesMsg = com.pelvevel.biz.sea.DCubeDataContract.GenericEntities;
 using filter = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.filter;
 
 namespace com.pelvevel.biz.Ediscovery

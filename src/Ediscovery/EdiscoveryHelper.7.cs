@@ -4,10 +4,10 @@ namespace com.pelvevel.biz.Ediscovery
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
-    using ApiMsg = ApiMsgModule;
+    using ApiMsg = global::ApiMsg;
     using DM2WebDB = DM2WebDBModule;
     using DM2ContentIndexingMsg;
-    using IdaMsg = IdaMsgModule;
+    using IdaMsg = global::IdaMsg;
     using Newtonsoft.Json.Linq;
     using DM2WebLib;
     using DM2WebLib.Utils;

@@ -8,14 +8,12 @@ using com.pelvevel.biz.common;
 using Newtonsoft.Json.Linq;
 using System.IO;
 using CVManaged;
-using TMMsg = CVXmlManagedMsg.XmlManagedTMMsg;
+using TMMsg = TMMsgMsg;
 using DM2WebDB;
-using CvEntitiesMsg = CVXmlManagedMsg.CvEntitiesMsg;
 using DM2WebLib;
 using CVCommonEnum = CVIRWebServiceConstants.CVCommonEnumMsg;
 using DM2WebLib.Utils;
 using DM2ContentIndexingMsg;
-using IndexingMsg = CVXmlManagedMsg.XmlManagedIndexingMsg;
 
 
 namespace com.pelvevel.biz.Ediscovery

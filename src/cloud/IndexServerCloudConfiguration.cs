@@ -1,5 +1,4 @@
 using System;
-using CVGuiMsg = DM2GUIMsg.DataMover.DataMoverMessages;
 using System.Linq;
 using System.Text;
 using DM2WebLib;

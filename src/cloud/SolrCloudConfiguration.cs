@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using static System.String;
-using CvEntitiesMsg = CVXmlManagedMsgCvEntitiesStandard;
-using CommonMsg = CVXmlManagedMsgCommonStandard;
 using DM2WebDB;
 using DM2WebLib.Utils;
 

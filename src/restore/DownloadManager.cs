@@ -25,10 +25,7 @@ using pelvevel.biz.DM2Audit;
 using pelvevel.biz.search;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
-using ApiMsg = PelveVel.WebApi.Messaging;
-using CvEntitiesMsg = CVXmlManagedMsgStandard.Entities.Messaging;
 using UICachedMsgs = CVGuiMsg;
-using JobManagerMsg = CVXmlManagedMsgWebReport.JobManager.Messaging;
 namespace com.pelvevel.biz.restore
 {
     public abstract class DownloadManager

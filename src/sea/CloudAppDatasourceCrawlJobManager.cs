@@ -15,12 +15,9 @@ using JobManagerInterface = Pelvevel.Modules.JobManager.Interface;
 using Pelvevel.Core.Infra.TransferObjects.ExceptionHandling;
 using DM2ContentIndexingMsg;
 using System.Threading.Tasks;
-using TMMsgMsg = CVTMMessages;
 using DM2WebDB = CVDM2WebDB;
-using CvEntitiesMsg = CVEntitiesMessages;
-using CvEntityMgrMsg = cvEntityManagementMessages;
+using CvEntityMgrMsg = CvEntitiesMsg;
 using DM2Db = com.pelvevel.dataService.database;
-using databrowseMsg = Pelvevel.Web.Comm.cs.Lordarel;
 
 namespace com.pelvevel.biz.sea
 {

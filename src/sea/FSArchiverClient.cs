@@ -15,7 +15,7 @@ using System.Text;
 using XmlManagedMsg;
 using AppMsg;
 using static CvEntitiesMsg.ClientEntity;
-using static TMMsgMsg;
+using TMMsgMsg;
 
 namespace com.pelvevel.biz.sea
 {

@@ -3,7 +3,6 @@ using System.IO;
 using System.Timers;
 using System.Linq;
 using CvDotNetCoreStub;
-using CvEntitiesMsg = com.pelvevel.msg.entities;
 using Newtonsoft.Json;
 using DM2WebDB;
 using DM2WebLib;

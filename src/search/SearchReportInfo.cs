@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.security;
 using CvAuthMsg = com.pelvevel.wsobjects.authentication;
-using CvEntitiesMsg = com.pelvevel.wsobjects.entity;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;

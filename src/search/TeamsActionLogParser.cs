@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using IndexingMsg=IndexingMsgStandard.DM2Indexing;
-using IdxMetadataMsg=IndexingMetadataMsgStandard.DM2IdxMetadata;
 using DM2ContentIndexingMsg;
-using XmlManagedMsg=CVXmlManagedMsgStandard.CVXmlManagedMsg;
 using ICSharpCode.SharpZipLib.Tar;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.Utils;

@@ -4,7 +4,6 @@ using System.Linq;
 using com.pelvevel.biz.search;
 using DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;
-using databrowseMsg = DM2Msg.databrowseMsg;
 using DM2WebDB;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention

@@ -1,0 +1,7 @@
+namespace CommonMsg
+{
+    public enum VSVendor
+    {
+        NONE = 0
+    }
+}

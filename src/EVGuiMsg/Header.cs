@@ -1,0 +1,7 @@
+namespace EVGuiMsg
+{
+    public class Header
+    {
+        public uint localeId, userId;
+    }
+}

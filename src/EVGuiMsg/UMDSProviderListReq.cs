@@ -1,0 +1,8 @@
+namespace EVGuiMsg
+{
+    public class UMDSProviderListReq
+    {
+        public Header header;
+        public bool getPassword;
+    }
+}

@@ -1,0 +1,10 @@
+namespace IdaMsg
+{
+    public class GetEmailPolicyAssociationReq
+    {
+        public AppMsg.ListPropertyLevels level;
+        public EmailDiscoverByType discoverType;
+        public EmailPolicyAssociation emailAssociation;
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+    }
+}

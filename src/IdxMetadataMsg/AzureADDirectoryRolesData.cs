@@ -1,0 +1,7 @@
+namespace IdxMetadataMsg
+{
+    public class AzureADDirectoryRolesData
+    {
+        public string description, members, roleTemplateId;
+    }
+}

@@ -1,0 +1,8 @@
+namespace IdxMetadataMsg
+{
+    public class TeamsChannelData
+    {
+        public bool ischannelTypeSet;
+        public string channelType;
+    }
+}

@@ -1,0 +1,8 @@
+namespace IdxMetadataMsg
+{
+    public class TeamsTabData
+    {
+        public bool iscanvasIdSet, istabTypeSet;
+        public string canvasId, tabType;
+    }
+}

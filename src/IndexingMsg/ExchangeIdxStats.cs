@@ -1,0 +1,8 @@
+namespace IndexingMsg
+{
+    public class ExchangeIdxStats
+    {
+        public int subclientId;
+        public Stats stat;
+    }
+}

@@ -1,0 +1,9 @@
+namespace IndexingMsg
+{
+    public class IdxAfileInfo
+    {
+        public uint afileNumber, flags;
+        public long offset, creationTime;
+        public int agroupNumber;
+    }
+}

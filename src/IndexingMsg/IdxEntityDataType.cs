@@ -1,0 +1,7 @@
+namespace IndexingMsg
+{
+    public enum IdxEntityDataType
+    {
+        CloudPaaS = 38
+    }
+}

@@ -1,0 +1,8 @@
+namespace IndexingMsg
+{
+    public class MailboxStats
+    {
+        public string mbxGUID;
+        public long size, itemsIndexed, itemsContentIndexed;
+    }
+}

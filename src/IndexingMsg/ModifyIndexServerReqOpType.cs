@@ -1,0 +1,8 @@
+namespace IndexingMsg
+{
+    public enum ModifyIndexServerReqOpType
+    {
+        ADD = 1,
+        DELETE = 2
+    }
+}

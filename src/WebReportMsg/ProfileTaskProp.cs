@@ -1,0 +1,7 @@
+namespace WebReportMsg
+{
+    public class ProfileTaskProp
+    {
+        public string attrName, attrVal;
+    }
+}

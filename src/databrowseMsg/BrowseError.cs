@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public class BrowseError
+    {
+        public BrowseErrorCode errorCode;
+        public string errorMessage;
+    }
+}

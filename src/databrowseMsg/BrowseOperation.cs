@@ -1,0 +1,7 @@
+namespace databrowseMsg
+{
+    public enum BrowseOperation
+    {
+        SUBCLIENT_CONTENT_SUMMARY = 1
+    }
+}

@@ -1,0 +1,7 @@
+namespace databrowseMsg
+{
+    public enum DataType
+    {
+        EXCHANGE_EDGE_DRIVE = 7
+    }
+}

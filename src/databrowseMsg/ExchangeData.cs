@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public class ExchangeData
+    {
+        public string FromRecipientInfo, ToRecipientInfo, ToDisplayName, CCRecipientInfo, BCCRecipientInfo, Subject, AttachmentList;
+        public int AttachmentCount;
+    }
+}

@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public class StringParameter
+    {
+        public string name;
+        public int count, minCount;
+    }
+}
