@@ -193,12 +193,45 @@ namespace DM2WebDB
             return (Str(row, column) ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(v => v.Trim()).ToList();
         }
 
-        private static int NextId(DataTable t)
+        private static readonly System.Text.RegularExpressions.Regex IntColumn = new System.Text.RegularExpressions.Regex(
+            "(id|Id|ID|_code|Code|CODE|type|Type|TYPE|attribute|Attribute|ATTRIBUTE|status|Status|STATUS|flags|Flags|Time|TIME|time|port|Port|Count|NUM_\\w+)$");
+
+        /// <summary>A table whose columns are the names of an enum (ids, types, states and times typed int), filled from the rows' attributes of the same names.</summary>
+        public static DataTable EnumTable(Type columnsEnum, IEnumerable<Dictionary<string, string>> rows)
+        {
+            DataTable t = new DataTable(columnsEnum.Name);
+            foreach (string c in Enum.GetNames(columnsEnum))
+                t.Columns.Add(c, IntColumn.IsMatch(c) && !c.EndsWith("Ids") ? typeof(int) : typeof(string));
+            foreach (Dictionary<string, string> r in rows)
+            {
+                DataRow row = t.NewRow();
+                foreach (DataColumn c in t.Columns)
+                {
+                    string v;
+                    int i;
+                    if (r.TryGetValue(c.ColumnName, out v) && v != null)
+                        row[c] = c.DataType == typeof(int) ? (object)(int.TryParse(v, out i) ? i : 0) : v;
+                }
+                t.Rows.Add(row);
+            }
+            return t;
+        }
+
+        /// <summary>The next id of a table's id column (one more than the largest).</summary>
+        public static int NewId(string table, string column)
+        {
+            lock (dbLock)
+            {
+                return NextId(Table(table), column);
+            }
+        }
+
+        private static int NextId(DataTable t, string column = "id")
         {
             int max = 0, id;
-            if (t.Columns.Contains("id"))
+            if (t.Columns.Contains(column))
                 foreach (DataRow r in t.Rows)
-                    if (int.TryParse(r["id"] as string, out id) && id > max)
+                    if (int.TryParse(r[column] as string, out id) && id > max)
                         max = id;
             return max + 1;
         }

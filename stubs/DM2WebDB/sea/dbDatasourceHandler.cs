@@ -65,5 +65,176 @@ namespace DM2WebDB.sea
             createTime,
             modifiedTime
         }
+
+        // A datasource row carries the columns of ESEGetDataSourcesAsTable (ci_id is its id); its properties are datasourceProp rows.
+        private static Dictionary<string, string> Datasource(int datasourceId)
+        {
+            return WebDbStore.Find("datasource", "ci_id", datasourceId);
+        }
+
+        private static int DsInt(int datasourceId, string column)
+        {
+            return WebDbStore.Int(Datasource(datasourceId), column);
+        }
+
+        private static bool CanSee(int userId, Dictionary<string, string> ds)
+        {
+            return userId <= 0 || new dmSecurity().CheckPermissionOnEntity(userId, 1, 132, WebDbStore.Int(ds, "ci_id"));
+        }
+
+        public static DataTable GetDataSourceInfo(int datasourceId, int userId)
+        {
+            return WebDbStore.EnumTable(typeof(ESEGetDataSourcesAsTable), WebDbStore.Select("datasource", "ci_id", datasourceId).Where(ds => CanSee(userId, ds)));
+        }
+
+        public DataTable GetBasicDSInfo(int userId, int datasourceId, int coreId, int type, int cloudId, int permissionType, bool retrieveOnlyIfHandlerExists)
+        {
+            return WebDbStore.EnumTable(typeof(ESEGetDataSourcesAsTable), WebDbStore.Select("datasource").Where(ds =>
+                (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId) && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId)
+                && (type == 0 || WebDbStore.Int(ds, "subclient_type") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
+                && (!retrieveOnlyIfHandlerExists || WebDbStore.Find("searchView", "DataSourceId", WebDbStore.Int(ds, "ci_id")) != null)
+                && CanSee(userId, ds)));
+        }
+
+        /// <summary>The datasource's cloud id and core id.</summary>
+        public static Tuple<int, int> GetCloudId(int datasourceId, int userId, bool checkPermission, int coreId)
+        {
+            Dictionary<string, string> ds = Datasource(datasourceId);
+            return ds == null || (checkPermission && !CanSee(userId, ds)) ? Tuple.Create(0, 0) : Tuple.Create(WebDbStore.Int(ds, "cloud_id"), coreId > 0 ? coreId : WebDbStore.Int(ds, "CoreId"));
+        }
+
+        public Tuple<int, int> GetCloudId(int datasourceId, int userId, int coreId = 0)
+        {
+            return GetCloudId(datasourceId, userId, false, coreId);
+        }
+
+        public int GetCoreId(int datasourceId, int userId)
+        {
+            return DsInt(datasourceId, "CoreId");
+        }
+
+        public string GetDataSourceName(int datasourceId)
+        {
+            return WebDbStore.Str(Datasource(datasourceId), "ci_name");
+        }
+
+        public int GetDataSourceType(int datasourceId)
+        {
+            return DsInt(datasourceId, "subclient_type");
+        }
+
+        public int GetDataSourceOwnerInfo(int datasourceId)
+        {
+            return DsInt(datasourceId, "ownerId");
+        }
+
+        public int GetDataSourceId(int cloudId, string coreName, int datasourceTypeId)
+        {
+            return WebDbStore.Int(WebDbStore.Find("datasource", "cloud_id", cloudId, "core_name", coreName, "subclient_type", datasourceTypeId), "ci_id");
+        }
+
+        public int GetDataSourceByCloudId(int cloudId, string propertyName, string propertyValue)
+        {
+            return WebDbStore.Select("datasource", "cloud_id", cloudId).Select(ds => WebDbStore.Int(ds, "ci_id"))
+                .FirstOrDefault(id => WebDbStore.Find("datasourceProp", "datasourceId", id, "name", propertyName, "value", propertyValue) != null);
+        }
+
+        public Dictionary<string, string> GetDatasourceProperty(int datasourceId, List<string> propertyNames)
+        {
+            Dictionary<string, string> props = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (Dictionary<string, string> p in WebDbStore.Select("datasourceProp", "datasourceId", datasourceId))
+                if (propertyNames == null || propertyNames.Contains(WebDbStore.Str(p, "name"), StringComparer.OrdinalIgnoreCase))
+                    props[WebDbStore.Str(p, "name")] = WebDbStore.Str(p, "value");
+            return props;
+        }
+
+        /// <summary>Properties by datasource id, of one datasource or of a list, for one property name or a list of them.</summary>
+        public Dictionary<int, Dictionary<string, string>> GetDataSourceProperties(int datasourceId, List<int> datasourceIds, string propertyName, List<string> propertyNames)
+        {
+            List<string> names = propertyName != null ? new List<string> { propertyName } : propertyNames;
+            IEnumerable<int> ids = datasourceIds != null && datasourceIds.Count > 0 ? datasourceIds : new List<int> { datasourceId };
+            return ids.Distinct().ToDictionary(id => id, id => GetDatasourceProperty(id, names));
+        }
+
+        public void DeleteDataSource(int userId, int datasourceId, int coreId, bool forceDelete, ref int errCode, ref string errMessage)
+        {
+            Dictionary<string, string> ds = Datasource(datasourceId);
+            if (ds == null || !CanSee(userId, ds))
+            {
+                errCode = 9402;
+                errMessage = "Datasource " + datasourceId + " not found";
+                return;
+            }
+            WebDbStore.Delete("datasource", "ci_id", datasourceId);
+            WebDbStore.Delete("datasourceProp", "datasourceId", datasourceId);
+            errCode = 0;
+            errMessage = string.Empty;
+        }
+
+        public List<int> GetEdiscoveryDatasources(int userId, string projectId)
+        {
+            return WebDbStore.Select("datasource", "projectId", projectId).Where(ds => CanSee(userId, ds)).Select(ds => WebDbStore.Int(ds, "ci_id")).ToList();
+        }
+
+        public string getEdiscoveryProjNameFromDatasource(int datasourceId, out int dbResult)
+        {
+            string project = WebDbStore.Value("project", "name", "id", WebDbStore.Str(Datasource(datasourceId), "projectId"));
+            dbResult = project == null ? 1 : 0;
+            return project;
+        }
+
+        public List<int> GetCIJobListForDatasource(int datasourceId)
+        {
+            return WebDbStore.Select("job", "datasourceId", datasourceId).Select(j => WebDbStore.Int(j, "id")).ToList();
+        }
+
+        public List<int> GetJobIdFromAdminJobStats(int subclientId)
+        {
+            return WebDbStore.Select("job", "subclientId", subclientId).Select(j => WebDbStore.Int(j, "id")).ToList();
+        }
+
+        public List<int> GetReportHandlers(int reportId)
+        {
+            return WebDbStore.Select("searchView", "ReferenceId", reportId).Select(v => WebDbStore.Int(v, "SearchViewId")).ToList();
+        }
+
+        /// <summary>The subclients of the list that belong to a content-indexed datasource of one of the given types.</summary>
+        public List<int> CheckCIedSubclients(List<int> subclientIds, List<int> datasourceTypes)
+        {
+            return subclientIds.Where(sc => WebDbStore.Select("datasourceProp", "name", "subclientid", "value", sc)
+                .Any(p => datasourceTypes.Contains(DsInt(WebDbStore.Int(p, "datasourceId"), "subclient_type")))).ToList();
+        }
+
+        public DataTable GetDataSourceTypes()
+        {
+            return WebDbStore.EnumTable(typeof(ESEDataSourceType), WebDbStore.Select("datasourceType"));
+        }
+
+        public DataTable GetDataSourceOnlineCrawlJobInfo(List<int> datasourceIds, int jobId, int limit, int category)
+        {
+            return WebDbStore.EnumTable(typeof(ESEDataSourceJobInfo), WebDbStore.Select("job").Where(j => datasourceIds.Contains(WebDbStore.Int(j, "DATASOURCE")) && (jobId == 0 || WebDbStore.Int(j, "JOB_ID") == jobId))
+                .OrderByDescending(j => WebDbStore.Int(j, "JOB_ID")).Take(limit > 0 ? limit : int.MaxValue));
+        }
+
+        public DataTable GetConnectionProperties(int userId, int connectionId)
+        {
+            return WebDbStore.EnumTable(typeof(ESEConnectionProperty), WebDbStore.Select("connection", "connectionId", connectionId));
+        }
+
+        public DataTable GetApplicationDetails(int datasourceId)
+        {
+            DataTable t = WebDbStore.NewTable("appId", typeof(int));
+            foreach (string sc in GetDatasourceProperty(datasourceId, new List<string> { "subclientid" }).Values)
+                t.Rows.Add(int.Parse(sc));
+            return t;
+        }
+
+        public int UpdateSchedule(int datasourceId, int repeatUnits, bool isActive, int hour, int minutes, int day, ref int code, ref string errorMsg)
+        {
+            int rows = WebDbStore.Upsert("datasourceSchedule", new object[] { "datasourceId", datasourceId }, "repeatUnits", repeatUnits, "isActive", isActive ? 1 : 0, "hour", hour, "minutes", minutes, "day", day);
+            code = 0;
+            errorMsg = string.Empty;
+            return rows;
+        }
     }
 }
