@@ -12,5 +12,15 @@ namespace DM2WebDB
         {
             JobEndTime
         }
+
+        /// <summary>Adds a job of the task with the next job id, in state Running; job rows carry dmRestoreJob's columns.</summary>
+        internal static int SubmitJob(int userId, int taskId, string jobType)
+        {
+            int jobId = WebDbStore.NewId("job", "job_id");
+            WebDbStore.Insert("job", "job_id", jobId, "id", jobId, "taskId", taskId, "userId", userId, "userGuid", dmSecurity.getUserGuidFromUserId(userId),
+                "job_type", jobType, "status", "Running", "percent_complete", 0, "pending_reason", string.Empty, "dest_client_name", string.Empty,
+                "job_start_time", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), "job_end_time", 0);
+            return jobId;
+        }
     }
 }

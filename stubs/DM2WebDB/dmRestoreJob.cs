@@ -19,5 +19,54 @@ namespace DM2WebDB
             job_end_time,
             status
         }
+
+        private static readonly string[] StatusColumns = Enum.GetNames(typeof(Columns));
+
+        /// <summary>The jobs of the user (GUID; all when empty) started within the last hours (all when 0), optionally of the given result sets (ids separated by ',').</summary>
+        public DataTable GetStatus(string userGuid, string jobType, int jobId, int withinHours, string resultSetIds)
+        {
+            long since = withinHours > 0 ? DateTimeOffset.UtcNow.AddHours(-withinHours).ToUnixTimeSeconds() : 0;
+            HashSet<string> resultSets = new HashSet<string>((resultSetIds ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()));
+            return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("job").Where(j =>
+                (string.IsNullOrEmpty(userGuid) || string.Equals(WebDbStore.Str(j, "userGuid"), userGuid, StringComparison.OrdinalIgnoreCase))
+                && (string.IsNullOrEmpty(jobType) || WebDbStore.Str(j, "job_type") == jobType)
+                && (jobId == 0 || WebDbStore.Int(j, "job_id") == jobId)
+                && WebDbStore.Int(j, "job_start_time") >= since
+                && (resultSets.Count == 0 || resultSets.Contains(WebDbStore.Str(j, "resultSetId") ?? string.Empty))));
+        }
+
+        /// <summary>Fills the status columns of the table's rows from the jobs table; ids it cannot find go to notFound. True when every row was found.</summary>
+        public bool GetStatus(DataTable jobTable, ref List<int> notFound)
+        {
+            notFound = notFound ?? new List<int>();
+            foreach (DataRow row in jobTable.Rows)
+            {
+                int jobId = Convert.ToInt32(row[Columns.job_id.ToString()]);
+                Dictionary<string, string> job = WebDbStore.Find("job", "job_id", jobId);
+                if (job == null)
+                {
+                    notFound.Add(jobId);
+                    continue;
+                }
+                foreach (string c in StatusColumns.Where(c => jobTable.Columns.Contains(c) && c != Columns.job_id.ToString()))
+                    row[c] = Convert.ChangeType(WebDbStore.Str(job, c), jobTable.Columns[c].DataType, System.Globalization.CultureInfo.InvariantCulture);
+            }
+            return notFound.Count == 0;
+        }
+
+        /// <summary>Copies the job state into the rows of a downloads table (by RestoreJobID); rows of unknown jobs are dropped when asked.</summary>
+        public void SyncJobStatus(ref DataTable downloadJobStatusTable, bool removeUnknown)
+        {
+            foreach (DataRow row in downloadJobStatusTable.Rows.Cast<DataRow>().ToList())
+            {
+                string jobId = Convert.ToString(row[dmDownload.Columns.RestoreJobID.ToString()]);
+                Dictionary<string, string> job = WebDbStore.Find("job", "job_id", jobId);
+                if (job == null && removeUnknown)
+                    downloadJobStatusTable.Rows.Remove(row);
+                else if (job != null)
+                    foreach (string c in StatusColumns.Where(downloadJobStatusTable.Columns.Contains))
+                        row[c] = WebDbStore.Str(job, c);
+            }
+        }
     }
 }
