@@ -1,0 +1,7 @@
+// Stand-in for the management server's export-job states.
+namespace DM2WebDB
+{
+    public enum EDMJobState
+    {
+    }
+}
