@@ -23,5 +23,26 @@ namespace DM2WebDB
             create_time,
             create_by
         }
+
+        public static dmLegalHold instance()
+        {
+            return new dmLegalHold();
+        }
+
+        /// <summary>No legal-hold licence is installed on the stand-in: always false, and nothing sets it.</summary>
+        public bool IsLegalHoldLicenseValid()
+        {
+            return false;
+        }
+
+        public DataTable Exists(string legalHoldName, int legalHoldId)
+        {
+            return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("legalHold").Where(l => WebDbStore.Str(l, "name") == legalHoldName && WebDbStore.Int(l, "id") != legalHoldId));
+        }
+
+        public DataTable getLegalHoldDetails(int backupSetId)
+        {
+            return WebDbStore.EnumTable(typeof(GetLegalHoldDetails_Columns), WebDbStore.Select("legalHold", "backupSetId", backupSetId));
+        }
     }
 }

@@ -8,5 +8,98 @@ namespace DM2WebDB
 {
     public class dmRestoreBinItem
     {
+        public static dmInterface.IdmContainerItem instance()
+        {
+            return new dmRestoreBinItem();
+        }
+
+        private static IEnumerable<Dictionary<string, string>> Items(string containerGuid, bool fetchEmails, bool fetchFiles)
+        {
+            // Mail items carry a sender (SmtpFrom); file items do not.
+            return WebDbStore.Select("resultSetItem", "containerGuid", containerGuid)
+                .Where(i => string.IsNullOrEmpty(WebDbStore.Str(i, dmResultSet.Columns.SmtpFrom.ToString())) ? fetchFiles : fetchEmails);
+        }
+
+        /// <summary>Adds the rows to the container with the next item ids (INFO is the item XML, taken from CompleteData); returns the rows added.</summary>
+        public DataSet InsertBulk(string containerGuid, string queryId, string userGuid, DataTable items, string bulkFilePath, bool enableSearchIndexUpdate, bool isCompliancePolicy, ref int insertedCount)
+        {
+            List<Dictionary<string, string>> added = new List<Dictionary<string, string>>();
+            foreach (DataRow r in items.Rows)
+            {
+                List<object> pairs = new List<object>();
+                foreach (DataColumn c in items.Columns)
+                    pairs.AddRange(new object[] { c.ColumnName, r[c] == DBNull.Value ? null : Convert.ToString(r[c]) });
+                int id = WebDbStore.NewId("resultSetItem", dmResultSet.Columns.ID.ToString());
+                pairs.AddRange(new object[] { dmResultSet.Columns.ID.ToString(), id, "containerGuid", containerGuid, "queryId", queryId, "userGuid", userGuid,
+                    dmResultSet.Columns.RESTORE_STATUS.ToString(), (int)dmResultSet.ERestoreStatus.NOT_STARTED });
+                if (items.Columns.Contains(dmResultSet.Columns.CompleteData.ToString()))
+                    pairs.AddRange(new object[] { dmResultSet.Columns.INFO.ToString(), Convert.ToString(r[dmResultSet.Columns.CompleteData.ToString()]) });
+                WebDbStore.Insert("resultSetItem", pairs.ToArray());
+                added.Add(WebDbStore.Find("resultSetItem", dmResultSet.Columns.ID.ToString(), id));
+            }
+            insertedCount = added.Count;
+            return WebDbStore.ToDataSet(dmResultSet.ItemsTable(added));
+        }
+
+        public DataTable GetResultSet(string containerGuid, int pageNum, int pageSize, string orderByClause, bool fetchEmails, bool fetchFiles)
+        {
+            return GetResultSet(containerGuid, pageNum, pageSize, 1, orderByClause, fetchEmails, fetchFiles);
+        }
+
+        public DataTable GetResultSet(string containerGuid, int pageNum, int pageSize, int numPages, string orderByClause, bool fetchEmails, bool fetchFiles)
+        {
+            int take = pageSize * Math.Max(numPages, 1);
+            return dmResultSet.ItemsTable(Items(containerGuid, fetchEmails, fetchFiles).OrderBy(i => WebDbStore.Int(i, dmResultSet.Columns.ID.ToString()))
+                .Skip(Math.Max(pageNum - 1, 0) * pageSize).Take(take > 0 ? take : int.MaxValue));
+        }
+
+        public long GetRestoreBinItemCount(string containerGuid, bool fetchEmails, bool fetchFiles)
+        {
+            return Items(containerGuid, fetchEmails, fetchFiles).Count();
+        }
+
+        public long GetRestoreBinItemCount(string containerGuid, dmResultSet.ERestoreStatus status)
+        {
+            return WebDbStore.Select("resultSetItem", "containerGuid", containerGuid)
+                .Count(i => status == dmResultSet.ERestoreStatus.e_All_ItemStatus || WebDbStore.Int(i, dmResultSet.Columns.RESTORE_STATUS.ToString()) == (int)status);
+        }
+
+        /// <summary>Deletes the items (ids separated by ',') of the container, or all of them when none are given.</summary>
+        public bool deleteResultSetItemsBulk(string resultItemIds, string containerGuid)
+        {
+            if (string.IsNullOrEmpty(resultItemIds))
+                return WebDbStore.Delete("resultSetItem", "containerGuid", containerGuid) >= 0;
+            foreach (string id in resultItemIds.Split(','))
+                WebDbStore.Delete("resultSetItem", "containerGuid", containerGuid, dmResultSet.Columns.ID.ToString(), id.Trim());
+            return true;
+        }
+
+        public DataTable SelectNonRestoredItemsByContainerId(string containerGuid)
+        {
+            return dmResultSet.ItemsTable(WebDbStore.Select("resultSetItem", "containerGuid", containerGuid)
+                .Where(i => WebDbStore.Int(i, dmResultSet.Columns.RESTORE_STATUS.ToString()) != (int)dmResultSet.ERestoreStatus.COMPLETE));
+        }
+
+        public DataTable SelectNonRestoredItemsByResultSetItemsList(string resultItemIds, string restoreBinId)
+        {
+            HashSet<string> ids = new HashSet<string>(resultItemIds.Split(',').Select(s => s.Trim()));
+            return dmResultSet.ItemsTable(WebDbStore.Select("resultSetItem", "containerGuid", restoreBinId)
+                .Where(i => ids.Contains(WebDbStore.Str(i, dmResultSet.Columns.ID.ToString())) && WebDbStore.Int(i, dmResultSet.Columns.RESTORE_STATUS.ToString()) != (int)dmResultSet.ERestoreStatus.COMPLETE));
+        }
+
+        public bool UpdateRestoreStatus(string resultSetId, dmResultSet.ERestoreStatus status, long resultId)
+        {
+            return WebDbStore.Update("resultSetItem", new object[] { dmResultSet.Columns.ID.ToString(), resultId > 0 ? resultId.ToString() : resultSetId }, dmResultSet.Columns.RESTORE_STATUS.ToString(), (int)status) > 0;
+        }
+
+        public long getResultSetCountInfoForContainerId(string containerGuid)
+        {
+            return WebDbStore.Select("resultSetItem", "containerGuid", containerGuid).Count;
+        }
+
+        public DataTable getResultSetInfoForContainerId(string containerGuid, long start, long numOfRows)
+        {
+            return dmResultSet.ItemsTable(WebDbStore.Select("resultSetItem", "containerGuid", containerGuid).Skip((int)start).Take((int)numOfRows));
+        }
     }
 }

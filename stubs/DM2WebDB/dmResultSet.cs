@@ -10,10 +10,10 @@ namespace DM2WebDB
     {
         public enum ERestoreStatus
         {
-            e_All_ItemStatus,
-            STATUS_FAILED,
-            COMPLETE,
-            NOT_STARTED
+            e_All_ItemStatus = -1,
+            NOT_STARTED = 0,
+            COMPLETE = 1,
+            STATUS_FAILED = 2
         }
 
         public enum Columns
@@ -85,6 +85,63 @@ namespace DM2WebDB
         public enum GroupAndFilterColumns
         {
             TAG_ID
+        }
+
+        // Items of containers are resultSetItem rows: the columns of Columns (ID is the item's id, INFO its XML), containerGuid and userGuid.
+        private static readonly string[] ItemColumns = Enum.GetNames(typeof(Columns)).Concat(new[] { MetaDataColumns.COMMENT.ToString(), "containerGuid", "userGuid", "queryId", "destPath", "documentId" }).ToArray();
+
+        internal static DataTable ItemsTable(IEnumerable<Dictionary<string, string>> items)
+        {
+            return WebDbStore.ToTable("resultSetItem", items, ItemColumns);
+        }
+
+        /// <summary>An empty table of the item columns, which InsertBulk takes.</summary>
+        public DataTable GetBulkResultSetTable()
+        {
+            return ItemsTable(Enumerable.Empty<Dictionary<string, string>>());
+        }
+
+        public bool GetResultSetIDForJob(int jobId, ref string downloadId)
+        {
+            Dictionary<string, string> item = WebDbStore.Find("resultSetItem", Columns.JobId.ToString(), jobId);
+            string download = WebDbStore.Value("download", dmDownload.Columns.DownLoadID.ToString(), dmDownload.Columns.RestoreJobID.ToString(), jobId);
+            if (download != null)
+                downloadId = download;
+            return item != null || download != null;
+        }
+
+        public bool UpdateDocumentId(string resultSetId, string documentId)
+        {
+            return WebDbStore.Update("resultSetItem", new object[] { Columns.ID.ToString(), resultSetId }, Columns.DOCUMENT_ID.ToString(), documentId, "documentId", documentId) > 0;
+        }
+
+        public static void GetDestinationPath(string resultSetId, ref string destPath, ref long resultId, string documentId)
+        {
+            Dictionary<string, string> item = WebDbStore.Find("resultSetItem", Columns.ID.ToString(), resultSetId) ?? WebDbStore.Find("resultSetItem", "documentId", documentId);
+            if (item == null)
+                return;
+            destPath = WebDbStore.Str(item, "destPath");
+            long.TryParse(WebDbStore.Str(item, Columns.ID.ToString()), out resultId);
+        }
+
+        /// <summary>Fills values (the item's columns by name) from the container's item with that archive-file address; false when there is none.</summary>
+        public static bool GetInfoFromDMResultSet(string commCellNo, string aFileId, string aFileOffset, string containerGuid, Dictionary<string, string> values, string turboGuid)
+        {
+            Dictionary<string, string> item = WebDbStore.Select("resultSetItem", Columns.CommCellID.ToString(), commCellNo, Columns.AFileId.ToString(), aFileId, Columns.AFileOffset.ToString(), aFileOffset)
+                .FirstOrDefault(i => (string.IsNullOrEmpty(containerGuid) || WebDbStore.Str(i, "containerGuid") == containerGuid) && (string.IsNullOrEmpty(turboGuid) || WebDbStore.Str(i, Columns.TurboGuid.ToString()) == turboGuid));
+            if (item == null)
+                return false;
+            foreach (KeyValuePair<string, string> c in item)
+                values[c.Key] = c.Value;
+            return true;
+        }
+
+        /// <summary>Stores the table's rows (by ResultItemID) as the items to sync with the index.</summary>
+        public static bool SyncTurboResults(DataTable itemsToSync)
+        {
+            foreach (DataRow r in itemsToSync.Rows)
+                WebDbStore.Upsert("itemToSync", new object[] { "ResultItemId", Convert.ToString(r[0]) }, itemsToSync.Columns.Cast<DataColumn>().SelectMany(c => new object[] { c.ColumnName, Convert.ToString(r[c]) }).ToArray());
+            return true;
         }
     }
 }
