@@ -6,7 +6,7 @@ using System.Linq;
 
 namespace DM2WebDB
 {
-    public class dmRestoreBinItem
+    public class dmRestoreBinItem : dmInterface.IdmContainerItem
     {
         public static dmInterface.IdmContainerItem instance()
         {
