@@ -197,11 +197,14 @@ namespace DM2WebDB
             "(id|Id|ID|_code|Code|CODE|type|Type|TYPE|attribute|Attribute|ATTRIBUTE|status|Status|STATUS|flags|Flags|Time|TIME|time|port|Port|Count|NUM_\\w+)$");
 
         /// <summary>A table whose columns are the names of an enum (ids, types, states and times typed int), filled from the rows' attributes of the same names.</summary>
-        public static DataTable EnumTable(Type columnsEnum, IEnumerable<Dictionary<string, string>> rows)
+        public static DataTable EnumTable(Type columnsEnum, IEnumerable<Dictionary<string, string>> rows, params object[] columnTypes)
         {
             DataTable t = new DataTable(columnsEnum.Name);
+            Dictionary<string, Type> types = new Dictionary<string, Type>();
+            for (int i = 0; i + 1 < columnTypes.Length; i += 2)
+                types[columnTypes[i].ToString()] = (Type)columnTypes[i + 1];
             foreach (string c in Enum.GetNames(columnsEnum))
-                t.Columns.Add(c, IntColumn.IsMatch(c) && !c.EndsWith("Ids") ? typeof(int) : typeof(string));
+                t.Columns.Add(c, types.ContainsKey(c) ? types[c] : IntColumn.IsMatch(c) && !c.EndsWith("Ids") ? typeof(int) : typeof(string));
             foreach (Dictionary<string, string> r in rows)
             {
                 DataRow row = t.NewRow();
@@ -210,7 +213,8 @@ namespace DM2WebDB
                     string v;
                     int i;
                     if (r.TryGetValue(c.ColumnName, out v) && v != null)
-                        row[c] = c.DataType == typeof(int) ? (object)(int.TryParse(v, out i) ? i : 0) : v;
+                        row[c] = c.DataType == typeof(int) ? (object)(int.TryParse(v, out i) ? i : 0)
+                            : c.DataType == typeof(DateTime) ? (object)DateTimeOffset.FromUnixTimeSeconds(long.Parse(v)).UtcDateTime : v;
                 }
                 t.Rows.Add(row);
             }

@@ -25,5 +25,58 @@ namespace DM2WebDB.sea
             iProxyPortNumber,
             iIsRemoteConfigured
         }
+
+        // A collection (core) row: coreId, coreName, actualCoreName, clientId, cloudId, description, schemaType, attribute, dsType, ownerId, datasourceId.
+        public int CreateCollection(string collectionName, int clientId, int cloudId, int userId, string description, int schemaType, int attribute, object dsType, ref int errorCode, ref string errorMsg)
+        {
+            if (IsCollectionExists(collectionName))
+            {
+                errorCode = 9409;
+                errorMsg = "Collection " + collectionName + " exists";
+                return 0;
+            }
+            int coreId = WebDbStore.NewId("collection", "coreId");
+            WebDbStore.Insert("collection", "coreId", coreId, "coreName", collectionName, "actualCoreName", collectionName, "clientId", clientId, "cloudId", cloudId,
+                "ownerId", userId, "description", description, "schemaType", schemaType, "attribute", attribute, "dsType", Convert.ToString(dsType));
+            errorCode = 0;
+            errorMsg = string.Empty;
+            return coreId;
+        }
+
+        public bool IsCollectionExists(string collectionName)
+        {
+            return WebDbStore.Find("collection", "coreName", collectionName) != null;
+        }
+
+        public void DeleteCollectionInfo(int coreId)
+        {
+            WebDbStore.Delete("collection", "coreId", coreId);
+        }
+
+        public int GetDataSourceId(int coreId)
+        {
+            return WebDbStore.IntValue("datasource", "ci_id", "CoreId", coreId);
+        }
+
+        public bool UpdateActualCoreName(int coreId, string actualCoreName)
+        {
+            return WebDbStore.Update("collection", new object[] { "coreId", coreId }, "actualCoreName", actualCoreName) > 0;
+        }
+
+        /// <summary>The commcells the search engine knows (all, or the one asked for); columns as ESECommcell.</summary>
+        public DataTable GetSECommcell(int userId, int commcellId, bool isFlaReq)
+        {
+            List<object> intColumns = Enum.GetNames(typeof(ESECommcell)).Where(c => c.StartsWith("i")).SelectMany(c => new object[] { c, typeof(int) }).ToList();
+            return WebDbStore.EnumTable(typeof(ESECommcell), WebDbStore.Select("commcell").Where(c => commcellId == 0 || WebDbStore.Int(c, "iID") == commcellId), intColumns.ToArray());
+        }
+
+        /// <summary>The web-console URL setting (column value) of the commcell whose URL starts like the given one.</summary>
+        public DataTable GetWebconsoleUrl(string url)
+        {
+            DataTable t = WebDbStore.NewTable("value", typeof(string));
+            foreach (Dictionary<string, string> c in WebDbStore.Select("commcell").Where(c => url.StartsWith("http://" + WebDbStore.Str(c, "vcCCHostName"), StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://" + WebDbStore.Str(c, "vcCCHostName"), StringComparison.OrdinalIgnoreCase)))
+                t.Rows.Add(WebDbStore.Str(c, "webconsoleUrl"));
+            return t;
+        }
     }
 }

@@ -17,7 +17,9 @@ namespace DM2WebDB.sea
             ManagedSearch,
             MultiHandlerSearch,
             DELETE,
-            eNone
+            eNone,
+            SEVIEWTYPE_DBSTATUS_DELETED_BY_USER,
+            SearchViewDeleteionCompleted
         }
 
         public enum ESESearchView
@@ -36,6 +38,89 @@ namespace DM2WebDB.sea
             ModifiedOn,
             ReferenceId,
             OwnerType
+        }
+
+        // A search view (handler) row carries the columns of ESESearchView; times are unix seconds.
+        private static DataTable Views(IEnumerable<Dictionary<string, string>> rows)
+        {
+            return WebDbStore.EnumTable(typeof(ESESearchView), rows, ESESearchView.DataSourceType, typeof(string), ESESearchView.DataSourceName, typeof(string),
+                ESESearchView.CreatedOn, typeof(DateTime), ESESearchView.ModifiedOn, typeof(DateTime));
+        }
+
+        private static IEnumerable<Dictionary<string, string>> Find(int userId, int datasourceId, int searchViewId, SESearchViewStatusTypes statusType, string searchViewIdValues, int permissionId)
+        {
+            HashSet<string> ids = new HashSet<string>((searchViewIdValues ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()));
+            return WebDbStore.Select("searchView").Where(v => (datasourceId == 0 || WebDbStore.Int(v, "DataSourceId") == datasourceId)
+                && (searchViewId == 0 || WebDbStore.Int(v, "SearchViewId") == searchViewId) && (ids.Count == 0 || ids.Contains(WebDbStore.Str(v, "SearchViewId")))
+                && (statusType == SESearchViewStatusTypes.eNone || WebDbStore.Int(v, "Status") == (int)statusType)
+                && (userId <= 0 || permissionId == 0 || WebDbStore.Int(v, "OwnerUserId") == userId
+                    || new dmSecurity().CheckPermissionOnEntity(userId, permissionId, GetSearchViewEntityType(statusType), WebDbStore.Int(v, "SearchViewId"))));
+        }
+
+        public DataTable GetSearchView(int userId, int datasourceId, int searchViewId, SESearchViewStatusTypes statusType, int startOffset, int batchCount, bool includeDeleted, string searchViewIdValues, int permissionId)
+        {
+            return Views(Find(userId, datasourceId, searchViewId, statusType, searchViewIdValues, permissionId).Skip(startOffset).Take(batchCount > 0 ? batchCount : int.MaxValue));
+        }
+
+        public DataTable GetSearchViewWithCollectionInfo(int userId, int datasourceId, int searchViewId, SESearchViewStatusTypes statusType, string searchViewIdValues, int permissionId)
+        {
+            return Views(Find(userId, datasourceId, searchViewId, statusType, searchViewIdValues, permissionId));
+        }
+
+        /// <summary>Adds the view (no id) or updates the user's view; returns its row.</summary>
+        public DataTable UpdateSearchView(int userId, DM2ContentIndexingMsg.SESearchView req, SESearchViewStatusTypes statusType, ref int errCode, ref string errMsg)
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            int id = req.searchViewId;
+            if (id > 0 && WebDbStore.Find("searchView", "SearchViewId", id) == null)
+            {
+                errCode = 2;
+                errMsg = "No search view " + id;
+                return null;
+            }
+            if (id <= 0)
+            {
+                id = WebDbStore.NewId("searchView", "SearchViewId");
+                WebDbStore.Insert("searchView", "SearchViewId", id, "OwnerUserId", userId, "CreatedOn", now, "OwnerType", req.ownerType);
+            }
+            WebDbStore.Update("searchView", new object[] { "SearchViewId", id }, "SearchViewName", req.searchViewName, "DataSourceId", req.dataSourceId,
+                "DataSourceName", req.dataSourceName, "DataSourceType", req.dataSourceType.ToString(), "Status", (int)statusType, "Attribute", req.attribute,
+                "ViewInfo", req.viewInfo, "ReferenceId", req.referenceId, "ModifiedByUser", userId, "ModifiedOn", now);
+            errCode = 0;
+            errMsg = string.Empty;
+            return Views(WebDbStore.Select("searchView", "SearchViewId", id));
+        }
+
+        /// <summary>Marks the view deleted (status DELETE) and returns its row.</summary>
+        public DataTable DeleteSearchView(int userId, int searchViewId, SESearchViewStatusTypes statusType)
+        {
+            WebDbStore.Update("searchView", new object[] { "SearchViewId", searchViewId }, "Status", (int)SESearchViewStatusTypes.DELETE, "ModifiedByUser", userId, "ModifiedOn", DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+            return Views(WebDbStore.Select("searchView", "SearchViewId", searchViewId));
+        }
+
+        public SESearchViewStatusTypes GetSearchViewStatusType(int searchViewId)
+        {
+            return (SESearchViewStatusTypes)WebDbStore.IntValue("searchView", "Status", "SearchViewId", searchViewId);
+        }
+
+        /// <summary>The entity type permissions of a view of that kind are checked on (search views; data sources for federated and report views).</summary>
+        public static int GetSearchViewEntityType(SESearchViewStatusTypes statusType)
+        {
+            return statusType == SESearchViewStatusTypes.Federated || statusType == SESearchViewStatusTypes.Report ? 132 : 133;
+        }
+
+        public bool IsDefaultHandlerExists(int datasourceId, ref int handlerId)
+        {
+            Dictionary<string, string> v = WebDbStore.Find("searchView", "DataSourceId", datasourceId, "SearchViewName", "default");
+            handlerId = WebDbStore.Int(v, "SearchViewId");
+            return v != null;
+        }
+
+        public bool IsHandlerExists(int datasourceId, string handlerName, ref int handlerId)
+        {
+            Dictionary<string, string> v = WebDbStore.Find("searchView", "DataSourceId", datasourceId, "SearchViewName", handlerName);
+            handlerId = WebDbStore.Int(v, "SearchViewId");
+            return v != null;
         }
     }
 }
