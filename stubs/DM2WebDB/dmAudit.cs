@@ -19,5 +19,60 @@ namespace DM2WebDB
             userName,
             serverGuid
         }
+
+        // Audit records are audit rows: the request XML with its operation's entity and time.
+        public string Insert(string auditOperationRequest)
+        {
+            return InsertEDiscovery(auditOperationRequest, 0, 0);
+        }
+
+        /// <summary>Stores the audit record; returns "0" (success) or the reason it was refused.</summary>
+        public string InsertEDiscovery(string auditOperationRequest, int entityType, int entityId)
+        {
+            System.Xml.Linq.XElement op;
+            try
+            {
+                op = System.Xml.Linq.XElement.Parse(auditOperationRequest);
+            }
+            catch (System.Xml.XmlException e)
+            {
+                return e.Message;
+            }
+            WebDbStore.Insert("audit", "entityType", entityType, "entityId", entityId, "userId", (string)op.Attribute("userId") ?? (string)op.Element("userId"),
+                "operation", (string)op.Attribute("operationType") ?? (string)op.Element("operationType"), "time", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), "xml", auditOperationRequest);
+            return "0";
+        }
+
+        /// <summary>Stores an item event (itemKey, resultSetId, userGuid, userName, paramId, paramValue, serverGuid as attributes or elements of the root); returns "0".</summary>
+        public string InsertItemEvent(string eventOperXml)
+        {
+            System.Xml.Linq.XElement e = System.Xml.Linq.XElement.Parse(eventOperXml);
+            List<object> pairs = new List<object> { "timeServer", DateTimeOffset.UtcNow.ToUnixTimeSeconds() };
+            foreach (string c in Enum.GetNames(typeof(Col_GetAuditResponse)).Where(c => c != "timeServer"))
+                pairs.AddRange(new object[] { c, (string)e.Attribute(c) ?? (string)e.Descendants(c).FirstOrDefault() });
+            WebDbStore.Insert("itemAudit", pairs.ToArray());
+            return "0";
+        }
+
+        /// <summary>The item events of the item key the request names.</summary>
+        public DataTable GetAuditValue(string request)
+        {
+            System.Xml.Linq.XElement e = System.Xml.Linq.XElement.Parse(request);
+            string itemKey = (string)e.Attribute("itemKey") ?? (string)e.Descendants("itemKey").FirstOrDefault();
+            return WebDbStore.EnumTable(typeof(Col_GetAuditResponse), WebDbStore.Select("itemAudit", "itemKey", itemKey), Col_GetAuditResponse.itemKey, typeof(string), Col_GetAuditResponse.resultSetId, typeof(string), Col_GetAuditResponse.paramId, typeof(string));
+        }
+
+        public DataTable GetAudit(int playbackLevel, int entityType, int entityId)
+        {
+            DataTable t = WebDbStore.NewTable("userId", typeof(int), "operation", typeof(string), "time", typeof(int), "xml", typeof(string));
+            foreach (Dictionary<string, string> a in WebDbStore.Select("audit", "entityType", entityType, "entityId", entityId))
+                t.Rows.Add(WebDbStore.Int(a, "userId"), WebDbStore.Str(a, "operation"), WebDbStore.Int(a, "time"), WebDbStore.Str(a, "xml"));
+            return t;
+        }
+
+        public bool skipAuditLoginAndLogout(int userId)
+        {
+            return new dmGlobalParam().GetGlobalParamAsBoolean("SkipAuditLoginAndLogout", false);
+        }
     }
 }

@@ -8,5 +8,10 @@ namespace DM2WebDB
 {
     public class dmWebDBFactory
     {
+        /// <summary>A database-class instance of the kind asked for (each kind is one of the stand-in's classes).</summary>
+        public static object createDBClassInstance(dbParam param, dmClassName className)
+        {
+            return className == dmClassName.CONTAINER_DB ? (object)new dmContainer() : dmSchedule.instance();
+        }
     }
 }
