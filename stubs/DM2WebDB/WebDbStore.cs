@@ -221,6 +221,18 @@ namespace DM2WebDB
             return t;
         }
 
+        /// <summary>A message as XML, to store what a job was given.</summary>
+        public static string ToXml(object message)
+        {
+            if (message == null)
+                return null;
+            using (StringWriter w = new StringWriter())
+            {
+                new System.Xml.Serialization.XmlSerializer(message.GetType()).Serialize(w, message);
+                return w.ToString();
+            }
+        }
+
         /// <summary>The next id of a table's id column (one more than the largest).</summary>
         public static int NewId(string table, string column)
         {

@@ -93,7 +93,6 @@ namespace DM2WebDB
             System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(inputXml);
             string op = (string)req.Attribute("operationType") ?? (string)req.Element("operationType") ?? string.Empty;
             int userId = dmSecurity.getUserIdFromUserGuid((string)req.Descendants("userGuid").FirstOrDefault() ?? (string)req.Descendants().Attributes("userGuid").FirstOrDefault());
-            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             List<Dictionary<string, string>> touched = new List<Dictionary<string, string>>();
             foreach (System.Xml.Linq.XElement p in req.Elements("adminPrefList"))
             {
@@ -104,8 +103,8 @@ namespace DM2WebDB
                 else
                 {
                     if (WebDbStore.Find("adminPref", key) == null)
-                        WebDbStore.Insert("adminPref", key.Concat(new object[] { ePreferenceValue.CreatedUserId.ToString(), userId, ePreferenceValue.TimeCreated.ToString(), now }).ToArray());
-                    WebDbStore.Update("adminPref", key, ePreferenceValue.UserPrefValue.ToString(), f("userPrefValue"), ePreferenceValue.ModifiedUserId.ToString(), userId, ePreferenceValue.TimeModified.ToString(), now);
+                        WebDbStore.Insert("adminPref", key.Concat(new object[] { ePreferenceValue.CreatedUserId.ToString(), userId, ePreferenceValue.TimeCreated.ToString(), DateTime.UtcNow.ToString("o") }).ToArray());
+                    WebDbStore.Update("adminPref", key, ePreferenceValue.UserPrefValue.ToString(), f("userPrefValue"), ePreferenceValue.ModifiedUserId.ToString(), userId, ePreferenceValue.TimeModified.ToString(), DateTime.UtcNow.ToString("o"));
                     touched.Add(WebDbStore.Find("adminPref", key));
                 }
             }

@@ -1,0 +1,35 @@
+// Stand-in for the management server's scheduler: a restore submitted to it becomes a job with the next job id.
+namespace DM2WebDB
+{
+    public class dmSchedule : dmInterface.IdmSchedule
+    {
+        public static dmInterface.IdmSchedule instance()
+        {
+            return new dmSchedule();
+        }
+
+        /// <summary>Submits the restore as a task and a job (state Running) of the user; the request and its items are kept with the task.</summary>
+        public DM2ContentIndexingMsg.ComplianceDirectorResp SubmitRestoreToScheduler(StartPowerRstSearchReq request, object restoreItems, bool isRemoteRestore, string userGuid, bool folderRestore, int restoreType = 0)
+        {
+            int userId = dmSecurity.getUserIdFromUserGuid(userGuid);
+            return new DM2ContentIndexingMsg.ComplianceDirectorResp { jobId = Submit(userId, "Restore", WebDbStore.ToXml(request), WebDbStore.ToXml(restoreItems), restoreType) };
+        }
+
+        public int SubmitRestoreToScheduler(CVGuiMsg.InsertPowerRstSearchPathReq restoreItems, string userGuid, int batchLimit, int restoreType)
+        {
+            return Submit(dmSecurity.getUserIdFromUserGuid(userGuid), "Restore", null, WebDbStore.ToXml(restoreItems), restoreType);
+        }
+
+        public int SubmitRestoreToScheduler(CVGuiMsg.InsertPowerRstSearchPathReq restoreItems)
+        {
+            return Submit(0, "Restore", null, WebDbStore.ToXml(restoreItems), 0);
+        }
+
+        private static int Submit(int userId, string jobType, string requestXml, string itemsXml, int restoreType)
+        {
+            int taskId = WebDbStore.NewId("task", "taskId");
+            WebDbStore.Insert("task", "taskId", taskId, "userId", userId, "xml", requestXml, "itemsXml", itemsXml, "restoreType", restoreType);
+            return dmJob.SubmitJob(userId, taskId, jobType);
+        }
+    }
+}
