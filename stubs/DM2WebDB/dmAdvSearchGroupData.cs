@@ -16,5 +16,11 @@ namespace DM2WebDB
             IntraGroupOperators,
             MaxCount
         }
+
+        public DataTable GetAdvSearchGroupData(string viewName, int groupId)
+        {
+            return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("advSearchGroup", "viewName", viewName).Where(g => groupId == 0 || WebDbStore.Int(g, "GroupID") == groupId),
+                Columns.InterGroupOperators, typeof(string), Columns.IntraGroupOperators, typeof(string));
+        }
     }
 }

@@ -8,5 +8,14 @@ namespace DM2WebDB
 {
     public class dmAppTypeData
     {
+        public dmAppTypeData GetAppTypeDataInstace()
+        {
+            return this;
+        }
+
+        public DataTable Select()
+        {
+            return WebDbStore.EnumTable(typeof(AppTypeDataColumns), WebDbStore.Select("appType"), AppTypeDataColumns.apptypeid, typeof(int));
+        }
     }
 }

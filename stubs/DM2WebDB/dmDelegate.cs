@@ -8,5 +8,17 @@ namespace DM2WebDB
 {
     public class dmDelegate
     {
+        public enum Column
+        {
+            ownerGuid,
+            delegateGuid,
+            mailbox,
+            delegateAccess
+        }
+
+        public DataTable GetDelegateInfo(string userGuid)
+        {
+            return WebDbStore.ToTable("delegate", WebDbStore.Select("delegate", "ownerGuid", userGuid), Enum.GetNames(typeof(Column)));
+        }
     }
 }

@@ -19,5 +19,16 @@ namespace DM2WebDB
             subName,
             content
         }
+
+        public static dmObjectServer instance()
+        {
+            return new dmObjectServer();
+        }
+
+        public DataTable GetObjectServers(string userGuid, int serviceType)
+        {
+            return WebDbStore.EnumTable(typeof(Columns_GetObjectServers), WebDbStore.Select("objectServer").Where(o => serviceType == 0 || WebDbStore.Int(o, "serviceType") == serviceType),
+                Columns_GetObjectServers.id, typeof(int), Columns_GetObjectServers.ccn, typeof(int), Columns_GetObjectServers.suid, typeof(int));
+        }
     }
 }

@@ -12,5 +12,16 @@ namespace DM2WebDB
         {
             zFileName
         }
+
+        public void Insert(string downloadId, string emailList, string downloadUrl, string shareId, string message, int type)
+        {
+            WebDbStore.Insert("share", "downloadId", downloadId, "emails", emailList, "url", downloadUrl, "shareId", shareId, "message", message, "type", type,
+                Columns.zFileName.ToString(), WebDbStore.Value("download", dmDownload.Columns.CabPath.ToString(), dmDownload.Columns.DownLoadID.ToString(), downloadId));
+        }
+
+        public DataTable SelectSharedFileName(string downloadId)
+        {
+            return WebDbStore.ToTable("share", WebDbStore.Select("share", "downloadId", downloadId), Columns.zFileName.ToString());
+        }
     }
 }

@@ -8,5 +8,12 @@ namespace DM2WebDB
 {
     public class dmWorkflow
     {
+        /// <summary>The workflow's id and the client (engine) it runs on; both 0 when there is no such workflow.</summary>
+        public void GetWorkflowDetails(string workflowName, out int clientId, out int workflowId)
+        {
+            Dictionary<string, string> w = WebDbStore.Find("workflow", "name", workflowName);
+            clientId = WebDbStore.Int(w, "clientId");
+            workflowId = WebDbStore.Int(w, "id");
+        }
     }
 }
