@@ -92,7 +92,7 @@ namespace DM2WebDB
         {
             System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(inputXml);
             string op = (string)req.Attribute("operationType") ?? (string)req.Element("operationType") ?? string.Empty;
-            int userId = dmSecurity.getUserIdFromUserGuid((string)req.Descendants("userGuid").FirstOrDefault() ?? (string)req.Descendants().Attributes("userGuid").FirstOrDefault());
+            int userId = dmSecurity.getUserIdFromUserGuid((string)req.Descendants("userGuid").FirstOrDefault() ?? req.Descendants().Select(e => (string)e.Attribute("userGuid")).FirstOrDefault(g => g != null));
             List<Dictionary<string, string>> touched = new List<Dictionary<string, string>>();
             foreach (System.Xml.Linq.XElement p in req.Elements("adminPrefList"))
             {

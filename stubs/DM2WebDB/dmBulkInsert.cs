@@ -8,5 +8,33 @@ namespace DM2WebDB
 {
     public class dmBulkInsert
     {
+        // Values written for a bulk operation go to a file whose path the operation is given.
+        private System.IO.StreamWriter writer;
+
+        public string FileNameWithPath { get; private set; }
+
+        public void initialize()
+        {
+            FileNameWithPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dmBulkInsert_" + Guid.NewGuid().ToString("N") + ".txt");
+            writer = new System.IO.StreamWriter(FileNameWithPath);
+        }
+
+        public void setValuesOnFile(params object[] values)
+        {
+            writer.WriteLine(string.Join(dmSetting.instance().GetSetting("DMBulkInsert_Delim") as string ?? "CV0X12", values));
+        }
+
+        public void close()
+        {
+            writer?.Dispose();
+            writer = null;
+        }
+
+        public void dispose()
+        {
+            close();
+            if (FileNameWithPath != null && System.IO.File.Exists(FileNameWithPath))
+                System.IO.File.Delete(FileNameWithPath);
+        }
     }
 }

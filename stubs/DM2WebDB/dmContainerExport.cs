@@ -8,5 +8,60 @@ namespace DM2WebDB
 {
     public class dmContainerExport
     {
+        // Exports are containerExport rows: ExportId, containerId (GUID), destPath, date, Status.
+        public bool InsertDMDownloadExport(string exportId, string containerId, string destPath, DateTime date, string status)
+        {
+            WebDbStore.Insert("containerExport", eDMContainerExport.ExportId.ToString(), exportId, "containerId", containerId, "destPath", destPath, "date", date.ToString("o"), eDMContainerExport.Status.ToString(), status);
+            return true;
+        }
+
+        public DataTable getReviewSetExportDetails(string containerGuid)
+        {
+            return WebDbStore.ToTable("containerExport", WebDbStore.Select("containerExport", "containerId", containerGuid), eDMContainerExport.ExportId.ToString(), eDMContainerExport.Status.ToString(), "destPath", "date");
+        }
+
+        public DataTable getAllDestinationPath(string containerGuid)
+        {
+            return WebDbStore.ToTable("containerExport", WebDbStore.Select("containerExport", "containerId", containerGuid), "destPath");
+        }
+
+        public object getReviewSetExportStatus(string exportId, string containerId)
+        {
+            return WebDbStore.Value("containerExport", eDMContainerExport.Status.ToString(), eDMContainerExport.ExportId.ToString(), exportId, "containerId", containerId);
+        }
+
+        public object getDestinationPath(string exportId)
+        {
+            return WebDbStore.Value("containerExport", "destPath", eDMContainerExport.ExportId.ToString(), exportId);
+        }
+
+        public void updateExportStatus(string exportId, string status)
+        {
+            WebDbStore.Update("containerExport", new object[] { eDMContainerExport.ExportId.ToString(), exportId }, eDMContainerExport.Status.ToString(), status);
+        }
+
+        /// <summary>Deletes the exports whose destination paths are listed (separated by ';').</summary>
+        public bool DeleteFilePath(string semiFileList)
+        {
+            foreach (string path in semiFileList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
+                WebDbStore.Delete("containerExport", "destPath", path);
+            return true;
+        }
+
+        /// <summary>The GUID of the container a download (by id) was made from, with the download's attribute and export detail.</summary>
+        public static string GetContainerGuidForExport(string downloadId, ref int attribute, ref string exportDetail)
+        {
+            Dictionary<string, string> d = WebDbStore.Find("download", dmDownload.Columns.DownLoadID.ToString(), downloadId) ?? WebDbStore.Find("download", dmDownload.Columns.DownLoadSetID.ToString(), downloadId);
+            if (d == null)
+                return null;
+            attribute = WebDbStore.Int(d, dmDownload.Columns.Attribute.ToString());
+            exportDetail = WebDbStore.Str(d, dmDownload.Columns.Description.ToString());
+            return WebDbStore.Str(d, dmDownload.Columns.containerGuid.ToString());
+        }
+
+        public static string GetContainerGuidForExport(int downloadSetId, ref int attribute, ref string exportDetail)
+        {
+            return GetContainerGuidForExport(downloadSetId.ToString(), ref attribute, ref exportDetail);
+        }
     }
 }

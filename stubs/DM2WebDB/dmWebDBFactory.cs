@@ -8,6 +8,12 @@ namespace DM2WebDB
 {
     public class dmWebDBFactory
     {
+        public enum dmClassName
+        {
+            CONTAINER_DB,
+            SCHEDULE_DB
+        }
+
         /// <summary>A database-class instance of the kind asked for (each kind is one of the stand-in's classes).</summary>
         public static object createDBClassInstance(dbParam param, dmClassName className)
         {
