@@ -6,7 +6,11 @@ using System.Linq;
 
 namespace DM2WebDB
 {
-    public class dmRestoreBin
+    public class dmRestoreBin : dmContainer
     {
+        public static dmRestoreBin instance()
+        {
+            return new dmRestoreBin();
+        }
     }
 }

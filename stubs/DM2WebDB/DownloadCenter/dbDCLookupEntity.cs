@@ -8,5 +8,30 @@ namespace DM2WebDB.DownloadCenter
 {
     public class dbDCLookupEntity
     {
+        // Lookup entities are dcLookupEntity rows: entityType, id, name; their properties are dcLookupEntityProp rows (entityType, id, name, value).
+        private static Dictionary<int, string> Names(int entityType)
+        {
+            return WebDbStore.Select("dcLookupEntity", "entityType", entityType).ToDictionary(e => WebDbStore.Int(e, "id"), e => WebDbStore.Str(e, "name"));
+        }
+
+        public Dictionary<int, string> GetCategoryMap()
+        {
+            return Names((int)DM2WebLib.DCEntityType.CATEGORY);
+        }
+
+        public Dictionary<int, string> GetPlatformMap()
+        {
+            return Names((int)DM2WebLib.DCEntityType.PLATFORM);
+        }
+
+        public Dictionary<int, object> GetEntityProperties(int entityType, string propertyName)
+        {
+            return WebDbStore.Select("dcLookupEntityProp", "entityType", entityType, "name", propertyName).ToDictionary(p => WebDbStore.Int(p, "id"), p => (object)WebDbStore.Str(p, "value"));
+        }
+
+        public Dictionary<string, string> GetAllEntityProperties(int entityType, int entityId)
+        {
+            return WebDbStore.Select("dcLookupEntityProp", "entityType", entityType, "id", entityId).ToDictionary(p => WebDbStore.Str(p, "name"), p => WebDbStore.Str(p, "value"));
+        }
     }
 }
