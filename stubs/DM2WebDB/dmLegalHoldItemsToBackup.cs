@@ -42,7 +42,7 @@ namespace DM2WebDB
             return Items(legalHoldId, backupStatus, includeEmails, includeFiles).Count();
         }
 
-        public long GetLegalHoldItemsSize(string legalHoldId, string backupStatus, bool includeEmails, bool includeFiles)
+        public long GetLegalHoldItemsSize(string legalHoldId, string backupStatus, bool includeEmails = true, bool includeFiles = true)
         {
             return Items(legalHoldId, backupStatus, includeEmails, includeFiles).Sum(i => (long)WebDbStore.Int(i, "sizeKb"));
         }

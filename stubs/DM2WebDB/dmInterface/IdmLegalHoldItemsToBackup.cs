@@ -7,7 +7,7 @@ namespace DM2WebDB.dmInterface
     {
         int GetLegalHoldItemsCount(string legalHoldId, string backupStatus, bool includeEmails, bool includeFiles);
 
-        long GetLegalHoldItemsSize(string legalHoldId, string backupStatus, bool includeEmails, bool includeFiles);
+        long GetLegalHoldItemsSize(string legalHoldId, string backupStatus, bool includeEmails = true, bool includeFiles = true);
 
         DataTable GetLegalHoldItemsList(string legalHoldId, int startIndex, int batchLimit, string orderBy, string backupStatus, bool includeEmails, bool includeFiles);
 

@@ -1,0 +1,24 @@
+// Stand-in for the web server's channel to the management server's XML interface (DM2WebDB.CommServ.XMLHandler).
+namespace DM2WebLib
+{
+    public class HandleXMLReqInterface
+    {
+        private readonly uint userId;
+
+        public HandleXMLReqInterface(uint userId)
+        {
+            this.userId = userId;
+        }
+
+        /// <summary>Sends the request XML with the message tag; returns the reply XML and sets resp's error from the call.</summary>
+        public string Invoke(string methodName, string apiRequest, uint messageTag, ref DM2ContentIndexingMsg.GenericResp resp, string context)
+        {
+            string request = apiRequest;
+            string reply = string.Empty;
+            int error = DM2WebDB.CommServ.XMLHandler.HandleXMLReq(userId, 0, messageTag, ref request, ref reply);
+            resp.errorCode = error;
+            resp.errorMessage = error == 0 ? string.Empty : reply;
+            return error == 0 ? reply : null;
+        }
+    }
+}
