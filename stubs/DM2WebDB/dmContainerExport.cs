@@ -8,6 +8,12 @@ namespace DM2WebDB
 {
     public class dmContainerExport
     {
+        public enum eDMContainerExport
+        {
+            ExportId,
+            Status
+        }
+
         // Exports are containerExport rows: ExportId, containerId (GUID), destPath, date, Status.
         public bool InsertDMDownloadExport(string exportId, string containerId, string destPath, DateTime date, string status)
         {
