@@ -1,0 +1,12 @@
+// Stand-in for the management server's web-analytics tables.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace DM2WebDB
+{
+    public class dmWebAnalytics
+    {
+    }
+}
