@@ -1,7 +1,7 @@
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using DM2ContentIndexingMsg;
-using DM2WebDB.sea.dbSearchHandler;
+using static DM2WebDB.sea.dbSearchHandler;
 using DM2WebLib;
 using DM2WebLib.Utils;
 using ErrorsMsg;

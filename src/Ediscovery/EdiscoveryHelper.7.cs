@@ -6,7 +6,7 @@ namespace com.pelvevel.biz.Ediscovery
     using System.Text;
     using AppMsg = Appliance.XmlManagedMsg;
     using ApiMsg = ApiMsgModule;
-    using DM2WebDB = DM2WebDBModule;
+    using DM2WebDB = global::DM2WebDB;
     using DM2ContentIndexingMsg = DMWSDataContractModule;
     using IdaMsg = IdaMsgModule;
     using Newtonsoft.Json.Linq;

@@ -2,7 +2,7 @@ using System;
 using CvEntitiesMsg;
 using CVIMWSDataContract.IM.DataContracts.TaskMgmt;
 using com.pelvevel.app.buslogic;
-using DM2WebDB.sea.dbSearchHandler;
+using static DM2WebDB.sea.dbSearchHandler;
 
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -6,7 +6,7 @@ using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
 using EDiscoveryEmail;
-using DM2WebDB.sea.dbSearchHandler;
+using static DM2WebDB.sea.dbSearchHandler;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Concurrent;

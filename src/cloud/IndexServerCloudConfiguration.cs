@@ -8,7 +8,7 @@ using DM2WebLib.Utils;
 using DM2WebDB;
 using System.Collections.Generic;
 using com.pelvevel.biz.common;
-using DM2WebDB.dmCloud;
+using static DM2WebDB.dmCloud;
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.indexing;
 using com.pelvevel.biz.indexing.util;

@@ -10,7 +10,7 @@ using CommonDataContract;
 using DM2ContentIndexingDataContract;
 using DM2WebDB;
 using DM2WebDB.dmInterface;
-using DM2WebDB.dmResultSet;
+using static DM2WebDB.dmResultSet;
 using pelvevel.utils;
 using static com.pelvevel.biz.common.utils;
 

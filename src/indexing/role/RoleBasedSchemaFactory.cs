@@ -1,4 +1,4 @@
-using DM2WebDB.dbIndexing;
+using static DM2WebDB.dbIndexing;
 
 using com.pelvevel.biz.sea.DCubeDataContract;
 
