@@ -8,5 +8,180 @@ namespace DM2WebDB
 {
     public class dmCloud
     {
+        // Clouds are cloud rows (cloudId, name, displayName, pseudoClientId, status, dataDirectory, poolCloudId, language, ...);
+        // their nodes are indexServer rows, their collections collection rows, their properties cloudProp rows.
+        public class InternalCloudInfoResp
+        {
+            public int CloudId;
+            public string CloudName;
+            public string CloudDisplayName;
+            public int PseudoClientId;
+            public int ErrorCode;
+            public string ErrorStr;
+            public AppMsg.OperationStatus status;
+        }
+
+        public class InternalNodeInfoResp
+        {
+            public int ClientId;
+            public AppMsg.OperationStatus Status;
+        }
+
+        public class InternalZKInfoResp
+        {
+            public string ZKNodeServerHostName;
+            public int ZKNodeListenerPort;
+        }
+
+        public class InternalCloudCollectionInfo
+        {
+            public int CloudId;
+            public int ClientId;
+            public int DataSourceId;
+            public string CollectionName;
+            public DM2ContentIndexingMsg.CloudSourceType SourceType;
+            public DM2ContentIndexingMsg.CloudSubSourceType SubsourceType;
+        }
+
+        private static Dictionary<string, string> Cloud(int cloudId)
+        {
+            return WebDbStore.Find("cloud", "cloudId", cloudId);
+        }
+
+        private static T Parse<T>(string value) where T : struct
+        {
+            T parsed;
+            return Enum.TryParse(value, true, out parsed) ? parsed : default(T);
+        }
+
+        public InternalCloudInfoResp GetSolrCloudInfo(int cloudId)
+        {
+            Dictionary<string, string> c = Cloud(cloudId);
+            if (c == null)
+                return new InternalCloudInfoResp { CloudId = cloudId, ErrorCode = 9301, ErrorStr = "No index server cloud " + cloudId };
+            return new InternalCloudInfoResp
+            {
+                CloudId = cloudId, CloudName = WebDbStore.Str(c, "name"), CloudDisplayName = WebDbStore.Str(c, "displayName") ?? WebDbStore.Str(c, "name"),
+                PseudoClientId = WebDbStore.Int(c, "pseudoClientId"), status = Parse<AppMsg.OperationStatus>(WebDbStore.Str(c, "status"))
+            };
+        }
+
+        public int GetCloudIdFromCloudName(string cloudName)
+        {
+            return WebDbStore.IntValue("cloud", "cloudId", "name", cloudName);
+        }
+
+        public void UpdateCloudStatus(int cloudId, AppMsg.OperationStatus status)
+        {
+            WebDbStore.Update("cloud", new object[] { "cloudId", cloudId }, "status", status.ToString());
+        }
+
+        public bool UpdateCloudNodeStatus(int cloudId, int nodeId, AppMsg.OperationStatus status)
+        {
+            return WebDbStore.Update("indexServer", new object[] { "cloudId", cloudId, "clientId", nodeId }, "status", status.ToString()) > 0;
+        }
+
+        public void UpdateRoleStatus(int cloudId, int roleId, AppMsg.OperationStatus status)
+        {
+            WebDbStore.Upsert("cloudRole", new object[] { "cloudId", cloudId, "roleId", roleId }, "status", status.ToString());
+        }
+
+        public List<InternalNodeInfoResp> GetSolrCloudNodeClientInfoWithStatus(int cloudId, bool includeAll)
+        {
+            return WebDbStore.Select("indexServer", "cloudId", cloudId).Select(n => new InternalNodeInfoResp
+            {
+                ClientId = WebDbStore.Int(n, "clientId"),
+                Status = WebDbStore.Str(n, "status") == null ? AppMsg.OperationStatus.COMPLETED : Parse<AppMsg.OperationStatus>(WebDbStore.Str(n, "status"))
+            }).ToList();
+        }
+
+        public List<int> GetSolrCloudNodeClientInfos(int cloudId, bool includeAll = false)
+        {
+            return WebDbStore.Select("indexServer", "cloudId", cloudId).Select(n => WebDbStore.Int(n, "clientId")).ToList();
+        }
+
+        public List<int> GetSolrCloudRoleInfos(int cloudId)
+        {
+            return WebDbStore.Select("cloudRole", "cloudId", cloudId).Select(r => WebDbStore.Int(r, "roleId")).ToList();
+        }
+
+        public List<int> GetSolrCloudIdsForCloudPool(int poolCloudId)
+        {
+            return WebDbStore.Select("cloud", "poolCloudId", poolCloudId).Select(c => WebDbStore.Int(c, "cloudId")).ToList();
+        }
+
+        public int GetPoolCloudIdByClientId(int clientId)
+        {
+            return WebDbStore.Int(Cloud(WebDbStore.IntValue("indexServer", "cloudId", "clientId", clientId)), "poolCloudId");
+        }
+
+        public int GetPoolPseudoClientIdByCloudId(int poolCloudId)
+        {
+            return WebDbStore.Int(Cloud(poolCloudId), "pseudoClientId");
+        }
+
+        public string GetDataDirectory(int cloudId)
+        {
+            return WebDbStore.Str(Cloud(cloudId), "dataDirectory");
+        }
+
+        public string GetIndexServerLanguageProp(int cloudId)
+        {
+            return WebDbStore.Str(Cloud(cloudId), "language");
+        }
+
+        public int GetStoragePolicyIdFromPlan(int planId)
+        {
+            int id;
+            return int.TryParse(WebDbStore.Value("planProp", "value", "planId", planId, "name", "Storage Policy Id"), out id) ? id : 0;
+        }
+
+        public int GetDataDataClassificationPlanEntityExtractionPolicy(int planId)
+        {
+            int id;
+            return int.TryParse(WebDbStore.Value("planProp", "value", "planId", planId, "name", "Entity Extraction Policy Id"), out id) ? id : 0;
+        }
+
+        public int GetExactSearchFlagFromDCPlanId(int planId, int subclientId)
+        {
+            int flag;
+            return int.TryParse(WebDbStore.Value("planProp", "value", "planId", planId, "name", "Exact Search"), out flag) ? flag : 0;
+        }
+
+        /// <summary>0 and no message when the user may operate on the cloud (its owner, or a user with a permission on its index-server client); else an error code and message.</summary>
+        public Tuple<int, string> CheckUserPermissionOnCloud(int userId, int cloudId, int indexServerClientId, Pelvevel.InfoRetrieval.OperationType opType)
+        {
+            Dictionary<string, string> c = Cloud(cloudId);
+            if (c == null && indexServerClientId == 0)
+                return Tuple.Create(9301, "No index server cloud " + cloudId);
+            int clientId = indexServerClientId > 0 ? indexServerClientId : WebDbStore.Int(c, "pseudoClientId");
+            return new dmSecurity().CheckPermissionOnEntity(userId, 1, 3, clientId) ? Tuple.Create(0, string.Empty) : Tuple.Create(5, "No permission on the index server of cloud " + cloudId);
+        }
+
+        public DataTable GetAllIndexServerInstances(int clientId)
+        {
+            return dmFastServer.ServersTable(WebDbStore.Select("indexServer", "clientId", clientId));
+        }
+
+        public List<InternalZKInfoResp> GetZookeeperServersInfo(int userId, int zkCloudClientId, int cloudId)
+        {
+            return WebDbStore.Select("zkServer", "cloudId", cloudId).Select(z => new InternalZKInfoResp { ZKNodeServerHostName = WebDbStore.Str(z, "hostName"), ZKNodeListenerPort = WebDbStore.Int(z, "port") }).ToList();
+        }
+
+        /// <summary>The collections of the cloud (all clouds when 0) matching the non-empty source types, datasource and property.</summary>
+        public List<InternalCloudCollectionInfo> GetCollectionInfoByProperties(int cloudId, string sourceType = null, string subSourceType = null, int datasourceId = 0, string propertyName = null, string propertyValue = null,
+            string dataSourceName = null, string collectionName = null, int includeDeleted = 0, int includeAll = 0)
+        {
+            return WebDbStore.Select("collection").Where(c => (cloudId == 0 || WebDbStore.Int(c, "cloudId") == cloudId)
+                && (sourceType == null || string.Equals(WebDbStore.Str(c, "sourceType"), sourceType, StringComparison.OrdinalIgnoreCase))
+                && (subSourceType == null || string.Equals(WebDbStore.Str(c, "subSourceType"), subSourceType, StringComparison.OrdinalIgnoreCase))
+                && (datasourceId == 0 || WebDbStore.Int(c, "datasourceId") == datasourceId) && (collectionName == null || WebDbStore.Str(c, "coreName") == collectionName)
+                && (propertyName == null || WebDbStore.Find("collectionProp", "coreId", WebDbStore.Str(c, "coreId"), "name", propertyName, "value", propertyValue) != null))
+                .Select(c => new InternalCloudCollectionInfo
+                {
+                    CloudId = WebDbStore.Int(c, "cloudId"), ClientId = WebDbStore.Int(c, "clientId"), DataSourceId = WebDbStore.Int(c, "datasourceId"), CollectionName = WebDbStore.Str(c, "coreName"),
+                    SourceType = Parse<DM2ContentIndexingMsg.CloudSourceType>(WebDbStore.Str(c, "sourceType")), SubsourceType = Parse<DM2ContentIndexingMsg.CloudSubSourceType>(WebDbStore.Str(c, "subSourceType"))
+                }).ToList();
+        }
     }
 }
