@@ -149,7 +149,7 @@ namespace DM2WebDB
         }
 
         /// <summary>0 and no message when the user may operate on the cloud (its owner, or a user with a permission on its index-server client); else an error code and message.</summary>
-        public Tuple<int, string> CheckUserPermissionOnCloud(int userId, int cloudId, int indexServerClientId, Pelvevel.InfoRetrieval.OperationType opType)
+        public Tuple<int, string> CheckUserPermissionOnCloud(int userId, int cloudId, int indexServerClientId, object opType)
         {
             Dictionary<string, string> c = Cloud(cloudId);
             if (c == null && indexServerClientId == 0)

@@ -8,6 +8,13 @@ namespace DM2WebDB
 {
     public class dmLegalHold
     {
+        public enum GetLegalHoldStoragePolicy_Columns
+        {
+            LHSpId,
+            LHSpName,
+            LHSpRetDays
+        }
+
         public enum GetLegalHoldDetails_Columns
         {
             groups,
