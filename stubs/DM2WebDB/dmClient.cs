@@ -452,5 +452,11 @@ namespace DM2WebDB
         {
             return vsaClients.Where(id => WebDbStore.Select("subclient", "clientId", id).Any(s => WebDbStore.Int(s, "appTypeId") == 106)).ToList();
         }
+
+        public IdaMsg.MailboxType? GetVirtualExchangeMailBoxType(int subclientId)
+        {
+            Dictionary<string, string> sc = Subclient(subclientId);
+            return sc == null || WebDbStore.Str(sc, "mailboxType") == null ? (IdaMsg.MailboxType?)null : (IdaMsg.MailboxType)WebDbStore.Int(sc, "mailboxType");
+        }
     }
 }

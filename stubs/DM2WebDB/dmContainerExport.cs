@@ -11,24 +11,25 @@ namespace DM2WebDB
         public enum eDMContainerExport
         {
             ExportId,
-            Status
+            Status,
+            destPath
         }
 
         // Exports are containerExport rows: ExportId, containerId (GUID), destPath, date, Status.
         public bool InsertDMDownloadExport(string exportId, string containerId, string destPath, DateTime date, string status)
         {
-            WebDbStore.Insert("containerExport", eDMContainerExport.ExportId.ToString(), exportId, "containerId", containerId, "destPath", destPath, "date", date.ToString("o"), eDMContainerExport.Status.ToString(), status);
+            WebDbStore.Insert("containerExport", eDMContainerExport.ExportId.ToString(), exportId, "containerId", containerId, eDMContainerExport.destPath.ToString(), destPath, "date", date.ToString("o"), eDMContainerExport.Status.ToString(), status);
             return true;
         }
 
         public DataTable getReviewSetExportDetails(string containerGuid)
         {
-            return WebDbStore.ToTable("containerExport", WebDbStore.Select("containerExport", "containerId", containerGuid), eDMContainerExport.ExportId.ToString(), eDMContainerExport.Status.ToString(), "destPath", "date");
+            return WebDbStore.ToTable("containerExport", WebDbStore.Select("containerExport", "containerId", containerGuid), eDMContainerExport.ExportId.ToString(), eDMContainerExport.Status.ToString(), eDMContainerExport.destPath.ToString(), "date");
         }
 
         public DataTable getAllDestinationPath(string containerGuid)
         {
-            return WebDbStore.ToTable("containerExport", WebDbStore.Select("containerExport", "containerId", containerGuid), "destPath");
+            return WebDbStore.ToTable("containerExport", WebDbStore.Select("containerExport", "containerId", containerGuid), eDMContainerExport.destPath.ToString());
         }
 
         public object getReviewSetExportStatus(string exportId, string containerId)
@@ -38,7 +39,7 @@ namespace DM2WebDB
 
         public object getDestinationPath(string exportId)
         {
-            return WebDbStore.Value("containerExport", "destPath", eDMContainerExport.ExportId.ToString(), exportId);
+            return WebDbStore.Value("containerExport", eDMContainerExport.destPath.ToString(), eDMContainerExport.ExportId.ToString(), exportId);
         }
 
         public void updateExportStatus(string exportId, string status)
@@ -50,7 +51,7 @@ namespace DM2WebDB
         public bool DeleteFilePath(string semiFileList)
         {
             foreach (string path in semiFileList.Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries))
-                WebDbStore.Delete("containerExport", "destPath", path);
+                WebDbStore.Delete("containerExport", eDMContainerExport.destPath.ToString(), path);
             return true;
         }
 

@@ -25,6 +25,10 @@ namespace DM2WebDB
 
         public enum Columns
         {
+            LHId,
+            LHName,
+            LHDescription,
+            LHAttribute,
             description,
             retention,
             create_time,

@@ -101,5 +101,12 @@ namespace DM2WebDB
         {
             return dmResultSet.ItemsTable(WebDbStore.Select("resultSetItem", "containerGuid", containerGuid).Skip((int)start).Take((int)numOfRows));
         }
+
+        /// <summary>Puts the items of the restore job back to not started, without the job; false when the job had none.</summary>
+        public bool ResetRestoreJobIDAndRestoreStatus(long jobId)
+        {
+            return WebDbStore.Update("resultSetItem", new object[] { dmResultSet.Columns.JobId.ToString(), jobId }, dmResultSet.Columns.JobId.ToString(), null,
+                dmResultSet.Columns.RESTORE_STATUS.ToString(), (int)dmResultSet.ERestoreStatus.NOT_STARTED) > 0;
+        }
     }
 }

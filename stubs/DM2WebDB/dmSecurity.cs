@@ -338,5 +338,34 @@ namespace DM2WebDB
             DataTable t = WebDbStore.ToTable("provider", WebDbStore.Select("provider", "name", domainName), "id", "name", "serviceType", "userName", "password", "host");
             return t.Select();
         }
+
+        /// <summary>The user whose credentials browse with (global param MasterBrowseUser, else the first user of the master group).</summary>
+        public DM2ContentIndexingDataContract.UserInfo GetMasterUserCredentialForBrowse()
+        {
+            int userId = getUserIdFromUserName(readGlobalParam("MasterBrowseUser"));
+            if (userId == 0)
+                getAdminUserId(ref userId);
+            return new DM2ContentIndexingDataContract.UserInfo { userGuid = getUserGuidFromUserId(userId), userName = getUserNameFromUserId(userId) };
+        }
+
+        /// <summary>The subclients of the client (all when 0) backed up in the time range; when filtering, only those the user (GUID or name) owns or that the mailbox name names.</summary>
+        public DataTable getBrowseClientsContents(string userId, long fromTime, long toTime, int clientId, int serviceType, string mailboxOrNfsName, int needFiltering)
+        {
+            DataTable t = WebDbStore.NewTable(BrowseClientColumns.clientId.ToString(), typeof(int), BrowseClientColumns.instanceId.ToString(), typeof(int), BrowseClientColumns.backupsetId.ToString(), typeof(int),
+                BrowseClientColumns.subClientId.ToString(), typeof(int), BrowseClientColumns.appTypeId.ToString(), typeof(int), BrowseClientColumns.contents.ToString(), typeof(string));
+            string guid = UserByGuid(userId) != null ? userId : getUserGuid(userId);
+            foreach (Dictionary<string, string> s in WebDbStore.Select("subclient").Where(s => (clientId == 0 || WebDbStore.Int(s, "clientId") == clientId)
+                && (toTime == 0 || WebDbStore.Int(s, "backupTime") <= toTime) && WebDbStore.Int(s, "backupTime") >= fromTime
+                && (needFiltering == 0 || WebDbStore.List(s, "ownerGuids").Contains(guid) || (!string.IsNullOrEmpty(mailboxOrNfsName) && WebDbStore.Str(s, "name") == mailboxOrNfsName))))
+                t.Rows.Add(WebDbStore.Int(s, "clientId"), WebDbStore.Int(s, "instanceId"), WebDbStore.Int(s, "backupSetId"), WebDbStore.Int(s, "id"), WebDbStore.Int(s, "appTypeId"), string.Join(";", WebDbStore.List(s, "content")));
+            return t;
+        }
+
+        /// <summary>The content-indexing path and client of the mailbox (or NSF file) the request names (mailboxIndex rows: nsfFileOrGUID, path, clientId).</summary>
+        public DM2ContentIndexingMsg.GetBrowseIndexingPathResp getBrowseIndexingPath(DM2ContentIndexingMsg.GetBrowseIndexingPathReq request)
+        {
+            Dictionary<string, string> m = WebDbStore.Find("mailboxIndex", "nsfFileOrGUID", request.nsfFileOrGUID);
+            return m == null ? null : new DM2ContentIndexingMsg.GetBrowseIndexingPathResp { contentIndexingPath = WebDbStore.Str(m, "path"), ClientID = WebDbStore.Int(m, "clientId") };
+        }
     }
 }

@@ -18,5 +18,18 @@ namespace DM2WebDB
             mode = WebDbStore.Int(share, "mode");
             syncWebFolderName = WebDbStore.Str(share, "syncWebFolderName");
         }
+
+        /// <summary>Adds the clients to (or removes them from) the subclient's edge-drive black list (edgeBlackList rows).</summary>
+        public bool blackListEdgeDriveClients(int subclientId, List<int> clientIds, AppMsg.InfoRetrieval.BlackListOperation operation)
+        {
+            foreach (int clientId in clientIds)
+            {
+                if (operation == AppMsg.InfoRetrieval.BlackListOperation.ADD)
+                    WebDbStore.Upsert("edgeBlackList", new object[] { "subclientId", subclientId, "clientId", clientId });
+                else
+                    WebDbStore.Delete("edgeBlackList", "subclientId", subclientId, "clientId", clientId);
+            }
+            return true;
+        }
     }
 }
