@@ -236,5 +236,53 @@ namespace DM2WebDB.sea
             errorMsg = string.Empty;
             return rows;
         }
+
+        /// <summary>Adds the datasource (no id) or updates it, with its properties; returns its id.</summary>
+        public int UpdateDataSource(DM2ContentIndexingMsg.SEDataSource dataSource, int userId, int coreId, ref int errCode, ref string errMessage)
+        {
+            int id = dataSource.datasourceId;
+            if (id > 0 && Datasource(id) == null)
+            {
+                errCode = 9402;
+                errMessage = "Datasource " + id + " not found";
+                return 0;
+            }
+            if (id <= 0)
+            {
+                id = WebDbStore.NewId("datasource", "ci_id");
+                Dictionary<string, string> core = WebDbStore.Find("collection", "coreId", coreId);
+                WebDbStore.Insert("datasource", "ci_id", id, "CoreId", coreId, "ownerId", userId, "core_name", WebDbStore.Str(core, "coreName"), "actual_core_name", WebDbStore.Str(core, "actualCoreName"),
+                    "cloud_id", dataSource.cloudID > 0 ? dataSource.cloudID : WebDbStore.Int(core, "cloudId"), "ClientId", dataSource.clientId > 0 ? dataSource.clientId : WebDbStore.Int(core, "clientId"));
+                WebDbStore.Update("collection", new object[] { "coreId", coreId }, "datasourceId", id);
+            }
+            WebDbStore.Update("datasource", new object[] { "ci_id", id }, "ci_name", dataSource.datasourceName, "displayName", dataSource.datasourceName,
+                "subclient_type", (int)dataSource.datasourceType, "ci_attribute", dataSource.attribute);
+            foreach (DM2ContentIndexingMsg.SEProperty p in dataSource.properties ?? new List<DM2ContentIndexingMsg.SEProperty>())
+                WebDbStore.Upsert("datasourceProp", new object[] { "datasourceId", id, "name", p.propertyName }, "value", p.propertyValue);
+            errCode = 0;
+            errMessage = string.Empty;
+            return id;
+        }
+
+        /// <summary>The user's datasources (one, or those of a core, or all) grouped by their collection.</summary>
+        public static DM2ContentIndexingMsg.GetCollectionsResp GetDataSources(int userId, int datasourceId, int coreId, int cloudId, int clientId, bool includeDeleted, int datasourceType, int permissionId, bool basicInfo, bool includeProperties)
+        {
+            List<Dictionary<string, string>> sources = WebDbStore.Select("datasource").Where(ds => (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId)
+                && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
+                && (datasourceType == 0 || WebDbStore.Int(ds, "subclient_type") == datasourceType) && CanSee(userId, ds)).ToList();
+            return new DM2ContentIndexingMsg.GetCollectionsResp
+            {
+                collections = sources.GroupBy(ds => WebDbStore.Int(ds, "CoreId")).Select(g => new DM2ContentIndexingMsg.SECollectionInfo
+                {
+                    coreId = g.Key, cloudId = WebDbStore.Int(g.First(), "cloud_id"), clientId = WebDbStore.Int(g.First(), "ClientId"), attribute = WebDbStore.Int(g.First(), "core_attribute"),
+                    datasources = g.Select(ds => new DM2ContentIndexingMsg.SEDataSource
+                    {
+                        datasourceId = WebDbStore.Int(ds, "ci_id"), datasourceName = WebDbStore.Str(ds, "ci_name"), datasourceType = (DM2ContentIndexingMsg.SEDSType)WebDbStore.Int(ds, "subclient_type"),
+                        coreId = g.Key, cloudID = WebDbStore.Int(ds, "cloud_id"), clientId = WebDbStore.Int(ds, "ClientId"), attribute = WebDbStore.Int(ds, "ci_attribute"), actualCoreName = WebDbStore.Str(ds, "actual_core_name"),
+                        properties = new dbDatasourceHandler().GetDatasourceProperty(WebDbStore.Int(ds, "ci_id"), null).Select(p => new DM2ContentIndexingMsg.SEProperty { propertyName = p.Key, propertyValue = p.Value }).ToList()
+                    }).ToList()
+                }).ToList()
+            };
+        }
     }
 }
