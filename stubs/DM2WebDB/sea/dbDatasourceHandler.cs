@@ -82,7 +82,7 @@ namespace DM2WebDB.sea
             return userId <= 0 || new dmSecurity().CheckPermissionOnEntity(userId, 1, 132, WebDbStore.Int(ds, "ci_id"));
         }
 
-        public static DataTable GetDataSourceInfo(int datasourceId, int userId)
+        public DataTable GetDataSourceInfo(int datasourceId, int userId)
         {
             return WebDbStore.EnumTable(typeof(ESEGetDataSourcesAsTable), WebDbStore.Select("datasource", "ci_id", datasourceId).Where(ds => CanSee(userId, ds)));
         }
@@ -97,7 +97,7 @@ namespace DM2WebDB.sea
         }
 
         /// <summary>The datasource's cloud id and core id.</summary>
-        public static Tuple<int, int> GetCloudId(int datasourceId, int userId, bool checkPermission, int coreId)
+        public Tuple<int, int> GetCloudId(int datasourceId, int userId, bool checkPermission, int coreId)
         {
             Dictionary<string, string> ds = Datasource(datasourceId);
             return ds == null || (checkPermission && !CanSee(userId, ds)) ? Tuple.Create(0, 0) : Tuple.Create(WebDbStore.Int(ds, "cloud_id"), coreId > 0 ? coreId : WebDbStore.Int(ds, "CoreId"));
@@ -237,6 +237,11 @@ namespace DM2WebDB.sea
             return rows;
         }
 
+        public DM2ContentIndexingMsg.GetCollectionsResp GetDataSources(int userId, int datasourceId, int coreId, int cloudId, int clientId, bool includeDeleted, bool basicInfo, bool includeProperties)
+        {
+            return GetDataSources(userId, datasourceId, coreId, cloudId, clientId, includeDeleted, 0, 0, basicInfo, includeProperties);
+        }
+
         /// <summary>Adds the datasource (no id) or updates it, with its properties; returns its id.</summary>
         public int UpdateDataSource(DM2ContentIndexingMsg.SEDataSource dataSource, int userId, int coreId, ref int errCode, ref string errMessage)
         {
@@ -265,7 +270,7 @@ namespace DM2WebDB.sea
         }
 
         /// <summary>The user's datasources (one, or those of a core, or all) grouped by their collection.</summary>
-        public static DM2ContentIndexingMsg.GetCollectionsResp GetDataSources(int userId, int datasourceId, int coreId, int cloudId, int clientId, bool includeDeleted, int datasourceType, int permissionId, bool basicInfo, bool includeProperties)
+        public DM2ContentIndexingMsg.GetCollectionsResp GetDataSources(int userId, int datasourceId, int coreId, int cloudId, int clientId, bool includeDeleted, int datasourceType, int permissionId, bool basicInfo, bool includeProperties)
         {
             List<Dictionary<string, string>> sources = WebDbStore.Select("datasource").Where(ds => (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId)
                 && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
