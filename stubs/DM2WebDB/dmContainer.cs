@@ -113,5 +113,92 @@ namespace DM2WebDB
         {
             return resultItemList.Sum(id => WebDbStore.Delete("containerItem", "containerGuid", containerGuid, "resultItemId", id));
         }
+
+        private static DM2ContentIndexingDataContract.Container ToContainer(Dictionary<string, string> c)
+        {
+            return c == null ? null : new DM2ContentIndexingDataContract.Container
+            {
+                containerId = WebDbStore.Int(c, "containerId"), containerGuid = WebDbStore.Str(c, "containerGuid"), containerName = WebDbStore.Str(c, "containerName"),
+                comment = WebDbStore.Str(c, "comment"), attribute = WebDbStore.Int(c, "attribute"), cloudId = WebDbStore.Int(c, "cloudId"),
+                containerType = (DM2ContentIndexingDataContract.DM2EntityType)WebDbStore.Int(c, "entityType"),
+                containerOwnerType = (DM2ContentIndexingDataContract.DM2OwnerType)WebDbStore.Int(c, "ownerType"),
+                ownerInfo = new DM2ContentIndexingDataContract.UserInfo { userGuid = WebDbStore.Str(c, "userGuid"), userName = dmSecurity.getUserName(WebDbStore.Str(c, "userGuid")) }
+            };
+        }
+
+        public DM2ContentIndexingDataContract.Container GetContainer(string containerGuid)
+        {
+            return ToContainer(ByGuid(containerGuid));
+        }
+
+        public DM2ContentIndexingDataContract.Container GetContainer(int containerId, string containerGuid)
+        {
+            return ToContainer(containerId > 0 ? ById(containerId) : ByGuid(containerGuid));
+        }
+
+        public DM2ContentIndexingDataContract.Container GetCloudInfo(int containerId)
+        {
+            return ToContainer(ById(containerId));
+        }
+
+        /// <summary>Creates the container of the request (a container of that name and type the user has already answers error 4508), or updates the one it names.</summary>
+        public object CreateContainerReq(object request)
+        {
+            DM2ContentIndexingDataContract.ContainerOperationReq req = (DM2ContentIndexingDataContract.ContainerOperationReq)request;
+            DM2ContentIndexingDataContract.Container c = req.container;
+            if (req.operationType == CommonDataContract.OperationType.CREATE)
+            {
+                if (WebDbStore.Find("container", "containerName", c.containerName, "entityType", (int)req.entityType, "userGuid", req.userGuid) != null)
+                    return new CVGuiDataContract.GenericResp { errorCode = 4508, errorMessage = "Container " + c.containerName + " exists" };
+                int id = WebDbStore.NewId("container", "containerId");
+                WebDbStore.Insert("container", "containerId", id, "containerGuid", Guid.NewGuid().ToString(), "containerName", c.containerName, "entityType", (int)req.entityType,
+                    "userGuid", req.userGuid, "comment", c.comment, "attribute", c.attribute, "cloudId", c.cloudId, "ownerType", (int)c.containerOwnerType);
+                return new DM2ContentIndexingDataContract.ContainerOperationResp { container = ToContainer(ById(id)) };
+            }
+            Dictionary<string, string> existing = c.containerId > 0 ? ById(c.containerId) : ByGuid(c.containerGuid);
+            if (existing == null || !checkContainerAcces(req.userGuid, WebDbStore.Int(existing, "containerId"), (int)req.entityType, Container_Access.EDIT))
+                return new CVGuiDataContract.GenericResp { errorCode = existing == null ? 4502 : 9503, errorMessage = existing == null ? "No such container" : "No edit access to the container" };
+            WebDbStore.Update("container", new object[] { "containerId", WebDbStore.Str(existing, "containerId") }, "containerName", c.containerName ?? WebDbStore.Str(existing, "containerName"),
+                "comment", c.comment ?? WebDbStore.Str(existing, "comment"), "attribute", c.attribute);
+            return new DM2ContentIndexingDataContract.ContainerOperationResp { container = ToContainer(ById(WebDbStore.Int(existing, "containerId"))) };
+        }
+
+        /// <summary>The user's containers (owned or shared) of the request's type, or those the request lists.</summary>
+        public object GetContainerList(object request)
+        {
+            DM2ContentIndexingDataContract.GetContainersReq req = (DM2ContentIndexingDataContract.GetContainersReq)request;
+            HashSet<string> asked = new HashSet<string>((req.containers ?? new List<DM2ContentIndexingDataContract.Container>()).Select(c => c.containerGuid ?? c.containerId.ToString()));
+            HashSet<string> visible = new HashSet<string>(getContainerListAsStrings(req.userGuid));
+            return new DM2ContentIndexingDataContract.GetContainersResp
+            {
+                containers = WebDbStore.Select("container", "entityType", (int)req.entityType).Where(c => visible.Contains(WebDbStore.Str(c, "containerGuid"))
+                    && (asked.Count == 0 || asked.Contains(WebDbStore.Str(c, "containerGuid")) || asked.Contains(WebDbStore.Str(c, "containerId")))).Select(ToContainer).ToList()
+            };
+        }
+
+        public int GetContainerCount(int entityType, string userGuid)
+        {
+            return WebDbStore.Select("container", "entityType", entityType, "userGuid", userGuid).Count;
+        }
+
+        /// <summary>Deletes the request's containers the user may delete, with their items and shares.</summary>
+        public object DeleteContainerReq(object request)
+        {
+            DM2ContentIndexingDataContract.ContainerDeleteRequest req = (DM2ContentIndexingDataContract.ContainerDeleteRequest)request;
+            List<string> refused = new List<string>();
+            foreach (DM2ContentIndexingDataContract.Container c in req.containers ?? new List<DM2ContentIndexingDataContract.Container>())
+            {
+                Dictionary<string, string> row = c.containerId > 0 ? ById(c.containerId) : ByGuid(c.containerGuid);
+                if (row == null || !checkContainerAcces(req.userInfo.userGuid, WebDbStore.Int(row, "containerId"), (int)req.entityType, Container_Access.DELETE))
+                {
+                    refused.Add(c.containerGuid ?? c.containerId.ToString());
+                    continue;
+                }
+                WebDbStore.Delete("resultSetItem", "containerGuid", WebDbStore.Str(row, "containerGuid"));
+                WebDbStore.Delete("containerShare", "containerId", WebDbStore.Str(row, "containerId"));
+                WebDbStore.Delete("container", "containerId", WebDbStore.Str(row, "containerId"));
+            }
+            return new CVGuiDataContract.GenericResp { errorCode = refused.Count == 0 ? 0 : 9503, errorMessage = refused.Count == 0 ? string.Empty : "Not deleted: " + string.Join(",", refused) };
+        }
     }
 }
