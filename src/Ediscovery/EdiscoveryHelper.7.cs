@@ -5,7 +5,7 @@ namespace com.pelvevel.biz.Ediscovery
     using System.Linq;
     using System.Text;
     using ApiMsg = global::ApiMsg;
-    using DM2WebDB = DM2WebDBModule;
+    using DM2WebDB = global::DM2WebDB;
     using DM2ContentIndexingMsg;
     using IdaMsg = global::IdaMsg;
     using Newtonsoft.Json.Linq;

@@ -8,21 +8,197 @@ namespace DM2WebDB
 {
     public class dmContainer
     {
+        [Flags]
         public enum Container_Access
         {
-            C_FP_CONTAINER_EDIT,
-            RESTORE,
-            Spec_DownloadSet_Read_Write,
-            DM_CONTAINER_ACCESS_EDIT,
-            DM_CONTAINER_ACCESS_RESTORE,
-            DELETE,
-            EDIT,
-            VIEW,
-            SHARE,
-            TAKE_OWNERSHIP,
-            NO_ACCESS,
-            ALL_ACCESS,
-            PERMISSION_MANAGE
+            NO_ACCESS = 0,
+            VIEW = 1,
+            EDIT = 2,
+            DELETE = 4,
+            RESTORE = 8,
+            SHARE = 16,
+            PERMISSION_MANAGE = 32,
+            TAKE_OWNERSHIP = 64,
+            ALL_ACCESS = 127,
+            DM_CONTAINER_ACCESS_EDIT = EDIT,
+            DM_CONTAINER_ACCESS_RESTORE = RESTORE,
+            C_FP_CONTAINER_EDIT = EDIT,
+            Spec_DownloadSet_Read_Write = VIEW | EDIT
+        }
+
+        // A container row: containerId, containerGuid, containerName, entityType, userGuid (owner), cloudId; shares are containerShare rows (userGuid, access flags).
+        private static Dictionary<string, string> ByGuid(string containerGuid)
+        {
+            return WebDbStore.Find("container", "containerGuid", containerGuid);
+        }
+
+        private static Dictionary<string, string> ById(int containerId)
+        {
+            return WebDbStore.Find("container", "containerId", containerId);
+        }
+
+        public int GetContainerId(string containerGuid)
+        {
+            return WebDbStore.Int(ByGuid(containerGuid), "containerId");
+        }
+
+        public string getContainerGuid(int containerId)
+        {
+            return WebDbStore.Str(ById(containerId), "containerGuid");
+        }
+
+        /// <summary>The GUID of the user's container of that name and type; the container is created when the user has none.</summary>
+        public string getContainerGuid(string containerName, int entityType, string userGuid)
+        {
+            Dictionary<string, string> c = WebDbStore.Find("container", "containerName", containerName, "entityType", entityType, "userGuid", userGuid);
+            if (c != null)
+                return WebDbStore.Str(c, "containerGuid");
+            string guid = Guid.NewGuid().ToString();
+            WebDbStore.Insert("container", "containerId", WebDbStore.NewId("container", "containerId"), "containerGuid", guid, "containerName", containerName, "entityType", entityType, "userGuid", userGuid);
+            return guid;
+        }
+
+        public string GetContainerName(string containerGuid)
+        {
+            return WebDbStore.Str(ByGuid(containerGuid), "containerName");
+        }
+
+        public static string[] getContainerListAsStrings(string userGuid)
+        {
+            HashSet<string> shared = new HashSet<string>(WebDbStore.Select("containerShare", "userGuid", userGuid).Select(s => WebDbStore.Str(s, "containerId")));
+            return WebDbStore.Select("container").Where(c => WebDbStore.Str(c, "userGuid") == userGuid || shared.Contains(WebDbStore.Str(c, "containerId")))
+                .Select(c => WebDbStore.Str(c, "containerGuid")).ToArray();
+        }
+
+        public int SetCloudId(string containerGuid, int cloudId)
+        {
+            WebDbStore.Update("container", new object[] { "containerGuid", containerGuid }, "cloudId", cloudId);
+            return cloudId;
+        }
+
+        public string getDeDupliateFieldsForSet(int containerId)
+        {
+            return WebDbStore.Str(ById(containerId), "dedupFields");
+        }
+
+        public bool isMigrationPending(int containerId)
+        {
+            return WebDbStore.Int(ById(containerId), "migrationPending") != 0;
+        }
+
+        /// <summary>The container capabilities (flags of Container_Access) the user's groups grant, or all for the master group.</summary>
+        public long GetContainerCapability(string userGuid)
+        {
+            int userId = dmSecurity.getUserIdFromUserGuid(userGuid);
+            dmSecurity security = new dmSecurity();
+            if (security.GetGroupIdsOfUser(userId).Contains(security.GetMasterGroupID()))
+                return (long)Container_Access.ALL_ACCESS;
+            return security.GetGroupIdsOfUser(userId).Select(g => (long)WebDbStore.IntValue("group", "containerCapability", "groupId", g)).Aggregate(0L, (a, b) => a | b);
+        }
+
+        /// <summary>True for the owner, the master group, or a share of the container granting the access.</summary>
+        public bool checkContainerAcces(string userGuid, int containerId, int entityType, Container_Access access)
+        {
+            Dictionary<string, string> c = ById(containerId);
+            if (c == null)
+                return false;
+            if (WebDbStore.Str(c, "userGuid") == userGuid || (GetContainerCapability(userGuid) & (long)Container_Access.ALL_ACCESS) == (long)Container_Access.ALL_ACCESS)
+                return true;
+            Container_Access granted = (Container_Access)WebDbStore.IntValue("containerShare", "access", "containerId", containerId, "userGuid", userGuid);
+            return (granted & access) == access;
+        }
+
+        /// <summary>Removes the result items (by id) from the container; returns how many it removed.</summary>
+        public int DeleteContainerItems(List<string> resultItemList, string containerGuid)
+        {
+            return resultItemList.Sum(id => WebDbStore.Delete("containerItem", "containerGuid", containerGuid, "resultItemId", id));
+        }
+
+        private static DM2ContentIndexingDataContract.Container ToContainer(Dictionary<string, string> c)
+        {
+            return c == null ? null : new DM2ContentIndexingDataContract.Container
+            {
+                containerId = WebDbStore.Int(c, "containerId"), containerGuid = WebDbStore.Str(c, "containerGuid"), containerName = WebDbStore.Str(c, "containerName"),
+                comment = WebDbStore.Str(c, "comment"), attribute = WebDbStore.Int(c, "attribute"), cloudId = WebDbStore.Int(c, "cloudId"),
+                containerType = (DM2ContentIndexingDataContract.DM2EntityType)WebDbStore.Int(c, "entityType"),
+                containerOwnerType = (DM2ContentIndexingDataContract.DM2OwnerType)WebDbStore.Int(c, "ownerType"),
+                ownerInfo = new DM2ContentIndexingDataContract.UserInfo { userGuid = WebDbStore.Str(c, "userGuid"), userName = dmSecurity.getUserName(WebDbStore.Str(c, "userGuid")) }
+            };
+        }
+
+        public DM2ContentIndexingDataContract.Container GetContainer(string containerGuid)
+        {
+            return ToContainer(ByGuid(containerGuid));
+        }
+
+        public DM2ContentIndexingDataContract.Container GetContainer(int containerId, string containerGuid)
+        {
+            return ToContainer(containerId > 0 ? ById(containerId) : ByGuid(containerGuid));
+        }
+
+        public DM2ContentIndexingDataContract.Container GetCloudInfo(int containerId)
+        {
+            return ToContainer(ById(containerId));
+        }
+
+        /// <summary>Creates the container of the request (a container of that name and type the user has already answers error 4508), or updates the one it names.</summary>
+        public object CreateContainerReq(object request)
+        {
+            DM2ContentIndexingDataContract.ContainerOperationReq req = (DM2ContentIndexingDataContract.ContainerOperationReq)request;
+            DM2ContentIndexingDataContract.Container c = req.container;
+            if (req.operationType == CommonDataContract.OperationType.CREATE)
+            {
+                if (WebDbStore.Find("container", "containerName", c.containerName, "entityType", (int)req.entityType, "userGuid", req.userGuid) != null)
+                    return new CVGuiDataContract.GenericResp { errorCode = 4508, errorMessage = "Container " + c.containerName + " exists" };
+                int id = WebDbStore.NewId("container", "containerId");
+                WebDbStore.Insert("container", "containerId", id, "containerGuid", Guid.NewGuid().ToString(), "containerName", c.containerName, "entityType", (int)req.entityType,
+                    "userGuid", req.userGuid, "comment", c.comment, "attribute", c.attribute, "cloudId", c.cloudId, "ownerType", (int)c.containerOwnerType);
+                return new DM2ContentIndexingDataContract.ContainerOperationResp { container = ToContainer(ById(id)) };
+            }
+            Dictionary<string, string> existing = c.containerId > 0 ? ById(c.containerId) : ByGuid(c.containerGuid);
+            if (existing == null || !checkContainerAcces(req.userGuid, WebDbStore.Int(existing, "containerId"), (int)req.entityType, Container_Access.EDIT))
+                return new CVGuiDataContract.GenericResp { errorCode = existing == null ? 4502 : 9503, errorMessage = existing == null ? "No such container" : "No edit access to the container" };
+            WebDbStore.Update("container", new object[] { "containerId", WebDbStore.Str(existing, "containerId") }, "containerName", c.containerName ?? WebDbStore.Str(existing, "containerName"),
+                "comment", c.comment ?? WebDbStore.Str(existing, "comment"), "attribute", c.attribute);
+            return new DM2ContentIndexingDataContract.ContainerOperationResp { container = ToContainer(ById(WebDbStore.Int(existing, "containerId"))) };
+        }
+
+        /// <summary>The user's containers (owned or shared) of the request's type, or those the request lists.</summary>
+        public object GetContainerList(object request)
+        {
+            DM2ContentIndexingDataContract.GetContainersReq req = (DM2ContentIndexingDataContract.GetContainersReq)request;
+            HashSet<string> asked = new HashSet<string>((req.containers ?? new List<DM2ContentIndexingDataContract.Container>()).Select(c => c.containerGuid ?? c.containerId.ToString()));
+            HashSet<string> visible = new HashSet<string>(getContainerListAsStrings(req.userGuid));
+            return new DM2ContentIndexingDataContract.GetContainersResp
+            {
+                containers = WebDbStore.Select("container", "entityType", (int)req.entityType).Where(c => visible.Contains(WebDbStore.Str(c, "containerGuid"))
+                    && (asked.Count == 0 || asked.Contains(WebDbStore.Str(c, "containerGuid")) || asked.Contains(WebDbStore.Str(c, "containerId")))).Select(ToContainer).ToList()
+            };
+        }
+
+        public int GetContainerCount(int entityType, string userGuid)
+        {
+            return WebDbStore.Select("container", "entityType", entityType, "userGuid", userGuid).Count;
+        }
+
+        /// <summary>Deletes the request's containers the user may delete, with their items and shares.</summary>
+        public object DeleteContainerReq(object request)
+        {
+            DM2ContentIndexingDataContract.ContainerDeleteRequest req = (DM2ContentIndexingDataContract.ContainerDeleteRequest)request;
+            List<string> refused = new List<string>();
+            foreach (DM2ContentIndexingDataContract.Container c in req.containers ?? new List<DM2ContentIndexingDataContract.Container>())
+            {
+                Dictionary<string, string> row = c.containerId > 0 ? ById(c.containerId) : ByGuid(c.containerGuid);
+                if (row == null || !checkContainerAcces(req.userInfo.userGuid, WebDbStore.Int(row, "containerId"), (int)req.entityType, Container_Access.DELETE))
+                {
+                    refused.Add(c.containerGuid ?? c.containerId.ToString());
+                    continue;
+                }
+                WebDbStore.Delete("resultSetItem", "containerGuid", WebDbStore.Str(row, "containerGuid"));
+                WebDbStore.Delete("containerShare", "containerId", WebDbStore.Str(row, "containerId"));
+                WebDbStore.Delete("container", "containerId", WebDbStore.Str(row, "containerId"));
+            }
+            return new CVGuiDataContract.GenericResp { errorCode = refused.Count == 0 ? 0 : 9503, errorMessage = refused.Count == 0 ? string.Empty : "Not deleted: " + string.Join(",", refused) };
         }
     }
 }
