@@ -12,6 +12,7 @@ namespace Pelvevel.InfoRetrieval
         public IRBooleanOperator GroupsBindingOperator = IRBooleanOperator.AND;
         public IRBooleanOperator SupplementaryGroupBoolOperator = IRBooleanOperator.OR;
         public IRBooleanOperator SupplementaryGroupBindingOperator = IRBooleanOperator.OR;
+        public List<IRFilterCriteriaGroup> Groups = new List<IRFilterCriteriaGroup>();
         public List<IRFilterCriteriaGroup> SupplementaryCriteria = new List<IRFilterCriteriaGroup>();
 
         public CriteriaGroupBinder(string groupName)

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using DM2WebLib;
 
 namespace Pelvevel.InfoRetrieval
@@ -24,5 +25,6 @@ namespace Pelvevel.InfoRetrieval
         public Dictionary<string, ValueConverter.ValueConverterInput> convertFields;
         public Dictionary<string, ValueConverter.ValueConverterInput> transformFields;
         public object reportWriter;
+        public StreamWriter commentsWriterfile;
     }
 }

@@ -14,6 +14,7 @@ namespace Pelvevel.InfoRetrieval
         public uint Port;
         public string URL;
         public string Context;
+        public string BaseContext;
         public bool IsCloud;
         public int SchemaVersion;
         public List<string> Collections;
@@ -30,7 +31,7 @@ namespace Pelvevel.InfoRetrieval
                 {
                     return URL.TrimEnd('/');
                 }
-                string context = String.IsNullOrEmpty(Context) ? "solr" : Context.Trim('/');
+                string context = String.IsNullOrEmpty(Context) ? BaseContext ?? "solr" : Context.Trim('/');
                 return String.Format("http://{0}:{1}/{2}", Host, Port, context);
             }
         }

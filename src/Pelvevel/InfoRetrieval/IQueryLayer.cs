@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
 
@@ -19,6 +18,8 @@ namespace Pelvevel.InfoRetrieval
         List<string> PrimaryKeys { get; }
         bool CacheSolrFilters { get; set; }
         bool EnableHighlighting { get; set; }
+        bool GetSchemaUsingLuke { get; set; }
+        List<string> CustomFieldName { get; set; }
         bool EnableDefaultFacets { get; set; }
         bool EnableFacetQuery { get; set; }
         bool EnableJSONFacets { get; set; }
@@ -43,7 +44,7 @@ namespace Pelvevel.InfoRetrieval
         string BuildQuery(IEnumerable<string> queries, QueryOperator op = QueryOperator.AND);
         string BuildQuery(string field, string value, QueryOperator op = QueryOperator.AND, bool isLiteral = true, bool isExact = false);
         string BuildQuery(string field, IEnumerable<string> values, QueryOperator op = QueryOperator.OR, bool isLiteral = true, bool isExact = false);
-        string BuildRangeQuery(string field, string from, string to, bool isLiteral = true, bool isExact = true);
+        string BuildRangeQuery(string field, string from, string to = "*", bool isLiteral = true, bool isExact = true);
         string BuildLocationQuery(string field, string latitude, string longitude, int radius);
         string BuildLocationRangeQuery(string field, string latitude, string longitude, string distance);
         string BuildQueryPrefix(string parser, List<string> names, List<string> values);
@@ -67,7 +68,12 @@ namespace Pelvevel.InfoRetrieval
         void RemoveStats(object statsInfo);
 
         string BuildUpdateQuery(string field, string value);
-        string BuildAtomicUpdateQuery(string field, string value, string operation = "", bool reset = true);
+        string BuildUpdateQuery(IEnumerable<string> fields);
+        Dictionary<string, string> GetIndexingNameValues(GResultItem item);
+        string BuildAtomicUpdateQuery(string field, string value);
+        string BuildAtomicUpdateQuery(string field, string value, bool reset);
+        string BuildAtomicUpdateQuery(string field, string value, string operation, bool append = false);
+        string BuildAtomicUpdateQuery(string field, string value, string operation, OperationType operationType);
         string BuildAtomicUpdateQuery(IEnumerable<string> fields, string matchQuery, bool recursive, bool atomic = true);
         string BuildRecursiveUpdateQuery(IEnumerable<string> fields, string matchQuery, string filterQuery, bool isHierarchical, bool increaseTicks = false);
         string BuildFinalAtomicUpdateQuery(IEnumerable<string> commands);
@@ -91,9 +97,9 @@ namespace Pelvevel.InfoRetrieval
         bool DeleteCore(string coreName, bool deleteIndex, bool deleteDataDir);
         CVImportIndexResp ImportIndex(string query, Dictionary<string, string> handlerParams, Dictionary<ImportIndexParams, object> importParams);
 
-        Stream Export(string query, ulong rows, ulong offset, ExportResultsInput exportInput);
+        CVStream Export(string query, ulong rows, ulong offset, ExportResultsInput exportInput);
         IStreamLayer GetStream(string query);
         IStreamLayer CreateStream(StreamDecoratorTypes type);
-        Stream ExportStream(IStreamLayer stream, ExportResultsInput exportInput);
+        CVStream ExportStream(IStreamLayer stream, ExportResultsInput exportInput);
     }
 }

@@ -8,5 +8,6 @@ namespace Pelvevel.InfoRetrieval
         IStreamLayer BuildStream(string name, object value);
         IStreamLayer AddStream(IStreamLayer stream);
         string ToExpression();
+        CVStream ExecuteStream();
     }
 }

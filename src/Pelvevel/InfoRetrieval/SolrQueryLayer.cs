@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -72,6 +71,8 @@ namespace Pelvevel.InfoRetrieval
         public List<string> PrimaryKeys { get; private set; }
         public bool CacheSolrFilters { get; set; }
         public bool EnableHighlighting { get; set; }
+        public bool GetSchemaUsingLuke { get; set; }
+        public List<string> CustomFieldName { get; set; }
         public bool EnableDefaultFacets { get; set; }
         public bool EnableFacetQuery { get; set; }
         public bool EnableJSONFacets { get; set; }
@@ -164,7 +165,7 @@ namespace Pelvevel.InfoRetrieval
             return op == QueryOperator.NOT || op == QueryOperator.AND_NOT ? BuildQuery(term, QueryOperator.NOT) : term;
         }
 
-        public string BuildRangeQuery(string field, string from, string to, bool isLiteral = true, bool isExact = true)
+        public string BuildRangeQuery(string field, string from, string to = "*", bool isLiteral = true, bool isExact = true)
         {
             return String.Format("{0}:[{1} TO {2}]", field, RangeBound(from, isLiteral), RangeBound(to, isLiteral));
         }
@@ -312,13 +313,60 @@ namespace Pelvevel.InfoRetrieval
         }
 
         /// <summary>
-        /// An atomic change of one field; an empty value with reset set removes the field.
+        /// A document to add, from its field fragments.
         /// </summary>
-        public string BuildAtomicUpdateQuery(string field, string value, string operation = "", bool reset = true)
+        public string BuildUpdateQuery(IEnumerable<string> fields)
         {
-            JObject change = new JObject();
-            change[String.IsNullOrEmpty(operation) ? "set" : operation] = String.IsNullOrEmpty(value) && reset ? JValue.CreateNull() : new JValue(value);
-            return JsonConvert.SerializeObject(field) + ":" + change.ToString(Formatting.None);
+            return "{" + String.Join(",", fields ?? Enumerable.Empty<string>()) + "}";
+        }
+
+        /// <summary>
+        /// The fields a result item is indexed with: its properties and its content id.
+        /// </summary>
+        public Dictionary<string, string> GetIndexingNameValues(GResultItem item)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            foreach (NameValueMap map in item?.customProperties?.nameValues ?? new List<NameValueMap>())
+            {
+                values[map.name] = map.value;
+            }
+            if (!String.IsNullOrEmpty(item?.documentId))
+            {
+                values[PrimaryKeys[0]] = item.documentId;
+            }
+            return values;
+        }
+
+        public string BuildAtomicUpdateQuery(string field, string value)
+        {
+            return BuildAtomicUpdateQuery(field, value, true);
+        }
+
+        /// <summary>
+        /// Sets one field; an empty value with reset set removes the field.
+        /// </summary>
+        public string BuildAtomicUpdateQuery(string field, string value, bool reset)
+        {
+            return AtomicChange(field, "set", String.IsNullOrEmpty(value) && reset ? JValue.CreateNull() : new JValue(value));
+        }
+
+        /// <summary>
+        /// Changes one field with the named operation, or adds the value to it when append is set.
+        /// </summary>
+        public string BuildAtomicUpdateQuery(string field, string value, string operation, bool append = false)
+        {
+            return AtomicChange(field, !String.IsNullOrEmpty(operation) ? operation : append ? "add" : "set", new JValue(value));
+        }
+
+        public string BuildAtomicUpdateQuery(string field, string value, string operation, OperationType operationType)
+        {
+            string change = operationType == OperationType.Add ? "add" : operationType == OperationType.Remove ? "remove" : "set";
+            return AtomicChange(field, !String.IsNullOrEmpty(operation) ? operation : change, new JValue(value));
+        }
+
+        private static string AtomicChange(string field, string operation, JValue value)
+        {
+            return JsonConvert.SerializeObject(field) + ":" + new JObject(new JProperty(operation, value)).ToString(Formatting.None);
         }
 
         public string BuildAtomicUpdateQuery(IEnumerable<string> fields, string matchQuery, bool recursive, bool atomic = true)
@@ -398,6 +446,10 @@ namespace Pelvevel.InfoRetrieval
                     counts[(string)values[i]] = (int)values[i + 1];
                 }
                 return counts;
+            }
+            if (name == "RAW_RESULT_STREAM")
+            {
+                return new CVStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + "/select", SelectParameters(query, rows, offset))));
             }
             return Execute(query, rows, offset);
         }
@@ -504,7 +556,7 @@ namespace Pelvevel.InfoRetrieval
             return new CVImportIndexResp();
         }
 
-        public Stream Export(string query, ulong rows, ulong offset, ExportResultsInput exportInput)
+        public CVStream Export(string query, ulong rows, ulong offset, ExportResultsInput exportInput)
         {
             Dictionary<string, string> parameters = SelectParameters(query, rows, offset);
             if (exportInput?.fields != null && exportInput.fields.Length > 0)
@@ -516,7 +568,7 @@ namespace Pelvevel.InfoRetrieval
             {
                 parameters["sort"] = PrimaryKeys[0] + " asc";
             }
-            return new MemoryStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + handler, parameters)));
+            return new CVStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + handler, parameters)));
         }
 
         public IStreamLayer GetStream(string query)
@@ -530,18 +582,18 @@ namespace Pelvevel.InfoRetrieval
                 parameters["sort"] = PrimaryKeys[0] + " asc";
             }
             parameters["qt"] = "/export";
-            return new StreamLayer(StreamDecoratorTypes.SEARCH).BuildStream(CoreName(), parameters);
+            return new StreamLayer(StreamDecoratorTypes.SEARCH, s => ExportStream(s, null)).BuildStream(CoreName(), parameters);
         }
 
         public IStreamLayer CreateStream(StreamDecoratorTypes type)
         {
-            return new StreamLayer(type);
+            return new StreamLayer(type, s => ExportStream(s, null));
         }
 
-        public Stream ExportStream(IStreamLayer stream, ExportResultsInput exportInput)
+        public CVStream ExportStream(IStreamLayer stream, ExportResultsInput exportInput)
         {
             Dictionary<string, string> parameters = new Dictionary<string, string> { { "expr", stream.ToExpression() } };
-            return new MemoryStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + "/stream", parameters)));
+            return new CVStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + "/stream", parameters)));
         }
 
         #endregion

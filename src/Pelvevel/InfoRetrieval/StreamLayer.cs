@@ -10,10 +10,20 @@ namespace Pelvevel.InfoRetrieval
         private readonly StreamDecoratorTypes type;
         private readonly List<string> parameters = new List<string>();
         private readonly List<IStreamLayer> streams = new List<IStreamLayer>();
+        private readonly Func<IStreamLayer, CVStream> executor;
 
-        public StreamLayer(StreamDecoratorTypes type)
+        /// <summary>
+        /// The executor sends the finished expression to the index server.
+        /// </summary>
+        public StreamLayer(StreamDecoratorTypes type, Func<IStreamLayer, CVStream> executor)
         {
             this.type = type;
+            this.executor = executor;
+        }
+
+        public CVStream ExecuteStream()
+        {
+            return executor(this);
         }
 
         /// <summary>

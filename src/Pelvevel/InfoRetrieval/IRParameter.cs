@@ -1,0 +1,9 @@
+namespace Pelvevel.InfoRetrieval
+{
+    public class IRParameter
+    {
+        public string Param;
+        public string Value;
+        public string TypeVal;
+    }
+}
