@@ -5,6 +5,7 @@ using DM2WebLib.Utils;
 using System;
 using System.Linq;
 using System.Text;
+using ExportResultsInput = Pelvevel.InfoRetrieval.ExportResultsInput;
 
 namespace com.pelvevel.biz.export
 {

@@ -12,6 +12,7 @@ using DM2WebLib;
 using DM2WebDB;
 using DM2WebLib.Security;
 using System.Collections;
+using CVStream = Pelvevel.InfoRetrieval.CVStream;
 
 
 namespace com.pelvevel.biz.search

@@ -1,6 +1,8 @@
 using com.pelvevel.biz.export;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
+using ExportResultsInput = Pelvevel.InfoRetrieval.ExportResultsInput;
+using CVExportSearchType = Pelvevel.InfoRetrieval.CVExportSearchType;
 
 namespace com.pelvevel.biz.search
 {
