@@ -13,7 +13,6 @@ using System.Collections.Specialized;
 using System.Web;
 using System.Linq;
 using com.pelvevel.biz.security;
-using com.pelvevel.globalparam;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.Serialization;
@@ -21,7 +20,6 @@ using System.Threading.Tasks;
 using MediaAgentMsg;
 using CVCRISSchemaWrapper;
 using cvOss;
-using com.pelvevel.globalparam.DataContract;
 using CVIMWSDataContract;
 using CvEntitiesMsg;
 

@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.Linq;
 
-using com.pelvevel.dm2.ws;
 using DM2ContentIndexingDataContract;
 
 namespace com.pelvevel.biz.DM2Audit

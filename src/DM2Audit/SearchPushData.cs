@@ -3,7 +3,6 @@ using DM2WebLib.Utils;
 using System;
 using System.Collections.Generic;
 using com.pelvevel.biz.security;
-using com.pelvevel.globalparam;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib.CVStruct;
@@ -13,7 +12,6 @@ using DM2ContentIndexingDataContract;
 using CVIMWSDataContract;
 using CVCRISSchemaWrapper;
 using cvOss;
-using com.pelvevel.globalparam.DataContract;
 using Newtonsoft.Json;
 
 namespace com.pelvevel.biz.DM2Audit

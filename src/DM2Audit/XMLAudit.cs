@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using com.pelvevel.managedlogger;
-using com.pelvevel.dm2.ws;
 using com.pelvevel.biz.DM2Audit;
-using CVIRConstants;
 using ApiMsg;
 using AppMsg;
 using XmlManagedMsg;

@@ -1,4 +1,3 @@
-using CommonConstants.CVRedaction;
 using DM2ContentIndexingDataContract;
 using com.pelvevel.biz.helper.xml;
 using com.pelvevel.biz.legacy;

@@ -1,4 +1,3 @@
-using PelvevelServices.Contracts.JobManagerService;
 using System;
 using com.pelvevel.biz.legacy;
 using DM2WebDB;
@@ -8,9 +7,7 @@ using DM2ContentIndexingMsg;
 using DM2WebLib.Utils;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using PelvevelServices.Contracts.JobManagerEntitiesService;
 using CommServices.Infocube.DataContract;
-using PelvevelServices.SearchManagementService.DataContract.Federated;
 using com.pelvevel.biz.sea;
 using ApiMsg;
 using com.pelvevel.biz.sea.DCubeDataContract;

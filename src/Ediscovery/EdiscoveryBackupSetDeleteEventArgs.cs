@@ -1,6 +1,5 @@
 using System;
 using System.Linq;
-using com.pelvevel.app.buslogic;
 
 
 namespace com.pelvevel.biz.Ediscovery

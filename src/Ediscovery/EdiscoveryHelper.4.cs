@@ -10,11 +10,9 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using User = com.pelvevel.search.user.User;
 using AdvanceSearchHelper = cvEdiscoveryResultsCore.search.AdvanceSearchHelper;
 using AppMsg = com.pelvevel.biz.sea.DCubeDataContract;
 using cacheAlias = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.cacheAlias;
-using CVDataContract = com.pelvevel.search.user.DataContract;
 using CvEntitiesMsg = com.pelvevel.biz.sea.DCubeDataContract.GenericEntities;
 using filter = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.filter;
 

@@ -26,7 +26,6 @@ using CvASCoreMsg;
 using CvAuthMsg;
 using Newtonsoft.Json;
 using com.pelvevel.biz.sea;
-using com.pelvevel.cg3remote;
 using System.Web;
 
 #endregion

@@ -1,7 +1,6 @@
 using System;
 using CvEntitiesMsg;
 using CVIMWSDataContract.IM.DataContracts.TaskMgmt;
-using com.pelvevel.app.buslogic;
 using DM2WebDB.sea.dbSearchHandler;
 
 namespace com.pelvevel.biz.Ediscovery

@@ -6,7 +6,6 @@ using AppMsg = com.pelvevel.msgStructAppAgents;
 using CvEntitiesMsg = com.pelvevel.msgStructCvEntities;
 using DM2ContentIndexingMsg = com.pelvevel.msgStructDM2ContentIndexing;
 using EVGuiMsg = com.pelvevel.msgStructEVGui;
-using XmlManagedMsg = com.pelvevel.xmlManagedMsg;
 using DM2Cache = DM2WebLib.DM2Cache.CacheImpl;
 using Newtonsoft.Json.Linq;
 

@@ -6,33 +6,17 @@ using System.Xml;
 using System.IO;
 using System.IO.Compression;
 
-using com.pelvevel.commonmsg;
-using DM2ContentIndexingMsg = com.pelvevel.contentindexing.message;
-using WebReportMsg = com.pelvevel.webreportmsg;
-using DM2ContentIndexingDataContract = com.pelvevel.contentindexing.datacontract;
-using DM2WebDB = com.pelvevel.webreportsql;
 using DM2WebLib;
-using com.pelvevel.webreportlib;
-using RecallServiceClientCore = com.pelvevel.recallserviceclientcore;
-using RecallServiceApiMsgCore = com.pelvevel.recallserviceapimsgcore;
-using RecallServiceLib = com.pelvevel.recallservicelib;
 using CVInfoRetrievalServiceCore = com.pelvevel.biz.infoRetrievalServiceCore;
-using RecallServiceDataContractCore = com.pelvevel.recallservicedatacontractcore;
 using DM2Audit = com.pelvevel.biz.DM2Audit;
 
-using com.pelvevel.apimessage;
-using com.pelvevel.communications;
 using au.org.everyday.logger;
-using com.pelvevel.indexserver;
 using DM2WebDataContract = com.pelvevel.webreportdatacontract;
-using com.pelvevel.credmgr;
 using System.ServiceModel;
 using ExternalSolutionServiceClient = com.pelvevel.biz.ExternalSolutionService;
 using ESSDataContract = com.pelvevel.biz.ExternalSolutionService.datacontract;
 using DMSubclientManagement;
 
-using DM2WebBizLogic = com.pelvevel.webreport.dm2;
-using DM2WebDataContracts = com.pelvevel.webreport.DM2DataContracts;
 
 using com.pelvevel.bizlogic;
 

@@ -7,7 +7,6 @@ using com.pelvevel.biz.EventViewerAudit;
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.sea.customobjects;
 using com.pelvevel.biz.sea.DCubeDataContract;
-using com.pelvevel.core;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 using DM2WebDB;

@@ -1,14 +1,8 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using com.pelvevel.messages.AppMsg;
 using DM2AppMgrWrapper.CvXmlManagedMsg;
 using DM2WebDB;
-using WebReportMsg = com.pelvevel.message.AppMsgNS.WebReportMsg;
-using AppMsg = com.pelvevel.message.AppMsgNS.AppMsg;
-using ApiMsg = com.pelvevel.message.AppMsgNS.ApiMsg;
-using MiscMsg = com.pelvevel.message.AppMsgNS.MiscMsg;
-using DCubeMsg = com.pelvevel.message.DataSourceMsg.DCubeMsg;
 using AppSecurity = com.pelvevel.biz.Security;
 using eDiscoveryAudit = com.pelvevel.biz.DM2Audit.EDiscoveryAudit;
 using DM2WebDB.WebReports;
@@ -19,7 +13,6 @@ using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using DM2WebDB.sea;
 using CvXmlManagedMsgWebReport = CV2WebService.CvXmlManagedMsgWebReport;
-using CvEntitiesMsg = com.pelvevel.messages.CvEntitiesMsg;
 using EdiscoveryWorkflow = com.pelvevel.biz.Investigation.EdiscoveryWorkflow;
 using DCubeCollection = DM2WebDB.DCubeCollection;
 

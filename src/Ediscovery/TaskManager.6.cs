@@ -4,7 +4,6 @@ namespace com.pelvevel.biz.Ediscovery
     using com.pelvevel.biz.sea.DCubeDataContract;
     using CommonMsg;
     using cvEmailTemplateMgrCore;
-    using Pelvevel.CVRecall.Messaging.SOLR;
     using CVRecall.Base.SOLR;
     using cvSetting = CVRecall.Base.Config.CVSettings;
     using CVRecall.DataProviders.SOLR.Search;

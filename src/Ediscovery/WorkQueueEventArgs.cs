@@ -1,5 +1,4 @@
 using System;
-using CVIRConstantsStandard;
 using CVWebServiceCore;
 
 namespace com.pelvevel.biz.Ediscovery

@@ -5,7 +5,6 @@ using System.Linq;
 using System.IO;
 using System.Net;
 using System.Text;
-using pelvevel.ServiceReference1;
 using DM2WebDB;
 using System.ServiceModel;
 using com.pelvevel.biz.common;

@@ -19,7 +19,6 @@ using com.pelvevel.biz.container.factory;
 using com.pelvevel.biz.legacy;
 using DM2WebLib;
 using DM2WebLib.Utils;
-using databrowseMsg = com.pelvevel.generated.databrowseMsg;
 using com.pelvevel.biz.container.type;
 using com.pelvevel.biz.DM2Audit;
 using System.Threading;

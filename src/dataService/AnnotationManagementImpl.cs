@@ -1,4 +1,3 @@
-using com.pelvevel.DMIndexingCore;
 
 namespace com.pelvevel.biz.dataService
 {

@@ -3,11 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Data;
 using DM2WebLib;
-using com.pelvevel.managedlogger;
-using com.pelvevel.dm2.ws.svcImpl;
-using com.pelvevel.dm2.ws;
 
-using com.pelvevel.DMIndexingCore;
 using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.dataService

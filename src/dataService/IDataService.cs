@@ -3,15 +3,11 @@ using DM2ContentIndexingCppSharp;
 using DM2ContentIndexingMsg;
 
 
-using com.pelvevel.CVEnumerations;
 using System.Timers;
-using Usage = com.pelvevel.CVEnumerations.Usage;
 using CvEntitiesMsg;
-using com.pelvevel.Data.model;
 using com.pelvevel.biz.exception;
 using Newtonsoft.Json.Serialization;
 using Newtonsoft.Json.Linq;
-using ErrorCode = com.pelvevel.CVEnumerations.ErrorCode;
 using com.pelvevel.biz;
 using com.pelvevel.biz.COMPLIANCE;
 using DM2WebDB;

@@ -12,7 +12,6 @@ using com.pelvevel.biz.search;
 using com.pelvevel.biz.search.SearchImplDownloadCenter;
 using pelvevel.utils;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Utils;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebDB.DownloadCenter;

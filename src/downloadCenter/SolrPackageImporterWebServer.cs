@@ -11,7 +11,6 @@ using DM2ContentIndexingMsg.Common;
 using DM2ContentIndexingMsg.Solr;
 using DM2WebDB;
 using DM2WebDB.sea;
-using Pelvevel.InfoRetrieval.Enums;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.sea;
 using Pelvevel.InfoRetrieval;

@@ -1,5 +1,4 @@
 using CvRTCClient;
-using com.pelvevel.factory;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 namespace com.pelvevel.biz.queue

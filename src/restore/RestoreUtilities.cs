@@ -14,7 +14,6 @@ using CVGuiDataContract;
 using com.pelvevel.biz.DMShare;
 using System.Security.Cryptography;
 
-using com.pelvevel.web.Plugin;
 using pelvevel.utils;
 using CvEntitiesMsg;
 

@@ -7,11 +7,9 @@ using Newtonsoft.Json.Linq;
 using System.Threading.Tasks;
 using AppMsg;
 using DM2WebDB;
-using com.pelvevel.csdm2.DM2Lib.Utils;
 using com.pelvevel.biz.Ediscovery;
 using DM2WebDB.OConst;
 using com.pelvevel.biz.sea.indexroomlite;
-using com.pelvevel.csdm2.lib.ediscovery;
 using static CvEntitiesMsg.ediscoveryOperation;
 
 namespace com.pelvevel.biz.sea

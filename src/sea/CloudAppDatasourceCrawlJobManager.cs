@@ -1,31 +1,16 @@
 using System;
 using System.Collections.Generic;
 
-using com.pelvevel.dataIndexing.utils;
 using AppMsg = CvClientApplicationMessage;
-using pelvevel.core.interfaces;
-using com.pelvevel.Interfaces.EmailGovernor;
-using com.pelvevel.Interfaces;
-using ContentIndexing = Pelvevel.Modules.DynamicIndexing.ContentIndexing;
 using com.pelvevel.constants;
-using CvCore = Pelvevel.Core;
-using CvInfra = Pelvevel.Core.Infra;
-using ContentIndexingDataContract = Pelvevel.Modules.DynamicIndexing.ContentIndexing.ContentIndexingDataContract;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using JobManagerDataContract = Pelvevel.Modules.JobManager.Contracts.DataContractImplementation;
-using JobManagerInterface = Pelvevel.Modules.JobManager.Interface;
-using Pelvevel.Core.Infra.TransferObjects.ExceptionHandling;
-using DM2ContentIndexingMsg = com.pelvevel.ContentIndexingMessages;
 using System.Threading.Tasks;
 using TMMsgMsg = CVTMMessages;
 using DM2WebDB = CVDM2WebDB;
 using DM2WebLib = CVDM2WebLib;
 using CvEntitiesMsg = CVEntitiesMessages;
 using CvEntityMgrMsg = cvEntityManagementMessages;
-using DM2Db = com.pelvevel.dataService.database;
-using databrowseMsg = Pelvevel.Web.Comm.cs.Lordarel;
-using CvEntitiesDataContract = Pelvevel.Modules.Core.Management.Contracts.CommonObjects;
 
 namespace com.pelvevel.biz.sea
 {

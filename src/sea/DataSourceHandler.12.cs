@@ -17,16 +17,12 @@ using SpecialStoragesMsg;
 using ServerCommonDef;
 using DM2WebLib.Utils;
 using QAPI.Constants;
-using com.pelvevel.ua.sea;
 using Constants = DM2ContentIndexingMsg.Constants;
 using com.pelvevel.constants;
 using WebScaleShared;
 using AppMsg;
 using QAPI;
-using com.pelvevel.ua;
 using com.pelvevel.biz.sqlconnector;
-using com.pelvevel.utils;
-using Pelvevel.EnsureCS.Common.TaskFramework;
 
 namespace com.pelvevel.biz.sea
 {

@@ -10,12 +10,10 @@ using DM2WebDB.sea;
 using DM2WebLib;
 using MsgError = global::com.pelvevel.biz.common.ErrorHandling.MsgError;
 using DM2WebLib.Utils;
-using com.pelvevel.dto.discovery;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Schema;
 using ICSharpCode.SharpZipLib.Zip;
 using SmartThreadPoolNetCore;
-using com.pelvevel.sdm.igidxmgmt.handler.extSchCfgHandler;
 using com.pelvevel.biz.sea.QAPIInt.DataProtection;
 using com.pelvevel.biz.common;
 using DM2GenericResp = DM2ContentIndexingMsg.DM2GenericResp;
@@ -23,10 +21,6 @@ using static com.pelvevel.biz.sea.SeaConstants;
 using static DM2ContentIndexingMsg.SearchHealthConst;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using System.Net.Http;
-using ServiceRef = com.pelvevel.swig.csharp.proxies.process.ServiceRef;
-using CommServeRef = com.pelvevel.swig.csharp.proxies.process.CommServeRef;
-using tdmProc = com.pelvevel.tdm.tdmProc;
-using CGCSchProc = com.pelvevel.tdm.schedule.CGCSchProc;
 
 
 namespace com.pelvevel.biz.sea

@@ -16,7 +16,6 @@ using DM2WebDB.sea;
 using com.pelvevel.biz.common;
 using System.Security.Cryptography.X509Certificates;
 using com.pelvevel.biz.sea.DCubeDataContract;
-using com.pelvevel.lib.encryptionUtils.commCrypto;
 using metadata.seaconstants.util;
 using System.Runtime.ExceptionServices;
 using Newtonsoft.Json.Linq;

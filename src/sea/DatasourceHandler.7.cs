@@ -1,7 +1,5 @@
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.sea.DCubeDataContract;
-using com.pelvevel.reports.tm.tmdm;
-using com.pelvevel.common;
 using DM2ContentIndexingMsg;
 using DM2WebDB.ErrorMessage;
 using DM2WebLib;
@@ -19,7 +17,6 @@ using System.Data;
 using JobManagerDataContract;
 using DM2WebDB.sea;
 using static com.pelvevel.biz.logging.CloudAppDRoutines;
-using com.pelvevel.loggingservice;
 using System.Threading;
 using com.pelvevel.biz.logger;
 using QAPICsWrapper;
@@ -27,11 +24,8 @@ using DM2WebLib.Utils;
 using com.pelvevel.biz.clientSettings;
 using System.Net.Http.Headers;
 using CVVaultDM2.AuthorizationManager.MessageObjs;
-using com.pelvevel.search.common;
 using com.pelvevel.biz.sea.PluginManagerDataContract;
-using com.pelvevel.util;
 using System.Data.SqlClient;
-using com.pelvevel.DataExchange.metadata;
 using DatasourceService.Feature;
 using PluginManagerDataContract;
 

@@ -5,7 +5,6 @@ using System.Security.AccessControl;
 using System.Web;
 using System.Security.Cryptography;
 
-using com.pelvevel.CVCredentialsUtil;
 
 namespace com.pelvevel.biz.sea
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using DM2WebLib;
-using AppMsg = com.pelvevel.intelligence.index.appMsg;
-using IdxMetadataMsg = com.pelvevel.intelligence.index.idxMetadataMsg;
 
 namespace com.pelvevel.biz.search
 {

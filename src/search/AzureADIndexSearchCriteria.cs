@@ -4,11 +4,6 @@ using System.Linq;
 using System.Text;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.InfoRetrieval.Constants;
-using Pelvevel.InfoRetrieval.Query;
-using Pelvevel.InfoRetrieval.Crawler;
-using Pelvevel.InfoRetrieval.Crawler.SearchCrawlers;
-using Pelvevel.InfoRetrieval.Crawler.Searchers;
-using Pelvevel.InfoRetrieval.Crawler.Searchers.SelectSearchFields;
 
 using AppMsg;
 using IdxMetadataMsg;
@@ -19,7 +14,6 @@ using DM2ContentIndexingMsg;
 using DM2BusinessContentIndexingMsg;
 using DM2WebLib.Utils;
 using DM2WebLib.CustomGen;
-using Pelvevel.InfoRetrieval.Constants.ExtendedSearchKeys;
 namespace com.pelvevel.biz.search
 {
     /// <summary>

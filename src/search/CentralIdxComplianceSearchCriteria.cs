@@ -1,12 +1,9 @@
 using AppMsg = AppMsgStandard.SearchIndexMsg;
 using DM2ContentIndexingMsg = DM2ContentIndexingMsgStandard.DM2ContentIndexing;
 using System.Xml.Serialization;
-using Pelvevel.SearchEngine;
-using Pelvevel.SearchIndex.Common;
 using Pelvevel.Utils;
 using XmlManagedMsg = CVXmlManagedMsgStandard.CVXmlManagedMsg;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Requests;
 using DM2WebService;
 using DM2WebLib;
 using System.Linq.Expressions;

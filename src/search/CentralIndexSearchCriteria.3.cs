@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Linq;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Queries;
 using AppMsg;
 using DM2WebLib.Utils;
 using DM2ContentIndexingMsg;

@@ -4,13 +4,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Pelvevel.InfoRetrieval.InputMessages.Files;
 using com.pelvevel.biz.legacy;
-using com.pelvevel.dm2w.lib;
-using AppMsg = Pelvevel.InfoRetrieval.InputMessages.Files;
-using DM2WebLib = com.pelvevel.dm2w.lib.dms2;
-using DM2ContentIndexingMsg = Pelvevel.InfoRetrieval.ContentIndexing.Messages;
-using HPUtils = Pelvevel.InfoRetrieval.HPUtils;
 using System.Web;
 
 namespace com.pelvevel.biz.search {

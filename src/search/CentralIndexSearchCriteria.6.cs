@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Linq;
 using DM2StringMsg;
-using CVIRConstantsNonWin;
 using DM2ContentIndexingMsg;
 using DM2AppMsg = AppMsg;
 using com.pelvevel.biz.extensions;

@@ -4,14 +4,12 @@ using System.Linq;
 using AppMsg = AppMsgStandard.SearchIndexMsg;
 using DM2ContentIndexingMsg = DM2ContentIndexingMsgStandard.DM2ContentIndexing;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Requests;
 using DM2WebService;
 using Microsoft.Win32;
 using DM2WebDB;
 using System.Data;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
-using DataUtils = Pelvevel.Crypto.DataUtils;
 
 namespace com.pelvevel.biz.search
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Requests;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
 using DM2WebService;
@@ -9,7 +8,6 @@ using DM2ContentIndexingMsg = DM2ContentIndexingMsgStandard.DM2ContentIndexing;
 using AppMsg = AppMsgStandard.SearchIndexMsg;
 using XmlManagedMsg = CVXmlManagedMsgStandard.CVXmlManagedMsg;
 using System.Xml.Serialization;
-using DataUtils = Pelvevel.Crypto.DataUtils;
 
 namespace com.pelvevel.biz.search
 {

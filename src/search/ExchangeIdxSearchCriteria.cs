@@ -12,7 +12,6 @@ using CvEntitiesMsg;
 using IdaMsg;
 using TMMsgMsg;
 using com.pelvevel.biz.search;
-using com.pelvevel.exchange.cmd;
 using Pelvevel.InfoRetrieval;
 using IndexConstants = Pelvevel.InfoRetrieval.Constants;
 

@@ -1,7 +1,5 @@
 using AppMsg;
 using Pelvevel.InfoRetrieval.Constants;
-using Pelvevel.InfoRetrieval.Contract;
-using com.pelvevel.DbTypesStandard;
 using DM2WebDB;
 using DM2WebLib;
 using DM2WebLib.Utils;

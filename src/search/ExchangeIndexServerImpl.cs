@@ -1,6 +1,4 @@
 using Pelvevel.InfoRetrieval.Constants;
-using Pelvevel.Security.WebAuthentication;
-using CVIRConstantsCore;
 using CVIRPlugin.Models;
 using CVManagedLoggerStandard;
 using System;

@@ -2,7 +2,6 @@ using com.pelvevel.biz.common;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.legacy;
 
-using PelvevelWebLib;
 
 using CvDotNetCoreStub;
 

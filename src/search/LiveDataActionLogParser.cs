@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 
-using com.pelvevel.web.core;
-using com.pelvevel.appdef;
 using DBManaged.QueryManager;
 using DataBaseUtil;
 using DataBaseBase;
-using com.pelvevel.persistence;
-using com.pelvevel.appdef.QueryHelpers;
 using core;
 using Newtonsoft.Json;
 using com.pelvevel.biz.common;

@@ -7,7 +7,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using com.pelvevel.biz.legacy;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.SolrCGen;
 using CvMoreLinq;
 using DM2WebLib.CustomExtensions;
 using DM2WebLib.CustomGen;

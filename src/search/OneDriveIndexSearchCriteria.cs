@@ -5,12 +5,10 @@ namespace com.pelvevel.biz.search
     using System.Linq;
     using System.Text;
     using System.Security.Cryptography;
-    using Pelvevel.Core.Constants;
     using Pelvevel.InfoRetrieval;
     using Pelvevel.InfoRetrieval.Constants;
     using Pelvevel.Utils;
     using CV.WebLib.Constants;
-    using Pelvevel.CommNet;
     using DM2ContentIndexingMsg;
     using AppMsg;
     using IDXUtils;

@@ -12,12 +12,10 @@ using Pelvevel.Utils;
 using DM2WebLib;
 using DM2WebLib.Utils;
 using DM2WebDB;
-using pelvevel.module_management;
 using pelvevel.utils;
 using com.pelvevel.biz.dataService;
 using System.Diagnostics.CodeAnalysis;
 using databrowseMsg;
-using pelvevel.module_management.Messaging;
 using CVXmlManagedMsg.CDrBackupManagementMsg;
 using CVXmlManagedMsg.cvd_generated.com.pelvevel.clienteventruleagent;
 

@@ -7,7 +7,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using Pelvevel.Utils.Logger;
 using com.pelvevel.biz.dataService;
 using Pelvevel.Utils;
 using DM2WebDB;
@@ -18,7 +17,6 @@ using AppMsg = IndexingMsg.AppMsg;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.export;
 using com.pelvevel.biz.legacy;
-using Pelvevel.Utils.Logger.Core;
 using com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.IndexStats;
 using com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention;
 

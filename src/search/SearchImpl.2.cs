@@ -7,7 +7,6 @@ using Pelvevel.InfoRetrieval;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
-using Pelvevel.SearchEngineLib.SearchInterface;
 using SearchEngineDB;
 using DM2WebDB;
 using System.Data.SqlClient;

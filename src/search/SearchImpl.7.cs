@@ -11,7 +11,6 @@ using System.Threading.Tasks;
 using DM2WebCache = DM2WebLib.DM2Cache.CacheImpl;
 using Pelvevel.InfoRetrieval.Constants;
 using DM2ContentIndexingDataContract;
-using Pelvevel.InfoRetrieval.Model;
 using ScriptDrivenAPI;
 using com.pelvevel.biz.legacy;
 using Newtonsoft.Json.Linq;

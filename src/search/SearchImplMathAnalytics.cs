@@ -12,12 +12,9 @@ using DM2WebDB;
 using DM2WebDB.sea;
 using WebClientLib;
 using webHelper;
-using com.pelvevel.web.util;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.sea;
 
-using Pelvevel.InfoRetrieval.Core;
-using Pelvevel.Security.Crypto;
 using System.Security.Cryptography.X509Certificates;
 
 using InfoRetDataTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.DataTypes;

@@ -13,11 +13,8 @@ using databrowseMsg;
 using DM2WebDB;
 using WebClientLib;
 using webHelper;
-using com.pelvevel.web.util;
 using WebReportMsg;
 
-using Pelvevel.InfoRetrieval.Core;
-using Pelvevel.Security.Crypto;
 using System.Security.Cryptography.X509Certificates;
 
 

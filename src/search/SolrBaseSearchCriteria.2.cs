@@ -16,7 +16,6 @@ using DM2WebLib.CustomGen;
 using databrowseMsg;
 using databrowseMsgBase;
 using DM2ContentIndexingMsg;
-using IIndexEngineRequest = Pelvevel.Utils.IIndexEngineRequest;
 using com.pelvevel.biz.common;
 using Pelvevel.Utils;
 using ExceptionManager.ExceptionHandlers;

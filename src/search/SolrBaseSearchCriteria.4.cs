@@ -1,4 +1,3 @@
-using com.pelvevel.model.exceptions;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.InfoRetrieval.Constants;
 using DM2WebLib.CustomGen;
@@ -8,15 +7,10 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using DM2ContentIndexingMsg;
-using Pelvevel.InfoRetrieval.LexicographicComparer;
 using DM2WebLib;
 using IR.Plugin.Manager;
 using com.pelvevel.biz.nodemanager;
-using com.pelvevel.xmlparser.datacontracts;
-using com.pelvevel.utils.logger;
 using IR.Constants;
-using com.pelvevel.xmlparser;
-using com.pelvevel.utils;
 using cvInfoRetrievalService;
 
 namespace com.pelvevel.biz.search

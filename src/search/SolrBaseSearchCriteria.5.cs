@@ -11,7 +11,6 @@ using CVCloudMgmtDbUtils;
 using com.pelvevel.biz.legacy;
 using CVLib.CVNetworkingLib.cvwrappers;
 using DbAccess;
-using com.pelvevel.dm2web.biz.explore;
 
 using Pelvevel.InfoRetrieval.Constants;
 using Pelvevel.InfoRetrieval;

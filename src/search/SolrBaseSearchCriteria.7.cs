@@ -6,17 +6,11 @@ namespace com.pelvevel.biz.search
     using System.Text.RegularExpressions;
     using Pelvevel.InfoRetrieval;
     using DM2WebLib.DM2Cache;
-    using com.pelvevel.utils;
-    using client = com.pelvevel.client;
     using CommonDataServices;
     using System.Data;
     using DataManagementMsg = CVMessaging.DataManagementMsg;
-    using com.pelvevel.inf;
     using Pelvevel.Utils;
     using DM2Schema;
-    using com.pelvevel.ContentIndexing;
-    using com.pelvevel.AppMsgs;
-    using com.pelvevel.ErrorMessages;
     using com.pelvevel.biz.legacy;
     using DM2WebDB;
 

@@ -12,7 +12,6 @@ using DM2WebLib;
 using DM2WebLib.CustomGen;
 using DM2WebDB;
 using DM2WebService;
-using DataUtils = Pelvevel.Crypto.DataUtils;
 
 namespace com.pelvevel.biz.search
 {

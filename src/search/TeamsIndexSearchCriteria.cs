@@ -1,28 +1,21 @@
 using AppMsg;
 using Pelvevel;
-using Pelvevel.FileServices;
-using Pelvevel.FileServices.Native;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.Utils;
 using CommCell;
-using Pelvevel.Storage.IdxCacheLibrary;
 using com.pelvevel.biz.legacy;
 
 using ClientLite;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
-using com.pelvevel.libbase.shared;
 using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Security.Cryptography;
 using System.ServiceModel;
-using Pelvevel.Storage.Common;
 using System.Xml.Serialization;
 using System.ServiceModel.Channels;
-using com.pelvevel.clientlite.shared.FileServices;
-using com.pelvevel.libbase.shared.Loggers;
 
 
 

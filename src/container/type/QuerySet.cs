@@ -5,12 +5,10 @@ using System.Linq;
 using com.pelvevel.biz.container.core;
 using System.Xml.Serialization;
 using DM2ContentIndexingDataContract;
-using com.pelvevel.xml.messaging.dmusermgr;
 using DM2WebDB.dmInterface;
 
 using com.pelvevel.biz.list;
 using com.pelvevel.biz.search;
-using com.pelvevel.webserviceInterface.wcf.dataContract;
 using ContentIndexing;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.comservice;

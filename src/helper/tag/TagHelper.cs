@@ -2,8 +2,6 @@ using com.pelvevel.biz.DBHelper;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.legacy.DM2SolrTask;
 using com.pelvevel.biz.transformers;
-using com.pelvevel.guimsg;
-using com.pelvevel.indexingmsg;
 using CV_Logger.PelvevelLogger;
 using DM2ContentIndexing;
 using DM2ContentIndexingDataContract;
@@ -30,12 +28,9 @@ using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Resources;
-using static com.pelvevel.indexingmsg.DM2ContentIndexingMsg;
 using static DM2ContentIndexingMsg.DM2ContentIndexingMsg;
 using com.pelvevel.biz.legacy.guimsg;
-using com.pelvevel.entities;
 using com.pelvevel.biz.extensions;
-using com.pelvevel.indexingmsg.contracts;
 using com.pelvevel.biz.common;
 
 namespace com.pelvevel.biz.helper.tag

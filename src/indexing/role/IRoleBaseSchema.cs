@@ -1,6 +1,5 @@
 using com.pelvevel.biz.indexing.datacontract;
 using com.pelvevel.biz.indexing.schema;
-using com.pelvevel.indexinglogger;
 using CVInfoRetrievalService.DataContract;
 namespace com.pelvevel.biz.indexing.role
 {

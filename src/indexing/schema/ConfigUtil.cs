@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using com.pelvevel.biz.indexing.role;
-using com.pelvevel.indexing;
 using com.pelvevel.biz.indexing.datacontract;
 using CVInfoRetrievalService.DataContract;
 

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Threading;
-using com.pelvevel.dm2web.biz;
-using com.pelvevel.dm2web.constants;
 using DM2Lib;
 using DM2WebLib;
 using DM2WebLib.clientmgr;

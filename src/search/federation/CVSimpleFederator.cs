@@ -1,5 +1,4 @@
 using Amib.Threading;
-using Pelvevel.IndexStore.Contexts;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.InfoRetrieval.Constants;
 using com.pelvevel.biz.legacy;

@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using CVIRConstantsStandard;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;
 using com.pelvevel.biz.search;

@@ -5,17 +5,13 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
-using com.pelvevel.ContentAnalyzer;
-using com.pelvevel.ContentAnalyzer.request;
 using AppMsg;
-using CVIRConstants;
 using DM2ContentIndexingMsg;
 using DM2IndexRetrieval;
 using DM2WebDB;
 using DM2WebLib;
 using Newtonsoft.Json;
 using com.pelvevel.biz.search;
-using com.pelvevel.contentAnalyzer;
 using com.pelvevel.biz.CentralIndex;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
