@@ -18,7 +18,6 @@ using ESSDataContract = com.pelvevel.biz.ExternalSolutionService.datacontract;
 using DMSubclientManagement;
 
 
-using com.pelvevel.bizlogic;
 
 namespace com.pelvevel.biz.Ediscovery
 {
