@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
@@ -24,7 +25,6 @@ namespace Pelvevel.InfoRetrieval
         private readonly QueryLayerType layerType;
         private List<HostInfo> hosts = new List<HostInfo>();
         private readonly List<string> filters = new List<string>();
-        private readonly List<string> postFilters = new List<string>();
         private readonly Dictionary<string, FacetRequest> facets = new Dictionary<string, FacetRequest>();
         private readonly List<object> stats = new List<object>();
         private Dictionary<string, string> facetMethods = new Dictionary<string, string>();
@@ -48,7 +48,6 @@ namespace Pelvevel.InfoRetrieval
             SortFields = source.SortFields;
             ExtendedSearchParameters = source.ExtendedSearchParameters;
             filters.AddRange(source.filters);
-            postFilters.AddRange(source.postFilters);
             ExportMode = exportType;
         }
 
@@ -103,7 +102,6 @@ namespace Pelvevel.InfoRetrieval
             QueryTimeoutInMS = 60000;
             CacheSolrFilters = true;
             filters.Clear();
-            postFilters.Clear();
             facets.Clear();
             stats.Clear();
             graphPrefix = null;
@@ -229,16 +227,13 @@ namespace Pelvevel.InfoRetrieval
         {
             if (!String.IsNullOrWhiteSpace(filter))
             {
-                filters.Add(CacheSolrFilters ? filter : "{!cache=false}" + filter);
+                filters.Add(filter);
             }
         }
 
         public void BuildPostQueryFilter(string filter)
         {
-            if (!String.IsNullOrWhiteSpace(filter))
-            {
-                postFilters.Add("{!cache=false cost=200}" + filter);
-            }
+            BuildQueryFilter(filter);
         }
 
         public void BuildPostQueryFilter(string field, IEnumerable<string> values, QueryOperator op)
@@ -251,13 +246,13 @@ namespace Pelvevel.InfoRetrieval
             string nullPolicy = policy == NullPolicy.Collapse ? "collapse" : policy == NullPolicy.NONE ? "ignore" : "expand";
             string collapse = String.Format("{{!collapse field={0} nullPolicy={1}{2}}}", field, nullPolicy,
                 String.IsNullOrEmpty(sortSpec) ? String.Empty : " sort=" + Quote(sortSpec));
-            postFilters.Add(collapse);
+            filters.Add(collapse);
             return collapse;
         }
 
         public string BuildFinalQueryWithFilters(string query)
         {
-            return BuildQuery(new[] { query }.Concat(filters).Concat(postFilters.Where(f => !f.StartsWith("{!collapse"))), QueryOperator.AND);
+            return BuildQuery(new[] { query }.Concat(filters.Where(f => !f.StartsWith("{!collapse"))), QueryOperator.AND);
         }
 
         #endregion
@@ -265,12 +260,12 @@ namespace Pelvevel.InfoRetrieval
         #region Facets and stats
 
         /// <summary>
-        /// Takes a facet request message: its name, offset, count and order.
+        /// Takes a facet request message: its name, offset and count.
         /// </summary>
         public void AddFacet(object facetInfo)
         {
             dynamic facet = facetInfo;
-            AddFacet((string)facet.name, null, (int)facet.offset, (int)facet.count, (int)facet.identity);
+            AddFacet((string)facet.name, null, (int)facet.offset, (int)facet.count, 0);
         }
 
         public void AddFacet(string field, object filter)
@@ -396,9 +391,24 @@ namespace Pelvevel.InfoRetrieval
             return "[" + String.Join(",", (commands ?? Enumerable.Empty<string>()).Where(c => !String.IsNullOrEmpty(c))) + "]";
         }
 
+        /// <summary>
+        /// The documents and commands written one after another, as one update.
+        /// </summary>
         public string BuildFinalUpdateQuery(string command)
         {
-            return BuildFinalAtomicUpdateQuery(new[] { command });
+            JArray commands = new JArray();
+            using (JsonTextReader reader = new JsonTextReader(new StringReader(command ?? String.Empty)) { SupportMultipleContent = true })
+            {
+                while (reader.Read())
+                {
+                    JToken token = JToken.ReadFrom(reader);
+                    foreach (JToken each in token is JArray array ? array : new JArray(token))
+                    {
+                        commands.Add(each);
+                    }
+                }
+            }
+            return commands.ToString(Formatting.None);
         }
 
         public string BuildFinalDeleteQuery(IEnumerable<string> queries)
@@ -622,10 +632,9 @@ namespace Pelvevel.InfoRetrieval
             parameters["start"] = offset.ToString();
             parameters["rows"] = rows.ToString();
             parameters["wt"] = "json";
-            List<string> allFilters = filters.Concat(postFilters).ToList();
-            for (int i = 0; i < allFilters.Count; i++)
+            for (int i = 0; i < filters.Count; i++)
             {
-                parameters["fq" + (i == 0 ? String.Empty : "#" + i)] = allFilters[i];
+                parameters["fq" + (i == 0 ? String.Empty : "#" + i)] = filters[i];
             }
             if (Fields != null && Fields.Count > 0)
             {
@@ -660,7 +669,7 @@ namespace Pelvevel.InfoRetrieval
             {
                 dynamic statsInfo = stats[i];
                 parameters["stats"] = "true";
-                parameters["stats.field" + (i == 0 ? String.Empty : "#" + i)] = (string)statsInfo.fieldName;
+                parameters["stats.field" + (i == 0 ? String.Empty : "#" + i)] = (string)statsInfo.statsField;
             }
             foreach (KeyValuePair<string, string> group in GroupingParameter ?? new Dictionary<string, string>())
             {
@@ -722,9 +731,9 @@ namespace Pelvevel.InfoRetrieval
                 {
                     query = BuildGraphQueryParameter("PARENT_GUID", "CV_OBJECT_GUID", query, true, (string)command["filter"]);
                 }
-                foreach (string id in MatchingIds(host, query))
+                foreach (JProperty key in MatchingKeys(host, query))
                 {
-                    JObject change = new JObject(new JProperty(PrimaryKeys[0], id));
+                    JObject change = new JObject(key);
                     foreach (JProperty field in doc.Properties())
                     {
                         change[field.Name] = field.Value is JObject ? field.Value : new JObject(new JProperty("set", field.Value));
@@ -739,11 +748,15 @@ namespace Pelvevel.InfoRetrieval
             return docs.Count;
         }
 
-        private List<string> MatchingIds(HostInfo host, string query)
+        /// <summary>
+        /// The key of each document the query matches: the server's id field where documents carry
+        /// one, else the layer's primary key.
+        /// </summary>
+        private List<JProperty> MatchingKeys(HostInfo host, string query)
         {
-            Dictionary<string, string> parameters = new Dictionary<string, string> { { "q", query }, { "fl", PrimaryKeys[0] }, { "rows", int.MaxValue.ToString() }, { "wt", "json" } };
+            Dictionary<string, string> parameters = new Dictionary<string, string> { { "q", query }, { "fl", "id," + PrimaryKeys[0] }, { "rows", int.MaxValue.ToString() }, { "wt", "json" } };
             JArray docs = Send(HttpMethod.Post, host.BaseUrl + "/select", parameters, null)["response"]?["docs"] as JArray;
-            return (docs ?? new JArray()).Select(d => (string)d[PrimaryKeys[0]]).Where(id => id != null).ToList();
+            return (docs ?? new JArray()).OfType<JObject>().Select(d => d.Property("id") ?? d.Property(PrimaryKeys[0])).Where(k => k != null).Select(k => new JProperty(k.Name, k.Value)).ToList();
         }
 
         private static string UpdateParameters(Dictionary<string, string> parameters)
