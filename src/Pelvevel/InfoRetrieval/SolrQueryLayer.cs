@@ -32,7 +32,7 @@ namespace Pelvevel.InfoRetrieval
 
         private class FacetRequest
         {
-            public object Filter;
+            public string Prefix;
             public int Offset;
             public int Count = -1;
             public int SortOrder;
@@ -268,14 +268,21 @@ namespace Pelvevel.InfoRetrieval
             AddFacet((string)facet.name, null, (int)facet.offset, (int)facet.count, 0);
         }
 
+        /// <summary>
+        /// The filter is a string parameter: a non-empty name keeps only values starting with it,
+        /// a positive count limits the values returned.
+        /// </summary>
         public void AddFacet(string field, object filter)
         {
-            AddFacet(field, filter, 0, -1, 0);
+            dynamic parameter = filter;
+            AddFacet(field, filter, 0, filter == null ? -1 : (int)parameter.count, 0);
         }
 
         public void AddFacet(string field, object filter, int offset, int count, int sortOrder)
         {
-            facets[field] = new FacetRequest { Filter = filter, Offset = offset, Count = count, SortOrder = sortOrder };
+            dynamic parameter = filter;
+            string prefix = filter == null ? null : (string)parameter.name;
+            facets[field] = new FacetRequest { Prefix = prefix, Offset = offset, Count = count > 0 ? count : -1, SortOrder = sortOrder };
         }
 
         public void RemoveFacet(string field)
@@ -659,6 +666,11 @@ namespace Pelvevel.InfoRetrieval
                     parameters["f." + facet.Key + ".facet.offset"] = facet.Value.Offset.ToString();
                     parameters["f." + facet.Key + ".facet.limit"] = facet.Value.Count.ToString();
                     parameters["f." + facet.Key + ".facet.mincount"] = "1";
+                    parameters["f." + facet.Key + ".facet.sort"] = facet.Value.SortOrder == 0 ? "count" : "index";
+                    if (!String.IsNullOrEmpty(facet.Value.Prefix))
+                    {
+                        parameters["f." + facet.Key + ".facet.prefix"] = facet.Value.Prefix;
+                    }
                     if (facetMethods.TryGetValue(facet.Key, out string method))
                     {
                         parameters["f." + facet.Key + ".facet.method"] = method;
