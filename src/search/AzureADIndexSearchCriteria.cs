@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 
 using AppMsg;
 using IdxMetadataMsg;

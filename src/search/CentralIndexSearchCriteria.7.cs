@@ -8,7 +8,7 @@ namespace com.pelvevel.biz.search
     using Pelvevel.InfoRetrieval;
     using DM2ContentIndexingMsg;
     using DM2WebLib;
-    using Pelvevel.InfoRetrieval.Constants;
+    using static Pelvevel.InfoRetrieval.Constants;
     using DM2WebLib.Utils;
     using DM2WebLib.CustomGen;
     using AppMsg;

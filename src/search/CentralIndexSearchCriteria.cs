@@ -8,7 +8,7 @@ using VelviVio.search;
 using DM2WebLib.Exports;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using DM2WebLib;
 using DM2WebDB;
 using com.pelvevel.biz.models.search;

@@ -1,5 +1,5 @@
 using AppMsg;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using DM2WebDB;
 using DM2WebLib;
 using DM2WebLib.Utils;

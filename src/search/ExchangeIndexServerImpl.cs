@@ -1,4 +1,4 @@
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using CVIRPlugin.Models;
 using CVManagedLoggerStandard;
 using System;

@@ -1,5 +1,5 @@
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebDB.sea;

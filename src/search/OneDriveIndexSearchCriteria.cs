@@ -6,7 +6,7 @@ namespace com.pelvevel.biz.search
     using System.Text;
     using System.Security.Cryptography;
     using Pelvevel.InfoRetrieval;
-    using Pelvevel.InfoRetrieval.Constants;
+    using static Pelvevel.InfoRetrieval.Constants;
     using Pelvevel.Utils;
     using CV.WebLib.Constants;
     using DM2ContentIndexingMsg;

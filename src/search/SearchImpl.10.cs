@@ -1,7 +1,7 @@
 using DM2WebLib;
 using DM2WebLib.Utils;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using System;
 using System.Diagnostics;
 using System.IO;

@@ -1,5 +1,5 @@
 using System;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using DM2ContentIndexingMsg;
 using DM2ContentIndexingService.SolrServiceHandler.SearchCriteria;
 using DM2ContentIndexingService.SolrServiceHandler.Utils;

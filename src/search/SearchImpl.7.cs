@@ -9,7 +9,7 @@ using DM2WebLib.Search;
 using DM2WebDB;
 using System.Threading.Tasks;
 using DM2WebCache = DM2WebLib.DM2Cache.CacheImpl;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using DM2ContentIndexingDataContract;
 using ScriptDrivenAPI;
 using com.pelvevel.biz.legacy;

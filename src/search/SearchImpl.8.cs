@@ -10,7 +10,7 @@ using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.vs.content;
 using com.pelvevel.biz.vs.index;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;

@@ -1,5 +1,5 @@
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using DM2WebLib.CustomGen;
 using DMContentIndexingMsg;
 using DMCVMsgMgmt;

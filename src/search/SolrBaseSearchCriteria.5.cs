@@ -12,7 +12,7 @@ using com.pelvevel.biz.legacy;
 using CVLib.CVNetworkingLib.cvwrappers;
 using DbAccess;
 
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using Pelvevel.InfoRetrieval;
 
 namespace com.pelvevel.biz.search

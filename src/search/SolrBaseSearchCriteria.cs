@@ -18,7 +18,7 @@ using DM2WebLib;
 using DM2WebLib.Utils;
 
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
 using Newtonsoft.Json;

@@ -16,7 +16,7 @@ using System.Threading.Tasks;
 
 using SearchParam = System.Collections.Generic.Dictionary<string, string>;
 using System.IO;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.Utils;
 using com.pelvevel.biz.common;

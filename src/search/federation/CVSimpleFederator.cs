@@ -1,6 +1,6 @@
 using Amib.Threading;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
 using DM2WebLib;

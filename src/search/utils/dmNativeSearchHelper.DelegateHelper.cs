@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;
 using com.pelvevel.biz.search;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 
 namespace com.pelvevel.biz.search.utils
 {

@@ -1,9 +1,12 @@
-namespace Pelvevel.InfoRetrieval.Constants
+namespace Pelvevel.InfoRetrieval
 {
-    public enum DataTypeEnum
+    public partial class Constants
     {
-        VM_DATA_INDEXING,
-        VM_DATA_FOLDER,
-        DataTypeDynamic365
+        public enum DataTypeEnum
+        {
+            VM_DATA_INDEXING,
+            VM_DATA_FOLDER,
+            DataTypeDynamic365
+        }
     }
 }

@@ -1,13 +1,16 @@
-namespace Pelvevel.InfoRetrieval.Constants
+namespace Pelvevel.InfoRetrieval
 {
-    /// <summary>
-    /// Names of the filter groups a search criterion belongs to.
-    /// </summary>
-    public static class FilterCriteriaGroup
+    public partial class Constants
     {
-        public const string COMMON = "COMMON";
-        public const string EMAIL = "EMAIL";
-        public const string FILESYSTEM = "FILESYSTEM";
-        public const string SECURITY = "SECURITY";
+        /// <summary>
+        /// Names of the filter groups a search criterion belongs to.
+        /// </summary>
+        public static class FilterCriteriaGroup
+        {
+            public const string COMMON = "COMMON";
+            public const string EMAIL = "EMAIL";
+            public const string FILESYSTEM = "FILESYSTEM";
+            public const string SECURITY = "SECURITY";
+        }
     }
 }

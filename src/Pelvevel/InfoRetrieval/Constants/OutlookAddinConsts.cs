@@ -1,12 +1,15 @@
-namespace Pelvevel.InfoRetrieval.Constants
+namespace Pelvevel.InfoRetrieval
 {
-    public static class OutlookAddinConsts
+    public partial class Constants
     {
-        public enum SyncVersion
+        public static class OutlookAddinConsts
         {
-            V1 = 1,
-            V2 = 2,
-            SYNC_V2 = V2
+            public enum SyncVersion
+            {
+                V1 = 1,
+                V2 = 2,
+                SYNC_V2 = V2
+            }
         }
     }
 }

@@ -1,13 +1,16 @@
-namespace Pelvevel.InfoRetrieval.Constants
+namespace Pelvevel.InfoRetrieval
 {
-    public enum RequestType
+    public partial class Constants
     {
-        select,
-        ReqFacet,
-        CREATECORE,
-        DELETECORE,
-        MANAGEDS,
-        GETJDBCDRIVERS,
-        SCHEDULE
+        public enum RequestType
+        {
+            select,
+            ReqFacet,
+            CREATECORE,
+            DELETECORE,
+            MANAGEDS,
+            GETJDBCDRIVERS,
+            SCHEDULE
+        }
     }
 }

@@ -1,10 +1,13 @@
-namespace Pelvevel.InfoRetrieval.Constants
+namespace Pelvevel.InfoRetrieval
 {
-    /// <summary>
-    /// Content-indexing state of a document (the CISTATE field).
-    /// </summary>
-    public enum SearchCIStatus
+    public partial class Constants
     {
-        CI_STATE_SUCCESS = 1
+        /// <summary>
+        /// Content-indexing state of a document (the CISTATE field).
+        /// </summary>
+        public enum SearchCIStatus
+        {
+            CI_STATE_SUCCESS = 1
+        }
     }
 }

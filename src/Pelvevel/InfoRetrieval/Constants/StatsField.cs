@@ -1,11 +1,14 @@
-namespace Pelvevel.InfoRetrieval.Constants
+namespace Pelvevel.InfoRetrieval
 {
-    /// <summary>
-    /// Index fields that statistics are asked on.
-    /// </summary>
-    public static class StatsField
+    public partial class Constants
     {
-        public const string sizeField = "SIZEINKB";
-        public const string ciStatus = "CISTATE";
+        /// <summary>
+        /// Index fields that statistics are asked on.
+        /// </summary>
+        public static class StatsField
+        {
+            public const string sizeField = "SIZEINKB";
+            public const string ciStatus = "CISTATE";
+        }
     }
 }

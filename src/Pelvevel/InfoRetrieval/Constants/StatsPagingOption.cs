@@ -1,7 +1,10 @@
-namespace Pelvevel.InfoRetrieval.Constants
+namespace Pelvevel.InfoRetrieval
 {
-    public static class StatsPagingOption
+    public partial class Constants
     {
-        public const string descending = "desc";
+        public static class StatsPagingOption
+        {
+            public const string descending = "desc";
+        }
     }
 }

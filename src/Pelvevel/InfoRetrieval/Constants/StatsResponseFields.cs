@@ -1,11 +1,14 @@
-namespace Pelvevel.InfoRetrieval.Constants
+namespace Pelvevel.InfoRetrieval
 {
-    /// <summary>
-    /// Names of the values a statistics answer carries per field.
-    /// </summary>
-    public static class StatsResponseFields
+    public partial class Constants
     {
-        public const string responseCount = "count";
-        public const string responseSum = "sum";
+        /// <summary>
+        /// Names of the values a statistics answer carries per field.
+        /// </summary>
+        public static class StatsResponseFields
+        {
+            public const string responseCount = "count";
+            public const string responseSum = "sum";
+        }
     }
 }

@@ -5,7 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using AppMsg;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.search;
 using CvEntitiesMsg;

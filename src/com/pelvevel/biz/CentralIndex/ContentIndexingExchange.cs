@@ -1,4 +1,4 @@
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using DM2ContentIndexingMsg;
 using CvEntitiesMsg;
 using Newtonsoft.Json;
