@@ -24,7 +24,7 @@ namespace Pelvevel.InfoRetrieval
         public ExportSummaryInput summaryInfo;
         public Dictionary<string, ValueConverter.ValueConverterInput> convertFields;
         public Dictionary<string, ValueConverter.ValueConverterInput> transformFields;
-        public object reportWriter;
+        public ReportWriter reportWriter;
         public StreamWriter commentsWriterfile;
     }
 }

@@ -573,6 +573,10 @@ namespace Pelvevel.InfoRetrieval
             return new CVImportIndexResp();
         }
 
+        /// <summary>
+        /// Reads the documents the query matches (all of them through the export handler when no
+        /// page is given) and writes them with the export's report writer, when it has one.
+        /// </summary>
         public CVStream Export(string query, ulong rows, ulong offset, ExportResultsInput exportInput)
         {
             Dictionary<string, string> parameters = SelectParameters(query, rows, offset);
@@ -585,7 +589,21 @@ namespace Pelvevel.InfoRetrieval
             {
                 parameters["sort"] = PrimaryKeys[0] + " asc";
             }
-            return new CVStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + handler, parameters)));
+            string text = SendText(HttpMethod.Post, Host().BaseUrl + handler, parameters);
+            List<JObject> docs = ((JObject.Parse(text)["response"]?["docs"] as JArray) ?? new JArray()).OfType<JObject>().ToList();
+            ExportStream stream = new ExportStream(Encoding.UTF8.GetBytes(text)) { TotalRecordsRead = docs.Count };
+            ReportWriter writer = exportInput?.reportWriter;
+            if (writer != null)
+            {
+                IList<string> fields = exportInput.fields ?? (IList<string>)Fields ?? docs.SelectMany(d => d.Properties().Select(p => p.Name)).Distinct().ToList();
+                foreach (JObject doc in docs)
+                {
+                    writer.WriteDocument(doc, fields);
+                }
+                writer.Close();
+                stream.OutputFiles.AddRange(writer.WrittenFiles);
+            }
+            return stream;
         }
 
         public IStreamLayer GetStream(string query)
