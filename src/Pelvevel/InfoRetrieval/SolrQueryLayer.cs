@@ -665,13 +665,17 @@ namespace Pelvevel.InfoRetrieval
             {
                 parameters["fl"] = String.Join(",", Fields);
             }
-            if (SortFields != null && SortFields.Count > 0)
+            if (SortFields != null && SortFields.Count > 0 && !ExtendedSearchParameters.ContainsKey(Constants.ExtendedParams.DISABLE_SORT.ToString()))
             {
                 parameters["sort"] = String.Join(",", SortFields.Select(s => s.Key + (s.Value == 0 ? " asc" : " desc")));
             }
             if (EnableHighlighting)
             {
                 parameters["hl"] = "true";
+                if (ExtendedSearchParameters.TryGetValue(Constants.ExtendedParams.HIGHLIGHT_FIELDS.ToString(), out List<string> highlightFields) && highlightFields != null)
+                {
+                    parameters["hl.fl"] = String.Join(",", highlightFields);
+                }
             }
             if (facets.Count > 0)
             {
@@ -701,11 +705,7 @@ namespace Pelvevel.InfoRetrieval
                 parameters["stats"] = "true";
                 parameters["stats.field" + (i == 0 ? String.Empty : "#" + i)] = (string)statsInfo.statsField;
             }
-            foreach (KeyValuePair<string, string> group in GroupingParameter ?? new Dictionary<string, string>())
-            {
-                parameters["group"] = "true";
-                parameters["group." + group.Key.Replace("GROUP_", String.Empty).ToLowerInvariant().Replace("_", ".")] = group.Value;
-            }
+            AddGrouping(parameters);
             if (Languages != null && Languages.Count > 0)
             {
                 parameters["lang"] = String.Join(",", Languages);
@@ -715,6 +715,38 @@ namespace Pelvevel.InfoRetrieval
                 parameters["timeAllowed"] = QueryTimeoutInMS.ToString();
             }
             return parameters;
+        }
+
+        /// <summary>
+        /// Grouping by a field, its groups ordered and limited as the grouping parameters say; the
+        /// answer comes back flat or as one simple document list.
+        /// </summary>
+        private void AddGrouping(Dictionary<string, string> parameters)
+        {
+            Dictionary<string, string> grouping = GroupingParameter ?? new Dictionary<string, string>();
+            if (!grouping.TryGetValue("GROUP_RESULTS_BY", out string field) || String.IsNullOrEmpty(field))
+            {
+                return;
+            }
+            parameters["group"] = "true";
+            parameters["group.field"] = field;
+            parameters["group.format"] = "simple";
+            if (grouping.TryGetValue("SORT_GROUPS_BY", out string sort) && !String.IsNullOrEmpty(sort))
+            {
+                parameters["group.sort"] = sort + " " + (grouping.TryGetValue("SORT_ORDER_GROUPS_BY", out string order) && !String.IsNullOrEmpty(order) ? order : "asc");
+            }
+            if (grouping.TryGetValue("GROUP_LIMIT", out string limit))
+            {
+                parameters["group.limit"] = limit;
+            }
+            if (grouping.TryGetValue("GROUP_FACETS", out string groupFacets))
+            {
+                parameters["group.facet"] = groupFacets;
+            }
+            if (grouping.TryGetValue("GROUP_FLAT_RESULTS", out string flat))
+            {
+                parameters["group.main"] = flat;
+            }
         }
 
         private JObject Select(string query, ulong rows, ulong offset)
@@ -916,12 +948,13 @@ namespace Pelvevel.InfoRetrieval
         }
 
         /// <summary>
-        /// Each document becomes a result item carrying every returned field as a name/value pair.
+        /// Each document (of the flat list or of the grouped one) becomes a result item carrying
+        /// every returned field as a name/value pair.
         /// </summary>
         private static CVSearchResp ToSearchResponse(JObject answer)
         {
             CVSearchResp response = new CVSearchResp();
-            JToken result = answer["response"];
+            JToken result = answer["response"] ?? (answer["grouped"] as JObject)?.Properties().FirstOrDefault()?.Value["doclist"];
             response.proccessingInfo = new SearchProcessingInfo { totalHits = (int)((long?)result?["numFound"] ?? 0) };
             response.searchResult = new GResultItems { resultItem = new List<GResultItem>() };
             foreach (JObject doc in (result?["docs"] as JArray ?? new JArray()).OfType<JObject>())
