@@ -95,6 +95,7 @@ namespace Pelvevel.InfoRetrieval
         CVSearchResp DeleteVersions(string deleteString, Dictionary<string, string> parameters);
         void Commit();
         bool DeleteCore(string coreName, bool deleteIndex, bool deleteDataDir);
+        CVInfoRetrievalService.DataContract.SchemaInfo GetSchema();
         CVImportIndexResp ImportIndex(string query, Dictionary<string, string> handlerParams, Dictionary<ImportIndexParams, object> importParams);
 
         CVStream Export(string query, ulong rows, ulong offset, ExportResultsInput exportInput);

@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using CVInfoRetrievalService.DataContract;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
 using Newtonsoft.Json;
@@ -550,6 +551,60 @@ namespace Pelvevel.InfoRetrieval
             string url = String.Format("{0}?action=UNLOAD&core={1}&deleteIndex={2}&deleteDataDir={3}&wt=json", admin, Uri.EscapeDataString(coreName),
                 deleteIndex.ToString().ToLower(), deleteDataDir.ToString().ToLower());
             return Send(HttpMethod.Get, url, null, null)["error"] == null;
+        }
+
+        /// <summary>
+        /// The core's fields: from the index reader (luke) when asked, else from the schema API. Custom
+        /// fields recorded for the data source appear even before a document carries them.
+        /// </summary>
+        public SchemaInfo GetSchema()
+        {
+            SchemaInfo schema = new SchemaInfo { SchemaField = new Dictionary<string, SchemaFieldInfo>(), solrCopyfield = new List<SolrCopyField>() };
+            if (GetSchemaUsingLuke)
+            {
+                JObject answer = Send(HttpMethod.Get, Host().BaseUrl + "/admin/luke?wt=json&numTerms=0", null, null);
+                foreach (JProperty field in ((answer["fields"] as JObject) ?? new JObject()).Properties())
+                {
+                    string flags = (string)field.Value["schema"] ?? String.Empty;
+                    schema.SchemaField[field.Name] = new SchemaFieldInfo
+                    {
+                        Name = field.Name,
+                        Type = (string)field.Value["type"],
+                        IsIndexed = flags.Contains('I'),
+                        IsStored = flags.Contains('S'),
+                        IsDocValueEnabled = flags.Contains('D'),
+                        IsMultiValued = flags.Contains('M'),
+                        IsDynamicField = field.Value["dynamicBase"] != null
+                    };
+                }
+            }
+            else
+            {
+                JObject answer = Send(HttpMethod.Get, Host().BaseUrl + "/schema?wt=json", null, null);
+                JToken definition = answer["schema"] ?? new JObject();
+                foreach (JObject field in (definition["fields"] as JArray ?? new JArray()).OfType<JObject>().Concat((definition["dynamicFields"] as JArray ?? new JArray()).OfType<JObject>()))
+                {
+                    string name = (string)field["name"];
+                    schema.SchemaField[name] = new SchemaFieldInfo
+                    {
+                        Name = name,
+                        Type = (string)field["type"],
+                        IsIndexed = (bool?)field["indexed"] ?? true,
+                        IsStored = (bool?)field["stored"] ?? true,
+                        IsDocValueEnabled = (bool?)field["docValues"] ?? false,
+                        IsMultiValued = (bool?)field["multiValued"] ?? false,
+                        IsDynamicBase = name.Contains('*')
+                    };
+                }
+                schema.solrCopyfield = (definition["copyFields"] as JArray ?? new JArray()).Select(c => new SolrCopyField { SourceField = (string)c["source"], DestField = (string)c["dest"] }).ToList();
+                schema.DefaultSearchFieldName = (string)definition["defaultSearchField"];
+            }
+            foreach (string custom in (CustomFieldName ?? new List<string>()).Where(c => !schema.SchemaField.ContainsKey(c)))
+            {
+                schema.SchemaField[custom] = new SchemaFieldInfo { Name = custom, Type = "string", IsIndexed = true, IsStored = true };
+            }
+            schema.SolrFieldDataType = schema.SchemaField.Values.Select(f => f.Type).Where(t => t != null).Distinct().ToList();
+            return schema;
         }
 
         /// <summary>
