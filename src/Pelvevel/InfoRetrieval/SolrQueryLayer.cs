@@ -999,7 +999,7 @@ namespace Pelvevel.InfoRetrieval
 
         private static CVSearchResp ToUpdateResponse(int updated)
         {
-            return new CVSearchResp { proccessingInfo = new SearchProcessingInfo { updatedRows = updated } };
+            return new CVSearchResp { proccessingInfo = new GProcessingInfo { updatedRows = updated } };
         }
 
         /// <summary>
@@ -1010,7 +1010,7 @@ namespace Pelvevel.InfoRetrieval
         {
             CVSearchResp response = new CVSearchResp();
             JToken result = answer["response"] ?? (answer["grouped"] as JObject)?.Properties().FirstOrDefault()?.Value["doclist"];
-            response.proccessingInfo = new SearchProcessingInfo { totalHits = (int)((long?)result?["numFound"] ?? 0) };
+            response.proccessingInfo = new GProcessingInfo { totalHits = (int)((long?)result?["numFound"] ?? 0) };
             response.searchResult = new GResultItems { resultItem = new List<GResultItem>() };
             foreach (JObject doc in (result?["docs"] as JArray ?? new JArray()).OfType<JObject>())
             {
