@@ -119,9 +119,17 @@ namespace Pelvevel.InfoRetrieval
 
         #region Query building
 
+        /// <summary>
+        /// The query as one clause: in parentheses, or as a nested query when it starts with local
+        /// parameters ({!graph ...}), which may only open a query.
+        /// </summary>
         public string BuildQuery(string query)
         {
-            return String.IsNullOrWhiteSpace(query) ? "*:*" : "(" + query + ")";
+            if (String.IsNullOrWhiteSpace(query))
+            {
+                return "*:*";
+            }
+            return query.StartsWith("{!") ? "_query_:" + Quote(query) : "(" + query + ")";
         }
 
         public string BuildQuery(string query, QueryOperator op)
