@@ -26,8 +26,8 @@ namespace com.pelvevel.biz.Ediscovery
 
             try
             {
-                com.pelvevel.biz.sea.SearchHandler handlerS = new com.pelvevel.biz.sea.SearchHandler();
-                com.pelvevel.biz.sea.DatasourceHandler dhlr = new com.pelvevel.biz.sea.DatasourceHandler();
+                global::com.pelvevel.biz.sea.SearchHandler handlerS = new global::com.pelvevel.biz.sea.SearchHandler();
+                global::com.pelvevel.biz.sea.DatasourceHandler dhlr = new global::com.pelvevel.biz.sea.DatasourceHandler();
 
                 if (handlerInfos != null && handlerInfos.Count > 0)
                 {
@@ -452,13 +452,6 @@ namespace com.pelvevel.biz.Ediscovery
 
                 AuditEDiscovery(userId, 9515, taskId, taskName, EDiscoveryAudit.EDiscoveryOperationType.Create);
             }
-        }
-
-        private class Investigator
-        {
-            public string Id { get; set; }
-            public string GUID { get; set; }
-            public string Name { get; set; }
         }
 
         /// <summary>

@@ -11,7 +11,7 @@ namespace com.pelvevel.biz.search
     using DataManagementMsg = CVMessaging.DataManagementMsg;
     using Pelvevel.Utils;
     using DM2Schema;
-    using com.pelvevel.biz.legacy;
+    using global::com.pelvevel.biz.legacy;
     using DM2WebDB;
 
     public abstract partial class SolrBaseSearchCriteria: BaseSearchCriteria

@@ -1,0 +1,10 @@
+namespace CVGuiDataContract
+{
+    public enum Mode
+    {
+        HOME,
+        SEARCH,
+        ADVANCED_SEARCH,
+        EDISCOVERY
+    }
+}

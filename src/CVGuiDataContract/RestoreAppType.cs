@@ -1,0 +1,8 @@
+namespace CVGuiDataContract
+{
+    public enum RestoreAppType
+    {
+        NON_WBA,
+        WBA
+    }
+}

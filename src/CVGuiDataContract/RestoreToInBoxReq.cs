@@ -1,0 +1,10 @@
+namespace CVGuiDataContract
+{
+    public class RestoreToInBoxReq
+    {
+        public string aliasName;
+        public int clientId;
+        public string smtpAddress;
+        public string userName;
+    }
+}

@@ -1,0 +1,11 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class ComplianceDirector
+    {
+        public ComplianceSelection complianceSteps;
+        public EventOperation eventOper;
+        public ComplianceOptions options;
+        public long restoreFlags;
+        public string userId;
+    }
+}

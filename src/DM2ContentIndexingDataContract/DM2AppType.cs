@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum DM2AppType
+    {
+        LiveBrowse,
+        OfficeOnline
+    }
+}

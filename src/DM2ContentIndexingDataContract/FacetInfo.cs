@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class FacetInfo
+    {
+        public int count;
+        public string name;
+    }
+}

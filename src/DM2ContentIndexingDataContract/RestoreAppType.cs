@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum RestoreAppType
+    {
+        NON_WBA,
+        WBA
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class WebServiceLoginResp
+    {
+        public Error error;
+        public bool status;
+    }
+}

@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum eGroupingField
+    {
+        RESULT_SET,
+        message,
+        thread
+    }
+}

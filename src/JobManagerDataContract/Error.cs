@@ -1,0 +1,8 @@
+namespace JobManagerDataContract
+{
+    public class Error
+    {
+        public int errorCode;
+        public string errLogMessage;
+    }
+}

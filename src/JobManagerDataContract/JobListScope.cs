@@ -1,0 +1,10 @@
+namespace JobManagerDataContract
+{
+    public enum JobListScope
+    {
+        ALL_CELLS,
+        OWNED,
+        REQUEST_GROUP_JOBS,
+        active
+    }
+}

@@ -1,0 +1,8 @@
+namespace JobManagerDataContract
+{
+    public enum JobOperation
+    {
+        RESUME,
+        STOP
+    }
+}

@@ -1,0 +1,9 @@
+namespace JobManagerDataContract
+{
+    public enum SortDir
+    {
+        ASCENDING,
+        DESC,
+        ORDER_BY_DESCENDING
+    }
+}
