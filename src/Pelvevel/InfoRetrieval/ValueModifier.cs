@@ -1,5 +1,3 @@
-using DM2ContentIndexingMsg;
-
 namespace Pelvevel.InfoRetrieval
 {
     public class ValueModifier

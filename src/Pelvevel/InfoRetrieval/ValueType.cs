@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using DM2ContentIndexingMsg;
 
 namespace Pelvevel.InfoRetrieval
 {

@@ -1,0 +1,10 @@
+namespace Pelvevel.InfoRetrieval
+{
+    /// <summary>
+    /// Data type of search values and their modifiers; numbered as the message's value types it is cast from.
+    /// </summary>
+    public enum ValueDataType
+    {
+        TYPE_STRING = 0
+    }
+}
