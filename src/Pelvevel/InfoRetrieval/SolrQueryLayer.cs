@@ -769,6 +769,14 @@ namespace Pelvevel.InfoRetrieval
                 parameters["stats.field" + (i == 0 ? String.Empty : "#" + i)] = (string)statsInfo.statsField;
             }
             AddGrouping(parameters);
+            if (EnableSpellCheck)
+            {
+                parameters["spellcheck"] = "true";
+            }
+            if (IsPartialResultsAllowd)
+            {
+                parameters["shards.tolerant"] = "true";
+            }
             if (Languages != null && Languages.Count > 0)
             {
                 parameters["lang"] = String.Join(",", Languages);
