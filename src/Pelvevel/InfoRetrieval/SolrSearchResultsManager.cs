@@ -62,6 +62,7 @@ namespace Pelvevel.InfoRetrieval
                 }
                 string query = !String.IsNullOrWhiteSpace(context.RawQuery) ? context.RawQuery : criteria.keyword;
                 CVSearchResp answer = layer.Execute(query, (ulong)Math.Max(processing.PageSize, 0), processing.ResultOffset);
+                CVInfoRetrievalModule.Recorder.Record("Engine {0}: query [{1}] found {2}", Name, query, answer.proccessingInfo.totalHits);
                 LastErrorCode = 0;
                 LastErrorMessage = null;
                 return new IRResultCollection
