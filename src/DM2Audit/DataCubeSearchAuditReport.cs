@@ -13,7 +13,6 @@ using System.Collections.Specialized;
 using System.Web;
 using System.Linq;
 using com.pelvevel.biz.security;
-using com.pelvevel.globalparam;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.Serialization;

@@ -3,7 +3,6 @@ using DM2WebLib.Utils;
 using System;
 using System.Collections.Generic;
 using com.pelvevel.biz.security;
-using com.pelvevel.globalparam;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib.CVStruct;

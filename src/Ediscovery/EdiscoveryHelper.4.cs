@@ -10,7 +10,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using User = com.pelvevel.search.user.User;
 using AdvanceSearchHelper = cvEdiscoveryResultsCore.search.AdvanceSearchHelper;
 using cacheAlias = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.cacheAlias;
 using filter = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.filter;

@@ -27,7 +27,6 @@ using CvASCoreMsg;
 using CvAuthMsg;
 using Newtonsoft.Json;
 using com.pelvevel.biz.sea;
-using com.pelvevel.cg3remote;
 using System.Web;
 
 #endregion

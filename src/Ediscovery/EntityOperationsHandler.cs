@@ -1,6 +1,5 @@
 using System;
 using CvEntitiesMsg;
-using com.pelvevel.app.buslogic;
 using static DM2WebDB.sea.dbSearchHandler;
 
 namespace com.pelvevel.biz.Ediscovery

@@ -1,11 +1,8 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using com.pelvevel.messages.AppMsg;
 using DM2AppMgrWrapper.CvXmlManagedMsg;
 using DM2WebDB;
-using MiscMsg = com.pelvevel.message.AppMsgNS.MiscMsg;
-using DCubeMsg = com.pelvevel.message.DataSourceMsg.DCubeMsg;
 using AppSecurity = com.pelvevel.biz.Security;
 using eDiscoveryAudit = com.pelvevel.biz.DM2Audit.EDiscoveryAudit;
 using DM2WebDB.WebReports;

@@ -9,7 +9,6 @@ using System.Security.Cryptography.X509Certificates;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebDB.sea;
-using Pelvevel.InfoRetrieval.Enums;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.sea;
 using Pelvevel.InfoRetrieval;

@@ -1,23 +1,13 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using com.pelvevel.dataIndexing.utils;
-using pelvevel.core.interfaces;
-using com.pelvevel.Interfaces.EmailGovernor;
-using com.pelvevel.Interfaces;
-using ContentIndexing = Pelvevel.Modules.DynamicIndexing.ContentIndexing;
 using com.pelvevel.constants;
-using CvCore = Pelvevel.Core;
-using CvInfra = Pelvevel.Core.Infra;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
-using JobManagerInterface = Pelvevel.Modules.JobManager.Interface;
-using Pelvevel.Core.Infra.TransferObjects.ExceptionHandling;
 using DM2ContentIndexingMsg;
 using System.Threading.Tasks;
 using DM2WebDB = CVDM2WebDB;
 using CvEntityMgrMsg = CvEntitiesMsg;
-using DM2Db = com.pelvevel.dataService.database;
 
 namespace com.pelvevel.biz.sea
 {/// <summary>

@@ -13,6 +13,7 @@ using DM2Cache = DM2WebLib.DM2Cache;
 using DM2WebDB;
 using DM2WebLib.Security;
 using System.Collections;
+using CVStream = Pelvevel.InfoRetrieval.CVStream;
 
 
 namespace com.pelvevel.biz.search

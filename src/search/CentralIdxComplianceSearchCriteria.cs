@@ -1,10 +1,7 @@
 using DM2ContentIndexingMsg;
 using System.Xml.Serialization;
-using Pelvevel.SearchEngine;
-using Pelvevel.SearchIndex.Common;
 using Pelvevel.Utils;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Requests;
 using DM2WebService;
 using DM2WebLib;
 using System.Linq.Expressions;

@@ -4,11 +4,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Pelvevel.InfoRetrieval.InputMessages.Files;
 using com.pelvevel.biz.legacy;
-using com.pelvevel.dm2w.lib;
 using DM2ContentIndexingMsg;
-using HPUtils = Pelvevel.InfoRetrieval.HPUtils;
 using System.Web;
 
 namespace com.pelvevel.biz.search {

@@ -1,13 +1,11 @@
 using System;
 using System.Collections.Generic;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Requests;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
 using DM2WebService;
 using DM2ContentIndexingMsg;
 using System.Xml.Serialization;
-using DataUtils = Pelvevel.Crypto.DataUtils;
 
 namespace com.pelvevel.biz.search
 {

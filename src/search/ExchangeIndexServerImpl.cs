@@ -1,6 +1,4 @@
-using Pelvevel.InfoRetrieval.Constants;
-using Pelvevel.Security.WebAuthentication;
-using CVIRConstantsCore;
+using static Pelvevel.InfoRetrieval.Constants;
 using CVIRPlugin.Models;
 using CVManagedLoggerStandard;
 using System;

@@ -2,7 +2,6 @@ using com.pelvevel.biz.common;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.legacy;
 
-using PelvevelWebLib;
 
 using CvDotNetCoreStub;
 
@@ -19,7 +18,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 
 using XmlManagedMsg;
 

@@ -1,13 +1,12 @@
 using DM2WebLib;
 using DM2WebLib.Utils;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using Pelvevel.Utils.Logger;
 using com.pelvevel.biz.dataService;
 using Pelvevel.Utils;
 using DM2WebDB;
@@ -17,7 +16,6 @@ using DM2WebLib.DM2Cache;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.export;
 using com.pelvevel.biz.legacy;
-using Pelvevel.Utils.Logger.Core;
 using com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.IndexStats;
 using com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention;
 

@@ -7,17 +7,11 @@ namespace com.pelvevel.biz.search
     using Pelvevel.InfoRetrieval;
     using DM2WebLib.DM2Cache;
     using DM2Cache = DM2WebLib.DM2Cache;
-    using global::com.pelvevel.utils;
-    using client = global::com.pelvevel.client;
     using CommonDataServices;
     using System.Data;
     using DataManagementMsg = CVMessaging.DataManagementMsg;
-    using global::com.pelvevel.inf;
     using Pelvevel.Utils;
     using DM2Schema;
-    using global::com.pelvevel.ContentIndexing;
-    using global::com.pelvevel.AppMsgs;
-    using global::com.pelvevel.ErrorMessages;
     using global::com.pelvevel.biz.legacy;
     using DM2WebDB;
 

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.IO;
 using DM2WebLib;
 
 namespace Pelvevel.InfoRetrieval
@@ -23,6 +24,7 @@ namespace Pelvevel.InfoRetrieval
         public ExportSummaryInput summaryInfo;
         public Dictionary<string, ValueConverter.ValueConverterInput> convertFields;
         public Dictionary<string, ValueConverter.ValueConverterInput> transformFields;
-        public object reportWriter;
+        public ReportWriter reportWriter;
+        public StreamWriter commentsWriterfile;
     }
 }

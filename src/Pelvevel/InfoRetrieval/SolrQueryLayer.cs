@@ -4,6 +4,7 @@ using System.IO;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
+using CVInfoRetrievalService.DataContract;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
 using Newtonsoft.Json;
@@ -25,7 +26,6 @@ namespace Pelvevel.InfoRetrieval
         private readonly QueryLayerType layerType;
         private List<HostInfo> hosts = new List<HostInfo>();
         private readonly List<string> filters = new List<string>();
-        private readonly List<string> postFilters = new List<string>();
         private readonly Dictionary<string, FacetRequest> facets = new Dictionary<string, FacetRequest>();
         private readonly List<object> stats = new List<object>();
         private Dictionary<string, string> facetMethods = new Dictionary<string, string>();
@@ -33,7 +33,7 @@ namespace Pelvevel.InfoRetrieval
 
         private class FacetRequest
         {
-            public object Filter;
+            public string Prefix;
             public int Offset;
             public int Count = -1;
             public int SortOrder;
@@ -49,7 +49,6 @@ namespace Pelvevel.InfoRetrieval
             SortFields = source.SortFields;
             ExtendedSearchParameters = source.ExtendedSearchParameters;
             filters.AddRange(source.filters);
-            postFilters.AddRange(source.postFilters);
             ExportMode = exportType;
         }
 
@@ -72,6 +71,8 @@ namespace Pelvevel.InfoRetrieval
         public List<string> PrimaryKeys { get; private set; }
         public bool CacheSolrFilters { get; set; }
         public bool EnableHighlighting { get; set; }
+        public bool GetSchemaUsingLuke { get; set; }
+        public List<string> CustomFieldName { get; set; }
         public bool EnableDefaultFacets { get; set; }
         public bool EnableFacetQuery { get; set; }
         public bool EnableJSONFacets { get; set; }
@@ -102,7 +103,6 @@ namespace Pelvevel.InfoRetrieval
             QueryTimeoutInMS = 60000;
             CacheSolrFilters = true;
             filters.Clear();
-            postFilters.Clear();
             facets.Clear();
             stats.Clear();
             graphPrefix = null;
@@ -119,9 +119,17 @@ namespace Pelvevel.InfoRetrieval
 
         #region Query building
 
+        /// <summary>
+        /// The query as one clause: in parentheses, or as a nested query when it starts with local
+        /// parameters ({!graph ...}), which may only open a query.
+        /// </summary>
         public string BuildQuery(string query)
         {
-            return String.IsNullOrWhiteSpace(query) ? "*:*" : "(" + query + ")";
+            if (String.IsNullOrWhiteSpace(query))
+            {
+                return "*:*";
+            }
+            return query.StartsWith("{!") ? "_query_:" + Quote(query) : "(" + query + ")";
         }
 
         public string BuildQuery(string query, QueryOperator op)
@@ -164,7 +172,7 @@ namespace Pelvevel.InfoRetrieval
             return op == QueryOperator.NOT || op == QueryOperator.AND_NOT ? BuildQuery(term, QueryOperator.NOT) : term;
         }
 
-        public string BuildRangeQuery(string field, string from, string to, bool isLiteral = true, bool isExact = true)
+        public string BuildRangeQuery(string field, string from, string to = "*", bool isLiteral = true, bool isExact = true)
         {
             return String.Format("{0}:[{1} TO {2}]", field, RangeBound(from, isLiteral), RangeBound(to, isLiteral));
         }
@@ -228,16 +236,13 @@ namespace Pelvevel.InfoRetrieval
         {
             if (!String.IsNullOrWhiteSpace(filter))
             {
-                filters.Add(CacheSolrFilters ? filter : "{!cache=false}" + filter);
+                filters.Add(filter);
             }
         }
 
         public void BuildPostQueryFilter(string filter)
         {
-            if (!String.IsNullOrWhiteSpace(filter))
-            {
-                postFilters.Add("{!cache=false cost=200}" + filter);
-            }
+            BuildQueryFilter(filter);
         }
 
         public void BuildPostQueryFilter(string field, IEnumerable<string> values, QueryOperator op)
@@ -250,13 +255,13 @@ namespace Pelvevel.InfoRetrieval
             string nullPolicy = policy == NullPolicy.Collapse ? "collapse" : policy == NullPolicy.NONE ? "ignore" : "expand";
             string collapse = String.Format("{{!collapse field={0} nullPolicy={1}{2}}}", field, nullPolicy,
                 String.IsNullOrEmpty(sortSpec) ? String.Empty : " sort=" + Quote(sortSpec));
-            postFilters.Add(collapse);
+            filters.Add(collapse);
             return collapse;
         }
 
         public string BuildFinalQueryWithFilters(string query)
         {
-            return BuildQuery(new[] { query }.Concat(filters).Concat(postFilters.Where(f => !f.StartsWith("{!collapse"))), QueryOperator.AND);
+            return BuildQuery(new[] { query }.Concat(filters.Where(f => !f.StartsWith("{!collapse"))), QueryOperator.AND);
         }
 
         #endregion
@@ -264,22 +269,29 @@ namespace Pelvevel.InfoRetrieval
         #region Facets and stats
 
         /// <summary>
-        /// Takes a facet request message: its name, offset, count and order.
+        /// Takes a facet request message: its name, offset and count.
         /// </summary>
         public void AddFacet(object facetInfo)
         {
             dynamic facet = facetInfo;
-            AddFacet((string)facet.name, null, (int)facet.offset, (int)facet.count, (int)facet.identity);
+            AddFacet((string)facet.name, null, (int)facet.offset, (int)facet.count, 0);
         }
 
+        /// <summary>
+        /// The filter is a string parameter: a non-empty name keeps only values starting with it,
+        /// a positive count limits the values returned.
+        /// </summary>
         public void AddFacet(string field, object filter)
         {
-            AddFacet(field, filter, 0, -1, 0);
+            dynamic parameter = filter;
+            AddFacet(field, filter, 0, filter == null ? -1 : (int)parameter.count, 0);
         }
 
         public void AddFacet(string field, object filter, int offset, int count, int sortOrder)
         {
-            facets[field] = new FacetRequest { Filter = filter, Offset = offset, Count = count, SortOrder = sortOrder };
+            dynamic parameter = filter;
+            string prefix = filter == null ? null : (string)parameter.name;
+            facets[field] = new FacetRequest { Prefix = prefix, Offset = offset, Count = count > 0 ? count : -1, SortOrder = sortOrder };
         }
 
         public void RemoveFacet(string field)
@@ -312,13 +324,60 @@ namespace Pelvevel.InfoRetrieval
         }
 
         /// <summary>
-        /// An atomic change of one field; an empty value with reset set removes the field.
+        /// A document to add, from its field fragments.
         /// </summary>
-        public string BuildAtomicUpdateQuery(string field, string value, string operation = "", bool reset = true)
+        public string BuildUpdateQuery(IEnumerable<string> fields)
         {
-            JObject change = new JObject();
-            change[String.IsNullOrEmpty(operation) ? "set" : operation] = String.IsNullOrEmpty(value) && reset ? JValue.CreateNull() : new JValue(value);
-            return JsonConvert.SerializeObject(field) + ":" + change.ToString(Formatting.None);
+            return "{" + String.Join(",", fields ?? Enumerable.Empty<string>()) + "}";
+        }
+
+        /// <summary>
+        /// The fields a result item is indexed with: its properties and its content id.
+        /// </summary>
+        public Dictionary<string, string> GetIndexingNameValues(GResultItem item)
+        {
+            Dictionary<string, string> values = new Dictionary<string, string>();
+            foreach (NameValueMap map in item?.customProperties?.nameValues ?? new List<NameValueMap>())
+            {
+                values[map.name] = map.value;
+            }
+            if (!String.IsNullOrEmpty(item?.documentId))
+            {
+                values[PrimaryKeys[0]] = item.documentId;
+            }
+            return values;
+        }
+
+        public string BuildAtomicUpdateQuery(string field, string value)
+        {
+            return BuildAtomicUpdateQuery(field, value, true);
+        }
+
+        /// <summary>
+        /// Sets one field; an empty value with reset set removes the field.
+        /// </summary>
+        public string BuildAtomicUpdateQuery(string field, string value, bool reset)
+        {
+            return AtomicChange(field, "set", String.IsNullOrEmpty(value) && reset ? JValue.CreateNull() : new JValue(value));
+        }
+
+        /// <summary>
+        /// Changes one field with the named operation, or adds the value to it when append is set.
+        /// </summary>
+        public string BuildAtomicUpdateQuery(string field, string value, string operation, bool append = false)
+        {
+            return AtomicChange(field, !String.IsNullOrEmpty(operation) ? operation : append ? "add" : "set", new JValue(value));
+        }
+
+        public string BuildAtomicUpdateQuery(string field, string value, string operation, OperationType operationType)
+        {
+            string change = operationType == OperationType.Add ? "add" : operationType == OperationType.Remove ? "remove" : "set";
+            return AtomicChange(field, !String.IsNullOrEmpty(operation) ? operation : change, new JValue(value));
+        }
+
+        private static string AtomicChange(string field, string operation, JValue value)
+        {
+            return JsonConvert.SerializeObject(field) + ":" + new JObject(new JProperty(operation, value)).ToString(Formatting.None);
         }
 
         public string BuildAtomicUpdateQuery(IEnumerable<string> fields, string matchQuery, bool recursive, bool atomic = true)
@@ -348,9 +407,24 @@ namespace Pelvevel.InfoRetrieval
             return "[" + String.Join(",", (commands ?? Enumerable.Empty<string>()).Where(c => !String.IsNullOrEmpty(c))) + "]";
         }
 
+        /// <summary>
+        /// The documents and commands written one after another, as one update.
+        /// </summary>
         public string BuildFinalUpdateQuery(string command)
         {
-            return BuildFinalAtomicUpdateQuery(new[] { command });
+            JArray commands = new JArray();
+            using (JsonTextReader reader = new JsonTextReader(new StringReader(command ?? String.Empty)) { SupportMultipleContent = true })
+            {
+                while (reader.Read())
+                {
+                    JToken token = JToken.ReadFrom(reader);
+                    foreach (JToken each in token is JArray array ? array : new JArray(token))
+                    {
+                        commands.Add(each);
+                    }
+                }
+            }
+            return commands.ToString(Formatting.None);
         }
 
         public string BuildFinalDeleteQuery(IEnumerable<string> queries)
@@ -398,6 +472,10 @@ namespace Pelvevel.InfoRetrieval
                     counts[(string)values[i]] = (int)values[i + 1];
                 }
                 return counts;
+            }
+            if (name == "RAW_RESULT_STREAM")
+            {
+                return new CVStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + "/select", SelectParameters(query, rows, offset))));
             }
             return Execute(query, rows, offset);
         }
@@ -484,6 +562,60 @@ namespace Pelvevel.InfoRetrieval
         }
 
         /// <summary>
+        /// The core's fields: from the index reader (luke) when asked, else from the schema API. Custom
+        /// fields recorded for the data source appear even before a document carries them.
+        /// </summary>
+        public SchemaInfo GetSchema()
+        {
+            SchemaInfo schema = new SchemaInfo { SchemaField = new Dictionary<string, SchemaFieldInfo>(), solrCopyfield = new List<SolrCopyField>() };
+            if (GetSchemaUsingLuke)
+            {
+                JObject answer = Send(HttpMethod.Get, Host().BaseUrl + "/admin/luke?wt=json&numTerms=0", null, null);
+                foreach (JProperty field in ((answer["fields"] as JObject) ?? new JObject()).Properties())
+                {
+                    string flags = (string)field.Value["schema"] ?? String.Empty;
+                    schema.SchemaField[field.Name] = new SchemaFieldInfo
+                    {
+                        Name = field.Name,
+                        Type = (string)field.Value["type"],
+                        IsIndexed = flags.Contains('I'),
+                        IsStored = flags.Contains('S'),
+                        IsDocValueEnabled = flags.Contains('D'),
+                        IsMultiValued = flags.Contains('M'),
+                        IsDynamicField = field.Value["dynamicBase"] != null
+                    };
+                }
+            }
+            else
+            {
+                JObject answer = Send(HttpMethod.Get, Host().BaseUrl + "/schema?wt=json", null, null);
+                JToken definition = answer["schema"] ?? new JObject();
+                foreach (JObject field in (definition["fields"] as JArray ?? new JArray()).OfType<JObject>().Concat((definition["dynamicFields"] as JArray ?? new JArray()).OfType<JObject>()))
+                {
+                    string name = (string)field["name"];
+                    schema.SchemaField[name] = new SchemaFieldInfo
+                    {
+                        Name = name,
+                        Type = (string)field["type"],
+                        IsIndexed = (bool?)field["indexed"] ?? true,
+                        IsStored = (bool?)field["stored"] ?? true,
+                        IsDocValueEnabled = (bool?)field["docValues"] ?? false,
+                        IsMultiValued = (bool?)field["multiValued"] ?? false,
+                        IsDynamicBase = name.Contains('*')
+                    };
+                }
+                schema.solrCopyfield = (definition["copyFields"] as JArray ?? new JArray()).Select(c => new SolrCopyField { SourceField = (string)c["source"], DestField = (string)c["dest"] }).ToList();
+                schema.DefaultSearchFieldName = (string)definition["defaultSearchField"];
+            }
+            foreach (string custom in (CustomFieldName ?? new List<string>()).Where(c => !schema.SchemaField.ContainsKey(c)))
+            {
+                schema.SchemaField[custom] = new SchemaFieldInfo { Name = custom, Type = "string", IsIndexed = true, IsStored = true };
+            }
+            schema.SolrFieldDataType = schema.SchemaField.Values.Select(f => f.Type).Where(t => t != null).Distinct().ToList();
+            return schema;
+        }
+
+        /// <summary>
         /// Copies the documents the query matches into this layer's index with the handler's parameters.
         /// </summary>
         public CVImportIndexResp ImportIndex(string query, Dictionary<string, string> handlerParams, Dictionary<ImportIndexParams, object> importParams)
@@ -504,7 +636,11 @@ namespace Pelvevel.InfoRetrieval
             return new CVImportIndexResp();
         }
 
-        public Stream Export(string query, ulong rows, ulong offset, ExportResultsInput exportInput)
+        /// <summary>
+        /// Reads the documents the query matches (all of them through the export handler when no
+        /// page is given) and writes them with the export's report writer, when it has one.
+        /// </summary>
+        public CVStream Export(string query, ulong rows, ulong offset, ExportResultsInput exportInput)
         {
             Dictionary<string, string> parameters = SelectParameters(query, rows, offset);
             if (exportInput?.fields != null && exportInput.fields.Length > 0)
@@ -516,7 +652,21 @@ namespace Pelvevel.InfoRetrieval
             {
                 parameters["sort"] = PrimaryKeys[0] + " asc";
             }
-            return new MemoryStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + handler, parameters)));
+            string text = SendText(HttpMethod.Post, Host().BaseUrl + handler, parameters);
+            List<JObject> docs = ((JObject.Parse(text)["response"]?["docs"] as JArray) ?? new JArray()).OfType<JObject>().ToList();
+            ExportStream stream = new ExportStream(Encoding.UTF8.GetBytes(text)) { TotalRecordsRead = docs.Count };
+            ReportWriter writer = exportInput?.reportWriter;
+            if (writer != null)
+            {
+                IList<string> fields = exportInput.fields ?? (IList<string>)Fields ?? docs.SelectMany(d => d.Properties().Select(p => p.Name)).Distinct().ToList();
+                foreach (JObject doc in docs)
+                {
+                    writer.WriteDocument(doc, fields);
+                }
+                writer.Close();
+                stream.OutputFiles.AddRange(writer.WrittenFiles);
+            }
+            return stream;
         }
 
         public IStreamLayer GetStream(string query)
@@ -530,18 +680,18 @@ namespace Pelvevel.InfoRetrieval
                 parameters["sort"] = PrimaryKeys[0] + " asc";
             }
             parameters["qt"] = "/export";
-            return new StreamLayer(StreamDecoratorTypes.SEARCH).BuildStream(CoreName(), parameters);
+            return new StreamLayer(StreamDecoratorTypes.SEARCH, s => ExportStream(s, null)).BuildStream(CoreName(), parameters);
         }
 
         public IStreamLayer CreateStream(StreamDecoratorTypes type)
         {
-            return new StreamLayer(type);
+            return new StreamLayer(type, s => ExportStream(s, null));
         }
 
-        public Stream ExportStream(IStreamLayer stream, ExportResultsInput exportInput)
+        public CVStream ExportStream(IStreamLayer stream, ExportResultsInput exportInput)
         {
             Dictionary<string, string> parameters = new Dictionary<string, string> { { "expr", stream.ToExpression() } };
-            return new MemoryStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + "/stream", parameters)));
+            return new CVStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + "/stream", parameters)));
         }
 
         #endregion
@@ -570,22 +720,25 @@ namespace Pelvevel.InfoRetrieval
             parameters["start"] = offset.ToString();
             parameters["rows"] = rows.ToString();
             parameters["wt"] = "json";
-            List<string> allFilters = filters.Concat(postFilters).ToList();
-            for (int i = 0; i < allFilters.Count; i++)
+            for (int i = 0; i < filters.Count; i++)
             {
-                parameters["fq" + (i == 0 ? String.Empty : "#" + i)] = allFilters[i];
+                parameters["fq" + (i == 0 ? String.Empty : "#" + i)] = filters[i];
             }
             if (Fields != null && Fields.Count > 0)
             {
                 parameters["fl"] = String.Join(",", Fields);
             }
-            if (SortFields != null && SortFields.Count > 0)
+            if (SortFields != null && SortFields.Count > 0 && !ExtendedSearchParameters.ContainsKey(Constants.ExtendedParams.DISABLE_SORT.ToString()))
             {
                 parameters["sort"] = String.Join(",", SortFields.Select(s => s.Key + (s.Value == 0 ? " asc" : " desc")));
             }
             if (EnableHighlighting)
             {
                 parameters["hl"] = "true";
+                if (ExtendedSearchParameters.TryGetValue(Constants.ExtendedParams.HIGHLIGHT_FIELDS.ToString(), out List<string> highlightFields) && highlightFields != null)
+                {
+                    parameters["hl.fl"] = String.Join(",", highlightFields);
+                }
             }
             if (facets.Count > 0)
             {
@@ -598,6 +751,11 @@ namespace Pelvevel.InfoRetrieval
                     parameters["f." + facet.Key + ".facet.offset"] = facet.Value.Offset.ToString();
                     parameters["f." + facet.Key + ".facet.limit"] = facet.Value.Count.ToString();
                     parameters["f." + facet.Key + ".facet.mincount"] = "1";
+                    parameters["f." + facet.Key + ".facet.sort"] = facet.Value.SortOrder == 0 ? "count" : "index";
+                    if (!String.IsNullOrEmpty(facet.Value.Prefix))
+                    {
+                        parameters["f." + facet.Key + ".facet.prefix"] = facet.Value.Prefix;
+                    }
                     if (facetMethods.TryGetValue(facet.Key, out string method))
                     {
                         parameters["f." + facet.Key + ".facet.method"] = method;
@@ -608,12 +766,16 @@ namespace Pelvevel.InfoRetrieval
             {
                 dynamic statsInfo = stats[i];
                 parameters["stats"] = "true";
-                parameters["stats.field" + (i == 0 ? String.Empty : "#" + i)] = (string)statsInfo.fieldName;
+                parameters["stats.field" + (i == 0 ? String.Empty : "#" + i)] = (string)statsInfo.statsField;
             }
-            foreach (KeyValuePair<string, string> group in GroupingParameter ?? new Dictionary<string, string>())
+            AddGrouping(parameters);
+            if (EnableSpellCheck)
             {
-                parameters["group"] = "true";
-                parameters["group." + group.Key.Replace("GROUP_", String.Empty).ToLowerInvariant().Replace("_", ".")] = group.Value;
+                parameters["spellcheck"] = "true";
+            }
+            if (IsPartialResultsAllowd)
+            {
+                parameters["shards.tolerant"] = "true";
             }
             if (Languages != null && Languages.Count > 0)
             {
@@ -624,6 +786,38 @@ namespace Pelvevel.InfoRetrieval
                 parameters["timeAllowed"] = QueryTimeoutInMS.ToString();
             }
             return parameters;
+        }
+
+        /// <summary>
+        /// Grouping by a field, its groups ordered and limited as the grouping parameters say; the
+        /// answer comes back flat or as one simple document list.
+        /// </summary>
+        private void AddGrouping(Dictionary<string, string> parameters)
+        {
+            Dictionary<string, string> grouping = GroupingParameter ?? new Dictionary<string, string>();
+            if (!grouping.TryGetValue("GROUP_RESULTS_BY", out string field) || String.IsNullOrEmpty(field))
+            {
+                return;
+            }
+            parameters["group"] = "true";
+            parameters["group.field"] = field;
+            parameters["group.format"] = "simple";
+            if (grouping.TryGetValue("SORT_GROUPS_BY", out string sort) && !String.IsNullOrEmpty(sort))
+            {
+                parameters["group.sort"] = sort + " " + (grouping.TryGetValue("SORT_ORDER_GROUPS_BY", out string order) && !String.IsNullOrEmpty(order) ? order : "asc");
+            }
+            if (grouping.TryGetValue("GROUP_LIMIT", out string limit))
+            {
+                parameters["group.limit"] = limit;
+            }
+            if (grouping.TryGetValue("GROUP_FACETS", out string groupFacets))
+            {
+                parameters["group.facet"] = groupFacets;
+            }
+            if (grouping.TryGetValue("GROUP_FLAT_RESULTS", out string flat))
+            {
+                parameters["group.main"] = flat;
+            }
         }
 
         private JObject Select(string query, ulong rows, ulong offset)
@@ -670,9 +864,9 @@ namespace Pelvevel.InfoRetrieval
                 {
                     query = BuildGraphQueryParameter("PARENT_GUID", "CV_OBJECT_GUID", query, true, (string)command["filter"]);
                 }
-                foreach (string id in MatchingIds(host, query))
+                foreach (JProperty key in MatchingKeys(host, query))
                 {
-                    JObject change = new JObject(new JProperty(PrimaryKeys[0], id));
+                    JObject change = new JObject(key);
                     foreach (JProperty field in doc.Properties())
                     {
                         change[field.Name] = field.Value is JObject ? field.Value : new JObject(new JProperty("set", field.Value));
@@ -687,11 +881,15 @@ namespace Pelvevel.InfoRetrieval
             return docs.Count;
         }
 
-        private List<string> MatchingIds(HostInfo host, string query)
+        /// <summary>
+        /// The key of each document the query matches: the server's id field where documents carry
+        /// one, else the layer's primary key.
+        /// </summary>
+        private List<JProperty> MatchingKeys(HostInfo host, string query)
         {
-            Dictionary<string, string> parameters = new Dictionary<string, string> { { "q", query }, { "fl", PrimaryKeys[0] }, { "rows", int.MaxValue.ToString() }, { "wt", "json" } };
+            Dictionary<string, string> parameters = new Dictionary<string, string> { { "q", query }, { "fl", "id," + PrimaryKeys[0] }, { "rows", int.MaxValue.ToString() }, { "wt", "json" } };
             JArray docs = Send(HttpMethod.Post, host.BaseUrl + "/select", parameters, null)["response"]?["docs"] as JArray;
-            return (docs ?? new JArray()).Select(d => (string)d[PrimaryKeys[0]]).Where(id => id != null).ToList();
+            return (docs ?? new JArray()).OfType<JObject>().Select(d => d.Property("id") ?? d.Property(PrimaryKeys[0])).Where(k => k != null).Select(k => new JProperty(k.Name, k.Value)).ToList();
         }
 
         private static string UpdateParameters(Dictionary<string, string> parameters)
@@ -817,17 +1015,18 @@ namespace Pelvevel.InfoRetrieval
 
         private static CVSearchResp ToUpdateResponse(int updated)
         {
-            return new CVSearchResp { proccessingInfo = new SearchProcessingInfo { updatedRows = updated } };
+            return new CVSearchResp { proccessingInfo = new GProcessingInfo { updatedRows = updated } };
         }
 
         /// <summary>
-        /// Each document becomes a result item carrying every returned field as a name/value pair.
+        /// Each document (of the flat list or of the grouped one) becomes a result item carrying
+        /// every returned field as a name/value pair.
         /// </summary>
         private static CVSearchResp ToSearchResponse(JObject answer)
         {
             CVSearchResp response = new CVSearchResp();
-            JToken result = answer["response"];
-            response.proccessingInfo = new SearchProcessingInfo { totalHits = (int)((long?)result?["numFound"] ?? 0) };
+            JToken result = answer["response"] ?? (answer["grouped"] as JObject)?.Properties().FirstOrDefault()?.Value["doclist"];
+            response.proccessingInfo = new GProcessingInfo { totalHits = (int)((long?)result?["numFound"] ?? 0) };
             response.searchResult = new GResultItems { resultItem = new List<GResultItem>() };
             foreach (JObject doc in (result?["docs"] as JArray ?? new JArray()).OfType<JObject>())
             {

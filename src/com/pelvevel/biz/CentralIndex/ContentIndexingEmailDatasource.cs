@@ -7,7 +7,7 @@ using System.Threading.Tasks;
 using AppMsg;
 using NameValueMap = AppMsg.NameValueMap;
 using NameValueMaps = AppMsg.NameValueMaps;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.search;
 using CvEntitiesMsg;
