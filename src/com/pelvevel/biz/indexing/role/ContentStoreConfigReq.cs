@@ -1,0 +1,14 @@
+using CVInfoRetrievalService.DataContract;
+
+namespace com.pelvevel.biz.indexing.role
+{
+    /// <summary>
+    /// What a config attribute is built for: the collection's current configuration and the current role request.
+    /// </summary>
+    public class ContentStoreConfigReq
+    {
+        public ConfigInfo iConfig;
+
+        public RoleSchemaReqInfo currentReqInfo;
+    }
+}
