@@ -1,0 +1,30 @@
+namespace com.pelvevel.biz.BulkJobOption
+{
+    /// <summary>
+    /// Gives the request class that submits a bulk operation as one job.
+    /// </summary>
+    public class BulkJobCreateReqFactory
+    {
+        public enum BulkOperationType
+        {
+            AddItemsToLH,
+            AddItemsToRS,
+            RestoreOperation
+        }
+
+        /// <summary>
+        /// Null for operations no class submits as one job (restores), so the caller falls back to its own way.
+        /// </summary>
+        public static IBulkJobCreateReq GetObject(BulkOperationType operationType)
+        {
+            switch (operationType)
+            {
+                case BulkOperationType.AddItemsToLH:
+                case BulkOperationType.AddItemsToRS:
+                    return new AddItemsBulkReq(operationType);
+                default:
+                    return null;
+            }
+        }
+    }
+}

@@ -1,0 +1,56 @@
+using System;
+using System.Collections.Generic;
+using System.Linq;
+using DM2WebLib;
+using DM2WebLib.Utils;
+
+namespace com.pelvevel.biz.Ediscovery
+{
+    /// <summary>
+    /// The service user an e-discovery client is associated with. The user is created by whoever handles
+    /// SubmitCreateUser, which answers the create-user request XML.
+    /// </summary>
+    public class EDiscoveryUser
+    {
+        private const string USER_NAME_SUFFIX = "_EDiscoveryUser";
+
+        public event CreateUserEventHandler SubmitCreateUser;
+
+        /// <summary>
+        /// Creates the enabled user "clientName_EDiscoveryUser" with a random password nobody knows; null when nobody
+        /// answers or the creation fails.
+        /// </summary>
+        public CvEntitiesMsg.UserEntity CreateDummyEDiscoveryUser(string clientName)
+        {
+            const string functionName = "EDiscoveryUser:CreateDummyEDiscoveryUser";
+            AppMsg.CreateUserRequest request = new AppMsg.CreateUserRequest
+            {
+                users = new List<AppMsg.UserInfo>
+                {
+                    new AppMsg.UserInfo
+                    {
+                        userEntity = new CvEntitiesMsg.UserEntity { userName = clientName + USER_NAME_SUFFIX },
+                        password = Guid.NewGuid().ToByteArray(),
+                        enableUser = true
+                    }
+                }
+            };
+            UserEventArgs args = new UserEventArgs(XMLHelper.encode(request));
+            SubmitCreateUser?.Invoke(this, args);
+            if (string.IsNullOrWhiteSpace(args.UserResponseXml))
+            {
+                LogUtil.getLogger().DebugLvl(functionName, 1, "No answer to the creation of the e-discovery user of client [{0}]", clientName);
+                return null;
+            }
+            AppMsg.CreateUserResponse response = new AppMsg.CreateUserResponse();
+            XmlManagedMsg.XMLDecoder.ReadXml(args.UserResponseXml, response);
+            var created = response.response?.FirstOrDefault();
+            if (created == null || created.errorCode != 0)
+            {
+                LogUtil.getLogger().DebugLvl(functionName, 1, "Creation of the e-discovery user of client [{0}] failed: [{1}]", clientName, args.UserResponseXml);
+                return null;
+            }
+            return created.entity;
+        }
+    }
+}

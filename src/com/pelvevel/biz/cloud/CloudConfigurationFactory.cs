@@ -1,0 +1,35 @@
+using com.pelvevel.biz.common;
+
+namespace com.pelvevel.biz.cloud
+{
+    /// <summary>
+    /// Chooses the configuration class of a cloud: pools and high-availability clusters are coordinated clouds, every
+    /// other cloud is an index server.
+    /// </summary>
+    public class CloudConfigurationFactory
+    {
+        public static ICloudConfiguration GetInstance(AppMsg.CloudInfo cloudInfo)
+        {
+            switch (cloudInfo.type)
+            {
+                case AppMsg.CloudServerType.CV_SERVERTYPE_ANALYTICS_INDEX_POOL:
+                case AppMsg.CloudServerType.CV_SERVERTYPE_HAC_CLUSTER:
+                    return new SolrCloudConfiguration(cloudInfo.type);
+                default:
+                    return new IndexServerCloudConfiguration(cloudInfo.type);
+            }
+        }
+
+        /// <summary>
+        /// The roles of an existing cloud: a cloud in cloud mode is a pool, any other an index server.
+        /// </summary>
+        public static ICloudConfiguration GetInstance(AppMsg.RoleOperation roleOperation)
+        {
+            return GetInstance(new AppMsg.CloudInfo
+            {
+                type = AnalyticsEngineImpl.IsCloudMode(roleOperation.cloudId) ?
+                    AppMsg.CloudServerType.CV_SERVERTYPE_ANALYTICS_INDEX_POOL : AppMsg.CloudServerType.CV_SERVERTYPE_ANALYTICS_INDEX_SERVER
+            });
+        }
+    }
+}
