@@ -535,6 +535,14 @@ namespace com.pelvevel.biz.search
         }
 
         /// <summary>
+        /// The directories (domains) configured as providers.
+        /// </summary>
+        internal static List<DomainInfo> GetDomains()
+        {
+            return WebUtilities.GetDomainInfoList(WebUtilities.GetProviders(false), false, false);
+        }
+
+        /// <summary>
         /// An authenticator signed in to the domain's directory with its service account and pointed at the user;
         /// null when the directory refuses. The caller disposes it.
         /// </summary>
@@ -560,7 +568,7 @@ namespace com.pelvevel.biz.search
         {
             DomainUser domainUser = GetDomainUser(string.IsNullOrEmpty(userName) ? dmSecurity.getUserName(userGuid) : userName);
             DomainInfo domain = ValidateDomainUserCombo(domainUser) ?
-                GetDomainItem(WebUtilities.GetDomainInfoList(WebUtilities.GetProviders(false), false, false), domainUser.DomainName) : null;
+                GetDomainItem(GetDomains(), domainUser.DomainName) : null;
             if (!ValidateDomainInfo(domain))
             {
                 return userGuid;

@@ -1,0 +1,14 @@
+using System.Collections.Generic;
+
+namespace com.pelvevel.biz.security
+{
+    /// <summary>
+    /// Directory identifiers a file's access lists are matched against for one user.
+    /// </summary>
+    public class FileSecurityIdentifierInfo
+    {
+        public bool IsActiveDirectoryUser;
+        public string UserSID;
+        public List<string> UserAndGroupSIDs = new List<string>();
+    }
+}
