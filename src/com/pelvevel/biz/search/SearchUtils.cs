@@ -561,19 +561,23 @@ namespace com.pelvevel.biz.search
         }
 
         /// <summary>
+        /// AuthenticateUser for a "DOMAIN\user" or "user@domain" name; null when no configured directory knows the domain
+        /// or it refuses.
+        /// </summary>
+        internal static Authenticator AuthenticateDomainUser(string domainUserName)
+        {
+            DomainUser domainUser = GetDomainUser(domainUserName);
+            DomainInfo domain = ValidateDomainUserCombo(domainUser) ? GetDomainItem(GetDomains(), domainUser.DomainName) : null;
+            return ValidateDomainInfo(domain) ? AuthenticateUser(domainUser.UserName, domain) : null;
+        }
+
+        /// <summary>
         /// The user's directory GUID and those of its groups, separated by semicolons; the user GUID alone when the
         /// directory cannot be read.
         /// </summary>
         public static string GetUserAndGroupGUIDS(string userName, string userGuid)
         {
-            DomainUser domainUser = GetDomainUser(string.IsNullOrEmpty(userName) ? dmSecurity.getUserName(userGuid) : userName);
-            DomainInfo domain = ValidateDomainUserCombo(domainUser) ?
-                GetDomainItem(GetDomains(), domainUser.DomainName) : null;
-            if (!ValidateDomainInfo(domain))
-            {
-                return userGuid;
-            }
-            using (Authenticator security = AuthenticateUser(domainUser.UserName, domain))
+            using (Authenticator security = AuthenticateDomainUser(string.IsNullOrEmpty(userName) ? dmSecurity.getUserName(userGuid) : userName))
             {
                 string guids = security?.ADUserAndGroupGUIDs;
                 return string.IsNullOrEmpty(guids) ? userGuid : guids;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using CV.WebServer.Services;
-using DM2ContentIndexingMsg;
 using DM2WebLib.Security;
 using com.pelvevel.biz.search;
 
@@ -57,17 +56,10 @@ namespace com.pelvevel.biz.security
         /// </summary>
         public static ICollection<string> GetSIDs(List<string> domainUsers)
         {
-            List<DomainInfo> domains = SearchUtils.GetDomains();
             HashSet<string> sids = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (string name in domainUsers.Where(u => !string.IsNullOrWhiteSpace(u)))
             {
-                DomainUser domainUser = SearchUtils.GetDomainUser(name);
-                DomainInfo domain = SearchUtils.ValidateDomainUserCombo(domainUser) ? SearchUtils.GetDomainItem(domains, domainUser.DomainName) : null;
-                if (!SearchUtils.ValidateDomainInfo(domain))
-                {
-                    continue;
-                }
-                using (Authenticator security = SearchUtils.AuthenticateUser(domainUser.UserName, domain))
+                using (Authenticator security = SearchUtils.AuthenticateDomainUser(name))
                 {
                     if (!string.IsNullOrEmpty(security?.UserSID))
                     {
@@ -90,13 +82,7 @@ namespace com.pelvevel.biz.security
                 return null;
             }
             FileSecurityIdentifierInfo info = new FileSecurityIdentifierInfo();
-            DomainUser domainUser = SearchUtils.GetDomainUser(user.userName);
-            DomainInfo domain = SearchUtils.ValidateDomainUserCombo(domainUser) ? SearchUtils.GetDomainItem(SearchUtils.GetDomains(), domainUser.DomainName) : null;
-            if (!SearchUtils.ValidateDomainInfo(domain))
-            {
-                return info;
-            }
-            using (Authenticator security = SearchUtils.AuthenticateUser(domainUser.UserName, domain))
+            using (Authenticator security = SearchUtils.AuthenticateDomainUser(user.userName))
             {
                 if (security != null)
                 {

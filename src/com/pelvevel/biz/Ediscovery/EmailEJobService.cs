@@ -1,0 +1,15 @@
+using com.pelvevel.biz.sea.DCubeDataContract;
+
+namespace com.pelvevel.biz.Ediscovery
+{
+    /// <summary>
+    /// Crawl jobs of e-mail data sources.
+    /// </summary>
+    internal class EmailEJobService : CloudAppsEDiscoveryJobService
+    {
+        public EmailEJobService(DataSourceInfo datasource, CvEntitiesMsg.UserEntity currentUser, int localeId)
+            : base(datasource, currentUser, localeId)
+        {
+        }
+    }
+}
