@@ -23,6 +23,14 @@ namespace com.pelvevel.biz.indexing.schema
 
         protected abstract void PopulateSchema();
 
+        /// <summary>
+        /// The table's type name, by which roles name the tables their schema is made of.
+        /// </summary>
+        internal string TypeName
+        {
+            get { return GetTypeName(); }
+        }
+
         protected virtual string GetUniqueKeyFieldName()
         {
             return DEFAULT_UNIQUE_KEY;

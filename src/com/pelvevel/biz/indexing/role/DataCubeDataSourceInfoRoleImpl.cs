@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using com.pelvevel.biz.indexing.schema;
+
+namespace com.pelvevel.biz.indexing.role
+{
+    /// <summary>
+    /// Role of the collections of data source crawl statistics.
+    /// </summary>
+    public class DataCubeDataSourceInfoRoleImpl : RoleBaseSchemaCreator
+    {
+        public DataCubeDataSourceInfoRoleImpl() : base(typeof(ContentStoreDataSourceInfoAttributes), typeof(ContentStoreDataSourceInfoConfigAttribute))
+        {
+        }
+
+        protected override HashSet<string> GetSchemaAttribute()
+        {
+            return new HashSet<string>() { "ContentStoreDataSourceInfo" };
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using com.pelvevel.biz.indexing.schema;
+
+namespace com.pelvevel.biz.indexing.role
+{
+    /// <summary>
+    /// Role of the collections of edge drive files.
+    /// </summary>
+    public class EdgeDriveRoleImpl : RoleBaseSchemaCreator
+    {
+        public EdgeDriveRoleImpl() : base(typeof(ContentStoreFileAttributes), typeof(ContentStoreFsConfigAttributes))
+        {
+        }
+
+        protected override HashSet<string> GetSchemaAttribute()
+        {
+            return new HashSet<string>() { "ContentStoreFileEmailCommon", "ContentStoreProtected", "ContentStoreFile" };
+        }
+    }
+}

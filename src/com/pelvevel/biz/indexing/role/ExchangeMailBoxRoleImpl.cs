@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using com.pelvevel.biz.indexing.schema;
+
+namespace com.pelvevel.biz.indexing.role
+{
+    /// <summary>
+    /// Role of the collections of user mailboxes.
+    /// </summary>
+    public class ExchangeMailBoxRoleImpl : RoleBaseSchemaCreator
+    {
+        public ExchangeMailBoxRoleImpl() : base(typeof(ContentStoreUserMailboxAttributes), typeof(ContentStoreUserMbxConfigAttribute))
+        {
+        }
+
+        protected override HashSet<string> GetSchemaAttribute()
+        {
+            return new HashSet<string>() { "ContentStoreFileEmailCommon", "ContentStoreProtected", "ContentStoreEmail", "ContentStoreUserMailbox" };
+        }
+    }
+}

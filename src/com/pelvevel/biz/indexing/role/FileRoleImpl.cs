@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using com.pelvevel.biz.indexing.schema;
+
+namespace com.pelvevel.biz.indexing.role
+{
+    /// <summary>
+    /// Role of the collections of backed-up files and folders.
+    /// </summary>
+    public class FileRoleImpl : RoleBaseSchemaCreator
+    {
+        public FileRoleImpl() : base(typeof(ContentStoreFileAttributes), typeof(ContentStoreFsConfigAttributes))
+        {
+        }
+
+        protected override HashSet<string> GetSchemaAttribute()
+        {
+            return new HashSet<string>() { "ContentStoreFileEmailCommon", "ContentStoreProtected", "ContentStoreFile" };
+        }
+    }
+}

@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using com.pelvevel.biz.indexing.schema;
+
+namespace com.pelvevel.biz.indexing.role
+{
+    /// <summary>
+    /// Role of the collections of journal and PST mailboxes.
+    /// </summary>
+    public class JournalMailBoxRoleImpl : RoleBaseSchemaCreator
+    {
+        public JournalMailBoxRoleImpl() : base(typeof(ContentStoreJournalMailboxAttributes), typeof(ContentStoreJournalMbxConfigAttribute))
+        {
+        }
+
+        protected override HashSet<string> GetSchemaAttribute()
+        {
+            return new HashSet<string>() { "ContentStoreFileEmailCommon", "ContentStoreProtected", "ContentStoreEmail", "ContentStoreJournalMailbox" };
+        }
+    }
+}

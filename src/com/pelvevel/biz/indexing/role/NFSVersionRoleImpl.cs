@@ -1,0 +1,20 @@
+using System.Collections.Generic;
+using com.pelvevel.biz.indexing.schema;
+
+namespace com.pelvevel.biz.indexing.role
+{
+    /// <summary>
+    /// Role of the collections of file-share item versions.
+    /// </summary>
+    public class NFSVersionRoleImpl : RoleBaseSchemaCreator
+    {
+        public NFSVersionRoleImpl() : base(typeof(ContentStoreNFSVersionAttributes), typeof(ContentStoreNFSVersionConfigAttribute))
+        {
+        }
+
+        protected override HashSet<string> GetSchemaAttribute()
+        {
+            return new HashSet<string>() { "ContentStoreNFSVersion" };
+        }
+    }
+}
