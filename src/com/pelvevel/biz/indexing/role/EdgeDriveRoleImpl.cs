@@ -8,7 +8,7 @@ namespace com.pelvevel.biz.indexing.role
     /// </summary>
     public class EdgeDriveRoleImpl : RoleBaseSchemaCreator
     {
-        public EdgeDriveRoleImpl() : base(typeof(ContentStoreFileAttributes), typeof(ContentStoreFsConfigAttributes))
+        public EdgeDriveRoleImpl() : base(typeof(ContentStoreFileAttributes), typeof(ContentStoreEdgeConfigAttribute))
         {
         }
 
