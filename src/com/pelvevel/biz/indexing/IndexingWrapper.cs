@@ -59,9 +59,9 @@ namespace com.pelvevel.biz.indexing
         /// <summary>
         /// Deletes the data source and its collection; null when it went.
         /// </summary>
-        public ErrorInfo DeleteIdxCollection(int userId, int datasourceId, List<NameValuePair> cloudProperty, bool forceDelete, bool logFailure)
+        public ErrorInfo DeleteIdxCollection(int userId, int datasourceId, List<datacontract.NameValuePair> cloudProperty, bool forceDelete, bool logFailure)
         {
-            Error error = new DatasourceHandler().DeleteDatasource(userId, datasourceId, 0, forceDelete, cloudProperty);
+            DM2ContentIndexingMsg.Error error = new DatasourceHandler().DeleteDatasource(userId, datasourceId, 0, forceDelete, cloudProperty);
             if (error == null || error.errorCode <= 0)
             {
                 return null;
