@@ -9,7 +9,7 @@ using AppMsg;
 using com.pelvevel.biz.helper;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.search;
-using com.pelvevel.biz.search.SearchImplDownloadCenter;
+using static com.pelvevel.biz.search.SearchImplDownloadCenter;
 using pelvevel.utils;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.InfoRetrieval.Utils;

@@ -1,5 +1,5 @@
 using com.pelvevel.biz.common;
-using com.pelvevel.biz.common.utils;
+using static com.pelvevel.biz.common.utils;
 using com.pelvevel.biz.container.type;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.sea;

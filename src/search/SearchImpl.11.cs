@@ -4,7 +4,7 @@ using DM2ContentIndexingMsg;
 using DM2ContentIndexingService.SolrServiceHandler.SearchCriteria;
 using DM2ContentIndexingService.SolrServiceHandler.Utils;
 using DM2WebLib;
-using com.pelvevel.biz.common.utils;
+using static com.pelvevel.biz.common.utils;
 using System.Collections.Generic;
 using AppMsg;
 using com.pelvevel.biz.legacy;
