@@ -1,0 +1,22 @@
+namespace com.pelvevel.biz.Ediscovery
+{
+    /// <summary>
+    /// Names of the asset and data source properties e-discovery reads: the asset properties are the fields of the
+    /// client records, the tags are data source properties.
+    /// </summary>
+    public static class EDiscoveryConstants
+    {
+        public const string PROPERTY_NAME = EdiscoveryHelper.FIELD_NAME;
+        public const string PROPERTY_DNSHOSTNAME = EdiscoveryHelper.FIELD_DNS_HOSTNAME;
+        public const string PROPERTY_COUNTRYCODE = EdiscoveryHelper.FIELD_LDAP_COUNTRY_CODE;
+        public const string PROPERTY_OS = EdiscoveryHelper.FIELD_LDAP_OS;
+        public const string PROPERTY_DOMAINNAME = EdiscoveryHelper.FIELD_LDAP_DOMAIN;
+        public const string PROPERTY_IP = EdiscoveryHelper.FIELD_IP_ADDRESS;
+        public const string PROPERTY_CLIENTID = EdiscoveryHelper.FIELD_CLIENT_ID;
+
+        public const string TAG_CONTENT_ID = "contentid";
+        public const string TAG_USER_NAME = EdiscoveryHelper.PROPERTY_USER_NAME;
+        public const string TAG_PROPERTY_CLIENTID = "clientid";
+        public const string TAG_DC_PLAN_ID = "dcplanid";
+    }
+}
