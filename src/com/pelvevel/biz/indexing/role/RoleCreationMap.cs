@@ -1,8 +1,3 @@
-///////////////////////////////////////////////////////////////
-//  RoleCreationMap.cs
-//  The collections an index server role brings with it.
-///////////////////////////////////////////////////////////////
-
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -12,33 +7,23 @@ using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Maps each index server role (the role ids stored for a cloud, see dmCloud.GetSolrCloudRoleInfos)
-    /// to the collections that are created when the role is added, and each source/sub-source
-    /// pair back to its role collection. Names come from RoleConstants; the pairs are the ones
-    /// RoleBasedSchemaFactory builds a schema for.
-    /// </summary>
+    // Index server roles (ids of dmCloud.GetSolrCloudRoleInfos), their collections, and the role collection of each source/sub-source pair.
     public class RoleCreationMap
     {
-        /// <summary>How many replicas a role collection asks for when the request and the cloud give none.</summary>
         public enum EReplicationOption
         {
             ONE = 0,
-            /// <summary>Two replicas, used only when the cloud has at least two nodes.</summary>
             TWO = 1,
-            /// <summary>One replica on every node of the cloud.</summary>
             ALL = 2
         }
 
-        /// <summary>Whether ShardsCount is the total or a count per node.</summary>
         public enum EShardNodeOption
         {
             TOTAL = 0,
-            /// <summary>ShardsCount shards on each node: the total is ShardsCount times the node count.</summary>
+            // ShardsCount shards on each node: the total is ShardsCount times the node count.
             EACH_NODE = 1
         }
 
-        /// <summary>Names of a role: its type name (as AnalyticsEngineImpl.GetServers knows it) and its index directory.</summary>
         [AttributeUsage(AttributeTargets.Field, Inherited = false, AllowMultiple = false)]
         public class RoleInfoAttr : Attribute
         {
@@ -52,11 +37,7 @@ namespace com.pelvevel.biz.indexing.role
             }
         }
 
-        /// <summary>
-        /// Role ids. 7 is the EDGE Drive role (EdiscoveryHelper.AddEdgeRoleToIndexServer) and 16 is
-        /// the role every index server cloud keeps (IndexServerCloudConfiguration adds it with any
-        /// other role): the data source info index.
-        /// </summary>
+        // 7: EDGE Drive (EdiscoveryHelper.AddEdgeRoleToIndexServer); 16: the role IndexServerCloudConfiguration adds to every cloud.
         public enum RoleInfo
         {
             [RoleInfoAttr(RoleConstants.RoleName.DATA_ANALYTICS, RoleConstants.RoleIndexDirectory.DATA_ANALYTICS)]
@@ -99,29 +80,22 @@ namespace com.pelvevel.biz.indexing.role
             TEAMS_INDEX = 19
         }
 
-        /// <summary>One collection of a role and how it is laid out on the cloud.</summary>
         public class RoleCollection
         {
             public int RoleId { get; set; }
             public CloudSourceType SourceType { get; set; }
             public CloudSubSourceType SubSourceType { get; set; }
-            /// <summary>Collection name; the base of the name when IsDynamicCollectioName.</summary>
             public string CollectioName { get; set; }
-            /// <summary>The collection name carries a suffix per cloud (see GetRoleCollectionCollectionName).</summary>
             public bool IsDynamicCollectioName { get; set; }
-            /// <summary>The collection is only a template: collections are made later, one per data source, never when the role is added.</summary>
+            // The collection is only a template: collections are made later, one per data source, never when the role is added.
             public bool IsDynamicCollectionTemplateOnly { get; set; }
-            /// <summary>Composite format of the dynamic name, {0} being the suffix (RoleConstants.DynamicCollectionNameConst).</summary>
             public string DynamicCollectionNameFormat { get; set; }
-            /// <summary>Directory of the collection data, under the cloud index directory.</summary>
             public string RelativeParentDataDir { get; set; }
             public string DocumentRoutingField { get; set; }
             public EReplicationOption ReplicationFactor { get; set; } = EReplicationOption.ONE;
             public int ShardsCount { get; set; } = 1;
             public EShardNodeOption ShardsNodeFactor { get; set; } = EShardNodeOption.TOTAL;
-            /// <summary>The index data is kept on disk when the collection is deleted.</summary>
             public bool PersistIndex { get; set; }
-            /// <summary>The collection serves every sub-source of SourceType that has no collection of its own.</summary>
             public bool AnySubSource { get; set; }
         }
 
@@ -148,10 +122,7 @@ namespace com.pelvevel.biz.indexing.role
             return _instance;
         }
 
-        /// <summary>
-        /// The collection for a source/sub-source pair: the exact pair first, else the collection
-        /// serving any sub-source of the source type. Null when the pair belongs to no role.
-        /// </summary>
+        // The exact pair first, else the collection serving any sub-source of the source type.
         public RoleCollection GetRoleCollection(CloudSourceType sourceType, CloudSubSourceType subSourceType)
         {
             IEnumerable<RoleCollection> all = _roleCollections.Values.SelectMany(i => i);
@@ -159,7 +130,6 @@ namespace com.pelvevel.biz.indexing.role
                 ?? all.FirstOrDefault(i => i.SourceType == sourceType && i.AnySubSource);
         }
 
-        /// <summary>The collections of the given roles, by role id. Roles with no collection are left out.</summary>
         public Dictionary<int, List<RoleCollection>> GetRoleCollections(List<int> roleIds)
         {
             Dictionary<int, List<RoleCollection>> result = new Dictionary<int, List<RoleCollection>>();
@@ -173,7 +143,6 @@ namespace com.pelvevel.biz.indexing.role
             return result;
         }
 
-        /// <summary>Role type name of a role id; null for an unknown id.</summary>
         public string GetRoleTypeName(int roleId)
         {
             if (!Enum.IsDefined(typeof(RoleInfo), roleId))
@@ -181,11 +150,7 @@ namespace com.pelvevel.biz.indexing.role
             return GetAttr((RoleInfo)roleId)?.RoleTypeName;
         }
 
-        /// <summary>
-        /// Name of a dynamic role collection on a cloud: the dynamic format filled with the cloud
-        /// name, in lower case, with the characters a collection name cannot have made '_'.
-        /// A collection that is not dynamic keeps its name.
-        /// </summary>
+        // Dynamic names: the format filled with the cloud name, lower case, other than letters, digits, _ and - made _.
         public static string GetRoleCollectionCollectionName(RoleCollection collection, string cloudName)
         {
             if (collection == null)
@@ -237,14 +202,8 @@ namespace com.pelvevel.biz.indexing.role
             });
         }
 
-        /// <summary>
-        /// The pairs of RoleBasedSchemaFactory, each with the collection names of RoleConstants.
-        /// Mailbox and virtual machine collections route on the owner as the data source
-        /// distribution map does (OwnerId, VMUniqueIdentifier).
-        /// </summary>
         private void Init()
         {
-            // Exchange Index
             Add(RoleInfo.EXCHANGE_INDEX, CloudSourceType.EXCHANGE, CloudSubSourceType.ExchangeMailbox, RoleConstants.CollectionNameConst.USERMAILBOX,
                 RoleConstants.DynamicCollectionNameConst.USERMAILBOX, routingField: "OwnerId", shards: 1, shardNode: EShardNodeOption.EACH_NODE);
             Add(RoleInfo.EXCHANGE_INDEX, CloudSourceType.EXCHANGE, CloudSubSourceType.JournalMailBox, RoleConstants.CollectionNameConst.JOURNALMAILBOX,
@@ -254,13 +213,11 @@ namespace com.pelvevel.biz.indexing.role
             Add(RoleInfo.EXCHANGE_INDEX, CloudSourceType.EXCHANGE, CloudSubSourceType.Archive, RoleConstants.CollectionNameConst.METAINFO_INDEX,
                 RoleConstants.DynamicCollectionNameConst.METAINFOIDX, replication: EReplicationOption.TWO);
 
-            // EDGE Drive
             Add(RoleInfo.EDGE_DRIVE, CloudSourceType.EDGE, CloudSubSourceType.Drive, RoleConstants.CollectionNameConst.EDGE,
                 RoleConstants.DynamicCollectionNameConst.EDGE, shards: 1, shardNode: EShardNodeOption.EACH_NODE);
             Add(RoleInfo.EDGE_DRIVE, CloudSourceType.EDGE, CloudSubSourceType.DriveVersion, RoleConstants.CollectionNameConst.EDGEVERSION,
                 RoleConstants.DynamicCollectionNameConst.EDGEVERSION, shards: 1, shardNode: EShardNodeOption.EACH_NODE);
 
-            // NFS Index
             Add(RoleInfo.NFS_INDEX, CloudSourceType.NFS, CloudSubSourceType.NFSLatest, RoleConstants.CollectionNameConst.NFSINDEX_LATEST,
                 RoleConstants.DynamicCollectionNameConst.NFSINDEX_LATEST, shards: 1, shardNode: EShardNodeOption.EACH_NODE);
             Add(RoleInfo.NFS_INDEX, CloudSourceType.NFS, CloudSubSourceType.NFSVersion, RoleConstants.CollectionNameConst.NFSINDEX_VERSION,
@@ -276,7 +233,6 @@ namespace com.pelvevel.biz.indexing.role
             Add(RoleInfo.FILESYSTEM_INDEX, CloudSourceType.INFO, CloudSubSourceType.LogsClassification, RoleConstants.CollectionNameConst.IDXLOGS,
                 RoleConstants.DynamicCollectionNameConst.IDXLOGS, persistIndex: false);
 
-            // Virtual Machine
             Add(RoleInfo.VIRTUAL_MACHINE_INDEX, CloudSourceType.VIRTUALMACHINE, CloudSubSourceType.VirtualMachineLatest, RoleConstants.CollectionNameConst.VIRTUALMACHINEINDEX,
                 RoleConstants.DynamicCollectionNameConst.VIRTUALMACHINE, routingField: "VMUniqueIdentifier", shards: 1, shardNode: EShardNodeOption.EACH_NODE);
             Add(RoleInfo.VIRTUAL_MACHINE_INDEX, CloudSourceType.VIRTUALMACHINE, CloudSubSourceType.VirtualMachineVersion, RoleConstants.CollectionNameConst.VIRTUALMACHINEINDEX_VERSION,
@@ -298,23 +254,19 @@ namespace com.pelvevel.biz.indexing.role
             Add(RoleInfo.REVIEW_SET, CloudSourceType.REVIEWSET, CloudSubSourceType.Default, RoleConstants.RoleIndexDirectory.REVIEW_SET.ToLowerInvariant(),
                 null, templateOnly: true, persistIndex: false, anySubSource: true);
 
-            // Cloud PaaS
             Add(RoleInfo.CLOUD_PAAS_INDEX, CloudSourceType.CLOUDPAAS, CloudSubSourceType.CloudPaaS, RoleConstants.CollectionNameConst.CLOUD_PAAS_INDEX,
                 RoleConstants.DynamicCollectionNameConst.CLOUD_PAAS_INDEX, shards: 1, shardNode: EShardNodeOption.EACH_NODE);
 
-            // SharePoint
             Add(RoleInfo.SHAREPOINT_INDEX, CloudSourceType.SHAREPOINT, CloudSubSourceType.SharepointOnlineContent, RoleConstants.CollectionNameConst.SHAREPOINT_INDEX,
                 RoleConstants.DynamicCollectionNameConst.SHAREPOINT_INDEX, shards: 1, shardNode: EShardNodeOption.EACH_NODE);
             Add(RoleInfo.SHAREPOINT_INDEX, CloudSourceType.SHAREPOINT, CloudSubSourceType.SharepointUserGroupInfo, RoleConstants.CollectionNameConst.METAINFO_INDEX,
                 RoleConstants.DynamicCollectionNameConst.METAINFOIDX, replication: EReplicationOption.TWO);
 
-            // ActiveDirectory
             Add(RoleInfo.ACTIVE_DIRECTORY_INDEX, CloudSourceType.AZUREAD, CloudSubSourceType.AzureADIdx, RoleConstants.CollectionNameConst.AZUREAD_INDEX,
                 RoleConstants.DynamicCollectionNameConst.AZUREAD_INDEX);
             Add(RoleInfo.ACTIVE_DIRECTORY_INDEX, CloudSourceType.AZUREAD, CloudSubSourceType.AzureADMetadataIdx, RoleConstants.CollectionNameConst.ADMETAINFO_INDEX,
                 RoleConstants.DynamicCollectionNameConst.ADMETAINFO_IDX, replication: EReplicationOption.TWO);
 
-            // OneDrive
             Add(RoleInfo.ONEDRIVE_INDEX, CloudSourceType.ONEDRIVE, CloudSubSourceType.OneDriveContent, RoleConstants.CollectionNameConst.ONEDRIVE_INDEX,
                 RoleConstants.DynamicCollectionNameConst.ONEDRIVE_INDEX, shards: 1, shardNode: EShardNodeOption.EACH_NODE);
             Add(RoleInfo.ONEDRIVE_INDEX, CloudSourceType.ONEDRIVE, CloudSubSourceType.OneDriveUserGroupInfo, RoleConstants.CollectionNameConst.METAINFO_INDEX,
