@@ -1,5 +1,4 @@
 // Namespaces of the project that first-commit files import but that hold none of the names they use.
-// The names files use from them, where any, are missing names of their own.
 namespace com.pelvevel.biz.Async { }
 namespace com.pelvevel.biz.COMPLIANCE { }
 namespace com.pelvevel.biz.Cacheable { }

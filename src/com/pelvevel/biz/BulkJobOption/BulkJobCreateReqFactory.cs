@@ -1,8 +1,6 @@
 namespace com.pelvevel.biz.BulkJobOption
 {
-    /// <summary>
-    /// Gives the request class that submits a bulk operation as one job.
-    /// </summary>
+    // Gives the request class that submits a bulk operation as one job.
     public class BulkJobCreateReqFactory
     {
         public enum BulkOperationType
@@ -12,9 +10,7 @@ namespace com.pelvevel.biz.BulkJobOption
             RestoreOperation
         }
 
-        /// <summary>
-        /// Null for operations no class submits as one job (restores), so the caller falls back to its own way.
-        /// </summary>
+        // Null for operations no class submits as one job (restores), so the caller falls back to its own way.
         public static IBulkJobCreateReq GetObject(BulkOperationType operationType)
         {
             switch (operationType)

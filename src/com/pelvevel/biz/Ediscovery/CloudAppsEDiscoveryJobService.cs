@@ -2,9 +2,7 @@ using com.pelvevel.biz.sea.DCubeDataContract;
 
 namespace com.pelvevel.biz.Ediscovery
 {
-    /// <summary>
-    /// Crawl jobs of the data sources of cloud applications; DoBrowse is answered by whoever browses their content.
-    /// </summary>
+    // Crawl jobs of the data sources of cloud applications; DoBrowse is answered by whoever browses their content.
     internal abstract class CloudAppsEDiscoveryJobService : EDiscoveryJobService
     {
         public event DoBrowseEventHandler DoBrowse;

@@ -2,9 +2,7 @@ using com.pelvevel.biz.sea.DCubeDataContract;
 
 namespace com.pelvevel.biz.Ediscovery
 {
-    /// <summary>
-    /// Crawl jobs of cloud storage data sources; BrowseCloudStorage is answered by whoever browses the storage.
-    /// </summary>
+    // Crawl jobs of cloud storage data sources; BrowseCloudStorage is answered by whoever browses the storage.
     internal class CloudStorageEJobService : EDiscoveryJobService
     {
         public event MachineBrowseEventHandler BrowseCloudStorage;

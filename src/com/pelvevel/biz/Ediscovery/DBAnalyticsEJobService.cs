@@ -2,9 +2,7 @@ using com.pelvevel.biz.sea.DCubeDataContract;
 
 namespace com.pelvevel.biz.Ediscovery
 {
-    /// <summary>
-    /// Crawl jobs of application database analytics data sources.
-    /// </summary>
+    // Crawl jobs of application database analytics data sources.
     internal class DBAnalyticsEJobService : CloudAppsEDiscoveryJobService
     {
         public DBAnalyticsEJobService(DataSourceInfo datasource, CvEntitiesMsg.UserEntity currentUser, int localeId)

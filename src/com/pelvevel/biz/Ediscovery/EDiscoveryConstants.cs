@@ -1,9 +1,6 @@
 namespace com.pelvevel.biz.Ediscovery
 {
-    /// <summary>
-    /// Names of the asset and data source properties e-discovery reads: the asset properties are the fields of the
-    /// client records, the tags are data source properties.
-    /// </summary>
+    // Names of the asset and data source properties e-discovery reads: the asset properties are the fields of the client records, the tags are data source properties.
     public static class EDiscoveryConstants
     {
         public const string PROPERTY_NAME = EdiscoveryHelper.FIELD_NAME;

@@ -2,9 +2,7 @@ using com.pelvevel.biz.sea.DCubeDataContract;
 
 namespace com.pelvevel.biz.Ediscovery
 {
-    /// <summary>
-    /// Crawl jobs of file system data sources; BrowseFSClient is answered by whoever browses the client's file system.
-    /// </summary>
+    // Crawl jobs of file system data sources; BrowseFSClient is answered by whoever browses the client's file system.
     internal class EDiscoveryFileSystemJobService : EDiscoveryJobService
     {
         public event BrowseFSClientEventHandler BrowseFSClient;

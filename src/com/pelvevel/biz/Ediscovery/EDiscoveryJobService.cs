@@ -3,10 +3,7 @@ using com.pelvevel.biz.sea.DCubeDataContract;
 
 namespace com.pelvevel.biz.Ediscovery
 {
-    /// <summary>
-    /// Crawl jobs of one e-discovery data source. The crawl is started or stopped like every data source crawl:
-    /// through the job manager when the data source allows it, else through the index server.
-    /// </summary>
+    // Crawl jobs of one e-discovery data source.
     internal abstract class EDiscoveryJobService : IEDiscoveryJobService
     {
         private readonly DataSourceInfo datasource;

@@ -6,20 +6,14 @@ using DM2WebLib.Utils;
 
 namespace com.pelvevel.biz.Ediscovery
 {
-    /// <summary>
-    /// The service user an e-discovery client is associated with. The user is created by whoever handles
-    /// SubmitCreateUser, which answers the create-user request XML.
-    /// </summary>
+    // The service user an e-discovery client is associated with.
     public class EDiscoveryUser
     {
         private const string USER_NAME_SUFFIX = "_EDiscoveryUser";
 
         public event CreateUserEventHandler SubmitCreateUser;
 
-        /// <summary>
-        /// Creates the enabled user "clientName_EDiscoveryUser" with a random password nobody knows; null when nobody
-        /// answers or the creation fails.
-        /// </summary>
+        // Creates the enabled user "clientName_EDiscoveryUser" with a random password nobody knows; null when nobody answers or the creation fails.
         public CvEntitiesMsg.UserEntity CreateDummyEDiscoveryUser(string clientName)
         {
             const string functionName = "EDiscoveryUser:CreateDummyEDiscoveryUser";

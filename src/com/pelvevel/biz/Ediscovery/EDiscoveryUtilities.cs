@@ -3,24 +3,18 @@ using Newtonsoft.Json.Linq;
 
 namespace com.pelvevel.biz.Ediscovery
 {
-    /// <summary>
-    /// Helpers of the e-discovery classes: names usable as data source names, and reading search replies.
-    /// </summary>
+    // Helpers of the e-discovery classes: names usable as data source names, and reading search replies.
     public class EDiscoveryUtilities
     {
         private static readonly Regex SPECIAL_CHARACTERS = new Regex("[^A-Za-z0-9_]");
 
-        /// <summary>
-        /// Keeps letters, digits and underscores, e.g. "Sales-EU (2)" becomes "SalesEU2".
-        /// </summary>
+        // Keeps letters, digits and underscores, e.g. "Sales-EU (2)" becomes "SalesEU2".
         public static string RemoveSpecialCharacter(string name)
         {
             return string.IsNullOrEmpty(name) ? name : SPECIAL_CHARACTERS.Replace(name, string.Empty);
         }
 
-        /// <summary>
-        /// The client id of the first document of a JSON search reply; 0 when the reply has none.
-        /// </summary>
+        // The client id of the first document of a JSON search reply; 0 when the reply has none.
         public static int GetClientIdFromSearchResponse(string searchResponse)
         {
             if (string.IsNullOrWhiteSpace(searchResponse))

@@ -1,8 +1,6 @@
 namespace com.pelvevel.biz.Ediscovery
 {
-    /// <summary>
-    /// A data source created for, or associated with, an e-discovery inventory.
-    /// </summary>
+    // A data source created for, or associated with, an e-discovery inventory.
     public class EdiscoveryDatasource
     {
         public int datasourceId;

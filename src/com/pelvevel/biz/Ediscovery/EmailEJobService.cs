@@ -2,9 +2,7 @@ using com.pelvevel.biz.sea.DCubeDataContract;
 
 namespace com.pelvevel.biz.Ediscovery
 {
-    /// <summary>
-    /// Crawl jobs of e-mail data sources.
-    /// </summary>
+    // Crawl jobs of e-mail data sources.
     internal class EmailEJobService : CloudAppsEDiscoveryJobService
     {
         public EmailEJobService(DataSourceInfo datasource, CvEntitiesMsg.UserEntity currentUser, int localeId)

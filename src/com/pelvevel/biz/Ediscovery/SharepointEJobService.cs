@@ -2,9 +2,7 @@ using com.pelvevel.biz.sea.DCubeDataContract;
 
 namespace com.pelvevel.biz.Ediscovery
 {
-    /// <summary>
-    /// Crawl jobs of SharePoint sites data sources.
-    /// </summary>
+    // Crawl jobs of SharePoint sites data sources.
     internal class SharepointEJobService : CloudAppsEDiscoveryJobService
     {
         public SharepointEJobService(DataSourceInfo datasource, CvEntitiesMsg.UserEntity currentUser, int localeId)

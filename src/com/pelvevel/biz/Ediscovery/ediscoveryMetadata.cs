@@ -2,10 +2,7 @@ using System.Collections.Generic;
 
 namespace com.pelvevel.biz.Ediscovery
 {
-    /// <summary>
-    /// The e-discovery property of an inventory data source, kept as JSON: the cloud it lives on, its associated data
-    /// sources and the clients that use it.
-    /// </summary>
+    // The e-discovery property of an inventory data source, kept as JSON: the cloud it lives on, its associated data sources and the clients that use it.
     public class ediscoveryMetadata
     {
         public string inventoryVersion;
@@ -14,9 +11,7 @@ namespace com.pelvevel.biz.Ediscovery
         public List<EdiscoveryDatasource> associatedDatasource;
         public List<int> usedByClients;
         public Dictionary<string, string> sourceToTargetFieldNameMap;
-        /// <summary>
-        /// Field names joined by commas, each followed by one.
-        /// </summary>
+        // Field names joined by commas, each followed by one.
         public string fieldList;
     }
 }

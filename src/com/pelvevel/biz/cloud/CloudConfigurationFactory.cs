@@ -2,10 +2,7 @@ using com.pelvevel.biz.common;
 
 namespace com.pelvevel.biz.cloud
 {
-    /// <summary>
-    /// Chooses the configuration class of a cloud: pools and high-availability clusters are coordinated clouds, every
-    /// other cloud is an index server.
-    /// </summary>
+    // Chooses the configuration class of a cloud: pools and high-availability clusters are coordinated clouds, every other cloud is an index server.
     public class CloudConfigurationFactory
     {
         public static ICloudConfiguration GetInstance(AppMsg.CloudInfo cloudInfo)
@@ -20,9 +17,7 @@ namespace com.pelvevel.biz.cloud
             }
         }
 
-        /// <summary>
-        /// The roles of an existing cloud: a cloud in cloud mode is a pool, any other an index server.
-        /// </summary>
+        // The roles of an existing cloud: a cloud in cloud mode is a pool, any other an index server.
         public static ICloudConfiguration GetInstance(AppMsg.RoleOperation roleOperation)
         {
             return GetInstance(new AppMsg.CloudInfo

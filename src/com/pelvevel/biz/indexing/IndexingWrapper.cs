@@ -11,15 +11,10 @@ using DM2WebLib;
 
 namespace com.pelvevel.biz.indexing
 {
-    /// <summary>
-    /// Creates and deletes the collections of an index server cloud, with the data sources that index into them.
-    /// </summary>
+    // Creates and deletes the collections of an index server cloud, with the data sources that index into them.
     public class IndexingWrapper
     {
-        /// <summary>
-        /// Creates the collection on the cloud; null on success. A collection the cloud already has is reported as such,
-        /// so callers that may reuse it can.
-        /// </summary>
+        // Creates the collection on the cloud; null on success.
         public static ErrorInfo CreateCollection(CollectionInternalReq req, int userId)
         {
             const string functionName = "IndexingWrapper:CreateCollection";
@@ -38,9 +33,7 @@ namespace com.pelvevel.biz.indexing
                     resp.exception != null ? resp.exception.Message : resp.responseString));
         }
 
-        /// <summary>
-        /// Creates the data source of a role collection, and its collection, on the cloud of the request.
-        /// </summary>
+        // Creates the data source of a role collection, and its collection, on the cloud of the request.
         public CollectionResp CreateIdxCollection(CollectionInternalReq req, int userId)
         {
             return DataSourceConfigurationFactory.GetInstance(req.cloudId, req.indexServerClientId).CreateDataSource(new CollectionReq
@@ -56,9 +49,7 @@ namespace com.pelvevel.biz.indexing
             }, userId);
         }
 
-        /// <summary>
-        /// Deletes the data source and its collection; null when it went.
-        /// </summary>
+        // Deletes the data source and its collection; null when it went.
         public ErrorInfo DeleteIdxCollection(int userId, int datasourceId, List<datacontract.NameValuePair> cloudProperty, bool forceDelete, bool logFailure)
         {
             DM2ContentIndexingMsg.Error error = new DatasourceHandler().DeleteDatasource(userId, datasourceId, 0, forceDelete, cloudProperty);

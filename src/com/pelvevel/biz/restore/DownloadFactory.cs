@@ -2,18 +2,14 @@ using DM2ContentIndexingDataContract;
 
 namespace com.pelvevel.biz.restore
 {
-    /// <summary>
-    /// Chooses the download kind for a restore type (the bulk restore types, and 13 to 15 for the custom locations).
-    /// </summary>
+    // Chooses the download kind for a restore type (the bulk restore types, and 13 to 15 for the custom locations).
     public class DownloadFactory
     {
         private const int RESTORE_TO_WEBSERVER = 13;
         private const int PST_TO_CUSTOM_LOCATION = 14;
         private const int SHAREPOINT_TO_CUSTOM_LOCATION = 15;
 
-        /// <summary>
-        /// Types that produce no package, such as the download of one online item, get the single item download.
-        /// </summary>
+        // Types that produce no package, such as the download of one online item, get the single item download.
         public static DownloadType CreateDownloadType(int restoreType)
         {
             if (restoreType == (int)BulkRestoreType.RESTORE_TYPE_ZIP)

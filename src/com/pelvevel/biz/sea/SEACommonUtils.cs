@@ -15,9 +15,7 @@ using com.pelvevel.biz.search;
 
 namespace com.pelvevel.biz.sea
 {
-    /// <summary>
-    /// Shared helpers of the search engine analytics classes: engine lookup, the engine's URLs and JSON handling.
-    /// </summary>
+    // Shared helpers of the search engine analytics classes: engine lookup, the engine's URLs and JSON handling.
     public class SEACommonUtils
     {
         private const string SEA_ROLE = "Data Analytics";
@@ -35,18 +33,14 @@ namespace com.pelvevel.biz.sea
             return AnalyticsEngineImpl.GetServers(SEA_ROLE, cloudId)?.FirstOrDefault() ?? AnalyticsEngineImpl.GetLeaderNode(cloudId);
         }
 
-        /// <summary>
-        /// The node of the given client when it belongs to the cloud, else any node of the cloud.
-        /// </summary>
+        // The node of the given client when it belongs to the cloud, else any node of the cloud.
         public static CIServer getSEAServer(int cloudId, int clientId)
         {
             CIServer server = clientId > 0 ? AnalyticsEngineImpl.GetCIServerByClientAndCloudId(cloudId, clientId) : null;
             return server ?? getSEAServer(cloudId);
         }
 
-        /// <summary>
-        /// The engine of the cloud among those the user may use; null when the user has none there.
-        /// </summary>
+        // The engine of the cloud among those the user may use; null when the user has none there.
         public static CIServer getSEAServerForUser(int cloudId, int userId)
         {
             return CIServerImpl.getAnalyticsEngineByType(SEA_ROLE, userId)?.FirstOrDefault(s => s.cloudID == cloudId);
@@ -57,9 +51,7 @@ namespace com.pelvevel.biz.sea
             return AnalyticsEngineImpl.GetServers(cloudId)?.Select(s => s.clientId).ToList() ?? new List<int>();
         }
 
-        /// <summary>
-        /// First client of the cloud in the order the sort clause gives; 0 when the cloud has none.
-        /// </summary>
+        // First client of the cloud in the order the sort clause gives; 0 when the cloud has none.
         public static int getPreferredClientIDForCloudId(int cloudId, string roleName, DM2PreferredClientSortClause sortClause)
         {
             return CIServerImpl.GetPreferredClientsForCloudId(cloudId, roleName, sortClause).Select(c => c.ClientId).FirstOrDefault();
@@ -125,9 +117,7 @@ namespace com.pelvevel.biz.sea
             return !string.IsNullOrWhiteSpace(serverUrl) && HttpUtil.PingCheck(HttpUtil.CombineUrl(getRestBaseURL(serverUrl), "ping"));
         }
 
-        /// <summary>
-        /// Reads one list of the schema API (fields, dynamicFields, ...) from the core's schema URL; null when the engine gives none.
-        /// </summary>
+        // Reads one list of the schema API (fields, dynamicFields, ...) from the core's schema URL; null when the engine gives none.
         public static JArray retrieveSchemaFields(string schemaUrl, string fieldsKey)
         {
             string errorResp = string.Empty;
@@ -164,10 +154,7 @@ namespace com.pelvevel.biz.sea
             return JsonConvert.DeserializeObject<T>(json);
         }
 
-        /// <summary>
-        /// One CSV line: values are joined by the delimiter and wrapped in the qualifier when asked to, or when they hold
-        /// the delimiter, the qualifier or a line break; a qualifier inside a value is doubled.
-        /// </summary>
+        // One CSV line: values are joined by the delimiter and wrapped in the qualifier when asked to, or when they hold the delimiter, the qualifier or a line break; a qualifier inside a value is doubled.
         public static string GetLine(List<string> values, string delimiter, string qualifier, bool alwaysEncapsulate)
         {
             StringBuilder line = new StringBuilder();
@@ -192,10 +179,7 @@ namespace com.pelvevel.biz.sea
             return (SETemplateType)Enum.Parse(typeof(SETemplateType), templateType, true);
         }
 
-        /// <summary>
-        /// Connection details of a remote management server's database from its stored access info: username, password
-        /// (still encrypted), url and driver.
-        /// </summary>
+        // Connection details of a remote management server's database from its stored access info: username, password (still encrypted), url and driver.
         public static Dictionary<string, string> GetPopulatedCommcellDetails(string sqlAccessInfo, string hostName, string sqlInstance)
         {
             var dbInfo = dmConf.GetDecryptStringSqlAccessInfo(sqlAccessInfo);
@@ -208,9 +192,7 @@ namespace com.pelvevel.biz.sea
             };
         }
 
-        /// <summary>
-        /// Looks the user's SID up in the directory of the given domain; empty when the directory refuses the service account.
-        /// </summary>
+        // Looks the user's SID up in the directory of the given domain; empty when the directory refuses the service account.
         public static string retrieveUserSidFromAD(string userAlias, string userGuid, DomainInfo domain)
         {
             if (domain == null || string.IsNullOrWhiteSpace(userAlias))
@@ -228,9 +210,7 @@ namespace com.pelvevel.biz.sea
             }
         }
 
-        /// <summary>
-        /// Sends the XML to the client; errorResp carries the client's reply XML on success and the failure text otherwise.
-        /// </summary>
+        // Sends the XML to the client; errorResp carries the client's reply XML on success and the failure text otherwise.
         public static DM2ContentIndexingMsg.Error sendRemoteMessageToClient(int clientId, int messageType, string inputXml, ref string errorResp)
         {
             int returnCode = 0;

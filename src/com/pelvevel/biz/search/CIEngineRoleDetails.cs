@@ -1,8 +1,6 @@
 namespace com.pelvevel.biz.search
 {
-    /// <summary>
-    /// Engine role and index core a search request is served from.
-    /// </summary>
+    // Engine role and index core a search request is served from.
     public class CIEngineRoleDetails
     {
         public string Role { get; set; }

@@ -1,8 +1,6 @@
 namespace com.pelvevel.biz.search
 {
-    /// <summary>
-    /// Names of the index fields the search classes query, sort and update; each constant is the field's name.
-    /// </summary>
+    // Names of the index fields the search classes query, sort and update; each constant is the field's name.
     public static class DataColumns
     {
         public const string AFILEID = "AFILEID";

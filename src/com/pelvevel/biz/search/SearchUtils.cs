@@ -30,15 +30,10 @@ using MsgValueType = DM2ContentIndexingMsg.ValueType;
 
 namespace com.pelvevel.biz.search
 {
-    /// <summary>
-    /// Helpers shared by the search classes: request parameters, query-layer criteria built from request filters,
-    /// user, domain and galaxy security lookups, engine roles and previews.
-    /// </summary>
+    // Helpers shared by the search classes: request parameters, query-layer criteria built from request filters, user, domain and galaxy security lookups, engine roles and previews.
     public class SearchUtils
     {
-        /// <summary>
-        /// Folder under which previews generated on demand are kept, one folder per document and content mode.
-        /// </summary>
+        // Folder under which previews generated on demand are kept, one folder per document and content mode.
         public const string baseFolder = "GeneratedPreviews";
 
         private const string COMPRESSED_PREVIEW_EXTENSION = ".zip";
@@ -50,9 +45,7 @@ namespace com.pelvevel.biz.search
 
         #region Request parameters
 
-        /// <summary>
-        /// "true" in any case, or a non-zero number, is true; anything else, null included, is false.
-        /// </summary>
+        // "true" in any case, or a non-zero number, is true; anything else, null included, is false.
         public static bool ConvertParamValueToBool(string value)
         {
             if (string.IsNullOrWhiteSpace(value))
@@ -68,9 +61,7 @@ namespace com.pelvevel.biz.search
             return string.IsNullOrEmpty(value) ? string.Empty : value.Replace(oldChar, newChar);
         }
 
-        /// <summary>
-        /// Adds the query parameter, or sets its value when the request has it already.
-        /// </summary>
+        // Adds the query parameter, or sets its value when the request has it already.
         public static void AddSearchQueryParam(CVSearchReq req, string name, string value)
         {
             req.searchProcessingInfo = req.searchProcessingInfo ?? new SearchProcessingInfo();
@@ -86,9 +77,7 @@ namespace com.pelvevel.biz.search
             }
         }
 
-        /// <summary>
-        /// Adds the query parameter; an existing one keeps its value unless overwrite is set.
-        /// </summary>
+        // Adds the query parameter; an existing one keeps its value unless overwrite is set.
         public static void AddSearchQueryParamDataContract(DM2ContentIndexingDataContract.CVSearchReq req, string name, string value, bool overwrite)
         {
             req.searchProcessingInfo = req.searchProcessingInfo ?? new DM2ContentIndexingDataContract.SearchProcessingInfo();
@@ -119,9 +108,7 @@ namespace com.pelvevel.biz.search
             return ConvertParamValueToBool(GetQueryParam(req, SHOW_FILES_ONLY));
         }
 
-        /// <summary>
-        /// True when the request is served by an Exchange virtual cloud, which holds mails only.
-        /// </summary>
+        // True when the request is served by an Exchange virtual cloud, which holds mails only.
         public static bool IsExchangeVirtualCloud(CVSearchReq req)
         {
             return req?.listOfCIServer?.Any(server => ExchangeIndexServerImpl.IsExchangeVirtualCloud(server.cloudID).Item1) == true;
@@ -141,10 +128,7 @@ namespace com.pelvevel.biz.search
             return searchGroups.Any(g => g?.filter?.filters?.Any(f => string.Equals(f.field, fieldName, StringComparison.OrdinalIgnoreCase)) == true);
         }
 
-        /// <summary>
-        /// The request type named by the SEARCH_REQUEST_TYPE parameter; otherwise a request without a user is a galaxy
-        /// (administrative) request and one with a user an end-user request.
-        /// </summary>
+        // The request type named by the SEARCH_REQUEST_TYPE parameter; otherwise a request without a user is a galaxy (administrative) request and one with a user an end-user request.
         public static SearchReqType GetSearchReqType(CVSearchReq req)
         {
             string named = GetQueryParam(req, SEARCH_REQUEST_TYPE);
@@ -161,9 +145,7 @@ namespace com.pelvevel.biz.search
             return req?.advSearchGrp?.caseList?.Count > 0;
         }
 
-        /// <summary>
-        /// A file-level analytics search over more than one client.
-        /// </summary>
+        // A file-level analytics search over more than one client.
         public static bool isFLAAggregateReq(CVSearchReq req)
         {
             return GetSearchReqType(req) == SearchReqType.eFLA_SEARCH
@@ -175,10 +157,7 @@ namespace com.pelvevel.biz.search
             return string.Format("{0}_{1}", entity, userGuid);
         }
 
-        /// <summary>
-        /// App types of the app type group named after the search type; null when there is no such group, which means
-        /// no restriction.
-        /// </summary>
+        // App types of the app type group named after the search type; null when there is no such group, which means no restriction.
         public static HashSet<int> GetGlobalAppTypes(Enum searchType)
         {
             var groups = AppTypeInfoImpl.AppTypeGroupMap;
@@ -196,9 +175,7 @@ namespace com.pelvevel.biz.search
             }
         }
 
-        /// <summary>
-        /// A deep copy made through XML serialisation.
-        /// </summary>
+        // A deep copy made through XML serialisation.
         public static T GetCopyOf<T>(T source) where T : class
         {
             if (source == null)
@@ -216,17 +193,13 @@ namespace com.pelvevel.biz.search
 
         #region Query-layer criteria
 
-        /// <summary>
-        /// The message and the query layer name their boolean operators alike.
-        /// </summary>
+        // The message and the query layer name their boolean operators alike.
         public static IRBoolOp GetBooleanOperator(MsgBoolOp op)
         {
             return (IRBoolOp)Enum.Parse(typeof(IRBoolOp), op.ToString());
         }
 
-        /// <summary>
-        /// The message value types mirror the query layer's; data types convert by number.
-        /// </summary>
+        // The message value types mirror the query layer's; data types convert by number.
         public static IRValueType GetValType(MsgValueType valType)
         {
             if (valType == null)
@@ -264,9 +237,7 @@ namespace com.pelvevel.biz.search
             return valueType;
         }
 
-        /// <summary>
-        /// A string value type carrying one modifier, e.g. exact match taken as is.
-        /// </summary>
+        // A string value type carrying one modifier, e.g. exact match taken as is.
         public static IRValueType BuildLiteralValueType(ModifierType modifierType, ModifierValue modifierValue)
         {
             IRValueType valueType = BuildValueType(IRValueDataType.TYPE_STRING);
@@ -286,9 +257,7 @@ namespace com.pelvevel.biz.search
             return BuildValuesOperatorSet(GetValType(valueType), values, op);
         }
 
-        /// <summary>
-        /// Adds the values to the set, creating the set with the given type and operator when there is none yet.
-        /// </summary>
+        // Adds the values to the set, creating the set with the given type and operator when there is none yet.
         public static void BuildValuesOperatorSet(IRValueType valueType, List<string> values, MsgBoolOp op, ref ValueOperatorSet valOpSet)
         {
             if (valOpSet == null)
@@ -313,9 +282,7 @@ namespace com.pelvevel.biz.search
             BuildValuesOperatorSet(valueType, new List<string> { value }, op, ref valOpSet);
         }
 
-        /// <summary>
-        /// Entity values of all entity fields share one set; each value is stored as "field:value".
-        /// </summary>
+        // Entity values of all entity fields share one set; each value is stored as "field:value".
         public static void BuildEntityValuesOperatorSet(string field, MsgValueType valueType, List<string> values, MsgBoolOp op, ref ValueOperatorSet valOpSet)
         {
             BuildValuesOperatorSet(GetValType(valueType), values?.Select(v => field + ":" + v).ToList(), op, ref valOpSet);
@@ -342,26 +309,19 @@ namespace com.pelvevel.biz.search
             return binder;
         }
 
-        /// <summary>
-        /// The group identifier names the group; a request group without one takes the caller's name.
-        /// </summary>
+        // The group identifier names the group; a request group without one takes the caller's name.
         public static string GetGroupName(GroupName groupIdentifier, string defaultName)
         {
             return Enum.IsDefined(typeof(GroupName), groupIdentifier) && (int)groupIdentifier != 0 ? groupIdentifier.ToString() : defaultName;
         }
 
-        /// <summary>
-        /// The message search mode names the query-layer search type; unnamed modes are plain FQL queries.
-        /// </summary>
+        // The message search mode names the query-layer search type; unnamed modes are plain FQL queries.
         public static IRContextInfo.SearchType GetSearchType(SearchMode mode)
         {
             return Enum.TryParse(mode.ToString(), true, out IRContextInfo.SearchType searchType) ? searchType : IRContextInfo.SearchType.XMLFql;
         }
 
-        /// <summary>
-        /// One criteria group for a filter: its fields with their values, bound by the filter's operator; null when
-        /// no field gives values.
-        /// </summary>
+        // One criteria group for a filter: its fields with their values, bound by the filter's operator; null when no field gives values.
         public static IRFilterCriteriaGroup TransformCVSearchFilterToCriteriaGroup(CVSearchFilter filter, string groupName,
             Func<FieldValue, ValueOperatorSet> transform)
         {
@@ -406,9 +366,7 @@ namespace com.pelvevel.biz.search
             return SearchImpl.GetCIState(resultType, SiteMode.UNKNOWN);
         }
 
-        /// <summary>
-        /// Default options of an index write: the backup core, ticks increased, default version flag.
-        /// </summary>
+        // Default options of an index write: the backup core, ticks increased, default version flag.
         public static AppMsg.IndexingOptions GetDefaultIndexingOption()
         {
             return new AppMsg.IndexingOptions
@@ -419,9 +377,7 @@ namespace com.pelvevel.biz.search
             };
         }
 
-        /// <summary>
-        /// The indexing client type named like the engine type; file system when none is.
-        /// </summary>
+        // The indexing client type named like the engine type; file system when none is.
         public static IndexingClientType GetIndexingClientType(Enum engineType)
         {
             return Enum.TryParse(engineType.ToString(), true, out IndexingClientType clientType) ? clientType : IndexingClientType.FILE_SYSTEM;
@@ -437,9 +393,7 @@ namespace com.pelvevel.biz.search
             return GetRoleName(GetIndexingClientType(engineType));
         }
 
-        /// <summary>
-        /// The engine role that indexes the client type; the edge role, which served every client before roles, otherwise.
-        /// </summary>
+        // The engine role that indexes the client type; the edge role, which served every client before roles, otherwise.
         private static string GetRoleName(IndexingClientType clientType)
         {
             switch (clientType)
@@ -458,18 +412,14 @@ namespace com.pelvevel.biz.search
             }
         }
 
-        /// <summary>
-        /// Role and core of the subclient the request's galaxy filter names first.
-        /// </summary>
+        // Role and core of the subclient the request's galaxy filter names first.
         public static CIEngineRoleDetails GetCIEngineRoleDetails(CVSearchReq req)
         {
             int appId = req?.advSearchGrp?.galaxyFilter?.FirstOrDefault(g => g?.appIdList?.Count > 0)?.appIdList[0] ?? 0;
             return new CIEngineRoleDetails { Role = GetRoleName(appId) };
         }
 
-        /// <summary>
-        /// Prefix of the role's standalone cores; empty for roles without one.
-        /// </summary>
+        // Prefix of the role's standalone cores; empty for roles without one.
         public static string GetCorePrefix(string role, AppMsg.IndexCoreType coreType)
         {
             string prefix = IndexServerImpl.RoleInfo.GetStandaloneCorePrefix(role) ?? string.Empty;
@@ -477,9 +427,7 @@ namespace com.pelvevel.biz.search
             return prefix;
         }
 
-        /// <summary>
-        /// The SharePoint search provider that serves the client.
-        /// </summary>
+        // The SharePoint search provider that serves the client.
         public static CIServer GetSharepointInformation(int clientId)
         {
             return CIServerImpl.getCIServers(returnAllIndexServers: true)?.FirstOrDefault(s => s.clientId == clientId && s.type == SearchProvider.SPP);
@@ -489,9 +437,7 @@ namespace com.pelvevel.biz.search
 
         #region Users, domains and security
 
-        /// <summary>
-        /// Splits "DOMAIN\user" (down-level name) or "user@domain"; a bare name gives an empty domain.
-        /// </summary>
+        // Splits "DOMAIN\user" (down-level name) or "user@domain"; a bare name gives an empty domain.
         public static DomainUser GetDomainUser(string domainUser)
         {
             DomainUser result = new DomainUser { UserName = domainUser?.Trim() ?? string.Empty, DomainName = string.Empty };
@@ -526,9 +472,7 @@ namespace com.pelvevel.biz.search
             return domains?.FirstOrDefault(d => string.Equals(d.domainName, domainName, StringComparison.OrdinalIgnoreCase));
         }
 
-        /// <summary>
-        /// The directory whose provider row holds the id in the given column (the provider id when NONE).
-        /// </summary>
+        // The directory whose provider row holds the id in the given column (the provider id when NONE).
         public static DomainInfo GetDomainItem(int providerId, dmSecurity.Columns_GetProviders column)
         {
             string idColumn = (column == dmSecurity.Columns_GetProviders.NONE ? dmSecurity.Columns_GetProviders.PROVIDER_ID : column).ToString();
@@ -536,18 +480,13 @@ namespace com.pelvevel.biz.search
             return provider == null ? null : WebUtilities.GetDomainItem(provider[dmSecurity.Columns_GetProviders.PROVIDER_NAME.ToString()].ToString());
         }
 
-        /// <summary>
-        /// The directories (domains) configured as providers.
-        /// </summary>
+        // The directories (domains) configured as providers.
         internal static List<DomainInfo> GetDomains()
         {
             return WebUtilities.GetDomainInfoList(WebUtilities.GetProviders(false), false, false);
         }
 
-        /// <summary>
-        /// An authenticator signed in to the domain's directory with its service account and pointed at the user;
-        /// null when the directory refuses. The caller disposes it.
-        /// </summary>
+        // An authenticator signed in to the domain's directory with its service account and pointed at the user; null when the directory refuses.
         internal static Authenticator AuthenticateUser(string userAlias, DomainInfo domain)
         {
             Authenticator security = new Authenticator();
@@ -562,10 +501,7 @@ namespace com.pelvevel.biz.search
             return security;
         }
 
-        /// <summary>
-        /// AuthenticateUser for a "DOMAIN\user" or "user@domain" name; null when no configured directory knows the domain
-        /// or it refuses.
-        /// </summary>
+        // AuthenticateUser for a "DOMAIN\user" or "user@domain" name; null when no configured directory knows the domain or it refuses.
         internal static Authenticator AuthenticateDomainUser(string domainUserName)
         {
             DomainUser domainUser = GetDomainUser(domainUserName);
@@ -573,10 +509,7 @@ namespace com.pelvevel.biz.search
             return ValidateDomainInfo(domain) ? AuthenticateUser(domainUser.UserName, domain) : null;
         }
 
-        /// <summary>
-        /// The user's directory GUID and those of its groups, separated by semicolons; the user GUID alone when the
-        /// directory cannot be read.
-        /// </summary>
+        // The user's directory GUID and those of its groups, separated by semicolons; the user GUID alone when the directory cannot be read.
         public static string GetUserAndGroupGUIDS(string userName, string userGuid)
         {
             using (Authenticator security = AuthenticateDomainUser(string.IsNullOrEmpty(userName) ? dmSecurity.getUserName(userGuid) : userName))
@@ -586,25 +519,19 @@ namespace com.pelvevel.biz.search
             }
         }
 
-        /// <summary>
-        /// 1 when mailboxes delegated to a user's groups are searched for the user too.
-        /// </summary>
+        // 1 when mailboxes delegated to a user's groups are searched for the user too.
         public static int GetUserGroupMailboxDelegationSetting()
         {
             return (int)dmConf.GetWebSearchServerRegistrySettingAsNumber("nUserGroupMailboxDelegation", 0);
         }
 
-        /// <summary>
-        /// Whether well-known SIDs (Everyone, Authenticated Users, ...) are left out of file security filters.
-        /// </summary>
+        // Whether well-known SIDs (Everyone, Authenticated Users, ...) are left out of file security filters.
         public static bool isExcludeWellKnownSIDS()
         {
             return dmConf.GetWebSearchServerRegistrySettingAsNumber("nExcludeWellKnownSIDs", 0) != 0;
         }
 
-        /// <summary>
-        /// Replaces the caller-supplied user information with the user's stored information.
-        /// </summary>
+        // Replaces the caller-supplied user information with the user's stored information.
         public static void ReplaceSearchUserInfo(CVSearchReq req)
         {
             if (req?.userInformation == null || (string.IsNullOrEmpty(req.userInformation.userGuid) && string.IsNullOrEmpty(req.userInformation.userName)))
@@ -618,10 +545,7 @@ namespace com.pelvevel.biz.search
             }
         }
 
-        /// <summary>
-        /// The subclients the signed-in user may browse, by client and app type. A retried search keeps only the
-        /// clients of the filter it was given.
-        /// </summary>
+        // The subclients the signed-in user may browse, by client and app type.
         public static UserGalaxySecurityInfo GetGalaxySecurityObject(CheckCredentialReq loginReq, bool isEndUserRequest, CVGalaxySecurityGroup searchFilter, bool isRetry)
         {
             string userName = string.IsNullOrEmpty(loginReq.domain) || loginReq.isCommCellLogin ? loginReq.username : loginReq.domain + "\\" + loginReq.username;
@@ -651,9 +575,7 @@ namespace com.pelvevel.biz.search
             return info;
         }
 
-        /// <summary>
-        /// The request user's galaxy security as a filter group: every permitted client with its app types.
-        /// </summary>
+        // The request user's galaxy security as a filter group: every permitted client with its app types.
         private static CVGalaxySecurityGroup ToGalaxySecurityGroup(CVSearchReq req, HashSet<int> clients)
         {
             string userGuid = req?.userInformation?.userGuid;
@@ -678,9 +600,7 @@ namespace com.pelvevel.biz.search
             return ToGalaxySecurityGroup(req, null);
         }
 
-        /// <summary>
-        /// Only the requested clients that have a file-level analytics server take part.
-        /// </summary>
+        // Only the requested clients that have a file-level analytics server take part.
         public static CVGalaxySecurityGroup evaluateFLAGalaxySecurity(CVSearchReq req)
         {
             List<int> requested = req?.advSearchGrp?.galaxyFilter?.FirstOrDefault()?.clients?.Select(c => c.clientId).ToList() ?? new List<int>();
@@ -697,9 +617,7 @@ namespace com.pelvevel.biz.search
             return !string.IsNullOrEmpty(previewPath) && string.Equals(Path.GetExtension(previewPath), COMPRESSED_PREVIEW_EXTENSION, StringComparison.OrdinalIgnoreCase);
         }
 
-        /// <summary>
-        /// Zips the folder's files into "itemGuid.zip" beside the folder; the tuple tells success and the zip's path.
-        /// </summary>
+        // Zips the folder's files into "itemGuid.zip" beside the folder; the tuple tells success and the zip's path.
         public static Tuple<bool, string> CompressPreview(string folderPath, string itemGuid)
         {
             string zipPath = Path.Combine(Path.GetDirectoryName(folderPath.TrimEnd('\\', '/')) ?? folderPath, itemGuid + COMPRESSED_PREVIEW_EXTENSION);
@@ -719,9 +637,7 @@ namespace com.pelvevel.biz.search
             }
         }
 
-        /// <summary>
-        /// Replaces the preview folder by its zip, named after the document.
-        /// </summary>
+        // Replaces the preview folder by its zip, named after the document.
         public static void AddFolderToCompress(string folderPath, string documentId)
         {
             if (CompressPreview(folderPath, documentId).Item1)
@@ -730,9 +646,7 @@ namespace com.pelvevel.biz.search
             }
         }
 
-        /// <summary>
-        /// The folder where the preview of the document in the given content mode is generated, created if missing.
-        /// </summary>
+        // The folder where the preview of the document in the given content mode is generated, created if missing.
         public static string ConstructPathToSavePreview(string documentId, PreviewContentMode mode)
         {
             string path = Path.Combine(dmConf.getRestoreFolderPath(), baseFolder, documentId, mode.ToString());
@@ -740,10 +654,7 @@ namespace com.pelvevel.biz.search
             return path;
         }
 
-        /// <summary>
-        /// Reads the named file from the zip, or its first HTML file when the name is empty or missing; the name read
-        /// is handed back.
-        /// </summary>
+        // Reads the named file from the zip, or its first HTML file when the name is empty or missing; the name read is handed back.
         public static string ReadFromZip(string zipPath, ref string fileToRead)
         {
             string wanted = fileToRead;
@@ -763,9 +674,7 @@ namespace com.pelvevel.biz.search
             }
         }
 
-        /// <summary>
-        /// Finds the file, or a zip holding the folder, anywhere under the preview folder.
-        /// </summary>
+        // Finds the file, or a zip holding the folder, anywhere under the preview folder.
         public static bool TryGetPreviewPath(string previewFolder, string fileName, out string previewPath)
         {
             previewPath = null;
@@ -778,9 +687,7 @@ namespace com.pelvevel.biz.search
             return previewPath != null;
         }
 
-        /// <summary>
-        /// The preview kept on the preview share of the subclient and owner, zipped or plain.
-        /// </summary>
+        // The preview kept on the preview share of the subclient and owner, zipped or plain.
         public static string GetPreviewContent(string previewPath, int appId, string owner)
         {
             string fullPath = Path.Combine(CVPreviewPath.GetPreviewPathObject(appId, owner).BasePreviewPath, previewPath.TrimStart('\\'));
@@ -788,19 +695,13 @@ namespace com.pelvevel.biz.search
             return IsCompressedPreview(fullPath) ? ReadFromZip(fullPath, ref fileToRead) : CVFile.ReadAllText(fullPath);
         }
 
-        /// <summary>
-        /// Asks the content preview service to extract the preview (and search text when asked) of the restored item
-        /// into the request's output folder.
-        /// </summary>
+        // Asks the content preview service to extract the preview (and search text when asked) of the restored item into the request's output folder.
         public static PreviewResponse invokePreviewService(PreviewRequest req)
         {
             return PostToPreviewService(dmConf.GetContentPreviewServiceURL(ExtractorServiceCallMode.home), req);
         }
 
-        /// <summary>
-        /// Asks the preview service to analyse the item (redaction, entities); a failed call is repeated up to the
-        /// preview retry count.
-        /// </summary>
+        // Asks the preview service to analyse the item (redaction, entities); a failed call is repeated up to the preview retry count.
         public static PreviewResponse invokePreviewServiceViaDoAnalysis(PreviewRequest req, int attempt = 0)
         {
             string url = dmConf.GetContentPreviewServiceURL(ExtractorServiceCallMode.home).Replace(PREVIEW_SERVICE_GENERATE, PREVIEW_SERVICE_ANALYSE);
@@ -831,10 +732,7 @@ namespace com.pelvevel.biz.search
 
         #region Result items
 
-        /// <summary>
-        /// The items of the request, each carrying the metadata kept beside the index: the tags of the review set
-        /// (container) they belong to.
-        /// </summary>
+        // The items of the request, each carrying the metadata kept beside the index: the tags of the review set (container) they belong to.
         public DM2ContentIndexingDataContract.GResultItems GetDataContractResultItemsMetaData(DM2ContentIndexingDataContract.GetResultItemsMetaDataReq req, bool ignoreSync = false)
         {
             DM2ContentIndexingDataContract.GResultItems output = req?.input ?? new DM2ContentIndexingDataContract.GResultItems();

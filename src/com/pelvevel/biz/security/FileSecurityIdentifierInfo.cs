@@ -2,9 +2,7 @@ using System.Collections.Generic;
 
 namespace com.pelvevel.biz.security
 {
-    /// <summary>
-    /// Directory identifiers a file's access lists are matched against for one user.
-    /// </summary>
+    // Directory identifiers a file's access lists are matched against for one user.
     public class FileSecurityIdentifierInfo
     {
         public bool IsActiveDirectoryUser;

@@ -7,32 +7,22 @@ using DM2WebDB;
 
 namespace com.pelvevel.biz.container.type
 {
-    /// <summary>
-    /// Legal hold container: items are put on hold by a bulk job. Every operation needs the legal hold licence and
-    /// answers 5002 without it.
-    /// </summary>
+    // Legal hold container: items are put on hold by a bulk job.
     public class LegalHold : global::com.pelvevel.biz.container.core.Container
     {
         private const int LICENSE_MISSING = 5002;
         private const int OPERATION_FAILED = 5001;
 
-        /// <summary>
-        /// Set by the bulk job that puts the items on hold, as opposed to a request from the web UI.
-        /// </summary>
+        // Set by the bulk job that puts the items on hold, as opposed to a request from the web UI.
         public bool IsWebUIBulkOperation { get; set; }
 
-        /// <summary>
-        /// Items the hold's search matched; no search runs in this class, so 0.
-        /// </summary>
+        // Items the hold's search matched; no search runs in this class, so 0.
         public long GetSearchHits()
         {
             return 0;
         }
 
-        /// <summary>
-        /// A web UI request is handed to a bulk job; the job itself cannot place items on hold here, since the hold's
-        /// backup is not reachable from this server.
-        /// </summary>
+        // A web UI request is handed to a bulk job; the job itself cannot place items on hold here, since the hold's backup is not reachable from this server.
         public override GenericResp AddITems(ContainerItemOpearationReq addItemsReq)
         {
             const string methodName = "LegalHold:AddITems";
@@ -69,9 +59,7 @@ namespace com.pelvevel.biz.container.type
             return new GetContainerItemResp { errList = error.errList };
         }
 
-        /// <summary>
-        /// Null when the licence is present, else the 5002 answer.
-        /// </summary>
+        // Null when the licence is present, else the 5002 answer.
         private static GenericResp CheckLicense(string methodName)
         {
             if (dmLegalHold.instance().IsLegalHoldLicenseValid())

@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of Azure AD objects.
-    /// </summary>
+    // Role of the collections of Azure AD objects.
     public class AzureADIndexRoleImpl : RoleBaseSchemaCreator
     {
         public AzureADIndexRoleImpl() : base(typeof(ContentStoreMetaInfoAttributes), typeof(ContentStoreDefaultConfigAttribute))

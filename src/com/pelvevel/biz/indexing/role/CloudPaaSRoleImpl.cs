@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of cloud PaaS workloads.
-    /// </summary>
+    // Role of the collections of cloud PaaS workloads.
     public class CloudPaaSRoleImpl : RoleBaseSchemaCreator
     {
         public CloudPaaSRoleImpl() : base(typeof(ContentStoreCloudPaaSAttributes), typeof(ContentStoreDefaultConfigAttribute))

@@ -2,9 +2,7 @@ using CVInfoRetrievalService.DataContract;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// What a config attribute is built for: the collection's current configuration and the current role request.
-    /// </summary>
+    // What a config attribute is built for: the collection's current configuration and the current role request.
     public class ContentStoreConfigReq
     {
         public ConfigInfo iConfig;

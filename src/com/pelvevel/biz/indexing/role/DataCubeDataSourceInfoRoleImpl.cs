@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of data source crawl statistics.
-    /// </summary>
+    // Role of the collections of data source crawl statistics.
     public class DataCubeDataSourceInfoRoleImpl : RoleBaseSchemaCreator
     {
         public DataCubeDataSourceInfoRoleImpl() : base(typeof(ContentStoreDataSourceInfoAttributes), typeof(ContentStoreDataSourceInfoConfigAttribute))

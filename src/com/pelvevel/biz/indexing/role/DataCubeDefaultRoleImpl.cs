@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of any data pushed by data sources.
-    /// </summary>
+    // Role of the collections of any data pushed by data sources.
     public class DataCubeDefaultRoleImpl : RoleBaseSchemaCreator
     {
         public DataCubeDefaultRoleImpl() : base(typeof(ContentStoreDataSourceAttributes), typeof(ContentStoreDataSourceConfigAttribute))

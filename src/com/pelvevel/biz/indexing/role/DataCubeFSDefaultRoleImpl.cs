@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of file data pushed by data sources.
-    /// </summary>
+    // Role of the collections of file data pushed by data sources.
     public class DataCubeFSDefaultRoleImpl : RoleBaseSchemaCreator
     {
         public DataCubeFSDefaultRoleImpl() : base(typeof(ContentStoreFsAttributes), typeof(ContentStoreDataSourceConfigAttribute))

@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of edge drive files.
-    /// </summary>
+    // Role of the collections of edge drive files.
     public class EdgeDriveRoleImpl : RoleBaseSchemaCreator
     {
         public EdgeDriveRoleImpl() : base(typeof(ContentStoreFileAttributes), typeof(ContentStoreEdgeConfigAttribute))

@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of edge drive file versions.
-    /// </summary>
+    // Role of the collections of edge drive file versions.
     public class EdgeDriveVersionRoleImpl : RoleBaseSchemaCreator
     {
         public EdgeDriveVersionRoleImpl() : base(typeof(ContentStoreEdgeDriveVersionAttributes), typeof(ContentStoreEdgeVersionConfigAttribute))

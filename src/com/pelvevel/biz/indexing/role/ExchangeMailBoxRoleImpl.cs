@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of user mailboxes.
-    /// </summary>
+    // Role of the collections of user mailboxes.
     public class ExchangeMailBoxRoleImpl : RoleBaseSchemaCreator
     {
         public ExchangeMailBoxRoleImpl() : base(typeof(ContentStoreUserMailboxAttributes), typeof(ContentStoreUserMbxConfigAttribute))

@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of file-system backup filters and metadata kept for remote retention.
-    /// </summary>
+    // Role of the collections of file-system backup filters and metadata kept for remote retention.
     public class FSRoleImpl : RoleBaseSchemaCreator
     {
         public FSRoleImpl() : base(typeof(ContentStoreFsAttributes), typeof(ContentStoreFsConfigAttributes))

@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of backed-up files and folders.
-    /// </summary>
+    // Role of the collections of backed-up files and folders.
     public class FileRoleImpl : RoleBaseSchemaCreator
     {
         public FileRoleImpl() : base(typeof(ContentStoreFileAttributes), typeof(ContentStoreFsConfigAttributes))

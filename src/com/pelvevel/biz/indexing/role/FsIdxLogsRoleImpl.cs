@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of index logs.
-    /// </summary>
+    // Role of the collections of index logs.
     public class FsIdxLogsRoleImpl : RoleBaseSchemaCreator
     {
         public FsIdxLogsRoleImpl() : base(typeof(ContentStoreFsIdxLogsAttributes), typeof(ContentStoreFsIdxLogsConfigAttributes))

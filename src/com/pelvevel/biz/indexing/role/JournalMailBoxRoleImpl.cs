@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of journal and PST mailboxes.
-    /// </summary>
+    // Role of the collections of journal and PST mailboxes.
     public class JournalMailBoxRoleImpl : RoleBaseSchemaCreator
     {
         public JournalMailBoxRoleImpl() : base(typeof(ContentStoreJournalMailboxAttributes), typeof(ContentStoreJournalMbxConfigAttribute))

@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of backup metadata (user and group information, archives).
-    /// </summary>
+    // Role of the collections of backup metadata (user and group information, archives).
     public class MetaInfoRoleImpl : RoleBaseSchemaCreator
     {
         public MetaInfoRoleImpl() : base(typeof(ContentStoreMetaInfoAttributes), typeof(ContentStoreDefaultConfigAttribute))

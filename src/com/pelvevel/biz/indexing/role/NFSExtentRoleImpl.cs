@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of file-share extents.
-    /// </summary>
+    // Role of the collections of file-share extents.
     public class NFSExtentRoleImpl : RoleBaseSchemaCreator
     {
         public NFSExtentRoleImpl() : base(typeof(ContentStoreNFSExtentAttributes), typeof(ContentStoreNFSExtentConfigAttribute))

@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of the latest state of file-share items.
-    /// </summary>
+    // Role of the collections of the latest state of file-share items.
     public class NFSLatestRoleImpl : RoleBaseSchemaCreator
     {
         public NFSLatestRoleImpl() : base(typeof(ContentStoreNFSLatestAttributes), typeof(ContentStoreNFSLatestConfigAttribute))

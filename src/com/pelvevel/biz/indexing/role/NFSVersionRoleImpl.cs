@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of file-share item versions.
-    /// </summary>
+    // Role of the collections of file-share item versions.
     public class NFSVersionRoleImpl : RoleBaseSchemaCreator
     {
         public NFSVersionRoleImpl() : base(typeof(ContentStoreNFSVersionAttributes), typeof(ContentStoreNFSVersionConfigAttribute))

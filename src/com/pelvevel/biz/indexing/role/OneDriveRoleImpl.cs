@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of OneDrive content.
-    /// </summary>
+    // Role of the collections of OneDrive content.
     public class OneDriveRoleImpl : RoleBaseSchemaCreator
     {
         public OneDriveRoleImpl() : base(typeof(ContentStoreOneDriveAttributes), typeof(ContentStoreFsConfigAttributes))

@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of review sets, which hold files and mails.
-    /// </summary>
+    // Role of the collections of review sets, which hold files and mails.
     public class ReviewSetRoleImpl : RoleBaseSchemaCreator
     {
         public ReviewSetRoleImpl() : base(typeof(ContentStoreReviewSetAttributes), typeof(ContentStoreReviewSetConfigAttribute))

@@ -7,11 +7,7 @@ using CVInfoRetrievalService.DataContract;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Builds the schema and the configuration changes of a role's collection: the schema is the union of the attribute
-    /// tables the role names plus the role's own table, whose unique key is the collection's; the configuration changes
-    /// come from the role's config attribute.
-    /// </summary>
+    // Builds the schema and the configuration changes of a role's collection: the schema is the union of the attribute tables the role names plus the role's own table, whose unique key is the collection's; the configuration changes come from the role's config attribute.
     public abstract class RoleBaseSchemaCreator : IRoleBaseSchema
     {
         private static readonly List<Type> attributeTableTypes = typeof(ContentStoreAttribute).Assembly.GetTypes()
@@ -29,9 +25,7 @@ namespace com.pelvevel.biz.indexing.role
             this.configAttributeType = configAttributeType;
         }
 
-        /// <summary>
-        /// Type names of the attribute tables the role's schema is made of.
-        /// </summary>
+        // Type names of the attribute tables the role's schema is made of.
         protected abstract HashSet<string> GetSchemaAttribute();
 
         public void Init(RoleSchemaReqInfo reqInfo)
@@ -79,9 +73,7 @@ namespace com.pelvevel.biz.indexing.role
             return GetConfigAttribute().PostSchemaConfigChange();
         }
 
-        /// <summary>
-        /// The role's config attribute, measured against an empty configuration: every component is sent as new.
-        /// </summary>
+        // The role's config attribute, measured against an empty configuration: every component is sent as new.
         private IContentStoreConfigAttribute GetConfigAttribute()
         {
             if (configAttribute == null)

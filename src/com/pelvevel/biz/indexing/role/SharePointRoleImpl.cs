@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of SharePoint Online content.
-    /// </summary>
+    // Role of the collections of SharePoint Online content.
     public class SharePointRoleImpl : RoleBaseSchemaCreator
     {
         public SharePointRoleImpl() : base(typeof(ContentStoreSharePointAttributes), typeof(ContentStoreFsConfigAttributes))

@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of virtual machines.
-    /// </summary>
+    // Role of the collections of virtual machines.
     public class VirtualMachineLatestRoleImpl : RoleBaseSchemaCreator
     {
         public VirtualMachineLatestRoleImpl() : base(typeof(ContentStoreVMAttributes), typeof(ContentStoreVMConfigAttributes))

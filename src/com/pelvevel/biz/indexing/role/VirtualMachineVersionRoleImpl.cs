@@ -3,9 +3,7 @@ using com.pelvevel.biz.indexing.schema;
 
 namespace com.pelvevel.biz.indexing.role
 {
-    /// <summary>
-    /// Role of the collections of virtual machine versions.
-    /// </summary>
+    // Role of the collections of virtual machine versions.
     public class VirtualMachineVersionRoleImpl : RoleBaseSchemaCreator
     {
         public VirtualMachineVersionRoleImpl() : base(typeof(ContentStoreVMVersionAttributes), typeof(ContentStoreVMVersionConfigAttributes))

@@ -4,10 +4,7 @@ using com.pelvevel.biz.indexing.role;
 
 namespace com.pelvevel.biz.indexing.schema
 {
-    /// <summary>
-    /// Base of the schema attribute tables: each table declares its fields in PopulateSchema, and the role that builds
-    /// a collection's schema collects them through PopulateSchemaInfo.
-    /// </summary>
+    // Base of the schema attribute tables: each table declares its fields in PopulateSchema, and the role that builds a collection's schema collects them through PopulateSchemaInfo.
     public abstract class ContentStoreAttribute : ContentStoreBaseInfo, IContentStoreAttribute
     {
         private const string DEFAULT_UNIQUE_KEY = "contentid";
@@ -23,9 +20,7 @@ namespace com.pelvevel.biz.indexing.schema
 
         protected abstract void PopulateSchema();
 
-        /// <summary>
-        /// The table's type name, by which roles name the tables their schema is made of.
-        /// </summary>
+        // The table's type name, by which roles name the tables their schema is made of.
         internal string TypeName
         {
             get { return GetTypeName(); }
@@ -49,9 +44,7 @@ namespace com.pelvevel.biz.indexing.schema
             };
         }
 
-        /// <summary>
-        /// Adds this table's fields to the given maps; a field declared twice keeps its last declaration.
-        /// </summary>
+        // Adds this table's fields to the given maps; a field declared twice keeps its last declaration.
         public void PopulateSchemaInfo(Dictionary<string, FieldObject> refFieldObjects, Dictionary<string, FieldObject> refDynFieldObjects,
             Dictionary<string, CopyFieldObject> refCopyFieldObjects)
         {
@@ -82,25 +75,19 @@ namespace com.pelvevel.biz.indexing.schema
             }
         }
 
-        /// <summary>
-        /// Status 1 marks a field of the role's template, as opposed to one a user added.
-        /// </summary>
+        // Status 1 marks a field of the role's template, as opposed to one a user added.
         protected void AddFieldObject(string fieldName, string dataType, FeatureList features, string defaultValue = null, int status = 1)
         {
             fieldObjects[fieldName] = NewField(fieldName, dataType, features, defaultValue, status);
         }
 
-        /// <summary>
-        /// A field whose name is a pattern with a wildcard ("*", "Risk_*").
-        /// </summary>
+        // A field whose name is a pattern with a wildcard ("*", "Risk_*").
         protected void AddDynamicFieldObject(string fieldPattern, string dataType, FeatureList features, string defaultValue = null, int status = 1)
         {
             dynamicFieldObjects[fieldPattern] = NewField(fieldPattern, dataType, features, defaultValue, status);
         }
 
-        /// <summary>
-        /// Copies every source field into the destination field.
-        /// </summary>
+        // Copies every source field into the destination field.
         protected void AddCopyFieldWithMultipleSource(string destFieldName, List<string> sourceFieldNames)
         {
             foreach (string source in sourceFieldNames)

@@ -5,10 +5,7 @@ using CVInfoRetrievalService.DataContract;
 
 namespace com.pelvevel.biz.indexing.schema
 {
-    /// <summary>
-    /// Config of edge drive collections, and the edge components other file collections reuse: the file/folder, unique
-    /// id, URL, ticks and de-duplication processors, the transaction handler and the quota search component.
-    /// </summary>
+    // Config of edge drive collections, and the edge components other file collections reuse: the file/folder, unique id, URL, ticks and de-duplication processors, the transaction handler and the quota search component.
     public class ContentStoreEdgeConfigAttribute : ContentStoreBaseConfigAttribute
     {
         public const string TYPE_NAME = "ContentStoreEdgeConfig";
@@ -37,9 +34,7 @@ namespace com.pelvevel.biz.indexing.schema
             AddToConfigRequest(GetComponentRequestObject(InitParams.GetUpdateHandlerParam(InitParamsNames.DEFAULT_UPDATE, ProcessorChainUtil.GetEdgeChainWithoutVersion()), ConfigComponentName.INIT_PARAMS));
         }
 
-        /// <summary>
-        /// Hard commits every 10 minutes, soft commits every second, as for edge versions.
-        /// </summary>
+        // Hard commits every 10 minutes, soft commits every second, as for edge versions.
         protected override void PopulatePropertiesConfig()
         {
             AddToConfigPropertyRequest(GetPropertyRequestObject(GetBasePropertyObject("updateHandler.autoCommit.maxTime", "600000"), ConfigPropertyType.ROOT_PROPERTY));
@@ -72,17 +67,13 @@ namespace com.pelvevel.biz.indexing.schema
 
         public class UpdateProcessor
         {
-            /// <summary>
-            /// Fills the file and folder fields from the item path.
-            /// </summary>
+            // Fills the file and folder fields from the item path.
             public static BaseComponentObject GetCVFileFolder()
             {
                 return NewComponent(UpdateProcessorNames.CVFILEFOLDER, "com.pelvevel.solr.update.processor.CvFileFolderUpdateProcessorFactory");
             }
 
-            /// <summary>
-            /// Gives each file-system item its unique id.
-            /// </summary>
+            // Gives each file-system item its unique id.
             public static BaseComponentObject GetCVFSUniqueId()
             {
                 return NewComponent(UpdateProcessorNames.CVFSUNIQUEID, "com.pelvevel.solr.update.processor.CvFSUniqueIdUpdateProcessorFactory");
@@ -93,9 +84,7 @@ namespace com.pelvevel.biz.indexing.schema
                 return NewComponent(UpdateProcessorNames.CVURL, "com.pelvevel.solr.update.processor.CvUrlUpdateProcessorFactory");
             }
 
-            /// <summary>
-            /// Keeps only the newest document by the given ticks field.
-            /// </summary>
+            // Keeps only the newest document by the given ticks field.
             public static BaseComponentObject GetCVTicks(string ticksField)
             {
                 BaseComponentObject processor = NewComponent(UpdateProcessorNames.CVTICKS, "com.pelvevel.solr.update.processor.CvTicksUpdateProcessorFactory");
@@ -108,9 +97,7 @@ namespace com.pelvevel.biz.indexing.schema
                 return NewComponent(UpdateProcessorNames.CVDEDUP, "com.pelvevel.solr.update.processor.CvDeDupUpdateRequestProcessorFactory");
             }
 
-            /// <summary>
-            /// Stops the update chain from distributing documents itself, for handlers that route them.
-            /// </summary>
+            // Stops the update chain from distributing documents itself, for handlers that route them.
             public static BaseComponentObject GetNoOpDistributingUpdate()
             {
                 return NewComponent(UpdateProcessorNames.NOOPDISTRIBUTINGUPDATE, "solr.NoOpDistributingUpdateProcessorFactory");
@@ -125,17 +112,13 @@ namespace com.pelvevel.biz.indexing.schema
                     UpdateProcessorNames.CVTICKS, UpdateProcessorNames.CVDEDUP });
             }
 
-            /// <summary>
-            /// The edge chain followed by the processor that writes versions.
-            /// </summary>
+            // The edge chain followed by the processor that writes versions.
             public static string GetEdgeChain()
             {
                 return string.Join(",", GetEdgeChainWithoutVersion(), UpdateProcessorNames.CVTRANSACTIONUPDATEREQUEST);
             }
 
-            /// <summary>
-            /// The transaction handler routes documents itself, so its chain ends without distributing them.
-            /// </summary>
+            // The transaction handler routes documents itself, so its chain ends without distributing them.
             public static string GetTransactionChain()
             {
                 return string.Join(",", GetEdgeChain(), UpdateProcessorNames.NOOPDISTRIBUTINGUPDATE);
@@ -163,9 +146,7 @@ namespace com.pelvevel.biz.indexing.schema
                 return NewComponent(RequestHandlerNames.RELOADCACHE, "com.pelvevel.solr.handler.CvReloadCacheRequestHandler");
             }
 
-            /// <summary>
-            /// Prunes items of the latest collection whose newest version, in the version collection, is deleted.
-            /// </summary>
+            // Prunes items of the latest collection whose newest version, in the version collection, is deleted.
             public static BaseComponentObject GetCvLatestCorePruneRequestHandler(string handlerPath, string versionCollection)
             {
                 BaseComponentObject handler = NewComponent(handlerPath, "com.pelvevel.solr.handler.cloud.CvLatestCorePruneRequestHandler");
@@ -190,9 +171,7 @@ namespace com.pelvevel.biz.indexing.schema
 
         public class SearchComponent
         {
-            /// <summary>
-            /// Limits what a search returns to the quota of the caller.
-            /// </summary>
+            // Limits what a search returns to the quota of the caller.
             public static BaseComponentObject GetQuotaComponent()
             {
                 return NewComponent(SearchComponentNames.QUOTA, "com.pelvevel.solr.handler.component.CvQuotaSearchComponent");
@@ -201,9 +180,7 @@ namespace com.pelvevel.biz.indexing.schema
 
         public class InitParams
         {
-            /// <summary>
-            /// Runs the quota component last on the search handlers.
-            /// </summary>
+            // Runs the quota component last on the search handlers.
             public static BaseComponentObject GetQuotaParam()
             {
                 BaseComponentObject param = new BaseComponentObject { name = InitParamsNames.QUOTA, additionalParams = new Dictionary<string, object>() };
@@ -212,9 +189,7 @@ namespace com.pelvevel.biz.indexing.schema
                 return param;
             }
 
-            /// <summary>
-            /// Makes the update handlers run the given processor chain.
-            /// </summary>
+            // Makes the update handlers run the given processor chain.
             public static BaseComponentObject GetUpdateHandlerParam(string name, string processorChain)
             {
                 BaseComponentObject param = new BaseComponentObject { name = name, additionalParams = new Dictionary<string, object>(), defaultParams = new Dictionary<string, object>() };
