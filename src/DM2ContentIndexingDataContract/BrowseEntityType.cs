@@ -2,6 +2,7 @@ namespace DM2ContentIndexingDataContract
 {
     public enum BrowseEntityType
     {
-        UNKNOWN
+        emailbrowser,
+        filebrowser
     }
 }
