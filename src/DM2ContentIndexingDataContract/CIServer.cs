@@ -10,7 +10,7 @@ namespace DM2ContentIndexingDataContract
         public string context;
         public string hostName;
         public bool isUnity;
-        public int serverType;
-        public int type;
+        public global::AppMsg.CloudServerType serverType;
+        public global::DM2ContentIndexingMsg.SearchProvider type;
     }
 }

@@ -2,8 +2,7 @@ namespace DM2ContentIndexingDataContract
 {
     public enum SortDir
     {
-        ASCENDING,
-        DESC,
-        ORDER_BY_DESCENDING
+        ASC,
+        DESC
     }
 }
