@@ -21,6 +21,7 @@ namespace com.pelvevel.biz.host
             GlobalInitializer.Initialize("DM2Web", dmConf.GetSetting("InstanceName", "Instance001"), false);
             string dataFolder = dmConf.GetFolderSetting("DataFolder", "stubs/data");
             WebSessionInfoServiceImpl.LoadUsers(Path.Combine(dataFolder, "users.xml"));
+            DM2WebDB.WebDbStore.Load(dataFolder);
             if (IndexServer == null)
             {
                 IndexServer = new IndexServer(int.Parse(dmConf.GetSetting("IndexServerPort", "20000")));

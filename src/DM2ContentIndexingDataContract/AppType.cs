@@ -5,6 +5,6 @@ namespace DM2ContentIndexingDataContract
     public class AppType
     {
         public uint id;
-        public List<SubClient> subclients;
+        public List<SubClient> subclients = new List<SubClient>();
     }
 }

@@ -4,7 +4,7 @@ namespace DM2ContentIndexingDataContract
 {
     public class BrowseClient
     {
-        public List<AppType> appTypes;
+        public List<AppType> appTypes = new List<AppType>();
         public int ccn;
         public string clientHostName;
         public uint id;

@@ -4,7 +4,7 @@ namespace DM2ContentIndexingDataContract
 {
     public class SubClient
     {
-        public List<string> content;
+        public List<string> content = new List<string>();
         public int id;
         public string name;
     }

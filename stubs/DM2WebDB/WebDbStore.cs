@@ -272,7 +272,7 @@ namespace DM2WebDB
 
         private static Dictionary<string, string> Pairs(object[] columnValuePairs)
         {
-            Dictionary<string, string> d = new Dictionary<string, string>();
+            Dictionary<string, string> d = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i + 1 < columnValuePairs.Length; i += 2)
                 d[(string)columnValuePairs[i]] = columnValuePairs[i + 1] == null ? null : Convert.ToString(columnValuePairs[i + 1], System.Globalization.CultureInfo.InvariantCulture);
             return d;
@@ -280,7 +280,7 @@ namespace DM2WebDB
 
         private static Dictionary<string, string> ToDict(DataRow r)
         {
-            return r.Table.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => r[c] as string);
+            return r.Table.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => r[c] as string, StringComparer.OrdinalIgnoreCase);
         }
     }
 }

@@ -28,7 +28,7 @@ namespace DM2WebDB
         public DataTable GetObjectServers(string userGuid, int serviceType)
         {
             return WebDbStore.EnumTable(typeof(Columns_GetObjectServers), WebDbStore.Select("objectServer").Where(o => serviceType == 0 || WebDbStore.Int(o, "serviceType") == serviceType),
-                Columns_GetObjectServers.id, typeof(int), Columns_GetObjectServers.ccn, typeof(int), Columns_GetObjectServers.suid, typeof(int));
+                Columns_GetObjectServers.id, typeof(uint), Columns_GetObjectServers.appTypeId, typeof(uint), Columns_GetObjectServers.ccn, typeof(int), Columns_GetObjectServers.suid, typeof(int));
         }
     }
 }

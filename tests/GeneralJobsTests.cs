@@ -1,0 +1,53 @@
+using DM2WebDB;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>The general jobs (G in shared/jobs.md), called through the host's routes.</summary>
+    [Collection("host")]
+    public class GeneralJobsTests
+    {
+        [Fact]
+        public void NameSuggestionPagesTheUsersAndGroupsStartingWithTheName()
+        {
+            Assert.Equal("<ArrayOfString><string>reviewer</string><string>reviewers</string></ArrayOfString>",
+                TestHost.Post("/NameSuggestion/GetSuggestion", "<GetSuggestionRequest><name>RE</name><offset>0</offset><pageSize>5</pageSize></GetSuggestionRequest>"));
+            Assert.Equal("<ArrayOfString><string>reviewers</string></ArrayOfString>",
+                TestHost.Post("/NameSuggestion/GetSuggestion", "<GetSuggestionRequest><name>re</name><offset>1</offset><pageSize>5</pageSize></GetSuggestionRequest>"));
+        }
+
+        [Fact]
+        public void UpdateSessionHoldsOnlyForAStoredSession()
+        {
+            WebDbStore.Insert("session", "key", "session-77", "UserGuid", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/DM2Session/UpdateSession", "<UpdateSessionRequest><key>session-77</key></UpdateSessionRequest>"));
+            Assert.Equal("<boolean>false</boolean>", TestHost.Post("/DM2Session/UpdateSession", "<UpdateSessionRequest><key>session-78</key></UpdateSessionRequest>"));
+        }
+
+        [Fact]
+        public void SaveSearchPreferenceStoresTheLastValueForAKnownParameter()
+        {
+            int paramId = WebDbStore.Insert("searchParameter", "ID", "41", "Name", "FileOwner");
+            string saved = TestHost.Post("/SearchPreference/SaveSearchPeference",
+                "<SearchParamPreference><paramName>FileOwner</paramName><userGuid>G-1</userGuid><preferredValue><values><string>alice</string><string>bob</string></values></preferredValue></SearchParamPreference>");
+            Assert.Contains("<values><string>True</string></values>", saved);
+            Assert.Equal("bob", WebDbStore.Value("searchParamPreference", "value", "paramId", paramId.ToString(), "userGuid", "G-1"));
+            Assert.Contains("<values><string>False</string></values>", TestHost.Post("/SearchPreference/SaveSearchPeference",
+                "<SearchParamPreference><paramName>NoSuchParameter</paramName><userGuid>G-1</userGuid><preferredValue><values><string>x</string></values></preferredValue></SearchParamPreference>"));
+        }
+
+        [Fact]
+        public void ObjectServersFoldRowsIntoClientsAppTypesAndSubclients()
+        {
+            WebDbStore.Insert("objectServer", "serviceType", "9", "ccn", "1", "id", "4", "name", "fileserver1", "clientHostName", "127.0.0.1", "appTypeId", "29", "suid", "11", "subName", "docs", "content", "/data/docs");
+            WebDbStore.Insert("objectServer", "serviceType", "9", "ccn", "1", "id", "4", "name", "fileserver1", "clientHostName", "127.0.0.1", "appTypeId", "29", "suid", "11", "subName", "docs", "content", "/data/more");
+            WebDbStore.Insert("objectServer", "serviceType", "9", "ccn", "1", "id", "4", "name", "fileserver1", "clientHostName", "127.0.0.1", "appTypeId", "29", "suid", "12", "subName", "mail", "content", "/data/mail");
+            string tree = TestHost.Post("/ObjectServer/GetObjectServers", "<GetObjectServersRequest><serviceType>9</serviceType></GetObjectServersRequest>");
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(tree, "<BrowseClient>"));
+            Assert.Contains("/data/docs", tree);
+            Assert.Contains("/data/more", tree);
+            Assert.Contains("/data/mail", tree);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(tree, "<SubClient>").Count);
+        }
+    }
+}
