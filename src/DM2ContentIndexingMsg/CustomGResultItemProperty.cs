@@ -1,0 +1,10 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum CustomGResultItemProperty
+    {
+        IsMappingFromIndex,
+        IsReplicationStub,
+        MediaIsPruned,
+        OrigSubClientGUID
+    }
+}

@@ -1,0 +1,10 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class SearchServerNodeShardProp
+    {
+        public List<IndexServerNodeShardInfo> shardInfo;
+    }
+}
