@@ -5,6 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GResultItem
     {
+        public NfsCacheInfo nfsCacheInfo;
         public string dynTeaser;
         public long aFileId;
         public long aFileLength;

@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingMsg
+{
+    public class NfsCacheInfo
+    {
+        public string ownerInfo;
+    }
+}
