@@ -5,6 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class DataSourceCollectionInfo
     {
+        public int DataSourceId;
         public int CloudId;
         public string CollectionName;
         public int MultiNodeDataSourceId;

@@ -5,6 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GProcessingInfo
     {
+        public int sampledHits;
         public string keywords;
         public string nextCursorMark;
         public long totalSize;

@@ -5,6 +5,10 @@ namespace DM2ContentIndexingMsg
 {
     public class SEDataSource
     {
+        public string actualCoreName;
+        public int clientId;
+        public int cloudID;
+        public int coreId;
         public List<global::CvEntitiesMsg.ClientEntity> accessNodes;
         public int attribute;
         public SEConnectionProperty connectionProperty;
