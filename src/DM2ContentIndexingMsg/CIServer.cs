@@ -18,7 +18,7 @@ namespace DM2ContentIndexingMsg
         public string engineID;
         public string engineName;
         public string entityGUID;
-        public string entityType;
+        public global::CvEntitiesMsg.EntityType entityType;
         public string hostName;
         public int indexServerClientId;
         public string internalCloudName;

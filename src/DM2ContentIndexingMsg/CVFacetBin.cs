@@ -6,7 +6,7 @@ namespace DM2ContentIndexingMsg
     public class CVFacetBin
     {
         public CVComparisonOperator comparisonOp;
-        public string count;
+        public long count;
         public string facetID;
         public string friendlyName;
         public string name;

@@ -8,7 +8,7 @@ namespace DM2ContentIndexingMsg
         public CvAdvancedSearchGroup advSearchGrp;
         public string clientType;
         public UserInfo dominoUserInformation;
-        public global::DM2ContentIndexingDataContract.FacetRequests facetRequests;
+        public global::databrowseMsg.FacetRequests facetRequests;
         public bool includeDefaultFacets;
         public bool includeDefaultFacetsFieldSpecified;
         public List<CIServer> listOfCIServer;

@@ -5,7 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class ComplianceDirectorResp
     {
-        public int errorCode;
+        public uint errorCode;
         public string errorString;
         public int jobId;
     }

@@ -5,7 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryBrowseSubClientDetail
     {
-        public int referenceTime;
+        public long referenceTime;
         public int subclientId;
         public string subclientName;
         public List<EUserMailbox> userMailBoxInfo;

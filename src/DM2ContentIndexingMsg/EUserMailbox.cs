@@ -8,6 +8,6 @@ namespace DM2ContentIndexingMsg
         public string aliasName;
         public string displayName;
         public string smtpAdrress;
-        public string user;
+        public global::CvEntitiesMsg.UserEntity user;
     }
 }

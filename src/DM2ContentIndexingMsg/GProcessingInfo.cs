@@ -10,11 +10,11 @@ namespace DM2ContentIndexingMsg
         public string nextCursorMark;
         public long totalSize;
         public long updatedRows;
-        public long fromResultOffset;
+        public ulong fromResultOffset;
         public int pageSize;
         public string queryString;
         public string searchRequestId;
         public string timeTakenSeconds;
-        public int totalHits;
+        public long totalHits;
     }
 }

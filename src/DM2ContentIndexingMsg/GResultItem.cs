@@ -11,7 +11,7 @@ namespace DM2ContentIndexingMsg
         public long aFileLength;
         public long aFileOffset;
         public int appId;
-        public global::DM2ContentIndexingDataContract.GAppSpecificResult appSpecific;
+        public GAppSpecificResult appSpecific;
         public int appType;
         public int backupTime;
         public long ciJobId;
@@ -39,9 +39,9 @@ namespace DM2ContentIndexingMsg
         public double rank;
         public int restoreStatus;
         public string ResultItemID;
-        public string shareDetails;
+        public ShareDetails shareDetails;
         public global::DM2ContentIndexingDataContract.ShareFolder shareFolder;
-        public string sizeKB;
+        public long sizeKB;
         public string turboGuid;
         public string viewsourceurl;
     }

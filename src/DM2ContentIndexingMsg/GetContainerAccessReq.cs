@@ -5,7 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GetContainerAccessReq
     {
-        public int accessType;
+        public global::DM2ContentIndexingDataContract.Container_Access accessType;
         public int ccn;
         public int containerType;
         public int ownerType;

@@ -5,6 +5,6 @@ namespace DM2ContentIndexingMsg
 {
     public class GetUserPreferenceResp
     {
-        public string userPrefList;
+        public List<global::DM2ContentIndexingDataContract.UserPreferenceValue> userPrefList;
     }
 }

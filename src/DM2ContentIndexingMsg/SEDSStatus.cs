@@ -8,14 +8,14 @@ namespace DM2ContentIndexingMsg
         public long eeNumFailure;
         public long eeNumPartialSuccess;
         public long eeNumSuccess;
-        public int endUTCTime;
+        public long endUTCTime;
         public Error error;
         public string jobId;
         public string message;
         public long numAccessDenied;
         public long numAdded;
         public long numFailed;
-        public int startUTCTime;
+        public long startUTCTime;
         public SEJobState state;
         public long totalcount;
     }

@@ -6,12 +6,12 @@ namespace DM2ContentIndexingMsg
     public class SESearchView
     {
         public int attribute;
-        public string createUTCTime;
+        public long createUTCTime;
         public int dataSourceId;
         public string dataSourceName;
         public SEDSType dataSourceType;
         public int modifiedByUserId;
-        public string modifiedUTCTime;
+        public long modifiedUTCTime;
         public int ownerType;
         public int ownerUserId;
         public int referenceId;

@@ -4,7 +4,7 @@ namespace DM2ContentIndexingMsg
 {
     public class SearchFacetResults
     {
-        public List<global::DM2ContentIndexingDataContract.FacetInfo> facetResult;
+        public List<global::databrowseMsg.FacetInfo> facetResult;
         public List<global::databrowseMsg.StatsInfo> statsResult;
     }
 }

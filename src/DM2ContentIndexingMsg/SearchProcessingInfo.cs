@@ -5,7 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class SearchProcessingInfo
     {
-        public string sampleSize;
+        public int sampleSize;
         public List<PagingConfig> sortParams;
         public uint pageSize;
         public List<SearchParameters> queryParams;

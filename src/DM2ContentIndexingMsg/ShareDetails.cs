@@ -1,0 +1,9 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class ShareDetails
+    {
+    }
+}
