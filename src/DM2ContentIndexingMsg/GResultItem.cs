@@ -5,12 +5,13 @@ namespace DM2ContentIndexingMsg
 {
     public class GResultItem
     {
+        public NfsCacheInfo nfsCacheInfo;
         public string dynTeaser;
         public long aFileId;
         public long aFileLength;
         public long aFileOffset;
         public int appId;
-        public global::DM2ContentIndexingDataContract.GAppSpecificResult appSpecific;
+        public GAppSpecificResult appSpecific;
         public int appType;
         public int backupTime;
         public long ciJobId;
@@ -38,9 +39,9 @@ namespace DM2ContentIndexingMsg
         public double rank;
         public int restoreStatus;
         public string ResultItemID;
-        public string shareDetails;
+        public ShareDetails shareDetails;
         public global::DM2ContentIndexingDataContract.ShareFolder shareFolder;
-        public string sizeKB;
+        public long sizeKB;
         public string turboGuid;
         public string viewsourceurl;
     }
