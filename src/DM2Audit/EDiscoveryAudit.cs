@@ -1,4 +1,5 @@
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using com.pelvevel.biz.common;
 using DM2ContentIndexingMsg;
 using DM2WebDB;

@@ -1,4 +1,5 @@
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using com.pelvevel.biz.cloud;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.request;

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Web;
 using System.Xml;
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using com.pelvevel.biz.helper;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.search;

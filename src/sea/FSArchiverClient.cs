@@ -14,6 +14,7 @@ using System.Linq;
 using System.Text;
 using XmlManagedMsg;
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using static CvEntitiesMsg.ClientEntity;
 using static DM2ContentIndexingMsg.DM2ConstantsMsg;
 using static TMMsgMsg;

@@ -7,6 +7,7 @@ using DM2WebLib;
 using com.pelvevel.biz.common.utils;
 using System.Collections.Generic;
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using com.pelvevel.biz.legacy;
 using PelvevelTemplateMgr;
 using com.pelvevel.biz.search.enums;

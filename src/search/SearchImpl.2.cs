@@ -23,6 +23,7 @@ using com.pelvevel.biz.DM2Audit;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.Utils;
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using NameValueMap = AppMsg.NameValueMap;
 using NameValueMaps = AppMsg.NameValueMaps;
 

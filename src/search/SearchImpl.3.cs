@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using com.pelvevel.biz.legacy;
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using DM2WebDB;
 using DM2WebLib.Search;
 using com.pelvevel.biz.common.utils;

@@ -6,6 +6,7 @@ using System.IO;
 using System.Xml.Serialization;
 
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
 using com.pelvevel.biz.legacy;

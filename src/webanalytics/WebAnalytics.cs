@@ -17,6 +17,8 @@ using DM2ContentIndexingMsg;
 using IndexingAndQueryMsg;
 
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
+using NameValueMap = AppMsg.NameValueMap;
 using ICSharpCode.SharpZipLib.Zip;
 using com.pelvevel.biz.legacy;
 using pelvevel.utils;

@@ -8,6 +8,7 @@ using System.Threading.Tasks;
 using com.pelvevel.ContentAnalyzer;
 using com.pelvevel.ContentAnalyzer.request;
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using NameValueMaps = AppMsg.NameValueMaps;
 using CVIRConstants;
 using DM2ContentIndexingMsg;

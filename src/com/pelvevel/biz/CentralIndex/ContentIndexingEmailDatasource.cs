@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using NameValueMap = AppMsg.NameValueMap;
 using NameValueMaps = AppMsg.NameValueMaps;
 using Pelvevel.InfoRetrieval.Constants;
