@@ -16,6 +16,7 @@ using System.Linq;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography.X509Certificates;
 using System.ServiceModel;
+using AnalyticsEngineType = AppMsg.AnalyticsEngineType;
 
 namespace com.pelvevel.biz.cloud
 {

@@ -17,6 +17,7 @@ using System.Linq;
 using IRConstLib;
 using DM2WebLib.Utils;
 using DM2WebLib.CustomGen;
+using AnalyticsEngineType = AppMsg.AnalyticsEngineType;
 
 namespace com.pelvevel.biz.search
 {
