@@ -9,6 +9,7 @@ using com.pelvevel.common;
 using com.pelvevel.web.service.util;
 using System.Text;
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
 using Pelvevel.InfoRetrieval;
 using SolrSearch;
 using DM2WebLib.DM2Cache;
