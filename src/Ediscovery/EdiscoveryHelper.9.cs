@@ -11,7 +11,6 @@ using DM2WebDB;
 using DM2MemoryCache;
 
 using CvEntitiesMsg;
-using ComplianceAppImportSettings = AppMsg.ComplianceAppImportSettings;
 using GetSecurityAssociationResponse = AppMsg.GetSecurityAssociationResponse;
 using DMAppSchema;
 using DM2ContentIndexingMsg;

@@ -1,9 +1,0 @@
-using System.Collections.Generic;
-
-namespace AppMsg
-{
-    public class ActivateSummaryResponse
-    {
-        public List<GenericActivateSummary> genericActivateSummary;
-    }
-}
