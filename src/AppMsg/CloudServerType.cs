@@ -28,6 +28,9 @@ namespace AppMsg
         e_SolrServerRemote,
         e_SolrServerTypeManagedByFrameworkIndexHosting,
         e_SolrServerTypePoolManagedByFramework,
-        e_SolrServerTypeRemoteIndexHosting
+        e_SolrServerTypeRemoteIndexHosting,
+        clientcomputer,
+        Search,
+        eSolrCloud
     }
 }

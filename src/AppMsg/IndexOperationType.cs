@@ -32,6 +32,7 @@ namespace AppMsg
         SET_INACTIVE,
         START_TRANSACTION_SYNTH_FULL,
         Sync,
-        UPDATE
+        UPDATE,
+        DELETE
     }
 }

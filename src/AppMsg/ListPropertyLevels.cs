@@ -17,6 +17,8 @@ namespace AppMsg
         ce_proplvl_basic,
         ce_proplvl_detail,
         ce_proplvl_template,
-        cvListPropertyLevel_BkpSetProps
+        cvListPropertyLevel_BkpSetProps,
+        CONFIG_LEVEL_USER_MAILBOX,
+        MAX
     }
 }

@@ -9,6 +9,7 @@ using CvEntitiesMsg;
 using IdaMsg;
 using DM2WebLib;
 using DM2WebDB.sea;
+using ListPropertyLevels = AppMsg.ListPropertyLevels;
 
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -11,6 +11,7 @@ using IdaMsg;
 using TMMsgMsg;
 using XmlManagedMsg;
 using CvEntitiesMsg;
+using ListPropertyLevels = AppMsg.ListPropertyLevels;
 
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -15,6 +15,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Text;
+using CloudServerType = AppMsg.CloudServerType;
 
 namespace com.pelvevel.biz.export
 {

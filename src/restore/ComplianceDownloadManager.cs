@@ -14,6 +14,7 @@ using DM2WebDB;
 using CvEntitiesMsg;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.security;
+using CloudServerType = AppMsg.CloudServerType;
 
 namespace com.pelvevel.biz.restore
 {

@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TMMsgMsg;
 using com.pelvevel.biz.DM2Audit;
+using IndexOperationType = AppMsg.IndexOperationType;
 
 namespace com.pelvevel.biz.search
 {

@@ -20,6 +20,7 @@ using TMMsgMsg;
 using CvEntitiesMsg;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.security;
+using IndexOperationType = AppMsg.IndexOperationType;
 
 namespace com.pelvevel.biz.search
 {

@@ -18,6 +18,7 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using com.pelvevel.biz.queryanalyzer;
 using com.pelvevel.biz.search;
+using CloudServerType = AppMsg.CloudServerType;
 
 namespace com.pelvevel.biz.search
 {

@@ -25,6 +25,11 @@ using CvEntitiesMsg;
 using CVQAPICsWrapperStandard;
 using ListOperationType = AppMsg.ListOperationType;
 using System.Web;
+using Associations = AppMsg.Associations;
+using SharePointContents = AppMsg.SharePointContents;
+using SubClientContents = AppMsg.SubClientContents;
+using SubClientInfo = AppMsg.SubClientInfo;
+using UpdateSubClientPropertiesRequest = AppMsg.UpdateSubClientPropertiesRequest;
 
 namespace com.pelvevel.biz.DataSource.util
 {
