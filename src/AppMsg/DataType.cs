@@ -3,7 +3,6 @@ namespace AppMsg
     public enum DataType
     {
         DATATYPE_FILE = 1,
-        DATATYPE_FOLDER = 4,
-        DOCUMENT_FOLDER = 4
+        DATATYPE_FOLDER = 4
     }
 }
