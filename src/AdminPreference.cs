@@ -8,7 +8,7 @@ using DM2ContentIndexingMsg;
 using DM2WebLib;
 using DM2WebLib.DM2Cache;
 using System.Text;
-using CVEntitiesMsg;
+using CvEntitiesMsg;
 using com.pelvevel.biz.security;
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.common;

@@ -4,7 +4,6 @@ using DM2ContentIndexingMsg;
 using DM2WebDB.sea.dbSearchHandler;
 using DM2WebLib;
 using DM2WebLib.Utils;
-using ErrorsMsg;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System;

@@ -1,7 +1,5 @@
 using com.pelvevel.biz.http;
 using com.pelvevel.biz.sea;
-using CVAuthHandlerMsg;
-using CVIndexingWSModuleMsg;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;

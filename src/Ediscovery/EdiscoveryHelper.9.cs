@@ -11,7 +11,6 @@ using DM2WebDB;
 using DM2MemoryCache;
 
 using CvEntitiesMsg;
-using CvBizAppMsg;
 using DMAppSchema;
 using DM2ContentIndexingMsg;
 using CVManagedLogger;
@@ -22,8 +21,6 @@ using System.Text;
 
 using CVExceptionMessageTracking;
 using CvBizAppUtilities;
-using CvASCoreMsg;
-using CvAuthMsg;
 using Newtonsoft.Json;
 using com.pelvevel.biz.sea;
 using com.pelvevel.cg3remote;

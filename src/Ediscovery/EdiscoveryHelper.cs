@@ -4,8 +4,6 @@ using com.pelvevel.biz.common;
 using com.pelvevel.biz.request;
 using com.pelvevel.biz.search;
 using CvEntitiesMsg;
-using CvSearchMsg;
-using CvSiteSearchMsg;
 using DM2ContentIndexing;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
@@ -19,7 +17,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using SitesMsg = CvSiteSearchMsg;
 
 namespace com.pelvevel.biz.Ediscovery
 {

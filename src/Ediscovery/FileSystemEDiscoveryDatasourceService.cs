@@ -12,7 +12,6 @@ using TMMsg = TMMsgMsg;
 using DM2WebDB;
 using DM2WebLib;
 using AppMsg = CVXmlManagedMsg.XmlManagedApplicationMsg;
-using CVCommonEnum = CVIRWebServiceConstants.CVCommonEnumMsg;
 using DM2WebLib.Utils;
 using DM2ContentIndexingMsg = CVXmlManagedMsg.XmlManagedDM2ContentIndexingMsg;
 using CVRecall.Messaging.RecallServiceCore.DataContract;

@@ -2,7 +2,6 @@ using System;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 using DM2WebLib.DM2Cache;
-using CVCIBrowseMsg;
 using com.pelvevel.biz.legacy;
 using DM2WebDB;
 using com.pelvevel.biz.browse;

@@ -12,7 +12,6 @@ namespace com.pelvevel.biz.sea
     using AppMsg;
     using ApiMsg;
     using DM2ContentIndexingMsg;
-    using DownloadHistoryMsg;
     using CvEntitiesMsg;
     using System.Net.Http;
 

@@ -7,31 +7,19 @@ using System.Text;
 using System.Linq;
 using AppMsg;
 using CvEntitiesMsg;
-using CvReturnValueMessagesMsg;
-using CvVendorMsg;
-using CvTreeMsg;
 using CvEnums;
-using CvJobSchedulerMessagesMsg;
-using CvUIMsg;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.task;
 using com.pelvevel.biz.webservices.schedulemgmt;
 using DM2WebDB;
-using AdapterMessagesMsg;
-using CvCommonWebMsg;
 using CVManagedLogger;
 using System.Security.Cryptography;
 using DM2ContentIndexingMsg;
 using ICSharpCode.SharpZipLib.Tar;
 using IdxMetadataMsg;
 using IndexingMsg;
-using DataGridMsg;
 using XmlManagedMsg;
-using CvDmMsgs;
-using DevicesMsg;
 using System.Security.Cryptography.X509Certificates;
-using CvCoreAntMsg;
-using CvClientOptionMsg;
 
 namespace com.pelvevel.biz.search
 {

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace IdxMetadataMsg
+{
+    public class ACLAccessControlList
+    {
+        public bool isGrantSet;
+        public List<ACLGrant> Grant;
+    }
+}

@@ -1,0 +1,9 @@
+namespace IdxMetadataMsg
+{
+    public class ACLAccessControlPolicy
+    {
+        public bool isOwnerSet, isAccessControlListSet;
+        public ACLGrantee Owner;
+        public ACLAccessControlList AccessControlList;
+    }
+}

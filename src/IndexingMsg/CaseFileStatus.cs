@@ -1,0 +1,7 @@
+namespace IndexingMsg
+{
+    public enum CaseFileStatus
+    {
+        EActive = 1
+    }
+}

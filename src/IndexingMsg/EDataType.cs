@@ -1,0 +1,8 @@
+namespace IndexingMsg
+{
+    public enum EDataType
+    {
+        FileData = 1,
+        DirectoryData = 2
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace IndexingMsg
+{
+    public class IdxCommandList
+    {
+        public List<IdxCommand> commands;
+    }
+}

@@ -1,0 +1,7 @@
+namespace IndexingMsg
+{
+    public class LogDbInfo
+    {
+        public string ViewId, ComponentId;
+    }
+}

@@ -1,0 +1,7 @@
+namespace IndexingMsg
+{
+    public class LogFooter
+    {
+
+    }
+}

@@ -1,0 +1,7 @@
+namespace IndexingMsg
+{
+    public class LogHeader
+    {
+        public LogStreamInfo streamInfo;
+    }
+}
