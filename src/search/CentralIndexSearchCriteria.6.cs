@@ -3,7 +3,6 @@ using com.pelvevel.biz.legacy;
 using System.Collections.Generic;
 using System.Text;
 using System.Linq;
-using DM2StringMsg;
 using CVIRConstantsNonWin;
 using DM2ContentIndexingMsg;
 using DM2AppMsg = AppMsg;

@@ -2,7 +2,6 @@ using CVEncryptionUtilsCore;
 using CVEncryptionUtilsImpl;
 using DM2AuthMsg;
 using DM2ContentIndexingMsg;
-using DM2CPPMsg;
 using DM2WebDB;
 using DM2WebLib;
 using DM2WebLib.CustomGen;

@@ -2,7 +2,6 @@ using com.pelvevel.model.exceptions;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.InfoRetrieval.Constants;
 using DM2WebLib.CustomGen;
-using DMContentIndexingMsg;
 using DMCVMsgMgmt;
 using System;
 using System.Collections.Generic;

@@ -1,4 +1,3 @@
-using CVAppMsg;
 using DM2WebLib;
 using DM2WebLib.Utils;
 using System;

@@ -1,0 +1,7 @@
+namespace DataManagementMsg
+{
+    public enum ServiceType
+    {
+        FILESYSTEM = 1
+    }
+}

@@ -1,0 +1,10 @@
+namespace IndexingMsg
+{
+    public static class CommonUtil
+    {
+        public enum CVQIDXItem
+        {
+            ITEM2_DIR = 1
+        }
+    }
+}
