@@ -2,6 +2,5 @@ namespace CvAppManagerMsg
 {
     public static class ScheduleConstants
     {
-
     }
 }

@@ -1,5 +1,3 @@
-using System;
-
 namespace IdxMetadataMsg
 {
     public class AzureADApplicationData

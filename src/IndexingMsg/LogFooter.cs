@@ -2,6 +2,5 @@ namespace IndexingMsg
 {
     public class LogFooter
     {
-
     }
 }

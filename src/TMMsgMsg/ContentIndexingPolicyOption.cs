@@ -2,6 +2,5 @@ namespace TMMsgMsg
 {
     public class ContentIndexingPolicyOption
     {
-
     }
 }

@@ -1,5 +1,3 @@
-using System;
-
 namespace databrowseMsg
 {
     public class BrowseAdvancedData

@@ -2,6 +2,5 @@ namespace databrowseMsg
 {
     public class GroupItem
     {
-
     }
 }
