@@ -1,4 +1,3 @@
-using CVAppMgr.Msg;
 using CVEntities.SDMS.Common.DataContracts;
 using System.Collections.Generic;
 

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.Linq;
 using CvEntitiesMsg;
 using GenericResp = CVGuiMsg.GenericResp;
-using CVIRAgentWSMsg;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using System.Reflection;

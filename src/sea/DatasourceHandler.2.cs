@@ -1,5 +1,3 @@
-using CVDCubeMessages;
-using CVStandardErrorMsg;
 using CVWSDataContract;
 using com.pelvevel.biz.indexing.datacontract;
 using Newtonsoft.Json.Linq;

@@ -1,4 +1,3 @@
-using CvDCubeMsg;
 
 using com.pelvevel.biz.sea.DCubeDataContract;
 
@@ -14,8 +13,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using SearchMgmt;
-using CVCloudEvents.Messages;
-using CVJobMgrMsg;
 
 using System;
 using System.Linq;

@@ -16,7 +16,6 @@ using DM2WebLib;
 using DM2WebDB;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
-using DM2BusinessContentIndexingMsg;
 using DM2WebLib.Utils;
 using DM2WebLib.CustomGen;
 using Pelvevel.InfoRetrieval.Constants.ExtendedSearchKeys;

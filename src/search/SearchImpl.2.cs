@@ -15,7 +15,6 @@ using DM2WebLib.Utils;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Threading;
-using DM2StreamMsg;
 using System.IO;
 using System.IO.Compression;
 using DM2WebLib.SolrInterface;

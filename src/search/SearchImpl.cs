@@ -30,7 +30,6 @@ using DM2WebLib.Utils;
 using DM2WebLib.Utils.Notification;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using VE_VideoIndexingMsg;
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.DM2Util;
 using DM2UIUtils.ContentAnalyzer.ContentExtractor;

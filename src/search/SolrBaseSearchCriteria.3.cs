@@ -6,7 +6,6 @@ namespace com.pelvevel.biz.search
     using CVAppMsgConstants;
     using CVDM2WSDataContract;
     using DM2ContentIndexingMsg;
-    using DM2FWMsg;
     using DM2WebLib;
     using DM2WebLib.CustomGen;
     using DM2WebLib.legacy;

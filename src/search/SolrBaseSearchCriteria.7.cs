@@ -16,7 +16,6 @@ namespace com.pelvevel.biz.search
     using DM2Schema;
     using com.pelvevel.ContentIndexing;
     using com.pelvevel.AppMsgs;
-    using com.pelvevel.ErrorMessages;
     using com.pelvevel.biz.legacy;
     using DM2WebDB;
 
