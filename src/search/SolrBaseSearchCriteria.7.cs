@@ -10,7 +10,7 @@ namespace com.pelvevel.biz.search
     using client = com.pelvevel.client;
     using CommonDataServices;
     using System.Data;
-    using DataManagementMsg = global::DataManagementMsg;
+    using DataManagementMsg = global::AppMsg;
     using com.pelvevel.inf;
     using Pelvevel.Utils;
     using DM2Schema;

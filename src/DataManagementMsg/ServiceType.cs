@@ -1,7 +1,0 @@
-namespace DataManagementMsg
-{
-    public enum ServiceType
-    {
-        FILESYSTEM = 1
-    }
-}
