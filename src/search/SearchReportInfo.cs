@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.security;
 using AppMsg = com.pelvevel.wsobjects.app;
-using CvAuthMsg = com.pelvevel.wsobjects.authentication;
 using DM2ContentIndexingMsg = com.pelvevel.wsobjects.contentindexing;
 using DM2WebDB;
 using DM2WebLib;

@@ -2,8 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ADEntitySearchMsg = com.pelvevel.wsobjects.ADEntitySearch;
-using CvAuthMsg = com.pelvevel.wsobjects.authentication;
 using DM2ContentIndexingMsg = com.pelvevel.wsobjects.contentindexing;
 
 using DM2WebLib.Security;
