@@ -1,4 +1,3 @@
-using CVAppMgr.Msg;
 using System.Collections.Generic;
 
 namespace com.pelvevel.biz.Ediscovery

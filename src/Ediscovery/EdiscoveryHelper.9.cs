@@ -22,8 +22,6 @@ using System.Text;
 
 using CVExceptionMessageTracking;
 using CvBizAppUtilities;
-using CvASCoreMsg;
-using CvAuthMsg;
 using Newtonsoft.Json;
 using com.pelvevel.biz.sea;
 using System.Web;

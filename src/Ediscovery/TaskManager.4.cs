@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using DM2AppMgrWrapper.CvXmlManagedMsg;
 using DM2WebDB;
 using AppSecurity = com.pelvevel.biz.Security;
 using eDiscoveryAudit = com.pelvevel.biz.DM2Audit.EDiscoveryAudit;

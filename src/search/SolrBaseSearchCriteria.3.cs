@@ -5,7 +5,6 @@ namespace com.pelvevel.biz.search
     using CVApplicationTypes;
     using CVAppMsgConstants;
     using DM2ContentIndexingMsg;
-    using DM2FWMsg;
     using DM2WebLib;
     using DM2WebLib.CustomGen;
     using DM2WebLib.legacy;
