@@ -142,5 +142,37 @@ namespace DM2WebDB
                 clouds[WebDbStore.Int(s, "cloudId")] = (DM2WebLib.SearchProviderSubType)WebDbStore.Int(s, "exchangeSubType");
             return clouds;
         }
+
+        private static DM2ContentIndexingMsg.CIServer ToCIServer(Dictionary<string, string> s)
+        {
+            return new DM2ContentIndexingMsg.CIServer
+            {
+                cIServerURL = WebDbStore.Str(s, "url"), clientId = WebDbStore.Int(s, "clientId"), clientName = WebDbStore.Str(s, "clientName"), cloudID = WebDbStore.Int(s, "cloudId"),
+                hostName = WebDbStore.Str(s, "hostName"), basePort = WebDbStore.Int(s, "port"), engineName = WebDbStore.Str(s, "engineName"), version = WebDbStore.Str(s, "version"),
+                indexServerClientId = WebDbStore.Int(s, "clientId")
+            };
+        }
+
+        /// <summary>The index server holding the download center's packages (role "Download Center").</summary>
+        public DM2ContentIndexingMsg.CIServer getDownloadCenterSearchServer()
+        {
+            Dictionary<string, string> s = WebDbStore.Find("indexServer", "role", "Download Center");
+            return s == null ? null : ToCIServer(s);
+        }
+
+        /// <summary>The index servers of the role (all roles when empty) in the subclient's cloud, or in the given cloud.</summary>
+        public List<DM2ContentIndexingMsg.CIServer> getEngineInfoByRole(int subclientId, string role, string prefix, int cloudId, DM2ContentIndexingMsg.CIServers ciServers = null, int? includeSearchEngine = null)
+        {
+            int cloud = cloudId > 0 ? cloudId : getCloudIdForSubClient(subclientId);
+            return Servers().Where(s => WebDbStore.Int(s, "cloudId") == cloud && (string.IsNullOrEmpty(role) || string.Equals(WebDbStore.Str(s, "role"), role, StringComparison.OrdinalIgnoreCase)
+                || (includeSearchEngine == 1 && WebDbStore.Str(s, "role") == "Search"))).Select(ToCIServer).ToList();
+        }
+
+        /// <summary>The index servers of the clouds that manage the Exchange virtual cloud (its cloud row lists them in managedBy).</summary>
+        public static List<DM2ContentIndexingMsg.CIServer> AppGetExchangeVirtualClouds(int cloudId)
+        {
+            List<string> managers = WebDbStore.List(WebDbStore.Find("cloud", "cloudId", cloudId), "managedBy");
+            return Servers().Where(s => managers.Contains(WebDbStore.Str(s, "cloudId"))).Select(ToCIServer).ToList();
+        }
     }
 }
