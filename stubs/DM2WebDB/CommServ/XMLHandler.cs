@@ -44,6 +44,7 @@ namespace DM2WebDB.CommServ
             int taskId = WebDbStore.NewId("task", "taskId");
             WebDbStore.Insert("task", "taskId", taskId, "userId", userId, "xml", request.ToString(SaveOptions.DisableFormatting));
             int jobId = dmJob.SubmitJob((int)userId, taskId, request.Descendants().Select(e => (string)e.Attribute("taskType") ?? (string)e.Attribute("operationType")).FirstOrDefault(t => t != null) ?? request.Name.LocalName);
+            WebDbStore.Update("job", new object[] { "job_id", jobId }, "clientId", First(request, "clientId"), "subclientId", First(request, "subclientId"));
             return Reply("CreateTaskResp", "taskId", taskId, "jobIds", jobId);
         }
 
@@ -55,6 +56,12 @@ namespace DM2WebDB.CommServ
                 return Reply("GenericResp", "errorCode", 2, "errorMessage", "No job " + jobId);
             XElement task = XElement.Parse(taskXml);
             return new XElement("GetTaskDetailResp", task.Elements());
+        }
+
+        /// <summary>The first value of an attribute or element of that name in the XML, or null.</summary>
+        internal static string First(XElement xml, string name)
+        {
+            return xml.DescendantsAndSelf().Select(e => (string)e.Attribute(name) ?? (e.Name.LocalName == name && !e.HasElements ? e.Value : null)).FirstOrDefault(v => !string.IsNullOrEmpty(v));
         }
 
         /// <summary>A reply whose simple fields stand both as attributes and as elements, as the message classes read either.</summary>
