@@ -1,5 +1,4 @@
-// Stand-in for the management server's application-manager stored procedures: the request is stored under its
-// message id, and the response is filled from the last result stored for that id (spResult rows: messageId, xml).
+// Stand-in for the management server's application-manager stored procedures.
 using System.Linq;
 using System.Reflection;
 
@@ -7,6 +6,7 @@ namespace DM2WebDB
 {
     public static class DbHelper
     {
+        /// <summary>Stores the request under its message id and fills the response from the last result stored for that id (spResult rows: messageId, xml).</summary>
         public static void ExecuteAppMgrSP(int messageId, object request, object response)
         {
             WebDbStore.Insert("spRequest", "messageId", messageId, "xml", WebDbStore.ToXml(request));

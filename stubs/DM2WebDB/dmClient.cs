@@ -458,5 +458,15 @@ namespace DM2WebDB
             Dictionary<string, string> sc = Subclient(subclientId);
             return sc == null || WebDbStore.Str(sc, "mailboxType") == null ? (IdaMsg.MailboxType?)null : (IdaMsg.MailboxType)WebDbStore.Int(sc, "mailboxType");
         }
+
+        /// <summary>The e-discovery tasks the request names (its task, else the user's).</summary>
+        public WebReportMsg.CommcellProfileResp PerformGetCommCellProfileData(WebReportMsg.GetCommcellProfileReq req)
+        {
+            int taskId;
+            int.TryParse(CommServ.XMLHandler.First(System.Xml.Linq.XElement.Parse(WebDbStore.ToXml(req)), "taskId"), out taskId);
+            WebReportMsg.CommcellProfileResp resp = new WebReportMsg.CommcellProfileResp();
+            DbHelper.CopyFrom(sea.dbEdiscovery.ProfileTasks(taskId, req.userId), resp);
+            return resp;
+        }
     }
 }

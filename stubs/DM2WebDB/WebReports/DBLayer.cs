@@ -1,15 +1,26 @@
-// Stand-in for the management server's report database layer: a stored procedure's request is stored, and its
-// answer is the last result stored for that procedure (spResult rows: procedure, xml), read as the message asked for.
+// Stand-in for the management server's report database layer (stored procedures answered from the stand-in's tables).
 namespace DM2WebDB.WebReports
 {
     public static class DBLayer
     {
+        /// <summary>The e-discovery tasks the request names (its taskId, else its userId's).</summary>
+        private static string ProfileTasks(object[] arguments)
+        {
+            System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(arguments[0] as string ?? WebDbStore.ToXml(arguments[0]));
+            int taskId, userId;
+            int.TryParse(DM2WebDB.CommServ.XMLHandler.First(req, "taskId"), out taskId);
+            int.TryParse(DM2WebDB.CommServ.XMLHandler.First(req, "userId"), out userId);
+            return DM2WebDB.sea.dbEdiscovery.ProfileTasks(taskId, userId);
+        }
+
         public static class CommServ
         {
+            /// <summary>Stores the request; answers the stored e-discovery tasks for the profile procedure, else the last result stored for the procedure (spResult rows: procedure, xml).</summary>
             public static T GetMsgObjectFromStoredProc<T>(string storedProcedure, params object[] arguments) where T : new()
             {
                 WebDbStore.Insert("spRequest", "procedure", storedProcedure, "xml", string.Join("", System.Linq.Enumerable.Select(arguments, a => a as string ?? WebDbStore.ToXml(a))));
-                string xml = System.Linq.Enumerable.LastOrDefault(System.Linq.Enumerable.Select(WebDbStore.Select("spResult", "procedure", storedProcedure), r => WebDbStore.Str(r, "xml")));
+                string xml = storedProcedure == "wr_GetCommCellProfileData" ? ProfileTasks(arguments)
+                    : System.Linq.Enumerable.LastOrDefault(System.Linq.Enumerable.Select(WebDbStore.Select("spResult", "procedure", storedProcedure), r => WebDbStore.Str(r, "xml")));
                 if (xml == null)
                     return default(T);
                 T result = new T();
