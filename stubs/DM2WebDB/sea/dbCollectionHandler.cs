@@ -78,5 +78,18 @@ namespace DM2WebDB.sea
                 t.Rows.Add(WebDbStore.Str(c, "webconsoleUrl"));
             return t;
         }
+
+        /// <summary>The collections matching the non-empty core id, name, actual names, owner, client and cloud.</summary>
+        public List<DM2ContentIndexingMsg.SECollectionInfo> GetCollections(int coreId, string coreName, List<string> actualCoreNames, int userId, int clientId, int cloudId)
+        {
+            return WebDbStore.Select("collection").Where(c => (coreId == 0 || WebDbStore.Int(c, "coreId") == coreId) && (string.IsNullOrEmpty(coreName) || WebDbStore.Str(c, "coreName") == coreName)
+                && (actualCoreNames == null || actualCoreNames.Contains(WebDbStore.Str(c, "actualCoreName"))) && (userId == 0 || WebDbStore.Int(c, "ownerId") == userId)
+                && (clientId == 0 || WebDbStore.Int(c, "clientId") == clientId) && (cloudId == 0 || WebDbStore.Int(c, "cloudId") == cloudId))
+                .Select(c => new DM2ContentIndexingMsg.SECollectionInfo
+                {
+                    coreId = WebDbStore.Int(c, "coreId"), coreName = WebDbStore.Str(c, "coreName"), computedCoreName = WebDbStore.Str(c, "actualCoreName"), clientId = WebDbStore.Int(c, "clientId"),
+                    cloudId = WebDbStore.Int(c, "cloudId"), attribute = WebDbStore.Int(c, "attribute"), ownerUserId = WebDbStore.Str(c, "ownerId")
+                }).ToList();
+        }
     }
 }

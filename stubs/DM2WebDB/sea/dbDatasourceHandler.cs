@@ -289,5 +289,43 @@ namespace DM2WebDB.sea
                 }).ToList()
             };
         }
+
+        /// <summary>Sets the properties of the datasource; returns 0, or 9402 when there is no such datasource.</summary>
+        public int UpdateDSExternalProperty(DM2ContentIndexingMsg.SEDataSource dataSource, int userId, ref string errMessage)
+        {
+            if (Datasource(dataSource.datasourceId) == null)
+            {
+                errMessage = "Datasource " + dataSource.datasourceId + " not found";
+                return 9402;
+            }
+            foreach (DM2ContentIndexingMsg.SEProperty p in dataSource.properties ?? new List<DM2ContentIndexingMsg.SEProperty>())
+                WebDbStore.Upsert("datasourceProp", new object[] { "datasourceId", dataSource.datasourceId, "name", p.propertyName }, "value", p.propertyValue);
+            return 0;
+        }
+
+        /// <summary>Deletes every datasource of the cloud, with its properties and collections.</summary>
+        public DM2ContentIndexingMsg.Error DeleteCloudDataSource(int userId, int cloudId)
+        {
+            foreach (Dictionary<string, string> ds in WebDbStore.Select("datasource", "cloud_id", cloudId))
+                WebDbStore.Delete("datasourceProp", "datasourceId", WebDbStore.Str(ds, "ci_id"));
+            WebDbStore.Delete("datasource", "cloud_id", cloudId);
+            WebDbStore.Delete("collection", "cloudId", cloudId);
+            return new DM2ContentIndexingMsg.Error { errorCode = 0, errLogMessage = string.Empty };
+        }
+
+        /// <summary>The user's datasources with their latest job state (columns of ESEGetDataSourcesAsTable, job_id, status).</summary>
+        public DataTable GetStatusInfoForUserDataSources(int userId)
+        {
+            DataTable t = WebDbStore.EnumTable(typeof(ESEGetDataSourcesAsTable), WebDbStore.Select("datasource").Where(ds => WebDbStore.Int(ds, "ownerId") == userId || CanSee(userId, ds)));
+            t.Columns.Add("job_id", typeof(int));
+            t.Columns.Add("status", typeof(string));
+            foreach (DataRow r in t.Rows)
+            {
+                Dictionary<string, string> job = WebDbStore.Select("job", "datasourceId", r[ESEGetDataSourcesAsTable.ci_id.ToString()]).OrderBy(j => WebDbStore.Int(j, "job_id")).LastOrDefault();
+                r["job_id"] = WebDbStore.Int(job, "job_id");
+                r["status"] = (object)WebDbStore.Str(job, "status") ?? DBNull.Value;
+            }
+            return t;
+        }
     }
 }
