@@ -2,7 +2,9 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Reflection;
 using System.Xml.Linq;
+using System.Xml.Serialization;
 
 namespace DM2WebDB.CommServ
 {
@@ -33,6 +35,10 @@ namespace DM2WebDB.CommServ
                 reply = SubmitTask(userId, request);
             else if (root.EndsWith("ByJobReq", StringComparison.Ordinal))
                 reply = TaskOfJob(request);
+            else if (Subject(root, "Set") != null)
+                reply = Store(request, Subject(root, "Set"));
+            else if (Subject(root, "Get") != null && WebDbStore.Find("setRequest", "subject", Subject(root, "Get")) != null)
+                reply = ReadBack(request, Subject(root, "Get"), root.Replace("Request", "Response"));
             else
                 reply = Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
             xmlRequest = xmlResponse = reply.ToString(SaveOptions.DisableFormatting);
@@ -56,6 +62,51 @@ namespace DM2WebDB.CommServ
                 return Reply("GenericResp", "errorCode", 2, "errorMessage", "No job " + jobId);
             XElement task = XElement.Parse(taskXml);
             return new XElement("GetTaskDetailResp", task.Elements());
+        }
+
+        /// <summary>What a Set/Get request is about ("SetXPropertiesRequest" -> "XProperties"), or null.</summary>
+        private static string Subject(string root, string verb)
+        {
+            string name = root.Substring(root.IndexOf('_') + 1);
+            return name.StartsWith(verb, StringComparison.Ordinal) && name.EndsWith("Request", StringComparison.Ordinal) ? name.Substring(verb.Length, name.Length - verb.Length - 7) : null;
+        }
+
+        private static XElement Store(XElement request, string subject)
+        {
+            string key = First(request, "clientId") ?? First(request, "id");
+            WebDbStore.Delete("setRequest", "subject", subject, "key", key);
+            WebDbStore.Insert("setRequest", "subject", subject, "key", key, "root", request.Name.LocalName, "xml", request.ToString(SaveOptions.DisableFormatting));
+            return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
+        }
+
+        /// <summary>The response message whose list fields hold the same-named fields of the stored Set requests (of the entity the Get names, or all).</summary>
+        private static XElement ReadBack(XElement request, string subject, string responseRoot)
+        {
+            string key = First(request, "clientId");
+            Type responseType = MessageType(responseRoot);
+            object response = responseType == null ? null : Activator.CreateInstance(responseType);
+            foreach (Dictionary<string, string> stored in WebDbStore.Select("setRequest", "subject", subject).Where(r => key == null || key == "0" || WebDbStore.Str(r, "key") == key))
+            {
+                Type setType = MessageType(WebDbStore.Str(stored, "root"));
+                object set = setType == null || response == null ? null : new XmlSerializer(setType).Deserialize(new System.IO.StringReader(WebDbStore.Str(stored, "xml")));
+                foreach (FieldInfo list in set == null ? new FieldInfo[0] : responseType.GetFields().Where(f => typeof(System.Collections.IList).IsAssignableFrom(f.FieldType)))
+                {
+                    FieldInfo from = setType.GetField(list.Name);
+                    if (from == null || from.GetValue(set) == null)
+                        continue;
+                    if (list.GetValue(response) == null)
+                        list.SetValue(response, Activator.CreateInstance(list.FieldType));
+                    ((System.Collections.IList)list.GetValue(response)).Add(from.GetValue(set));
+                }
+            }
+            return response == null ? Reply("GenericResp", "errorCode", 2, "errorMessage", "No message " + responseRoot) : XElement.Parse(WebDbStore.ToXml(response));
+        }
+
+        /// <summary>The message class whose XML root (or name) is the given one.</summary>
+        private static Type MessageType(string root)
+        {
+            return typeof(XMLHandler).Assembly.GetTypes().FirstOrDefault(t => t.IsClass && t.GetCustomAttribute<XmlRootAttribute>()?.ElementName == root)
+                ?? typeof(XMLHandler).Assembly.GetTypes().FirstOrDefault(t => t.IsClass && t.IsPublic && t.Name == root);
         }
 
         /// <summary>The first value of an attribute or element of that name in the XML, or null.</summary>
