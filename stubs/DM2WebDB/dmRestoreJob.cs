@@ -32,7 +32,7 @@ namespace DM2WebDB
                 && (string.IsNullOrEmpty(jobType) || WebDbStore.Str(j, "job_type") == jobType)
                 && (jobId == 0 || WebDbStore.Int(j, "job_id") == jobId)
                 && WebDbStore.Int(j, "job_start_time") >= since
-                && (resultSets.Count == 0 || resultSets.Contains(WebDbStore.Str(j, "resultSetId") ?? string.Empty))));
+                && (resultSets.Count == 0 || resultSets.Contains(WebDbStore.Str(j, "resultSetId") ?? string.Empty))), Columns.job_type, typeof(string), Columns.status, typeof(string));
         }
 
         /// <summary>Fills the status columns of the table's rows from the jobs table; ids it cannot find go to notFound. True when every row was found.</summary>
