@@ -211,10 +211,11 @@ namespace DM2WebDB
                 foreach (DataColumn c in t.Columns)
                 {
                     string v;
-                    int i;
+                    long n;
                     if (r.TryGetValue(c.ColumnName, out v) && v != null)
-                        row[c] = c.DataType == typeof(int) ? (object)(int.TryParse(v, out i) ? i : 0)
-                            : c.DataType == typeof(DateTime) ? (object)DateTimeOffset.FromUnixTimeSeconds(long.Parse(v)).UtcDateTime : v;
+                        row[c] = c.DataType == typeof(string) ? v
+                            : c.DataType == typeof(DateTime) ? (object)DateTimeOffset.FromUnixTimeSeconds(long.TryParse(v, out n) ? n : 0).UtcDateTime
+                            : Convert.ChangeType(long.TryParse(v, out n) ? n : 0, c.DataType);
                 }
                 t.Rows.Add(row);
             }

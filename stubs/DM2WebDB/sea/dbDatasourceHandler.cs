@@ -66,7 +66,7 @@ namespace DM2WebDB.sea
             modifiedTime
         }
 
-        // A datasource row carries the columns of ESEGetDataSourcesAsTable (ci_id is its id); its properties are datasourceProp rows.
+        // A datasource row carries the columns of ESEGetDataSourcesAsTable (ci_id is its id, subclient_type its type name, dsTypeId the type number); its properties are datasourceProp rows.
         private static Dictionary<string, string> Datasource(int datasourceId)
         {
             return WebDbStore.Find("datasource", "ci_id", datasourceId);
@@ -82,16 +82,21 @@ namespace DM2WebDB.sea
             return userId <= 0 || new dmSecurity().CheckPermissionOnEntity(userId, 1, 132, WebDbStore.Int(ds, "ci_id"));
         }
 
+        private static DataTable Table(IEnumerable<Dictionary<string, string>> rows)
+        {
+            return WebDbStore.EnumTable(typeof(ESEGetDataSourcesAsTable), rows, ESEGetDataSourcesAsTable.subclient_type, typeof(string));
+        }
+
         public DataTable GetDataSourceInfo(int datasourceId, int userId)
         {
-            return WebDbStore.EnumTable(typeof(ESEGetDataSourcesAsTable), WebDbStore.Select("datasource", "ci_id", datasourceId).Where(ds => CanSee(userId, ds)));
+            return Table(WebDbStore.Select("datasource", "ci_id", datasourceId).Where(ds => CanSee(userId, ds)));
         }
 
         public DataTable GetBasicDSInfo(int userId, int datasourceId, int coreId, int type, int cloudId, int permissionType, bool retrieveOnlyIfHandlerExists)
         {
-            return WebDbStore.EnumTable(typeof(ESEGetDataSourcesAsTable), WebDbStore.Select("datasource").Where(ds =>
+            return Table(WebDbStore.Select("datasource").Where(ds =>
                 (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId) && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId)
-                && (type == 0 || WebDbStore.Int(ds, "subclient_type") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
+                && (type == 0 || WebDbStore.Int(ds, "dsTypeId") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
                 && (!retrieveOnlyIfHandlerExists || WebDbStore.Find("searchView", "DataSourceId", WebDbStore.Int(ds, "ci_id")) != null)
                 && CanSee(userId, ds)));
         }
@@ -120,7 +125,7 @@ namespace DM2WebDB.sea
 
         public int GetDataSourceType(int datasourceId)
         {
-            return DsInt(datasourceId, "subclient_type");
+            return DsInt(datasourceId, "dsTypeId");
         }
 
         public int GetDataSourceOwnerInfo(int datasourceId)
@@ -130,7 +135,7 @@ namespace DM2WebDB.sea
 
         public int GetDataSourceId(int cloudId, string coreName, int datasourceTypeId)
         {
-            return WebDbStore.Int(WebDbStore.Find("datasource", "cloud_id", cloudId, "core_name", coreName, "subclient_type", datasourceTypeId), "ci_id");
+            return WebDbStore.Int(WebDbStore.Find("datasource", "cloud_id", cloudId, "core_name", coreName, "dsTypeId", datasourceTypeId), "ci_id");
         }
 
         public int GetDataSourceByCloudId(int cloudId, string propertyName, string propertyValue)
@@ -202,7 +207,7 @@ namespace DM2WebDB.sea
         public List<int> CheckCIedSubclients(List<int> subclientIds, List<int> datasourceTypes)
         {
             return subclientIds.Where(sc => WebDbStore.Select("datasourceProp", "name", "subclientid", "value", sc)
-                .Any(p => datasourceTypes.Contains(DsInt(WebDbStore.Int(p, "datasourceId"), "subclient_type")))).ToList();
+                .Any(p => datasourceTypes.Contains(DsInt(WebDbStore.Int(p, "datasourceId"), "dsTypeId")))).ToList();
         }
 
         public DataTable GetDataSourceTypes()
@@ -213,12 +218,13 @@ namespace DM2WebDB.sea
         public DataTable GetDataSourceOnlineCrawlJobInfo(List<int> datasourceIds, int jobId, int limit, int category)
         {
             return WebDbStore.EnumTable(typeof(ESEDataSourceJobInfo), WebDbStore.Select("job").Where(j => datasourceIds.Contains(WebDbStore.Int(j, "DATASOURCE")) && (jobId == 0 || WebDbStore.Int(j, "JOB_ID") == jobId))
-                .OrderByDescending(j => WebDbStore.Int(j, "JOB_ID")).Take(limit > 0 ? limit : int.MaxValue));
+                .OrderByDescending(j => WebDbStore.Int(j, "JOB_ID")).Take(limit > 0 ? limit : int.MaxValue), ESEDataSourceJobInfo.DATASOURCE, typeof(int), ESEDataSourceJobInfo.START_TIME, typeof(long),
+                ESEDataSourceJobInfo.END_TIME, typeof(long), ESEDataSourceJobInfo.NUM_ADDED, typeof(long), ESEDataSourceJobInfo.NUM_FAILED, typeof(long), ESEDataSourceJobInfo.ERROR_CODE, typeof(string), ESEDataSourceJobInfo.JOB_STATUS, typeof(string));
         }
 
         public DataTable GetConnectionProperties(int userId, int connectionId)
         {
-            return WebDbStore.EnumTable(typeof(ESEConnectionProperty), WebDbStore.Select("connection", "connectionId", connectionId));
+            return WebDbStore.EnumTable(typeof(ESEConnectionProperty), WebDbStore.Select("connection", "connectionId", connectionId), ESEConnectionProperty.createTime, typeof(DateTime), ESEConnectionProperty.modifiedTime, typeof(DateTime));
         }
 
         public DataTable GetApplicationDetails(int datasourceId)
@@ -261,7 +267,7 @@ namespace DM2WebDB.sea
                 WebDbStore.Update("collection", new object[] { "coreId", coreId }, "datasourceId", id);
             }
             WebDbStore.Update("datasource", new object[] { "ci_id", id }, "ci_name", dataSource.datasourceName, "displayName", dataSource.datasourceName,
-                "subclient_type", (int)dataSource.datasourceType, "ci_attribute", dataSource.attribute);
+                "subclient_type", dataSource.datasourceType.ToString(), "dsTypeId", (int)dataSource.datasourceType, "ci_attribute", dataSource.attribute);
             foreach (DM2ContentIndexingMsg.SEProperty p in dataSource.properties ?? new List<DM2ContentIndexingMsg.SEProperty>())
                 WebDbStore.Upsert("datasourceProp", new object[] { "datasourceId", id, "name", p.propertyName }, "value", p.propertyValue);
             errCode = 0;
@@ -274,7 +280,7 @@ namespace DM2WebDB.sea
         {
             List<Dictionary<string, string>> sources = WebDbStore.Select("datasource").Where(ds => (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId)
                 && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
-                && (datasourceType == 0 || WebDbStore.Int(ds, "subclient_type") == datasourceType) && CanSee(userId, ds)).ToList();
+                && (datasourceType == 0 || WebDbStore.Int(ds, "dsTypeId") == datasourceType) && CanSee(userId, ds)).ToList();
             return new DM2ContentIndexingMsg.GetCollectionsResp
             {
                 collections = sources.GroupBy(ds => WebDbStore.Int(ds, "CoreId")).Select(g => new DM2ContentIndexingMsg.SECollectionInfo
@@ -282,7 +288,7 @@ namespace DM2WebDB.sea
                     coreId = g.Key, cloudId = WebDbStore.Int(g.First(), "cloud_id"), clientId = WebDbStore.Int(g.First(), "ClientId"), attribute = WebDbStore.Int(g.First(), "core_attribute"),
                     datasources = g.Select(ds => new DM2ContentIndexingMsg.SEDataSource
                     {
-                        datasourceId = WebDbStore.Int(ds, "ci_id"), datasourceName = WebDbStore.Str(ds, "ci_name"), datasourceType = (DM2ContentIndexingMsg.SEDSType)WebDbStore.Int(ds, "subclient_type"),
+                        datasourceId = WebDbStore.Int(ds, "ci_id"), datasourceName = WebDbStore.Str(ds, "ci_name"), datasourceType = (DM2ContentIndexingMsg.SEDSType)WebDbStore.Int(ds, "dsTypeId"),
                         coreId = g.Key, cloudID = WebDbStore.Int(ds, "cloud_id"), clientId = WebDbStore.Int(ds, "ClientId"), attribute = WebDbStore.Int(ds, "ci_attribute"), actualCoreName = WebDbStore.Str(ds, "actual_core_name"),
                         properties = new dbDatasourceHandler().GetDatasourceProperty(WebDbStore.Int(ds, "ci_id"), null).Select(p => new DM2ContentIndexingMsg.SEProperty { propertyName = p.Key, propertyValue = p.Value }).ToList()
                     }).ToList()
@@ -316,7 +322,7 @@ namespace DM2WebDB.sea
         /// <summary>The user's datasources with their latest job state (columns of ESEGetDataSourcesAsTable, job_id, status).</summary>
         public DataTable GetStatusInfoForUserDataSources(int userId)
         {
-            DataTable t = WebDbStore.EnumTable(typeof(ESEGetDataSourcesAsTable), WebDbStore.Select("datasource").Where(ds => WebDbStore.Int(ds, "ownerId") == userId || CanSee(userId, ds)));
+            DataTable t = Table(WebDbStore.Select("datasource").Where(ds => WebDbStore.Int(ds, "ownerId") == userId || CanSee(userId, ds)));
             t.Columns.Add("job_id", typeof(int));
             t.Columns.Add("status", typeof(string));
             foreach (DataRow r in t.Rows)
