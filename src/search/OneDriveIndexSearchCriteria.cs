@@ -7,6 +7,7 @@ namespace com.pelvevel.biz.search
     using System.Security.Cryptography;
     using Pelvevel.InfoRetrieval;
     using static Pelvevel.InfoRetrieval.Constants;
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     using Pelvevel.Utils;
     using CV.WebLib.Constants;
     using DM2ContentIndexingMsg;

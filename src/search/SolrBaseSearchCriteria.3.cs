@@ -2,6 +2,7 @@ namespace com.pelvevel.biz.search
 {
     using AppMsg;
     using Pelvevel.InfoRetrieval;
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     using CVApplicationTypes;
     using CVAppMsgConstants;
     using CVDM2WSDataContract;
