@@ -8,6 +8,7 @@ using com.pelvevel.biz.legacy;
 using System.Web;
 
 namespace com.pelvevel.biz.search {
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     public partial class CentralIndexSearchCriteria : SolrBaseSearchCriteria {
 
         /// <summary>

@@ -17,6 +17,7 @@ using IdxMetadataMsg;
 
 namespace com.pelvevel.biz.search
 {
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     public class Dynamic365IndexSearchCriteria : CentralIndexSearchCriteriaPITVersions
     {
         public static readonly string DYNAMIIC_INDEX_LOGGER_APP = "Dynamic365IndexOps";

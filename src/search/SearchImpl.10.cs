@@ -22,6 +22,7 @@ using com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention;
 
 namespace com.pelvevel.biz.search
 {
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     public partial class SearchImpl
     {
 		/// <summary>

@@ -15,6 +15,7 @@ using System.Security.Cryptography;
 
 namespace com.pelvevel.biz.search
 {
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     public class SharePointIndexSearchCriteria : FSIndexSearchCriteria
     {
         public SharePointIndexSearchCriteria(int apid, List<CIServer> listOfCIServer) : base(apid, listOfCIServer) { }
