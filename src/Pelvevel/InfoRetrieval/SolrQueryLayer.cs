@@ -7,6 +7,7 @@ using System.Text;
 using CVInfoRetrievalService.DataContract;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
+using DM2WebLib.DM2Cache;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -40,14 +41,15 @@ namespace Pelvevel.InfoRetrieval
         }
 
         /// <summary>
-        /// An export layer over the same servers, fields, order and filters as the given layer.
+        /// A layer over the same servers, fields, order, parameters and filters as the given layer,
+        /// for exports and result streams.
         /// </summary>
         public SolrQueryLayer(SolrQueryLayer source, ExportType exportType) : this(source.layerType, source.IsCloud, source.IsV2Schema)
         {
             hosts = source.hosts;
             Fields = source.Fields;
             SortFields = source.SortFields;
-            ExtendedSearchParameters = source.ExtendedSearchParameters;
+            ExtendedSearchParameters = new Dictionary<string, List<string>>(source.ExtendedSearchParameters);
             filters.AddRange(source.filters);
             ExportMode = exportType;
         }
@@ -448,7 +450,38 @@ namespace Pelvevel.InfoRetrieval
 
         public CVSearchResp Execute(string query, ulong rows, ulong offset)
         {
-            return ToSearchResponse(Select(query, rows, offset));
+            CVSearchResp response = ToSearchResponse(Select(query, rows, offset));
+            if (ExtendedSearchParameters.TryGetValue(Constants.ExtendedParams.streamResults.ToString(), out List<string> streaming) && IsTrue(streaming?.FirstOrDefault()))
+            {
+                StartStream(response, query, rows, offset);
+            }
+            return response;
+        }
+
+        /// <summary>
+        /// The rest of a streamed search is read by a reader cached under StreamResultsId_{id}, the
+        /// id the answer carries; batches are STREAM_ITEMS_PER_BATCH long, else a page.
+        /// </summary>
+        private void StartStream(CVSearchResp response, string query, ulong rows, ulong offset)
+        {
+            ulong batch = rows;
+            if (ExtendedSearchParameters.TryGetValue(Constants.ExtendedParams.STREAM_ITEMS_PER_BATCH.ToString(), out List<string> perBatch))
+            {
+                UInt64.TryParse(perBatch?.FirstOrDefault(), out batch);
+            }
+            SolrQueryLayer streamLayer = new SolrQueryLayer(this, ExportType.Paging);
+            streamLayer.ExtendedSearchParameters.Remove(Constants.ExtendedParams.streamResults.ToString());
+            ulong read = (ulong)(response.searchResult?.resultItem?.Count ?? 0);
+            CvSearchResponseStreamReader reader = new CvSearchResponseStreamReader(streamLayer, query, batch > 0 ? batch : rows, offset + read, response.proccessingInfo.totalHits);
+            response.streamResultsId = Guid.NewGuid().ToString("N");
+            string key = "StreamResultsId_" + response.streamResultsId;
+            CacheImpl.Add(key, reader, CacheImpl.CacheEntity.CvSearchResponseStreamReader);
+            CacheImpl.Add(key, reader, CacheImpl.CacheEntity.DM2BizLayerCache);
+        }
+
+        private static bool IsTrue(string value)
+        {
+            return value == "1" || String.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
         }
 
         /// <summary>
