@@ -485,8 +485,8 @@ namespace Pelvevel.InfoRetrieval
         }
 
         /// <summary>
-        /// Requests named by an enum: facet counts come back as field value to count, the rest as
-        /// a search response.
+        /// Requests named by an enum: facet counts come back as field value to count, download-center
+        /// searches as packages, raw results as a stream, the rest as a search response.
         /// </summary>
         public object Execute(Enum requestType, string query, ulong rows = 0, ulong offset = 0)
         {
@@ -505,6 +505,10 @@ namespace Pelvevel.InfoRetrieval
                     counts[(string)values[i]] = (int)values[i + 1];
                 }
                 return counts;
+            }
+            if (name == "DOWNLOAD_CENTER")
+            {
+                return ToDownloadCenterResponse(Select(query, rows, offset));
             }
             if (name == "RAW_RESULT_STREAM")
             {
@@ -1049,6 +1053,53 @@ namespace Pelvevel.InfoRetrieval
         private static CVSearchResp ToUpdateResponse(int updated)
         {
             return new CVSearchResp { proccessingInfo = new GProcessingInfo { updatedRows = updated } };
+        }
+
+        /// <summary>
+        /// Download-center documents are one per package and platform; they become packages, each
+        /// with its platforms, in the order the packages first appear.
+        /// </summary>
+        private static CVDownloadCenterResp ToDownloadCenterResponse(JObject answer)
+        {
+            JToken result = answer["response"];
+            List<AppMsg.DCPackage> packages = new List<AppMsg.DCPackage>();
+            foreach (IGrouping<long, JObject> package in (result?["docs"] as JArray ?? new JArray()).OfType<JObject>().GroupBy(d => Number(d, "packageid")))
+            {
+                JObject doc = package.First();
+                packages.Add(new AppMsg.DCPackage
+                {
+                    packageId = (int)package.Key,
+                    name = Text(doc, "packagename"),
+                    validFrom = Number(doc, "validfrom"),
+                    validTo = Number(doc, "validto"),
+                    category = new AppMsg.DCCategory { id = (int)Number(doc, "categoryid"), name = Text(doc, "category") },
+                    subCategory = new AppMsg.DCSubCategory { id = (int)Number(doc, "subcategoryid"), name = Text(doc, "subcategory") },
+                    platforms = package.Select(p => new AppMsg.DCPlatform
+                    {
+                        id = (int)Number(p, "platformid"),
+                        pkgPlatformMapId = (int)Number(p, "packageplatformmappingid"),
+                        location = Text(p, "packagelocation"),
+                        readMeLocation = Text(p, "readmelocation")
+                    }).ToList()
+                });
+            }
+            return new CVDownloadCenterResp
+            {
+                proccessingInfo = new GProcessingInfo { totalHits = (int)((long?)result?["numFound"] ?? 0) },
+                searchResult = new GDownloadCenterResultItems { packages = packages }
+            };
+        }
+
+        private static string Text(JObject doc, string field)
+        {
+            JToken value = doc[field];
+            return value is JArray values ? (string)values.FirstOrDefault() : (string)value;
+        }
+
+        private static long Number(JObject doc, string field)
+        {
+            long number;
+            return long.TryParse(Text(doc, field), out number) ? number : 0;
         }
 
         /// <summary>
