@@ -690,7 +690,16 @@ namespace Pelvevel.InfoRetrieval
                 parameters["sort"] = PrimaryKeys[0] + " asc";
             }
             string text = SendText(HttpMethod.Post, Host().BaseUrl + handler, parameters);
-            List<JObject> docs = ((JObject.Parse(text)["response"]?["docs"] as JArray) ?? new JArray()).OfType<JObject>().ToList();
+            return WriteExport(text, JObject.Parse(text)["response"]?["docs"] as JArray, exportInput);
+        }
+
+        /// <summary>
+        /// The export's answer as a stream, its documents written with the export's report writer
+        /// when it has one.
+        /// </summary>
+        private ExportStream WriteExport(string text, JArray answerDocs, ExportResultsInput exportInput)
+        {
+            List<JObject> docs = (answerDocs ?? new JArray()).OfType<JObject>().ToList();
             ExportStream stream = new ExportStream(Encoding.UTF8.GetBytes(text)) { TotalRecordsRead = docs.Count };
             ReportWriter writer = exportInput?.reportWriter;
             if (writer != null)
@@ -725,10 +734,15 @@ namespace Pelvevel.InfoRetrieval
             return new StreamLayer(type, s => ExportStream(s, null));
         }
 
+        /// <summary>
+        /// Runs the streaming expression; its tuples, less the closing EOF tuple, are the exported documents.
+        /// </summary>
         public CVStream ExportStream(IStreamLayer stream, ExportResultsInput exportInput)
         {
             Dictionary<string, string> parameters = new Dictionary<string, string> { { "expr", stream.ToExpression() } };
-            return new CVStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + "/stream", parameters)));
+            string text = SendText(HttpMethod.Post, Host().BaseUrl + "/stream", parameters);
+            JArray tuples = JObject.Parse(text)["result-set"]?["docs"] as JArray ?? new JArray();
+            return WriteExport(text, new JArray(tuples.Where(t => t["EOF"] == null)), exportInput);
         }
 
         #endregion
