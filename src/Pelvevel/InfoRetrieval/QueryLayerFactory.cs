@@ -3,8 +3,8 @@ using System;
 namespace Pelvevel.InfoRetrieval
 {
     /// <summary>
-    /// Hands out query layers. Every search provider the callers name speaks the same HTTP API of
-    /// the index server, so the provider does not change the layer.
+    /// Hands out query layers. Every provider, layer type and mode the callers name speaks the same
+    /// HTTP API of the index server, so none of them changes the layer.
     /// </summary>
     public static class QueryLayerFactory
     {
@@ -15,7 +15,7 @@ namespace Pelvevel.InfoRetrieval
 
         public static IQueryLayer GetQueryLayer(Enum provider, QueryLayerType type, bool isCloud, bool isV2Schema)
         {
-            return new SolrQueryLayer(type, isCloud, isV2Schema);
+            return new SolrQueryLayer();
         }
 
         public static IQueryLayer GetExportLayer(Enum provider, ExportType type, IQueryLayer baseLayer)

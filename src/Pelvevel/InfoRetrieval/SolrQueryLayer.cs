@@ -24,7 +24,6 @@ namespace Pelvevel.InfoRetrieval
 
         private static readonly HttpClient client = new HttpClient();
 
-        private readonly QueryLayerType layerType;
         private List<HostInfo> hosts = new List<HostInfo>();
         private readonly List<string> filters = new List<string>();
         private readonly Dictionary<string, FacetRequest> facets = new Dictionary<string, FacetRequest>();
@@ -44,7 +43,7 @@ namespace Pelvevel.InfoRetrieval
         /// A layer over the same servers, fields, order, parameters and filters as the given layer,
         /// for exports and result streams.
         /// </summary>
-        public SolrQueryLayer(SolrQueryLayer source, ExportType exportType) : this(source.layerType, source.IsCloud, source.IsV2Schema)
+        public SolrQueryLayer(SolrQueryLayer source, ExportType exportType) : this()
         {
             hosts = source.hosts;
             Fields = source.Fields;
@@ -54,17 +53,12 @@ namespace Pelvevel.InfoRetrieval
             ExportMode = exportType;
         }
 
-        public SolrQueryLayer(QueryLayerType type, bool isCloud, bool isV2Schema)
+        public SolrQueryLayer()
         {
-            layerType = type;
-            IsCloud = isCloud;
-            IsV2Schema = isV2Schema;
             Initialize();
         }
 
         public ExportType? ExportMode { get; private set; }
-        public bool IsCloud { get; private set; }
-        public bool IsV2Schema { get; private set; }
         public List<string> Fields { get; set; }
         public Dictionary<string, int> SortFields { get; set; }
         public Dictionary<string, List<string>> ExtendedSearchParameters { get; set; }

@@ -37,7 +37,7 @@ namespace Pelvevel.InfoRetrieval
             this.context = context;
             try
             {
-                layer = new SolrQueryLayer(QueryLayerType.Normal, false, false);
+                layer = new SolrQueryLayer();
                 layer.Initialize(context.QueryHosts);
                 return true;
             }
