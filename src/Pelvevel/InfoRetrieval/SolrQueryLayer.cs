@@ -511,8 +511,16 @@ namespace Pelvevel.InfoRetrieval
             return Execute(query, rows, offset);
         }
 
+        /// <summary>
+        /// The select URL of the query; when asked, a copy of this layer (the query builder) is kept
+        /// in the cache under the key.
+        /// </summary>
         public string GetSearchUrl(string query, ulong rows, ulong offset, bool cacheQueryBuilder = false, string cacheKey = "")
         {
+            if (cacheQueryBuilder && !String.IsNullOrEmpty(cacheKey))
+            {
+                CacheImpl.Add(cacheKey, new SolrQueryLayer(this, ExportType.Paging), CacheImpl.CacheEntity.Query);
+            }
             return Host().BaseUrl + "/select?" + String.Join("&", Pairs(SelectParameters(query, rows, offset)).Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
         }
 
