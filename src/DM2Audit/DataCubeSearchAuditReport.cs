@@ -17,10 +17,8 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.Serialization;
 using System.Threading.Tasks;
-using MediaAgentMsg;
 using CVCRISSchemaWrapper;
 using cvOss;
-using CVIMWSDataContract;
 using CvEntitiesMsg;
 
 namespace com.pelvevel.biz.DM2Audit

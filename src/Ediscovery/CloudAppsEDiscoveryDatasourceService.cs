@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using com.pelvevel.biz.common;
-using CvEntitiesMsg = CVXmlManagedMsg.CvEntitiesMsg;
-using TMMsg = CVXmlManagedMsg.XmlManagedTMMsg;
-using AppMsg = CVXmlManagedMsg.XmlManagedApplicationMsg;
-using DM2ContentIndexingMsg = CVXmlManagedMsg.XmlManagedDM2ContentIndexingMsg;
+using TMMsg = TMMsgMsg;
+using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.Ediscovery
 {

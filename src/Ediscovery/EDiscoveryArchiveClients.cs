@@ -7,7 +7,6 @@ using DM2ContentIndexingMsg;
 using DM2WebLib.Utils;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using CommServices.Infocube.DataContract;
 using com.pelvevel.biz.sea;
 using ApiMsg;
 using com.pelvevel.biz.sea.DCubeDataContract;

@@ -11,9 +11,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using AdvanceSearchHelper = cvEdiscoveryResultsCore.search.AdvanceSearchHelper;
-using AppMsg = com.pelvevel.biz.sea.DCubeDataContract;
 using cacheAlias = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.cacheAlias;
-using CvEntitiesMsg = com.pelvevel.biz.sea.DCubeDataContract.GenericEntities;
 using filter = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.filter;
 
 namespace com.pelvevel.biz.Ediscovery

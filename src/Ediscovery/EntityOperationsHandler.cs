@@ -1,7 +1,6 @@
 using System;
 using CvEntitiesMsg;
-using CVIMWSDataContract.IM.DataContracts.TaskMgmt;
-using DM2WebDB.sea.dbSearchHandler;
+using static DM2WebDB.sea.dbSearchHandler;
 
 namespace com.pelvevel.biz.Ediscovery
 {

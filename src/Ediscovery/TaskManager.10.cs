@@ -6,6 +6,7 @@ using System.Xml;
 using System.IO;
 using System.IO.Compression;
 
+using DM2ContentIndexingMsg;
 using DM2WebLib;
 using CVInfoRetrievalServiceCore = com.pelvevel.biz.infoRetrievalServiceCore;
 using DM2Audit = com.pelvevel.biz.DM2Audit;

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Diagnostics;
 using System.IO;
 
-using WebReportMsg = CvXmlMsg.WebReportResponse;
 using DM2WebDB;
 using DM2WebBiz;
 using CvXmlMsg;
@@ -14,9 +13,7 @@ using CvEntitiesMsg;
 using DM2WebLib;
 using DM2WebLib.DM2Cache;
 using ICSharpCode.SharpZipLib.Zip;
-using AppMsg = CvXmlMsg.AppManagerResponse;
-using DM2ContentIndexingDataContract = DM2ContentIndexingMsg.DM2ContentIndexingDataContract;
-using CvXmlMsg.DM2ContentIndexingMsg;
+using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -16,13 +16,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading.Tasks;
 using WebReportMsgCM;
-using static CommonMsg.CommonConstants;
+using static XmlManagedMsg.CommonConstants;
 using com.pelvevel.biz.sea;
 using static com.pelvevel.biz.sea.DCubeSearch;
 using System.IO;
 using static com.pelvevel.biz.sea.SEACommonUtils;
 using DM2WebLib.UnManagedWrappers;
-using DM2ContentIndexingDataContract.Query;
 
 namespace com.pelvevel.biz.Ediscovery
 {

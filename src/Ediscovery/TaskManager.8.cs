@@ -1,4 +1,5 @@
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
 using com.pelvevel.biz.ConductorConfig;
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.sea.DCubeDataContract;
@@ -9,7 +10,6 @@ using DM2CategoryFramework;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 using DM2SolrUtility;
-using DM2SolrUtility.DataContracts;
 using DM2WebLib;
 using DM2WebLib.Utils;
 using DM2WebLib.DataManagementPlugin;

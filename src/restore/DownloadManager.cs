@@ -19,11 +19,7 @@ using DM2WebLib;
 using DM2WebLib.CustomGen;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
-using ApiMsg = PelveVel.WebApi.Messaging;
-using CvEntitiesMsg = CVXmlManagedMsgStandard.Entities.Messaging;
 using UICachedMsgs = CVGuiMsg;
-using DM2ContentIndexingDataContract = piqlib.datacontracts;
-using JobManagerMsg = CVXmlManagedMsgWebReport.JobManager.Messaging;
 namespace com.pelvevel.biz.restore
 {
     public abstract class DownloadManager

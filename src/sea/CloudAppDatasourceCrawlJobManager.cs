@@ -1,16 +1,13 @@
 using System;
 using System.Collections.Generic;
 
-using AppMsg = CvClientApplicationMessage;
 using com.pelvevel.constants;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
+using DM2ContentIndexingMsg;
 using System.Threading.Tasks;
-using TMMsgMsg = CVTMMessages;
 using DM2WebDB = CVDM2WebDB;
-using DM2WebLib = CVDM2WebLib;
-using CvEntitiesMsg = CVEntitiesMessages;
-using CvEntityMgrMsg = cvEntityManagementMessages;
+using CvEntityMgrMsg = CvEntitiesMsg;
 
 namespace com.pelvevel.biz.sea
 {

@@ -17,7 +17,6 @@ using SpecialStoragesMsg;
 using ServerCommonDef;
 using DM2WebLib.Utils;
 using QAPI.Constants;
-using Constants = DM2ContentIndexingMsg.Constants;
 using com.pelvevel.constants;
 using WebScaleShared;
 using AppMsg;

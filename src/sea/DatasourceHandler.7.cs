@@ -12,7 +12,6 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Net.Http;
 using static com.pelvevel.biz.sea.SeaConstants;
-using static DM2ContentIndexingMsg.ContentIndexingMsg;
 using System.Data;
 using JobManagerDataContract;
 using DM2WebDB.sea;
@@ -24,10 +23,8 @@ using DM2WebLib.Utils;
 using com.pelvevel.biz.clientSettings;
 using System.Net.Http.Headers;
 using CVVaultDM2.AuthorizationManager.MessageObjs;
-using com.pelvevel.biz.sea.PluginManagerDataContract;
 using System.Data.SqlClient;
 using DatasourceService.Feature;
-using PluginManagerDataContract;
 
 namespace com.pelvevel.biz.sea
 {

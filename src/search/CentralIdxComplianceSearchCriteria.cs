@@ -1,8 +1,6 @@
-using AppMsg = AppMsgStandard.SearchIndexMsg;
-using DM2ContentIndexingMsg = DM2ContentIndexingMsgStandard.DM2ContentIndexing;
+using DM2ContentIndexingMsg;
 using System.Xml.Serialization;
 using Pelvevel.Utils;
-using XmlManagedMsg = CVXmlManagedMsgStandard.CVXmlManagedMsg;
 using Pelvevel.InfoRetrieval;
 using DM2WebService;
 using DM2WebLib;

@@ -5,6 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using com.pelvevel.biz.legacy;
+using DM2ContentIndexingMsg;
 using System.Web;
 
 namespace com.pelvevel.biz.search {

@@ -4,9 +4,7 @@ using Pelvevel.InfoRetrieval;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
 using DM2WebService;
-using DM2ContentIndexingMsg = DM2ContentIndexingMsgStandard.DM2ContentIndexing;
-using AppMsg = AppMsgStandard.SearchIndexMsg;
-using XmlManagedMsg = CVXmlManagedMsgStandard.CVXmlManagedMsg;
+using DM2ContentIndexingMsg;
 using System.Xml.Serialization;
 
 namespace com.pelvevel.biz.search

@@ -12,6 +12,8 @@ namespace com.pelvevel.biz.search
     using CV.WebLib.Constants;
     using DM2ContentIndexingMsg;
     using AppMsg;
+    using NameValueMap = AppMsg.NameValueMap;
+    using NameValueMaps = AppMsg.NameValueMaps;
     using IDXUtils;
     using DM2WebLib;
     using XmlManagedMsg;

@@ -4,7 +4,7 @@ using DM2ContentIndexingMsg;
 using DM2ContentIndexingService.SolrServiceHandler.SearchCriteria;
 using DM2ContentIndexingService.SolrServiceHandler.Utils;
 using DM2WebLib;
-using com.pelvevel.biz.common.utils;
+using static com.pelvevel.biz.common.utils;
 using System.Collections.Generic;
 using AppMsg;
 using com.pelvevel.biz.legacy;
@@ -21,7 +21,7 @@ using CvDAI.SearchExecution;
 using CvDAI.SearchExecution.Queries.Request;
 using SearchParameters = DM2ContentIndexingMsg.SearchParameters;
 using UserInfo = DM2ContentIndexingMsg.UserInfo;
-using SearchAndUpdateReq = AppMsg.SearchAndUpdateReq;
+using SearchAndUpdateReq = DM2ContentIndexingMsg.SearchAndUpdateReq;
 using ContentIndexingDataAccessLayer;
 using ContentIndexingDataAccessLayer.querystructure;
 

@@ -7,10 +7,8 @@ using System.Threading.Tasks;
 
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.security;
-using AppMsg = com.pelvevel.wsobjects.app;
 using CvAuthMsg = com.pelvevel.wsobjects.authentication;
-using CvEntitiesMsg = com.pelvevel.wsobjects.entity;
-using DM2ContentIndexingMsg = com.pelvevel.wsobjects.contentindexing;
+using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
 

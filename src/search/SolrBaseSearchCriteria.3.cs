@@ -5,7 +5,6 @@ namespace com.pelvevel.biz.search
     using Constants = Pelvevel.InfoRetrieval.Constants;
     using CVApplicationTypes;
     using CVAppMsgConstants;
-    using CVDM2WSDataContract;
     using DM2ContentIndexingMsg;
     using DM2FWMsg;
     using DM2WebLib;

@@ -1,8 +1,8 @@
-using DM2WebDB.dbIndexing;
+using static DM2WebDB.dbIndexing;
 
 using com.pelvevel.biz.sea.DCubeDataContract;
 
-using static DM2ContentIndexingMsg.BaseMsg;
+using DM2ContentIndexingMsg;
 
 using static com.pelvevel.biz.indexing.schema.ContentStoreBaseSchemaAttribute;
 

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AppMsg;
+using NameValueMaps = AppMsg.NameValueMaps;
 using DM2ContentIndexingMsg;
 using DM2IndexRetrieval;
 using DM2WebDB;

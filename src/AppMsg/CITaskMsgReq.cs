@@ -1,0 +1,9 @@
+namespace AppMsg
+{
+    public class CITaskMsgReq
+    {
+        public CvEntitiesMsg.GenericEntity entity;
+        public string referenceKey;
+        public string restorePath;
+    }
+}

@@ -1,0 +1,9 @@
+namespace AppMsg
+{
+    public class CITaskMsgResp
+    {
+        public GenericResp status;
+        public string referenceKey;
+        public string restorePath;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class CreatePseudoClientResponse
+    {
+        public GenericEntityResponse response;
+    }
+}

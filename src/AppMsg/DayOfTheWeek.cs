@@ -1,0 +1,13 @@
+namespace AppMsg
+{
+    public enum DayOfTheWeek
+    {
+        Sunday,
+        Monday,
+        Tuesday,
+        Wednesday,
+        Thursday,
+        Friday,
+        Saturday
+    }
+}

@@ -1,0 +1,9 @@
+namespace AppMsg
+{
+    public class GenericAsyncResp
+    {
+        public int errorCode;
+        public string errorMessage;
+        public ProcessingStatus status;
+    }
+}

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class GetInstancePropertiesRequest
+    {
+        public Associations association;
+        public ListOptions filterOptions;
+    }
+}

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class GetSecurityAssociationRequest
+    {
+        public int processHiddenPermission;
+        public Associations entityAssociated;
+    }
+}

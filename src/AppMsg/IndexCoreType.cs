@@ -1,0 +1,31 @@
+namespace AppMsg
+{
+    public enum IndexCoreType
+    {
+        CV_INDEX_NONE,
+        AZUREAD,
+        BACKUP_CORE,
+        BACKUP_EXTENT_CORE,
+        CCCI,
+        CINDEXCENTRAL_CLOUD,
+        CINDEXCENTRAL_KUBERNETES,
+        CONTAINER_INDEX,
+        CURRENT_CORE,
+        CiCoreServiceCloud,
+        CiCoreServiceCloudNfs,
+        CiCoreServiceCloudVersion,
+        EDGE,
+        IC_BROWSE_INDEX,
+        IC_SEARCH_INDEX,
+        INDEXCORE_LONGTERM,
+        IndexCore_COI,
+        IndexCore_Extents,
+        MASTER,
+        PrimaryCore,
+        Version,
+        eIndexCoreExtent,
+        eIndexCoreLive,
+        eIndexCoreVersion,
+        eSolrType
+    }
+}

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class SharePointContents
+    {
+        public string ContentPath;
+        public SharePointContentType contentType;
+    }
+}

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class UpdateSubClientPropertiesRequest
+    {
+        public Associations association;
+        public SubClientInfo subClientProperties;
+    }
+}

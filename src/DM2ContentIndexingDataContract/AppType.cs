@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingDataContract
+{
+    public class AppType
+    {
+        public uint id;
+        public List<SubClient> subclients;
+    }
+}

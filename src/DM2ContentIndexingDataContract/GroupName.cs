@@ -1,7 +1,0 @@
-namespace DM2ContentIndexingDataContract
-{
-    public enum GroupName
-    {
-        LegalHold
-    }
-}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class AttributeFlag
+    {
+        public bool all;
+        public bool disabled;
+        public bool hidden;
+        public bool system;
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class AuditServerInfo
+    {
+        public string auditCoreName;
+        public global::CvEntitiesMsg.ClientEntity client;
+        public int cloudId;
+        public string auditURL;
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class CVIndexDeleteOption
+    {
+        public bool folderDelete;
+        public bool pruneFromSource;
+        public bool skipBackupDelete;
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class CVResponseFacet
+    {
+        public CVOrderingStyle appliedOrdering;
+        public CVFacet facet;
+        public string score;
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class CVXformedSearchResp
+    {
+        public CVOrderingStyle appliedOrdering;
+        public string engineID;
+        public string facets;
+        public string ID;
+    }
+}

@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class CommonDataItem
+    {
+        public string displayName;
+        public int id;
+        public bool isMoniker;
+        public string name;
+    }
+}

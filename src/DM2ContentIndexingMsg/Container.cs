@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class Container
+    {
+        public global::DM2ContentIndexingDataContract.DM2OwnerType containerOwnerType;
+        public UserInfo ownerInfo;
+        public string attribute;
+        public int cloudId;
+        public string containerFullName;
+        public string containerGuid;
+        public int containerId;
+        public string containerName;
+        public int containerType;
+    }
+}

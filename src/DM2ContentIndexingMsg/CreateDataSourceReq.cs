@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class CreateDataSourceReq
+    {
+        public CreateCollectionReq collectionReq;
+        public int coreId;
+        public SEDataSource dataSource;
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class DM2CmdRequest
+    {
+        public int clientType;
+        public string modifiedTime;
+    }
+}

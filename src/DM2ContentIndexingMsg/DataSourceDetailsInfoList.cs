@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class DataSourceDetailsInfoList
+    {
+        public bool islistofDataSourceDetailsInfoSet;
+        public List<DataSourceDetailsInfo> listofDataSourceDetailsInfo;
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class DomainInfo
+    {
+        public string domainName;
+        public string hostName;
+        public int id;
+        public bool isCS;
+        public string port;
+        public int resourceId;
+        public string secureLDAP;
+        public string servicePassword;
+        public int serviceType;
+        public string serviceUserName;
+    }
+}

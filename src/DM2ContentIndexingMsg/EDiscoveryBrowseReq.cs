@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class EDiscoveryBrowseReq
+    {
+        public EDiscoveryBrowseDetailInput browseItem;
+        public EDiscoveryBrowseType browseType;
+        public SEDSType datasourceType;
+    }
+}

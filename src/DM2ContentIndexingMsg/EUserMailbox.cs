@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class EUserMailbox
+    {
+        public string aliasName;
+        public string displayName;
+        public string smtpAdrress;
+        public string user;
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class GProcessingInfo
+    {
+        public string keywords;
+        public string nextCursorMark;
+        public long totalSize;
+        public long updatedRows;
+        public long fromResultOffset;
+        public int pageSize;
+        public string queryString;
+        public string searchRequestId;
+        public string timeTakenSeconds;
+        public int totalHits;
+    }
+}

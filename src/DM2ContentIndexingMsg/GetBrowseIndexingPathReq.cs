@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class GetBrowseIndexingPathReq
+    {
+        public CIBrowseReqType BrowseReqType;
+        public string clientName;
+        public string nsfFileOrGUID;
+    }
+}

@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum InventoryRecordType
+    {
+        COMPUTER,
+        Database,
+        FileSystem
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class ManageSchemaReq
+    {
+        public int coreId;
+        public int datasourceId;
+        public CVSchema schema;
+    }
+}

@@ -1,0 +1,19 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class SECollectionInfo
+    {
+        public string createUTCTime;
+        public int attribute;
+        public int clientId;
+        public int cloudId;
+        public string computedCoreName;
+        public int coreId;
+        public string coreName;
+        public List<SEDataSource> datasources;
+        public string ownerUserId;
+        public CVSchema schema;
+    }
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class SEDataSource
+    {
+        public List<global::CvEntitiesMsg.ClientEntity> accessNodes;
+        public int attribute;
+        public SEConnectionProperty connectionProperty;
+        public int datasourceId;
+        public string datasourceName;
+        public SEDSType datasourceType;
+        public string description;
+        public string displayName;
+        public string infoMsg;
+        public List<SEProperty> properties;
+        public SESchedule schedule;
+        public SEDSStatus status;
+        public int userId;
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class SEProperty
+    {
+        public string propertyName;
+        public string propertyNameSEA;
+        public string propertyValue;
+    }
+}

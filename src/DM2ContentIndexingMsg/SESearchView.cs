@@ -1,0 +1,23 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class SESearchView
+    {
+        public int attribute;
+        public string createUTCTime;
+        public int dataSourceId;
+        public string dataSourceName;
+        public SEDSType dataSourceType;
+        public int modifiedByUserId;
+        public string modifiedUTCTime;
+        public int ownerType;
+        public int ownerUserId;
+        public int referenceId;
+        public int searchViewId;
+        public string searchViewName;
+        public int status;
+        public string viewInfo;
+    }
+}

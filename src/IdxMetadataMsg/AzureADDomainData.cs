@@ -1,0 +1,8 @@
+namespace IdxMetadataMsg
+{
+    public class AzureADDomainData
+    {
+        public bool isAdminManaged, isDefault, isInitial, isRoot, isVerified;
+        public string authenticationType, availabilityStatus, supportedServices;
+    }
+}

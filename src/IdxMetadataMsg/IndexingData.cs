@@ -1,0 +1,8 @@
+namespace IdxMetadataMsg
+{
+    public class IndexingData
+    {
+        public long fileChangeTime, firstSeenTime;
+        public string symLinkTargetPath;
+    }
+}

@@ -1,0 +1,7 @@
+namespace IndexingMsg
+{
+    public enum IdxFileFlags
+    {
+        FFL_DELETED = 1
+    }
+}

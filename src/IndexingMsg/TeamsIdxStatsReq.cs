@@ -1,0 +1,8 @@
+namespace IndexingMsg
+{
+    public class TeamsIdxStatsReq
+    {
+        public int subclientId;
+        public PopulateIdxStatsType type;
+    }
+}

@@ -1,0 +1,7 @@
+namespace TMMsgMsg
+{
+    public class CaseManagerOptions
+    {
+        public CvEntitiesMsg.MediaAgentEntity mediaAgent;
+    }
+}

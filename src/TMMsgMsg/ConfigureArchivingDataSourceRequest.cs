@@ -1,0 +1,9 @@
+namespace TMMsgMsg
+{
+    public class ConfigureArchivingDataSourceRequest
+    {
+        public int flaDataSourceID;
+        public CvEntitiesMsg.ClientEntity indexingServer;
+        public ArchiverDataSource dataSource;
+    }
+}

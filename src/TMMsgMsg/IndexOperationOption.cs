@@ -1,0 +1,8 @@
+namespace TMMsgMsg
+{
+    public class IndexOperationOption
+    {
+        public string searchReqXml;
+        public AppMsg.IndexOperationType indexOpType;
+    }
+}

@@ -1,0 +1,8 @@
+namespace TMMsgMsg
+{
+    public class UserPassword
+    {
+        public string userName;
+        public byte[] password;
+    }
+}

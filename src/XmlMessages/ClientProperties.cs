@@ -1,0 +1,7 @@
+namespace XmlMessages
+{
+    public enum ClientProperties
+    {
+        PSEUDOCLIENTTYPE_DATACUBE = 1
+    }
+}

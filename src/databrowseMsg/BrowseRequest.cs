@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public class BrowseRequest
+    {
+        public BrowseOperation opType;
+        public CvEntitiesMsg.GenericEntity entity;
+    }
+}

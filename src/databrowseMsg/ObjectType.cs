@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public enum ObjectType
+    {
+        eFolder = 1,
+        eMessage = 2
+    }
+}

@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public class StatsGroup
+    {
+        public string groupName, sortField, sortStyle;
+        public int count, offset;
+    }
+}
