@@ -9,6 +9,7 @@ using DM2ContentIndexingMsg;
 using System.Web;
 
 namespace com.pelvevel.biz.search {
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     public partial class CentralIndexSearchCriteria : SolrBaseSearchCriteria {
 
         /// <summary>

@@ -7,6 +7,7 @@ using System.Text;
 using CVInfoRetrievalService.DataContract;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
+using DM2WebLib.DM2Cache;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
@@ -23,7 +24,6 @@ namespace Pelvevel.InfoRetrieval
 
         private static readonly HttpClient client = new HttpClient();
 
-        private readonly QueryLayerType layerType;
         private List<HostInfo> hosts = new List<HostInfo>();
         private readonly List<string> filters = new List<string>();
         private readonly Dictionary<string, FacetRequest> facets = new Dictionary<string, FacetRequest>();
@@ -40,29 +40,25 @@ namespace Pelvevel.InfoRetrieval
         }
 
         /// <summary>
-        /// An export layer over the same servers, fields, order and filters as the given layer.
+        /// A layer over the same servers, fields, order, parameters and filters as the given layer,
+        /// for exports and result streams.
         /// </summary>
-        public SolrQueryLayer(SolrQueryLayer source, ExportType exportType) : this(source.layerType, source.IsCloud, source.IsV2Schema)
+        public SolrQueryLayer(SolrQueryLayer source, ExportType exportType) : this()
         {
             hosts = source.hosts;
             Fields = source.Fields;
             SortFields = source.SortFields;
-            ExtendedSearchParameters = source.ExtendedSearchParameters;
+            ExtendedSearchParameters = new Dictionary<string, List<string>>(source.ExtendedSearchParameters);
             filters.AddRange(source.filters);
             ExportMode = exportType;
         }
 
-        public SolrQueryLayer(QueryLayerType type, bool isCloud, bool isV2Schema)
+        public SolrQueryLayer()
         {
-            layerType = type;
-            IsCloud = isCloud;
-            IsV2Schema = isV2Schema;
             Initialize();
         }
 
         public ExportType? ExportMode { get; private set; }
-        public bool IsCloud { get; private set; }
-        public bool IsV2Schema { get; private set; }
         public List<string> Fields { get; set; }
         public Dictionary<string, int> SortFields { get; set; }
         public Dictionary<string, List<string>> ExtendedSearchParameters { get; set; }
@@ -448,12 +444,43 @@ namespace Pelvevel.InfoRetrieval
 
         public CVSearchResp Execute(string query, ulong rows, ulong offset)
         {
-            return ToSearchResponse(Select(query, rows, offset));
+            CVSearchResp response = ToSearchResponse(Select(query, rows, offset));
+            if (ExtendedSearchParameters.TryGetValue(Constants.ExtendedParams.streamResults.ToString(), out List<string> streaming) && IsTrue(streaming?.FirstOrDefault()))
+            {
+                StartStream(response, query, rows, offset);
+            }
+            return response;
         }
 
         /// <summary>
-        /// Requests named by an enum: facet counts come back as field value to count, the rest as
-        /// a search response.
+        /// The rest of a streamed search is read by a reader cached under StreamResultsId_{id}, the
+        /// id the answer carries; batches are STREAM_ITEMS_PER_BATCH long, else a page.
+        /// </summary>
+        private void StartStream(CVSearchResp response, string query, ulong rows, ulong offset)
+        {
+            ulong batch = rows;
+            if (ExtendedSearchParameters.TryGetValue(Constants.ExtendedParams.STREAM_ITEMS_PER_BATCH.ToString(), out List<string> perBatch))
+            {
+                UInt64.TryParse(perBatch?.FirstOrDefault(), out batch);
+            }
+            SolrQueryLayer streamLayer = new SolrQueryLayer(this, ExportType.Paging);
+            streamLayer.ExtendedSearchParameters.Remove(Constants.ExtendedParams.streamResults.ToString());
+            ulong read = (ulong)(response.searchResult?.resultItem?.Count ?? 0);
+            CvSearchResponseStreamReader reader = new CvSearchResponseStreamReader(streamLayer, query, batch > 0 ? batch : rows, offset + read, response.proccessingInfo.totalHits);
+            response.streamResultsId = Guid.NewGuid().ToString("N");
+            string key = "StreamResultsId_" + response.streamResultsId;
+            CacheImpl.Add(key, reader, CacheImpl.CacheEntity.CvSearchResponseStreamReader);
+            CacheImpl.Add(key, reader, CacheImpl.CacheEntity.DM2BizLayerCache);
+        }
+
+        private static bool IsTrue(string value)
+        {
+            return value == "1" || String.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// Requests named by an enum: facet counts come back as field value to count, download-center
+        /// searches as packages, raw results as a stream, the rest as a search response.
         /// </summary>
         public object Execute(Enum requestType, string query, ulong rows = 0, ulong offset = 0)
         {
@@ -473,6 +500,10 @@ namespace Pelvevel.InfoRetrieval
                 }
                 return counts;
             }
+            if (name == "DOWNLOAD_CENTER")
+            {
+                return ToDownloadCenterResponse(Select(query, rows, offset));
+            }
             if (name == "RAW_RESULT_STREAM")
             {
                 return new CVStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + "/select", SelectParameters(query, rows, offset))));
@@ -480,8 +511,16 @@ namespace Pelvevel.InfoRetrieval
             return Execute(query, rows, offset);
         }
 
+        /// <summary>
+        /// The select URL of the query; when asked, a copy of this layer (the query builder) is kept
+        /// in the cache under the key.
+        /// </summary>
         public string GetSearchUrl(string query, ulong rows, ulong offset, bool cacheQueryBuilder = false, string cacheKey = "")
         {
+            if (cacheQueryBuilder && !String.IsNullOrEmpty(cacheKey))
+            {
+                CacheImpl.Add(cacheKey, new SolrQueryLayer(this, ExportType.Paging), CacheImpl.CacheEntity.Query);
+            }
             return Host().BaseUrl + "/select?" + String.Join("&", Pairs(SelectParameters(query, rows, offset)).Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
         }
 
@@ -653,7 +692,16 @@ namespace Pelvevel.InfoRetrieval
                 parameters["sort"] = PrimaryKeys[0] + " asc";
             }
             string text = SendText(HttpMethod.Post, Host().BaseUrl + handler, parameters);
-            List<JObject> docs = ((JObject.Parse(text)["response"]?["docs"] as JArray) ?? new JArray()).OfType<JObject>().ToList();
+            return WriteExport(text, JObject.Parse(text)["response"]?["docs"] as JArray, exportInput);
+        }
+
+        /// <summary>
+        /// The export's answer as a stream, its documents written with the export's report writer
+        /// when it has one.
+        /// </summary>
+        private ExportStream WriteExport(string text, JArray answerDocs, ExportResultsInput exportInput)
+        {
+            List<JObject> docs = (answerDocs ?? new JArray()).OfType<JObject>().ToList();
             ExportStream stream = new ExportStream(Encoding.UTF8.GetBytes(text)) { TotalRecordsRead = docs.Count };
             ReportWriter writer = exportInput?.reportWriter;
             if (writer != null)
@@ -688,10 +736,15 @@ namespace Pelvevel.InfoRetrieval
             return new StreamLayer(type, s => ExportStream(s, null));
         }
 
+        /// <summary>
+        /// Runs the streaming expression; its tuples, less the closing EOF tuple, are the exported documents.
+        /// </summary>
         public CVStream ExportStream(IStreamLayer stream, ExportResultsInput exportInput)
         {
             Dictionary<string, string> parameters = new Dictionary<string, string> { { "expr", stream.ToExpression() } };
-            return new CVStream(Encoding.UTF8.GetBytes(SendText(HttpMethod.Post, Host().BaseUrl + "/stream", parameters)));
+            string text = SendText(HttpMethod.Post, Host().BaseUrl + "/stream", parameters);
+            JArray tuples = JObject.Parse(text)["result-set"]?["docs"] as JArray ?? new JArray();
+            return WriteExport(text, new JArray(tuples.Where(t => t["EOF"] == null)), exportInput);
         }
 
         #endregion
@@ -1016,6 +1069,53 @@ namespace Pelvevel.InfoRetrieval
         private static CVSearchResp ToUpdateResponse(int updated)
         {
             return new CVSearchResp { proccessingInfo = new GProcessingInfo { updatedRows = updated } };
+        }
+
+        /// <summary>
+        /// Download-center documents are one per package and platform; they become packages, each
+        /// with its platforms, in the order the packages first appear.
+        /// </summary>
+        private static CVDownloadCenterResp ToDownloadCenterResponse(JObject answer)
+        {
+            JToken result = answer["response"];
+            List<AppMsg.DCPackage> packages = new List<AppMsg.DCPackage>();
+            foreach (IGrouping<long, JObject> package in (result?["docs"] as JArray ?? new JArray()).OfType<JObject>().GroupBy(d => Number(d, "packageid")))
+            {
+                JObject doc = package.First();
+                packages.Add(new AppMsg.DCPackage
+                {
+                    packageId = (int)package.Key,
+                    name = Text(doc, "packagename"),
+                    validFrom = Number(doc, "validfrom"),
+                    validTo = Number(doc, "validto"),
+                    category = new AppMsg.DCCategory { id = (int)Number(doc, "categoryid"), name = Text(doc, "category") },
+                    subCategory = new AppMsg.DCSubCategory { id = (int)Number(doc, "subcategoryid"), name = Text(doc, "subcategory") },
+                    platforms = package.Select(p => new AppMsg.DCPlatform
+                    {
+                        id = (int)Number(p, "platformid"),
+                        pkgPlatformMapId = (int)Number(p, "packageplatformmappingid"),
+                        location = Text(p, "packagelocation"),
+                        readMeLocation = Text(p, "readmelocation")
+                    }).ToList()
+                });
+            }
+            return new CVDownloadCenterResp
+            {
+                proccessingInfo = new GProcessingInfo { totalHits = (int)((long?)result?["numFound"] ?? 0) },
+                searchResult = new GDownloadCenterResultItems { packages = packages }
+            };
+        }
+
+        private static string Text(JObject doc, string field)
+        {
+            JToken value = doc[field];
+            return value is JArray values ? (string)values.FirstOrDefault() : (string)value;
+        }
+
+        private static long Number(JObject doc, string field)
+        {
+            long number;
+            return long.TryParse(Text(doc, field), out number) ? number : 0;
         }
 
         /// <summary>
