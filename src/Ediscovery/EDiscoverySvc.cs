@@ -25,7 +25,7 @@ using System.Threading.Tasks;
 using System.Text;
 using WebReportMsg;
 using CVInfoRetrievalMgr = CVInfoRetrievalManager.CVInfoRetrievalMgr;
-using static com.pelvevel.biz.common.Constants.Constants;
+using static com.pelvevel.biz.Ediscovery.EDiscoveryConstants;
 using com.pelvevel.biz.legacy;
 using DM2WebLib.Utils;
 using TMMsgMsg;

@@ -5,7 +5,6 @@ using DM2ContentIndexingMsg;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using com.pelvevel.biz.legacy;
-using Constants = com.pelvevel.biz.util.Constants;
 using System.Linq;
 using DM2WebDB;
 using DM2WebLib;

@@ -7,7 +7,6 @@ using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.dataService;
 using DM2ContentIndexingMsg;
-using Constants = com.pelvevel.biz.common.Constants;
 using Pelvevel.InfoRetrieval;
 using System.Linq;
 using System.Collections.Concurrent;

@@ -15,5 +15,21 @@ namespace com.pelvevel.biz.Ediscovery
         public const string TAG_USER_NAME = EdiscoveryHelper.PROPERTY_USER_NAME;
         public const string TAG_PROPERTY_CLIENTID = "clientid";
         public const string TAG_DC_PLAN_ID = "dcplanid";
+
+        public static class ErrorCodes
+        {
+            public const int NoError = 0;
+            public const int InvalidRequest = 1001;
+            public const int ExceptionThrown = 1003;
+        }
+
+        public static class EdiscoveryConstants
+        {
+            public const string NAME_GLOBAL_DS_PATTERN = "EDiscoveryGlobal_federated";
+            public const string NAME_SPECIFIC_DS_PATTERN = "Ediscovery_{0}";
+            public const string TAG_IMPORT_SETTINGS = "importSettings";
+            // Prefix of the service user EDiscoveryUser creates for a client.
+            public const string CVD_APPUSER_NAME_PREFIX = "EDiscoveryUser_";
+        }
     }
 }

@@ -9,11 +9,9 @@ namespace com.pelvevel.biz.Ediscovery
     // The service user an e-discovery client is associated with.
     public class EDiscoveryUser
     {
-        private const string USER_NAME_SUFFIX = "_EDiscoveryUser";
-
         public event CreateUserEventHandler SubmitCreateUser;
 
-        // Creates the enabled user "clientName_EDiscoveryUser" with a random password nobody knows; null when nobody answers or the creation fails.
+        // Creates the enabled user "EDiscoveryUser_clientName" with a random password nobody knows; null when nobody answers or the creation fails.
         public CvEntitiesMsg.UserEntity CreateDummyEDiscoveryUser(string clientName)
         {
             const string functionName = "EDiscoveryUser:CreateDummyEDiscoveryUser";
@@ -23,7 +21,7 @@ namespace com.pelvevel.biz.Ediscovery
                 {
                     new AppMsg.UserInfo
                     {
-                        userEntity = new CvEntitiesMsg.UserEntity { userName = clientName + USER_NAME_SUFFIX },
+                        userEntity = new CvEntitiesMsg.UserEntity { userName = EDiscoveryConstants.EdiscoveryConstants.CVD_APPUSER_NAME_PREFIX + clientName },
                         password = Guid.NewGuid().ToByteArray(),
                         enableUser = true
                     }
