@@ -1,6 +1,7 @@
 using CVAppMgr.Msg;
 using CVEntities.SDMS.Common.DataContracts;
 using System.Collections.Generic;
+using com.pelvevel.biz.sea;
 
 namespace com.pelvevel.biz.Ediscovery
 {
