@@ -39,7 +39,6 @@ using XmlManagedMsg;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using Constants = com.pelvevel.biz.sea.cctags.Constants;
 using com.pelvevel.biz.common.execution.DCProvider;
-using HttpGetHandlerBase = com.pelvevel.biz.visualization.handlers.HttpGetHandlerBase;
 using AnalyticsEngineImpl = com.pelvevel.biz.common.AnalyticsEngineImpl;
 using BaseDataProvider = com.pelvevel.biz.com.pelvevel.biz.sea.BaseDataProvider;
 

@@ -20,7 +20,6 @@ using com.pelvevel.biz.sea.DCubeDataContract;
 using DM2WebDB.sea;
 using CvXmlManagedMsgWebReport = CV2WebService.CvXmlManagedMsgWebReport;
 using CvEntitiesMsg = com.pelvevel.messages.CvEntitiesMsg;
-using EdiscoveryWorkflow = com.pelvevel.biz.Investigation.EdiscoveryWorkflow;
 using DCubeCollection = DM2WebDB.DCubeCollection;
 
 namespace com.pelvevel.biz.Ediscovery

@@ -8,7 +8,6 @@ using System.Linq;
 using System.Collections.Specialized;
 using DM2WebDB.sea;
 using DM2WebLib;
-using MsgError = global::com.pelvevel.biz.common.ErrorHandling.MsgError;
 using DM2WebLib.Utils;
 using com.pelvevel.dto.discovery;
 using System.Security.Cryptography;

@@ -13,7 +13,6 @@ using System.Security.Cryptography.X509Certificates;
 using System.Web;
 using DM2ContentIndexingMsg ;
 using com.pelvevel.biz.sea.DCubeDataContract;
-using msgs = com.pelvevel.biz.common.dm2.Msgs ;
 using colls = com.pelvevel.dm2.collection;
 using DM2WebDB ;
 using AppMsg ;

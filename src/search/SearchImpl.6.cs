@@ -8,7 +8,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
-using CVWF = com.pelvevel.biz.common.CVWorkflow;
 using com.pelvevel.biz.datalayer;
 using static CvAnalyticsLib.Constants;
 using com.pelvevel.logging;

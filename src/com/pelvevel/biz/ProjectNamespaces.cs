@@ -1,4 +1,5 @@
 // Namespaces of the project that first-commit files import but that hold none of the names they use.
+namespace com.pelvevel.biz.@base { }
 namespace com.pelvevel.biz.Async { }
 namespace com.pelvevel.biz.COMPLIANCE { }
 namespace com.pelvevel.biz.Cacheable { }
@@ -13,6 +14,7 @@ namespace com.pelvevel.biz.Ediscovery.Models { }
 namespace com.pelvevel.biz.Ediscovery.Webreports.SummaryReport { }
 namespace com.pelvevel.biz.EntityManagerServiceLibrary { }
 namespace com.pelvevel.biz.EventViewerAudit { }
+namespace com.pelvevel.biz.ExternalSolutionService.datacontract { }
 namespace com.pelvevel.biz.ISrvcDatagovernance { }
 namespace com.pelvevel.biz.IndexCache { }
 namespace com.pelvevel.biz.Interfaces { }
@@ -22,7 +24,6 @@ namespace com.pelvevel.biz.analytice.indexing { }
 namespace com.pelvevel.biz.applib.search.utils { }
 namespace com.pelvevel.biz.archive.document { }
 namespace com.pelvevel.biz.auth { }
-namespace com.pelvevel.biz.@base { }
 namespace com.pelvevel.biz.clientSettings { }
 namespace com.pelvevel.biz.commcell { }
 namespace com.pelvevel.biz.common.JobManagerInterface.Utils { }
@@ -53,6 +54,7 @@ namespace com.pelvevel.biz.indexing.cvcloud { }
 namespace com.pelvevel.biz.indexing.datastore { }
 namespace com.pelvevel.biz.indexing.dc.status { }
 namespace com.pelvevel.biz.indexing.indexoperation { }
+namespace com.pelvevel.biz.infoRetrievalServiceCore { }
 namespace com.pelvevel.biz.intellisnap { }
 namespace com.pelvevel.biz.job { }
 namespace com.pelvevel.biz.legacy.DM2SolrTask { }
@@ -60,6 +62,7 @@ namespace com.pelvevel.biz.legacy.guimsg { }
 namespace com.pelvevel.biz.list { }
 namespace com.pelvevel.biz.logger { }
 namespace com.pelvevel.biz.mail.converterjobs { }
+namespace com.pelvevel.biz.model.request.service { }
 namespace com.pelvevel.biz.models.search { }
 namespace com.pelvevel.biz.monitor.dataContract { }
 namespace com.pelvevel.biz.msgqueue.jmq.messageTypes { }
