@@ -1,4 +1,3 @@
-using CommonConstants.CVRedaction;
 using DM2ContentIndexingDataContract;
 using com.pelvevel.biz.helper.xml;
 using com.pelvevel.biz.legacy;
@@ -15,6 +14,7 @@ using com.pelvevel.biz.sea;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using CvEntitiesMsg;
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
 using com.pelvevel.biz.search;
 using System.Diagnostics;
 using System.IO.Compression;

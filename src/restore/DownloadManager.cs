@@ -11,27 +11,15 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using pelvevel.Constants;
-using pelvevel.imwsdatacontract;
-using pelvevel.Messaging;
 using pelvevel.utils;
 using CVGuiMsg;
 using DM2WebCorrelateLib;
 using DM2WebDB;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
-using pelvevel.biz.content_indexing;
-using pelvevel.biz.retention;
-using pelvevel.biz.DM2Audit;
-using pelvevel.biz.search;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
-using ApiMsg = PelveVel.WebApi.Messaging;
-using CvEntitiesMsg = CVXmlManagedMsgStandard.Entities.Messaging;
 using UICachedMsgs = CVGuiMsg;
-using DM2ContentIndexingMsg = pelvevel.imwsdatacontract;
-using DM2ContentIndexingDataContract = piqlib.datacontracts;
-using JobManagerMsg = CVXmlManagedMsgWebReport.JobManager.Messaging;
 namespace com.pelvevel.biz.restore
 {
     public abstract class DownloadManager

@@ -17,16 +17,11 @@ using SpecialStoragesMsg;
 using ServerCommonDef;
 using DM2WebLib.Utils;
 using QAPI.Constants;
-using com.pelvevel.ua.sea;
-using Constants = DM2ContentIndexingMsg.Constants;
 using com.pelvevel.constants;
 using WebScaleShared;
 using AppMsg;
 using QAPI;
-using com.pelvevel.ua;
 using com.pelvevel.biz.sqlconnector;
-using com.pelvevel.utils;
-using Pelvevel.EnsureCS.Common.TaskFramework;
 
 namespace com.pelvevel.biz.sea
 {
@@ -64,7 +59,7 @@ namespace com.pelvevel.biz.sea
                     {
                         foreach (GenericEntity responseHandler in secReq.entityAssociated.entity)
                         {
-                            if (responseHandler.entityType == (int)com.pelvevel.constants.eSecureResource.eResponseHandler)
+                            if (responseHandler.entityType == (int)global::com.pelvevel.constants.eSecureResource.eResponseHandler)
                             {
                                 GenericEntity handlerEntity = new GenericEntity()
                                 {
@@ -307,7 +302,7 @@ namespace com.pelvevel.biz.sea
                     {
                         foreach (GenericEntity responseDS in secReq.entityAssociated.entity)
                         {
-                            if (responseDS.entityType == (int)com.pelvevel.constants.eSecureResource.eResponseHandler)
+                            if (responseDS.entityType == (int)global::com.pelvevel.constants.eSecureResource.eResponseHandler)
                             {
                                 GenericEntity dsEntity = new GenericEntity()
                                 {
@@ -541,7 +536,7 @@ namespace com.pelvevel.biz.sea
                     {
                         foreach (GenericEntity responseCVApp in secReq.entityAssociated.entity)
                         {
-                            if (responseCVApp.entityType == (int)com.pelvevel.constants.eSecureResource.eEntityCVApp)
+                            if (responseCVApp.entityType == (int)global::com.pelvevel.constants.eSecureResource.eEntityCVApp)
                             {
                                 GenericEntity CVAppEntity = new GenericEntity()
                                 {

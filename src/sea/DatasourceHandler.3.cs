@@ -16,7 +16,6 @@ using DM2WebDB.sea;
 using com.pelvevel.biz.common;
 using System.Security.Cryptography.X509Certificates;
 using com.pelvevel.biz.sea.DCubeDataContract;
-using com.pelvevel.lib.encryptionUtils.commCrypto;
 using metadata.seaconstants.util;
 using System.Runtime.ExceptionServices;
 using Newtonsoft.Json.Linq;
@@ -572,7 +571,7 @@ namespace com.pelvevel.biz.sea
         {
             String functionName = "DatasourceHandler:PostProcessDatasource";
 
-            using (com.pelvevel.biz.common.TimerLog timerLogLocal = new com.pelvevel.biz.common.TimerLog(LogUtil.getLogger(), functionName, 1, "Post process call ", true))
+            using (global::com.pelvevel.biz.common.TimerLog timerLogLocal = new global::com.pelvevel.biz.common.TimerLog(LogUtil.getLogger(), functionName, 1, "Post process call ", true))
             {
                 try
                 {

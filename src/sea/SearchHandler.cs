@@ -9,6 +9,7 @@ using com.pelvevel.biz.http;
 using DM2ContentIndexingMsg;
 using DM2WebDB.sea;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using Newtonsoft.Json;
 using System.Web;
 using System.Text;
@@ -2860,9 +2861,9 @@ namespace com.pelvevel.biz.sea
         /// <param name="searchViewInfo"></param>
         /// <returns></returns>
         public Error getSearchQuery(int userId, int handlerId, DCubeSearch.DCubeSearchType searchType, object dataObject,
-            ref String queryString, ref com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo)
+            ref String queryString, ref global::com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo)
         {
-            com.pelvevel.biz.sea.DCubeSearch dCube = new DCubeSearch();
+            global::com.pelvevel.biz.sea.DCubeSearch dCube = new DCubeSearch();
 
             DCubeSearch.BaseSearch search = dCube.getInstance(searchType);
 
@@ -2883,9 +2884,9 @@ namespace com.pelvevel.biz.sea
         /// <param name="searchParams"></param>
         /// <returns></returns>
         public Error getSearchQuery(int userId, int handlerId, DCubeSearch.DCubeSearchType searchType, object dataObject,
-           ref String queryString, ref com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo, ref List<NameValuePair> searchParams)
+           ref String queryString, ref global::com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo, ref List<NameValuePair> searchParams)
         {
-            com.pelvevel.biz.sea.DCubeSearch dCube = new DCubeSearch();
+            global::com.pelvevel.biz.sea.DCubeSearch dCube = new DCubeSearch();
 
             DCubeSearch.BaseSearch search = dCube.getInstance(searchType);
             search.init(dataObject);

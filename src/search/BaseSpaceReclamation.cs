@@ -1,11 +1,10 @@
 using System;
 using System.Collections.Generic;
 using DM2WebLib.Utils;
-using CVXmlManagedMsgStandard;
 using com.pelvevel.biz.common;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
-using static IndexingMsg;
+using IndexingMsg;
 using databrowseMsg;
 using System.Linq;
 

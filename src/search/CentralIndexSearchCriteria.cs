@@ -8,7 +8,7 @@ using VelviVio.search;
 using DM2WebLib.Exports;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using DM2WebLib;
 using DM2WebDB;
 using com.pelvevel.biz.models.search;
@@ -32,7 +32,6 @@ namespace com.pelvevel.biz.search
         protected string dsName;
         protected string dsType;
         protected ExportResultsInput exportInput;
-        protected static EvDebugDM2Wrapper Logger;
 
         protected virtual bool IsIndexOperationSupported(CVIndexOperationReq indexOperationReq)
         {

@@ -8,7 +8,6 @@ using com.pelvevel.biz.legacy;
 using System.Linq;
 using DM2WebDB;
 using DM2WebLib;
-using DM2ContentIndexingMsg.IndexingHandler;
 
 namespace com.pelvevel.biz.search
 {

@@ -5,14 +5,14 @@ namespace com.pelvevel.biz.search
     using System.Linq;
     using System.Text;
     using System.Security.Cryptography;
-    using Pelvevel.Core.Constants;
     using Pelvevel.InfoRetrieval;
-    using Pelvevel.InfoRetrieval.Constants;
+    using static Pelvevel.InfoRetrieval.Constants;
     using Pelvevel.Utils;
     using CV.WebLib.Constants;
-    using Pelvevel.CommNet;
     using DM2ContentIndexingMsg;
     using AppMsg;
+    using NameValueMap = AppMsg.NameValueMap;
+    using NameValueMaps = AppMsg.NameValueMaps;
     using IDXUtils;
     using DM2WebLib;
     using XmlManagedMsg;

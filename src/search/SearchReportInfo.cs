@@ -7,10 +7,8 @@ using System.Threading.Tasks;
 
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.security;
-using AppMsg = com.pelvevel.wsobjects.app;
 using CvAuthMsg = com.pelvevel.wsobjects.authentication;
-using CvEntitiesMsg = com.pelvevel.wsobjects.entity;
-using DM2ContentIndexingMsg = com.pelvevel.wsobjects.contentindexing;
+using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
 
@@ -39,12 +37,12 @@ namespace com.pelvevel.biz.search
             {
                 _searchTypeMap = new Dictionary<Type, SearchSourceType>();
                 _searchTypeMap.Add(typeof(SolrComplianceSearchCriteria), SearchSourceType.ComplianceSearch);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrDCAdminSearchCriteria), SearchSourceType.DownloadCenterAdmin);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrDCEndUserSearchCriteria), SearchSourceType.DownloadCenter);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrEndUserSearchCriteria), SearchSourceType.EndUser);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrReviewsetSearchCriteria), SearchSourceType.ReviewSet);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.CentralIndexSearchCriteria), SearchSourceType.Edge);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrBrowseSearchCriteria), SearchSourceType.WebConsole);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrDCAdminSearchCriteria), SearchSourceType.DownloadCenterAdmin);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrDCEndUserSearchCriteria), SearchSourceType.DownloadCenter);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrEndUserSearchCriteria), SearchSourceType.EndUser);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrReviewsetSearchCriteria), SearchSourceType.ReviewSet);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.CentralIndexSearchCriteria), SearchSourceType.Edge);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrBrowseSearchCriteria), SearchSourceType.WebConsole);
             }
             catch (Exception) { }
         }

@@ -11,9 +11,8 @@ using CVCloudMgmtDbUtils;
 using com.pelvevel.biz.legacy;
 using CVLib.CVNetworkingLib.cvwrappers;
 using DbAccess;
-using com.pelvevel.dm2web.biz.explore;
 
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using Pelvevel.InfoRetrieval;
 
 namespace com.pelvevel.biz.search

@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using AppMsg=AppMsgStandard.SearchIndexMsg;
-using IndexingMsg=IndexingMsgStandard.DM2Indexing;
-using IdxMetadataMsg=IndexingMetadataMsgStandard.DM2IdxMetadata;
-using DM2ContentIndexingMsg=DM2ContentIndexingMsgStandard.DM2ContentIndexing;
-using XmlManagedMsg=CVXmlManagedMsgStandard.CVXmlManagedMsg;
+using DM2ContentIndexingMsg;
 using ICSharpCode.SharpZipLib.Tar;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.Utils;
@@ -12,7 +8,6 @@ using DM2WebLib;
 using DM2WebLib.CustomGen;
 using DM2WebDB;
 using DM2WebService;
-using DataUtils = Pelvevel.Crypto.DataUtils;
 
 namespace com.pelvevel.biz.search
 {

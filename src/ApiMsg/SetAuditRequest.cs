@@ -1,0 +1,9 @@
+namespace ApiMsg
+{
+    public class SetAuditRequest
+    {
+        public int operationId, userId;
+        public string oldXml, newXml;
+        public AppMsg.AuditEvMessageContainerListXML auditXml;
+    }
+}

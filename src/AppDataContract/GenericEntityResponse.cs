@@ -1,0 +1,8 @@
+namespace AppDataContract
+{
+    public class GenericEntityResponse
+    {
+        public int errorCode;
+        public string errorString;
+    }
+}

@@ -1,0 +1,9 @@
+namespace AppMsg
+{
+    public enum AnalyticsEngineType
+    {
+        NONE,
+        Typea,
+        Edge
+    }
+}

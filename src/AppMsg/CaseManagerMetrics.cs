@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class CaseManagerMetrics
+    {
+        public string numberOfItems;
+        public string sizeOfItems;
+    }
+}

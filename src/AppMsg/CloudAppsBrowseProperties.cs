@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class CloudAppsBrowseProperties
+    {
+        public CvEntitiesMsg.InstanceEntity instance;
+        public CloudAppsInstance cloudAppInstanceProps;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class CreateBackupSetRequest
+    {
+        public BackupSetInfo backupSetInfo;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class ExtendedSubClientFilter
+    {
+        public bool includeVMPseudoSubclients;
+    }
+}

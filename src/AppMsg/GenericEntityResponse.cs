@@ -1,0 +1,9 @@
+namespace AppMsg
+{
+    public class GenericEntityResponse
+    {
+        public long errorCode;
+        public string errorString;
+        public CvEntitiesMsg.GenericEntity entity;
+    }
+}

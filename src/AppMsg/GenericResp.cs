@@ -1,0 +1,12 @@
+namespace AppMsg
+{
+    public class GenericResp : XmlMsg
+    {
+        public int errorCode;
+        public string errorMessage;
+        public bool iserrorMessageSet
+        {
+            get { return errorMessage != null; }
+        }
+    }
+}

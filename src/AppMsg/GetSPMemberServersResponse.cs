@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class GetSPMemberServersResponse
+    {
+        public MemberServers spMemberServers;
+    }
+}

@@ -1,0 +1,9 @@
+namespace AppMsg
+{
+    public class GetUserGroupPropertiesRequest
+    {
+        public ListPropertyLevels level;
+        public UserGroupFilterFlag flag;
+        public CvEntitiesMsg.ProviderEntity parentProvider;
+    }
+}

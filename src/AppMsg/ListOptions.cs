@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class ListOptions
+    {
+        public ListPropertyLevels propertyLevel;
+        public bool allEntities;
+    }
+}

@@ -1,0 +1,12 @@
+namespace AppMsg
+{
+    public class ProgressStatus
+    {
+        public ProcessingStatus status;
+        public string statusMsg;
+        public string parameter;
+        public CollectType collectType;
+        public int total;
+        public int processed;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class SetArchivingPropertiesResponse
+    {
+        public GenericResp errorResp;
+    }
+}

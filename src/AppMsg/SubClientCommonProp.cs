@@ -1,0 +1,9 @@
+namespace AppMsg
+{
+    public class SubClientCommonProp
+    {
+        public bool enableBackup;
+        public bool excludeFromSLA;
+        public int numberOfBackupStreams;
+    }
+}

@@ -1,0 +1,10 @@
+namespace AppMsg
+{
+    public class SubClientContents
+    {
+        public string path;
+        public string excludePath;
+        public SharePointContents sharepointContents;
+        public CloudConnectorContent cloudconnectorContent;
+    }
+}

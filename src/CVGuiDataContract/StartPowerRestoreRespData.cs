@@ -1,0 +1,8 @@
+namespace CVGuiDataContract
+{
+    public class StartPowerRestoreRespData
+    {
+        public int commCellNo;
+        public int jobId;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class CVSearchGroup
+    {
+        public CVSearchFilter filter;
+        public IRBooleanOperator interGroupOP;
+    }
+}

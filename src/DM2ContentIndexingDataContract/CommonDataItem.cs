@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class CommonDataItem
+    {
+        public int id;
+        public string name;
+    }
+}

@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum CvEventSearchType
+    {
+        FutureEvents,
+        FuturePastRunningEvents,
+        HistricalEvents
+    }
+}

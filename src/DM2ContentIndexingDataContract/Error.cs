@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class Error
+    {
+        public string errLogMessage;
+        public int errorCode;
+        public NameValueMap customMap;
+    }
+}

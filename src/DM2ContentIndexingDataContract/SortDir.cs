@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum SortDir
+    {
+        ASC,
+        DESC
+    }
+}

@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class WebFindAdvanced
+    {
+        public bool caseInSensitive;
+        public string owners;
+        public bool sample;
+    }
+}

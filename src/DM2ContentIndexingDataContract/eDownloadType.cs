@@ -1,0 +1,15 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum eDownloadType
+    {
+        AppDownload,
+        DBPath,
+        DefaultAppDownload,
+        DefaultXMLDownload,
+        DownloadCenter,
+        Native,
+        Package,
+        PlainXMLDownload,
+        StreamDownload
+    }
+}

@@ -1,0 +1,18 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class AdminPreferenceValue
+    {
+        public string createdBy;
+        public long createTime;
+        public string modifiedBy;
+        public long modifiedTime;
+        public List<string> userGUIDs;
+        public List<global::CvEntitiesMsg.UserInformation> userInfoList;
+        public string userPrefName;
+        public string userPrefValue;
+        public string viewId;
+    }
+}

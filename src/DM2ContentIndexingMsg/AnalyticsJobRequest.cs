@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class AnalyticsJobRequest
+    {
+        public int id;
+        public AnalyticsJobPhase jobPhase;
+        public string name;
+        public string solrURL;
+    }
+}

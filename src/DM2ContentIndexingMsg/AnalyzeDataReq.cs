@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class AnalyzeDataReq
+    {
+        public string analyzeDataOption;
+        public string containerId;
+    }
+}

@@ -1,0 +1,16 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class AppTypeInfo
+    {
+        public int appTypeId;
+        public string groupName;
+        public string groupNameResourceKey;
+        public bool isEmailAppType;
+        public bool isFileAppType;
+        public bool isOfflineAppType;
+        public bool isOnlineAppType;
+    }
+}

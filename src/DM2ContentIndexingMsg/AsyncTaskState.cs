@@ -1,0 +1,13 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum AsyncTaskState
+    {
+        COMPLETED,
+        IN_PROGERSS,
+        QUEUED,
+        ERROR,
+        FAILED,
+        IN_PROGRESS,
+        SUBMITTED
+    }
+}

@@ -1,0 +1,15 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class CVGalaxySecurityGroup
+    {
+        public List<int> appIdList;
+        public string applicationType;
+        public int ccn;
+        public List<CVGalaxySecurityClient> clients;
+        public bool searchByAppTypeGroupNames;
+        public global::DM2ContentIndexingDataContract.CVSearchType searchType;
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class CVQueryFacet
+    {
+        public string binOp;
+        public CVFacet facet;
+        public CVOrderingStyle resultOrdering;
+    }
+}

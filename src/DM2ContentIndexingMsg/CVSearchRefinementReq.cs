@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class CVSearchRefinementReq
+    {
+        public string engineID;
+        public string facetOp;
+        public List<CVQueryFacet> facets;
+        public string ID;
+    }
+}

@@ -1,0 +1,40 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum DCubeCrawlType
+    {
+        Agent,
+        Backup,
+        CONTENT_INDEXING,
+        CONTENT_INDEXING_V2,
+        CloudAccount,
+        CrawlFull,
+        CrawlFullBackup,
+        CrawlLive,
+        DC_BACKED_UP,
+        DC_GENERAL_CRAWL,
+        FILE_ANALYTICS,
+        GDPR,
+        IMPORT_CONTENT_INDEXING_RESULTS,
+        ImportFromIndex,
+        LIVE_CRAWL,
+        LiveBrowse,
+        LiveCrawl,
+        Unknown,
+        BACKED_UP_V2_INDEXING,
+        CONTENT_EXTRACTION,
+        CRAWL_AZURE_FS,
+        DCCT_ACTIVEFULLCRAWL,
+        DCCT_FULLCRAWL,
+        DCCT_ONEDRIVEFULLCRAWLATTRIBUTE,
+        DCCT_SHAREFILE,
+        DCUBE_ONLINE_CRAWL,
+        FILE_ANALYTICS_ONLY,
+        FOLDERS,
+        FULL_CRAWL,
+        HUO2,
+        IMPORT_INDEX,
+        NONE,
+        ONLINE_CRAWL,
+        USERSGROUP_ORG
+    }
+}

@@ -1,0 +1,11 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class DM2CmdValidateActionParamError
+    {
+        public Error error;
+        public DM2CmdParameter parameter;
+    }
+}

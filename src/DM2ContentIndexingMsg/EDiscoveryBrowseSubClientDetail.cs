@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class EDiscoveryBrowseSubClientDetail
+    {
+        public int referenceTime;
+        public int subclientId;
+        public string subclientName;
+        public List<EUserMailbox> userMailBoxInfo;
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class EDiscoveryChildInfo
+    {
+        public NameValueMaps customProperties;
+        public global::CvEntitiesMsg.SEADataSourceEntity dsEntity;
+        public string path;
+    }
+}

@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum SearchMode
+    {
+        ADMIN_MODE,
+        DM2,
+        RawQuery
+    }
+}

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class SearchParamPreference
+    {
+        public SearchParamValues preferredValue;
+        public string paramName;
+        public string userGuid;
+    }
+}

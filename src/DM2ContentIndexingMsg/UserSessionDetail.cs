@@ -1,0 +1,13 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class UserSessionDetail
+    {
+        public string ipAddress;
+        public long lastLoginTime;
+        public string userGUID;
+        public string userName;
+    }
+}

@@ -1,0 +1,7 @@
+namespace EVGuiMsg
+{
+    public class SharePointItem
+    {
+        public string contentPath, fullPath, siteCollectionPath, relativePath;
+    }
+}

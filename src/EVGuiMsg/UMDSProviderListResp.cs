@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace EVGuiMsg
+{
+    public class UMDSProviderListResp
+    {
+        public List<AppMsg.UMDSProvider> providers;
+    }
+}

@@ -1,0 +1,7 @@
+namespace IdaMsg
+{
+    public class CMDefinitionEntity
+    {
+        public string name, caseName;
+    }
+}

@@ -1,0 +1,8 @@
+namespace IdaMsg
+{
+    public class FilePath
+    {
+        public string path;
+        public UserAccount userAccount;
+    }
+}

@@ -1,0 +1,7 @@
+namespace IndexingMsg
+{
+    public enum IdxEntryCIState
+    {
+        Uptodate = 1
+    }
+}

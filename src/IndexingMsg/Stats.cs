@@ -1,0 +1,7 @@
+namespace IndexingMsg
+{
+    public class Stats
+    {
+        public long itemsIndexed, itemsContentIndexed, applicationSize;
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace JobManagerDataContract
+{
+    public class GenericResp
+    {
+        public List<Error> errList;
+        public string genericRespObject;
+    }
+}

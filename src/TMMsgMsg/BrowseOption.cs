@@ -1,0 +1,8 @@
+namespace TMMsgMsg
+{
+    public class BrowseOption
+    {
+        public uint commCellId;
+        public CvEntitiesMsg.BackupSetEntity backupset;
+    }
+}

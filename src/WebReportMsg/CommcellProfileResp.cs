@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace WebReportMsg
+{
+    public class CommcellProfileResp
+    {
+        public CVGuiMsg.GenericResp msg;
+        public List<CommcellProfileTask> tasks;
+    }
+}

@@ -1,0 +1,8 @@
+namespace WebReportMsg
+{
+    public class EDiscoveryCreateTaskReq
+    {
+        public int clientId;
+        public CommcellProfileReq taskReq;
+    }
+}

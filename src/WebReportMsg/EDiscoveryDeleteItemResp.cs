@@ -1,0 +1,8 @@
+namespace WebReportMsg
+{
+    public class EDiscoveryDeleteItemResp
+    {
+        public int errorCode;
+        public string errorMessage;
+    }
+}

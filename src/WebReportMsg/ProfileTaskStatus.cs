@@ -1,0 +1,7 @@
+namespace WebReportMsg
+{
+    public enum ProfileTaskStatus
+    {
+        New = 0
+    }
+}

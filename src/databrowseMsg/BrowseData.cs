@@ -1,0 +1,10 @@
+namespace databrowseMsg
+{
+    public class BrowseData
+    {
+        public string path;
+        public long size, modificationTime;
+        public BrowseItemFlags flags;
+        public BrowseAdvancedData advancedData;
+    }
+}

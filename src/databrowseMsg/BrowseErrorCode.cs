@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public enum BrowseErrorCode
+    {
+        WARNING = 1,
+        ERROR = 2
+    }
+}

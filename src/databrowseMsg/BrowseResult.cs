@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace databrowseMsg
+{
+    public class BrowseResult
+    {
+        public List<BrowseData> dataResultSet;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace databrowseMsg
+{
+    public class FacetInfoAdvOptions
+    {
+        public List<FacetInfo> subFacets;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace databrowseMsg
+{
+    public class FacetRequests
+    {
+        public List<FacetInfo> facetRequest;
+    }
+}

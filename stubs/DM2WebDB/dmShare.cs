@@ -1,0 +1,27 @@
+// Stand-in for the management server's shares table.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace DM2WebDB
+{
+    public class dmShare
+    {
+        public enum Columns
+        {
+            zFileName
+        }
+
+        public void Insert(string downloadId, string emailList, string downloadUrl, string shareId, string message, int type)
+        {
+            WebDbStore.Insert("share", "downloadId", downloadId, "emails", emailList, "url", downloadUrl, "shareId", shareId, "message", message, "type", type,
+                Columns.zFileName.ToString(), WebDbStore.Value("download", dmDownload.Columns.CabPath.ToString(), dmDownload.Columns.DownLoadID.ToString(), downloadId));
+        }
+
+        public DataTable SelectSharedFileName(string downloadId)
+        {
+            return WebDbStore.ToTable("share", WebDbStore.Select("share", "downloadId", downloadId), Columns.zFileName.ToString());
+        }
+    }
+}

@@ -1,0 +1,293 @@
+// Stand-in for the management server's data-source tables.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+
+namespace DM2WebDB.sea
+{
+    public class dbDatasourceHandler
+    {
+        public enum ESEDataSourceJobInfo
+        {
+            DATASOURCE,
+            NUM_ADDED,
+            NUM_FAILED,
+            ERROR_MSG,
+            ERROR_CODE,
+            END_TIME,
+            JOB_STATUS,
+            JOB_ID,
+            START_TIME
+        }
+
+        public enum ESEGetDataSourcesAsTable
+        {
+            error_code,
+            errLogMessage,
+            ci_id,
+            ci_name,
+            CoreId,
+            cloud_id,
+            ClientId,
+            ci_attribute,
+            core_attribute,
+            core_name,
+            actual_core_name,
+            subclient_type,
+            Permission_SetIds,
+            multinode_ds_id,
+            displayName
+        }
+
+        public enum ESEDataSourceType
+        {
+            DATASOURCE_TYPE_ID,
+            DATASOURCE_TYPE_GUID,
+            ATTRIBUTE,
+            STATUS,
+            DATASOURCE_TYPE_NAME,
+            PARENT_DATASOURCE_TYPE_GUID,
+            PARENT_DATASOURCE_TYPE_NAME
+        }
+
+        public enum ESEConnectionProperty
+        {
+            connectionId,
+            connectionName,
+            machineName,
+            username,
+            password,
+            domain,
+            port,
+            url,
+            attribute,
+            createTime,
+            modifiedTime
+        }
+
+        // A datasource row carries the columns of ESEGetDataSourcesAsTable (ci_id is its id); its properties are datasourceProp rows.
+        private static Dictionary<string, string> Datasource(int datasourceId)
+        {
+            return WebDbStore.Find("datasource", "ci_id", datasourceId);
+        }
+
+        private static int DsInt(int datasourceId, string column)
+        {
+            return WebDbStore.Int(Datasource(datasourceId), column);
+        }
+
+        private static bool CanSee(int userId, Dictionary<string, string> ds)
+        {
+            return userId <= 0 || new dmSecurity().CheckPermissionOnEntity(userId, 1, 132, WebDbStore.Int(ds, "ci_id"));
+        }
+
+        public DataTable GetDataSourceInfo(int datasourceId, int userId)
+        {
+            return WebDbStore.EnumTable(typeof(ESEGetDataSourcesAsTable), WebDbStore.Select("datasource", "ci_id", datasourceId).Where(ds => CanSee(userId, ds)));
+        }
+
+        public DataTable GetBasicDSInfo(int userId, int datasourceId, int coreId, int type, int cloudId, int permissionType, bool retrieveOnlyIfHandlerExists)
+        {
+            return WebDbStore.EnumTable(typeof(ESEGetDataSourcesAsTable), WebDbStore.Select("datasource").Where(ds =>
+                (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId) && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId)
+                && (type == 0 || WebDbStore.Int(ds, "subclient_type") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
+                && (!retrieveOnlyIfHandlerExists || WebDbStore.Find("searchView", "DataSourceId", WebDbStore.Int(ds, "ci_id")) != null)
+                && CanSee(userId, ds)));
+        }
+
+        /// <summary>The datasource's cloud id and core id.</summary>
+        public Tuple<int, int> GetCloudId(int datasourceId, int userId, bool checkPermission, int coreId)
+        {
+            Dictionary<string, string> ds = Datasource(datasourceId);
+            return ds == null || (checkPermission && !CanSee(userId, ds)) ? Tuple.Create(0, 0) : Tuple.Create(WebDbStore.Int(ds, "cloud_id"), coreId > 0 ? coreId : WebDbStore.Int(ds, "CoreId"));
+        }
+
+        public Tuple<int, int> GetCloudId(int datasourceId, int userId, int coreId = 0)
+        {
+            return GetCloudId(datasourceId, userId, false, coreId);
+        }
+
+        public int GetCoreId(int datasourceId, int userId)
+        {
+            return DsInt(datasourceId, "CoreId");
+        }
+
+        public string GetDataSourceName(int datasourceId)
+        {
+            return WebDbStore.Str(Datasource(datasourceId), "ci_name");
+        }
+
+        public int GetDataSourceType(int datasourceId)
+        {
+            return DsInt(datasourceId, "subclient_type");
+        }
+
+        public int GetDataSourceOwnerInfo(int datasourceId)
+        {
+            return DsInt(datasourceId, "ownerId");
+        }
+
+        public int GetDataSourceId(int cloudId, string coreName, int datasourceTypeId)
+        {
+            return WebDbStore.Int(WebDbStore.Find("datasource", "cloud_id", cloudId, "core_name", coreName, "subclient_type", datasourceTypeId), "ci_id");
+        }
+
+        public int GetDataSourceByCloudId(int cloudId, string propertyName, string propertyValue)
+        {
+            return WebDbStore.Select("datasource", "cloud_id", cloudId).Select(ds => WebDbStore.Int(ds, "ci_id"))
+                .FirstOrDefault(id => WebDbStore.Find("datasourceProp", "datasourceId", id, "name", propertyName, "value", propertyValue) != null);
+        }
+
+        public Dictionary<string, string> GetDatasourceProperty(int datasourceId, List<string> propertyNames)
+        {
+            Dictionary<string, string> props = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
+            foreach (Dictionary<string, string> p in WebDbStore.Select("datasourceProp", "datasourceId", datasourceId))
+                if (propertyNames == null || propertyNames.Contains(WebDbStore.Str(p, "name"), StringComparer.OrdinalIgnoreCase))
+                    props[WebDbStore.Str(p, "name")] = WebDbStore.Str(p, "value");
+            return props;
+        }
+
+        /// <summary>Properties by datasource id, of one datasource or of a list, for one property name or a list of them.</summary>
+        public Dictionary<int, Dictionary<string, string>> GetDataSourceProperties(int datasourceId, List<int> datasourceIds, string propertyName, List<string> propertyNames)
+        {
+            List<string> names = propertyName != null ? new List<string> { propertyName } : propertyNames;
+            IEnumerable<int> ids = datasourceIds != null && datasourceIds.Count > 0 ? datasourceIds : new List<int> { datasourceId };
+            return ids.Distinct().ToDictionary(id => id, id => GetDatasourceProperty(id, names));
+        }
+
+        public void DeleteDataSource(int userId, int datasourceId, int coreId, bool forceDelete, ref int errCode, ref string errMessage)
+        {
+            Dictionary<string, string> ds = Datasource(datasourceId);
+            if (ds == null || !CanSee(userId, ds))
+            {
+                errCode = 9402;
+                errMessage = "Datasource " + datasourceId + " not found";
+                return;
+            }
+            WebDbStore.Delete("datasource", "ci_id", datasourceId);
+            WebDbStore.Delete("datasourceProp", "datasourceId", datasourceId);
+            errCode = 0;
+            errMessage = string.Empty;
+        }
+
+        public List<int> GetEdiscoveryDatasources(int userId, string projectId)
+        {
+            return WebDbStore.Select("datasource", "projectId", projectId).Where(ds => CanSee(userId, ds)).Select(ds => WebDbStore.Int(ds, "ci_id")).ToList();
+        }
+
+        public string getEdiscoveryProjNameFromDatasource(int datasourceId, out int dbResult)
+        {
+            string project = WebDbStore.Value("project", "name", "id", WebDbStore.Str(Datasource(datasourceId), "projectId"));
+            dbResult = project == null ? 1 : 0;
+            return project;
+        }
+
+        public List<int> GetCIJobListForDatasource(int datasourceId)
+        {
+            return WebDbStore.Select("job", "datasourceId", datasourceId).Select(j => WebDbStore.Int(j, "id")).ToList();
+        }
+
+        public List<int> GetJobIdFromAdminJobStats(int subclientId)
+        {
+            return WebDbStore.Select("job", "subclientId", subclientId).Select(j => WebDbStore.Int(j, "id")).ToList();
+        }
+
+        public List<int> GetReportHandlers(int reportId)
+        {
+            return WebDbStore.Select("searchView", "ReferenceId", reportId).Select(v => WebDbStore.Int(v, "SearchViewId")).ToList();
+        }
+
+        /// <summary>The subclients of the list that belong to a content-indexed datasource of one of the given types.</summary>
+        public List<int> CheckCIedSubclients(List<int> subclientIds, List<int> datasourceTypes)
+        {
+            return subclientIds.Where(sc => WebDbStore.Select("datasourceProp", "name", "subclientid", "value", sc)
+                .Any(p => datasourceTypes.Contains(DsInt(WebDbStore.Int(p, "datasourceId"), "subclient_type")))).ToList();
+        }
+
+        public DataTable GetDataSourceTypes()
+        {
+            return WebDbStore.EnumTable(typeof(ESEDataSourceType), WebDbStore.Select("datasourceType"));
+        }
+
+        public DataTable GetDataSourceOnlineCrawlJobInfo(List<int> datasourceIds, int jobId, int limit, int category)
+        {
+            return WebDbStore.EnumTable(typeof(ESEDataSourceJobInfo), WebDbStore.Select("job").Where(j => datasourceIds.Contains(WebDbStore.Int(j, "DATASOURCE")) && (jobId == 0 || WebDbStore.Int(j, "JOB_ID") == jobId))
+                .OrderByDescending(j => WebDbStore.Int(j, "JOB_ID")).Take(limit > 0 ? limit : int.MaxValue));
+        }
+
+        public DataTable GetConnectionProperties(int userId, int connectionId)
+        {
+            return WebDbStore.EnumTable(typeof(ESEConnectionProperty), WebDbStore.Select("connection", "connectionId", connectionId));
+        }
+
+        public DataTable GetApplicationDetails(int datasourceId)
+        {
+            DataTable t = WebDbStore.NewTable("appId", typeof(int));
+            foreach (string sc in GetDatasourceProperty(datasourceId, new List<string> { "subclientid" }).Values)
+                t.Rows.Add(int.Parse(sc));
+            return t;
+        }
+
+        public int UpdateSchedule(int datasourceId, int repeatUnits, bool isActive, int hour, int minutes, int day, ref int code, ref string errorMsg)
+        {
+            int rows = WebDbStore.Upsert("datasourceSchedule", new object[] { "datasourceId", datasourceId }, "repeatUnits", repeatUnits, "isActive", isActive ? 1 : 0, "hour", hour, "minutes", minutes, "day", day);
+            code = 0;
+            errorMsg = string.Empty;
+            return rows;
+        }
+
+        public DM2ContentIndexingMsg.GetCollectionsResp GetDataSources(int userId, int datasourceId, int coreId, int cloudId, int clientId, bool includeDeleted, bool basicInfo, bool includeProperties)
+        {
+            return GetDataSources(userId, datasourceId, coreId, cloudId, clientId, includeDeleted, 0, 0, basicInfo, includeProperties);
+        }
+
+        /// <summary>Adds the datasource (no id) or updates it, with its properties; returns its id.</summary>
+        public int UpdateDataSource(DM2ContentIndexingMsg.SEDataSource dataSource, int userId, int coreId, ref int errCode, ref string errMessage)
+        {
+            int id = dataSource.datasourceId;
+            if (id > 0 && Datasource(id) == null)
+            {
+                errCode = 9402;
+                errMessage = "Datasource " + id + " not found";
+                return 0;
+            }
+            if (id <= 0)
+            {
+                id = WebDbStore.NewId("datasource", "ci_id");
+                Dictionary<string, string> core = WebDbStore.Find("collection", "coreId", coreId);
+                WebDbStore.Insert("datasource", "ci_id", id, "CoreId", coreId, "ownerId", userId, "core_name", WebDbStore.Str(core, "coreName"), "actual_core_name", WebDbStore.Str(core, "actualCoreName"),
+                    "cloud_id", dataSource.cloudID > 0 ? dataSource.cloudID : WebDbStore.Int(core, "cloudId"), "ClientId", dataSource.clientId > 0 ? dataSource.clientId : WebDbStore.Int(core, "clientId"));
+                WebDbStore.Update("collection", new object[] { "coreId", coreId }, "datasourceId", id);
+            }
+            WebDbStore.Update("datasource", new object[] { "ci_id", id }, "ci_name", dataSource.datasourceName, "displayName", dataSource.datasourceName,
+                "subclient_type", (int)dataSource.datasourceType, "ci_attribute", dataSource.attribute);
+            foreach (DM2ContentIndexingMsg.SEProperty p in dataSource.properties ?? new List<DM2ContentIndexingMsg.SEProperty>())
+                WebDbStore.Upsert("datasourceProp", new object[] { "datasourceId", id, "name", p.propertyName }, "value", p.propertyValue);
+            errCode = 0;
+            errMessage = string.Empty;
+            return id;
+        }
+
+        /// <summary>The user's datasources (one, or those of a core, or all) grouped by their collection.</summary>
+        public DM2ContentIndexingMsg.GetCollectionsResp GetDataSources(int userId, int datasourceId, int coreId, int cloudId, int clientId, bool includeDeleted, int datasourceType, int permissionId, bool basicInfo, bool includeProperties)
+        {
+            List<Dictionary<string, string>> sources = WebDbStore.Select("datasource").Where(ds => (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId)
+                && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
+                && (datasourceType == 0 || WebDbStore.Int(ds, "subclient_type") == datasourceType) && CanSee(userId, ds)).ToList();
+            return new DM2ContentIndexingMsg.GetCollectionsResp
+            {
+                collections = sources.GroupBy(ds => WebDbStore.Int(ds, "CoreId")).Select(g => new DM2ContentIndexingMsg.SECollectionInfo
+                {
+                    coreId = g.Key, cloudId = WebDbStore.Int(g.First(), "cloud_id"), clientId = WebDbStore.Int(g.First(), "ClientId"), attribute = WebDbStore.Int(g.First(), "core_attribute"),
+                    datasources = g.Select(ds => new DM2ContentIndexingMsg.SEDataSource
+                    {
+                        datasourceId = WebDbStore.Int(ds, "ci_id"), datasourceName = WebDbStore.Str(ds, "ci_name"), datasourceType = (DM2ContentIndexingMsg.SEDSType)WebDbStore.Int(ds, "subclient_type"),
+                        coreId = g.Key, cloudID = WebDbStore.Int(ds, "cloud_id"), clientId = WebDbStore.Int(ds, "ClientId"), attribute = WebDbStore.Int(ds, "ci_attribute"), actualCoreName = WebDbStore.Str(ds, "actual_core_name"),
+                        properties = new dbDatasourceHandler().GetDatasourceProperty(WebDbStore.Int(ds, "ci_id"), null).Select(p => new DM2ContentIndexingMsg.SEProperty { propertyName = p.Key, propertyValue = p.Value }).ToList()
+                    }).ToList()
+                }).ToList()
+            };
+        }
+    }
+}
