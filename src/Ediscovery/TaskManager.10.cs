@@ -10,6 +10,7 @@ using DM2ContentIndexingMsg;
 using DM2WebLib;
 using CVInfoRetrievalServiceCore = com.pelvevel.biz.infoRetrievalServiceCore;
 using DM2Audit = com.pelvevel.biz.DM2Audit;
+using com.pelvevel.biz.sea;
 
 using au.org.everyday.logger;
 using DM2WebDataContract = com.pelvevel.webreportdatacontract;

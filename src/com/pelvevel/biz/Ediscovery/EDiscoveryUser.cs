@@ -37,12 +37,12 @@ namespace com.pelvevel.biz.Ediscovery
             AppMsg.CreateUserResponse response = new AppMsg.CreateUserResponse();
             XmlManagedMsg.XMLDecoder.ReadXml(args.UserResponseXml, response);
             var created = response.response?.FirstOrDefault();
-            if (created == null || created.errorCode != 0)
+            if (created == null || created.errorCode != 0 || created.entity == null)
             {
                 LogUtil.getLogger().DebugLvl(functionName, 1, "Creation of the e-discovery user of client [{0}] failed: [{1}]", clientName, args.UserResponseXml);
                 return null;
             }
-            return created.entity;
+            return new CvEntitiesMsg.UserEntity { userId = created.entity.userId, userName = created.entity.userName ?? request.users[0].userEntity.userName };
         }
     }
 }
