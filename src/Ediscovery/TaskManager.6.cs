@@ -29,7 +29,7 @@ namespace com.pelvevel.biz.Ediscovery
     using DM2WebLib.PluginManager;
     using IcaEmailProc;
     using com.pelvevel.biz;
-    using com.pelvevel.biz.sea;
+    using global::com.pelvevel.biz.sea;
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;

@@ -29,6 +29,13 @@ namespace com.pelvevel.biz.sea
         }
 
         [JsonIgnore]
+        public int SubClientId
+        {
+            get { return subClientId; }
+            set { subClientId = value; }
+        }
+
+        [JsonIgnore]
         public string FilePath
         {
             get { return filePath; }
