@@ -37,13 +37,14 @@ using CvXmlManagedMsgMgr;
 using System.Collections.Concurrent;
 using XmlManagedMsg;
 using com.pelvevel.biz.sea.DCubeDataContract;
-using Constants = com.pelvevel.biz.sea.cctags.Constants;
 using com.pelvevel.biz.common.execution.DCProvider;
 using AnalyticsEngineImpl = com.pelvevel.biz.common.AnalyticsEngineImpl;
 using BaseDataProvider = com.pelvevel.biz.com.pelvevel.biz.sea.BaseDataProvider;
 
 namespace com.pelvevel.biz.Ediscovery
 {
+    using Constants = global::com.pelvevel.biz.sea.cctags.Constants;
+
     public class EDiscoverySvc : HttpBaseModule
     {
         private DM2WebLib.EvDebugDM2Wrapper _logger = LogUtil.getLogger();
