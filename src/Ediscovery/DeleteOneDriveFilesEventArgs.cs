@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using com.pelvevel.biz.sea;
 
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -25,7 +25,7 @@ using System.Threading.Tasks;
 using System.Text;
 using WebReportMsg;
 using CVInfoRetrievalMgr = CVInfoRetrievalManager.CVInfoRetrievalMgr;
-using static com.pelvevel.biz.common.Constants.Constants;
+using static com.pelvevel.biz.Ediscovery.EDiscoveryConstants;
 using com.pelvevel.biz.legacy;
 using DM2WebLib.Utils;
 using TMMsgMsg;
@@ -37,14 +37,14 @@ using CvXmlManagedMsgMgr;
 using System.Collections.Concurrent;
 using XmlManagedMsg;
 using com.pelvevel.biz.sea.DCubeDataContract;
-using Constants = com.pelvevel.biz.sea.cctags.Constants;
 using com.pelvevel.biz.common.execution.DCProvider;
-using HttpGetHandlerBase = com.pelvevel.biz.visualization.handlers.HttpGetHandlerBase;
 using AnalyticsEngineImpl = com.pelvevel.biz.common.AnalyticsEngineImpl;
 using BaseDataProvider = com.pelvevel.biz.com.pelvevel.biz.sea.BaseDataProvider;
 
 namespace com.pelvevel.biz.Ediscovery
 {
+    using Constants = global::com.pelvevel.biz.sea.cctags.Constants;
+
     public class EDiscoverySvc : HttpBaseModule
     {
         private DM2WebLib.EvDebugDM2Wrapper _logger = LogUtil.getLogger();

@@ -12,7 +12,6 @@ using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using DM2WebDB.sea;
 using CvXmlManagedMsgWebReport = CV2WebService.CvXmlManagedMsgWebReport;
-using EdiscoveryWorkflow = com.pelvevel.biz.Investigation.EdiscoveryWorkflow;
 using DCubeCollection = DM2WebDB.DCubeCollection;
 
 namespace com.pelvevel.biz.Ediscovery
