@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz
+{
+    public enum DMProductErrorCode
+    {
+        INFO_COLLECTION_ALREADY_EXISTS
+    }
+}

@@ -1,0 +1,8 @@
+namespace com.pelvevel.biz.DataSource
+{
+    public enum DsProperty
+    {
+        additionalinfo,
+        roletypename
+    }
+}

@@ -1,0 +1,8 @@
+namespace com.pelvevel.biz.Ediscovery
+{
+    public enum ApplTypeId
+    {
+        EXCHANGE_DATABASE,
+        MAILBOX_ARCHIVER
+    }
+}

@@ -1,0 +1,8 @@
+namespace com.pelvevel.biz.Ediscovery
+{
+    public enum SupportedDynamicEntityTypes
+    {
+        FSO_CLIENT,
+        FSO_CLIENTGROUP
+    }
+}

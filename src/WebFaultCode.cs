@@ -1,0 +1,13 @@
+namespace com.pelvevel.biz
+{
+    public enum WebFaultCode
+    {
+        UNKOWN_ERROR,
+        INPUT_DATA_VALIDATION_FAILED,
+        UNABLE_TO_CREATE_DATASOURCE,
+        CLOUD_NOT_FOUND,
+        CANNOT_REACH_CISERVER,
+        COLLECTION_PING_FAILED,
+        UNABLE_TO_CREATE_CORE
+    }
+}

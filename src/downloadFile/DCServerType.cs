@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.downloadFile
+{
+    public enum DCServerType
+    {
+        CS
+    }
+}

@@ -1,0 +1,9 @@
+namespace com.pelvevel.biz.downloadFile
+{
+    public enum eDownLoadType
+    {
+        EXPORT_CONTAINER_DATA,
+        ONLINE,
+        OFFLINE
+    }
+}

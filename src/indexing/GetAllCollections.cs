@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.indexing
+{
+    public enum GetAllCollections
+    {
+        NO = 0
+    }
+}

@@ -1,0 +1,8 @@
+namespace com.pelvevel.biz.sea
+{
+    public enum DEBUG_LVL
+    {
+        VERBOSE = 10,
+        DEBUG = 5
+    }
+}

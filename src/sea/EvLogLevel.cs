@@ -1,0 +1,9 @@
+namespace com.pelvevel.biz.sea
+{
+    public enum EvLogLevel
+    {
+        DB1 = 1,
+        DB4 = 4,
+        INFO = 1
+    }
+}

@@ -1,0 +1,14 @@
+namespace com.pelvevel.biz.sea
+{
+    public enum PermissionID
+    {
+        viewActivityReport,
+        runActivityReport,
+        viewDataSource,
+        viewDataSourceUsers,
+        crArchive,
+        deleteArchivedData,
+        restoreRecalledData,
+        PROTECT_ENTITY_PROTECT
+    }
+}

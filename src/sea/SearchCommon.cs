@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.sea
+{
+    public static class SearchCommon
+    {
+        public const int esl_10 = 10;
+    }
+}

@@ -1,0 +1,10 @@
+namespace com.pelvevel.biz.sea
+{
+    public enum winError
+    {
+        ERROR_INVALID_CLIENT,
+        ERROR_CVSE_SEARCH_SERVER_NOT_FOUND,
+        ERROR_SUCCESS,
+        ERROR_EXCEPTION_OCCURED
+    }
+}
