@@ -1,16 +1,16 @@
 namespace com.pelvevel.biz.search
 {
-    public enum WebServiceErrorCode
+    public static class WebServiceErrorCode
     {
-        CV_OBJ_INV,
-        CV_OBJ_NULL_OR_EMPTY,
-        IA_SOLR_SERVER_INIT_FAILED,
-        IA_NO_CLIENTS_ASSOC,
-        IA_SOLR_SERVER_SERVER_TIMED_OUT,
-        IA_NOT_SUPPORTED,
-        CV_OBJ_OP_TIMED_OUT,
-        CV_OBJ_NOT_FOUND,
-        CV_OBJ_OP_FAILED,
-        IA_INVALID_INPUT
+        public const int CV_OBJ_INV = 1;
+        public const int CV_OBJ_NULL_OR_EMPTY = 2;
+        public const int IA_SOLR_SERVER_INIT_FAILED = 3;
+        public const int IA_NO_CLIENTS_ASSOC = 4;
+        public const int IA_SOLR_SERVER_SERVER_TIMED_OUT = 5;
+        public const int IA_NOT_SUPPORTED = 6;
+        public const int CV_OBJ_OP_TIMED_OUT = 7;
+        public const int CV_OBJ_NOT_FOUND = 8;
+        public const int CV_OBJ_OP_FAILED = 9;
+        public const int IA_INVALID_INPUT = 10;
     }
 }

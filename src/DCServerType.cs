@@ -1,4 +1,4 @@
-namespace com.pelvevel.biz.downloadFile
+namespace com.pelvevel.biz
 {
     public enum DCServerType
     {
