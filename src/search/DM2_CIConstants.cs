@@ -1,0 +1,6 @@
+namespace com.pelvevel.biz.search
+{
+    public class DM2_CIConstants : ContentIndexConstants
+    {
+    }
+}
