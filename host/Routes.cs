@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using com.pelvevel.biz.AddressBook;
+using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.objectServer;
 
 namespace com.pelvevel.biz.host
@@ -11,6 +12,7 @@ namespace com.pelvevel.biz.host
     {
         public static readonly Dictionary<string, Route> Table = new Dictionary<string, Route>
         {
+            { "/DataServiceImpl/GetData", Route.Of<DM2ContentIndexingMsg.DataServiceReq>((c, r) => new DataServiceImpl().GetData(r)) },
             { "/SearchPreference/SaveSearchPeference", Route.Of<DM2ContentIndexingMsg.SearchParamPreference>((c, r) => new SearchPreference().SaveSearchPeference(r)) },
             { "/NameSuggestion/GetSuggestion", Route.Of<GetSuggestionRequest>((c, r) => new NameSuggestion().GetSuggestion(r.name, r.offset, r.pageSize)) },
             { "/ObjectServer/GetObjectServers", Route.Of<GetObjectServersRequest>((c, r) => new ObjectServer().GetObjectServers(c.User.userGuid, r.serviceType)) },

@@ -8,6 +8,19 @@ namespace BackEnd.Tests
     public class GeneralJobsTests
     {
         [Fact]
+        public void DataServiceRunsEachNamedProviderAndReportsUnknownOnes()
+        {
+            WebDbStore.Insert("adminPref", "ViewId", "COMPLIANCE", "UserPrefName", "pageSize", "UserPrefValue", "50");
+            WebDbStore.Insert("adminPref", "ViewId", "no-such-mode", "UserPrefName", "broken", "UserPrefValue", "1");
+            string resp = TestHost.Post("/DataServiceImpl/GetData",
+                "<DataServiceReq><className><string>CustomPreference</string><string>NoSuchProvider</string></className></DataServiceReq>");
+            Assert.Contains("<prefName>pageSize</prefName>", resp);
+            Assert.Contains("<prefValue>50</prefValue>", resp);
+            Assert.DoesNotContain("broken", resp);
+            Assert.Contains("com.pelvevel.biz.dataService.NoSuchProviderImpl", resp);
+        }
+
+        [Fact]
         public void NameSuggestionPagesTheUsersAndGroupsStartingWithTheName()
         {
             Assert.Equal("<ArrayOfString><string>reviewer</string><string>reviewers</string></ArrayOfString>",
