@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using com.pelvevel.biz.AddressBook;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.objectServer;
+using com.pelvevel.biz.webreports;
 
 namespace com.pelvevel.biz.host
 {
@@ -16,6 +17,7 @@ namespace com.pelvevel.biz.host
             { "/SearchPreference/SaveSearchPeference", Route.Of<DM2ContentIndexingMsg.SearchParamPreference>((c, r) => new SearchPreference().SaveSearchPeference(r)) },
             { "/NameSuggestion/GetSuggestion", Route.Of<GetSuggestionRequest>((c, r) => new NameSuggestion().GetSuggestion(r.name, r.offset, r.pageSize)) },
             { "/ObjectServer/GetObjectServers", Route.Of<GetObjectServersRequest>((c, r) => new ObjectServer().GetObjectServers(c.User.userGuid, r.serviceType)) },
+            { "/WebReports/WebReports_GenericHandler", Route.Of<GenericHandlerRequest>((c, r) => new WebReports().WebReports_GenericHandler(r.request, c.User.userId, r.requestType)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

@@ -50,6 +50,13 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void WebReportsHandsTheRequestToTheReportEngine()
+        {
+            Assert.Equal("<string>&lt;ReportEngineResponse requestType=\"3\" userId=\"1\" requestLength=\"14\" rendered=\"false\" /&gt;</string>",
+                TestHost.Post("/WebReports/WebReports_GenericHandler", "<GenericHandlerRequest><request>&lt;Report id=7/&gt;</request><requestType>3</requestType></GenericHandlerRequest>"));
+        }
+
+        [Fact]
         public void ObjectServersFoldRowsIntoClientsAppTypesAndSubclients()
         {
             WebDbStore.Insert("objectServer", "serviceType", "9", "ccn", "1", "id", "4", "name", "fileserver1", "clientHostName", "127.0.0.1", "appTypeId", "29", "suid", "11", "subName", "docs", "content", "/data/docs");
