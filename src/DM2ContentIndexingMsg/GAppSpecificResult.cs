@@ -5,5 +5,8 @@ namespace DM2ContentIndexingMsg
 {
     public class GAppSpecificResult
     {
+        public GEMailResult eMail;
+        public global::IdxMetadataMsg.TeamsData teamsItem;
+        public GD365Result d365Item;
     }
 }

@@ -1,0 +1,12 @@
+using System;
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class SharePermissions
+    {
+        public ShareControl allow;
+        public ShareControl deny;
+        public bool inheritFromParent;
+    }
+}
