@@ -5,7 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class CVQueryFacet
     {
-        public string binOp;
+        public IRBooleanOperator binOp;
         public CVFacet facet;
         public CVOrderingStyle resultOrdering;
     }

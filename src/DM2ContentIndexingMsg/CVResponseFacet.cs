@@ -7,6 +7,6 @@ namespace DM2ContentIndexingMsg
     {
         public CVOrderingStyle appliedOrdering;
         public CVFacet facet;
-        public string score;
+        public double score;
     }
 }

@@ -6,7 +6,7 @@ namespace DM2ContentIndexingMsg
     public class CVSearchRefinementReq
     {
         public string engineID;
-        public string facetOp;
+        public IRBooleanOperator facetOp;
         public List<CVQueryFacet> facets;
         public string ID;
     }

@@ -7,7 +7,7 @@ namespace DM2ContentIndexingMsg
     {
         public global::DM2ContentIndexingDataContract.DM2OwnerType containerOwnerType;
         public UserInfo ownerInfo;
-        public string attribute;
+        public int attribute;
         public int cloudId;
         public string containerFullName;
         public string containerGuid;

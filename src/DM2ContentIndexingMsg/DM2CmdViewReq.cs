@@ -6,7 +6,7 @@ namespace DM2ContentIndexingMsg
     public class DM2CmdViewReq
     {
         public string orderBy;
-        public string pagesize;
-        public string start;
+        public int pagesize;
+        public int start;
     }
 }
