@@ -10,7 +10,7 @@ namespace DM2ContentIndexingMsg
         public string modifiedBy;
         public long modifiedTime;
         public List<string> userGUIDs;
-        public List<global::CvEntitiesMsg.UserInformation> userInfoList;
+        public List<UserInformation> userInfoList;
         public string userPrefName;
         public string userPrefValue;
         public string viewId;

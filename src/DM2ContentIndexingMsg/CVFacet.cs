@@ -10,6 +10,6 @@ namespace DM2ContentIndexingMsg
         public string friendlyName;
         public string ID;
         public string name;
-        public string valType;
+        public ValueType valType;
     }
 }
