@@ -12,5 +12,16 @@ namespace DM2ContentIndexingMsg
         public int groupType;
         public IRBooleanOperator intraFieldOp;
         public bool useCaching;
+
+        /// <summary>A copy whose values can change without touching this filter.</summary>
+        public FieldValue Clone()
+        {
+            FieldValue copy = (FieldValue)MemberwiseClone();
+            if (fieldValues != null)
+            {
+                copy.fieldValues = fieldValues.Clone();
+            }
+            return copy;
+        }
     }
 }
