@@ -6,6 +6,6 @@ namespace DM2ContentIndexingMsg
     public class AnalyzeDataReq
     {
         public string analyzeDataOption;
-        public string containerId;
+        public int containerId;
     }
 }

@@ -10,6 +10,6 @@ namespace DM2ContentIndexingMsg
         public string facetID;
         public string friendlyName;
         public string name;
-        public string vals;
+        public List<string> vals;
     }
 }

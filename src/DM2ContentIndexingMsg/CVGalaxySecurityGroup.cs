@@ -6,10 +6,10 @@ namespace DM2ContentIndexingMsg
     public class CVGalaxySecurityGroup
     {
         public List<int> appIdList;
-        public string applicationType;
+        public CVSearchType applicationType;
         public int ccn;
         public List<CVGalaxySecurityClient> clients;
         public bool searchByAppTypeGroupNames;
-        public global::DM2ContentIndexingDataContract.CVSearchType searchType;
+        public CVSearchType searchType;
     }
 }

@@ -5,7 +5,7 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2ScheduleOptions
     {
-        public string dayOfTheWeek;
+        public List<global::AppMsg.DayOfTheWeek> dayOfTheWeek;
         public bool enabled;
         public uint end_date;
         public uint end_time_hour;

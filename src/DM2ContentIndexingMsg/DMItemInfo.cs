@@ -5,10 +5,10 @@ namespace DM2ContentIndexingMsg
 {
     public class DMItemInfo
     {
-        public string appId;
-        public string appType;
-        public string clientId;
-        public string commcellId;
+        public int appId;
+        public int appType;
+        public int clientId;
+        public int commcellId;
         public string fileNameConv;
         public int sizeKB;
     }

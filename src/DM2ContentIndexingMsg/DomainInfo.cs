@@ -11,7 +11,7 @@ namespace DM2ContentIndexingMsg
         public bool isCS;
         public string port;
         public int resourceId;
-        public string secureLDAP;
+        public bool secureLDAP;
         public string servicePassword;
         public int serviceType;
         public string serviceUserName;
