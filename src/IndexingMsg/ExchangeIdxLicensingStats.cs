@@ -1,0 +1,7 @@
+namespace IndexingMsg
+{
+    public class ExchangeIdxLicensingStats
+    {
+        public string smtpAddress;
+    }
+}

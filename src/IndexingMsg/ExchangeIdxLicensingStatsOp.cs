@@ -1,0 +1,8 @@
+namespace IndexingMsg
+{
+    public enum ExchangeIdxLicensingStatsOp
+    {
+        INSERT = 1,
+        DELETE = 2
+    }
+}

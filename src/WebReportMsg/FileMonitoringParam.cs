@@ -1,0 +1,8 @@
+namespace WebReportMsg
+{
+    public class FileMonitoringParam
+    {
+        public FileMonitoringParamName paramName;
+        public string value;
+    }
+}

@@ -1,0 +1,8 @@
+namespace WebReportMsg
+{
+    public enum FileMonitoringParamName
+    {
+        fmEnabled = 1,
+        fmDataSourceState = 2
+    }
+}

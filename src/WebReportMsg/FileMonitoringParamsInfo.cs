@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace WebReportMsg
+{
+    public class FileMonitoringParamsInfo
+    {
+        public int appId;
+        public List<FileMonitoringParam> paramList;
+    }
+}

@@ -1,0 +1,8 @@
+namespace WebReportMsg
+{
+    public class GenericActivateSummary
+    {
+        public int totalCount, totalOpenRequests, totalNewRequests, totalCustodians;
+        public long totalEmails, totalSizeOfFiles;
+    }
+}
