@@ -2,8 +2,8 @@ namespace ApiMsg
 {
     public enum PlanClass
     {
-        STORAGE_POLICY = 1,
-        File_System_Plan = 2,
-        ce_planclass_data_governance = 3
+        STORAGE_POLICY = 0,
+        File_System_Plan = 1,
+        ce_planclass_data_governance = 2
     }
 }

@@ -2,6 +2,6 @@ namespace ApiMsg
 {
     public class PlanSummary
     {
-        public PlanEntity plan;
+        public CvEntitiesMsg.PlanEntity plan;
     }
 }

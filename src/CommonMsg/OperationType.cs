@@ -1,7 +1,6 @@
 namespace CommonMsg
 {
-    public enum OperationType
-    {
+        QUERY = 0,
         ADD = 1,
         DELETE = 2,
         UPDATE = 3,
@@ -9,21 +8,20 @@ namespace CommonMsg
         REMOVE = 5,
         VIEW = 6,
         EDIT = 7,
-        QUERY = 8,
-        ALLOW = 9,
-        RECONFIGURE = 10,
-        CHANGE_DEFAULT = 11,
-        Add = 21,
-        Delete = 22,
-        Update = 23,
-        CVOP_ADD = 31,
-        CVOP_MODIFY = 32,
-        OPERATION_ADD = 41,
-        OPERATION_MOD = 42,
-        OPERATION_DELETE = 43,
-        OPERATION_EXECUTE = 44,
-        OP_CREATE = 51,
-        OP_UPDATE = 52,
-        eModifyProperties = 61
+        ALLOW = 8,
+        RECONFIGURE = 9,
+        CHANGE_DEFAULT = 10,
+        Add = 11,
+        Delete = 12,
+        Update = 13,
+        CVOP_ADD = 14,
+        CVOP_MODIFY = 15,
+        OPERATION_ADD = 16,
+        OPERATION_MOD = 17,
+        OPERATION_DELETE = 18,
+        OPERATION_EXECUTE = 19,
+        OP_CREATE = 20,
+        OP_UPDATE = 21,
+        eModifyProperties = 22
     }
 }

@@ -5,5 +5,6 @@ namespace CvEntitiesMsg
         public EntityType _type_;
         public int clientId;
         public string clientName, displayName, hostName;
+        public bool isclientNameSet;
     }
 }

@@ -2,6 +2,6 @@ namespace CvEntitiesMsg
 {
     public enum QAPICommands
     {
-        QCOMMAND_UPDATESECURITYASSOCIATON = 1
+        QCOMMAND_UPDATESECURITYASSOCIATON = 0
     }
 }

@@ -2,8 +2,8 @@ namespace CvEntitiesMsg
 {
     public enum SearchPermissionIDs
     {
-        ENABLE_SEARCH = 1,
-        VIEW_SEARCH = 2,
-        VIEW_RESULTS = 3
+        ENABLE_SEARCH = 0,
+        VIEW_SEARCH = 1,
+        VIEW_RESULTS = 2
     }
 }

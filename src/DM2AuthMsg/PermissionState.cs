@@ -2,6 +2,6 @@ namespace DM2AuthMsg
 {
     public enum PermissionState
     {
-        CV_PERMISSION_ALLOWED = 1
+        CV_PERMISSION_ALLOWED = 0
     }
 }

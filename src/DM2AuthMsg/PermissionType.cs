@@ -2,6 +2,6 @@ namespace DM2AuthMsg
 {
     public enum PermissionType
     {
-        CV_PERMISSION_DATA_DELETION = 1
+        CV_PERMISSION_DATA_DELETION = 0
     }
 }

@@ -2,6 +2,6 @@ namespace DM2ClientCoreMsg
 {
     public enum CvGxpackageType
     {
-        CV_EDISCOVERY_AGENT = 1
+        CV_EDISCOVERY_AGENT = 0
     }
 }

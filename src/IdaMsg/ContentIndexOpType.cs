@@ -2,6 +2,6 @@ namespace IdaMsg
 {
     public enum ContentIndexOpType
     {
-        ce_ciop_metadata = 1
+        ce_ciop_metadata = 0
     }
 }

@@ -2,6 +2,6 @@ namespace IdaMsg
 {
     public enum EmailDiscoverByType
     {
-        DiscoverUserMailBox = 1
+        DiscoverUserMailBox = 0
     }
 }

@@ -2,8 +2,8 @@ namespace IdaMsg
 {
     public enum ExchangeDataType
     {
-        CV_EXCH_MAILBOX = 1,
-        CV_EXCH_FOLDER = 2,
-        CV_EXCH_EMAIL = 3
+        CV_EXCH_MAILBOX = 0,
+        CV_EXCH_FOLDER = 1,
+        CV_EXCH_EMAIL = 2
     }
 }

@@ -2,6 +2,6 @@ namespace IdaMsg
 {
     public enum IDAConfigurationPolicyType
     {
-        ce_cint_policy_datadiscovery = 1
+        ce_cint_policy_datadiscovery = 0
     }
 }

@@ -2,7 +2,7 @@ namespace IdaMsg
 {
     public enum MailboxType
     {
-        USER = 1,
-        Tm_Cv_User = 1
+        USER = 0,
+        Tm_Cv_User = 0
     }
 }

@@ -2,17 +2,17 @@ namespace IdxMetadataMsg
 {
     public enum AzureADObjectType
     {
-        AzureADObjectUser = 1,
-        AzureADObjectGroup = 2,
-        AzureADObjectApplication = 3,
-        AzureADObjectServicePrincipal = 4,
-        AzureADObjectDomain = 5,
-        AzureADObjectTenant = 6,
-        AzureADObjectDirectoryRoles = 7,
-        AzureADObjectDirectoryRoleTemplate = 8,
-        AzureADObjectSubscribedSKU = 9,
-        USER = 1,
-        GROUP = 2,
-        SERVICEPRINCIPAL = 4
+        AzureADObjectUser = 0,
+        AzureADObjectGroup = 1,
+        AzureADObjectApplication = 2,
+        AzureADObjectServicePrincipal = 3,
+        AzureADObjectDomain = 4,
+        AzureADObjectTenant = 5,
+        AzureADObjectDirectoryRoles = 6,
+        AzureADObjectDirectoryRoleTemplate = 7,
+        AzureADObjectSubscribedSKU = 8,
+        USER = 0,
+        GROUP = 1,
+        SERVICEPRINCIPAL = 3
     }
 }

@@ -2,7 +2,7 @@ namespace IdxMetadataMsg
 {
     public enum ExchMigrated
     {
-        MAILBOX_MOVE = 1,
-        COPIED_STUB_CORRECTION = 2
+        MAILBOX_MOVE = 0,
+        COPIED_STUB_CORRECTION = 1
     }
 }

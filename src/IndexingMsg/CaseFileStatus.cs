@@ -2,6 +2,6 @@ namespace IndexingMsg
 {
     public enum CaseFileStatus
     {
-        EActive = 1
+        EActive = 0
     }
 }

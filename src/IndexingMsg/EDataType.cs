@@ -2,7 +2,7 @@ namespace IndexingMsg
 {
     public enum EDataType
     {
-        FileData = 1,
-        DirectoryData = 2
+        FileData = 0,
+        DirectoryData = 1
     }
 }

@@ -2,7 +2,7 @@ namespace IndexingMsg
 {
     public enum ExchangeIdxLicensingStatsOp
     {
-        INSERT = 1,
-        DELETE = 2
+        INSERT = 0,
+        DELETE = 1
     }
 }

@@ -2,11 +2,11 @@ namespace IndexingMsg
 {
     public enum IdxCmdType
     {
-        EIdxAddCommand = 1,
-        EIdxDelCommand = 2,
-        EIdxModifyPathCommand = 3,
-        EIdxAddAfileCommand = 4,
-        EIdxUpdateAfileCommand = 5,
-        EIdxUpdateSystemStateAfileCommand = 6
+        EIdxAddCommand = 0,
+        EIdxDelCommand = 1,
+        EIdxModifyPathCommand = 2,
+        EIdxAddAfileCommand = 3,
+        EIdxUpdateAfileCommand = 4,
+        EIdxUpdateSystemStateAfileCommand = 5
     }
 }

@@ -2,6 +2,6 @@ namespace IndexingMsg
 {
     public enum IdxEntityDataType
     {
-        CloudPaaS = 38
+        CloudPaaS = 0
     }
 }

@@ -2,6 +2,6 @@ namespace IndexingMsg
 {
     public enum IdxEntryCIState
     {
-        Uptodate = 1
+        Uptodate = 0
     }
 }

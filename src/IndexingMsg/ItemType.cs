@@ -2,7 +2,7 @@ namespace IndexingMsg
 {
     public enum ItemType
     {
-        Item_File = 1,
-        Item_Folder = 2
+        Item_File = 0,
+        Item_Folder = 1
     }
 }

@@ -2,7 +2,7 @@ namespace IndexingMsg
 {
     public enum ModifyIndexServerReqOpType
     {
-        ADD = 1,
-        DELETE = 2
+        ADD = 0,
+        DELETE = 1
     }
 }

@@ -2,9 +2,9 @@ namespace TMMsgMsg
 {
     public enum BackupLevel
     {
-        FULL = 1,
-        INCREMENTAL = 2,
-        INCR = 2,
-        Tm_OnePass = 9
+        FULL = 0,
+        INCREMENTAL = 1,
+        INCR = 1,
+        Tm_OnePass = 2
     }
 }

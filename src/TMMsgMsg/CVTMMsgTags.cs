@@ -2,6 +2,6 @@ namespace TMMsgMsg
 {
     public enum CVTMMsgTags
     {
-        TM_CMD_CREATEPSEUDOCLIENT_RSP = 1
+        TM_CMD_CREATEPSEUDOCLIENT_RSP = 0
     }
 }

@@ -2,8 +2,8 @@ namespace TMMsgMsg
 {
     public enum CrawlType
     {
-        FULL = 1,
-        Crawl = 2,
-        CRAWL_JOB = 2
+        FULL = 0,
+        Crawl = 1,
+        CRAWL_JOB = 1
     }
 }

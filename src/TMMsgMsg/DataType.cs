@@ -2,8 +2,8 @@ namespace TMMsgMsg
 {
     public enum DataType
     {
-        FILESYSTEM = 1,
-        ALL_FILES = 2,
-        BACKUP_DATA = 3
+        FILESYSTEM = 0,
+        ALL_FILES = 1,
+        BACKUP_DATA = 2
     }
 }

@@ -2,7 +2,7 @@ namespace TMMsgMsg
 {
     public enum ExchangeRestoreChoice
     {
-        MAILBOX = 1,
-        ALLMAILS = 2
+        MAILBOX = 0,
+        ALLMAILS = 1
     }
 }

@@ -4,7 +4,7 @@ namespace WebReportMsg
 {
     public class CommcellProfileResp
     {
-        public CVGuiMsg.GenericResp msg;
+        public AppMsg.GenericResp msg;
         public List<CommcellProfileTask> tasks;
     }
 }

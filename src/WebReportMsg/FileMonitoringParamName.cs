@@ -2,7 +2,7 @@ namespace WebReportMsg
 {
     public enum FileMonitoringParamName
     {
-        fmEnabled = 1,
-        fmDataSourceState = 2
+        fmEnabled = 0,
+        fmDataSourceState = 1
     }
 }

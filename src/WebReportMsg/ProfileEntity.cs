@@ -2,10 +2,10 @@ namespace WebReportMsg
 {
     public enum ProfileEntity
     {
-        TASK = 1,
-        PROFILETASK = 1,
-        ePROF_TASK = 1,
-        Task = 1,
-        EDISCOVERY = 2
+        TASK = 0,
+        PROFILETASK = 0,
+        ePROF_TASK = 0,
+        Task = 0,
+        EDISCOVERY = 1
     }
 }

@@ -2,9 +2,9 @@ namespace WebReportMsg
 {
     public enum ProfileTaskOperationType
     {
-        ePeek = 1,
-        EDiscoveryTaskView = 1,
-        eDelete = 2,
-        EDiscoveryTaskEdit = 3
+        ePeek = 0,
+        EDiscoveryTaskView = 0,
+        eDelete = 1,
+        EDiscoveryTaskEdit = 2
     }
 }

@@ -2,8 +2,8 @@ namespace WebReportMsg
 {
     public enum ProfileTaskType
     {
-        DATA_PROCESS = 1,
-        EDiscoveryTask = 2,
-        AUDIT_EDISCOVERY = 3
+        DATA_PROCESS = 0,
+        EDiscoveryTask = 1,
+        AUDIT_EDISCOVERY = 2
     }
 }

@@ -2,6 +2,6 @@ namespace XmlMessages
 {
     public enum ClientProperties
     {
-        PSEUDOCLIENTTYPE_DATACUBE = 1
+        PSEUDOCLIENTTYPE_DATACUBE = 0
     }
 }

@@ -2,7 +2,7 @@ namespace databrowseMsg
 {
     public enum BrowseErrorCode
     {
-        WARNING = 1,
-        ERROR = 2
+        WARNING = 0,
+        ERROR = 1
     }
 }

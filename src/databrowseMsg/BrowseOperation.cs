@@ -2,6 +2,6 @@ namespace databrowseMsg
 {
     public enum BrowseOperation
     {
-        SUBCLIENT_CONTENT_SUMMARY = 1
+        SUBCLIENT_CONTENT_SUMMARY = 0
     }
 }

@@ -2,7 +2,7 @@ namespace databrowseMsg
 {
     public enum ObjectType
     {
-        eFolder = 1,
-        eMessage = 2
+        eFolder = 0,
+        eMessage = 1
     }
 }

@@ -1,4 +1,4 @@
-namespace ApiMsg
+namespace CvEntitiesMsg
 {
     public class PlanEntity
     {
