@@ -1,5 +1,7 @@
 namespace CommonMsg
 {
+    public enum OperationType
+    {
         QUERY = 0,
         ADD = 1,
         DELETE = 2,
