@@ -196,15 +196,21 @@ namespace DM2WebDB
         private static readonly System.Text.RegularExpressions.Regex IntColumn = new System.Text.RegularExpressions.Regex(
             "(id|Id|ID|_code|Code|CODE|type|Type|TYPE|attribute|Attribute|ATTRIBUTE|status|Status|STATUS|flags|Flags|Time|TIME|time|port|Port|Count|NUM_\\w+)$");
 
-        /// <summary>A table whose columns are the names of an enum (ids, types, states and times typed int), filled from the rows' attributes of the same names.</summary>
+        /// <summary>A table whose columns are the names of an enum (ids, types, states and times typed int unless given), filled from the rows' attributes of the same names.</summary>
         public static DataTable EnumTable(Type columnsEnum, IEnumerable<Dictionary<string, string>> rows, params object[] columnTypes)
         {
-            DataTable t = new DataTable(columnsEnum.Name);
+            return Typed(columnsEnum.Name, Enum.GetNames(columnsEnum), rows, true, columnTypes);
+        }
+
+        /// <summary>A table of the given columns (text unless a type is given), filled from the rows' attributes of the same names.</summary>
+        public static DataTable Typed(string name, IEnumerable<string> columns, IEnumerable<Dictionary<string, string>> rows, bool intByName, params object[] columnTypes)
+        {
+            DataTable t = new DataTable(name);
             Dictionary<string, Type> types = new Dictionary<string, Type>();
             for (int i = 0; i + 1 < columnTypes.Length; i += 2)
                 types[columnTypes[i].ToString()] = (Type)columnTypes[i + 1];
-            foreach (string c in Enum.GetNames(columnsEnum))
-                t.Columns.Add(c, types.ContainsKey(c) ? types[c] : IntColumn.IsMatch(c) && !c.EndsWith("Ids") ? typeof(int) : typeof(string));
+            foreach (string c in columns)
+                t.Columns.Add(c, types.ContainsKey(c) ? types[c] : intByName && IntColumn.IsMatch(c) && !c.EndsWith("Ids") ? typeof(int) : typeof(string));
             foreach (Dictionary<string, string> r in rows)
             {
                 DataRow row = t.NewRow();

@@ -26,7 +26,7 @@ namespace DM2WebDB
         public DataTable GetAdvSearchFieldData(string viewName, int groupId)
         {
             return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("advSearchField", "viewName", viewName, "groupId", groupId),
-                Columns.DataType, typeof(string), Columns.UIControlType, typeof(string), Columns.MonikerType, typeof(string), Columns.FieldGuid, typeof(string), Columns.IndexProfileFieldGuid, typeof(string));
+                Columns.DataType, typeof(string), Columns.UIControlType, typeof(string), Columns.FieldGuid, typeof(string), Columns.IndexProfileFieldGuid, typeof(string));
         }
     }
 }

@@ -59,7 +59,7 @@ namespace DM2WebDB
         {
             System.Xml.Linq.XElement e = System.Xml.Linq.XElement.Parse(request);
             string itemKey = (string)e.Attribute("itemKey") ?? (string)e.Descendants("itemKey").FirstOrDefault();
-            return WebDbStore.EnumTable(typeof(Col_GetAuditResponse), WebDbStore.Select("itemAudit", "itemKey", itemKey), Col_GetAuditResponse.itemKey, typeof(string), Col_GetAuditResponse.resultSetId, typeof(string), Col_GetAuditResponse.paramId, typeof(string));
+            return WebDbStore.EnumTable(typeof(Col_GetAuditResponse), WebDbStore.Select("itemAudit", "itemKey", itemKey), Col_GetAuditResponse.itemKey, typeof(long), Col_GetAuditResponse.resultSetId, typeof(string), Col_GetAuditResponse.paramId, typeof(int), Col_GetAuditResponse.timeServer, typeof(DateTime));
         }
 
         public DataTable GetAudit(int playbackLevel, int entityType, int entityId)

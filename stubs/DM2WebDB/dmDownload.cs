@@ -97,7 +97,8 @@ namespace DM2WebDB
 
         private static DataTable Table(IEnumerable<Dictionary<string, string>> rows)
         {
-            return WebDbStore.EnumTable(typeof(Columns), rows);
+            return WebDbStore.EnumTable(typeof(Columns), rows, Columns.DownLoadID, typeof(string), Columns.DOWNLOAD_ID, typeof(string), Columns.A_DOWNLOAD_ID, typeof(string),
+                Columns.USERGUID, typeof(string), Columns.DownLoadSetID, typeof(string), Columns.ContainerId, typeof(string));
         }
 
         /// <summary>Adds the download whose columns were set, with a new GUID, the user, the time and the status not started.</summary>

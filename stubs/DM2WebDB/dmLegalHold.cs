@@ -48,7 +48,7 @@ namespace DM2WebDB
 
         public DataTable Exists(string legalHoldName, int legalHoldId)
         {
-            return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("legalHold").Where(l => WebDbStore.Str(l, "name") == legalHoldName && WebDbStore.Int(l, "id") != legalHoldId));
+            return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("legalHold").Where(l => WebDbStore.Str(l, "name") == legalHoldName && WebDbStore.Int(l, "id") != legalHoldId), Columns.create_time, typeof(DateTime));
         }
 
         public DataTable getLegalHoldDetails(int backupSetId)

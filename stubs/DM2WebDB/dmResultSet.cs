@@ -92,13 +92,14 @@ namespace DM2WebDB
 
         internal static DataTable ItemsTable(IEnumerable<Dictionary<string, string>> items)
         {
-            return WebDbStore.ToTable("resultSetItem", items, ItemColumns);
+            return WebDbStore.Typed("resultSetItem", ItemColumns, items, false, Columns.APP_TYPE, typeof(int), Columns.ATTRIBUTE, typeof(int), Columns.COMMCELL_ID, typeof(int),
+                Columns.RESTORE_STATUS, typeof(int), Columns.AFILEID, typeof(long), Columns.AFILE_OFFSET, typeof(long), Columns.DIRECTORY_MODTIME, typeof(DateTime));
         }
 
-        /// <summary>An empty table of the item columns, which InsertBulk takes.</summary>
+        /// <summary>An empty table of the item columns (all text), which InsertBulk takes.</summary>
         public DataTable GetBulkResultSetTable()
         {
-            return ItemsTable(Enumerable.Empty<Dictionary<string, string>>());
+            return WebDbStore.ToTable("resultSetItem", Enumerable.Empty<Dictionary<string, string>>(), ItemColumns);
         }
 
         public bool GetResultSetIDForJob(int jobId, ref string downloadId)
