@@ -144,5 +144,15 @@ namespace DM2WebDB
                 WebDbStore.Upsert("itemToSync", new object[] { "ResultItemId", Convert.ToString(r[0]) }, itemsToSync.Columns.Cast<DataColumn>().SelectMany(c => new object[] { c.ColumnName, Convert.ToString(r[c]) }).ToArray());
             return true;
         }
+
+        /// <summary>Marks the user's items that the restore names (by archive file and offset, or document id) as scheduled in the job.</summary>
+        public static void BulkUpdateRestoreJobID(string userGuid, int jobId, CVGuiMsg.InsertPowerRstSearchPathReq restoreItems)
+        {
+            foreach (CVGuiMsg.PowerRstSearchItem p in restoreItems.paths ?? new List<CVGuiMsg.PowerRstSearchItem>())
+                foreach (Dictionary<string, string> item in WebDbStore.Select("resultSetItem", "userGuid", userGuid).Where(i => (WebDbStore.Str(i, Columns.AFileId.ToString()) == p.archiveFileId.ToString()
+                    && WebDbStore.Str(i, Columns.AFileOffset.ToString()) == p.archiveFileOffset.ToString()) || (!string.IsNullOrEmpty(p.documentId) && WebDbStore.Str(i, "documentId") == p.documentId)))
+                    WebDbStore.Update("resultSetItem", new object[] { Columns.ID.ToString(), WebDbStore.Str(item, Columns.ID.ToString()) }, Columns.JobId.ToString(), jobId,
+                        Columns.RESTORE_STATUS.ToString(), (int)EDMResultSetItemStatus.eRESULTSET_ITEMSTATUS_RESTORE_SCHEDULED);
+        }
     }
 }

@@ -95,5 +95,13 @@ namespace DM2WebDB.sea
         {
             return WebDbStore.Value("client", "jobResultDirectory", "id", clientId);
         }
+
+        /// <summary>Keeps the project properties of the request (read back by the get-properties request of the XML interface); returns the reply.</summary>
+        public string SetEDiscoveryClientProperties(string requestXml)
+        {
+            string reply = string.Empty;
+            CommServ.XMLHandler.HandleXMLReq(0, 0, 0, ref requestXml, ref reply);
+            return reply;
+        }
     }
 }
