@@ -154,5 +154,19 @@ namespace DM2WebDB
                     WebDbStore.Update("resultSetItem", new object[] { Columns.ID.ToString(), WebDbStore.Str(item, Columns.ID.ToString()) }, Columns.JobId.ToString(), jobId,
                         Columns.RESTORE_STATUS.ToString(), (int)EDMResultSetItemStatus.eRESULTSET_ITEMSTATUS_RESTORE_SCHEDULED);
         }
+
+        /// <summary>Adds the item to the container as one being retrieved for the user (its XML as INFO, its archive address and state as columns); returns the new item id.</summary>
+        public static string InsertRetrieveRequestInfo(object item, int attribute, string containerGuid, string restoreUserGuid, string restoreTime)
+        {
+            string xml = WebDbStore.ToXml(item);
+            System.Xml.Linq.XElement x = System.Xml.Linq.XElement.Parse(xml);
+            int id = WebDbStore.NewId("resultSetItem", Columns.ID.ToString());
+            WebDbStore.Insert("resultSetItem", Columns.ID.ToString(), id, "containerGuid", containerGuid, "userGuid", restoreUserGuid, Columns.INFO.ToString(), xml,
+                Columns.ATTRIBUTE.ToString(), attribute, Columns.RESTORE_STATUS.ToString(), CommServ.XMLHandler.First(x, "restoreStatus"), "restoreTime", restoreTime,
+                Columns.CommCellID.ToString(), CommServ.XMLHandler.First(x, "commcellNo"), Columns.AFileId.ToString(), CommServ.XMLHandler.First(x, "aFileId"),
+                Columns.AFileOffset.ToString(), CommServ.XMLHandler.First(x, "aFileOffset"), Columns.TurboGuid.ToString(), CommServ.XMLHandler.First(x, "turboGuid"),
+                "documentId", CommServ.XMLHandler.First(x, "documentId"));
+            return id.ToString();
+        }
     }
 }
