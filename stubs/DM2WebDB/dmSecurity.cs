@@ -367,5 +367,33 @@ namespace DM2WebDB
             Dictionary<string, string> m = WebDbStore.Find("mailboxIndex", "nsfFileOrGUID", request.nsfFileOrGUID);
             return m == null ? null : new DM2ContentIndexingMsg.GetBrowseIndexingPathResp { contentIndexingPath = WebDbStore.Str(m, "path"), ClientID = WebDbStore.Int(m, "clientId") };
         }
+
+        /// <summary>The users and groups associated with each entity of the request, with the permissions granted (association rows).</summary>
+        public AppMsg.GetSecurityAssociationResponse GetSecurityAssociationForEntities(int userId, AppMsg.GetSecurityAssociationRequest request)
+        {
+            AppMsg.GetSecurityAssociationResponse resp = new AppMsg.GetSecurityAssociationResponse { securityAssociations = new List<AppMsg.EntitySecurityAssociation>() };
+            foreach (CvEntitiesMsg.GenericEntity entity in request.entityAssociated?.entity ?? new List<CvEntitiesMsg.GenericEntity>())
+                resp.securityAssociations.Add(new AppMsg.EntitySecurityAssociation
+                {
+                    securityAssociations = new AppMsg.SecurityAssociationForEntityList
+                    {
+                        associations = WebDbStore.Select("association", "entityType", entity.entityType).Where(a => WebDbStore.Int(a, "entityId") == entity.entityId || WebDbStore.Int(a, "entityId") == 0)
+                            .Select(a => new AppMsg.SecurityAssociationForEntity
+                            {
+                                userOrGroup = new List<CvEntitiesMsg.GenericEntity>
+                                {
+                                    new CvEntitiesMsg.GenericEntity { userId = WebDbStore.Int(a, "userId"), groupId = WebDbStore.Int(a, "groupId"),
+                                        userName = WebDbStore.Value("user", "userName", "userId", WebDbStore.Int(a, "userId")) ?? WebDbStore.Value("group", "groupName", "groupId", WebDbStore.Int(a, "groupId")) }
+                                },
+                                properties = new AppMsg.SecurityAssociationProperties
+                                {
+                                    isAllowed = true,
+                                    permissions = WebDbStore.List(a, "permissions").Select(p => new CvEntitiesMsg.PermissionEntity { permissionId = uint.Parse(p) }).ToList()
+                                }
+                            }).ToList()
+                    }
+                });
+            return resp;
+        }
     }
 }
