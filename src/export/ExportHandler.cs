@@ -1,7 +1,7 @@
 using System;
 using System.Linq;
 using DM2WebLib;
-using DM2WebDB.dmInterface;
+using static DM2WebDB.dmInterface;
 using DM2WebDB;
 using DM2ContentIndexingMsg;
 using System.Collections.Generic;

@@ -1,6 +1,6 @@
 using System;
 using System.Collections.Generic;
-using DM2WebDB.dmInterface;
+using static DM2WebDB.dmInterface;
 using DM2WebDB;
 using DM2WebLib;
 using System.Data;

@@ -9,7 +9,7 @@ using com.pelvevel.biz.legacy;
 using CommonDataContract;
 using DM2ContentIndexingDataContract;
 using DM2WebDB;
-using DM2WebDB.dmInterface;
+using static DM2WebDB.dmInterface;
 using static DM2WebDB.dmResultSet;
 using pelvevel.utils;
 using static com.pelvevel.biz.common.utils;

@@ -6,7 +6,7 @@ using com.pelvevel.biz.container.core;
 using System.Xml.Serialization;
 using DM2ContentIndexingDataContract;
 using com.pelvevel.xml.messaging.dmusermgr;
-using DM2WebDB.dmInterface;
+using static DM2WebDB.dmInterface;
 
 using com.pelvevel.biz.list;
 using com.pelvevel.biz.search;

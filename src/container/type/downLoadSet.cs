@@ -13,7 +13,7 @@ using com.pelvevel.biz.legacy;
 using pelvevel.utils;
 using DM2ContentIndexingDataContract;
 using DM2WebDB;
-using DM2WebDB.dmInterface;
+using static DM2WebDB.dmInterface;
 using DM2WebLib.Utils;
 using DM2WebLib;
 
