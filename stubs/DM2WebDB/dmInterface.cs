@@ -19,6 +19,8 @@ namespace DM2WebDB
             long GetRestoreBinItemCount(string containerGuid, dmResultSet.ERestoreStatus status);
 
             bool deleteResultSetItemsBulk(string resultItemIds, string containerGuid);
+
+            DataTable SelectNonRestoredItemsByContainerId(string containerGuid);
         }
 
         public interface IdmDownLoad
