@@ -19,6 +19,7 @@ namespace DM2WebDB
         public class IdxArchiveFileProcessResp
         {
             public int errorCode;
+            public string errorMessage;
             public long readyToIndexDeleteCount;
             public long readyToPruneCount;
             public long readyToSynthesisCount;
@@ -27,6 +28,10 @@ namespace DM2WebDB
         public class IdxArchiveFileInsertResp
         {
             public int errorCode;
+            public string errorMessage;
+            public long indexOnlyAFileCount;
+            public long csdbOnlyAFileCount;
+            public long csdbAndIndexAFileCount;
         }
 
         public DataTable GetCloudIds(List<int> subclientIds)

@@ -174,5 +174,18 @@ namespace DM2WebDB
             List<string> managers = WebDbStore.List(WebDbStore.Find("cloud", "cloudId", cloudId), "managedBy");
             return Servers().Where(s => managers.Contains(WebDbStore.Str(s, "cloudId"))).Select(ToCIServer).ToList();
         }
+
+        /// <summary>The entity-extraction index servers of the clouds.</summary>
+        public DataTable GetEntityExtractionServers(List<int> cloudIds)
+        {
+            return ServersTable(Servers().Where(s => cloudIds.Contains(WebDbStore.Int(s, "cloudId")) && string.Equals(WebDbStore.Str(s, "role"), "Entity Extraction", StringComparison.OrdinalIgnoreCase)));
+        }
+
+        /// <summary>The index servers of the role whose client has the package installed.</summary>
+        public DataTable GetAnalyticsEngineOfSimPackageType(int simPackageId, string roleType, object appType)
+        {
+            return ServersTable(Servers().Where(s => string.Equals(WebDbStore.Str(s, "role"), roleType, StringComparison.OrdinalIgnoreCase)
+                && new dmClient().IsPackageInstalled(WebDbStore.Int(s, "clientId"), simPackageId)));
+        }
     }
 }

@@ -395,5 +395,12 @@ namespace DM2WebDB
                 });
             return resp;
         }
+
+        /// <summary>The math-analytics index servers (role "Math Analytics") of the clients (or clouds) listed.</summary>
+        public DataTable getAllMathAnalyticsServersList(List<int> idList, DM2ContentIndexingMsg.SearchReqType reqType)
+        {
+            return dmFastServer.ServersTable(dmFastServer.Servers().Where(s => string.Equals(WebDbStore.Str(s, "role"), "Math Analytics", StringComparison.OrdinalIgnoreCase)
+                && (idList.Count == 0 || idList.Contains(WebDbStore.Int(s, "clientId")) || idList.Contains(WebDbStore.Int(s, "cloudId")))));
+        }
     }
 }
