@@ -468,5 +468,19 @@ namespace DM2WebDB
             DbHelper.CopyFrom(sea.dbEdiscovery.ProfileTasks(taskId, req.userId), resp);
             return resp;
         }
+
+        /// <summary>The subclient as an entity (null when there is none), and the commcell number of its client.</summary>
+        public CvEntitiesMsg.SubClientEntity getSubClientDetails(int subclientId, ref int commCellId)
+        {
+            Dictionary<string, string> sc = Subclient(subclientId);
+            if (sc == null)
+                return null;
+            commCellId = WebDbStore.Int(Client(WebDbStore.Int(sc, "clientId")), "commCellNumber");
+            return new CvEntitiesMsg.SubClientEntity
+            {
+                subclientId = subclientId, subclientName = WebDbStore.Str(sc, "name"), clientId = WebDbStore.Int(sc, "clientId"), clientName = GetClientName(WebDbStore.Int(sc, "clientId")),
+                applicationId = WebDbStore.Int(sc, "appTypeId"), backupsetId = WebDbStore.Int(sc, "backupSetId"), instanceId = WebDbStore.Int(sc, "instanceId")
+            };
+        }
     }
 }
