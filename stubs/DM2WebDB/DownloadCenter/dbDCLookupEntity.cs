@@ -33,5 +33,16 @@ namespace DM2WebDB.DownloadCenter
         {
             return WebDbStore.Select("dcLookupEntityProp", "entityType", entityType, "id", entityId).ToDictionary(p => WebDbStore.Str(p, "name"), p => WebDbStore.Str(p, "value"));
         }
+
+        /// <summary>A package repository (dcRepository rows), or null.</summary>
+        public AppMsg.DCPackageRepository getPackageRepository(int repositoryId)
+        {
+            Dictionary<string, string> r = WebDbStore.Find("dcRepository", "repositoryId", repositoryId);
+            return r == null ? null : new AppMsg.DCPackageRepository
+            {
+                repositoryId = repositoryId, clientId = WebDbStore.Int(r, "clientId"), serverType = WebDbStore.Int(r, "serverType"), networkPath = WebDbStore.Str(r, "networkPath"),
+                domainAndUserName = WebDbStore.Str(r, "domainAndUserName"), encodedPassword = WebDbStore.Str(r, "encodedPassword")
+            };
+        }
     }
 }
