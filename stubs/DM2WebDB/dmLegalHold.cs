@@ -29,6 +29,11 @@ namespace DM2WebDB
             LHName,
             LHDescription,
             LHAttribute,
+            LHosId,
+            LHRet,
+            LHEmail,
+            LHCopyType,
+            LHAppId,
             description,
             retention,
             create_time,
@@ -48,7 +53,7 @@ namespace DM2WebDB
 
         public DataTable Exists(string legalHoldName, int legalHoldId)
         {
-            return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("legalHold").Where(l => WebDbStore.Str(l, "name") == legalHoldName && WebDbStore.Int(l, "id") != legalHoldId));
+            return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("legalHold").Where(l => WebDbStore.Str(l, "name") == legalHoldName && WebDbStore.Int(l, "id") != legalHoldId), Columns.create_time, typeof(DateTime));
         }
 
         public DataTable getLegalHoldDetails(int backupSetId)

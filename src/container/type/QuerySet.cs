@@ -5,7 +5,7 @@ using System.Linq;
 using com.pelvevel.biz.container.core;
 using System.Xml.Serialization;
 using DM2ContentIndexingDataContract;
-using DM2WebDB.dmInterface;
+using static DM2WebDB.dmInterface;
 
 using com.pelvevel.biz.list;
 using com.pelvevel.biz.search;
