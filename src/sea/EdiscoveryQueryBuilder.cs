@@ -5,6 +5,7 @@ using DM2ContentIndexingMsg;
 using static DM2WebLib.DM2Cache.CacheImpl;
 using DM2WebLib;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using Newtonsoft.Json.Linq;
 
 namespace com.pelvevel.biz.sea

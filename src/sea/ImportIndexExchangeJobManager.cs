@@ -2,6 +2,7 @@ using com.pelvevel.biz.common;
 using com.pelvevel.biz.search;
 
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 using CvEntitiesMsg;
 

@@ -3,6 +3,7 @@ using com.pelvevel.biz.Ediscovery;
 using com.pelvevel.biz.search;
 
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 using CvEntitiesMsg;
 

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;
+using Pelvevel.Utils;
 using DM2WebService;
 using Microsoft.Win32;
 using DM2WebDB;

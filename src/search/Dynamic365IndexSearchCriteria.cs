@@ -8,6 +8,7 @@ using DM2WebLib.CentralIndexer;
 using System.Text;
 using AppMsg;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using SolrSearch;
 using DM2WebLib.DM2Cache;
 using System.Linq;

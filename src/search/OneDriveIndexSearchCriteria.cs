@@ -6,6 +6,7 @@ namespace com.pelvevel.biz.search
     using System.Text;
     using System.Security.Cryptography;
     using Pelvevel.InfoRetrieval;
+    using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
     using static Pelvevel.InfoRetrieval.Constants;
     using Constants = Pelvevel.InfoRetrieval.Constants;
     using Pelvevel.Utils;

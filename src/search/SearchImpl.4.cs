@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using DM2WebLib;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
 using DM2WebDB;

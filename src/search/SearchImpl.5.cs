@@ -10,6 +10,7 @@ using cvErrorMessageUtils;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.EntityManagerServiceLibrary;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.dataService;
 using DM2WebLib;

@@ -14,6 +14,7 @@ using com.pelvevel.biz.util;
 using CVBasicUtils;
 using CVCipher;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using DM2CloudClusterInterop.AnalyticsEngine;
 using DM2CloudClusterInterop.CVSearch;
 using DM2CloudClusterInterop.CommandLine;

@@ -4,6 +4,7 @@ using System.Linq;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.dataService;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
 using DM2WebDB;

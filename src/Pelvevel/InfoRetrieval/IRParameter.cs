@@ -4,6 +4,6 @@ namespace Pelvevel.InfoRetrieval
     {
         public string Param;
         public string Value;
-        public string TypeVal;
+        public ValueType TypeVal;
     }
 }

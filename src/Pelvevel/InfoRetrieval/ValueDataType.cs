@@ -5,6 +5,7 @@ namespace Pelvevel.InfoRetrieval
     /// </summary>
     public enum ValueDataType
     {
-        TYPE_STRING = 0
+        NUMBER = 0,
+        TYPE_STRING = 1
     }
 }
