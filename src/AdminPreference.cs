@@ -8,13 +8,12 @@ using DM2ContentIndexingMsg;
 using DM2WebLib;
 using DM2WebLib.DM2Cache;
 using System.Text;
-using CVEntitiesMsg;
+using CvEntitiesMsg;
 using com.pelvevel.biz.security;
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.common;
 using pelvevel.utils;
 
-using ILogger = com.pelvevel.biz.legacy.ILogger;
 using GlobalInitializer = com.pelvevel.biz.legacy.GlobalInitializer;
 using DM2WebLib.Utils;
 using static DM2ContentIndexingMsg.dataitemdetails;

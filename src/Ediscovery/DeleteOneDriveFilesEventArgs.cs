@@ -1,5 +1,5 @@
-using CVAppMgr.Msg;
 using System.Collections.Generic;
+using com.pelvevel.biz.sea;
 
 namespace com.pelvevel.biz.Ediscovery
 {

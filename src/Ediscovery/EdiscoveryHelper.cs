@@ -1,11 +1,10 @@
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using com.pelvevel.biz.cloud;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.request;
 using com.pelvevel.biz.search;
 using CvEntitiesMsg;
-using CvSearchMsg;
-using CvSiteSearchMsg;
 using DM2ContentIndexing;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
@@ -19,7 +18,6 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Net.Http;
 using System.Text;
-using SitesMsg = CvSiteSearchMsg;
 
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -11,7 +11,6 @@ using CVManaged;
 using TMMsg = TMMsgMsg;
 using DM2WebDB;
 using DM2WebLib;
-using CVCommonEnum = CVIRWebServiceConstants.CVCommonEnumMsg;
 using DM2WebLib.Utils;
 using DM2ContentIndexingMsg;
 

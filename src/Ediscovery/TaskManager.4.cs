@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using DM2AppMgrWrapper.CvXmlManagedMsg;
 using DM2WebDB;
 using AppSecurity = com.pelvevel.biz.Security;
 using eDiscoveryAudit = com.pelvevel.biz.DM2Audit.EDiscoveryAudit;
@@ -13,7 +12,6 @@ using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using DM2WebDB.sea;
 using CvXmlManagedMsgWebReport = CV2WebService.CvXmlManagedMsgWebReport;
-using EdiscoveryWorkflow = com.pelvevel.biz.Investigation.EdiscoveryWorkflow;
 using DCubeCollection = DM2WebDB.DCubeCollection;
 
 namespace com.pelvevel.biz.Ediscovery

@@ -6,6 +6,7 @@ using System.Net.Http;
 using System.Web;
 using System.Xml;
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using com.pelvevel.biz.helper;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.search;
@@ -18,7 +19,6 @@ using DM2WebDB.DownloadCenter;
 using DM2WebLib;
 using DM2WebLib.UnManagedWrappers;
 using DM2WebLib.Utils;
-using UsageDataMsg;
 
 namespace com.pelvevel.biz.downloadCenter
 {

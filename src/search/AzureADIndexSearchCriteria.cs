@@ -12,7 +12,6 @@ using DM2WebLib;
 using DM2WebDB;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
-using DM2BusinessContentIndexingMsg;
 using DM2WebLib.Utils;
 using DM2WebLib.CustomGen;
 namespace com.pelvevel.biz.search

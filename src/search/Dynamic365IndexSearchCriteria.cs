@@ -7,6 +7,7 @@ using DM2WebLib.Utils;
 using DM2WebLib.CentralIndexer;
 using System.Text;
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
 using Pelvevel.InfoRetrieval;
 using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using SolrSearch;

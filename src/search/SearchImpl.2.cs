@@ -14,7 +14,6 @@ using DM2WebLib.Utils;
 using System.Net.Http;
 using System.Threading.Tasks;
 using System.Threading;
-using DM2StreamMsg;
 using System.IO;
 using System.IO.Compression;
 using DM2WebLib.SolrInterface;
@@ -22,6 +21,7 @@ using com.pelvevel.biz.DM2Audit;
 using Pelvevel.InfoRetrieval;
 using Pelvevel.Utils;
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using NameValueMap = AppMsg.NameValueMap;
 using NameValueMaps = AppMsg.NameValueMaps;
 

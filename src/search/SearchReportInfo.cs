@@ -7,7 +7,6 @@ using System.Threading.Tasks;
 
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.security;
-using CvAuthMsg = com.pelvevel.wsobjects.authentication;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;

@@ -1,7 +1,6 @@
 using Pelvevel.InfoRetrieval;
 using static Pelvevel.InfoRetrieval.Constants;
 using DM2WebLib.CustomGen;
-using DMContentIndexingMsg;
 using DMCVMsgMgmt;
 using System;
 using System.Collections.Generic;

@@ -211,10 +211,11 @@ namespace DM2WebDB
                 foreach (DataColumn c in t.Columns)
                 {
                     string v;
-                    int i;
+                    long n;
                     if (r.TryGetValue(c.ColumnName, out v) && v != null)
-                        row[c] = c.DataType == typeof(int) ? (object)(int.TryParse(v, out i) ? i : 0)
-                            : c.DataType == typeof(DateTime) ? (object)DateTimeOffset.FromUnixTimeSeconds(long.Parse(v)).UtcDateTime : v;
+                        row[c] = c.DataType == typeof(string) ? v
+                            : c.DataType == typeof(DateTime) ? (object)DateTimeOffset.FromUnixTimeSeconds(long.TryParse(v, out n) ? n : 0).UtcDateTime
+                            : Convert.ChangeType(long.TryParse(v, out n) ? n : 0, c.DataType);
                 }
                 t.Rows.Add(row);
             }
@@ -272,7 +273,7 @@ namespace DM2WebDB
 
         private static Dictionary<string, string> Pairs(object[] columnValuePairs)
         {
-            Dictionary<string, string> d = new Dictionary<string, string>();
+            Dictionary<string, string> d = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
             for (int i = 0; i + 1 < columnValuePairs.Length; i += 2)
                 d[(string)columnValuePairs[i]] = columnValuePairs[i + 1] == null ? null : Convert.ToString(columnValuePairs[i + 1], System.Globalization.CultureInfo.InvariantCulture);
             return d;
@@ -280,7 +281,7 @@ namespace DM2WebDB
 
         private static Dictionary<string, string> ToDict(DataRow r)
         {
-            return r.Table.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => r[c] as string);
+            return r.Table.Columns.Cast<DataColumn>().ToDictionary(c => c.ColumnName, c => r[c] as string, StringComparer.OrdinalIgnoreCase);
         }
     }
 }

@@ -9,11 +9,9 @@ namespace com.pelvevel.biz.Ediscovery
     // The service user an e-discovery client is associated with.
     public class EDiscoveryUser
     {
-        private const string USER_NAME_SUFFIX = "_EDiscoveryUser";
-
         public event CreateUserEventHandler SubmitCreateUser;
 
-        // Creates the enabled user "clientName_EDiscoveryUser" with a random password nobody knows; null when nobody answers or the creation fails.
+        // Creates the enabled user "EDiscoveryUser_clientName" with a random password nobody knows; null when nobody answers or the creation fails.
         public CvEntitiesMsg.UserEntity CreateDummyEDiscoveryUser(string clientName)
         {
             const string functionName = "EDiscoveryUser:CreateDummyEDiscoveryUser";
@@ -23,7 +21,7 @@ namespace com.pelvevel.biz.Ediscovery
                 {
                     new AppMsg.UserInfo
                     {
-                        userEntity = new CvEntitiesMsg.UserEntity { userName = clientName + USER_NAME_SUFFIX },
+                        userEntity = new CvEntitiesMsg.UserEntity { userName = EDiscoveryConstants.EdiscoveryConstants.CVD_APPUSER_NAME_PREFIX + clientName },
                         password = Guid.NewGuid().ToByteArray(),
                         enableUser = true
                     }
@@ -39,12 +37,12 @@ namespace com.pelvevel.biz.Ediscovery
             AppMsg.CreateUserResponse response = new AppMsg.CreateUserResponse();
             XmlManagedMsg.XMLDecoder.ReadXml(args.UserResponseXml, response);
             var created = response.response?.FirstOrDefault();
-            if (created == null || created.errorCode != 0)
+            if (created == null || created.errorCode != 0 || created.entity == null)
             {
                 LogUtil.getLogger().DebugLvl(functionName, 1, "Creation of the e-discovery user of client [{0}] failed: [{1}]", clientName, args.UserResponseXml);
                 return null;
             }
-            return created.entity;
+            return new CvEntitiesMsg.UserEntity { userId = created.entity.userId, userName = created.entity.userName ?? request.users[0].userEntity.userName };
         }
     }
 }

@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz
+{
+    public enum DCServerType
+    {
+        CS
+    }
+}
