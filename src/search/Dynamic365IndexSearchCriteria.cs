@@ -9,6 +9,7 @@ using System.Text;
 using AppMsg;
 using NameValueMap = AppMsg.NameValueMap;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using SolrSearch;
 using DM2WebLib.DM2Cache;
 using System.Linq;
