@@ -13,5 +13,13 @@ namespace com.pelvevel.biz.Ediscovery
         public Dictionary<string, string> sourceToTargetFieldNameMap;
         // Field names joined by commas, each followed by one.
         public string fieldList;
+        // The lookup of one data source's records into another: target data source, key fields and the key used when the primary one is to be modified.
+        public string targetDatasourceId;
+        public string targetCoreFieldName;
+        public string primaryKey;
+        public bool modifyPrimaryKey;
+        public string primaryKeyModifier;
+        public string modifiedPrimaryKey;
+        public string useDefaults;
     }
 }
