@@ -17,6 +17,7 @@ using pelvevel.utils;
 using GlobalInitializer = com.pelvevel.biz.legacy.GlobalInitializer;
 using DM2WebLib.Utils;
 using static DM2ContentIndexingMsg.dataitemdetails;
+using com.pelvevel.biz.search;
 
 public class AdminPreference
 {

@@ -20,6 +20,7 @@ using DM2WebLib.CustomGen;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
 using UICachedMsgs = CVGuiMsg;
+using com.pelvevel.biz.search;
 namespace com.pelvevel.biz.restore
 {
     public abstract class DownloadManager

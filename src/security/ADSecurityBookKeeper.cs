@@ -8,6 +8,7 @@ using DM2ContentIndexingMsg;
 
 using DM2WebLib.Security;
 using com.pelvevel.biz.legacy;
+using com.pelvevel.biz.search;
 
 namespace com.pelvevel.biz.security
 {
