@@ -2,7 +2,7 @@ namespace com.pelvevel.biz.sea
 {
     using global::com.pelvevel.biz.cloud;
     using global::com.pelvevel.biz.common;
-    using com.pelvevel.biz.indexing;
+    using global::com.pelvevel.biz.indexing;
     using global::com.pelvevel.biz.indexing.internaldc;
     using global::com.pelvevel.biz.indexing.role;
     using global::com.pelvevel.biz.sea.customobjects;
