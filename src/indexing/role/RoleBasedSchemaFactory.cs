@@ -4,7 +4,6 @@ using com.pelvevel.biz.sea.DCubeDataContract;
 
 using DM2ContentIndexingMsg;
 
-using static com.pelvevel.biz.indexing.schema.ContentStoreBaseSchemaAttribute;
 
 namespace com.pelvevel.biz.indexing.role
 {
