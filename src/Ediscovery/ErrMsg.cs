@@ -1,0 +1,10 @@
+namespace com.pelvevel.biz.Ediscovery
+{
+    public static class ErrMsg
+    {
+        public enum ErrorMessages
+        {
+            ErrNotAuthorized
+        }
+    }
+}

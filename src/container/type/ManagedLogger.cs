@@ -1,0 +1,11 @@
+namespace com.pelvevel.biz.container.type
+{
+    public static class ManagedLogger
+    {
+        public enum DebugLevel
+        {
+            ApplicationLvl = 1,
+            ApiLvl = 5
+        }
+    }
+}

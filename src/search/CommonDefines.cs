@@ -1,0 +1,15 @@
+namespace com.pelvevel.biz.search
+{
+    public static class CommonDefines
+    {
+        public enum DataType
+        {
+            DATA_TYPE_FOLDER
+        }
+
+        public enum CI_STATUS_JOB
+        {
+            CONTENTINDEXING_SUCCESS
+        }
+    }
+}
