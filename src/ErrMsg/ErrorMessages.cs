@@ -1,0 +1,7 @@
+namespace ErrMsg
+{
+    public enum ErrorMessages
+    {
+        ErrNotAuthorized = 1
+    }
+}

@@ -1,0 +1,7 @@
+namespace ErrorsMsg
+{
+    public enum CvEDiscoveryException
+    {
+        E_INVALID_PARAMETER = 1
+    }
+}
