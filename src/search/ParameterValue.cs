@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.search
+{
+    public static class ParameterValue
+    {
+        public const string ENGLISH = "english";
+    }
+}
