@@ -1,0 +1,28 @@
+using DM2ContentIndexingMsg;
+using DM2WebDB;
+
+namespace com.pelvevel.biz
+{
+    /// <summary>Users of the management server, as the search messages carry them.</summary>
+    public static class _Login
+    {
+        /// <summary>The user by GUID, else by name; null when neither names a known user.</summary>
+        public static UserInfo GetUserInfoObject(string userName, string userGuid)
+        {
+            int userId = 0;
+            if (!dmSecurity.GetUserInfo(ref userId, ref userGuid, ref userName))
+                return null;
+            return new UserInfo
+            {
+                userName = userName,
+                userGuid = userGuid,
+                smtpAddress = dmSecurity.GetUserEmailFromUserId(userId)
+            };
+        }
+
+        public static string getPasswordByGUID(string userGuid)
+        {
+            return WebDbStore.Value("user", "password", "userGuid", userGuid);
+        }
+    }
+}
