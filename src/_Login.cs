@@ -4,7 +4,7 @@ using DM2WebDB;
 namespace com.pelvevel.biz
 {
     /// <summary>Users of the management server, as the search messages carry them.</summary>
-    public static class _Login
+    public class _Login
     {
         /// <summary>The user by GUID, else by name; null when neither names a known user.</summary>
         public static UserInfo GetUserInfoObject(string userName, string userGuid)

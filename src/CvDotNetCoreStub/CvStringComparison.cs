@@ -1,6 +1,6 @@
 using System;
 
-namespace com.pelvevel.biz.search
+namespace CvDotNetCoreStub
 {
     public static class CvStringComparison
     {
