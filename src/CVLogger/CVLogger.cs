@@ -1,0 +1,9 @@
+namespace CVLogger
+{
+    public static class CVLogger
+    {
+        public class LogLevel : global::CVLogger.LogLevel
+        {
+        }
+    }
+}
