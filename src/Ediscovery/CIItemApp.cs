@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.Ediscovery
+{
+    public enum CIItemApp
+    {
+        CIITEMSTATE_FP_OFFICIAL_RECORD
+    }
+}

@@ -1,0 +1,10 @@
+namespace com.pelvevel.biz.Ediscovery
+{
+    public static class CVCommonPluginClientV1
+    {
+        public enum PluginType
+        {
+            PLUGIN_CTSO
+        }
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.Ediscovery
+{
+    public enum Container_Type
+    {
+        Review_Set_Container
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
+{
+    public enum CECrawlSpecialInfo
+    {
+        preview_only = 1
+    }
+}

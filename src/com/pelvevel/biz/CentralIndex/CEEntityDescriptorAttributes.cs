@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
+{
+    public enum CEEntityDescriptorAttributes
+    {
+        CECE_File
+    }
+}

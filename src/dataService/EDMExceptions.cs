@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.dataService
+{
+    public enum EDMExceptions
+    {
+        GenericError
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.restore
+{
+    public enum DatasourceDataType
+    {
+        ONLINE_DATA
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.sea
+{
+    public enum DMAppType
+    {
+        Exchange
+    }
+}

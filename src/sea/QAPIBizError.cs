@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.sea
+{
+    public enum QAPIBizError
+    {
+        UNKNOWN_ERROR
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.search
+{
+    public enum CIErrno
+    {
+        ENCRYPTED_FILE
+    }
+}

@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.search
+{
+    public enum FilterConstants
+    {
+        ReviewsetID
+    }
+}
