@@ -15,6 +15,11 @@ using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
 using XmlManagedMsg;
+using CVSearchReq = DM2ContentIndexingMsg.CVSearchReq;
+using CheckCredentialReq = DM2ContentIndexingDataContract.CheckCredentialReq;
+using DomainInfo = DM2ContentIndexingMsg.DomainInfo;
+using SiteMode = DM2ContentIndexingDataContract.SiteMode;
+using Tag = DM2ContentIndexingDataContract.Tag;
 
 #endregion
 

@@ -10,6 +10,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
+using CIServer = DM2ContentIndexingMsg.CIServer;
+using SEDSType = DM2ContentIndexingMsg.SEDSType;
 
 namespace com.pelvevel.biz.DM2Audit
 {

@@ -6,6 +6,7 @@ using com.pelvevel.biz.legacy;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
+using GResultItems = DM2ContentIndexingDataContract.GResultItems;
 
 namespace com.pelvevel.biz.DM2Audit
 {

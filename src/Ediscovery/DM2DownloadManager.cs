@@ -26,6 +26,11 @@ using com.pelvevel.biz.sea;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using System.IO;
 using Error = DM2ContentIndexingDataContract.Error;
+using Container = DM2ContentIndexingDataContract.Container;
+using GResultItem = DM2ContentIndexingDataContract.GResultItem;
+using GResultItems = DM2ContentIndexingDataContract.GResultItems;
+using SEDSType = DM2ContentIndexingMsg.SEDSType;
+using SiteMode = DM2ContentIndexingDataContract.SiteMode;
 
 namespace com.pelvevel.biz.Ediscovery
 {

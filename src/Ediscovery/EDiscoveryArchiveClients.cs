@@ -14,6 +14,8 @@ using com.pelvevel.biz.common;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
+using NameValueMap = DM2ContentIndexingMsg.NameValueMap;
+using NameValueMaps = DM2ContentIndexingMsg.NameValueMaps;
 
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -45,6 +45,7 @@ using BaseDataProvider = com.pelvevel.biz.com.pelvevel.biz.sea.BaseDataProvider;
 
 namespace com.pelvevel.biz.Ediscovery
 {
+    using Constants = global::com.pelvevel.biz.sea.cctags.Constants;
     public class EDiscoverySvc : HttpBaseModule
     {
         private DM2WebLib.EvDebugDM2Wrapper _logger = LogUtil.getLogger();

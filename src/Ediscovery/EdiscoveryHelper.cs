@@ -24,6 +24,7 @@ using SitesMsg = CvSiteSearchMsg;
 namespace com.pelvevel.biz.Ediscovery
 {
     using static DM2WebLib.EdiscInventory;
+    using GenericResp = AppMsg.GenericResp;
     public partial class EdiscoveryHelper : http.HttpBaseModule
     {
         public const string EDiscoveryGlobal = "EDiscoveryGlobal";

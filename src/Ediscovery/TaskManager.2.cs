@@ -14,6 +14,9 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Threading.Tasks;
+using DM2EntityType = DM2ContentIndexingDataContract.DM2EntityType;
+using GenericResp = DM2ContentIndexingDataContract.GenericResp;
+using SEDSType = DM2ContentIndexingMsg.SEDSType;
 
 namespace com.pelvevel.biz.Ediscovery
 {

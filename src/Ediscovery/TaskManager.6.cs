@@ -39,6 +39,7 @@ namespace com.pelvevel.biz.Ediscovery
     using System.Text;
     using System.Threading.Tasks;
     using System.Xml.Serialization;
+    using SEDSType = DM2ContentIndexingMsg.SEDSType;
 
     public partial class TaskManager
     {

@@ -22,6 +22,8 @@ using static com.pelvevel.biz.sea.DCubeSearch;
 using System.IO;
 using static com.pelvevel.biz.sea.SEACommonUtils;
 using DM2WebLib.UnManagedWrappers;
+using GResultItem = DM2ContentIndexingDataContract.GResultItem;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.Ediscovery
 {

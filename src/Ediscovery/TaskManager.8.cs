@@ -26,6 +26,8 @@ using Pelvevel.Utils;
 using Newtonsoft.Json;
 using System.Net;
 using com.pelvevel.biz.ediscovery;
+using CIServer = DM2ContentIndexingMsg.CIServer;
+using GResultItem = DM2ContentIndexingDataContract.GResultItem;
 
 namespace com.pelvevel.biz.Ediscovery
 {

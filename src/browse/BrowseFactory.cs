@@ -8,6 +8,7 @@ using DM2WebDB;
 using com.pelvevel.biz.browse;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.common.ic;
+using UserInfo = DM2ContentIndexingMsg.UserInfo;
 
 namespace com.pelvevel.biz.browse
 {

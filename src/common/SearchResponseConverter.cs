@@ -6,6 +6,7 @@ using databrowseMsg;
 using com.pelvevel.biz.legacy;
 using DM2WebLib;
 using IdxMetadataMsg;
+using BrowseData = databrowseMsg.BrowseData;
 
 namespace com.pelvevel.biz.common
 {

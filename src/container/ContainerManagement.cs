@@ -13,6 +13,12 @@ using com.pelvevel.biz.converter;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 using com.pelvevel.biz.report;
+using CVSearchReq = DM2ContentIndexingDataContract.CVSearchReq;
+using CVSearchResp = DM2ContentIndexingDataContract.CVSearchResp;
+using DM2EntityType = DM2ContentIndexingDataContract.DM2EntityType;
+using GenericResp = DM2ContentIndexingDataContract.GenericResp;
+using GetContainersResp = DM2ContentIndexingDataContract.GetContainersResp;
+using SiteMode = DM2ContentIndexingDataContract.SiteMode;
 
 namespace com.pelvevel.biz.container
 {

@@ -5,6 +5,10 @@ using System.Collections.Generic;
 using com.pelvevel.biz.container;
 using com.pelvevel.biz.search;
 using DM2ContentIndexingDataContract;
+using Container = DM2ContentIndexingDataContract.Container;
+using DM2EntityType = DM2ContentIndexingDataContract.DM2EntityType;
+using Error = DM2ContentIndexingMsg.Error;
+using GetContainersResp = DM2ContentIndexingDataContract.GetContainersResp;
 
 namespace com.pelvevel.biz.dataService
 {

@@ -19,6 +19,7 @@ using DM2WebLib;
 using DM2WebLib.UnManagedWrappers;
 using DM2WebLib.Utils;
 using UsageDataMsg;
+using GenericResp = AppMsg.GenericResp;
 
 namespace com.pelvevel.biz.downloadCenter
 {

@@ -19,6 +19,7 @@ using TMMsgDataContract;
 using CVGuiMsg;
 using JobManagerMsg;
 using JobManagerDataContract;
+using Error = DM2ContentIndexingDataContract.Error;
 
 namespace com.pelvevel.biz.jobStatus
 {

@@ -14,6 +14,10 @@ using DM2WebDB;
 using CvEntitiesMsg;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.security;
+using CIServer = DM2ContentIndexingDataContract.CIServer;
+using Container = DM2ContentIndexingDataContract.Container;
+using GResultItems = DM2ContentIndexingDataContract.GResultItems;
+using SiteMode = DM2ContentIndexingDataContract.SiteMode;
 
 namespace com.pelvevel.biz.restore
 {

@@ -10,6 +10,9 @@ using System.Threading;
 using static com.pelvevel.biz.common.utils;
 using static com.pelvevel.biz.dataService.CIServerImpl;
 using static com.pelvevel.biz.legacy.GlobalInitializer;
+using CIServer = DM2ContentIndexingMsg.CIServer;
+using CVSearchReq = DM2ContentIndexingMsg.CVSearchReq;
+using CVSearchResp = DM2ContentIndexingDataContract.CVSearchResp;
 
 namespace com.pelvevel.biz.restore
 {

@@ -31,6 +31,13 @@ using InsertPowerRstCommCellInfo = CVGuiDataContract.InsertPowerRstCommCellInfo;
 using ErrorInfo = CVGuiDataContract.ErrorInfo;
 using Error = DM2ContentIndexingDataContract.Error;
 using UserInfo = DM2ContentIndexingDataContract.UserInfo;
+using CVSearchResp = DM2ContentIndexingMsg.CVSearchResp;
+using CommonDataItem = DM2ContentIndexingDataContract.CommonDataItem;
+using Container = DM2ContentIndexingDataContract.Container;
+using GResultItem = DM2ContentIndexingDataContract.GResultItem;
+using GResultItems = DM2ContentIndexingDataContract.GResultItems;
+using NameValueMap = DM2ContentIndexingDataContract.NameValueMap;
+using NameValueMaps = DM2ContentIndexingDataContract.NameValueMaps;
 
 namespace com.pelvevel.biz.restore
 {

@@ -10,7 +10,9 @@ using DM2WebDB = CVDM2WebDB;
 using CvEntityMgrMsg = CvEntitiesMsg;
 
 namespace com.pelvevel.biz.sea
-{/// <summary>
+{
+    using DM2WebDB = global::DM2WebDB;
+ /// <summary>
  /// this is for backedUp datasource
  /// </summary>
     public class BackedUpDatasourceCrawlJobManager : BaseDatasourceCrawlJobManager

@@ -11,6 +11,7 @@ using CvEntityMgrMsg = CvEntitiesMsg;
 
 namespace com.pelvevel.biz.sea
 {
+    using DM2WebDB = global::DM2WebDB;
     /// <summary>
     /// Crawl manager for a datasource tied to a cloud-app subclient kept in the datasource's
     /// subclientid property.

@@ -34,6 +34,7 @@ using DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;
 using Newtonsoft.Json.Linq;
 using commonUtils = com.pelvevel.biz.common.utils;
+using NameValuePair = global::com.pelvevel.biz.sea.DCubeDataContract.NameValuePair;
 
 namespace com.pelvevel.biz.sea
 {

@@ -19,6 +19,7 @@ using System.Threading.Tasks;
 using CVSearch;
 using SEAAuth;
 using DM2WebLib.DM2WebAppBase_Lib;
+using Error = DM2ContentIndexingMsg.Error;
 
 namespace com.pelvevel.biz.sea
 {

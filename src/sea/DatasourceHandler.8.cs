@@ -27,6 +27,7 @@ using com.pelvevel.biz.common;
 using DM2WebDB.sea;
 using JobManagerDataContract;
 using com.pelvevel.biz.sea;
+using Error = DM2ContentIndexingMsg.Error;
 
 namespace com.pelvevel.biz.sea
 {

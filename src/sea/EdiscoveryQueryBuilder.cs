@@ -6,6 +6,7 @@ using static DM2WebLib.DM2Cache.CacheImpl;
 using DM2WebLib;
 using Pelvevel.InfoRetrieval;
 using Newtonsoft.Json.Linq;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.sea
 {

@@ -16,6 +16,7 @@ using XmlManagedMsg;
 using AppMsg;
 using static CvEntitiesMsg.ClientEntity;
 using TMMsgMsg;
+using GenericResp = AppMsg.GenericResp;
 
 namespace com.pelvevel.biz.sea
 {

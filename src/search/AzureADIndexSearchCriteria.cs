@@ -14,6 +14,7 @@ using DM2ContentIndexingMsg;
 using DM2BusinessContentIndexingMsg;
 using DM2WebLib.Utils;
 using DM2WebLib.CustomGen;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 namespace com.pelvevel.biz.search
 {
     /// <summary>

@@ -11,6 +11,7 @@ using Constants = com.pelvevel.biz.search.ContentIndexConstants;
 namespace com.pelvevel.biz.search
 {
 	using GlobalInitializer = global::com.pelvevel.biz.legacy.GlobalInitializer;
+	using Constants = global::com.pelvevel.biz.search.ContentIndexConstants;
 
 	public partial class CentralIndexSearchCriteria : SolrBaseSearchCriteria
     {

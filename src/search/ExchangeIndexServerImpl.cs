@@ -21,6 +21,7 @@ using CVGlobalLoggerDomainStandard;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
 using com.pelvevel.biz.common;
+using SubclientDataSourceInfo = DM2WebDB.SubclientDataSourceInfo;
 
 namespace com.pelvevel.biz.search
 {

@@ -8,6 +8,7 @@ using Pelvevel.InfoRetrieval;
 using Pelvevel.Utils;
 using com.pelvevel.biz.search.federation;
 using IRBooleanOperator = Pelvevel.InfoRetrieval.IRBooleanOperator;
+using ValueDataType = Pelvevel.InfoRetrieval.ValueDataType;
 
 namespace com.pelvevel.biz.search
 {

@@ -21,6 +21,7 @@ using System.Text;
 using static Pelvevel.InfoRetrieval.Constants;
 
 using XmlManagedMsg;
+using SubclientDataSourceInfo = DM2WebDB.SubclientDataSourceInfo;
 
 namespace com.pelvevel.biz.search
 {

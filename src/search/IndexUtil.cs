@@ -22,6 +22,7 @@ using CVSearchFilter = DM2ContentIndexingMsg.CVSearchFilter;
 using FieldValue = DM2ContentIndexingMsg.FieldValue;
 using Value = DM2ContentIndexingMsg.Value;
 using DMItemInfo = DM2ContentIndexingMsg.DMItemInfo;
+using PreviewFields = DM2ContentIndexingMsg.PreviewFields;
 
 namespace com.pelvevel.biz.search
 {

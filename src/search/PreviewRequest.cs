@@ -7,6 +7,10 @@ using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
 using System.Data;
+using CIServer = DM2ContentIndexingMsg.CIServer;
+using CVSearchFilter = DM2ContentIndexingMsg.CVSearchFilter;
+using FieldValue = DM2ContentIndexingMsg.FieldValue;
+using PreviewFields = DM2ContentIndexingMsg.PreviewFields;
 
 /// <summary> 
 /// This class holds preview request information 

@@ -24,6 +24,7 @@ using UserInfo = DM2ContentIndexingMsg.UserInfo;
 using SearchAndUpdateReq = DM2ContentIndexingMsg.SearchAndUpdateReq;
 using ContentIndexingDataAccessLayer;
 using ContentIndexingDataAccessLayer.querystructure;
+using GenericResp = AppMsg.GenericResp;
 
 namespace com.pelvevel.biz.search
 {

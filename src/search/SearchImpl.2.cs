@@ -24,6 +24,7 @@ using Pelvevel.Utils;
 using AppMsg;
 using NameValueMap = AppMsg.NameValueMap;
 using NameValueMaps = AppMsg.NameValueMaps;
+using GenericResp = AppMsg.GenericResp;
 
 namespace com.pelvevel.biz.search
 {

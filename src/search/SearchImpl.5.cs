@@ -19,6 +19,7 @@ using MediaAgentDataManager;
 using System.Web;
 using CVInfoRetrieval.CIWrapper.Solr.Solr1_3;
 using com.pelvevel.biz.algorithms;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.search
 {

@@ -17,6 +17,18 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using com.pelvevel.biz.queryanalyzer;
 using com.pelvevel.biz.search;
+using CVGalaxySecurityGroup = DM2ContentIndexingMsg.CVGalaxySecurityGroup;
+using CVSearchGroup = DM2ContentIndexingMsg.CVSearchGroup;
+using CVSearchReq = DM2ContentIndexingMsg.CVSearchReq;
+using CVSimpleSearchResp = DM2ContentIndexingMsg.CVSimpleSearchResp;
+using CommonDataItem = DM2ContentIndexingMsg.CommonDataItem;
+using CvAdvancedSearchGroup = DM2ContentIndexingMsg.CvAdvancedSearchGroup;
+using FieldValue = DM2ContentIndexingMsg.FieldValue;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
+using SearchParameters = DM2ContentIndexingMsg.SearchParameters;
+using SearchProcessingInfo = DM2ContentIndexingMsg.SearchProcessingInfo;
+using SiteMode = DM2ContentIndexingMsg.SiteMode;
+using Value = DM2ContentIndexingMsg.Value;
 
 namespace com.pelvevel.biz.search
 {

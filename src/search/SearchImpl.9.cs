@@ -22,6 +22,8 @@ using DC = DM2ContentIndexingDataContract;
 
 using static com.pelvevel.biz.common.AnalyticsEngineImpl;
 using static com.pelvevel.biz.common.utils;
+using NameValueMap = DM2ContentIndexingMsg.NameValueMap;
+using UserInfo = DM2ContentIndexingMsg.UserInfo;
 
 namespace com.pelvevel.biz.search
 {

@@ -20,6 +20,8 @@ using System.Security.Cryptography.X509Certificates;
 
 
 using WebscUtils;
+using GenericResp = AppMsg.GenericResp;
+using UserInfo = DM2ContentIndexingMsg.UserInfo;
 
 namespace com.pelvevel.biz.search
 {

@@ -14,6 +14,7 @@ using System.Collections.Concurrent;
 
 namespace com.pelvevel.biz.search
 {
+    using Constants = global::com.pelvevel.biz.common.Constants;
     public class SearchWrapper
     {
         private CVSearchResp searchResponse;

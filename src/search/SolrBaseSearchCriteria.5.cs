@@ -14,6 +14,7 @@ using DbAccess;
 
 using static Pelvevel.InfoRetrieval.Constants;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.search
 {

@@ -24,6 +24,14 @@ using com.pelvevel.biz.legacy;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using com.pelvevel.biz.container.type;
+using BrowseData = DM2ContentIndexingMsg.BrowseData;
+using CIServer = DM2ContentIndexingMsg.CIServer;
+using CVSearchResp = DM2ContentIndexingMsg.CVSearchResp;
+using Error = DM2ContentIndexingMsg.Error;
+using SearchParameters = DM2ContentIndexingMsg.SearchParameters;
+using SearchQuery = DM2ContentIndexingDataContract.SearchQuery;
+using SearchType = DM2ContentIndexingMsg.SearchType;
+using SiteMode = DM2ContentIndexingMsg.SiteMode;
 
 #endregion Using Directives
 

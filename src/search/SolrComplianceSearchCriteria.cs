@@ -16,6 +16,11 @@ using com.pelvevel.biz.legacy;
 using QSDKApiCsWrapper;
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.com.pelvevel.biz.helper.discovery;
+using CommonDataItem = DM2ContentIndexingMsg.CommonDataItem;
+using DomainInfo = DM2ContentIndexingMsg.DomainInfo;
+using FieldValue = DM2ContentIndexingMsg.FieldValue;
+using SEDSType = DM2ContentIndexingMsg.SEDSType;
+using UserInfo = DM2ContentIndexingMsg.UserInfo;
 
 namespace com.pelvevel.biz.search
 {

@@ -16,6 +16,18 @@ using DM2WebLib;
 using databrowseMsg;
 using Newtonsoft.Json;
 using CVSearchReq = DM2ContentIndexingMsg.CVSearchReq;
+using CIServer = DM2ContentIndexingMsg.CIServer;
+using CVSearchFilter = DM2ContentIndexingMsg.CVSearchFilter;
+using CVSearchGroup = DM2ContentIndexingMsg.CVSearchGroup;
+using CVSearchResp = DM2ContentIndexingMsg.CVSearchResp;
+using Container = DM2ContentIndexingDataContract.Container;
+using CvAdvancedSearchGroup = DM2ContentIndexingMsg.CvAdvancedSearchGroup;
+using Error = DM2ContentIndexingMsg.Error;
+using FacetRequests = DM2ContentIndexingDataContract.FacetRequests;
+using FieldValue = DM2ContentIndexingMsg.FieldValue;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
+using SearchType = DM2ContentIndexingMsg.SearchType;
+using Value = DM2ContentIndexingMsg.Value;
 
 namespace com.pelvevel.biz.search
 {

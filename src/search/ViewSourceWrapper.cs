@@ -17,6 +17,7 @@ using Pelvevel.InfoRetrieval;
 using com.pelvevel.biz.security;
 using System.Collections.Generic;
 using DM2WebLib.Utils;
+using PreviewFields = DM2ContentIndexingMsg.PreviewFields;
 
 namespace com.pelvevel.biz.search
 {

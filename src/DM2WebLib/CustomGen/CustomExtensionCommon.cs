@@ -5,6 +5,7 @@ using System.Linq;
 using DM2ContentIndexingMsg;
 using DM2WebLib.Utils;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace DM2WebLib.CustomGen
 {

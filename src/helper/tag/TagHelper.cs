@@ -30,6 +30,11 @@ using System.Resources;
 using com.pelvevel.biz.legacy.guimsg;
 using com.pelvevel.biz.extensions;
 using com.pelvevel.biz.common;
+using ContainerTags = DM2ContentIndexingMsg.ContainerTags;
+using DM2EntityType = DM2ContentIndexingDataContract.DM2EntityType;
+using Error = DM2ContentIndexingMsg.Error;
+using GetTagsResp = DM2ContentIndexingMsg.GetTagsResp;
+using Tag = DM2ContentIndexingMsg.Tag;
 
 namespace com.pelvevel.biz.helper.tag
 {

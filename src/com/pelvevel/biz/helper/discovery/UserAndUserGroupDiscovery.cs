@@ -10,6 +10,8 @@ using com.pelvevel.biz.common;
 using DM2WebLib.DM2Cache;
 using com.pelvevel.biz.legacy;
 using pelvevel.utils;
+using DomainInfo = DM2ContentIndexingDataContract.DomainInfo;
+using Error = DM2ContentIndexingDataContract.Error;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.helper.discovery
 {

@@ -8,6 +8,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.export.format.edrm11
     using DM2ContentIndexingMsg;
     using DM2WebLib;
     using DM2Cache = DM2WebLib.DM2Cache;
+    using ClientItem = DM2ContentIndexingMsg.ClientItem;
     /// <summary>
     /// An id and name pair serialized as XML attributes. For client items, the name is looked up
     /// from the client list.
