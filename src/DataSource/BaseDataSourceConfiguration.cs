@@ -21,7 +21,7 @@ using DM2WebLib.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using XmlManagedMsg;
-using NameValuePair = global::com.pelvevel.biz.indexing.datacontract.NameValuePair;
+using NameValuePair = com.pelvevel.biz.indexing.datacontract.NameValuePair;
 
 namespace com.pelvevel.biz.DataSource
 {

@@ -14,7 +14,7 @@ using DM2ContentIndexingMsg;
 using DM2WebLib;
 using static DM2WebLib.HttpUtil;
 using DM2WebLib.Utils;
-using NameValuePair = global::com.pelvevel.biz.indexing.datacontract.NameValuePair;
+using NameValuePair = com.pelvevel.biz.indexing.datacontract.NameValuePair;
 
 
 

@@ -22,12 +22,12 @@ using com.pelvevel.biz.common;
 using ICSharpCode.SharpZipLib.Zip;
 using CVSearchReq = DM2ContentIndexingDataContract.CVSearchReq;
 using CVSearchResp = DM2ContentIndexingDataContract.CVSearchResp;
-using Container = global::com.pelvevel.biz.container.core.Container;
+using Container = com.pelvevel.biz.container.core.Container;
 using ContainerTags = DM2ContentIndexingMsg.ContainerTags;
 using GResultItem = DM2ContentIndexingDataContract.GResultItem;
 using GResultItems = DM2ContentIndexingDataContract.GResultItems;
 using GetTagsResp = DM2ContentIndexingMsg.GetTagsResp;
-using PagingData = global::com.pelvevel.biz.export.format.edrm11.PagingData;
+using PagingData = com.pelvevel.biz.export.format.edrm11.PagingData;
 using Tag = DM2ContentIndexingMsg.Tag;
 
 namespace com.pelvevel.biz.export

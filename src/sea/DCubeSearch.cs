@@ -34,7 +34,7 @@ using DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;
 using Newtonsoft.Json.Linq;
 using commonUtils = com.pelvevel.biz.common.utils;
-using NameValuePair = global::com.pelvevel.biz.sea.DCubeDataContract.NameValuePair;
+using NameValuePair = com.pelvevel.biz.sea.DCubeDataContract.NameValuePair;
 
 namespace com.pelvevel.biz.sea
 {

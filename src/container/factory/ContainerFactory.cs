@@ -1,7 +1,7 @@
 using com.pelvevel.biz.container.core;
 using com.pelvevel.biz.container.type;
 using DM2ContentIndexingDataContract;
-using LegalHold = global::com.pelvevel.biz.container.type.LegalHold;
+using LegalHold = com.pelvevel.biz.container.type.LegalHold;
 namespace com.pelvevel.biz.container.factory
 {
    /// <summary>
