@@ -15,6 +15,10 @@ using CvEntitiesMsg;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.security;
 using CloudServerType = AppMsg.CloudServerType;
+using CIServer = DM2ContentIndexingDataContract.CIServer;
+using Container = DM2ContentIndexingDataContract.Container;
+using GResultItems = DM2ContentIndexingDataContract.GResultItems;
+using SiteMode = DM2ContentIndexingDataContract.SiteMode;
 
 namespace com.pelvevel.biz.restore
 {
