@@ -1141,7 +1141,25 @@ namespace Pelvevel.InfoRetrieval
                 item.filePath = (string)doc["CI_URL"];
                 response.searchResult.resultItem.Add(item);
             }
+            if (answer["facet_counts"]?["facet_fields"] is JObject facetFields)
+            {
+                response.facetResults = new SearchFacetResults { facetResult = facetFields.Properties().Select(ToFacet).ToList() };
+            }
             return response;
+        }
+
+        /// <summary>
+        /// A facet field's answer (value, count, value, count, ...) as a facet with one string parameter per value.
+        /// </summary>
+        private static databrowseMsg.FacetInfo ToFacet(JProperty field)
+        {
+            JArray pairs = field.Value as JArray ?? new JArray();
+            List<databrowseMsg.StringParameter> values = new List<databrowseMsg.StringParameter>();
+            for (int i = 0; i + 1 < pairs.Count; i += 2)
+            {
+                values.Add(new databrowseMsg.StringParameter { name = (string)pairs[i], count = (int)pairs[i + 1] });
+            }
+            return new databrowseMsg.FacetInfo { name = field.Name, count = values.Count, stringParameter = values };
         }
 
         #endregion
