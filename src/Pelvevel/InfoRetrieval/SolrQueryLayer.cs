@@ -891,12 +891,15 @@ namespace Pelvevel.InfoRetrieval
         }
 
         /// <summary>
-        /// Sends an update: XML and delete commands as they are, JSON commands as documents to add
-        /// or, where a command has a query, as atomic changes of every document the query matches.
+        /// Sends an update to the handler the parameters name (else /update): XML and delete commands
+        /// as they are, JSON commands as documents to add or, where a command has a query, as atomic
+        /// changes of every document the query matches.
         /// </summary>
         private int PostUpdate(HostInfo host, string updateString, Dictionary<string, string> parameters)
         {
-            string url = host.BaseUrl + "/update?wt=json" + UpdateParameters(parameters);
+            string handlerKey = Constants.EdgeExtendedParams.eEdgeParamStringHandlerName.ToString();
+            string handler = parameters != null && parameters.TryGetValue(handlerKey, out string named) && !String.IsNullOrEmpty(named) ? named : "/update";
+            string url = host.BaseUrl + handler + "?wt=json" + UpdateParameters(parameters?.Where(p => p.Key != handlerKey));
             string body = (updateString ?? String.Empty).Trim();
             if (body.StartsWith("<") || body.StartsWith("{"))
             {
@@ -945,10 +948,10 @@ namespace Pelvevel.InfoRetrieval
             return (docs ?? new JArray()).OfType<JObject>().Select(d => d.Property("id") ?? d.Property(PrimaryKeys[0])).Where(k => k != null).Select(k => new JProperty(k.Name, k.Value)).ToList();
         }
 
-        private static string UpdateParameters(Dictionary<string, string> parameters)
+        private static string UpdateParameters(IEnumerable<KeyValuePair<string, string>> parameters)
         {
             StringBuilder query = new StringBuilder();
-            foreach (KeyValuePair<string, string> parameter in parameters ?? new Dictionary<string, string>())
+            foreach (KeyValuePair<string, string> parameter in parameters ?? Enumerable.Empty<KeyValuePair<string, string>>())
             {
                 string name = parameter.Key.Equals("COMMIT", StringComparison.OrdinalIgnoreCase) ? "commit" : parameter.Key;
                 string value = name == "commit" ? parameter.Value?.ToLowerInvariant() : parameter.Value;
