@@ -4,7 +4,7 @@ namespace AppMsg
     {
         public string EncodeWrapper()
         {
-            return DM2WebLib.XMLEncoder.encode(this);
+            return XmlManagedMsg.XMLEncoder.encode(this);
         }
     }
 }

@@ -23,11 +23,6 @@ namespace DM2WebLib
             return getProp(item == null ? null : item.customProperties, name, defaultValue);
         }
 
-        public static string getProp(AppMsg.CVCentralIndexItem item, AppMsg.MetaDataComponents name, string defaultValue = null)
-        {
-            return getProp(item, name.ToString(), defaultValue);
-        }
-
         private static List<AppMsg.NameValueMap> Properties(AppMsg.CVCentralIndexItem item)
         {
             if (item.customProperties == null)
@@ -43,11 +38,6 @@ namespace DM2WebLib
             if (replace)
                 clearProp(item, name);
             Properties(item).Add(new AppMsg.NameValueMap { name = name, value = value });
-        }
-
-        public static void addProp(AppMsg.CVCentralIndexItem item, AppMsg.MetaDataComponents name, string value, bool replace = true)
-        {
-            addProp(item, name.ToString(), value, replace);
         }
 
         public static void setProp(AppMsg.CVCentralIndexItem item, string name, string value)
