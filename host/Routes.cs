@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using com.pelvevel.biz.AddressBook;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.objectServer;
+using com.pelvevel.biz.Routing;
 using com.pelvevel.biz.webreports;
 
 namespace com.pelvevel.biz.host
@@ -18,6 +19,7 @@ namespace com.pelvevel.biz.host
             { "/NameSuggestion/GetSuggestion", Route.Of<GetSuggestionRequest>((c, r) => new NameSuggestion().GetSuggestion(r.name, r.offset, r.pageSize)) },
             { "/ObjectServer/GetObjectServers", Route.Of<GetObjectServersRequest>((c, r) => new ObjectServer().GetObjectServers(c.User.userGuid, r.serviceType)) },
             { "/WebReports/WebReports_GenericHandler", Route.Of<GenericHandlerRequest>((c, r) => new WebReports().WebReports_GenericHandler(r.request, c.User.userId, r.requestType)) },
+            { "/MessageRouter/RouteMessage", Route.Of<RouteMessageRequest>((c, r) => MessageRouter.RouteMessage(r.contextId, r.actionId, r.methodArgs)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

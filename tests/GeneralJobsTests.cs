@@ -57,6 +57,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void MessageRouterCallsTheMethodItsMapNames()
+        {
+            const string args = "<methodArgs xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\" xmlns:xsd=\"http://www.w3.org/2001/XMLSchema\">"
+                + "<anyType xsi:type=\"xsd:string\">adm</anyType><anyType xsi:type=\"xsd:int\">0</anyType><anyType xsi:type=\"xsd:int\">5</anyType></methodArgs>";
+            string routed = TestHost.Post("/MessageRouter/RouteMessage",
+                "<RouteMessageRequest><contextId>AddressBook</contextId><actionId>GetSuggestion</actionId>" + args + "</RouteMessageRequest>");
+            Assert.Contains("<string>admin</string>", routed);
+            Assert.Contains("Unable to find appropriate message map", TestHost.Send("/MessageRouter/RouteMessage", TestHost.Admin,
+                "<RouteMessageRequest><contextId>AddressBook</contextId><actionId>NoSuchAction</actionId>" + args + "</RouteMessageRequest>").Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
         public void ObjectServersFoldRowsIntoClientsAppTypesAndSubclients()
         {
             WebDbStore.Insert("objectServer", "serviceType", "9", "ccn", "1", "id", "4", "name", "fileserver1", "clientHostName", "127.0.0.1", "appTypeId", "29", "suid", "11", "subName", "docs", "content", "/data/docs");
