@@ -222,7 +222,7 @@ namespace DM2WebLib
 
         public static string GetContentPreviewServiceURL(ExtractorServiceCallMode mode)
         {
-            return GetSetting("ContentPreviewServiceURL", "http://localhost:22000/extractor").TrimEnd('/') + "/" + mode;
+            return GetSetting("ContentPreviewServiceURL", "http://127.0.0.1:" + GetSetting("IndexServerPort", "20000")).TrimEnd('/') + "/genPreview/" + mode;
         }
 
         public static string getGalaxyHomeDir()

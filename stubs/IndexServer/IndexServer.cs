@@ -25,6 +25,7 @@ namespace IndexServerStandIn
         public readonly int Port;
         private readonly HttpListener listener = new HttpListener();
         private readonly ConcurrentDictionary<string, SolrCore> cores = new ConcurrentDictionary<string, SolrCore>(StringComparer.OrdinalIgnoreCase);
+        private readonly ConcurrentDictionary<string, List<JObject>> queues = new ConcurrentDictionary<string, List<JObject>>(StringComparer.OrdinalIgnoreCase);
 
         public IndexServer(int port)
         {
@@ -81,20 +82,25 @@ namespace IndexServerStandIn
                 List<string> segments = http.Request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToList();
                 while (segments.Count > 0 && segments[0].Equals("solr", StringComparison.OrdinalIgnoreCase))
                     segments.RemoveAt(0);
-                string wt = query["wt"] ?? "json";
-                JObject result = Handle(segments, query, content, ref status);
-                if (wt == "xml")
-                {
-                    contentType = "application/xml";
-                    body = ToXml(result);
-                }
-                else if (wt == "csv" && result["response"] != null)
-                {
-                    contentType = "text/csv";
-                    body = ToCsv(result, query["csv.header"] != "false");
-                }
+                if (segments.Count == 2 && segments[0] == "messagequeue")
+                    body = MessageQueue(segments[1], query["queueName"] ?? string.Empty, content);
                 else
-                    body = result.ToString(Newtonsoft.Json.Formatting.None);
+                {
+                    string wt = query["wt"] ?? "json";
+                    JObject result = Handle(segments, query, content, ref status);
+                    if (wt == "xml")
+                    {
+                        contentType = "application/xml";
+                        body = ToXml(result);
+                    }
+                    else if (wt == "csv" && result["response"] != null)
+                    {
+                        contentType = "text/csv";
+                        body = ToCsv(result, query["csv.header"] != "false");
+                    }
+                    else
+                        body = result.ToString(Newtonsoft.Json.Formatting.None);
+                }
             }
             catch (Exception e)
             {
@@ -117,6 +123,44 @@ namespace IndexServerStandIn
             catch (HttpListenerException)
             {
                 // the caller went away
+            }
+        }
+
+        /// <summary>
+        /// The preview service's message queue: Add, Update, GetMessage, Dequeue take a message
+        /// {"key","status","body"} and answer its key (GetMessage its body); GetMessages lists the
+        /// queue's messages as JSON strings. A key that is not queued answers nothing.
+        /// </summary>
+        private string MessageQueue(string operation, string queueName, string content)
+        {
+            List<JObject> queue = queues.GetOrAdd(queueName, n => new List<JObject>());
+            lock (queue)
+            {
+                if (operation == "GetMessages")
+                    return new JArray(queue.Select(m => m.ToString(Newtonsoft.Json.Formatting.None))).ToString(Newtonsoft.Json.Formatting.None);
+                JObject message = JObject.Parse(content);
+                string key = (string)message["key"];
+                JObject queued = queue.FirstOrDefault(m => (string)m["key"] == key);
+                switch (operation)
+                {
+                    case "Add":
+                        if (queued != null)
+                            queue.Remove(queued);
+                        queue.Add(message);
+                        return key;
+                    case "Update":
+                        if (queued == null)
+                            return string.Empty;
+                        queued["status"] = message["status"];
+                        if (!string.IsNullOrEmpty((string)message["body"]))
+                            queued["body"] = message["body"];
+                        return key;
+                    case "GetMessage":
+                        return queued == null ? string.Empty : (string)queued["body"];
+                    case "Dequeue":
+                        return queued != null && queue.Remove(queued) ? key : string.Empty;
+                }
+                throw new InvalidOperationException("No queue operation " + operation);
             }
         }
 
