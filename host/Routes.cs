@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using com.pelvevel.biz.AddressBook;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.objectServer;
+using com.pelvevel.biz.queue;
 using com.pelvevel.biz.Routing;
 using com.pelvevel.biz.webreports;
 
@@ -20,6 +21,13 @@ namespace com.pelvevel.biz.host
             { "/ObjectServer/GetObjectServers", Route.Of<GetObjectServersRequest>((c, r) => new ObjectServer().GetObjectServers(c.User.userGuid, r.serviceType)) },
             { "/WebReports/WebReports_GenericHandler", Route.Of<GenericHandlerRequest>((c, r) => new WebReports().WebReports_GenericHandler(r.request, c.User.userId, r.requestType)) },
             { "/MessageRouter/RouteMessage", Route.Of<RouteMessageRequest>((c, r) => MessageRouter.RouteMessage(r.contextId, r.actionId, r.methodArgs)) },
+            { "/ActiveMQHandler/AddToQueue", Route.Of<QueueMessageRequest>((c, r) => new ActiveMQHandler().AddToQueue(r.queueName, r.id)) },
+            { "/ActiveMQHandler/Add", Route.Of<QueueMessageRequest>((c, r) => new ActiveMQHandler().Add(r.queueName, r.message)) },
+            { "/ActiveMQHandler/Update", Route.Of<QueueMessageRequest>((c, r) => new ActiveMQHandler().Update(r.queueName, r.status, r.message)) },
+            { "/ActiveMQHandler/AddMessage", Route.Of<QueueMessageRequest>((c, r) => new ActiveMQHandler().AddMessage(r.queueName, r.id, r.message)) },
+            { "/ActiveMQHandler/GetMessage", Route.Of<QueueMessageRequest>((c, r) => new ActiveMQHandler().GetMessage(r.queueName, r.id)) },
+            { "/ActiveMQHandler/GetMessages", Route.Of<QueueMessageRequest>((c, r) => new ActiveMQHandler().GetMessages(r.queueName)) },
+            { "/ActiveMQHandler/DeleteMessage", Route.Of<QueueMessageRequest>((c, r) => new ActiveMQHandler().DeleteMessage(r.queueName, r.id)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

@@ -69,6 +69,19 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void QueueKeepsMessagesUntilTheyAreDeleted()
+        {
+            const string q = "<QueueMessageRequest><queueName>ciq</queueName><id>{0}</id><message>{1}</message></QueueMessageRequest>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/ActiveMQHandler/AddMessage", string.Format(q, "k1", "first")));
+            TestHost.Post("/ActiveMQHandler/AddMessage", string.Format(q, "k2", "second"));
+            Assert.Equal("<string>first</string>", TestHost.Post("/ActiveMQHandler/GetMessage", string.Format(q, "k1", "")));
+            Assert.Equal("<ArrayOfString><string>first</string><string>second</string></ArrayOfString>", TestHost.Post("/ActiveMQHandler/GetMessages", string.Format(q, "", "")));
+            TestHost.Post("/ActiveMQHandler/DeleteMessage", string.Format(q, "k1", ""));
+            Assert.Equal("<ArrayOfString><string>second</string></ArrayOfString>", TestHost.Post("/ActiveMQHandler/GetMessages", string.Format(q, "", "")));
+            Assert.Contains("<errorCode>", TestHost.Post("/ActiveMQHandler/DeleteMessage", string.Format(q, "k1", "")));
+        }
+
+        [Fact]
         public void ObjectServersFoldRowsIntoClientsAppTypesAndSubclients()
         {
             WebDbStore.Insert("objectServer", "serviceType", "9", "ccn", "1", "id", "4", "name", "fileserver1", "clientHostName", "127.0.0.1", "appTypeId", "29", "suid", "11", "subName", "docs", "content", "/data/docs");
