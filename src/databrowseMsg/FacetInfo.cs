@@ -8,6 +8,8 @@ namespace databrowseMsg
         public FacetIdentity identity;
         public int count, offset;
         public List<StringParameter> stringParameter;
+        public List<DateParameter> dateParameter;
+        public List<RangeParameter> rangeParameter;
         public FacetInfoAdvOptions advOptions;
     }
 }

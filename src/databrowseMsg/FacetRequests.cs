@@ -5,5 +5,6 @@ namespace databrowseMsg
     public class FacetRequests
     {
         public List<FacetInfo> facetRequest;
+        public List<StatsInfo> statsRequest;
     }
 }

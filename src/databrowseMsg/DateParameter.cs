@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public class DateParameter
+    {
+        public bool selected;
+        public long startUnixDate, endUnixDate;
+    }
+}

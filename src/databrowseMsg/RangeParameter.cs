@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public class RangeParameter
+    {
+        public bool selected;
+        public long start, end;
+    }
+}
