@@ -3,7 +3,7 @@ namespace CvEntitiesMsg
     public class BackupSetEntity
     {
         public EntityType _type_;
-        public int backupsetId, clientId, applicationId;
+        public int backupsetId, clientId, applicationId, instanceId;
         public string backupsetName;
     }
 }

@@ -4,6 +4,6 @@ namespace CvEntitiesMsg
     {
         public EntityType _type_;
         public int subclientId, clientId, applicationId, backupsetId, instanceId;
-        public string clientName, subclientName;
+        public string clientName, subclientName, backupsetName;
     }
 }

@@ -4,5 +4,6 @@ namespace CvEntitiesMsg
     {
         public EntityType _type_;
         public int userGroupId;
+        public string userGroupName;
     }
 }

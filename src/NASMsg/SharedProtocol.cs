@@ -1,9 +1,12 @@
 namespace NASMsg
 {
-    public enum SharedProtocol
+    /// <summary>
+    /// Share protocols of a browse request; the request carries them as text.
+    /// </summary>
+    public static class SharedProtocol
     {
-        SHARED_PROTOCOL_NONE = 0,
-        SHARED_PROTOCOL_CIFS = 1,
-        SHARED_PROTOCOL_NFS = 2
+        public const string SHARED_PROTOCOL_NONE = "SHARED_PROTOCOL_NONE";
+        public const string SHARED_PROTOCOL_CIFS = "SHARED_PROTOCOL_CIFS";
+        public const string SHARED_PROTOCOL_NFS = "SHARED_PROTOCOL_NFS";
     }
 }

@@ -2,7 +2,7 @@ namespace TMMsgMsg
 {
     public class ConfigureArchivingDataSourceResponse
     {
-        public GenericResp errorResp;
+        public AppMsg.GenericResp errorResp;
         public CvEntitiesMsg.ClientEntity dataSource;
         public ArchiverFileServer fileServer;
     }

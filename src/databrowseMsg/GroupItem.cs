@@ -2,5 +2,7 @@ namespace databrowseMsg
 {
     public class GroupItem
     {
+        public string groupItemName, groupItemDisplayName;
+        public Statistics statistics;
     }
 }

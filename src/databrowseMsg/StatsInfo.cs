@@ -7,5 +7,6 @@ namespace databrowseMsg
         public string statsField;
         public List<string> responseFields;
         public List<StatsGroup> statsGroup;
+        public Statistics statistics;
     }
 }

@@ -4,7 +4,7 @@ namespace databrowseMsg
 {
     public class StringParameter
     {
-        public string name;
+        public string name, displayName;
         public int count, minCount;
         public bool selected;
         public List<FacetInfo> subFacets;

@@ -1,5 +1,4 @@
 using CvEntitiesMsg;
-using DM2AuthMsg;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;

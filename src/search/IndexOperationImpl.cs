@@ -1,6 +1,5 @@
 using CVEncryptionUtilsCore;
 using CVEncryptionUtilsImpl;
-using DM2AuthMsg;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;

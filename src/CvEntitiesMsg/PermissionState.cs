@@ -1,4 +1,4 @@
-namespace DM2AuthMsg
+namespace CvEntitiesMsg
 {
     public enum PermissionState
     {

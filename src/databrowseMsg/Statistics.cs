@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public class Statistics
+    {
+        public long? count;
+        public double? sum, max;
+    }
+}
