@@ -2,6 +2,6 @@ namespace IndexingMsg
 {
     public class IdxArchiveFileIndexInfo
     {
-        public uint afileId, totalItemsCount, validItemsCount, maskedItemsCount, commcellNo;
+        public uint afileId, totalItemsCount, validItemsCount, maskedItemsCount, commcellNo, maxAfileOffset;
     }
 }
