@@ -2,12 +2,12 @@ namespace TMMsgMsg
 {
     public enum InitFromType
     {
-        COMMCELL = 0,
-        COMMCELL_WINFORMS = 1,
-        INIT_FROM_WEB = 1,
-        COMMAND_LINE = 2,
-        COMMANDLINE = 2,
-        directApi = 3,
-        COMMSERV = 4
+        COMMSERV = 0,
+        COMMCELL = 1,
+        COMMCELL_WINFORMS = 2,
+        INIT_FROM_WEB = 2,
+        COMMAND_LINE = 3,
+        COMMANDLINE = 3,
+        directApi = 4
     }
 }
