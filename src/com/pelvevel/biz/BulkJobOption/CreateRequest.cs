@@ -1,0 +1,44 @@
+using System.Collections.Generic;
+using com.pelvevel.biz.common;
+using com.pelvevel.biz.legacy;
+using DM2ContentIndexingDataContract;
+
+namespace com.pelvevel.biz.BulkJobOption
+{
+    // Base of the bulk requests: they fill the steps and options of one compliance director request, which doSubmission carries out.
+    public abstract class CreateRequest : IBulkJobCreateReq
+    {
+        protected BulkJobCreateReqFactory.BulkOperationType operationType;
+        protected ComplianceSelection complianceSteps = new ComplianceSelection();
+        protected ComplianceOptions options = new ComplianceOptions();
+        protected ComplianceDirector compDir;
+        protected List<Error> errList = new List<Error>();
+        protected int jobId;
+        protected bool VERBOSE = GlobalInitializer.getLogger().GetLogLevel() >= 5;
+
+        protected CreateRequest()
+        {
+            compDir = new ComplianceDirector { complianceSteps = complianceSteps, options = options };
+        }
+
+        public abstract object SubmitJob(object request, EventOperation eventOper = default(EventOperation));
+
+        protected bool isErrorListExists()
+        {
+            return errList.Count > 0;
+        }
+
+        // Runs the request through ServiceRequest, the runner of compliance director jobs; no job manager hands out an id here, so jobId stays 0.
+        protected bool doSubmission()
+        {
+            ServiceRequest service = new ServiceRequest();
+            bool submitted = service.SubmitOperation(compDir, jobId);
+            errList.AddRange(service.Errors);
+            if (!submitted && service.Errors.Count == 0)
+            {
+                errList.Add(utils.AddError(1003, string.IsNullOrEmpty(service.errorString) ? "Compliance operation failed" : service.errorString, "CreateRequest:doSubmission"));
+            }
+            return submitted;
+        }
+    }
+}
