@@ -891,12 +891,15 @@ namespace Pelvevel.InfoRetrieval
         }
 
         /// <summary>
-        /// Sends an update: XML and delete commands as they are, JSON commands as documents to add
-        /// or, where a command has a query, as atomic changes of every document the query matches.
+        /// Sends an update to the handler the parameters name (else /update): XML and delete commands
+        /// as they are, JSON commands as documents to add or, where a command has a query, as atomic
+        /// changes of every document the query matches.
         /// </summary>
         private int PostUpdate(HostInfo host, string updateString, Dictionary<string, string> parameters)
         {
-            string url = host.BaseUrl + "/update?wt=json" + UpdateParameters(parameters);
+            string handlerKey = Constants.EdgeExtendedParams.eEdgeParamStringHandlerName.ToString();
+            string handler = parameters != null && parameters.TryGetValue(handlerKey, out string named) && !String.IsNullOrEmpty(named) ? named : "/update";
+            string url = host.BaseUrl + handler + "?wt=json" + UpdateParameters(parameters?.Where(p => p.Key != handlerKey));
             string body = (updateString ?? String.Empty).Trim();
             if (body.StartsWith("<") || body.StartsWith("{"))
             {
@@ -945,10 +948,10 @@ namespace Pelvevel.InfoRetrieval
             return (docs ?? new JArray()).OfType<JObject>().Select(d => d.Property("id") ?? d.Property(PrimaryKeys[0])).Where(k => k != null).Select(k => new JProperty(k.Name, k.Value)).ToList();
         }
 
-        private static string UpdateParameters(Dictionary<string, string> parameters)
+        private static string UpdateParameters(IEnumerable<KeyValuePair<string, string>> parameters)
         {
             StringBuilder query = new StringBuilder();
-            foreach (KeyValuePair<string, string> parameter in parameters ?? new Dictionary<string, string>())
+            foreach (KeyValuePair<string, string> parameter in parameters ?? Enumerable.Empty<KeyValuePair<string, string>>())
             {
                 string name = parameter.Key.Equals("COMMIT", StringComparison.OrdinalIgnoreCase) ? "commit" : parameter.Key;
                 string value = name == "commit" ? parameter.Value?.ToLowerInvariant() : parameter.Value;
@@ -1141,7 +1144,25 @@ namespace Pelvevel.InfoRetrieval
                 item.filePath = (string)doc["CI_URL"];
                 response.searchResult.resultItem.Add(item);
             }
+            if (answer["facet_counts"]?["facet_fields"] is JObject facetFields)
+            {
+                response.facetResults = new SearchFacetResults { facetResult = facetFields.Properties().Select(ToFacet).ToList() };
+            }
             return response;
+        }
+
+        /// <summary>
+        /// A facet field's answer (value, count, value, count, ...) as a facet with one string parameter per value.
+        /// </summary>
+        private static databrowseMsg.FacetInfo ToFacet(JProperty field)
+        {
+            JArray pairs = field.Value as JArray ?? new JArray();
+            List<databrowseMsg.StringParameter> values = new List<databrowseMsg.StringParameter>();
+            for (int i = 0; i + 1 < pairs.Count; i += 2)
+            {
+                values.Add(new databrowseMsg.StringParameter { name = (string)pairs[i], count = (int)pairs[i + 1] });
+            }
+            return new databrowseMsg.FacetInfo { name = field.Name, count = values.Count, stringParameter = values };
         }
 
         #endregion
