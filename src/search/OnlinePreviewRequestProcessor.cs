@@ -17,7 +17,6 @@ using System.Linq;
 using System.Net;
 using System.Text;
 
-using static com.pelvevel.biz.search.ParsedQueryHelper;
 using static DM2WebLib.Constants;
 using pelvevel.utils;
 
