@@ -15,7 +15,6 @@ using static com.pelvevel.biz.sea.SeaConstants;
 using System.Data;
 using JobManagerDataContract;
 using DM2WebDB.sea;
-using static com.pelvevel.biz.logging.CloudAppDRoutines;
 using System.Threading;
 using com.pelvevel.biz.logger;
 using QAPICsWrapper;

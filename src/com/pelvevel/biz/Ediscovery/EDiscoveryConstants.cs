@@ -16,13 +16,6 @@ namespace com.pelvevel.biz.Ediscovery
         public const string TAG_PROPERTY_CLIENTID = "clientid";
         public const string TAG_DC_PLAN_ID = "dcplanid";
 
-        public static class ErrorCodes
-        {
-            public const int NoError = 0;
-            public const int InvalidRequest = 1001;
-            public const int ExceptionThrown = 1003;
-        }
-
         public static class EdiscoveryConstants
         {
             public const string NAME_GLOBAL_DS_PATTERN = "EDiscoveryGlobal_federated";
