@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class CheckCredentialReq
