@@ -2,6 +2,7 @@ namespace DM2ContentIndexingMsg
 {
     public enum eUIControlType
     {
-
+        TextBox,
+        DropDown
     }
 }
