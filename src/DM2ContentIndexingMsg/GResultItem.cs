@@ -8,7 +8,7 @@ namespace DM2ContentIndexingMsg
         public long aFileLength;
         public long aFileOffset;
         public int appId;
-        public GAppSpecificResult appSpecific;
+        public global::DM2ContentIndexingDataContract.GAppSpecificResult appSpecific;
         public int appType;
         public int backupTime;
         public long ciJobId;

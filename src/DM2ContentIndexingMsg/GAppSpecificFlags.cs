@@ -1,7 +1,0 @@
-namespace DM2ContentIndexingMsg
-{
-    public class GAppSpecificFlags
-    {
-        public bool deleted;
-    }
-}
