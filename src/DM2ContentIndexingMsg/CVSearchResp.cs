@@ -4,10 +4,10 @@ namespace DM2ContentIndexingMsg
 {
     public class CVSearchResp
     {
-        public SearchFacetResults facetResults;
         public SearchProvider currCIEngineType;
         public string engineid;
         public List<Error> errList;
+        public SearchFacetResults facetResults;
         public GProcessingInfo proccessingInfo;
         public string queryId;
         public List<ResponsePerEngine> resultPerEngine;

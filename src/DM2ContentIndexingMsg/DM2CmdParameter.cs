@@ -2,8 +2,8 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdParameter
     {
-        public string paramid;
         public string paramGuid;
+        public string paramid;
         public NameValueMap valueMap;
     }
 }

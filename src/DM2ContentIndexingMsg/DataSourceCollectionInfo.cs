@@ -2,9 +2,9 @@ namespace DM2ContentIndexingMsg
 {
     public class DataSourceCollectionInfo
     {
-        public int DataSourceId;
         public int CloudId;
         public string CollectionName;
+        public int DataSourceId;
         public int MultiNodeDataSourceId;
         public int SchemaVersion;
     }

@@ -4,10 +4,10 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryBrowseBackupSetDetail
     {
-        public bool subClientsFieldSpecified;
         public int backupsetId;
         public string backupsetName;
         public int instanceId;
         public List<EDiscoveryBrowseSubClientDetail> subClients;
+        public bool subClientsFieldSpecified;
     }
 }

@@ -2,7 +2,7 @@ namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryBrowseUser
     {
-        public string userName;
         public byte[] password;
+        public string userName;
     }
 }

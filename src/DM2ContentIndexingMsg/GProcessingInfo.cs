@@ -2,16 +2,16 @@ namespace DM2ContentIndexingMsg
 {
     public class GProcessingInfo
     {
-        public int sampledHits;
+        public ulong fromResultOffset;
         public string keywords;
         public string nextCursorMark;
-        public long totalSize;
-        public long updatedRows;
-        public ulong fromResultOffset;
         public int pageSize;
         public string queryString;
+        public int sampledHits;
         public string searchRequestId;
         public string timeTakenSeconds;
         public long totalHits;
+        public long totalSize;
+        public long updatedRows;
     }
 }

@@ -2,8 +2,6 @@ namespace DM2ContentIndexingMsg
 {
     public class GResultItem
     {
-        public NfsCacheInfo nfsCacheInfo;
-        public string dynTeaser;
         public long aFileId;
         public long aFileLength;
         public long aFileOffset;
@@ -20,8 +18,10 @@ namespace DM2ContentIndexingMsg
         public string cvObjectGuid;
         public int dataSourceId;
         public int dataType;
+        public int dateDeleted;
         public string documentId;
         public string docVector;
+        public string dynTeaser;
         public string entity;
         public string fileName;
         public string filePath;
@@ -32,6 +32,7 @@ namespace DM2ContentIndexingMsg
         public global::DM2ContentIndexingDataContract.GResultItemMetaData metaData;
         public string MIMEType;
         public long modifiedTime;
+        public NfsCacheInfo nfsCacheInfo;
         public string parentGuid;
         public double rank;
         public int restoreStatus;

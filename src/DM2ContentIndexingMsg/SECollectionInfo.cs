@@ -4,13 +4,13 @@ namespace DM2ContentIndexingMsg
 {
     public class SECollectionInfo
     {
-        public string createUTCTime;
         public int attribute;
         public int clientId;
         public int cloudId;
         public string computedCoreName;
         public int coreId;
         public string coreName;
+        public string createUTCTime;
         public List<SEDataSource> datasources;
         public string ownerUserId;
         public CVSchema schema;

@@ -4,13 +4,13 @@ namespace DM2ContentIndexingMsg
 {
     public class SEDataSource
     {
+        public List<global::CvEntitiesMsg.ClientEntity> accessNodes;
         public string actualCoreName;
+        public int attribute;
         public int clientId;
         public int cloudID;
-        public int coreId;
-        public List<global::CvEntitiesMsg.ClientEntity> accessNodes;
-        public int attribute;
         public SEConnectionProperty connectionProperty;
+        public int coreId;
         public int datasourceId;
         public string datasourceName;
         public SEDSType datasourceType;

@@ -4,11 +4,11 @@ namespace DM2ContentIndexingMsg
 {
     public class SEDataSourceRouteEntry
     {
-        public string coreName;
-        public SEDataSourceRouteNode routeNode;
         public int attribute;
+        public string coreName;
         public int datasourceId;
         public List<SEDataSourceRouteEntry> entries;
+        public SEDataSourceRouteNode routeNode;
         public SEDataSourceRouteType routeType;
         public string routeValue;
     }

@@ -2,8 +2,8 @@ namespace DM2ContentIndexingMsg
 {
     public class SearchParamPreference
     {
-        public SearchParamValues preferredValue;
         public string paramName;
+        public SearchParamValues preferredValue;
         public string userGuid;
     }
 }

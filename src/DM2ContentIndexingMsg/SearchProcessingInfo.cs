@@ -4,10 +4,10 @@ namespace DM2ContentIndexingMsg
 {
     public class SearchProcessingInfo
     {
-        public int sampleSize;
-        public List<PagingConfig> sortParams;
         public uint pageSize;
         public List<SearchParameters> queryParams;
         public long resultOffset;
+        public int sampleSize;
+        public List<PagingConfig> sortParams;
     }
 }
