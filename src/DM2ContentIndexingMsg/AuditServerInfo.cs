@@ -1,13 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class AuditServerInfo
     {
         public string auditCoreName;
+        public string auditURL;
         public global::CvEntitiesMsg.ClientEntity client;
         public int cloudId;
-        public string auditURL;
     }
 }

@@ -1,12 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class DM2CmdParameter
     {
-        public string paramid;
         public string paramGuid;
+        public string paramid;
         public NameValueMap valueMap;
     }
 }

@@ -1,17 +1,12 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class GResultItem
     {
-        public NfsCacheInfo nfsCacheInfo;
-        public string dynTeaser;
         public long aFileId;
         public long aFileLength;
         public long aFileOffset;
         public int appId;
-        public GAppSpecificResult appSpecific;
+        public global::DM2ContentIndexingDataContract.GAppSpecificResult appSpecific;
         public int appType;
         public int backupTime;
         public long ciJobId;
@@ -23,8 +18,10 @@ namespace DM2ContentIndexingMsg
         public string cvObjectGuid;
         public int dataSourceId;
         public int dataType;
+        public int dateDeleted;
         public string documentId;
         public string docVector;
+        public string dynTeaser;
         public string entity;
         public string fileName;
         public string filePath;
@@ -35,6 +32,7 @@ namespace DM2ContentIndexingMsg
         public global::DM2ContentIndexingDataContract.GResultItemMetaData metaData;
         public string MIMEType;
         public long modifiedTime;
+        public NfsCacheInfo nfsCacheInfo;
         public string parentGuid;
         public double rank;
         public int restoreStatus;

@@ -1,12 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class SearchParamPreference
     {
-        public SearchParamValues preferredValue;
         public string paramName;
+        public SearchParamValues preferredValue;
         public string userGuid;
     }
 }
