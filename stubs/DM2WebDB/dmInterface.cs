@@ -21,6 +21,8 @@ namespace DM2WebDB
             bool deleteResultSetItemsBulk(string resultItemIds, string containerGuid);
 
             DataTable SelectNonRestoredItemsByContainerId(string containerGuid);
+
+            bool GetResultSetWithGrouping(dmResultSet.GetItems items);
         }
 
         public interface IdmDownLoad

@@ -108,5 +108,33 @@ namespace DM2WebDB
             return WebDbStore.Update("resultSetItem", new object[] { dmResultSet.Columns.JobId.ToString(), jobId }, dmResultSet.Columns.JobId.ToString(), null,
                 dmResultSet.Columns.RESTORE_STATUS.ToString(), (int)dmResultSet.ERestoreStatus.NOT_STARTED) > 0;
         }
+
+        /// <summary>Reads the container's items that match the where condition (a row filter over the item columns): a page of them, and, unless ignored, their counts by the group-by column.</summary>
+        public bool GetResultSetWithGrouping(dmResultSet.GetItems items)
+        {
+            DataView view = new DataView(dmResultSet.ItemsTable(WebDbStore.Select("resultSetItem", "containerGuid", items.containerId)))
+            {
+                RowFilter = items.whereCondition ?? string.Empty
+            };
+            DataTable matching = view.ToTable();
+            items.o_resultItemsCount = matching.Rows.Count;
+            if (!items.ignoreResultItems)
+            {
+                DataTable page = matching.Clone();
+                foreach (DataRow r in matching.Rows.Cast<DataRow>().Skip(Math.Max(items.resultItems.startIndex - 1, 0)).Take(items.resultItems.pageSize > 0 ? items.resultItems.pageSize : int.MaxValue))
+                    page.ImportRow(r);
+                items.resultItemsTable = page;
+            }
+            string column = items.groupFilter.groupByClause;
+            if (!items.ignoreGrouping && !string.IsNullOrEmpty(column) && matching.Columns.Contains(column))
+            {
+                List<DM2ContentIndexingDataContract.GroupItem> groups = matching.Rows.Cast<DataRow>().GroupBy(r => Convert.ToString(r[column])).Where(g => g.Key != string.Empty)
+                    .Select(g => new DM2ContentIndexingDataContract.GroupItem { columnValue = g.Key, count = g.Count() }).OrderByDescending(g => g.count).ToList();
+                items.o_groupingCount = groups.Count;
+                items.o_groupingList = groups.Skip(Math.Max(items.groupFilter.startIndex - 1, 0)).Take(items.groupFilter.pageSize > 0 ? items.groupFilter.pageSize : int.MaxValue).ToList();
+                items.o_localGroupingList = items.o_groupingList;
+            }
+            return true;
+        }
     }
 }

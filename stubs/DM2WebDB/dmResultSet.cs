@@ -87,6 +87,53 @@ namespace DM2WebDB
             TAG_ID
         }
 
+        /// <summary>The variables of a grouped, filtered and paged read of a container's items, with what the read returns (o_*).</summary>
+        public class GetItems
+        {
+            public enum GetItemContext
+            {
+                UI_RESULT
+            }
+
+            public enum GroupingTableColumn
+            {
+                Col_1,
+                Col_2
+            }
+
+            public class Paging
+            {
+                public string orderByClause;
+                public string groupByClause;
+                public int pageSize;
+                public int startIndex = 1;
+                public bool fetchEmails = true;
+                public bool fetchFiles = true;
+            }
+
+            public GetItemContext context;
+            public string containerId;
+            public string whereCondition;
+            public bool ignoreGrouping;
+            public bool ignoreResultItems;
+            public bool forRestore;
+            public string allUserTagIdList;
+            public Paging resultItems = new Paging();
+            public Paging groupFilter = new Paging();
+            public DataTable resultItemsTable;
+            public int o_resultItemsCount;
+            public int o_groupingCount;
+            public List<DM2ContentIndexingDataContract.GroupItem> o_groupingList;
+            public List<DM2ContentIndexingDataContract.GroupItem> o_localGroupingList;
+        }
+
+        /// <summary>Limits a TAG_ID condition of the read to the user's tags.</summary>
+        public static void SetTagIdConditionClause(DM2ContentIndexingDataContract.AdvancedFilter filter, GetItems items)
+        {
+            if (!string.IsNullOrEmpty(items.allUserTagIdList) && (items.whereCondition ?? string.Empty).IndexOf(GroupAndFilterColumns.TAG_ID.ToString(), StringComparison.OrdinalIgnoreCase) >= 0)
+                items.whereCondition = "(" + items.whereCondition + ") AND " + GroupAndFilterColumns.TAG_ID + " IN (" + string.Join(",", items.allUserTagIdList.Split(new[] { ',', ';' }, StringSplitOptions.RemoveEmptyEntries).Select(t => "'" + t.Trim().Replace("'", "''") + "'")) + ")";
+        }
+
         // Items of containers are resultSetItem rows: the columns of Columns (ID is the item's id, INFO its XML), containerGuid and userGuid.
         private static readonly string[] ItemColumns = Enum.GetNames(typeof(Columns)).Concat(new[] { MetaDataColumns.COMMENT.ToString(), "containerGuid", "userGuid", "queryId", "destPath", "documentId" }).ToArray();
 
