@@ -135,7 +135,7 @@ namespace DM2WebDB
         }
 
         // Items of containers are resultSetItem rows: the columns of Columns (ID is the item's id, INFO its XML), containerGuid and userGuid.
-        private static readonly string[] ItemColumns = Enum.GetNames(typeof(Columns)).Concat(new[] { MetaDataColumns.COMMENT.ToString(), "containerGuid", "userGuid", "queryId", "destPath", "documentId" }).ToArray();
+        private static readonly string[] ItemColumns = Enum.GetNames(typeof(Columns)).Concat(new[] { MetaDataColumns.COMMENT.ToString(), GroupAndFilterColumns.TAG_ID.ToString(), "containerGuid", "userGuid", "queryId", "destPath", "documentId" }).ToArray();
 
         internal static DataTable ItemsTable(IEnumerable<Dictionary<string, string>> items)
         {
