@@ -482,5 +482,16 @@ namespace DM2WebDB
                 applicationId = WebDbStore.Int(sc, "appTypeId"), backupsetId = WebDbStore.Int(sc, "backupSetId"), instanceId = WebDbStore.Int(sc, "instanceId")
             };
         }
+
+        /// <summary>The retention information stored for the subclient (retentionInfo rows: subclientId, xml of the response), or null.</summary>
+        public AppMsg.GetIdxRetentionInfoResp GetIdxRetentionInfo(AppMsg.IdxRetentionReq req)
+        {
+            string xml = WebDbStore.Value("retentionInfo", "xml", "subclientId", req.subclientId);
+            if (xml == null)
+                return null;
+            AppMsg.GetIdxRetentionInfoResp resp = new AppMsg.GetIdxRetentionInfoResp();
+            DbHelper.CopyFrom(xml, resp);
+            return resp;
+        }
     }
 }
