@@ -183,5 +183,38 @@ namespace DM2WebDB
                     SourceType = Parse<DM2ContentIndexingMsg.CloudSourceType>(WebDbStore.Str(c, "sourceType")), SubsourceType = Parse<DM2ContentIndexingMsg.CloudSubSourceType>(WebDbStore.Str(c, "subSourceType"))
                 }).ToList();
         }
+
+        /// <summary>Adds the cloud (next cloud id), updates it, or deletes it with its nodes, as the cloud info's operation says; its nodes are added or removed with it.</summary>
+        public InternalCloudInfoResp PerformCloudOperation(int userId, AppMsg.CloudInfo cloudInfo)
+        {
+            CvEntitiesMsg.SearchCloudEntity entity = cloudInfo.cloudInfoEntity;
+            int cloudId = entity.cloudId > 0 ? entity.cloudId : GetCloudIdFromCloudName(entity.cloudName);
+            if (cloudInfo.opType == CommonMsg.OperationType.DELETE || cloudInfo.opType == CommonMsg.OperationType.REMOVE)
+            {
+                WebDbStore.Delete("indexServer", "cloudId", cloudId);
+                WebDbStore.Delete("cloud", "cloudId", cloudId);
+                return new InternalCloudInfoResp { CloudId = cloudId, CloudName = entity.cloudName, CloudDisplayName = entity.cloudDisplayName };
+            }
+            if (cloudId == 0)
+            {
+                if (cloudInfo.opType != CommonMsg.OperationType.ADD && cloudInfo.opType != CommonMsg.OperationType.CREATE)
+                    return new InternalCloudInfoResp { ErrorCode = 9301, ErrorStr = "No index server cloud " + entity.cloudName };
+                cloudId = WebDbStore.NewId("cloud", "cloudId");
+                WebDbStore.Insert("cloud", "cloudId", cloudId, "ownerId", userId, "status", AppMsg.OperationStatus.COMPLETED.ToString(), "serverType", (int)cloudInfo.type);
+            }
+            WebDbStore.Update("cloud", new object[] { "cloudId", cloudId }, "name", entity.cloudName ?? WebDbStore.Value("cloud", "name", "cloudId", cloudId),
+                "displayName", entity.cloudDisplayName ?? WebDbStore.Value("cloud", "displayName", "cloudId", cloudId),
+                "pseudoClientId", cloudInfo.indexServerClient != null && cloudInfo.indexServerClient.clientId > 0 ? cloudInfo.indexServerClient.clientId : WebDbStore.IntValue("cloud", "pseudoClientId", "cloudId", cloudId));
+            foreach (AppMsg.CloudNodeInfo node in cloudInfo.cloudNodes ?? new List<AppMsg.CloudNodeInfo>())
+            {
+                int clientId = node.nodeClientEntity == null ? 0 : node.nodeClientEntity.clientId;
+                if (node.opType == CommonMsg.OperationType.DELETE || node.opType == CommonMsg.OperationType.REMOVE)
+                    WebDbStore.Delete("indexServer", "cloudId", cloudId, "clientId", clientId);
+                else
+                    WebDbStore.Upsert("indexServer", new object[] { "cloudId", cloudId, "clientId", clientId }, "clientName", node.nodeClientEntity?.clientName,
+                        "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "engineName", entity.cloudName, "status", node.status.ToString());
+            }
+            return GetSolrCloudInfo(cloudId);
+        }
     }
 }
