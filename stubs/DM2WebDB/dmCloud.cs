@@ -216,5 +216,22 @@ namespace DM2WebDB
             }
             return GetSolrCloudInfo(cloudId);
         }
+
+        /// <summary>Adds or removes the operation's nodes of the cloud.</summary>
+        public AppMsg.GenericResp UpdateNodeOperation(int userId, AppMsg.NodeOperation nodeOperation)
+        {
+            if (Cloud(nodeOperation.cloudId) == null)
+                return new AppMsg.GenericResp { errorCode = 9301, errorMessage = "No index server cloud " + nodeOperation.cloudId };
+            foreach (AppMsg.CloudNodeInfo node in nodeOperation.nodes ?? new List<AppMsg.CloudNodeInfo>())
+            {
+                int clientId = node.nodeClientEntity == null ? 0 : node.nodeClientEntity.clientId;
+                if (node.opType == CommonMsg.OperationType.DELETE || node.opType == CommonMsg.OperationType.REMOVE)
+                    WebDbStore.Delete("indexServer", "cloudId", nodeOperation.cloudId, "clientId", clientId);
+                else
+                    WebDbStore.Upsert("indexServer", new object[] { "cloudId", nodeOperation.cloudId, "clientId", clientId }, "clientName", node.nodeClientEntity?.clientName,
+                        "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "engineName", WebDbStore.Value("cloud", "name", "cloudId", nodeOperation.cloudId), "status", node.status.ToString());
+            }
+            return new AppMsg.GenericResp { errorCode = 0, errorMessage = string.Empty };
+        }
     }
 }
