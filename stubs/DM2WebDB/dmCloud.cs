@@ -233,5 +233,20 @@ namespace DM2WebDB
             }
             return new AppMsg.GenericResp { errorCode = 0, errorMessage = string.Empty };
         }
+
+        /// <summary>Adds, updates or removes the operation's roles of the cloud (cloudRole rows).</summary>
+        public AppMsg.GenericResp UpdateRoleOperation(int userId, AppMsg.RoleOperation roleOperation)
+        {
+            if (Cloud(roleOperation.cloudId) == null)
+                return new AppMsg.GenericResp { errorCode = 9301, errorMessage = "No index server cloud " + roleOperation.cloudId };
+            foreach (AppMsg.RoleBasedInfo role in roleOperation.roles ?? new List<AppMsg.RoleBasedInfo>())
+            {
+                if (role.operationType == CommonMsg.OperationType.DELETE || role.operationType == CommonMsg.OperationType.REMOVE)
+                    WebDbStore.Delete("cloudRole", "cloudId", roleOperation.cloudId, "roleId", role.roleId);
+                else
+                    WebDbStore.Upsert("cloudRole", new object[] { "cloudId", roleOperation.cloudId, "roleId", role.roleId }, "roleName", role.roleName, "status", role.status.ToString());
+            }
+            return new AppMsg.GenericResp { errorCode = 0, errorMessage = string.Empty };
+        }
     }
 }
