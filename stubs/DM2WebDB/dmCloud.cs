@@ -248,5 +248,41 @@ namespace DM2WebDB
             }
             return new AppMsg.GenericResp { errorCode = 0, errorMessage = string.Empty };
         }
+
+        private static AppMsg.GenericResp Result(string error)
+        {
+            return new AppMsg.GenericResp { errorCode = error == null ? 0 : 9302, errorMessage = error ?? string.Empty };
+        }
+
+        /// <summary>A new cloud's name must be free; any other operation needs an existing cloud the user may operate on.</summary>
+        public AppMsg.GenericResp ValidateIndexServer(int userId, AppMsg.CloudInfo cloudInfo, AppMsg.CloudServerType serverType)
+        {
+            CvEntitiesMsg.SearchCloudEntity entity = cloudInfo.cloudInfoEntity;
+            if (cloudInfo.opType == CommonMsg.OperationType.ADD || cloudInfo.opType == CommonMsg.OperationType.CREATE)
+                return Result(GetCloudIdFromCloudName(entity.cloudName) > 0 ? "Index server " + entity.cloudName + " exists" : null);
+            int cloudId = entity.cloudId > 0 ? entity.cloudId : GetCloudIdFromCloudName(entity.cloudName);
+            return Result(Cloud(cloudId) == null ? "No index server cloud " + entity.cloudName : CheckUserPermissionOnCloud(userId, cloudId, 0, cloudInfo.opType).Item1 > 0 ? "No permission on index server " + entity.cloudName : null);
+        }
+
+        /// <summary>Each node added must be a known client that is not a node of another cloud; the cloud must exist unless it is being created.</summary>
+        public AppMsg.GenericResp ValidateIndexServerNode(int userId, AppMsg.NodeOperation nodeOperation, AppMsg.CloudServerType serverType, bool isCreate, int poolCloudId)
+        {
+            if (!isCreate && Cloud(nodeOperation.cloudId) == null)
+                return Result("No index server cloud " + nodeOperation.cloudId);
+            foreach (AppMsg.CloudNodeInfo node in (nodeOperation.nodes ?? new List<AppMsg.CloudNodeInfo>()).Where(n => n.opType != CommonMsg.OperationType.DELETE && n.opType != CommonMsg.OperationType.REMOVE))
+            {
+                int clientId = node.nodeClientEntity == null ? 0 : node.nodeClientEntity.clientId;
+                if (WebDbStore.Find("client", "id", clientId) == null)
+                    return Result("No client " + clientId);
+                if (WebDbStore.Select("indexServer", "clientId", clientId).Any(s => WebDbStore.Int(s, "cloudId") != nodeOperation.cloudId && WebDbStore.Int(s, "cloudId") != poolCloudId))
+                    return Result("Client " + clientId + " is a node of another index server");
+            }
+            return Result(null);
+        }
+
+        public AppMsg.GenericResp ValidateIndexServerRole(int userId, AppMsg.RoleOperation roleOperation, bool isCreate)
+        {
+            return Result(!isCreate && Cloud(roleOperation.cloudId) == null ? "No index server cloud " + roleOperation.cloudId : null);
+        }
     }
 }
