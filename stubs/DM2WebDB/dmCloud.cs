@@ -284,5 +284,12 @@ namespace DM2WebDB
         {
             return Result(!isCreate && Cloud(roleOperation.cloudId) == null ? "No index server cloud " + roleOperation.cloudId : null);
         }
+
+        /// <summary>The cloud's properties (cloudProp rows), all or those named.</summary>
+        public List<AppMsg.NameValueMap> GetCloudProps(int cloudId, List<string> names)
+        {
+            return WebDbStore.Select("cloudProp", "cloudId", cloudId).Where(p => names == null || names.Contains(WebDbStore.Str(p, "name")))
+                .Select(p => new AppMsg.NameValueMap { name = WebDbStore.Str(p, "name"), value = WebDbStore.Str(p, "value") }).ToList();
+        }
     }
 }
