@@ -8,5 +8,27 @@ namespace DM2WebDB.sea
 {
     public class dbDataSourceRoutesHandler
     {
+        /// <summary>Keeps the routes of the federated datasource (dataSourceRoutes rows); answers errorCode and errorMsg.</summary>
+        public DataTable CreateRoutes(DM2ContentIndexingMsg.SEDataSourceRoutesFDS routes)
+        {
+            WebDbStore.Upsert("dataSourceRoutes", new object[] { "federatedDataSourceId", routes.federatedDataSourceId }, "xml", WebDbStore.ToXml(routes));
+            DataTable t = WebDbStore.NewTable("errorCode", typeof(int), "errorMsg", typeof(string));
+            t.Rows.Add(0, string.Empty);
+            return t;
+        }
+
+        /// <summary>The stored routes of the federated datasource as one row holding the routes XML.</summary>
+        public DataTable GetRoutes(DM2ContentIndexingMsg.SEGetDataSourceRoutesReq req)
+        {
+            DataTable t = WebDbStore.NewTable("routes", typeof(string));
+            string xml = WebDbStore.Value("dataSourceRoutes", "xml", "federatedDataSourceId", req.federatedDataSourceId);
+            if (xml != null)
+            {
+                System.Xml.Linq.XElement routes = System.Xml.Linq.XElement.Parse(xml);
+                routes.Name = "SEDataSourceRoutes";
+                t.Rows.Add(routes.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+            }
+            return t;
+        }
     }
 }
