@@ -200,5 +200,56 @@ namespace DM2WebDB
             }
             return new CVGuiDataContract.GenericResp { errorCode = refused.Count == 0 ? 0 : 9503, errorMessage = refused.Count == 0 ? string.Empty : "Not deleted: " + string.Join(",", refused) };
         }
+
+        private static DM2ContentIndexingDataContract.UserDetailsAndCapabilities Sharing(string userGuid, long capabilities)
+        {
+            return new DM2ContentIndexingDataContract.UserDetailsAndCapabilities { userGuid = userGuid, userId = dmSecurity.getUserIdFromUserGuid(userGuid), userName = dmSecurity.getUserName(userGuid), capabilities = capabilities };
+        }
+
+        /// <summary>The owner and the users the container (the request's entityId) is shared with, with their capabilities.</summary>
+        public object getSharedUserAndGroupsOnEntity(object request)
+        {
+            int containerId;
+            int.TryParse(CommServ.XMLHandler.First(System.Xml.Linq.XElement.Parse(WebDbStore.ToXml(request)), "entityId"), out containerId);
+            Dictionary<string, string> c = ById(containerId);
+            List<DM2ContentIndexingDataContract.UserDetailsAndCapabilities> users = WebDbStore.Select("containerShare", "containerId", containerId)
+                .Select(s => Sharing(WebDbStore.Str(s, "userGuid"), WebDbStore.Int(s, "access"))).ToList();
+            if (c != null)
+                users.Insert(0, Sharing(WebDbStore.Str(c, "userGuid"), (long)Container_Access.ALL_ACCESS));
+            return new DM2ContentIndexingDataContract.GetUserAndGroupListForSharingResp
+            {
+                shareUserAndGroupCapabilityList = new DM2ContentIndexingDataContract.ShareUserAndGroupCapabilityList { userDetailsAndCapabilities = users }
+            };
+        }
+
+        /// <summary>Shares the container with the listed users (or, for excluded ones, stops sharing); the caller needs the manage permission on it.</summary>
+        public object setSharedUserAndGroupsOnEntity(object request)
+        {
+            DM2ContentIndexingDataContract.UpdateShareCapabilitiesOperationReq req = (DM2ContentIndexingDataContract.UpdateShareCapabilitiesOperationReq)request;
+            if (!checkContainerAcces(req.userGuid, req.entityId, (int)req.entityType, Container_Access.PERMISSION_MANAGE))
+                return new DM2ContentIndexingDataContract.GenericResp { errorCode = 9503, errorMessage = "No permission to share container " + req.entityId };
+            foreach (DM2ContentIndexingDataContract.UserDetailsAndCapabilities u in req.shareUserAndGroupCapabilityList?.userDetailsAndCapabilities ?? new List<DM2ContentIndexingDataContract.UserDetailsAndCapabilities>())
+            {
+                string guid = u.userGuid ?? dmSecurity.getUserGuidFromUserId(u.userId);
+                if (u.exclude)
+                    WebDbStore.Delete("containerShare", "containerId", req.entityId, "userGuid", guid);
+                else
+                    WebDbStore.Upsert("containerShare", new object[] { "containerId", req.entityId, "userGuid", guid }, "access", u.capabilities);
+            }
+            return new DM2ContentIndexingDataContract.GenericResp { errorCode = 0, errorMessage = string.Empty };
+        }
+
+        /// <summary>The users a container can be shared with (every user but the caller).</summary>
+        public object getUserAndUserGroupsForSharing(object request, object siteMode)
+        {
+            DM2ContentIndexingDataContract.GetAllUserAndGroupListReq req = (DM2ContentIndexingDataContract.GetAllUserAndGroupListReq)request;
+            return new DM2ContentIndexingDataContract.GetAllUserAndGroupListResp
+            {
+                shareUserAndGroupCapabilityList = new DM2ContentIndexingDataContract.ShareUserAndGroupCapabilityList
+                {
+                    userDetailsAndCapabilities = WebDbStore.Select("user").Where(u => WebDbStore.Str(u, "userGuid") != req.user?.userGuid).Select(u => Sharing(WebDbStore.Str(u, "userGuid"), 0)).ToList()
+                }
+            };
+        }
     }
 }
