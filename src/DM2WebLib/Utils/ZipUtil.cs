@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.IO.Compression;
+using CvDotNetCoreStub;
 using SevenZip;
 
 namespace DM2WebLib.Utils
@@ -12,7 +13,7 @@ namespace DM2WebLib.Utils
         /// Puts the files, each under its file name, into a new archive, or into the existing one
         /// with appendTozip; an existing archive is replaced only with overwrite.
         /// </summary>
-        public static void CreateZip(string[] files, string zipPath, SevenZip.CompressionLevel level, CompressionMethod method,
+        public static void CreateZip(string[] files, string zipPath, CvDotNetCoreStub.CompressionLevel level, CompressionMethod method,
             bool overwrite, bool appendTozip)
         {
             bool exists = File.Exists(zipPath);

@@ -1,0 +1,7 @@
+namespace CvDotNetCoreStub
+{
+    public enum CompressionLevel
+    {
+        Fast
+    }
+}

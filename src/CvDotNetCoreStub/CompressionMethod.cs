@@ -1,0 +1,7 @@
+namespace CvDotNetCoreStub
+{
+    public enum CompressionMethod
+    {
+        Default
+    }
+}
