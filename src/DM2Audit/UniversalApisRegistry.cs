@@ -1,0 +1,7 @@
+namespace com.pelvevel.biz.DM2Audit
+{
+    public enum UniversalApisRegistry
+    {
+        HandleAuditRequest
+    }
+}
