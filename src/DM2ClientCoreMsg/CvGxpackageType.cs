@@ -1,0 +1,7 @@
+namespace DM2ClientCoreMsg
+{
+    public enum CvGxpackageType
+    {
+        CV_EDISCOVERY_AGENT = 1
+    }
+}

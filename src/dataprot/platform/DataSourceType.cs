@@ -1,0 +1,7 @@
+namespace dataprot.platform
+{
+    public enum DataSourceType
+    {
+        DataSourceTypeSQLServer = 1
+    }
+}
