@@ -2,6 +2,6 @@ namespace com.pelvevel.biz.sea
 {
     public static class SEADiscoveryConstants
     {
-        public const string SP_DS_SOURCE_TYPE = "SP_DS_SOURCE_TYPE";
+        public const string SP_DS_SOURCE_TYPE = "sourcetype";
     }
 }
