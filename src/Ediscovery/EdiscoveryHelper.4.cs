@@ -16,6 +16,7 @@ using filter = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.filter;
 
 namespace com.pelvevel.biz.Ediscovery
 {
+    using AppMsg = global::AppMsg;
     public partial class EdiscoveryHelper:HttpBaseModule
     {
         

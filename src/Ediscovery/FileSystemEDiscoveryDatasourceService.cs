@@ -18,6 +18,8 @@ using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.Ediscovery
 {
+    using AppMsg = global::AppMsg;
+    using DM2ContentIndexingMsg = global::DM2ContentIndexingMsg;
     /// <summary>
     /// Data source service for file-system sources; fills the base class hooks for property
     /// building, configuring, crawling, browsing and post-processing.

@@ -18,6 +18,7 @@ using DCubeCollection = DM2WebDB.DCubeCollection;
 
 namespace com.pelvevel.biz.Ediscovery
 {
+    using AppMsg = global::AppMsg;
     public partial class TaskManager
     {
         private void CleanEDiscoveryTaskHandlers(int userId, List<SearchHandlerInfo> handlerInfos)

@@ -14,6 +14,8 @@ using DM2WebLib;
 
 namespace com.pelvevel.biz.search
 {
+    using AppMsg = global::AppMsg;
+    using DM2ContentIndexingMsg = global::DM2ContentIndexingMsg;
     /// <summary>
     /// Builds one audit record per search and posts it to the reports collection of the first
     /// logical-index Solr server in the request. The record carries who searched, when, from which

@@ -11,6 +11,7 @@ using com.pelvevel.biz.legacy;
 
 namespace com.pelvevel.biz.security
 {
+	using DM2ContentIndexingMsg = global::DM2ContentIndexingMsg;
 	/// <summary>
 	/// This class is solely being used to keep up a memoized map from userIDs -> fully constructed Authenticator objects. This is so
 	/// SPEAR can save on executing 2 ldap calls per security check and that this process can potentially be pushed down
