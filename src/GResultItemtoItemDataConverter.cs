@@ -18,6 +18,7 @@ namespace com.pelvevel.biz
         using System.Linq;
         using static DM2WebDB.dmResultSet;
         using static DM2WebDB.dmLegalHoldItemsToBackup;
+        using UserInformation = global::com.pelvevel.biz.export.format.edrm11.UserInformation;
         /// <summary>
         /// Converts a search result item into an export record in one direction only; the reverse
         /// conversion leaves its target untouched.

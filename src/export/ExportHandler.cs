@@ -29,6 +29,7 @@ using GResultItems = DM2ContentIndexingDataContract.GResultItems;
 using GetTagsResp = DM2ContentIndexingMsg.GetTagsResp;
 using PagingData = com.pelvevel.biz.export.format.edrm11.PagingData;
 using Tag = DM2ContentIndexingMsg.Tag;
+using UserInformation = com.pelvevel.biz.export.format.edrm11.UserInformation;
 
 namespace com.pelvevel.biz.export
 {
