@@ -29,6 +29,7 @@ using SearchParameters = DM2ContentIndexingMsg.SearchParameters;
 using SearchProcessingInfo = DM2ContentIndexingMsg.SearchProcessingInfo;
 using SiteMode = DM2ContentIndexingMsg.SiteMode;
 using Value = DM2ContentIndexingMsg.Value;
+using SearchType = DM2ContentIndexingMsg.SearchType;
 
 namespace com.pelvevel.biz.search
 {
