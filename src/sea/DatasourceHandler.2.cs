@@ -790,6 +790,12 @@ namespace com.pelvevel.biz.sea
             return dsId;
         }
 
+        public int GetDataSourceId(int userId, int cloudId, string coreName)
+        {
+            // Any type: the data source of the first collection of this name on the cloud.
+            var core = CollectionHandler.GetCollectionInfo(0, coreName, null, 0, 0, cloudId)?.FirstOrDefault();
+            return core == null ? 0 : new dbCollectionHandler().GetDataSourceId(core.coreId);
+        }
 
 
         public void GetDatasourceInfoFromDB(int datasourceId, out string dir, out string username, out string password)

@@ -38,7 +38,7 @@ namespace com.pelvevel.biz.sea
         /// [POST] JSON data post to the datasource
         /// </summary>
         public PostDataResp PostJSONData(int userId, int datasourceId, string jsonData,
-            NameValueCollection inputQueryParams)
+            NameValueCollection inputQueryParams = null)
         {
             SEPostData postData = new SEPostData();
             postData.postType = SEPostType.postTypeJSONData;
@@ -51,7 +51,7 @@ namespace com.pelvevel.biz.sea
         /// [POST] XML data post to the datasource
         /// </summary>
         public PostDataResp PostXMLData(int userId, int datasourceId, string xmlData,
-            NameValueCollection inputQueryParams)
+            NameValueCollection inputQueryParams = null)
         {
             SEPostData postData = new SEPostData();
             postData.postType = SEPostType.postTypeXMLData;

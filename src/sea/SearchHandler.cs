@@ -614,8 +614,8 @@ namespace com.pelvevel.biz.sea
         /// <param name="type">optional pass ds type</param>
         /// <param name="ignoreHandlerInfo">optional, default false. Used only to save memory</param>
         /// <returns></returns>
-        public SearchHandlerInfoResp GetHandlers(int userId, int datasourceId, int handlerId, int startOffset,
-            int batchCount, int permissionId = 0, SEDSType type = SEDSType.SEDST_UNKNOWN, bool ignoreHandlerInfo = false)
+        public SearchHandlerInfoResp GetHandlers(int userId, int datasourceId, int handlerId = 0, int startOffset = 0,
+            int batchCount = 0, int permissionId = 0, SEDSType type = SEDSType.SEDST_UNKNOWN, bool ignoreHandlerInfo = false)
         {
             #region Declare Variables
             string function = "SearchHandler:GetHandlers";
@@ -1858,8 +1858,8 @@ namespace com.pelvevel.biz.sea
         /// <param name="batchCount">Batch count</param>
         /// <param name="permissionId">Permission Ids</param>
         /// <returns>Report view generic response.</returns>
-        public SESearchViewGenericResp GetReportsViews(int userId, int datasourceId, int reportViewId,
-         int startOffset, int batchCount, int permissionId = 0)
+        public SESearchViewGenericResp GetReportsViews(int userId, int datasourceId, int reportViewId = 0,
+         int startOffset = 0, int batchCount = 0, int permissionId = 0)
 
         {
             return getData(userId, datasourceId, dbSearchHandler.SESearchViewStatusTypes.Report,

@@ -48,7 +48,7 @@ namespace com.pelvevel.biz.search
         /// <summary>
         /// factory method to create CollectFileParser, CollectFileParser is selected based on CollectType
         /// </summary>
-        public static BaseCollectFileParser Create(CollectType type, int apid, int clientId, string filepath, string destinationPath, bool inMemoryParser, IndexingOptions indexingOptions)
+        public static BaseCollectFileParser Create(CollectType type, int apid, int clientId = 0, string filepath = null, string destinationPath = null, bool inMemoryParser = true, IndexingOptions indexingOptions = null)
         {
             BaseCollectFileParser parserInstance = null;
             switch (type)
@@ -114,7 +114,7 @@ namespace com.pelvevel.biz.search
         /// operation, for example 42 and InsertNewItems give "000042_InsertNewItems.xml". The path
         /// argument is overwritten, so only destinationPath decides where the file goes.
         /// </summary>
-        protected virtual void AddRequest(CVCentralIndexItemReq req, CollectOperation opName, String path, int requestID)
+        protected virtual void AddRequest(CVCentralIndexItemReq req, CollectOperation opName, String path = null, int requestID = 0)
         {
             string methodName = "CollectFileParser:WriteCollectRequestToFile";
             try

@@ -405,7 +405,7 @@ namespace com.pelvevel.biz.search {
             }
         }
 
-        protected DM2ContentIndexingMsg.CVSearchResp SubmitDeleteQuery(string deleteQuery, bool commit, bool addVersion) {
+        protected DM2ContentIndexingMsg.CVSearchResp SubmitDeleteQuery(string deleteQuery, bool commit = true, bool addVersion = false) {
             var extendedParams = new Dictionary<string, string>
             {
                 { Constants.EdgeExtendedParams.Commit.ToString(), commit.ToString() },

@@ -979,7 +979,7 @@ namespace com.pelvevel.biz.search
 
                         // Retention selects items deleted before the cutoff that are in the
                         // deleted state. An empty or invalid day count adds no date criteria.
-                        queries.Add(QueryLayer.BuildRangeQuery(CentralIndexConstants.DATE_DELETED_FIELD, string.Empty, GetFormattedTime(daysInUnixTime, checkIsBackUpTime: false, checkIsBackUpTimeInSolrFormat: false), false, false));
+                        queries.Add(QueryLayer.BuildRangeQuery(CentralIndexConstants.DATE_DELETED_FIELD, string.Empty, GetFormattedTime(daysInUnixTime, false, false), false, false));
                         queries.Add(QueryLayer.BuildQuery(CatalogConstants.CI_STATE_FIELD, Constants.CI_STATE_DELETED, QueryOperator.EQUALS, false, false));
                         criteriaStr.AppendFormat("DateDeleted retention with numDays [" + nv.value + "]");
                         break;

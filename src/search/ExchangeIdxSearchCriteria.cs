@@ -280,7 +280,7 @@ namespace com.pelvevel.biz.search
             get{ return "BKPJOBID"; }
         }
 
-        protected void SubmitUpdateQuery(string updateString, bool commit)
+        protected void SubmitUpdateQuery(string updateString, bool commit = false)
         {
             // Sends a single update call with no batching; the commit flag is passed through as
             // "True" or "False".
@@ -302,7 +302,7 @@ namespace com.pelvevel.biz.search
             return resp.proccessingInfo.updatedRows;
         }
 
-        protected long SubmitUpdateQueryInBatches(string updateString, bool commit)
+        protected long SubmitUpdateQueryInBatches(string updateString, bool commit = false)
         {
             const string funcName = "ExchIdxRetention:SubmitUpdateQueryInBatches";
             Int64 batchesTotalNoOfRecordsUpdated = 0;

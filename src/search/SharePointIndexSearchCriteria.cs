@@ -884,7 +884,7 @@ namespace com.pelvevel.biz.search
                 req.indexItems = updatedIndexItems;
                 getLogger().DebugLvl("SharePointIndexSearchCriteria:UpdatePath", 3,
                         "Insert items count [{0}]", updatedIndexItems.Count.ToString());
-                InsertNewItems(req);
+                InsertNewItems(req, false);
             }
         }
     }

@@ -356,7 +356,7 @@ namespace com.pelvevel.biz.search
         /// successful states only; supplied values are trimmed and use the caller's field and
         /// intra-field operator.
         /// </summary>
-        protected string BuildCIStateFilter(FieldValue field, QueryOperator interfieldOp = QueryOperator.ValueIsAND)
+        protected string BuildCIStateFilter(FieldValue field = null, QueryOperator interfieldOp = QueryOperator.ValueIsAND)
         {
             List<string> ciStates = new List<string>();
             string ciStateField = "CISTATE";

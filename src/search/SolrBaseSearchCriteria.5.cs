@@ -697,7 +697,7 @@ namespace com.pelvevel.biz.search
         /// BuildGroupingParameters does nothing when no group field is given; otherwise it always
         /// adds GROUP_FLAT_RESULTS and adds the other keys only when they carry a value.
         /// </summary>
-        private void BuildGroupingParameters(string groupByField, string groupSort, string groupSortingOrder, int groupMinCount, int groupLimit, bool groupFacets, bool groupFlatResults)
+        private void BuildGroupingParameters(string groupByField, string groupSort, string groupSortingOrder, int groupMinCount = 1, int groupLimit = 1, bool groupFacets = false, bool groupFlatResults = true)
         {
             //
             //Handle the grouping request if present

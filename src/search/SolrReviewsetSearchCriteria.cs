@@ -304,7 +304,7 @@ namespace com.pelvevel.biz.search
 				parameters.Add(new KeyValuePair<string, string>("qp.exclude", "false"));
 				bool isMailIngestionSupported = false;
 				bool isFileIngestionSupported = false;
-				IndexServerImpl.GetIndexSeverRoleProperty(ciCloudId, out isFileIngestionSupported, out isMailIngestionSupported);
+				IndexServerImpl.GetIndexSeverRoleProperty(ciCloudId, ref isFileIngestionSupported, ref isMailIngestionSupported);
 
 				QueryLayer.SortFields = new Dictionary<string, int>();
 				// When a cloud has both roles, modified time is checked first, so it wins over
