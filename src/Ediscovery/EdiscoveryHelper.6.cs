@@ -22,7 +22,7 @@ namespace com.pelvevel.biz.Ediscovery
             try { 
                 dbSearchHandler handler = new dbSearchHandler();
                 int handlerId = 0;
-                if (handler.IsDefaultHandlerExists(datasourceId, out handlerId))
+                if (handler.IsDefaultHandlerExists(datasourceId, ref handlerId))
                 {
                     if (string.IsNullOrWhiteSpace(q))
                     {
@@ -46,7 +46,7 @@ namespace com.pelvevel.biz.Ediscovery
                     // Any non-zero error code, a non-JSON body or a missing "response" node leaves
                     // the count at 0. Exceptions are logged and also give 0, so callers cannot
                     // tell a failure from an empty source.
-                    if (new DCubeSearch().getInstance(DCubeSearch.DCubeSearchType.Handler).PerformSearch(UserId, handlerId, null, null, req, out results).errorCode == 0)
+                    if (new DCubeSearch().getInstance(DCubeSearch.DCubeSearchType.Handler).PerformSearch(UserId, handlerId, null, null, req, ref results).errorCode == 0)
                     {
                         if (!string.IsNullOrWhiteSpace(results) && results.StartsWith("{"))
                         {
@@ -102,7 +102,7 @@ namespace com.pelvevel.biz.Ediscovery
                     if (new DCubeSearch().getInstance(DCubeSearch.DCubeSearchType.Handler).PerformSearch(UserId,
                             searchHandlerDatasource.handlerId,
                             searchHandlerDatasource.handlerName,
-                            queryString, null, out results).errorCode == 0)
+                            queryString, null, ref results).errorCode == 0)
                     {
                         if (!string.IsNullOrWhiteSpace(results) && results.StartsWith("{"))
                         {
@@ -194,7 +194,7 @@ namespace com.pelvevel.biz.Ediscovery
                             string results = null;
                             LogUtil.getLogger().DebugLvl(method_name, 10, "Performing search to check if client is contentindexed[{0}]", q);
 
-                            if (searchClient.PerformSearch(UserId, searchHandlerDatasource.handlerId, searchHandlerDatasource.handlerName, null, req, out results).errorCode == 0)
+                            if (searchClient.PerformSearch(UserId, searchHandlerDatasource.handlerId, searchHandlerDatasource.handlerName, null, req, ref results).errorCode == 0)
                             {
                                 int clientId =  EDiscoveryUtilities.GetClientIdFromSearchResponse(results);
                                 // A positive id means an indexed client owns this host. The client

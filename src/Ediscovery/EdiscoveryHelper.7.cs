@@ -25,7 +25,7 @@ namespace com.pelvevel.biz.Ediscovery
             DM2ContentIndexingMsg.SEDataSource datasource,
             int projectCloudId,
             bool isFileSystem,
-            bool isEmailDataSource, bool isDbDataSource)
+            bool isEmailDataSource = false, bool isDbDataSource = false)
         {
             const string methodName = "EdiscoveryHelper:GetCommonValidProperties";
             var ediscoveryProperties = new List<DM2ContentIndexingMsg.SEProperty>();

@@ -197,7 +197,7 @@ namespace com.pelvevel.biz.restore
         {
             if (containerDetails.downloadContainer == null || string.IsNullOrEmpty(containerDetails.downloadContainer.containerGuid))
             {
-                containerDetails.downloadContainer = pelvevel.biz.common.utils.GetDefaultExportSet(userguid);
+                containerDetails.downloadContainer = pelvevel.biz.common.utils.GetDefaultExportSet(userguid, -1);
             }
 
             if (containerDetails.resultSetContainer == null || string.IsNullOrEmpty(containerDetails.resultSetContainer.containerGuid))

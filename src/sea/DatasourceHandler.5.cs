@@ -196,7 +196,7 @@ namespace com.pelvevel.biz.sea
                     // Every entry must carry an integer handlerId. A missing or non-numeric one
                     // throws, and the whole value then becomes empty.
                     int handlerId = Int32.Parse(webhookItem["handlerId"].ToString());
-                    searchManager.getSearchQuery(userId, handlerId, DCubeSearch.DCubeSearchType.Handler, null, out columns, out searchResponse);
+                    searchManager.getSearchQuery(userId, handlerId, DCubeSearch.DCubeSearchType.Handler, null, ref columns, ref searchResponse);
 
                     LogUtil.getLogger().DebugLvl(functionName, (int)eLogFilter.INFO, "Handler query is {0}", columns);
                     // The query text comes back through the columns out parameter; the search
@@ -464,7 +464,7 @@ namespace com.pelvevel.biz.sea
                                     string responseFromDSDetails = string.Empty;
                                     string responseExceptionString = string.Empty;
 
-                                    responseFromDSDetails = fetchDSStatusByDSNames(ciServer, lstDSNamesForStatus, out responseExceptionString);
+                                    responseFromDSDetails = fetchDSStatusByDSNames(ciServer, lstDSNamesForStatus, ref responseExceptionString);
 
                                     JObject dsDetailsObject = string.IsNullOrWhiteSpace(responseFromDSDetails) ? null : JObject.Parse(responseFromDSDetails);
                                     JObject response = (JObject)dsDetailsObject?[SeaConstants.SEARESTRespConsts.response.ToString()];

@@ -250,7 +250,7 @@ namespace com.pelvevel.biz.sea
           }
         }
 
-        close = GetDataSourceJobInfo(userId, dsBasicInfo.dataSourceId, jobIds: jobIdList);
+        close = GetDataSourceJobInfo(userId, dsBasicInfo.dataSourceId, JobListCategory.ALL, jobIdList);
 
         // If GetDataSourceJobInfo returns null, close is null here and setting close.status would
         // throw; the idle default only covers a response without status.

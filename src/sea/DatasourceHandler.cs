@@ -549,7 +549,7 @@ namespace com.pelvevel.biz.sea
                 resp = new dbDatasourceHandler().GetDataSources(userId, datasourceId, coreId, type, summary, 0, 0, retrieveOnlyIfHandlerExists, ignoreFedSearch,
                     dsList);
 
-                MassageSEProperty(resp, guiSchemaToJson: true, isEdit: isEdit);
+                MassageSEProperty(resp, isDeMassage: true, isEdit: isEdit);
 
                 #region Add datasource delete info
                 // Delete details are added only for summary 1.

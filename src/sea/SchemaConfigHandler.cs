@@ -16,7 +16,7 @@ namespace com.pelvevel.biz.sea
 {
     public class SchemaConfigHandler
     {
-        public DM2ContentIndexingMsg.GetCollectionsResp GetSchemaFieldForDataSource(int userId, int dataSourceId, bool retrieveDynamicField, bool retrieveInternalCopyField)
+        public DM2ContentIndexingMsg.GetCollectionsResp GetSchemaFieldForDataSource(int userId, int dataSourceId, bool retrieveDynamicField, bool retrieveInternalCopyField = false)
         {
             DM2ContentIndexingMsg.GetCollectionsResp resp = null;
             DM2ContentIndexingMsg.Error error = new DM2ContentIndexingMsg.Error();

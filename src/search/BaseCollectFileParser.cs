@@ -114,7 +114,7 @@ namespace com.pelvevel.biz.search
         /// operation, for example 42 and InsertNewItems give "000042_InsertNewItems.xml". The path
         /// argument is overwritten, so only destinationPath decides where the file goes.
         /// </summary>
-        protected virtual void AddRequest(CVCentralIndexItemReq req, CollectOperation opName, String path = null, int requestID = 0)
+        protected virtual void AddRequest(CVCentralIndexItemReq req, CollectOperation opName, String path, int requestID)
         {
             string methodName = "CollectFileParser:WriteCollectRequestToFile";
             try
@@ -172,7 +172,7 @@ namespace com.pelvevel.biz.search
         /// OperationCanceledException; the ThrowIfCancellationRequested after it also stops a parse
         /// whose batch went in just before cancellation.
         /// </summary>
-        protected override void AddRequest(CVCentralIndexItemReq req, CollectOperation opName, String path, int requestID)
+        protected override void AddRequest(CVCentralIndexItemReq req, CollectOperation opName, String path = null, int requestID = 0)
         {
             RequestQueue.Add(new CollectReqParam() { OperationName = opName, RequestObject = req, RequestID = requestID }, cancelProcessing.Token);
             cancelProcessing.Token.ThrowIfCancellationRequested();

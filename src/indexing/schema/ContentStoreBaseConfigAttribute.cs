@@ -228,7 +228,7 @@ namespace com.pelvevel.biz.indexing.schema
         /// Chooses ADD, UPDATE or DELETE by checking whether a component with that name already
         /// exists for its kind.
         /// </summary>
-        protected ComponentRequestWrapper GetComponentRequestObject(BaseComponentObject componentObj, ConfigComponentName configComponent, bool isDelete = false, int status = 1)
+        protected ComponentRequestWrapper GetComponentRequestObject(BaseComponentObject componentObj, ConfigComponentName configComponent = ConfigComponentName.INIT_PARAMS, bool isDelete = false, int status = 1)
         {
             ComponentRequestWrapper componentRequest = new ComponentRequestWrapper
             {
@@ -293,7 +293,7 @@ namespace com.pelvevel.biz.indexing.schema
         /// <summary>
         /// Never checks existing properties, so a non-delete request is always ADD.
         /// </summary>
-        protected PropertyRequestWrapper GetPropertyRequestObject(BasePropertyObject propertyObj, ConfigPropertyType propertyType, bool isDelete = false, int status = 1)
+        protected PropertyRequestWrapper GetPropertyRequestObject(BasePropertyObject propertyObj, ConfigPropertyType propertyType = ConfigPropertyType.ROOT_PROPERTY, bool isDelete = false, int status = 1)
         {
             var propertyRequest = new PropertyRequestWrapper
             {
