@@ -4,7 +4,6 @@ namespace DM2WebUI { }
 namespace com.pelvevel.biz.com.pelvevel.biz.export.format.edrm11 { }
 namespace com.pelvevel.biz.container.factory { }
 namespace com.pelvevel.biz.container.type { }
-namespace com.pelvevel.biz.helper.tag { }
 namespace com.pelvevel.biz.jobStatus { }
 namespace com.pelvevel.biz.legalhold { }
 namespace com.pelvevel.biz.query { }
