@@ -16,7 +16,6 @@ namespace DM2ContentIndexingMsg
         public int commcellNo;
         public NameValueMaps customProperties;
         public string cvObjectGuid;
-        public int dataSourceId;
         public int dataType;
         public int dateDeleted;
         public string documentId;
@@ -38,7 +37,6 @@ namespace DM2ContentIndexingMsg
         public int restoreStatus;
         public string ResultItemID;
         public ShareDetails shareDetails;
-        public global::DM2ContentIndexingDataContract.ShareFolder shareFolder;
         public long sizeKB;
         public string turboGuid;
         public string viewsourceurl;

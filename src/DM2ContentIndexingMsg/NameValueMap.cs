@@ -4,7 +4,6 @@ namespace DM2ContentIndexingMsg
 {
     public class NameValueMap
     {
-        public bool isvalueSet;
         public string name;
         public string value;
         public List<string> values;
