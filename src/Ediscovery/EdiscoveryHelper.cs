@@ -22,7 +22,6 @@ using System.Text;
 namespace com.pelvevel.biz.Ediscovery
 {
     using static DM2WebLib.EdiscInventory;
-    using GenericResp = AppMsg.GenericResp;
     public partial class EdiscoveryHelper : http.HttpBaseModule
     {
         public const string EDiscoveryGlobal = "EDiscoveryGlobal";
