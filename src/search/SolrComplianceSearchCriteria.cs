@@ -13,7 +13,7 @@ using DM2WebBin;
 using DM2WebLib.Security;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
-using QSDKApiCsWrapper;
+using QSDKApi = QSDKApiCsWrapper.QSDKApi;
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.com.pelvevel.biz.helper.discovery;
 using CommonDataItem = DM2ContentIndexingMsg.CommonDataItem;
