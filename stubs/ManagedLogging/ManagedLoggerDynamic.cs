@@ -1,0 +1,7 @@
+// Stand-in for the managed logging library's logger created at run time (ManagedLogging.ManagedLoggerDynamic).
+namespace ManagedLogging
+{
+    public class ManagedLoggerDynamic : ManagedLogger
+    {
+    }
+}
