@@ -45,6 +45,7 @@ namespace CVRecall.Base.SOLR { }
 namespace CVRecall.Clients.RecallServiceClient { }
 namespace CVRecall.Common.EncryptionUtils { }
 namespace CVRecall.DataProviders.SOLR.Search { }
+namespace CVRecall.Message.RecallServiceMsg { }
 namespace CVRecall.Messaging { }
 namespace CVRecall.Messaging.RecallServiceCore.Constants { }
 namespace CVSEViewMaker { }

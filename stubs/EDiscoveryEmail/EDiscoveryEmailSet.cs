@@ -7,5 +7,6 @@ namespace EDiscoveryEmail
         public int sendToUserId;
         public int sendCcUserId;
         public string alternateSendToUserEmail;
+        public string shareLink;
     }
 }
