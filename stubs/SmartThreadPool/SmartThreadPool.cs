@@ -33,7 +33,17 @@ namespace Amib.Threading
 
             public TResult Result
             {
-                get { return Task.Result; }
+                get
+                {
+                    try
+                    {
+                        return Task.Result;
+                    }
+                    catch (AggregateException e)
+                    {
+                        throw new WorkItemResultException(e.InnerException);
+                    }
+                }
             }
         }
 
