@@ -7,6 +7,8 @@ namespace App_IdxItemAttributesExtraProps { }
 namespace AuthUtility { }
 namespace BKServices { }
 namespace CIQueryLib { }
+namespace ContentIndexing { }
+namespace ContentStoreCVMsgUtils { }
 namespace CPManager { }
 namespace CR.RevisedDM2WebLibCore { }
 namespace CV.Web.Misc { }
@@ -109,6 +111,7 @@ namespace DM2Debug { }
 namespace DM2IndexRetrieval { }
 namespace DM2IndexingUtilsCsharpAndCplusplus { }
 namespace DM2Lib { }
+namespace DM2Log { }
 namespace DM2MemoryCache { }
 namespace DM2Persistence.BizProcessObjsGen { }
 namespace DM2Persistence.DbConnectionOperator { }
@@ -130,6 +133,7 @@ namespace DM2WebCore { }
 namespace DM2WebCorrelateLib { }
 namespace DM2WebService { }
 namespace DMAppSchema { }
+namespace DMCVMsgMgmt { }
 namespace DMGeneric { }
 namespace DMIndexReqRespStrings { }
 namespace DMSubclientManagement { }
