@@ -8,7 +8,7 @@ namespace DM2ContentIndexingDataContract
         public List<string> prefNames;
         public bool showDefault;
         public bool showDefaultFieldSpecified;
-        public SiteMode siteMode;
+        public global::DM2ContentIndexingMsg.SiteMode siteMode;
         public List<string> userGUIDs;
         public string viewName;
     }

@@ -17,6 +17,9 @@ namespace com.pelvevel.biz.dataService
 {
     public class CIServerImpl : IDataService
     {
+        // The index-server preference of the administrator preferences, which belong to no user.
+        public const string ELEMENT_BACKUP_INDEX = "backupIndex";
+
         private static System.Timers.Timer timer;
 
         static object listOfFastServersLock = new object();
