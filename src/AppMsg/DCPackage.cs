@@ -14,5 +14,6 @@ namespace AppMsg
         public DCSubCategory subCategory;
         public DCPackageExtraProps extraPropContainer;
         public List<DCPlatform> platforms;
+        public List<DCVisibleToEntity> visibleTo;
     }
 }

@@ -27,6 +27,7 @@ namespace CvEntitiesMsg
         userEntityType = 13,
         USERGROUP_ENTITY = 15,
         userGroup = 15,
+        USER_GROUP = 15,
         CLIENT_GROUP = 28,
         CLIENTGROUPENTITY = 28,
         LOCALE = 66,

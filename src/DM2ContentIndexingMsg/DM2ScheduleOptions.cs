@@ -9,7 +9,7 @@ namespace DM2ContentIndexingMsg
         public uint end_date;
         public uint end_time_hour;
         public uint end_time_min;
-        public DM2FreqType freq_type;
+        public global::TMMsgMsg.FreqType freq_type;
         public int OnDayNr;
         public bool OnDayNrFieldSpecified;
         public int OnDayOfWeek;

@@ -18,6 +18,7 @@ using System.ServiceModel;
 using ExternalSolutionServiceClient = com.pelvevel.biz.ExternalSolutionService;
 using ESSDataContract = com.pelvevel.biz.ExternalSolutionService.datacontract;
 using DMSubclientManagement;
+using OperationType = CommonMsg.OperationType;
 
 
 

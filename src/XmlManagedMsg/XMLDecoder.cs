@@ -42,7 +42,7 @@ namespace XmlManagedMsg
         {
             if (target != null)
                 return ReadXml(xml, target);
-            string rootName = getTagType(xml);
+            string rootName = getRootName(xml);
             Type type = string.IsNullOrEmpty(typeNamespace) ? null : typeof(XMLDecoder).Assembly.GetType(typeNamespace + "." + rootName);
             return type != null ? Decode(xml, type) : ReadXml(xml);
         }
@@ -55,8 +55,19 @@ namespace XmlManagedMsg
             return type != null ? Decode(xml, type) : ReadXml(xml, null, typeNamespace, assemblyName);
         }
 
-        /// <summary>The name of the document's root element.</summary>
-        public static string getTagType(string xml)
+        /// <summary>The message tag of the reply the XML holds (by its root element), or null for a reply no tag names.</summary>
+        public static Enum getTagType(string xml)
+        {
+            switch (getRootName(xml))
+            {
+                case nameof(AppMsg.CreatePseudoClientResponse):
+                    return TMMsgMsg.CVTMMsgTags.TM_CMD_CREATEPSEUDOCLIENT_RSP;
+                default:
+                    return null;
+            }
+        }
+
+        private static string getRootName(string xml)
         {
             XmlDocument doc = new XmlDocument();
             doc.LoadXml(xml);
@@ -77,9 +88,7 @@ namespace XmlManagedMsg
         /// <summary>Returns the message the XML holds, or null where no message type has its root name.</summary>
         public static object ReadXml(string xml)
         {
-            XmlDocument doc = new XmlDocument();
-            doc.LoadXml(xml);
-            Type type = FindRootType(doc.DocumentElement.LocalName);
+            Type type = FindRootType(getRootName(xml));
             return type == null ? null : Decode(xml, type);
         }
 

@@ -12,6 +12,7 @@ using com.pelvevel.biz.indexing;
 using com.pelvevel.biz.indexing.util;
 using com.pelvevel.biz.commcell;
 using AppMsg;
+using OperationType = CommonMsg.OperationType;
 using DM2WebLib.utils;
 using System.Threading.Tasks;
 using System.Data;

@@ -1,6 +1,7 @@
 using com.pelvevel.biz.search;
 using pelvevel.utils;
 using DM2WebDB;
+using EntityType = CvEntitiesMsg.EntityType;
 using System;
 
 

@@ -11,6 +11,7 @@ using com.pelvevel.biz.indexing.datacontract;
 using com.pelvevel.biz.sea.customobjects;
 using Newtonsoft.Json;
 using static com.pelvevel.biz.common.utils;
+using SeaDsType = DM2ContentIndexingMsg.SEDSType;
 
 namespace com.pelvevel.biz.sea
 {

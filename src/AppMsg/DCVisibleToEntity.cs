@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class DCVisibleToEntity
+    {
+        public string guid;
+        public CvEntitiesMsg.EntityType type;
+    }
+}

@@ -1,0 +1,9 @@
+namespace CVXmlManagedMsg.IR
+{
+    public class ReviewSetDetailsReq
+    {
+        public bool isStatusCheck;
+        public string exportId;
+        public string containerGuid;
+    }
+}
