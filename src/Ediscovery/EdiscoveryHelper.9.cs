@@ -25,6 +25,7 @@ using CvBizAppUtilities;
 using Newtonsoft.Json;
 using com.pelvevel.biz.sea;
 using System.Web;
+using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 
 #endregion
 
