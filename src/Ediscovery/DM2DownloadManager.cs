@@ -31,6 +31,7 @@ using GResultItem = DM2ContentIndexingDataContract.GResultItem;
 using GResultItems = DM2ContentIndexingDataContract.GResultItems;
 using SEDSType = DM2ContentIndexingMsg.SEDSType;
 using SiteMode = DM2ContentIndexingDataContract.SiteMode;
+using CrawlType = TMMsgMsg.CrawlType;
 
 namespace com.pelvevel.biz.Ediscovery
 {

@@ -4,6 +4,7 @@ namespace TMMsgMsg
     {
         FILESYSTEM = 0,
         ALL_FILES = 1,
-        BACKUP_DATA = 2
+        BACKUP_DATA = 2,
+        DBA_BACKUP_DATA = 3
     }
 }

@@ -12,6 +12,7 @@ using TMMsgMsg;
 
 namespace com.pelvevel.biz.sea
 {
+    using DataType = TMMsgMsg.DataType;
     /// <summary>
     /// Runs a database analytics collection crawl for the first subclient listed in the datasource
     /// properties.

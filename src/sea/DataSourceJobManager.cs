@@ -18,6 +18,7 @@ using GenericResp = JobManagerDataContract.GenericResp;
 using Error = JobManagerDataContract.Error;
 namespace com.pelvevel.biz.sea
 {
+    using DataType = TMMsgMsg.DataType;
     /// <summary>
     /// Builds job manager requests for analytics crawls, schedules, job lists and job control, and
     /// turns error responses into CustomException.

@@ -24,6 +24,7 @@ using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.sea
 {
+    using DataType = TMMsgMsg.DataType;
     /// <summary>
     /// Builds an index import job that pulls documents from the source client's content index
     /// servers into the datasource's core. Initialize must run before any request is built, because

@@ -1,0 +1,7 @@
+namespace JobManagerDataContract
+{
+    public class JobError
+    {
+        public Error error;
+    }
+}

@@ -1,0 +1,7 @@
+namespace JobManagerDataContract
+{
+    public enum MessageType
+    {
+        DM_CREATE_TABLE_SERVICE
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace JobManagerDataContract
+{
+    public class PerformJobOperationReq
+    {
+        public List<JobSummary> jobs;
+        public JobOperation operationType;
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace JobManagerDataContract
+{
+    public class PerformMultiCellJobOpResp
+    {
+        public Error error;
+        public List<JobError> errList;
+    }
+}
