@@ -1,0 +1,6 @@
+namespace DM2ContentIndexingMsg
+{
+    public class ProxyRoleResp
+    {
+    }
+}
