@@ -18,6 +18,7 @@ using System.Linq;
 using DM2WebLib.Utils;
 using DM2WebDB.sea;
 using com.pelvevel.biz.sea.DCubeDataContract;
+using CollectionsResp = DM2ContentIndexingMsg.GetCollectionsResp;
 
 #endregion "Import"
 

@@ -1,0 +1,6 @@
+namespace AppMsg
+{
+    public class StoreAppReq
+    {
+    }
+}

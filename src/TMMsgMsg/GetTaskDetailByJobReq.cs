@@ -1,0 +1,7 @@
+namespace TMMsgMsg
+{
+    public class GetTaskDetailByJobReq
+    {
+        public long jobId;
+    }
+}
