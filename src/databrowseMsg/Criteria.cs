@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public class Criteria
+    {
+        public LogicalOperator connector;
+        public FilteredBrowseCriteriaValue criteria;
+    }
+}

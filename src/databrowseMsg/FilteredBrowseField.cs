@@ -1,0 +1,7 @@
+namespace databrowseMsg
+{
+    public enum FilteredBrowseField
+    {
+        STUB_OR_NON_STUB_HIT_DOC_ID
+    }
+}

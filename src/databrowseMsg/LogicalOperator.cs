@@ -1,0 +1,7 @@
+namespace databrowseMsg
+{
+    public enum LogicalOperator
+    {
+        AND
+    }
+}
