@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
     public class GetAllToolsResp
     {
+        public List<StoreApp> toolsList;
     }
 }

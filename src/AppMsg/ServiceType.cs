@@ -3,6 +3,7 @@ namespace AppMsg
     public enum ServiceType
     {
         cvServiceType_SP365,
-        cvServiceType_SP365Azure
+        cvServiceType_SP365Azure,
+        FILESYSTEM
     }
 }

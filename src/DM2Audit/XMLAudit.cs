@@ -5,6 +5,8 @@ using ApiMsg;
 using AppMsg;
 using XmlManagedMsg;
 using DM2WebDB;
+using CVSearchReq = DM2ContentIndexingMsg.CVSearchReq;
+using CVIndexOperationReq = DM2ContentIndexingMsg.CVIndexOperationReq;
 
 namespace com.pelvevel.biz.DM2Audit
 {

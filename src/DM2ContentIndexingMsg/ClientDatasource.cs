@@ -9,6 +9,7 @@ namespace DM2ContentIndexingMsg
         public int datasourceId;
         public int indexServerClientId;
         public bool followScheduleCrawl;
+        public bool isfollowScheduleCrawlSet;
         public List<SEDataSource> datasources;
     }
 }
