@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    // CI_STATUS value of items whose content is indexed (as Pelvevel.InfoRetrieval.Constants.SearchCIStatus.CI_STATE_SUCCESS).
+    public enum DataProtectionStatus
+    {
+        DATA_PROTECTION_STATUS_COMPLETED = 1
+    }
+}
