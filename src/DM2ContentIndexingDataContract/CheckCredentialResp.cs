@@ -7,5 +7,6 @@ namespace DM2ContentIndexingDataContract
         public List<Error> errList;
         public bool forcePasswordChange;
         public string userGUID;
+        public string token;
     }
 }

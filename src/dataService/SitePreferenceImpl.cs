@@ -2,6 +2,7 @@ using System;
 using DM2ContentIndexingMsg;
 using System.Collections.Generic;
 using com.pelvevel.biz.legacy;
+using UserPreferenceValue = DM2ContentIndexingDataContract.UserPreferenceValue;
 
 namespace com.pelvevel.biz.dataService
 {

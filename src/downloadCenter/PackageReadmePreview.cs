@@ -20,6 +20,7 @@ using DM2WebLib;
 using DM2WebLib.UnManagedWrappers;
 using DM2WebLib.Utils;
 using GenericResp = AppMsg.GenericResp;
+using CheckCredentialResp = DM2ContentIndexingDataContract.CheckCredentialResp;
 
 namespace com.pelvevel.biz.downloadCenter
 {

@@ -21,6 +21,7 @@ using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
 using UICachedMsgs = CVGuiMsg;
 using com.pelvevel.biz.search;
+using ItemIndexSyncRequest = DM2ContentIndexingDataContract.ItemIndexSyncRequest;
 namespace com.pelvevel.biz.restore
 {
     public abstract class DownloadManager

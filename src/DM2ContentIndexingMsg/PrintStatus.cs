@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum PrintStatus
+    {
+        SUCCESS
+    }
+}
