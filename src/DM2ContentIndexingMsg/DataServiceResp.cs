@@ -13,7 +13,7 @@ namespace DM2ContentIndexingMsg
         public List<ContainerItem> listofContainerItems;
         public List<global::AppMsg.ContentEntity> listOfContentEntity;
         public List<MBUserDelegateMap> listOfDelegates;
-        public List<string> listOfParameters;
+        public List<SearchParameter> listOfParameters;
         public int oemId;
         public DataServiceReq request;
         public List<global::DM2ContentIndexingDataContract.UserPreferenceValue> userPreferences;

@@ -4,7 +4,7 @@ namespace DM2ContentIndexingMsg
 {
     public class SEOutputInfo
     {
-        public List<string> rows;
+        public List<ListOfString> rows;
         public int rowsCnt;
     }
 }

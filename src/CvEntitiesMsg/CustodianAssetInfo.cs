@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace CvEntitiesMsg
+{
+    public class CustodianAssetInfo
+    {
+        public List<GenericEntity> galaxyEntity;
+    }
+}

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class ListOfString
+    {
+        public List<string> row;
+    }
+}
