@@ -4,6 +4,7 @@ namespace AppMsgCore { }
 namespace AppMsgbase { }
 namespace CommonClientMsg { }
 namespace CvCommMsg { }
+namespace CVAppMsgConstants { }
 namespace CvMsgIndexingCore.v11_0 { }
 namespace CVRecall.Message.RecallServiceMsg { }
 namespace CVXmlManagedMsg.CDrBackupManagementMsg { }

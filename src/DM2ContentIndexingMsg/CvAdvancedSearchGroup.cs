@@ -13,7 +13,7 @@ namespace DM2ContentIndexingMsg
         public List<DomainInfo> domainInfo;
         public List<CVSearchGroup> emailFilter;
         public CVSearchGroup emailSupplementaryGroup;
-        public string emailView;
+        public EmailViewType emailView;
         public List<CVSearchGroup> fileFilter;
         public List<CVGalaxySecurityGroup> galaxyFilter;
         public List<CVGraphSearchGroup> graphFilter;

@@ -1,0 +1,7 @@
+namespace CVApplicationMsg
+{
+    // Imported statically by ExchangeIndexServerImpl, which uses none of its keys.
+    public static class IDKeys
+    {
+    }
+}
