@@ -5,6 +5,6 @@ namespace TMMsgMsg
     public class AnalyticsSolrImportReq
     {
         public string url;
-        public List<AppMsg.NameValueMap> urlParams;
+        public List<DM2ContentIndexingMsg.NameValueMap> urlParams;
     }
 }
