@@ -17,7 +17,7 @@ using IndexingAndQueryMsg;
 
 using AppMsg;
 using GenericResp = AppMsg.GenericResp;
-using NameValueMap = AppMsg.NameValueMap;
+using NameValueMap = DM2ContentIndexingDataContract.NameValueMap;
 using ICSharpCode.SharpZipLib.Zip;
 using com.pelvevel.biz.legacy;
 using pelvevel.utils;
