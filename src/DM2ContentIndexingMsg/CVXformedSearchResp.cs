@@ -1,10 +1,12 @@
+using System.Collections.Generic;
+
 namespace DM2ContentIndexingMsg
 {
     public class CVXformedSearchResp
     {
         public CVOrderingStyle appliedOrdering;
         public string engineID;
-        public string facets;
+        public List<CVResponseFacet> facets;
         public string ID;
     }
 }

@@ -5,7 +5,7 @@ namespace DM2ContentIndexingMsg
         public global::DM2ContentIndexingDataContract.Container_Access accessType;
         public int ccn;
         public int containerType;
-        public int ownerType;
+        public global::DM2ContentIndexingDataContract.DM2OwnerType ownerType;
         public UserInfo userInfo;
     }
 }
