@@ -2,7 +2,7 @@ namespace DM2ContentIndexingDataContract
 {
     public class CheckCredentialReq
     {
-        public DM2WebLib.XsltUtils.DM2ClientType clientType;
+        public DM2ClientType clientType;
         public string domain;
         public string hostName;
         public SiteMode mode;

@@ -1,0 +1,6 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum DM2ClientType
+    {
+    }
+}
