@@ -7,6 +7,7 @@ using System.Text;
 using DM2WebLib;
 using DM2WebLib.Result_XML_Classes;
 using DM2WebDB;
+using CVGuiMsg;
 
 using System.Net.Http;
 using System.Runtime.Serialization.Json;
