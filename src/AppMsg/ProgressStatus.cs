@@ -6,7 +6,7 @@ namespace AppMsg
         public string statusMsg;
         public string parameter;
         public CollectType collectType;
-        public int total;
-        public int processed;
+        public long total;
+        public long processed;
     }
 }

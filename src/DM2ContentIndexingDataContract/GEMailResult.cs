@@ -21,7 +21,7 @@ namespace DM2ContentIndexingDataContract
         public string mailBox;
         public int messageFlags;
         public bool migrated;
-        public long msgModifiedTime;
+        public int msgModifiedTime;
         public string owner;
         public string smtpBCC;
         public string smtpCC;

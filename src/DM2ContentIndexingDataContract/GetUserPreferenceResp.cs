@@ -5,7 +5,7 @@ namespace DM2ContentIndexingDataContract
     public class GetUserPreferenceResp
     {
         public Error err;
-        public int totalRecords;
+        public long totalRecords;
         public List<UserPreferenceValue> userPrefList;
     }
 }
