@@ -5,7 +5,7 @@ namespace ApiMsg
         public string name;
         public CvEntitiesMsg.EntityType type;
         public int assetId, status;
-        public long lastActiveTime, crawlStartTime;
+        public string lastActiveTime, crawlStartTime;
         public AppMsg.NameValueMaps propertyValues;
     }
 }

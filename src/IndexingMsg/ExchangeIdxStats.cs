@@ -2,7 +2,7 @@ namespace IndexingMsg
 {
     public class ExchangeIdxStats
     {
-        public int subclientId;
+        public ulong subclientId;
         public Stats stat;
     }
 }

@@ -5,7 +5,7 @@ namespace IndexingMsg
     public class SetExchangeIdxLicensingStats
     {
         public ExchangeIdxLicensingStatsOp operation;
-        public int subclientId;
+        public ulong subclientId;
         public List<ExchangeIdxLicensingStats> stats;
     }
 }

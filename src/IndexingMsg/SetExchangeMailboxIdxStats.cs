@@ -5,7 +5,7 @@ namespace IndexingMsg
     public class SetExchangeMailboxIdxStats
     {
         public ulong clientId, collectionTime;
-        public int subclientId;
+        public ulong subclientId;
         public List<MailboxStats> stats;
     }
 }

@@ -4,7 +4,7 @@ namespace IndexingMsg
 {
     public class SetOffice365MailboxIdxStats
     {
-        public int subclientId;
+        public ulong subclientId;
         public ulong collectionTime;
         public List<MailboxStats> stats;
     }

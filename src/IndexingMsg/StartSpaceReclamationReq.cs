@@ -2,6 +2,7 @@ namespace IndexingMsg
 {
     public class StartSpaceReclamationReq
     {
-        public int appType, subclientId, indexServerClientId;
+        public ulong appType;
+        public int subclientId, indexServerClientId;
     }
 }

@@ -2,7 +2,7 @@ namespace IndexingMsg
 {
     public class TeamsIdxStatsReq
     {
-        public int subclientId;
+        public ulong subclientId;
         public PopulateIdxStatsType type;
     }
 }

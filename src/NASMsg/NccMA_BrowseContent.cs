@@ -4,6 +4,6 @@ namespace NASMsg
     {
         public string content;
         public bool isDirectory;
-        public long modifiedTime;
+        public ulong modifiedTime;
     }
 }
