@@ -6,5 +6,14 @@ namespace CVGuiMsg
     {
         public long searchId;
         public List<PowerRstSearchItem> paths;
+
+        public void AddRestoreItem(PowerRstSearchItem item)
+        {
+            if (paths == null)
+            {
+                paths = new List<PowerRstSearchItem>();
+            }
+            paths.Add(item);
+        }
     }
 }

@@ -3,7 +3,7 @@ namespace CVGuiMsg
     public class PowerRstSearchItem
     {
         public int ccNumber;
-        public int appType, appId, ccId, searchPathId, archiveFileId;
+        public int appType, appId, ccId, searchPathId, archiveFileId, status;
         public long archiveFileOffset;
         public string fileName, turboguid, exchLinkName, documentId;
 
