@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace AppMsg
+{
+    public class AnalyticsNodesInfo
+    {
+        public List<AnalyticsNodeInfo> nodesInfo;
+    }
+}

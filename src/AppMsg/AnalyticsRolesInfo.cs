@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace AppMsg
+{
+    public class AnalyticsRolesInfo
+    {
+        public List<AnalyticsRoleInfo> rolesInfo;
+    }
+}
