@@ -1,7 +1,9 @@
+using System.Collections.Generic;
+
 namespace DM2ContentIndexingMsg
 {
     public class GetLogonListResp
     {
-        public string domains;
+        public List<DomainInfo> domains;
     }
 }
