@@ -3,7 +3,6 @@ namespace AppMsg
     public enum ServiceType
     {
         cvServiceType_SP365,
-        cvServiceType_SP365Azure,
-        FILESYSTEM
+        cvServiceType_SP365Azure
     }
 }

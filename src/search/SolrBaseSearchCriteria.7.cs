@@ -9,7 +9,7 @@ namespace com.pelvevel.biz.search
     using DM2Cache = DM2WebLib.DM2Cache;
     using CommonDataServices;
     using System.Data;
-    using DataManagementMsg = global::AppMsg;
+    using DataManagementMsg = global::DataManagementMsg;
     using Pelvevel.Utils;
     using DM2Schema;
     using global::com.pelvevel.biz.legacy;

@@ -21,6 +21,7 @@ using DomainInfo = DM2ContentIndexingMsg.DomainInfo;
 using FieldValue = DM2ContentIndexingMsg.FieldValue;
 using SEDSType = DM2ContentIndexingMsg.SEDSType;
 using UserInfo = DM2ContentIndexingMsg.UserInfo;
+using ServiceType = DataManagementMsg.ServiceType;
 
 namespace com.pelvevel.biz.search
 {
