@@ -18,6 +18,6 @@ namespace DM2ContentIndexingMsg
         public string internalCloudName;
         public int LiteralProperties;
         public bool PushOnlyMetadata;
-        public string serverType;
+        public global::AppMsg.CloudServerType serverType;
     }
 }
