@@ -1,8 +1,7 @@
 namespace AppMsg
 {
-    public class UpdateSecurityAssociationRequest
+    public class UpdateSecurityAssociationRequest : DM2ContentIndexingMsg.ProcessingInfoBase
     {
-        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
         public Associations entityAssociated;
         public SecurityAssociationForEntityList securityAssociations;
     }

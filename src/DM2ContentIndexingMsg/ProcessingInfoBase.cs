@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingMsg
+{
+    public class ProcessingInfoBase
+    {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+    }
+}
