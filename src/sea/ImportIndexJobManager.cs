@@ -23,6 +23,7 @@ using Error = DM2ContentIndexingMsg.Error;
 
 namespace com.pelvevel.biz.sea
 {
+    using DataType = TMMsgMsg.DataType;
     /// <summary>
     /// Builds an index import job that pulls documents from the source client's content index
     /// servers into the datasource's core. Initialize must run before any request is built, because
