@@ -166,7 +166,6 @@ namespace LogSearchLib { }
 namespace MSCore2 { }
 namespace ManagedLogging { }
 namespace MediaAgentDataManager { }
-namespace Message.DataManagementService { }
 namespace MessagingUtility { }
 namespace MessagingUtility.Queue { }
 namespace PluginManager { }

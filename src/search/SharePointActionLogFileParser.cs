@@ -11,7 +11,6 @@ using DataBaseUtil;
 using DM2ContentIndexingMsg;
 using IdxMetadataMsg;
 using IndexingMsg;
-using Message.DataManagementService;
 using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
