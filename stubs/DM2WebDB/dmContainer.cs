@@ -251,5 +251,22 @@ namespace DM2WebDB
                 }
             };
         }
+
+        /// <summary>The next batch of the container's items after the given item id that still hold their XML, each read back as its message.</summary>
+        public IList<MigrationItem> GetItemsForContainer(string containerGuid, string lastResultSetId, int batchSize)
+        {
+            long last;
+            long.TryParse(lastResultSetId, out last);
+            return WebDbStore.Select("resultSetItem", "containerGuid", containerGuid).Where(i => WebDbStore.Int(i, dmResultSet.Columns.ID.ToString()) > last && !string.IsNullOrEmpty(WebDbStore.Str(i, dmResultSet.Columns.INFO.ToString())))
+                .OrderBy(i => WebDbStore.Int(i, dmResultSet.Columns.ID.ToString())).Take(batchSize > 0 ? batchSize : int.MaxValue)
+                .Select(i => new MigrationItem { ResultSetId = WebDbStore.Str(i, dmResultSet.Columns.ID.ToString()), ResultSetInfoId = WebDbStore.Int(i, dmResultSet.Columns.ID.ToString()), Item = Decode(WebDbStore.Str(i, dmResultSet.Columns.INFO.ToString())) })
+                .Where(m => m.Item != null).ToList();
+        }
+
+        private static object Decode(string xml)
+        {
+            Type type = CommServ.XMLHandler.MessageType(System.Xml.Linq.XElement.Parse(xml).Name.LocalName);
+            return type == null ? null : new System.Xml.Serialization.XmlSerializer(type).Deserialize(new System.IO.StringReader(xml));
+        }
     }
 }

@@ -215,5 +215,12 @@ namespace DM2WebDB
                 "documentId", CommServ.XMLHandler.First(x, "documentId"));
             return id.ToString();
         }
+
+        /// <summary>Drops the XML of the items (by id) whose content has moved to the index; the items stay.</summary>
+        public void DeleteResultInfoItems(IEnumerable<long> resultSetInfoIds)
+        {
+            foreach (long id in resultSetInfoIds)
+                WebDbStore.Update("resultSetItem", new object[] { Columns.ID.ToString(), id }, Columns.INFO.ToString(), null);
+        }
     }
 }

@@ -103,7 +103,7 @@ namespace DM2WebDB.CommServ
         }
 
         /// <summary>The message class whose XML root (or name) is the given one.</summary>
-        private static Type MessageType(string root)
+        internal static Type MessageType(string root)
         {
             return typeof(XMLHandler).Assembly.GetTypes().FirstOrDefault(t => t.IsClass && t.GetCustomAttribute<XmlRootAttribute>()?.ElementName == root)
                 ?? typeof(XMLHandler).Assembly.GetTypes().FirstOrDefault(t => t.IsClass && t.IsPublic && t.Name == root);
