@@ -268,5 +268,16 @@ namespace DM2WebDB
             Type type = CommServ.XMLHandler.MessageType(System.Xml.Linq.XElement.Parse(xml).Name.LocalName);
             return type == null ? null : new System.Xml.Serialization.XmlSerializer(type).Deserialize(new System.IO.StringReader(xml));
         }
+
+        /// <summary>The container (null when it no longer exists).</summary>
+        public DM2ContentIndexingMsg.Container GetCachedContainer(string containerGuid)
+        {
+            Dictionary<string, string> c = ByGuid(containerGuid);
+            return c == null ? null : new DM2ContentIndexingMsg.Container
+            {
+                containerId = WebDbStore.Int(c, "containerId"), containerGuid = containerGuid, containerName = WebDbStore.Str(c, "containerName"),
+                attribute = WebDbStore.Int(c, "attribute"), cloudId = WebDbStore.Int(c, "cloudId")
+            };
+        }
     }
 }
