@@ -402,5 +402,11 @@ namespace DM2WebDB
             return dmFastServer.ServersTable(dmFastServer.Servers().Where(s => string.Equals(WebDbStore.Str(s, "role"), "Math Analytics", StringComparison.OrdinalIgnoreCase)
                 && (idList.Count == 0 || idList.Contains(WebDbStore.Int(s, "clientId")) || idList.Contains(WebDbStore.Int(s, "cloudId")))));
         }
+
+        /// <summary>The service type of the user's identity provider (provider rows: id, serviceType); NONE for local users.</summary>
+        public ProviderServiceType GetProviderType(int userId)
+        {
+            return (ProviderServiceType)WebDbStore.IntValue("provider", "serviceType", "id", WebDbStore.Int(User(userId), "providerId"));
+        }
     }
 }

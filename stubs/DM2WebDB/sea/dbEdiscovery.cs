@@ -103,5 +103,11 @@ namespace DM2WebDB.sea
             CommServ.XMLHandler.HandleXMLReq(0, 0, 0, ref requestXml, ref reply);
             return reply;
         }
+
+        /// <summary>The client whose host name (or name) is given, or 0.</summary>
+        public int getClientIdFromHostName(string hostName, int lookupType)
+        {
+            return WebDbStore.Int(WebDbStore.Find("client", "hostName", hostName) ?? WebDbStore.Find("client", "name", hostName), "id");
+        }
     }
 }
