@@ -333,5 +333,48 @@ namespace DM2WebDB.sea
             }
             return t;
         }
+
+        public class DSPropertyInfo
+        {
+            public string PropertyName;
+        }
+
+        /// <summary>The property names registered for the datasource type (datasourceTypeProperty rows: type, name).</summary>
+        public List<DSPropertyInfo> GetDataSourceTypePropertyNames(string datasourceType)
+        {
+            return WebDbStore.Select("datasourceTypeProperty", "type", datasourceType).Select(p => new DSPropertyInfo { PropertyName = WebDbStore.Str(p, "name") }).ToList();
+        }
+
+        /// <summary>The federated multi-node datasource of the cloud for the source types (the datasource of the cloud's collection of those types), or 0.</summary>
+        public int GetMultinodeFederatedDataSourceId(int cloudId, DM2ContentIndexingMsg.CloudSourceType sourceType, DM2ContentIndexingMsg.CloudSubSourceType subSourceType, ref int err, ref string errMessage)
+        {
+            err = 0;
+            errMessage = string.Empty;
+            return new dmCloud().GetCollectionInfoByProperties(cloudId, sourceType.ToString(), subSourceType.ToString()).Select(c => c.DataSourceId)
+                .FirstOrDefault(id => WebDbStore.Int(Datasource(id), "multinode_ds_id") == id);
+        }
+
+        /// <summary>Adds the connection (no id) or updates it (connection rows with the columns of ESEConnectionProperty); returns its id.</summary>
+        public int UpdateConnectionProperties(DM2ContentIndexingMsg.SEConnectionProperty connection, int userId, ref int errVal, ref string errMsg)
+        {
+            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
+            int id = connection.connectionId;
+            if (id > 0 && WebDbStore.Find("connection", "connectionId", id) == null)
+            {
+                errVal = 9403;
+                errMsg = "Connection " + id + " not found";
+                return 0;
+            }
+            if (id <= 0)
+            {
+                id = WebDbStore.NewId("connection", "connectionId");
+                WebDbStore.Insert("connection", "connectionId", id, "createTime", now, "ownerId", userId);
+            }
+            WebDbStore.Update("connection", new object[] { "connectionId", id }, "connectionName", connection.connectionName, "domain", connection.domain, "machineName", connection.machineName,
+                "username", connection.username, "password", connection.password, "port", connection.port, "url", connection.url, "attribute", connection.attribute, "modifiedTime", now);
+            errVal = 0;
+            errMsg = string.Empty;
+            return id;
+        }
     }
 }
