@@ -62,16 +62,43 @@ namespace DM2WebDB
             return WebDbStore.Select("subclient", "cloudId", cloudId).Count;
         }
 
-        /// <summary>Counts the subclient's archive files by the state the index marked them with.</summary>
+        /// <summary>Stores the index's view of the subclient's archive files (archiveFileIndex rows; a first call starts afresh) and counts them against the archive files the database knows.</summary>
+        public IdxArchiveFileInsertResp BuildIdxArchFile(IndexingMsg.IdxArchiveFileInfoList archList)
+        {
+            if (archList.firstCall)
+                WebDbStore.Delete("archiveFileIndex", "subclientId", archList.subclientId);
+            IdxArchiveFileInsertResp resp = new IdxArchiveFileInsertResp();
+            foreach (IndexingMsg.IdxArchiveFileIndexInfo a in archList.archiveFileInfo ?? new List<IndexingMsg.IdxArchiveFileIndexInfo>())
+            {
+                WebDbStore.Upsert("archiveFileIndex", new object[] { "subclientId", archList.subclientId, "afileId", a.afileId }, "totalItemsCount", a.totalItemsCount,
+                    "validItemsCount", a.validItemsCount, "maskedItemsCount", a.maskedItemsCount, "commcellNo", a.commcellNo);
+                if (WebDbStore.Find("archiveFile", "id", a.afileId) == null)
+                    resp.indexOnlyAFileCount++;
+                else
+                    resp.csdbAndIndexAFileCount++;
+            }
+            HashSet<string> indexed = new HashSet<string>(WebDbStore.Select("archiveFileIndex", "subclientId", archList.subclientId).Select(a => WebDbStore.Str(a, "afileId")));
+            resp.csdbOnlyAFileCount = WebDbStore.Select("archiveFile", "subclientId", archList.subclientId).Count(f => !indexed.Contains(WebDbStore.Str(f, "id")));
+            return resp;
+        }
+
+        /// <summary>Counts the subclient's indexed archive files: index-only ones can leave the index, ones without valid items can be pruned, partly masked ones need synthesis.</summary>
         public IdxArchiveFileProcessResp ProcessIdxArchFile(int subclientId)
         {
-            List<Dictionary<string, string>> files = WebDbStore.Select("archiveFile", "subclientId", subclientId);
+            List<Dictionary<string, string>> files = WebDbStore.Select("archiveFileIndex", "subclientId", subclientId);
             return new IdxArchiveFileProcessResp
             {
-                readyToIndexDeleteCount = files.Count(f => WebDbStore.Str(f, "state") == "indexDelete"),
-                readyToPruneCount = files.Count(f => WebDbStore.Str(f, "state") == "prune"),
-                readyToSynthesisCount = files.Count(f => WebDbStore.Str(f, "state") == "synthesis")
+                readyToIndexDeleteCount = files.Count(f => WebDbStore.Find("archiveFile", "id", WebDbStore.Str(f, "afileId")) == null),
+                readyToPruneCount = files.Count(f => WebDbStore.Int(f, "validItemsCount") == 0),
+                readyToSynthesisCount = files.Count(f => WebDbStore.Int(f, "validItemsCount") > 0 && WebDbStore.Int(f, "maskedItemsCount") > 0)
             };
+        }
+
+        /// <summary>The archive files of the subclients (ids separated by ',') whose reference copy is to be skipped (skipRefCopy set), separated by ','.</summary>
+        public string GetArchiveFilesToSkipRefCopy(string subclientIds)
+        {
+            HashSet<string> ids = new HashSet<string>(subclientIds.Split(',').Select(s => s.Trim()));
+            return string.Join(",", WebDbStore.Select("archiveFile", "skipRefCopy", 1).Where(f => ids.Contains(WebDbStore.Str(f, "subclientId"))).Select(f => WebDbStore.Str(f, "id")));
         }
     }
 }
