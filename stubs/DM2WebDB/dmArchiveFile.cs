@@ -15,7 +15,7 @@ namespace DM2WebDB
             ArcFileId
         }
 
-        // Archive files are archiveFile rows: id, cloudId, subclientId (AppId), valid, tapeOnly.
+        // Archive files are archiveFile rows (id, cloudId, subclientId, invalid, tapeOnly, skipRefCopy); the index's view of them is archiveFileIndex rows.
         public class IdxArchiveFileProcessResp
         {
             public int errorCode;
