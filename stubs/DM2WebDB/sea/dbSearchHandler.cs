@@ -122,5 +122,11 @@ namespace DM2WebDB.sea
             handlerId = WebDbStore.Int(v, "SearchViewId");
             return v != null;
         }
+
+        /// <summary>The names of the collections of the source type (collection rows: coreName, sourceType).</summary>
+        public HashSet<string> GetAllCollections(string sourceType)
+        {
+            return new HashSet<string>(WebDbStore.Select("collection", "sourceType", sourceType).Select(c => WebDbStore.Str(c, "coreName")), StringComparer.OrdinalIgnoreCase);
+        }
     }
 }
