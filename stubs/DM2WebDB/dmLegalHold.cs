@@ -60,5 +60,18 @@ namespace DM2WebDB
         {
             return WebDbStore.EnumTable(typeof(GetLegalHoldDetails_Columns), WebDbStore.Select("legalHold", "backupSetId", backupSetId));
         }
+
+        /// <summary>The legal-hold storage policies the user may use (legalHoldStoragePolicy rows with the columns of GetLegalHoldStoragePolicy_Columns).</summary>
+        public DataTable GetLegalHoldStoragePolicy(string userName)
+        {
+            int userId = dmSecurity.getUserIdFromUserName(userName);
+            return WebDbStore.EnumTable(typeof(GetLegalHoldStoragePolicy_Columns), WebDbStore.Select("legalHoldStoragePolicy")
+                .Where(p => new dmSecurity().CheckPermissionOnEntity(userId, 1, 17, WebDbStore.Int(p, "LHSpId"))), GetLegalHoldStoragePolicy_Columns.LHSpRetDays, typeof(int));
+        }
+
+        public DataTable GetLegalHoldStoragePolicy(string userName, string domainName, object groupList)
+        {
+            return GetLegalHoldStoragePolicy(userName);
+        }
     }
 }
