@@ -14,7 +14,7 @@ namespace DM2WebDB
         }
 
         /// <summary>Adds a job of the task with the next job id, in state Running; job rows carry dmRestoreJob's columns.</summary>
-        internal static int SubmitJob(int userId, int taskId, string jobType)
+        public static int SubmitJob(int userId, int taskId, string jobType)
         {
             int jobId = WebDbStore.NewId("job", "job_id");
             WebDbStore.Insert("job", "job_id", jobId, "id", jobId, "taskId", taskId, "userId", userId, "userGuid", dmSecurity.getUserGuidFromUserId(userId),
