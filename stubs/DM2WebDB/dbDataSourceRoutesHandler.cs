@@ -4,7 +4,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 
-namespace DM2WebDB.sea
+namespace DM2WebDB
 {
     public class dbDataSourceRoutesHandler
     {
