@@ -13,16 +13,12 @@ using System.Collections.Specialized;
 using System.Web;
 using System.Linq;
 using com.pelvevel.biz.security;
-using com.pelvevel.globalparam;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using System.Xml.Serialization;
 using System.Threading.Tasks;
-using MediaAgentMsg;
 using CVCRISSchemaWrapper;
 using cvOss;
-using com.pelvevel.globalparam.DataContract;
-using CVIMWSDataContract;
 using CvEntitiesMsg;
 
 namespace com.pelvevel.biz.DM2Audit

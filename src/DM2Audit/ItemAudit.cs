@@ -6,6 +6,7 @@ using com.pelvevel.biz.legacy;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
+using GResultItems = DM2ContentIndexingDataContract.GResultItems;
 
 namespace com.pelvevel.biz.DM2Audit
 {
@@ -14,7 +15,7 @@ namespace com.pelvevel.biz.DM2Audit
         /// <summary>
         /// Read once per instance, so a later log-level change does not affect existing instances.
         /// </summary>
-        private bool VERBOSE = com.pelvevel.biz.legacy.GlobalInitializer.getLogger().GetLogLevel() >= 5;
+        private bool VERBOSE = global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().GetLogLevel() >= 5;
 
         /// <summary>
         /// Queries Audit sql table for entries relevant to items within a collection

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using XmlManagedMsg;
 
 namespace DM2WebLib
 {
@@ -27,6 +28,13 @@ namespace DM2WebLib
             this.logLevel = logLevel;
         }
 
+        /// <summary>The logger of an application of an instance: appName.log in the log folder, at the settings' level.</summary>
+        public EvDebugDM2Wrapper(string instanceName, string appName)
+            : this(Path.Combine(dmConf.getLogFolder(), appName + ".log"), dmConf.getLogLevel())
+        {
+            Directory.CreateDirectory(dmConf.getLogFolder());
+        }
+
         public string LogFilePath
         {
             get { return logFilePath; }
@@ -35,6 +43,22 @@ namespace DM2WebLib
         public int GetLogLevel()
         {
             return logLevel;
+        }
+
+        public bool IsLOG_10
+        {
+            get { return logLevel >= 10; }
+        }
+
+        public bool IsVerbose
+        {
+            get { return logLevel >= 10; }
+        }
+
+        /// <summary>The job the calling thread works for, 0 outside a job.</summary>
+        public ulong oJobId
+        {
+            get { return ThreadSpecific.JobId; }
         }
 
         public void SetLogLevel(int level)
@@ -59,6 +83,22 @@ namespace DM2WebLib
             Write(level, source, format, args);
         }
 
+        public void DebugLvl(string source, int level, ulong jobId, string format, params object[] args)
+        {
+            LogFunction(level, source, jobId, format, args);
+        }
+
+        public void DebugLvl(string source, long level, string format, params object[] args)
+        {
+            Write((int)level, source, format, args);
+        }
+
+        /// <summary>The level given as one of the level enums (LogUtil.DebugLevel, LogUtil.DM2LogLevel, ...).</summary>
+        public void DebugLvl(string source, Enum level, string format, params object[] args)
+        {
+            Write(Convert.ToInt32(level), source, format, args);
+        }
+
         /// <summary>Logs an object as XML.</summary>
         public void DebugLvl(string source, int level, object obj)
         {
@@ -69,6 +109,11 @@ namespace DM2WebLib
         public void debugLvl(string source, int level, string format, params object[] args)
         {
             Write(level, source, format, args);
+        }
+
+        public void debugLvl(int level, string format, params object[] args)
+        {
+            Write(level, string.Empty, format, args);
         }
 
         public void LogFunction(int level, string source, ulong jobId, string format, params object[] args)

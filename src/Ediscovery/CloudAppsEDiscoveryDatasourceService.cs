@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using com.pelvevel.biz.common;
-using CvEntitiesMsg = CVXmlManagedMsg.CvEntitiesMsg;
-using TMMsg = CVXmlManagedMsg.XmlManagedTMMsg;
-using AppMsg = CVXmlManagedMsg.XmlManagedApplicationMsg;
-using DM2ContentIndexingMsg = CVXmlManagedMsg.XmlManagedDM2ContentIndexingMsg;
+using TMMsg = TMMsgMsg;
+using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.Ediscovery
 {
@@ -153,7 +151,7 @@ namespace com.pelvevel.biz.Ediscovery
         protected override void LaunchLiveCrawl()
         {
             string methodName = "EDiscoveryDatasourceService:LauchContentIndexingJob";
-            var csResp = new com.pelvevel.biz.sea.CloudAppDatasourceCrawlJobManager(currentLoggedInUser.userId, createdDatasource.datasourceId, LocaleId, associatedSubClientIdList).LauchJob();
+            var csResp = new global::com.pelvevel.biz.sea.CloudAppDatasourceCrawlJobManager(currentLoggedInUser.userId, createdDatasource.datasourceId, LocaleId, associatedSubClientIdList).LauchJob();
             logger.DebugLvl(methodName, 5, "Live Crawl Job Submit JobId: [" + (csResp?.jobIds?.Count > 0 ? csResp.jobIds[0] : string.Empty) + "]");
         }
 

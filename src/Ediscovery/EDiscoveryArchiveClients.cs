@@ -1,4 +1,3 @@
-using PelvevelServices.Contracts.JobManagerService;
 using System;
 using com.pelvevel.biz.legacy;
 using DM2WebDB;
@@ -8,9 +7,6 @@ using DM2ContentIndexingMsg;
 using DM2WebLib.Utils;
 using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
-using PelvevelServices.Contracts.JobManagerEntitiesService;
-using CommServices.Infocube.DataContract;
-using PelvevelServices.SearchManagementService.DataContract.Federated;
 using com.pelvevel.biz.sea;
 using ApiMsg;
 using com.pelvevel.biz.sea.DCubeDataContract;
@@ -18,6 +14,8 @@ using com.pelvevel.biz.common;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
+using NameValueMap = DM2ContentIndexingMsg.NameValueMap;
+using NameValueMaps = DM2ContentIndexingMsg.NameValueMaps;
 
 namespace com.pelvevel.biz.Ediscovery
 {

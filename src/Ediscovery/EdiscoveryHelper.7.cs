@@ -4,11 +4,10 @@ namespace com.pelvevel.biz.Ediscovery
     using System.Collections.Generic;
     using System.Linq;
     using System.Text;
-    using AppMsg = Appliance.XmlManagedMsg;
-    using ApiMsg = ApiMsgModule;
+    using ApiMsg = global::ApiMsg;
     using DM2WebDB = global::DM2WebDB;
-    using DM2ContentIndexingMsg = DMWSDataContractModule;
-    using IdaMsg = IdaMsgModule;
+    using DM2ContentIndexingMsg;
+    using IdaMsg = global::IdaMsg;
     using Newtonsoft.Json.Linq;
     using DM2WebLib;
     using DM2WebLib.Utils;
@@ -26,7 +25,7 @@ namespace com.pelvevel.biz.Ediscovery
             DM2ContentIndexingMsg.SEDataSource datasource,
             int projectCloudId,
             bool isFileSystem,
-            bool isEmailDataSource, bool isDbDataSource)
+            bool isEmailDataSource = false, bool isDbDataSource = false)
         {
             const string methodName = "EdiscoveryHelper:GetCommonValidProperties";
             var ediscoveryProperties = new List<DM2ContentIndexingMsg.SEProperty>();

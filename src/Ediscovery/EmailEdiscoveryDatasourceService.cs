@@ -11,6 +11,7 @@ using IdaMsg;
 using TMMsgMsg;
 using XmlManagedMsg;
 using CvEntitiesMsg;
+using ListPropertyLevels = AppMsg.ListPropertyLevels;
 
 namespace com.pelvevel.biz.Ediscovery
 {
@@ -181,8 +182,8 @@ namespace com.pelvevel.biz.Ediscovery
 
         protected override void CreateDatasourceHandlers()
         {
-            eHelper.CreateFSHandlers(createdDatasource.datasourceId, createdDatasource.dsName, new List<com.pelvevel.biz.sea.DCubeDataContract.NameValuePair>
-                { new com.pelvevel.biz.sea.DCubeDataContract.NameValuePair {key="ItemState", value="1" } });
+            eHelper.CreateFSHandlers(createdDatasource.datasourceId, createdDatasource.dsName, new List<global::com.pelvevel.biz.sea.DCubeDataContract.NameValuePair>
+                { new global::com.pelvevel.biz.sea.DCubeDataContract.NameValuePair {key="ItemState", value="1" } });
         }
 
         protected override IEDiscoveryBrowseService GetBrowseAgent()

@@ -1,7 +1,5 @@
 using System;
 using CvEntitiesMsg;
-using CVIMWSDataContract.IM.DataContracts.TaskMgmt;
-using com.pelvevel.app.buslogic;
 using static DM2WebDB.sea.dbSearchHandler;
 
 namespace com.pelvevel.biz.Ediscovery

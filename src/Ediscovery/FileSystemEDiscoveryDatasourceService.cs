@@ -8,21 +8,17 @@ using com.pelvevel.biz.common;
 using Newtonsoft.Json.Linq;
 using System.IO;
 using CVManaged;
-using TMMsg = CVXmlManagedMsg.XmlManagedTMMsg;
+using TMMsg = TMMsgMsg;
 using DM2WebDB;
-using CvEntitiesMsg = CVXmlManagedMsg.CvEntitiesMsg;
 using DM2WebLib;
-using AppMsg = CVXmlManagedMsg.XmlManagedApplicationMsg;
-using CVCommonEnum = CVIRWebServiceConstants.CVCommonEnumMsg;
 using DM2WebLib.Utils;
-using DM2ContentIndexingMsg = CVXmlManagedMsg.XmlManagedDM2ContentIndexingMsg;
-using IndexingMsg = CVXmlManagedMsg.XmlManagedIndexingMsg;
-using CVRecall.Messaging.RecallServiceCore.DataContract;
-using CVWebServiceCore.ACLManager.DataContract;
+using DM2ContentIndexingMsg;
 
 
 namespace com.pelvevel.biz.Ediscovery
 {
+    using AppMsg = global::AppMsg;
+    using DM2ContentIndexingMsg = global::DM2ContentIndexingMsg;
     /// <summary>
     /// Data source service for file-system sources; fills the base class hooks for property
     /// building, configuring, crawling, browsing and post-processing.

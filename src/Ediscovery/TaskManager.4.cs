@@ -1,14 +1,7 @@
 using System;
 using System.Linq;
 using System.Collections.Generic;
-using com.pelvevel.messages.AppMsg;
-using DM2AppMgrWrapper.CvXmlManagedMsg;
 using DM2WebDB;
-using WebReportMsg = com.pelvevel.message.AppMsgNS.WebReportMsg;
-using AppMsg = com.pelvevel.message.AppMsgNS.AppMsg;
-using ApiMsg = com.pelvevel.message.AppMsgNS.ApiMsg;
-using MiscMsg = com.pelvevel.message.AppMsgNS.MiscMsg;
-using DCubeMsg = com.pelvevel.message.DataSourceMsg.DCubeMsg;
 using AppSecurity = com.pelvevel.biz.Security;
 using eDiscoveryAudit = com.pelvevel.biz.DM2Audit.EDiscoveryAudit;
 using DM2WebDB.WebReports;
@@ -19,12 +12,11 @@ using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using DM2WebDB.sea;
 using CvXmlManagedMsgWebReport = CV2WebService.CvXmlManagedMsgWebReport;
-using CvEntitiesMsg = com.pelvevel.messages.CvEntitiesMsg;
-using EdiscoveryWorkflow = com.pelvevel.biz.Investigation.EdiscoveryWorkflow;
 using DCubeCollection = DM2WebDB.DCubeCollection;
 
 namespace com.pelvevel.biz.Ediscovery
 {
+    using AppMsg = global::AppMsg;
     public partial class TaskManager
     {
         private void CleanEDiscoveryTaskHandlers(int userId, List<SearchHandlerInfo> handlerInfos)
@@ -33,8 +25,8 @@ namespace com.pelvevel.biz.Ediscovery
 
             try
             {
-                com.pelvevel.biz.sea.SearchHandler handlerS = new com.pelvevel.biz.sea.SearchHandler();
-                com.pelvevel.biz.sea.DatasourceHandler dhlr = new com.pelvevel.biz.sea.DatasourceHandler();
+                global::com.pelvevel.biz.sea.SearchHandler handlerS = new global::com.pelvevel.biz.sea.SearchHandler();
+                global::com.pelvevel.biz.sea.DatasourceHandler dhlr = new global::com.pelvevel.biz.sea.DatasourceHandler();
 
                 if (handlerInfos != null && handlerInfos.Count > 0)
                 {
@@ -459,13 +451,6 @@ namespace com.pelvevel.biz.Ediscovery
 
                 AuditEDiscovery(userId, 9515, taskId, taskName, EDiscoveryAudit.EDiscoveryOperationType.Create);
             }
-        }
-
-        private class Investigator
-        {
-            public string Id { get; set; }
-            public string GUID { get; set; }
-            public string Name { get; set; }
         }
 
         /// <summary>

@@ -1,10 +1,9 @@
 namespace com.pelvevel.biz.Ediscovery
 {
     using AppMgrCliWrapper;
-    using com.pelvevel.biz.sea.DCubeDataContract;
+    using global::com.pelvevel.biz.sea.DCubeDataContract;
     using CommonMsg;
     using cvEmailTemplateMgrCore;
-    using Pelvevel.CVRecall.Messaging.SOLR;
     using CVRecall.Base.SOLR;
     using cvSetting = CVRecall.Base.Config.CVSettings;
     using CVRecall.DataProviders.SOLR.Search;
@@ -30,7 +29,7 @@ namespace com.pelvevel.biz.Ediscovery
     using DM2WebLib.PluginManager;
     using IcaEmailProc;
     using com.pelvevel.biz;
-    using com.pelvevel.biz.sea;
+    using global::com.pelvevel.biz.sea;
     using Newtonsoft.Json;
     using System;
     using System.Collections.Generic;
@@ -40,6 +39,7 @@ namespace com.pelvevel.biz.Ediscovery
     using System.Text;
     using System.Threading.Tasks;
     using System.Xml.Serialization;
+    using SEDSType = DM2ContentIndexingMsg.SEDSType;
 
     public partial class TaskManager
     {
@@ -277,7 +277,7 @@ namespace com.pelvevel.biz.Ediscovery
                         var profTaskProp = profileTask.taskProps.Find(x => string.Compare(x.attrName, "WorkflowId") == 0);
                         if (profTaskProp != null)
                         {
-                            com.pelvevel.biz.jobStatus.JobStatus jbstatus = new com.pelvevel.biz.jobStatus.JobStatus();
+                            global::com.pelvevel.biz.jobStatus.JobStatus jbstatus = new global::com.pelvevel.biz.jobStatus.JobStatus();
                             int jobId = 0;
                             // A WorkflowId that does not parse leaves jobId at 0, which is still
                             // queried.

@@ -1,17 +1,15 @@
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
 using com.pelvevel.biz.ConductorConfig;
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using CommonMsg;
-using Pelvevel.DM2.ErrorMessages;
-using PelvevelLib.Services.Server;
 using CvEntitiesMsg;
 using CVRecall.Message.RecallServiceMsg;
 using DM2CategoryFramework;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 using DM2SolrUtility;
-using DM2SolrUtility.DataContracts;
 using DM2WebLib;
 using DM2WebLib.Utils;
 using DM2WebLib.DataManagementPlugin;
@@ -24,11 +22,12 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using System.Threading.Tasks;
-using Pelvevel.DM2.WorkflowEngine.Utility;
 using Pelvevel.Utils;
 using Newtonsoft.Json;
 using System.Net;
 using com.pelvevel.biz.ediscovery;
+using CIServer = DM2ContentIndexingMsg.CIServer;
+using GResultItem = DM2ContentIndexingDataContract.GResultItem;
 
 namespace com.pelvevel.biz.Ediscovery
 {

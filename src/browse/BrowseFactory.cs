@@ -2,12 +2,12 @@ using System;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 using DM2WebLib.DM2Cache;
-using CVCIBrowseMsg;
 using com.pelvevel.biz.legacy;
 using DM2WebDB;
 using com.pelvevel.biz.browse;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.common.ic;
+using UserInfo = DM2ContentIndexingMsg.UserInfo;
 
 namespace com.pelvevel.biz.browse
 {

@@ -1,6 +1,4 @@
 using System;
-using AppMsg = DM2AppMsg.DataMover.DataMoverMessages;
-using CVGuiMsg = DM2GUIMsg.DataMover.DataMoverMessages;
 using System.Linq;
 using System.Text;
 using DM2WebLib;
@@ -13,7 +11,7 @@ using com.pelvevel.biz.sea;
 using com.pelvevel.biz.indexing;
 using com.pelvevel.biz.indexing.util;
 using com.pelvevel.biz.commcell;
-using DM2AppMsg.DataMover.DataMoverMessages;
+using AppMsg;
 using DM2WebLib.utils;
 using System.Threading.Tasks;
 using System.Data;

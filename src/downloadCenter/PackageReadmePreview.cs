@@ -6,20 +6,19 @@ using System.Net.Http;
 using System.Web;
 using System.Xml;
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using com.pelvevel.biz.helper;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.search;
-using com.pelvevel.biz.search.SearchImplDownloadCenter;
+using static com.pelvevel.biz.search.SearchImplDownloadCenter;
 using pelvevel.utils;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Utils;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebDB.DownloadCenter;
 using DM2WebLib;
 using DM2WebLib.UnManagedWrappers;
 using DM2WebLib.Utils;
-using UsageDataMsg;
 
 namespace com.pelvevel.biz.downloadCenter
 {

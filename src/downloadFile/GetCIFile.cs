@@ -1,10 +1,10 @@
 namespace com.pelvevel.biz.downloadFile
 {
-    using com.pelvevel.biz.common;
-    using com.pelvevel.biz.DM2Audit;
-    using com.pelvevel.biz.downloadCenter;
+    using global::com.pelvevel.biz.common;
+    using global::com.pelvevel.biz.DM2Audit;
+    using global::com.pelvevel.biz.downloadCenter;
     using com.pelvevel.biz.export;
-    using com.pelvevel.biz.legacy;
+    using global::com.pelvevel.biz.legacy;
     using DM2ContentIndexingDataContract;
     using DM2WebDB;
     using DM2WebDB.DownloadCenter;
@@ -19,6 +19,7 @@ namespace com.pelvevel.biz.downloadFile
     using System.ComponentModel;
     using System.Data;
     using System.IO;
+    using Utils = DM2WebLib.Utils;
     using System.Linq;
     using System.Net;
     using System.Runtime.InteropServices;

@@ -11,27 +11,16 @@ using System;
 using System.Collections.Generic;
 using System.Data;
 using System.IO;
-using pelvevel.Constants;
-using pelvevel.imwsdatacontract;
-using pelvevel.Messaging;
 using pelvevel.utils;
 using CVGuiMsg;
 using DM2WebCorrelateLib;
 using DM2WebDB;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
-using pelvevel.biz.content_indexing;
-using pelvevel.biz.retention;
-using pelvevel.biz.DM2Audit;
-using pelvevel.biz.search;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
-using ApiMsg = PelveVel.WebApi.Messaging;
-using CvEntitiesMsg = CVXmlManagedMsgStandard.Entities.Messaging;
 using UICachedMsgs = CVGuiMsg;
-using DM2ContentIndexingMsg = pelvevel.imwsdatacontract;
-using DM2ContentIndexingDataContract = piqlib.datacontracts;
-using JobManagerMsg = CVXmlManagedMsgWebReport.JobManager.Messaging;
+using com.pelvevel.biz.search;
 namespace com.pelvevel.biz.restore
 {
     public abstract class DownloadManager
@@ -209,7 +198,7 @@ namespace com.pelvevel.biz.restore
         {
             if (containerDetails.downloadContainer == null || string.IsNullOrEmpty(containerDetails.downloadContainer.containerGuid))
             {
-                containerDetails.downloadContainer = pelvevel.biz.common.utils.GetDefaultExportSet(userguid);
+                containerDetails.downloadContainer = pelvevel.biz.common.utils.GetDefaultExportSet(userguid, -1);
             }
 
             if (containerDetails.resultSetContainer == null || string.IsNullOrEmpty(containerDetails.resultSetContainer.containerGuid))

@@ -31,6 +31,13 @@ using InsertPowerRstCommCellInfo = CVGuiDataContract.InsertPowerRstCommCellInfo;
 using ErrorInfo = CVGuiDataContract.ErrorInfo;
 using Error = DM2ContentIndexingDataContract.Error;
 using UserInfo = DM2ContentIndexingDataContract.UserInfo;
+using CVSearchResp = DM2ContentIndexingMsg.CVSearchResp;
+using CommonDataItem = DM2ContentIndexingDataContract.CommonDataItem;
+using Container = DM2ContentIndexingDataContract.Container;
+using GResultItem = DM2ContentIndexingDataContract.GResultItem;
+using GResultItems = DM2ContentIndexingDataContract.GResultItems;
+using NameValueMap = DM2ContentIndexingDataContract.NameValueMap;
+using NameValueMaps = DM2ContentIndexingDataContract.NameValueMaps;
 
 namespace com.pelvevel.biz.restore
 {
@@ -99,7 +106,7 @@ namespace com.pelvevel.biz.restore
             };
         }
 
-        public static com.pelvevel.biz.search.PreviewRequest BuildPreviewRequest(GResultItem gResultItem)
+        public static global::com.pelvevel.biz.search.PreviewRequest BuildPreviewRequest(GResultItem gResultItem)
         {
              return new search.PreviewRequest()
              {
@@ -621,7 +628,7 @@ namespace com.pelvevel.biz.restore
                       //perform download audit only if jobId is 0 which means it is coming from client. 
                       if (jobId == 0)
                       {
-                          new com.pelvevel.biz.DM2Audit.Audit().performRestoreAudit(resItemList.userguid, restoredPrsItem.paths.Count, restoreType);
+                          new global::com.pelvevel.biz.DM2Audit.Audit().performRestoreAudit(resItemList.userguid, restoredPrsItem.paths.Count, restoreType);
                       }
 
                       totalItemsSubmitted = totalItemsSubmitted + restoredPrsItem.paths.Count;

@@ -14,7 +14,6 @@ using CVGuiDataContract;
 using com.pelvevel.biz.DMShare;
 using System.Security.Cryptography;
 
-using com.pelvevel.web.Plugin;
 using pelvevel.utils;
 using CvEntitiesMsg;
 
@@ -591,7 +590,7 @@ namespace com.pelvevel.biz.restore
                 }
 
                 // get export table information, if there is none, we will create export set with default name
-                DM2ContentIndexingDataContract.Container exportSetInfo = com.pelvevel.biz.common.utils.GetDefaultExportSet(userGuid, -1);
+                DM2ContentIndexingDataContract.Container exportSetInfo = global::com.pelvevel.biz.common.utils.GetDefaultExportSet(userGuid, -1);
 
                 if (exportSetInfo != null && !string.IsNullOrEmpty(exportSetInfo.containerGuid))
                 {
@@ -672,7 +671,7 @@ namespace com.pelvevel.biz.restore
                 }
 
                 // get export table information, if there is none, we will create export set with default name
-                DM2ContentIndexingDataContract.Container exportSetInfo = com.pelvevel.biz.common.utils.GetDefaultExportSet(userGuid, -1);
+                DM2ContentIndexingDataContract.Container exportSetInfo = global::com.pelvevel.biz.common.utils.GetDefaultExportSet(userGuid, -1);
 
                 if (exportSetInfo != null && !string.IsNullOrEmpty(exportSetInfo.containerGuid))
                 {
@@ -766,7 +765,7 @@ namespace com.pelvevel.biz.restore
                 }
 
                 // get export table information, if there is none, we will create export set with default name
-                DM2ContentIndexingDataContract.Container exportSetInfo = com.pelvevel.biz.common.utils.GetDefaultExportSet(userGuid, -1);
+                DM2ContentIndexingDataContract.Container exportSetInfo = global::com.pelvevel.biz.common.utils.GetDefaultExportSet(userGuid, -1);
 
                 if (exportSetInfo != null && !string.IsNullOrEmpty(exportSetInfo.containerGuid))
                 {

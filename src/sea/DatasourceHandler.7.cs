@@ -1,7 +1,5 @@
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.sea.DCubeDataContract;
-using com.pelvevel.reports.tm.tmdm;
-using com.pelvevel.common;
 using DM2ContentIndexingMsg;
 using DM2WebDB.ErrorMessage;
 using DM2WebLib;
@@ -14,12 +12,9 @@ using System.Collections.Specialized;
 using System.Linq;
 using System.Net.Http;
 using static com.pelvevel.biz.sea.SeaConstants;
-using static DM2ContentIndexingMsg.ContentIndexingMsg;
 using System.Data;
 using JobManagerDataContract;
 using DM2WebDB.sea;
-using static com.pelvevel.biz.logging.CloudAppDRoutines;
-using com.pelvevel.loggingservice;
 using System.Threading;
 using com.pelvevel.biz.logger;
 using QAPICsWrapper;
@@ -27,13 +22,8 @@ using DM2WebLib.Utils;
 using com.pelvevel.biz.clientSettings;
 using System.Net.Http.Headers;
 using CVVaultDM2.AuthorizationManager.MessageObjs;
-using com.pelvevel.search.common;
-using com.pelvevel.biz.sea.PluginManagerDataContract;
-using com.pelvevel.util;
 using System.Data.SqlClient;
-using com.pelvevel.DataExchange.metadata;
 using DatasourceService.Feature;
-using PluginManagerDataContract;
 
 namespace com.pelvevel.biz.sea
 {
@@ -259,7 +249,7 @@ namespace com.pelvevel.biz.sea
           }
         }
 
-        close = GetDataSourceJobInfo(userId, dsBasicInfo.dataSourceId, jobIds: jobIdList);
+        close = GetDataSourceJobInfo(userId, dsBasicInfo.dataSourceId, JobListCategory.ALL, jobIdList);
 
         // If GetDataSourceJobInfo returns null, close is null here and setting close.status would
         // throw; the idle default only covers a response without status.

@@ -1,4 +1,3 @@
-using CvDCubeMsg;
 
 using com.pelvevel.biz.sea.DCubeDataContract;
 
@@ -14,8 +13,6 @@ using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 using SearchMgmt;
-using CVCloudEvents.Messages;
-using CVJobMgrMsg;
 
 using System;
 using System.Linq;
@@ -27,6 +24,7 @@ using com.pelvevel.biz.common;
 using DM2WebDB.sea;
 using JobManagerDataContract;
 using com.pelvevel.biz.sea;
+using Error = DM2ContentIndexingMsg.Error;
 
 namespace com.pelvevel.biz.sea
 {

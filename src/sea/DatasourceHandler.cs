@@ -12,12 +12,7 @@ using com.pelvevel.biz.indexing.datacontract;
 using com.pelvevel.biz.indexing.util;
 using com.pelvevel.biz.indexing.datastore;
 using com.pelvevel.biz.task_mgr;
-using CvAppConsoleMsg;
-using CvAppMsg;
-using CvCommonMsg;
-using CvContentIndexingMsg;
 using CvEntitiesMsg;
-using CvPluginMsg;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
@@ -25,7 +20,6 @@ using DM2WebLib.HttpUtil;
 using DM2WebLib.Utils;
 using Newtonsoft.Json.Linq;
 using SeaErrorCodes;
-using CvLookupMsg;
 using Newtonsoft.Json;
 using System.Collections.Specialized;
 using com.pelvevel.biz.common;
@@ -555,7 +549,7 @@ namespace com.pelvevel.biz.sea
                 resp = new dbDatasourceHandler().GetDataSources(userId, datasourceId, coreId, type, summary, 0, 0, retrieveOnlyIfHandlerExists, ignoreFedSearch,
                     dsList);
 
-                MassageSEProperty(resp, guiSchemaToJson: true, isEdit: isEdit);
+                MassageSEProperty(resp, isDeMassage: true, isEdit: isEdit);
 
                 #region Add datasource delete info
                 // Delete details are added only for summary 1.

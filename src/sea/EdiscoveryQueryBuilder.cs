@@ -5,6 +5,7 @@ using DM2ContentIndexingMsg;
 using static DM2WebLib.DM2Cache.CacheImpl;
 using DM2WebLib;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using Newtonsoft.Json.Linq;
 
 namespace com.pelvevel.biz.sea
@@ -15,7 +16,7 @@ namespace com.pelvevel.biz.sea
         private DatacubeGraphQueryParameter graphQuery;
         private int _dsId;
         private int _userId;
-        private EvDebugDM2Wrapper logger = com.pelvevel.biz.legacy.GlobalInitializer.getLogger();
+        private EvDebugDM2Wrapper logger = global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger();
         private SEDSType _dsType = SEDSType.FILES;
 
         public EdiscoveryQueryBuilder(QueryLayerType type)

@@ -13,10 +13,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using XmlManagedMsg;
-using static AppMsg;
+using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using static CvEntitiesMsg.ClientEntity;
-using static DM2ContentIndexingMsg.DM2ConstantsMsg;
-using static TMMsgMsg;
+using TMMsgMsg;
 
 namespace com.pelvevel.biz.sea
 {

@@ -5,14 +5,12 @@ using System.Security.AccessControl;
 using System.Web;
 using System.Security.Cryptography;
 
-using com.pelvevel.CVCredentialsUtil;
 
 namespace com.pelvevel.biz.sea
 {
     using AppMsg;
     using ApiMsg;
     using DM2ContentIndexingMsg;
-    using DownloadHistoryMsg;
     using CvEntitiesMsg;
     using System.Net.Http;
 

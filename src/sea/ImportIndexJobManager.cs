@@ -3,6 +3,7 @@ using com.pelvevel.biz.Ediscovery;
 using com.pelvevel.biz.search;
 
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 using CvEntitiesMsg;
 
@@ -18,6 +19,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using TMMsgMsg;
+using Error = DM2ContentIndexingMsg.Error;
 
 namespace com.pelvevel.biz.sea
 {

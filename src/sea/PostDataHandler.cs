@@ -13,7 +13,7 @@ namespace com.pelvevel.biz.sea
     /// HTTP entry point that checks posting rights and forwards records to the datasource's search
     /// index.
     /// </summary>
-    public class PostDataHandler : com.pelvevel.biz.http.HttpBaseModule
+    public class PostDataHandler : global::com.pelvevel.biz.http.HttpBaseModule
     {
         /// <summary>
         /// [POST] CSV data post to Datasource
@@ -38,7 +38,7 @@ namespace com.pelvevel.biz.sea
         /// [POST] JSON data post to the datasource
         /// </summary>
         public PostDataResp PostJSONData(int userId, int datasourceId, string jsonData,
-            NameValueCollection inputQueryParams)
+            NameValueCollection inputQueryParams = null)
         {
             SEPostData postData = new SEPostData();
             postData.postType = SEPostType.postTypeJSONData;
@@ -51,7 +51,7 @@ namespace com.pelvevel.biz.sea
         /// [POST] XML data post to the datasource
         /// </summary>
         public PostDataResp PostXMLData(int userId, int datasourceId, string xmlData,
-            NameValueCollection inputQueryParams)
+            NameValueCollection inputQueryParams = null)
         {
             SEPostData postData = new SEPostData();
             postData.postType = SEPostType.postTypeXMLData;

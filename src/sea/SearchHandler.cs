@@ -9,6 +9,7 @@ using com.pelvevel.biz.http;
 using DM2ContentIndexingMsg;
 using DM2WebDB.sea;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using Newtonsoft.Json;
 using System.Web;
 using System.Text;
@@ -613,8 +614,8 @@ namespace com.pelvevel.biz.sea
         /// <param name="type">optional pass ds type</param>
         /// <param name="ignoreHandlerInfo">optional, default false. Used only to save memory</param>
         /// <returns></returns>
-        public SearchHandlerInfoResp GetHandlers(int userId, int datasourceId, int handlerId, int startOffset,
-            int batchCount, int permissionId = 0, SEDSType type = SEDSType.SEDST_UNKNOWN, bool ignoreHandlerInfo = false)
+        public SearchHandlerInfoResp GetHandlers(int userId, int datasourceId, int handlerId = 0, int startOffset = 0,
+            int batchCount = 0, int permissionId = 0, SEDSType type = SEDSType.SEDST_UNKNOWN, bool ignoreHandlerInfo = false)
         {
             #region Declare Variables
             string function = "SearchHandler:GetHandlers";
@@ -1857,8 +1858,8 @@ namespace com.pelvevel.biz.sea
         /// <param name="batchCount">Batch count</param>
         /// <param name="permissionId">Permission Ids</param>
         /// <returns>Report view generic response.</returns>
-        public SESearchViewGenericResp GetReportsViews(int userId, int datasourceId, int reportViewId,
-         int startOffset, int batchCount, int permissionId = 0)
+        public SESearchViewGenericResp GetReportsViews(int userId, int datasourceId, int reportViewId = 0,
+         int startOffset = 0, int batchCount = 0, int permissionId = 0)
 
         {
             return getData(userId, datasourceId, dbSearchHandler.SESearchViewStatusTypes.Report,
@@ -2860,9 +2861,9 @@ namespace com.pelvevel.biz.sea
         /// <param name="searchViewInfo"></param>
         /// <returns></returns>
         public Error getSearchQuery(int userId, int handlerId, DCubeSearch.DCubeSearchType searchType, object dataObject,
-            ref String queryString, ref com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo)
+            ref String queryString, ref global::com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo)
         {
-            com.pelvevel.biz.sea.DCubeSearch dCube = new DCubeSearch();
+            global::com.pelvevel.biz.sea.DCubeSearch dCube = new DCubeSearch();
 
             DCubeSearch.BaseSearch search = dCube.getInstance(searchType);
 
@@ -2883,9 +2884,9 @@ namespace com.pelvevel.biz.sea
         /// <param name="searchParams"></param>
         /// <returns></returns>
         public Error getSearchQuery(int userId, int handlerId, DCubeSearch.DCubeSearchType searchType, object dataObject,
-           ref String queryString, ref com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo, ref List<NameValuePair> searchParams)
+           ref String queryString, ref global::com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo, ref List<NameValuePair> searchParams)
         {
-            com.pelvevel.biz.sea.DCubeSearch dCube = new DCubeSearch();
+            global::com.pelvevel.biz.sea.DCubeSearch dCube = new DCubeSearch();
 
             DCubeSearch.BaseSearch search = dCube.getInstance(searchType);
             search.init(dataObject);

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
-using Pelvevel.InfoRetrieval.Query;
-using Pelvevel.InfoRetrieval.Crawler;
-using Pelvevel.InfoRetrieval.Crawler.SearchCrawlers;
-using Pelvevel.InfoRetrieval.Crawler.Searchers;
-using Pelvevel.InfoRetrieval.Crawler.Searchers.SelectSearchFields;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
+using static Pelvevel.InfoRetrieval.Constants;
 
 using AppMsg;
 using IdxMetadataMsg;
@@ -16,10 +12,8 @@ using DM2WebLib;
 using DM2WebDB;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
-using DM2BusinessContentIndexingMsg;
 using DM2WebLib.Utils;
 using DM2WebLib.CustomGen;
-using Pelvevel.InfoRetrieval.Constants.ExtendedSearchKeys;
 namespace com.pelvevel.biz.search
 {
     /// <summary>

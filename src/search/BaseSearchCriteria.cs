@@ -3,15 +3,17 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Runtime.InteropServices;
 using DM2ContentIndexingMsg;
-using com.pelvevel.biz.SearchUtils;
+using static com.pelvevel.biz.search.SearchUtils;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.common;
 using pelvevel.utils;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using DM2WebDB;
 using DM2WebLib.Security;
 using System.Collections;
+using CVStream = Pelvevel.InfoRetrieval.CVStream;
 
 
 namespace com.pelvevel.biz.search

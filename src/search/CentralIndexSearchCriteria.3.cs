@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Text;
 using System.Linq;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Queries;
 using AppMsg;
 using DM2WebLib.Utils;
 using DM2ContentIndexingMsg;
@@ -12,6 +11,7 @@ using Constants = com.pelvevel.biz.search.ContentIndexConstants;
 namespace com.pelvevel.biz.search
 {
 	using GlobalInitializer = global::com.pelvevel.biz.legacy.GlobalInitializer;
+	using Constants = global::com.pelvevel.biz.search.ContentIndexConstants;
 
 	public partial class CentralIndexSearchCriteria : SolrBaseSearchCriteria
     {

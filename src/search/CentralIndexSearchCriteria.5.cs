@@ -4,16 +4,12 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Text;
-using Pelvevel.InfoRetrieval.InputMessages.Files;
 using com.pelvevel.biz.legacy;
-using com.pelvevel.dm2w.lib;
-using AppMsg = Pelvevel.InfoRetrieval.InputMessages.Files;
-using DM2WebLib = com.pelvevel.dm2w.lib.dms2;
-using DM2ContentIndexingMsg = Pelvevel.InfoRetrieval.ContentIndexing.Messages;
-using HPUtils = Pelvevel.InfoRetrieval.HPUtils;
+using DM2ContentIndexingMsg;
 using System.Web;
 
 namespace com.pelvevel.biz.search {
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     public partial class CentralIndexSearchCriteria : SolrBaseSearchCriteria {
 
         /// <summary>
@@ -409,7 +405,7 @@ namespace com.pelvevel.biz.search {
             }
         }
 
-        protected DM2ContentIndexingMsg.CVSearchResp SubmitDeleteQuery(string deleteQuery, bool commit, bool addVersion) {
+        protected DM2ContentIndexingMsg.CVSearchResp SubmitDeleteQuery(string deleteQuery, bool commit = true, bool addVersion = false) {
             var extendedParams = new Dictionary<string, string>
             {
                 { Constants.EdgeExtendedParams.Commit.ToString(), commit.ToString() },

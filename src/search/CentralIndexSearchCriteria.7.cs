@@ -3,12 +3,12 @@ namespace com.pelvevel.biz.search
     using System;
     using System.Collections.Generic;
     using System.Linq;
-    using com.pelvevel.biz.legacy;
+    using global::com.pelvevel.biz.legacy;
     using System.IO;
     using Pelvevel.InfoRetrieval;
     using DM2ContentIndexingMsg;
     using DM2WebLib;
-    using Pelvevel.InfoRetrieval.Constants;
+    using static Pelvevel.InfoRetrieval.Constants;
     using DM2WebLib.Utils;
     using DM2WebLib.CustomGen;
     using AppMsg;

@@ -8,7 +8,7 @@ using VelviVio.search;
 using DM2WebLib.Exports;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using DM2WebLib;
 using DM2WebDB;
 using com.pelvevel.biz.models.search;
@@ -17,6 +17,7 @@ using System.Linq;
 using IRConstLib;
 using DM2WebLib.Utils;
 using DM2WebLib.CustomGen;
+using AnalyticsEngineType = AppMsg.AnalyticsEngineType;
 
 namespace com.pelvevel.biz.search
 {
@@ -32,7 +33,6 @@ namespace com.pelvevel.biz.search
         protected string dsName;
         protected string dsType;
         protected ExportResultsInput exportInput;
-        protected static EvDebugDM2Wrapper Logger;
 
         protected virtual bool IsIndexOperationSupported(CVIndexOperationReq indexOperationReq)
         {

@@ -12,7 +12,6 @@ using CvEntitiesMsg;
 using IdaMsg;
 using TMMsgMsg;
 using com.pelvevel.biz.search;
-using com.pelvevel.exchange.cmd;
 using Pelvevel.InfoRetrieval;
 using IndexConstants = Pelvevel.InfoRetrieval.Constants;
 
@@ -281,7 +280,7 @@ namespace com.pelvevel.biz.search
             get{ return "BKPJOBID"; }
         }
 
-        protected void SubmitUpdateQuery(string updateString, bool commit)
+        protected void SubmitUpdateQuery(string updateString, bool commit = false)
         {
             // Sends a single update call with no batching; the commit flag is passed through as
             // "True" or "False".
@@ -303,7 +302,7 @@ namespace com.pelvevel.biz.search
             return resp.proccessingInfo.updatedRows;
         }
 
-        protected long SubmitUpdateQueryInBatches(string updateString, bool commit)
+        protected long SubmitUpdateQueryInBatches(string updateString, bool commit = false)
         {
             const string funcName = "ExchIdxRetention:SubmitUpdateQueryInBatches";
             Int64 batchesTotalNoOfRecordsUpdated = 0;

@@ -1,6 +1,4 @@
-using Pelvevel.InfoRetrieval.Constants;
-using Pelvevel.Security.WebAuthentication;
-using CVIRConstantsCore;
+using static Pelvevel.InfoRetrieval.Constants;
 using CVIRPlugin.Models;
 using CVManagedLoggerStandard;
 using System;
@@ -8,12 +6,10 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AnalyticsEngineImpl = com.pelvevel.biz.common.AnalyticsEngineImpl;
-using static DM2ContentIndexingMsg.CloudOperationsCode;
 using static CVApplicationMsg.IDKeys;
 using CVOperationLib;
 using DM2WebLib;
 using DM2WebDB;
-using static DM2ContentIndexingMsg.ContentIndexingCodes;
 using AppMsg;
 using static DM2WebDB.dmClient;
 using static DM2WebDB.dmSubclientDataSourceInfo;
@@ -25,6 +21,7 @@ using CVGlobalLoggerDomainStandard;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
 using com.pelvevel.biz.common;
+using SubclientDataSourceInfo = DM2WebDB.SubclientDataSourceInfo;
 
 namespace com.pelvevel.biz.search
 {
@@ -298,9 +295,9 @@ namespace com.pelvevel.biz.search
         {
           userAndGroupGUIDs = SearchUtils.GetUserAndGroupGUIDS(req.userInformation.userName, req.userInformation.userGuid);
         }
-        var mbUserDelegates = new com.pelvevel.biz.dataService.MBUserDelegateMapImpl();
+        var mbUserDelegates = new global::com.pelvevel.biz.dataService.MBUserDelegateMapImpl();
         var dataServiceResult = new DataServiceResp();
-        mbUserDelegates.execute(ref dataServiceResult, serviceType: 0, req.userInformation.userGuid, userAndGroupGUIDs);
+        mbUserDelegates.execute(ref dataServiceResult, 0, req.userInformation.userGuid, userAndGroupGUIDs);
         if (dataServiceResult != null)
         {
           foreach (var delegateMap in dataServiceResult.listOfDelegates)

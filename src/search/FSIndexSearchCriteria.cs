@@ -5,14 +5,13 @@ using DM2ContentIndexingMsg;
 using System.Collections.Generic;
 using System.Collections.Concurrent;
 using com.pelvevel.biz.legacy;
-using Constants = com.pelvevel.biz.util.Constants;
 using System.Linq;
 using DM2WebDB;
 using DM2WebLib;
-using DM2ContentIndexingMsg.IndexingHandler;
 
 namespace com.pelvevel.biz.search
 {
+    using Constants = global::com.pelvevel.biz.util.Constants;
     /// <summary>
     /// File-system flavour of the central index criteria: overrides purge, hide, delete,
     /// folder-path filtering, routing keys and import field mapping.

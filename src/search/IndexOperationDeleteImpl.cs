@@ -1,5 +1,4 @@
 using CvEntitiesMsg;
-using DM2AuthMsg;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
@@ -8,6 +7,7 @@ using System.Collections.Generic;
 using System.Linq;
 using TMMsgMsg;
 using com.pelvevel.biz.DM2Audit;
+using IndexOperationType = AppMsg.IndexOperationType;
 
 namespace com.pelvevel.biz.search
 {

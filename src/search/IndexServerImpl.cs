@@ -2,7 +2,6 @@ using com.pelvevel.biz.common;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.legacy;
 
-using PelvevelWebLib;
 
 using CvDotNetCoreStub;
 
@@ -19,9 +18,10 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 
 using XmlManagedMsg;
+using SubclientDataSourceInfo = DM2WebDB.SubclientDataSourceInfo;
 
 namespace com.pelvevel.biz.search
 {

@@ -1,12 +1,8 @@
 using System.Collections.Generic;
 
-using com.pelvevel.web.core;
-using com.pelvevel.appdef;
 using DBManaged.QueryManager;
 using DataBaseUtil;
 using DataBaseBase;
-using com.pelvevel.persistence;
-using com.pelvevel.appdef.QueryHelpers;
 using core;
 using Newtonsoft.Json;
 using com.pelvevel.biz.common;
@@ -25,7 +21,7 @@ namespace com.pelvevel.biz.search
         /// The client id is passed as zero and the file path as null, and subclientId is set from
         /// the same apId.
         /// </summary>
-        public LiveDataActionLogParser(int apId) : base(apId, 0, null) { subclientId = apId; }
+        public LiveDataActionLogParser(int apId) : base(apId, 0, null, null) { subclientId = apId; }
 
         protected override List<DM2ContentIndexingMsg.CIServer> GetCiServers()
         {

@@ -1,29 +1,27 @@
 using DM2WebLib;
 using DM2WebLib.Utils;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using System;
 using System.Diagnostics;
 using System.IO;
 using System.Collections.Generic;
 using System.Linq;
-using Pelvevel.Utils.Logger;
 using com.pelvevel.biz.dataService;
 using Pelvevel.Utils;
 using DM2WebDB;
 using DM2ContentIndexingMsg;
 using CvEntitiesMsg;
 using DM2WebLib.DM2Cache;
-using AppMsg = IndexingMsg.AppMsg;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.export;
 using com.pelvevel.biz.legacy;
-using Pelvevel.Utils.Logger.Core;
 using com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.IndexStats;
 using com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention;
 
 namespace com.pelvevel.biz.search
 {
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     public partial class SearchImpl
     {
 		/// <summary>

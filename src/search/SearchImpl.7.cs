@@ -9,15 +9,28 @@ using DM2WebLib.Search;
 using DM2WebDB;
 using System.Threading.Tasks;
 using DM2WebCache = DM2WebLib.DM2Cache.CacheImpl;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using DM2ContentIndexingDataContract;
-using Pelvevel.InfoRetrieval.Model;
 using ScriptDrivenAPI;
 using com.pelvevel.biz.legacy;
 using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using com.pelvevel.biz.queryanalyzer;
 using com.pelvevel.biz.search;
+using CloudServerType = AppMsg.CloudServerType;
+using CVGalaxySecurityGroup = DM2ContentIndexingMsg.CVGalaxySecurityGroup;
+using CVSearchGroup = DM2ContentIndexingMsg.CVSearchGroup;
+using CVSearchReq = DM2ContentIndexingMsg.CVSearchReq;
+using CVSimpleSearchResp = DM2ContentIndexingMsg.CVSimpleSearchResp;
+using CommonDataItem = DM2ContentIndexingMsg.CommonDataItem;
+using CvAdvancedSearchGroup = DM2ContentIndexingMsg.CvAdvancedSearchGroup;
+using FieldValue = DM2ContentIndexingMsg.FieldValue;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
+using SearchParameters = DM2ContentIndexingMsg.SearchParameters;
+using SearchProcessingInfo = DM2ContentIndexingMsg.SearchProcessingInfo;
+using SiteMode = DM2ContentIndexingMsg.SiteMode;
+using Value = DM2ContentIndexingMsg.Value;
+using SearchType = DM2ContentIndexingMsg.SearchType;
 
 namespace com.pelvevel.biz.search
 {
@@ -566,7 +579,7 @@ namespace com.pelvevel.biz.search
                 value = true.ToString().ToLower()
             });
 
-            CVSimpleSearchResp oSearchResp = this.SearchEx(req);
+            CVSimpleSearchResp oSearchResp = this.SearchEx(req, SearchType.UiSearch);
             if (oSearchResp != null)
             {
                 resp = oSearchResp.searchResult;

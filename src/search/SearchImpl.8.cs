@@ -9,15 +9,12 @@ using com.pelvevel.biz.intellisnap;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.vs.content;
 using com.pelvevel.biz.vs.index;
-using Pelvevel.Messaging;
-using Pelvevel.InfoRetrieval.Messages;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
-using Pelvevel.InfoRetrieval.Impl;
-using Pelvevel.InfoRetrieval.Vsa;
+using static Pelvevel.InfoRetrieval.Constants;
 using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using DM2WebLib.CustomGen;
 using DM2WebLib.Utils;
 using pelvevel.utils;
@@ -701,7 +698,7 @@ namespace com.pelvevel.biz.search
         public List<int> GetSubClientListForUser(int siteMode, string username)
         {
             List<int> results = new List<int>();
-            CVSearchReq req = this.CreateSearchRequest(username, siteMode);
+            CVSearchReq req = this.CreateSearchRequest(username, siteMode, null);
             if (req.userInformation != null)
             {
                 // The subclient list comes from the appIdList filled in by CreateSearchRequest. An

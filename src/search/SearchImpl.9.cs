@@ -5,6 +5,7 @@ using com.pelvevel.biz.legacy;
 using pelvevel.utils;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
+using DM2Cache = DM2WebLib.DM2Cache;
 using DM2WebLib.CustomGen;
 using DM2WebLib.DM2Cache;
 using DM2WebLib.Utils;
@@ -21,6 +22,8 @@ using DC = DM2ContentIndexingDataContract;
 
 using static com.pelvevel.biz.common.AnalyticsEngineImpl;
 using static com.pelvevel.biz.common.utils;
+using NameValueMap = DM2ContentIndexingMsg.NameValueMap;
+using UserInfo = DM2ContentIndexingMsg.UserInfo;
 
 namespace com.pelvevel.biz.search
 {

@@ -6,6 +6,7 @@ using System.IO;
 using System.Xml.Serialization;
 
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
 using com.pelvevel.biz.legacy;
@@ -13,26 +14,14 @@ using databrowseMsg;
 using DM2WebDB;
 using WebClientLib;
 using webHelper;
-using com.pelvevel.web.util;
 using WebReportMsg;
 
-using Pelvevel.InfoRetrieval.Core;
-using Pelvevel.Security.Crypto;
 using System.Security.Cryptography.X509Certificates;
 
 
-using InfoRetDataTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.DataTypes;
-using InfoRetCommonTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.Common;
-using InfoRetScopeTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.Scope;
-using InfoRetOperationTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.Operations;
-using DataAccessMsg = com.pelvevel.InfoRetrieval.Msg.Core.DataAccess;
-using ParserTypesMsg = com.pelvevel.InfoRetrieval.Msg.Core.Parser;
-using SupportMsg = com.pelvevel.InfoRetrieval.Msg.Core.Support;
-using LogPlayerMsg = com.pelvevel.InfoRetrieval.Msg.Core.DataTypes;
 
-using com.pelvevel.InfoRetrieval.Msg.Core.DataTypes;
-using com.pelvevel.InfoRetrieval.Msg.Core.Common;
 using WebscUtils;
+using UserInfo = DM2ContentIndexingMsg.UserInfo;
 
 namespace com.pelvevel.biz.search
 {

@@ -7,15 +7,14 @@ using System.Threading.Tasks;
 
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.security;
-using AppMsg = com.pelvevel.wsobjects.app;
-using CvAuthMsg = com.pelvevel.wsobjects.authentication;
-using CvEntitiesMsg = com.pelvevel.wsobjects.entity;
-using DM2ContentIndexingMsg = com.pelvevel.wsobjects.contentindexing;
+using DM2ContentIndexingMsg;
 using DM2WebDB;
 using DM2WebLib;
 
 namespace com.pelvevel.biz.search
 {
+    using AppMsg = global::AppMsg;
+    using DM2ContentIndexingMsg = global::DM2ContentIndexingMsg;
     /// <summary>
     /// Builds one audit record per search and posts it to the reports collection of the first
     /// logical-index Solr server in the request. The record carries who searched, when, from which
@@ -39,12 +38,12 @@ namespace com.pelvevel.biz.search
             {
                 _searchTypeMap = new Dictionary<Type, SearchSourceType>();
                 _searchTypeMap.Add(typeof(SolrComplianceSearchCriteria), SearchSourceType.ComplianceSearch);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrDCAdminSearchCriteria), SearchSourceType.DownloadCenterAdmin);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrDCEndUserSearchCriteria), SearchSourceType.DownloadCenter);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrEndUserSearchCriteria), SearchSourceType.EndUser);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrReviewsetSearchCriteria), SearchSourceType.ReviewSet);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.CentralIndexSearchCriteria), SearchSourceType.Edge);
-                _searchTypeMap.Add(typeof(com.pelvevel.biz.search.SolrBrowseSearchCriteria), SearchSourceType.WebConsole);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrDCAdminSearchCriteria), SearchSourceType.DownloadCenterAdmin);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrDCEndUserSearchCriteria), SearchSourceType.DownloadCenter);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrEndUserSearchCriteria), SearchSourceType.EndUser);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrReviewsetSearchCriteria), SearchSourceType.ReviewSet);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.CentralIndexSearchCriteria), SearchSourceType.Edge);
+                _searchTypeMap.Add(typeof(global::com.pelvevel.biz.search.SolrBrowseSearchCriteria), SearchSourceType.WebConsole);
             }
             catch (Exception) { }
         }

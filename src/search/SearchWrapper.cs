@@ -7,13 +7,13 @@ using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.dataService;
 using DM2ContentIndexingMsg;
-using Constants = com.pelvevel.biz.common.Constants;
 using Pelvevel.InfoRetrieval;
 using System.Linq;
 using System.Collections.Concurrent;
 
 namespace com.pelvevel.biz.search
 {
+    using Constants = global::com.pelvevel.biz.common.Constants;
     public class SearchWrapper
     {
         private CVSearchResp searchResponse;

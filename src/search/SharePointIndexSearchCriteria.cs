@@ -3,6 +3,8 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
+using NameValueMaps = AppMsg.NameValueMaps;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;
@@ -15,6 +17,7 @@ using System.Security.Cryptography;
 
 namespace com.pelvevel.biz.search
 {
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     public class SharePointIndexSearchCriteria : FSIndexSearchCriteria
     {
         public SharePointIndexSearchCriteria(int apid, List<CIServer> listOfCIServer) : base(apid, listOfCIServer) { }
@@ -881,7 +884,7 @@ namespace com.pelvevel.biz.search
                 req.indexItems = updatedIndexItems;
                 getLogger().DebugLvl("SharePointIndexSearchCriteria:UpdatePath", 3,
                         "Insert items count [{0}]", updatedIndexItems.Count.ToString());
-                InsertNewItems(req);
+                InsertNewItems(req, false);
             }
         }
     }

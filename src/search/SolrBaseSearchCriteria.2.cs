@@ -16,7 +16,6 @@ using DM2WebLib.CustomGen;
 using databrowseMsg;
 using databrowseMsgBase;
 using DM2ContentIndexingMsg;
-using IIndexEngineRequest = Pelvevel.Utils.IIndexEngineRequest;
 using com.pelvevel.biz.common;
 using Pelvevel.Utils;
 using ExceptionManager.ExceptionHandlers;
@@ -25,7 +24,7 @@ using ExceptionManager.ExceptionHandlers;
 using Pelvevel.InfoRetrieval;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.common.contract.Permissions;
-using static com.pelvevel.biz.common.SearchUtils;
+using static com.pelvevel.biz.search.SearchUtils;
 using Newtonsoft.Json.Linq;
 using System.Net.Http;
 
@@ -357,7 +356,7 @@ namespace com.pelvevel.biz.search
         /// successful states only; supplied values are trimmed and use the caller's field and
         /// intra-field operator.
         /// </summary>
-        protected string BuildCIStateFilter(FieldValue field, QueryOperator interfieldOp = QueryOperator.ValueIsAND)
+        protected string BuildCIStateFilter(FieldValue field = null, QueryOperator interfieldOp = QueryOperator.ValueIsAND)
         {
             List<string> ciStates = new List<string>();
             string ciStateField = "CISTATE";

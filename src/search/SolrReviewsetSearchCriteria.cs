@@ -4,7 +4,7 @@ using System.Diagnostics;
 using System.Linq;
 using System.Text;
 using Pelvevel.InfoRetrieval;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.tags;
@@ -16,6 +16,18 @@ using DM2WebLib;
 using databrowseMsg;
 using Newtonsoft.Json;
 using CVSearchReq = DM2ContentIndexingMsg.CVSearchReq;
+using CIServer = DM2ContentIndexingMsg.CIServer;
+using CVSearchFilter = DM2ContentIndexingMsg.CVSearchFilter;
+using CVSearchGroup = DM2ContentIndexingMsg.CVSearchGroup;
+using CVSearchResp = DM2ContentIndexingMsg.CVSearchResp;
+using Container = DM2ContentIndexingMsg.Container;
+using CvAdvancedSearchGroup = DM2ContentIndexingMsg.CvAdvancedSearchGroup;
+using Error = DM2ContentIndexingMsg.Error;
+using FacetRequests = DM2ContentIndexingDataContract.FacetRequests;
+using FieldValue = DM2ContentIndexingMsg.FieldValue;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
+using SearchType = DM2ContentIndexingMsg.SearchType;
+using Value = DM2ContentIndexingMsg.Value;
 
 namespace com.pelvevel.biz.search
 {
@@ -304,7 +316,7 @@ namespace com.pelvevel.biz.search
 				parameters.Add(new KeyValuePair<string, string>("qp.exclude", "false"));
 				bool isMailIngestionSupported = false;
 				bool isFileIngestionSupported = false;
-				IndexServerImpl.GetIndexSeverRoleProperty(ciCloudId, out isFileIngestionSupported, out isMailIngestionSupported);
+				IndexServerImpl.GetIndexSeverRoleProperty(ciCloudId, ref isFileIngestionSupported, ref isMailIngestionSupported);
 
 				QueryLayer.SortFields = new Dictionary<string, int>();
 				// When a cloud has both roles, modified time is checked first, so it wins over

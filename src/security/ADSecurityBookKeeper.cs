@@ -2,15 +2,15 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ADEntitySearchMsg = com.pelvevel.wsobjects.ADEntitySearch;
-using CvAuthMsg = com.pelvevel.wsobjects.authentication;
-using DM2ContentIndexingMsg = com.pelvevel.wsobjects.contentindexing;
+using DM2ContentIndexingMsg;
 
 using DM2WebLib.Security;
 using com.pelvevel.biz.legacy;
+using com.pelvevel.biz.search;
 
 namespace com.pelvevel.biz.security
 {
+	using DM2ContentIndexingMsg = global::DM2ContentIndexingMsg;
 	/// <summary>
 	/// This class is solely being used to keep up a memoized map from userIDs -> fully constructed Authenticator objects. This is so
 	/// SPEAR can save on executing 2 ldap calls per security check and that this process can potentially be pushed down

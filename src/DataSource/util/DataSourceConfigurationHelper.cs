@@ -1,5 +1,5 @@
 using com.pelvevel.biz.common;
-using com.pelvevel.biz.common.utils;
+using static com.pelvevel.biz.common.utils;
 using com.pelvevel.biz.DataSource;
 using com.pelvevel.biz.sea;
 using DM2ContentIndexingMsg;
@@ -25,6 +25,11 @@ using CvEntitiesMsg;
 using CVQAPICsWrapperStandard;
 using ListOperationType = AppMsg.ListOperationType;
 using System.Web;
+using Associations = AppMsg.Associations;
+using SharePointContents = AppMsg.SharePointContents;
+using SubClientContents = AppMsg.SubClientContents;
+using SubClientInfo = AppMsg.SubClientInfo;
+using UpdateSubClientPropertiesRequest = AppMsg.UpdateSubClientPropertiesRequest;
 
 namespace com.pelvevel.biz.DataSource.util
 {

@@ -2,8 +2,6 @@ using com.pelvevel.biz.DBHelper;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.legacy.DM2SolrTask;
 using com.pelvevel.biz.transformers;
-using com.pelvevel.guimsg;
-using com.pelvevel.indexingmsg;
 using CV_Logger.PelvevelLogger;
 using DM2ContentIndexing;
 using DM2ContentIndexingDataContract;
@@ -23,20 +21,20 @@ using DM2WebLib.Messaging;
 using DM2WebLib.Utils;
 using Newtonsoft.Json;
 using MSCore2;
-using GenericSolrController = DM2WebLib.Utils.GenericSolrController;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.Linq;
 using System.Resources;
-using static com.pelvevel.indexingmsg.DM2ContentIndexingMsg;
-using static DM2ContentIndexingMsg.DM2ContentIndexingMsg;
 using com.pelvevel.biz.legacy.guimsg;
-using com.pelvevel.entities;
 using com.pelvevel.biz.extensions;
-using com.pelvevel.indexingmsg.contracts;
 using com.pelvevel.biz.common;
+using ContainerTags = DM2ContentIndexingMsg.ContainerTags;
+using DM2EntityType = DM2ContentIndexingDataContract.DM2EntityType;
+using Error = DM2ContentIndexingMsg.Error;
+using GetTagsResp = DM2ContentIndexingMsg.GetTagsResp;
+using Tag = DM2ContentIndexingMsg.Tag;
 
 namespace com.pelvevel.biz.helper.tag
 {
@@ -303,7 +301,7 @@ namespace com.pelvevel.biz.helper.tag
             try
             {
                 GlobalInitializer.getLogger().DebugLvl("TagHelper:GetTagsFromUserInfo", CVLogger.LogLevel.VERBOSE, "Request: [{0}]", userGuid);
-                com.pelvevel.biz.container.ContainerManagement container = new com.pelvevel.biz.container.ContainerManagement();
+                global::com.pelvevel.biz.container.ContainerManagement container = new global::com.pelvevel.biz.container.ContainerManagement();
                 DM2ContentIndexingDataContract.GetContainersReq contReq = new DM2ContentIndexingDataContract.GetContainersReq();
                 contReq.entityType = DM2EntityType.DM2_ENTITY_TYPE_SPOTLIGHT;
                 contReq.userGuid = userGuid;
@@ -368,7 +366,7 @@ namespace com.pelvevel.biz.helper.tag
             }
             if (VERBOSE)
             {
-                GlobalInitializer.getLogger().DebugLvl("TagHelper:GetTagsFromUserInfo", CVLogger.LogLevel.VERBOSE, "Response : [{0}]", com.pelvevel.biz.common.utils.EncodeWrapper(resp));
+                GlobalInitializer.getLogger().DebugLvl("TagHelper:GetTagsFromUserInfo", CVLogger.LogLevel.VERBOSE, "Response : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(resp));
             }
             return resp;
 

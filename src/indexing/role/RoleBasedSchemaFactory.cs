@@ -2,9 +2,8 @@ using static DM2WebDB.dbIndexing;
 
 using com.pelvevel.biz.sea.DCubeDataContract;
 
-using static DM2ContentIndexingMsg.BaseMsg;
+using DM2ContentIndexingMsg;
 
-using static com.pelvevel.biz.indexing.schema.ContentStoreBaseSchemaAttribute;
 
 namespace com.pelvevel.biz.indexing.role
 {

@@ -1,10 +1,9 @@
 using System;
 using System.Collections.Generic;
-using CVIRConstantsStandard;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;
 using com.pelvevel.biz.search;
-using Pelvevel.InfoRetrieval.Constants;
+using static Pelvevel.InfoRetrieval.Constants;
 
 namespace com.pelvevel.biz.search.utils
 {

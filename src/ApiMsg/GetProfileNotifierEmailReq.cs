@@ -1,0 +1,7 @@
+namespace ApiMsg
+{
+    public class GetProfileNotifierEmailReq
+    {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+    }
+}

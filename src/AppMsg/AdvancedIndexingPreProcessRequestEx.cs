@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class AdvancedIndexingPreProcessRequestEx
+    {
+        public CvEntitiesMsg.StoragePolicyEntity storagePolicy;
+        public string roleName;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class AppGetExchangeMbxSubclientsReq
+    {
+        public int mbxType;
+    }
+}

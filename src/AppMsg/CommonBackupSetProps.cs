@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class CommonBackupSetProps
+    {
+        public bool isDefaultBackupSet;
+        public bool isArchivingEnabled;
+    }
+}

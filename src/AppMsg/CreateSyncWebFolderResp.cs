@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class CreateSyncWebFolderResp
+    {
+        public GenericEntityResponse response;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class DistributedClusterConfig
+    {
+        public CloudInfo cloudInfo;
+    }
+}

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class GetBackupsetPropertiesRequest
+    {
+        public Associations association;
+        public ListOptions filterOptions;
+    }
+}

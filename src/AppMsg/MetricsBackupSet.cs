@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class MetricsBackupSet
+    {
+        public string metrics;
+    }
+}

@@ -1,0 +1,9 @@
+namespace AppMsg
+{
+    public class RegistryKeyInfo
+    {
+        public string keyName;
+        public string value;
+        public string type;
+    }
+}

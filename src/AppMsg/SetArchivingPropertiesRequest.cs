@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class SetArchivingPropertiesRequest
+    {
+        public TMMsgMsg.ArchiverDataSource archivingDataSource;
+    }
+}

@@ -1,0 +1,8 @@
+namespace AppMsg
+{
+    public class SetEDiscoveryClientPropertiesRequest
+    {
+        public CvEntitiesMsg.ProcessingInstructionInfo processinginstructioninfo;
+        public EDiscoveryClientProperties eDiscoveryClientProp;
+    }
+}

@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class UserCapability
+    {
+        public CvEntitiesMsg.UserEntity user;
+    }
+}

@@ -1,0 +1,8 @@
+namespace CVGuiDataContract
+{
+    public class ErrorInfo
+    {
+        public uint errorCode;
+        public string errorString;
+    }
+}

@@ -1,0 +1,8 @@
+namespace CVGuiDataContract
+{
+    public class GenericResp
+    {
+        public int errorCode;
+        public string errorMessage;
+    }
+}

@@ -1,0 +1,8 @@
+namespace CVInfoRetrievalService.DataContract
+{
+    public class BasePropertyObject
+    {
+        public string name;
+        public string value;
+    }
+}

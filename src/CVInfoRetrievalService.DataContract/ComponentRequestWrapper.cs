@@ -1,0 +1,10 @@
+namespace CVInfoRetrievalService.DataContract
+{
+    public class ComponentRequestWrapper
+    {
+        public BaseComponentObject componentInfo;
+        public ConfigComponentName configComponent;
+        public ApiOperationType operationType;
+        public int status;
+    }
+}

@@ -1,0 +1,6 @@
+namespace CvAppManagerMsg
+{
+    public static class ScheduleConstants
+    {
+    }
+}

@@ -1,0 +1,8 @@
+namespace CvEntitiesMsg
+{
+    public class CVTimeZone
+    {
+        public uint TimeZoneID;
+        public string TimeZoneName;
+    }
+}

@@ -1,0 +1,7 @@
+namespace CvEntitiesMsg
+{
+    public enum PermissionState
+    {
+        CV_PERMISSION_ALLOWED = 0
+    }
+}

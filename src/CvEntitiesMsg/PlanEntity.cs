@@ -1,0 +1,8 @@
+namespace CvEntitiesMsg
+{
+    public class PlanEntity
+    {
+        public int planId;
+        public string planName;
+    }
+}

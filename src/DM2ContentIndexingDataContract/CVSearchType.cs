@@ -1,0 +1,12 @@
+namespace DM2ContentIndexingDataContract
+{
+    public enum CVSearchType
+    {
+        FILE_SYSTEM,
+        ALL_TYPE,
+        EMAIL,
+        FILE,
+        MAIL_SYSTEM,
+        NOTIFICATION_SEARCH
+    }
+}

@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class ClientItem
+    {
+        public string clientHostName;
+        public int id;
+        public string name;
+    }
+}

@@ -1,0 +1,11 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class InsertPowerRstCommCellInfo
+    {
+        public bool allItemRestored;
+        public int commcellNo;
+        public string downLoadId;
+        public RestoreAppType restoreAppType;
+        public int searchId;
+    }
+}

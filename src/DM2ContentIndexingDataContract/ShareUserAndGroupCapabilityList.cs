@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingDataContract
+{
+    public class ShareUserAndGroupCapabilityList
+    {
+        public List<ExternalGroupDetailsAndCapabilities> externalGroupDetailsAndCapabilities;
+        public List<UserDetailsAndCapabilities> userDetailsAndCapabilities;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class AnalyzeDataReq
+    {
+        public string analyzeDataOption;
+        public int containerId;
+    }
+}

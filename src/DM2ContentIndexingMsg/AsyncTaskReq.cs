@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingMsg
+{
+    public class AsyncTaskReq
+    {
+        public SearchAndUpdateReq searchAndUpdateReq;
+        public string taskId;
+        public AsyncTaskType taskType;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum AsyncTaskType
+    {
+        SEARCHUPDATE_TASK,
+        SEARCH_AND_UPDATE_FOR_USER
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class AuditParamDetails
+    {
+        public List<string> paramDatas;
+        public int paramMsgId;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class CEOpTypeAttrMap
+    {
+        public string attrKey;
+        public string attrValue;
+    }
+}

@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingMsg
+{
+    public class CVQueryFacet
+    {
+        public IRBooleanOperator binOp;
+        public CVFacet facet;
+        public CVOrderingStyle resultOrdering;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class CVTimeRange
+    {
+        public long fromTime;
+        public long toTime;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class ClientItem
+    {
+        public uint id;
+        public string name;
+    }
+}

@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingMsg
+{
+    public class CreateDataSourceReq
+    {
+        public CreateCollectionReq collectionReq;
+        public int coreId;
+        public SEDataSource dataSource;
+    }
+}

@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingMsg
+{
+    public class EDiscoveryBrowseReq
+    {
+        public EDiscoveryBrowseDetailInput browseItem;
+        public EDiscoveryBrowseType browseType;
+        public SEDSType datasourceType;
+    }
+}

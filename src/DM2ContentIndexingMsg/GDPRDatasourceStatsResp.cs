@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class GDPRDatasourceStatsResp
+    {
+        public GetCollectionsResp statusResp;
+        public int totalCount;
+    }
+}

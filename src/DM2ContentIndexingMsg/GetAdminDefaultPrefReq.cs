@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class GetAdminDefaultPrefReq
+    {
+        public bool isCustom;
+        public List<string> prefNames;
+        public SiteMode siteMode;
+    }
+}

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class GetAdminPrefResp
+    {
+        public List<AdminPreferenceValue> adminPrefList;
+        public Error err;
+        public List<string> messageList;
+    }
+}

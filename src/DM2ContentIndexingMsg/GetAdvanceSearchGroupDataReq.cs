@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class GetAdvanceSearchGroupDataReq
+    {
+        public int groupId;
+        public string ViewName;
+    }
+}

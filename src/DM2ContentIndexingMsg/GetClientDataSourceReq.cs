@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class GetClientDataSourceReq
+    {
+        public int clientId;
+        public global::CvEntitiesMsg.SubClientEntity subcliententity;
+    }
+}

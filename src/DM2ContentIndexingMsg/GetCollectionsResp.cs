@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class GetCollectionsResp
+    {
+        public List<SECollectionInfo> collections;
+        public Error error;
+    }
+}

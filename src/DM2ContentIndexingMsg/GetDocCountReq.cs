@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingMsg
+{
+    public class GetDocCountReq
+    {
+        public int cloudid;
+    }
+}

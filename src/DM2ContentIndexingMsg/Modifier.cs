@@ -1,0 +1,9 @@
+namespace DM2ContentIndexingMsg
+{
+    public class Modifier
+    {
+        public string field;
+        public ValueDataType valDataType;
+        public string value;
+    }
+}

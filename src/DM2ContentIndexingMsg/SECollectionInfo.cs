@@ -1,0 +1,18 @@
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingMsg
+{
+    public class SECollectionInfo
+    {
+        public int attribute;
+        public int clientId;
+        public int cloudId;
+        public string computedCoreName;
+        public int coreId;
+        public string coreName;
+        public string createUTCTime;
+        public List<SEDataSource> datasources;
+        public string ownerUserId;
+        public CVSchema schema;
+    }
+}

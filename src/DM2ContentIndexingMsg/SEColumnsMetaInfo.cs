@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class SEColumnsMetaInfo
+    {
+        public string columnName;
+        public string dataType;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class SEGetDataSourceRoutesResp
+    {
+        public Error error;
+        public SEDataSourceRoutes routes;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class SEJobResp
+    {
+        public Error error;
+        public SEDSStatus status;
+    }
+}

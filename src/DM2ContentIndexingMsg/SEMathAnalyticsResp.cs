@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class SEMathAnalyticsResp
+    {
+        public Error error;
+        public string msg;
+    }
+}

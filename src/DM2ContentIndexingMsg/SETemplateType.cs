@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum SETemplateType
+    {
+        DATA_BLENDING,
+        SETT_ACTIVE
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class SubClientIdxServerInfo
+    {
+        public global::CvEntitiesMsg.SubClientEntity appId;
+        public CIServers indexServers;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class SuggestionInfo
+    {
+        public int count;
+        public string suggestionStr;
+    }
+}

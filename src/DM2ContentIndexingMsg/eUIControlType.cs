@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum eUIControlType
+    {
+        TextBox,
+        DropDown
+    }
+}

@@ -1,0 +1,8 @@
+namespace IdaMsg
+{
+    public class CMDefinitionReq
+    {
+        public int mode;
+        public CMDefinitionEntity cmDef;
+    }
+}

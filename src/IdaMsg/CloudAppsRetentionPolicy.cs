@@ -1,0 +1,8 @@
+namespace IdaMsg
+{
+    public class CloudAppsRetentionPolicy
+    {
+        public CloudAppsRetentionType type;
+        public int numOfDaysForMediaPruning;
+    }
+}

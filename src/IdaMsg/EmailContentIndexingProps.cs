@@ -1,0 +1,8 @@
+namespace IdaMsg
+{
+    public class EmailContentIndexingProps
+    {
+        public bool enableExactSearch;
+        public FilePath previewPathDir;
+    }
+}

@@ -1,0 +1,8 @@
+namespace IdaMsg
+{
+    public class EmailPolicyAssociation
+    {
+        public CvEntitiesMsg.SubClientEntity subclientEntity;
+        public UserMailBoxInfo userMailBoxInfo;
+    }
+}

@@ -1,0 +1,7 @@
+namespace IdxMetadataMsg
+{
+    public class AzureADDirRoleTemplateData
+    {
+        public string description;
+    }
+}

@@ -1,0 +1,8 @@
+namespace IdxMetadataMsg
+{
+    public class MbxInfo
+    {
+        public bool isnameSet, issmtpAddressSet;
+        public string name, smtpAddress;
+    }
+}

@@ -1,0 +1,8 @@
+namespace IdxMetadataMsg
+{
+    public class SRMFSData
+    {
+        public long aTime, cTime;
+        public string groupName, userName;
+    }
+}

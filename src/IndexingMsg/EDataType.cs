@@ -1,0 +1,8 @@
+namespace IndexingMsg
+{
+    public enum EDataType
+    {
+        FileData = 0,
+        DirectoryData = 1
+    }
+}

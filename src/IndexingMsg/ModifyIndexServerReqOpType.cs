@@ -1,0 +1,8 @@
+namespace IndexingMsg
+{
+    public enum ModifyIndexServerReqOpType
+    {
+        ADD = 0,
+        DELETE = 1
+    }
+}

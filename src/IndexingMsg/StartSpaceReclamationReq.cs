@@ -1,0 +1,7 @@
+namespace IndexingMsg
+{
+    public class StartSpaceReclamationReq
+    {
+        public int appType, subclientId, indexServerClientId;
+    }
+}

@@ -1,0 +1,10 @@
+namespace JobManagerDataContract
+{
+    public class JobListRequest
+    {
+        public JobListCategory category;
+        public JobFilter jobFilter;
+        public PagingConfig pagingConfig;
+        public JobListScope scope;
+    }
+}

@@ -1,0 +1,16 @@
+namespace Pelvevel.InfoRetrieval
+{
+    public partial class Constants
+    {
+        public enum RequestType
+        {
+            select,
+            ReqFacet,
+            CREATECORE,
+            DELETECORE,
+            MANAGEDS,
+            GETJDBCDRIVERS,
+            SCHEDULE
+        }
+    }
+}

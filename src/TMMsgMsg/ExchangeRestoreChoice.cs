@@ -1,0 +1,8 @@
+namespace TMMsgMsg
+{
+    public enum ExchangeRestoreChoice
+    {
+        MAILBOX = 0,
+        ALLMAILS = 1
+    }
+}

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace WebReportMsg
+{
+    public class CommcellProfileResp
+    {
+        public AppMsg.GenericResp msg;
+        public List<CommcellProfileTask> tasks;
+    }
+}

@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public enum BrowseErrorCode
+    {
+        WARNING = 0,
+        ERROR = 1
+    }
+}

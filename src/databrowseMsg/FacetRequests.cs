@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace databrowseMsg
+{
+    public class FacetRequests
+    {
+        public List<FacetInfo> facetRequest;
+        public List<StatsInfo> statsRequest;
+    }
+}

@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public class GroupItem
+    {
+        public string groupItemName, groupItemDisplayName;
+        public Statistics statistics;
+    }
+}

@@ -1,0 +1,8 @@
+namespace databrowseMsg
+{
+    public enum ObjectType
+    {
+        eFolder = 0,
+        eMessage = 1
+    }
+}
