@@ -109,5 +109,26 @@ namespace DM2WebDB.sea
         {
             return WebDbStore.Int(WebDbStore.Find("client", "hostName", hostName) ?? WebDbStore.Find("client", "name", hostName), "id");
         }
+
+        /// <summary>The application type of the plan's datasources (plan property "App Type"), or -1.</summary>
+        public int getDSTypeFromPlanID(int planId)
+        {
+            int appType;
+            return int.TryParse(WebDbStore.Value("planProp", "value", "planId", planId, "name", "App Type"), out appType) ? appType : -1;
+        }
+
+        /// <summary>The client's instances of the instance type (instance rows: id, clientId, instanceType).</summary>
+        public List<int> GetCloudStorageInstance(int clientId, int instanceType)
+        {
+            return WebDbStore.Select("instance", "clientId", clientId, "instanceType", instanceType).Select(i => WebDbStore.Int(i, "id")).ToList();
+        }
+
+        /// <summary>The entity-extraction rules of the level (entityExtractionRule rows) as XML, with error code 0.</summary>
+        public Tuple<int, string, string> GetEntityExtractionRulesSet(object level, bool getDisabled, int userId, int localeId)
+        {
+            System.Xml.Linq.XElement rules = new System.Xml.Linq.XElement("EntityExtractionRules",
+                WebDbStore.Select("entityExtractionRule").Where(r => getDisabled || WebDbStore.Int(r, "enabled") != 0).Select(r => System.Xml.Linq.XElement.Parse(WebDbStore.Str(r, "xml"))));
+            return Tuple.Create(0, string.Empty, rules.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+        }
     }
 }
