@@ -493,5 +493,18 @@ namespace DM2WebDB
             DbHelper.CopyFrom(xml, resp);
             return resp;
         }
+
+        public List<int> GetStoragePolicyIdListForSubClientIdList(List<int> subclientIds)
+        {
+            return subclientIds.Select(id => SubInt(id, "storagePolicyId")).Where(id => id > 0).Distinct().ToList();
+        }
+
+        /// <summary>For each multi-node datasource, the shard URLs (host:port/solr/core, no scheme) of its member datasources on their clouds' index servers.</summary>
+        public Dictionary<int, List<string>> GetShardUrlsForMultinodeDatasources(HashSet<int> multiNodeDataSourceIds)
+        {
+            return multiNodeDataSourceIds.ToDictionary(id => id, id => WebDbStore.Select("datasource", "multinode_ds_id", id)
+                .SelectMany(ds => WebDbStore.Select("indexServer", "cloudId", WebDbStore.Str(ds, "cloud_id"))
+                    .Select(s => WebDbStore.Str(s, "hostName") + ":" + WebDbStore.Str(s, "port") + "/solr/" + (WebDbStore.Str(ds, "actual_core_name") ?? WebDbStore.Str(ds, "core_name")))).Distinct().ToList());
+        }
     }
 }
