@@ -506,5 +506,19 @@ namespace DM2WebDB
                 .SelectMany(ds => WebDbStore.Select("indexServer", "cloudId", WebDbStore.Str(ds, "cloud_id"))
                     .Select(s => WebDbStore.Str(s, "hostName") + ":" + WebDbStore.Str(s, "port") + "/solr/" + (WebDbStore.Str(ds, "actual_core_name") ?? WebDbStore.Str(ds, "core_name")))).Distinct().ToList());
         }
+
+        /// <summary>The subclients under the request's entities (clients, backup sets or subclients), only backed-up ones when asked.</summary>
+        public AppMsg.GetEntityHierarchyResponse GetClientHierarchy(AppMsg.GetEntityHierarchyRequest req)
+        {
+            List<CvEntitiesMsg.GenericEntity> under = req.association?.entity ?? new List<CvEntitiesMsg.GenericEntity>();
+            return new AppMsg.GetEntityHierarchyResponse
+            {
+                entity = WebDbStore.Select("subclient").Where(s => under.Any(e => (e.subclientId > 0 && e.subclientId == WebDbStore.Int(s, "id"))
+                        || (e.subclientId == 0 && e.backupsetId > 0 && e.backupsetId == WebDbStore.Int(s, "backupSetId"))
+                        || (e.subclientId == 0 && e.backupsetId == 0 && e.clientId > 0 && e.clientId == WebDbStore.Int(s, "clientId")))
+                    && (!req.withBackup || WebDbStore.Int(s, "backupTime") > 0))
+                    .Select(s => new CvEntitiesMsg.GenericEntity { subclientId = WebDbStore.Int(s, "id"), clientId = WebDbStore.Int(s, "clientId"), backupsetId = WebDbStore.Int(s, "backupSetId"), instanceId = WebDbStore.Int(s, "instanceId"), applicationId = WebDbStore.Int(s, "appTypeId") }).ToList()
+            };
+        }
     }
 }
