@@ -201,15 +201,11 @@ namespace DM2WebDB
             return Table(WebDbStore.Select("download").Where(d => Matches(d, downloadId, description, downloadSetId)));
         }
 
-        DataTable dmInterface.IdmDownLoad.Select(string downloadId, string description, string downloadSetId, EDMAttribute attribute)
+        /// <summary>Downloads of the user matching the non-empty download id and container (or download set).</summary>
+        public DataTable Select(string userGuid, string downloadId, string containerId, EDMAttribute attribute)
         {
-            return Select(downloadId, description, downloadSetId, attribute);
-        }
-
-        /// <summary>Downloads matching the non-empty id, description and download set (by set id or container id).</summary>
-        public static DataTable Select(string downloadId, string description, string downloadSetId, EDMAttribute attribute)
-        {
-            return Table(WebDbStore.Select("download").Where(d => Matches(d, downloadId, description, downloadSetId)));
+            return Table(WebDbStore.Select("download").Where(d => Matches(d, downloadId, null, containerId)
+                && (string.IsNullOrEmpty(userGuid) || string.Equals(WebDbStore.Str(d, Columns.USERGUID.ToString()), userGuid, StringComparison.OrdinalIgnoreCase))));
         }
 
         private static bool Matches(Dictionary<string, string> d, string downloadId, string description, string downloadSetId)

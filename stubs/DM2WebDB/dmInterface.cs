@@ -47,7 +47,7 @@ namespace DM2WebDB
 
             DataTable Select(string downloadId, string description, string downloadSetId);
 
-            DataTable Select(string downloadId, string description, string downloadSetId, EDMAttribute attribute);
+            DataTable Select(string userGuid, string downloadId, string containerId, EDMAttribute attribute);
 
             DataTable SelectDownLoadSetItems(string downloadSetId, int startPageNumber, int itemsOnPage, int numPages, string orderByClause, List<string> downloadNamesFilter, bool exactMatch);
 

@@ -51,7 +51,7 @@ namespace DM2WebDB
             return false;
         }
 
-        public DataTable Exists(string legalHoldName, int legalHoldId)
+        public DataTable Exists(string legalHoldName, int legalHoldId = 0)
         {
             return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("legalHold").Where(l => WebDbStore.Str(l, "name") == legalHoldName && WebDbStore.Int(l, "id") != legalHoldId), Columns.create_time, typeof(DateTime));
         }

@@ -136,5 +136,16 @@ namespace DM2WebDB
             }
             return true;
         }
+
+        /// <summary>The GUIDs of the items of the XML (GItems/GItem: GUID, aFileId, aFileOffset, commCellNumber) that no container holds yet.</summary>
+        public DataTable getResultItemNotInReviewSet(string itemsXml, string delimiter)
+        {
+            DataTable t = WebDbStore.NewTable("GUID", typeof(string));
+            foreach (System.Xml.Linq.XElement item in System.Xml.Linq.XElement.Parse(itemsXml).Elements("GItem"))
+                if (WebDbStore.Find("resultSetItem", dmResultSet.Columns.AFileId.ToString(), (string)item.Element("aFileId"), dmResultSet.Columns.AFileOffset.ToString(), (string)item.Element("aFileOffset"),
+                    dmResultSet.Columns.CommCellID.ToString(), (string)item.Element("commCellNumber")) == null)
+                    t.Rows.Add((string)item.Element("GUID"));
+            return t;
+        }
     }
 }

@@ -29,6 +29,10 @@ namespace DM2WebDB
         private readonly string userGuid;
         private readonly string sessionId;
 
+        public dmUserComment()
+        {
+        }
+
         public dmUserComment(string userGuid, string sessionId)
         {
             this.userGuid = userGuid;
