@@ -291,5 +291,26 @@ namespace DM2WebDB
             return WebDbStore.Select("cloudProp", "cloudId", cloudId).Where(p => names == null || names.Contains(WebDbStore.Str(p, "name")))
                 .Select(p => new AppMsg.NameValueMap { name = WebDbStore.Str(p, "name"), value = WebDbStore.Str(p, "value") }).ToList();
         }
+
+        /// <summary>Each subclient with its datasource (by the datasource's subclientid property) and the index server of that datasource's cloud.</summary>
+        public DM2ContentIndexingMsg.DataSourceDetailsInfoList GetDataSourceDetailsBySubclientId()
+        {
+            List<DM2ContentIndexingMsg.DataSourceDetailsInfo> list = new List<DM2ContentIndexingMsg.DataSourceDetailsInfo>();
+            foreach (Dictionary<string, string> p in WebDbStore.Select("datasourceProp", "name", "subclientid"))
+            {
+                Dictionary<string, string> ds = WebDbStore.Find("datasource", "ci_id", WebDbStore.Str(p, "datasourceId"));
+                Dictionary<string, string> server = WebDbStore.Find("indexServer", "cloudId", WebDbStore.Str(ds, "cloud_id"));
+                if (ds == null || server == null)
+                    continue;
+                list.Add(new DM2ContentIndexingMsg.DataSourceDetailsInfo
+                {
+                    AppId = WebDbStore.Int(p, "value"), dataSourceId = WebDbStore.Int(ds, "ci_id"), datasourceName = WebDbStore.Str(ds, "ci_name"), cloudID = WebDbStore.Int(ds, "cloud_id"),
+                    cIServerURL = WebDbStore.Str(server, "url"), clientId = WebDbStore.Int(server, "clientId"), clientName = WebDbStore.Str(server, "clientName"), hostName = WebDbStore.Str(server, "hostName"),
+                    basePort = WebDbStore.Int(server, "port"), engineName = WebDbStore.Str(server, "engineName"), indexServerClientId = WebDbStore.Int(server, "clientId"),
+                    internalCloudName = WebDbStore.Value("cloud", "name", "cloudId", WebDbStore.Str(ds, "cloud_id"))
+                });
+            }
+            return new DM2ContentIndexingMsg.DataSourceDetailsInfoList { listofDataSourceDetailsInfo = list, islistofDataSourceDetailsInfoSet = true };
+        }
     }
 }
