@@ -376,5 +376,42 @@ namespace DM2WebDB.sea
             errMsg = string.Empty;
             return id;
         }
+
+        /// <summary>The entity (entity rows: entityId, entityType, enabled, xml), or null when there is none or it is disabled and not asked for.</summary>
+        public DM2ContentIndexingMsg.EntityDetailsResp GetEntity(int userId, int entityId, bool getDisabled, int entityType = 0)
+        {
+            Dictionary<string, string> e = WebDbStore.Find("entity", "entityId", entityId);
+            return e == null || (!getDisabled && WebDbStore.Int(e, "enabled") == 0) || (entityType != 0 && WebDbStore.Int(e, "entityType") != entityType) ? null : new DM2ContentIndexingMsg.EntityDetailsResp();
+        }
+
+        /// <summary>Stores (operation 1 add, 2 update) or removes (3) the entity's details; returns the rows touched.</summary>
+        public int UpdateEntityById(int userId, int entityId, DM2ContentIndexingMsg.EntityDetails entityDetails, int operationType, ref int errorCode, ref string errorMsg)
+        {
+            errorCode = 0;
+            errorMsg = string.Empty;
+            if (operationType == 3)
+                return WebDbStore.Delete("entity", "entityId", entityId);
+            return WebDbStore.Upsert("entity", new object[] { "entityId", entityId }, "enabled", 1, "modifiedBy", userId, "xml", WebDbStore.ToXml(entityDetails));
+        }
+
+        public DM2ContentIndexingMsg.EntitiesBySensitivity GetEntitiesBySensitivity()
+        {
+            return new DM2ContentIndexingMsg.EntitiesBySensitivity();
+        }
+
+        /// <summary>The datasource's search view (handler) of that name.</summary>
+        public DM2ContentIndexingMsg.SESearchViewGenericResp GetHandlerByHandlerName(int userId, int datasourceId, string handlerName)
+        {
+            return new DM2ContentIndexingMsg.SESearchViewGenericResp
+            {
+                searchViewList = WebDbStore.Select("searchView", "DataSourceId", datasourceId, "SearchViewName", handlerName).Select(v => new DM2ContentIndexingMsg.SESearchView
+                {
+                    searchViewId = WebDbStore.Int(v, "SearchViewId"), searchViewName = WebDbStore.Str(v, "SearchViewName"), dataSourceId = datasourceId, dataSourceName = WebDbStore.Str(v, "DataSourceName"),
+                    ownerUserId = WebDbStore.Int(v, "OwnerUserId"), ownerType = WebDbStore.Int(v, "OwnerType"), status = WebDbStore.Int(v, "Status"), attribute = WebDbStore.Int(v, "Attribute"),
+                    viewInfo = WebDbStore.Str(v, "ViewInfo"), referenceId = WebDbStore.Int(v, "ReferenceId"), modifiedByUserId = WebDbStore.Int(v, "ModifiedByUser"),
+                    createUTCTime = WebDbStore.Int(v, "CreatedOn"), modifiedUTCTime = WebDbStore.Int(v, "ModifiedOn")
+                }).ToList()
+            };
+        }
     }
 }
