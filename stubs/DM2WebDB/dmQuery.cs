@@ -92,5 +92,33 @@ namespace DM2WebDB
             return WebDbStore.Update("query", new object[] { Columns.ID.ToString(), queryId, Columns.USER_GUID.ToString(), userGuid },
                 Columns.SESSION_ID.ToString(), sessionId, Columns.SEARCH_TEXT.ToString(), searchText, Columns.QUERY_XML.ToString(), queryXml) > 0;
         }
+
+        /// <summary>The file-server nodes (clients) with their archiving datasources and subclients, filtered and paged; the totals count clients and datasources before paging.</summary>
+        public DataTable EDiscoveryGetNodes(int clientId, int clientGroup, int userId, ref int clientCount, ref int datasourceCount, int offset, int limit, string clientNameFilter, int clientGroupFilter,
+            string datasourceType, string dsDisplayNameFilter, string planNameFilter, string crawlType, int sortBy, int sortDir)
+        {
+            DataTable t = WebDbStore.NewTable("clientId", typeof(int), "clientDisplayName", typeof(string), "datasourceId", typeof(int), "dsDisplayName", typeof(string),
+                "subClientId", typeof(int), "subClientName", typeof(string), "crawlType", typeof(int), "includeDirectoryPath", typeof(string));
+            List<string> types = (datasourceType ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
+            List<Dictionary<string, string>> rows = WebDbStore.Select("datasource").Where(ds => (clientId == 0 || WebDbStore.Int(ds, "ClientId") == clientId)
+                && (types.Count == 0 || types.Contains(WebDbStore.Str(ds, "subclient_type"))) && (string.IsNullOrEmpty(dsDisplayNameFilter) || (WebDbStore.Str(ds, "displayName") ?? string.Empty).Contains(dsDisplayNameFilter))
+                && (string.IsNullOrEmpty(clientNameFilter) || (WebDbStore.Value("client", "name", "id", WebDbStore.Str(ds, "ClientId")) ?? string.Empty).Contains(clientNameFilter))
+                && new dmSecurity().CheckPermissionOnEntity(userId, 1, 3, WebDbStore.Int(ds, "ClientId"))).ToList();
+            clientCount = rows.Select(ds => WebDbStore.Str(ds, "ClientId")).Distinct().Count();
+            datasourceCount = rows.Count;
+            IEnumerable<Dictionary<string, string>> page = (sortDir == 1 ? rows.OrderByDescending(ds => WebDbStore.Str(ds, "displayName")) : rows.OrderBy(ds => WebDbStore.Str(ds, "displayName"))).Skip(offset).Take(limit > 0 ? limit : int.MaxValue);
+            foreach (Dictionary<string, string> ds in page)
+            {
+                int id = WebDbStore.Int(ds, "ci_id");
+                Dictionary<string, string> props = new sea.dbDatasourceHandler().GetDatasourceProperty(id, null);
+                string sc;
+                int subclientId = props.TryGetValue("subclientid", out sc) ? int.Parse(sc) : 0;
+                string crawl;
+                t.Rows.Add(WebDbStore.Int(ds, "ClientId"), WebDbStore.Value("client", "displayName", "id", WebDbStore.Str(ds, "ClientId")) ?? WebDbStore.Value("client", "name", "id", WebDbStore.Str(ds, "ClientId")),
+                    id, WebDbStore.Str(ds, "displayName"), subclientId, WebDbStore.Value("subclient", "name", "id", subclientId), props.TryGetValue("crawltype", out crawl) ? int.Parse(crawl) : 0,
+                    string.Join(";", WebDbStore.List(WebDbStore.Find("subclient", "id", subclientId), "content")));
+            }
+            return t;
+        }
     }
 }
