@@ -520,5 +520,32 @@ namespace DM2WebDB
                     .Select(s => new CvEntitiesMsg.GenericEntity { subclientId = WebDbStore.Int(s, "id"), clientId = WebDbStore.Int(s, "clientId"), backupsetId = WebDbStore.Int(s, "backupSetId"), instanceId = WebDbStore.Int(s, "instanceId"), applicationId = WebDbStore.Int(s, "appTypeId") }).ToList()
             };
         }
+
+        /// <summary>Points the subclients of the request at the index server (their indexServerClientId); true when all exist.</summary>
+        public bool AppModifyIndexServerForCI(IndexingMsg.ModifyIndexServerForCIReq req)
+        {
+            IndexingMsg.ModifyIndexServerReq modify = req.modifyIndexServerReq;
+            return (modify.entityIdList ?? new List<int>()).Select(id => WebDbStore.Update("subclient", new object[] { "id", id }, "indexServerClientId", modify.idxServerClientId,
+                "indexEngineType", modify.engineType.ToString()) > 0).ToList().All(ok => ok);
+        }
+
+        /// <summary>The backup set's Office 365 properties (backupSetProp rows) by name.</summary>
+        public Dictionary<string, string> GetOffice365Credential(int backupSetId)
+        {
+            return WebDbStore.Select("backupSetProp", "backupSetId", backupSetId).ToDictionary(p => WebDbStore.Str(p, "name"), p => WebDbStore.Str(p, "value"));
+        }
+
+        /// <summary>The subclient (by id, else GUID) with its backup set, client, instance, app type and commcell, as one row of Columns; null when there is none.</summary>
+        public DataRow GetPreviewSecFieldsForSubClient(int subclientId, string subclientGuid, int cloudId)
+        {
+            Dictionary<string, string> sc = subclientId > 0 ? Subclient(subclientId) : WebDbStore.Find("subclient", "guid", subclientGuid);
+            if (sc == null)
+                return null;
+            DataTable t = WebDbStore.NewTable(Columns.BackupSetId.ToString(), typeof(int), Columns.ClientId.ToString(), typeof(int), Columns.Instance_Id.ToString(), typeof(int),
+                Columns.AppTypeId.ToString(), typeof(int), Columns.CommCellId.ToString(), typeof(int), Columns.CommCell_Number.ToString(), typeof(int), Columns.subclientGUID.ToString(), typeof(string));
+            int ccn = WebDbStore.Int(Client(WebDbStore.Int(sc, "clientId")), "commCellNumber");
+            t.Rows.Add(WebDbStore.Int(sc, "backupSetId"), WebDbStore.Int(sc, "clientId"), WebDbStore.Int(sc, "instanceId"), WebDbStore.Int(sc, "appTypeId"), ccn, ccn, WebDbStore.Str(sc, "guid"));
+            return t.Rows[0];
+        }
     }
 }
