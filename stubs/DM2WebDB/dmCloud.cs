@@ -312,5 +312,19 @@ namespace DM2WebDB
             }
             return new DM2ContentIndexingMsg.DataSourceDetailsInfoList { listofDataSourceDetailsInfo = list, islistofDataSourceDetailsInfoSet = true };
         }
+
+        /// <summary>Keeps the latest statistics of the index-server nodes' shards (indexServerStats rows, one per run).</summary>
+        public static DM2ContentIndexingMsg.Error SaveIndexServerStats(DM2ContentIndexingMsg.IndexServerNodeShards stats)
+        {
+            WebDbStore.Insert("indexServerStats", "time", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), "xml", WebDbStore.ToXml(stats));
+            return new DM2ContentIndexingMsg.Error { errorCode = 0, errLogMessage = string.Empty };
+        }
+
+        /// <summary>Keeps the latest metering data of the cloud datasources' shards (searchServerDataStats rows, one per run).</summary>
+        public static DM2ContentIndexingMsg.Error UpdateSearchServerDataStats(DM2ContentIndexingMsg.SearchServerNodeShardProp stats)
+        {
+            WebDbStore.Insert("searchServerDataStats", "time", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), "xml", WebDbStore.ToXml(stats));
+            return new DM2ContentIndexingMsg.Error { errorCode = 0, errLogMessage = string.Empty };
+        }
     }
 }
