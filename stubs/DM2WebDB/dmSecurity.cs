@@ -408,5 +408,16 @@ namespace DM2WebDB
         {
             return (ProviderServiceType)WebDbStore.IntValue("provider", "serviceType", "id", WebDbStore.Int(User(userId), "providerId"));
         }
+
+        /// <summary>For each association of the user or the user's groups that grants the permission on entities of the type, the entities (all subclients for an association on every entity).</summary>
+        public List<List<CvEntitiesMsg.GenericEntity>> GetUserAssociationsForPermission(string userGuid, int userId, int entityType, int permissionId, int permissionState)
+        {
+            int id = userId > 0 ? userId : getUserIdFromUserGuid(userGuid);
+            List<int> groups = GetGroupIdsOfUser(id);
+            return WebDbStore.Select("association", "entityType", entityType).Where(a => (WebDbStore.Int(a, "userId") == id || groups.Contains(WebDbStore.Int(a, "groupId")))
+                    && WebDbStore.List(a, "permissions").Contains(permissionId.ToString()))
+                .Select(a => (WebDbStore.Int(a, "entityId") == 0 ? WebDbStore.Select("subclient").Select(s => WebDbStore.Int(s, "id")) : new[] { WebDbStore.Int(a, "entityId") })
+                    .Select(sc => new CvEntitiesMsg.GenericEntity { subclientId = sc, clientId = WebDbStore.IntValue("subclient", "clientId", "id", sc) }).ToList()).ToList();
+        }
     }
 }
