@@ -326,5 +326,33 @@ namespace DM2WebDB
             WebDbStore.Insert("searchServerDataStats", "time", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), "xml", WebDbStore.ToXml(stats));
             return new DM2ContentIndexingMsg.Error { errorCode = 0, errLogMessage = string.Empty };
         }
+
+        /// <summary>The ZooKeeper cloud of the client's index-server cloud (its cloud row's zkCloudId): that cloud's pseudo client and state.</summary>
+        public void GetZKCloudStatus(int clientId, ref int zkClientId, ref int zkCloudId, ref AppMsg.OperationStatus zkCloudStatus)
+        {
+            Dictionary<string, string> zk = Cloud(WebDbStore.Int(Cloud(WebDbStore.IntValue("indexServer", "cloudId", "clientId", clientId)), "zkCloudId"));
+            if (zk == null)
+                return;
+            zkCloudId = WebDbStore.Int(zk, "cloudId");
+            zkClientId = WebDbStore.Int(zk, "pseudoClientId");
+            zkCloudStatus = Parse<AppMsg.OperationStatus>(WebDbStore.Str(zk, "status"));
+        }
+
+        /// <summary>The ZooKeeper ports of the client (zkServer rows: clientId, zkDataPort, zkElectionPort, zkListenerPort) as the node properties of a cloud info.</summary>
+        public AppMsg.CloudInfo GetHACPorts(int clientId)
+        {
+            Dictionary<string, string> zk = WebDbStore.Find("zkServer", "clientId", clientId);
+            return zk == null ? null : new AppMsg.CloudInfo
+            {
+                cloudNodes = new List<AppMsg.CloudNodeInfo>
+                {
+                    new AppMsg.CloudNodeInfo
+                    {
+                        nodeMetaInfos = new[] { "zkDataPort", "zkElectionPort", "zkListenerPort" }.Where(k => WebDbStore.Str(zk, k) != null)
+                            .Select(k => new AppMsg.NameValueMap { name = k, value = WebDbStore.Str(zk, k) }).ToList()
+                    }
+                }
+            };
+        }
     }
 }
