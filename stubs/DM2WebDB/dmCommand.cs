@@ -23,11 +23,13 @@ namespace DM2WebDB
             return new System.Xml.Linq.XElement("cmds", cmd.Attributes(), cmd.Elements()).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
-        private static string CommandList(string root, IEnumerable<Dictionary<string, string>> rows, params object[] nameValuePairs)
+        private static string CommandList(string root, string listName, IEnumerable<Dictionary<string, string>> rows, params object[] nameValuePairs)
         {
-            System.Xml.Linq.XElement list = CommServ.XMLHandler.Reply(root, nameValuePairs);
-            list.Add(rows.Select(r => System.Xml.Linq.XElement.Parse(CommandXml(r))));
-            return list.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+            System.Xml.Linq.XElement list = new System.Xml.Linq.XElement(root);
+            for (int i = 0; i + 1 < nameValuePairs.Length; i += 2)
+                list.Add(new System.Xml.Linq.XElement((string)nameValuePairs[i], nameValuePairs[i + 1]));
+            list.Add(rows.Select(r => System.Xml.Linq.XElement.Parse(CommandXml(r))).Select(c => new System.Xml.Linq.XElement(listName, c.Attributes(), c.Elements())));
+            return CommServ.XMLHandler.Shape(list, root == "DM2CmdInfoList" ? typeof(DM2ContentIndexingMsg.DM2CmdInfoList) : typeof(DM2ContentIndexingMsg.DM2CmdViewResponse)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
         private static System.Xml.Linq.XElement IdHolder(System.Xml.Linq.XElement request)
@@ -69,7 +71,7 @@ namespace DM2WebDB
             errorCode = row == null ? 1003 : 0;
             errorMessage = row == null ? "No command " + commandId : string.Empty;
             runErrorCode = WebDbStore.Select("commandRun", "commandId", commandId).Select(r => WebDbStore.Int(r, "status")).LastOrDefault();
-            return row == null ? null : CommandList("DM2CmdInfoList", new[] { row });
+            return row == null ? null : CommandList("DM2CmdInfoList", "cmds", new[] { row });
         }
 
         public string ViewCommands(int start, int pageSize, string orderBy, ref int resultsTotal, ref int errorCode, ref string errorMessage)
@@ -78,10 +80,7 @@ namespace DM2WebDB
             resultsTotal = rows.Count;
             errorCode = 0;
             errorMessage = string.Empty;
-            System.Xml.Linq.XElement resp = System.Xml.Linq.XElement.Parse(CommandList("DM2CmdViewResponse", rows.Skip(start).Take(pageSize > 0 ? pageSize : int.MaxValue), "totalCount", resultsTotal));
-            foreach (System.Xml.Linq.XElement cmd in resp.Elements("cmds"))
-                cmd.Name = "cmdList";
-            return rows.Count == 0 ? null : resp.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+            return rows.Count == 0 ? null : CommandList("DM2CmdViewResponse", "cmdList", rows.Skip(start).Take(pageSize > 0 ? pageSize : int.MaxValue), "totalCount", resultsTotal);
         }
 
         /// <summary>The owner's commands for the client type modified after the time, as a command list XML.</summary>
@@ -92,7 +91,7 @@ namespace DM2WebDB
             resultsTotal = rows.Count;
             errorCode = 0;
             errorMessage = string.Empty;
-            return rows.Count == 0 ? null : CommandList("DM2CmdInfoList", rows);
+            return rows.Count == 0 ? null : CommandList("DM2CmdInfoList", "cmds", rows);
         }
 
         public void DeleteCommands(List<int> commandIds)

@@ -24,14 +24,18 @@ namespace QAPICsWrapper
             XElement req = XElement.Parse(request);
             string root = req.Name.LocalName.Replace("Request", "Response").Replace("Req", "Resp");
             if (apiFamily != ((int)QCOMMANDS.m_CVAPI_CMD_CLIENT).ToString() || actionType != ((int)QAPI_OperationSubType.ADDCLIENT).ToString())
-                return new XElement(root, new XElement("response", new XAttribute("errorCode", 0))).ToString();
+                return Answer(root, 0, null, null);
             string name = req.Descendants().Select(e => (string)e.Attribute("clientName") ?? (e.Name.LocalName == "clientName" ? e.Value : null)).FirstOrDefault(n => !string.IsNullOrEmpty(n));
             if (name == null || DM2WebDB.WebDbStore.Find("client", "name", name) != null)
-                return new XElement(root, new XElement("response", new XAttribute("errorCode", 2), new XAttribute("errorString", name == null ? "No client name" : "Client " + name + " exists"))).ToString();
+                return Answer(root, 2, name == null ? "No client name" : "Client " + name + " exists", null);
             int clientId = DM2WebDB.WebDbStore.NewId("client", "id");
             DM2WebDB.WebDbStore.Insert("client", "id", clientId, "name", name, "hostName", name, "guid", Guid.NewGuid().ToString(), "isPseudo", 1);
-            return new XElement(root, new XElement("response", new XAttribute("errorCode", 0),
-                new XElement("entity", new XAttribute("clientId", clientId), new XAttribute("clientName", name)))).ToString();
+            return Answer(root, 0, null, new XElement("entity", new XElement("clientId", clientId), new XElement("clientName", name)));
+        }
+
+        private static string Answer(string root, int errorCode, string errorString, XElement entity)
+        {
+            return DM2WebDB.CommServ.XMLHandler.Shape(new XElement(root, new XElement("response", new XElement("errorCode", errorCode), new XElement("errorString", errorString), entity))).ToString();
         }
     }
 }

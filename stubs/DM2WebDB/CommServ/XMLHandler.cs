@@ -61,7 +61,7 @@ namespace DM2WebDB.CommServ
             if (taskXml == null)
                 return Reply("GenericResp", "errorCode", 2, "errorMessage", "No job " + jobId);
             XElement task = XElement.Parse(taskXml);
-            return new XElement("GetTaskDetailResp", task.Elements());
+            return Shape(new XElement("GetTaskDetailResp", task.Elements()));
         }
 
         /// <summary>What a Set/Get request is about ("SetXPropertiesRequest" -> "XProperties"), or null.</summary>
@@ -105,9 +105,11 @@ namespace DM2WebDB.CommServ
         /// <summary>The message class whose XML root (or name) is the given one.</summary>
         internal static Type MessageType(string root)
         {
-            return typeof(XMLHandler).Assembly.GetTypes().FirstOrDefault(t => t.IsClass && t.GetCustomAttribute<XmlRootAttribute>()?.ElementName == root)
-                ?? typeof(XMLHandler).Assembly.GetTypes().FirstOrDefault(t => t.IsClass && t.IsPublic && t.Name == root);
+            return messageTypes.GetOrAdd(root, name => typeof(XMLHandler).Assembly.GetTypes().FirstOrDefault(t => t.IsClass && t.GetCustomAttribute<XmlRootAttribute>()?.ElementName == name)
+                ?? typeof(XMLHandler).Assembly.GetTypes().FirstOrDefault(t => t.IsClass && t.IsPublic && t.Name == name));
         }
+
+        private static readonly System.Collections.Concurrent.ConcurrentDictionary<string, Type> messageTypes = new System.Collections.Concurrent.ConcurrentDictionary<string, Type>();
 
         /// <summary>The first value of an attribute or element of that name in the XML, or null.</summary>
         internal static string First(XElement xml, string name)
@@ -115,16 +117,70 @@ namespace DM2WebDB.CommServ
             return xml.DescendantsAndSelf().Select(e => (string)e.Attribute(name) ?? (e.Name.LocalName == name && !e.HasElements ? e.Value : null)).FirstOrDefault(v => !string.IsNullOrEmpty(v));
         }
 
-        /// <summary>A reply whose simple fields stand both as attributes and as elements, as the message classes read either.</summary>
+        /// <summary>A reply message of the given root with the given simple fields, in the XML its class serializes to.</summary>
         internal static XElement Reply(string root, params object[] nameValuePairs)
         {
             XElement reply = new XElement(root);
             for (int i = 0; i + 1 < nameValuePairs.Length; i += 2)
-            {
-                reply.SetAttributeValue((string)nameValuePairs[i], nameValuePairs[i + 1]);
                 reply.Add(new XElement((string)nameValuePairs[i], nameValuePairs[i + 1]));
+            return Shape(reply);
+        }
+
+        /// <summary>
+        /// Reads XML whose fields are child elements (or attributes) named after the fields, list items as repeated elements
+        /// (or inside one wrapper), into the message class of its root, and answers that message serialized; XML of no known message stays as it is.
+        /// </summary>
+        internal static XElement Shape(XElement xml, Type type = null)
+        {
+            type = type ?? MessageType(xml.Name.LocalName);
+            return type == null ? xml : XElement.Parse(WebDbStore.ToXml(Build(type, xml)));
+        }
+
+        private static object Build(Type type, XElement xml)
+        {
+            if (IsSimple(type))
+                return Parse(type, xml.Value);
+            object message = Activator.CreateInstance(type);
+            foreach (FieldInfo field in type.GetFields(BindingFlags.Instance | BindingFlags.Public))
+            {
+                Type listOf = field.FieldType.IsGenericType && field.FieldType.GetGenericTypeDefinition() == typeof(List<>) ? field.FieldType.GetGenericArguments()[0] : null;
+                List<XElement> children = xml.Elements(field.Name).ToList();
+                if (listOf != null && children.Count > 0)
+                {
+                    System.Collections.IList list = (System.Collections.IList)Activator.CreateInstance(field.FieldType);
+                    bool wrapped = children.Count == 1 && children[0].HasElements && children[0].Elements().All(e => e.Name.LocalName == listOf.Name || IsSimple(listOf));
+                    foreach (XElement item in wrapped ? children[0].Elements() : children)
+                        list.Add(Build(listOf, item));
+                    field.SetValue(message, list);
+                }
+                else if (listOf == null && IsSimple(field.FieldType))
+                {
+                    string value = (string)xml.Attribute(field.Name) ?? children.Select(c => c.Value).FirstOrDefault();
+                    if (value != null)
+                        field.SetValue(message, Parse(field.FieldType, value));
+                }
+                else if (listOf == null && children.Count > 0 && field.FieldType.GetConstructor(Type.EmptyTypes) != null)
+                    field.SetValue(message, Build(field.FieldType, children[0]));
             }
-            return reply;
+            return message;
+        }
+
+        private static bool IsSimple(Type type)
+        {
+            Type t = Nullable.GetUnderlyingType(type) ?? type;
+            return t.IsPrimitive || t.IsEnum || t == typeof(string) || t == typeof(decimal) || t == typeof(DateTime);
+        }
+
+        private static object Parse(Type type, string value)
+        {
+            Type t = Nullable.GetUnderlyingType(type) ?? type;
+            if (t == typeof(string))
+                return value;
+            if (t.IsEnum)
+                return Enum.IsDefined(t, value) || value.Any(char.IsLetter) ? Enum.Parse(t, value, true) : Enum.ToObject(t, long.Parse(value));
+            if (t == typeof(bool))
+                return value == "1" || string.Equals(value, "true", StringComparison.OrdinalIgnoreCase);
+            return Convert.ChangeType(value, t, System.Globalization.CultureInfo.InvariantCulture);
         }
     }
 }

@@ -22,10 +22,11 @@ namespace DM2WebDB.sea
                 .OrderByDescending(j => WebDbStore.Int(j, "job_id")).Take(limit > 0 ? limit : int.MaxValue);
             System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("JobListResponse");
             foreach (Dictionary<string, string> j in jobs)
-                resp.Add(new System.Xml.Linq.XElement("jobs", CommServ.XMLHandler.Reply("jobSummary", "jobId", WebDbStore.Str(j, "job_id"), "status", WebDbStore.Str(j, "status"),
-                    "jobStartTime", WebDbStore.Str(j, "job_start_time"), "jobEndTime", WebDbStore.Str(j, "job_end_time"), "pendingReason", WebDbStore.Str(j, "pending_reason") ?? string.Empty,
-                    "totalNumOfFiles", WebDbStore.Int(j, "totalNumOfFiles"), "totalFailedFiles", WebDbStore.Int(j, "totalFailedFiles"))));
-            return resp.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+                resp.Add(new System.Xml.Linq.XElement("jobs", new System.Xml.Linq.XElement("jobSummary", new System.Xml.Linq.XElement("jobId", WebDbStore.Str(j, "job_id")),
+                    new System.Xml.Linq.XElement("status", WebDbStore.Str(j, "status")), new System.Xml.Linq.XElement("jobStartTime", WebDbStore.Int(j, "job_start_time")),
+                    new System.Xml.Linq.XElement("jobEndTime", WebDbStore.Int(j, "job_end_time")), new System.Xml.Linq.XElement("pendingReason", WebDbStore.Str(j, "pending_reason") ?? string.Empty),
+                    new System.Xml.Linq.XElement("totalNumOfFiles", WebDbStore.Int(j, "totalNumOfFiles")), new System.Xml.Linq.XElement("totalFailedFiles", WebDbStore.Int(j, "totalFailedFiles")))));
+            return CommServ.XMLHandler.Shape(resp, typeof(JobManagerDataContract.JobListResponse)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
         // E-discovery tasks are ediscoveryTask rows: taskId, name (summary), ownerId, xml (the task as saved, with its id).
@@ -40,10 +41,10 @@ namespace DM2WebDB.sea
         /// <summary>The stored tasks (all, or the one with that id, or the owner's) as a commcell profile response.</summary>
         internal static string ProfileTasks(int taskId, int ownerId)
         {
-            System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("CommcellProfileResp", CommServ.XMLHandler.Reply("msg", "errorCode", 0));
+            System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("CommcellProfileResp", new System.Xml.Linq.XElement("msg", new System.Xml.Linq.XElement("errorCode", 0)));
             foreach (Dictionary<string, string> t in WebDbStore.Select("ediscoveryTask").Where(t => taskId > 0 ? WebDbStore.Int(t, "taskId") == taskId : ownerId <= 0 || WebDbStore.Int(t, "ownerId") == ownerId))
                 resp.Add(System.Xml.Linq.XElement.Parse(WebDbStore.Str(t, "xml")));
-            return resp.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+            return CommServ.XMLHandler.Shape(resp, typeof(WebReportMsg.CommcellProfileResp)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
         /// <summary>Saves the request's tasks: a task without an id gets the next task id; returns them as a commcell profile response.</summary>
@@ -51,7 +52,7 @@ namespace DM2WebDB.sea
         {
             System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(requestXml);
             List<int> ids = new List<int>();
-            foreach (System.Xml.Linq.XElement task in req.Elements("tasks"))
+            foreach (System.Xml.Linq.XElement task in req.Elements("tasks").SelectMany(t => t.Element("taskInfo") != null ? new[] { t } : t.Elements()).ToList())
             {
                 System.Xml.Linq.XElement info = task.Element("taskInfo") ?? task;
                 int id;
@@ -60,12 +61,12 @@ namespace DM2WebDB.sea
                     id = WebDbStore.NewId("ediscoveryTask", "taskId");
                 SetValue(info, "taskId", id);
                 WebDbStore.Upsert("ediscoveryTask", new object[] { "taskId", id }, "name", CommServ.XMLHandler.First(info, "summary"), "ownerId", CommServ.XMLHandler.First(info, "userId"),
-                    "xml", task.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+                    "xml", new System.Xml.Linq.XElement("tasks", task.Elements()).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
                 ids.Add(id);
             }
-            System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("CommcellProfileResp", CommServ.XMLHandler.Reply("msg", "errorCode", 0));
+            System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("CommcellProfileResp", new System.Xml.Linq.XElement("msg", new System.Xml.Linq.XElement("errorCode", 0)));
             resp.Add(ids.Select(id => System.Xml.Linq.XElement.Parse(WebDbStore.Value("ediscoveryTask", "xml", "taskId", id))));
-            return resp.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+            return CommServ.XMLHandler.Shape(resp, typeof(WebReportMsg.CommcellProfileResp)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
         /// <summary>Replaces the stored tasks the request carries (by task id).</summary>
