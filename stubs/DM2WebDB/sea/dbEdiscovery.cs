@@ -131,5 +131,17 @@ namespace DM2WebDB.sea
                 WebDbStore.Select("entityExtractionRule").Where(r => getDisabled || WebDbStore.Int(r, "enabled") != 0).Select(r => System.Xml.Linq.XElement.Parse(WebDbStore.Str(r, "xml"))));
             return Tuple.Create(0, string.Empty, rules.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
         }
+
+        /// <summary>The clients of the client groups the request names (clientGroupMember rows: clientGroupId, clientId), as a generic response with one entity each.</summary>
+        public string GetAssociatedEntities(string requestXml)
+        {
+            System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(requestXml);
+            HashSet<string> groups = new HashSet<string>(req.Descendants("clientGroupId").Select(e => e.Value).Concat(req.Descendants().Select(e => (string)e.Attribute("clientGroupId"))).Where(v => !string.IsNullOrEmpty(v) && v != "0"));
+            System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("GenericResponse");
+            foreach (Dictionary<string, string> m in WebDbStore.Select("clientGroupMember").Where(m => groups.Contains(WebDbStore.Str(m, "clientGroupId"))))
+                resp.Add(new System.Xml.Linq.XElement("response", new System.Xml.Linq.XElement("errorCode", 0),
+                    new System.Xml.Linq.XElement("entity", new System.Xml.Linq.XElement("clientId", WebDbStore.Str(m, "clientId")), new System.Xml.Linq.XElement("clientGroupId", WebDbStore.Str(m, "clientGroupId")))));
+            return CommServ.XMLHandler.Shape(resp).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+        }
     }
 }
