@@ -419,5 +419,20 @@ namespace DM2WebDB
                 .Select(a => (WebDbStore.Int(a, "entityId") == 0 ? WebDbStore.Select("subclient").Select(s => WebDbStore.Int(s, "id")) : new[] { WebDbStore.Int(a, "entityId") })
                     .Select(sc => new CvEntitiesMsg.GenericEntity { subclientId = sc, clientId = WebDbStore.IntValue("subclient", "clientId", "id", sc) }).ToList()).ToList();
         }
+
+        /// <summary>The subclients (of the listed ones, or all) the user may search as administrator (a permission on the client) or as owner, and the virtual-machine clients the user administers.</summary>
+        public DM2ContentIndexingMsg.SearchSubClientInfo GetSearchSubClientInfo(int userId, int entityType, string entityIdList)
+        {
+            HashSet<string> ids = new HashSet<string>((entityIdList ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()));
+            string guid = getUserGuidFromUserId(userId);
+            List<Dictionary<string, string>> subclients = WebDbStore.Select("subclient").Where(s => ids.Count == 0 || ids.Contains(WebDbStore.Str(s, "id"))).ToList();
+            List<Dictionary<string, string>> admin = subclients.Where(s => CheckPermissionOnEntity(userId, 1, 3, WebDbStore.Int(s, "clientId"))).ToList();
+            return new DM2ContentIndexingMsg.SearchSubClientInfo
+            {
+                AdminSearchSubClients = admin.Select(s => WebDbStore.Str(s, "id")).ToList(),
+                EndUserSearchSubClients = subclients.Where(s => WebDbStore.List(s, "ownerGuids").Contains(guid)).Select(s => WebDbStore.Str(s, "id")).ToList(),
+                AdminSearchVmClients = admin.Where(s => WebDbStore.Int(s, "appTypeId") == 106).Select(s => WebDbStore.Str(s, "clientId")).Distinct().ToList()
+            };
+        }
     }
 }
