@@ -547,5 +547,18 @@ namespace DM2WebDB
             t.Rows.Add(WebDbStore.Int(sc, "backupSetId"), WebDbStore.Int(sc, "clientId"), WebDbStore.Int(sc, "instanceId"), WebDbStore.Int(sc, "appTypeId"), ccn, ccn, WebDbStore.Str(sc, "guid"));
             return t.Rows[0];
         }
+
+        /// <summary>The virtual machine the subclient protects (its vmName, vmGuid and vmInstanceType), or null.</summary>
+        public CvEntitiesMsg.VMDetails GetVMDetails(int subclientId)
+        {
+            Dictionary<string, string> sc = Subclient(subclientId);
+            return sc == null ? null : new CvEntitiesMsg.VMDetails { vmName = WebDbStore.Str(sc, "vmName"), vmGuid = WebDbStore.Str(sc, "vmGuid"), vmInstanceType = WebDbStore.Int(sc, "vmInstanceType") };
+        }
+
+        /// <summary>The vendor of a virtualization instance type (vsInstanceType rows: instanceType, vendor).</summary>
+        public static CommonMsg.VSVendor GetVSVendorFromInstanceType(int instanceType)
+        {
+            return (CommonMsg.VSVendor)WebDbStore.IntValue("vsInstanceType", "vendor", "instanceType", instanceType);
+        }
     }
 }
