@@ -44,5 +44,13 @@ namespace DM2WebDB.DownloadCenter
                 domainAndUserName = WebDbStore.Str(r, "domainAndUserName"), encodedPassword = WebDbStore.Str(r, "encodedPassword")
             };
         }
+
+        /// <summary>Keeps each entity's property (its name, with the description as value), read back by GetAllEntityProperties and GetEntityProperties.</summary>
+        public AppMsg.GenericResp SaveEntityProperties(AppDataContract.DCSaveLookupEntityReq req)
+        {
+            foreach (AppDataContract.DCLookupEntity e in req.entitiesToSave ?? new List<AppDataContract.DCLookupEntity>())
+                WebDbStore.Upsert("dcLookupEntityProp", new object[] { "entityType", (int)e.entityType, "id", e.id, "name", e.name.ToString() }, "value", e.description);
+            return new AppMsg.GenericResp { errorCode = 0, errorMessage = string.Empty };
+        }
     }
 }
