@@ -93,6 +93,11 @@ namespace DM2WebDB
                 Columns.SESSION_ID.ToString(), sessionId, Columns.SEARCH_TEXT.ToString(), searchText, Columns.QUERY_XML.ToString(), queryXml) > 0;
         }
 
+        private static string Property(Dictionary<string, string> datasource, string name)
+        {
+            return WebDbStore.Value("datasourceProp", "value", "datasourceId", WebDbStore.Str(datasource, "ci_id"), "name", name);
+        }
+
         /// <summary>The file-server nodes (clients) with their archiving datasources and subclients, filtered and paged; the totals count clients and datasources before paging.</summary>
         public DataTable EDiscoveryGetNodes(int clientId, int clientGroup, int userId, ref int clientCount, ref int datasourceCount, int offset, int limit, string clientNameFilter, int clientGroupFilter,
             string datasourceType, string dsDisplayNameFilter, string planNameFilter, string crawlType, int sortBy, int sortDir)
@@ -103,6 +108,8 @@ namespace DM2WebDB
             List<Dictionary<string, string>> rows = WebDbStore.Select("datasource").Where(ds => (clientId == 0 || WebDbStore.Int(ds, "ClientId") == clientId)
                 && (types.Count == 0 || types.Contains(WebDbStore.Str(ds, "subclient_type"))) && (string.IsNullOrEmpty(dsDisplayNameFilter) || (WebDbStore.Str(ds, "displayName") ?? string.Empty).Contains(dsDisplayNameFilter))
                 && (string.IsNullOrEmpty(clientNameFilter) || (WebDbStore.Value("client", "name", "id", WebDbStore.Str(ds, "ClientId")) ?? string.Empty).Contains(clientNameFilter))
+                && (string.IsNullOrEmpty(crawlType) || Property(ds, "crawltype") == crawlType) && (string.IsNullOrEmpty(planNameFilter) || (Property(ds, "planName") ?? string.Empty).Contains(planNameFilter))
+                && (clientGroupFilter == 0 || WebDbStore.Find("clientGroupMember", "clientGroupId", clientGroupFilter, "clientId", WebDbStore.Str(ds, "ClientId")) != null)
                 && new dmSecurity().CheckPermissionOnEntity(userId, 1, 3, WebDbStore.Int(ds, "ClientId"))).ToList();
             clientCount = rows.Select(ds => WebDbStore.Str(ds, "ClientId")).Distinct().Count();
             datasourceCount = rows.Count;
