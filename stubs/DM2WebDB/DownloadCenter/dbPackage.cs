@@ -40,5 +40,16 @@ namespace DM2WebDB.DownloadCenter
             packagePublishDate = DateTimeOffset.FromUnixTimeSeconds(published).UtcDateTime;
             return GetPackagePlatformInfo(packageId, platformId, packageDownloadType);
         }
+
+        /// <summary>Marks each package early-preview (dcPackage earlyPreview set) and visible to the caller when its visible-to list (dcPackageVisibleTo rows: PackageId, guid) names one of the user's or groups' GUIDs.</summary>
+        public void populateEarlyPreviewAndVisibleToStatus(List<AppMsg.DCPackage> packages, List<string> userAndGroupGuids)
+        {
+            HashSet<string> guids = new HashSet<string>(userAndGroupGuids ?? new List<string>(), StringComparer.OrdinalIgnoreCase);
+            foreach (AppMsg.DCPackage p in packages)
+            {
+                p.isPresentOnEarlyPreview = WebDbStore.Select("dcPackage", "PackageId", p.packageId).Any(r => WebDbStore.Int(r, "earlyPreview") != 0);
+                p.isPresentOnVisibleTo = WebDbStore.Select("dcPackageVisibleTo", "PackageId", p.packageId).Any(v => guids.Contains(WebDbStore.Str(v, "guid")));
+            }
+        }
     }
 }
