@@ -354,5 +354,11 @@ namespace DM2WebDB
                 }
             };
         }
+
+        /// <summary>The access nodes for datasources of the type on the index server; the response message carries no fields here, so only its presence answers (null when the user may not use that index server).</summary>
+        public AppMsg.GenericEntityResp GetSEAccessNodes(int userId, int indexServerClientId, string datasourceType, int crawlType)
+        {
+            return new dmSecurity().CheckPermissionOnEntity(userId, 1, 3, indexServerClientId) ? new AppMsg.GenericEntityResp() : null;
+        }
     }
 }
