@@ -143,5 +143,13 @@ namespace DM2WebDB.sea
                     new System.Xml.Linq.XElement("entity", new System.Xml.Linq.XElement("clientId", WebDbStore.Str(m, "clientId")), new System.Xml.Linq.XElement("clientGroupId", WebDbStore.Str(m, "clientGroupId")))));
             return CommServ.XMLHandler.Shape(resp).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
+
+        /// <summary>The subclient hierarchy the request XML (an entity hierarchy request) asks for, as response XML.</summary>
+        public string GetClientHierarchy(string requestXml)
+        {
+            AppMsg.GetEntityHierarchyRequest req = new AppMsg.GetEntityHierarchyRequest();
+            DbHelper.CopyFrom(requestXml, req);
+            return WebDbStore.ToXml(new dmClient().GetClientHierarchy(req));
+        }
     }
 }
