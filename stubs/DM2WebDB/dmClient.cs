@@ -493,5 +493,72 @@ namespace DM2WebDB
             DbHelper.CopyFrom(xml, resp);
             return resp;
         }
+
+        public List<int> GetStoragePolicyIdListForSubClientIdList(List<int> subclientIds)
+        {
+            return subclientIds.Select(id => SubInt(id, "storagePolicyId")).Where(id => id > 0).Distinct().ToList();
+        }
+
+        /// <summary>For each multi-node datasource, the shard URLs (host:port/solr/core, no scheme) of its member datasources on their clouds' index servers.</summary>
+        public Dictionary<int, List<string>> GetShardUrlsForMultinodeDatasources(HashSet<int> multiNodeDataSourceIds)
+        {
+            return multiNodeDataSourceIds.ToDictionary(id => id, id => WebDbStore.Select("datasource", "multinode_ds_id", id)
+                .SelectMany(ds => WebDbStore.Select("indexServer", "cloudId", WebDbStore.Str(ds, "cloud_id"))
+                    .Select(s => WebDbStore.Str(s, "hostName") + ":" + WebDbStore.Str(s, "port") + "/solr/" + (WebDbStore.Str(ds, "actual_core_name") ?? WebDbStore.Str(ds, "core_name")))).Distinct().ToList());
+        }
+
+        /// <summary>The subclients under the request's entities (clients, backup sets or subclients), only backed-up ones when asked.</summary>
+        public AppMsg.GetEntityHierarchyResponse GetClientHierarchy(AppMsg.GetEntityHierarchyRequest req)
+        {
+            List<CvEntitiesMsg.GenericEntity> under = req.association?.entity ?? new List<CvEntitiesMsg.GenericEntity>();
+            return new AppMsg.GetEntityHierarchyResponse
+            {
+                entity = WebDbStore.Select("subclient").Where(s => under.Any(e => (e.subclientId > 0 && e.subclientId == WebDbStore.Int(s, "id"))
+                        || (e.subclientId == 0 && e.backupsetId > 0 && e.backupsetId == WebDbStore.Int(s, "backupSetId"))
+                        || (e.subclientId == 0 && e.backupsetId == 0 && e.clientId > 0 && e.clientId == WebDbStore.Int(s, "clientId")))
+                    && (!req.withBackup || WebDbStore.Int(s, "backupTime") > 0))
+                    .Select(s => new CvEntitiesMsg.GenericEntity { subclientId = WebDbStore.Int(s, "id"), clientId = WebDbStore.Int(s, "clientId"), backupsetId = WebDbStore.Int(s, "backupSetId"), instanceId = WebDbStore.Int(s, "instanceId"), applicationId = WebDbStore.Int(s, "appTypeId") }).ToList()
+            };
+        }
+
+        /// <summary>Points the subclients of the request at the index server (their indexServerClientId); true when all exist.</summary>
+        public bool AppModifyIndexServerForCI(IndexingMsg.ModifyIndexServerForCIReq req)
+        {
+            IndexingMsg.ModifyIndexServerReq modify = req.modifyIndexServerReq;
+            return (modify.entityIdList ?? new List<int>()).Select(id => WebDbStore.Update("subclient", new object[] { "id", id }, "indexServerClientId", modify.idxServerClientId,
+                "indexEngineType", modify.engineType.ToString()) > 0).ToList().All(ok => ok);
+        }
+
+        /// <summary>The backup set's Office 365 properties (backupSetProp rows) by name.</summary>
+        public Dictionary<string, string> GetOffice365Credential(int backupSetId)
+        {
+            return WebDbStore.Select("backupSetProp", "backupSetId", backupSetId).ToDictionary(p => WebDbStore.Str(p, "name"), p => WebDbStore.Str(p, "value"));
+        }
+
+        /// <summary>The subclient (by id, else GUID) with its backup set, client, instance, app type and commcell, as one row of Columns; null when there is none.</summary>
+        public DataRow GetPreviewSecFieldsForSubClient(int subclientId, string subclientGuid, int cloudId)
+        {
+            Dictionary<string, string> sc = subclientId > 0 ? Subclient(subclientId) : WebDbStore.Find("subclient", "guid", subclientGuid);
+            if (sc == null)
+                return null;
+            DataTable t = WebDbStore.NewTable(Columns.BackupSetId.ToString(), typeof(int), Columns.ClientId.ToString(), typeof(int), Columns.Instance_Id.ToString(), typeof(int),
+                Columns.AppTypeId.ToString(), typeof(int), Columns.CommCellId.ToString(), typeof(int), Columns.CommCell_Number.ToString(), typeof(int), Columns.subclientGUID.ToString(), typeof(string));
+            int ccn = WebDbStore.Int(Client(WebDbStore.Int(sc, "clientId")), "commCellNumber");
+            t.Rows.Add(WebDbStore.Int(sc, "backupSetId"), WebDbStore.Int(sc, "clientId"), WebDbStore.Int(sc, "instanceId"), WebDbStore.Int(sc, "appTypeId"), ccn, ccn, WebDbStore.Str(sc, "guid"));
+            return t.Rows[0];
+        }
+
+        /// <summary>The virtual machine the subclient protects (its vmName, vmGuid and vmInstanceType), or null.</summary>
+        public CvEntitiesMsg.VMDetails GetVMDetails(int subclientId)
+        {
+            Dictionary<string, string> sc = Subclient(subclientId);
+            return sc == null ? null : new CvEntitiesMsg.VMDetails { vmName = WebDbStore.Str(sc, "vmName"), vmGuid = WebDbStore.Str(sc, "vmGuid"), vmInstanceType = WebDbStore.Int(sc, "vmInstanceType") };
+        }
+
+        /// <summary>The vendor of a virtualization instance type (vsInstanceType rows: instanceType, vendor).</summary>
+        public static CommonMsg.VSVendor GetVSVendorFromInstanceType(int instanceType)
+        {
+            return (CommonMsg.VSVendor)WebDbStore.IntValue("vsInstanceType", "vendor", "instanceType", instanceType);
+        }
     }
 }

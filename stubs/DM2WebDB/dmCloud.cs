@@ -291,5 +291,74 @@ namespace DM2WebDB
             return WebDbStore.Select("cloudProp", "cloudId", cloudId).Where(p => names == null || names.Contains(WebDbStore.Str(p, "name")))
                 .Select(p => new AppMsg.NameValueMap { name = WebDbStore.Str(p, "name"), value = WebDbStore.Str(p, "value") }).ToList();
         }
+
+        /// <summary>Each subclient with its datasource (by the datasource's subclientid property) and the index server of that datasource's cloud.</summary>
+        public DM2ContentIndexingMsg.DataSourceDetailsInfoList GetDataSourceDetailsBySubclientId()
+        {
+            List<DM2ContentIndexingMsg.DataSourceDetailsInfo> list = new List<DM2ContentIndexingMsg.DataSourceDetailsInfo>();
+            foreach (Dictionary<string, string> p in WebDbStore.Select("datasourceProp", "name", "subclientid"))
+            {
+                Dictionary<string, string> ds = WebDbStore.Find("datasource", "ci_id", WebDbStore.Str(p, "datasourceId"));
+                Dictionary<string, string> server = WebDbStore.Find("indexServer", "cloudId", WebDbStore.Str(ds, "cloud_id"));
+                if (ds == null || server == null)
+                    continue;
+                list.Add(new DM2ContentIndexingMsg.DataSourceDetailsInfo
+                {
+                    AppId = WebDbStore.Int(p, "value"), dataSourceId = WebDbStore.Int(ds, "ci_id"), datasourceName = WebDbStore.Str(ds, "ci_name"), cloudID = WebDbStore.Int(ds, "cloud_id"),
+                    cIServerURL = WebDbStore.Str(server, "url"), clientId = WebDbStore.Int(server, "clientId"), clientName = WebDbStore.Str(server, "clientName"), hostName = WebDbStore.Str(server, "hostName"),
+                    basePort = WebDbStore.Int(server, "port"), engineName = WebDbStore.Str(server, "engineName"), indexServerClientId = WebDbStore.Int(server, "clientId"),
+                    internalCloudName = WebDbStore.Value("cloud", "name", "cloudId", WebDbStore.Str(ds, "cloud_id"))
+                });
+            }
+            return new DM2ContentIndexingMsg.DataSourceDetailsInfoList { listofDataSourceDetailsInfo = list, islistofDataSourceDetailsInfoSet = true };
+        }
+
+        /// <summary>Keeps the latest statistics of the index-server nodes' shards (indexServerStats rows, one per run).</summary>
+        public static DM2ContentIndexingMsg.Error SaveIndexServerStats(DM2ContentIndexingMsg.IndexServerNodeShards stats)
+        {
+            WebDbStore.Insert("indexServerStats", "time", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), "xml", WebDbStore.ToXml(stats));
+            return new DM2ContentIndexingMsg.Error { errorCode = 0, errLogMessage = string.Empty };
+        }
+
+        /// <summary>Keeps the latest metering data of the cloud datasources' shards (searchServerDataStats rows, one per run).</summary>
+        public static DM2ContentIndexingMsg.Error UpdateSearchServerDataStats(DM2ContentIndexingMsg.SearchServerNodeShardProp stats)
+        {
+            WebDbStore.Insert("searchServerDataStats", "time", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), "xml", WebDbStore.ToXml(stats));
+            return new DM2ContentIndexingMsg.Error { errorCode = 0, errLogMessage = string.Empty };
+        }
+
+        /// <summary>The ZooKeeper cloud of the client's index-server cloud (its cloud row's zkCloudId): that cloud's pseudo client and state.</summary>
+        public void GetZKCloudStatus(int clientId, ref int zkClientId, ref int zkCloudId, ref AppMsg.OperationStatus zkCloudStatus)
+        {
+            Dictionary<string, string> zk = Cloud(WebDbStore.Int(Cloud(WebDbStore.IntValue("indexServer", "cloudId", "clientId", clientId)), "zkCloudId"));
+            if (zk == null)
+                return;
+            zkCloudId = WebDbStore.Int(zk, "cloudId");
+            zkClientId = WebDbStore.Int(zk, "pseudoClientId");
+            zkCloudStatus = Parse<AppMsg.OperationStatus>(WebDbStore.Str(zk, "status"));
+        }
+
+        /// <summary>The ZooKeeper ports of the client (zkServer rows: clientId, zkDataPort, zkElectionPort, zkListenerPort) as the node properties of a cloud info.</summary>
+        public AppMsg.CloudInfo GetHACPorts(int clientId)
+        {
+            Dictionary<string, string> zk = WebDbStore.Find("zkServer", "clientId", clientId);
+            return zk == null ? null : new AppMsg.CloudInfo
+            {
+                cloudNodes = new List<AppMsg.CloudNodeInfo>
+                {
+                    new AppMsg.CloudNodeInfo
+                    {
+                        nodeMetaInfos = new[] { "zkDataPort", "zkElectionPort", "zkListenerPort" }.Where(k => WebDbStore.Str(zk, k) != null)
+                            .Select(k => new AppMsg.NameValueMap { name = k, value = WebDbStore.Str(zk, k) }).ToList()
+                    }
+                }
+            };
+        }
+
+        /// <summary>The access nodes for datasources of the type on the index server; the response message carries no fields here, so only its presence answers (null when the user may not use that index server).</summary>
+        public AppMsg.GenericEntityResp GetSEAccessNodes(int userId, int indexServerClientId, string datasourceType, int crawlType)
+        {
+            return new dmSecurity().CheckPermissionOnEntity(userId, 1, 3, indexServerClientId) ? new AppMsg.GenericEntityResp() : null;
+        }
     }
 }

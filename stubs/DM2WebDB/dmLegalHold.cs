@@ -51,7 +51,7 @@ namespace DM2WebDB
             return false;
         }
 
-        public DataTable Exists(string legalHoldName, int legalHoldId)
+        public DataTable Exists(string legalHoldName, int legalHoldId = 0)
         {
             return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("legalHold").Where(l => WebDbStore.Str(l, "name") == legalHoldName && WebDbStore.Int(l, "id") != legalHoldId), Columns.create_time, typeof(DateTime));
         }
@@ -59,6 +59,19 @@ namespace DM2WebDB
         public DataTable getLegalHoldDetails(int backupSetId)
         {
             return WebDbStore.EnumTable(typeof(GetLegalHoldDetails_Columns), WebDbStore.Select("legalHold", "backupSetId", backupSetId));
+        }
+
+        /// <summary>The legal-hold storage policies the user may use (legalHoldStoragePolicy rows with the columns of GetLegalHoldStoragePolicy_Columns).</summary>
+        public DataTable GetLegalHoldStoragePolicy(string userName)
+        {
+            int userId = dmSecurity.getUserIdFromUserName(userName);
+            return WebDbStore.EnumTable(typeof(GetLegalHoldStoragePolicy_Columns), WebDbStore.Select("legalHoldStoragePolicy")
+                .Where(p => new dmSecurity().CheckPermissionOnEntity(userId, 1, 17, WebDbStore.Int(p, "LHSpId"))), GetLegalHoldStoragePolicy_Columns.LHSpRetDays, typeof(int));
+        }
+
+        public DataTable GetLegalHoldStoragePolicy(string userName, string domainName, object groupList)
+        {
+            return GetLegalHoldStoragePolicy(userName);
         }
     }
 }

@@ -402,5 +402,37 @@ namespace DM2WebDB
             return dmFastServer.ServersTable(dmFastServer.Servers().Where(s => string.Equals(WebDbStore.Str(s, "role"), "Math Analytics", StringComparison.OrdinalIgnoreCase)
                 && (idList.Count == 0 || idList.Contains(WebDbStore.Int(s, "clientId")) || idList.Contains(WebDbStore.Int(s, "cloudId")))));
         }
+
+        /// <summary>The service type of the user's identity provider (provider rows: id, serviceType); NONE for local users.</summary>
+        public ProviderServiceType GetProviderType(int userId)
+        {
+            return (ProviderServiceType)WebDbStore.IntValue("provider", "serviceType", "id", WebDbStore.Int(User(userId), "providerId"));
+        }
+
+        /// <summary>For each association of the user or the user's groups that grants the permission on entities of the type, the entities (all subclients for an association on every entity).</summary>
+        public List<List<CvEntitiesMsg.GenericEntity>> GetUserAssociationsForPermission(string userGuid, int userId, int entityType, int permissionId, int permissionState)
+        {
+            int id = userId > 0 ? userId : getUserIdFromUserGuid(userGuid);
+            List<int> groups = GetGroupIdsOfUser(id);
+            return WebDbStore.Select("association", "entityType", entityType).Where(a => (WebDbStore.Int(a, "userId") == id || groups.Contains(WebDbStore.Int(a, "groupId")))
+                    && WebDbStore.List(a, "permissions").Contains(permissionId.ToString()))
+                .Select(a => (WebDbStore.Int(a, "entityId") == 0 ? WebDbStore.Select("subclient").Select(s => WebDbStore.Int(s, "id")) : new[] { WebDbStore.Int(a, "entityId") })
+                    .Select(sc => new CvEntitiesMsg.GenericEntity { subclientId = sc, clientId = WebDbStore.IntValue("subclient", "clientId", "id", sc) }).ToList()).ToList();
+        }
+
+        /// <summary>The subclients (of the listed ones, or all) the user may search as administrator (a permission on the client) or as owner, and the virtual-machine clients the user administers.</summary>
+        public DM2ContentIndexingMsg.SearchSubClientInfo GetSearchSubClientInfo(int userId, int entityType, string entityIdList)
+        {
+            HashSet<string> ids = new HashSet<string>((entityIdList ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()));
+            string guid = getUserGuidFromUserId(userId);
+            List<Dictionary<string, string>> subclients = WebDbStore.Select("subclient").Where(s => ids.Count == 0 || ids.Contains(WebDbStore.Str(s, "id"))).ToList();
+            List<Dictionary<string, string>> admin = subclients.Where(s => CheckPermissionOnEntity(userId, 1, 3, WebDbStore.Int(s, "clientId"))).ToList();
+            return new DM2ContentIndexingMsg.SearchSubClientInfo
+            {
+                AdminSearchSubClients = admin.Select(s => WebDbStore.Str(s, "id")).ToList(),
+                EndUserSearchSubClients = subclients.Where(s => WebDbStore.List(s, "ownerGuids").Contains(guid)).Select(s => WebDbStore.Str(s, "id")).ToList(),
+                AdminSearchVmClients = admin.Where(s => WebDbStore.Int(s, "appTypeId") == 106).Select(s => WebDbStore.Str(s, "clientId")).Distinct().ToList()
+            };
+        }
     }
 }

@@ -22,10 +22,11 @@ namespace DM2WebDB.sea
                 .OrderByDescending(j => WebDbStore.Int(j, "job_id")).Take(limit > 0 ? limit : int.MaxValue);
             System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("JobListResponse");
             foreach (Dictionary<string, string> j in jobs)
-                resp.Add(new System.Xml.Linq.XElement("jobs", CommServ.XMLHandler.Reply("jobSummary", "jobId", WebDbStore.Str(j, "job_id"), "status", WebDbStore.Str(j, "status"),
-                    "jobStartTime", WebDbStore.Str(j, "job_start_time"), "jobEndTime", WebDbStore.Str(j, "job_end_time"), "pendingReason", WebDbStore.Str(j, "pending_reason") ?? string.Empty,
-                    "totalNumOfFiles", WebDbStore.Int(j, "totalNumOfFiles"), "totalFailedFiles", WebDbStore.Int(j, "totalFailedFiles"))));
-            return resp.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+                resp.Add(new System.Xml.Linq.XElement("jobs", new System.Xml.Linq.XElement("jobSummary", new System.Xml.Linq.XElement("jobId", WebDbStore.Str(j, "job_id")),
+                    new System.Xml.Linq.XElement("status", WebDbStore.Str(j, "status")), new System.Xml.Linq.XElement("jobStartTime", WebDbStore.Int(j, "job_start_time")),
+                    new System.Xml.Linq.XElement("jobEndTime", WebDbStore.Int(j, "job_end_time")), new System.Xml.Linq.XElement("pendingReason", WebDbStore.Str(j, "pending_reason") ?? string.Empty),
+                    new System.Xml.Linq.XElement("totalNumOfFiles", WebDbStore.Int(j, "totalNumOfFiles")), new System.Xml.Linq.XElement("totalFailedFiles", WebDbStore.Int(j, "totalFailedFiles")))));
+            return CommServ.XMLHandler.Shape(resp, typeof(JobManagerDataContract.JobListResponse)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
         // E-discovery tasks are ediscoveryTask rows: taskId, name (summary), ownerId, xml (the task as saved, with its id).
@@ -40,10 +41,10 @@ namespace DM2WebDB.sea
         /// <summary>The stored tasks (all, or the one with that id, or the owner's) as a commcell profile response.</summary>
         internal static string ProfileTasks(int taskId, int ownerId)
         {
-            System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("CommcellProfileResp", CommServ.XMLHandler.Reply("msg", "errorCode", 0));
+            System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("CommcellProfileResp", new System.Xml.Linq.XElement("msg", new System.Xml.Linq.XElement("errorCode", 0)));
             foreach (Dictionary<string, string> t in WebDbStore.Select("ediscoveryTask").Where(t => taskId > 0 ? WebDbStore.Int(t, "taskId") == taskId : ownerId <= 0 || WebDbStore.Int(t, "ownerId") == ownerId))
                 resp.Add(System.Xml.Linq.XElement.Parse(WebDbStore.Str(t, "xml")));
-            return resp.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+            return CommServ.XMLHandler.Shape(resp, typeof(WebReportMsg.CommcellProfileResp)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
         /// <summary>Saves the request's tasks: a task without an id gets the next task id; returns them as a commcell profile response.</summary>
@@ -51,7 +52,7 @@ namespace DM2WebDB.sea
         {
             System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(requestXml);
             List<int> ids = new List<int>();
-            foreach (System.Xml.Linq.XElement task in req.Elements("tasks"))
+            foreach (System.Xml.Linq.XElement task in req.Elements("tasks").SelectMany(t => t.Element("taskInfo") != null ? new[] { t } : t.Elements()).ToList())
             {
                 System.Xml.Linq.XElement info = task.Element("taskInfo") ?? task;
                 int id;
@@ -60,12 +61,12 @@ namespace DM2WebDB.sea
                     id = WebDbStore.NewId("ediscoveryTask", "taskId");
                 SetValue(info, "taskId", id);
                 WebDbStore.Upsert("ediscoveryTask", new object[] { "taskId", id }, "name", CommServ.XMLHandler.First(info, "summary"), "ownerId", CommServ.XMLHandler.First(info, "userId"),
-                    "xml", task.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+                    "xml", new System.Xml.Linq.XElement("tasks", task.Elements()).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
                 ids.Add(id);
             }
-            System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("CommcellProfileResp", CommServ.XMLHandler.Reply("msg", "errorCode", 0));
+            System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("CommcellProfileResp", new System.Xml.Linq.XElement("msg", new System.Xml.Linq.XElement("errorCode", 0)));
             resp.Add(ids.Select(id => System.Xml.Linq.XElement.Parse(WebDbStore.Value("ediscoveryTask", "xml", "taskId", id))));
-            return resp.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+            return CommServ.XMLHandler.Shape(resp, typeof(WebReportMsg.CommcellProfileResp)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
         /// <summary>Replaces the stored tasks the request carries (by task id).</summary>
@@ -102,6 +103,53 @@ namespace DM2WebDB.sea
             string reply = string.Empty;
             CommServ.XMLHandler.HandleXMLReq(0, 0, 0, ref requestXml, ref reply);
             return reply;
+        }
+
+        /// <summary>The client whose host name (or name) is given, or 0.</summary>
+        public int getClientIdFromHostName(string hostName, int lookupType)
+        {
+            return WebDbStore.Int(WebDbStore.Find("client", "hostName", hostName) ?? WebDbStore.Find("client", "name", hostName), "id");
+        }
+
+        /// <summary>The application type of the plan's datasources (plan property "App Type"), or -1.</summary>
+        public int getDSTypeFromPlanID(int planId)
+        {
+            int appType;
+            return int.TryParse(WebDbStore.Value("planProp", "value", "planId", planId, "name", "App Type"), out appType) ? appType : -1;
+        }
+
+        /// <summary>The client's instances of the instance type (instance rows: id, clientId, instanceType).</summary>
+        public List<int> GetCloudStorageInstance(int clientId, int instanceType)
+        {
+            return WebDbStore.Select("instance", "clientId", clientId, "instanceType", instanceType).Select(i => WebDbStore.Int(i, "id")).ToList();
+        }
+
+        /// <summary>The entity-extraction rules of the level (entityExtractionRule rows) as XML, with error code 0.</summary>
+        public Tuple<int, string, string> GetEntityExtractionRulesSet(object level, bool getDisabled, int userId, int localeId)
+        {
+            System.Xml.Linq.XElement rules = new System.Xml.Linq.XElement("EntityExtractionRules",
+                WebDbStore.Select("entityExtractionRule").Where(r => getDisabled || WebDbStore.Int(r, "enabled") != 0).Select(r => System.Xml.Linq.XElement.Parse(WebDbStore.Str(r, "xml"))));
+            return Tuple.Create(0, string.Empty, rules.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+        }
+
+        /// <summary>The clients of the client groups the request names (clientGroupMember rows: clientGroupId, clientId), as a generic response with one entity each.</summary>
+        public string GetAssociatedEntities(string requestXml)
+        {
+            System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(requestXml);
+            HashSet<string> groups = new HashSet<string>(req.Descendants("clientGroupId").Select(e => e.Value).Concat(req.Descendants().Select(e => (string)e.Attribute("clientGroupId"))).Where(v => !string.IsNullOrEmpty(v) && v != "0"));
+            System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("GenericResponse");
+            foreach (Dictionary<string, string> m in WebDbStore.Select("clientGroupMember").Where(m => groups.Contains(WebDbStore.Str(m, "clientGroupId"))))
+                resp.Add(new System.Xml.Linq.XElement("response", new System.Xml.Linq.XElement("errorCode", 0),
+                    new System.Xml.Linq.XElement("entity", new System.Xml.Linq.XElement("clientId", WebDbStore.Str(m, "clientId")), new System.Xml.Linq.XElement("clientGroupId", WebDbStore.Str(m, "clientGroupId")))));
+            return CommServ.XMLHandler.Shape(resp).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+        }
+
+        /// <summary>The subclient hierarchy the request XML (an entity hierarchy request) asks for, as response XML.</summary>
+        public string GetClientHierarchy(string requestXml)
+        {
+            AppMsg.GetEntityHierarchyRequest req = new AppMsg.GetEntityHierarchyRequest();
+            DbHelper.CopyFrom(requestXml, req);
+            return WebDbStore.ToXml(new dmClient().GetClientHierarchy(req));
         }
     }
 }
