@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
@@ -10,7 +9,7 @@ namespace DM2ContentIndexingMsg
         public string modifiedBy;
         public long modifiedTime;
         public List<string> userGUIDs;
-        public List<global::CvEntitiesMsg.UserInformation> userInfoList;
+        public List<UserInformation> userInfoList;
         public string userPrefName;
         public string userPrefValue;
         public string viewId;

@@ -1,11 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class AnalyzeDataReq
     {
         public string analyzeDataOption;
-        public string containerId;
+        public int containerId;
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
@@ -18,7 +17,7 @@ namespace DM2ContentIndexingMsg
         public string engineID;
         public string engineName;
         public string entityGUID;
-        public string entityType;
+        public global::CvEntitiesMsg.EntityType entityType;
         public string hostName;
         public int indexServerClientId;
         public string internalCloudName;

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
@@ -10,6 +9,6 @@ namespace DM2ContentIndexingMsg
         public string friendlyName;
         public string ID;
         public string name;
-        public string valType;
+        public ValueType valType;
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
@@ -6,10 +5,10 @@ namespace DM2ContentIndexingMsg
     public class CVFacetBin
     {
         public CVComparisonOperator comparisonOp;
-        public string count;
+        public long count;
         public string facetID;
         public string friendlyName;
         public string name;
-        public string vals;
+        public List<string> vals;
     }
 }

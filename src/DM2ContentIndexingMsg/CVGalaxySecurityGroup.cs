@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
@@ -6,10 +5,10 @@ namespace DM2ContentIndexingMsg
     public class CVGalaxySecurityGroup
     {
         public List<int> appIdList;
-        public string applicationType;
+        public CVSearchType applicationType;
         public int ccn;
         public List<CVGalaxySecurityClient> clients;
         public bool searchByAppTypeGroupNames;
-        public global::DM2ContentIndexingDataContract.CVSearchType searchType;
+        public CVSearchType searchType;
     }
 }

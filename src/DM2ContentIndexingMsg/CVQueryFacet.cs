@@ -1,11 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class CVQueryFacet
     {
-        public string binOp;
+        public IRBooleanOperator binOp;
         public CVFacet facet;
         public CVOrderingStyle resultOrdering;
     }

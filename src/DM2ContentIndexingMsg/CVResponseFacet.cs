@@ -1,12 +1,9 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class CVResponseFacet
     {
         public CVOrderingStyle appliedOrdering;
         public CVFacet facet;
-        public string score;
+        public double score;
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
@@ -6,7 +5,7 @@ namespace DM2ContentIndexingMsg
     public class CVSearchRefinementReq
     {
         public string engineID;
-        public string facetOp;
+        public IRBooleanOperator facetOp;
         public List<CVQueryFacet> facets;
         public string ID;
     }

@@ -1,11 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class ComplianceDirectorResp
     {
-        public int errorCode;
+        public uint errorCode;
         public string errorString;
         public int jobId;
     }

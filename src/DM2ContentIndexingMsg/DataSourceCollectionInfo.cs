@@ -1,12 +1,10 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class DataSourceCollectionInfo
     {
         public int CloudId;
         public string CollectionName;
+        public int DataSourceId;
         public int MultiNodeDataSourceId;
         public int SchemaVersion;
     }

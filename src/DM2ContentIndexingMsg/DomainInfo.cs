@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class DomainInfo
@@ -11,7 +8,7 @@ namespace DM2ContentIndexingMsg
         public bool isCS;
         public string port;
         public int resourceId;
-        public string secureLDAP;
+        public bool secureLDAP;
         public string servicePassword;
         public int serviceType;
         public string serviceUserName;

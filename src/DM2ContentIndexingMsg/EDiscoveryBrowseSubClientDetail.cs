@@ -1,11 +1,10 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
     public class EDiscoveryBrowseSubClientDetail
     {
-        public int referenceTime;
+        public long referenceTime;
         public int subclientId;
         public string subclientName;
         public List<EUserMailbox> userMailBoxInfo;

@@ -1,6 +1,3 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class EUserMailbox
@@ -8,6 +5,6 @@ namespace DM2ContentIndexingMsg
         public string aliasName;
         public string displayName;
         public string smtpAdrress;
-        public string user;
+        public global::CvEntitiesMsg.UserEntity user;
     }
 }

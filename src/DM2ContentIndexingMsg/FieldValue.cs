@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
@@ -12,5 +11,16 @@ namespace DM2ContentIndexingMsg
         public int groupType;
         public IRBooleanOperator intraFieldOp;
         public bool useCaching;
+
+        /// <summary>A copy whose values can change without touching this filter.</summary>
+        public FieldValue Clone()
+        {
+            FieldValue copy = (FieldValue)MemberwiseClone();
+            if (fieldValues != null)
+            {
+                copy.fieldValues = fieldValues.Clone();
+            }
+            return copy;
+        }
     }
 }

@@ -1,19 +1,17 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class GProcessingInfo
     {
+        public ulong fromResultOffset;
         public string keywords;
         public string nextCursorMark;
-        public long totalSize;
-        public long updatedRows;
-        public long fromResultOffset;
         public int pageSize;
         public string queryString;
+        public int sampledHits;
         public string searchRequestId;
         public string timeTakenSeconds;
-        public int totalHits;
+        public long totalHits;
+        public long totalSize;
+        public long updatedRows;
     }
 }

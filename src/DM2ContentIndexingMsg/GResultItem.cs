@@ -1,11 +1,7 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class GResultItem
     {
-        public string dynTeaser;
         public long aFileId;
         public long aFileLength;
         public long aFileOffset;
@@ -20,10 +16,11 @@ namespace DM2ContentIndexingMsg
         public int commcellNo;
         public NameValueMaps customProperties;
         public string cvObjectGuid;
-        public int dataSourceId;
         public int dataType;
+        public int dateDeleted;
         public string documentId;
         public string docVector;
+        public string dynTeaser;
         public string entity;
         public string fileName;
         public string filePath;
@@ -34,13 +31,13 @@ namespace DM2ContentIndexingMsg
         public global::DM2ContentIndexingDataContract.GResultItemMetaData metaData;
         public string MIMEType;
         public long modifiedTime;
+        public NfsCacheInfo nfsCacheInfo;
         public string parentGuid;
         public double rank;
         public int restoreStatus;
         public string ResultItemID;
-        public string shareDetails;
-        public global::DM2ContentIndexingDataContract.ShareFolder shareFolder;
-        public string sizeKB;
+        public ShareDetails shareDetails;
+        public long sizeKB;
         public string turboGuid;
         public string viewsourceurl;
     }

@@ -1,10 +1,9 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
     public class GetUserPreferenceResp
     {
-        public string userPrefList;
+        public List<global::DM2ContentIndexingDataContract.UserPreferenceValue> userPrefList;
     }
 }

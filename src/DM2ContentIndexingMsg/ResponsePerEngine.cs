@@ -1,10 +1,11 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class ResponsePerEngine
     {
+        public string engineid;
+        public string enginename;
+        public GProcessingInfo proccessingInfo;
+        public GResultItems resultItems;
         public CVXformedSearchResp resultXform;
     }
 }

@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
@@ -6,8 +5,12 @@ namespace DM2ContentIndexingMsg
     public class SEDataSource
     {
         public List<global::CvEntitiesMsg.ClientEntity> accessNodes;
+        public string actualCoreName;
         public int attribute;
+        public int clientId;
+        public int cloudID;
         public SEConnectionProperty connectionProperty;
+        public int coreId;
         public int datasourceId;
         public string datasourceName;
         public SEDSType datasourceType;

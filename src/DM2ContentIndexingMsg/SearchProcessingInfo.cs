@@ -1,14 +1,13 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
 {
     public class SearchProcessingInfo
     {
-        public string sampleSize;
-        public List<PagingConfig> sortParams;
         public uint pageSize;
         public List<SearchParameters> queryParams;
         public long resultOffset;
+        public int sampleSize;
+        public List<PagingConfig> sortParams;
     }
 }

@@ -1,10 +1,8 @@
-using System;
-using System.Collections.Generic;
-
 namespace DM2ContentIndexingMsg
 {
     public class SubClientIdxServerInfo
     {
+        public global::CvEntitiesMsg.SubClientEntity appId;
         public CIServers indexServers;
     }
 }

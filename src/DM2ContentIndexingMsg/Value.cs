@@ -1,4 +1,3 @@
-using System;
 using System.Collections.Generic;
 
 namespace DM2ContentIndexingMsg
@@ -9,5 +8,15 @@ namespace DM2ContentIndexingMsg
         public bool isRange;
         public ValueType valtype;
         public List<string> values;
+
+        internal Value Clone()
+        {
+            Value copy = (Value)MemberwiseClone();
+            if (values != null)
+            {
+                copy.values = new List<string>(values);
+            }
+            return copy;
+        }
     }
 }

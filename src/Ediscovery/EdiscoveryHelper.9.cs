@@ -11,7 +11,6 @@ using DM2WebDB;
 using DM2MemoryCache;
 
 using CvEntitiesMsg;
-using ComplianceAppImportSettings = AppMsg.ComplianceAppImportSettings;
 using GetSecurityAssociationResponse = AppMsg.GetSecurityAssociationResponse;
 using DMAppSchema;
 using DM2ContentIndexingMsg;
@@ -23,8 +22,6 @@ using System.Text;
 
 using CVExceptionMessageTracking;
 using CvBizAppUtilities;
-using CvASCoreMsg;
-using CvAuthMsg;
 using Newtonsoft.Json;
 using com.pelvevel.biz.sea;
 using System.Web;

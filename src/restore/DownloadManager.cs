@@ -20,6 +20,7 @@ using DM2WebLib.CustomGen;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
 using UICachedMsgs = CVGuiMsg;
+using com.pelvevel.biz.search;
 namespace com.pelvevel.biz.restore
 {
     public abstract class DownloadManager
@@ -197,7 +198,7 @@ namespace com.pelvevel.biz.restore
         {
             if (containerDetails.downloadContainer == null || string.IsNullOrEmpty(containerDetails.downloadContainer.containerGuid))
             {
-                containerDetails.downloadContainer = pelvevel.biz.common.utils.GetDefaultExportSet(userguid);
+                containerDetails.downloadContainer = pelvevel.biz.common.utils.GetDefaultExportSet(userguid, -1);
             }
 
             if (containerDetails.resultSetContainer == null || string.IsNullOrEmpty(containerDetails.resultSetContainer.containerGuid))

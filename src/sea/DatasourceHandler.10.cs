@@ -8,7 +8,6 @@ using System.Linq;
 using System.Collections.Specialized;
 using DM2WebDB.sea;
 using DM2WebLib;
-using MsgError = global::com.pelvevel.biz.common.ErrorHandling.MsgError;
 using DM2WebLib.Utils;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Schema;
@@ -157,7 +156,7 @@ namespace com.pelvevel.biz.sea
                         }
                         else
                         {
-                            resp = GetDataSources(userId, request.datasourceId);
+                            resp = GetDataSources(userId, request.datasourceId, 0, 0, 0);
                             LogUtil.getLogger().DebugLvl(funcName, 2, string.Format("Successfully updated the schedule information for datasourceid {0}", request.datasourceId));
                         }
                     }

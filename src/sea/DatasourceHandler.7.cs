@@ -15,7 +15,6 @@ using static com.pelvevel.biz.sea.SeaConstants;
 using System.Data;
 using JobManagerDataContract;
 using DM2WebDB.sea;
-using static com.pelvevel.biz.logging.CloudAppDRoutines;
 using System.Threading;
 using com.pelvevel.biz.logger;
 using QAPICsWrapper;
@@ -250,7 +249,7 @@ namespace com.pelvevel.biz.sea
           }
         }
 
-        close = GetDataSourceJobInfo(userId, dsBasicInfo.dataSourceId, jobIds: jobIdList);
+        close = GetDataSourceJobInfo(userId, dsBasicInfo.dataSourceId, JobListCategory.ALL, jobIdList);
 
         // If GetDataSourceJobInfo returns null, close is null here and setting close.status would
         // throw; the idle default only covers a response without status.

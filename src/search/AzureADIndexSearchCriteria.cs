@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using static Pelvevel.InfoRetrieval.Constants;
 
 using AppMsg;
@@ -11,7 +12,6 @@ using DM2WebLib;
 using DM2WebDB;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
-using DM2BusinessContentIndexingMsg;
 using DM2WebLib.Utils;
 using DM2WebLib.CustomGen;
 using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;

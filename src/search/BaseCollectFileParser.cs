@@ -48,7 +48,7 @@ namespace com.pelvevel.biz.search
         /// <summary>
         /// factory method to create CollectFileParser, CollectFileParser is selected based on CollectType
         /// </summary>
-        public static BaseCollectFileParser Create(CollectType type, int apid, int clientId, string filepath, string destinationPath, bool inMemoryParser, IndexingOptions indexingOptions)
+        public static BaseCollectFileParser Create(CollectType type, int apid, int clientId = 0, string filepath = null, string destinationPath = null, bool inMemoryParser = true, IndexingOptions indexingOptions = null)
         {
             BaseCollectFileParser parserInstance = null;
             switch (type)
@@ -172,7 +172,7 @@ namespace com.pelvevel.biz.search
         /// OperationCanceledException; the ThrowIfCancellationRequested after it also stops a parse
         /// whose batch went in just before cancellation.
         /// </summary>
-        protected override void AddRequest(CVCentralIndexItemReq req, CollectOperation opName, String path, int requestID)
+        protected override void AddRequest(CVCentralIndexItemReq req, CollectOperation opName, String path = null, int requestID = 0)
         {
             RequestQueue.Add(new CollectReqParam() { OperationName = opName, RequestObject = req, RequestID = requestID }, cancelProcessing.Token);
             cancelProcessing.Token.ThrowIfCancellationRequested();

@@ -9,6 +9,7 @@ using DM2ContentIndexingMsg;
 using System.Web;
 
 namespace com.pelvevel.biz.search {
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     public partial class CentralIndexSearchCriteria : SolrBaseSearchCriteria {
 
         /// <summary>
@@ -404,7 +405,7 @@ namespace com.pelvevel.biz.search {
             }
         }
 
-        protected DM2ContentIndexingMsg.CVSearchResp SubmitDeleteQuery(string deleteQuery, bool commit, bool addVersion) {
+        protected DM2ContentIndexingMsg.CVSearchResp SubmitDeleteQuery(string deleteQuery, bool commit = true, bool addVersion = false) {
             var extendedParams = new Dictionary<string, string>
             {
                 { Constants.EdgeExtendedParams.Commit.ToString(), commit.ToString() },

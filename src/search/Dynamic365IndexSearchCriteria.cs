@@ -7,7 +7,9 @@ using DM2WebLib.Utils;
 using DM2WebLib.CentralIndexer;
 using System.Text;
 using AppMsg;
+using NameValueMap = AppMsg.NameValueMap;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using SolrSearch;
 using DM2WebLib.DM2Cache;
 using System.Linq;
@@ -20,6 +22,7 @@ using UserInfo = DM2ContentIndexingMsg.UserInfo;
 
 namespace com.pelvevel.biz.search
 {
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     public class Dynamic365IndexSearchCriteria : CentralIndexSearchCriteriaPITVersions
     {
         public static readonly string DYNAMIIC_INDEX_LOGGER_APP = "Dynamic365IndexOps";
@@ -980,7 +983,7 @@ namespace com.pelvevel.biz.search
 
                         // Retention selects items deleted before the cutoff that are in the
                         // deleted state. An empty or invalid day count adds no date criteria.
-                        queries.Add(QueryLayer.BuildRangeQuery(CentralIndexConstants.DATE_DELETED_FIELD, string.Empty, GetFormattedTime(daysInUnixTime, checkIsBackUpTime: false, checkIsBackUpTimeInSolrFormat: false), false, false));
+                        queries.Add(QueryLayer.BuildRangeQuery(CentralIndexConstants.DATE_DELETED_FIELD, string.Empty, GetFormattedTime(daysInUnixTime, false, false), false, false));
                         queries.Add(QueryLayer.BuildQuery(CatalogConstants.CI_STATE_FIELD, Constants.CI_STATE_DELETED, QueryOperator.EQUALS, false, false));
                         criteriaStr.AppendFormat("DateDeleted retention with numDays [" + nv.value + "]");
                         break;

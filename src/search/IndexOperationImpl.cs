@@ -1,8 +1,6 @@
 using CVEncryptionUtilsCore;
 using CVEncryptionUtilsImpl;
-using DM2AuthMsg;
 using DM2ContentIndexingMsg;
-using DM2CPPMsg;
 using DM2WebDB;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
@@ -20,6 +18,7 @@ using TMMsgMsg;
 using CvEntitiesMsg;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.security;
+using IndexOperationType = AppMsg.IndexOperationType;
 
 namespace com.pelvevel.biz.search
 {

@@ -4,6 +4,7 @@ using System.Collections.Generic;
 using System.IO;
 using DM2WebLib;
 using Pelvevel.InfoRetrieval;
+using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
 using DM2WebDB;
@@ -312,7 +313,7 @@ namespace com.pelvevel.biz.search
         /// The role comes from the subclient, and the long-term core is always used. The overload
         /// below throws when no server is associated.
         /// </summary>
-        public static List<CIServer> GetCIServer(int subclientid, int cloudId, CIServers ciServers = null, int? includeSearchEngine = null)
+        public static List<CIServer> GetCIServer(int subclientid, int cloudId = 0, CIServers ciServers = null, int? includeSearchEngine = null)
         {
             string roleName = SearchUtils.GetRoleName(subclientid);
             return GetCIServer(subclientid, cloudId, roleName, AppMsg.IndexCoreType.INDEXCORE_LONGTERM, ciServers, includeSearchEngine);
@@ -787,7 +788,7 @@ namespace com.pelvevel.biz.search
 
         protected FieldValue CreateSearchCriteria(FilterType filterType, string fieldName,
             List<string> values,
-            ref CVSearchReq req, IRBooleanOperator interGroupOperator, IRBooleanOperator intraFieldOperator,
+            ref CVSearchReq req, IRBooleanOperator interGroupOperator = IRBooleanOperator.AND, IRBooleanOperator intraFieldOperator = IRBooleanOperator.OR,
             bool alwaysCreateNewGroup = true, bool alwaysCreateNewFilter = false, IRBooleanOperator interFieldOperator = IRBooleanOperator.OR)
         {
 

@@ -17,6 +17,7 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using com.pelvevel.biz.queryanalyzer;
 using com.pelvevel.biz.search;
+using CloudServerType = AppMsg.CloudServerType;
 using CVGalaxySecurityGroup = DM2ContentIndexingMsg.CVGalaxySecurityGroup;
 using CVSearchGroup = DM2ContentIndexingMsg.CVSearchGroup;
 using CVSearchReq = DM2ContentIndexingMsg.CVSearchReq;
@@ -578,7 +579,7 @@ namespace com.pelvevel.biz.search
                 value = true.ToString().ToLower()
             });
 
-            CVSimpleSearchResp oSearchResp = this.SearchEx(req);
+            CVSimpleSearchResp oSearchResp = this.SearchEx(req, SearchType.UiSearch);
             if (oSearchResp != null)
             {
                 resp = oSearchResp.searchResult;

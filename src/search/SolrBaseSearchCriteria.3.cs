@@ -2,10 +2,10 @@ namespace com.pelvevel.biz.search
 {
     using AppMsg;
     using Pelvevel.InfoRetrieval;
+    using Constants = Pelvevel.InfoRetrieval.Constants;
     using CVApplicationTypes;
     using CVAppMsgConstants;
     using DM2ContentIndexingMsg;
-    using DM2FWMsg;
     using DM2WebLib;
     using DM2WebLib.CustomGen;
     using DM2WebLib.legacy;

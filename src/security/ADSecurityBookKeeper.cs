@@ -2,12 +2,11 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 
-using ADEntitySearchMsg = com.pelvevel.wsobjects.ADEntitySearch;
-using CvAuthMsg = com.pelvevel.wsobjects.authentication;
 using DM2ContentIndexingMsg;
 
 using DM2WebLib.Security;
 using com.pelvevel.biz.legacy;
+using com.pelvevel.biz.search;
 
 namespace com.pelvevel.biz.security
 {

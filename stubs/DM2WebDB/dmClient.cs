@@ -458,5 +458,40 @@ namespace DM2WebDB
             Dictionary<string, string> sc = Subclient(subclientId);
             return sc == null || WebDbStore.Str(sc, "mailboxType") == null ? (IdaMsg.MailboxType?)null : (IdaMsg.MailboxType)WebDbStore.Int(sc, "mailboxType");
         }
+
+        /// <summary>The e-discovery tasks the request names (its task, else the user's).</summary>
+        public WebReportMsg.CommcellProfileResp PerformGetCommCellProfileData(WebReportMsg.GetCommcellProfileReq req)
+        {
+            int taskId;
+            int.TryParse(CommServ.XMLHandler.First(System.Xml.Linq.XElement.Parse(WebDbStore.ToXml(req)), "taskId"), out taskId);
+            WebReportMsg.CommcellProfileResp resp = new WebReportMsg.CommcellProfileResp();
+            DbHelper.CopyFrom(sea.dbEdiscovery.ProfileTasks(taskId, req.userId), resp);
+            return resp;
+        }
+
+        /// <summary>The subclient as an entity (null when there is none), and the commcell number of its client.</summary>
+        public CvEntitiesMsg.SubClientEntity getSubClientDetails(int subclientId, ref int commCellId)
+        {
+            Dictionary<string, string> sc = Subclient(subclientId);
+            if (sc == null)
+                return null;
+            commCellId = WebDbStore.Int(Client(WebDbStore.Int(sc, "clientId")), "commCellNumber");
+            return new CvEntitiesMsg.SubClientEntity
+            {
+                subclientId = subclientId, subclientName = WebDbStore.Str(sc, "name"), clientId = WebDbStore.Int(sc, "clientId"), clientName = GetClientName(WebDbStore.Int(sc, "clientId")),
+                applicationId = WebDbStore.Int(sc, "appTypeId"), backupsetId = WebDbStore.Int(sc, "backupSetId"), instanceId = WebDbStore.Int(sc, "instanceId")
+            };
+        }
+
+        /// <summary>The retention information stored for the subclient (retentionInfo rows: subclientId, xml of the response), or null.</summary>
+        public AppMsg.GetIdxRetentionInfoResp GetIdxRetentionInfo(AppMsg.IdxRetentionReq req)
+        {
+            string xml = WebDbStore.Value("retentionInfo", "xml", "subclientId", req.subclientId);
+            if (xml == null)
+                return null;
+            AppMsg.GetIdxRetentionInfoResp resp = new AppMsg.GetIdxRetentionInfoResp();
+            DbHelper.CopyFrom(xml, resp);
+            return resp;
+        }
     }
 }

@@ -183,5 +183,113 @@ namespace DM2WebDB
                     SourceType = Parse<DM2ContentIndexingMsg.CloudSourceType>(WebDbStore.Str(c, "sourceType")), SubsourceType = Parse<DM2ContentIndexingMsg.CloudSubSourceType>(WebDbStore.Str(c, "subSourceType"))
                 }).ToList();
         }
+
+        /// <summary>Adds the cloud (next cloud id), updates it, or deletes it with its nodes, as the cloud info's operation says; its nodes are added or removed with it.</summary>
+        public InternalCloudInfoResp PerformCloudOperation(int userId, AppMsg.CloudInfo cloudInfo)
+        {
+            CvEntitiesMsg.SearchCloudEntity entity = cloudInfo.cloudInfoEntity;
+            int cloudId = entity.cloudId > 0 ? entity.cloudId : GetCloudIdFromCloudName(entity.cloudName);
+            if (cloudInfo.opType == CommonMsg.OperationType.DELETE || cloudInfo.opType == CommonMsg.OperationType.REMOVE)
+            {
+                WebDbStore.Delete("indexServer", "cloudId", cloudId);
+                WebDbStore.Delete("cloud", "cloudId", cloudId);
+                return new InternalCloudInfoResp { CloudId = cloudId, CloudName = entity.cloudName, CloudDisplayName = entity.cloudDisplayName };
+            }
+            if (cloudId == 0)
+            {
+                if (cloudInfo.opType != CommonMsg.OperationType.ADD && cloudInfo.opType != CommonMsg.OperationType.CREATE)
+                    return new InternalCloudInfoResp { ErrorCode = 9301, ErrorStr = "No index server cloud " + entity.cloudName };
+                cloudId = WebDbStore.NewId("cloud", "cloudId");
+                WebDbStore.Insert("cloud", "cloudId", cloudId, "ownerId", userId, "status", AppMsg.OperationStatus.COMPLETED.ToString(), "serverType", (int)cloudInfo.type);
+            }
+            WebDbStore.Update("cloud", new object[] { "cloudId", cloudId }, "name", entity.cloudName ?? WebDbStore.Value("cloud", "name", "cloudId", cloudId),
+                "displayName", entity.cloudDisplayName ?? WebDbStore.Value("cloud", "displayName", "cloudId", cloudId),
+                "pseudoClientId", cloudInfo.indexServerClient != null && cloudInfo.indexServerClient.clientId > 0 ? cloudInfo.indexServerClient.clientId : WebDbStore.IntValue("cloud", "pseudoClientId", "cloudId", cloudId));
+            foreach (AppMsg.CloudNodeInfo node in cloudInfo.cloudNodes ?? new List<AppMsg.CloudNodeInfo>())
+            {
+                int clientId = node.nodeClientEntity == null ? 0 : node.nodeClientEntity.clientId;
+                if (node.opType == CommonMsg.OperationType.DELETE || node.opType == CommonMsg.OperationType.REMOVE)
+                    WebDbStore.Delete("indexServer", "cloudId", cloudId, "clientId", clientId);
+                else
+                    WebDbStore.Upsert("indexServer", new object[] { "cloudId", cloudId, "clientId", clientId }, "clientName", node.nodeClientEntity?.clientName,
+                        "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "engineName", entity.cloudName, "status", node.status.ToString());
+            }
+            return GetSolrCloudInfo(cloudId);
+        }
+
+        /// <summary>Adds or removes the operation's nodes of the cloud.</summary>
+        public AppMsg.GenericResp UpdateNodeOperation(int userId, AppMsg.NodeOperation nodeOperation)
+        {
+            if (Cloud(nodeOperation.cloudId) == null)
+                return new AppMsg.GenericResp { errorCode = 9301, errorMessage = "No index server cloud " + nodeOperation.cloudId };
+            foreach (AppMsg.CloudNodeInfo node in nodeOperation.nodes ?? new List<AppMsg.CloudNodeInfo>())
+            {
+                int clientId = node.nodeClientEntity == null ? 0 : node.nodeClientEntity.clientId;
+                if (node.opType == CommonMsg.OperationType.DELETE || node.opType == CommonMsg.OperationType.REMOVE)
+                    WebDbStore.Delete("indexServer", "cloudId", nodeOperation.cloudId, "clientId", clientId);
+                else
+                    WebDbStore.Upsert("indexServer", new object[] { "cloudId", nodeOperation.cloudId, "clientId", clientId }, "clientName", node.nodeClientEntity?.clientName,
+                        "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "engineName", WebDbStore.Value("cloud", "name", "cloudId", nodeOperation.cloudId), "status", node.status.ToString());
+            }
+            return new AppMsg.GenericResp { errorCode = 0, errorMessage = string.Empty };
+        }
+
+        /// <summary>Adds, updates or removes the operation's roles of the cloud (cloudRole rows).</summary>
+        public AppMsg.GenericResp UpdateRoleOperation(int userId, AppMsg.RoleOperation roleOperation)
+        {
+            if (Cloud(roleOperation.cloudId) == null)
+                return new AppMsg.GenericResp { errorCode = 9301, errorMessage = "No index server cloud " + roleOperation.cloudId };
+            foreach (AppMsg.RoleBasedInfo role in roleOperation.roles ?? new List<AppMsg.RoleBasedInfo>())
+            {
+                if (role.operationType == CommonMsg.OperationType.DELETE || role.operationType == CommonMsg.OperationType.REMOVE)
+                    WebDbStore.Delete("cloudRole", "cloudId", roleOperation.cloudId, "roleId", role.roleId);
+                else
+                    WebDbStore.Upsert("cloudRole", new object[] { "cloudId", roleOperation.cloudId, "roleId", role.roleId }, "roleName", role.roleName, "status", role.status.ToString());
+            }
+            return new AppMsg.GenericResp { errorCode = 0, errorMessage = string.Empty };
+        }
+
+        private static AppMsg.GenericResp Result(string error)
+        {
+            return new AppMsg.GenericResp { errorCode = error == null ? 0 : 9302, errorMessage = error ?? string.Empty };
+        }
+
+        /// <summary>A new cloud's name must be free; any other operation needs an existing cloud the user may operate on.</summary>
+        public AppMsg.GenericResp ValidateIndexServer(int userId, AppMsg.CloudInfo cloudInfo, AppMsg.CloudServerType serverType)
+        {
+            CvEntitiesMsg.SearchCloudEntity entity = cloudInfo.cloudInfoEntity;
+            if (cloudInfo.opType == CommonMsg.OperationType.ADD || cloudInfo.opType == CommonMsg.OperationType.CREATE)
+                return Result(GetCloudIdFromCloudName(entity.cloudName) > 0 ? "Index server " + entity.cloudName + " exists" : null);
+            int cloudId = entity.cloudId > 0 ? entity.cloudId : GetCloudIdFromCloudName(entity.cloudName);
+            return Result(Cloud(cloudId) == null ? "No index server cloud " + entity.cloudName : CheckUserPermissionOnCloud(userId, cloudId, 0, cloudInfo.opType).Item1 > 0 ? "No permission on index server " + entity.cloudName : null);
+        }
+
+        /// <summary>Each node added must be a known client that is not a node of another cloud; the cloud must exist unless it is being created.</summary>
+        public AppMsg.GenericResp ValidateIndexServerNode(int userId, AppMsg.NodeOperation nodeOperation, AppMsg.CloudServerType serverType, bool isCreate, int poolCloudId)
+        {
+            if (!isCreate && Cloud(nodeOperation.cloudId) == null)
+                return Result("No index server cloud " + nodeOperation.cloudId);
+            foreach (AppMsg.CloudNodeInfo node in (nodeOperation.nodes ?? new List<AppMsg.CloudNodeInfo>()).Where(n => n.opType != CommonMsg.OperationType.DELETE && n.opType != CommonMsg.OperationType.REMOVE))
+            {
+                int clientId = node.nodeClientEntity == null ? 0 : node.nodeClientEntity.clientId;
+                if (WebDbStore.Find("client", "id", clientId) == null)
+                    return Result("No client " + clientId);
+                if (WebDbStore.Select("indexServer", "clientId", clientId).Any(s => WebDbStore.Int(s, "cloudId") != nodeOperation.cloudId && WebDbStore.Int(s, "cloudId") != poolCloudId))
+                    return Result("Client " + clientId + " is a node of another index server");
+            }
+            return Result(null);
+        }
+
+        public AppMsg.GenericResp ValidateIndexServerRole(int userId, AppMsg.RoleOperation roleOperation, bool isCreate)
+        {
+            return Result(!isCreate && Cloud(roleOperation.cloudId) == null ? "No index server cloud " + roleOperation.cloudId : null);
+        }
+
+        /// <summary>The cloud's properties (cloudProp rows), all or those named.</summary>
+        public List<AppMsg.NameValueMap> GetCloudProps(int cloudId, List<string> names)
+        {
+            return WebDbStore.Select("cloudProp", "cloudId", cloudId).Where(p => names == null || names.Contains(WebDbStore.Str(p, "name")))
+                .Select(p => new AppMsg.NameValueMap { name = WebDbStore.Str(p, "name"), value = WebDbStore.Str(p, "value") }).ToList();
+        }
     }
 }

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
 using AppMsg;
+using GenericResp = AppMsg.GenericResp;
 using NameValueMaps = AppMsg.NameValueMaps;
 using DM2ContentIndexingMsg;
 using DM2IndexRetrieval;

@@ -1,8 +1,0 @@
-namespace ApiMsg
-{
-    public class PlanEntity
-    {
-        public int planId;
-        public string planName;
-    }
-}

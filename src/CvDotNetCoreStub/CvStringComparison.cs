@@ -1,0 +1,9 @@
+using System;
+
+namespace CvDotNetCoreStub
+{
+    public static class CvStringComparison
+    {
+        public const StringComparison InvariantCultureIgnoreCase = StringComparison.InvariantCultureIgnoreCase;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class ShareDetails
+    {
+        public bool isPermissionSet;
+        public SharePermissions permissions;
+    }
+}

@@ -1,0 +1,8 @@
+namespace DM2ContentIndexingMsg
+{
+    public class ccnJob
+    {
+        public int ccn;
+        public long jobId;
+    }
+}

@@ -1,0 +1,8 @@
+namespace IndexingMsg
+{
+    public enum ExchangeIdxLicensingStatsOp
+    {
+        INSERT = 0,
+        DELETE = 1
+    }
+}

@@ -1,0 +1,8 @@
+namespace WebReportMsg
+{
+    public enum FileMonitoringParamName
+    {
+        fmEnabled = 0,
+        fmDataSourceState = 1
+    }
+}
