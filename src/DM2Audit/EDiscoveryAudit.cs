@@ -10,7 +10,6 @@ using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
 using WebReportMsg;
-using GenericResp = AppMsg.GenericResp;
 
 namespace com.pelvevel.biz.DM2Audit
 {

@@ -19,7 +19,6 @@ using DM2WebDB.DownloadCenter;
 using DM2WebLib;
 using DM2WebLib.UnManagedWrappers;
 using DM2WebLib.Utils;
-using GenericResp = AppMsg.GenericResp;
 
 namespace com.pelvevel.biz.downloadCenter
 {

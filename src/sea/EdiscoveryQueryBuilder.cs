@@ -7,7 +7,6 @@ using DM2WebLib;
 using Pelvevel.InfoRetrieval;
 using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using Newtonsoft.Json.Linq;
-using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.sea
 {

@@ -17,7 +17,6 @@ using AppMsg;
 using GenericResp = AppMsg.GenericResp;
 using static CvEntitiesMsg.ClientEntity;
 using TMMsgMsg;
-using GenericResp = AppMsg.GenericResp;
 
 namespace com.pelvevel.biz.sea
 {

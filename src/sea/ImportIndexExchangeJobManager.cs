@@ -15,7 +15,6 @@ using JobManagerDataContract;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.sea
 {

@@ -20,7 +20,6 @@ using System.Collections.Generic;
 using System.Linq;
 using TMMsgMsg;
 using Error = DM2ContentIndexingMsg.Error;
-using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.sea
 {

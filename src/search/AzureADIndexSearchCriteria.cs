@@ -14,7 +14,6 @@ using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
 using DM2WebLib.Utils;
 using DM2WebLib.CustomGen;
-using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 namespace com.pelvevel.biz.search
 {
     /// <summary>

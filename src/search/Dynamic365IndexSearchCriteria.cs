@@ -16,8 +16,6 @@ using System.Linq;
 using DM2WebLib.CustomGen;
 using databrowseMsg;
 using IdxMetadataMsg;
-using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
-using NameValueMap = AppMsg.NameValueMap;
 using UserInfo = DM2ContentIndexingMsg.UserInfo;
 
 namespace com.pelvevel.biz.search

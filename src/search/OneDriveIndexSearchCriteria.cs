@@ -19,8 +19,6 @@ namespace com.pelvevel.biz.search
     using DM2WebLib;
     using XmlManagedMsg;
     using databrowseMsg;
-    using Constants = Pelvevel.InfoRetrieval.Constants;
-    using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
     /// <summary>
     /// Search criteria for the OneDrive index. Overrides update, delete, retention and search so

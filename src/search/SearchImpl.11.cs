@@ -25,7 +25,6 @@ using UserInfo = DM2ContentIndexingMsg.UserInfo;
 using SearchAndUpdateReq = DM2ContentIndexingMsg.SearchAndUpdateReq;
 using ContentIndexingDataAccessLayer;
 using ContentIndexingDataAccessLayer.querystructure;
-using GenericResp = AppMsg.GenericResp;
 
 namespace com.pelvevel.biz.search
 {

@@ -24,7 +24,6 @@ using AppMsg;
 using GenericResp = AppMsg.GenericResp;
 using NameValueMap = AppMsg.NameValueMap;
 using NameValueMaps = AppMsg.NameValueMaps;
-using GenericResp = AppMsg.GenericResp;
 
 namespace com.pelvevel.biz.search
 {

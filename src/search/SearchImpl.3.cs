@@ -12,7 +12,6 @@ using DM2WebLib.Utils;
 using Pelvevel.InfoRetrieval;
 using DM2WebLib.Search.Utils;
 using DM2ContentIndexingMsg;
-using GenericResp = AppMsg.GenericResp;
 
 namespace com.pelvevel.biz.search
 {

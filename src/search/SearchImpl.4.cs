@@ -14,7 +14,6 @@ using static com.pelvevel.biz.common.utils;
 using DM2ContentIndexingMsg;
 using System.Security.Cryptography;
 using System.Reflection;
-using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.search
 {

@@ -20,7 +20,6 @@ using MediaAgentDataManager;
 using System.Web;
 using CVInfoRetrieval.CIWrapper.Solr.Solr1_3;
 using com.pelvevel.biz.algorithms;
-using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.search
 {

@@ -42,7 +42,6 @@ using DM2IndexingUtilsCsharpAndCplusplus;
 using DM2CloudClusterInterop.LogMonitor;
 using DM2CloudClusterInterop.MailService;
 using com.pelvevel.biz.context;
-using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.search
 {

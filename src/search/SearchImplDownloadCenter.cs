@@ -14,7 +14,6 @@ using pelvevel.utils;
 using AppMsg;
 using SearchParameters = DM2ContentIndexingMsg.SearchParameters;
 using UserInfo = DM2ContentIndexingMsg.UserInfo;
-using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.search
 {

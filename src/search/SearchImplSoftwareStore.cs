@@ -21,7 +21,6 @@ using System.Security.Cryptography.X509Certificates;
 
 
 using WebscUtils;
-using GenericResp = AppMsg.GenericResp;
 using UserInfo = DM2ContentIndexingMsg.UserInfo;
 
 namespace com.pelvevel.biz.search

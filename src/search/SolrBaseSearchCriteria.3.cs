@@ -26,7 +26,6 @@ namespace com.pelvevel.biz.search
     using DW_CI_Layer;
 
     using global::com.pelvevel.biz.legacy;
-    using Constants = Pelvevel.InfoRetrieval.Constants;
 
     /// <summary>
     /// Required to override base methods that aren't implemented and common code that needs to run across all search criteria.

@@ -10,7 +10,6 @@ using DM2WebLib;
 using DM2WebDB;
 using com.pelvevel.biz.common;
 using System.Text;
-using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.search
 {

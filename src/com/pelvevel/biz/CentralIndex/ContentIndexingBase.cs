@@ -15,7 +15,6 @@ using DM2WebLib;
 using Newtonsoft.Json;
 using com.pelvevel.biz.search;
 using com.pelvevel.biz.CentralIndex;
-using GenericResp = AppMsg.GenericResp;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
 {

@@ -13,7 +13,6 @@ using com.pelvevel.biz.common;
 using com.pelvevel.biz.search;
 using CvEntitiesMsg;
 using DM2ContentIndexingMsg;
-using GenericResp = AppMsg.GenericResp;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
 {
