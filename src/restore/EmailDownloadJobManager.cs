@@ -172,6 +172,37 @@ namespace com.pelvevel.biz.restore
             return requestToCreateTask;
         }
 
+        protected override List<int> GetSubClientIdsList()
+        {
+            return _subclientIds;
+        }
+
+        protected override List<JobManagerDataContract.EJobType> GetJobTypes()
+        {
+            return new List<JobManagerDataContract.EJobType> { JobManagerDataContract.EJobType.PIT_EMAIL_XML_DOWNLOAD };
+        }
+
+        protected override List<int> GetJobIds(JobManagerDataContract.JobListCategory category)
+        {
+            return null;
+        }
+
+        protected override CvEntitiesDataContract.GenericEntity GetGenericEntity()
+        {
+            return new CvEntitiesDataContract.GenericEntity() { _type_ = CvEntitiesDataContract.EntityType.SUBCLIENT, subclientId = _subclientIds[0] };
+        }
+
+        protected override int GetEntityId()
+        {
+            return _dmclientAgent.GetClientIdBySubclient(_subclientIds[0], true);
+        }
+
+        protected override List<string> GetPropNames()
+        {
+            // A download has no datasource, so there are no datasource properties to read.
+            throw new NotSupportedException();
+        }
+
         private string FormQueryToFilterEmails()
         {
             // Used only for log lines.

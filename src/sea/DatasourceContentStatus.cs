@@ -432,6 +432,12 @@ namespace com.pelvevel.biz.sea
             jobId = new List<int>() { GetJobId()} };
         }
 
+        public TaskInfo GetLaunchJobParamsDetail()
+        {
+            // The import request launches its own job, so no crawl task is formed here.
+            return null;
+        }
+
         protected List<string> GetPropNames()
         {
             return new List<string> { "pseudoclientid", "importSettings" };
@@ -468,6 +474,16 @@ namespace com.pelvevel.biz.sea
         {
             return GetTaskInfo();
         }
+
+        public JobFilter GetJobFilter()
+        {
+            return new JobFilter()
+            {
+                completedJobLookupTime = JobStatusUtilities.GetDefaultLookupTime(),
+                entity = GetGenericEntity(),
+                jobTypeList = GetJobTypes()
+            };
+        }
     }
 
     partial class ImportIndexExchangeJobFilter : ImportIndexExchangeJobManager, IDatasourceCrawlJobFilter
@@ -484,6 +500,20 @@ namespace com.pelvevel.biz.sea
         public TaskInfo GetLaunchJobParamsDetail()
         {
             return GetTaskInfo();
+        }
+
+        public JobFilter GetJobFilter()
+        {
+            return new JobFilter()
+            {
+                completedJobLookupTime = JobStatusUtilities.GetDefaultLookupTime(),
+                entity = new GenericEntity()
+                {
+                    _type_ = EntityType.SUBCLIENT,
+                    subclientId = GetSubClientIdsList()[0]
+                },
+                jobTypeList = GetJobTypes()
+            };
         }
     }
 
@@ -544,6 +574,41 @@ namespace com.pelvevel.biz.sea
         protected override List<string> GetPropNames()
         {
             return new List<string> { "pseudoclientid", "subclientid", "doincrementalscan" };
+        }
+
+        public JobFilter GetJobFilter()
+        {
+            return new JobFilter()
+            {
+                completedJobLookupTime = JobStatusUtilities.GetDefaultLookupTime(),
+                entity = GetGenericEntity(),
+                jobTypeList = GetJobTypes()
+            };
+        }
+
+        protected override List<int> GetSubClientIdsList()
+        {
+            return new List<int> { _subclientId };
+        }
+
+        protected override List<EJobType> GetJobTypes()
+        {
+            return new List<EJobType> { EJobType.CONTENT_INDEXING };
+        }
+
+        protected override List<int> GetJobIds(JobListCategory category)
+        {
+            return null;
+        }
+
+        protected override GenericEntity GetGenericEntity()
+        {
+            return new GenericEntity() { _type_ = EntityType.SUBCLIENT, subclientId = _subclientId };
+        }
+
+        protected override int GetEntityId()
+        {
+            return _clientId;
         }
     }
 

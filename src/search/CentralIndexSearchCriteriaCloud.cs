@@ -115,6 +115,9 @@ namespace com.pelvevel.biz.search
             GlobalInitializer.getLogger().DebugLvl("CentralIndexSearchCriteriaCloud:PurgeItemsFromVersion", GlobalVars.LOG_LEVEL_5, "Deleteing items from version core succeeded");
         }
 
+        // Objects route by content id unless a subclass names another field for the core.
+        protected virtual string GetRoutingKey(IndexCoreType coreType) => "CONTENTID";
+
         protected virtual void SetRoutingKey(CVCentralIndexItemReq req) {
             var routingKeyField = GetRoutingKey(req.indexingOptions.coreType);
             GlobalInitializer.getLogger().DebugLvl("CentralIndexSearchCriteriaCloud:SetRoutingKey", GlobalVars.LOG_LEVEL_5, $"Setting Routing parameter as {routingKeyField} for core type:{req.indexingOptions.coreType}");
