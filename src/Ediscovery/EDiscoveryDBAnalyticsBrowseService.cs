@@ -94,5 +94,12 @@ namespace com.pelvevel.biz.Ediscovery
             return false;
         }
         #endregion
+
+        protected override EDiscoveryBrowseResp BrowseUNC() => throw new NotSupportedException("UNC browse is not supported for database analytics");
+
+        // Instances are listed as backup sets; their content is not browsed.
+        protected override BrowseRequest BuildBrowseRequest(bool isSubContentBrowse) => throw new NotSupportedException("Content browse is not supported for database analytics");
+
+        protected override void BuildBrowseResp(BrowseResponseList responseList) => throw new NotSupportedException();
     }
 }

@@ -156,5 +156,14 @@ namespace com.pelvevel.biz.Ediscovery
             return ret?.Count > 0 ? ret : null;
         }
         #endregion
+
+        protected override EDiscoveryBrowseResp BrowseUNC() => throw new NotSupportedException("UNC browse is not supported for OneDrive");
+
+        // Browsing stops at subclients, so backup set content is never browsed.
+        protected override databrowseDataContract.BrowseRequest BuildBrowseRequest(bool isSubContentBrowse) => throw new NotSupportedException("Content browse is not supported for OneDrive");
+
+        protected override bool CheckValidResponse(databrowseDataContract.BrowseResponseList responseList) => throw new NotSupportedException();
+
+        protected override void BuildBrowseResp(databrowseDataContract.BrowseResponseList responseList) => throw new NotSupportedException();
     }
 }
