@@ -201,14 +201,14 @@ namespace com.pelvevel.biz.Ediscovery
             EvDebugDM2Wrapper logger = LogUtil.getLogger();
             try
             {
-                List<global::com.pelvevel.biz.sea.DCubeDataContract.SecurityAssociationForEntity> associationForEntity = null;
-                global::com.pelvevel.biz.sea.DCubeDataContract.UpdateSecurityAssociationRequest updateSecurityAssociationRequest;
+                List<AppMsg.SecurityAssociationForEntity> associationForEntity = null;
+                AppMsg.UpdateSecurityAssociationRequest updateSecurityAssociationRequest;
 
                 if (fromPJ)
                 {
                     // Only the first entry of the returned client properties is read for its
                     // associations.
-                    global::com.pelvevel.biz.sea.DCubeDataContract.GetEDiscoveryClientPropertiesResponse resp = GetEDiscoveryClientProperties_wpr(clientId, false);
+                    AppMsg.GetEDiscoveryClientPropertiesResponse resp = GetEDiscoveryClientProperties_wpr(clientId, false);
 
                     // A null or empty response leaves associationForEntity null. The method then
                     // logs "not available" further down and sends no request.
@@ -227,9 +227,9 @@ namespace com.pelvevel.biz.Ediscovery
                 }
                 
                 //create request for the association
-                updateSecurityAssociationRequest = new global::com.pelvevel.biz.sea.DCubeDataContract.UpdateSecurityAssociationRequest()
+                updateSecurityAssociationRequest = new AppMsg.UpdateSecurityAssociationRequest()
                 {
-                    entityAssociated = new global::com.pelvevel.biz.sea.DCubeDataContract.Associations()
+                    entityAssociated = new AppMsg.Associations()
                     {
                         entity = new List<CvEntitiesMsg.GenericEntity>()
                         {
@@ -253,7 +253,7 @@ namespace com.pelvevel.biz.Ediscovery
                 if (associationForEntity?.Count > 0)
                 {
                     
-                    foreach (global::com.pelvevel.biz.sea.DCubeDataContract.SecurityAssociationForEntity securityAssociation in associationForEntity)
+                    foreach (AppMsg.SecurityAssociationForEntity securityAssociation in associationForEntity)
                     {
                         // Each association starts with an empty category list, so later code can
                         // assign to the list without null checks.
@@ -298,7 +298,7 @@ namespace com.pelvevel.biz.Ediscovery
 
                     // The request is sent once, covering all collected associations, as long as
                     // the source had at least one association.
-                    List<global::com.pelvevel.biz.sea.DCubeDataContract.GenericEntityResponse> updateSecResp = new DatasourceHandler().SharingDataSource(UserId, updateSecurityAssociationRequest);
+                    List<AppMsg.GenericEntityResponse> updateSecResp = new DatasourceHandler().SharingDataSource(UserId, updateSecurityAssociationRequest);
                     // Only the first response entry is checked for an error. A non-zero errorCode
                     // is logged, not thrown.
                     if (updateSecResp?.Count > 0 && updateSecResp[0].errorCode != 0)
@@ -440,11 +440,11 @@ namespace com.pelvevel.biz.Ediscovery
             string methodName = nameof(EdiscoveryHelper) + ":" + nameof(AddHandlersSecurityToUpdateSecurityAssociation);
             // The zero and false arguments are passed as they stand to fetch the handlers of this
             // data source.
-            AppMsg.SearchHandlerInfoResp searchHandlerInfoResp = new SearchHandler().GetHandlers(UserId, datasourceId, 0, 0, 0, 0, 0, false);
+            global::com.pelvevel.biz.sea.DCubeDataContract.SearchHandlerInfoResp searchHandlerInfoResp = new SearchHandler().GetHandlers(UserId, datasourceId, 0, 0, 0, 0, 0, false);
             if (searchHandlerInfoResp?.handlerInfos != null)
             {
                 LogUtil.getLogger().DebugLvl(methodName, 4, $"Adding handlers to UpdateSecurityAssociationRequest, dsid [{datasourceId}]");
-                foreach (AppMsg.SearchHandlerInfo handlerinfo in searchHandlerInfoResp.handlerInfos)
+                foreach (global::com.pelvevel.biz.sea.DCubeDataContract.SearchHandlerInfo handlerinfo in searchHandlerInfoResp.handlerInfos)
                 {
                     // Entries with a handler id of zero or less are not added.
                     if (handlerinfo.handlerId > 0)

@@ -100,7 +100,7 @@ namespace com.pelvevel.biz.restore
                 _logger.DebugLvl($"{nameof(EmailDownloadJobManager)}:{nameof(this.LauchJob)}", 10, $"Create task request: [" + xmlRequest + "]");
             }
             // Submitted as the requesting user, so the task's permissions follow userId.
-            return CreateTaskHelper(userId, 0, xmlRequest);
+            return DataSourceJobManager.CreateTaskHelper(userId, 0, xmlRequest);
         }
 
         protected override CreateTaskReq FormCIJobTaskRequest()

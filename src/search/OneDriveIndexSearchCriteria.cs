@@ -272,7 +272,7 @@ namespace com.pelvevel.biz.search
             guidsForRequest.Clear();
             foreach (var result in oldItemResponse.searchResult.resultItem)
             {
-                foreach (NameValueMap nameValue in result.customProperties.nameValues)
+                foreach (DM2ContentIndexingMsg.NameValueMap nameValue in result.customProperties.nameValues)
                 {
                     if (nameValue.name == Constants.SEARCH_GUID_FIELD)
                     {

@@ -368,7 +368,7 @@ namespace com.pelvevel.biz.search
                 {
                     foreach (GResultItem resultItem in searchResp.searchResult.resultItem)
                     {
-                        foreach (NameValueMap keyValuePair in resultItem.customProperties.nameValues)
+                        foreach (DM2ContentIndexingMsg.NameValueMap keyValuePair in resultItem.customProperties.nameValues)
                         {
                             if (keyValuePair.name == DataColumns.CV_OBJECT_GUID)
                             {
@@ -670,7 +670,7 @@ namespace com.pelvevel.biz.search
                 string guid = "";
                 string oldSPObject = "";
 
-                foreach (NameValueMap nm in gri.customProperties.nameValues)
+                foreach (DM2ContentIndexingMsg.NameValueMap nm in gri.customProperties.nameValues)
                 {
                     if (nm.name == DataColumns.CV_OBJECT_GUID)
                     {
@@ -830,7 +830,7 @@ namespace com.pelvevel.biz.search
                                 gri.backupTime = int.Parse(guidFolderConversionMap[matchingGuid].backupTime);
 
                                 //Update identifiers and SPObjectURL as path for all children has changed
-                                foreach (NameValueMap nm in gri.customProperties.nameValues)
+                                foreach (DM2ContentIndexingMsg.NameValueMap nm in gri.customProperties.nameValues)
                                 {
                                     if (nm.name == DataColumns.SPObjectURL)
                                     {
