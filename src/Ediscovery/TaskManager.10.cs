@@ -29,6 +29,9 @@ namespace com.pelvevel.biz.Ediscovery
 
         private partial class jt
         {
+            public XmlDocument doc;
+            public XmlElement inputNode;
+
             internal void AddInput(WorkflowInput nodename, string text)
             {
                 XmlElement node = this.doc.CreateElement(nodename.ToString());
@@ -408,7 +411,7 @@ namespace com.pelvevel.biz.Ediscovery
                     {
                         filters.ForEach(delegate(string v)
                         {
-                            retList.Add(TaskManager.aen(v));
+                            retList.Add(TaskManager.RemoveLocalParams(v));
                             return;
                         });
                     }
@@ -468,7 +471,7 @@ namespace com.pelvevel.biz.Ediscovery
                 {
                     if (name == "fq")
                     {
-                        this.retList.Add(TaskManager.aen(value));
+                        this.retList.Add(TaskManager.RemoveLocalParams(value));
                         return;
                     }
                     if (name == "q")
@@ -485,7 +488,7 @@ namespace com.pelvevel.biz.Ediscovery
 
             internal void AddFilter(string v)
             {
-                this.retList.Add(TaskManager.aen(v));
+                this.retList.Add(TaskManager.RemoveLocalParams(v));
             }
         }
         #endregion

@@ -493,6 +493,11 @@ namespace com.pelvevel.biz.Ediscovery
             }
             return isExists;
         }
+        private bool IsDirty(string xmlText)
+        {
+            return xmlText.IndexOfAny(new[] { '<', '>' }) >= 0;
+        }
+
         private string BuildActionWorkFlowInput(AppMsg.EDiscoveryActionReq req, int executedClientId, int dsType = 0, bool isBulkOperation = false, int originalTaskId = 0, string indexUpdate = "", string files = "")
         {
             StringBuilder input = new StringBuilder();
