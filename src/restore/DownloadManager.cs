@@ -793,6 +793,20 @@ namespace com.pelvevel.biz.restore
 
     public class DownloadException : System.Exception
     {
+        public enum DownloadError
+        {
+            SUCCESSFUL,
+            GENERIC_ERROR,
+            WEBAUTH_EMPTY_REQ,
+            WEBAUTH_EMPTY_REQ_PARAM,
+            CS_ERROR_INVALID_INFO,
+            CS_ERROR_INVALID_INPUT,
+            CS_ERROR_INVALID_IDATA_ITEM_CANNOT_RESTORE_SPECIFIC_ITEM,
+            CS_ERR_RECALL_INVALID_DATA_SRC,
+            CS_ERR_RECALL_FAILED_TO_RECALL_ANY_ITEMS,
+            GET_SERVICE_SUBSTORE_INFO_FAIL
+        }
+
         public uint ErrorCode
         {
             get { return this.downloadErrCode; }
