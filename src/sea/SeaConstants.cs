@@ -99,7 +99,10 @@ namespace com.pelvevel.biz.sea
             url,
             domain,
             id,
-            customNewId
+            customNewId,
+            lookupparams,
+            datablendingtemplateconfig,
+            data_source
         }
         public struct ContentType
         {
@@ -213,8 +216,12 @@ namespace com.pelvevel.biz.sea
             error,
             errorCode,
             errorMessage,
-            datasourceId
-
+            datasourceId,
+            crawltype,
+            sourcetype,
+            subsourcetype,
+            schemaversion,
+            multinodefederatedid
         }
 
         public struct DcubeDataBlendingConst

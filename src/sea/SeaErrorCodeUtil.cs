@@ -18,6 +18,16 @@ namespace com.pelvevel.biz.sea
         /// Returned by the single-argument GetErrorCode when an engine number has no entry.
         /// </summary>
         public const int UNKNOWN_MATCH = -1;
+        public const int FAILED_ERROR_CODE = 1003;
+        public const int CI_SERVER_NOT_FOUND_FOR_CLOUD_ID_ERROR_CODE = 10555;
+        public const int INVALID_DATASOURCEID_ERROR_CODE = ErrorCode.DataSourceId_InvalidParams;
+        public const int JOB_NAME_IS_EMPTY = ErrorCode.NullOrInvalidInputParam;
+
+        // HTTP status the index server's REST answers carry in httpCode.
+        public enum SeaResponseHttpStatusCodes
+        {
+            OK = 200
+        }
         /// <summary>
         /// Dictionary.Add throws on a duplicate key, and a throw here fails type initialization,
         /// making every later use of the class throw. Each engine number may appear once. Several
