@@ -78,7 +78,7 @@ namespace com.pelvevel.biz.search
 
             if (o == null || !(o is DM2ContentIndexingDataContract.CVSearchResp))
             {
-                lErrorList.Add(utils.AddError(9212, "Error while converting the Response object to dataContract object", opname));
+                lErrorList.Add(global::com.pelvevel.biz.common.utils.AddError(9212, "Error while converting the Response object to dataContract object", opname));
                 resp.errList = lErrorList;
                 return resp;
             }
@@ -116,7 +116,7 @@ namespace com.pelvevel.biz.search
 
             if (searchReq == null)
             {
-                lErrorList.Add(utils.AddError(1001, "Search Request is null", opname));
+                lErrorList.Add(global::com.pelvevel.biz.common.utils.AddError(1001, "Search Request is null", opname));
                 resp.errList = lErrorList;
                 return resp;
             }
@@ -125,7 +125,7 @@ namespace com.pelvevel.biz.search
 
             if (o == null || !(o is DM2ContentIndexingMsg.CVSearchReq))
             {
-                lErrorList.Add(utils.AddError(9212, "Error while converting the request object to Msg object", opname));
+                lErrorList.Add(global::com.pelvevel.biz.common.utils.AddError(9212, "Error while converting the request object to Msg object", opname));
                 resp.errList = lErrorList;
                 return resp;
             }
@@ -151,7 +151,7 @@ namespace com.pelvevel.biz.search
             // dump the search request for debug purposes
             if (VERBOSE)
             {
-                GlobalInitializer.getLogger().DebugLvl("ReviewSetSearchImpl:Search", 5, "Search Request received : [{0}]", utils.EncodeWrapper(req));
+                GlobalInitializer.getLogger().DebugLvl("ReviewSetSearchImpl:Search", 5, "Search Request received : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(req));
             }
 
             PreProcessSearchRequest(req);
@@ -192,7 +192,7 @@ namespace com.pelvevel.biz.search
 
             if (VERBOSE)
             {
-                GlobalInitializer.getLogger().DebugLvl("ReviewSetSearchImpl:Search", 5, "Search Response sent : [{0}]", utils.EncodeWrapper(response));
+                GlobalInitializer.getLogger().DebugLvl("ReviewSetSearchImpl:Search", 5, "Search Response sent : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(response));
             }
 
             return response;
@@ -684,7 +684,7 @@ namespace com.pelvevel.biz.search
                                                                 containerId = containerId,
                                                                 containerGuid = dbCloudInfo.containerGuid
                                                             };
-                                if (utils.checkAndEnsureCloudForReviewSet(plbContainer))
+                                if (global::com.pelvevel.biz.common.utils.checkAndEnsureCloudForReviewSet(plbContainer))
                                 {
                                     dbCloudInfo.cloudId = plbContainer.cloudId;
                                     cloudIdExists = true;

@@ -47,7 +47,7 @@ namespace com.pelvevel.biz.search
 
                 if(VERBOSE)
                 {
-                    DM2WebLib.Utils.LogUtil.getLogger().DebugLvl("SearchImpl:GetImportIndexSourceSearchCriteria", 5, "Search Request after processing : [{0}]", utils.EncodeWrapper(searchReq));
+                    DM2WebLib.Utils.LogUtil.getLogger().DebugLvl("SearchImpl:GetImportIndexSourceSearchCriteria", 5, "Search Request after processing : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchReq));
                 }
                 // The cast assumes every search mode yields a Solr based criteria object; any
                 // other type throws InvalidCastException, which the final catch reports as error

@@ -722,7 +722,7 @@ namespace com.pelvevel.biz.search
                     {
                         GlobalInitializer.getLogger().DebugLvl(nameof(SearchImpl) + "::" +
                             nameof(printLoginRequest) + "()", DM2ContentIndexingMsg.LogLevel.AnalysisLvl5,
-                            "Simulated Login Request during search: [{0}]", new object[] { utils.EncodeWrapper(maskedLoginRequest) });
+                            "Simulated Login Request during search: [{0}]", new object[] { global::com.pelvevel.biz.common.utils.EncodeWrapper(maskedLoginRequest) });
                     }
                     finally
                     {

@@ -324,7 +324,7 @@ namespace com.pelvevel.biz.search
                 if (searchReq != null)
                 {
                     if (VERBOSE)
-                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search(DC)", 5, "Search Request  : [{0}]", utils.EncodeWrapper(searchReq));
+                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search(DC)", 5, "Search Request  : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchReq));
 
                     object tmpObj = GenericConverter.Convert(searchReq, typeof(DM2ContentIndexingDataContract.CVSearchReq), typeof(DM2ContentIndexingMsg.CVSearchReq));
                     if (tmpObj != null && tmpObj is DM2ContentIndexingMsg.CVSearchReq)
@@ -343,13 +343,13 @@ namespace com.pelvevel.biz.search
                             searchResp = respObj as DM2ContentIndexingDataContract.CVSearchResp;
                         }
                         else
-                            errList.Add(utils.AddError(9212, "Error while converting the Response object to dataContract object", "SearchImpl:Search(DC)"));
+                            errList.Add(global::com.pelvevel.biz.common.utils.AddError(9212, "Error while converting the Response object to dataContract object", "SearchImpl:Search(DC)"));
                     }
                     else
-                        errList.Add(utils.AddError(9212, "Error while converting the request object to Msg object", "SearchImpl:Search(DC)"));
+                        errList.Add(global::com.pelvevel.biz.common.utils.AddError(9212, "Error while converting the request object to Msg object", "SearchImpl:Search(DC)"));
                 }
                 else
-                    errList.Add(utils.AddError(1001, "Search Request is null", "SearchImpl:Search(DC)"));
+                    errList.Add(global::com.pelvevel.biz.common.utils.AddError(1001, "Search Request is null", "SearchImpl:Search(DC)"));
 
                 var searchEndTime = DateTime.Now;
                 DM2WebLib.EvDebugHelper.getLogger().DebugLvl("SearchImpl:Search(DC)", 2, "Total Search time :[{0}]ms", (searchEndTime - searchInitHelper).TotalMilliseconds);
@@ -357,7 +357,7 @@ namespace com.pelvevel.biz.search
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException("SearchImpl:Search(DC)", e);
-                errList.Add(utils.AddError(1003, e.Message, "SearchImpl:Search(DC)"));
+                errList.Add(global::com.pelvevel.biz.common.utils.AddError(1003, e.Message, "SearchImpl:Search(DC)"));
             }
 
             // The errors overwrite any errList that came back from the converted response.
@@ -368,7 +368,7 @@ namespace com.pelvevel.biz.search
                 searchResp.errList = errList;
             }
             if (VERBOSE)
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search(DC)", 5, "Search response  : [{0}]", utils.EncodeWrapper(searchResp));
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search(DC)", 5, "Search response  : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchResp));
 
             return searchResp;
         }
@@ -388,7 +388,7 @@ namespace com.pelvevel.biz.search
                 if (searchReq != null)
                 {
                     if (VERBOSE)
-                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx(DC)", 5, "Search Request  : [{0}]", utils.EncodeWrapper(searchReq));
+                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx(DC)", 5, "Search Request  : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchReq));
 
                     object tmpObj = GenericConverter.Convert(searchReq, typeof(DM2ContentIndexingDataContract.CVSearchReq), typeof(DM2ContentIndexingMsg.CVSearchReq));
                     object searchTypeObj = GenericConverter.Convert(type, typeof(DM2ContentIndexingDataContract.SearchType), typeof(DM2ContentIndexingMsg.SearchType));
@@ -406,13 +406,13 @@ namespace com.pelvevel.biz.search
                             searchResp = respObj as DM2ContentIndexingDataContract.CVSimpleSearchResp;
                         }
                         else
-                            errList.Add(utils.AddError(9212, "Error while converting the Response object to dataContract object", "SearchImpl:SearchEx(DC)"));
+                            errList.Add(global::com.pelvevel.biz.common.utils.AddError(9212, "Error while converting the Response object to dataContract object", "SearchImpl:SearchEx(DC)"));
                     }
                     else
-                        errList.Add(utils.AddError(9212, "Error while converting the request object to Msg object", "SearchImpl:SearchEx(DC)"));
+                        errList.Add(global::com.pelvevel.biz.common.utils.AddError(9212, "Error while converting the request object to Msg object", "SearchImpl:SearchEx(DC)"));
                 }
                 else
-                    errList.Add(utils.AddError(1001, "Search Request is null", "SearchImpl:SearchEx(DC)"));
+                    errList.Add(global::com.pelvevel.biz.common.utils.AddError(1001, "Search Request is null", "SearchImpl:SearchEx(DC)"));
 
                 var searchEndTime = DateTime.Now;
                 DM2WebLib.EvDebugHelper.getLogger().DebugLvl("SearchImpl:SearchEx(DC)", 2, "Total Search time :[{0}]ms", (searchEndTime - searchInitHelper).TotalMilliseconds);
@@ -420,7 +420,7 @@ namespace com.pelvevel.biz.search
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException("SearchImpl:SearchEx(DC)", e);
-                errList.Add(utils.AddError(1003, e.Message, "SearchImpl:SearchEx(DC)"));
+                errList.Add(global::com.pelvevel.biz.common.utils.AddError(1003, e.Message, "SearchImpl:SearchEx(DC)"));
             }
 
             if (errList != null && errList.Count > 0)
@@ -430,7 +430,7 @@ namespace com.pelvevel.biz.search
                 searchResp.errList = errList;
             }
             if (VERBOSE)
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx(DC)", 5, "Search response  : [{0}]", utils.EncodeWrapper(searchResp));
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx(DC)", 5, "Search response  : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchResp));
 
             return searchResp;
         }
@@ -550,7 +550,7 @@ namespace com.pelvevel.biz.search
                 if (type == SearchType.UiSearch || type == SearchType.DataMigration)
                 {
                     if (GlobalInitializer.getLogger().IsLOG_10)
-                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 5, "Search Request before processing : [{0}]", utils.EncodeWrapper(req));
+                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 5, "Search Request before processing : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(req));
                 }
                 if (!prepareForSearch(req))
                 {
@@ -560,7 +560,7 @@ namespace com.pelvevel.biz.search
 
 
                 if (VERBOSE)
-                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 5, "Search Request after processing : [{0}]", utils.EncodeWrapper(req));
+                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 5, "Search Request after processing : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(req));
 
                 baseSearchCriteria = GetSearchCriteria(req.mode);
                 GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 2, $"Initializing Base Search Criteria..");

@@ -101,12 +101,12 @@ namespace com.pelvevel.biz.search
                 {
                     // A missing server is reported as error 3002, the same code used for
                     // exceptions during setup.
-                    searchResponse.errList.Add(utils.AddMsgError(3002, "CIServer info is null", mName));
+                    searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(3002, "CIServer info is null", mName));
                 }
             }
             catch (Exception exp)
             {
-                searchResponse.errList.Add(utils.AddMsgError(3002, exp.Message, mName));
+                searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(3002, exp.Message, mName));
 
                 GlobalInitializer.getLogger().logException(mName, exp);
             }
@@ -147,7 +147,7 @@ namespace com.pelvevel.biz.search
                             {
                                 if (srcManager.LastErrorCode != 0)
                                 {
-                                    searchResponse.errList.Add(utils.AddMsgError(srcManager.LastErrorCode, srcManager.LastErrorMessage, "SearchWrapper:InitiateSearch"));
+                                    searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(srcManager.LastErrorCode, srcManager.LastErrorMessage, "SearchWrapper:InitiateSearch"));
                                     GlobalInitializer.getLogger().DebugLvl("SearchWrapper:InitiateSearch", 1, "Failed to execute search. ");
                                     return;
                                 }
@@ -174,24 +174,24 @@ namespace com.pelvevel.biz.search
                         }
                         else
                         {
-                            searchResponse.errList.Add(utils.AddMsgError(3003, "Failed to intialize SearchResultsManager.. ", "SearchWrapper:InitiateSearch"));
+                            searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(3003, "Failed to intialize SearchResultsManager.. ", "SearchWrapper:InitiateSearch"));
                         }
                     }
                     else
                     {
-                        searchResponse.errList.Add(utils.AddMsgError(3003, "SearchManager is null.. ", "SearchWrapper:InitiateSearch"));
+                        searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(3003, "SearchManager is null.. ", "SearchWrapper:InitiateSearch"));
                     }
                 }
                 else
                 {
-                    searchResponse.errList.Add(utils.AddMsgError(3003, "List<ISearchResultsManager> is null or count is 0", "SearchWrapper:InitiateSearch"));
+                    searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(3003, "List<ISearchResultsManager> is null or count is 0", "SearchWrapper:InitiateSearch"));
                 }
             }
             catch (Exception exp)
             {
                 // Exceptions during search are reported as 3002, while the 3003 codes mark manager
                 // setup failures.
-                searchResponse.errList.Add(utils.AddMsgError(3002, exp.Message, "SearchWrapper:InitiateSearch"));
+                searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(3002, exp.Message, "SearchWrapper:InitiateSearch"));
                 GlobalInitializer.getLogger().logException("SearchWrapper:InitiateSearch", exp);
             }
         }
@@ -229,16 +229,16 @@ namespace com.pelvevel.biz.search
                     // The response is encoded only at log level 5 or above, so the encoding cost
                     // is not paid otherwise.
                     if (searchResponse != null && GlobalInitializer.getLogger().GetLogLevel() >= 5)
-                        GlobalInitializer.getLogger().DebugLvl(mName, 5, "Search Response: [{0}]", utils.EncodeWrapper(searchResponse));
+                        GlobalInitializer.getLogger().DebugLvl(mName, 5, "Search Response: [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchResponse));
                 }
                 else
                 {
-                    searchResponse.errList.Add(utils.AddMsgError(1001, "Invlid inputs..", mName));
+                    searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(1001, "Invlid inputs..", mName));
                 }
             }
             catch (Exception exp)
             {
-                searchResponse.errList.Add(utils.AddMsgError(1003, string.Format("Exception : {0}", exp.Message), mName));
+                searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(1003, string.Format("Exception : {0}", exp.Message), mName));
                 GlobalInitializer.getLogger().logException(mName, exp);
             }
 
@@ -298,12 +298,12 @@ namespace com.pelvevel.biz.search
                 }
                 else
                 {
-                    searchResponse.errList.Add(utils.AddMsgError(1001, "Invlid inputs..", mName));
+                    searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(1001, "Invlid inputs..", mName));
                 }
             }
             catch (Exception exp)
             {
-                searchResponse.errList.Add(utils.AddMsgError(1003, string.Format("Exception : {0}", exp.Message), mName));
+                searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(1003, string.Format("Exception : {0}", exp.Message), mName));
                 GlobalInitializer.getLogger().logException(mName, exp);
             }
 
@@ -368,7 +368,7 @@ namespace com.pelvevel.biz.search
             }
             else
             {
-                searchResponse.errList.Add(utils.AddMsgError(3007, "Raw Query cant be built. Either ccnJob or ciState cant be created..", "SearchWrapper:BuildRawFQL"));
+                searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(3007, "Raw Query cant be built. Either ccnJob or ciState cant be created..", "SearchWrapper:BuildRawFQL"));
             }
         }
 
@@ -393,7 +393,7 @@ namespace com.pelvevel.biz.search
 
             if (ccnJobStrArray.Count > 0)
             {
-                ccnJob = utils.GetStringFromList(ccnJobStrArray, Constants.COMMA_SEPARATOR);
+                ccnJob = global::com.pelvevel.biz.common.utils.GetStringFromList(ccnJobStrArray, Constants.COMMA_SEPARATOR);
                 // The per-job clauses are ORed through ANY. An empty job list leaves the result as
                 // an empty string, which makes BuildRawFQL report error 3007.
                 ccnJob = string.Format("(filter(ANY({0})))", ccnJob);

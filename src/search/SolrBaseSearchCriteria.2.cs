@@ -291,13 +291,13 @@ namespace com.pelvevel.biz.search
                 else
                 {
                     string msg = $"Unable to proceed as appid list is null. No galaxy filter provided"; ;
-                    searchResponse.errList.Add(utils.AddMsgError(3005, msg, functionName));
+                    searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(3005, msg, functionName));
                 }
             }
             else
             {
                 string msg = $"Unable to proceed as appid list is null. No galaxy filter provided";
-                searchResponse.errList.Add(utils.AddMsgError(3005, msg, functionName));
+                searchResponse.errList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(3005, msg, functionName));
             }
         }
 

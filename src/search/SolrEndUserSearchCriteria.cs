@@ -326,7 +326,7 @@ namespace com.pelvevel.biz.search
                 }
                 if (VERBOSE)
                 {
-                    GlobalInitializer.getLogger().DebugLvl(FUNCTION_NAME, 5, "Request after processing delegate : [{0}]", utils.EncodeWrapper(searchRequest));
+                    GlobalInitializer.getLogger().DebugLvl(FUNCTION_NAME, 5, "Request after processing delegate : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchRequest));
                 }
             }
             //Handle Special Folder Chars
@@ -361,7 +361,7 @@ namespace com.pelvevel.biz.search
                 }
                 if (GlobalInitializer.getLogger().GetLogLevel() >= 5)
                 {
-                    GlobalInitializer.getLogger().DebugLvl(FUNCTION_NAME, 5, "Request after processing delegate : [{0}]", utils.EncodeWrapper(searchRequest));
+                    GlobalInitializer.getLogger().DebugLvl(FUNCTION_NAME, 5, "Request after processing delegate : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchRequest));
                 }
             }
 
