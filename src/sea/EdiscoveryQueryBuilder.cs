@@ -520,7 +520,7 @@ namespace com.pelvevel.biz.sea
             return outValue;
         }
 
-        public string BuildQuery(string fieldName, List<string> values, EdiscoverQueryFormType type, bool exactMatch)
+        public string BuildQuery(string fieldName, List<string> values, EdiscoverQueryFormType type, bool exactMatch = false)
         {
             string function = "EdiscoveryQueryBuilder:BuildQuery";
             var query = string.Empty;
