@@ -250,13 +250,13 @@ namespace com.pelvevel.biz.indexing.schema
         /// Chooses ADD, UPDATE or DELETE by checking whether a component with that name already
         /// exists for its kind.
         /// </summary>
-        protected ComponentRequestWrapper GetComponentRequestObject(BaseComponentObject componentObj, ConfigComponentName configComponent = ConfigComponentName.INIT_PARAMS, bool isDelete = false, int status = 1)
+        protected ComponentRequestWrapper GetComponentRequestObject(BaseComponentObject componentObj, ConfigComponentName configComponent = ConfigComponentName.INIT_PARAMS, bool isDelete = false, uint status = 1)
         {
             ComponentRequestWrapper componentRequest = new ComponentRequestWrapper
             {
                 configComponent = configComponent,
                 componentInfo = componentObj,
-                status = status
+                status = (int)status
             };
 
             // Kinds that have no case here always count as not existing, so they become ADD, or
