@@ -566,7 +566,7 @@ namespace com.pelvevel.biz.search
                 value = true.ToString().ToLower()
             });
 
-            CVSimpleSearchResp oSearchResp = this.SearchEx(req, SearchType.UiSearch);
+            CVSimpleSearchResp oSearchResp = this.SearchEx(req, DM2ContentIndexingMsg.SearchType.UiSearch);
             if (oSearchResp != null)
             {
                 resp = oSearchResp.searchResult;

@@ -481,7 +481,7 @@ namespace com.pelvevel.biz.search
 			CVSearchReq searchRequest = null;
 			
 			// Prepare query string
-			string queryString = global::com.pelvevel.biz.common.utils.GetSearchQuery(req.searchRequest, (uint) limit, (ulong) offset, null, out searchRequest);
+			string queryString = global::com.pelvevel.biz.common.utils.GetSearchQuery(req.searchRequest, (uint) limit, (ulong) offset, null, ref searchRequest);
 
 			// Index server clouds take the server list from the request built by GetSearchQuery.
 			// Other clouds keep the list passed in by the caller.
