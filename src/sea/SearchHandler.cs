@@ -26,6 +26,17 @@ namespace com.pelvevel.biz.sea
     /// </summary>
     public class SearchHandler : HttpBaseModule
     {
+        // Handler parameter names; the member names are the keys sent to the index server.
+        public static class HandlerParams
+        {
+            public enum DefaultParameters
+            {
+                q,
+                wt,
+                fl
+            }
+        }
+
         /// <summary>
         /// This method will fetch the search views associated for a datasource
         /// </summary>

@@ -27,6 +27,8 @@ namespace com.pelvevel.biz.search
 {
     public class IndexUtil
     {
+        public const string FN_CONTENTID = "CONTENTID";
+
         /// <summary>
         /// These names are the mapped-value columns prefixed with "idx". makeDataTableSchema does
         /// not create them, so any table written through them must already carry them, as the table
