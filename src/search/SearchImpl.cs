@@ -325,7 +325,7 @@ namespace com.pelvevel.biz.search
                 if (searchReq != null)
                 {
                     if (VERBOSE)
-                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search(DC)", 5, "Search Request  : [{0}]", utils.EncodeWrapper(searchReq));
+                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search(DC)", 5, "Search Request  : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchReq));
 
                     object tmpObj = GenericConverter.Convert(searchReq, typeof(DM2ContentIndexingDataContract.CVSearchReq), typeof(DM2ContentIndexingMsg.CVSearchReq));
                     if (tmpObj != null && tmpObj is DM2ContentIndexingMsg.CVSearchReq)
@@ -344,13 +344,13 @@ namespace com.pelvevel.biz.search
                             searchResp = respObj as DM2ContentIndexingDataContract.CVSearchResp;
                         }
                         else
-                            errList.Add(utils.AddError(9212, "Error while converting the Response object to dataContract object", "SearchImpl:Search(DC)"));
+                            errList.Add(global::com.pelvevel.biz.common.utils.AddError(9212, "Error while converting the Response object to dataContract object", "SearchImpl:Search(DC)"));
                     }
                     else
-                        errList.Add(utils.AddError(9212, "Error while converting the request object to Msg object", "SearchImpl:Search(DC)"));
+                        errList.Add(global::com.pelvevel.biz.common.utils.AddError(9212, "Error while converting the request object to Msg object", "SearchImpl:Search(DC)"));
                 }
                 else
-                    errList.Add(utils.AddError(1001, "Search Request is null", "SearchImpl:Search(DC)"));
+                    errList.Add(global::com.pelvevel.biz.common.utils.AddError(1001, "Search Request is null", "SearchImpl:Search(DC)"));
 
                 var searchEndTime = DateTime.Now;
                 DM2WebLib.EvDebugHelper.getLogger().DebugLvl("SearchImpl:Search(DC)", 2, "Total Search time :[{0}]ms", (searchEndTime - searchInitHelper).TotalMilliseconds);
@@ -358,7 +358,7 @@ namespace com.pelvevel.biz.search
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException("SearchImpl:Search(DC)", e);
-                errList.Add(utils.AddError(1003, e.Message, "SearchImpl:Search(DC)"));
+                errList.Add(global::com.pelvevel.biz.common.utils.AddError(1003, e.Message, "SearchImpl:Search(DC)"));
             }
 
             // The errors overwrite any errList that came back from the converted response.
@@ -369,7 +369,7 @@ namespace com.pelvevel.biz.search
                 searchResp.errList = errList;
             }
             if (VERBOSE)
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search(DC)", 5, "Search response  : [{0}]", utils.EncodeWrapper(searchResp));
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search(DC)", 5, "Search response  : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchResp));
 
             return searchResp;
         }
@@ -389,7 +389,7 @@ namespace com.pelvevel.biz.search
                 if (searchReq != null)
                 {
                     if (VERBOSE)
-                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx(DC)", 5, "Search Request  : [{0}]", utils.EncodeWrapper(searchReq));
+                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx(DC)", 5, "Search Request  : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchReq));
 
                     object tmpObj = GenericConverter.Convert(searchReq, typeof(DM2ContentIndexingDataContract.CVSearchReq), typeof(DM2ContentIndexingMsg.CVSearchReq));
                     object searchTypeObj = GenericConverter.Convert(type, typeof(DM2ContentIndexingDataContract.SearchType), typeof(DM2ContentIndexingMsg.SearchType));
@@ -407,13 +407,13 @@ namespace com.pelvevel.biz.search
                             searchResp = respObj as DM2ContentIndexingDataContract.CVSimpleSearchResp;
                         }
                         else
-                            errList.Add(utils.AddError(9212, "Error while converting the Response object to dataContract object", "SearchImpl:SearchEx(DC)"));
+                            errList.Add(global::com.pelvevel.biz.common.utils.AddError(9212, "Error while converting the Response object to dataContract object", "SearchImpl:SearchEx(DC)"));
                     }
                     else
-                        errList.Add(utils.AddError(9212, "Error while converting the request object to Msg object", "SearchImpl:SearchEx(DC)"));
+                        errList.Add(global::com.pelvevel.biz.common.utils.AddError(9212, "Error while converting the request object to Msg object", "SearchImpl:SearchEx(DC)"));
                 }
                 else
-                    errList.Add(utils.AddError(1001, "Search Request is null", "SearchImpl:SearchEx(DC)"));
+                    errList.Add(global::com.pelvevel.biz.common.utils.AddError(1001, "Search Request is null", "SearchImpl:SearchEx(DC)"));
 
                 var searchEndTime = DateTime.Now;
                 DM2WebLib.EvDebugHelper.getLogger().DebugLvl("SearchImpl:SearchEx(DC)", 2, "Total Search time :[{0}]ms", (searchEndTime - searchInitHelper).TotalMilliseconds);
@@ -421,7 +421,7 @@ namespace com.pelvevel.biz.search
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException("SearchImpl:SearchEx(DC)", e);
-                errList.Add(utils.AddError(1003, e.Message, "SearchImpl:SearchEx(DC)"));
+                errList.Add(global::com.pelvevel.biz.common.utils.AddError(1003, e.Message, "SearchImpl:SearchEx(DC)"));
             }
 
             if (errList != null && errList.Count > 0)
@@ -431,7 +431,7 @@ namespace com.pelvevel.biz.search
                 searchResp.errList = errList;
             }
             if (VERBOSE)
-                GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx(DC)", 5, "Search response  : [{0}]", utils.EncodeWrapper(searchResp));
+                GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx(DC)", 5, "Search response  : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchResp));
 
             return searchResp;
         }
@@ -551,7 +551,7 @@ namespace com.pelvevel.biz.search
                 if (type == SearchType.UiSearch || type == SearchType.DataMigration)
                 {
                     if (GlobalInitializer.getLogger().IsLOG_10)
-                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 5, "Search Request before processing : [{0}]", utils.EncodeWrapper(req));
+                        GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 5, "Search Request before processing : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(req));
                 }
                 if (!prepareForSearch(req))
                 {
@@ -561,7 +561,7 @@ namespace com.pelvevel.biz.search
 
 
                 if (VERBOSE)
-                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 5, "Search Request after processing : [{0}]", utils.EncodeWrapper(req));
+                    GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 5, "Search Request after processing : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(req));
 
                 baseSearchCriteria = GetSearchCriteria(req.mode);
                 GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 2, $"Initializing Base Search Criteria..");
