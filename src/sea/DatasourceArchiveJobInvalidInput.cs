@@ -1,0 +1,11 @@
+using System;
+
+namespace com.pelvevel.biz.sea
+{
+    public class DatasourceArchiveJobInvalidInput : Exception
+    {
+        public DatasourceArchiveJobInvalidInput(string message) : base(message)
+        {
+        }
+    }
+}

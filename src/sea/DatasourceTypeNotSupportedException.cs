@@ -1,0 +1,11 @@
+using System;
+
+namespace com.pelvevel.biz.sea
+{
+    public class DatasourceTypeNotSupportedException : Exception
+    {
+        public DatasourceTypeNotSupportedException(string message) : base(message)
+        {
+        }
+    }
+}
