@@ -597,7 +597,7 @@ namespace com.pelvevel.biz.search
             fields.Add(DM2_CIConstants.ContentIndexFields.FILE_NAME);
             // The root item is the document whose parent guid is the sync root guid. Only its
             // content id and file name are returned.
-            return GetItemProperties(null, fields, QueryLayer.BuildQuery(DM2_CIConstants.ContentIndexFields.PARENT_GUID, Constants.SYNC_ROOT_GUID, QueryOperator.OR, false, false));
+            return GetItemProperties(null, fields, QueryLayer.BuildQuery(DM2_CIConstants.ContentIndexFields.PARENT_GUID, global::Constants.SYNC_ROOT_GUID, QueryOperator.OR, false, false));
         }
 
         private GResultItem GetItemProperties(string guid, List<string> fields, string query = "")

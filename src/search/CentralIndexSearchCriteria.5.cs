@@ -627,7 +627,7 @@ namespace com.pelvevel.biz.search {
             queries.Add(QueryLayer.BuildQuery(folderFile, QueryOperator.And));
             List<string> folder = new List<string>();
             folder.Add(QueryLayer.BuildQuery("FILE_FOLDER_SORT", pathImpl.FormatPath(value), QueryOperator.Equal, false, false));
-            folder.Add(QueryLayer.BuildQuery("DATA_TYPE", ((int)Constants.IndexingDataType.Folder).ToString(), QueryOperator.Equal, false, false));
+            folder.Add(QueryLayer.BuildQuery("DATA_TYPE", ((int)IndexingV2.DataType.Folder).ToString(), QueryOperator.Equal, false, false));
             queries.Add(QueryLayer.BuildQuery(folder, QueryOperator.And));
             return QueryLayer.BuildQuery(queries, QueryOperator.Or);
         }

@@ -11,8 +11,8 @@ namespace com.pelvevel.biz.search
     using DM2WebLib;
     using IndexingMsg;
     using global::com.pelvevel.biz.legacy;
-    using global::com.pelvevel.biz.Search;
-    using global::com.pelvevel.biz.Indexing;
+    using global::com.pelvevel.biz.search;
+    using global::com.pelvevel.biz.indexing;
 
     /// <summary>
     /// Maps one cloud database backup record from the action log into the name/value pairs that

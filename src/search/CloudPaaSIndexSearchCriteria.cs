@@ -4,7 +4,7 @@ namespace com.pelvevel.biz.search
     using System.Collections.Generic;
     using global::com.pelvevel.biz.docmgr;
     using global::com.pelvevel.biz.legacy;
-    using global::com.pelvevel.biz.Search;
+    using global::com.pelvevel.biz.search;
     using global::com.pelvevel.biz.useractions;
     using global::com.pelvevel.biz.useractions.indexmanagement;
     using Pelvevel.InfoRetrieval;

@@ -276,7 +276,7 @@ namespace com.pelvevel.biz.search
 
             // The delegate criteria and the tag set are built for both branches. The tag set is
             // attached only when the list is non-empty.
-            CriteriaGroupBinder delegateCriteria = DelegateHelper.GetEmailDelegateCriteria(this.searchRequest);
+            IRFilterCriteriaGroup delegateCriteria = DelegateHelper.GetEmailDelegateCriteria(this.searchRequest);
             ValueOperatorSet tagIdOperatorSet = SearchUtils.BuildValuesOperatorSet(SearchUtils.BuildLiteralValueType(
                 ModifierType.MOD_TYPE_EXACTVALUE,
                 ModifierValue.MOD_XFORMASIS),                

@@ -1,7 +1,5 @@
 using DM2WebLib;
 using CvDotNetCoreStub;
-using CvMsgIndexingCore;
-using CvMsgIndexingCore.v11_0;
 using Newtonsoft.Json;
 using IndexingCore.Core;
 

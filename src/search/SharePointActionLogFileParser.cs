@@ -1,5 +1,4 @@
 using AppMsg;
-using AppMsgbase;
 using App_IdxItemAttributesExtraProps;
 using CVManagedLoggerCore;
 using core;
@@ -61,7 +60,7 @@ namespace com.pelvevel.biz.search
         public override void SetAttributesFromMetadata(ref IdxItem idxitem, ref List<NameValueMap> nameValueMaps)
         {
             // Every item is recorded with the same success index state.
-            int fileindexStatus = Constants.CI_STATE_SUCCESS_EDGE;
+            string fileindexStatus = Constants.CI_STATE_SUCCESS_EDGE;
             string metadataxmlStr;
             long backupTime;
 

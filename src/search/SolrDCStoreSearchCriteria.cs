@@ -31,7 +31,7 @@ namespace com.pelvevel.biz.search
             queryList.Add(qUPWFilter);
             queryList.Add(qCertifiedFilter);
             var qUncertifiedCriteria = QueryLayer.BuildQuery(queryList, QueryOperator.Or);
-            string filter = QueryLayer.BuildQueryFilter(qUncertifiedCriteria);
+            QueryLayer.BuildQueryFilter(qUncertifiedCriteria);
         }
     }
 

@@ -646,6 +646,7 @@ namespace com.pelvevel.biz.search
             set { fullRequest = value; }
         }
 
+        protected const int LOG_IDX_DEBUG = 5;
         protected Boolean doSearchAll;
         protected PreviewRequest fullRequest;
 

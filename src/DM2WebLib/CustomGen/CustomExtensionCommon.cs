@@ -76,9 +76,27 @@ namespace DM2WebLib.CustomGen
 
         private static string GetQueryParam(CVSearchReq req, string name)
         {
-            SearchParameters param = req == null || req.searchProcessingInfo == null || req.searchProcessingInfo.queryParams == null ? null
-                : req.searchProcessingInfo.queryParams.FirstOrDefault(p => p != null && string.Equals(p.param, name, StringComparison.OrdinalIgnoreCase));
+            return req == null || req.searchProcessingInfo == null ? null : GetParamValue(req.searchProcessingInfo.queryParams, name);
+        }
+
+        private static string GetParamValue(List<SearchParameters> queryParams, string name)
+        {
+            SearchParameters param = queryParams == null ? null
+                : queryParams.FirstOrDefault(p => p != null && string.Equals(p.param, name, StringComparison.OrdinalIgnoreCase));
             return param == null ? null : param.value;
+        }
+
+        public static bool GetParamBoolValue(this List<SearchParameters> queryParams, string name)
+        {
+            bool value;
+            return bool.TryParse(GetParamValue(queryParams, name), out value) && value;
+        }
+
+        /// <summary>Adds the items unless there are none (null).</summary>
+        public static void AddSafeRange<T>(this List<T> list, IEnumerable<T> items)
+        {
+            if (items != null)
+                list.AddRange(items);
         }
 
         /// <summary>The mode the request names in its COMPLIANCE_SEARCH_MODE parameter (a number or a name), else Source.</summary>

@@ -12,7 +12,7 @@ namespace DM2WebLib.Utils
             return values == null ? string.Empty : string.Join(separator, values);
         }
 
-        public static string ToCommaSepValue<T, TValue>(IEnumerable<T> items, Func<T, TValue> selector)
+        public static string ToCommaSepValue<T, TValue>(this IEnumerable<T> items, Func<T, TValue> selector)
         {
             return JoinValues(",", items == null ? null : items.Select(selector));
         }

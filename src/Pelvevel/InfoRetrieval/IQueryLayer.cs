@@ -50,10 +50,11 @@ namespace Pelvevel.InfoRetrieval
         string BuildQueryPrefix(string parser, List<string> names, List<string> values);
         string BuildQueryForFacetField(string field, object stringParameter, QueryOperator op);
         string BuildGraphQueryParameter(string from, string to, string query, bool returnRoot, string traversalFilter = null);
-        void AddGraphQueryParameter(string from, string to, string query = null, bool returnRoot = true);
+        void AddGraphQueryParameter(string from, string to, string query = null, bool returnRoot = true, int maxDepth = -1, string traversalFilter = null, bool isFilterEscaped = false);
         string ProcessStringParameterPhrase(string phrase);
         string GetDefaultSolrFieldName(string field);
         void BuildQueryFilter(string filter);
+        void BuildQueryFilter(string filter, string localParams);
         void BuildPostQueryFilter(string filter);
         void BuildPostQueryFilter(string field, IEnumerable<string> values, QueryOperator op);
         string BuildCollapseQueryFilter(string field, string sortSpec, NullPolicy policy = NullPolicy.Default);

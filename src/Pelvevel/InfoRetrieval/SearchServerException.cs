@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Pelvevel.InfoRetrieval
 {
@@ -13,6 +14,18 @@ namespace Pelvevel.InfoRetrieval
 
         public SearchServerException(string message, Exception inner) : base(message, inner)
         {
+        }
+
+        public SearchServerException(string message, Exception inner, string url) : base(message, inner)
+        {
+            failedHosts.Add(new Uri(url).Authority);
+        }
+
+        private readonly List<string> failedHosts = new List<string>();
+
+        public List<string> GetFailedSolrHostnames()
+        {
+            return failedHosts;
         }
     }
 }

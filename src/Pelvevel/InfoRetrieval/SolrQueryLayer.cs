@@ -209,12 +209,14 @@ namespace Pelvevel.InfoRetrieval
         /// <summary>
         /// Later queries are sent as graph queries, e.g. to reach the children of what they match.
         /// </summary>
-        public void AddGraphQueryParameter(string from, string to, string query = null, bool returnRoot = true)
+        public void AddGraphQueryParameter(string from, string to, string query = null, bool returnRoot = true, int maxDepth = -1, string traversalFilter = null, bool isFilterEscaped = false)
         {
-            graphPrefix = String.Format("{{!graph from={0} to={1} returnRoot={2}}}", from, to, returnRoot.ToString().ToLower());
+            // An escaped traversal filter is quoted without escaping it again.
+            string filter = String.IsNullOrEmpty(traversalFilter) ? String.Empty : " traversalFilter=" + (isFilterEscaped ? "\"" + traversalFilter + "\"" : Quote(traversalFilter));
+            graphPrefix = String.Format("{{!graph from={0} to={1} returnRoot={2} maxDepth={3}{4}}}", from, to, returnRoot.ToString().ToLower(), maxDepth, filter);
             if (!String.IsNullOrEmpty(query))
             {
-                filters.Add(BuildGraphQueryParameter(from, to, query, returnRoot));
+                filters.Add(graphPrefix + query);
             }
         }
 
@@ -230,9 +232,14 @@ namespace Pelvevel.InfoRetrieval
 
         public void BuildQueryFilter(string filter)
         {
+            BuildQueryFilter(filter, String.Empty);
+        }
+
+        public void BuildQueryFilter(string filter, string localParams)
+        {
             if (!String.IsNullOrWhiteSpace(filter))
             {
-                filters.Add(filter);
+                filters.Add(localParams + filter);
             }
         }
 
@@ -993,18 +1000,18 @@ namespace Pelvevel.InfoRetrieval
                         string text = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                         if (!response.IsSuccessStatusCode)
                         {
-                            throw new SearchServerException(String.Format("The index server answered {0} for [{1}]: {2}", (int)response.StatusCode, url, text));
+                            throw new SearchServerException(String.Format("The index server answered {0} for [{1}]: {2}", (int)response.StatusCode, url, text), null, url);
                         }
                         return text;
                     }
                 }
                 catch (OperationCanceledException e)
                 {
-                    throw new SearchServerTimeoutException(String.Format("The index server did not answer [{0}] within {1} ms.", url, QueryTimeoutInMS), e);
+                    throw new SearchServerTimeoutException(String.Format("The index server did not answer [{0}] within {1} ms.", url, QueryTimeoutInMS), e, url);
                 }
                 catch (HttpRequestException e)
                 {
-                    throw new SearchServerException(String.Format("The index server at [{0}] cannot be reached: {1}", url, e.Message), e);
+                    throw new SearchServerException(String.Format("The index server at [{0}] cannot be reached: {1}", url, e.Message), e, url);
                 }
             }
         }

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 
 namespace Pelvevel.InfoRetrieval
 {
@@ -13,6 +14,11 @@ namespace Pelvevel.InfoRetrieval
 
         public SolrServerInitializationFailedException(string message, Exception inner) : base(message, inner)
         {
+        }
+
+        public List<string> GetFailedSolrHostnames()
+        {
+            return new List<string>();
         }
     }
 }

@@ -16,6 +16,11 @@ namespace Pelvevel.Utils
             return result;
         }
 
+        public static List<T> ProcessItemsInCollection<T>(this IEnumerable<T> source, Converter<T, T> process)
+        {
+            return ConvertCollectionToList(source, process);
+        }
+
         public static string StringConvertor(string value)
         {
             return value;
