@@ -4,7 +4,6 @@ namespace com.pelvevel.biz.search
     using Pelvevel.InfoRetrieval;
     using Constants = Pelvevel.InfoRetrieval.Constants;
     using CVApplicationTypes;
-    using CVAppMsgConstants;
     using DM2ContentIndexingMsg;
     using DM2WebLib;
     using DM2WebLib.CustomGen;

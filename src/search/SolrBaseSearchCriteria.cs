@@ -485,7 +485,7 @@ namespace com.pelvevel.biz.search
                     if (!string.IsNullOrEmpty(searchRequestDominoUserInformationDomainPassword) && searchRequest.dominoUserInformation.domain != null)
                         searchRequest.dominoUserInformation.domain.servicePassword = searchRequestDominoUserInformationDomainPassword;
                 }
-                searchQueryToSave.attr = DMQueryAttributes.None;
+                searchQueryToSave.attr = (int)DM2WebDB.dmQuery.DMQueryAttributes.None;
 
                 SearchQueries SQ = new SearchQueries();
                 SQ.searchQueryList = new List<SearchQuery>();

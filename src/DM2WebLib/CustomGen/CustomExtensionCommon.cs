@@ -86,6 +86,11 @@ namespace DM2WebLib.CustomGen
             return param == null ? null : param.value;
         }
 
+        public static bool IsParamPresent(this List<SearchParameters> queryParams, string name)
+        {
+            return GetParamValue(queryParams, name) != null;
+        }
+
         public static bool GetParamBoolValue(this List<SearchParameters> queryParams, string name)
         {
             bool value;
@@ -132,7 +137,7 @@ namespace DM2WebLib.CustomGen
             return combined;
         }
 
-        public static void Log(Exception e, string source)
+        public static void Log(this Exception e, string source)
         {
             LogUtil.getLogger().logException(source, e);
         }

@@ -45,8 +45,8 @@ namespace Pelvevel.InfoRetrieval
         string BuildQuery(string field, string value, QueryOperator op = QueryOperator.AND, bool isLiteral = true, bool isExact = false);
         string BuildQuery(string field, IEnumerable<string> values, QueryOperator op = QueryOperator.OR, bool isLiteral = true, bool isExact = false);
         string BuildRangeQuery(string field, string from, string to = "*", bool isLiteral = true, bool isExact = true);
-        string BuildLocationQuery(string field, string latitude, string longitude, int radius);
-        string BuildLocationRangeQuery(string field, string latitude, string longitude, string distance);
+        string BuildLocationQuery(string field, string latitude, string longitude, int radius, bool isGeoFilter);
+        string BuildLocationRangeQuery(string field, string lowerLatitude, string lowerLongitude, string upperLatitude, string upperLongitude);
         string BuildQueryPrefix(string parser, List<string> names, List<string> values);
         string BuildQueryForFacetField(string field, object stringParameter, QueryOperator op);
         string BuildGraphQueryParameter(string from, string to, string query, bool returnRoot, string traversalFilter = null);

@@ -173,14 +173,15 @@ namespace Pelvevel.InfoRetrieval
             return String.Format("{0}:[{1} TO {2}]", field, RangeBound(from, isLiteral), RangeBound(to, isLiteral));
         }
 
-        public string BuildLocationQuery(string field, string latitude, string longitude, int radius)
+        public string BuildLocationQuery(string field, string latitude, string longitude, int radius, bool isGeoFilter)
         {
-            return String.Format("{{!geofilt sfield={0} pt={1},{2} d={3}}}", field, latitude, longitude, radius);
+            return String.Format("{{!{0} sfield={1} pt={2},{3} d={4}}}", isGeoFilter ? "geofilt" : "bbox", field, latitude, longitude, radius);
         }
 
-        public string BuildLocationRangeQuery(string field, string latitude, string longitude, string distance)
+        /// <summary>Points inside the box from the lower-left corner to the upper-right one.</summary>
+        public string BuildLocationRangeQuery(string field, string lowerLatitude, string lowerLongitude, string upperLatitude, string upperLongitude)
         {
-            return String.Format("{{!bbox sfield={0} pt={1},{2} d={3}}}", field, latitude, longitude, distance);
+            return String.Format("{0}:[{1},{2} TO {3},{4}]", field, lowerLatitude, lowerLongitude, upperLatitude, upperLongitude);
         }
 
         public string BuildQueryPrefix(string parser, List<string> names, List<string> values)
