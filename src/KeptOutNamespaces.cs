@@ -9,7 +9,6 @@ namespace com.pelvevel.biz.legalhold { }
 namespace com.pelvevel.biz.query { }
 namespace com.pelvevel.biz.reviewSet { }
 namespace com.pelvevel.biz.sea.cctags { }
-namespace com.pelvevel.biz.search.utils { }
 namespace com.pelvevel.biz.softwarestore { }
 namespace com.pelvevel.biz.userComment { }
 namespace com.pelvevel.biz.webanalytics { }

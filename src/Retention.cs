@@ -10,6 +10,7 @@ using DM2ContentIndexingDataContract;
 using com.pelvevel.biz.search;
 using com.pelvevel.biz.legacy;
 using DM2WebLib;
+using DM2WebLib.Utils;
 using DM2WebDB;
 
 namespace com.pelvevel.biz

@@ -45,6 +45,12 @@ namespace DM2WebLib
             addProp(item, name, value, true);
         }
 
+        public static void setProp(AppMsg.CVCentralIndexItem item, string name, List<string> values)
+        {
+            clearProp(item, name);
+            Properties(item).Add(new AppMsg.NameValueMap { name = name, values = values });
+        }
+
         public static void clearProp(AppMsg.CVCentralIndexItem item, string name)
         {
             Properties(item).RemoveAll(m => Named(m, name));

@@ -152,7 +152,7 @@ namespace com.pelvevel.biz.search
             string query = QueryLayer.BuildFinalAtomicUpdateQuery(queryList.ToList<string>());
             // Only renames are committed quickly, so renamed paths become searchable at once; all
             // other updates are left for a later commit.
-            var commitoption = (req.opType == IndexOperationType.RENAME_ITEMS || req.opType == IndexOperationType.RENAME_STORE) ? CommitOption.QUICK : CommitOption.NO_COMMIT;
+            var commitoption = (req.opType == IndexOperationType.RENAME_ITEMS || req.opType == IndexOperationType.RENAME_STORE) ? CommitOption.InMemory : CommitOption.None;
             SubmitUpdateQuery(query, commitoption, versionFlags,
                                                                 Pelvevel.InfoRetrieval.Constants.EdgeOperationName.UPDATE_ITEM, logQuery);
         }
@@ -638,7 +638,7 @@ namespace com.pelvevel.biz.search
                                     string[] dateFormats = {"yyyy-M-dTH:m:sZ", "yyyy-MM-ddThh:mm:ssZ"};
                                     // The date is parsed strictly; a mtm in any other format
                                     // throws and stops the whole insert.
-                                    itemMTime = Helpers.DateTimeToUnixTime(DateTime.ParseExact(mtm, dateFormats, provider, DateTimeStyles.None));
+                                    itemMTime = (int)Helpers.DateTimeToUnixTime(DateTime.ParseExact(mtm, dateFormats, provider, DateTimeStyles.None));
                                  }
                             }
                             // The turbo guid is reproducible only when both size and mtime are

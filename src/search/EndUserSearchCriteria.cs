@@ -5,7 +5,6 @@ using DM2ContentIndexingMsg;
 using DM2WebDB;
 using Pelvevel.InfoRetrieval;
 using com.pelvevel.biz.legacy;
-using com.pelvevel.biz.search.utils;
 using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.search

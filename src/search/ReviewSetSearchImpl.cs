@@ -10,7 +10,6 @@ using DM2WebLib.DB.DataSource;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
 using com.pelvevel.biz.search.CustomMapper;
-using com.pelvevel.biz.common.utils;
 using com.pelvevel.biz.security;
 
 namespace com.pelvevel.biz.search

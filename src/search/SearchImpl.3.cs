@@ -6,7 +6,7 @@ using AppMsg;
 using GenericResp = AppMsg.GenericResp;
 using DM2WebDB;
 using DM2WebLib.Search;
-using com.pelvevel.biz.common.utils;
+using static com.pelvevel.biz.common.utils;
 using DM2WebLib;
 using DM2WebLib.Utils;
 using Pelvevel.InfoRetrieval;
@@ -301,7 +301,7 @@ namespace com.pelvevel.biz.search
                 // avoids serialising large requests otherwise.
                 if (GlobalInitializer.IsVerbose)
                 {
-                    GlobalInitializer.getLogger().DebugLvl(sModuleName, 5, "Request: {0}", EncodeWrapper.EncodeWrapper.EncodeWrapper(itemReq));
+                    GlobalInitializer.getLogger().DebugLvl(sModuleName, 5, "Request: {0}", EncodeWrapper(itemReq));
                 }
 
                 if (itemReq.indexingOptions == null)

@@ -1,5 +1,5 @@
 using System;
-using com.pelvevel.biz.common.utils;
+using static com.pelvevel.biz.common.utils;
 using DM2ContentIndexingMsg;
 using System.Collections.Generic;
 using System.Linq;
@@ -96,7 +96,7 @@ namespace com.pelvevel.biz.search
 
                 if (GlobalInitializer.getLogger().IsLOG_10)
                 {
-                    GlobalInitializer.getLogger().DebugLvl("SearchImplDownloadCenter:SearchDownloadCentre", 10, "Download Center Search Request before processing : [{0}]", EncodeWrapper.ToXml(req));
+                    GlobalInitializer.getLogger().DebugLvl("SearchImplDownloadCenter:SearchDownloadCentre", 10, "Download Center Search Request before processing : [{0}]", EncodeWrapper(req));
                 }
 
                 // Preparation runs the overridable steps below, such as security, the CI server
@@ -109,7 +109,7 @@ namespace com.pelvevel.biz.search
 
                 if (VERBOSE)
                 {
-                    GlobalInitializer.getLogger().DebugLvl("SearchImplDownloadCenter:SearchDownloadCentre", 5, "Download Center Search Request after processing : [{0}]", EncodeWrapper.ToXml(req));
+                    GlobalInitializer.getLogger().DebugLvl("SearchImplDownloadCenter:SearchDownloadCentre", 5, "Download Center Search Request after processing : [{0}]", EncodeWrapper(req));
                 }
                 // GetSearchCriteria returns null for any mode that is not METRICS, ADMIN or
                 // ENDUSER, so init then throws and the general catch reports it as 3001.

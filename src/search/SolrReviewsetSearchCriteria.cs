@@ -23,7 +23,7 @@ using CVSearchResp = DM2ContentIndexingMsg.CVSearchResp;
 using Container = DM2ContentIndexingMsg.Container;
 using CvAdvancedSearchGroup = DM2ContentIndexingMsg.CvAdvancedSearchGroup;
 using Error = DM2ContentIndexingMsg.Error;
-using FacetRequests = DM2ContentIndexingDataContract.FacetRequests;
+using FacetRequests = databrowseMsg.FacetRequests;
 using FieldValue = DM2ContentIndexingMsg.FieldValue;
 using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 using SearchType = DM2ContentIndexingMsg.SearchType;
@@ -493,7 +493,7 @@ namespace com.pelvevel.biz.search
 			CVSearchReq searchRequest = null;
 			
 			// Prepare query string
-			string queryString = utils.GetSearchQuery(req.searchRequest, (uint) limit, (ulong) offset, null, out searchRequest);
+			string queryString = utils.GetSearchQuery(req.searchRequest, (uint) limit, (ulong) offset, null, ref searchRequest);
 
 			// Index server clouds take the server list from the request built by GetSearchQuery.
 			// Other clouds keep the list passed in by the caller.

@@ -97,6 +97,12 @@ namespace DM2WebLib.CustomGen
             return bool.TryParse(GetParamValue(queryParams, name), out value) && value;
         }
 
+        /// <summary>Whether a collection (core) is named on any of the servers.</summary>
+        public static bool HasCollectionName(this List<CIServer> servers)
+        {
+            return servers.Any(s => s != null && s.collections != null && s.collections.Any(c => !string.IsNullOrEmpty(c)));
+        }
+
         /// <summary>Adds the items unless there are none (null).</summary>
         public static void AddSafeRange<T>(this List<T> list, IEnumerable<T> items)
         {

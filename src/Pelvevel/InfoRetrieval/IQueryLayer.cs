@@ -43,7 +43,7 @@ namespace Pelvevel.InfoRetrieval
         string BuildQuery(string query, QueryOperator op);
         string BuildQuery(IEnumerable<string> queries, QueryOperator op = QueryOperator.AND);
         string BuildQuery(string field, string value, QueryOperator op = QueryOperator.AND, bool isLiteral = true, bool isExact = false);
-        string BuildQuery(string field, IEnumerable<string> values, QueryOperator op = QueryOperator.OR, bool isLiteral = true, bool isExact = false);
+        string BuildQuery(string field, IEnumerable<string> values, QueryOperator op = QueryOperator.OR, bool isLiteral = true, bool isExact = false, bool addParanthesis = true);
         string BuildRangeQuery(string field, string from, string to = "*", bool isLiteral = true, bool isExact = true);
         string BuildLocationQuery(string field, string latitude, string longitude, int radius, bool isGeoFilter);
         string BuildLocationRangeQuery(string field, string lowerLatitude, string lowerLongitude, string upperLatitude, string upperLongitude);
@@ -88,6 +88,7 @@ namespace Pelvevel.InfoRetrieval
         string GetSearchUrl(string query, ulong rows, ulong offset, bool cacheQueryBuilder = false, string cacheKey = "");
         CVSearchResp UpdateDocuments(string updateString, Dictionary<string, string> parameters);
         CVSearchResp InsertDocuments(string insertString, Dictionary<string, string> parameters, int retries = 0);
+        CVSearchResp InsertDocuments(string insertString, List<KeyValuePair<string, string>> parameters, int retries);
         CVSearchResp InsertDocuments(string insertString, bool commit, bool overwrite, int retries);
         CVSearchResp SubmitTransaction(string insertString, Dictionary<string, string> parameters);
         CVSearchResp DeleteDocuments(string deleteString, int retries);

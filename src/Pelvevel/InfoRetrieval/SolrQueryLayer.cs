@@ -157,14 +157,15 @@ namespace Pelvevel.InfoRetrieval
             return op == QueryOperator.NOT || op == QueryOperator.AND_NOT ? BuildQuery(term, QueryOperator.NOT) : term;
         }
 
-        public string BuildQuery(string field, IEnumerable<string> values, QueryOperator op = QueryOperator.OR, bool isLiteral = true, bool isExact = false)
+        public string BuildQuery(string field, IEnumerable<string> values, QueryOperator op = QueryOperator.OR, bool isLiteral = true, bool isExact = false, bool addParanthesis = true)
         {
             List<string> list = (values ?? Enumerable.Empty<string>()).Select(v => FormatValue(v, isLiteral, isExact)).ToList();
             if (list.Count == 0)
             {
                 return String.Empty;
             }
-            string term = field + ":(" + String.Join(op == QueryOperator.AND ? " AND " : " OR ", list) + ")";
+            string join = op == QueryOperator.AND ? " AND " : " OR ";
+            string term = addParanthesis ? field + ":(" + String.Join(join, list) + ")" : String.Join(join, list.Select(v => field + ":" + v));
             return op == QueryOperator.NOT || op == QueryOperator.AND_NOT ? BuildQuery(term, QueryOperator.NOT) : term;
         }
 
@@ -549,6 +550,11 @@ namespace Pelvevel.InfoRetrieval
                 {
                 }
             }
+        }
+
+        public CVSearchResp InsertDocuments(string insertString, List<KeyValuePair<string, string>> parameters, int retries)
+        {
+            return InsertDocuments(insertString, parameters.Select((p, i) => new KeyValuePair<string, string>(p.Key + "#" + i, p.Value)).ToDictionary(p => p.Key, p => p.Value), retries);
         }
 
         public CVSearchResp InsertDocuments(string insertString, bool commit, bool overwrite, int retries)
