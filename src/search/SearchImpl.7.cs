@@ -179,7 +179,7 @@ namespace com.pelvevel.biz.search
                                 break;
                             }
 
-                            strJobId = DM2WebLib.Utils.StringUtil.ToCommaSepValue<DataRow>(
+                            strJobId = DM2WebLib.Utils.StringUtil.ToCommaSepValue(
                                 dataTable.Select(),
                                 drow =>
                                 {

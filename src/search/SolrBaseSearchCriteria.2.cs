@@ -14,7 +14,6 @@ using ErrorMgr;
 using DM2WebLib.DM2Cache;
 using DM2WebLib.CustomGen;
 using databrowseMsg;
-using databrowseMsgBase;
 using DM2ContentIndexingMsg;
 using com.pelvevel.biz.common;
 using Pelvevel.Utils;
