@@ -363,7 +363,7 @@ namespace com.pelvevel.biz.search
             childGuids.Add(folderGuid);
             // Query string to search all the items with a specific PARENT_GUID
             searchItemList.Add(QueryLayer.BuildQuery("PARENT_GUID", folderGuid, Pelvevel.InfoRetrieval.QueryOperator.AND, false, false));
-            searchItemList.Add(QueryLayer.BuildQuery("DATA_TYPE", ((int)DataType.DOCUMENT_FOLDER).ToString(), Pelvevel.InfoRetrieval.QueryOperator.AND, false, false));
+            searchItemList.Add(QueryLayer.BuildQuery("DATA_TYPE", ((int)IndexingV2.DataType.Folder).ToString(), Pelvevel.InfoRetrieval.QueryOperator.AND, false, false));
             // These settings change the shared QueryLayer and persist for later queries on the
             // same instance, including the Fields list.
             QueryLayer.EnableHighlighting = false;

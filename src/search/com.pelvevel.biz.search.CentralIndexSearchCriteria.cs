@@ -1,5 +1,4 @@
 using AppMsg;
-using CvCommMsg;
 using CvEntitiesMsg;
 using DM2ContentIndexingMsg;
 using DM2WebDB;

@@ -130,7 +130,7 @@ namespace DM2WebLib.CustomGen
         }
 
         /// <summary>One response of the responses per subclient: all their job ids and errors.</summary>
-        public static CVIndexOperationResp CombineResponse(ConcurrentDictionary<string, CVIndexOperationResp> responses)
+        public static CVIndexOperationResp CombineResponse(this ConcurrentDictionary<string, CVIndexOperationResp> responses)
         {
             CVIndexOperationResp combined = new CVIndexOperationResp { jobIds = new List<long>(), errList = new List<Error>() };
             foreach (CVIndexOperationResp response in responses.Values.Where(r => r != null))

@@ -463,7 +463,7 @@ namespace Pelvevel.InfoRetrieval
 
         /// <summary>
         /// The rest of a streamed search is read by a reader cached under StreamResultsId_{id}, the
-        /// id the answer carries; batches are STREAM_ITEMS_PER_BATCH long, else a page.
+        /// id the answer carries; batches are STREAM_ITEMS_PER_BATCH long, else MaxDocumentsPerResponse.
         /// </summary>
         private void StartStream(CVSearchResp response, string query, ulong rows, ulong offset)
         {
@@ -475,7 +475,7 @@ namespace Pelvevel.InfoRetrieval
             SolrQueryLayer streamLayer = new SolrQueryLayer(this, ExportType.Paging);
             streamLayer.ExtendedSearchParameters.Remove(Constants.ExtendedParams.streamResults.ToString());
             ulong read = (ulong)(response.searchResult?.resultItem?.Count ?? 0);
-            CvSearchResponseStreamReader reader = new CvSearchResponseStreamReader(streamLayer, query, batch > 0 ? batch : rows, offset + read, response.proccessingInfo.totalHits);
+            CvSearchResponseStreamReader reader = new CvSearchResponseStreamReader(streamLayer, query, batch > 0 ? batch : (ulong)ConfigParams.StreamReader.MaxDocumentsPerResponse, offset + read, response.proccessingInfo.totalHits);
             response.streamResultsId = Guid.NewGuid().ToString("N");
             string key = "StreamResultsId_" + response.streamResultsId;
             CacheImpl.Add(key, reader, CacheImpl.CacheEntity.CvSearchResponseStreamReader);

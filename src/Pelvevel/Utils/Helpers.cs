@@ -31,6 +31,11 @@ namespace Pelvevel.Utils
             return Epoch.AddSeconds(unixTime);
         }
 
+        public static DateTime UnixTimeToDateTime(string unixTime)
+        {
+            return UnixTimeToDateTime(long.Parse(unixTime, CultureInfo.InvariantCulture));
+        }
+
         public static string FormSOLRDateTime(DateTime time)
         {
             return time.ToUniversalTime().ToString(SolrDateFormat, CultureInfo.InvariantCulture);
