@@ -235,7 +235,7 @@ namespace com.pelvevel.biz.search
         /// </summary>
         public AppMsg.GenericAsyncResp GetIndexOperationStatus(string token)
         { 
-            AppMsg.GenericAsyncResp response = new IndexingMsg.AppMsg.GenericAsyncResp() { status = IndexingMsg.AppMsg.ProcessingStatus.NoRecordsFound};
+            AppMsg.GenericAsyncResp response = new AppMsg.GenericAsyncResp() { status = AppMsg.ProcessingStatus.NoRecordsFound};
             try
             {
                 object cachedResp = CacheImpl.Get(token);
@@ -256,7 +256,7 @@ namespace com.pelvevel.biz.search
             {
                 response.errorCode = (int)WebServiceErrorCode.CV_OBJ_OP_FAILED;
                 response.errorMessage = e.Message;
-                response.status = IndexingMsg.AppMsg.ProcessingStatus.NoRecordsFound;
+                response.status = AppMsg.ProcessingStatus.NoRecordsFound;
             }
             return response;
         }   
@@ -318,7 +318,7 @@ namespace com.pelvevel.biz.search
                 }
                 foreach(var siInfo in req.scInfo)
                 {
-                    if (!siInfo.isbackupSetTypeSet || siInfo.backupSetType == IndexingMsg.AppMsg.ExchangeOnePassBackupsetType.File)
+                    if (!siInfo.isbackupSetTypeSet || siInfo.backupSetType == AppMsg.ExchangeOnePassBackupsetType.File)
                     {
                         CIServers indexServers = null;
                         // A recovery point takes precedence over the mailbox user when choosing
@@ -415,15 +415,15 @@ namespace com.pelvevel.biz.search
                 AppMsg.CVCentralIndexItemReq req = new AppMsg.CVCentralIndexItemReq()
                 {
                     appId               = new GenericEntity() { subclientId = subclientId},
-                    indexItems          = new List<IndexingMsg.AppMsg.CVCentralIndexItem>()
+                    indexItems          = new List<AppMsg.CVCentralIndexItem>()
                                           {
-                                            new IndexingMsg.AppMsg.CVCentralIndexItem()
+                                            new AppMsg.CVCentralIndexItem()
                                             {
-                                                customProperties = new IndexingMsg.AppMsg.NameValueMaps()
+                                                customProperties = new AppMsg.NameValueMaps()
                                                 {
-                                                    nameValues = new List<IndexingMsg.AppMsg.NameValueMap>()
+                                                    nameValues = new List<AppMsg.NameValueMap>()
                                                     {
-                                                        new IndexingMsg.AppMsg.NameValueMap()
+                                                        new AppMsg.NameValueMap()
                                                         {
                                                             name = "APPID",
                                                             value = subclientId.ToString()
@@ -761,7 +761,7 @@ namespace com.pelvevel.biz.search
                         }
                         int appType = req.appId.applicationId;
                         // RoleType has higher priority than SubclientId for fetching index Server.
-                        if (req.opType == IndexingMsg.AppMsg.IndexOperationType.CLEANUP_AGED_INDEXES)
+                        if (req.opType == AppMsg.IndexOperationType.CLEANUP_AGED_INDEXES)
                         {
                             // Cleanup of aged indexes works by role and not by subclient, so the
                             // Edge default is treated as a role that was never given. The criteria
