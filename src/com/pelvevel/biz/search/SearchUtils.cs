@@ -406,7 +406,7 @@ namespace com.pelvevel.biz.search
                 case IndexingClientType.ACTIVE_DIRECTORY: return CIEngineRole.ActiveDirectoryRole;
                 case IndexingClientType.SHAREPOINT: return CIEngineRole.SharePointRole;
                 case IndexingClientType.ONE_DRIVE: return CIEngineRole.OneDriveRole;
-                case IndexingClientType.DYNAMIC365: return CIEngineRole.Dynamic;
+                case IndexingClientType.DYNAMIC365: return CIEngineRole.Dynamic365Role;
                 case IndexingClientType.TEAMS: return CIEngineRole.TeamsRole;
                 default: return CIEngineRole.EdgeRole;
             }
