@@ -457,7 +457,7 @@ namespace com.pelvevel.biz.search
             // survive date to figure out a soft deleted item. In all the other cases
             // we will remove this entry if the user restores the file agian.
 
-            string cistatus  = ((int)Constants.CI_STATE_SUCCESS_EDGE).ToString();
+            string cistatus  = Constants.CI_STATE_SUCCESS_EDGE;
             long backupTime = idxitem.fsItem.backupTime;
             if (idxitem.metaData != null)
             {

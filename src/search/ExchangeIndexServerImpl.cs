@@ -6,7 +6,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using AnalyticsEngineImpl = com.pelvevel.biz.common.AnalyticsEngineImpl;
-using static CVApplicationMsg.IDKeys;
 using CVOperationLib;
 using DM2WebLib;
 using DM2WebDB;
