@@ -76,9 +76,38 @@ namespace DM2WebLib.CustomGen
 
         private static string GetQueryParam(CVSearchReq req, string name)
         {
-            SearchParameters param = req == null || req.searchProcessingInfo == null || req.searchProcessingInfo.queryParams == null ? null
-                : req.searchProcessingInfo.queryParams.FirstOrDefault(p => p != null && string.Equals(p.param, name, StringComparison.OrdinalIgnoreCase));
+            return req == null || req.searchProcessingInfo == null ? null : GetParamValue(req.searchProcessingInfo.queryParams, name);
+        }
+
+        private static string GetParamValue(List<SearchParameters> queryParams, string name)
+        {
+            SearchParameters param = queryParams == null ? null
+                : queryParams.FirstOrDefault(p => p != null && string.Equals(p.param, name, StringComparison.OrdinalIgnoreCase));
             return param == null ? null : param.value;
+        }
+
+        public static bool IsParamPresent(this List<SearchParameters> queryParams, string name)
+        {
+            return GetParamValue(queryParams, name) != null;
+        }
+
+        public static bool GetParamBoolValue(this List<SearchParameters> queryParams, string name)
+        {
+            bool value;
+            return bool.TryParse(GetParamValue(queryParams, name), out value) && value;
+        }
+
+        /// <summary>Whether a collection (core) is named on any of the servers.</summary>
+        public static bool HasCollectionName(this List<CIServer> servers)
+        {
+            return servers.Any(s => s != null && s.collections != null && s.collections.Any(c => !string.IsNullOrEmpty(c)));
+        }
+
+        /// <summary>Adds the items unless there are none (null).</summary>
+        public static void AddSafeRange<T>(this List<T> list, IEnumerable<T> items)
+        {
+            if (items != null)
+                list.AddRange(items);
         }
 
         /// <summary>The mode the request names in its COMPLIANCE_SEARCH_MODE parameter (a number or a name), else Source.</summary>
@@ -101,7 +130,7 @@ namespace DM2WebLib.CustomGen
         }
 
         /// <summary>One response of the responses per subclient: all their job ids and errors.</summary>
-        public static CVIndexOperationResp CombineResponse(ConcurrentDictionary<string, CVIndexOperationResp> responses)
+        public static CVIndexOperationResp CombineResponse(this ConcurrentDictionary<string, CVIndexOperationResp> responses)
         {
             CVIndexOperationResp combined = new CVIndexOperationResp { jobIds = new List<long>(), errList = new List<Error>() };
             foreach (CVIndexOperationResp response in responses.Values.Where(r => r != null))
@@ -114,7 +143,7 @@ namespace DM2WebLib.CustomGen
             return combined;
         }
 
-        public static void Log(Exception e, string source)
+        public static void Log(this Exception e, string source)
         {
             LogUtil.getLogger().logException(source, e);
         }

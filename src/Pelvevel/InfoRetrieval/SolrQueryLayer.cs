@@ -157,14 +157,15 @@ namespace Pelvevel.InfoRetrieval
             return op == QueryOperator.NOT || op == QueryOperator.AND_NOT ? BuildQuery(term, QueryOperator.NOT) : term;
         }
 
-        public string BuildQuery(string field, IEnumerable<string> values, QueryOperator op = QueryOperator.OR, bool isLiteral = true, bool isExact = false)
+        public string BuildQuery(string field, IEnumerable<string> values, QueryOperator op = QueryOperator.OR, bool isLiteral = true, bool isExact = false, bool addParanthesis = true)
         {
             List<string> list = (values ?? Enumerable.Empty<string>()).Select(v => FormatValue(v, isLiteral, isExact)).ToList();
             if (list.Count == 0)
             {
                 return String.Empty;
             }
-            string term = field + ":(" + String.Join(op == QueryOperator.AND ? " AND " : " OR ", list) + ")";
+            string join = op == QueryOperator.AND ? " AND " : " OR ";
+            string term = addParanthesis ? field + ":(" + String.Join(join, list) + ")" : String.Join(join, list.Select(v => field + ":" + v));
             return op == QueryOperator.NOT || op == QueryOperator.AND_NOT ? BuildQuery(term, QueryOperator.NOT) : term;
         }
 
@@ -173,14 +174,15 @@ namespace Pelvevel.InfoRetrieval
             return String.Format("{0}:[{1} TO {2}]", field, RangeBound(from, isLiteral), RangeBound(to, isLiteral));
         }
 
-        public string BuildLocationQuery(string field, string latitude, string longitude, int radius)
+        public string BuildLocationQuery(string field, string latitude, string longitude, int radius, bool isGeoFilter)
         {
-            return String.Format("{{!geofilt sfield={0} pt={1},{2} d={3}}}", field, latitude, longitude, radius);
+            return String.Format("{{!{0} sfield={1} pt={2},{3} d={4}}}", isGeoFilter ? "geofilt" : "bbox", field, latitude, longitude, radius);
         }
 
-        public string BuildLocationRangeQuery(string field, string latitude, string longitude, string distance)
+        /// <summary>Points inside the box from the lower-left corner to the upper-right one.</summary>
+        public string BuildLocationRangeQuery(string field, string lowerLatitude, string lowerLongitude, string upperLatitude, string upperLongitude)
         {
-            return String.Format("{{!bbox sfield={0} pt={1},{2} d={3}}}", field, latitude, longitude, distance);
+            return String.Format("{0}:[{1},{2} TO {3},{4}]", field, lowerLatitude, lowerLongitude, upperLatitude, upperLongitude);
         }
 
         public string BuildQueryPrefix(string parser, List<string> names, List<string> values)
@@ -209,12 +211,14 @@ namespace Pelvevel.InfoRetrieval
         /// <summary>
         /// Later queries are sent as graph queries, e.g. to reach the children of what they match.
         /// </summary>
-        public void AddGraphQueryParameter(string from, string to, string query = null, bool returnRoot = true)
+        public void AddGraphQueryParameter(string from, string to, string query = null, bool returnRoot = true, int maxDepth = -1, string traversalFilter = null, bool isFilterEscaped = false)
         {
-            graphPrefix = String.Format("{{!graph from={0} to={1} returnRoot={2}}}", from, to, returnRoot.ToString().ToLower());
+            // An escaped traversal filter is quoted without escaping it again.
+            string filter = String.IsNullOrEmpty(traversalFilter) ? String.Empty : " traversalFilter=" + (isFilterEscaped ? "\"" + traversalFilter + "\"" : Quote(traversalFilter));
+            graphPrefix = String.Format("{{!graph from={0} to={1} returnRoot={2} maxDepth={3}{4}}}", from, to, returnRoot.ToString().ToLower(), maxDepth, filter);
             if (!String.IsNullOrEmpty(query))
             {
-                filters.Add(BuildGraphQueryParameter(from, to, query, returnRoot));
+                filters.Add(graphPrefix + query);
             }
         }
 
@@ -230,9 +234,14 @@ namespace Pelvevel.InfoRetrieval
 
         public void BuildQueryFilter(string filter)
         {
+            BuildQueryFilter(filter, String.Empty);
+        }
+
+        public void BuildQueryFilter(string filter, string localParams)
+        {
             if (!String.IsNullOrWhiteSpace(filter))
             {
-                filters.Add(filter);
+                filters.Add(localParams + filter);
             }
         }
 
@@ -454,7 +463,7 @@ namespace Pelvevel.InfoRetrieval
 
         /// <summary>
         /// The rest of a streamed search is read by a reader cached under StreamResultsId_{id}, the
-        /// id the answer carries; batches are STREAM_ITEMS_PER_BATCH long, else a page.
+        /// id the answer carries; batches are STREAM_ITEMS_PER_BATCH long, else MaxDocumentsPerResponse.
         /// </summary>
         private void StartStream(CVSearchResp response, string query, ulong rows, ulong offset)
         {
@@ -466,7 +475,7 @@ namespace Pelvevel.InfoRetrieval
             SolrQueryLayer streamLayer = new SolrQueryLayer(this, ExportType.Paging);
             streamLayer.ExtendedSearchParameters.Remove(Constants.ExtendedParams.streamResults.ToString());
             ulong read = (ulong)(response.searchResult?.resultItem?.Count ?? 0);
-            CvSearchResponseStreamReader reader = new CvSearchResponseStreamReader(streamLayer, query, batch > 0 ? batch : rows, offset + read, response.proccessingInfo.totalHits);
+            CvSearchResponseStreamReader reader = new CvSearchResponseStreamReader(streamLayer, query, batch > 0 ? batch : (ulong)ConfigParams.StreamReader.MaxDocumentsPerResponse, offset + read, response.proccessingInfo.totalHits);
             response.streamResultsId = Guid.NewGuid().ToString("N");
             string key = "StreamResultsId_" + response.streamResultsId;
             CacheImpl.Add(key, reader, CacheImpl.CacheEntity.CvSearchResponseStreamReader);
@@ -541,6 +550,11 @@ namespace Pelvevel.InfoRetrieval
                 {
                 }
             }
+        }
+
+        public CVSearchResp InsertDocuments(string insertString, List<KeyValuePair<string, string>> parameters, int retries)
+        {
+            return InsertDocuments(insertString, parameters.Select((p, i) => new KeyValuePair<string, string>(p.Key + "#" + i, p.Value)).ToDictionary(p => p.Key, p => p.Value), retries);
         }
 
         public CVSearchResp InsertDocuments(string insertString, bool commit, bool overwrite, int retries)
@@ -993,18 +1007,18 @@ namespace Pelvevel.InfoRetrieval
                         string text = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
                         if (!response.IsSuccessStatusCode)
                         {
-                            throw new SearchServerException(String.Format("The index server answered {0} for [{1}]: {2}", (int)response.StatusCode, url, text));
+                            throw new SearchServerException(String.Format("The index server answered {0} for [{1}]: {2}", (int)response.StatusCode, url, text), null, url);
                         }
                         return text;
                     }
                 }
                 catch (OperationCanceledException e)
                 {
-                    throw new SearchServerTimeoutException(String.Format("The index server did not answer [{0}] within {1} ms.", url, QueryTimeoutInMS), e);
+                    throw new SearchServerTimeoutException(String.Format("The index server did not answer [{0}] within {1} ms.", url, QueryTimeoutInMS), e, url);
                 }
                 catch (HttpRequestException e)
                 {
-                    throw new SearchServerException(String.Format("The index server at [{0}] cannot be reached: {1}", url, e.Message), e);
+                    throw new SearchServerException(String.Format("The index server at [{0}] cannot be reached: {1}", url, e.Message), e, url);
                 }
             }
         }
