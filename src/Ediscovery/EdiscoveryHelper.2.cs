@@ -512,11 +512,11 @@ namespace com.pelvevel.biz.Ediscovery
                         // Other provider types keep the fields they already have.
                         if (dataProvider is EDiscoveryClientsDataProvider)
                         {
-                            dataProvider.CVSchemaFields = EdiscoveryHelper.GetClientFields();
+                            dataProvider.CVSchemaFields = GetClientFields();
                         }
                         else if (dataProvider is EDiscoveryUsersDataProvider)
                         {
-                            dataProvider.CVSchemaFields = EdiscoveryHelper.GetUsersFields();
+                            dataProvider.CVSchemaFields = GetUsersFields();
                         }
                         new SqlDataPipeline()
                         {

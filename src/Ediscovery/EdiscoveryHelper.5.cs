@@ -2,6 +2,7 @@ using AppMsg;
 using ApiMsg;
 using com.pelvevel.biz.http;
 using com.pelvevel.biz.sea;
+using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 using CvEntitiesMsg;
 using DM2ContentIndexingMsg;
 using DM2WebDB.sea;

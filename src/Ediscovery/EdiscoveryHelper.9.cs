@@ -24,6 +24,7 @@ using CVExceptionMessageTracking;
 using CvBizAppUtilities;
 using Newtonsoft.Json;
 using com.pelvevel.biz.sea;
+using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 using System.Web;
 
 #endregion

@@ -27,16 +27,6 @@ namespace com.pelvevel.biz.Ediscovery
     {
         #region Inner classes
 
-        private partial class jt
-        {
-            internal void AddInput(WorkflowInput nodename, string text)
-            {
-                XmlElement node = this.doc.CreateElement(nodename.ToString());
-                this.inputNode.AppendChild(node);
-                node.AppendChild(this.doc.CreateTextNode(text));
-            }
-        }
-
         private struct WorkflowInputContext
         {
             public bool isBulkOperation;
@@ -408,7 +398,7 @@ namespace com.pelvevel.biz.Ediscovery
                     {
                         filters.ForEach(delegate(string v)
                         {
-                            retList.Add(TaskManager.aen(v));
+                            retList.Add(TaskManager.RemoveLocalParams(v));
                             return;
                         });
                     }
@@ -468,7 +458,7 @@ namespace com.pelvevel.biz.Ediscovery
                 {
                     if (name == "fq")
                     {
-                        this.retList.Add(TaskManager.aen(value));
+                        this.retList.Add(TaskManager.RemoveLocalParams(value));
                         return;
                     }
                     if (name == "q")
@@ -485,7 +475,7 @@ namespace com.pelvevel.biz.Ediscovery
 
             internal void AddFilter(string v)
             {
-                this.retList.Add(TaskManager.aen(v));
+                this.retList.Add(TaskManager.RemoveLocalParams(v));
             }
         }
         #endregion

@@ -1,6 +1,7 @@
 using AppMsg;
 using com.pelvevel.biz.container;
 using com.pelvevel.biz.sea;
+using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 using CvEntitiesMsg;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;

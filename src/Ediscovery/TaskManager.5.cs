@@ -648,11 +648,11 @@ namespace com.pelvevel.biz.Ediscovery
             XmlElement inputNode = doc.CreateElement(WorkflowInput.inputs.ToString());
             doc.AppendChild(inputNode);
 
-            XmlElement typeNode = doc.CreateElement(WorkflowInput.INP_OPERATION_TYPE);
+            XmlElement typeNode = doc.CreateElement(WorkflowInput.INP_OPERATION_TYPE.ToString());
             typeNode.InnerText = taskType;
             inputNode.AppendChild(typeNode);
 
-            XmlElement taskIdNode = doc.CreateElement(WorkflowInput.INP_TASK_ID);
+            XmlElement taskIdNode = doc.CreateElement(WorkflowInput.INP_TASK_ID.ToString());
             taskIdNode.InnerText = string.Format("{0}", taskId);
             inputNode.AppendChild(taskIdNode);
 
@@ -669,7 +669,7 @@ namespace com.pelvevel.biz.Ediscovery
                         SecurityAPI.SecurityResp resp = Utility.ReadSecurityRespXml(sDoc);
                         if (resp != null && resp.users != null && resp.users.Count > 0 && !string.IsNullOrWhiteSpace(resp.users[0].userGUID))
                         {
-                            XmlElement item = doc.CreateElement(WorkflowInput.INP_APPROVER_USERS);
+                            XmlElement item = doc.CreateElement(WorkflowInput.INP_APPROVER_USERS.ToString());
                             item.InnerText = resp.users[0].userGUID;
                             inputNode.AppendChild(item);
                         }
@@ -678,7 +678,7 @@ namespace com.pelvevel.biz.Ediscovery
             });
             // The custodian email goes into the notify element, so notification goes to the
             // custodian rather than the approvers.
-            XmlElement teamAdmin = doc.CreateElement(WorkflowInput.INP_NOTIFY_USERS);
+            XmlElement teamAdmin = doc.CreateElement(WorkflowInput.INP_NOTIFY_USERS.ToString());
             teamAdmin.InnerText = custodianUserEmail;
             inputNode.AppendChild(teamAdmin);
 

@@ -18,6 +18,7 @@ using System.Threading.Tasks;
 using WebReportMsgCM;
 using static XmlManagedMsg.CommonConstants;
 using com.pelvevel.biz.sea;
+using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 using static com.pelvevel.biz.sea.DCubeSearch;
 using System.IO;
 using static com.pelvevel.biz.sea.SEACommonUtils;

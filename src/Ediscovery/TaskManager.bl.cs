@@ -1,5 +1,4 @@
 using AppMsg;
-using AppMsgCore;
 using CvEntitiesMsg;
 using CVXmlConsole;
 using DM2ContentIndexingDataContract;
