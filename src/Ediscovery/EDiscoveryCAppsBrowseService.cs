@@ -56,6 +56,11 @@ namespace com.pelvevel.biz.Ediscovery
             return resp;
         }
 
+        protected override EDiscoveryBrowseResp BrowseUNC()
+        {
+            throw new NotSupportedException("UNC browse is not supported for cloud apps");
+        }
+
         protected override EDiscoveryBrowseResp BrowseLocal()
         {
             if (browseReq.browseItem.clientID <= 0)

@@ -178,6 +178,27 @@ namespace com.pelvevel.biz.Ediscovery
             };
         }
 
+        // The browse runs through BrowseCloudStorageClient, never through a backup set content browse.
+        protected override bool IsSubContentBrowse()
+        {
+            throw new System.NotSupportedException("Backup set content browse is not supported for cloud storage");
+        }
+
+        protected override BrowseRequest BuildBrowseRequest(bool isSubContentBrowse)
+        {
+            throw new System.NotSupportedException("Backup set content browse is not supported for cloud storage");
+        }
+
+        protected override bool CheckValidResponse(BrowseResponseList responseList)
+        {
+            throw new System.NotSupportedException("Backup set content browse is not supported for cloud storage");
+        }
+
+        protected override void BuildBrowseResp(BrowseResponseList responseList)
+        {
+            throw new System.NotSupportedException("Backup set content browse is not supported for cloud storage");
+        }
+
         /// <summary>
         /// Overwrites fsLocal and appsSet on resp with this service's browse result and instance.
         /// </summary>

@@ -200,7 +200,7 @@ namespace com.pelvevel.biz.container
                     }
                 }
 
-                string containerGuuidList = containerGuids.GetStringFromList(delimiter);
+                string containerGuuidList = utils.GetStringFromList(containerGuids, delimiter);
                 GlobalInitializer.getLogger().DebugLvl(methodName, 5, "The List of Containers :[{0}]", containerGuuidList);
 
                 return containerGuuidList;
@@ -229,7 +229,7 @@ namespace com.pelvevel.biz.container
                     }
                 }
 
-                string tagGuuidList = tagGuids.GetStringFromList(Constants.SEMICOLON_SEPARATOR);
+                string tagGuuidList = utils.GetStringFromList(tagGuids, Constants.SEMICOLON_SEPARATOR);
                 GlobalInitializer.getLogger().DebugLvl(methodName, 5, "The List of Tags :[{0}]", tagGuuidList);
 
                 return tagGuuidList;

@@ -794,6 +794,21 @@ namespace com.pelvevel.biz.restore
 
     public class DownloadException : System.Exception
     {
+        // 1 is DownloadErrorCode.NO_DOWNLOAD_PERMISSION and 2 is Error.ERROR_INVALID_INPUT.
+        public enum DownloadError : uint
+        {
+            SUCCESSFUL = 0,
+            CS_ERROR_INVALID_INPUT = 2,
+            GENERIC_ERROR,
+            WEBAUTH_EMPTY_REQ,
+            WEBAUTH_EMPTY_REQ_PARAM,
+            CS_ERROR_INVALID_INFO,
+            CS_ERR_RECALL_FAILED_TO_RECALL_ANY_ITEMS,
+            CS_ERR_RECALL_INVALID_DATA_SRC,
+            GET_SERVICE_SUBSTORE_INFO_FAIL,
+            CS_ERROR_INVALID_IDATA_ITEM_CANNOT_RESTORE_SPECIFIC_ITEM
+        }
+
         public uint ErrorCode
         {
             get { return this.downloadErrCode; }

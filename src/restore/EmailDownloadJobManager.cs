@@ -100,7 +100,37 @@ namespace com.pelvevel.biz.restore
                 _logger.DebugLvl($"{nameof(EmailDownloadJobManager)}:{nameof(this.LauchJob)}", 10, $"Create task request: [" + xmlRequest + "]");
             }
             // Submitted as the requesting user, so the task's permissions follow userId.
-            return CreateTaskHelper(userId, 0, xmlRequest);
+            return DataSourceJobManager.CreateTaskHelper(userId, 0, xmlRequest);
+        }
+
+        protected override List<int> GetSubClientIdsList()
+        {
+            return SubclientIds;
+        }
+
+        protected override List<JobManagerDataContract.EJobType> GetJobTypes()
+        {
+            throw new NotSupportedException("A download restore lists no crawl jobs or datasource properties");
+        }
+
+        protected override List<int> GetJobIds(JobManagerDataContract.JobListCategory category)
+        {
+            throw new NotSupportedException("A download restore lists no crawl jobs or datasource properties");
+        }
+
+        protected override CvEntitiesDataContract.GenericEntity GetGenericEntity()
+        {
+            throw new NotSupportedException("A download restore lists no crawl jobs or datasource properties");
+        }
+
+        protected override int GetEntityId()
+        {
+            throw new NotSupportedException("A download restore lists no crawl jobs or datasource properties");
+        }
+
+        protected override List<string> GetPropNames()
+        {
+            throw new NotSupportedException("A download restore lists no crawl jobs or datasource properties");
         }
 
         protected override CreateTaskReq FormCIJobTaskRequest()

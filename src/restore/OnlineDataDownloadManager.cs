@@ -339,7 +339,7 @@ namespace com.pelvevel.biz.restore
 
                 //Step 2: Group by DatasourceId
                 Dictionary<int, DownloadInfo> reqItemList = (request.listOfItems.resultItem.GroupBy(t => t.dataSourceId)
-                    .Select(g => new DownloadInfo(g.Key, g.ToList()))).ToDictionary(g => g.Key);
+                    .Select(g => new DownloadInfo(g.Key, g.ToList()))).ToDictionary(g => g.dataSourceId);
 
                 //Step 3: Check file existence
                 string formatReport = string.Empty;
@@ -462,7 +462,7 @@ namespace com.pelvevel.biz.restore
             {
                 //Step 1: Group by DatasourceId
                 Dictionary<int, DownloadInfo> reqItemList = (listOfItems.resultItem.GroupBy(t => t.dataSourceId)
-                    .Select(g => new DownloadInfo(g.Key, g.ToList()))).ToDictionary(g => g.Key);
+                    .Select(g => new DownloadInfo(g.Key, g.ToList()))).ToDictionary(g => g.dataSourceId);
 
                 //Step 2: Check file existence
                 string formatReport = string.Empty;

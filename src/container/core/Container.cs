@@ -209,6 +209,11 @@ namespace com.pelvevel.biz.container.core
 
         public abstract GetContainerItemResp GetItems(GetContainerItemReq containerReq);
 
+        public virtual CVSearchResp GetItems(CVSearchReq request)
+        {
+            return null;
+        }
+
         public abstract GenericResp UpdateItem(ContainerItemOpearationReq updateItemReq);
 
         public abstract GenericResp DeleteContainerItems(ContainerDeleteRequest deletionReq);
