@@ -14,6 +14,7 @@ using com.pelvevel.biz.common;
 using System.Linq;
 using System.Threading.Tasks;
 using System.Collections.Concurrent;
+using System.Data;
 using NameValueMap = DM2ContentIndexingMsg.NameValueMap;
 using NameValueMaps = DM2ContentIndexingMsg.NameValueMaps;
 

@@ -235,7 +235,7 @@ namespace com.pelvevel.biz.Ediscovery
                     WebReportMsg.CommcellProfileReq profileReq = new WebReportMsg.CommcellProfileReq
                     {
                         entity = WebReportMsg.ProfileEntity.TASK,
-                        operation = OperationType.UPDATE,
+                        operation = CommonMsg.OperationType.UPDATE,
                         tasks = new List<WebReportMsg.CommcellProfileTask>
                         {
                             new WebReportMsg.CommcellProfileTask
