@@ -10,8 +10,6 @@ using CvXmlMessageAPI.IndexingJobTask;
 using DM2ContentIndexingMsg;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.sea;
-using static com.pelvevel.biz.Ediscovery.Constants;
-using com.pelvevel.biz.Utils;
 using com.pelvevel.biz.Interfaces;
 using com.pelvevel.biz.Dao;
 
