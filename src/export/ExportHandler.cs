@@ -70,7 +70,8 @@ namespace com.pelvevel.biz.export
         private string containerOrDownloadId;
         private string userId;
         private DM2ContentIndexingDataContract.DM2EntityType entity;
-        private int count, numPage, currentPage;
+        private long count;
+        private int numPage, currentPage;
         private PagingData pagingData;
         private IdmContainerItem containerItem;
         private IdmDownLoad idmDownLoad;
