@@ -27,19 +27,9 @@ namespace com.pelvevel.biz.Ediscovery
     public partial class TaskManager
     {
         #region Inner classes
-
-        private partial class jt
-        {
             public XmlDocument doc;
             public XmlElement inputNode;
 
-            internal void AddInput(WorkflowInput nodename, string text)
-            {
-                XmlElement node = this.doc.CreateElement(nodename.ToString());
-                this.inputNode.AppendChild(node);
-                node.AppendChild(this.doc.CreateTextNode(text));
-            }
-        }
 
         private struct WorkflowInputContext
         {
@@ -249,7 +239,7 @@ namespace com.pelvevel.biz.Ediscovery
                     WebReportMsg.CommcellProfileReq profileReq = new WebReportMsg.CommcellProfileReq
                     {
                         entity = WebReportMsg.ProfileEntity.TASK,
-                        operation = OperationType.UPDATE,
+                        operation = CommonMsg.OperationType.UPDATE,
                         tasks = new List<WebReportMsg.CommcellProfileTask>
                         {
                             new WebReportMsg.CommcellProfileTask
