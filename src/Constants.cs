@@ -305,6 +305,17 @@ public class Constants
 	public static string CI_STATE_SUCCESS_EDGE = "1";
 	public static string CI_STATE_SUCCESS_EXCHANGE = "1";
 	public static string CI_STATE_SKIPPED_FS = "17";
+	public const string COLUMN_APPID = "APPID";
+	public const string COLUMN_IS_VISIBLE = "IS_VISIBLE";
+	public const string COLUMN_DATA_TYPE = "DATA_TYPE";
+	public const string COLUMN_CISTATE = "CISTATE";
+	public const string COLUMN_CI_STATUS = "CI_STATUS";
+	public const string COLUMN_BODY = "BODY";
+	public const string COLUMN_DATE_DELETED = "DATE_DELETED";
+	public const string COLUMN_EMAIL_RECEIVED_TIME = "EMAIL_RECEIVED_TIME";
+	public const string COLUMN_EXCH_EXPIRED_TIME = "EXCH_EXPIRED_TIME";
+	public const string EX_IDX_RETENTION_DAYS = "IDX_RETENTION_DAYS";
+	public const string EX_IDX_MAILBOX_GUID = "IDX_RETENTION_GUID";
 	public static string ENABLE_EMAIL_END_USER_ERASE = "EnableEndUserErase";
 	public static string ENABLE_FILE_END_USER_ERASE = "EnableFSEndUserErase";
 	/// <summary>

@@ -6,7 +6,6 @@ using Newtonsoft.Json.Linq;
 using Newtonsoft.Json;
 using DM2ContentIndexingMsg;
 using System.Threading.Tasks;
-using DM2WebDB = CVDM2WebDB;
 using CvEntityMgrMsg = CvEntitiesMsg;
 
 namespace com.pelvevel.biz.sea

@@ -661,7 +661,7 @@ namespace com.pelvevel.biz.sea
                     // datasourceId is already empty and we need to create collection together with
                     // its datasource information. This is the case happening in new UI where both
                     // collection and datasource is created togethe.r
-                    CollectionsResp coreResp = null;
+                    GetCollectionsResp coreResp = null;
 
                     // Only the cloud path gets collectionInternalReq. The server path creates the
                     // collection without it.

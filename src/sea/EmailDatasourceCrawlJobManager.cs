@@ -227,5 +227,10 @@ namespace com.pelvevel.biz.sea
             // Entity id is the client owning the subclient chosen at construction.
             return (new dmClient()).GetClientIdBySubclient(subclientId, true);
         }
+
+        protected override List<string> GetPropNames()
+        {
+            return new List<string>() { "subclientid", "backedupsubclientids", "additionalinfo" };
+        }
     }
 }

@@ -175,7 +175,7 @@ namespace com.pelvevel.biz.sea
                             {
                                 contentIndexingOption = new ContentIndexingOption()
                                 {
-                                    idaType = DataType.DBA_BACKUP_DATA,
+                                    idaType = TMMsgMsg.DataType.DBA_BACKUP_DATA,
                                     onlineCrawlJob = true,
                                     crawlType = CrawlType.CRAWL_JOB,
                                     indexServer = new ClientEntity() { clientId = indexServerId},
@@ -215,6 +215,14 @@ namespace com.pelvevel.biz.sea
         }
 
         protected override List<int> GetJobIds(JobListCategory category)
+        {
+            return null;
+        }
+
+        /// <summary>
+        /// The import is tracked by its source client; subclasses that import per subclient give the ids.
+        /// </summary>
+        protected override List<int> GetSubClientIdsList()
         {
             return null;
         }
