@@ -92,7 +92,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.sea
                             {
                                 itemListCount += DataBatchSize;
 
-                                if (sqlDataProvider.DataProviderType == DataProviderType.Agent)
+                                if (sqlDataProvider.DataProviderType == DataProviderTypeEnum.DownloadCenter)
                                 {
                                     // The last-post flag is read at the time of posting, so a full
                                     // batch only counts as last if the producer has already
@@ -118,7 +118,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.sea
                         if (sqlDataProvider.sqlDataRowQueue.IsCompleted == true && dataList.Count() > 0)
                         {
                             itemListCount += dataList.Count();
-                            if (sqlDataProvider.DataProviderType == DataProviderType.Agent)
+                            if (sqlDataProvider.DataProviderType == DataProviderTypeEnum.DownloadCenter)
                             {
                                 success &= sqlDataProvider.POSTDataString(
                                     JsonConvert.SerializeObject(dataList),
