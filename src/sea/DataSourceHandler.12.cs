@@ -13,7 +13,6 @@ using DM2WebDB;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SmartThreadPoolNetCore;
-using SpecialStoragesMsg;
 using ServerCommonDef;
 using DM2WebLib.Utils;
 using QAPI.Constants;

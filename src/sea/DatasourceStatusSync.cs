@@ -10,6 +10,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
+using com.pelvevel.biz.CentralIndex;
 
 namespace com.pelvevel.biz.sea
 {

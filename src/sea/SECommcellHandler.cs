@@ -9,6 +9,7 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Threading.Tasks;
+using com.pelvevel.biz.com.pelvevel.biz.CentralIndex;
 
 namespace com.pelvevel.biz.sea
 {

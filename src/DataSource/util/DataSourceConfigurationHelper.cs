@@ -17,7 +17,6 @@ using System.Linq;
 using System.Xml;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using com.pelvevel.biz.Async;
-using static com.pelvevel.biz.common.utils.CommonUtils;
 using System.Collections.Concurrent;
 using CVIMCommon;
 using com.pelvevel.biz.reportingApis;
@@ -395,7 +394,7 @@ namespace com.pelvevel.biz.DataSource.util
 
         public void GetDataCubleClientInterface(string clientType)
         {
-            iDatCubeClient = DataCubeClientFactory.createAndReturnObj(clientType);
+            iDatCubeClient = com.pelvevel.biz.sea.DataCubeClientFactory.createAndReturnObj(clientType);
         }
         public void PostProcessDatasource(int userId, int datasourceId, SEDSType dsType, bool createMode, ref GetCollectionsResp collectionInformation)
         {
