@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Data;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingDataContract;

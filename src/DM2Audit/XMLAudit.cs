@@ -77,7 +77,7 @@ namespace com.pelvevel.biz.DM2Audit
                  };
 
                 //call auditing interface
-                SendAuditRequest((int)Audit.Constants.AuditOperations.AUD_DM2_DELETE_OP, userId, 0, null, indexOpRequest, parameters);
+                SendAuditRequest((int)DM2Audit.Constants.AuditOperations.AUD_DM2_DELETE_OP, userId, 0, null, indexOpRequest, parameters);
             }
             catch (Exception ex)
             {
@@ -113,7 +113,7 @@ namespace com.pelvevel.biz.DM2Audit
                 }
 
                 //call auditing interface
-                SendAuditRequest((int)Audit.Constants.AuditOperations.AUD_DM2_COMPLIANCE_SEARCH_OP, userId, 0, null, searchReq, null);
+                SendAuditRequest((int)DM2Audit.Constants.AuditOperations.AUD_DM2_COMPLIANCE_SEARCH_OP, userId, 0, null, searchReq, null);
             }
             catch (Exception ex)
             {
@@ -191,19 +191,19 @@ namespace com.pelvevel.biz.DM2Audit
             {
                 case IdaMsg.CMDefinitionOpType.CMS_CR:   //create a case
                     {
-                        caseOp = (int)Audit.Constants.AuditOperations.AUD_DM2_CASE_CREATE;
+                        caseOp = (int)DM2Audit.Constants.AuditOperations.AUD_DM2_CASE_CREATE;
                     }
                     break;
 
                 case IdaMsg.CMDefinitionOpType.CMS_MODN:    //modify existing case
                     {
-                        caseOp = (int)Audit.Constants.AuditOperations.AUD_DM2_CASE_MODIFY;
+                        caseOp = (int)DM2Audit.Constants.AuditOperations.AUD_DM2_CASE_MODIFY;
                     }
                     break;
 
                 case IdaMsg.CMDefinitionOpType.CMS_DEL:     //delete existing case
                     {
-                        caseOp = (int)Audit.Constants.AuditOperations.AUD_DM2_CASE_DELETE;
+                        caseOp = (int)DM2Audit.Constants.AuditOperations.AUD_DM2_CASE_DELETE;
                     }
                     break;
                 default:

@@ -26,6 +26,11 @@ namespace com.pelvevel.biz.sea
     /// </summary>
     public class SearchHandler : HttpBaseModule
     {
+        public static class HandlerParams
+        {
+            public enum DefaultParameters { q, wt, fl }
+        }
+
         /// <summary>
         /// This method will fetch the search views associated for a datasource
         /// </summary>
