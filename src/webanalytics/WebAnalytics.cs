@@ -17,7 +17,6 @@ using IndexingAndQueryMsg;
 
 using AppMsg;
 using GenericResp = AppMsg.GenericResp;
-using NameValueMap = AppMsg.NameValueMap;
 using ICSharpCode.SharpZipLib.Zip;
 using com.pelvevel.biz.legacy;
 using pelvevel.utils;
