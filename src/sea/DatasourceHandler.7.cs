@@ -317,7 +317,7 @@ namespace com.pelvevel.biz.sea
             if (jobId != 0)
             {
               isResume = true;
-              DataSourceJobManager.PerformJobOperation(userId, jobId, JobOperation.RESUME);
+              DataSourceJobManager.PerformJobOperation(userId, jobId, JobManagerDataContract.JobOperation.RESUME);
               LogUtil.getLogger().DebugLvl(methodName, (int)level.DEBUG_L3, "Successfully resumed jobId [{0}] for datasourceId {1} ",
                 jobId, info.dataSourceId);
             }
@@ -554,11 +554,11 @@ namespace com.pelvevel.biz.sea
       private int StopJMJob(int userId, int datasourceId, int jobId = 0, string jobOp = null)
       {
         string methodName = "DataSourceHandler:StopJMJob";
-        JobOperation operationToPerform = JobOperation.STOP;
+        JobManagerDataContract.JobOperation operationToPerform = JobManagerDataContract.JobOperation.STOP;
         // An unknown or empty jobOp falls back to STOP rather than failing.
         if (string.IsNullOrEmpty(jobOp) || !Enum.TryParse(jobOp, out operationToPerform))
         {
-          operationToPerform = JobOperation.STOP; //Explicitly set default to Stop if SEDS failed to send us correct job status
+          operationToPerform = JobManagerDataContract.JobOperation.STOP; //Explicitly set default to Stop if SEDS failed to send us correct job status
         }
         
         //1. in case if jobid was not provided, verify if there are any currently active jobs & perform the operation specified
