@@ -5,7 +5,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Web;
 using com.pelvevel.biz.common.interfaces;
-using com.pelvevel.biz.common.utils;
+using static com.pelvevel.biz.common.utils;
 using com.pelvevel.biz.legacy;
 using CommonMsg;
 using CvDM2UserBusiness.Util;

@@ -228,7 +228,7 @@ namespace com.pelvevel.biz.indexing.schema
         /// Chooses ADD, UPDATE or DELETE by checking whether a component with that name already
         /// exists for its kind.
         /// </summary>
-        protected ComponentRequestWrapper GetComponentRequestObject(BaseComponentObject componentObj, ConfigComponentName configComponent = ConfigComponentName.INIT_PARAMS, bool isDelete = false, int status = 1)
+        protected ComponentRequestWrapper GetComponentRequestObject(BaseComponentObject componentObj, ConfigComponentName configComponent = ConfigComponentName.INIT_PARAMS, bool isDelete = false, uint status = 1)
         {
             ComponentRequestWrapper componentRequest = new ComponentRequestWrapper
             {
