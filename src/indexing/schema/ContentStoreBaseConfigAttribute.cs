@@ -234,7 +234,7 @@ namespace com.pelvevel.biz.indexing.schema
             {
                 configComponent = configComponent,
                 componentInfo = componentObj,
-                status = status
+                status = (int)status
             };
 
             // Kinds that have no case here always count as not existing, so they become ADD, or
