@@ -233,7 +233,7 @@ namespace com.pelvevel.biz.sea
                                     onlineCrawlJob = true,
                                     reanalyze = !incremental,
                                     fileAnalytics = false,
-                                    idaType = DataType.FILESYSTEM,
+                                    idaType = TMMsgMsg.DataType.FILESYSTEM,
                                     subClientBasedAnalytics = subClientBasedAnalytics,
                                     indexServer = new  ClientEntity()
                                     {
