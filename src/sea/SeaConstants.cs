@@ -99,7 +99,10 @@ namespace com.pelvevel.biz.sea
             url,
             domain,
             id,
-            customNewId
+            customNewId,
+            data_source,
+            datablendingtemplateconfig,
+            lookupparams
         }
         public struct ContentType
         {
@@ -213,7 +216,12 @@ namespace com.pelvevel.biz.sea
             error,
             errorCode,
             errorMessage,
-            datasourceId
+            datasourceId,
+            crawltype,
+            sourcetype,
+            subsourcetype,
+            schemaversion,
+            multinodefederatedid
 
         }
 
