@@ -16,6 +16,10 @@ namespace com.pelvevel.biz.indexing.schema
     /// </summary>
     public abstract class ContentStoreBaseConfigAttribute : ContentStoreBaseInfo, IContentStoreConfigAttribute
     {
+        public const string NFS_IDX_LATEST_PREFIX = RoleConstants.CollectionNameConst.NFSINDEX_LATEST;
+        public const string NFS_IDX_VERSION_PREFIX = RoleConstants.CollectionNameConst.NFSINDEX_VERSION;
+        public const string NFS_IDX_EXTENT_PREFIX = RoleConstants.CollectionNameConst.NFSINDEX_EXTENT;
+
         /// <summary>
         /// Snapshot of the collection's current configuration; every add/update/delete decision
         /// below is made against its maps.
