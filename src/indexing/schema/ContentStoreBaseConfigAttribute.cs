@@ -19,6 +19,25 @@ namespace com.pelvevel.biz.indexing.schema
         public const string NFS_IDX_LATEST_PREFIX = RoleConstants.CollectionNameConst.NFSINDEX_LATEST;
         public const string NFS_IDX_VERSION_PREFIX = RoleConstants.CollectionNameConst.NFSINDEX_VERSION;
         public const string NFS_IDX_EXTENT_PREFIX = RoleConstants.CollectionNameConst.NFSINDEX_EXTENT;
+        public const string PATH_SEPERATOR = "/";
+        public const string CLASS_PARAM_NAME = ConfigUtil.ParamNames.CLASS;
+        public const string PROCESSOR_PARAM_NAME = ConfigUtil.ParamNames.PROCESSOR;
+        public const string CVUPDATEHANDLER_PARAM_NAME = ConfigUtil.ParamNames.CVUPDATEHANDLER;
+        public const string EXCLUDE_FIELDS_NAME = ConfigUtil.ParamNames.EXCLUDEFIELDS;
+        public const string FETCHITEMS_PARAM_NAME = ConfigUtil.ParamNames.FETCHITEMS;
+        public const string SORTSTR_PARAM_NAME = ConfigUtil.ParamNames.SORTSTR;
+        public const string QUERYPARSER_PARAM_NAME = ConfigUtil.ParamNames.QUERYPARSER;
+
+        /// <summary>
+        /// Handler names without the leading PATH_SEPERATOR.
+        /// </summary>
+        public struct RequestHandlerNames
+        {
+            public const string ATOMICHANDLER = "atomic";
+            public const string CV_TRANSACTION = "transaction";
+            public const string RELOAD_CACHE = "reloadcache";
+            public const string POPULATE = "populate";
+        }
 
         /// <summary>
         /// Snapshot of the collection's current configuration; every add/update/delete decision
