@@ -9,7 +9,7 @@ using DM2WebLib;
 using DM2WebLib.Utils;
 using DM2WebLib.utils;
 using Newtonsoft.Json;
-using SolrCloudConfiguration;
+using static com.pelvevel.biz.cloud.SolrCloudConfiguration;
 using System;
 using System.Collections.Generic;
 using System.Linq;
