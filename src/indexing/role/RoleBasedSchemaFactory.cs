@@ -1,4 +1,5 @@
 using static DM2WebDB.dbIndexing;
+using EntityInfoByGroup = DM2WebDB.EntityInfoByGroup;
 
 using com.pelvevel.biz.sea.DCubeDataContract;
 
