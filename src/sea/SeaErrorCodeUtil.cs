@@ -18,6 +18,14 @@ namespace com.pelvevel.biz.sea
         /// Returned by the single-argument GetErrorCode when an engine number has no entry.
         /// </summary>
         public const int UNKNOWN_MATCH = -1;
+
+        /// <summary>
+        /// HTTP status the search engine reports in the httpCode field of its REST responses.
+        /// </summary>
+        public enum SeaResponseHttpStatusCodes
+        {
+            OK = 200
+        }
         /// <summary>
         /// Dictionary.Add throws on a duplicate key, and a throw here fails type initialization,
         /// making every later use of the class throw. Each engine number may appear once. Several
