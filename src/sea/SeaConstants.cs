@@ -103,6 +103,8 @@ namespace com.pelvevel.biz.sea
             lookupparams,
             datablendingtemplateconfig,
             data_source
+            data_source,
+            lookupparams
         }
         public struct ContentType
         {

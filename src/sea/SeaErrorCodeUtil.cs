@@ -29,6 +29,9 @@ namespace com.pelvevel.biz.sea
             OK = 200
         }
         /// <summary>
+        /// HTTP status the search engine reports in the httpCode field of its REST responses.
+        /// </summary>
+        /// <summary>
         /// Dictionary.Add throws on a duplicate key, and a throw here fails type initialization,
         /// making every later use of the class throw. Each engine number may appear once. Several
         /// engine numbers can map to the same server code, for example 4, 7 and 13 all map to 1001.

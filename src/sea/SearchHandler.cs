@@ -37,6 +37,7 @@ namespace com.pelvevel.biz.sea
             }
         }
 
+            public enum DefaultParameters { q, wt, fl }
         /// <summary>
         /// This method will fetch the search views associated for a datasource
         /// </summary>
