@@ -38,6 +38,7 @@ namespace com.pelvevel.biz.search
         private static readonly string idxCommCellNumber = "idx" + dmResultSet.Columns.Commcellnumber.ToString();
         private static EvDebugDM2Wrapper logger = GlobalInitializer.getLogger();
         public static readonly string PSEUDO_GUID_START = "caltano_";
+        public const string FN_CONTENTID = "CONTENTID";
 
         private static int IndexSyncInterval
         {
