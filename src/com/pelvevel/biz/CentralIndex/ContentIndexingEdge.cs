@@ -10,7 +10,6 @@ using NameValueMaps = AppMsg.NameValueMaps;
 using DM2ContentIndexingMsg;
 using DM2WebLib;
 using com.pelvevel.biz.search;
-using static Pelvevel.InfoRetrieval.Constants;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
 {
@@ -51,11 +50,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                 {
                     indexRequest.indexingOptions = SearchUtils.GetDefaultIndexingOption();
                 }
-                List<CIServer> servers = SearchImpl.GetCIServer(subclientId, indexRequest.cloudId, CIEngineRole.EdgeRole, indexRequest.indexingOptions.coreType);
-                if (servers == null || servers.Count == 0)
-                {
-                    throw new Exception($"No index server found for the subclient {subclientId}.");
-                }
+                List<CIServer> servers = SearchImpl.GetCIServer(subclientId, indexRequest.cloudId, SearchUtils.GetRoleName(subclientId), indexRequest.indexingOptions.coreType);
                 IndexLogger.Logger.DebugLvl(function, 2, indexRequest.jobId, "CIServer for the subclientid[{0}] is [{1}].", subclientId, servers[0].cIServerURL);
                 CloudLanguage = global::com.pelvevel.biz.indexing.util.IndexingUtil.GetCloudLanguageProp(servers[0].cloudID);
                 Criteria = CentralIndexSearchCriteria.Create(subclientId, servers);
