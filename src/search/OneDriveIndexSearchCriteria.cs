@@ -159,11 +159,11 @@ namespace com.pelvevel.biz.search
             // taken from the item properties. If items disagree, the last item processed wins.
             foreach (CVCentralIndexItem item in newItemsList)
             {
-                this.OneDriveIndexLogger.debug("OneDriveIndexSearchCriteria:UpdatePath", "Updating the item with object guid [{0}] with path [{1}]", new object[] { item.guid, item.itemPath });
+                OneDriveIndexLogger.debug("OneDriveIndexSearchCriteria:UpdatePath", "Updating the item with object guid [{0}] with path [{1}]", new object[] { item.guid, item.itemPath });
 
                 if (string.IsNullOrWhiteSpace(item.guid))
                 {
-                    this.OneDriveIndexLogger.error("OneDriveIndexSearchCriteria:UpdatePath", "Cannot update the item with no GUID specified");
+                    OneDriveIndexLogger.error("OneDriveIndexSearchCriteria:UpdatePath", "Cannot update the item with no GUID specified");
                     continue;
                 }
 
@@ -171,7 +171,7 @@ namespace com.pelvevel.biz.search
                 // are used.
                 if (guidsForRequest.Contains(item.guid))
                 {
-                    this.OneDriveIndexLogger.info("OneDriveIndexSearchCriteria:UpdatePath", "Ignoring this item [{0}] as same guid has already been added", new object[] { item.guid });
+                    OneDriveIndexLogger.info("OneDriveIndexSearchCriteria:UpdatePath", "Ignoring this item [{0}] as same guid has already been added", new object[] { item.guid });
                     continue;
                 }
                
@@ -273,7 +273,7 @@ namespace com.pelvevel.biz.search
             guidsForRequest.Clear();
             foreach (var result in oldItemResponse.searchResult.resultItem)
             {
-                foreach (NameValueMap nameValue in result.customProperties.nameValues)
+                foreach (var nameValue in result.customProperties.nameValues)
                 {
                     if (nameValue.name == Constants.SEARCH_GUID_FIELD)
                     {
@@ -425,7 +425,7 @@ namespace com.pelvevel.biz.search
                     // Process the delete query for item with modified or renamed parent path name 
                     CVCentralIndexItemReq deleteRequest = req;
                     deleteRequest.indexItems = deleteItemsList;
-                    this.OneDriveIndexLogger.debug("OneDriveIndexSearchCriteria:UpdatePath", "Delete items that were moved count[{0}]",
+                    OneDriveIndexLogger.debug("OneDriveIndexSearchCriteria:UpdatePath", "Delete items that were moved count[{0}]",
                                                                                     deleteRequest.indexItems.Count.ToString());
                     this.DeleteItems(deleteRequest);
                 }
@@ -433,7 +433,7 @@ namespace com.pelvevel.biz.search
                 // Process the insert qquery for item with modified or renamed parent path name 
 
                 req.indexItems = newItemsList;
-                this.OneDriveIndexLogger.debug("OneDriveIndexSearchCriteria:UpdatePath", "Insert items due to rename or move operation count[{0}]",
+                OneDriveIndexLogger.debug("OneDriveIndexSearchCriteria:UpdatePath", "Insert items due to rename or move operation count[{0}]",
                                                                                        req.indexItems.Count.ToString());
 
                 // The delete request marks moved folders with the request's job and its
@@ -455,7 +455,7 @@ namespace com.pelvevel.biz.search
             HashSet<string> queriesToSubmit = new HashSet<string>();
             foreach (var item in req.indexItems)
             {
-                this.OneDriveIndexLogger.info("OneDriveIndexSearchCriteria:DeleteItems", "Deleting the item with object guid [{0}]", new object[] { item.guid });
+                OneDriveIndexLogger.info("OneDriveIndexSearchCriteria:DeleteItems", "Deleting the item with object guid [{0}]", new object[] { item.guid });
                 string matchQuery = string.Empty;
                 // Items without a GUID must carry old properties to build a match query, or the
                 // whole call fails before anything is submitted.
@@ -511,7 +511,7 @@ namespace com.pelvevel.biz.search
                 }
                 else
                 {
-                    this.OneDriveIndexLogger.info("OneDriveIndexSearchCriteria:DeleteItems", "Ignoring this item [{0}] as same guid has already been added", new object[] { item.guid });
+                    OneDriveIndexLogger.info("OneDriveIndexSearchCriteria:DeleteItems", "Ignoring this item [{0}] as same guid has already been added", new object[] { item.guid });
                     continue;
                 }
 
@@ -569,7 +569,7 @@ namespace com.pelvevel.biz.search
             //  Recall index delete  
             if (req != null && req.opType == IndexOperationType.IndexOperationDataAgingOperation)
             {
-                this.OneDriveIndexLogger.error("OneDriveIndexSearchCriteria:ProcessRetentionRules", "Performing data aging on OneDrive");
+                OneDriveIndexLogger.error("OneDriveIndexSearchCriteria:ProcessRetentionRules", "Performing data aging on OneDrive");
                 this.PerformDataAgingOperation(req);
                 return;
             }
@@ -685,7 +685,7 @@ namespace com.pelvevel.biz.search
             }
 
             string query = this.QueryLayer.BuildFinalAtomicUpdateQuery(updateQueries.ToList());
-            this.OneDriveIndexLogger.error("OneDriveIndexSearchCriteria:ProcessRetentionRules", "Performing OneDrive retention update [{0}] for subclient Id [{1}]", query, this.apid.ToString());
+            OneDriveIndexLogger.error("OneDriveIndexSearchCriteria:ProcessRetentionRules", "Performing OneDrive retention update [{0}] for subclient Id [{1}]", query, this.apid.ToString());
             // The final update is submitted even when no item produced a query.
             this.SubmitRetentionUpdateQuery(query, false);
         }
@@ -762,7 +762,7 @@ namespace com.pelvevel.biz.search
             this.QueryLayer.CacheSolrFilters = false;
             CVSearchResp scaleOutStats = (CVSearchResp)this.QueryLayer.Execute(Pelvevel.InfoRetrieval.Constants.RequestType.ReqFacet,
                 this.QueryLayer.BuildQuery(searchTerms, Pelvevel.InfoRetrieval.QueryOperator.OP_BOOL_AND), 0, 0);
-            this.OneDriveIndexLogger.error("OneDriveIndexSearchCriteria::ProcessIdxSCStatsReq", scaleOutStats);
+            OneDriveIndexLogger.error("OneDriveIndexSearchCriteria::ProcessIdxSCStatsReq", scaleOutStats);
             scaleOutStats?.facetResults?.statsResult?.ForEach(statsResult =>
             {
                 switch (statsResult?.statsField)
@@ -835,7 +835,7 @@ namespace com.pelvevel.biz.search
             
             CVSearchResp mbxStats = (CVSearchResp)this.QueryLayer.Execute(Pelvevel.InfoRetrieval.Constants.RequestType.ReqFacet,
                 this.QueryLayer.BuildQuery(searchTerms, Pelvevel.InfoRetrieval.QueryOperator.OP_BOOL_AND), 0, 0);
-            this.OneDriveIndexLogger.info("OneDriveIndexSearchCriteria::ProcessIdxMailboxStatsReq", "ProcessIdxMailboxStatsReq query response: [{0}]", mbxStats.ToString());
+            OneDriveIndexLogger.info("OneDriveIndexSearchCriteria::ProcessIdxMailboxStatsReq", "ProcessIdxMailboxStatsReq query response: [{0}]", mbxStats.ToString());
             mbxStats?.facetResults?.statsResult?.ForEach(statsResult =>
             {
                 if (statsResult?.statsField == Pelvevel.InfoRetrieval.Constants.StatsField.sizeField)
@@ -909,7 +909,7 @@ namespace com.pelvevel.biz.search
                     foreach (GResultItem item in fileResp.searchResult.resultItem)
                     {
                         mailBoxGUIDs.Add(item.fileName);
-                        this.OneDriveIndexLogger.info(traceTag, "Mailbox GUID: {0}", new object[] { item.fileName });
+                        OneDriveIndexLogger.info(traceTag, "Mailbox GUID: {0}", new object[] { item.fileName });
                     }
 
             } while (itemsToBeFetched > 0);

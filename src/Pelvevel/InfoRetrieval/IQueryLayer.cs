@@ -75,7 +75,7 @@ namespace Pelvevel.InfoRetrieval
         string BuildAtomicUpdateQuery(string field, string value, bool reset);
         string BuildAtomicUpdateQuery(string field, string value, string operation, bool append = false);
         string BuildAtomicUpdateQuery(string field, string value, string operation, OperationType operationType);
-        string BuildAtomicUpdateQuery(IEnumerable<string> fields, string matchQuery, bool recursive, bool atomic = true);
+        string BuildAtomicUpdateQuery(IEnumerable<string> fields, string matchQuery, bool recursive = false, bool atomic = true);
         string BuildRecursiveUpdateQuery(IEnumerable<string> fields, string matchQuery, string filterQuery, bool isHierarchical, bool increaseTicks = false);
         string BuildFinalAtomicUpdateQuery(IEnumerable<string> commands);
         string BuildFinalUpdateQuery(string command);

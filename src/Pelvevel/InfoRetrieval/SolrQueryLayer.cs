@@ -385,7 +385,7 @@ namespace Pelvevel.InfoRetrieval
             return JsonConvert.SerializeObject(field) + ":" + new JObject(new JProperty(operation, value)).ToString(Formatting.None);
         }
 
-        public string BuildAtomicUpdateQuery(IEnumerable<string> fields, string matchQuery, bool recursive, bool atomic = true)
+        public string BuildAtomicUpdateQuery(IEnumerable<string> fields, string matchQuery, bool recursive = false, bool atomic = true)
         {
             JObject command = new JObject();
             command["query"] = matchQuery ?? String.Empty;
