@@ -12,6 +12,10 @@ namespace DM2WebLib
             ErrorCode = errorCode;
         }
 
+        public CustomException(uint errorCode, string message) : this((int)errorCode, message)
+        {
+        }
+
         public CustomException(Enum errorCode, string message) : this(Convert.ToInt32(errorCode), message)
         {
         }

@@ -103,6 +103,21 @@ namespace DM2WebLib.CustomGen
             return servers.Any(s => s != null && s.collections != null && s.collections.Any(c => !string.IsNullOrEmpty(c)));
         }
 
+        public static bool IsV2Schema(this List<CIServer> servers)
+        {
+            return servers.All(server => server.schemaVersion == 2);
+        }
+
+        /// <summary>Adds the property; an existing one of the name keeps its value unless overwrite.</summary>
+        public static void addProp(this List<NameValueMap> properties, string name, string value, bool overwrite)
+        {
+            NameValueMap existing = properties.FirstOrDefault(p => p != null && string.Equals(p.name, name, StringComparison.OrdinalIgnoreCase));
+            if (existing == null)
+                properties.Add(new NameValueMap { name = name, value = value });
+            else if (overwrite)
+                existing.value = value;
+        }
+
         /// <summary>Adds the items unless there are none (null).</summary>
         public static void AddSafeRange<T>(this List<T> list, IEnumerable<T> items)
         {
