@@ -604,7 +604,7 @@ namespace com.pelvevel.biz.search
         {
             public string mailboxGUID;
             public string mailboxDisplayName;
-            public int modifiedTime;
+            public long modifiedTime;
         };
 
         public void GetMailboxDetails(List<MbxDocInfo> mbxInfoLst)

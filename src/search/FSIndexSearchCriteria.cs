@@ -173,7 +173,7 @@ namespace com.pelvevel.biz.search
             {
                 string finalQuery = string.Empty;
                 List<string> matchQueries = new List<string>();
-                if (item.datatype == (int)DataType.FOLDER)
+                if (item.datatype == (int)IndexingV2.DataType.Folder)
                 {
                     if (string.IsNullOrEmpty(item.itemPath))
                     {
@@ -310,7 +310,7 @@ namespace com.pelvevel.biz.search
                 List<string> folderOnlyQueries = new List<string>()
                 {
                     this.QueryLayer.BuildQuery("FILE_FOLDER_SORT", this.pathImpl.FormatPath(path), QueryOperator.OR),
-                    this.QueryLayer.BuildQuery("DATA_TYPE", ((int)DataType.FOLDER).ToString(), QueryOperator.OR)
+                    this.QueryLayer.BuildQuery("DATA_TYPE", ((int)IndexingV2.DataType.Folder).ToString(), QueryOperator.OR)
                 };
                 finalQuery.Add(this.QueryLayer.BuildQuery(this.QueryLayer.BuildQuery(folderOnlyQueries, QueryOperator.AND), QueryOperator.NOT));
             }
