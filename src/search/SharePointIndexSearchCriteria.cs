@@ -345,7 +345,7 @@ namespace com.pelvevel.biz.search
 
             subClientStatsCriteria.Add(QueryLayer.BuildQuery(DataColumns.APPID, this.apid.ToString())); //Must specify the application id
 
-            subClientStatsCriteria.Add(QueryLayer.BuildQuery(DataColumns.ObjectType, ((int)DataType.DT_SPSite).ToString())); //Specify we only want to see site rows
+            subClientStatsCriteria.Add(QueryLayer.BuildQuery(DataColumns.ObjectType, ((int)DataType.DT_SPSITE).ToString())); //Specify we only want to see site rows
 
             subClientStatsCriteria.Add(QueryLayer.BuildQuery(DataColumns.IS_VISIBLE, "TRUE")); //Specify we only want to see non-deleted rows
 
@@ -368,7 +368,7 @@ namespace com.pelvevel.biz.search
                 {
                     foreach (GResultItem resultItem in searchResp.searchResult.resultItem)
                     {
-                        foreach (NameValueMap keyValuePair in resultItem.customProperties.nameValues)
+                        foreach (var keyValuePair in resultItem.customProperties.nameValues)
                         {
                             if (keyValuePair.name == DataColumns.CV_OBJECT_GUID)
                             {
@@ -670,7 +670,7 @@ namespace com.pelvevel.biz.search
                 string guid = "";
                 string oldSPObject = "";
 
-                foreach (NameValueMap nm in gri.customProperties.nameValues)
+                foreach (var nm in gri.customProperties.nameValues)
                 {
                     if (nm.name == DataColumns.CV_OBJECT_GUID)
                     {
@@ -830,7 +830,7 @@ namespace com.pelvevel.biz.search
                                 gri.backupTime = int.Parse(guidFolderConversionMap[matchingGuid].backupTime);
 
                                 //Update identifiers and SPObjectURL as path for all children has changed
-                                foreach (NameValueMap nm in gri.customProperties.nameValues)
+                                foreach (var nm in gri.customProperties.nameValues)
                                 {
                                     if (nm.name == DataColumns.SPObjectURL)
                                     {
