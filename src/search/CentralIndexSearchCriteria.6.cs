@@ -625,6 +625,21 @@ namespace com.pelvevel.biz.search
                 return "JOBID";
             }
         }
+
+        /// <summary>
+        /// The newest backup job played into the index for the subclient: the highest job id among
+        /// its items; 0 when it has none.
+        /// </summary>
+        public long GetLastPlayedJobId()
+        {
+            this.QueryLayer.Initialize();
+            this.QueryLayer.Fields = new List<string> { BackupJobIdField };
+            this.QueryLayer.SortFields = new Dictionary<string, int> { { BackupJobIdField, 1 } };
+            DM2ContentIndexingMsg.CVSearchResp resp = this.QueryLayer.Execute(QueryLayer.BuildQuery("APPID", apid.ToString(), QueryOperator.AND), 1, 0);
+            string jobId = resp?.searchResult?.resultItem?.FirstOrDefault()?.customProperties?.nameValues?.FirstOrDefault(p => p.name == BackupJobIdField)?.value;
+            long lastJobId;
+            return long.TryParse(jobId, out lastJobId) ? lastJobId : 0;
+        }
         public DM2ContentIndexingMsg.CVSearchResp GetArchiveFileFacetInfo(int offset, int size, long jobId)
         {
             this.QueryLayer.QueryLogger = this.AppLogger;
