@@ -27,7 +27,7 @@ namespace DM2WebDB
                     {
                         if (!table.Columns.Contains(a.Name.LocalName))
                             table.Columns.Add(a.Name.LocalName, typeof(string));
-                        row[a.Name.LocalName] = a.Value;
+                        row[a.Name.LocalName] = a.Value.Replace("{IndexServerPort}", DM2WebLib.dmConf.GetSetting("IndexServerPort", "20000"));
                     }
                     table.Rows.Add(row);
                 }
