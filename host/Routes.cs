@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using com.pelvevel.biz.AddressBook;
+using com.pelvevel.biz.common;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.objectServer;
 using com.pelvevel.biz.queue;
@@ -28,6 +29,9 @@ namespace com.pelvevel.biz.host
             { "/ActiveMQHandler/GetMessage", Route.Of<QueueMessageRequest>((c, r) => new ActiveMQHandler().GetMessage(r.queueName, r.id)) },
             { "/ActiveMQHandler/GetMessages", Route.Of<QueueMessageRequest>((c, r) => new ActiveMQHandler().GetMessages(r.queueName)) },
             { "/ActiveMQHandler/DeleteMessage", Route.Of<QueueMessageRequest>((c, r) => new ActiveMQHandler().DeleteMessage(r.queueName, r.id)) },
+            { "/DataSourceImpl/GetDataSourceBySubClient", Route.Of<SubClientRequest>((c, r) => DataSourceImpl.GetDataSourceBySubClient(r.subClientId)) },
+            { "/DataSourceImpl/GetDataSourceIdForSubClient", Route.Of<SubClientRequest>((c, r) => DataSourceImpl.GetDataSourceIdForSubClient(r.subClientId)) },
+            { "/DataSourceImpl/GetDataSourceNameForSubClient", Route.Of<SubClientRequest>((c, r) => DataSourceImpl.GetDataSourceNameForSubClient(r.subClientId)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

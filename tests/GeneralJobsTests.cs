@@ -82,6 +82,19 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void DataSourceOfASubclientComesWithItsIndexServer()
+        {
+            WebDbStore.Insert("datasource", "ci_id", "901", "ci_name", "contracts", "cloud_id", "1");
+            WebDbStore.Insert("datasourceProp", "datasourceId", "901", "name", "subclientid", "value", "3901");
+            const string sub = "<SubClientRequest><subClientId>{0}</subClientId></SubClientRequest>";
+            Assert.Equal("<int>901</int>", TestHost.Post("/DataSourceImpl/GetDataSourceIdForSubClient", string.Format(sub, 3901)));
+            Assert.Equal("<string>contracts</string>", TestHost.Post("/DataSourceImpl/GetDataSourceNameForSubClient", string.Format(sub, 3901)));
+            string servers = TestHost.Post("/DataSourceImpl/GetDataSourceBySubClient", string.Format(sub, 3901));
+            Assert.Contains("<cIServerURL>http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("IndexServerPort", "") + "/solr</cIServerURL>", servers);
+            Assert.Equal("<int>0</int>", TestHost.Post("/DataSourceImpl/GetDataSourceIdForSubClient", string.Format(sub, 3999)));
+        }
+
+        [Fact]
         public void ObjectServersFoldRowsIntoClientsAppTypesAndSubclients()
         {
             WebDbStore.Insert("objectServer", "serviceType", "9", "ccn", "1", "id", "4", "name", "fileserver1", "clientHostName", "127.0.0.1", "appTypeId", "29", "suid", "11", "subName", "docs", "content", "/data/docs");
