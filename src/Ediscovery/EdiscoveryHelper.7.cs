@@ -12,6 +12,7 @@ namespace com.pelvevel.biz.Ediscovery
     using DM2WebLib;
     using DM2WebLib.Utils;
     using XmlManagedMsg;
+    using Constants = global::Constants;
 
     public partial class EdiscoveryHelper : http.HttpBaseModule
     {
