@@ -18,6 +18,7 @@ using DM2ContentIndexingMsg;
 using DMIndexReqRespStrings;
 
 namespace com.pelvevel.biz.search {
+    using DataType = global::com.pelvevel.biz.search.IndexObjectType;
     /// <summary>
     /// Search criteria for the file-share index. Folder paths are resolved to index identifiers one
     /// level at a time, full paths are rebuilt from PARENT_GUID chains, and data aging and pruning

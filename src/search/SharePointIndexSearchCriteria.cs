@@ -18,6 +18,7 @@ using System.Security.Cryptography;
 namespace com.pelvevel.biz.search
 {
     using Constants = Pelvevel.InfoRetrieval.Constants;
+    using DataType = global::com.pelvevel.biz.search.IndexObjectType;
     public class SharePointIndexSearchCriteria : FSIndexSearchCriteria
     {
         public SharePointIndexSearchCriteria(int apid, List<CIServer> listOfCIServer) : base(apid, listOfCIServer) { }

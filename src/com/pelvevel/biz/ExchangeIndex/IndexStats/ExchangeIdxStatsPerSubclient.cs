@@ -16,6 +16,7 @@ using Pelvevel.InfoRetrieval;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.IndexStats
 {
+    using DataType = global::AppMsg.DataType;
     /// <summary>
     /// Per-subclient queries against the search index for an Exchange app: sizes and counts,
     /// mailbox owners, and sender addresses grouped by domain.
