@@ -13,6 +13,7 @@ namespace com.pelvevel.biz.sea.DCubeDataContract
 
     public enum ReportType
     {
+        Default,
         IndexServerInfo,
         ComplianceAudit,
         DownloadCenter

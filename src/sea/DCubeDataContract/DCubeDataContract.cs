@@ -88,6 +88,11 @@ namespace com.pelvevel.biz.sea.DCubeDataContract
         public HandlerInfo handlerInfo;
 
         public int attribute;
+
+        public enum Attribute
+        {
+            BackendHandler = 1
+        }
     }
 
     public class SearchHandlerInfoResp
