@@ -21,6 +21,7 @@ using UserInfo = DM2ContentIndexingMsg.UserInfo;
 namespace com.pelvevel.biz.search
 {
     using Constants = Pelvevel.InfoRetrieval.Constants;
+    using DataTypeEnum = Pelvevel.InfoRetrieval.Constants.DataTypeEnum;
     public class Dynamic365IndexSearchCriteria : CentralIndexSearchCriteriaPITVersions
     {
         public static readonly string DYNAMIIC_INDEX_LOGGER_APP = "Dynamic365IndexOps";

@@ -91,7 +91,8 @@ namespace com.pelvevel.biz.sea.DCubeDataContract
 
         public enum Attribute
         {
-            BackendHandler = 1
+            BackendHandler = 1,
+            ListView = 2
         }
     }
 
