@@ -88,6 +88,12 @@ namespace com.pelvevel.biz.sea.DCubeDataContract
         public HandlerInfo handlerInfo;
 
         public int attribute;
+
+        public enum Attribute
+        {
+            BackendHandler = 1,
+            ListView = 2
+        }
     }
 
     public class SearchHandlerInfoResp
