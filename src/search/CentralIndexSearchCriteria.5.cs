@@ -218,7 +218,6 @@ namespace com.pelvevel.biz.search {
             return path;
         }
 
-        protected void SubmitUpdateQuery(string updateString, bool commit, AppMsg.VersionFlags versionFlag, Constants.EdgeOperationName operation = Constants.EdgeOperationName.UPDATE, bool logQuery = true, Dictionary<string, string> extraParams = null) {
         protected void SubmitUpdateQuery(string updateString, bool commit, AppMsg.VersionFlags versionFlag, Constants.EdgeOperationName operation = Constants.EdgeOperationName.Unknown, bool logQuery = true, Dictionary<string, string> extraParams = null) {
             CommitOption commitOption = commit ? CommitOption.Disk : CommitOption.None;
             this.SubmitUpdateQuery(updateString, commitOption, versionFlag, operation, logQuery, extraParams);
