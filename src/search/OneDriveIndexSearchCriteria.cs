@@ -273,7 +273,6 @@ namespace com.pelvevel.biz.search
             guidsForRequest.Clear();
             foreach (var result in oldItemResponse.searchResult.resultItem)
             {
-                foreach (DM2ContentIndexingMsg.NameValueMap nameValue in result.customProperties.nameValues)
                 foreach (var nameValue in result.customProperties.nameValues)
                 {
                     if (nameValue.name == Constants.SEARCH_GUID_FIELD)
