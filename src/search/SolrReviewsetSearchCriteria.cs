@@ -494,7 +494,6 @@ namespace com.pelvevel.biz.search
 			
 			// Prepare query string
 			string queryString = global::com.pelvevel.biz.common.utils.GetSearchQuery(req.searchRequest, (uint) limit, (ulong) offset, null, ref searchRequest);
-			string queryString = utils.GetSearchQuery(req.searchRequest, (uint) limit, (ulong) offset, null, ref searchRequest);
 
 			// Index server clouds take the server list from the request built by GetSearchQuery.
 			// Other clouds keep the list passed in by the caller.
