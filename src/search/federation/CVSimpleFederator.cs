@@ -143,7 +143,7 @@ namespace com.pelvevel.biz.search.federation
 				results = _mixer.Results;
 				results.AggregateResponse.proccessingInfo.pageSize = (int)container.ProcessingInfo.PageSize;
 				results.AggregateResponse.proccessingInfo.keywords = container.Criteria.keyword;
-				results.AggregateResponse.proccessingInfo.fromResultOffset = container.ProcessingInfo.ResultOffset;
+				results.AggregateResponse.proccessingInfo.fromResultOffset = (long)container.ProcessingInfo.ResultOffset;
 				results.AggregateResponse.proccessingInfo.sampledHits = container.ProcessingInfo.SampleSize;
 				results.AggregateResponse.proccessingInfo.searchRequestId = container.ID;
 
