@@ -652,7 +652,7 @@ namespace com.pelvevel.biz.search
             // init before building the query.
             this.initExport(type);
             string query = this.InitiateSearchQuery();
-            return this.QueryLayer.Export(query, this.searchRequest.searchProcessingInfo.pageSize, this.searchRequest.searchProcessingInfo.resultOffset, exportInput);
+            return this.QueryLayer.Export(query, this.searchRequest.searchProcessingInfo.pageSize, (ulong)this.searchRequest.searchProcessingInfo.resultOffset, exportInput);
         }
         #endregion
 
@@ -666,7 +666,7 @@ namespace com.pelvevel.biz.search
             // normal searches.
             buildTermQuery = true;
             string query = this.InitiateSearchQuery();
-            searchResponse = this.QueryLayer.Execute(query, this.searchRequest.searchProcessingInfo.pageSize, this.searchRequest.searchProcessingInfo.resultOffset);
+            searchResponse = this.QueryLayer.Execute(query, this.searchRequest.searchProcessingInfo.pageSize, (ulong)this.searchRequest.searchProcessingInfo.resultOffset);
 
             // check if the stream is complete with some status
             // release the stream reader so that cleanup of used files is done
@@ -709,7 +709,7 @@ namespace com.pelvevel.biz.search
             }
             this.cloudStreamMode = true;
             string query = this.InitiateSearchQuery();
-            return QueryLayer.Execute(SearchType.RAW_RESULT_STREAM, query, this.searchRequest.searchProcessingInfo.pageSize, this.searchRequest.searchProcessingInfo.resultOffset) as CVStream;
+            return QueryLayer.Execute(SearchType.RAW_RESULT_STREAM, query, this.searchRequest.searchProcessingInfo.pageSize, (ulong)this.searchRequest.searchProcessingInfo.resultOffset) as CVStream;
         }
 
         public virtual string GetQueryUrl()
