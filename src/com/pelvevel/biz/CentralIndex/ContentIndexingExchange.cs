@@ -366,7 +366,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                         IndexLogger.Logger.DebugLvl(function, 2, indexRequest.jobId, "CIServer for the subclientid[{0}] is [{1}].", subclientId, servers[0].cIServerURL);
 
                         // Only the first server returned is used for the cloud language.
-                        CloudLanguage = indexing.util.IndexingUtil.GetCloudLanguageProp(servers[0].cloudID);
+                        CloudLanguage = global::com.pelvevel.biz.indexing.util.IndexingUtil.GetCloudLanguageProp(servers[0].cloudID);
                         IndexLogger.Logger.DebugLvl(function, 4, indexRequest.jobId, "Cloud Langauge for the cloud ID[{0}] is [{1}].", servers[0].cloudID, CloudLanguage);
                     }
 
@@ -399,7 +399,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
 
             IndexLogger.Logger.DebugLvl(function, 10, JobId, "calling  InsertNewItems to update the entry in the index server.");
             // Replaces the item's attachments without deleting the existing entry.
-            Criteria.InsertNewItems(request, replaceItemAttachment: true, deleteExisting: false, extraParams);
+            Criteria.InsertNewItems(request, false, true, extraParams);
         }
 
         public override void AddOtherIndexFields(ref AppMsg.NameValueMaps properties)
