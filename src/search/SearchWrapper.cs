@@ -13,7 +13,7 @@ using System.Collections.Concurrent;
 
 namespace com.pelvevel.biz.search
 {
-    using Constants = global::com.pelvevel.biz.common.Constants;
+    using Constants = global::Constants;
     public class SearchWrapper
     {
         private CVSearchResp searchResponse;
