@@ -51,10 +51,10 @@ namespace com.pelvevel.biz.search
                 {
                     int appId = req.advSearchGrp.galaxyFilter[0].appIdList[0];
                     solrRole = SearchUtils.GetRoleName(appId);
-                    if (solrRole == InfoRetrieval.SearchEngineRequestHandlerV1 && (req.listOfCIServer[0].serverType == CloudServerType.Search))
+                    if (solrRole == CIEngineRole.EdgeRole && (req.listOfCIServer[0].serverType == CloudServerType.Search))
                     {
                         int appType = new dmClient().GetAppTypeForSubClient(appId);
-                        solrRole = InfoRetrieval.SearchEngineRequestHandlerV1;
+                        solrRole = CIEngineRole.EdgeRole;
                         GlobalInitializer.getLogger().DebugLvl("SearchImpl:GetDiscoveryCriteriaQuery", 2, $"Subclient [{appId}] server is of type classic searchengine, Deciding the role as [{solrRole}] based on appType [{appType}]");
                         
                     }
