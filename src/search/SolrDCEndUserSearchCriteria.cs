@@ -11,6 +11,7 @@ using com.pelvevel.biz.legacy;
 using DM2WebDB;
 using DM2WebDB.DownloadCenter;
 using System.Linq;
+using DCLookupEntity = AppDataContract.DCLookupEntity;
 
 namespace com.pelvevel.biz.search
 {
