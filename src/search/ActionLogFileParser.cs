@@ -981,7 +981,7 @@ namespace com.pelvevel.biz.search
             string fName = "ActionLogFileParser:Process";
             CollectOperation collectOp = CollectOperation.None;
             CollectOperation collectOpold = CollectOperation.None;
-            BlockingCollection<CVCentralIndexItem> idxObjs = new BlockingCollection<CVCentralIndexItem>(IDX_REQUEST_SIZE + 100);
+            BlockingCollection<CVCentralIndexItem> idxObjs = new BlockingCollection<CVCentralIndexItem>(IndexBatchSize + 100);
 
             CVCentralIndexItemReq req = null;
 
