@@ -233,7 +233,7 @@ namespace com.pelvevel.biz.search
 
             dmContainer c = new dmContainer();
 
-            var con = c.GetContainer(containerGuid);
+            Container con = c.GetContainer(containerGuid);
             if (con == null)
             {
                 EvDebugHelper.getLogger().DebugLvl("ReviewSetIndexStore:CopyItemsFromDb", 1, "Did not find any container with guid = [{0}]", containerGuid);

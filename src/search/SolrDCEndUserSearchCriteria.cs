@@ -11,7 +11,6 @@ using com.pelvevel.biz.legacy;
 using DM2WebDB;
 using DM2WebDB.DownloadCenter;
 using System.Linq;
-using DCLookupEntity = AppDataContract.DCLookupEntity;
 
 namespace com.pelvevel.biz.search
 {
