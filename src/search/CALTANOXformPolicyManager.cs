@@ -2,6 +2,7 @@ using System.Collections.Generic;
 using Pelvevel.InfoRetrieval;
 using com.pelvevel.biz.legacy;
 using Pelvevel.Utils;
+using com.pelvevel.biz.security;
 
 namespace com.pelvevel.biz.search {
     /// <summary>
