@@ -24,5 +24,11 @@ namespace com.pelvevel.biz
         {
             return WebDbStore.Value("user", "password", "userGuid", userGuid);
         }
+
+        /// <summary>The directories (domains) users sign in through.</summary>
+        public GetLogonListResp GetDomains(GetLogonListReq req)
+        {
+            return new GetLogonListResp { domains = global::com.pelvevel.biz.search.SearchUtils.GetDomains() };
+        }
     }
 }
