@@ -11,7 +11,7 @@ using DM2WebLib;
 
 namespace com.pelvevel.biz.search
 {
-    using Constants = global::Constants;
+    using Constants = global::com.pelvevel.biz.util.Constants;
     /// <summary>
     /// File-system flavour of the central index criteria: overrides purge, hide, delete,
     /// folder-path filtering, routing keys and import field mapping.

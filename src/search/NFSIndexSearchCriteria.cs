@@ -268,7 +268,7 @@ namespace com.pelvevel.biz.search {
                 queryList.Add(QueryLayer.BuildAtomicUpdateQuery(new List<string>() { updateQuery }, deleteQuery));
                 var updateRequestStr = QueryLayer.BuildFinalAtomicUpdateQuery(queryList.ToList());
                 // The latest-core update does not wait for sync.
-                SubmitUpdateQuery(updateRequestStr, false, AppMsg.VersionFlags.NONE);
+                SubmitUpdateQuery(updateRequestStr, skipWaitForSync: true);
             };
 
         }

@@ -13,7 +13,7 @@ using System.Collections.Concurrent;
 
 namespace com.pelvevel.biz.search
 {
-    using Constants = global::Constants;
+    using Constants = global::com.pelvevel.biz.common.Constants;
     public class SearchWrapper
     {
         private CVSearchResp searchResponse;
