@@ -224,14 +224,5 @@ namespace com.pelvevel.biz.Ediscovery
         #endregion
 
         protected override EDiscoveryBrowseResp BrowseUNC() => throw new System.NotSupportedException("UNC browse is not supported for cloud storage");
-
-        // BrowseLocalDetail is overridden, so the backup set content hooks are never reached.
-        protected override bool IsSubContentBrowse() => throw new System.NotSupportedException();
-
-        protected override BrowseRequest BuildBrowseRequest(bool isSubContentBrowse) => throw new System.NotSupportedException();
-
-        protected override bool CheckValidResponse(BrowseResponseList responseList) => throw new System.NotSupportedException();
-
-        protected override void BuildBrowseResp(BrowseResponseList responseList) => throw new System.NotSupportedException();
     }
 }

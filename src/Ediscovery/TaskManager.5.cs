@@ -669,7 +669,6 @@ namespace com.pelvevel.biz.Ediscovery
                         SecurityAPI.SecurityResp resp = Utility.ReadSecurityRespXml(sDoc);
                         if (resp != null && resp.users != null && resp.users.Count > 0 && !string.IsNullOrWhiteSpace(resp.users[0].userGUID))
                         {
-                            XmlElement item = doc.CreateElement(WorkflowInput.INP_SECOND_APPROVAL.ToString());
                             XmlElement item = doc.CreateElement(WorkflowInput.INP_APPROVER_USERS.ToString());
                             item.InnerText = resp.users[0].userGUID;
                             inputNode.AppendChild(item);

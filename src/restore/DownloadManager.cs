@@ -809,12 +809,7 @@ namespace com.pelvevel.biz.restore
             GET_SERVICE_SUBSTORE_INFO_FAIL
         }
 
-        // 1 is DownloadErrorCode.NO_DOWNLOAD_PERMISSION and 2 is Error.ERROR_INVALID_INPUT.
-        public enum DownloadError : uint
-            SUCCESSFUL = 0,
-            CS_ERROR_INVALID_INPUT = 2,
-            GET_SERVICE_SUBSTORE_INFO_FAIL,
-            CS_ERROR_INVALID_IDATA_ITEM_CANNOT_RESTORE_SPECIFIC_ITEM
+
         public uint ErrorCode
         {
             get { return this.downloadErrCode; }

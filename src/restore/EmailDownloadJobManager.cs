@@ -103,17 +103,6 @@ namespace com.pelvevel.biz.restore
             return DataSourceJobManager.CreateTaskHelper(userId, 0, xmlRequest);
         }
 
-        protected override List<int> GetSubClientIdsList()
-        {
-            return SubclientIds;
-        protected override List<JobManagerDataContract.EJobType> GetJobTypes()
-            throw new NotSupportedException("A download restore lists no crawl jobs or datasource properties");
-        protected override List<int> GetJobIds(JobManagerDataContract.JobListCategory category)
-        protected override CvEntitiesDataContract.GenericEntity GetGenericEntity()
-        protected override int GetEntityId()
-        protected override List<string> GetPropNames()
-        }
-
         protected override CreateTaskReq FormCIJobTaskRequest()
         {
             CreateTaskReq requestToCreateTask = new CreateTaskReq()
