@@ -10,6 +10,8 @@ namespace com.pelvevel.biz.Ediscovery
     {
         public int errorCode;
 
+        public enum UnSupportedErrorCodes { NFS = 1 }
+
         public EDiscoveryCreationException(int errCode, string errMsg) : base(errMsg)
         {
             this.errorCode = errCode;

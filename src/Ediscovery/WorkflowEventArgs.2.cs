@@ -45,7 +45,10 @@ namespace com.pelvevel.biz.Ediscovery
         INP_TASK_ID,
         INP_NOTIFY_USERS,
         INP_APPROVER_USERS,
-        INP_OPERATION_TYPE
+        INP_OPERATION_TYPE,
+        INP_HANDLERID,
+        INP_FILES,
+        INP_SEARCHREQUEST
     }
 
     public delegate void ShareFileEventHandler(object sender, ShareDataEventArgs args);

@@ -23,6 +23,7 @@ namespace com.pelvevel.biz.tags
     /// </summary>
     public class TagsImpl
     {
+        private const int EVERBOSE = 10, INFO = 1;
         #region Public Methods
         /*
 		* This method gets all available tags for current user
