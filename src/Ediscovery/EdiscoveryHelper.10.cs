@@ -14,7 +14,7 @@ using Newtonsoft.Json.Linq;
 using estext23;
 using AppMsg;
 using com.pelvevel.biz.http;
-using TaskManager;
+using static com.pelvevel.biz.Ediscovery.TaskManager;
 using System.IO;
 using System.Net;
 using CvEntitiesMsg;
