@@ -228,16 +228,6 @@ namespace com.pelvevel.biz.Ediscovery
             }
         }
 
-        public class CreateTaskException : Exception
-        {
-            public int errorCode;
-
-            public CreateTaskException(int errCode, string errMsg) : base(errMsg)
-            {
-                this.errorCode = errCode;
-            }
-        }
-
         public static System.Collections.Specialized.NameValueCollection GetCommitParam()
         {
             System.Collections.Specialized.NameValueCollection param = new System.Collections.Specialized.NameValueCollection();
