@@ -506,7 +506,7 @@ namespace com.pelvevel.biz.restore
         {
             if (prsItem.paths.Count > 0)
             {
-                new Audit().performRestoreAudit(this.UserGuid, prsItem.paths.Count);
+                new global::com.pelvevel.biz.DM2Audit.Audit().performRestoreAudit(this.UserGuid, prsItem.paths.Count, 0);
 
                 // Only items actually sent to the scheduler count as submitted. Already restored
                 // items are counted separately in PrepareRestoreItemsList.
