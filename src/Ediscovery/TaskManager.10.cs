@@ -13,7 +13,6 @@ using DM2Audit = com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.sea;
 
 using au.org.everyday.logger;
-using DM2WebDataContract = com.pelvevel.webreportdatacontract;
 using System.ServiceModel;
 using ExternalSolutionServiceClient = com.pelvevel.biz.ExternalSolutionService;
 using ESSDataContract = com.pelvevel.biz.ExternalSolutionService.datacontract;
@@ -290,7 +289,7 @@ namespace com.pelvevel.biz.Ediscovery
                         new DM2Audit.EDiscoveryAudit().Audit(userId, auditParams, (int)WebReportMsg.ProfileTaskType.AUDIT_EDISCOVERY, taskId, auditOp);
                         // The task exists only to give the audit an id, so it is removed right
                         // after; failure to remove is only logged.
-                        DM2WebDataContract.dmErrorDetails errorDetails = new DM2WebDB.WebReports.dmReportHandler().DeleteEDiscoveryTask(userId, taskId);
+                        var errorDetails = new DM2WebDB.WebReports.dmReportHandler().DeleteEDiscoveryTask(userId, taskId);
                         if (errorDetails.errorCode != 0)
                         {
                             this.taskManager.logger.DebugLvl(this.function, DM2WebLib.EvDebugDM2Wrapper.EV_LEVEL_ERROR, String.Format("Unable to remove audit request: [{0}]", taskId));

@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using DM2WebDB;
-using AppSecurity = com.pelvevel.biz.Security;
 using eDiscoveryAudit = com.pelvevel.biz.DM2Audit.EDiscoveryAudit;
 using DM2WebDB.WebReports;
 using Newtonsoft.Json;
@@ -11,7 +10,6 @@ using System.Data.SqlClient;
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using DM2WebDB.sea;
-using CvXmlManagedMsgWebReport = CV2WebService.CvXmlManagedMsgWebReport;
 using DCubeCollection = DM2WebDB.DCubeCollection;
 
 namespace com.pelvevel.biz.Ediscovery

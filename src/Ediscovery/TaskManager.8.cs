@@ -25,7 +25,6 @@ using System.Threading.Tasks;
 using Pelvevel.Utils;
 using Newtonsoft.Json;
 using System.Net;
-using com.pelvevel.biz.ediscovery;
 using CIServer = DM2ContentIndexingMsg.CIServer;
 using GResultItem = DM2ContentIndexingDataContract.GResultItem;
 
