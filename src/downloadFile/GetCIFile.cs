@@ -3,7 +3,7 @@ namespace com.pelvevel.biz.downloadFile
     using global::com.pelvevel.biz.common;
     using global::com.pelvevel.biz.DM2Audit;
     using global::com.pelvevel.biz.downloadCenter;
-    using com.pelvevel.biz.export;
+    using global::com.pelvevel.biz.export;
     using global::com.pelvevel.biz.legacy;
     using DM2ContentIndexingDataContract;
     using DM2WebDB;
