@@ -2,7 +2,6 @@ using System;
 using System.Linq;
 using System.Collections.Generic;
 using DM2WebDB;
-using AppSecurity = com.pelvevel.biz.Security;
 using eDiscoveryAudit = com.pelvevel.biz.DM2Audit.EDiscoveryAudit;
 using DM2WebDB.WebReports;
 using Newtonsoft.Json;
@@ -11,7 +10,6 @@ using System.Data.SqlClient;
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using DM2WebDB.sea;
-using CvXmlManagedMsgWebReport = CV2WebService.CvXmlManagedMsgWebReport;
 using DCubeCollection = DM2WebDB.DCubeCollection;
 
 namespace com.pelvevel.biz.Ediscovery
@@ -399,7 +397,6 @@ namespace com.pelvevel.biz.Ediscovery
                 {
                     this.logger.DebugLvl("CVWebSvc::PostJsonDataToUpdateTask", 4, "Updating task information[{0}] for datasourceid[{1}]", jsonD, datasourceId);
                     PostDataResp resp = new sea.PostDataHandler().PostJSONData(this.CurrentLoggedInUser.userId, datasourceId, jsonD, TaskManager.GetCommitParam());
-                    PostDataResp resp = new sea.PostDataHandler().PostJSONData(this.CurrentLoggedInUser.userId, datasourceId, jsonD, GetCommitParam());
                     if (resp.httpStatus == 200)
                     {
                         this.logger.DebugLvl("CVWebSvc::PostJsonDataToUpdateTask", 4, "Successfully updated datasourceid[{0}]", datasourceId);
@@ -559,7 +556,6 @@ namespace com.pelvevel.biz.Ediscovery
                 {
                     this.logger.DebugLvl("CVWebSvc::PostJsonDataToUpdateTask", 4, "Updating task information[{0}] for taskid[{1}] ownerid[{2}]", jsonD, strTaskId, taskOwnerId);
                     PostDataResp resp = new sea.PostDataHandler().PostJSONData(taskOwnerId, datasourceId, jsonD, TaskManager.GetCommitParam());
-                    PostDataResp resp = new sea.PostDataHandler().PostJSONData(taskOwnerId, datasourceId, jsonD, GetCommitParam());
                     if (resp.httpStatus == 200)
                     {
                         this.logger.DebugLvl("CVWebSvc::PostJsonDataToUpdateTask", 4, "Successfully updated taskid[{0}]", strTaskId);

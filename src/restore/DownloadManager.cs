@@ -506,7 +506,7 @@ namespace com.pelvevel.biz.restore
         {
             if (prsItem.paths.Count > 0)
             {
-                new Audit().performRestoreAudit(this.UserGuid, prsItem.paths.Count);
+                new global::com.pelvevel.biz.DM2Audit.Audit().performRestoreAudit(this.UserGuid, prsItem.paths.Count, 0);
 
                 // Only items actually sent to the scheduler count as submitted. Already restored
                 // items are counted separately in PrepareRestoreItemsList.
@@ -809,12 +809,7 @@ namespace com.pelvevel.biz.restore
             GET_SERVICE_SUBSTORE_INFO_FAIL
         }
 
-        // 1 is DownloadErrorCode.NO_DOWNLOAD_PERMISSION and 2 is Error.ERROR_INVALID_INPUT.
-        public enum DownloadError : uint
-            SUCCESSFUL = 0,
-            CS_ERROR_INVALID_INPUT = 2,
-            GET_SERVICE_SUBSTORE_INFO_FAIL,
-            CS_ERROR_INVALID_IDATA_ITEM_CANNOT_RESTORE_SPECIFIC_ITEM
+
         public uint ErrorCode
         {
             get { return this.downloadErrCode; }
