@@ -357,12 +357,10 @@ namespace com.pelvevel.biz.browse
                 if (serviceReq.findFiles != null)
                 {
                     findServiceReq.files = global::com.pelvevel.biz.common.GenericConverter.Convert(serviceReq.findFiles, typeof(DM2ContentIndexingDataContract.WebFindFilesOption), typeof(WebServiceFindFilesOption)) as WebServiceFindFilesOption;
-                    findServiceReq.files = common.GenericConverter.Convert(serviceReq.findFiles, typeof(DM2ContentIndexingDataContract.WebFindFilesOption), typeof(WebServiceFindFilesOption)) as WebServiceFindFilesOption;
                 }
                 if (serviceReq.findMails != null)
                 {
                     findServiceReq.mails = global::com.pelvevel.biz.common.GenericConverter.Convert(serviceReq.findMails, typeof(DM2ContentIndexingDataContract.WebFindMailsOption), typeof(WebServiceFindMailsOption)) as WebServiceFindMailsOption;
-                    findServiceReq.mails = common.GenericConverter.Convert(serviceReq.findMails, typeof(DM2ContentIndexingDataContract.WebFindMailsOption), typeof(WebServiceFindMailsOption)) as WebServiceFindMailsOption;
                 }
                
                 findServiceReq.advanced = new WebServiceFindAdvancedOption();

@@ -193,7 +193,6 @@ namespace com.pelvevel.biz.search
                 GlobalInitializer.getLogger().logException("SearchImpl::BrowseFolderDataWithDelegates", ex);
             }
             GlobalInitializer.getLogger().DebugLvl("SearchImpl::BrowseFolderDataWithDelegates", 20, global::com.pelvevel.biz.common.utils.EncodeWrapper(browseData));
-            GlobalInitializer.getLogger().DebugLvl("SearchImpl::BrowseFolderDataWithDelegates", 20, utils.EncodeWrapper(browseData));
             return browseData;
         }
 
@@ -227,7 +226,6 @@ namespace com.pelvevel.biz.search
                 {
                     request = CreateSearchRequest(userName, siteMode, languages, true, delegateName,additionalInputParams);    
                     GlobalInitializer.getLogger().DebugLvl(METHOD_NAME, 5, "GetFolders Request after processing delegate : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(request));
-                    GlobalInitializer.getLogger().DebugLvl(METHOD_NAME, 5, "GetFolders Request after processing delegate : [{0}]", utils.EncodeWrapper(request));
                 }
                 else
                 {
@@ -629,7 +627,6 @@ namespace com.pelvevel.biz.search
                 {
                     if(VERBOSE)
                         GlobalInitializer.getLogger().DebugLvl("SearchImpl::GetStatistics", 5, "Stats Request after processing : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchReq));
-                        GlobalInitializer.getLogger().DebugLvl("SearchImpl::GetStatistics", 5, "Stats Request after processing : [{0}]", utils.EncodeWrapper(searchReq));
                     baseSearchCriteria = GetSearchCriteria(searchReq.mode);
                     baseSearchCriteria.init(searchReq);
                     cvSearchResponse = baseSearchCriteria.GetStatistics( searchReq );
@@ -637,7 +634,6 @@ namespace com.pelvevel.biz.search
                 else
                 {
                     errorResponseList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(3008, "Search preparation failed", "SearchImpl::GetStatistics"));
-                    errorResponseList.Add(utils.AddMsgError(3008, "Search preparation failed", "SearchImpl::GetStatistics"));
                 }
 
                 // A failed preparation returns an empty response that carries only error 3008.
@@ -672,7 +668,6 @@ namespace com.pelvevel.biz.search
             // Surrounding double quotes are removed before the DN is parsed into user information.
             userDN = userDN.Trim(new char[]{'"'});
             req.userInformation = global::com.pelvevel.biz.common.utils.GetUserInfoFromDNName(userDN);
-            req.userInformation = utils.GetUserInfoFromDNName(userDN);
             req.mode = (DM2ContentIndexingMsg.SiteMode)mode;
             List<string> folders = new List<string>();
             folders.Add(folder);

@@ -369,7 +369,6 @@ namespace com.pelvevel.biz.search
                 {
                     foreach (GResultItem resultItem in searchResp.searchResult.resultItem)
                     {
-                        foreach (DM2ContentIndexingMsg.NameValueMap keyValuePair in resultItem.customProperties.nameValues)
                         foreach (var keyValuePair in resultItem.customProperties.nameValues)
                         {
                             if (keyValuePair.name == DataColumns.CV_OBJECT_GUID)
@@ -672,7 +671,6 @@ namespace com.pelvevel.biz.search
                 string guid = "";
                 string oldSPObject = "";
 
-                foreach (DM2ContentIndexingMsg.NameValueMap nm in gri.customProperties.nameValues)
                 foreach (var nm in gri.customProperties.nameValues)
                 {
                     if (nm.name == DataColumns.CV_OBJECT_GUID)
@@ -833,7 +831,6 @@ namespace com.pelvevel.biz.search
                                 gri.backupTime = int.Parse(guidFolderConversionMap[matchingGuid].backupTime);
 
                                 //Update identifiers and SPObjectURL as path for all children has changed
-                                foreach (DM2ContentIndexingMsg.NameValueMap nm in gri.customProperties.nameValues)
                                 foreach (var nm in gri.customProperties.nameValues)
                                 {
                                     if (nm.name == DataColumns.SPObjectURL)
