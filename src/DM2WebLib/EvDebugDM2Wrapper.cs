@@ -99,6 +99,11 @@ namespace DM2WebLib
             Write(Convert.ToInt32(level), source, format, args);
         }
 
+        public void DebugLvl(string source, Enum level, ulong jobId, string format, params object[] args)
+        {
+            LogFunction(Convert.ToInt32(level), source, jobId, format, args);
+        }
+
         /// <summary>Logs an object as XML.</summary>
         public void DebugLvl(string source, int level, object obj)
         {
@@ -139,6 +144,11 @@ namespace DM2WebLib
         public void debug(string source, string format, params object[] args)
         {
             Write(EV_LEVEL_DEBUG, source, format, args);
+        }
+
+        public void debug(string source, int level, string format, params object[] args)
+        {
+            Write(level, source, format, args);
         }
 
         public void Debug(string source, string format, params object[] args)

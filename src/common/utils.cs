@@ -64,6 +64,8 @@ namespace com.pelvevel.biz.common
         public static DataTable fastServersDT = null;
         public static string separator = null;
         public static readonly int DISABLE_CONTENT_SEARCH = 1;
+        public const int INFO = 1;
+        public const int EVERBOSE = 10;
         /// <summary>
         /// Shape of the decrypted auto-login JSON. timeStamp is in epoch seconds and is checked
         /// against the current time in ExtractUserNameFromEncryptedMessage.
