@@ -45,6 +45,8 @@ namespace DM2WebLib
             public bool getResponseAsStream;
             /// <summary>Milliseconds; 0 takes the default.</summary>
             public int timeOut;
+            /// <summary>Offer the machine's client certificate when an HTTPS server asks for one.</summary>
+            public bool renegotiateClientCertificateHTTPS;
         }
 
         public class HttpResp
@@ -60,6 +62,7 @@ namespace DM2WebLib
 
         private const string Source = "HttpUtil";
         private static readonly HttpClient client = new HttpClient(new HttpClientHandler { UseDefaultCredentials = true }) { Timeout = Timeout.InfiniteTimeSpan };
+        private static readonly HttpClient certificateClient = new HttpClient(new HttpClientHandler { UseDefaultCredentials = true, ClientCertificateOptions = ClientCertificateOption.Automatic }) { Timeout = Timeout.InfiniteTimeSpan };
 
         public static int GetDefaultPingTimeOut
         {
@@ -123,7 +126,7 @@ namespace DM2WebLib
                         foreach (string key in req.headerParams.AllKeys)
                             request.Headers.TryAddWithoutValidation(key, req.headerParams[key]);
                     HttpCompletionOption option = req.getResponseAsStream ? HttpCompletionOption.ResponseHeadersRead : HttpCompletionOption.ResponseContentRead;
-                    message = client.SendAsync(request, option, cts.Token).GetAwaiter().GetResult();
+                    message = (req.renegotiateClientCertificateHTTPS ? certificateClient : client).SendAsync(request, option, cts.Token).GetAwaiter().GetResult();
                     resp.statusCode = message.StatusCode;
                     if (req.getResponseAsStream)
                     {
@@ -185,6 +188,26 @@ namespace DM2WebLib
         public static string Post(string url, string data, string contentType, ref string errorResp, bool logReq = false, bool logResp = false)
         {
             return Body(HttpPostString(new HttpReq { inputUrl = url, bodyData = data, contentType = contentType, logReq = logReq, logResp = logResp }), ref errorResp);
+        }
+
+        /// <summary>
+        /// Posts with the caller's token in an Authtoken header, unless the body itself carries the
+        /// caller's identity; respContentType is the response type asked for (Accept).
+        /// </summary>
+        public static string Post(string url, string data, string contentType, out string errorResp, bool renegotiateClientCertificateHTTPS, bool requestBodyHasIdent, string token = null, string respContentType = null)
+        {
+            NameValueCollection headers = new NameValueCollection();
+            if (!requestBodyHasIdent && !string.IsNullOrEmpty(token))
+                headers.Add("Authtoken", token);
+            if (!string.IsNullOrEmpty(respContentType))
+                headers.Add("Accept", respContentType);
+            errorResp = string.Empty;
+            return Body(HttpPostString(new HttpReq { inputUrl = url, bodyData = data, contentType = contentType, headerParams = headers, renegotiateClientCertificateHTTPS = renegotiateClientCertificateHTTPS }), ref errorResp);
+        }
+
+        public static string Post(string url, string data, string contentType = null, string token = null, string respContentType = null)
+        {
+            return Post(url, data, contentType, out string errorResp, false, false, token, respContentType);
         }
 
         public static string Delete(string url, ref string errorResp)

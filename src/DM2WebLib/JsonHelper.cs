@@ -13,5 +13,10 @@ namespace DM2WebLib
         {
             return JsonConvert.DeserializeObject<T>(json);
         }
+
+        public static T JsonDeserialize<T>(this string json)
+        {
+            return Deserialize<T>(json);
+        }
     }
 }

@@ -9,6 +9,7 @@ using System.IO;
 using System.Linq;
 using System.Threading.Tasks;
 using DM2ContentIndexingMsg;
+using LongPath = DM2WebLib.LongPath;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
 {
