@@ -11,6 +11,10 @@ public class Constants
     /// </summary>
     public static char[] SEMICOLONSPLITTER = new char[] { ';' };
     public static char[] BACKSLASHSPLITTER = new char[] { '\\' };
+    public const int minDebugLogLevelNum = 1;
+    public const int medDebugLogLevelNum = 5;
+    public enum DEBUGLEVEL { DBGLEV_1 = 1, DBGLEV_2 = 2, DBGLEV_5 = 5, DBGLEV_10 = 10 }
+    public enum DM2LOGLVL { DM2DebugLevelMore = 5, DM2DebugLevelALL = 10 }
 
 	/// <summary>
 	/// The values below overlap across groups, for example ALL_WORDS, BOTH and ANY are all 0, so

@@ -7,15 +7,9 @@ namespace DM2WebLib
         public const string PREVIEW_NOT_AUTHORIZED = "You are not authorized to preview this item.";
         public const string PREVIEW_NOT_AVAILABLE = "Preview is not available for this item.";
 
-        public const int minDebugLogLevelNum = 1;
-        public const int medDebugLogLevelNum = 5;
         public static readonly string GDPR_INCLUDE_FILTERS = global::Constants.GDPR_INCLUDE_FILTERS;
         public static readonly string GDPR_MIN_DOC_SIZE = global::Constants.GDPR_MIN_DOC_SIZE;
         public static readonly string GDPR_MAX_DOC_SIZE = global::Constants.GDPR_MAX_DOC_SIZE;
-
-        public enum DEBUGLEVEL { DBGLEV_1 = 1, DBGLEV_2 = 2, DBGLEV_5 = 5, DBGLEV_10 = 10 }
-
-        public enum DM2LOGLVL { DM2DebugLevelMore = 5, DM2DebugLevelALL = 10 }
 
         /// <summary>Custom archive properties, keyed as "Name.contextType".</summary>
         public enum ArchiveProperties { RefRevision }
