@@ -21,6 +21,7 @@ namespace DM2WebLib
         private string logFilePath;
         private int logLevel;
         private string suffix = string.Empty;
+        private ManagedLogging.ManagedLogger managedLogger;
 
         public EvDebugDM2Wrapper(string logFilePath, int logLevel)
         {
@@ -38,6 +39,21 @@ namespace DM2WebLib
         public string LogFilePath
         {
             get { return logFilePath; }
+        }
+
+        /// <summary>The same log file and level as a managed logger, for the libraries that take one.</summary>
+        public ManagedLogging.ManagedLogger Logger
+        {
+            get
+            {
+                if (managedLogger == null)
+                {
+                    ManagedLogging.ManagedLogger logger = new ManagedLogging.ManagedLogger();
+                    logger.Initialize(Path.GetFileNameWithoutExtension(logFilePath), 0, logLevel, Path.GetDirectoryName(logFilePath), false, false, suffix);
+                    managedLogger = logger;
+                }
+                return managedLogger;
+            }
         }
 
         public int GetLogLevel()

@@ -5,6 +5,12 @@ namespace ManagedLogging
 {
     public class ManagedLogger : DM2WebLib.EvDebugDM2Wrapper
     {
+        public enum DebugLevel
+        {
+            ApplicationLvl = 1,
+            ApiLvl = 5
+        }
+
         public ManagedLogger()
             : base(Path.Combine(DM2WebLib.dmConf.getLogFolder(), "ManagedLogger.log"), DM2WebLib.dmConf.getLogLevel())
         {

@@ -10,6 +10,7 @@ using CVDM2WebLibStandard;
 using DM2ContentIndexingDataContract;
 using DM2WebDB;
 using DM2WebLib;
+using ManagedLogger = ManagedLogging.ManagedLogger;
 namespace com.pelvevel.biz.container.type
 {
    public class TagSet : global::com.pelvevel.biz.container.core.Container

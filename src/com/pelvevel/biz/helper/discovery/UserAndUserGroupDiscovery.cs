@@ -10,6 +10,7 @@ using com.pelvevel.biz.common;
 using DM2WebLib.DM2Cache;
 using com.pelvevel.biz.legacy;
 using pelvevel.utils;
+using EvDebugLvl = DM2WebLib.Utils.EvDebugLvl;
 using DomainInfo = DM2ContentIndexingDataContract.DomainInfo;
 using Error = DM2ContentIndexingDataContract.Error;
 
