@@ -5,8 +5,7 @@ using System.Linq;
 using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Web;
-using CV.WebServer.Handlers;
-using com.Pelvevel.biz.legacy;
+using com.pelvevel.biz.legacy;
 
 namespace DM2WebLib
 {
