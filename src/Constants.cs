@@ -15,6 +15,7 @@ public class Constants
     public const int medDebugLogLevelNum = 5;
     public enum DEBUGLEVEL { DBGLEV_1 = 1, DBGLEV_2 = 2, DBGLEV_5 = 5, DBGLEV_10 = 10 }
     public enum DM2LOGLVL { DM2DebugLevelMore = 5, DM2DebugLevelALL = 10 }
+    public enum LogLevel { LOGLEVEL_1 = 1, LOGLEVEL_2 = 2, LOGLEVEL_4 = 4 }
 
 	/// <summary>
 	/// The values below overlap across groups, for example ALL_WORDS, BOTH and ANY are all 0, so
