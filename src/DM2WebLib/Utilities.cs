@@ -82,7 +82,7 @@ namespace DM2WebLib
             return dmConf.GetGenericStringVal("SystemUsers", "system").Split(',').Any(u => string.Equals(u.Trim(), userName, StringComparison.OrdinalIgnoreCase));
         }
 
-        public static long getUnixTimeFromDateTime(DateTime time)
+        public static long getUnixTimeFromDateTime(this DateTime time)
         {
             return (long)(ToUtc(time) - Epoch).TotalSeconds;
         }
