@@ -239,7 +239,7 @@ namespace DM2WebLib
         }
 
         /// <summary>name=value pairs joined by '&amp;', names and values url-encoded; repeated names repeat.</summary>
-        public static string ToQueryString(NameValueCollection collection)
+        public static string ToQueryString(this NameValueCollection collection)
         {
             return string.Join("&", collection.AllKeys.SelectMany(key => (collection.GetValues(key) ?? new string[0])
                 .Select(value => HttpUtility.UrlEncode(key) + "=" + HttpUtility.UrlEncode(value))));

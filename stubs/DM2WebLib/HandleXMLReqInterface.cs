@@ -20,5 +20,15 @@ namespace DM2WebLib
             resp.errorMessage = error == 0 ? string.Empty : reply;
             return error == 0 ? reply : null;
         }
+
+        public string Invoke(string methodName, string apiRequest, uint messageTag, ref CVGuiMsg.GenericResp resp, string context)
+        {
+            DM2ContentIndexingMsg.GenericResp callResp = new DM2ContentIndexingMsg.GenericResp();
+            string reply = Invoke(methodName, apiRequest, messageTag, ref callResp, context);
+            resp = resp ?? new CVGuiMsg.GenericResp();
+            resp.errorCode = callResp.errorCode;
+            resp.errorMessage = callResp.errorMessage;
+            return reply;
+        }
     }
 }

@@ -222,11 +222,7 @@ namespace pelvevel.utils
         /// <summary>Sends the request to the management server's XML interface; its reply read into response, or null where the call fails.</summary>
         public static T invokeAppMgrApi<T>(object request, T response, ref CVGuiMsg.GenericResp resp, HandleXMLReqInterface appMgr, uint messageTag) where T : class
         {
-            GenericResp callResp = new GenericResp();
-            string reply = appMgr.Invoke(typeof(T).Name, XMLHelper.encode(request), messageTag, ref callResp, string.Empty);
-            resp = resp ?? new CVGuiMsg.GenericResp();
-            resp.errorCode = callResp.errorCode;
-            resp.errorMessage = callResp.errorMessage;
+            string reply = appMgr.Invoke(typeof(T).Name, XMLHelper.encode(request), messageTag, ref resp, string.Empty);
             return string.IsNullOrEmpty(reply) ? null : (T)XMLHelper.ReadXml(reply, response);
         }
 
