@@ -15,6 +15,6 @@ namespace DM2WebLib
         public string ADServer { get; set; }
         public string ServiceUser { get; set; }
         public string ServicePass { get; set; }
-        public string UseSecureLDAP { get; set; }
+        public bool UseSecureLDAP { get; set; }
     }
 }
