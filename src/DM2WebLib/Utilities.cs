@@ -82,6 +82,12 @@ namespace DM2WebLib
             return dmConf.GetGenericStringVal("SystemUsers", "system").Split(',').Any(u => string.Equals(u.Trim(), userName, StringComparison.OrdinalIgnoreCase));
         }
 
+        public static void ForEach<T>(this IEnumerable<T> items, Action<T> action)
+        {
+            foreach (T item in items)
+                action(item);
+        }
+
         public static long getUnixTimeFromDateTime(this DateTime time)
         {
             return (long)(ToUtc(time) - Epoch).TotalSeconds;
