@@ -7,10 +7,11 @@ namespace DM2WebLib
         public const string PREVIEW_NOT_AUTHORIZED = "You are not authorized to preview this item.";
         public const string PREVIEW_NOT_AVAILABLE = "Preview is not available for this item.";
 
-        /// <summary>Archive property keys; a key is written as name.contextType.</summary>
-        public enum ArchiveProperties
-        {
-            RefRevision
-        }
+        public static readonly string GDPR_INCLUDE_FILTERS = global::Constants.GDPR_INCLUDE_FILTERS;
+        public static readonly string GDPR_MIN_DOC_SIZE = global::Constants.GDPR_MIN_DOC_SIZE;
+        public static readonly string GDPR_MAX_DOC_SIZE = global::Constants.GDPR_MAX_DOC_SIZE;
+
+        /// <summary>Custom archive properties, keyed as "Name.contextType".</summary>
+        public enum ArchiveProperties { RefRevision }
     }
 }

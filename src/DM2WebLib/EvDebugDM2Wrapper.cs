@@ -21,6 +21,7 @@ namespace DM2WebLib
         private string logFilePath;
         private int logLevel;
         private string suffix = string.Empty;
+        private ManagedLogging.ManagedLogger managedLogger;
 
         public EvDebugDM2Wrapper(string logFilePath, int logLevel)
         {
@@ -38,6 +39,21 @@ namespace DM2WebLib
         public string LogFilePath
         {
             get { return logFilePath; }
+        }
+
+        /// <summary>The same log file and level as a managed logger, for the libraries that take one.</summary>
+        public ManagedLogging.ManagedLogger Logger
+        {
+            get
+            {
+                if (managedLogger == null)
+                {
+                    ManagedLogging.ManagedLogger logger = new ManagedLogging.ManagedLogger();
+                    logger.Initialize(Path.GetFileNameWithoutExtension(logFilePath), 0, logLevel, Path.GetDirectoryName(logFilePath), false, false, suffix);
+                    managedLogger = logger;
+                }
+                return managedLogger;
+            }
         }
 
         public int GetLogLevel()
@@ -99,6 +115,11 @@ namespace DM2WebLib
             Write(Convert.ToInt32(level), source, format, args);
         }
 
+        public void DebugLvl(string source, Enum level, ulong jobId, string format, params object[] args)
+        {
+            LogFunction(Convert.ToInt32(level), source, jobId, format, args);
+        }
+
         /// <summary>Logs an object as XML.</summary>
         public void DebugLvl(string source, int level, object obj)
         {
@@ -139,6 +160,11 @@ namespace DM2WebLib
         public void debug(string source, string format, params object[] args)
         {
             Write(EV_LEVEL_DEBUG, source, format, args);
+        }
+
+        public void debug(string source, int level, string format, params object[] args)
+        {
+            Write(level, source, format, args);
         }
 
         public void Debug(string source, string format, params object[] args)
