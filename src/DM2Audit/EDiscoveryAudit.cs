@@ -24,7 +24,8 @@ namespace com.pelvevel.biz.DM2Audit
             Create = 1,
             Configure,
             Update,
-            Delete
+            Delete,
+            Execute
         }
         /// <summary>
         /// Hides the base Audit method. A call through an Audit-typed reference runs the base

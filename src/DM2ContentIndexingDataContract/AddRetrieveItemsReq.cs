@@ -7,7 +7,7 @@ namespace DM2ContentIndexingDataContract
         public AddRetrieveItemsResp commCellInfoList;
         public Container container;
         public string downloadURL;
-        public List<string> emailList;
+        public List<EmailItem> emailList;
         public string emailShareMessage;
         public GResultItems listOfItems;
         public string reviewSetId;

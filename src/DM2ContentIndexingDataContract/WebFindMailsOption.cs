@@ -2,6 +2,6 @@ namespace DM2ContentIndexingDataContract
 {
     public class WebFindMailsOption
     {
-
+        public string mailBoxPath;
     }
 }

@@ -10,6 +10,7 @@ using CvEntitiesMsg;
 using CVSEViewMaker;
 using CvXmlManagedAS;
 using DM2ContentIndexingMsg;
+using DocumentType = DM2ContentIndexingMsg.DocumentType;
 using DM2WebDB;
 using DM2WebDB.CommServ;
 using DM2WebLib;

@@ -3,6 +3,8 @@ namespace IdxMetadataMsg
     public class TeamsConvData
     {
         public bool isconvItemTypeSet, isteamsConvAttachmentCountSet, isteamsConvAttachmentListSet, isteamsConvHasHostedContentsSet, isteamsConvHasRepliesSet, isteamsConvImportanceSet, isteamsConvMessageTypeSet, isteamsConvSenderIdSet, isteamsConvSenderNameSet, isteamsConvSenderTypeSet, isteamsConvSubjectSet;
-        public string convItemType, teamsConvAttachmentCount, teamsConvAttachmentList, teamsConvHasHostedContents, teamsConvHasReplies, teamsConvImportance, teamsConvMessageType, teamsConvSenderId, teamsConvSenderName, teamsConvSenderType, teamsConvSubject;
+        public int convItemType, teamsConvAttachmentCount, teamsConvSenderType;
+        public bool teamsConvHasHostedContents, teamsConvHasReplies;
+        public string teamsConvAttachmentList, teamsConvImportance, teamsConvMessageType, teamsConvSenderId, teamsConvSenderName, teamsConvSubject;
     }
 }

@@ -3,6 +3,7 @@ namespace IdxMetadataMsg
     public class TeamsFileData
     {
         public bool isteamsFileCreatorIdSet, isteamsFileCreatorNameSet, isteamsFileCreatorTypeSet, isteamsFileMimeTypeSet, isteamsFileModifierIdSet, isteamsFileModifierNameSet, isteamsFileModifierTypeSet;
-        public string teamsFileCreatorId, teamsFileCreatorName, teamsFileCreatorType, teamsFileMimeType, teamsFileModifierId, teamsFileModifierName, teamsFileModifierType;
+        public int teamsFileCreatorType, teamsFileModifierType;
+        public string teamsFileCreatorId, teamsFileCreatorName, teamsFileMimeType, teamsFileModifierId, teamsFileModifierName;
     }
 }

@@ -41,5 +41,6 @@ namespace com.pelvevel.biz.restore
     {
         Default,
         None,
+        ByteData,
     }
 }

@@ -14,6 +14,7 @@ using DM2WebLib.CustomGen;
 using DM2WebLib;
 using DM2WebDB;
 using AppMsg;
+using DataType = AppMsg.DataType;
 using DM2ContentIndexingMsg;
 using DMIndexReqRespStrings;
 

@@ -5,6 +5,7 @@ using System.Text;
 using AppMsg;
 using NameValueMap = AppMsg.NameValueMap;
 using NameValueMaps = AppMsg.NameValueMaps;
+using DataType = AppMsg.DataType;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;

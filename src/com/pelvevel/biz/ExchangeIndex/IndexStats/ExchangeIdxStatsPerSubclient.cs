@@ -11,6 +11,7 @@ using IdaMsg;
 using DM2WebDB;
 using com.pelvevel.biz.auth;
 using AppMsg;
+using DataType = AppMsg.DataType;
 using LogSearchLib;
 using Pelvevel.InfoRetrieval;
 

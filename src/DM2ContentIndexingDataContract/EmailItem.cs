@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingDataContract
+{
+    public class EmailItem
+    {
+        public string emailId;
+    }
+}

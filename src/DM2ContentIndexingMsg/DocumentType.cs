@@ -1,0 +1,7 @@
+namespace DM2ContentIndexingMsg
+{
+    public enum DocumentType
+    {
+        IPADBACKUPINFO = 1
+    }
+}

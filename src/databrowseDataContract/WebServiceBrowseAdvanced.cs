@@ -1,0 +1,7 @@
+namespace databrowseDataContract
+{
+    public class WebServiceBrowseAdvanced
+    {
+        public bool viewAllVersion;
+    }
+}

@@ -1,0 +1,6 @@
+namespace databrowseDataContract
+{
+    public class WebServiceFindFilesOption
+    {
+    }
+}

@@ -1,0 +1,7 @@
+namespace databrowseDataContract
+{
+    public class WebServiceFindMailsOption
+    {
+        public string mailBoxPath;
+    }
+}
