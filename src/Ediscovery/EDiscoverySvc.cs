@@ -10,7 +10,6 @@ using CvEntitiesMsg;
 using CVSEViewMaker;
 using CvXmlManagedAS;
 using DM2ContentIndexingMsg;
-using DocumentType = DM2ContentIndexingMsg.DocumentType;
 using DM2WebDB;
 using DM2WebDB.CommServ;
 using DM2WebLib;
@@ -44,6 +43,7 @@ using BaseDataProvider = com.pelvevel.biz.com.pelvevel.biz.sea.BaseDataProvider;
 
 namespace com.pelvevel.biz.Ediscovery
 {
+    using DocumentType = DM2ContentIndexingMsg.DocumentType;
     using Constants = global::com.pelvevel.biz.sea.cctags.Constants;
 
     public class EDiscoverySvc : HttpBaseModule

@@ -14,11 +14,11 @@ using DM2WebLib.CustomGen;
 using DM2WebLib;
 using DM2WebDB;
 using AppMsg;
-using DataType = AppMsg.DataType;
 using DM2ContentIndexingMsg;
 using DMIndexReqRespStrings;
 
 namespace com.pelvevel.biz.search {
+    using DataType = AppMsg.DataType;
     /// <summary>
     /// Search criteria for the file-share index. Folder paths are resolved to index identifiers one
     /// level at a time, full paths are rebuilt from PARENT_GUID chains, and data aging and pruning

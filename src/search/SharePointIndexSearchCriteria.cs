@@ -5,7 +5,6 @@ using System.Text;
 using AppMsg;
 using NameValueMap = AppMsg.NameValueMap;
 using NameValueMaps = AppMsg.NameValueMaps;
-using DataType = AppMsg.DataType;
 using com.pelvevel.biz.legacy;
 using DM2ContentIndexingMsg;
 using Pelvevel.InfoRetrieval;
@@ -18,6 +17,7 @@ using System.Security.Cryptography;
 
 namespace com.pelvevel.biz.search
 {
+    using DataType = AppMsg.DataType;
     using Constants = Pelvevel.InfoRetrieval.Constants;
     public class SharePointIndexSearchCriteria : FSIndexSearchCriteria
     {

@@ -11,12 +11,12 @@ using IdaMsg;
 using DM2WebDB;
 using com.pelvevel.biz.auth;
 using AppMsg;
-using DataType = AppMsg.DataType;
 using LogSearchLib;
 using Pelvevel.InfoRetrieval;
 
 namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.IndexStats
 {
+    using DataType = AppMsg.DataType;
     /// <summary>
     /// Per-subclient queries against the search index for an Exchange app: sizes and counts,
     /// mailbox owners, and sender addresses grouped by domain.

@@ -1,0 +1,10 @@
+using System.Collections.Generic;
+
+namespace CvEntitiesMsg
+{
+    public class GetAssociatedEntities
+    {
+        public List<GenericEntity> entity;
+        public ProcessingInstructionInfo processinginstructioninfo;
+    }
+}
