@@ -2,7 +2,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GProcessingInfo
     {
-        public long fromResultOffset;
+        public ulong fromResultOffset;
         public string keywords;
         public string nextCursorMark;
         public int pageSize;

@@ -6,7 +6,7 @@ namespace DM2ContentIndexingMsg
     {
         public uint pageSize;
         public List<SearchParameters> queryParams;
-        public long resultOffset;
+        public ulong resultOffset;
         public int sampleSize;
         public List<PagingConfig> sortParams;
     }
