@@ -5,7 +5,7 @@ namespace DM2ContentIndexingDataContract
         public ComplianceSelection complianceSteps;
         public EventOperation eventOper;
         public ComplianceOptions options;
-        public long restoreFlags;
+        public int restoreFlags;
         public string userId;
     }
 }

@@ -2,7 +2,7 @@ namespace DM2ContentIndexingMsg
 {
     public class GProcessingInfo
     {
-        public ulong fromResultOffset;
+        public long fromResultOffset;
         public string keywords;
         public string nextCursorMark;
         public int pageSize;

@@ -6,7 +6,7 @@ namespace DM2ContentIndexingMsg
     {
         public uint pageSize;
         public List<SearchParameters> queryParams;
-        public ulong resultOffset;
+        public long resultOffset;
         public int sampleSize;
         public List<PagingConfig> sortParams;
     }
