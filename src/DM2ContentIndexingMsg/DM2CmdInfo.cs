@@ -7,7 +7,7 @@ namespace DM2ContentIndexingMsg
         public List<DM2CmdAction> actions;
         public DM2BasicCmdInfo basicInfo;
         public Error error;
-        public List<string> runs;
+        public List<DM2CmdRunInfo> runs;
         public List<DM2CmdTarget> users;
     }
 }

@@ -4,8 +4,8 @@ namespace DM2ContentIndexingMsg
 {
     public class DM2CmdInsertReq
     {
-        public List<string> actions;
+        public List<DM2CmdAction> actions;
         public DM2BasicCmdInfo basicInfo;
-        public List<string> users;
+        public List<DM2CmdTarget> users;
     }
 }
