@@ -15,7 +15,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using XmlManagedMsg;
-using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 
 namespace com.pelvevel.biz.Ediscovery
 {

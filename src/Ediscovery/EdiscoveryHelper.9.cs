@@ -26,7 +26,6 @@ using Newtonsoft.Json;
 using com.pelvevel.biz.sea;
 using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 using System.Web;
-using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 
 #endregion
 

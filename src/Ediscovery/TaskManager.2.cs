@@ -18,7 +18,6 @@ using System.Threading.Tasks;
 using DM2EntityType = DM2ContentIndexingDataContract.DM2EntityType;
 using GenericResp = DM2ContentIndexingDataContract.GenericResp;
 using SEDSType = DM2ContentIndexingMsg.SEDSType;
-using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 
 namespace com.pelvevel.biz.Ediscovery
 {

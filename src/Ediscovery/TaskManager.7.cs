@@ -25,7 +25,6 @@ using static com.pelvevel.biz.sea.SEACommonUtils;
 using DM2WebLib.UnManagedWrappers;
 using GResultItem = DM2ContentIndexingDataContract.GResultItem;
 using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
-using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 
 namespace com.pelvevel.biz.Ediscovery
 {
