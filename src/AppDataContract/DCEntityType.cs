@@ -2,6 +2,9 @@ namespace AppDataContract
 {
     public enum DCEntityType
     {
+        PLATFORM = 1,
+        CATEGORY,
+        SUBCATEGORY,
         REVIEWSET
     }
 }

@@ -11,6 +11,8 @@ using com.pelvevel.biz.legacy;
 using DM2WebDB;
 using DM2WebDB.DownloadCenter;
 using System.Linq;
+using DCEntityType = AppDataContract.DCEntityType;
+using DCLookupEntity = AppDataContract.DCLookupEntity;
 
 namespace com.pelvevel.biz.search
 {
