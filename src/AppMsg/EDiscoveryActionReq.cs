@@ -48,6 +48,6 @@ namespace AppMsg
         public List<string> approvers;
         public List<string> userList;
         [System.Xml.Serialization.XmlIgnore]
-        public Dictionary<string, string> archiveProperties;
+        public ArchivePropertyMap archiveProperties;
     }
 }
