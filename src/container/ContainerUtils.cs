@@ -20,6 +20,7 @@ using System.Text;
 using System.Web;
 using Pelvevel.Utils;
 using com.pelvevel.biz.download.enums;
+using GResultItem = DM2ContentIndexingMsg.GResultItem;
 
 namespace com.pelvevel.biz.container
 {
