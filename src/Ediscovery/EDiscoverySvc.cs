@@ -43,6 +43,7 @@ using BaseDataProvider = com.pelvevel.biz.com.pelvevel.biz.sea.BaseDataProvider;
 
 namespace com.pelvevel.biz.Ediscovery
 {
+    using DocumentType = DM2ContentIndexingMsg.DocumentType;
     using Constants = global::com.pelvevel.biz.sea.cctags.Constants;
 
     public class EDiscoverySvc : HttpBaseModule
