@@ -217,11 +217,6 @@ namespace com.pelvevel.biz.sea
             return null;
         }
 
-        protected override List<string> GetPropNames()
-        {
-            return new List<string>() { "backedupsubclientids", "additionalinfo" };
-        }
-
         protected override CvEntitiesDataContract.GenericEntity GetGenericEntity()
         {
             return new CvEntitiesDataContract.GenericEntity() { _type_ = CvEntitiesDataContract.EntityType.SUBCLIENT_ENTITY, subclientId = subclientId };

@@ -228,12 +228,6 @@ namespace com.pelvevel.biz.sea
             return null;
         }
 
-        protected override List<int> GetSubClientIdsList()
-        {
-            // The import runs for the source client; only the Exchange import works by subclient.
-            throw new NotSupportedException();
-        }
-
         protected override int GetEntityId()
         {
             return clientId;

@@ -103,8 +103,6 @@ namespace com.pelvevel.biz.sea
             lookupparams,
             datablendingtemplateconfig,
             data_source
-            data_source,
-            lookupparams
         }
         public struct ContentType
         {

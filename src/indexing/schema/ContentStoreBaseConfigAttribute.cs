@@ -17,17 +17,6 @@ namespace com.pelvevel.biz.indexing.schema
     public abstract class ContentStoreBaseConfigAttribute : ContentStoreBaseInfo, IContentStoreConfigAttribute
     {
         public const string PATH_SEPERATOR = "/";
-        public const string CLASS_PARAM_NAME = "class";
-        public const string PROCESSOR_PARAM_NAME = "processor";
-        public const string CVUPDATEHANDLER_PARAM_NAME = "cvupdatehandler";
-        public const string SORTSTR_PARAM_NAME = "sort";
-        public const string QUERYPARSER_PARAM_NAME = "defType";
-        public const string FETCHITEMS_PARAM_NAME = "rows";
-        public const string EXCLUDE_FIELDS_NAME = "excludeFields";
-        // Collection name prefixes of the three NFS index cores, in the style of the core prefixes.
-        public const string NFS_IDX_LATEST_PREFIX = "NFSIndexLatest_";
-        public const string NFS_IDX_VERSION_PREFIX = "NFSIndexVersion_";
-        public const string NFS_IDX_EXTENT_PREFIX = "NFSIndexExtent_";
 
         // Handler names without the leading path separator.
         public struct RequestHandlerNames
