@@ -246,6 +246,11 @@ namespace com.pelvevel.biz.common
             return isCloudMode;
         }
 
+        public static bool IsMultiNodeDataSource(int cloudId)
+        {
+            return GlobalEngineMap.GetServersByCloudId(cloudId, true)?.Count > 1;
+        }
+
         public static bool IsStandaloneCloud(int cloudId)
         {
             bool isStandaloneMode = false;

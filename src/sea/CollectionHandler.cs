@@ -618,6 +618,15 @@ namespace com.pelvevel.biz.sea
         {
             return info.actualCoreName;
         }
+        // Bits of a collection request's attribute; each is the CollectionInfoAttribute bit it stores.
+        public enum Attribute
+        {
+            IGN_COLLECTION_CREATION = (int)SeaConstants.CollectionInfoAttribute.IGNORE_CORE_CREATION,
+            IGN_SYSTEM_COLL_NAME_UPDATE = (int)SeaConstants.CollectionInfoAttribute.USE_ORIGINAL_CORENAME,
+            IGN_PING_CHECK = (int)SeaConstants.CollectionInfoAttribute.DB_ONLY_INFO,
+            IGN_ANY_SERVER_INTERACTION = (int)SeaConstants.CollectionInfoAttribute.DUMMY_CI_INFO
+        }
+
         public static string GetCollectionName(int attribute, string coreName, string computedCoreName)
         {
             string collectionName = string.Empty;

@@ -10,6 +10,21 @@ namespace com.pelvevel.biz.sea
     /// </summary>
     public class SeaConstants
     {
+        // Value of a SharePoint data source's "sourcetype" property when it indexes through several message nodes.
+        public const int SP_MULTI_MESSAGE_DS_SOURCE_TYPE = 1;
+        // Prefix of the collection names CollectionHandler.GenerateActualCoreName computes.
+        public const string SEA_CLOUD_CORE = "DC_";
+
+        public enum SEARequestParams
+        {
+            maxFieldCount
+        }
+
+        // Cloud application sources whose V2 listing carries their schema.
+        public static bool IsCloudDatasourceSearchable(DM2ContentIndexingMsg.SEDSType type)
+        {
+            return type == DM2ContentIndexingMsg.SEDSType.SharePoint || type == DM2ContentIndexingMsg.SEDSType.OneDrive || type == DM2ContentIndexingMsg.SEDSType.Exchange;
+        }
 
         /// <summary>
         /// Prefixes and parameter names passed to the search engine on shard queries.

@@ -28,7 +28,6 @@ using com.pelvevel.biz.common;
 using com.pelvevel.biz.Cacheable;
 using com.pelvevel.biz.webanalyticsagent.utils;
 using Error = DM2ContentIndexingDataContract.Error;
-using NameValueMap = DM2ContentIndexingDataContract.NameValueMap;
 
 namespace com.pelvevel.biz.webanalytics
 {
