@@ -1772,7 +1772,9 @@ namespace com.pelvevel.biz.sea
             Handler = 1,
             Federated = 2,
             DynamicFederated = 3,
-            ReportSearch = 4
+            ReportSearch = 4,
+            csvExportByCoreAndViewList = 5,
+            csvExportByViewList = 6
         }
         #endregion
     }

@@ -34,6 +34,7 @@ namespace com.pelvevel.biz.common.helper { }
 namespace com.pelvevel.biz.common.ic { }
 namespace com.pelvevel.biz.common.interfaces { }
 namespace com.pelvevel.biz.comservice { }
+namespace com.pelvevel.biz.com.pelvevel.biz.resource.view { }
 namespace com.pelvevel.biz.container.query { }
 namespace com.pelvevel.biz.context { }
 namespace com.pelvevel.biz.converter { }
