@@ -31,5 +31,12 @@ namespace com.pelvevel.biz.Ediscovery
         {
             return false;
         }
+
+        // Browsing stops at subclients, so backup set content is never browsed.
+        protected override databrowseDataContract.BrowseRequest BuildBrowseRequest(bool isSubContentBrowse) => throw new System.NotSupportedException("Content browse is not supported for SharePoint");
+
+        protected override bool CheckValidResponse(databrowseDataContract.BrowseResponseList responseList) => throw new System.NotSupportedException();
+
+        protected override void BuildBrowseResp(databrowseDataContract.BrowseResponseList responseList) => throw new System.NotSupportedException();
     }
 }
