@@ -38,7 +38,7 @@ namespace com.pelvevel.biz.cloud
             {
                 throw new CustomException((int)Error.WebErrorCode.CLOUD_INFO_NOT_PROVIDED, "Request doesnt have required index serve pool information");
             }
-            DoCustomNodeOperationValidation(inpCloudInfo.cloudInfoEntity.cloudId, inpCloudInfo.cloudNodes, inpCloudInfo.cloudMetaInfos?.Where(item => SolrCloudConfiguration.NodeProperty.GetClientName(SolrCloudConfiguration.NodeProperty.NodeName.DATA_DIRECTORY).Equals(item.name, StringComparison.InvariantCultureIgnoreCase))?.ToDictionary(item => item.name.ToLower(), item => item.value));
+            DoCustomNodeOperationValidation(inpCloudInfo.cloudInfoEntity.cloudId, inpCloudInfo.cloudNodes, inpCloudInfo.cloudMetaInfos?.Where(item => SolrCloudConfiguration.NodeProperty.GetClientName(SolrCloudConfiguration.NodeProperty.NodeName.DATA_DIRECTORY).Equals(item.name, StringComparison.InvariantCultureIgnoreCase))?.ToDictionary(item => item.name.ToLower(), item => (object)item.value));
             DoCustomRoleOperationValidation(inpCloudInfo.cloudInfoEntity.cloudId, inpCloudInfo.solrCloudInfo?.roles);
             return true;
         }
