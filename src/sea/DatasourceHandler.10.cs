@@ -451,7 +451,7 @@ namespace com.pelvevel.biz.sea
                                 {
                                     queryParams.Add(keyValuePair.key, keyValuePair.value);
                                 }
-                                query = HttpUtil.ToQueryString(queryParams);
+                                query = queryParams.ToQueryString();
                             }
 
                             string servletUrl = $"{SEACommonUtils.getSolrCoreURL(ciServer.cIServerURL, CollectionHandler.GetCollectionName(dsInfo))}{(handler.StartsWith("/") ? "" : "/")}{handler}?{query}";
