@@ -310,7 +310,7 @@ namespace com.pelvevel.biz.sea
                             if (req.dataSource.datasourceId == 0)
                             {
                                 req.dataSource.attribute = AnalyticsEngineImpl.IsCloudMode(req.collectionReq.ciserver.cloudID) ?
-                                                            (long)enumFSE2_ARCH.eFSE2_ARCH_CLOUD_MODE : (long)enumFSE2_ARCH.eFSE2_ARCH_ON_PREMISE_MODE;
+                                                            (int)enumFSE2_ARCH.eFSE2_ARCH_CLOUD_MODE : (int)enumFSE2_ARCH.eFSE2_ARCH_ON_PREMISE_MODE;
                             }
 
                             dsId = dbDs.UpdateDataSource(req.dataSource, userId, coreId, ref dbError, ref dbErrorMsg);
