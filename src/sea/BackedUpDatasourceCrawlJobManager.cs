@@ -589,7 +589,7 @@ namespace com.pelvevel.biz.sea
         {
             return new CvEntitiesDataContract.GenericEntity()
             {
-                _type_ = Pelvevel.Modules.Core.Management.Contracts.CommonObjects.EntityType.CLIENT,
+                _type_ = CvEntitiesDataContract.EntityType.CLIENT,
                 clientId = _entityId
             };
         }
