@@ -618,6 +618,15 @@ namespace com.pelvevel.biz.sea
         {
             return info.actualCoreName;
         }
+        // Bits of a collection request's attribute; each is the CollectionInfoAttribute bit it stores.
+        public enum Attribute
+        {
+            IGN_COLLECTION_CREATION = (int)SeaConstants.CollectionInfoAttribute.IGNORE_CORE_CREATION,
+            IGN_SYSTEM_COLL_NAME_UPDATE = (int)SeaConstants.CollectionInfoAttribute.USE_ORIGINAL_CORENAME,
+            IGN_PING_CHECK = (int)SeaConstants.CollectionInfoAttribute.DB_ONLY_INFO,
+            IGN_ANY_SERVER_INTERACTION = (int)SeaConstants.CollectionInfoAttribute.DUMMY_CI_INFO
+        }
+
         public static string GetCollectionName(int attribute, string coreName, string computedCoreName)
         {
             string collectionName = string.Empty;
@@ -996,7 +1005,7 @@ namespace com.pelvevel.biz.sea
                         var cloudCollections = msg.cloudCollections;
                         // A cloud engine is asked for all of this cloud's collections in one call.
                         string corenameList = string.Join(",", cloudCollections.Select(pair => pair.Key).ToArray());
-                        url = SEACommonUtils.getSolrBaseURL(msg.cloudId) + string.Format("/api/alert/{0}", corenameList);
+                        url = SEACommonUtils.getSolrBaseURL(tCIServer.cIServerURL) + string.Format("/api/alert/{0}", corenameList);
                         // The timeout comes from the status timeout setting, so one slow engine
                         // holds its Parallel.ForEach slot for at most that long.
                         HttpResp resp = HttpUtil.HttpGet(new HttpUtil.HttpReq { inputUrl = url, logReq = true, logResp = false, timeOut = DatasourceHandler.GetDCubeStatusTimeOut()});
