@@ -448,9 +448,11 @@ namespace DM2WebDB
             return new dmGlobalParam().GetGlobalParamAsBoolean("DisableEdgeAuditNotification", false);
         }
 
-        public List<int> GetVSAFilteredClients(List<int> vsaClients)
+        /// <summary>The virtual-server clients among the given ones (those with a virtual-server subclient, app type 106).</summary>
+        public List<DM2ContentIndexingMsg.CVGalaxySecurityClient> GetVSAFilteredClients(List<int> vsaClients)
         {
-            return vsaClients.Where(id => WebDbStore.Select("subclient", "clientId", id).Any(s => WebDbStore.Int(s, "appTypeId") == 106)).ToList();
+            return vsaClients.Where(id => WebDbStore.Select("subclient", "clientId", id).Any(s => WebDbStore.Int(s, "appTypeId") == 106))
+                .Select(id => new DM2ContentIndexingMsg.CVGalaxySecurityClient { clientId = id, clientName = WebDbStore.Str(Client(id), "name") }).ToList();
         }
 
         public IdaMsg.MailboxType? GetVirtualExchangeMailBoxType(int subclientId)

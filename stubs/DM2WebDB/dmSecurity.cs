@@ -335,8 +335,21 @@ namespace DM2WebDB
 
         public DataRow[] GetProvider(string domainName)
         {
-            DataTable t = WebDbStore.ToTable("provider", WebDbStore.Select("provider", "name", domainName), "id", "name", "serviceType", "userName", "password", "host");
-            return t.Select();
+            return ProviderTable(WebDbStore.Select("provider", "name", domainName)).Select();
+        }
+
+        /// <summary>The directory providers (rows of the provider table: id, name, serviceType, userName, password, host).</summary>
+        public DataTable GetProviders()
+        {
+            return ProviderTable(WebDbStore.Select("provider"));
+        }
+
+        private static DataTable ProviderTable(List<Dictionary<string, string>> rows)
+        {
+            DataTable t = WebDbStore.ToTable("provider", rows.Select(r => new Dictionary<string, string>(r, StringComparer.OrdinalIgnoreCase)
+                { [Columns_GetProviders.PROVIDER_ID.ToString()] = WebDbStore.Str(r, "id"), [Columns_GetProviders.PROVIDER_NAME.ToString()] = WebDbStore.Str(r, "name") }),
+                Columns_GetProviders.PROVIDER_ID.ToString(), Columns_GetProviders.PROVIDER_NAME.ToString(), "serviceType", "userName", "password", "host");
+            return t;
         }
 
         /// <summary>The user whose credentials browse with (global param MasterBrowseUser, else the first user of the master group).</summary>

@@ -134,13 +134,39 @@ namespace pelvevel.utils
         {
             return new DomainInfo
             {
-                id = Convert.ToInt32(provider["id"]),
-                domainName = Convert.ToString(provider["name"]),
+                id = Convert.ToInt32(provider[DM2WebDB.dmSecurity.Columns_GetProviders.PROVIDER_ID.ToString()]),
+                domainName = Convert.ToString(provider[DM2WebDB.dmSecurity.Columns_GetProviders.PROVIDER_NAME.ToString()]),
                 serviceType = Convert.ToInt32(provider["serviceType"]),
                 serviceUserName = Convert.ToString(provider["userName"]),
                 servicePassword = includePassword ? Convert.ToString(provider["password"]) : null,
                 hostName = Convert.ToString(provider["host"])
             };
+        }
+
+        /// <summary>The management server's directory providers; only those with a directory host unless all are asked for.</summary>
+        public static DataTable GetProviders(bool includeWithoutHost = true)
+        {
+            DataTable providers = new DM2WebDB.dmSecurity().GetProviders();
+            if (!includeWithoutHost)
+                foreach (DataRow row in providers.Select().Where(r => string.IsNullOrEmpty(Convert.ToString(r["host"]))))
+                    providers.Rows.Remove(row);
+            return providers;
+        }
+
+        /// <summary>The providers as domain information; service passwords left out where masked, the local domain (no service type) left out unless asked for.</summary>
+        public static List<DomainInfo> GetDomainInfoList(DataTable providers, bool maskPassword, bool includeLocal)
+        {
+            return providers == null ? new List<DomainInfo>() : providers.Rows.Cast<DataRow>().Select(r => GetDomainInfo(r, !maskPassword))
+                .Where(d => includeLocal || d.serviceType > 0).ToList();
+        }
+
+        /// <summary>The domains of the directory providers by name.</summary>
+        public static Dictionary<string, DomainInfo> GetDomainMap()
+        {
+            Dictionary<string, DomainInfo> map = new Dictionary<string, DomainInfo>(StringComparer.OrdinalIgnoreCase);
+            foreach (DomainInfo d in GetDomainInfoList(GetProviders(false), false, false))
+                map[d.domainName] = d;
+            return map;
         }
 
         /// <summary>The provider of the domain, service password included; null where the domain is unknown.</summary>
@@ -166,7 +192,7 @@ namespace pelvevel.utils
                 item.ADServer = domain.hostName;
                 item.ServiceUser = domain.serviceUserName;
                 item.ServicePass = domain.servicePassword;
-                item.UseSecureLDAP = domain.secureLDAP;
+                item.UseSecureLDAP = domain.secureLDAP.ToString();
             }
             return item;
         }
