@@ -95,8 +95,15 @@ namespace DM2WebDB
             return WebDbStore.Update("download", new object[] { Columns.DownLoadID.ToString(), downloadId }, columnValuePairs) > 0;
         }
 
+        // The upper-case columns are other names of the download's id, status and description.
         private static DataTable Table(IEnumerable<Dictionary<string, string>> rows)
         {
+            rows = rows.Select(r => new Dictionary<string, string>(r, StringComparer.Ordinal)
+            {
+                [Columns.DOWNLOAD_ID.ToString()] = WebDbStore.Str(r, Columns.DownLoadID.ToString()),
+                [Columns.STATUS.ToString()] = WebDbStore.Str(r, Columns.Status.ToString()),
+                [Columns.CONTENT_NAME.ToString()] = WebDbStore.Str(r, Columns.Description.ToString())
+            });
             return WebDbStore.EnumTable(typeof(Columns), rows, Columns.DownLoadID, typeof(string), Columns.DOWNLOAD_ID, typeof(string), Columns.A_DOWNLOAD_ID, typeof(string),
                 Columns.USERGUID, typeof(string), Columns.DownLoadSetID, typeof(string), Columns.ContainerId, typeof(string));
         }
@@ -194,6 +201,22 @@ namespace DM2WebDB
         public bool IsDescriptionUsed(string userGuid, string description, string downloadSetId)
         {
             return WebDbStore.Find("download", Columns.USERGUID.ToString(), userGuid, Columns.Description.ToString(), description, Columns.DownLoadSetID.ToString(), downloadSetId) != null;
+        }
+
+        public DataTable Select(string downloadId)
+        {
+            return Select(downloadId, null, null);
+        }
+
+        /// <summary>The download the restore job made.</summary>
+        public DataTable Select(int jobId)
+        {
+            return Table(WebDbStore.Select("download", Columns.RestoreJobID.ToString(), jobId));
+        }
+
+        public DataTable Select(string userGuid, string downloadId)
+        {
+            return Select(userGuid, downloadId, null, default(EDMAttribute));
         }
 
         public DataTable Select(string downloadId, string description, string downloadSetId)

@@ -111,11 +111,16 @@ namespace DM2WebDB
             return WebDbStore.Str(user, "canonicalName") ?? WebDbStore.Str(user, "userName");
         }
 
-        /// <summary>The id of the first user of the master group.</summary>
         public static bool getAdminUserId(ref int adminUserId)
         {
-            int masterGroup = new dmSecurity().GetMasterGroupID();
-            Dictionary<string, string> admin = WebDbStore.Select("user").FirstOrDefault(u => WebDbStore.List(u, "groupIds").Contains(masterGroup.ToString()));
+            return getAdminUserId(out adminUserId, 0);
+        }
+
+        /// <summary>The id of the first user of the group (the master group when 0).</summary>
+        public static bool getAdminUserId(out int adminUserId, int groupId = 0)
+        {
+            string group = (groupId > 0 ? groupId : new dmSecurity().GetMasterGroupID()).ToString();
+            Dictionary<string, string> admin = WebDbStore.Select("user").FirstOrDefault(u => WebDbStore.List(u, "groupIds").Contains(group));
             adminUserId = WebDbStore.Int(admin, "userId");
             return admin != null;
         }

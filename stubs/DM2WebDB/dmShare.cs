@@ -19,6 +19,12 @@ namespace DM2WebDB
                 Columns.zFileName.ToString(), WebDbStore.Value("download", dmDownload.Columns.CabPath.ToString(), dmDownload.Columns.DownLoadID.ToString(), downloadId));
         }
 
+        /// <summary>The shares of the download handed out under the token (share id) for the mode (share type).</summary>
+        public DataTable Select(string downloadId, string token, int mode)
+        {
+            return WebDbStore.ToTable("share", WebDbStore.Select("share", "downloadId", downloadId, "shareId", token, "type", mode), "downloadId", "emails", "url", "shareId", "type", Columns.zFileName.ToString());
+        }
+
         public DataTable SelectSharedFileName(string downloadId)
         {
             return WebDbStore.ToTable("share", WebDbStore.Select("share", "downloadId", downloadId), Columns.zFileName.ToString());
