@@ -51,14 +51,35 @@ namespace DM2WebDB
             return false;
         }
 
-        public DataTable Exists(string legalHoldName, int legalHoldId = 0)
+        public bool Exists(string legalHoldName)
         {
-            return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("legalHold").Where(l => WebDbStore.Str(l, "name") == legalHoldName && WebDbStore.Int(l, "id") != legalHoldId), Columns.create_time, typeof(DateTime));
+            return Exists(legalHoldName, 0).Rows.Count > 0;
+        }
+
+        /// <summary>The legal holds of the name other than the given one (legalHold rows with the columns of Columns).</summary>
+        public DataTable Exists(string legalHoldName, int legalHoldId)
+        {
+            return Table(WebDbStore.Select("legalHold", Columns.LHName.ToString(), legalHoldName).Where(l => WebDbStore.Int(l, Columns.LHId.ToString()) != legalHoldId));
+        }
+
+        public DataTable Select(string legalHoldId)
+        {
+            return Table(WebDbStore.Select("legalHold", Columns.LHId.ToString(), legalHoldId));
+        }
+
+        private static DataTable Table(IEnumerable<Dictionary<string, string>> rows)
+        {
+            return WebDbStore.EnumTable(typeof(Columns), rows, Columns.create_time, typeof(DateTime), Columns.retention, typeof(DateTime));
         }
 
         public DataTable getLegalHoldDetails(int backupSetId)
         {
             return WebDbStore.EnumTable(typeof(GetLegalHoldDetails_Columns), WebDbStore.Select("legalHold", "backupSetId", backupSetId));
+        }
+
+        public DataTable getLegalHoldDetails(string legalHoldId)
+        {
+            return WebDbStore.EnumTable(typeof(GetLegalHoldDetails_Columns), WebDbStore.Select("legalHold", Columns.LHId.ToString(), legalHoldId));
         }
 
         /// <summary>The legal-hold storage policies the user may use (legalHoldStoragePolicy rows with the columns of GetLegalHoldStoragePolicy_Columns).</summary>
