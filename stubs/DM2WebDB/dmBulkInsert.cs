@@ -11,11 +11,23 @@ namespace DM2WebDB
         // Values written for a bulk operation go to a file whose path the operation is given.
         private System.IO.StreamWriter writer;
 
+        private readonly string owner;
+
         public string FileNameWithPath { get; private set; }
+
+        public dmBulkInsert()
+        {
+        }
+
+        /// <summary>A bulk insert whose file bears the name of the user it is written for.</summary>
+        public dmBulkInsert(string userGuid)
+        {
+            owner = userGuid;
+        }
 
         public void initialize()
         {
-            FileNameWithPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dmBulkInsert_" + Guid.NewGuid().ToString("N") + ".txt");
+            FileNameWithPath = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "dmBulkInsert_" + (string.IsNullOrEmpty(owner) ? string.Empty : owner + "_") + Guid.NewGuid().ToString("N") + ".txt");
             writer = new System.IO.StreamWriter(FileNameWithPath);
         }
 
