@@ -151,5 +151,69 @@ namespace DM2WebDB.sea
             DbHelper.CopyFrom(requestXml, req);
             return WebDbStore.ToXml(new dmClient().GetClientHierarchy(req));
         }
+
+        /// <summary>An association of one entity named by the given ids and names.</summary>
+        public static AppMsg.Associations GetAssociationEntity(CvEntitiesMsg.EntityType type, int clientId, string clientName, int applicationId, string instanceName = "", int instanceId = 0,
+            string backupsetName = "", int backupsetId = 0, string subclientName = "", int subclientId = 0, string userName = "", int userId = 0, string userGuid = "")
+        {
+            return new AppMsg.Associations
+            {
+                entity = new List<CvEntitiesMsg.GenericEntity>
+                {
+                    new CvEntitiesMsg.GenericEntity { _type_ = type, entityType = (long)type, clientId = clientId, clientName = clientName, applicationId = applicationId, instanceName = instanceName,
+                        instanceId = instanceId, backupsetName = backupsetName, backupsetId = backupsetId, subclientId = subclientId, userName = userName, userId = userId, userGUID = userGuid }
+                }
+            };
+        }
+
+        // Subclients of the association's client (and application, instance, backup set where given) the user may see.
+        private static List<Dictionary<string, string>> Subclients(AppMsg.Associations association, int userId)
+        {
+            CvEntitiesMsg.GenericEntity e = association?.entity?.FirstOrDefault() ?? new CvEntitiesMsg.GenericEntity();
+            return WebDbStore.Select("subclient").Where(s => (e.clientId <= 0 || WebDbStore.Int(s, "clientId") == e.clientId) && (e.applicationId <= 0 || WebDbStore.Int(s, "appTypeId") == e.applicationId)
+                && (e.instanceId <= 0 || WebDbStore.Int(s, "instanceId") == e.instanceId) && (e.backupsetId <= 0 || WebDbStore.Int(s, "backupSetId") == e.backupsetId)
+                && new dmSecurity().CheckPermissionOnEntity(userId, 1, CvEntitiesMsg.EntityType.SUBCLIENT, WebDbStore.Int(s, "id"))).ToList();
+        }
+
+        /// <summary>The backup sets of the association's client and application (of the instance unless -1), as a backup set properties response.</summary>
+        public string GetAllBackupsets(AppMsg.Associations association, int userId, int localeId, int instanceId, int propertyLevel)
+        {
+            return WebDbStore.ToXml(new AppMsg.GetBackupsetPropertiesResponse
+            {
+                backupsetProperties = Subclients(association, userId).Where(s => instanceId < 0 || WebDbStore.Int(s, "instanceId") == instanceId).GroupBy(s => WebDbStore.Int(s, "backupSetId")).Select(g => new AppMsg.BackupSetInfo
+                {
+                    backupSetEntity = new CvEntitiesMsg.BackupSetEntity { _type_ = CvEntitiesMsg.EntityType.BackupSet, backupsetId = g.Key, clientId = WebDbStore.Int(g.First(), "clientId"),
+                        applicationId = WebDbStore.Int(g.First(), "appTypeId"), instanceId = WebDbStore.Int(g.First(), "instanceId"), backupsetName = WebDbStore.Str(g.First(), "backupSetName") ?? "defaultBackupSet" }
+                }).ToList()
+            });
+        }
+
+        /// <summary>The instances of the association's client and application, as an instance properties response.</summary>
+        public string GetAllInstances(AppMsg.Associations association, int userId, int localeId, int propertyLevel)
+        {
+            return WebDbStore.ToXml(new AppMsg.GetInstancePropertiesResponse
+            {
+                instanceProperties = Subclients(association, userId).GroupBy(s => WebDbStore.Int(s, "instanceId")).Select(g => new AppMsg.InstanceProperties
+                {
+                    instance = new CvEntitiesMsg.InstanceEntity { instanceId = g.Key, clientId = WebDbStore.Int(g.First(), "clientId"), applicationId = WebDbStore.Int(g.First(), "appTypeId"),
+                        instanceName = WebDbStore.Str(g.First(), "instanceName") ?? "DefaultInstanceName" }
+                }).ToList()
+            });
+        }
+
+        /// <summary>The subclients of the request's client and application, as a subclient properties response.</summary>
+        public string GetAllSubclientsForClient(AppMsg.GetSubClientPropertiesRequest req, int userId, int localeId, int pluginType)
+        {
+            return WebDbStore.ToXml(new AppMsg.GetSubClientPropertiesResponse
+            {
+                subClientProperties = Subclients(req.association, userId).Select(s => new AppMsg.SubClientInfo
+                {
+                    subClientEntity = new CvEntitiesMsg.SubClientEntity { _type_ = CvEntitiesMsg.EntityType.SUBCLIENT, subclientId = WebDbStore.Int(s, "id"), clientId = WebDbStore.Int(s, "clientId"),
+                        applicationId = WebDbStore.Int(s, "appTypeId"), backupsetId = WebDbStore.Int(s, "backupSetId"), instanceId = WebDbStore.Int(s, "instanceId"), subclientName = WebDbStore.Str(s, "name"),
+                        clientName = WebDbStore.Value("client", "name", "id", WebDbStore.Str(s, "clientId")), backupsetName = WebDbStore.Str(s, "backupSetName") ?? "defaultBackupSet" },
+                    content = WebDbStore.List(s, "content").Select(c => new AppMsg.SubClientContents { path = c }).ToList()
+                }).ToList()
+            });
+        }
     }
 }
