@@ -204,16 +204,130 @@ namespace DM2WebDB.sea
         /// <summary>The subclients of the request's client and application, as a subclient properties response.</summary>
         public string GetAllSubclientsForClient(AppMsg.GetSubClientPropertiesRequest req, int userId, int localeId, int pluginType)
         {
-            return WebDbStore.ToXml(new AppMsg.GetSubClientPropertiesResponse
+            return WebDbStore.ToXml(SubclientsResponse(Subclients(req.association, userId)));
+        }
+
+        private static AppMsg.GetSubClientPropertiesResponse SubclientsResponse(IEnumerable<Dictionary<string, string>> subclients)
+        {
+            return new AppMsg.GetSubClientPropertiesResponse
             {
-                subClientProperties = Subclients(req.association, userId).Select(s => new AppMsg.SubClientInfo
+                subClientProperties = subclients.Select(s => new AppMsg.SubClientInfo
                 {
                     subClientEntity = new CvEntitiesMsg.SubClientEntity { _type_ = CvEntitiesMsg.EntityType.SUBCLIENT, subclientId = WebDbStore.Int(s, "id"), clientId = WebDbStore.Int(s, "clientId"),
                         applicationId = WebDbStore.Int(s, "appTypeId"), backupsetId = WebDbStore.Int(s, "backupSetId"), instanceId = WebDbStore.Int(s, "instanceId"), subclientName = WebDbStore.Str(s, "name"),
                         clientName = WebDbStore.Value("client", "name", "id", WebDbStore.Str(s, "clientId")), backupsetName = WebDbStore.Str(s, "backupSetName") ?? "defaultBackupSet" },
                     content = WebDbStore.List(s, "content").Select(c => new AppMsg.SubClientContents { path = c }).ToList()
                 }).ToList()
+            };
+        }
+
+        // A subclient that archives into a datasource carries its id (datasourceId).
+        private static IEnumerable<Dictionary<string, string>> ArchivingSubclients(int userId, int datasourceId)
+        {
+            return WebDbStore.Select("subclient").Where(s => WebDbStore.Int(s, "datasourceId") > 0 && (datasourceId <= 0 || WebDbStore.Int(s, "datasourceId") == datasourceId)
+                && (userId <= 0 || new dmSecurity().CheckPermissionOnEntity(userId, 1, CvEntitiesMsg.EntityType.SUBCLIENT, WebDbStore.Int(s, "id"))));
+        }
+
+        /// <summary>The datasources the user may see into which some subclient archives.</summary>
+        public List<DM2ContentIndexingMsg.SEDataSource> GetArchAssociatedDatasources(int userId)
+        {
+            return ArchivingSubclients(userId, 0).Select(s => WebDbStore.Int(s, "datasourceId")).Distinct().Select(id => WebDbStore.Find("datasource", "ci_id", id)).Where(d => d != null)
+                .Select(d => new DM2ContentIndexingMsg.SEDataSource { datasourceId = WebDbStore.Int(d, "ci_id"), datasourceName = WebDbStore.Str(d, "ci_name"), displayName = WebDbStore.Str(d, "displayName") ?? WebDbStore.Str(d, "ci_name") }).ToList();
+        }
+
+        public AppMsg.GetSubClientPropertiesResponse GetArchivingSubclientsInfo(int userId, int datasourceId)
+        {
+            return SubclientsResponse(ArchivingSubclients(userId, datasourceId));
+        }
+
+        /// <summary>The archiving subclients of the client's backup set other than the source subclient.</summary>
+        public List<DM2ContentIndexingMsg.ArchivingSubclientInfo> getArchiveSubClients(int backupSetId, int clientId, string sourceSubClId)
+        {
+            return WebDbStore.Select("subclient", "backupSetId", backupSetId, "clientId", clientId).Where(s => WebDbStore.Str(s, "id") != sourceSubClId && WebDbStore.Int(s, "datasourceId") > 0)
+                .Select(s => new DM2ContentIndexingMsg.ArchivingSubclientInfo()).ToList();
+        }
+
+        /// <summary>The archiving rule of the subclient; null where it archives nowhere.</summary>
+        public DM2ContentIndexingMsg.ArchivingSubclientInfo getArchiveRule(int subClientId)
+        {
+            return WebDbStore.IntValue("subclient", "datasourceId", "id", subClientId) > 0 ? new DM2ContentIndexingMsg.ArchivingSubclientInfo() : null;
+        }
+
+        /// <summary>The proxy role of the client (or pseudo-client) serving the filer; null where the client is unknown.</summary>
+        public DM2ContentIndexingMsg.ProxyRoleResp getProxyRole(int clientId, string filerName, bool isPseudoClient)
+        {
+            return WebDbStore.Find("client", "id", clientId) != null ? new DM2ContentIndexingMsg.ProxyRoleResp() : null;
+        }
+
+        /// <summary>File-storage-optimisation projects of the user (project rows of type FSO): their count and datasources' sizes.</summary>
+        public WebReportMsg.GenericActivateSummary getFSOSummary(int userId)
+        {
+            return Summary(WebDbStore.Select("project", "type", "FSO").Where(p => userId <= 0 || WebDbStore.Int(p, "ownerId") == userId));
+        }
+
+        /// <summary>Data-protection request projects (project rows of type GDPR) of the user the request names.</summary>
+        public WebReportMsg.GenericActivateSummary getGDPRSummary(string requestXml)
+        {
+            int userId;
+            int.TryParse(CommServ.XMLHandler.First(System.Xml.Linq.XElement.Parse(requestXml), "userId"), out userId);
+            return Summary(WebDbStore.Select("project", "type", "GDPR").Where(p => userId <= 0 || WebDbStore.Int(p, "ownerId") == userId));
+        }
+
+        private static WebReportMsg.GenericActivateSummary Summary(IEnumerable<Dictionary<string, string>> projects)
+        {
+            List<Dictionary<string, string>> list = projects.ToList();
+            return new WebReportMsg.GenericActivateSummary
+            {
+                totalCount = list.Count,
+                totalOpenRequests = list.Count(p => WebDbStore.Str(p, "status") != "closed"),
+                totalNewRequests = list.Count(p => WebDbStore.Str(p, "status") == "new"),
+                totalCustodians = list.Sum(p => WebDbStore.List(p, "custodians").Count),
+                totalEmails = list.Sum(p => (long)WebDbStore.Int(p, "totalEmails")),
+                totalSizeOfFiles = list.Sum(p => (long)WebDbStore.Int(p, "totalSizeOfFiles"))
+            };
+        }
+
+        /// <summary>The mailboxes of the request's subclient (mailbox rows), as email associations.</summary>
+        public string GetEmailPolicyAssociation(IdaMsg.GetEmailPolicyAssociationReq req)
+        {
+            int subclientId = req.emailAssociation?.subclientEntity?.subclientId ?? 0;
+            return WebDbStore.ToXml(new IdaMsg.GetEmailAssociationsResp
+            {
+                associations = WebDbStore.Select("mailbox", "subclientId", subclientId).Select(m => new IdaMsg.EmailPolicyAssociation
+                {
+                    subclientEntity = new CvEntitiesMsg.SubClientEntity { subclientId = subclientId },
+                    userMailBoxInfo = new IdaMsg.UserMailBoxInfo
+                    {
+                        smtpAdrress = WebDbStore.Str(m, "smtpAddress"), displayName = WebDbStore.Str(m, "displayName"), aliasName = WebDbStore.Str(m, "aliasName"),
+                        user = new CvEntitiesMsg.UserEntity { userGUID = WebDbStore.Str(m, "userGuid"), userName = WebDbStore.Str(m, "userName") },
+                        lastArchiveJobRanTime = new IdaMsg.MailboxJobTime { time = WebDbStore.Int(m, "lastArchiveJobTime") }
+                    }
+                }).ToList()
             });
+        }
+
+        /// <summary>The directory services named in the provider table (passwords only where asked), as a provider list response.</summary>
+        public string GetNamedServer(int userId, int localeId, string requestXml)
+        {
+            bool withPassword = CommServ.XMLHandler.First(System.Xml.Linq.XElement.Parse(requestXml), "getPassword") == "true";
+            return WebDbStore.ToXml(new EVGuiMsg.UMDSProviderListResp
+            {
+                providers = WebDbStore.Select("provider").Select(p => new AppMsg.UMDSProvider { serviceType = WebDbStore.Int(p, "serviceType"), connectName = WebDbStore.Str(p, "name"),
+                    login = WebDbStore.Str(p, "userName"), password = withPassword ? WebDbStore.Str(p, "password") : null, useSecureLdap = WebDbStore.Int(p, "secureLdap") }).ToList()
+            });
+        }
+
+        /// <summary>The plans (planProp rows) for the application type, or with none set, as XML.</summary>
+        public string GetEligibleDCPlans(int userId, int simPackageId, bool contentAnalyzerEnabled, bool entityPolicyEnabled, bool ciPolicyEnabled, ApiMsg.ContentIndexing_Target_App appType)
+        {
+            System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("EligibleDCPlans");
+            foreach (string planId in WebDbStore.Select("planProp").Select(p => WebDbStore.Str(p, "planId")).Distinct())
+            {
+                string app = WebDbStore.Value("planProp", "value", "planId", planId, "name", "App Type");
+                if ((app == null || app == ((int)appType).ToString()) && (!entityPolicyEnabled || WebDbStore.Value("planProp", "value", "planId", planId, "name", "Entity Extraction Policy Id") != null))
+                    resp.Add(new System.Xml.Linq.XElement("plan", new System.Xml.Linq.XAttribute("planId", planId), new System.Xml.Linq.XAttribute("planName", WebDbStore.Value("planProp", "value", "planId", planId, "name", "Name") ?? planId)));
+            }
+            return resp.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
     }
 }
