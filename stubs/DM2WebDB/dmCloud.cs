@@ -360,5 +360,46 @@ namespace DM2WebDB
         {
             return new dmSecurity().CheckPermissionOnEntity(userId, 1, 3, indexServerClientId) ? new AppMsg.GenericEntityResp() : null;
         }
+
+        /// <summary>The clients of the user's clouds of the server type (only those not yet configured unless asked); null where there is none.</summary>
+        public AppMsg.GetClientPropertiesResponse GetCloudClients(int userId, AppMsg.CloudServerType serverType, bool includeConfigured)
+        {
+            bool any = WebDbStore.Select("cloud", "serverType", (int)serverType).Any(c => (includeConfigured || WebDbStore.Int(c, "pseudoClientId") == 0)
+                && new dmSecurity().CheckPermissionOnEntity(userId, 1, CvEntitiesMsg.EntityType.CLIENT, WebDbStore.Int(c, "pseudoClientId")));
+            return any ? new AppMsg.GetClientPropertiesResponse() : null;
+        }
+
+        /// <summary>The analytics roles (roleMaster rows: roleId, roleName, roleVersion, hidden), hidden ones only where asked.</summary>
+        public AppMsg.AnalyticsRolesInfo GetRoleMasterInfo(bool includeHidden)
+        {
+            return new AppMsg.AnalyticsRolesInfo
+            {
+                rolesInfo = WebDbStore.Select("roleMaster").Where(r => includeHidden || WebDbStore.Int(r, "hidden") == 0)
+                    .Select(r => new AppMsg.AnalyticsRoleInfo { roleId = WebDbStore.Int(r, "roleId"), roleName = WebDbStore.Str(r, "roleName"), roleVersion = WebDbStore.Str(r, "roleVersion") }).ToList()
+            };
+        }
+
+        /// <summary>One entry per node of the cloud (of every cloud when 0), with the cloud's and the node's details.</summary>
+        public AppMsg.AnalyticsNodesInfo GetAnalyticsEngineFlatNodeInfos(int cloudId)
+        {
+            return new AppMsg.AnalyticsNodesInfo
+            {
+                nodesInfo = WebDbStore.Select("indexServer").Where(n => cloudId == 0 || WebDbStore.Int(n, "cloudId") == cloudId).Select(n =>
+                {
+                    int id = WebDbStore.Int(n, "cloudId");
+                    Dictionary<string, string> cloud = Cloud(id);
+                    return new AppMsg.AnalyticsNodeInfo
+                    {
+                        cloudID = id, engineName = WebDbStore.Str(n, "engineName") ?? WebDbStore.Str(cloud, "name"), serverType = (AppMsg.CloudServerType)WebDbStore.Int(cloud, "serverType"),
+                        indexServerClientId = WebDbStore.Int(cloud, "pseudoClientId"), internalCloudName = WebDbStore.Str(cloud, "name"), indexSrvPoolClientId = WebDbStore.Int(cloud, "poolClientId"),
+                        cloudStatus = WebDbStore.Str(cloud, "status") == null ? AppMsg.OperationStatus.COMPLETED : Parse<AppMsg.OperationStatus>(WebDbStore.Str(cloud, "status")),
+                        nodeStatus = WebDbStore.Str(n, "status") == null ? AppMsg.OperationStatus.COMPLETED : Parse<AppMsg.OperationStatus>(WebDbStore.Str(n, "status")),
+                        rolesInfo = WebDbStore.Select("cloudRole", "cloudId", id).Select(r => WebDbStore.Int(r, "roleId")).ToList(),
+                        cIServerURL = WebDbStore.Str(n, "url"), clientId = WebDbStore.Int(n, "clientId"), clientName = WebDbStore.Str(n, "clientName"), basePort = WebDbStore.Int(n, "port"),
+                        hostName = WebDbStore.Str(n, "hostName"), clientMangledName = WebDbStore.Str(n, "clientName")
+                    };
+                }).ToList()
+            };
+        }
     }
 }
