@@ -562,5 +562,24 @@ namespace DM2WebDB
         {
             return (CommonMsg.VSVendor)WebDbStore.IntValue("vsInstanceType", "vendor", "instanceType", instanceType);
         }
+
+        /// <summary>The users and groups associated with the entity (see dmSecurity.GetSecurityAssociationForEntities).</summary>
+        public AppMsg.SecurityAssociationForEntityList GetSecurityAssociationForEntity(int userId, int entityType, int entityId)
+        {
+            AppMsg.GetSecurityAssociationRequest req = new AppMsg.GetSecurityAssociationRequest
+            {
+                entityAssociated = new AppMsg.Associations { entity = new List<CvEntitiesMsg.GenericEntity> { new CvEntitiesMsg.GenericEntity { entityType = entityType, entityId = entityId } } }
+            };
+            return new dmSecurity().GetSecurityAssociationForEntities(userId, req).securityAssociations.FirstOrDefault()?.securityAssociations;
+        }
+
+        /// <summary>The Azure apps of the client (client property "Azure Apps": app ids separated by ';'), as SharePoint Office 365 properties.</summary>
+        public AppMsg.SPOffice365BackupSetProp GetSharepointAzureProperties(int clientId)
+        {
+            return new AppMsg.SPOffice365BackupSetProp
+            {
+                azureAppList = WebDbStore.List(WebDbStore.Find("clientProp", "clientId", clientId, "name", "Azure Apps"), "value").Select(id => new AppMsg.NameValueMap { name = "appId", value = id }).ToList()
+            };
+        }
     }
 }
