@@ -57,6 +57,16 @@ namespace DM2WebDB
             return a != null && WebDbStore.Int(a, "invalid") == 0 && (considerTapeOnlyCopyAsValid || WebDbStore.Int(a, "tapeOnly") == 0);
         }
 
+        /// <summary>The valid length of each archive file the job wrote (archiveFile rows with jobId and validSize), by archive file id.</summary>
+        public static AppMsg.NameValueMapArray GetValidArchInfoForJob(long jobId, long commcellId)
+        {
+            return new AppMsg.NameValueMapArray
+            {
+                nameValues = WebDbStore.Select("archiveFile", "jobId", jobId).Where(a => commcellId <= 0 || WebDbStore.Int(a, "commCellNumber") <= 0 || WebDbStore.Int(a, "commCellNumber") == commcellId)
+                    .Select(a => new AppMsg.NameValueMap { name = WebDbStore.Str(a, "id"), value = WebDbStore.Str(a, "validSize") ?? "0" }).ToList()
+            };
+        }
+
         public static int GetSubClientCount(int cloudId)
         {
             return WebDbStore.Select("subclient", "cloudId", cloudId).Count;
