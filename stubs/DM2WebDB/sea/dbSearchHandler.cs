@@ -128,5 +128,32 @@ namespace DM2WebDB.sea
         {
             return new HashSet<string>(WebDbStore.Select("collection", "sourceType", sourceType).Select(c => WebDbStore.Str(c, "coreName")), StringComparer.OrdinalIgnoreCase);
         }
+
+        /// <summary>The search views of the datasources of the entities (clients when the type is a client, else datasources; "ALL" for every one), of the handler name and datasource type where given.</summary>
+        public DataTable GetDynamicFederatedDataSourceInfo(int userId, int entityType, string entityIds, string handlerName, bool applyExtendedFileSecurityFilter, string datasourceTypeName, bool reportsSearch, ref string errorMsg)
+        {
+            bool all = string.Equals(entityIds, "ALL", StringComparison.OrdinalIgnoreCase);
+            HashSet<string> ids = new HashSet<string>((entityIds ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(v => v.Trim()));
+            string idColumn = entityType == (int)CvEntitiesMsg.EntityType.CLIENT ? "ClientId" : "ci_id";
+            return Views(Find(userId, 0, 0, SESearchViewStatusTypes.eNone, null, 0).Where(v =>
+            {
+                Dictionary<string, string> ds = WebDbStore.Find("datasource", "ci_id", WebDbStore.Str(v, "DataSourceId"));
+                return ds != null && (all || ids.Contains(WebDbStore.Str(ds, idColumn) ?? string.Empty))
+                    && (string.IsNullOrEmpty(handlerName) || string.Equals(WebDbStore.Str(v, ESESearchView.SearchViewName.ToString()), handlerName, StringComparison.OrdinalIgnoreCase))
+                    && (string.IsNullOrEmpty(datasourceTypeName) || string.Equals(WebDbStore.Str(v, ESESearchView.DataSourceType.ToString()), datasourceTypeName, StringComparison.OrdinalIgnoreCase))
+                    && (userId <= 0 || new dmSecurity().CheckPermissionOnEntity(userId, 1, 132, WebDbStore.Int(ds, "ci_id")));
+            }));
+        }
+
+        /// <summary>The index servers of the datasources of the module types (datasource types) the user may see, of the entity (datasource) and node client where given.</summary>
+        public List<DM2ContentIndexingMsg.CIServer> GetReportSearchEntities(int userId, List<int> moduleTypes, CvEntitiesMsg.EntityType entityType, string reportSearchType, string entityId, int nodeClientId, ref int errorCode, ref string errorMessage)
+        {
+            errorCode = 0;
+            return WebDbStore.Select("datasource").Where(ds => moduleTypes.Contains(WebDbStore.Int(ds, "dsTypeId")) && (string.IsNullOrEmpty(entityId) || entityId == "0" || WebDbStore.Str(ds, "ci_id") == entityId)
+                && (userId <= 0 || new dmSecurity().CheckPermissionOnEntity(userId, 1, entityType, WebDbStore.Int(ds, "ci_id"))))
+                .SelectMany(ds => WebDbStore.Select("indexServer", "cloudId", WebDbStore.Str(ds, "cloud_id")).Where(n => nodeClientId <= 0 || WebDbStore.Int(n, "clientId") == nodeClientId)
+                    .Select(n => new DM2ContentIndexingMsg.CIServer { dataSourceId = WebDbStore.Int(ds, "ci_id"), cloudID = WebDbStore.Int(ds, "cloud_id"), clientId = WebDbStore.Int(n, "clientId"),
+                        clientName = WebDbStore.Str(n, "clientName"), cIServerURL = WebDbStore.Str(n, "url"), basePort = WebDbStore.Int(n, "port") })).ToList();
+        }
     }
 }
