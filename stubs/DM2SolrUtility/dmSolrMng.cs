@@ -9,7 +9,7 @@ namespace DM2SolrUtility
     public class dmSolrMng
     {
         /// <summary>The folder-tagging batch size of the datasource (property FolderTaggingBatchSize, else the setting, else 1000).</summary>
-        public static int getNormalizedBatchSizeForDatasourceFolderTagging(int datasourceId)
+        public static int getNormalizedBatchSizeForDatasourceFolderTagging(string datasourceId)
         {
             int size;
             return int.TryParse(DM2WebDB.WebDbStore.Value("datasourceProp", "value", "datasourceId", datasourceId, "name", "FolderTaggingBatchSize"), out size) && size > 0

@@ -221,7 +221,7 @@ namespace DM2WebDB
             return SubInt(subclientId, "appTypeId");
         }
 
-        public int GetClientIdBySubclient(int subclientId, bool includeDeleted)
+        public int GetClientIdBySubclient(int subclientId, bool isSubClient)
         {
             return SubInt(subclientId, "clientId");
         }
@@ -421,6 +421,13 @@ namespace DM2WebDB
         public string GetAttributeValueFromAPP_PlanProp(int planId, string propertyName)
         {
             return WebDbStore.Value("planProp", "value", "planId", planId, "name", propertyName);
+        }
+
+        /// <summary>The plan's properties of the given names that it has, by name.</summary>
+        public Dictionary<string, string> GetAttributeValueFromAPP_PlanProp(int planId, List<string> propertyNames)
+        {
+            return WebDbStore.Select("planProp", "planId", planId).Where(p => propertyNames.Contains(WebDbStore.Str(p, "name")))
+                .GroupBy(p => WebDbStore.Str(p, "name")).ToDictionary(g => g.Key, g => WebDbStore.Str(g.First(), "value"));
         }
 
         public string getInstancePropertyValue(int instanceId, string propertyName)

@@ -27,7 +27,7 @@ namespace DM2WebDB.sea
         }
 
         // A collection (core) row: coreId, coreName, actualCoreName, clientId, cloudId, description, schemaType, attribute, dsType, ownerId, datasourceId.
-        public int CreateCollection(string collectionName, int clientId, int cloudId, int userId, string description, int schemaType, int attribute, object dsType, ref int errorCode, ref string errorMsg)
+        public int CreateCollection(string collectionName, int clientId, int cloudId, int userId, string description, string schemaType, int attribute, object dsType, ref int errorCode, ref string errorMsg)
         {
             if (IsCollectionExists(collectionName))
             {
