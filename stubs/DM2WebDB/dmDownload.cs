@@ -266,7 +266,7 @@ namespace DM2WebDB
             return SetItems(downloadSetId, downloadNamesFilter, exactMatch).Count();
         }
 
-        public DataTable GetDownLoadItemsByArchiveStatus(int downloadSetId, int pageNum, int pageSize, int restoreStatus, string orderByClause, string userGuid, ref int totalItems)
+        public DataTable GetDownLoadItemsByArchiveStatus(string downloadSetId, int pageNum, int pageSize, int restoreStatus, string orderByClause, string userGuid, ref int totalItems)
         {
             List<Dictionary<string, string>> rows = WebDbStore.Select("download", Columns.DownLoadSetID.ToString(), downloadSetId)
                 .Where(d => restoreStatus < 0 || WebDbStore.Int(d, Columns.Status.ToString()) == restoreStatus).ToList();

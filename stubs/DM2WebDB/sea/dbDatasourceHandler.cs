@@ -278,9 +278,23 @@ namespace DM2WebDB.sea
         /// <summary>The user's datasources (one, or those of a core, or all) grouped by their collection.</summary>
         public DM2ContentIndexingMsg.GetCollectionsResp GetDataSources(int userId, int datasourceId, int coreId, int cloudId, int clientId, bool includeDeleted, int datasourceType, int permissionId, bool basicInfo, bool includeProperties)
         {
-            List<Dictionary<string, string>> sources = WebDbStore.Select("datasource").Where(ds => (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId)
+            return Collections(WebDbStore.Select("datasource").Where(ds => (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId)
                 && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
-                && (datasourceType == 0 || WebDbStore.Int(ds, "dsTypeId") == datasourceType) && CanSee(userId, ds)).ToList();
+                && (datasourceType == 0 || WebDbStore.Int(ds, "dsTypeId") == datasourceType) && CanSee(userId, ds)).ToList());
+        }
+
+        /// <summary>The user's datasources of the type (any when 0) and of the id list (comma-separated, any when empty); only those with a handler where asked, federated ones left out where asked.</summary>
+        public DM2ContentIndexingMsg.GetCollectionsResp GetDataSources(int userId, int datasourceId, int coreId, int datasourceType, int summary, int cloudId, int clientId, bool retrieveOnlyIfHandlerExists, bool ignoreFedSearch, string datasourceIds)
+        {
+            HashSet<string> ids = new HashSet<string>((datasourceIds ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(v => v.Trim()));
+            return Collections(GetBasicDSInfo(userId, datasourceId, coreId, datasourceType, cloudId, 0, retrieveOnlyIfHandlerExists).Rows.Cast<DataRow>()
+                .Select(r => Datasource(Convert.ToInt32(r[ESEGetDataSourcesAsTable.ci_id.ToString()])))
+                .Where(ds => (ids.Count == 0 || ids.Contains(WebDbStore.Str(ds, "ci_id"))) && (clientId == 0 || WebDbStore.Int(ds, "ClientId") == clientId)
+                    && !(ignoreFedSearch && WebDbStore.Int(ds, "dsTypeId") == (int)DM2ContentIndexingMsg.SEDSType.SEDS_FEDERATED)).ToList());
+        }
+
+        private static DM2ContentIndexingMsg.GetCollectionsResp Collections(List<Dictionary<string, string>> sources)
+        {
             return new DM2ContentIndexingMsg.GetCollectionsResp
             {
                 collections = sources.GroupBy(ds => WebDbStore.Int(ds, "CoreId")).Select(g => new DM2ContentIndexingMsg.SECollectionInfo
