@@ -53,7 +53,7 @@ namespace DM2WebDB
 
             int GetDownLoadSetItemsCount(string downloadSetId, List<string> downloadNamesFilter, bool exactMatch);
 
-            DataTable GetDownLoadItemsByArchiveStatus(int downloadSetId, int pageNum, int pageSize, int restoreStatus, string orderByClause, string userGuid, ref int totalItems);
+            DataTable GetDownLoadItemsByArchiveStatus(string downloadSetId, int pageNum, int pageSize, int restoreStatus, string orderByClause, string userGuid, ref int totalItems);
 
             DataTable GetAllPaths(string downloadIdList, string downloadSetIdList);
 
