@@ -221,7 +221,7 @@ namespace DM2WebDB
             return SubInt(subclientId, "appTypeId");
         }
 
-        public int GetClientIdBySubclient(int subclientId, bool includeDeleted)
+        public int GetClientIdBySubclient(int subclientId, bool isSubClient)
         {
             return SubInt(subclientId, "clientId");
         }
@@ -423,6 +423,13 @@ namespace DM2WebDB
             return WebDbStore.Value("planProp", "value", "planId", planId, "name", propertyName);
         }
 
+        /// <summary>The plan's properties of the given names that it has, by name.</summary>
+        public Dictionary<string, string> GetAttributeValueFromAPP_PlanProp(int planId, List<string> propertyNames)
+        {
+            return WebDbStore.Select("planProp", "planId", planId).Where(p => propertyNames.Contains(WebDbStore.Str(p, "name")))
+                .GroupBy(p => WebDbStore.Str(p, "name")).ToDictionary(g => g.Key, g => WebDbStore.Str(g.First(), "value"));
+        }
+
         public string getInstancePropertyValue(int instanceId, string propertyName)
         {
             return WebDbStore.Value("instanceProp", "value", "instanceId", instanceId, "name", propertyName);
@@ -448,9 +455,11 @@ namespace DM2WebDB
             return new dmGlobalParam().GetGlobalParamAsBoolean("DisableEdgeAuditNotification", false);
         }
 
-        public List<int> GetVSAFilteredClients(List<int> vsaClients)
+        /// <summary>The virtual-server clients among the given ones (those with a virtual-server subclient, app type 106).</summary>
+        public List<DM2ContentIndexingMsg.CVGalaxySecurityClient> GetVSAFilteredClients(List<int> vsaClients)
         {
-            return vsaClients.Where(id => WebDbStore.Select("subclient", "clientId", id).Any(s => WebDbStore.Int(s, "appTypeId") == 106)).ToList();
+            return vsaClients.Where(id => WebDbStore.Select("subclient", "clientId", id).Any(s => WebDbStore.Int(s, "appTypeId") == 106))
+                .Select(id => new DM2ContentIndexingMsg.CVGalaxySecurityClient { clientId = id, clientName = WebDbStore.Str(Client(id), "name") }).ToList();
         }
 
         public IdaMsg.MailboxType? GetVirtualExchangeMailBoxType(int subclientId)
@@ -559,6 +568,25 @@ namespace DM2WebDB
         public static CommonMsg.VSVendor GetVSVendorFromInstanceType(int instanceType)
         {
             return (CommonMsg.VSVendor)WebDbStore.IntValue("vsInstanceType", "vendor", "instanceType", instanceType);
+        }
+
+        /// <summary>The users and groups associated with the entity (see dmSecurity.GetSecurityAssociationForEntities).</summary>
+        public AppMsg.SecurityAssociationForEntityList GetSecurityAssociationForEntity(int userId, int entityType, int entityId)
+        {
+            AppMsg.GetSecurityAssociationRequest req = new AppMsg.GetSecurityAssociationRequest
+            {
+                entityAssociated = new AppMsg.Associations { entity = new List<CvEntitiesMsg.GenericEntity> { new CvEntitiesMsg.GenericEntity { entityType = entityType, entityId = entityId } } }
+            };
+            return new dmSecurity().GetSecurityAssociationForEntities(userId, req).securityAssociations.FirstOrDefault()?.securityAssociations;
+        }
+
+        /// <summary>The Azure apps of the client (client property "Azure Apps": app ids separated by ';'), as SharePoint Office 365 properties.</summary>
+        public AppMsg.SPOffice365BackupSetProp GetSharepointAzureProperties(int clientId)
+        {
+            return new AppMsg.SPOffice365BackupSetProp
+            {
+                azureAppList = WebDbStore.List(WebDbStore.Find("clientProp", "clientId", clientId, "name", "Azure Apps"), "value").Select(id => new AppMsg.NameValueMap { name = "appId", value = id }).ToList()
+            };
         }
     }
 }

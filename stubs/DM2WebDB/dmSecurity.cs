@@ -111,11 +111,16 @@ namespace DM2WebDB
             return WebDbStore.Str(user, "canonicalName") ?? WebDbStore.Str(user, "userName");
         }
 
-        /// <summary>The id of the first user of the master group.</summary>
         public static bool getAdminUserId(ref int adminUserId)
         {
-            int masterGroup = new dmSecurity().GetMasterGroupID();
-            Dictionary<string, string> admin = WebDbStore.Select("user").FirstOrDefault(u => WebDbStore.List(u, "groupIds").Contains(masterGroup.ToString()));
+            return getAdminUserId(out adminUserId, 0);
+        }
+
+        /// <summary>The id of the first user of the group (the master group when 0).</summary>
+        public static bool getAdminUserId(out int adminUserId, int groupId = 0)
+        {
+            string group = (groupId > 0 ? groupId : new dmSecurity().GetMasterGroupID()).ToString();
+            Dictionary<string, string> admin = WebDbStore.Select("user").FirstOrDefault(u => WebDbStore.List(u, "groupIds").Contains(group));
             adminUserId = WebDbStore.Int(admin, "userId");
             return admin != null;
         }
@@ -335,8 +340,21 @@ namespace DM2WebDB
 
         public DataRow[] GetProvider(string domainName)
         {
-            DataTable t = WebDbStore.ToTable("provider", WebDbStore.Select("provider", "name", domainName), "id", "name", "serviceType", "userName", "password", "host");
-            return t.Select();
+            return ProviderTable(WebDbStore.Select("provider", "name", domainName)).Select();
+        }
+
+        /// <summary>The directory providers (rows of the provider table: id, name, serviceType, userName, password, host).</summary>
+        public DataTable GetProviders()
+        {
+            return ProviderTable(WebDbStore.Select("provider"));
+        }
+
+        private static DataTable ProviderTable(List<Dictionary<string, string>> rows)
+        {
+            DataTable t = WebDbStore.ToTable("provider", rows.Select(r => new Dictionary<string, string>(r, StringComparer.OrdinalIgnoreCase)
+                { [Columns_GetProviders.PROVIDER_ID.ToString()] = WebDbStore.Str(r, "id"), [Columns_GetProviders.PROVIDER_NAME.ToString()] = WebDbStore.Str(r, "name") }),
+                Columns_GetProviders.PROVIDER_ID.ToString(), Columns_GetProviders.PROVIDER_NAME.ToString(), "serviceType", "userName", "password", "host");
+            return t;
         }
 
         /// <summary>The user whose credentials browse with (global param MasterBrowseUser, else the first user of the master group).</summary>
