@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DM2WebLib;
 using com.pelvevel.biz.AddressBook;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.dataService;
@@ -32,6 +33,8 @@ namespace com.pelvevel.biz.host
             { "/DataSourceImpl/GetDataSourceBySubClient", Route.Of<SubClientRequest>((c, r) => DataSourceImpl.GetDataSourceBySubClient(r.subClientId)) },
             { "/DataSourceImpl/GetDataSourceIdForSubClient", Route.Of<SubClientRequest>((c, r) => DataSourceImpl.GetDataSourceIdForSubClient(r.subClientId)) },
             { "/DataSourceImpl/GetDataSourceNameForSubClient", Route.Of<SubClientRequest>((c, r) => DataSourceImpl.GetDataSourceNameForSubClient(r.subClientId)) },
+            { "/EmailUtil/SendEmail", Route.Of<ApiMsg.SendEmailTemplateMailRequest>((c, r) => new EmailUtil().SendEmail(c.User.userId, 0, r)) },
+            { "/EmailUtil/NotifySyncBlackList", Route.Of<NotifySyncBlackListRequest>((c, r) => new EmailUtil().NotifySyncBlackList(r.clientID, r.subclientId)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

@@ -95,6 +95,21 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void SendEmailWritesTheTemplateMailForEachRecipientList()
+        {
+            string folder = DM2WebLib.dmConf.GetFolderSetting("MailFolder", "Mail");
+            int before = System.IO.Directory.Exists(folder) ? System.IO.Directory.GetFiles(folder).Length : 0;
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EmailUtil/SendEmail",
+                "<SendEmailTemplateMailRequest><templateTypeId>7</templateTypeId><toEmails><string>a@example.com</string><string>b@example.com</string></toEmails>"
+                + "<tokenValues><NameValue><name>CLIENT</name><value>fileserver1</value></NameValue></tokenValues></SendEmailTemplateMailRequest>"));
+            string[] mails = System.IO.Directory.GetFiles(folder);
+            Assert.Equal(before + 1, mails.Length);
+            Assert.Contains(mails, m => System.IO.File.ReadAllText(m).Contains("To: a@example.com, b@example.com") && System.IO.File.ReadAllText(m).Contains("CLIENT: fileserver1"));
+            Assert.Contains("<errorCode>1</errorCode>", TestHost.Post("/EmailUtil/SendEmail", "<SendEmailTemplateMailRequest><templateTypeId>7</templateTypeId></SendEmailTemplateMailRequest>"));
+            Assert.Equal(before + 1, System.IO.Directory.GetFiles(folder).Length);
+        }
+
+        [Fact]
         public void ObjectServersFoldRowsIntoClientsAppTypesAndSubclients()
         {
             WebDbStore.Insert("objectServer", "serviceType", "9", "ccn", "1", "id", "4", "name", "fileserver1", "clientHostName", "127.0.0.1", "appTypeId", "29", "suid", "11", "subName", "docs", "content", "/data/docs");
