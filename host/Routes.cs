@@ -35,6 +35,8 @@ namespace com.pelvevel.biz.host
             { "/DataSourceImpl/GetDataSourceNameForSubClient", Route.Of<SubClientRequest>((c, r) => DataSourceImpl.GetDataSourceNameForSubClient(r.subClientId)) },
             { "/EmailUtil/SendEmail", Route.Of<ApiMsg.SendEmailTemplateMailRequest>((c, r) => new EmailUtil().SendEmail(c.User.userId, 0, r)) },
             { "/EmailUtil/NotifySyncBlackList", Route.Of<NotifySyncBlackListRequest>((c, r) => new EmailUtil().NotifySyncBlackList(r.clientID, r.subclientId)) },
+            { "/AdvanceSearchCriteria/GetFiltersGroupFields", Route.Of<DM2ContentIndexingMsg.GetAdvanceSearchGroupDataReq>((c, r) => new AdvanceSearchCriteria().GetFiltersGroupFields(r)) },
+            { "/AdvanceSearchCriteria/GetAdvSearchGroupData", Route.Of<DM2ContentIndexingMsg.GetAdvanceSearchGroupDataReq>((c, r) => new AdvanceSearchCriteria().GetAdvSearchGroupData(r)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

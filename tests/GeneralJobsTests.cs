@@ -110,6 +110,20 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void AdvancedSearchGroupsOfAViewWithTheirOperators()
+        {
+            WebDbStore.Insert("advSearchGroup", "viewName", "legal", "GroupID", "31", "GroupName", "Dates", "InterGroupOperators", "AND,OR", "IntraGroupOperators", "OR", "MaxCount", "3");
+            WebDbStore.Insert("advSearchGroup", "viewName", "legal", "GroupID", "32", "GroupName", "People", "InterGroupOperators", "", "IntraGroupOperators", "AND", "MaxCount", "5");
+            string all = TestHost.Post("/AdvanceSearchCriteria/GetAdvSearchGroupData", "<GetAdvanceSearchGroupDataReq><groupId>0</groupId><ViewName>legal</ViewName></GetAdvanceSearchGroupDataReq>");
+            Assert.Contains("<groupName>Dates</groupName>", all);
+            Assert.Contains("<groupName>People</groupName>", all);
+            Assert.Contains("<maxCount>3</maxCount>", all);
+            string one = TestHost.Post("/AdvanceSearchCriteria/GetFiltersGroupFields", "<GetAdvanceSearchGroupDataReq><groupId>32</groupId><ViewName>legal</ViewName></GetAdvanceSearchGroupDataReq>");
+            Assert.Contains("<groupName>People</groupName>", one);
+            Assert.DoesNotContain("Dates", one);
+        }
+
+        [Fact]
         public void ObjectServersFoldRowsIntoClientsAppTypesAndSubclients()
         {
             WebDbStore.Insert("objectServer", "serviceType", "9", "ccn", "1", "id", "4", "name", "fileserver1", "clientHostName", "127.0.0.1", "appTypeId", "29", "suid", "11", "subName", "docs", "content", "/data/docs");

@@ -19,7 +19,7 @@ namespace DM2WebDB
 
         public DataTable GetAdvSearchGroupData(string viewName, int groupId)
         {
-            return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("advSearchGroup", "viewName", viewName).Where(g => groupId == 0 || WebDbStore.Int(g, "GroupID") == groupId),
+            return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("advSearchGroup", "viewName", viewName).Where(g => groupId <= 0 || WebDbStore.Int(g, "GroupID") == groupId),
                 Columns.InterGroupOperators, typeof(string), Columns.IntraGroupOperators, typeof(string));
         }
     }
