@@ -37,6 +37,7 @@ namespace com.pelvevel.biz.host
             { "/EmailUtil/NotifySyncBlackList", Route.Of<NotifySyncBlackListRequest>((c, r) => new EmailUtil().NotifySyncBlackList(r.clientID, r.subclientId)) },
             { "/AdvanceSearchCriteria/GetFiltersGroupFields", Route.Of<DM2ContentIndexingMsg.GetAdvanceSearchGroupDataReq>((c, r) => new AdvanceSearchCriteria().GetFiltersGroupFields(r)) },
             { "/AdvanceSearchCriteria/GetAdvSearchGroupData", Route.Of<DM2ContentIndexingMsg.GetAdvanceSearchGroupDataReq>((c, r) => new AdvanceSearchCriteria().GetAdvSearchGroupData(r)) },
+            { "/AnalyticsEngineImpl/GetCloudNameByCloudId", Route.Of<CloudRequest>((c, r) => AnalyticsEngineImpl.GetCloudNameByCloudId(r.cloudId)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

@@ -124,6 +124,13 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void AnalyticsEngineNamesTheCloudOfTheIndexServer()
+        {
+            Assert.Equal("<string>indexserver</string>", TestHost.Post("/AnalyticsEngineImpl/GetCloudNameByCloudId", "<CloudRequest><cloudId>1</cloudId></CloudRequest>"));
+            Assert.DoesNotContain("indexserver", TestHost.Post("/AnalyticsEngineImpl/GetCloudNameByCloudId", "<CloudRequest><cloudId>77</cloudId></CloudRequest>"));
+        }
+
+        [Fact]
         public void ObjectServersFoldRowsIntoClientsAppTypesAndSubclients()
         {
             WebDbStore.Insert("objectServer", "serviceType", "9", "ccn", "1", "id", "4", "name", "fileserver1", "clientHostName", "127.0.0.1", "appTypeId", "29", "suid", "11", "subName", "docs", "content", "/data/docs");
