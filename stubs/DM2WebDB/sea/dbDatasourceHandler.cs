@@ -427,5 +427,24 @@ namespace DM2WebDB.sea
                 }).ToList()
             };
         }
+
+        /// <summary>The audit-log datasource of the request's client (else the commcell's), as a client datasource response with its core's URL; empty where there is none.</summary>
+        public string GetAuditCoreUrl(int userId, string requestXml)
+        {
+            string clientId = CommServ.XMLHandler.First(System.Xml.Linq.XElement.Parse(requestXml), "clientId");
+            List<Dictionary<string, string>> audit = WebDbStore.Select("datasource", "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.CSDS_AUDIT_LOGS);
+            Dictionary<string, string> ds = audit.FirstOrDefault(d => WebDbStore.Str(d, "ClientId") == clientId) ?? audit.FirstOrDefault();
+            Dictionary<string, string> node = ds == null ? null : WebDbStore.Find("indexServer", "cloudId", WebDbStore.Str(ds, "cloud_id"));
+            if (node == null)
+                return string.Empty;
+            return WebDbStore.ToXml(new DM2ContentIndexingMsg.GetClientDataSourceResp
+            {
+                auditServerInfo = new DM2ContentIndexingMsg.AuditServerInfo
+                {
+                    auditCoreName = WebDbStore.Str(ds, "core_name"), auditURL = WebDbStore.Str(node, "url") + "/" + WebDbStore.Str(ds, "core_name"), cloudId = WebDbStore.Int(ds, "cloud_id"),
+                    client = new CvEntitiesMsg.ClientEntity { clientId = WebDbStore.Int(node, "clientId") }
+                }
+            });
+        }
     }
 }
