@@ -108,6 +108,7 @@ namespace DM2WebDB
 
         public interface IdmSecurity
         {
+            DM2ContentIndexingDataContract.GetAllUserAndGroupListResp getDiscoveryComplianceUsersAndGroups(DM2ContentIndexingDataContract.GetAllUserAndGroupListReq req);
             DataTable GetSuggestion(string name, int offset, int pageSize);
 
             DataRow[] GetProvider(string domainName);

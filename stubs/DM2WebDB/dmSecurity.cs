@@ -188,6 +188,26 @@ namespace DM2WebDB
             return WebDbStore.List(User(userId), "groupIds").Select(int.Parse).ToList();
         }
 
+        /// <summary>The users the requesting user may discover in compliance search (all for the master group, else those sharing a group), with the capabilities of their groups.</summary>
+        public DM2ContentIndexingDataContract.GetAllUserAndGroupListResp getDiscoveryComplianceUsersAndGroups(DM2ContentIndexingDataContract.GetAllUserAndGroupListReq req)
+        {
+            int requester = getUserIdFromUserGuid(req.user?.userGuid);
+            List<int> groups = GetGroupIdsOfUser(requester);
+            bool master = IsMaster(requester);
+            return new DM2ContentIndexingDataContract.GetAllUserAndGroupListResp
+            {
+                shareUserAndGroupCapabilityList = new DM2ContentIndexingDataContract.ShareUserAndGroupCapabilityList
+                {
+                    userDetailsAndCapabilities = WebDbStore.Select("user").Where(u => master || WebDbStore.List(u, "groupIds").Select(int.Parse).Any(groups.Contains)).Select(u => new DM2ContentIndexingDataContract.UserDetailsAndCapabilities
+                    {
+                        userId = WebDbStore.Int(u, "userId"), userName = WebDbStore.Str(u, "userName"), userGuid = WebDbStore.Str(u, "userGuid"),
+                        capabilities = WebDbStore.List(u, "groupIds").Aggregate(0L, (c, g) => c | (long)WebDbStore.IntValue("group", "containerCapability", "groupId", g))
+                    }).ToList(),
+                    externalGroupDetailsAndCapabilities = new List<DM2ContentIndexingDataContract.ExternalGroupDetailsAndCapabilities>()
+                }
+            };
+        }
+
         public int GetMasterGroupID()
         {
             return WebDbStore.IntValue("group", "groupId", "groupName", "master");
