@@ -1,11 +1,11 @@
 // Stand-in for the management server's review-set property names.
 namespace DM2WebDB
 {
-    public enum ReviewsetProperty
+    public static class ReviewsetProperty
     {
-        DataSourceId,
-        HandlerId,
-        ConversationDataSourceId,
-        EmailNetworkDataSourceId
+        public const string DataSourceId = "DataSourceId";
+        public const string HandlerId = "HandlerId";
+        public const string ConversationDataSourceId = "ConversationDataSourceId";
+        public const string EmailNetworkDataSourceId = "EmailNetworkDataSourceId";
     }
 }
