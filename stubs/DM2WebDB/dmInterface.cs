@@ -117,7 +117,7 @@ namespace DM2WebDB
 
             DataTable getBrowseClientsContents(string userId, long fromTime, long toTime, int clientId, int serviceType, string mailboxOrNfsName, int needFiltering);
 
-            DM2ContentIndexingMsg.GetBrowseIndexingPathResp getBrowseIndexingPath(DM2ContentIndexingMsg.GetBrowseIndexingPathReq request);
+            DM2ContentIndexingMsg.GetBrowseIndexingPathResp getBrowseIndexingPath(DM2ContentIndexingMsg.GetBrowseIndexingPathReq request, string userGuid = null);
         }
 
         public interface IdmSetting

@@ -399,10 +399,11 @@ namespace DM2WebDB
             return t;
         }
 
-        /// <summary>The content-indexing path and client of the mailbox (or NSF file) the request names (mailboxIndex rows: nsfFileOrGUID, path, clientId).</summary>
-        public DM2ContentIndexingMsg.GetBrowseIndexingPathResp getBrowseIndexingPath(DM2ContentIndexingMsg.GetBrowseIndexingPathReq request)
+        /// <summary>The content-indexing path and client of the mailbox (or NSF file) the request names, of the user where given (mailboxIndex rows: nsfFileOrGUID, path, clientId, userGuid).</summary>
+        public DM2ContentIndexingMsg.GetBrowseIndexingPathResp getBrowseIndexingPath(DM2ContentIndexingMsg.GetBrowseIndexingPathReq request, string userGuid = null)
         {
-            Dictionary<string, string> m = WebDbStore.Find("mailboxIndex", "nsfFileOrGUID", request.nsfFileOrGUID);
+            Dictionary<string, string> m = WebDbStore.Select("mailboxIndex", "nsfFileOrGUID", request.nsfFileOrGUID)
+                .FirstOrDefault(r => string.IsNullOrEmpty(userGuid) || string.Equals(WebDbStore.Str(r, "userGuid"), userGuid, StringComparison.OrdinalIgnoreCase));
             return m == null ? null : new DM2ContentIndexingMsg.GetBrowseIndexingPathResp { contentIndexingPath = WebDbStore.Str(m, "path"), ClientID = WebDbStore.Int(m, "clientId") };
         }
 
