@@ -14,6 +14,7 @@ namespace DM2WebDB
         public uint searchId;
         public string userName;
         public uint CopyPrecedence;
+        public bool ConvertToPDF;
         public StartRestoreReq restoreReq;
         public DM2ContentIndexingDataContract.DownloadOptions DownloadOptions;
     }
