@@ -446,5 +446,21 @@ namespace DM2WebDB.sea
                 }
             });
         }
+
+        /// <summary>Runs the caller's query on the database of the connection string; the reader closes the connection when disposed.</summary>
+        public CvSqlDataReader BuildSqlDataReaderForQuery(string dbConnectionString, string query)
+        {
+            System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(dbConnectionString);
+            try
+            {
+                connection.Open();
+                return new CvSqlDataReader(new System.Data.SqlClient.SqlCommand(query, connection).ExecuteReader(CommandBehavior.CloseConnection));
+            }
+            catch
+            {
+                connection.Dispose();
+                throw;
+            }
+        }
     }
 }
