@@ -108,6 +108,7 @@ namespace DM2WebDB
 
         public interface IdmSecurity
         {
+            DM2ContentIndexingDataContract.GetAllUserAndGroupListResp getDiscoveryComplianceUsersAndGroups(DM2ContentIndexingDataContract.GetAllUserAndGroupListReq req);
             DataTable GetSuggestion(string name, int offset, int pageSize);
 
             DataRow[] GetProvider(string domainName);
@@ -116,7 +117,7 @@ namespace DM2WebDB
 
             DataTable getBrowseClientsContents(string userId, long fromTime, long toTime, int clientId, int serviceType, string mailboxOrNfsName, int needFiltering);
 
-            DM2ContentIndexingMsg.GetBrowseIndexingPathResp getBrowseIndexingPath(DM2ContentIndexingMsg.GetBrowseIndexingPathReq request);
+            DM2ContentIndexingMsg.GetBrowseIndexingPathResp getBrowseIndexingPath(DM2ContentIndexingMsg.GetBrowseIndexingPathReq request, string userGuid = null);
         }
 
         public interface IdmSetting
