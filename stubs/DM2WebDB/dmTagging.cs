@@ -85,5 +85,10 @@ namespace DM2WebDB
                 nameValues = WebDbStore.Select("retentionTag", "tagGuid", tagGuid).Select(r => new AppMsg.NameValueMap { name = WebDbStore.Str(r, "name"), value = WebDbStore.Str(r, "value") }).ToList()
             };
         }
+
+        /// <summary>The server gathers retention tags from Exchange here; the stand-in's retentionTag rows come seeded from stubs/data.</summary>
+        public void populateAllExchangeRetentionTagsDetails()
+        {
+        }
     }
 }

@@ -230,6 +230,13 @@ namespace com.pelvevel.biz.search
             };
         }
 
+        // Index id fields (JOBID, ...) hold numbers; the others are matched as strings.
+        public static MsgValueType getValueTypeForField(string field)
+        {
+            bool isId = field != null && field.EndsWith("ID", StringComparison.OrdinalIgnoreCase);
+            return new MsgValueType { valTyp = isId ? MsgValueDataType.NUMBER : MsgValueDataType.VALUE_TYPE_STR };
+        }
+
         public static IRValueType BuildValueType(IRValueDataType dataType)
         {
             IRValueType valueType = new IRValueType();
