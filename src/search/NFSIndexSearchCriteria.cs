@@ -269,7 +269,7 @@ namespace com.pelvevel.biz.search {
                 queryList.Add(QueryLayer.BuildAtomicUpdateQuery(new List<string>() { updateQuery }, deleteQuery));
                 var updateRequestStr = QueryLayer.BuildFinalAtomicUpdateQuery(queryList.ToList());
                 // The latest-core update does not wait for sync.
-                SubmitUpdateQuery(updateRequestStr, skipWaitForSync: true);
+                SubmitUpdateQuery(updateRequestStr, false, AppMsg.VersionFlags.NONE);
             };
 
         }

@@ -609,7 +609,7 @@ namespace com.pelvevel.biz.search
                 // Group names are expected to be numeric app type ids; a non-numeric name throws.
                 int id = int.Parse(item.groupItemName);
 
-                long count = item.statistics.count;
+                long count = item.statistics.count ?? 0;
                 // The stats sum arrives as a fractional value and is truncated to long.
                 long size = (long)item.statistics.sum;
                 if (m_appTypes.IsEmailType(id))

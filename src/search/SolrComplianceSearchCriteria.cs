@@ -632,7 +632,7 @@ namespace com.pelvevel.biz.search
 
             // A null option falls back to the server setting. Passing AccessOnly explicitly, as
             // the exclude-users path does, skips that setting.
-            discoveryOption = discoveryOption ?? new dmSetting().GetSetting("DiscoveryEmailPreference_UserGroup");
+            discoveryOption = discoveryOption ?? new dmSetting().GetSetting("DiscoveryEmailPreference_UserGroup")?.ToString();
             // AccessOnly drops the recipient-list match. Owner, below, drops the owner and
             // custodian matches. Any other value keeps both.
             if (discoveryOption != DISCOVERYOPTION_ACCESSONLY)

@@ -8,5 +8,15 @@ namespace DM2WebDB.DownloadCenter
 {
     public class dbDCOpenAccess
     {
+        /// <summary>The categories and subcategories everyone may see (dcOpenAccess rows: id, entityType, name).</summary>
+        public List<AppDataContract.DCLookupEntity> GetEntities()
+        {
+            return WebDbStore.Select("dcOpenAccess").Select(e => new AppDataContract.DCLookupEntity
+            {
+                id = WebDbStore.Int(e, "id"),
+                entityType = (AppDataContract.DCEntityType)Enum.Parse(typeof(AppDataContract.DCEntityType), WebDbStore.Str(e, "entityType"), true),
+                name = WebDbStore.Str(e, "name")
+            }).ToList();
+        }
     }
 }
