@@ -192,7 +192,7 @@ namespace pelvevel.utils
                 item.ADServer = domain.hostName;
                 item.ServiceUser = domain.serviceUserName;
                 item.ServicePass = domain.servicePassword;
-                item.UseSecureLDAP = domain.secureLDAP.ToString();
+                item.UseSecureLDAP = domain.secureLDAP;
             }
             return item;
         }
