@@ -3,6 +3,7 @@ using com.pelvevel.biz.container;
 using com.pelvevel.biz.sea;
 using DCubeDataContract = com.pelvevel.biz.sea.DCubeDataContract;
 using CvEntitiesMsg;
+using CV_ENT = CvEntitiesMsg.EntityType;
 using DM2ContentIndexingDataContract;
 using DM2ContentIndexingMsg;
 using DM2WebLib;

@@ -8,6 +8,11 @@ namespace DM2WebDB
 {
     public class dmResultSet
     {
+        public static class DMContainerItem
+        {
+            public const string RESULTITEMID = "resultItemId";
+        }
+
         public enum ERestoreStatus
         {
             e_All_ItemStatus = -1,
