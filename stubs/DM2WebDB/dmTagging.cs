@@ -47,6 +47,11 @@ namespace DM2WebDB
             return new DM2ContentIndexingMsg.GetTagsResp { errList = new List<DM2ContentIndexingMsg.Error> { new DM2ContentIndexingMsg.Error { errorCode = NoLicence, errLogMessage = NoLicenceMessage } } };
         }
 
+        public object getTagInfo(DM2ContentIndexingDataContract.GetTagsReq req)
+        {
+            return new DM2ContentIndexingDataContract.GetTagsResp { errList = new List<DM2ContentIndexingDataContract.Error> { new DM2ContentIndexingDataContract.Error { errorCode = NoLicence, errLogMessage = NoLicenceMessage } } };
+        }
+
         public DM2ContentIndexingDataContract.TagOperationResp SaveTag(DM2ContentIndexingDataContract.TagOperationReq req)
         {
             return new DM2ContentIndexingDataContract.TagOperationResp { errList = new List<DM2ContentIndexingDataContract.Error> { new DM2ContentIndexingDataContract.Error { errorCode = NoLicence, errLogMessage = NoLicenceMessage } } };

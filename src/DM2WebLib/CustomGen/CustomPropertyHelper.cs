@@ -49,14 +49,14 @@ namespace DM2WebLib.CustomGen
             setProperty(name, item, value);
         }
 
-        private static bool isFlagSet(GResultItem item, string name)
+        private static bool isFlagSet(DM2ContentIndexingDataContract.GResultItem item, string name)
         {
             bool flag;
             return bool.TryParse(getProp(item, name, null), out flag) && flag;
         }
 
-        public static bool isStubFlagSet(GResultItem item) { return isFlagSet(item, "IsStub"); }
-        public static bool isLookupSuccess(GResultItem item) { return isFlagSet(item, "IsLookupSuccess"); }
-        public static bool isExtentBackupFlagSet(GResultItem item) { return isFlagSet(item, "IsExtentBackup"); }
+        public static bool isStubFlagSet(DM2ContentIndexingDataContract.GResultItem item) { return isFlagSet(item, "IsStub"); }
+        public static bool isLookupSuccess(DM2ContentIndexingDataContract.GResultItem item) { return isFlagSet(item, "IsLookupSuccess"); }
+        public static bool isExtentBackupFlagSet(DM2ContentIndexingDataContract.GResultItem item) { return isFlagSet(item, "IsExtentBackup"); }
     }
 }

@@ -602,7 +602,7 @@ namespace com.pelvevel.biz.container.type
                 }
 
                 RSolr = new biz.search.ReviewSetIndexStore();
-                RSolr.CurrentSiteMode = this.CurrentSiteMode;
+                RSolr.CurrentSiteMode = (DM2ContentIndexingMsg.SiteMode)this.CurrentSiteMode;
                 bool haveAddedAllItemsAsPerSearchHits = false;
                 try
                 {
@@ -844,7 +844,7 @@ namespace com.pelvevel.biz.container.type
             if (insertToReviewStore)
             {
                 var rs = new biz.search.ReviewSetIndexStore();
-                rs.CurrentSiteMode = CurrentSiteMode; // copy CurrentSite mode across
+                rs.CurrentSiteMode = (DM2ContentIndexingMsg.SiteMode)CurrentSiteMode; // copy CurrentSite mode across
                 rs.CommitInline = !IsRunningAsBulkJob(req);
                 try
                 {
