@@ -1,0 +1,6 @@
+namespace com.pelvevel.biz.restore
+{
+    public interface IDownloadStatusChecker
+    {
+    }
+}
