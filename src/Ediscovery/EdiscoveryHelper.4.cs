@@ -8,9 +8,6 @@ using Newtonsoft.Json;
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using AdvanceSearchHelper = cvEdiscoveryResultsCore.search.AdvanceSearchHelper;
-using cacheAlias = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.cacheAlias;
-using filter = cvEdiscoveryResultsCore.search.AdvanceSearchHelper.filter;
 
 namespace com.pelvevel.biz.Ediscovery
 {
