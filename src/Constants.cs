@@ -358,11 +358,6 @@ public class Constants
 	public static string DOWNLOAD_CENTER_PACKAGE_README_SEARCH_SETTING =
 		"DisableDownloadCenterReadmeContentSearch";
 
-	public const int minDebugLogLevelNum = 1;
-	public const int medDebugLogLevelNum = 5;
 	public const int CI_STATE_DIR_DATA = 3;
-	public enum LogLevel { LOGLEVEL_1 = 1, LOGLEVEL_2 = 2, LOGLEVEL_4 = 4 }
-	public enum DEBUGLEVEL { DBGLEV_1 = 1, DBGLEV_2 = 2, DBGLEV_5 = 5, DBGLEV_10 = 10 }
-	public enum DM2LOGLVL { DM2DebugLevelMore = 5, DM2DebugLevelALL = 10 }
 	public enum AuthenticationType { WINDOWS_DOMAIN = 2 }
 }

@@ -252,6 +252,29 @@ namespace DM2WebLib
                 .Select(value => Uri.EscapeDataString(key) + "=" + Uri.EscapeDataString(value ?? string.Empty))));
         }
 
+        public static string ToQueryString(List<KeyValuePair<string, List<string>>> pairs)
+        {
+            return ToQueryString(ToCollection(pairs));
+        }
+
+        public static string ToQueryStringUrlPathEncoding(List<KeyValuePair<string, List<string>>> pairs)
+        {
+            return ToQueryStringUrlPathEncoding(ToCollection(pairs));
+        }
+
+        private static NameValueCollection ToCollection(List<KeyValuePair<string, List<string>>> pairs)
+        {
+            NameValueCollection collection = new NameValueCollection();
+            foreach (KeyValuePair<string, List<string>> pair in pairs)
+            {
+                foreach (string value in pair.Value)
+                {
+                    collection.Add(pair.Key, value);
+                }
+            }
+            return collection;
+        }
+
         /// <summary>The text on one line, for a log line.</summary>
         public static string GetUnformattedPrintString(string text)
         {

@@ -43,9 +43,8 @@ namespace com.pelvevel.biz.sea
             CustomSearchViewGenericResp searchViewInfo = null;
             CustomSearchViewObj searchView = null;
             string cacheUserIdKey = String.Format("UserId{0}", userId);
-            ICVCache iCacheImpl = DM2WebLib.DM2Cache.CacheImpl;
 
-            searchView = iCacheImpl.Get(SearchHandler.GetCustomSearchViewKeyForUserAndPermission(DCubeCapability.EXECUTE, handlerId, userId), cacheUserIdKey) as CustomSearchViewObj;
+            searchView = DM2WebLib.DM2Cache.CacheImpl.Get(SearchHandler.GetCustomSearchViewKeyForUserAndPermission(DCubeCapability.EXECUTE, handlerId, userId), cacheUserIdKey) as CustomSearchViewObj;
 
             if (searchView == null)
             {
