@@ -1,6 +1,10 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
     public class GetClientPropertiesResponse
     {
+        public List<GenericEntityResponse> errors;
+        public List<ClientProperties> clientProperties;
     }
 }

@@ -14,5 +14,16 @@ namespace DM2ContentIndexingMsg
         {
             public const int InternalError = 500;
         }
+
+        public enum WebErrorCode
+        {
+            CLOUD_INFO_NOT_PROVIDED = 1,
+            CLOUD_INFO_NOT_FETCHED,
+            INVALID_OPERATION_TYPE,
+            INVALID_CLOUD_NODE_INFORMATION,
+            SOLR_CLOUDNODE_NOT_CONFIGURED,
+            SOLR_CLOUD_DELETE_ISSUE,
+            USER_ACCESS_DENIED_ON_DATASOURCE
+        }
     }
 }

@@ -13,6 +13,7 @@ using com.pelvevel.biz.indexing.util;
 using com.pelvevel.biz.commcell;
 using AppMsg;
 using OperationType = CommonMsg.OperationType;
+using Error = DM2ContentIndexingMsg.Error;
 using DM2WebLib.utils;
 using System.Threading.Tasks;
 using System.Data;

@@ -588,5 +588,34 @@ namespace DM2WebDB
                 azureAppList = WebDbStore.List(WebDbStore.Find("clientProp", "clientId", clientId, "name", "Azure Apps"), "value").Select(id => new AppMsg.NameValueMap { name = "appId", value = id }).ToList()
             };
         }
+    
+        /// <summary>The properties of the associated clients: for a cloud's pseudo client, the cloud with its index server nodes.</summary>
+        public AppMsg.GetClientPropertiesResponse GetClientProperties(AppMsg.GetClientPropertiesRequest req)
+        {
+            AppMsg.GetClientPropertiesResponse resp = new AppMsg.GetClientPropertiesResponse { errors = new List<AppMsg.GenericEntityResponse>(), clientProperties = new List<AppMsg.ClientProperties>() };
+            foreach (CvEntitiesMsg.GenericEntity client in req.association.entity)
+            {
+                if (Client(client.clientId) == null)
+                {
+                    resp.errors.Add(new AppMsg.GenericEntityResponse { errorCode = 1, errorString = "No client with id " + client.clientId, entity = client });
+                    continue;
+                }
+                Dictionary<string, string> cloud = WebDbStore.Find("cloud", "pseudoClientId", client.clientId);
+                AppMsg.CloudInfo cloudInfo = cloud == null ? null : new AppMsg.CloudInfo
+                {
+                    cloudInfoEntity = new CvEntitiesMsg.SearchCloudEntity { cloudId = WebDbStore.Int(cloud, "cloudId"), cloudName = WebDbStore.Str(cloud, "name"), cloudDisplayName = WebDbStore.Str(cloud, "displayName") },
+                    cloudNodes = WebDbStore.Select("indexServer", "cloudId", WebDbStore.Int(cloud, "cloudId")).Select(n => new AppMsg.CloudNodeInfo
+                    {
+                        nodeClientEntity = new CvEntitiesMsg.ClientEntity { clientId = WebDbStore.Int(n, "clientId"), clientName = WebDbStore.Str(n, "clientName") },
+                        status = (AppMsg.OperationStatus)Enum.Parse(typeof(AppMsg.OperationStatus), WebDbStore.Str(n, "status") ?? AppMsg.OperationStatus.COMPLETED.ToString())
+                    }).ToList()
+                };
+                resp.clientProperties.Add(new AppMsg.ClientProperties
+                {
+                    pseudoClientInfo = new AppMsg.PseudoClientsInfo { distributedClusterInstanceProperties = new AppMsg.DistributedClusterInstance { clusterConfig = new AppMsg.DistributedClusterConfig { cloudInfo = cloudInfo } } }
+                });
+            }
+            return resp;
+        }
     }
 }

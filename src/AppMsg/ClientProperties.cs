@@ -1,0 +1,7 @@
+namespace AppMsg
+{
+    public class ClientProperties
+    {
+        public PseudoClientsInfo pseudoClientInfo;
+    }
+}
