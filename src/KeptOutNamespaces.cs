@@ -10,4 +10,3 @@ namespace com.pelvevel.biz.reviewSet { }
 namespace com.pelvevel.biz.sea.cctags { }
 namespace com.pelvevel.biz.userComment { }
 namespace com.pelvevel.biz.webanalytics { }
-namespace pelvevel.utils { }
