@@ -5,6 +5,8 @@ using CV.WebServer.Services;
 using DM2WebLib;
 using IndexServerStandIn;
 using com.pelvevel.biz.legacy;
+using com.pelvevel.biz.Ediscovery;
+using DM2WebDB.CommServ;
 
 namespace com.pelvevel.biz.host
 {
@@ -22,6 +24,8 @@ namespace com.pelvevel.biz.host
             string dataFolder = dmConf.GetFolderSetting("DataFolder", "stubs/data");
             WebSessionInfoServiceImpl.LoadUsers(Path.Combine(dataFolder, "users.xml"));
             DM2WebDB.WebDbStore.Load(dataFolder);
+            lock (StaticEventUtilities.LockDcubeEventHandler)
+                StaticEventUtilities.DcubeEventHandler = DcubeEvents.Handle;
             if (IndexServer == null)
             {
                 IndexServer = new IndexServer(int.Parse(dmConf.GetSetting("IndexServerPort", "20000")));

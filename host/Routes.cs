@@ -11,11 +11,22 @@ using com.pelvevel.biz.webreports;
 namespace com.pelvevel.biz.host
 {
     /// <summary>
-    /// The jobs the host serves: one POST route per business call, named after it.
+    /// The jobs the host serves: one POST route per business call, named after it, a part per area of the jobs.
     /// </summary>
-    public static class Routes
+    public static partial class Routes
     {
-        public static readonly Dictionary<string, Route> Table = new Dictionary<string, Route>
+        public static readonly Dictionary<string, Route> Table = Join(General(), Search(), DataSources(), EDiscovery(), Restore());
+
+        private static Dictionary<string, Route> Join(params Dictionary<string, Route>[] parts)
+        {
+            Dictionary<string, Route> table = new Dictionary<string, Route>();
+            foreach (Dictionary<string, Route> part in parts)
+                foreach (KeyValuePair<string, Route> route in part)
+                    table.Add(route.Key, route.Value);
+            return table;
+        }
+
+        private static Dictionary<string, Route> General() => new Dictionary<string, Route>
         {
             { "/DataServiceImpl/GetData", Route.Of<DM2ContentIndexingMsg.DataServiceReq>((c, r) => new DataServiceImpl().GetData(r)) },
             { "/SearchPreference/SaveSearchPeference", Route.Of<DM2ContentIndexingMsg.SearchParamPreference>((c, r) => new SearchPreference().SaveSearchPeference(r)) },
