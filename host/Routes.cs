@@ -6,7 +6,9 @@ using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.objectServer;
 using com.pelvevel.biz.queue;
 using com.pelvevel.biz.Routing;
+using com.pelvevel.biz.softwarestore;
 using com.pelvevel.biz.webreports;
+using CV.WebServer.Services;
 
 namespace com.pelvevel.biz.host
 {
@@ -24,6 +26,11 @@ namespace com.pelvevel.biz.host
                 foreach (KeyValuePair<string, Route> route in part)
                     table.Add(route.Key, route.Value);
             return table;
+        }
+
+        private static StoreAppHandler Store(WebRequestContext context)
+        {
+            return new StoreAppHandler(new RequestData { userEntity = new CvEntitiesMsg.UserEntity { userId = context.User.userId, userName = context.User.userName, userGUID = context.User.userGuid } });
         }
 
         private static Dictionary<string, Route> General() => new Dictionary<string, Route>
@@ -49,6 +56,11 @@ namespace com.pelvevel.biz.host
             { "/AdvanceSearchCriteria/GetFiltersGroupFields", Route.Of<DM2ContentIndexingMsg.GetAdvanceSearchGroupDataReq>((c, r) => new AdvanceSearchCriteria().GetFiltersGroupFields(r)) },
             { "/AdvanceSearchCriteria/GetAdvSearchGroupData", Route.Of<DM2ContentIndexingMsg.GetAdvanceSearchGroupDataReq>((c, r) => new AdvanceSearchCriteria().GetAdvSearchGroupData(r)) },
             { "/AnalyticsEngineImpl/GetCloudNameByCloudId", Route.Of<CloudRequest>((c, r) => AnalyticsEngineImpl.GetCloudNameByCloudId(r.cloudId)) },
+            { "/StoreAppHandler/GetQuickAccessTools", Route.Of<StoreAppRequest>((c, r) => Store(c).GetQuickAccessTools(r.showPublic)) },
+            { "/StoreAppHandler/GetStoreCategories", Route.Of<StoreAppRequest>((c, r) => Store(c).GetStoreCategories()) },
+            { "/StoreAppHandler/GetCVApps", Route.Of<StoreAppRequest>((c, r) => Store(c).GetCVApps(r.appId)) },
+            { "/StoreAppHandler/SetCVApp", Route.Of<AppMsg.StoreAppReq>((c, r) => Store(c).SetCVApp(r)) },
+            { "/StoreAppHandler/DeleteCVApp", Route.Of<StoreAppRequest>((c, r) => Store(c).DeleteCVApp(r.appId)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

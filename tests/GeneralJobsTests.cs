@@ -143,5 +143,16 @@ namespace BackEnd.Tests
             Assert.Contains("/data/mail", tree);
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(tree, "<SubClient>").Count);
         }
+
+        [Fact]
+        public void StoreAppsAreDeletedOnlyByTheirOwner()
+        {
+            TestHost.Post("/StoreAppHandler/SetCVApp", "<StoreAppReq />");
+            string appId = WebDbStore.Select("storeApp", "ownerId", 1)[^1]["id"];
+            const string app = "<StoreAppRequest><appId>{0}</appId></StoreAppRequest>";
+            Assert.Contains("<errorCode>2</errorCode>", TestHost.Send("/StoreAppHandler/DeleteCVApp", "QSDK tok-reviewer-2", string.Format(app, appId)).Content.ReadAsStringAsync().Result);
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/StoreAppHandler/DeleteCVApp", string.Format(app, appId)));
+            Assert.Contains("<errorCode>2</errorCode>", TestHost.Post("/StoreAppHandler/DeleteCVApp", string.Format(app, appId)));
+        }
     }
 }
