@@ -11,7 +11,7 @@ using DM2WebDB;
 
 namespace com.pelvevel.biz.userComment
 {
-    using com.pelvevel.biz.export.format.edrm11;
+    using global::com.pelvevel.biz.export.format.edrm11;
     using System.Collections.Generic;
     public class UserComment
     {

@@ -1,0 +1,9 @@
+using System.Collections.Generic;
+
+namespace DM2ContentIndexingDataContract
+{
+    public class DM2TimeZoneList
+    {
+        public List<DM2TimeZone> timezones;
+    }
+}
