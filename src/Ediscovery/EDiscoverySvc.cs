@@ -46,7 +46,7 @@ namespace com.pelvevel.biz.Ediscovery
     using DocumentType = DM2ContentIndexingMsg.DocumentType;
     using Constants = global::com.pelvevel.biz.sea.cctags.Constants;
 
-    public class EDiscoverySvc : HttpBaseModule
+    public partial class EDiscoverySvc : HttpBaseModule
     {
         private DM2WebLib.EvDebugDM2Wrapper _logger = LogUtil.getLogger();
         private CvEntitiesMsg.UserEntity _currentLoggedinUser;
