@@ -663,7 +663,7 @@ namespace com.pelvevel.biz.Ediscovery
             try
             {
                 int userId = CurrentLoggedInUser.userId;
-                EDiscoveryEmail EdEmail = new EDiscoveryEmail();
+                EDiscoveryEmail.EDiscoveryEmail EdEmail = new EDiscoveryEmail.EDiscoveryEmail();
                 ApiMsg.GetProfileNotifierEmailReq req = EdEmail.BuildSendingEmailRequest(taskId, taskName, emailList);
 
                 if (req != null)
