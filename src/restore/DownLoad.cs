@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
@@ -616,6 +617,45 @@ namespace com.pelvevel.biz.restore
 			}
 
 			return isRunning;
+		}
+
+		/// <summary>
+		/// Waits until the download has ended; when it completed, the processed file is renamed with
+		/// the given name function. Returns the last status.
+		/// </summary>
+		public EJobStatus PollUntilCompleteToNewFileName(string downloadId, Func<string, string> newFileName)
+		{
+			EJobStatus status = GetAndUpdateDownloadStatus(downloadId);
+			for (int i = 0; i < 1800 && (status == EJobStatus.CV_JOB_STATUS_RUNNING || status == EJobStatus.CV_JOB_STATUS_UNDEFINED); i++)
+			{
+				Thread.Sleep(2000);
+				status = GetAndUpdateDownloadStatus(downloadId);
+			}
+
+			string path = status == EJobStatus.CV_JOB_STATUS_COMPLETED ? GetDownLoadFilePath(string.Empty, downloadId) : string.Empty;
+			if (!string.IsNullOrEmpty(path) && newFileName != null && File.Exists(path))
+			{
+				string newPath = Path.Combine(Path.GetDirectoryName(path), newFileName(Path.GetFileName(path)));
+				if (newPath != path && !File.Exists(newPath))
+				{
+					File.Move(path, newPath);
+					new dmDownload().UpdateCabFilePath(downloadId, newPath);
+				}
+			}
+			return status;
+		}
+
+		/// <summary>
+		/// Full path of the file a download produced (its cab path), or empty.
+		/// </summary>
+		public string GetDownLoadFilePath(string userGuid, string downloadId)
+		{
+			DataTable dt = new dmDownload().Select(userGuid, downloadId, string.Empty, EDMAttribute.All);
+			if (dt == null || dt.Rows.Count == 0 || !dt.Columns.Contains(dmDownload.Columns.CabPath.ToString()))
+			{
+				return string.Empty;
+			}
+			return dt.Rows[0].Field<string>(dmDownload.Columns.CabPath.ToString()) ?? string.Empty;
 		}
 
 		/// <summary>
