@@ -1,4 +1,5 @@
 using AppMsg;
+using com.pelvevel.biz.sea;
 using DM2WebLib;
 using System;
 using System.Collections.Generic;

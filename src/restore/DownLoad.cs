@@ -620,10 +620,10 @@ namespace com.pelvevel.biz.restore
 		}
 
 		/// <summary>
-		/// Waits until the download has ended; when it completed, the processed file is renamed with
-		/// the given name function. Returns the last status.
+		/// Waits until the download has ended; when it completed, the file it produced is handed to
+		/// the given receiver. Returns the last status.
 		/// </summary>
-		public EJobStatus PollUntilCompleteToNewFileName(string downloadId, Func<string, string> newFileName)
+		public EJobStatus PollUntilCompleteToNewFileName(string downloadId, Action<string> receiveFileName)
 		{
 			EJobStatus status = GetAndUpdateDownloadStatus(downloadId);
 			for (int i = 0; i < 1800 && (status == EJobStatus.CV_JOB_STATUS_RUNNING || status == EJobStatus.CV_JOB_STATUS_UNDEFINED); i++)
@@ -633,14 +633,9 @@ namespace com.pelvevel.biz.restore
 			}
 
 			string path = status == EJobStatus.CV_JOB_STATUS_COMPLETED ? GetDownLoadFilePath(string.Empty, downloadId) : string.Empty;
-			if (!string.IsNullOrEmpty(path) && newFileName != null && File.Exists(path))
+			if (!string.IsNullOrEmpty(path) && receiveFileName != null)
 			{
-				string newPath = Path.Combine(Path.GetDirectoryName(path), newFileName(Path.GetFileName(path)));
-				if (newPath != path && !File.Exists(newPath))
-				{
-					File.Move(path, newPath);
-					new dmDownload().UpdateCabFilePath(downloadId, newPath);
-				}
+				receiveFileName(path);
 			}
 			return status;
 		}
