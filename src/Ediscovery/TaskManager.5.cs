@@ -346,7 +346,7 @@ namespace com.pelvevel.biz.Ediscovery
                 // until the download job ends.
                 Task<DM2ContentIndexingDataContract.EJobStatus> task = Task.Run(() =>
                 {
-                    return dmAgent.PollUntilCompleteToNewFileName(downloadId, new Redaction.CvRedaction().ReceivedExtractedResultEntryFilename);
+                    return dmAgent.PollUntilCompleteToNewFileName(downloadId, Redaction.ReceivedExtractedResultEntryFilename);
                 });
                 task.Wait();
                 var status = task.Result;
