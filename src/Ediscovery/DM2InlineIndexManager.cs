@@ -47,7 +47,8 @@ namespace com.pelvevel.biz.Ediscovery
                 try
                 {
                     DataTable dt = new dbDatasourceHandler().GetDataSourceInfo(datasourceId, 0);
-                    string coreUrl = dt?.Rows.Count > 0 ? DatasourceHandler.ConvertDataRowToDatsourceInfo(dt.Rows[0], true)?.solrUrl : null;
+                    DataSourceInfo dsInfo = dt?.Rows.Count > 0 ? DatasourceHandler.ConvertDataRowToDatsourceInfo(dt.Rows[0], true) : null;
+                    string coreUrl = dsInfo?.solrUrl;
                     if (string.IsNullOrEmpty(coreUrl))
                     {
                         logger.DebugLvl(function, 2, $"No index core found for datasource [{datasourceId}]");
@@ -56,14 +57,11 @@ namespace com.pelvevel.biz.Ediscovery
 
                     foreach (CVCentralIndexItem[] batch in items.Where(i => !string.IsNullOrEmpty(i.cloudItemId)).Chunk(Math.Max(1, batchSize)))
                     {
-                        List<string> ids = FindDocumentIds(coreUrl, batch.Select(i => i.cloudItemId).ToList(), datasourceId);
-                        if (ids == null)
+                        List<string> ids = FindDocumentIds(coreUrl, batch.Select(i => i.cloudItemId).ToList(), dsInfo.multinodeDSId > 0 ? datasourceId : 0);
+                        if (!(ids?.Count > 0))
                         {
+                            logger.DebugLvl(function, 5, $"Folders of datasource [{datasourceId}] not found in the index core");
                             return false;
-                        }
-                        if (ids.Count == 0)
-                        {
-                            continue;
                         }
 
                         JArray updates = new JArray(ids.Select(id =>
@@ -94,14 +92,14 @@ namespace com.pelvevel.biz.Ediscovery
             }
         }
 
-        /// <summary>Content ids of the documents at the given paths; null when the query fails.</summary>
+        /// <summary>Content ids of the documents at the given paths (of the datasource in a shared core); null when the query fails.</summary>
         private static List<string> FindDocumentIds(string coreUrl, List<string> paths, int datasourceId)
         {
             string fq = $"{EdiscoveryHelper.FIELD_FILE_PATH}:({string.Join(" OR ", paths.Select(p => "\"" + p.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\""))})";
             HttpUtil.HttpResp resp = HttpUtil.HttpGet(new HttpUtil.HttpReq()
             {
-                inputUrl = HttpUtil.CombineUrl(coreUrl, "/select?q=*:*&wt=json&fl=" + EdiscoveryHelper.CONTENT_ID + "&rows=" + (paths.Count * 10)
-                    + "&fq=" + WebUtility.UrlEncode(fq) + "&fq=" + WebUtility.UrlEncode("data_source:" + datasourceId))
+                inputUrl = HttpUtil.CombineUrl(coreUrl, "/select?q=*:*&wt=json&fl=" + EdiscoveryHelper.CONTENT_ID + "&rows=" + paths.Count
+                    + "&fq=" + WebUtility.UrlEncode(fq) + (datasourceId > 0 ? "&fq=" + WebUtility.UrlEncode("data_source:" + datasourceId) : string.Empty))
             });
             if (resp.statusCode != HttpStatusCode.OK)
             {
