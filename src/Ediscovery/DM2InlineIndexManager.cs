@@ -1,5 +1,6 @@
 using AppMsg;
 using com.pelvevel.biz.sea;
+using com.pelvevel.biz.sea.DCubeDataContract;
 using DM2WebDB.sea;
 using DM2WebLib;
 using Newtonsoft.Json.Linq;

@@ -12,10 +12,6 @@ namespace com.pelvevel.biz.Ediscovery
     public partial class TaskManager
     {
         private int _entityTaskId;
-        private CvRedaction _redaction;
-
-        /// <summary>Redaction of this manager's export: told the downloaded file, then run on it.</summary>
-        private CvRedaction Redaction => _redaction ??= new CvRedaction(CurrentLoggedInUser.userId, null);
 
         /// <summary>
         /// Entity names of a new task (comma list) give the EntityNameList property; returns
