@@ -620,19 +620,32 @@ namespace com.pelvevel.biz.restore
 		}
 
 		/// <summary>
-		/// Waits until the download has ended; when it completed, the file it produced is handed to
-		/// the given receiver. Returns the last status.
+		/// Waits until the download has ended; the end is given as Success, as
+		/// ArchiveIndingFailOrPartialSuccess (done with errors) or as the failing status. When done,
+		/// the file it produced is handed to the given receiver.
 		/// </summary>
 		public EJobStatus PollUntilCompleteToNewFileName(string downloadId, Action<string> receiveFileName)
 		{
+			EJobStatus[] pending = { EJobStatus.CV_JOB_STATUS_RUNNING, EJobStatus.CV_JOB_STATUS_UNDEFINED, EJobStatus.EJOB_STATUS_READY, EJobStatus.EJOB_STATUS_RUNNING,
+				EJobStatus.EJOB_STATUS_SUBMITTED, EJobStatus.EJOB_STATUS_WAITING, EJobStatus.JOB_PENDING, EJobStatus.JOB_PENDING_TMP, EJobStatus.JOB_RUNNING,
+				EJobStatus.JOB_SUBMITED, EJobStatus.JOB_WAITING, EJobStatus.Creating, EJobStatus.INIT_STATE, EJobStatus.Running, EJobStatus.Waiting };
 			EJobStatus status = GetAndUpdateDownloadStatus(downloadId);
-			for (int i = 0; i < 1800 && (status == EJobStatus.CV_JOB_STATUS_RUNNING || status == EJobStatus.CV_JOB_STATUS_UNDEFINED); i++)
+			for (int i = 0; i < 1800 && pending.Contains(status); i++)
 			{
 				Thread.Sleep(2000);
 				status = GetAndUpdateDownloadStatus(downloadId);
 			}
 
-			string path = status == EJobStatus.CV_JOB_STATUS_COMPLETED ? GetDownLoadFilePath(string.Empty, downloadId) : string.Empty;
+			if (status == EJobStatus.CV_JOB_STATUS_COMPLETED || status == EJobStatus.JOB_COMPLETED || status == EJobStatus.Completed)
+			{
+				status = EJobStatus.Success;
+			}
+			else if (status == EJobStatus.CompletedWithErrors || status == EJobStatus.JOB_INCOMPLETE)
+			{
+				status = EJobStatus.ArchiveIndingFailOrPartialSuccess;
+			}
+
+			string path = status == EJobStatus.Success || status == EJobStatus.ArchiveIndingFailOrPartialSuccess ? GetDownLoadFilePath(string.Empty, downloadId) : string.Empty;
 			if (!string.IsNullOrEmpty(path) && receiveFileName != null)
 			{
 				receiveFileName(path);
