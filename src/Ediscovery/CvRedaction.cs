@@ -26,7 +26,7 @@ namespace com.pelvevel.biz.Ediscovery
     /// Redacts the downloaded files of one download for a review set, zips the results under the
     /// export cache and points the download record at the new zip.
     /// </summary>
-    public class CvRedaction
+    public partial class CvRedaction
     {
         private GResultItems itemsMetadataToRedact;
 
