@@ -83,8 +83,9 @@ namespace com.pelvevel.biz.Ediscovery
         /// <summary>Value of the operation a workflow variant (e.g. DELETE_PingBack) stands for.</summary>
         private static int GetOpEnumValue(string operation)
         {
+            EDiscoveryOperation op;
             string baseOp = operation;
-            while (!Enum.TryParse(baseOp, true, out EDiscoveryOperation op))
+            while (!Enum.TryParse(baseOp, true, out op))
             {
                 int cut = baseOp.LastIndexOf('_');
                 if (cut <= 0)
@@ -93,7 +94,7 @@ namespace com.pelvevel.biz.Ediscovery
                 }
                 baseOp = baseOp.Substring(0, cut);
             }
-            return (int)Enum.Parse(typeof(EDiscoveryOperation), baseOp, true);
+            return (int)op;
         }
 
         /// <summary>Audits a folder action under the user's name; failures are logged only.</summary>
