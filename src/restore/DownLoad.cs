@@ -1,4 +1,5 @@
 using System;
+using System.Threading;
 using System.Collections.Generic;
 using System.Linq;
 using System.ServiceModel;
@@ -616,6 +617,53 @@ namespace com.pelvevel.biz.restore
 			}
 
 			return isRunning;
+		}
+
+		/// <summary>
+		/// Waits until the download has ended; the end is given as Success, as
+		/// ArchiveIndingFailOrPartialSuccess (done with errors) or as the failing status. When done,
+		/// the file it produced is handed to the given receiver.
+		/// </summary>
+		public EJobStatus PollUntilCompleteToNewFileName(string downloadId, Action<string> receiveFileName)
+		{
+			EJobStatus[] pending = { EJobStatus.CV_JOB_STATUS_RUNNING, EJobStatus.CV_JOB_STATUS_UNDEFINED, EJobStatus.EJOB_STATUS_READY, EJobStatus.EJOB_STATUS_RUNNING,
+				EJobStatus.EJOB_STATUS_SUBMITTED, EJobStatus.EJOB_STATUS_WAITING, EJobStatus.JOB_PENDING, EJobStatus.JOB_PENDING_TMP, EJobStatus.JOB_RUNNING,
+				EJobStatus.JOB_SUBMITED, EJobStatus.JOB_WAITING, EJobStatus.Creating, EJobStatus.INIT_STATE, EJobStatus.Running, EJobStatus.Waiting };
+			EJobStatus status = GetAndUpdateDownloadStatus(downloadId);
+			for (int i = 0; i < 1800 && pending.Contains(status); i++)
+			{
+				Thread.Sleep(2000);
+				status = GetAndUpdateDownloadStatus(downloadId);
+			}
+
+			if (status == EJobStatus.CV_JOB_STATUS_COMPLETED || status == EJobStatus.JOB_COMPLETED || status == EJobStatus.Completed)
+			{
+				status = EJobStatus.Success;
+			}
+			else if (status == EJobStatus.CompletedWithErrors || status == EJobStatus.JOB_INCOMPLETE)
+			{
+				status = EJobStatus.ArchiveIndingFailOrPartialSuccess;
+			}
+
+			string path = status == EJobStatus.Success || status == EJobStatus.ArchiveIndingFailOrPartialSuccess ? GetDownLoadFilePath(string.Empty, downloadId) : string.Empty;
+			if (!string.IsNullOrEmpty(path) && receiveFileName != null)
+			{
+				receiveFileName(path);
+			}
+			return status;
+		}
+
+		/// <summary>
+		/// Full path of the file a download produced (its cab path), or empty.
+		/// </summary>
+		public string GetDownLoadFilePath(string userGuid, string downloadId)
+		{
+			DataTable dt = new dmDownload().Select(userGuid, downloadId, string.Empty, EDMAttribute.All);
+			if (dt == null || dt.Rows.Count == 0 || !dt.Columns.Contains(dmDownload.Columns.CabPath.ToString()))
+			{
+				return string.Empty;
+			}
+			return dt.Rows[0].Field<string>(dmDownload.Columns.CabPath.ToString()) ?? string.Empty;
 		}
 
 		/// <summary>
