@@ -17,7 +17,7 @@ namespace com.pelvevel.biz.host
     /// </summary>
     public static partial class Routes
     {
-        public static readonly Dictionary<string, Route> Table = Join(General(), Search(), DataSources(), EDiscovery(), Restore());
+        public static readonly Dictionary<string, Route> Table = Join(General(), Search(), SearchIndex(), DataSources(), DataSourcesEngine(), EDiscovery(), EDiscoveryTasks(), Restore(), Containers());
 
         private static Dictionary<string, Route> Join(params Dictionary<string, Route>[] parts)
         {

@@ -1,0 +1,11 @@
+using System.Collections.Generic;
+
+namespace com.pelvevel.biz.host
+{
+    public static partial class Routes
+    {
+        private static Dictionary<string, Route> SearchIndex() => new Dictionary<string, Route>
+        {
+        };
+    }
+}
