@@ -20,7 +20,7 @@ using Newtonsoft.Json.Linq;
 
 namespace IndexServerStandIn
 {
-    public class IndexServer : IDisposable
+    public partial class IndexServer : IDisposable
     {
         public readonly int Port;
         private readonly HttpListener listener = new HttpListener();
