@@ -3,6 +3,7 @@ using DM2WebLib;
 using com.pelvevel.biz.AddressBook;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.dataService;
+using com.pelvevel.biz.jobStatus;
 using com.pelvevel.biz.objectServer;
 using com.pelvevel.biz.queue;
 using com.pelvevel.biz.Routing;
@@ -61,6 +62,8 @@ namespace com.pelvevel.biz.host
             { "/StoreAppHandler/GetCVApps", Route.Of<StoreAppRequest>((c, r) => Store(c).GetCVApps(r.appId)) },
             { "/StoreAppHandler/SetCVApp", Route.Of<AppMsg.StoreAppReq>((c, r) => Store(c).SetCVApp(r)) },
             { "/StoreAppHandler/DeleteCVApp", Route.Of<StoreAppRequest>((c, r) => Store(c).DeleteCVApp(r.appId)) },
+            { "/JobStatus/getJobStatusList", Route.Of<DM2ContentIndexingDataContract.JobStatusRequest>((c, r) => new JobStatus().getJobStatusList(r)) },
+            { "/JobStatus/GetStatusForJobs", Route.Of<JobIdsRequest>((c, r) => new JobStatus().GetStatusForJobs(r.jobIds)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

@@ -154,5 +154,22 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/StoreAppHandler/DeleteCVApp", string.Format(app, appId)));
             Assert.Contains("<errorCode>2</errorCode>", TestHost.Post("/StoreAppHandler/DeleteCVApp", string.Format(app, appId)));
         }
+
+        [Fact]
+        public void JobStatusListsTheUsersJobsAndKillsARunningOne()
+        {
+            int first = dmJob.SubmitJob(1, 0, "Restore"), second = dmJob.SubmitJob(1, 0, "Download"), others = dmJob.SubmitJob(2, 0, "Restore");
+            const string user = "<userInfo><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid></userInfo>";
+            string list = TestHost.Post("/JobStatus/getJobStatusList", "<JobStatusRequest>" + user + "</JobStatusRequest>");
+            Assert.Contains("<jobId>" + first + "</jobId>", list);
+            Assert.Contains("<jobId>" + second + "</jobId>", list);
+            Assert.DoesNotContain("<jobId>" + others + "</jobId>", list);
+            Assert.Contains("<status>Running</status>", list);
+            string killed = TestHost.Post("/JobStatus/getJobStatusList", "<JobStatusRequest><isKillRequest>true</isKillRequest><jobDetails><jobId>" + first
+                + "</jobId><status>EJOB_STATUS_RUNNING</status></jobDetails>" + user + "</JobStatusRequest>");
+            Assert.Contains("successfully killed", killed);
+            Assert.Equal("Killed", WebDbStore.Value("job", "status", "job_id", first));
+            Assert.Contains("<errList><Error>", TestHost.Post("/JobStatus/getJobStatusList", "<JobStatusRequest><siteMode>CLASSIC</siteMode></JobStatusRequest>"));
+        }
     }
 }

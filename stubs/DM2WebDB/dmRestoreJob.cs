@@ -27,12 +27,21 @@ namespace DM2WebDB
         {
             long since = withinHours > 0 ? DateTimeOffset.UtcNow.AddHours(-withinHours).ToUnixTimeSeconds() : 0;
             HashSet<string> resultSets = new HashSet<string>((resultSetIds ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()));
-            return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("job").Where(j =>
+            return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("job").Select(StatusNumber).Where(j =>
                 (string.IsNullOrEmpty(userGuid) || string.Equals(WebDbStore.Str(j, "userGuid"), userGuid, StringComparison.OrdinalIgnoreCase))
                 && (string.IsNullOrEmpty(jobType) || WebDbStore.Str(j, "job_type") == jobType)
                 && (jobId == 0 || WebDbStore.Int(j, "job_id") == jobId)
                 && WebDbStore.Int(j, "job_start_time") >= since
-                && (resultSets.Count == 0 || resultSets.Contains(WebDbStore.Str(j, "resultSetId") ?? string.Empty))), Columns.job_type, typeof(string), Columns.status, typeof(string));
+                && (resultSets.Count == 0 || resultSets.Contains(WebDbStore.Str(j, "resultSetId") ?? string.Empty))),
+                Columns.job_type, typeof(string), Columns.status, typeof(int), Columns.percent_complete, typeof(int), Columns.pending_reason, typeof(int), Columns.job_start_time, typeof(string), Columns.job_end_time, typeof(string));
+        }
+
+        /// <summary>The job with its state (stored by name, e.g. Running) as the number of EJobStatus that the job tables carry.</summary>
+        private static Dictionary<string, string> StatusNumber(Dictionary<string, string> job)
+        {
+            Dictionary<string, string> copy = new Dictionary<string, string>(job);
+            copy["status"] = Enum.TryParse(WebDbStore.Str(job, "status"), out DM2ContentIndexingDataContract.EJobStatus status) ? ((int)status).ToString() : WebDbStore.Str(job, "status");
+            return copy;
         }
 
         /// <summary>Fills the status columns of the table's rows from the jobs table; ids it cannot find go to notFound. True when every row was found.</summary>
@@ -43,6 +52,7 @@ namespace DM2WebDB
             {
                 int jobId = Convert.ToInt32(row[Columns.job_id.ToString()]);
                 Dictionary<string, string> job = WebDbStore.Find("job", "job_id", jobId);
+                job = job == null ? null : StatusNumber(job);
                 if (job == null)
                 {
                     notFound.Add(jobId);
