@@ -3,6 +3,7 @@ using DM2WebLib;
 using com.pelvevel.biz.AddressBook;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.dataService;
+using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.jobStatus;
 using com.pelvevel.biz.objectServer;
 using com.pelvevel.biz.queue;
@@ -64,6 +65,8 @@ namespace com.pelvevel.biz.host
             { "/StoreAppHandler/DeleteCVApp", Route.Of<StoreAppRequest>((c, r) => Store(c).DeleteCVApp(r.appId)) },
             { "/JobStatus/getJobStatusList", Route.Of<DM2ContentIndexingDataContract.JobStatusRequest>((c, r) => new JobStatus().getJobStatusList(r)) },
             { "/JobStatus/GetStatusForJobs", Route.Of<JobIdsRequest>((c, r) => new JobStatus().GetStatusForJobs(r.jobIds)) },
+            { "/EDiscoveryAudit/Audit", Route.Of<EntityAuditRequest>((c, r) => { new EDiscoveryAudit().Audit(c.User.userId, r.messages, r.entityType, r.entityId, r.operation); return null; }) },
+            { "/EDiscoveryAudit/GetAuditInfo", Route.Of<EntityAuditRequest>((c, r) => new EDiscoveryAudit().GetAuditInfo(r.playbackLevel, r.entityType, r.entityId)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

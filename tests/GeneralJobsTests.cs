@@ -171,5 +171,23 @@ namespace BackEnd.Tests
             Assert.Equal("Killed", WebDbStore.Value("job", "status", "job_id", first));
             Assert.Contains("<errList><Error>", TestHost.Post("/JobStatus/getJobStatusList", "<JobStatusRequest><siteMode>CLASSIC</siteMode></JobStatusRequest>"));
         }
+
+        [Fact]
+        public void EDiscoveryAuditIsReadBackPerOperationOfTheEntity()
+        {
+            const string audit = "<EntityAuditRequest><messages><AuditParamDetails><paramDatas><string>{0}</string></paramDatas><paramMsgId>71</paramMsgId></AuditParamDetails>"
+                + "<AuditParamDetails><paramDatas><string>owner</string><string>admin</string></paramDatas><paramMsgId>72</paramMsgId></AuditParamDetails></messages>"
+                + "<entityType>3</entityType><entityId>{1}</entityId><operation>{2}</operation></EntityAuditRequest>";
+            TestHost.Post("/EDiscoveryAudit/Audit", string.Format(audit, "contracts", 7001, "Create"));
+            TestHost.Post("/EDiscoveryAudit/Audit", string.Format(audit, "contracts", 7002, "Execute"));
+            const string read = "<EntityAuditRequest><entityType>3</entityType><entityId>{0}</entityId><playbackLevel>1</playbackLevel></EntityAuditRequest>";
+            string info = null;
+            for (int i = 0; i < 50 && (info == null || info.Contains("<errorCode>1001</errorCode>")); i++, System.Threading.Thread.Sleep(100))
+                info = TestHost.Post("/EDiscoveryAudit/GetAuditInfo", string.Format(read, 7001));
+            Assert.Contains("<operation>[594]</operation>", info);
+            Assert.Contains("<string>[71] contracts</string><string>[72] owner admin</string>", info);
+            Assert.Contains("<userName>admin</userName>", info);
+            Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/EDiscoveryAudit/GetAuditInfo", string.Format(read, 7002)));
+        }
     }
 }

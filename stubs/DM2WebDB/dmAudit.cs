@@ -62,11 +62,19 @@ namespace DM2WebDB
             return WebDbStore.EnumTable(typeof(Col_GetAuditResponse), WebDbStore.Select("itemAudit", "itemKey", itemKey), Col_GetAuditResponse.itemKey, typeof(long), Col_GetAuditResponse.resultSetId, typeof(string), Col_GetAuditResponse.paramId, typeof(int), Col_GetAuditResponse.timeServer, typeof(DateTime));
         }
 
+        /// <summary>The entity's audits: per audit (opId) a header row (paramId 0) with the operation's message, then a row per
+        /// message line; a message is its id and arguments, as the message catalogue is not here.</summary>
         public DataTable GetAudit(int playbackLevel, int entityType, int entityId)
         {
-            DataTable t = WebDbStore.NewTable("userId", typeof(int), "operation", typeof(string), "time", typeof(int), "xml", typeof(string));
+            DataTable t = WebDbStore.NewTable("opId", typeof(int), "paramId", typeof(int), "messageText", typeof(string), "auditLevel", typeof(int), "timeServer", typeof(int), "userId", typeof(int));
             foreach (Dictionary<string, string> a in WebDbStore.Select("audit", "entityType", entityType, "entityId", entityId))
-                t.Rows.Add(WebDbStore.Int(a, "userId"), WebDbStore.Str(a, "operation"), WebDbStore.Int(a, "time"), WebDbStore.Str(a, "xml"));
+            {
+                DM2ContentIndexingMsg.DM2AuditOperation op = new DM2ContentIndexingMsg.DM2AuditOperation();
+                DbHelper.CopyFrom(WebDbStore.Str(a, "xml"), op);
+                t.Rows.Add(WebDbStore.Int(a, "id"), 0, "[" + op.operationMsgId + "]", WebDbStore.Int(a, "auditLevel"), WebDbStore.Int(a, "time"), op.userId);
+                for (int i = 0; op.paramList != null && i < op.paramList.Count; i++)
+                    t.Rows.Add(WebDbStore.Int(a, "id"), i + 1, ("[" + op.paramList[i].paramMsgId + "] " + string.Join(" ", op.paramList[i].paramDatas ?? new List<string>())).Trim(), 0, 0, op.userId);
+            }
             return t;
         }
 
