@@ -67,6 +67,10 @@ namespace com.pelvevel.biz.host
             { "/JobStatus/GetStatusForJobs", Route.Of<JobIdsRequest>((c, r) => new JobStatus().GetStatusForJobs(r.jobIds)) },
             { "/EDiscoveryAudit/Audit", Route.Of<EntityAuditRequest>((c, r) => { new EDiscoveryAudit().Audit(c.User.userId, r.messages, r.entityType, r.entityId, r.operation); return null; }) },
             { "/EDiscoveryAudit/GetAuditInfo", Route.Of<EntityAuditRequest>((c, r) => new EDiscoveryAudit().GetAuditInfo(r.playbackLevel, r.entityType, r.entityId)) },
+            { "/AdminPreference/performAdminPrefOperation", Route.Of<DM2ContentIndexingMsg.GetAdminPrefOperReq>((c, r) => new AdminPreference().performAdminPrefOperation(r)) },
+            { "/AdminPreference/getAdminPreference", Route.Of<DM2ContentIndexingMsg.GetAdminPrefFilterReq>((c, r) => new AdminPreference().getAdminPreference(r)) },
+            { "/AdminPreference/getCIServers", Route.Of<DM2ContentIndexingMsg.PagingConfig>((c, r) => new AdminPreference().getCIServers(r)) },
+            { "/UserPreferences/getUserPreferences", Route.Of<DM2ContentIndexingMsg.GetUserPreferenceReq>((c, r) => new UserPreferences().getUserPreferences(r)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

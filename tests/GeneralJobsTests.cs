@@ -189,5 +189,21 @@ namespace BackEnd.Tests
             Assert.Contains("<userName>admin</userName>", info);
             Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/EDiscoveryAudit/GetAuditInfo", string.Format(read, 7002)));
         }
+
+        [Fact]
+        public void AdminPreferencesAreUpdatedReadAndDeletedPerView()
+        {
+            const string pref = "<AdminPreferenceValue><modifiedBy>admin</modifiedBy><userPrefName>{0}</userPrefName><userPrefValue>{1}</userPrefValue><viewId>E1D2C3B4-A596-4877-8899-AABBCCDD0002</viewId></AdminPreferenceValue>";
+            string updated = TestHost.Post("/AdminPreference/performAdminPrefOperation", "<GetAdminPrefOperReq><adminPrefList>" + string.Format(pref, "rowsPerPage", "25")
+                + string.Format(pref, "defaultSort", "date") + "</adminPrefList><isAdminPref>true</isAdminPref><operationType>Update</operationType></GetAdminPrefOperReq>");
+            const string filter = "<GetAdminPrefFilterReq><viewIdList><string>E1D2C3B4-A596-4877-8899-AABBCCDD0002</string></viewIdList></GetAdminPrefFilterReq>";
+            string read = TestHost.Post("/AdminPreference/getAdminPreference", filter);
+            Assert.True(read.Contains("<userPrefName>rowsPerPage</userPrefName>") && read.Contains("<userPrefValue>date</userPrefValue>"), updated + read);
+            TestHost.Post("/AdminPreference/performAdminPrefOperation", "<GetAdminPrefOperReq><adminPrefList>" + string.Format(pref, "defaultSort", "")
+                + "</adminPrefList><operationType>Delete</operationType></GetAdminPrefOperReq>");
+            Assert.DoesNotContain("defaultSort", TestHost.Post("/AdminPreference/getAdminPreference", filter));
+            Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/AdminPreference/performAdminPrefOperation",
+                "<GetAdminPrefOperReq><adminPrefList>" + string.Format(pref, "", "1") + "</adminPrefList><operationType>Update</operationType></GetAdminPrefOperReq>"));
+        }
     }
 }

@@ -94,7 +94,7 @@ namespace DM2WebDB
             string op = (string)req.Attribute("operationType") ?? (string)req.Element("operationType") ?? string.Empty;
             int userId = dmSecurity.getUserIdFromUserGuid((string)req.Descendants("userGuid").FirstOrDefault() ?? req.Descendants().Select(e => (string)e.Attribute("userGuid")).FirstOrDefault(g => g != null));
             List<Dictionary<string, string>> touched = new List<Dictionary<string, string>>();
-            foreach (System.Xml.Linq.XElement p in req.Elements("adminPrefList"))
+            foreach (System.Xml.Linq.XElement p in req.Descendants("AdminPreferenceValue"))
             {
                 Func<string, string> f = n => (string)p.Attribute(n) ?? (string)p.Element(n);
                 object[] key = { ePreferenceValue.ViewId.ToString(), f("viewId"), ePreferenceValue.UserPrefName.ToString(), f("userPrefName") };
