@@ -10,6 +10,7 @@ using com.pelvevel.biz.queue;
 using com.pelvevel.biz.Routing;
 using com.pelvevel.biz.softwarestore;
 using com.pelvevel.biz.webreports;
+using com.pelvevel.biz.webanalytics;
 using CV.WebServer.Services;
 
 namespace com.pelvevel.biz.host
@@ -71,6 +72,10 @@ namespace com.pelvevel.biz.host
             { "/AdminPreference/getAdminPreference", Route.Of<DM2ContentIndexingMsg.GetAdminPrefFilterReq>((c, r) => new AdminPreference().getAdminPreference(r)) },
             { "/AdminPreference/getCIServers", Route.Of<DM2ContentIndexingMsg.PagingConfig>((c, r) => new AdminPreference().getCIServers(r)) },
             { "/UserPreferences/getUserPreferences", Route.Of<DM2ContentIndexingMsg.GetUserPreferenceReq>((c, r) => new UserPreferences().getUserPreferences(r)) },
+            { "/WebAnalytics/addSite", Route.Of<IndexingAndQueryMsg.WARegisterSiteData>((c, r) => new WebAnalytics().addSite(r)) },
+            { "/WebAnalytics/updateSite", Route.Of<IndexingAndQueryMsg.WARegisterSiteData>((c, r) => new WebAnalytics().updateSite(r)) },
+            { "/WebAnalytics/deleteSite", Route.Of<IndexingAndQueryMsg.WARegisterSiteData>((c, r) => new WebAnalytics().deleteSite(r)) },
+            { "/WebAnalytics/getSites", Route.Of<SitesRequest>((c, r) => new WebAnalytics().getSites(r.email, c.User.userId)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

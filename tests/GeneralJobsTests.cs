@@ -205,5 +205,18 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/AdminPreference/performAdminPrefOperation",
                 "<GetAdminPrefOperReq><adminPrefList>" + string.Format(pref, "", "1") + "</adminPrefList><operationType>Update</operationType></GetAdminPrefOperReq>"));
         }
+
+        [Fact]
+        public void WebAnalyticsSitesAreListedUntilDeleted()
+        {
+            const string site = "<WARegisterSiteData><userID>1</userID><siteName>{0}</siteName><siteGUID>{1}</siteGUID><siteData>{{}}</siteData><email>owner@example.com</email></WARegisterSiteData>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/WebAnalytics/addSite", string.Format(site, "shop", "WA-1")));
+            TestHost.Post("/WebAnalytics/addSite", string.Format(site, "blog", "WA-2"));
+            TestHost.Post("/WebAnalytics/deleteSite", string.Format(site, "shop", "WA-1"));
+            string sites = TestHost.Post("/WebAnalytics/getSites", "<SitesRequest><email>owner@example.com</email></SitesRequest>");
+            Assert.Contains("<siteGUID>WA-2</siteGUID>", sites);
+            Assert.DoesNotContain("WA-1", sites);
+            Assert.Contains("<errorCode>12008</errorCode>", TestHost.Post("/WebAnalytics/addSite", string.Format(site, "", "WA-3")));
+        }
     }
 }
