@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using DM2WebLib;
 using com.pelvevel.biz.AddressBook;
+using com.pelvevel.biz.commands;
 using com.pelvevel.biz.common;
 using com.pelvevel.biz.dataService;
 using com.pelvevel.biz.DM2Audit;
@@ -31,9 +32,14 @@ namespace com.pelvevel.biz.host
             return table;
         }
 
+        private static CvEntitiesMsg.UserEntity User(WebRequestContext context)
+        {
+            return new CvEntitiesMsg.UserEntity { userId = context.User.userId, userName = context.User.userName, userGUID = context.User.userGuid };
+        }
+
         private static StoreAppHandler Store(WebRequestContext context)
         {
-            return new StoreAppHandler(new RequestData { userEntity = new CvEntitiesMsg.UserEntity { userId = context.User.userId, userName = context.User.userName, userGUID = context.User.userGuid } });
+            return new StoreAppHandler(new RequestData { userEntity = User(context) });
         }
 
         private static Dictionary<string, Route> General() => new Dictionary<string, Route>
@@ -76,6 +82,9 @@ namespace com.pelvevel.biz.host
             { "/WebAnalytics/updateSite", Route.Of<IndexingAndQueryMsg.WARegisterSiteData>((c, r) => new WebAnalytics().updateSite(r)) },
             { "/WebAnalytics/deleteSite", Route.Of<IndexingAndQueryMsg.WARegisterSiteData>((c, r) => new WebAnalytics().deleteSite(r)) },
             { "/WebAnalytics/getSites", Route.Of<SitesRequest>((c, r) => new WebAnalytics().getSites(r.email, c.User.userId)) },
+            { "/Commands/UpdateOrAddCommand", Route.Of<CommandInsertRequest>((c, r) => new Commands().UpdateOrAddCommand(r.command, User(c), new HandleXMLReqInterface((uint)c.User.userId), r.operation, string.Empty)) },
+            { "/Commands/ViewCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdViewReq>((c, r) => new Commands().ViewCommands(r, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
+            { "/Commands/DeleteCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdDeleteReq>((c, r) => new Commands().DeleteCommands(r, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

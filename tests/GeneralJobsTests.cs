@@ -218,5 +218,23 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("WA-1", sites);
             Assert.Contains("<errorCode>12008</errorCode>", TestHost.Post("/WebAnalytics/addSite", string.Format(site, "", "WA-3")));
         }
+
+        [Fact]
+        public void CommandsAreAddedListedWithTheirOwnerAndDeleted()
+        {
+            const string add = "<CommandInsertRequest><command><actions><DM2CmdAction><actionId>3</actionId></DM2CmdAction></actions><basicInfo><name>{0}</name><retentionPeriod>-1</retentionPeriod></basicInfo>"
+                + "{1}</command><operation>OPERATION_ADD</operation></CommandInsertRequest>";
+            const string users = "<users><DM2CmdTarget><entityId>1</entityId></DM2CmdTarget></users>";
+            Assert.Contains("<errList />", TestHost.Post("/Commands/UpdateOrAddCommand", string.Format(add, "cmd-sync", users)));
+            TestHost.Post("/Commands/UpdateOrAddCommand", string.Format(add, "cmd-clean", users));
+            string view = TestHost.Post("/Commands/ViewCommands", "<DM2CmdViewReq><pagesize>100</pagesize></DM2CmdViewReq>");
+            Assert.Contains("<createdByName>admin</createdByName>", view);
+            string id = System.Text.RegularExpressions.Regex.Match(view, "<cmdid>(\\d+)</cmdid>((?!</DM2BasicCmdInfo>).)*<name>cmd-sync<").Groups[1].Value;
+            TestHost.Post("/Commands/DeleteCommands", "<DM2CmdDeleteReq><commandIds><int>" + id + "</int></commandIds></DM2CmdDeleteReq>");
+            view = TestHost.Post("/Commands/ViewCommands", "<DM2CmdViewReq><pagesize>100</pagesize></DM2CmdViewReq>");
+            Assert.DoesNotContain("cmd-sync", view);
+            Assert.Contains("<name>cmd-clean</name>", view);
+            Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/Commands/UpdateOrAddCommand", string.Format(add, "cmd-none", "")));
+        }
     }
 }

@@ -80,7 +80,14 @@ namespace DM2WebDB
             resultsTotal = rows.Count;
             errorCode = 0;
             errorMessage = string.Empty;
-            return rows.Count == 0 ? null : CommandList("DM2CmdViewResponse", "cmdList", rows.Skip(start).Take(pageSize > 0 ? pageSize : int.MaxValue), "totalCount", resultsTotal);
+            System.Xml.Linq.XElement list = new System.Xml.Linq.XElement("DM2CmdViewResponse", new System.Xml.Linq.XElement("totalCount", resultsTotal));
+            foreach (Dictionary<string, string> r in rows.Skip(start).Take(pageSize > 0 ? pageSize : int.MaxValue))
+            {
+                System.Xml.Linq.XElement info = IdHolder(System.Xml.Linq.XElement.Parse(WebDbStore.Str(r, "xml")));
+                list.Add(new System.Xml.Linq.XElement("cmdList", info.Attributes(), info.Elements(), new System.Xml.Linq.XElement("createdByGuid", WebDbStore.Str(r, "ownerGuid")),
+                    new System.Xml.Linq.XElement("modifiedByGuid", WebDbStore.Str(r, "modifiedByGuid") ?? WebDbStore.Str(r, "ownerGuid"))));
+            }
+            return rows.Count == 0 ? null : CommServ.XMLHandler.Shape(list, typeof(DM2ContentIndexingMsg.DM2CmdViewResponse)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
         /// <summary>The owner's commands for the client type modified after the time, as a command list XML.</summary>
