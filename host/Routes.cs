@@ -85,6 +85,8 @@ namespace com.pelvevel.biz.host
             { "/Commands/UpdateOrAddCommand", Route.Of<CommandInsertRequest>((c, r) => new Commands().UpdateOrAddCommand(r.command, User(c), new HandleXMLReqInterface((uint)c.User.userId), r.operation, string.Empty)) },
             { "/Commands/ViewCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdViewReq>((c, r) => new Commands().ViewCommands(r, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
             { "/Commands/DeleteCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdDeleteReq>((c, r) => new Commands().DeleteCommands(r, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
+            { "/utils/CreateUser", Route.Of<NewUserRequest>((c, r) => { r.result = utils.CreateUser(r.emailId, 0, r.domainName, r.domainId, r.userGuid, ref r.username, ref r.userId); return r; }) },
+            { "/utils/AddUserIntoUserGroup", Route.Of<NewUserRequest>((c, r) => { r.result = utils.AddUserIntoUserGroup(r.userGroupId, r.userId, 0, ref r.errorString) ? 0 : 1; return r; }) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

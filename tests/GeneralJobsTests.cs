@@ -236,5 +236,18 @@ namespace BackEnd.Tests
             Assert.Contains("<name>cmd-clean</name>", view);
             Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/Commands/UpdateOrAddCommand", string.Format(add, "cmd-none", "")));
         }
+
+        [Fact]
+        public void CreatedUsersGetTheirDomainNameAndJoinAGroup()
+        {
+            string created = TestHost.Post("/utils/CreateUser", "<NewUserRequest><emailId>erin@corp.example</emailId><domainName>CORP</domainName><domainId>4</domainId></NewUserRequest>");
+            Assert.Contains("<username>CORP\\erin</username>", created);
+            Assert.Contains("<result>0</result>", created);
+            string userId = System.Text.RegularExpressions.Regex.Match(created, "<userId>(\\d+)</userId>").Groups[1].Value;
+            Assert.Contains("<result>2</result>", TestHost.Post("/utils/CreateUser", "<NewUserRequest><emailId>erin@corp.example</emailId><domainName>CORP</domainName><domainId>4</domainId></NewUserRequest>"));
+            Assert.Contains("<result>1</result>", TestHost.Post("/utils/CreateUser", "<NewUserRequest><username>OTHER\\erin</username><domainName>CORP</domainName></NewUserRequest>"));
+            Assert.Contains("<result>0</result>", TestHost.Post("/utils/AddUserIntoUserGroup", "<NewUserRequest><userId>" + userId + "</userId><userGroupId>2</userGroupId></NewUserRequest>"));
+            Assert.Contains(2, new dmSecurity().GetGroupIdsOfUser(int.Parse(userId)));
+        }
     }
 }

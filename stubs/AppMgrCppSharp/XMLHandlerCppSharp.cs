@@ -3,10 +3,13 @@ namespace AppMgrCppSharp
 {
     public class XMLHandlerCppSharp
     {
-        /// <summary>The reply comes back in xml (and in error); returns the handler's code.</summary>
+        /// <summary>The reply comes back in xml; error stays empty unless the handler fails. Returns the handler's code.</summary>
         public int handleXMLRequest(uint userId, uint localeId, uint messageType, ref string xml, ref string error)
         {
-            return DM2WebDB.CommServ.XMLHandler.HandleXMLReq(userId, localeId, messageType, ref xml, ref error);
+            int rc = DM2WebDB.CommServ.XMLHandler.HandleXMLReq(userId, localeId, messageType, ref xml, ref error);
+            if (rc == 0)
+                error = string.Empty;
+            return rc;
         }
     }
 }

@@ -33,6 +33,10 @@ namespace DM2WebDB.CommServ
             XElement reply;
             if (root.EndsWith("CreateTaskReq", StringComparison.Ordinal))
                 reply = SubmitTask(userId, request);
+            else if (root == "CreateUserRequest")
+                reply = CreateUsers(request);
+            else if (root == "UpdateUserGroupPropertiesRequest")
+                reply = AddUsersToGroups(request);
             else if (root.EndsWith("ByJobReq", StringComparison.Ordinal))
                 reply = TaskOfJob(request);
             else if (Subject(root, "Set") != null)
@@ -52,6 +56,42 @@ namespace DM2WebDB.CommServ
             int jobId = dmJob.SubmitJob((int)userId, taskId, request.Descendants().Select(e => (string)e.Attribute("taskType") ?? (string)e.Attribute("operationType")).FirstOrDefault(t => t != null) ?? request.Name.LocalName);
             WebDbStore.Update("job", new object[] { "job_id", jobId }, "clientId", First(request, "clientId"), "subclientId", First(request, "subclientId"));
             return Reply("CreateTaskResp", "taskId", taskId, "jobIds", jobId);
+        }
+
+        /// <summary>Adds each user of the request with the next user id (a name already taken is refused); a response per user.</summary>
+        private static XElement CreateUsers(XElement request)
+        {
+            AppMsg.CreateUserResponse response = new AppMsg.CreateUserResponse { response = new List<AppMsg.GenericEntityResponse>() };
+            foreach (XElement user in request.Elements("users").SelectMany(u => u.Name == "users" && u.Element("UserInfo") != null ? u.Elements("UserInfo") : new[] { u }))
+            {
+                string name = First(user, "userName");
+                bool taken = string.IsNullOrEmpty(name) || WebDbStore.Find("user", "userName", name) != null;
+                int userId = taken ? 0 : WebDbStore.NewId("user", "userId");
+                if (!taken)
+                    WebDbStore.Insert("user", "userId", userId, "userName", name, "userGuid", First(user, "userGUID") ?? Guid.NewGuid().ToString().ToUpperInvariant(), "email", First(user, "email"), "groupIds", string.Empty, "providerId", 0);
+                response.response.Add(new AppMsg.GenericEntityResponse { errorCode = taken ? 2 : 0, errorString = taken ? "User " + name + " exists" : string.Empty, entity = new CvEntitiesMsg.GenericEntity { userId = userId, userName = name } });
+            }
+            return XElement.Parse(WebDbStore.ToXml(response));
+        }
+
+        /// <summary>Adds the users of each group of the request to the group (an unknown group or user is refused); a response per group.</summary>
+        private static XElement AddUsersToGroups(XElement request)
+        {
+            AppMsg.UpdateUserGroupPropertiesResponse response = new AppMsg.UpdateUserGroupPropertiesResponse { response = new List<AppMsg.GenericEntityResponse>() };
+            foreach (XElement group in request.Descendants("GroupInfo"))
+            {
+                string groupId = First(group.Element("userGroupEntity") ?? group, "userGroupId");
+                List<string> userIds = group.Descendants("userId").Select(u => u.Value).ToList();
+                bool known = WebDbStore.Find("group", "groupId", groupId) != null && userIds.All(u => WebDbStore.Find("user", "userId", u) != null);
+                foreach (string userId in known ? userIds : new List<string>())
+                {
+                    List<string> groups = WebDbStore.List(WebDbStore.Find("user", "userId", userId), "groupIds");
+                    if (!groups.Contains(groupId))
+                        WebDbStore.Update("user", new object[] { "userId", userId }, "groupIds", string.Join(";", groups.Concat(new[] { groupId })));
+                }
+                response.response.Add(new AppMsg.GenericEntityResponse { errorCode = known ? 0 : 2, errorString = known ? string.Empty : "No such group or user" });
+            }
+            return XElement.Parse(WebDbStore.ToXml(response));
         }
 
         private static XElement TaskOfJob(XElement request)
