@@ -87,6 +87,7 @@ namespace com.pelvevel.biz.host
             { "/Commands/DeleteCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdDeleteReq>((c, r) => new Commands().DeleteCommands(r, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
             { "/utils/CreateUser", Route.Of<NewUserRequest>((c, r) => { r.result = utils.CreateUser(r.emailId, 0, r.domainName, r.domainId, r.userGuid, ref r.username, ref r.userId); return r; }) },
             { "/utils/AddUserIntoUserGroup", Route.Of<NewUserRequest>((c, r) => { r.result = utils.AddUserIntoUserGroup(r.userGroupId, r.userId, 0, ref r.errorString) ? 0 : 1; return r; }) },
+            { "/utils/SubmitJob", Route.Of<TMMsgMsg.CreateTaskReq>((c, r) => utils.SubmitJob((uint)c.User.userId, r, "utils:SubmitJob")) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

@@ -249,5 +249,19 @@ namespace BackEnd.Tests
             Assert.Contains("<result>0</result>", TestHost.Post("/utils/AddUserIntoUserGroup", "<NewUserRequest><userId>" + userId + "</userId><userGroupId>2</userGroupId></NewUserRequest>"));
             Assert.Contains(2, new dmSecurity().GetGroupIdsOfUser(int.Parse(userId)));
         }
+
+        [Fact]
+        public void SubmittedJobsAreReportedOnlyWhenEveryAskedJobIsKnown()
+        {
+            const string task = "<CreateTaskReq><taskInfo><task><taskType>IMMEDIATE</taskType></task><associations><GenericEntity><clientId>4</clientId><subclientId>11</subclientId></GenericEntity></associations></taskInfo></CreateTaskReq>";
+            string first = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/utils/SubmitJob", task), "<jobIds><string>(\\d+)</string>").Groups[1].Value;
+            string second = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/utils/SubmitJob", task), "<jobIds><string>(\\d+)</string>").Groups[1].Value;
+            Assert.NotEqual(first, second);
+            Assert.Equal("11", WebDbStore.Value("job", "subclientId", "job_id", second));
+            string status = TestHost.Post("/JobStatus/GetStatusForJobs", "<JobIdsRequest><jobIds><int>" + first + "</int><int>" + second + "</int></jobIds></JobIdsRequest>");
+            Assert.Contains("<jobId>" + second + "</jobId>", status);
+            Assert.Contains("<status>Running</status>", status);
+            Assert.DoesNotContain("<jobId>", TestHost.Post("/JobStatus/GetStatusForJobs", "<JobIdsRequest><jobIds><int>" + first + "</int><int>999999</int></jobIds></JobIdsRequest>"));
+        }
     }
 }

@@ -59,7 +59,7 @@ namespace DM2WebDB
                     continue;
                 }
                 foreach (string c in StatusColumns.Where(c => jobTable.Columns.Contains(c) && c != Columns.job_id.ToString()))
-                    row[c] = Convert.ChangeType(WebDbStore.Str(job, c), jobTable.Columns[c].DataType, System.Globalization.CultureInfo.InvariantCulture);
+                    row[c] = string.IsNullOrEmpty(WebDbStore.Str(job, c)) ? DBNull.Value : Convert.ChangeType(WebDbStore.Str(job, c), jobTable.Columns[c].DataType, System.Globalization.CultureInfo.InvariantCulture);
             }
             return notFound.Count == 0;
         }
