@@ -88,6 +88,7 @@ namespace com.pelvevel.biz.host
             { "/utils/CreateUser", Route.Of<NewUserRequest>((c, r) => { r.result = utils.CreateUser(r.emailId, 0, r.domainName, r.domainId, r.userGuid, ref r.username, ref r.userId); return r; }) },
             { "/utils/AddUserIntoUserGroup", Route.Of<NewUserRequest>((c, r) => { r.result = utils.AddUserIntoUserGroup(r.userGroupId, r.userId, 0, ref r.errorString) ? 0 : 1; return r; }) },
             { "/utils/SubmitJob", Route.Of<TMMsgMsg.CreateTaskReq>((c, r) => utils.SubmitJob((uint)c.User.userId, r, "utils:SubmitJob")) },
+            { "/UserAndUserGroupDiscovery/getDiscoveryComplianceUsersAndGroupsWrap", Route.Of<DM2ContentIndexingMsg.UserInfo>((c, r) => global::com.pelvevel.biz.com.pelvevel.biz.helper.discovery.UserAndUserGroupDiscovery.getDiscoveryComplianceUsersAndGroupsWrap(r)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

@@ -263,5 +263,19 @@ namespace BackEnd.Tests
             Assert.Contains("<status>Running</status>", status);
             Assert.DoesNotContain("<jobId>", TestHost.Post("/JobStatus/GetStatusForJobs", "<JobIdsRequest><jobIds><int>" + first + "</int><int>999999</int></jobIds></JobIdsRequest>"));
         }
+
+        [Fact]
+        public void ComplianceDiscoveryShowsTheUsersSharingAGroupOrAllForTheMasterGroup()
+        {
+            const string user = "<UserInfo><userGuid>{0}</userGuid><userName>{1}</userName></UserInfo>";
+            const string route = "/UserAndUserGroupDiscovery/getDiscoveryComplianceUsersAndGroupsWrap";
+            string reviewer = TestHost.Post(route, string.Format(user, "9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22", "reviewer"));
+            Assert.Contains("<userName>reviewer</userName>", reviewer);
+            Assert.DoesNotContain("<userName>admin</userName>", reviewer);
+            string admin = TestHost.Post(route, string.Format(user, "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11", "admin"));
+            Assert.Contains("<userName>admin</userName>", admin);
+            Assert.Contains("<userName>reviewer</userName>", admin);
+            Assert.Contains("Userguid is not provided", TestHost.Post(route, string.Format(user, "", "nobody")));
+        }
     }
 }
