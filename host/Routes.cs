@@ -89,6 +89,7 @@ namespace com.pelvevel.biz.host
             { "/utils/AddUserIntoUserGroup", Route.Of<NewUserRequest>((c, r) => { r.result = utils.AddUserIntoUserGroup(r.userGroupId, r.userId, 0, ref r.errorString) ? 0 : 1; return r; }) },
             { "/utils/SubmitJob", Route.Of<TMMsgMsg.CreateTaskReq>((c, r) => utils.SubmitJob((uint)c.User.userId, r, "utils:SubmitJob")) },
             { "/UserAndUserGroupDiscovery/getDiscoveryComplianceUsersAndGroupsWrap", Route.Of<DM2ContentIndexingMsg.UserInfo>((c, r) => global::com.pelvevel.biz.com.pelvevel.biz.helper.discovery.UserAndUserGroupDiscovery.getDiscoveryComplianceUsersAndGroupsWrap(r)) },
+            { "/utils/StartRestoreToZIP", Route.Of<RestoreToZipRequest>((c, r) => utils.StartRestoreToZIP(r.zipMode, r.downloadID, r.siteMode, r.txtFileLocation, r.cabFileLocation)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }
