@@ -277,5 +277,12 @@ namespace BackEnd.Tests
             Assert.Contains("<userName>reviewer</userName>", admin);
             Assert.Contains("Userguid is not provided", TestHost.Post(route, string.Format(user, "", "nobody")));
         }
+
+        [Fact]
+        public void ComplianceSearchAuditGoesToTheManagementServerAsTheSearchingUser()
+        {
+            TestHost.Post("/XMLAudit/ComplianceSearchAuditXML", "<CVSearchReq><userInformation><userGuid>9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22</userGuid></userInformation></CVSearchReq>");
+            Assert.Contains(WebDbStore.Select("xmlRequest", "userId", 2), r => r["xml"].Contains("9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22"));
+        }
     }
 }

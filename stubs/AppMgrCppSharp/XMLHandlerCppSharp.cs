@@ -3,13 +3,10 @@ namespace AppMgrCppSharp
 {
     public class XMLHandlerCppSharp
     {
-        /// <summary>The reply comes back in xml; error stays empty unless the handler fails. Returns the handler's code.</summary>
+        /// <summary>The reply comes back in xml, an error text in error; returns the handler's code.</summary>
         public int handleXMLRequest(uint userId, uint localeId, uint messageType, ref string xml, ref string error)
         {
-            int rc = DM2WebDB.CommServ.XMLHandler.HandleXMLReq(userId, localeId, messageType, ref xml, ref error);
-            if (rc == 0)
-                error = string.Empty;
-            return rc;
+            return DM2WebDB.CommServ.XMLHandler.HandleXMLReq(userId, localeId, messageType, ref xml, ref error);
         }
     }
 }

@@ -13,8 +13,8 @@ namespace DM2WebDB.CommServ
         /// <summary>
         /// Records the request; a task request (root *CreateTaskReq) gets the next task id and a job with the next
         /// job id in state Running; a task-detail request for a job answers that job's task as submitted; any
-        /// other request is stored and acknowledged. The reply goes back in both strings; returns 0, or 1 for XML
-        /// that does not parse.
+        /// other request is stored and acknowledged. The reply goes back in xmlRequest, xmlResponse is the error
+        /// text (empty on success); returns 0, or 1 for XML that does not parse.
         /// </summary>
         public static int HandleXMLReq(uint userId, uint localeId, uint messageId, ref string xmlRequest, ref string xmlResponse)
         {
@@ -45,7 +45,8 @@ namespace DM2WebDB.CommServ
                 reply = ReadBack(request, Subject(root, "Get"), root.Replace("Request", "Response"));
             else
                 reply = Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
-            xmlRequest = xmlResponse = reply.ToString(SaveOptions.DisableFormatting);
+            xmlRequest = reply.ToString(SaveOptions.DisableFormatting);
+            xmlResponse = string.Empty;
             return 0;
         }
 
