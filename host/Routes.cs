@@ -92,6 +92,7 @@ namespace com.pelvevel.biz.host
             { "/utils/StartRestoreToZIP", Route.Of<RestoreToZipRequest>((c, r) => utils.StartRestoreToZIP(r.zipMode, r.downloadID, r.siteMode, r.txtFileLocation, r.cabFileLocation)) },
             { "/XMLAudit/ComplianceSearchAuditXML", Route.Of<DM2ContentIndexingMsg.CVSearchReq>((c, r) => { new XMLAudit().ComplianceSearchAuditXML(r); return null; }) },
             { "/BrowseImpl/doWebService", Route.Of<DM2ContentIndexingDataContract.WebServiceReq>((c, r) => new global::com.pelvevel.biz.browse.BrowseImpl(r).doWebService()) },
+            { "/IndexBasedCI/IndexContent", Route.Of<IndexContentRequest>((c, r) => new global::com.pelvevel.biz.com.pelvevel.biz.CentralIndex.IndexBasedCI(r.roleName).IndexContent(r.request)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }
