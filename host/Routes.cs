@@ -84,6 +84,7 @@ namespace com.pelvevel.biz.host
             { "/WebAnalytics/getSites", Route.Of<SitesRequest>((c, r) => new WebAnalytics().getSites(r.email, c.User.userId)) },
             { "/Commands/UpdateOrAddCommand", Route.Of<CommandInsertRequest>((c, r) => new Commands().UpdateOrAddCommand(r.command, User(c), new HandleXMLReqInterface((uint)c.User.userId), r.operation, string.Empty)) },
             { "/Commands/ViewCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdViewReq>((c, r) => new Commands().ViewCommands(r, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
+            { "/Commands/ValidateAction", Route.Of<DM2ContentIndexingMsg.DM2CmdValidateActionReq>((c, r) => new Commands().ValidateAction(r, User(c))) },
             { "/Commands/DeleteCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdDeleteReq>((c, r) => new Commands().DeleteCommands(r, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
             { "/utils/CreateUser", Route.Of<NewUserRequest>((c, r) => { r.result = utils.CreateUser(r.emailId, 0, r.domainName, r.domainId, r.userGuid, ref r.username, ref r.userId); return r; }) },
             { "/utils/AddUserIntoUserGroup", Route.Of<NewUserRequest>((c, r) => { r.result = utils.AddUserIntoUserGroup(r.userGroupId, r.userId, 0, ref r.errorString) ? 0 : 1; return r; }) },

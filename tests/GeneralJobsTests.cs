@@ -284,5 +284,17 @@ namespace BackEnd.Tests
             TestHost.Post("/XMLAudit/ComplianceSearchAuditXML", "<CVSearchReq><userInformation><userGuid>9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22</userGuid></userInformation></CVSearchReq>");
             Assert.Contains(WebDbStore.Select("xmlRequest", "userId", 2), r => r["xml"].Contains("9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22"));
         }
+
+        [Fact]
+        public void InstallUpdatesActionsNeedTheirInstallerParameters()
+        {
+            const string validate = "<DM2CmdValidateActionReq><actionName>{0}</actionName><paramValues>{1}</paramValues></DM2CmdValidateActionReq>";
+            const string param = "<DM2CmdParameter><valueMap><name>{0}</name><value>{1}</value></valueMap></DM2CmdParameter>";
+            Assert.Contains("<errorCode>11702</errorCode>", TestHost.Post("/Commands/ValidateAction", string.Format(validate, "Install_Updates", "")));
+            Assert.Contains("Both 64bit and 32bit path needs to be specified", TestHost.Post("/Commands/ValidateAction", string.Format(validate, "Install_Updates",
+                string.Format(param, "msiInstaller", "true") + string.Format(param, "msiInstallerPath", "/data/setup64.msi"))));
+            Assert.Contains("MsiInstaller parameter is missing", TestHost.Post("/Commands/ValidateAction", string.Format(validate, "Install_Updates", string.Format(param, "installer32BitPath", "/x"))));
+            Assert.DoesNotContain("<error>", TestHost.Post("/Commands/ValidateAction", string.Format(validate, "Send_Logs", "")));
+        }
     }
 }
