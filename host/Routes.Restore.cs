@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using com.pelvevel.biz.restore;
 
 namespace com.pelvevel.biz.host
 {
@@ -6,6 +7,13 @@ namespace com.pelvevel.biz.host
     {
         private static Dictionary<string, Route> Restore() => new Dictionary<string, Route>
         {
+            { "/Restore/addRestoreItems", Route.Of<RestoreItemsRequest>((c, r) => new Restore().addRestoreItems(r.request, null, r.addToIndex)) },
+            { "/Restore/startRestoreProcess", Route.Of<CVGuiDataContract.StartPowerRestoreReq>((c, r) => new Restore().startRestoreProcess(r)) },
+            { "/Restore/restoreByGResultItem", Route.Of<RestoreItemsRequest>((c, r) => new Restore().restoreByGResultItem(r.restoreItems, r.container, c.User.userGuid)) },
+            { "/DownLoad/addDownLoadItems", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().addDownLoadItems(r.request, null, r.addToIndex)) },
+            { "/DownLoad/GetAndUpdateDownloadStatus", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().GetAndUpdateDownloadStatus(r.downloadId)) },
+            { "/DownLoad/isValidURL", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().isValidURL(r.downloadId, r.token, r.mode)) },
+            { "/DownLoad/downLoadFile", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().downLoadFile(r.path)) },
         };
     }
 }

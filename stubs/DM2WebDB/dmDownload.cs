@@ -95,11 +95,13 @@ namespace DM2WebDB
             return WebDbStore.Update("download", new object[] { Columns.DownLoadID.ToString(), downloadId }, columnValuePairs) > 0;
         }
 
-        // The upper-case columns are other names of the download's id, status and description.
+        // The upper-case columns are other names of the download's id, status and description; dlsgId is its restore job, DownloadType its file type.
         private static DataTable Table(IEnumerable<Dictionary<string, string>> rows)
         {
             rows = rows.Select(r => new Dictionary<string, string>(r, StringComparer.Ordinal)
             {
+                [Columns.dlsgId.ToString()] = WebDbStore.Str(r, Columns.RestoreJobID.ToString()) ?? "0",
+                [Columns.DownloadType.ToString()] = WebDbStore.Str(r, Columns.FileType.ToString()) ?? "0",
                 [Columns.DOWNLOAD_ID.ToString()] = WebDbStore.Str(r, Columns.DownLoadID.ToString()),
                 [Columns.STATUS.ToString()] = WebDbStore.Str(r, Columns.Status.ToString()),
                 [Columns.CONTENT_NAME.ToString()] = WebDbStore.Str(r, Columns.Description.ToString())
@@ -120,10 +122,10 @@ namespace DM2WebDB
             return true;
         }
 
-        /// <summary>Adds the result items of the XML (each child of its root is one item) to the download.</summary>
+        /// <summary>Adds the result items of the XML (a run of ResultSet elements, one per item) to the download.</summary>
         public bool AddDownloadResultBulk(string downloadId, string resultSetXml)
         {
-            System.Xml.Linq.XElement items = System.Xml.Linq.XElement.Parse(resultSetXml);
+            System.Xml.Linq.XElement items = System.Xml.Linq.XElement.Parse("<ResultSets>" + resultSetXml + "</ResultSets>");
             foreach (System.Xml.Linq.XElement item in items.Elements())
                 WebDbStore.Insert("downloadItem", "downloadId", downloadId, "resultItem", item.ToString(), "status", (int)EDMDownloadStatus.DM_DOWNLOAD_NOT_STARTED,
                     "documentId", (string)item.Attribute("documentId") ?? (string)item.Element("documentId"), "appId", (string)item.Attribute("appId") ?? (string)item.Element("appId"),

@@ -49,9 +49,18 @@ namespace DM2WebDB
                     continue;
                 }
                 foreach (string c in StatusColumns.Where(c => jobTable.Columns.Contains(c) && c != Columns.job_id.ToString()))
-                    row[c] = Convert.ChangeType(WebDbStore.Str(job, c), jobTable.Columns[c].DataType, System.Globalization.CultureInfo.InvariantCulture);
+                    row[c] = jobTable.Columns[c].DataType == typeof(int) ? NumberOf(WebDbStore.Str(job, c))
+                        : Convert.ChangeType(WebDbStore.Str(job, c), jobTable.Columns[c].DataType, System.Globalization.CultureInfo.InvariantCulture);
             }
             return notFound.Count == 0;
+        }
+
+        // A job's state is kept by name (Running, Killed, ...); a table typed int takes its number, an empty value 0.
+        private static int NumberOf(string value)
+        {
+            int n;
+            DM2ContentIndexingDataContract.EJobStatus state;
+            return int.TryParse(value, out n) ? n : Enum.TryParse(value, out state) ? (int)state : 0;
         }
 
         /// <summary>Copies the job state into the rows of a downloads table (by RestoreJobID); rows of unknown jobs are dropped when asked.</summary>
