@@ -202,8 +202,8 @@ namespace DM2WebDB
         {
             Dictionary<string, string> client = Client(clientId);
             folderName = WebDbStore.Str(client, "cacheFolder");
-            netUsername = WebDbStore.Str(client, "cacheUser");
-            netPswd = WebDbStore.Str(client, "cachePassword");
+            netUsername = WebDbStore.Str(client, "cacheUser") ?? string.Empty;
+            netPswd = WebDbStore.Str(client, "cachePassword") ?? string.Empty;
             return !string.IsNullOrEmpty(folderName);
         }
 

@@ -1,0 +1,106 @@
+using System.Linq;
+using System.Net;
+using System.Text.RegularExpressions;
+using DM2WebDB;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>The restore and download jobs (R1 to R12 in shared/jobs.md), called through the host's routes.</summary>
+    [Collection("host")]
+    public class RestoreJobsTests
+    {
+        private const string AdminGuid = "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11";
+
+        private static string NewContainer(int entityType)
+        {
+            int id = WebDbStore.NewId("container", "containerId");
+            string guid = "RJ-" + id + "-" + System.Guid.NewGuid().ToString("N");
+            WebDbStore.Insert("container", "containerId", id, "containerGuid", guid, "containerName", guid, "entityType", entityType, "userGuid", AdminGuid);
+            return "<container><containerId>" + id + "</containerId><containerGuid>" + guid + "</containerGuid></container>";
+        }
+
+        private static string Items(string tag, params string[] names)
+        {
+            return "<" + tag + "><resultItem>" + string.Concat(names.Select((n, i) => "<GResultItem><aFileId>" + (700 + i) + "</aFileId><aFileOffset>" + (100 * i)
+                + "</aFileOffset><appId>11</appId><appType>33</appType><commcellNo>2</commcellNo><documentId>" + n + "</documentId><fileName>" + n
+                + "</fileName><filePath>/data/" + n + "</filePath></GResultItem>")) + "</resultItem></" + tag + ">";
+        }
+
+        private static string Tag(string xml, string tag)
+        {
+            return Regex.Match(xml, "<" + tag + ">([^<]*)</" + tag + ">").Groups[1].Value;
+        }
+
+        // The web server is a client of the commcell: restores go to it.
+        private static void WebServerClient()
+        {
+            if (WebDbStore.Find("client", "name", Dns.GetHostName()) == null)
+                WebDbStore.Insert("client", "id", WebDbStore.NewId("client", "id"), "name", Dns.GetHostName(), "hostName", "127.0.0.1", "commCellNumber", 1);
+        }
+
+        [Fact]
+        public void AddRestoreItemsSubmitsAJobThatStartRestoreProcessStartsOnceForBothCommCells()
+        {
+            WebServerClient();
+            string added = TestHost.Post("/Restore/addRestoreItems", "<RestoreItemsRequest><request><userguid>" + AdminGuid + "</userguid>" + NewContainer(3)
+                + Items("listOfItems", "r1-a.txt", "r1-b.txt") + "</request></RestoreItemsRequest>");
+            string searchId = Tag(added, "searchId");
+            Assert.True(int.Parse(searchId) > 0, added);
+            string items = WebDbStore.Value("task", "itemsXml", "taskId", WebDbStore.Value("job", "taskId", "job_id", searchId));
+            Assert.Contains("/data/r1-a.txt", items);
+            Assert.Contains("/data/r1-b.txt", items);
+
+            string data = "<StartPowerRestoreReqData><commCellNo>{0}</commCellNo><userGUID>" + AdminGuid + "</userGUID><startPowerRequest><searchId>" + searchId
+                + "</searchId><appType>29</appType></startPowerRequest></StartPowerRestoreReqData>";
+            string started = TestHost.Post("/Restore/startRestoreProcess", "<StartPowerRestoreReq><siteMode>SEARCH</siteMode><startPowerRestoreReqData>"
+                + string.Format(data, 2) + string.Format(data, 3) + "</startPowerRestoreReqData></StartPowerRestoreReq>");
+            string[] jobIds = Regex.Matches(started, "<jobId>(\\d+)</jobId>").Select(m => m.Groups[1].Value).ToArray();
+            Assert.Equal(2, jobIds.Length);
+            Assert.Equal(jobIds[0], jobIds[1]);
+            Assert.Contains("<searchId>" + searchId + "</searchId>", WebDbStore.Value("task", "xml", "taskId", WebDbStore.Value("job", "taskId", "job_id", jobIds[0])));
+
+            Assert.Contains("<errorCode>1006</errorCode>", TestHost.Post("/Restore/addRestoreItems", "<RestoreItemsRequest><request><userguid></userguid>"
+                + Items("listOfItems", "r1-c.txt") + "</request></RestoreItemsRequest>"));
+        }
+
+        [Fact]
+        public void RestoreByGResultItemAddsAndStartsTheRestoreOfAReviewSet()
+        {
+            WebServerClient();
+            string resp = TestHost.Post("/Restore/restoreByGResultItem", "<RestoreItemsRequest>" + Items("restoreItems", "r1g-a.txt", "r1g-b.txt") + NewContainer(3) + "</RestoreItemsRequest>");
+            string jobId = Tag(resp, "jobId");
+            Assert.True(int.Parse(jobId) > 0, resp);
+            Assert.Equal("Restore", WebDbStore.Value("job", "job_type", "job_id", jobId));
+        }
+
+        [Fact]
+        public void DownloadItemsBecomeADownloadWhoseStatusIsItsRestoreJobs()
+        {
+            string set = NewContainer(4);
+            string resp = TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request>" + set + "<downLoadDesc>r2-zip</downLoadDesc><restoreType>2</restoreType><insertPoerRstReq><userguid>"
+                + AdminGuid + "</userguid>" + Items("listOfItems", "r2-a.txt", "r2-b.txt") + "</insertPoerRstReq></request></RestoreDownloadRequest>");
+            string downloadId = Tag(resp, "downLoadId");
+            Assert.Equal(2, WebDbStore.Select("downloadItem", "downloadId", downloadId).Count);
+            Assert.Equal(Tag(resp, "searchId"), WebDbStore.Value("download", "RestoreJobID", "DownLoadID", downloadId));
+            Assert.Equal("<EJobStatus>Running</EJobStatus>", TestHost.Post("/DownLoad/GetAndUpdateDownloadStatus", "<RestoreDownloadRequest><downloadId>" + downloadId + "</downloadId></RestoreDownloadRequest>"));
+            Assert.Equal("<EJobStatus>CV_JOB_STATUS_UNDEFINED</EJobStatus>", TestHost.Post("/DownLoad/GetAndUpdateDownloadStatus", "<RestoreDownloadRequest><downloadId>no-such-download</downloadId></RestoreDownloadRequest>"));
+            Assert.Contains("<errorCode>9509</errorCode>", TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request>" + set
+                + "<restoreType>2</restoreType><insertPoerRstReq><userguid>" + AdminGuid + "</userguid></insertPoerRstReq></request></RestoreDownloadRequest>"));
+        }
+
+        [Fact]
+        public void ASharedDownloadIsValidOnlyUnderItsToken()
+        {
+            string resp = TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request>" + NewContainer(4) + "<restoreType>10</restoreType><insertPoerRstReq><userguid>"
+                + AdminGuid + "</userguid><emailList><EmailItem><emailId>a@example.com</emailId></EmailItem><EmailItem><emailId>b@example.com</emailId></EmailItem></emailList><type>3</type>"
+                + Items("listOfItems", "r2s-a.txt", "r2s-b.txt") + "</insertPoerRstReq></request></RestoreDownloadRequest>");
+            string downloadId = Tag(resp, "downLoadId");
+            Assert.Equal("a@example.com;b@example.com", WebDbStore.Value("share", "emails", "downloadId", downloadId));
+            string token = WebDbStore.Value("share", "shareId", "downloadId", downloadId);
+            const string req = "<RestoreDownloadRequest><downloadId>{0}</downloadId><token>{1}</token><mode>{2}</mode></RestoreDownloadRequest>";
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/DownLoad/isValidURL", string.Format(req, downloadId, token, 3)));
+            Assert.Equal("<boolean>false</boolean>", TestHost.Post("/DownLoad/isValidURL", string.Format(req, downloadId, "not-the-token", 3)));
+        }
+    }
+}
