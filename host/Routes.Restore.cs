@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using DM2ContentIndexingDataContract;
 using com.pelvevel.biz.restore;
 
 namespace com.pelvevel.biz.host
@@ -10,10 +11,13 @@ namespace com.pelvevel.biz.host
             { "/Restore/addRestoreItems", Route.Of<RestoreItemsRequest>((c, r) => new Restore().addRestoreItems(r.request, null, r.addToIndex)) },
             { "/Restore/startRestoreProcess", Route.Of<CVGuiDataContract.StartPowerRestoreReq>((c, r) => new Restore().startRestoreProcess(r)) },
             { "/Restore/restoreByGResultItem", Route.Of<RestoreItemsRequest>((c, r) => new Restore().restoreByGResultItem(r.restoreItems, r.container, c.User.userGuid)) },
+            { "/Restore/restoreByReviewSetID", Route.Of<RestoreByReviewSetIDReq>((c, r) => new Restore().restoreByReviewSetID(r)) },
             { "/DownLoad/addDownLoadItems", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().addDownLoadItems(r.request, null, r.addToIndex)) },
             { "/DownLoad/GetAndUpdateDownloadStatus", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().GetAndUpdateDownloadStatus(r.downloadId)) },
             { "/DownLoad/isValidURL", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().isValidURL(r.downloadId, r.token, r.mode)) },
             { "/DownLoad/downLoadFile", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().downLoadFile(r.path)) },
+            { "/RestoreAll/restoreAll", Route.Of<RestoreBatchRequest>((c, r) => new RestoreAll().restoreAll(r.request, false, r.forceAll, 0, null)) },
+            { "/RestoreAll/BatchSubmission", Route.Of<RestoreBatchRequest>((c, r) => new RestoreAll().BatchSubmission(r.restoreItems, r.container, c.User.userGuid, r.restoreType, r.downLoadDesc, r.downloadContainer, null, r.forceAll, false, 0, r.grouping, r.eContext)) },
         };
     }
 }

@@ -102,5 +102,33 @@ namespace BackEnd.Tests
             Assert.Equal("<boolean>true</boolean>", TestHost.Post("/DownLoad/isValidURL", string.Format(req, downloadId, token, 3)));
             Assert.Equal("<boolean>false</boolean>", TestHost.Post("/DownLoad/isValidURL", string.Format(req, downloadId, "not-the-token", 3)));
         }
+
+        [Fact]
+        public void BatchSubmissionPutsTheItemsOfAReviewSetIntoOneDownload()
+        {
+            string resp = TestHost.Post("/RestoreAll/BatchSubmission", "<RestoreBatchRequest>" + Items("restoreItems", "r3-a.txt", "r3-b.txt") + NewContainer(3)
+                + "<restoreType>2</restoreType><downLoadDesc>r3-zip</downLoadDesc>" + NewContainer(4).Replace("container>", "downloadContainer>") + "<eContext>Review_Set</eContext></RestoreBatchRequest>");
+            string downloadId = Tag(resp, "downLoadId");
+            Assert.Equal("r3-zip", WebDbStore.Value("download", "Description", "DownLoadID", downloadId));
+            Assert.Equal(2, WebDbStore.Select("downloadItem", "downloadId", downloadId).Count);
+            Assert.Equal(Tag(resp, "searchId"), WebDbStore.Value("download", "RestoreJobID", "DownLoadID", downloadId));
+            Assert.Contains("User Details is not provided", TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request><eContext>Review_Set</eContext><userInfo /></request></RestoreBatchRequest>"));
+        }
+
+        [Fact]
+        public void LegalHoldRestoreGoesToANewReviewSetAndADownload()
+        {
+            WebServerClient();
+            string name = "r4-" + System.Guid.NewGuid().ToString("N");
+            string resp = TestHost.Post("/Restore/restoreByReviewSetID", "<RestoreByReviewSetIDReq><userGuid>" + AdminGuid + "</userGuid>"
+                + NewContainer(9).Replace("</container>", "<legalHold><backupsetId>21</backupsetId></legalHold></container>") + "<destContainer><containerName>" + name
+                + "</containerName></destContainer>" + NewContainer(4).Replace("container>", "downloadContainer>") + "<downloadFileName>" + name + ".zip</downloadFileName><restoreType>2</restoreType></RestoreByReviewSetIDReq>");
+            string job = WebDbStore.Value("task", "itemsXml", "taskId", WebDbStore.Value("job", "taskId", "job_id", Tag(resp, "jobId")));
+            Assert.Contains("<backupsetId>21</backupsetId>", job);
+            Assert.Contains("<containerId>" + WebDbStore.Value("container", "containerGuid", "containerName", name) + "</containerId>", job);
+            Assert.Equal(name + ".zip", WebDbStore.Value("download", "Description", "DownLoadID", Tag(job, "downloadId")));
+            Assert.Contains("<errorCode>9505</errorCode>", TestHost.Post("/Restore/restoreByReviewSetID", "<RestoreByReviewSetIDReq><userGuid>" + AdminGuid + "</userGuid>"
+                + NewContainer(9) + "<restoreType>-1</restoreType></RestoreByReviewSetIDReq>"));
+        }
     }
 }
