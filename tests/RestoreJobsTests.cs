@@ -130,5 +130,23 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>9505</errorCode>", TestHost.Post("/Restore/restoreByReviewSetID", "<RestoreByReviewSetIDReq><userGuid>" + AdminGuid + "</userGuid>"
                 + NewContainer(9) + "<restoreType>-1</restoreType></RestoreByReviewSetIDReq>"));
         }
+
+        [Fact]
+        public void ComplianceDownloadSubmitsARestoreRetriesItAndMailsItsLinkWhenDone()
+        {
+            string data = "<complianceData><downLoadDesc>r5-zip</downLoadDesc><restoreType>2</restoreType><mode>COMPLIANCE</mode>" + NewContainer(3).Replace("container>", "originatingContainer>")
+                + NewContainer(4).Replace("container>", "destContainer>") + "<options><downloadLink>dl/r5</downloadLink></options></complianceData>";
+            string resp = TestHost.Post("/ComplianceDownloadManager/Download", "<RestoreManagerRequest><request>" + data + Items("listOfItems", "r5-a.txt", "r5-b.txt") + "</request></RestoreManagerRequest>");
+            string downloadId = Tag(resp, "downloadId"), jobId = Tag(resp, "jobId");
+            Assert.Equal(jobId, WebDbStore.Value("download", "RestoreJobID", "DownLoadID", downloadId));
+            Assert.Equal("<GenericResp><errorCode>0</errorCode></GenericResp>", TestHost.Post("/DownloadManager/OnDownloadJobComplete", "<RestoreManagerRequest><callback><jobId>" + jobId + "</jobId></callback></RestoreManagerRequest>"));
+            Assert.Contains(System.IO.Directory.GetFiles(DM2WebLib.dmConf.GetFolderSetting("MailFolder", "Mail")), f => System.IO.File.ReadAllText(f).Contains("//dl/r5"));
+
+            WebDbStore.Update("download", new object[] { "DownLoadID", downloadId }, "RETRY_OPTION", "<ComplianceDownloadRetryOptions>" + data + "</ComplianceDownloadRetryOptions>");
+            string retried = TestHost.Post("/ComplianceDownloadManager/RetryDownload", "<RestoreManagerRequest><downloadId>" + downloadId + "</downloadId></RestoreManagerRequest>");
+            Assert.True(int.Parse(Tag(retried, "jobId")) > int.Parse(jobId), retried);
+            Assert.Equal(2, WebDbStore.Select("downloadItem", "downloadId", Tag(retried, "downloadId")).Count);
+            Assert.Contains("Cannot find download id", TestHost.Post("/ComplianceDownloadManager/RetryDownload", "<RestoreManagerRequest><downloadId>no-such-download</downloadId></RestoreManagerRequest>"));
+        }
     }
 }

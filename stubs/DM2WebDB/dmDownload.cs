@@ -129,7 +129,8 @@ namespace DM2WebDB
             foreach (System.Xml.Linq.XElement item in items.Elements())
                 WebDbStore.Insert("downloadItem", "downloadId", downloadId, "resultItem", item.ToString(), "status", (int)EDMDownloadStatus.DM_DOWNLOAD_NOT_STARTED,
                     "documentId", (string)item.Attribute("documentId") ?? (string)item.Element("documentId"), "appId", (string)item.Attribute("appId") ?? (string)item.Element("appId"),
-                    "ModifiedTime", DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+                    "ModifiedTime", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), dmResultSet.Columns.APP_TYPE.ToString(), (string)item.Attribute("AppType"), dmResultSet.Columns.AFILEID.ToString(), (string)item.Attribute("aFileID"),
+                    dmResultSet.Columns.AFILE_OFFSET.ToString(), (string)item.Attribute("aFileOffset"), dmResultSet.Columns.COMMCELL_ID.ToString(), (string)item.Attribute("CommCellNumber"), dmResultSet.Columns.TURBO_GUID.ToString(), (string)item.Attribute("turboGUID"));
             Set(downloadId, Columns.TotalItemsInDownLoad.ToString(), WebDbStore.Select("downloadItem", "downloadId", downloadId).Count);
             return true;
         }
@@ -285,7 +286,10 @@ namespace DM2WebDB
 
         private static DataTable ItemsTable(IEnumerable<Dictionary<string, string>> items)
         {
-            return WebDbStore.ToTable("downloadItem", items, "id", "downloadId", "resultItem", "status", "filePath", "newPath", "documentId", "appId", "modifiedTime");
+            return WebDbStore.Typed("downloadItem", new[] { "id", "downloadId", "resultItem", "status", "filePath", "newPath", "documentId", "appId", "modifiedTime", dmResultSet.Columns.APP_TYPE.ToString(),
+                dmResultSet.Columns.AFILEID.ToString(), dmResultSet.Columns.AFILE_OFFSET.ToString(), dmResultSet.Columns.COMMCELL_ID.ToString(), dmResultSet.Columns.DOCUMENT_ID.ToString(), dmResultSet.Columns.TURBO_GUID.ToString() },
+                items.Select(i => new Dictionary<string, string>(i) { [dmResultSet.Columns.DOCUMENT_ID.ToString()] = WebDbStore.Str(i, "documentId") }), false, dmResultSet.Columns.APP_TYPE, typeof(int),
+                dmResultSet.Columns.AFILEID, typeof(long), dmResultSet.Columns.AFILE_OFFSET, typeof(long), dmResultSet.Columns.COMMCELL_ID, typeof(int));
         }
 
         public DataTable GetDownLoadItems(string downloadId)
@@ -371,10 +375,10 @@ namespace DM2WebDB
                 WebDbStore.Upsert("downloadOption", new object[] { "downloadId", downloadId, "option", o.Key }, "value", o.Value);
         }
 
-        /// <summary>The download's options as "option=value" pairs separated by ';'.</summary>
+        /// <summary>The download's link option (the link mailed when it is done), or null.</summary>
         public string GetDownloadOption(string downloadId)
         {
-            return string.Join(";", WebDbStore.Select("downloadOption", "downloadId", downloadId).Select(o => WebDbStore.Str(o, "option") + "=" + WebDbStore.Str(o, "value")));
+            return WebDbStore.Value("downloadOption", "value", "downloadId", downloadId, "option", (int)DM2ContentIndexingDataContract.DownloadOptionId.DownloadLink);
         }
 
         public static void GetDownloadedFile(string itemId, string downloadId, ref string destPath)

@@ -8,11 +8,14 @@ namespace DM2WebDB
             return new dmSchedule();
         }
 
-        /// <summary>Submits the restore as a task and a job (state Running) of the user; the request and its items are kept with the task.</summary>
+        /// <summary>Submits the restore as a task and a job (state Running) of the user; the request and its items are kept with the task; the downloads of its search go to the job.</summary>
         public DM2ContentIndexingMsg.ComplianceDirectorResp SubmitRestoreToScheduler(StartPowerRstSearchReq request, object restoreItems, bool isRemoteRestore, string userGuid, bool folderRestore, int restoreType = 0)
         {
             int userId = dmSecurity.getUserIdFromUserGuid(userGuid);
-            return new DM2ContentIndexingMsg.ComplianceDirectorResp { jobId = Submit(userId, "Restore", WebDbStore.ToXml(request), WebDbStore.ToXml(restoreItems), restoreType) };
+            int jobId = Submit(userId, "Restore", WebDbStore.ToXml(request), WebDbStore.ToXml(restoreItems), restoreType);
+            if (request != null && request.searchId > 0)
+                WebDbStore.Update("download", new object[] { dmDownload.Columns.RestoreJobID.ToString(), request.searchId }, dmDownload.Columns.RestoreJobID.ToString(), jobId);
+            return new DM2ContentIndexingMsg.ComplianceDirectorResp { jobId = jobId };
         }
 
         public int SubmitRestoreToScheduler(CVGuiMsg.InsertPowerRstSearchPathReq restoreItems, string userGuid, int batchLimit, int restoreType)
