@@ -21,6 +21,9 @@ namespace com.pelvevel.biz.host
             { "/ComplianceDownloadManager/Download", Route.Of<RestoreManagerRequest>((c, r) => new ComplianceDownloadManager().Download(r.request, c.User.userGuid)) },
             { "/ComplianceDownloadManager/RetryDownload", Route.Of<RestoreManagerRequest>((c, r) => new ComplianceDownloadManager().RetryDownload(r.downloadId, c.User.userGuid)) },
             { "/DownloadManager/OnDownloadJobComplete", Route.Of<RestoreManagerRequest>((c, r) => DownloadManager.OnDownloadJobComplete(r.callback, r.localeId)) },
+            { "/OnlineDataDownloadManager/Download", Route.Of<RestoreManagerRequest>((c, r) => new OnlineDataDownloadManager().Download(r.request, c.User.userGuid)) },
+            { "/OnlineDataDownloadManager/ExportOnlineData", Route.Of<RestoreManagerRequest>((c, r) => new OnlineDataDownloadManager().ExportOnlineData(r.downloadId, r.container, r.request)) },
+            { "/OnlineDataDownloadManager/TriggerDeleteOnlineData", Route.Of<RestoreManagerRequest>((c, r) => new OnlineDataDownloadManager().TriggerDeleteOnlineData(r.request.listOfItems, c.User.userId, c.User.userGuid, out int deleted)) },
         };
     }
 }

@@ -148,5 +148,42 @@ namespace BackEnd.Tests
             Assert.Equal(2, WebDbStore.Select("downloadItem", "downloadId", Tag(retried, "downloadId")).Count);
             Assert.Contains("Cannot find download id", TestHost.Post("/ComplianceDownloadManager/RetryDownload", "<RestoreManagerRequest><downloadId>no-such-download</downloadId></RestoreManagerRequest>"));
         }
+
+        // Live files of a datasource whose included directory is a fresh folder.
+        private static string LiveItems(out string folder, params string[] names)
+        {
+            int ds = 60000 + WebDbStore.NewId("datasourceProp", "id");
+            folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-live-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(folder, "sub"));
+            WebDbStore.Insert("datasourceProp", "datasourceId", ds, "name", "includedirectoriespath", "value", folder);
+            string items = "";
+            for (int i = 0; i < names.Length; i++)
+            {
+                string path = System.IO.Path.Combine(folder, i == 0 ? "" : "sub", names[i]);
+                System.IO.File.WriteAllText(path, "content of " + names[i]);
+                items += "<GResultItem><aFileId>" + (800 + i) + "</aFileId><appType>33</appType><dataSourceId>" + ds + "</dataSourceId><commcellNo>2</commcellNo><documentId>" + names[i]
+                    + "</documentId><fileName>" + names[i] + "</fileName><filePath>" + path + "</filePath></GResultItem>";
+            }
+            return "<listOfItems><resultItem>" + items + "</resultItem></listOfItems>";
+        }
+
+        [Fact]
+        public void LiveDataDownloadCopiesTheFilesUntilTheZipProgramAndDeleteRemovesThem()
+        {
+            string a = "r6-" + System.Guid.NewGuid().ToString("N") + ".txt", b = "r6-" + System.Guid.NewGuid().ToString("N") + ".txt";
+            string resp = TestHost.Post("/OnlineDataDownloadManager/Download", "<RestoreManagerRequest><request><userguid>" + AdminGuid + "</userguid>" + LiveItems(out string folder, a, b) + "</request></RestoreManagerRequest>");
+            Assert.Contains("Dm2ZipFiles.exe", resp);
+            foreach (string name in new[] { a, b })
+            {
+                string copy = WebDbStore.Select("downloadItem").Select(i => WebDbStore.Str(i, "filePath")).Single(p => p != null && p.EndsWith(name));
+                Assert.Equal("content of " + name, System.IO.File.ReadAllText(copy));
+            }
+
+            string deleted = TestHost.Post("/OnlineDataDownloadManager/TriggerDeleteOnlineData", "<RestoreManagerRequest><request>" + LiveItems(out string other, "r6-x.txt", "r6-y.txt") + "</request></RestoreManagerRequest>");
+            Assert.Contains(System.IO.Path.Combine(other, "sub", "r6-y.txt"), deleted);
+            Assert.Empty(System.IO.Directory.GetFiles(other, "*", System.IO.SearchOption.AllDirectories));
+            Assert.Contains("Failed to retrieve datasource information", TestHost.Post("/OnlineDataDownloadManager/TriggerDeleteOnlineData",
+                "<RestoreManagerRequest><request>" + LiveItems(out string third, "r6-z.txt").Replace("<dataSourceId>", "<dataSourceId>9") + "</request></RestoreManagerRequest>"));
+        }
     }
 }

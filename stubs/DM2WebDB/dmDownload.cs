@@ -130,9 +130,16 @@ namespace DM2WebDB
                 WebDbStore.Insert("downloadItem", "downloadId", downloadId, "resultItem", item.ToString(), "status", (int)EDMDownloadStatus.DM_DOWNLOAD_NOT_STARTED,
                     "documentId", (string)item.Attribute("documentId") ?? (string)item.Element("documentId"), "appId", (string)item.Attribute("appId") ?? (string)item.Element("appId"),
                     "ModifiedTime", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), dmResultSet.Columns.APP_TYPE.ToString(), (string)item.Attribute("AppType"), dmResultSet.Columns.AFILEID.ToString(), (string)item.Attribute("aFileID"),
-                    dmResultSet.Columns.AFILE_OFFSET.ToString(), (string)item.Attribute("aFileOffset"), dmResultSet.Columns.COMMCELL_ID.ToString(), (string)item.Attribute("CommCellNumber"), dmResultSet.Columns.TURBO_GUID.ToString(), (string)item.Attribute("turboGUID"));
+                    dmResultSet.Columns.AFILE_OFFSET.ToString(), (string)item.Attribute("aFileOffset"), dmResultSet.Columns.COMMCELL_ID.ToString(), (string)item.Attribute("CommCellNumber"), dmResultSet.Columns.TURBO_GUID.ToString(), (string)item.Attribute("turboGUID"), "resultItemId", ResultItemOf(item));
             Set(downloadId, Columns.TotalItemsInDownLoad.ToString(), WebDbStore.Select("downloadItem", "downloadId", downloadId).Count);
             return true;
+        }
+
+        // The result-set row of the same archive file, offset and commcell (the latest one), as the download's item refers to it.
+        private static string ResultItemOf(System.Xml.Linq.XElement item)
+        {
+            return WebDbStore.Select("resultSetItem", dmResultSet.Columns.AFileId.ToString(), (string)item.Attribute("aFileID"), dmResultSet.Columns.AFileOffset.ToString(), (string)item.Attribute("aFileOffset"),
+                dmResultSet.Columns.CommCellID.ToString(), (string)item.Attribute("CommCellNumber")).Select(r => WebDbStore.Str(r, dmResultSet.Columns.ResultItemID.ToString())).LastOrDefault();
         }
 
         public bool UpdateDownloadDescription(string downloadId, string description)
@@ -190,10 +197,11 @@ namespace DM2WebDB
             Set(downloadId, Columns.Status.ToString(), status);
         }
 
-        /// <summary>Sets the path and the completed state of one item (by id) of the download.</summary>
+        /// <summary>Sets the path and the completed state of one item (by id, or by the id of its result item) of the download.</summary>
         public bool UpdateDestinationAndStatus(string itemId, string path, string downloadId)
         {
-            return WebDbStore.Update("downloadItem", new object[] { "downloadId", downloadId, "id", itemId }, "filePath", path, "status", (int)EDMDownloadStatus.DM_DOWNLOAD_COMPLETE) > 0;
+            return WebDbStore.Update("downloadItem", new object[] { "downloadId", downloadId, "id", itemId }, "filePath", path, "status", (int)EDMDownloadStatus.DM_DOWNLOAD_COMPLETE) > 0
+                || WebDbStore.Update("downloadItem", new object[] { "downloadId", downloadId, "resultItemId", itemId }, "filePath", path, "status", (int)EDMDownloadStatus.DM_DOWNLOAD_COMPLETE) > 0;
         }
 
         public void UpdateDownloadResultSetStatus(string downloadId, int fromStatus, int toStatus)
