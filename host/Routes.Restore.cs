@@ -24,6 +24,7 @@ namespace com.pelvevel.biz.host
             { "/OnlineDataDownloadManager/Download", Route.Of<RestoreManagerRequest>((c, r) => new OnlineDataDownloadManager().Download(r.request, c.User.userGuid)) },
             { "/OnlineDataDownloadManager/ExportOnlineData", Route.Of<RestoreManagerRequest>((c, r) => new OnlineDataDownloadManager().ExportOnlineData(r.downloadId, r.container, r.request)) },
             { "/OnlineDataDownloadManager/TriggerDeleteOnlineData", Route.Of<RestoreManagerRequest>((c, r) => new OnlineDataDownloadManager().TriggerDeleteOnlineData(r.request.listOfItems, c.User.userId, c.User.userGuid, out int deleted)) },
+            { "/EmailXMLDownloadManager/Download", Route.Of<RestoreManagerRequest>((c, r) => EmailXMLDownloadManagerFactory.getInstance().Download(r.request, c.User.userGuid)) },
         };
     }
 }

@@ -185,5 +185,23 @@ namespace BackEnd.Tests
             Assert.Contains("Failed to retrieve datasource information", TestHost.Post("/OnlineDataDownloadManager/TriggerDeleteOnlineData",
                 "<RestoreManagerRequest><request>" + LiveItems(out string third, "r6-z.txt").Replace("<dataSourceId>", "<dataSourceId>9") + "</request></RestoreManagerRequest>"));
         }
+
+        [Fact]
+        public void EmailToXmlDownloadLaunchesTheMailboxRestoreAsTheSubmittedJob()
+        {
+            WebServerClient();
+            string mail = "<GResultItem><aFileId>{0}</aFileId><aFileOffset>{0}</aFileOffset><appId>{1}</appId><appType>137</appType><commcellNo>2</commcellNo><documentId>r7-mail-{0}</documentId>"
+                + "<fileName>m{0}</fileName><appSpecific><eMail><owner>MBX-R7</owner><smtpFrom>a@example.com</smtpFrom></eMail></appSpecific></GResultItem>";
+            string resp = TestHost.Post("/EmailXMLDownloadManager/Download", "<RestoreManagerRequest><request><userguid>" + AdminGuid + "</userguid><listOfItems><resultItem>"
+                + string.Format(mail, 971, 11) + string.Format(mail, 972, 11) + "</resultItem></listOfItems></request></RestoreManagerRequest>");
+            string jobId = Tag(resp, "jobId");
+            Assert.Equal(2, WebDbStore.Select("downloadItem", "downloadId", Tag(resp, "downloadId")).Count);
+            string task = WebDbStore.Value("task", "xml", "taskId", WebDbStore.Value("job", "taskId", "job_id", jobId));
+            Assert.Contains("r7-mail-971", task);
+            Assert.Contains("r7-mail-972", task);
+            Assert.Contains("MBX-R7", task);
+            Assert.Contains("no valid subclient ids", TestHost.Post("/EmailXMLDownloadManager/Download", "<RestoreManagerRequest><request><userguid>" + AdminGuid + "</userguid><listOfItems><resultItem>"
+                + string.Format(mail, 973, 0) + "</resultItem></listOfItems></request></RestoreManagerRequest>"));
+        }
     }
 }

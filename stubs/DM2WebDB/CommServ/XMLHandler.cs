@@ -12,7 +12,7 @@ namespace DM2WebDB.CommServ
     {
         /// <summary>
         /// Records the request; a task request (root *CreateTaskReq) gets the next task id and a job with the next
-        /// job id in state Running; a task-detail request for a job answers that job's task as submitted; any
+        /// job id in state Running (or runs as the existing job its server options name); a task-detail request for a job answers that job's task as submitted; any
         /// other request is stored and acknowledged. The reply goes back in both strings; returns 0, or 1 for XML
         /// that does not parse.
         /// </summary>
@@ -49,8 +49,11 @@ namespace DM2WebDB.CommServ
         {
             int taskId = WebDbStore.NewId("task", "taskId");
             WebDbStore.Insert("task", "taskId", taskId, "userId", userId, "xml", request.ToString(SaveOptions.DisableFormatting));
-            int jobId = dmJob.SubmitJob((int)userId, taskId, request.Descendants().Select(e => (string)e.Attribute("taskType") ?? (string)e.Attribute("operationType")).FirstOrDefault(t => t != null) ?? request.Name.LocalName);
-            WebDbStore.Update("job", new object[] { "job_id", jobId }, "clientId", First(request, "clientId"), "subclientId", First(request, "subclientId"));
+            XElement serverOptions = request.Descendants().FirstOrDefault(e => e.Name.LocalName == "serverOptions");
+            int jobId;
+            if (serverOptions == null || !int.TryParse(First(serverOptions, "jobId"), out jobId) || WebDbStore.Find("job", "job_id", jobId) == null)
+                jobId = dmJob.SubmitJob((int)userId, taskId, request.Descendants().Select(e => (string)e.Attribute("taskType") ?? (string)e.Attribute("operationType")).FirstOrDefault(t => t != null) ?? request.Name.LocalName);
+            WebDbStore.Update("job", new object[] { "job_id", jobId }, "taskId", taskId, "clientId", First(request, "clientId"), "subclientId", First(request, "subclientId"));
             return Reply("CreateTaskResp", "taskId", taskId, "jobIds", jobId);
         }
 
