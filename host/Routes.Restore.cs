@@ -12,6 +12,8 @@ namespace com.pelvevel.biz.host
             { "/Restore/startRestoreProcess", Route.Of<CVGuiDataContract.StartPowerRestoreReq>((c, r) => new Restore().startRestoreProcess(r)) },
             { "/Restore/restoreByGResultItem", Route.Of<RestoreItemsRequest>((c, r) => new Restore().restoreByGResultItem(r.restoreItems, r.container, c.User.userGuid)) },
             { "/Restore/restoreByReviewSetID", Route.Of<RestoreByReviewSetIDReq>((c, r) => new Restore().restoreByReviewSetID(r)) },
+            { "/Restore/RetrieveIem", Route.Of<OpenFileReq>((c, r) => new Restore().RetrieveIem(r)) },
+            { "/Restore/RestoreItem", Route.Of<OpenFileReq>((c, r) => new Restore().RestoreItem(r)) },
             { "/DownLoad/addDownLoadItems", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().addDownLoadItems(r.request, null, r.addToIndex)) },
             { "/DownLoad/GetAndUpdateDownloadStatus", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().GetAndUpdateDownloadStatus(r.downloadId)) },
             { "/DownLoad/isValidURL", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().isValidURL(r.downloadId, r.token, r.mode)) },

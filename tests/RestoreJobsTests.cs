@@ -203,5 +203,16 @@ namespace BackEnd.Tests
             Assert.Contains("no valid subclient ids", TestHost.Post("/EmailXMLDownloadManager/Download", "<RestoreManagerRequest><request><userguid>" + AdminGuid + "</userguid><listOfItems><resultItem>"
                 + string.Format(mail, 973, 0) + "</resultItem></listOfItems></request></RestoreManagerRequest>"));
         }
+
+        [Fact]
+        public void SingleItemRecallIsRecordedAndStopsAtTheRecallService()
+        {
+            const string url = "<OpenFileReq><appTypeId>33</appTypeId><fileParams><CommonDataItem><id>{0}</id><name>cvrecall://ma/item?CommCellNumber={1}&amp;AFileNumber=9081&amp;AFileOffset=64&amp;ItemName=r8.txt&amp;AppId=11</name></CommonDataItem>"
+                + "<CommonDataItem><id>2</id><name>r8-doc</name></CommonDataItem></fileParams><userInformation><userGuid>" + AdminGuid + "</userGuid></userInformation></OpenFileReq>";
+            Assert.Contains("No media agent is reachable", TestHost.Post("/Restore/RetrieveIem", string.Format(url, 17, 2)));
+            Assert.Equal(((int)EDMResultSetItemStatus.eRESULTSET_ITEMSTATUS_RESTORE_SCHEDULED).ToString(), WebDbStore.Value("resultSetItem", "RESTORE_STATUS", "AFileId", "9081", "documentId", "r8-doc"));
+            Assert.Contains("Invalid input params", TestHost.Post("/Restore/RetrieveIem", string.Format(url, 17, 0).Replace("AFileNumber=9081", "AFileNumber=0")));
+            Assert.Contains("<errorCode>1004</errorCode>", TestHost.Post("/Restore/RestoreItem", string.Format(url, 9, 2)));
+        }
     }
 }
