@@ -27,6 +27,7 @@ namespace com.pelvevel.biz.host
             { "/OnlineDataDownloadManager/ExportOnlineData", Route.Of<RestoreManagerRequest>((c, r) => new OnlineDataDownloadManager().ExportOnlineData(r.downloadId, r.container, r.request)) },
             { "/OnlineDataDownloadManager/TriggerDeleteOnlineData", Route.Of<RestoreManagerRequest>((c, r) => new OnlineDataDownloadManager().TriggerDeleteOnlineData(r.request.listOfItems, c.User.userId, c.User.userGuid, out int deleted)) },
             { "/EmailXMLDownloadManager/Download", Route.Of<RestoreManagerRequest>((c, r) => EmailXMLDownloadManagerFactory.getInstance().Download(r.request, c.User.userGuid)) },
+            { "/PostProcessDownloadImpl/PostProcess", Route.Of<DM2ContentIndexingMsg.PostProcessDownloadReq>((c, r) => PostProcessDownloadImpl.PostProcess(r)) },
         };
     }
 }

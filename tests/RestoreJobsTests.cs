@@ -214,5 +214,37 @@ namespace BackEnd.Tests
             Assert.Contains("Invalid input params", TestHost.Post("/Restore/RetrieveIem", string.Format(url, 17, 0).Replace("AFileNumber=9081", "AFileNumber=0")));
             Assert.Contains("<errorCode>1004</errorCode>", TestHost.Post("/Restore/RestoreItem", string.Format(url, 9, 2)));
         }
+
+        // A job of a task whose restore options ask for PDF conversion or not, as the task manager keeps it.
+        private static string TaskJob(bool convertToPDF)
+        {
+            TMMsgMsg.CreateTaskReq task = new TMMsgMsg.CreateTaskReq { taskInfo = new TMMsgMsg.TaskInfo { subTasks = new System.Collections.Generic.List<TMMsgMsg.SubTaskInfo> { new TMMsgMsg.SubTaskInfo {
+                options = new TMMsgMsg.JobOption { restoreOptions = new TMMsgMsg.RestoreOption { commonOptions = new TMMsgMsg.RestoreCommonOptions { convertToPDF = convertToPDF } } } } } } };
+            string xml = DM2WebLib.XMLHelper.encode(task), error = null;
+            DM2WebDB.CommServ.XMLHandler.HandleXMLReq(1, 0, 0, ref xml, ref error);
+            return System.Xml.Linq.XElement.Parse(xml).DescendantsAndSelf().First(e => e.Name.LocalName == "jobIds").Value;
+        }
+
+        [Fact]
+        public void PostProcessConvertsTheDownloadOfAPdfJobOnly()
+        {
+            string jobId = TaskJob(true);
+            string downloadId = System.Guid.NewGuid().ToString(), folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-pdf-" + downloadId);
+            System.IO.Directory.CreateDirectory(folder);
+            foreach (string name in new[] { "a.txt", "b.txt" })
+            {
+                System.IO.File.WriteAllText(System.IO.Path.Combine(folder, name), "text " + name);
+                WebDbStore.Insert("downloadItem", "downloadId", downloadId, "status", (int)EDMDownloadStatus.DM_DOWNLOAD_NOT_STARTED, "filePath", System.IO.Path.Combine(folder, name), "documentId", "r9-" + name, "appId", 11);
+            }
+            string resp = TestHost.Post("/PostProcessDownloadImpl/PostProcess", "<PostProcessDownloadReq><downloadId>" + downloadId + "</downloadId><jobId>" + jobId + "</jobId></PostProcessDownloadReq>");
+            Assert.Contains("<pendingItemsCount>2</pendingItemsCount>", resp);
+            string failed = ((int)EDMDownloadStatus.DM_POWERRESTORE_SYSTEMERROR).ToString();
+            for (int i = 0; i < 100 && WebDbStore.Select("downloadItem", "downloadId", downloadId, "status", failed).Count < 2; i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Equal(2, WebDbStore.Select("downloadItem", "downloadId", downloadId, "status", failed).Count);
+            Assert.DoesNotContain("pendingItemsCount>2", TestHost.Post("/PostProcessDownloadImpl/PostProcess", "<PostProcessDownloadReq><downloadId>" + downloadId + "</downloadId><jobId>"
+                + TaskJob(false) + "</jobId></PostProcessDownloadReq>"));
+            Assert.Contains("invalid download Id", TestHost.Post("/PostProcessDownloadImpl/PostProcess", "<PostProcessDownloadReq><jobId>" + jobId + "</jobId></PostProcessDownloadReq>"));
+        }
     }
 }
