@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.IO;
 using DM2ContentIndexingDataContract;
+using com.pelvevel.biz.downloadFile;
 using com.pelvevel.biz.restore;
 
 namespace com.pelvevel.biz.host
@@ -28,6 +30,22 @@ namespace com.pelvevel.biz.host
             { "/OnlineDataDownloadManager/TriggerDeleteOnlineData", Route.Of<RestoreManagerRequest>((c, r) => new OnlineDataDownloadManager().TriggerDeleteOnlineData(r.request.listOfItems, c.User.userId, c.User.userGuid, out int deleted)) },
             { "/EmailXMLDownloadManager/Download", Route.Of<RestoreManagerRequest>((c, r) => EmailXMLDownloadManagerFactory.getInstance().Download(r.request, c.User.userGuid)) },
             { "/PostProcessDownloadImpl/PostProcess", Route.Of<DM2ContentIndexingMsg.PostProcessDownloadReq>((c, r) => PostProcessDownloadImpl.PostProcess(r)) },
+            { "/GetCIFile/getDownloadFile", Route.Of<OpenFileReq>((c, r) => new GetCIFile().getDownloadFile(r)) },
+            { "/GetCIFile/getFileStream", Route.Of<RestoreFileRequest>((c, r) => Bytes(new GetCIFile().getFileStream(r.id))) },
+            { "/GetCIFile/viewEDRMXml", Route.Of<RestoreFileRequest>((c, r) => new GetCIFile().viewEDRMXml(r.downloadId, r.userInfo, r.pageSize, r.prefix)) },
         };
+
+        // A stream answer goes back as its bytes (none when there is no stream).
+        private static byte[] Bytes(Stream stream)
+        {
+            if (stream == null)
+                return null;
+            using (stream)
+            using (MemoryStream bytes = new MemoryStream())
+            {
+                stream.CopyTo(bytes);
+                return bytes.ToArray();
+            }
+        }
     }
 }

@@ -246,5 +246,27 @@ namespace BackEnd.Tests
                 + TaskJob(false) + "</jobId></PostProcessDownloadReq>"));
             Assert.Contains("invalid download Id", TestHost.Post("/PostProcessDownloadImpl/PostProcess", "<PostProcessDownloadReq><jobId>" + jobId + "</jobId></PostProcessDownloadReq>"));
         }
+
+        [Fact]
+        public void APreparedDownloadIsDeliveredInChunksOrAsAStreamOnce()
+        {
+            string downloadId = System.Guid.NewGuid().ToString(), file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-" + downloadId + ".xml");
+            System.IO.File.WriteAllText(file, "<export>r10</export>");
+            WebDbStore.Insert("download", "DownLoadID", downloadId, "Destpath", file, "DownloadName", "r10-report", "USERGUID", AdminGuid, "ContainerId", downloadId);
+            WebDbStore.Insert("downloadItem", "downloadId", downloadId, "status", (int)EDMDownloadStatus.DM_DOWNLOAD_COMPLETE, "filePath", file, "documentId", "r10-doc", "appId", 11);
+            const string req = "<OpenFileReq><fileParams><CommonDataItem><id>8</id><name>PlainXMLDownload</name></CommonDataItem><CommonDataItem><id>3</id><name>{0}</name></CommonDataItem>{1}</fileParams></OpenFileReq>";
+            string chunk = TestHost.Post("/GetCIFile/getDownloadFile", string.Format(req, downloadId, ""));
+            Assert.True(chunk.Contains("<data>" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("<export>r10</export>")) + "</data>"), chunk);
+            Assert.True(chunk.Contains("<fileName>r10-report.xml</fileName>"), chunk);
+
+            string requestId = Tag(TestHost.Post("/GetCIFile/getDownloadFile", string.Format(req, downloadId, "<CommonDataItem><id>0</id><name>Stream</name></CommonDataItem>")), "requestId");
+            const string stream = "<RestoreFileRequest><id>{0}</id></RestoreFileRequest>";
+            Assert.Equal("<base64Binary>" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("<export>r10</export>")) + "</base64Binary>", TestHost.Post("/GetCIFile/getFileStream", string.Format(stream, requestId)));
+            Assert.DoesNotContain("base64Binary>PGV4", TestHost.Post("/GetCIFile/getFileStream", string.Format(stream, requestId)));
+            Assert.Contains("Database has no values", TestHost.Post("/GetCIFile/getDownloadFile", string.Format(req, "no-such-download", "")));
+            Assert.Equal("<string />", TestHost.Post("/GetCIFile/viewEDRMXml", "<RestoreFileRequest><downloadId>" + downloadId + "</downloadId><userInfo><userGuid>" + AdminGuid
+                + "</userGuid><userName>admin</userName></userInfo><pageSize>10</pageSize><prefix>http://x/</prefix></RestoreFileRequest>"));
+            Assert.NotEmpty(System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", AdminGuid), "r10-report*.txt"));
+        }
     }
 }

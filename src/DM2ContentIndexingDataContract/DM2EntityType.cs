@@ -21,8 +21,9 @@ namespace DM2ContentIndexingDataContract
         ExportSearchResult,
         GETDOWNLOAD_EXPORT_ITEM,
         LEGAL_HOLD,
-        OUTPUT_SET,
-        QUERYSET,
+        // A download's output set is its download set; the members after it keep their values.
+        OUTPUT_SET = DownloadSet,
+        QUERYSET = LEGAL_HOLD + 2,
         REVIEWSET,
         REVIEW_SET,
         REVIEW_SET_ENTITY,
