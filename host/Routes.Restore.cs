@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using System.IO;
 using DM2ContentIndexingDataContract;
+using Pelvevel.InfoRetrieval;
+using com.pelvevel.biz.com.pelvevel.biz.sea;
+using com.pelvevel.biz.downloadCenter;
 using com.pelvevel.biz.downloadFile;
 using com.pelvevel.biz.restore;
 
@@ -33,6 +36,9 @@ namespace com.pelvevel.biz.host
             { "/GetCIFile/getDownloadFile", Route.Of<OpenFileReq>((c, r) => new GetCIFile().getDownloadFile(r)) },
             { "/GetCIFile/getFileStream", Route.Of<RestoreFileRequest>((c, r) => Bytes(new GetCIFile().getFileStream(r.id))) },
             { "/GetCIFile/viewEDRMXml", Route.Of<RestoreFileRequest>((c, r) => new GetCIFile().viewEDRMXml(r.downloadId, r.userInfo, r.pageSize, r.prefix)) },
+            { "/SolrPackageImporterWebServer/executeSP", Route.Of<RestorePackageRequest>((c, r) => new SqlDataPipeline { UserId = c.User.userId }.DoCrawl(new SolrPackageImporterWebServer(new ExtendedHostInfo(r.host) { hostTimeZoneName = r.hostTimeZoneName })
+                { opType = r.opType, PackageIDs = r.packageIDs ?? string.Empty, PkgPlatformMapIDs = r.pkgPlatformMapIDs ?? string.Empty, softDelete = r.softDelete })) },
+            { "/PackageReadmePreview/GetReadmePreviewAndIndex", Route.Of<RestorePackageRequest>((c, r) => { r.readme = PackageReadmePreview.GetReadmePreviewAndIndex(r.packageId, r.platformId, r.packageDownloadType, out r.errCode, out r.errMessage); return r; }) },
         };
 
         // A stream answer goes back as its bytes (none when there is no stream).

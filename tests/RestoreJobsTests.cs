@@ -268,5 +268,37 @@ namespace BackEnd.Tests
                 + "</userGuid><userName>admin</userName></userInfo><pageSize>10</pageSize><prefix>http://x/</prefix></RestoreFileRequest>"));
             Assert.NotEmpty(System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", AdminGuid), "r10-report*.txt"));
         }
+
+        [Fact]
+        public void PackageDeleteRemovesThePackagesFromTheDownloadCenterIndex()
+        {
+            string core = "dcpkg" + System.Guid.NewGuid().ToString("N"), index = "http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("IndexServerPort", "") + "/solr";
+            using (System.Net.Http.HttpClient http = new System.Net.Http.HttpClient())
+            {
+                http.PostAsync(index + "/" + core + "/update?commit=true", new System.Net.Http.StringContent("[{\"id\":\"a\",\"packageid\":\"801\",\"packageplatformmappingid\":\"8011\"},"
+                    + "{\"id\":\"b\",\"packageid\":\"802\",\"packageplatformmappingid\":\"8021\"},{\"id\":\"c\",\"packageid\":\"803\",\"packageplatformmappingid\":\"8031\"}]",
+                    System.Text.Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+                Assert.Equal("<boolean>true</boolean>", TestHost.Post("/SolrPackageImporterWebServer/executeSP", "<RestorePackageRequest><host><URL>" + index + "</URL><Context>" + core
+                    + "</Context></host><opType>Delete</opType><packageIDs>801</packageIDs><pkgPlatformMapIDs>8021</pkgPlatformMapIDs><softDelete>false</softDelete></RestorePackageRequest>"));
+                string left = http.GetStringAsync(index + "/" + core + "/select?q=*:*&wt=json").Result;
+                Assert.Contains("\"803\"", left);
+                Assert.DoesNotContain("\"801\"", left);
+                Assert.DoesNotContain("\"802\"", left);
+            }
+        }
+
+        [Fact]
+        public void ReadmePreviewNeedsAPackageWithAReadme()
+        {
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-readme-" + System.Guid.NewGuid().ToString("N") + ".txt");
+            System.IO.File.WriteAllText(file, "read me first");
+            WebDbStore.Insert("dcRepository", "repositoryId", 8100, "serverType", 1, "networkPath", System.IO.Path.GetTempPath());
+            WebDbStore.Insert("dcPackage", "PackageId", 8101, "PlatformId", 1, "PkgPlatformMappingId", 81011, "readMeLocation", file, "readmeRepositoryId", 8100, "publishTime", 0);
+            WebDbStore.Insert("dcPackage", "PackageId", 8102, "PlatformId", 1, "PkgPlatformMappingId", 81021, "publishTime", 0);
+            const string req = "<RestorePackageRequest><packageId>{0}</packageId><platformId>1</platformId></RestorePackageRequest>";
+            Assert.Contains("<errCode>11555</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8101)));
+            Assert.Contains("<errCode>11566</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8102)));
+            Assert.Contains("<errCode>10082</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8199)));
+        }
     }
 }
