@@ -85,6 +85,10 @@ namespace BackEnd.Tests
             Assert.Equal(Tag(resp, "searchId"), WebDbStore.Value("download", "RestoreJobID", "DownLoadID", downloadId));
             Assert.Equal("<EJobStatus>Running</EJobStatus>", TestHost.Post("/DownLoad/GetAndUpdateDownloadStatus", "<RestoreDownloadRequest><downloadId>" + downloadId + "</downloadId></RestoreDownloadRequest>"));
             Assert.Equal("<EJobStatus>CV_JOB_STATUS_UNDEFINED</EJobStatus>", TestHost.Post("/DownLoad/GetAndUpdateDownloadStatus", "<RestoreDownloadRequest><downloadId>no-such-download</downloadId></RestoreDownloadRequest>"));
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-" + downloadId + ".zip");
+            System.IO.File.WriteAllBytes(file, new byte[] { 80, 75, 3, 4 });
+            Assert.Equal("<base64Binary>UEsDBA==</base64Binary>", TestHost.Post("/DownLoad/downLoadFile", "<RestoreDownloadRequest><path>" + file + "</path></RestoreDownloadRequest>"));
+            Assert.Equal("", TestHost.Post("/DownLoad/downLoadFile", "<RestoreDownloadRequest><path>" + file + ".missing</path></RestoreDownloadRequest>"));
             Assert.Contains("<errorCode>9509</errorCode>", TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request>" + set
                 + "<restoreType>2</restoreType><insertPoerRstReq><userguid>" + AdminGuid + "</userguid></insertPoerRstReq></request></RestoreDownloadRequest>"));
         }
@@ -299,6 +303,19 @@ namespace BackEnd.Tests
             Assert.Contains("<errCode>11555</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8101)));
             Assert.Contains("<errCode>11566</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8102)));
             Assert.Contains("<errCode>10082</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8199)));
+        }
+
+        [Fact]
+        public void DownloadKeepsOnlyTheItemsItsRestoreTypeTakes()
+        {
+            string set = NewContainer(4);
+            const string req = "<RestoreDownloadRequest><request>{0}<restoreType>{1}</restoreType><insertPoerRstReq><userguid>" + AdminGuid + "</userguid>{2}</insertPoerRstReq></request></RestoreDownloadRequest>";
+            Assert.Contains("<errorCode>9512</errorCode>", TestHost.Post("/DownLoad/addDownLoadItems", string.Format(req, set, 3, Items("listOfItems", "rt-a.txt", "rt-b.txt"))));
+            Assert.Contains("<errorCode>9511</errorCode>", TestHost.Post("/DownLoad/addDownLoadItems", string.Format(req, set, 1, Items("listOfItems", "rt-c.txt", "rt-d.txt"))));
+            string mails = Items("listOfItems", "rt-e.msg", "rt-f.nsf").Replace("<appType>33</appType>", "<appType>137</appType>");
+            int at = mails.LastIndexOf("<appType>137</appType>");
+            mails = mails.Substring(0, at) + "<appType>90</appType><dataType>5</dataType>" + mails.Substring(at + "<appType>137</appType>".Length);
+            Assert.Contains("<errorCode>9516</errorCode>", TestHost.Post("/DownLoad/addDownLoadItems", string.Format(req, set, 4, mails)));
         }
     }
 }
