@@ -19,6 +19,7 @@ namespace com.pelvevel.biz.host
             { "/Restore/restoreByReviewSetID", Route.Of<RestoreByReviewSetIDReq>((c, r) => new Restore().restoreByReviewSetID(r)) },
             { "/Restore/RetrieveIem", Route.Of<OpenFileReq>((c, r) => new Restore().RetrieveIem(r)) },
             { "/Restore/RestoreItem", Route.Of<OpenFileReq>((c, r) => new Restore().RestoreItem(r)) },
+            { "/RetrieveItemFromNFSStore/StartRetrieve", Route.Of<RestoreNFSItemRequest>((c, r) => Bytes(new RetrieveItemFromNFSStore(r.subClientName, r.appId, r.documentId, r.fileName) { Length = r.length }.StartRetrieve())) },
             { "/DownLoad/addDownLoadItems", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().addDownLoadItems(r.request, null, r.addToIndex)) },
             { "/DownLoad/GetAndUpdateDownloadStatus", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().GetAndUpdateDownloadStatus(r.downloadId)) },
             { "/DownLoad/isValidURL", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().isValidURL(r.downloadId, r.token, r.mode)) },

@@ -217,6 +217,12 @@ namespace BackEnd.Tests
             Assert.Equal(((int)EDMResultSetItemStatus.eRESULTSET_ITEMSTATUS_RESTORE_SCHEDULED).ToString(), WebDbStore.Value("resultSetItem", "RESTORE_STATUS", "AFileId", "9081", "documentId", "r8-doc"));
             Assert.Contains("Invalid input params", TestHost.Post("/Restore/RetrieveIem", string.Format(url, 17, 0).Replace("AFileNumber=9081", "AFileNumber=0")));
             Assert.Contains("<errorCode>1004</errorCode>", TestHost.Post("/Restore/RestoreItem", string.Format(url, 9, 2)));
+
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-nfs-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.File.WriteAllText(file, "nfs item");
+            const string nfs = "<RestoreNFSItemRequest><subClientName>default</subClientName><appId>11</appId><documentId>r8-nfs</documentId><fileName>{0}</fileName><length>8</length></RestoreNFSItemRequest>";
+            Assert.Equal("<base64Binary>" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("nfs item")) + "</base64Binary>", TestHost.Post("/RetrieveItemFromNFSStore/StartRetrieve", string.Format(nfs, file)));
+            Assert.Equal(HttpStatusCode.InternalServerError, TestHost.Send("/RetrieveItemFromNFSStore/StartRetrieve", TestHost.Admin, string.Format(nfs, file + ".gone")).StatusCode);
         }
 
         // A job of a task whose restore options ask for PDF conversion or not, as the task manager keeps it.
