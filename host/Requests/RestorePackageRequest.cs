@@ -3,8 +3,7 @@ using com.pelvevel.biz.downloadCenter;
 
 namespace com.pelvevel.biz.host
 {
-    /// <summary>The arguments of the download-center package calls: the package index (host), the operation and its ids; the readme
-    /// preview's package, platform and type, and its answer (readme, errCode, errMessage: the call's out values).</summary>
+    /// <summary>The download-center package calls' arguments (index host, operation, ids; readme package) and the readme's answer (out values).</summary>
     public class RestorePackageRequest
     {
         public HostInfo host;
