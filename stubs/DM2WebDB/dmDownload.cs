@@ -95,11 +95,13 @@ namespace DM2WebDB
             return WebDbStore.Update("download", new object[] { Columns.DownLoadID.ToString(), downloadId }, columnValuePairs) > 0;
         }
 
-        // The upper-case columns are other names of the download's id, status and description.
+        // The upper-case columns are other names of the download's id, status and description; dlsgId is its restore job, DownloadType its file type.
         private static DataTable Table(IEnumerable<Dictionary<string, string>> rows)
         {
             rows = rows.Select(r => new Dictionary<string, string>(r, StringComparer.Ordinal)
             {
+                [Columns.dlsgId.ToString()] = WebDbStore.Str(r, Columns.RestoreJobID.ToString()) ?? "0",
+                [Columns.DownloadType.ToString()] = WebDbStore.Str(r, Columns.FileType.ToString()) ?? "0",
                 [Columns.DOWNLOAD_ID.ToString()] = WebDbStore.Str(r, Columns.DownLoadID.ToString()),
                 [Columns.STATUS.ToString()] = WebDbStore.Str(r, Columns.Status.ToString()),
                 [Columns.CONTENT_NAME.ToString()] = WebDbStore.Str(r, Columns.Description.ToString())
@@ -120,16 +122,24 @@ namespace DM2WebDB
             return true;
         }
 
-        /// <summary>Adds the result items of the XML (each child of its root is one item) to the download.</summary>
+        /// <summary>Adds the result items of the XML (a run of ResultSet elements, one per item) to the download.</summary>
         public bool AddDownloadResultBulk(string downloadId, string resultSetXml)
         {
-            System.Xml.Linq.XElement items = System.Xml.Linq.XElement.Parse(resultSetXml);
+            System.Xml.Linq.XElement items = System.Xml.Linq.XElement.Parse("<ResultSets>" + resultSetXml + "</ResultSets>");
             foreach (System.Xml.Linq.XElement item in items.Elements())
                 WebDbStore.Insert("downloadItem", "downloadId", downloadId, "resultItem", item.ToString(), "status", (int)EDMDownloadStatus.DM_DOWNLOAD_NOT_STARTED,
                     "documentId", (string)item.Attribute("documentId") ?? (string)item.Element("documentId"), "appId", (string)item.Attribute("appId") ?? (string)item.Element("appId"),
-                    "ModifiedTime", DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+                    "ModifiedTime", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), dmResultSet.Columns.APP_TYPE.ToString(), (string)item.Attribute("AppType"), dmResultSet.Columns.AFILEID.ToString(), (string)item.Attribute("aFileID"),
+                    dmResultSet.Columns.AFILE_OFFSET.ToString(), (string)item.Attribute("aFileOffset"), dmResultSet.Columns.COMMCELL_ID.ToString(), (string)item.Attribute("CommCellNumber"), dmResultSet.Columns.TURBO_GUID.ToString(), (string)item.Attribute("turboGUID"), "resultItemId", ResultItemOf(item));
             Set(downloadId, Columns.TotalItemsInDownLoad.ToString(), WebDbStore.Select("downloadItem", "downloadId", downloadId).Count);
             return true;
+        }
+
+        // The result-set row of the same archive file, offset and commcell (the latest one), as the download's item refers to it.
+        private static string ResultItemOf(System.Xml.Linq.XElement item)
+        {
+            return WebDbStore.Select("resultSetItem", dmResultSet.Columns.AFileId.ToString(), (string)item.Attribute("aFileID"), dmResultSet.Columns.AFileOffset.ToString(), (string)item.Attribute("aFileOffset"),
+                dmResultSet.Columns.CommCellID.ToString(), (string)item.Attribute("CommCellNumber")).Select(r => WebDbStore.Str(r, dmResultSet.Columns.ResultItemID.ToString())).LastOrDefault();
         }
 
         public bool UpdateDownloadDescription(string downloadId, string description)
@@ -187,10 +197,11 @@ namespace DM2WebDB
             Set(downloadId, Columns.Status.ToString(), status);
         }
 
-        /// <summary>Sets the path and the completed state of one item (by id) of the download.</summary>
+        /// <summary>Sets the path and the completed state of one item (by id, or by the id of its result item) of the download.</summary>
         public bool UpdateDestinationAndStatus(string itemId, string path, string downloadId)
         {
-            return WebDbStore.Update("downloadItem", new object[] { "downloadId", downloadId, "id", itemId }, "filePath", path, "status", (int)EDMDownloadStatus.DM_DOWNLOAD_COMPLETE) > 0;
+            return WebDbStore.Update("downloadItem", new object[] { "downloadId", downloadId, "id", itemId }, "filePath", path, "status", (int)EDMDownloadStatus.DM_DOWNLOAD_COMPLETE) > 0
+                || WebDbStore.Update("downloadItem", new object[] { "downloadId", downloadId, "resultItemId", itemId }, "filePath", path, "status", (int)EDMDownloadStatus.DM_DOWNLOAD_COMPLETE) > 0;
         }
 
         public void UpdateDownloadResultSetStatus(string downloadId, int fromStatus, int toStatus)
@@ -283,7 +294,10 @@ namespace DM2WebDB
 
         private static DataTable ItemsTable(IEnumerable<Dictionary<string, string>> items)
         {
-            return WebDbStore.ToTable("downloadItem", items, "id", "downloadId", "resultItem", "status", "filePath", "newPath", "documentId", "appId", "modifiedTime");
+            return WebDbStore.Typed("downloadItem", new[] { "id", "downloadId", "resultItem", "status", "filePath", "newPath", "documentId", "appId", "modifiedTime", dmResultSet.Columns.APP_TYPE.ToString(),
+                dmResultSet.Columns.AFILEID.ToString(), dmResultSet.Columns.AFILE_OFFSET.ToString(), dmResultSet.Columns.COMMCELL_ID.ToString(), dmResultSet.Columns.DOCUMENT_ID.ToString(), dmResultSet.Columns.TURBO_GUID.ToString() },
+                items.Select(i => new Dictionary<string, string>(i) { [dmResultSet.Columns.DOCUMENT_ID.ToString()] = WebDbStore.Str(i, "documentId") }), false, dmResultSet.Columns.APP_TYPE, typeof(int),
+                dmResultSet.Columns.AFILEID, typeof(long), dmResultSet.Columns.AFILE_OFFSET, typeof(long), dmResultSet.Columns.COMMCELL_ID, typeof(int));
         }
 
         public DataTable GetDownLoadItems(string downloadId)
@@ -369,10 +383,10 @@ namespace DM2WebDB
                 WebDbStore.Upsert("downloadOption", new object[] { "downloadId", downloadId, "option", o.Key }, "value", o.Value);
         }
 
-        /// <summary>The download's options as "option=value" pairs separated by ';'.</summary>
+        /// <summary>The download's link option (the link mailed when it is done), or null.</summary>
         public string GetDownloadOption(string downloadId)
         {
-            return string.Join(";", WebDbStore.Select("downloadOption", "downloadId", downloadId).Select(o => WebDbStore.Str(o, "option") + "=" + WebDbStore.Str(o, "value")));
+            return WebDbStore.Value("downloadOption", "value", "downloadId", downloadId, "option", (int)DM2ContentIndexingDataContract.DownloadOptionId.DownloadLink);
         }
 
         public static void GetDownloadedFile(string itemId, string downloadId, ref string destPath)

@@ -40,7 +40,7 @@ namespace DM2WebDB
         private static Dictionary<string, string> StatusNumber(Dictionary<string, string> job)
         {
             Dictionary<string, string> copy = new Dictionary<string, string>(job);
-            copy["status"] = Enum.TryParse(WebDbStore.Str(job, "status"), out DM2ContentIndexingDataContract.EJobStatus status) ? ((int)status).ToString() : WebDbStore.Str(job, "status");
+            copy["status"] = NumberOf(WebDbStore.Str(job, "status")).ToString();
             return copy;
         }
 
@@ -52,16 +52,24 @@ namespace DM2WebDB
             {
                 int jobId = Convert.ToInt32(row[Columns.job_id.ToString()]);
                 Dictionary<string, string> job = WebDbStore.Find("job", "job_id", jobId);
-                job = job == null ? null : StatusNumber(job);
                 if (job == null)
                 {
                     notFound.Add(jobId);
                     continue;
                 }
                 foreach (string c in StatusColumns.Where(c => jobTable.Columns.Contains(c) && c != Columns.job_id.ToString()))
-                    row[c] = string.IsNullOrEmpty(WebDbStore.Str(job, c)) ? DBNull.Value : Convert.ChangeType(WebDbStore.Str(job, c), jobTable.Columns[c].DataType, System.Globalization.CultureInfo.InvariantCulture);
+                    row[c] = jobTable.Columns[c].DataType == typeof(int) ? NumberOf(WebDbStore.Str(job, c))
+                        : Convert.ChangeType(WebDbStore.Str(job, c), jobTable.Columns[c].DataType, System.Globalization.CultureInfo.InvariantCulture);
             }
             return notFound.Count == 0;
+        }
+
+        // A job's state is kept by name (Running, Killed, ...); a table typed int takes its number, an empty value 0.
+        private static int NumberOf(string value)
+        {
+            int n;
+            DM2ContentIndexingDataContract.EJobStatus state;
+            return int.TryParse(value, out n) ? n : Enum.TryParse(value, out state) ? (int)state : 0;
         }
 
         /// <summary>Copies the job state into the rows of a downloads table (by RestoreJobID); rows of unknown jobs are dropped when asked.</summary>
