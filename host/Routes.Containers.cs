@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using com.pelvevel.biz.container;
+using com.pelvevel.biz.userComment;
+using DM2ContentIndexingDataContract;
 
 namespace com.pelvevel.biz.host
 {
@@ -6,6 +9,13 @@ namespace com.pelvevel.biz.host
     {
         private static Dictionary<string, Route> Containers() => new Dictionary<string, Route>
         {
+            { "/ContainerManagement/performContainerOperation", Route.Of<ContainerOperationReq>((c, r) => new ContainerManagement().performContainerOperation(r)) },
+            { "/ContainerManagement/getContainers", Route.Of<GetContainersReq>((c, r) => new ContainerManagement().getContainers(r)) },
+            { "/ContainerManagement/deleteContainers", Route.Of<ContainerDeleteRequest>((c, r) => new ContainerManagement().deleteContainers(r)) },
+            { "/ContainerManagement/getSharedObjectsOnEntity", Route.Of<GetUserAndGroupListForSharingReq>((c, r) => new ContainerManagement().getSharedObjectsOnEntity(r)) },
+            { "/ContainerManagement/setSharedObjectsOnEntity", Route.Of<UpdateShareCapabilitiesOperationReq>((c, r) => new ContainerManagement().setSharedObjectsOnEntity(r)) },
+            { "/UserComment/saveUserComment", Route.Of<UserCommentReq>((c, r) => new UserComment().saveUserComment(r)) },
+            { "/UserComment/getUserComments", Route.Of<GetAnnotationReq>((c, r) => new UserComment().getUserComments(r)) },
         };
     }
 }

@@ -146,7 +146,7 @@ namespace DM2WebDB
         {
             DM2ContentIndexingDataContract.ContainerOperationReq req = (DM2ContentIndexingDataContract.ContainerOperationReq)request;
             DM2ContentIndexingDataContract.Container c = req.container;
-            if (req.operationType == CommonDataContract.OperationType.CREATE)
+            if (req.operationType != CommonDataContract.OperationType.UPDATE)
             {
                 if (WebDbStore.Find("container", "containerName", c.containerName, "entityType", (int)req.entityType, "userGuid", req.userGuid) != null)
                     return new CVGuiDataContract.GenericResp { errorCode = 4508, errorMessage = "Container " + c.containerName + " exists" };

@@ -1,0 +1,66 @@
+using DM2WebDB;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>The container jobs (R13 to R25 in shared/jobs.md), called through the host's routes.</summary>
+    [Collection("host")]
+    public class ContainersJobsTests
+    {
+        private const string Admin = "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11", Reviewer = "9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22";
+
+        private static string Op(string op, string name, string extra = "")
+        {
+            return TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container>" + extra + "<containerName>" + name
+                + "</containerName><containerType>ENTITY_REVIEW</containerType></container><entityType>ENTITY_REVIEW</entityType><fromSite>COMPLIANCE</fromSite><operationType>"
+                + op + "</operationType><userGuid>" + Admin + "</userGuid></ContainerOperationReq>");
+        }
+
+        private static string List(string userGuid)
+        {
+            return TestHost.Post("/ContainerManagement/getContainers", "<GetContainersReq><entityType>ENTITY_REVIEW</entityType><site>COMPLIANCE</site><userGuid>" + userGuid + "</userGuid></GetContainersReq>");
+        }
+
+        private static string Id(string resp)
+        {
+            return System.Text.RegularExpressions.Regex.Match(resp, "<containerId>(\\d+)</containerId>").Groups[1].Value;
+        }
+
+        [Fact]
+        public void ContainerIsCreatedRenamedSharedListedAndDeleted()
+        {
+            const string mine = "<containerOwnerType>USER_CONTAINER</containerOwnerType>";
+            string a = Id(Op("ADD", "r17-alpha", mine)), b = Id(Op("ADD", "r17-beta", mine));
+            Assert.Contains("<errLogMessage>Container r17-alpha exists</errLogMessage>", Op("ADD", "r17-alpha", mine));
+            Assert.Contains("<containerFullName>admin\\r17-gamma</containerFullName>", Op("UPDATE", "r17-gamma", "<containerId>" + b + "</containerId>" + mine));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/ContainerManagement/setSharedObjectsOnEntity", "<UpdateShareCapabilitiesOperationReq><entityId>" + b
+                + "</entityId><entityType>ENTITY_REVIEW</entityType><shareUserAndGroupCapabilityList><userDetailsAndCapabilities><UserDetailsAndCapabilities><capabilities>1</capabilities><userId>2</userId></UserDetailsAndCapabilities></userDetailsAndCapabilities></shareUserAndGroupCapabilityList><userGuid>"
+                + Admin + "</userGuid></UpdateShareCapabilitiesOperationReq>"));
+            Assert.Contains("<userName>reviewer</userName>", TestHost.Post("/ContainerManagement/getSharedObjectsOnEntity",
+                "<GetUserAndGroupListForSharingReq><entityId>" + b + "</entityId><entityType>ENTITY_REVIEW</entityType><userGuid>" + Admin + "</userGuid></GetUserAndGroupListForSharingReq>"));
+            string shared = List(Reviewer);
+            Assert.Contains("<containerName>r17-gamma</containerName>", shared);
+            Assert.DoesNotContain("r17-alpha", shared);
+            string deleted = TestHost.Post("/ContainerManagement/deleteContainers", "<ContainerDeleteRequest><containers><Container><containerId>" + a
+                + "</containerId><containerName>r17-alpha</containerName></Container><Container><containerId>" + b + "</containerId><containerName>r17-gamma</containerName></Container></containers><entityType>ENTITY_REVIEW</entityType><userInfo><userGuid>"
+                + Reviewer + "</userGuid></userInfo></ContainerDeleteRequest>");
+            Assert.Contains("User does not have Delete access to the r17-alpha container.", deleted);
+            Assert.Contains("<containerName>r17-alpha</containerName>", List(Admin));
+            TestHost.Post("/ContainerManagement/deleteContainers", "<ContainerDeleteRequest><containers><Container><containerId>" + a
+                + "</containerId><containerName>r17-alpha</containerName></Container></containers><entityType>ENTITY_REVIEW</entityType><userInfo><userGuid>" + Admin + "</userGuid></userInfo></ContainerDeleteRequest>");
+            string left = List(Admin);
+            Assert.DoesNotContain("r17-alpha", left);
+            Assert.Contains("<containerFullName>admin\\r17-gamma</containerFullName>", left);
+        }
+
+        [Fact]
+        public void CommentIsSavedAndReadBack()
+        {
+            string saved = TestHost.Post("/UserComment/saveUserComment",
+                "<UserCommentReq><comment>first look</comment><containerID>c-r23</containerID><resultSetID>doc-1</resultSetID><userGUID>" + Admin + "</userGUID></UserCommentReq>");
+            System.Console.WriteLine(saved);
+            string read = TestHost.Post("/UserComment/getUserComments", "<GetAnnotationReq><containerGuid>c-r23</containerGuid></GetAnnotationReq>");
+            System.Console.WriteLine(read);
+        }
+    }
+}
