@@ -53,14 +53,23 @@ namespace BackEnd.Tests
             Assert.Contains("<containerFullName>admin\\r17-gamma</containerFullName>", left);
         }
 
-        [Fact]
-        public void CommentIsSavedAndReadBack()
+        private static string Comment(string body)
         {
-            string saved = TestHost.Post("/UserComment/saveUserComment",
-                "<UserCommentReq><comment>first look</comment><containerID>c-r23</containerID><resultSetID>doc-1</resultSetID><userGUID>" + Admin + "</userGUID></UserCommentReq>");
-            System.Console.WriteLine(saved);
-            string read = TestHost.Post("/UserComment/getUserComments", "<GetAnnotationReq><containerGuid>c-r23</containerGuid></GetAnnotationReq>");
-            System.Console.WriteLine(read);
+            return TestHost.Post("/UserComment/saveUserComment", "<UserCommentReq>" + body + "<containerID>c-r23</containerID><userGUID>" + Admin + "</userGUID></UserCommentReq>");
+        }
+
+        [Fact]
+        public void CommentsAreSavedUpdatedAndReadBackPerItem()
+        {
+            string first = System.Text.RegularExpressions.Regex.Match(Comment("<comment>first look</comment><resultSetID>doc-1</resultSetID>"), "<commentId>(\\d+)</commentId>").Groups[1].Value;
+            Comment("<comment>privileged</comment><resultSetID>doc-2</resultSetID>");
+            Assert.Contains("<commentId>" + first + "</commentId>", Comment("<comment>second look</comment><commentID>" + first + "</commentID>"));
+            Assert.Contains("Invalid Inputs or Mandatory Field is null", Comment("<comment></comment><resultSetID>doc-3</resultSetID>"));
+            string doc1 = TestHost.Post("/UserComment/getUserComments", "<GetAnnotationReq><containerGuid>c-r23</containerGuid><resultSetID>doc-1</resultSetID></GetAnnotationReq>");
+            Assert.Contains("<comment>second look</comment>", doc1);
+            Assert.Contains("<userName>admin</userName>", doc1);
+            Assert.DoesNotContain("privileged", doc1);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(TestHost.Post("/UserComment/getUserComments", "<GetAnnotationReq><containerGuid>c-r23</containerGuid></GetAnnotationReq>"), "<UserCommentReq>").Count);
         }
     }
 }
