@@ -14,6 +14,8 @@ namespace com.pelvevel.biz.host
             { "/ContainerManagement/deleteContainers", Route.Of<ContainerDeleteRequest>((c, r) => new ContainerManagement().deleteContainers(r)) },
             { "/ContainerManagement/getSharedObjectsOnEntity", Route.Of<GetUserAndGroupListForSharingReq>((c, r) => new ContainerManagement().getSharedObjectsOnEntity(r)) },
             { "/ContainerManagement/setSharedObjectsOnEntity", Route.Of<UpdateShareCapabilitiesOperationReq>((c, r) => new ContainerManagement().setSharedObjectsOnEntity(r)) },
+            { "/ContainerManagement/PerformContainerItemOperation", Route.Of<ContainersItemOperationRequest>((c, r) => new ContainerManagement().PerformContainerItemOperation(r.req, r.evntOperation, r.addToIndex)) },
+            { "/ContainerManagement/GetItems", Route.Of<GetContainerItemReq>((c, r) => new ContainerManagement().GetItems(r)) },
             { "/UserComment/saveUserComment", Route.Of<UserCommentReq>((c, r) => new UserComment().saveUserComment(r)) },
             { "/UserComment/getUserComments", Route.Of<GetAnnotationReq>((c, r) => new UserComment().getUserComments(r)) },
         };

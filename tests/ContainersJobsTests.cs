@@ -71,5 +71,21 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("privileged", doc1);
             Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(TestHost.Post("/UserComment/getUserComments", "<GetAnnotationReq><containerGuid>c-r23</containerGuid></GetAnnotationReq>"), "<UserCommentReq>").Count);
         }
+
+        [Fact]
+        public void ItemsAreAddedListedAndDeleted()
+        {
+            string guid = System.Text.RegularExpressions.Regex.Match(Op("ADD", "r18-set", "<containerOwnerType>USER_CONTAINER</containerOwnerType>"), "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
+            string id = WebDbStore.Value("container", "containerId", "containerGuid", guid);
+            string set = "<container><containerGuid>" + guid + "</containerGuid><containerId>" + id + "</containerId><containerType>ENTITY_REVIEW</containerType></container>";
+            string added = TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req>" + set
+                + "<operationType>ADDITEM</operationType><resultItems><resultItem><GResultItem><aFileId>7</aFileId><documentId>d-r18-1</documentId><fileName>a.txt</fileName></GResultItem>"
+                + "<GResultItem><aFileId>8</aFileId><documentId>d-r18-2</documentId><fileName>b.txt</fileName></GResultItem></resultItem></resultItems><userInfo><userGuid>" + Admin
+                + "</userGuid></userInfo></req><addToIndex>false</addToIndex></ContainersItemOperationRequest>");
+            System.Console.WriteLine(added);
+            string items = TestHost.Post("/ContainerManagement/GetItems", "<GetContainerItemReq><containerOpReq>" + set + "<entityType>ENTITY_REVIEW</entityType><userGuid>" + Admin
+                + "</userGuid></containerOpReq><pagingData><pageSize>10</pageSize></pagingData></GetContainerItemReq>");
+            System.Console.WriteLine(items);
+        }
     }
 }

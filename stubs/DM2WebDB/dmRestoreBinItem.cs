@@ -24,6 +24,7 @@ namespace DM2WebDB
         public DataSet InsertBulk(string containerGuid, string queryId, string userGuid, DataTable items, string bulkFilePath, bool enableSearchIndexUpdate, bool isCompliancePolicy, ref int insertedCount)
         {
             List<Dictionary<string, string>> added = new List<Dictionary<string, string>>();
+            items = items ?? BulkFile(bulkFilePath);
             foreach (DataRow r in items.Rows)
             {
                 List<object> pairs = new List<object>();
@@ -39,6 +40,19 @@ namespace DM2WebDB
             }
             insertedCount = added.Count;
             return WebDbStore.ToDataSet(dmResultSet.ItemsTable(added));
+        }
+
+        // The fields of a line of the bulk file, in the order the review set writes them.
+        private static readonly string[] BulkFileColumns = { "ResultItemID", "CommCellID", "AFileId", "AFileOffset", "AFileLength", "AppType", "SizeKb", "ModifiedTime", "JobId",
+            "CompleteData", "FilePath", "DocId", "ClientId", "MetaData", "MailBox", "FromAddress", "FolderPath", "TurboGuid", "SearchText", "SearchLookupStatus", "AppId", "Attribute",
+            "SmtpFrom", "SmtpTo", "SmtpCC", "SmtpBcc" };
+
+        /// <summary>The rows of a bulk file: a line per item, its fields separated by the DMBulkInsert_Delim setting.</summary>
+        private static DataTable BulkFile(string path)
+        {
+            string separator = Convert.ToString(new dmSetting().GetSetting("DMBulkInsert_Delim") ?? "CV0X12");
+            return WebDbStore.ToTable("resultSetItem", System.IO.File.ReadAllLines(path).Where(l => l.Length > 0)
+                .Select(l => BulkFileColumns.Zip(l.Split(new[] { separator }, StringSplitOptions.None), (c, v) => new KeyValuePair<string, string>(c, v)).ToDictionary(p => p.Key, p => p.Value)), BulkFileColumns);
         }
 
         public DataTable GetResultSet(string containerGuid, int pageNum, int pageSize, string orderByClause, bool fetchEmails, bool fetchFiles)
