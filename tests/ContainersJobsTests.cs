@@ -73,19 +73,20 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void ItemsAreAddedListedAndDeleted()
+        public void ItemsAreAddedToAReviewSetTheUserMayEdit()
         {
             string guid = System.Text.RegularExpressions.Regex.Match(Op("ADD", "r18-set", "<containerOwnerType>USER_CONTAINER</containerOwnerType>"), "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
-            string id = WebDbStore.Value("container", "containerId", "containerGuid", guid);
-            string set = "<container><containerGuid>" + guid + "</containerGuid><containerId>" + id + "</containerId><containerType>ENTITY_REVIEW</containerType></container>";
-            string added = TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req>" + set
-                + "<operationType>ADDITEM</operationType><resultItems><resultItem><GResultItem><aFileId>7</aFileId><documentId>d-r18-1</documentId><fileName>a.txt</fileName></GResultItem>"
-                + "<GResultItem><aFileId>8</aFileId><documentId>d-r18-2</documentId><fileName>b.txt</fileName></GResultItem></resultItem></resultItems><userInfo><userGuid>" + Admin
-                + "</userGuid></userInfo></req><addToIndex>false</addToIndex></ContainersItemOperationRequest>");
-            System.Console.WriteLine(added);
-            string items = TestHost.Post("/ContainerManagement/GetItems", "<GetContainerItemReq><containerOpReq>" + set + "<entityType>ENTITY_REVIEW</entityType><userGuid>" + Admin
-                + "</userGuid></containerOpReq><pagingData><pageSize>10</pageSize></pagingData></GetContainerItemReq>");
-            System.Console.WriteLine(items);
+            string req = "<ContainersItemOperationRequest><req><container><containerGuid>" + guid + "</containerGuid><containerId>" + WebDbStore.Value("container", "containerId", "containerGuid", guid)
+                + "</containerId><containerType>ENTITY_REVIEW</containerType></container><operationType>ADDITEM</operationType><resultItems><resultItem>"
+                + "<GResultItem><aFileId>7</aFileId><documentId>d-r18-1</documentId><fileName>a.txt</fileName><filePath>/data/a.txt</filePath></GResultItem>"
+                + "<GResultItem><aFileId>8</aFileId><documentId>d-r18-2</documentId><fileName>b.txt</fileName><filePath>/data/b.txt</filePath></GResultItem>"
+                + "<GResultItem><aFileId>0</aFileId><documentId>d-r18-3</documentId><fileName>online.txt</fileName></GResultItem></resultItem></resultItems><userInfo><userGuid>{0}</userGuid></userInfo></req></ContainersItemOperationRequest>";
+            Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", string.Format(req, Admin)));
+            System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> rows = WebDbStore.Select("resultSetItem", "containerGuid", guid);
+            Assert.Equal(new[] { "/data/a.txt", "/data/b.txt" }, rows.ConvertAll(r => r["FilePath"]));
+            Assert.Contains("<documentId>d-r18-2</documentId>", rows[1]["INFO"]);
+            Assert.Contains("User does not have Edit access to the container", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", string.Format(req, Reviewer)));
+            Assert.Equal(2, WebDbStore.Select("resultSetItem", "containerGuid", guid).Count);
         }
     }
 }
