@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using com.pelvevel.biz.container;
+using com.pelvevel.biz.query;
 using com.pelvevel.biz.userComment;
 using DM2ContentIndexingDataContract;
 
@@ -16,6 +17,7 @@ namespace com.pelvevel.biz.host
             { "/ContainerManagement/setSharedObjectsOnEntity", Route.Of<UpdateShareCapabilitiesOperationReq>((c, r) => new ContainerManagement().setSharedObjectsOnEntity(r)) },
             { "/ContainerManagement/PerformContainerItemOperation", Route.Of<ContainersItemOperationRequest>((c, r) => new ContainerManagement().PerformContainerItemOperation(r.req, r.evntOperation, r.addToIndex)) },
             { "/ContainerManagement/GetItems", Route.Of<GetContainerItemReq>((c, r) => new ContainerManagement().GetItems(r)) },
+            { "/QueryImpl/canSaveQuery", Route.Of<SearchQuery>((c, r) => new QueryImpl().canSaveQuery(r)) },
             { "/UserComment/saveUserComment", Route.Of<UserCommentReq>((c, r) => new UserComment().saveUserComment(r)) },
             { "/UserComment/getUserComments", Route.Of<GetAnnotationReq>((c, r) => new UserComment().getUserComments(r)) },
         };

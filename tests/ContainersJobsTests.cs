@@ -88,5 +88,31 @@ namespace BackEnd.Tests
             Assert.Contains("User does not have Edit access to the container", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", string.Format(req, Reviewer)));
             Assert.Equal(2, WebDbStore.Select("resultSetItem", "containerGuid", guid).Count);
         }
+
+        [Fact]
+        public void QueriesAreSavedToAQuerySetListedAndDeleted()
+        {
+            string made = TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container><containerName>r20-queries</containerName><containerOwnerType>USER_CONTAINER</containerOwnerType></container>"
+                + "<entityType>ENTITY_QUERY</entityType><fromSite>COMPLIANCE</fromSite><operationType>ADD</operationType><userGuid>" + Admin + "</userGuid></ContainerOperationReq>");
+            string set = "<container><containerGuid>" + System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value + "</containerGuid><containerId>" + Id(made)
+                + "</containerId><containerType>ENTITY_QUERY</containerType></container>";
+            const string query = "<SearchQuery><commServContainerGuid>{0}</commServContainerGuid><queryName>{1}</queryName><searchTerms>{2}</searchTerms><userGuid>" + Admin + "</userGuid><attr>5</attr></SearchQuery>";
+            string guid = System.Text.RegularExpressions.Regex.Match(set, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
+            foreach (string[] q in new[] { new[] { "r20-contracts", "contract AND signed" }, new[] { "r20-invoices", "invoice" } })
+                TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req>" + set + "<operationType>ADDITEM</operationType><searchQueries><searchQueryList>"
+                    + string.Format(query, guid, q[0], q[1]) + "</searchQueryList></searchQueries><userInfo><userGuid>" + Admin + "</userGuid></userInfo></req><addToIndex>true</addToIndex></ContainersItemOperationRequest>");
+            string list = "<GetContainerItemReq><containerOpReq>" + set + "<entityType>ENTITY_QUERY</entityType><userGuid>" + Admin + "</userGuid></containerOpReq></GetContainerItemReq>";
+            string listed = TestHost.Post("/ContainerManagement/GetItems", list);
+            Assert.Contains("<queryName>r20-contracts</queryName><queryXml /><searchTerms>contract AND signed</searchTerms>", listed);
+            string invoices = System.Text.RegularExpressions.Regex.Match(listed, "<queryId>(\\d+)</queryId><queryName>r20-invoices<").Groups[1].Value;
+            TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req>" + set + "<operationType>DELETEITEM</operationType><searchQueries><searchQueryList><SearchQuery><queryId>"
+                + invoices + "</queryId></SearchQuery></searchQueryList></searchQueries><userInfo><userGuid>" + Admin + "</userGuid></userInfo></req></ContainersItemOperationRequest>");
+            Assert.Contains("<totalHits>1</totalHits>", listed = TestHost.Post("/ContainerManagement/GetItems", list));
+            Assert.DoesNotContain("r20-invoices", listed);
+            string check = "<SearchQuery><commServContainerGuid>" + guid + "</commServContainerGuid><queryName>{0}</queryName><searchReq><mode>{1}</mode></searchReq><userGuid>" + Admin + "</userGuid></SearchQuery>";
+            Assert.Equal("<int>3</int>", TestHost.Post("/QueryImpl/canSaveQuery", string.Format(check, "r20-contracts", "COMPLIANCE")));
+            Assert.Equal("<int>0</int>", TestHost.Post("/QueryImpl/canSaveQuery", string.Format(check, "r20-letters", "COMPLIANCE")));
+            Assert.Equal("<int>2</int>", TestHost.Post("/QueryImpl/canSaveQuery", string.Format(check, "r20-letters", "global")));
+        }
     }
 }
