@@ -1,6 +1,9 @@
 using System.Collections.Generic;
 using com.pelvevel.biz.container;
+using com.pelvevel.biz.helper.tag;
+using com.pelvevel.biz.legalhold;
 using com.pelvevel.biz.query;
+using com.pelvevel.biz.tags;
 using com.pelvevel.biz.userComment;
 using DM2ContentIndexingDataContract;
 
@@ -18,6 +21,13 @@ namespace com.pelvevel.biz.host
             { "/ContainerManagement/PerformContainerItemOperation", Route.Of<ContainersItemOperationRequest>((c, r) => new ContainerManagement().PerformContainerItemOperation(r.req, r.evntOperation, r.addToIndex)) },
             { "/ContainerManagement/GetItems", Route.Of<GetContainerItemReq>((c, r) => new ContainerManagement().GetItems(r)) },
             { "/QueryImpl/canSaveQuery", Route.Of<SearchQuery>((c, r) => new QueryImpl().canSaveQuery(r)) },
+            { "/TagsImpl/GetAllTags", Route.Of<GetContainersReq>((c, r) => new TagsImpl().GetAllTags(r)) },
+            { "/TagsImpl/SaveTags", Route.Of<SaveTagReq>((c, r) => new TagsImpl().SaveTags(r)) },
+            { "/TagHelper/GetTags", Route.Of<DM2ContentIndexingMsg.GetTagsReq>((c, r) => new TagHelper().GetTags(r)) },
+            { "/LegalHoldImpl/GetLegalHoldStoragePolicy", Route.Of<LHStoragePolicyReq>((c, r) => new LegalHoldImpl().GetLegalHoldStoragePolicy(r)) },
+            { "/LegalHoldImpl/isLegalHoldNameExist", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().isLegalHoldNameExist(r.name)) },
+            { "/LegalHoldImpl/PopulateLegalHoldSummary", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().PopulateLegalHoldSummary(r.LHId)) },
+            { "/LegalHoldImpl/PopulateLegalHoldDetail", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().PopulateLegalHoldDetail(r.backupSetID)) },
             { "/UserComment/saveUserComment", Route.Of<UserCommentReq>((c, r) => new UserComment().saveUserComment(r)) },
             { "/UserComment/getUserComments", Route.Of<GetAnnotationReq>((c, r) => new UserComment().getUserComments(r)) },
         };

@@ -114,5 +114,30 @@ namespace BackEnd.Tests
             Assert.Equal("<int>0</int>", TestHost.Post("/QueryImpl/canSaveQuery", string.Format(check, "r20-letters", "COMPLIANCE")));
             Assert.Equal("<int>2</int>", TestHost.Post("/QueryImpl/canSaveQuery", string.Format(check, "r20-letters", "global")));
         }
+
+        [Fact]
+        public void TagSetsAreListedButTaggingNeedsTheLicence()
+        {
+            foreach (string name in new[] { "r21-privilege", "r21-hot" })
+                TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container><containerName>" + name + "</containerName></container><entityType>ENTITY_TAG</entityType><fromSite>COMPLIANCE</fromSite><operationType>ADD</operationType><userGuid>" + Admin + "</userGuid></ContainerOperationReq>");
+            string sets = TestHost.Post("/TagsImpl/GetAllTags", "<GetContainersReq><entityType>ENTITY_TAG</entityType><site>COMPLIANCE</site><userGuid>" + Admin + "</userGuid></GetContainersReq>");
+            Assert.Equal("<GetAllContainerResp><listOftagSetList /></GetAllContainerResp>", sets);
+            Assert.Contains("<errorCode>3504</errorCode>", TestHost.Post("/TagsImpl/SaveTags", "<SaveTagReq><container><containerGuid>x</containerGuid></container><tags><Tag><name>hot</name></Tag></tags><userGuid>" + Admin + "</userGuid></SaveTagReq>"));
+            Assert.Contains("<errorCode>3504</errorCode>", TestHost.Post("/TagHelper/GetTags", "<GetTagsReq><userName>admin</userName></GetTagsReq>"));
+        }
+
+        [Fact]
+        public void LegalHoldSummaryAndDetailComeFromTheHold()
+        {
+            WebDbStore.Insert("legalHold", "LHId", "9201", "LHName", "r22-acme", "backupSetId", "9301", "groups", "legal;hr", "storage_policy", "lh-policy", "default_retention", "365",
+                "description", "Acme litigation", "create_by", Admin, "create_time", "1767225600");
+            WebDbStore.Insert("legalHold", "LHId", "9202", "LHName", "r22-beta", "backupSetId", "9302", "groups", "legal", "storage_policy", "lh-other", "default_retention", "30");
+            Assert.Contains("<accessibleGroups>legal;hr</accessibleGroups><contents>0</contents><createTime>1767225600</createTime><createdBy>admin</createdBy><defaultRetention>365</defaultRetention>",
+                TestHost.Post("/LegalHoldImpl/PopulateLegalHoldSummary", "<ContainersLegalHoldRequest><LHId>9201</LHId></ContainersLegalHoldRequest>"));
+            Assert.Contains("<errorCode>5007</errorCode>", TestHost.Post("/LegalHoldImpl/PopulateLegalHoldSummary", "<ContainersLegalHoldRequest><LHId>9299</LHId></ContainersLegalHoldRequest>"));
+            Assert.Equal("<LegalHoldDetail><backupSetId>9302</backupSetId><policyName>lh-other</policyName><retention>30</retention></LegalHoldDetail>", TestHost.Post("/LegalHoldImpl/PopulateLegalHoldDetail", "<ContainersLegalHoldRequest><backupSetID>9302</backupSetID></ContainersLegalHoldRequest>"));
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/LegalHoldImpl/isLegalHoldNameExist", "<ContainersLegalHoldRequest><name>r22-acme</name></ContainersLegalHoldRequest>"));
+            Assert.Contains("<errorCode>5002</errorCode>", TestHost.Post("/LegalHoldImpl/GetLegalHoldStoragePolicy", "<LHStoragePolicyReq><userinfo><userName>admin</userName><domain><isCS>true</isCS></domain></userinfo></LHStoragePolicyReq>"));
+        }
     }
 }
