@@ -1,16 +1,23 @@
 using System.Collections.Generic;
 using com.pelvevel.biz.container;
+using com.pelvevel.biz.helper;
 using com.pelvevel.biz.helper.tag;
 using com.pelvevel.biz.legalhold;
 using com.pelvevel.biz.query;
 using com.pelvevel.biz.tags;
 using com.pelvevel.biz.userComment;
 using DM2ContentIndexingDataContract;
+using DM2WebLib;
 
 namespace com.pelvevel.biz.host
 {
     public static partial class Routes
     {
+        private static CvEntitiesMsg.UserEntity User(CV.WebServer.Services.WebRequestContext context)
+        {
+            return new CvEntitiesMsg.UserEntity { userId = context.User.userId, userName = context.User.userName, userGUID = context.User.userGuid };
+        }
+
         private static Dictionary<string, Route> Containers() => new Dictionary<string, Route>
         {
             { "/ContainerManagement/performContainerOperation", Route.Of<ContainerOperationReq>((c, r) => new ContainerManagement().performContainerOperation(r)) },
@@ -28,6 +35,8 @@ namespace com.pelvevel.biz.host
             { "/LegalHoldImpl/isLegalHoldNameExist", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().isLegalHoldNameExist(r.name)) },
             { "/LegalHoldImpl/PopulateLegalHoldSummary", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().PopulateLegalHoldSummary(r.LHId)) },
             { "/LegalHoldImpl/PopulateLegalHoldDetail", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().PopulateLegalHoldDetail(r.backupSetID)) },
+            { "/Scheduler/ScheduleWorkflow", Route.Of<ContainersScheduleRequest>((c, r) => new Scheduler().ScheduleWorkflow(r.workflowName, r.subtaskName, r.schOptions, r.workflowInput, User(c), new HandleXMLReqInterface((uint)c.User.userId), ref r.taskId)) },
+            { "/Scheduler/DeleteSchedules", Route.Of<ContainersScheduleRequest>((c, r) => new Scheduler().DeleteSchedules(r.taskIds, new HandleXMLReqInterface((uint)c.User.userId))) },
             { "/UserComment/saveUserComment", Route.Of<UserCommentReq>((c, r) => new UserComment().saveUserComment(r)) },
             { "/UserComment/getUserComments", Route.Of<GetAnnotationReq>((c, r) => new UserComment().getUserComments(r)) },
         };

@@ -33,6 +33,8 @@ namespace DM2WebDB.CommServ
             XElement reply;
             if (root.EndsWith("CreateTaskReq", StringComparison.Ordinal))
                 reply = SubmitTask(userId, request);
+            else if (root.EndsWith("TaskOperationReq", StringComparison.Ordinal))
+                reply = OperateTasks(request);
             else if (root.EndsWith("ByJobReq", StringComparison.Ordinal))
                 reply = TaskOfJob(request);
             else if (Subject(root, "Set") != null)
@@ -52,6 +54,20 @@ namespace DM2WebDB.CommServ
             int jobId = dmJob.SubmitJob((int)userId, taskId, request.Descendants().Select(e => (string)e.Attribute("taskType") ?? (string)e.Attribute("operationType")).FirstOrDefault(t => t != null) ?? request.Name.LocalName);
             WebDbStore.Update("job", new object[] { "job_id", jobId }, "clientId", First(request, "clientId"), "subclientId", First(request, "subclientId"));
             return Reply("CreateTaskResp", "taskId", taskId, "jobIds", jobId);
+        }
+
+        /// <summary>Deletes, disables or enables the request's tasks (its taskEntities' taskId).</summary>
+        private static XElement OperateTasks(XElement request)
+        {
+            string op = First(request, "opType") ?? string.Empty;
+            foreach (string taskId in request.Descendants("taskId").Select(e => e.Value).Distinct())
+            {
+                if (op.EndsWith("DELETE", StringComparison.Ordinal))
+                    WebDbStore.Delete("task", "taskId", taskId);
+                else
+                    WebDbStore.Update("task", new object[] { "taskId", taskId }, "disabled", op.EndsWith("DISABLE", StringComparison.Ordinal) ? 1 : 0);
+            }
+            return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
         }
 
         private static XElement TaskOfJob(XElement request)
