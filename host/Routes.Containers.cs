@@ -37,6 +37,7 @@ namespace com.pelvevel.biz.host
             { "/LegalHoldImpl/PopulateLegalHoldDetail", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().PopulateLegalHoldDetail(r.backupSetID)) },
             { "/Scheduler/ScheduleWorkflow", Route.Of<ContainersScheduleRequest>((c, r) => new Scheduler().ScheduleWorkflow(r.workflowName, r.subtaskName, r.schOptions, r.workflowInput, User(c), new HandleXMLReqInterface((uint)c.User.userId), ref r.taskId)) },
             { "/Scheduler/DeleteSchedules", Route.Of<ContainersScheduleRequest>((c, r) => new Scheduler().DeleteSchedules(r.taskIds, new HandleXMLReqInterface((uint)c.User.userId))) },
+            { "/PreviewProcessor/processPreview", Route.Of<ContainersPreviewRequest>((c, r) => new PreviewProcessor(r.previewPath, r.fileToRead).processPreview(r.previewInputs)) },
             { "/UserComment/saveUserComment", Route.Of<UserCommentReq>((c, r) => new UserComment().saveUserComment(r)) },
             { "/UserComment/getUserComments", Route.Of<GetAnnotationReq>((c, r) => new UserComment().getUserComments(r)) },
         };

@@ -154,5 +154,21 @@ namespace BackEnd.Tests
             TestHost.Post("/Scheduler/DeleteSchedules", "<ContainersScheduleRequest><taskIds><int>" + task["taskId"] + "</int></taskIds></ContainersScheduleRequest>");
             Assert.Null(WebDbStore.Find("task", "taskId", task["taskId"]));
         }
+
+        [Fact]
+        public void PreviewIsReadAndHighlightedByThePreviewService()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "r25-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            string file = System.IO.Path.Combine(folder, "doc.html");
+            System.IO.File.WriteAllText(file, "<html><body>Contract signed by ACME; the contract ends 2027.</body></html>");
+            string req = "<ContainersPreviewRequest><previewPath>" + file + "</previewPath><fileToRead>{0}</fileToRead><previewInputs><EnableHighlighting>{1}</EnableHighlighting><Keyword>contract</Keyword><documentId>r25-doc</documentId></previewInputs></ContainersPreviewRequest>";
+            Assert.Contains("Contract signed by ACME; the contract ends", TestHost.Post("/PreviewProcessor/processPreview", string.Format(req, "", "false")));
+            Assert.Contains("&lt;em class=\"highlight\"&gt;Contract&lt;/em&gt; signed by ACME; the &lt;em class=\"highlight\"&gt;contract&lt;/em&gt; ends",
+                TestHost.Post("/PreviewProcessor/processPreview", string.Format(req, "", "true")));
+            Assert.Contains("Preview for the file is not accessible: ../../etc/passwd",
+                TestHost.Send("/PreviewProcessor/processPreview", TestHost.Admin, string.Format(req, "../../etc/passwd", "true")).Content.ReadAsStringAsync().Result);
+            System.IO.Directory.Delete(folder, true);
+        }
     }
 }

@@ -84,6 +84,11 @@ namespace IndexServerStandIn
                     segments.RemoveAt(0);
                 if (segments.Count == 2 && segments[0] == "messagequeue")
                     body = MessageQueue(segments[1], query["queueName"] ?? string.Empty, content);
+                else if (segments.Count == 2 && segments[0] == "genPreview")
+                {
+                    contentType = "text/html";
+                    body = Preview(segments[1], content);
+                }
                 else
                 {
                     string wt = query["wt"] ?? "json";
