@@ -170,5 +170,23 @@ namespace BackEnd.Tests
                 TestHost.Send("/PreviewProcessor/processPreview", TestHost.Admin, string.Format(req, "../../etc/passwd", "true")).Content.ReadAsStringAsync().Result);
             System.IO.Directory.Delete(folder, true);
         }
+
+        [Fact]
+        public void DownloadsOfAnExportSetAreListedAndGoWithTheSet()
+        {
+            string made = TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container><containerName>r19-exports</containerName><containerOwnerType>USER_CONTAINER</containerOwnerType></container>"
+                + "<entityType>ENTITY_EXPORT</entityType><fromSite>COMPLIANCE</fromSite><operationType>ADD</operationType><userGuid>" + Admin + "</userGuid></ContainerOperationReq>");
+            string guid = System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
+            foreach (string[] d in new[] { new[] { "r19-d1", "march mail", "120" }, new[] { "r19-d2", "april files", "64" } })
+                WebDbStore.Insert("download", "DownLoadID", d[0], "DownLoadSetID", guid, "Description", d[1], "FileSizeKB", d[2], "FileType", "1", "RestoreJobID", "0", "Status", "3", "DestinationPath", "/tmp/" + d[0], "UserGUID", Admin, "Attribute", "0", "TotalItemsInDownLoad", d[2].Length.ToString(), "SuccessItemsInDownLoad", "2");
+            string set = "<container><containerGuid>" + guid + "</containerGuid><containerId>" + Id(made) + "</containerId><containerType>ENTITY_EXPORT</containerType></container>";
+            string listed = TestHost.Post("/ContainerManagement/GetItems", "<GetContainerItemReq><containerOpReq>" + set + "<entityType>ENTITY_EXPORT</entityType><userGuid>" + Admin + "</userGuid></containerOpReq><pagingData><pageSize>10</pageSize></pagingData></GetContainerItemReq>");
+            Assert.Contains("<totalHits>2</totalHits>", listed);
+            Assert.Contains("<description>march mail</description><destinationPath>/tmp/r19-d1</destinationPath><downLoadID>r19-d1</downLoadID>", listed);
+            Assert.Contains("<fileSizeKB>64</fileSizeKB>", listed);
+            Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/deleteContainers", "<ContainerDeleteRequest><containers>" + set.Replace("container>", "Container>") + "</containers><entityType>ENTITY_EXPORT</entityType><userInfo><userGuid>" + Admin + "</userGuid></userInfo></ContainerDeleteRequest>"));
+            Assert.Empty(WebDbStore.Select("download", "DownLoadSetID", guid));
+            Assert.Null(WebDbStore.Find("container", "containerGuid", guid));
+        }
     }
 }

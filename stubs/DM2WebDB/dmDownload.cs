@@ -41,7 +41,8 @@ namespace DM2WebDB
             DownLoadTime,
             FileSizeKB,
             RestoreJobID,
-            RetentionDays
+            RetentionDays,
+            CreateTime
         }
 
         // Download rows carry the columns of Columns (DownLoadID is a GUID); their items are downloadItem rows.
@@ -105,7 +106,7 @@ namespace DM2WebDB
                 [Columns.CONTENT_NAME.ToString()] = WebDbStore.Str(r, Columns.Description.ToString())
             });
             return WebDbStore.EnumTable(typeof(Columns), rows, Columns.DownLoadID, typeof(string), Columns.DOWNLOAD_ID, typeof(string), Columns.A_DOWNLOAD_ID, typeof(string),
-                Columns.USERGUID, typeof(string), Columns.DownLoadSetID, typeof(string), Columns.ContainerId, typeof(string));
+                Columns.USERGUID, typeof(string), Columns.DownLoadSetID, typeof(string), Columns.ContainerId, typeof(string), Columns.CreateTime, typeof(DateTime));
         }
 
         /// <summary>Adds the download whose columns were set, with a new GUID, the user, the time and the status not started.</summary>
@@ -113,7 +114,7 @@ namespace DM2WebDB
         {
             string id = Guid.NewGuid().ToString();
             this[Columns.DownLoadID.ToString()] = id;
-            List<object> pairs = new List<object> { Columns.USERGUID.ToString(), userGuid, Columns.DownLoadTime.ToString(), DateTimeOffset.UtcNow.ToUnixTimeSeconds(), Columns.Status.ToString(), (int)EDMDownloadStatus.DM_DOWNLOAD_NOT_STARTED };
+            List<object> pairs = new List<object> { Columns.USERGUID.ToString(), userGuid, Columns.DownLoadTime.ToString(), DateTimeOffset.UtcNow.ToUnixTimeSeconds(), Columns.CreateTime.ToString(), DateTimeOffset.UtcNow.ToUnixTimeSeconds(), Columns.Status.ToString(), (int)EDMDownloadStatus.DM_DOWNLOAD_NOT_STARTED };
             foreach (KeyValuePair<string, object> v in values)
                 pairs.AddRange(new[] { v.Key, v.Value });
             WebDbStore.Insert("download", pairs.ToArray());
