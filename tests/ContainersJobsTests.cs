@@ -171,11 +171,39 @@ namespace BackEnd.Tests
             System.IO.Directory.Delete(folder, true);
         }
 
+        private static string ExportSet(string name, string type)
+        {
+            return TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container><containerName>" + name + "</containerName><containerOwnerType>USER_CONTAINER</containerOwnerType></container>"
+                + "<entityType>" + type + "</entityType><fromSite>COMPLIANCE</fromSite><operationType>ADD</operationType><userGuid>" + Admin + "</userGuid></ContainerOperationReq>");
+        }
+
+        private static string Downloads(string made, string type, string description)
+        {
+            string guid = System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
+            return TestHost.Post("/ContainerManagement/GetItems", "<GetContainerItemReq><containerOpReq><container><containerGuid>" + guid + "</containerGuid><containerId>" + Id(made) + "</containerId><containerType>" + type
+                + "</containerType></container><entityType>" + type + "</entityType><userGuid>" + Admin + "</userGuid></containerOpReq><filter><whereClauses><FilterCondition><columnName>Description</columnName><values><string>"
+                + description + "</string></values></FilterCondition></whereClauses></filter><pagingData><pageSize>10</pageSize></pagingData></GetContainerItemReq>");
+        }
+
+        [Fact]
+        public void DescriptionFilterNarrowsExportSetsButNotAsyncExportSets()
+        {
+            foreach (string type in new[] { "ENTITY_EXPORT", "ENTITY_ASYNC_EXPORT" })
+            {
+                string made = ExportSet("r19-filter-" + type, type);
+                string guid = System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
+                foreach (string d in new[] { "may mail", "june files" })
+                    WebDbStore.Insert("download", "DownLoadID", guid + d, "DownLoadSetID", guid, "Description", d, "FileSizeKB", "1", "FileType", "1", "RestoreJobID", "0", "Status", "3", "Attribute", "0", "TotalItemsInDownLoad", "1", "SuccessItemsInDownLoad", "1");
+                string listed = Downloads(made, type, "june files");
+                Assert.Contains("<description>june files</description>", listed);
+                Assert.Equal(type == "ENTITY_EXPORT" ? 1 : 2, System.Text.RegularExpressions.Regex.Matches(listed, "<GDownLoadItem>").Count);
+            }
+        }
+
         [Fact]
         public void DownloadsOfAnExportSetAreListedAndGoWithTheSet()
         {
-            string made = TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container><containerName>r19-exports</containerName><containerOwnerType>USER_CONTAINER</containerOwnerType></container>"
-                + "<entityType>ENTITY_EXPORT</entityType><fromSite>COMPLIANCE</fromSite><operationType>ADD</operationType><userGuid>" + Admin + "</userGuid></ContainerOperationReq>");
+            string made = ExportSet("r19-exports", "ENTITY_EXPORT");
             string guid = System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
             foreach (string[] d in new[] { new[] { "r19-d1", "march mail", "120" }, new[] { "r19-d2", "april files", "64" } })
                 WebDbStore.Insert("download", "DownLoadID", d[0], "DownLoadSetID", guid, "Description", d[1], "FileSizeKB", d[2], "FileType", "1", "RestoreJobID", "0", "Status", "3", "DestinationPath", "/tmp/" + d[0], "UserGUID", Admin, "Attribute", "0", "TotalItemsInDownLoad", d[2].Length.ToString(), "SuccessItemsInDownLoad", "2");
