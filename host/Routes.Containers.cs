@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using com.pelvevel.biz.container;
+using com.pelvevel.biz.downloadCenter;
 using com.pelvevel.biz.helper;
 using com.pelvevel.biz.helper.tag;
 using com.pelvevel.biz.legalhold;
@@ -38,6 +39,7 @@ namespace com.pelvevel.biz.host
             { "/Scheduler/ScheduleWorkflow", Route.Of<ContainersScheduleRequest>((c, r) => new Scheduler().ScheduleWorkflow(r.workflowName, r.subtaskName, r.schOptions, r.workflowInput, User(c), new HandleXMLReqInterface((uint)c.User.userId), ref r.taskId)) },
             { "/Scheduler/DeleteSchedules", Route.Of<ContainersScheduleRequest>((c, r) => new Scheduler().DeleteSchedules(r.taskIds, new HandleXMLReqInterface((uint)c.User.userId))) },
             { "/PreviewProcessor/processPreview", Route.Of<ContainersPreviewRequest>((c, r) => new PreviewProcessor(r.previewPath, r.fileToRead).processPreview(r.previewInputs)) },
+            { "/BrowseManager/browseAkamaiLocation", Route.Of<ContainersBrowseRequest>((c, r) => BrowseManager.browseAkamaiLocation(r.browsePath, r.serverId)) },
             { "/UserComment/saveUserComment", Route.Of<UserCommentReq>((c, r) => new UserComment().saveUserComment(r)) },
             { "/UserComment/getUserComments", Route.Of<GetAnnotationReq>((c, r) => new UserComment().getUserComments(r)) },
         };

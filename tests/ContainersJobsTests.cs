@@ -1,3 +1,4 @@
+using System.Linq;
 using DM2WebDB;
 using Xunit;
 
@@ -215,6 +216,23 @@ namespace BackEnd.Tests
             Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/deleteContainers", "<ContainerDeleteRequest><containers>" + set.Replace("container>", "Container>") + "</containers><entityType>ENTITY_EXPORT</entityType><userInfo><userGuid>" + Admin + "</userGuid></userInfo></ContainerDeleteRequest>"));
             Assert.Empty(WebDbStore.Select("download", "DownLoadSetID", guid));
             Assert.Null(WebDbStore.Find("container", "containerGuid", guid));
+        }
+
+        [Fact]
+        public void RepositoryIsBrowsedFoldersFirstAndNotOutsideIt()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "r13-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "packages", "linux"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(root, "packages", "readme.txt"), "abc");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(root, "packages", "a-first.zip"), "zip");
+            WebDbStore.Insert("dcRepository", "repositoryId", "9131", "networkPath", root);
+            const string req = "<ContainersBrowseRequest><browsePath>{0}</browsePath><serverId>9131</serverId></ContainersBrowseRequest>";
+            string packages = TestHost.Post("/BrowseManager/browseAkamaiLocation", string.Format(req, "/packages/"));
+            Assert.Equal(new[] { "linux", "a-first.zip", "readme.txt" }, System.Text.RegularExpressions.Regex.Matches(packages, "<name>([^<]+)</name>").Select(m => m.Groups[1].Value));
+            Assert.Contains("<name>linux</name><fileType>1</fileType>", packages);
+            Assert.Contains("<name>packages</name><fileType>1</fileType>", TestHost.Post("/BrowseManager/browseAkamaiLocation", string.Format(req, "")));
+            Assert.Equal("", TestHost.Post("/BrowseManager/browseAkamaiLocation", string.Format(req, "packages/../..")));
+            System.IO.Directory.Delete(root, true);
         }
     }
 }
