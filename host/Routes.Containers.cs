@@ -5,6 +5,7 @@ using com.pelvevel.biz.helper;
 using com.pelvevel.biz.helper.tag;
 using com.pelvevel.biz.legalhold;
 using com.pelvevel.biz.query;
+using com.pelvevel.biz.reviewSet;
 using com.pelvevel.biz.tags;
 using com.pelvevel.biz.userComment;
 using DM2ContentIndexingDataContract;
@@ -40,6 +41,7 @@ namespace com.pelvevel.biz.host
             { "/Scheduler/DeleteSchedules", Route.Of<ContainersScheduleRequest>((c, r) => new Scheduler().DeleteSchedules(r.taskIds, new HandleXMLReqInterface((uint)c.User.userId))) },
             { "/PreviewProcessor/processPreview", Route.Of<ContainersPreviewRequest>((c, r) => new PreviewProcessor(r.previewPath, r.fileToRead).processPreview(r.previewInputs)) },
             { "/BrowseManager/browseAkamaiLocation", Route.Of<ContainersBrowseRequest>((c, r) => BrowseManager.browseAkamaiLocation(r.browsePath, r.serverId)) },
+            { "/SaveReviewSetXml/exportReviewSet", Route.Of<CVXmlManagedMsg.IR.ReviewSetDetailsReq>((c, r) => new SaveReviewSetXml().exportReviewSet(r)) },
             { "/UserComment/saveUserComment", Route.Of<UserCommentReq>((c, r) => new UserComment().saveUserComment(r)) },
             { "/UserComment/getUserComments", Route.Of<GetAnnotationReq>((c, r) => new UserComment().getUserComments(r)) },
         };

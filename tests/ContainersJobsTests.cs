@@ -234,5 +234,22 @@ namespace BackEnd.Tests
             Assert.Equal("", TestHost.Post("/BrowseManager/browseAkamaiLocation", string.Format(req, "packages/../..")));
             System.IO.Directory.Delete(root, true);
         }
+
+        [Fact]
+        public void ReviewSetIsDumpedToXmlInTheBackground()
+        {
+            string guid = System.Guid.NewGuid().ToString();
+            foreach (string doc in new[] { "r16-a", "r16-b", "r16-c" })
+                WebDbStore.Insert("resultSetItem", "containerGuid", guid, "ID", doc, "INFO", "<GResultItem><documentId>" + doc + "</documentId></GResultItem>");
+            string started = TestHost.Post("/SaveReviewSetXml/exportReviewSet", "<ReviewSetDetailsReq><containerGuid>" + guid + "</containerGuid></ReviewSetDetailsReq>");
+            Assert.Contains("<status>STARTED</status>", started);
+            string status = "";
+            for (int i = 0; i < 50 && !status.Contains("COMPLETED"); i++, System.Threading.Thread.Sleep(100))
+                status = TestHost.Post("/SaveReviewSetXml/exportReviewSet", "<ReviewSetDetailsReq><isStatusCheck>true</isStatusCheck><containerGuid>" + guid + "</containerGuid></ReviewSetDetailsReq>");
+            Assert.Contains("<exportId>" + System.Text.RegularExpressions.Regex.Match(started, "<exportId>([^<]+)</exportId>").Groups[1].Value + "</exportId>", status);
+            Assert.Equal(new[] { "<DM2ContentIndexing_GResultItems>", "<GResultItem><documentId>r16-a</documentId></GResultItem>", "<GResultItem><documentId>r16-b</documentId></GResultItem>",
+                "<GResultItem><documentId>r16-c</documentId></GResultItem>", "</DM2ContentIndexing_GResultItems>" }, System.IO.File.ReadAllLines(WebDbStore.Value("containerExport", "destPath", "containerId", guid)));
+            Assert.Contains("<errLogMessage>Invalid input</errLogMessage>", TestHost.Post("/SaveReviewSetXml/exportReviewSet", "<ReviewSetDetailsReq></ReviewSetDetailsReq>"));
+        }
     }
 }

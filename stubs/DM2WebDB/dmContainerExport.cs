@@ -34,7 +34,8 @@ namespace DM2WebDB
 
         public object getReviewSetExportStatus(string exportId, string containerId)
         {
-            return WebDbStore.Value("containerExport", eDMContainerExport.Status.ToString(), eDMContainerExport.ExportId.ToString(), exportId, "containerId", containerId);
+            return WebDbStore.Select("containerExport", "containerId", containerId).Where(e => string.IsNullOrEmpty(exportId) || WebDbStore.Str(e, eDMContainerExport.ExportId.ToString()) == exportId)
+                .Select(e => WebDbStore.Str(e, eDMContainerExport.Status.ToString())).FirstOrDefault();
         }
 
         public object getDestinationPath(string exportId)

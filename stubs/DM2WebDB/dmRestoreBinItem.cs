@@ -111,9 +111,10 @@ namespace DM2WebDB
             return WebDbStore.Select("resultSetItem", "containerGuid", containerGuid).Count;
         }
 
+        /// <summary>The item XML (INFO) of the container's items numbered start to numOfRows (from 1).</summary>
         public DataTable getResultSetInfoForContainerId(string containerGuid, long start, long numOfRows)
         {
-            return dmResultSet.ItemsTable(WebDbStore.Select("resultSetItem", "containerGuid", containerGuid).Skip((int)start).Take((int)numOfRows));
+            return WebDbStore.ToTable("resultSetItem", WebDbStore.Select("resultSetItem", "containerGuid", containerGuid).Skip((int)start - 1).Take((int)(numOfRows - start + 1)), dmResultSet.Columns.INFO.ToString());
         }
 
         /// <summary>Puts the items of the restore job back to not started, without the job; false when the job had none.</summary>
