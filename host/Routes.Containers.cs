@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using com.pelvevel.biz.container;
 using com.pelvevel.biz.downloadCenter;
+using com.pelvevel.biz.export;
 using com.pelvevel.biz.helper;
 using com.pelvevel.biz.helper.tag;
 using com.pelvevel.biz.legalhold;
@@ -42,6 +43,7 @@ namespace com.pelvevel.biz.host
             { "/PreviewProcessor/processPreview", Route.Of<ContainersPreviewRequest>((c, r) => new PreviewProcessor(r.previewPath, r.fileToRead).processPreview(r.previewInputs)) },
             { "/BrowseManager/browseAkamaiLocation", Route.Of<ContainersBrowseRequest>((c, r) => BrowseManager.browseAkamaiLocation(r.browsePath, r.serverId)) },
             { "/SaveReviewSetXml/exportReviewSet", Route.Of<CVXmlManagedMsg.IR.ReviewSetDetailsReq>((c, r) => new SaveReviewSetXml().exportReviewSet(r)) },
+            { "/ExportHandler/exportToEdrmXML", Route.Of<ContainersEdrmRequest>((c, r) => new ExportHandler().exportToEdrmXML(r.generationReq, r.zipmode, r.customPageSize)) },
             { "/UserComment/saveUserComment", Route.Of<UserCommentReq>((c, r) => new UserComment().saveUserComment(r)) },
             { "/UserComment/getUserComments", Route.Of<GetAnnotationReq>((c, r) => new UserComment().getUserComments(r)) },
         };

@@ -251,5 +251,23 @@ namespace BackEnd.Tests
                 "<GResultItem><documentId>r16-c</documentId></GResultItem>", "</DM2ContentIndexing_GResultItems>" }, System.IO.File.ReadAllLines(WebDbStore.Value("containerExport", "destPath", "containerId", guid)));
             Assert.Contains("<errLogMessage>Invalid input</errLogMessage>", TestHost.Post("/SaveReviewSetXml/exportReviewSet", "<ReviewSetDetailsReq></ReviewSetDetailsReq>"));
         }
+
+        [Fact]
+        public void ReviewSetIsExportedAsEdrmPages()
+        {
+            string guid = System.Guid.NewGuid().ToString();
+            WebDbStore.Insert("container", "containerId", "9141", "containerGuid", guid, "containerName", "r14-set", "entityType", "9", "userGuid", Admin);
+            foreach (string doc in new[] { "r14-a", "r14-b", "r14-c" })
+                WebDbStore.Insert("resultSetItem", "containerGuid", guid, "ID", doc, "RESTORE_STATUS", "0", "INFO", "<GResultItem><documentId>" + doc + "</documentId><fileName>" + doc + ".txt</fileName><filePath>/data/" + doc + ".txt</filePath><sizeKB>2</sizeKB></GResultItem>");
+            string req = "<ContainersEdrmRequest><generationReq><containerId>" + guid + "</containerId><entity>ReviewSet</entity><name>r14-export</name><userInfo><userGuid>" + Admin
+                + "</userGuid><userName>admin</userName></userInfo><zipMode>VIEW_EDRM</zipMode></generationReq><zipmode>VIEW_EDRM</zipmode><customPageSize>2</customPageSize></ContainersEdrmRequest>";
+            string first = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/ExportHandler/exportToEdrmXML", req), "^<string>/edrmXmlView/" + Admin + "/Xmls/(\\d+)/r14-export_0.xml</string>$").Groups[1].Value;
+            string folder = System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", Admin, "Xmls", first);
+            string[] pages = { System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "r14-export_0.xml")), System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "r14-export_1.xml")) };
+            Assert.Equal(new[] { "r14-a", "r14-b" }, System.Text.RegularExpressions.Regex.Matches(pages[0], "<Document DocID=\"([^\"]+)\"").Select(m => m.Groups[1].Value));
+            Assert.Contains("<ExternalFile FilePath=\"/data/r14-c.txt\" FileName=\"r14-c.txt\" FileSize=\"2\" Hash=\"r14-c\" />", pages[1]);
+            Assert.Contains("PreviousPageLink=\"/edrmXmlView/" + Admin + "/Xmls/" + first + "/r14-export_0.xml\"", pages[1]);
+            Assert.Contains("Value cannot be null. (Parameter 'name')", TestHost.Send("/ExportHandler/exportToEdrmXML", TestHost.Admin, req.Replace("<name>r14-export</name>", "")).Content.ReadAsStringAsync().Result);
+        }
     }
 }

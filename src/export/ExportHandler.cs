@@ -731,7 +731,7 @@ namespace com.pelvevel.biz.export
                     ReviewSetGuid = this.reviewSetGuid,
                     ReviewSetName = this.reviewSetName
                 };
-            return conv.convert(rItem, item);
+            return conv.convert(common.utils.GenericConverter(rItem, typeof(DM2ContentIndexingMsg.GResultItem)), item);
         }
 
         /// <summary>
