@@ -66,6 +66,7 @@ namespace BackEnd.Tests
             Comment("<comment>privileged</comment><resultSetID>doc-2</resultSetID>");
             Assert.Contains("<commentId>" + first + "</commentId>", Comment("<comment>second look</comment><commentID>" + first + "</commentID>"));
             Assert.Contains("Invalid Inputs or Mandatory Field is null", Comment("<comment></comment><resultSetID>doc-3</resultSetID>"));
+            Assert.Contains("Could not Update User Comments", Comment("<comment>lost</comment><commentID>99999</commentID>"));
             string doc1 = TestHost.Post("/UserComment/getUserComments", "<GetAnnotationReq><containerGuid>c-r23</containerGuid><resultSetID>doc-1</resultSetID></GetAnnotationReq>");
             Assert.Contains("<comment>second look</comment>", doc1);
             Assert.Contains("<userName>admin</userName>", doc1);
@@ -268,6 +269,15 @@ namespace BackEnd.Tests
             Assert.Contains("<ExternalFile FilePath=\"/data/r14-c.txt\" FileName=\"r14-c.txt\" FileSize=\"2\" Hash=\"r14-c\" />", pages[1]);
             Assert.Contains("PreviousPageLink=\"/edrmXmlView/" + Admin + "/Xmls/" + first + "/r14-export_0.xml\"", pages[1]);
             Assert.Contains("Value cannot be null. (Parameter 'name')", TestHost.Send("/ExportHandler/exportToEdrmXML", TestHost.Admin, req.Replace("<name>r14-export</name>", "")).Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void DefaultSetsAreNotDeletedEvenByTheirOwner()
+        {
+            WebDbStore.Insert("container", "containerId", "9171", "containerGuid", "r17-my-set", "containerName", "My ReviewSet", "entityType", "9", "userGuid", Reviewer);
+            Assert.Contains("<errorCode>4005</errorCode>", TestHost.Post("/ContainerManagement/deleteContainers", "<ContainerDeleteRequest><containers><Container><containerId>9171</containerId><containerName>My ReviewSet</containerName></Container></containers>"
+                + "<entityType>ENTITY_REVIEW</entityType><userInfo><userGuid>" + Reviewer + "</userGuid></userInfo></ContainerDeleteRequest>"));
+            Assert.NotNull(WebDbStore.Find("container", "containerGuid", "r17-my-set"));
         }
     }
 }
