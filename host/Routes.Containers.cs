@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using com.pelvevel.biz.container;
+using com.pelvevel.biz.container.type;
 using com.pelvevel.biz.downloadCenter;
 using com.pelvevel.biz.export;
 using com.pelvevel.biz.helper;
@@ -44,6 +45,7 @@ namespace com.pelvevel.biz.host
             { "/BrowseManager/browseAkamaiLocation", Route.Of<ContainersBrowseRequest>((c, r) => BrowseManager.browseAkamaiLocation(r.browsePath, r.serverId)) },
             { "/SaveReviewSetXml/exportReviewSet", Route.Of<CVXmlManagedMsg.IR.ReviewSetDetailsReq>((c, r) => new SaveReviewSetXml().exportReviewSet(r)) },
             { "/ExportHandler/exportToEdrmXML", Route.Of<ContainersEdrmRequest>((c, r) => new ExportHandler().exportToEdrmXML(r.generationReq, r.zipmode, r.customPageSize)) },
+            { "/ReviewSet/analyseReviewSetData", Route.Of<DM2ContentIndexingMsg.AnalyzeDataReq>((c, r) => new ReviewSet().analyseReviewSetData(r, c.User.userGuid)) },
             { "/UserComment/saveUserComment", Route.Of<UserCommentReq>((c, r) => new UserComment().saveUserComment(r)) },
             { "/UserComment/getUserComments", Route.Of<GetAnnotationReq>((c, r) => new UserComment().getUserComments(r)) },
         };

@@ -279,5 +279,18 @@ namespace BackEnd.Tests
                 + "<entityType>ENTITY_REVIEW</entityType><userInfo><userGuid>" + Reviewer + "</userGuid></userInfo></ContainerDeleteRequest>"));
             Assert.NotNull(WebDbStore.Find("container", "containerGuid", "r17-my-set"));
         }
+
+        [Fact]
+        public void ReviewSetAnalysisRunsUpToTheRScript()
+        {
+            WebDbStore.Insert("dcLookupEntityProp", "entityType", "4", "id", "9181", "name", "9181_ConversationDataSourceId", "value", "9182");
+            WebDbStore.Insert("datasource", "ci_id", "9182", "ci_name", "r18-conversations", "core_name", "r18_conv_core", "cloud_id", "1");
+            Assert.Contains("<errLogMessage>Error occurred while running R script</errLogMessage><errorCode>4520</errorCode>",
+                TestHost.Post("/ReviewSet/analyseReviewSetData", "<AnalyzeDataReq><analyzeDataOption>CONVERSATION_DATA</analyzeDataOption><containerId>9181</containerId></AnalyzeDataReq>"));
+            string input = System.IO.Path.Combine(DM2WebLib.dmConf.getGalaxyHomeDir(), "Base", "ReviewSetAnalysis", "9181_CONVERSATION_DATA.json");
+            Newtonsoft.Json.Linq.JObject json = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(input));
+            Assert.Equal(new[] { "CONVERSATION_DATA", "rscore9181", "r18_conv_core" }, new[] { (string)json["analyzeDataOption"], (string)json["sourceCore"], (string)json["targetCore"] });
+            System.IO.File.Delete(input);
+        }
     }
 }

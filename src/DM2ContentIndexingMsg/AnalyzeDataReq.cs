@@ -2,7 +2,7 @@ namespace DM2ContentIndexingMsg
 {
     public class AnalyzeDataReq
     {
-        public string analyzeDataOption;
+        public AnalyzeDataOptions analyzeDataOption;
         public int containerId;
     }
 }

@@ -20,11 +20,11 @@ namespace com.pelvevel.biz.reviewSet
         /// <summary>The review set property that holds the data source id of the analysis option.</summary>
         private static string DataSourceProperty(AnalyzeDataReq req)
         {
-            if (req.analyzeDataOption == AnalyzeDataOptions.CONVERSATION_DATA.ToString())
+            if (req.analyzeDataOption == AnalyzeDataOptions.CONVERSATION_DATA)
             {
                 return ReviewsetProperty.ConversationDataSourceId;
             }
-            if (req.analyzeDataOption == AnalyzeDataOptions.EMAIL_NETWORK_DATA.ToString())
+            if (req.analyzeDataOption == AnalyzeDataOptions.EMAIL_NETWORK_DATA)
             {
                 return ReviewsetProperty.EmailNetworkDataSourceId;
             }
@@ -99,7 +99,7 @@ namespace com.pelvevel.biz.reviewSet
             {
                 JObject input = new JObject();
                 input["containerId"] = req.containerId;
-                input["analyzeDataOption"] = req.analyzeDataOption;
+                input["analyzeDataOption"] = req.analyzeDataOption.ToString();
                 input["sourceCore"] = global::com.pelvevel.biz.search.ReviewSetSearchImpl.GetCoreName(req.containerId);
                 input["targetCore"] = coreName;
                 Directory.CreateDirectory(AnalysisFolder());
