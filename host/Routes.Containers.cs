@@ -17,7 +17,7 @@ namespace com.pelvevel.biz.host
 {
     public static partial class Routes
     {
-        private static CvEntitiesMsg.UserEntity User(CV.WebServer.Services.WebRequestContext context)
+        private static CvEntitiesMsg.UserEntity ContainersUser(CV.WebServer.Services.WebRequestContext context)
         {
             return new CvEntitiesMsg.UserEntity { userId = context.User.userId, userName = context.User.userName, userGUID = context.User.userGuid };
         }
@@ -39,7 +39,7 @@ namespace com.pelvevel.biz.host
             { "/LegalHoldImpl/isLegalHoldNameExist", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().isLegalHoldNameExist(r.name)) },
             { "/LegalHoldImpl/PopulateLegalHoldSummary", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().PopulateLegalHoldSummary(r.LHId)) },
             { "/LegalHoldImpl/PopulateLegalHoldDetail", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().PopulateLegalHoldDetail(r.backupSetID)) },
-            { "/Scheduler/ScheduleWorkflow", Route.Of<ContainersScheduleRequest>((c, r) => new Scheduler().ScheduleWorkflow(r.workflowName, r.subtaskName, r.schOptions, r.workflowInput, User(c), new HandleXMLReqInterface((uint)c.User.userId), ref r.taskId)) },
+            { "/Scheduler/ScheduleWorkflow", Route.Of<ContainersScheduleRequest>((c, r) => new Scheduler().ScheduleWorkflow(r.workflowName, r.subtaskName, r.schOptions, r.workflowInput, ContainersUser(c), new HandleXMLReqInterface((uint)c.User.userId), ref r.taskId)) },
             { "/Scheduler/DeleteSchedules", Route.Of<ContainersScheduleRequest>((c, r) => new Scheduler().DeleteSchedules(r.taskIds, new HandleXMLReqInterface((uint)c.User.userId))) },
             { "/PreviewProcessor/processPreview", Route.Of<ContainersPreviewRequest>((c, r) => new PreviewProcessor(r.previewPath, r.fileToRead).processPreview(r.previewInputs)) },
             { "/BrowseManager/browseAkamaiLocation", Route.Of<ContainersBrowseRequest>((c, r) => BrowseManager.browseAkamaiLocation(r.browsePath, r.serverId)) },
