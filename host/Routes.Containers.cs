@@ -29,6 +29,7 @@ namespace com.pelvevel.biz.host
             { "/ContainerManagement/deleteContainers", Route.Of<ContainerDeleteRequest>((c, r) => new ContainerManagement().deleteContainers(r)) },
             { "/ContainerManagement/getSharedObjectsOnEntity", Route.Of<GetUserAndGroupListForSharingReq>((c, r) => new ContainerManagement().getSharedObjectsOnEntity(r)) },
             { "/ContainerManagement/setSharedObjectsOnEntity", Route.Of<UpdateShareCapabilitiesOperationReq>((c, r) => new ContainerManagement().setSharedObjectsOnEntity(r)) },
+            { "/ContainerManagement/CheckContainerAccess", Route.Of<DM2ContentIndexingMsg.GetContainerAccessReq>((c, r) => new ContainerManagement().CheckContainerAccess(r)) },
             { "/ContainerManagement/PerformContainerItemOperation", Route.Of<ContainersItemOperationRequest>((c, r) => new ContainerManagement().PerformContainerItemOperation(r.req, r.evntOperation, r.addToIndex)) },
             { "/ContainerManagement/GetItems", Route.Of<GetContainerItemReq>((c, r) => new ContainerManagement().GetItems(r)) },
             { "/QueryImpl/canSaveQuery", Route.Of<SearchQuery>((c, r) => new QueryImpl().canSaveQuery(r)) },

@@ -39,6 +39,10 @@ namespace BackEnd.Tests
                 + Admin + "</userGuid></UpdateShareCapabilitiesOperationReq>"));
             Assert.Contains("<userName>reviewer</userName>", TestHost.Post("/ContainerManagement/getSharedObjectsOnEntity",
                 "<GetUserAndGroupListForSharingReq><entityId>" + b + "</entityId><entityType>ENTITY_REVIEW</entityType><userGuid>" + Admin + "</userGuid></GetUserAndGroupListForSharingReq>"));
+            const string access = "<GetContainerAccessReq><accessType>{0}</accessType><ccn>{1}</ccn><containerType>9</containerType><ownerType>GLOBAL</ownerType><userInfo><userGuid>" + Reviewer + "</userGuid></userInfo></GetContainerAccessReq>";
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/ContainerManagement/CheckContainerAccess", string.Format(access, "VIEW", b)));
+            Assert.Equal("<boolean>false</boolean>", TestHost.Post("/ContainerManagement/CheckContainerAccess", string.Format(access, "EDIT", b)));
+            Assert.Equal("<boolean>false</boolean>", TestHost.Post("/ContainerManagement/CheckContainerAccess", string.Format(access, "VIEW", a)));
             string shared = List(Reviewer);
             Assert.Contains("<containerName>r17-gamma</containerName>", shared);
             Assert.DoesNotContain("r17-alpha", shared);
