@@ -37,6 +37,8 @@ namespace DM2WebDB.CommServ
                 reply = CreateUsers(request);
             else if (root == "UpdateUserGroupPropertiesRequest")
                 reply = AddUsersToGroups(request);
+            else if (root.EndsWith("TaskOperationReq", StringComparison.Ordinal))
+                reply = OperateTasks(request);
             else if (root.EndsWith("ByJobReq", StringComparison.Ordinal))
                 reply = TaskOfJob(request);
             else if (Subject(root, "Set") != null)
@@ -96,6 +98,20 @@ namespace DM2WebDB.CommServ
                 response.response.Add(new AppMsg.GenericEntityResponse { errorCode = known ? 0 : 2, errorString = known ? string.Empty : "No such group or user" });
             }
             return XElement.Parse(WebDbStore.ToXml(response));
+        }
+
+        /// <summary>Deletes, disables or enables the request's tasks (its taskEntities' taskId).</summary>
+        private static XElement OperateTasks(XElement request)
+        {
+            string op = First(request, "opType") ?? string.Empty;
+            foreach (string taskId in request.Descendants("taskId").Select(e => e.Value).Distinct())
+            {
+                if (op.EndsWith("DELETE", StringComparison.Ordinal))
+                    WebDbStore.Delete("task", "taskId", taskId);
+                else
+                    WebDbStore.Update("task", new object[] { "taskId", taskId }, "disabled", op.EndsWith("DISABLE", StringComparison.Ordinal) ? 1 : 0);
+            }
+            return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
         }
 
         private static XElement TaskOfJob(XElement request)

@@ -1,0 +1,300 @@
+using System.Linq;
+using DM2WebDB;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>The container jobs (R13 to R25 in shared/jobs.md), called through the host's routes.</summary>
+    [Collection("host")]
+    public class ContainersJobsTests
+    {
+        private const string Admin = "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11", Reviewer = "9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22";
+
+        private static string Op(string op, string name, string extra = "")
+        {
+            return TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container>" + extra + "<containerName>" + name
+                + "</containerName><containerType>ENTITY_REVIEW</containerType></container><entityType>ENTITY_REVIEW</entityType><fromSite>COMPLIANCE</fromSite><operationType>"
+                + op + "</operationType><userGuid>" + Admin + "</userGuid></ContainerOperationReq>");
+        }
+
+        private static string List(string userGuid)
+        {
+            return TestHost.Post("/ContainerManagement/getContainers", "<GetContainersReq><entityType>ENTITY_REVIEW</entityType><site>COMPLIANCE</site><userGuid>" + userGuid + "</userGuid></GetContainersReq>");
+        }
+
+        private static string Id(string resp)
+        {
+            return System.Text.RegularExpressions.Regex.Match(resp, "<containerId>(\\d+)</containerId>").Groups[1].Value;
+        }
+
+        [Fact]
+        public void ContainerIsCreatedRenamedSharedListedAndDeleted()
+        {
+            const string mine = "<containerOwnerType>USER_CONTAINER</containerOwnerType>";
+            string a = Id(Op("ADD", "r17-alpha", mine)), b = Id(Op("ADD", "r17-beta", mine));
+            Assert.Contains("<errLogMessage>Container r17-alpha exists</errLogMessage>", Op("ADD", "r17-alpha", mine));
+            Assert.Contains("<containerFullName>admin\\r17-gamma</containerFullName>", Op("UPDATE", "r17-gamma", "<containerId>" + b + "</containerId>" + mine));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/ContainerManagement/setSharedObjectsOnEntity", "<UpdateShareCapabilitiesOperationReq><entityId>" + b
+                + "</entityId><entityType>ENTITY_REVIEW</entityType><shareUserAndGroupCapabilityList><userDetailsAndCapabilities><UserDetailsAndCapabilities><capabilities>1</capabilities><userId>2</userId></UserDetailsAndCapabilities></userDetailsAndCapabilities></shareUserAndGroupCapabilityList><userGuid>"
+                + Admin + "</userGuid></UpdateShareCapabilitiesOperationReq>"));
+            Assert.Contains("<userName>reviewer</userName>", TestHost.Post("/ContainerManagement/getSharedObjectsOnEntity",
+                "<GetUserAndGroupListForSharingReq><entityId>" + b + "</entityId><entityType>ENTITY_REVIEW</entityType><userGuid>" + Admin + "</userGuid></GetUserAndGroupListForSharingReq>"));
+            const string access = "<GetContainerAccessReq><accessType>{0}</accessType><ccn>{1}</ccn><containerType>9</containerType><ownerType>GLOBAL</ownerType><userInfo><userGuid>" + Reviewer + "</userGuid></userInfo></GetContainerAccessReq>";
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/ContainerManagement/CheckContainerAccess", string.Format(access, "VIEW", b)));
+            Assert.Equal("<boolean>false</boolean>", TestHost.Post("/ContainerManagement/CheckContainerAccess", string.Format(access, "EDIT", b)));
+            Assert.Equal("<boolean>false</boolean>", TestHost.Post("/ContainerManagement/CheckContainerAccess", string.Format(access, "VIEW", a)));
+            string shared = List(Reviewer);
+            Assert.Contains("<containerName>r17-gamma</containerName>", shared);
+            Assert.DoesNotContain("r17-alpha", shared);
+            string deleted = TestHost.Post("/ContainerManagement/deleteContainers", "<ContainerDeleteRequest><containers><Container><containerId>" + a
+                + "</containerId><containerName>r17-alpha</containerName></Container><Container><containerId>" + b + "</containerId><containerName>r17-gamma</containerName></Container></containers><entityType>ENTITY_REVIEW</entityType><userInfo><userGuid>"
+                + Reviewer + "</userGuid></userInfo></ContainerDeleteRequest>");
+            Assert.Contains("User does not have Delete access to the r17-alpha container.", deleted);
+            Assert.Contains("<containerName>r17-alpha</containerName>", List(Admin));
+            TestHost.Post("/ContainerManagement/deleteContainers", "<ContainerDeleteRequest><containers><Container><containerId>" + a
+                + "</containerId><containerName>r17-alpha</containerName></Container></containers><entityType>ENTITY_REVIEW</entityType><userInfo><userGuid>" + Admin + "</userGuid></userInfo></ContainerDeleteRequest>");
+            string left = List(Admin);
+            Assert.DoesNotContain("r17-alpha", left);
+            Assert.Contains("<containerFullName>admin\\r17-gamma</containerFullName>", left);
+        }
+
+        private static string Comment(string body)
+        {
+            return TestHost.Post("/UserComment/saveUserComment", "<UserCommentReq>" + body + "<containerID>c-r23</containerID><userGUID>" + Admin + "</userGUID></UserCommentReq>");
+        }
+
+        [Fact]
+        public void CommentsAreSavedUpdatedAndReadBackPerItem()
+        {
+            string first = System.Text.RegularExpressions.Regex.Match(Comment("<comment>first look</comment><resultSetID>doc-1</resultSetID>"), "<commentId>(\\d+)</commentId>").Groups[1].Value;
+            Comment("<comment>privileged</comment><resultSetID>doc-2</resultSetID>");
+            Assert.Contains("<commentId>" + first + "</commentId>", Comment("<comment>second look</comment><commentID>" + first + "</commentID>"));
+            Assert.Contains("Invalid Inputs or Mandatory Field is null", Comment("<comment></comment><resultSetID>doc-3</resultSetID>"));
+            Assert.Contains("Could not Update User Comments", Comment("<comment>lost</comment><commentID>99999</commentID>"));
+            string doc1 = TestHost.Post("/UserComment/getUserComments", "<GetAnnotationReq><containerGuid>c-r23</containerGuid><resultSetID>doc-1</resultSetID></GetAnnotationReq>");
+            Assert.Contains("<comment>second look</comment>", doc1);
+            Assert.Contains("<userName>admin</userName>", doc1);
+            Assert.DoesNotContain("privileged", doc1);
+            Assert.Equal(2, System.Text.RegularExpressions.Regex.Matches(TestHost.Post("/UserComment/getUserComments", "<GetAnnotationReq><containerGuid>c-r23</containerGuid></GetAnnotationReq>"), "<UserCommentReq>").Count);
+        }
+
+        [Fact]
+        public void ItemsAreAddedToAReviewSetTheUserMayEdit()
+        {
+            string guid = System.Text.RegularExpressions.Regex.Match(Op("ADD", "r18-set", "<containerOwnerType>USER_CONTAINER</containerOwnerType>"), "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
+            string req = "<ContainersItemOperationRequest><req><container><containerGuid>" + guid + "</containerGuid><containerId>" + WebDbStore.Value("container", "containerId", "containerGuid", guid)
+                + "</containerId><containerType>ENTITY_REVIEW</containerType></container><operationType>ADDITEM</operationType><resultItems><resultItem>"
+                + "<GResultItem><aFileId>7</aFileId><documentId>d-r18-1</documentId><fileName>a.txt</fileName><filePath>/data/a.txt</filePath></GResultItem>"
+                + "<GResultItem><aFileId>8</aFileId><documentId>d-r18-2</documentId><fileName>b.txt</fileName><filePath>/data/b.txt</filePath></GResultItem>"
+                + "<GResultItem><aFileId>0</aFileId><documentId>d-r18-3</documentId><fileName>online.txt</fileName></GResultItem></resultItem></resultItems><userInfo><userGuid>{0}</userGuid></userInfo></req></ContainersItemOperationRequest>";
+            Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", string.Format(req, Admin)));
+            System.Collections.Generic.List<System.Collections.Generic.Dictionary<string, string>> rows = WebDbStore.Select("resultSetItem", "containerGuid", guid);
+            Assert.Equal(new[] { "/data/a.txt", "/data/b.txt" }, rows.ConvertAll(r => r["FilePath"]));
+            Assert.Contains("<documentId>d-r18-2</documentId>", rows[1]["INFO"]);
+            Assert.Contains("User does not have Edit access to the container", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", string.Format(req, Reviewer)));
+            Assert.Equal(2, WebDbStore.Select("resultSetItem", "containerGuid", guid).Count);
+        }
+
+        [Fact]
+        public void QueriesAreSavedToAQuerySetListedAndDeleted()
+        {
+            string made = TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container><containerName>r20-queries</containerName><containerOwnerType>USER_CONTAINER</containerOwnerType></container>"
+                + "<entityType>ENTITY_QUERY</entityType><fromSite>COMPLIANCE</fromSite><operationType>ADD</operationType><userGuid>" + Admin + "</userGuid></ContainerOperationReq>");
+            string set = "<container><containerGuid>" + System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value + "</containerGuid><containerId>" + Id(made)
+                + "</containerId><containerType>ENTITY_QUERY</containerType></container>";
+            const string query = "<SearchQuery><commServContainerGuid>{0}</commServContainerGuid><queryName>{1}</queryName><searchTerms>{2}</searchTerms><userGuid>" + Admin + "</userGuid><attr>5</attr></SearchQuery>";
+            string guid = System.Text.RegularExpressions.Regex.Match(set, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
+            foreach (string[] q in new[] { new[] { "r20-contracts", "contract AND signed" }, new[] { "r20-invoices", "invoice" } })
+                TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req>" + set + "<operationType>ADDITEM</operationType><searchQueries><searchQueryList>"
+                    + string.Format(query, guid, q[0], q[1]) + "</searchQueryList></searchQueries><userInfo><userGuid>" + Admin + "</userGuid></userInfo></req><addToIndex>true</addToIndex></ContainersItemOperationRequest>");
+            string list = "<GetContainerItemReq><containerOpReq>" + set + "<entityType>ENTITY_QUERY</entityType><userGuid>" + Admin + "</userGuid></containerOpReq></GetContainerItemReq>";
+            string listed = TestHost.Post("/ContainerManagement/GetItems", list);
+            Assert.Contains("<queryName>r20-contracts</queryName><queryXml /><searchTerms>contract AND signed</searchTerms>", listed);
+            string invoices = System.Text.RegularExpressions.Regex.Match(listed, "<queryId>(\\d+)</queryId><queryName>r20-invoices<").Groups[1].Value;
+            TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req>" + set + "<operationType>DELETEITEM</operationType><searchQueries><searchQueryList><SearchQuery><queryId>"
+                + invoices + "</queryId></SearchQuery></searchQueryList></searchQueries><userInfo><userGuid>" + Admin + "</userGuid></userInfo></req></ContainersItemOperationRequest>");
+            Assert.Contains("<totalHits>1</totalHits>", listed = TestHost.Post("/ContainerManagement/GetItems", list));
+            Assert.DoesNotContain("r20-invoices", listed);
+            string check = "<SearchQuery><commServContainerGuid>" + guid + "</commServContainerGuid><queryName>{0}</queryName><searchReq><mode>{1}</mode></searchReq><userGuid>" + Admin + "</userGuid></SearchQuery>";
+            Assert.Equal("<int>3</int>", TestHost.Post("/QueryImpl/canSaveQuery", string.Format(check, "r20-contracts", "COMPLIANCE")));
+            Assert.Equal("<int>0</int>", TestHost.Post("/QueryImpl/canSaveQuery", string.Format(check, "r20-letters", "COMPLIANCE")));
+            Assert.Equal("<int>2</int>", TestHost.Post("/QueryImpl/canSaveQuery", string.Format(check, "r20-letters", "global")));
+        }
+
+        [Fact]
+        public void TagSetsAreListedButTaggingNeedsTheLicence()
+        {
+            foreach (string name in new[] { "r21-privilege", "r21-hot" })
+                TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container><containerName>" + name + "</containerName></container><entityType>ENTITY_TAG</entityType><fromSite>COMPLIANCE</fromSite><operationType>ADD</operationType><userGuid>" + Admin + "</userGuid></ContainerOperationReq>");
+            string sets = TestHost.Post("/TagsImpl/GetAllTags", "<GetContainersReq><entityType>ENTITY_TAG</entityType><site>COMPLIANCE</site><userGuid>" + Admin + "</userGuid></GetContainersReq>");
+            Assert.Equal("<GetAllContainerResp><listOftagSetList /></GetAllContainerResp>", sets);
+            Assert.Contains("<errorCode>3504</errorCode>", TestHost.Post("/TagsImpl/SaveTags", "<SaveTagReq><container><containerGuid>x</containerGuid></container><tags><Tag><name>hot</name></Tag></tags><userGuid>" + Admin + "</userGuid></SaveTagReq>"));
+            Assert.Contains("<errorCode>3504</errorCode>", TestHost.Post("/TagHelper/GetTags", "<GetTagsReq><userName>admin</userName></GetTagsReq>"));
+        }
+
+        [Fact]
+        public void LegalHoldSummaryAndDetailComeFromTheHold()
+        {
+            WebDbStore.Insert("legalHold", "LHId", "9201", "LHName", "r22-acme", "backupSetId", "9301", "groups", "legal;hr", "storage_policy", "lh-policy", "default_retention", "365",
+                "description", "Acme litigation", "create_by", Admin, "create_time", "1767225600");
+            WebDbStore.Insert("legalHold", "LHId", "9202", "LHName", "r22-beta", "backupSetId", "9302", "groups", "legal", "storage_policy", "lh-other", "default_retention", "30");
+            Assert.Contains("<accessibleGroups>legal;hr</accessibleGroups><contents>0</contents><createTime>1767225600</createTime><createdBy>admin</createdBy><defaultRetention>365</defaultRetention>",
+                TestHost.Post("/LegalHoldImpl/PopulateLegalHoldSummary", "<ContainersLegalHoldRequest><LHId>9201</LHId></ContainersLegalHoldRequest>"));
+            Assert.Contains("<errorCode>5007</errorCode>", TestHost.Post("/LegalHoldImpl/PopulateLegalHoldSummary", "<ContainersLegalHoldRequest><LHId>9299</LHId></ContainersLegalHoldRequest>"));
+            Assert.Equal("<LegalHoldDetail><backupSetId>9302</backupSetId><policyName>lh-other</policyName><retention>30</retention></LegalHoldDetail>", TestHost.Post("/LegalHoldImpl/PopulateLegalHoldDetail", "<ContainersLegalHoldRequest><backupSetID>9302</backupSetID></ContainersLegalHoldRequest>"));
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/LegalHoldImpl/isLegalHoldNameExist", "<ContainersLegalHoldRequest><name>r22-acme</name></ContainersLegalHoldRequest>"));
+            Assert.Contains("<errorCode>5002</errorCode>", TestHost.Post("/LegalHoldImpl/GetLegalHoldStoragePolicy", "<LHStoragePolicyReq><userinfo><userName>admin</userName><domain><isCS>true</isCS></domain></userinfo></LHStoragePolicyReq>"));
+        }
+
+        [Fact]
+        public void WorkflowIsScheduledAsATaskOfTheKnownWorkflowAndDeleted()
+        {
+            WebDbStore.Insert("workflow", "name", "r24-notify", "id", "9401", "clientId", "2");
+            const string req = "<ContainersScheduleRequest><workflowName>{0}</workflowName><subtaskName>nightly</subtaskName><workflowInput>&lt;inputs&gt;&lt;Id&gt;{1}&lt;/Id&gt;&lt;/inputs&gt;</workflowInput></ContainersScheduleRequest>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/Scheduler/ScheduleWorkflow", string.Format(req, "r24-notify", "r24-first")));
+            Assert.Contains("Failed to create workflow r24-none", TestHost.Post("/Scheduler/ScheduleWorkflow", string.Format(req, "r24-none", "r24-second")));
+            System.Collections.Generic.Dictionary<string, string> task = WebDbStore.Select("task").Find(t => t["xml"].Contains("r24-"));
+            Assert.Contains("<workflowJobOptions>&lt;inputs&gt;&lt;Id&gt;r24-first&lt;/Id&gt;&lt;/inputs&gt;</workflowJobOptions>", task["xml"]);
+            Assert.Contains("<workflowId>9401</workflowId>", task["xml"]);
+            Assert.DoesNotContain("r24-second", string.Concat(WebDbStore.Select("task").ConvertAll(t => t["xml"])));
+            TestHost.Post("/Scheduler/DeleteSchedules", "<ContainersScheduleRequest><taskIds><int>" + task["taskId"] + "</int></taskIds></ContainersScheduleRequest>");
+            Assert.Null(WebDbStore.Find("task", "taskId", task["taskId"]));
+        }
+
+        [Fact]
+        public void PreviewIsReadAndHighlightedByThePreviewService()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "r25-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(folder);
+            string file = System.IO.Path.Combine(folder, "doc.html");
+            System.IO.File.WriteAllText(file, "<html><body>Contract signed by ACME; the contract ends 2027.</body></html>");
+            string req = "<ContainersPreviewRequest><previewPath>" + file + "</previewPath><fileToRead>{0}</fileToRead><previewInputs><EnableHighlighting>{1}</EnableHighlighting><Keyword>contract</Keyword><documentId>r25-doc</documentId></previewInputs></ContainersPreviewRequest>";
+            Assert.Contains("Contract signed by ACME; the contract ends", TestHost.Post("/PreviewProcessor/processPreview", string.Format(req, "", "false")));
+            Assert.Contains("&lt;em class=\"highlight\"&gt;Contract&lt;/em&gt; signed by ACME; the &lt;em class=\"highlight\"&gt;contract&lt;/em&gt; ends",
+                TestHost.Post("/PreviewProcessor/processPreview", string.Format(req, "", "true")));
+            Assert.Contains("Preview for the file is not accessible: ../../etc/passwd",
+                TestHost.Send("/PreviewProcessor/processPreview", TestHost.Admin, string.Format(req, "../../etc/passwd", "true")).Content.ReadAsStringAsync().Result);
+            System.IO.Directory.Delete(folder, true);
+        }
+
+        private static string ExportSet(string name, string type)
+        {
+            return TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container><containerName>" + name + "</containerName><containerOwnerType>USER_CONTAINER</containerOwnerType></container>"
+                + "<entityType>" + type + "</entityType><fromSite>COMPLIANCE</fromSite><operationType>ADD</operationType><userGuid>" + Admin + "</userGuid></ContainerOperationReq>");
+        }
+
+        private static string Downloads(string made, string type, string description)
+        {
+            string guid = System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
+            return TestHost.Post("/ContainerManagement/GetItems", "<GetContainerItemReq><containerOpReq><container><containerGuid>" + guid + "</containerGuid><containerId>" + Id(made) + "</containerId><containerType>" + type
+                + "</containerType></container><entityType>" + type + "</entityType><userGuid>" + Admin + "</userGuid></containerOpReq><filter><whereClauses><FilterCondition><columnName>Description</columnName><values><string>"
+                + description + "</string></values></FilterCondition></whereClauses></filter><pagingData><pageSize>10</pageSize></pagingData></GetContainerItemReq>");
+        }
+
+        [Fact]
+        public void DescriptionFilterNarrowsExportSetsButNotAsyncExportSets()
+        {
+            foreach (string type in new[] { "ENTITY_EXPORT", "ENTITY_ASYNC_EXPORT" })
+            {
+                string made = ExportSet("r19-filter-" + type, type);
+                string guid = System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
+                foreach (string d in new[] { "may mail", "june files" })
+                    WebDbStore.Insert("download", "DownLoadID", guid + d, "DownLoadSetID", guid, "Description", d, "FileSizeKB", "1", "FileType", "1", "RestoreJobID", "0", "Status", "3", "Attribute", "0", "TotalItemsInDownLoad", "1", "SuccessItemsInDownLoad", "1");
+                string listed = Downloads(made, type, "june files");
+                Assert.Contains("<description>june files</description>", listed);
+                Assert.Equal(type == "ENTITY_EXPORT" ? 1 : 2, System.Text.RegularExpressions.Regex.Matches(listed, "<GDownLoadItem>").Count);
+            }
+        }
+
+        [Fact]
+        public void DownloadsOfAnExportSetAreListedAndGoWithTheSet()
+        {
+            string made = ExportSet("r19-exports", "ENTITY_EXPORT");
+            string guid = System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
+            foreach (string[] d in new[] { new[] { "r19-d1", "march mail", "120" }, new[] { "r19-d2", "april files", "64" } })
+                WebDbStore.Insert("download", "DownLoadID", d[0], "DownLoadSetID", guid, "Description", d[1], "FileSizeKB", d[2], "FileType", "1", "RestoreJobID", "0", "Status", "3", "DestinationPath", "/tmp/" + d[0], "UserGUID", Admin, "Attribute", "0", "TotalItemsInDownLoad", d[2].Length.ToString(), "SuccessItemsInDownLoad", "2");
+            string set = "<container><containerGuid>" + guid + "</containerGuid><containerId>" + Id(made) + "</containerId><containerType>ENTITY_EXPORT</containerType></container>";
+            string listed = TestHost.Post("/ContainerManagement/GetItems", "<GetContainerItemReq><containerOpReq>" + set + "<entityType>ENTITY_EXPORT</entityType><userGuid>" + Admin + "</userGuid></containerOpReq><pagingData><pageSize>10</pageSize></pagingData></GetContainerItemReq>");
+            Assert.Contains("<totalHits>2</totalHits>", listed);
+            Assert.Contains("<description>march mail</description><destinationPath>/tmp/r19-d1</destinationPath><downLoadID>r19-d1</downLoadID>", listed);
+            Assert.Contains("<fileSizeKB>64</fileSizeKB>", listed);
+            Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/deleteContainers", "<ContainerDeleteRequest><containers>" + set.Replace("container>", "Container>") + "</containers><entityType>ENTITY_EXPORT</entityType><userInfo><userGuid>" + Admin + "</userGuid></userInfo></ContainerDeleteRequest>"));
+            Assert.Empty(WebDbStore.Select("download", "DownLoadSetID", guid));
+            Assert.Null(WebDbStore.Find("container", "containerGuid", guid));
+        }
+
+        [Fact]
+        public void RepositoryIsBrowsedFoldersFirstAndNotOutsideIt()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "r13-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "packages", "linux"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(root, "packages", "readme.txt"), "abc");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(root, "packages", "a-first.zip"), "zip");
+            WebDbStore.Insert("dcRepository", "repositoryId", "9131", "networkPath", root);
+            const string req = "<ContainersBrowseRequest><browsePath>{0}</browsePath><serverId>9131</serverId></ContainersBrowseRequest>";
+            string packages = TestHost.Post("/BrowseManager/browseAkamaiLocation", string.Format(req, "/packages/"));
+            Assert.Equal(new[] { "linux", "a-first.zip", "readme.txt" }, System.Text.RegularExpressions.Regex.Matches(packages, "<name>([^<]+)</name>").Select(m => m.Groups[1].Value));
+            Assert.Contains("<name>linux</name><fileType>1</fileType>", packages);
+            Assert.Contains("<name>packages</name><fileType>1</fileType>", TestHost.Post("/BrowseManager/browseAkamaiLocation", string.Format(req, "")));
+            Assert.Equal("", TestHost.Post("/BrowseManager/browseAkamaiLocation", string.Format(req, "packages/../..")));
+            System.IO.Directory.Delete(root, true);
+        }
+
+        [Fact]
+        public void ReviewSetIsDumpedToXmlInTheBackground()
+        {
+            string guid = System.Guid.NewGuid().ToString();
+            foreach (string doc in new[] { "r16-a", "r16-b", "r16-c" })
+                WebDbStore.Insert("resultSetItem", "containerGuid", guid, "ID", doc, "INFO", "<GResultItem><documentId>" + doc + "</documentId></GResultItem>");
+            string started = TestHost.Post("/SaveReviewSetXml/exportReviewSet", "<ReviewSetDetailsReq><containerGuid>" + guid + "</containerGuid></ReviewSetDetailsReq>");
+            Assert.Contains("<status>STARTED</status>", started);
+            string status = "";
+            for (int i = 0; i < 50 && !status.Contains("COMPLETED"); i++, System.Threading.Thread.Sleep(100))
+                status = TestHost.Post("/SaveReviewSetXml/exportReviewSet", "<ReviewSetDetailsReq><isStatusCheck>true</isStatusCheck><containerGuid>" + guid + "</containerGuid></ReviewSetDetailsReq>");
+            Assert.Contains("<exportId>" + System.Text.RegularExpressions.Regex.Match(started, "<exportId>([^<]+)</exportId>").Groups[1].Value + "</exportId>", status);
+            Assert.Equal(new[] { "<DM2ContentIndexing_GResultItems>", "<GResultItem><documentId>r16-a</documentId></GResultItem>", "<GResultItem><documentId>r16-b</documentId></GResultItem>",
+                "<GResultItem><documentId>r16-c</documentId></GResultItem>", "</DM2ContentIndexing_GResultItems>" }, System.IO.File.ReadAllLines(WebDbStore.Value("containerExport", "destPath", "containerId", guid)));
+            Assert.Contains("<errLogMessage>Invalid input</errLogMessage>", TestHost.Post("/SaveReviewSetXml/exportReviewSet", "<ReviewSetDetailsReq></ReviewSetDetailsReq>"));
+        }
+
+        [Fact]
+        public void ReviewSetIsExportedAsEdrmPages()
+        {
+            string guid = System.Guid.NewGuid().ToString();
+            WebDbStore.Insert("container", "containerId", "9141", "containerGuid", guid, "containerName", "r14-set", "entityType", "9", "userGuid", Admin);
+            foreach (string doc in new[] { "r14-a", "r14-b", "r14-c" })
+                WebDbStore.Insert("resultSetItem", "containerGuid", guid, "ID", doc, "RESTORE_STATUS", "0", "INFO", "<GResultItem><documentId>" + doc + "</documentId><fileName>" + doc + ".txt</fileName><filePath>/data/" + doc + ".txt</filePath><sizeKB>2</sizeKB></GResultItem>");
+            string req = "<ContainersEdrmRequest><generationReq><containerId>" + guid + "</containerId><entity>ReviewSet</entity><name>r14-export</name><userInfo><userGuid>" + Admin
+                + "</userGuid><userName>admin</userName></userInfo><zipMode>VIEW_EDRM</zipMode></generationReq><zipmode>VIEW_EDRM</zipmode><customPageSize>2</customPageSize></ContainersEdrmRequest>";
+            string first = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/ExportHandler/exportToEdrmXML", req), "^<string>/edrmXmlView/" + Admin + "/Xmls/(\\d+)/r14-export_0.xml</string>$").Groups[1].Value;
+            string folder = System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", Admin, "Xmls", first);
+            string[] pages = { System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "r14-export_0.xml")), System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "r14-export_1.xml")) };
+            Assert.Equal(new[] { "r14-a", "r14-b" }, System.Text.RegularExpressions.Regex.Matches(pages[0], "<Document DocID=\"([^\"]+)\"").Select(m => m.Groups[1].Value));
+            Assert.Contains("<ExternalFile FilePath=\"/data/r14-c.txt\" FileName=\"r14-c.txt\" FileSize=\"2\" Hash=\"r14-c\" />", pages[1]);
+            Assert.Contains("PreviousPageLink=\"/edrmXmlView/" + Admin + "/Xmls/" + first + "/r14-export_0.xml\"", pages[1]);
+            Assert.Contains("Value cannot be null. (Parameter 'name')", TestHost.Send("/ExportHandler/exportToEdrmXML", TestHost.Admin, req.Replace("<name>r14-export</name>", "")).Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void DefaultSetsAreNotDeletedEvenByTheirOwner()
+        {
+            WebDbStore.Insert("container", "containerId", "9171", "containerGuid", "r17-my-set", "containerName", "My ReviewSet", "entityType", "9", "userGuid", Reviewer);
+            Assert.Contains("<errorCode>4005</errorCode>", TestHost.Post("/ContainerManagement/deleteContainers", "<ContainerDeleteRequest><containers><Container><containerId>9171</containerId><containerName>My ReviewSet</containerName></Container></containers>"
+                + "<entityType>ENTITY_REVIEW</entityType><userInfo><userGuid>" + Reviewer + "</userGuid></userInfo></ContainerDeleteRequest>"));
+            Assert.NotNull(WebDbStore.Find("container", "containerGuid", "r17-my-set"));
+        }
+
+        [Fact]
+        public void ReviewSetAnalysisRunsUpToTheRScript()
+        {
+            WebDbStore.Insert("dcLookupEntityProp", "entityType", "4", "id", "9181", "name", "9181_ConversationDataSourceId", "value", "9182");
+            WebDbStore.Insert("datasource", "ci_id", "9182", "ci_name", "r18-conversations", "core_name", "r18_conv_core", "cloud_id", "1");
+            Assert.Contains("<errLogMessage>Error occurred while running R script</errLogMessage><errorCode>4520</errorCode>",
+                TestHost.Post("/ReviewSet/analyseReviewSetData", "<AnalyzeDataReq><analyzeDataOption>CONVERSATION_DATA</analyzeDataOption><containerId>9181</containerId></AnalyzeDataReq>"));
+            string input = System.IO.Path.Combine(DM2WebLib.dmConf.getGalaxyHomeDir(), "Base", "ReviewSetAnalysis", "9181_CONVERSATION_DATA.json");
+            Newtonsoft.Json.Linq.JObject json = Newtonsoft.Json.Linq.JObject.Parse(System.IO.File.ReadAllText(input));
+            Assert.Equal(new[] { "CONVERSATION_DATA", "rscore9181", "r18_conv_core" }, new[] { (string)json["analyzeDataOption"], (string)json["sourceCore"], (string)json["targetCore"] });
+            System.IO.File.Delete(input);
+        }
+    }
+}
