@@ -153,7 +153,7 @@ namespace BackEnd.Tests
             const string req = "<ContainersScheduleRequest><workflowName>{0}</workflowName><subtaskName>nightly</subtaskName><workflowInput>&lt;inputs&gt;&lt;Id&gt;{1}&lt;/Id&gt;&lt;/inputs&gt;</workflowInput></ContainersScheduleRequest>";
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/Scheduler/ScheduleWorkflow", string.Format(req, "r24-notify", "r24-first")));
             Assert.Contains("Failed to create workflow r24-none", TestHost.Post("/Scheduler/ScheduleWorkflow", string.Format(req, "r24-none", "r24-second")));
-            System.Collections.Generic.Dictionary<string, string> task = WebDbStore.Select("task").Find(t => t["xml"].Contains("r24-"));
+            System.Collections.Generic.Dictionary<string, string> task = WebDbStore.Select("task").Find(t => t["xml"]?.Contains("r24-") == true);
             Assert.Contains("<workflowJobOptions>&lt;inputs&gt;&lt;Id&gt;r24-first&lt;/Id&gt;&lt;/inputs&gt;</workflowJobOptions>", task["xml"]);
             Assert.Contains("<workflowId>9401</workflowId>", task["xml"]);
             Assert.DoesNotContain("r24-second", string.Concat(WebDbStore.Select("task").ConvertAll(t => t["xml"])));
