@@ -1,4 +1,6 @@
 using System.Collections.Generic;
+using DM2ContentIndexingMsg;
+using com.pelvevel.biz.search;
 
 namespace com.pelvevel.biz.host
 {
@@ -6,6 +8,7 @@ namespace com.pelvevel.biz.host
     {
         private static Dictionary<string, Route> Search() => new Dictionary<string, Route>
         {
+            { "/SearchImpl/Search", Route.Of<CVSearchReq>((c, r) => new SearchImpl().Search(r)) },
         };
     }
 }

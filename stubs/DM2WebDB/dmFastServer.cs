@@ -160,12 +160,13 @@ namespace DM2WebDB
             return s == null ? null : ToCIServer(s);
         }
 
-        /// <summary>The index servers of the role (all roles when empty) in the subclient's cloud, or in the given cloud.</summary>
+        /// <summary>The index servers of the role (all roles when empty) in the subclient's cloud, or in the given cloud, with the subclient's core (its URL names the first).</summary>
         public List<DM2ContentIndexingMsg.CIServer> getEngineInfoByRole(int subclientId, string role, string prefix, int cloudId, DM2ContentIndexingMsg.CIServers ciServers = null, int? includeSearchEngine = null)
         {
             int cloud = cloudId > 0 ? cloudId : getCloudIdForSubClient(subclientId);
+            List<string> cores = WebDbStore.Select("collection", "coreId", WebDbStore.IntValue("subclient", "coreId", "id", subclientId)).Select(c => prefix + WebDbStore.Str(c, "coreName")).ToList();
             return Servers().Where(s => WebDbStore.Int(s, "cloudId") == cloud && (string.IsNullOrEmpty(role) || string.Equals(WebDbStore.Str(s, "role"), role, StringComparison.OrdinalIgnoreCase)
-                || (includeSearchEngine == 1 && WebDbStore.Str(s, "role") == "Search"))).Select(ToCIServer).ToList();
+                || (includeSearchEngine == 1 && WebDbStore.Str(s, "role") == "Search"))).Select(ToCIServer).Select(s => { s.collections = cores; s.cIServerURL += cores.Count > 0 ? "/" + cores[0] : ""; return s; }).ToList();
         }
 
         /// <summary>The index servers of the clouds that manage the Exchange virtual cloud (its cloud row lists them in managedBy).</summary>

@@ -1,0 +1,60 @@
+using System.Net.Http;
+using System.Text;
+using DM2WebDB;
+using DM2WebLib;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>The search jobs (S1-S12 in shared/jobs.md), called through the host's routes.</summary>
+    [Collection("host")]
+    public class SearchJobsTests
+    {
+        private static readonly HttpClient client = new HttpClient();
+
+        /// <summary>An edge-role index server cloud with one core and a subclient indexed in it that the admin may browse.</summary>
+        private static int Subclient(string core)
+        {
+            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
+            int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 100;
+            int coreId = WebDbStore.NewId("collection", "coreId") + 100;
+            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", url, "engineType", 1, "role", "EdgeRole", "version", "11.36");
+            WebDbStore.Insert("collection", "coreId", coreId, "cloudId", cloudId, "clientId", 3, "coreName", core);
+            int subclientId = WebDbStore.Insert("subclient", "clientId", 4, "name", core, "appTypeId", 29, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);
+            WebDbStore.Insert("association", "userId", 1, "entityType", 7, "entityId", subclientId, "permissions", "13");
+            return subclientId;
+        }
+
+        private static void Seed(string core, params string[] docs)
+        {
+            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
+            string answer = client.PostAsync(url + "/" + core + "/update?commit=true", new StringContent("[" + string.Join(",", docs) + "]", Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("\"status\":0", answer);
+        }
+
+        private static string Doc(string id, string name, int appId, int sizeKb)
+        {
+            return "{\"CONTENTID\":\"" + id + "\",\"FILE_NAME\":\"" + name + "\",\"APPID\":" + appId + ",\"CLIENTID\":4,\"DATA_TYPE\":1,\"FOLDER\":\"/data\",\"SIZEINKB\":" + sizeKb + "}";
+        }
+
+        private static string SearchReq(int subclientId, string extra = "")
+        {
+            return "<CVSearchReq><mode>COMPLIANCE</mode><userInformation><userName>admin</userName></userInformation>"
+                + "<advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>" + subclientId + "</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp>"
+                + "<searchProcessingInfo><resultOffset>0</resultOffset><pageSize>10</pageSize>" + extra + "</searchProcessingInfo></CVSearchReq>";
+        }
+
+        [Fact]
+        public void SearchReturnsTheDocumentsOfTheSubclientsCore()
+        {
+            int sc = Subclient("s1core");
+            Seed("s1core", Doc("s1-a", "alpha.txt", sc, 3), Doc("s1-b", "beta.txt", sc, 5));
+            string resp = TestHost.Post("/SearchImpl/Search", SearchReq(sc));
+            Assert.Contains("<totalHits>2</totalHits>", resp);
+            Assert.Contains("<documentId>s1-a</documentId>", resp);
+            Assert.Contains("<value>beta.txt</value>", resp);
+            Assert.Contains("<errLogMessage>Search preparation failed.</errLogMessage>",
+                TestHost.Post("/SearchImpl/Search", "<CVSearchReq><mode>COMPLIANCE</mode></CVSearchReq>"));
+        }
+    }
+}
