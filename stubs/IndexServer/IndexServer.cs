@@ -1,7 +1,7 @@
 // Stand-in for the index server (it can't be had here): a small HTTP server on 127.0.0.1 that keeps
 // documents per core in memory and answers the handlers the jobs call: select, query, cvshardsquery,
 // export, update (JSON or XML; add, delete by id and query, atomic updates, commit), admin ping, luke
-// and cores (STATUS, CREATE, UNLOAD), with the json, xml and csv writers and facet.field / json.facet.
+// and cores (STATUS, CREATE, UNLOAD), with the json, xml and csv writers and facet.field (with facet.prefix) / json.facet.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -320,7 +320,8 @@ namespace IndexServerStandIn
                 foreach (string field in facetFields)
                 {
                     JArray counts = new JArray();
-                    foreach (var bucket in Buckets(hits, field).Where(b => b.Value.Count >= Math.Max(minCount, 1)).Take(limit < 0 ? int.MaxValue : limit))
+                    string prefix = query["f." + field + ".facet.prefix"] ?? query["facet.prefix"] ?? string.Empty;
+                    foreach (var bucket in Buckets(hits, field).Where(b => b.Value.Count >= Math.Max(minCount, 1) && b.Key.StartsWith(prefix, StringComparison.Ordinal)).Take(limit < 0 ? int.MaxValue : limit))
                     {
                         counts.Add(bucket.Key);
                         counts.Add(bucket.Value.Count);

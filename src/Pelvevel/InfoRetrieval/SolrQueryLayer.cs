@@ -489,7 +489,7 @@ namespace Pelvevel.InfoRetrieval
 
         /// <summary>
         /// Requests named by an enum: facet counts come back as field value to count, download-center
-        /// searches as packages, raw results as a stream, the rest as a search response.
+        /// searches as packages, suggestions as the values of the field the prefix filters (with counts when any match is asked), raw results as a stream, the rest as a search response.
         /// </summary>
         public object Execute(Enum requestType, string query, ulong rows = 0, ulong offset = 0)
         {
@@ -508,6 +508,17 @@ namespace Pelvevel.InfoRetrieval
                     counts[(string)values[i]] = (int)values[i + 1];
                 }
                 return counts;
+            }
+            if (name == "SEARCHSUGGESSIONS" || name == "SEARCHSUGGWCAMBIGSUGGESTIONQUERY")
+            {
+                string field = facets.FirstOrDefault(f => f.Value.Prefix != null).Key;
+                JArray terms = Select(query, 0, 0)["facet_counts"]?["facet_fields"]?[field ?? String.Empty] as JArray;
+                Dictionary<string, int> suggestions = new Dictionary<string, int>();
+                for (int i = 0; terms != null && i + 1 < terms.Count; i += 2)
+                {
+                    suggestions[(string)terms[i]] = (int)terms[i + 1];
+                }
+                return name == "SEARCHSUGGESSIONS" ? (object)suggestions.Keys.ToList() : suggestions;
             }
             if (name == "DOWNLOAD_CENTER")
             {
@@ -821,7 +832,7 @@ namespace Pelvevel.InfoRetrieval
                     parameters["f." + facet.Key + ".facet.sort"] = facet.Value.SortOrder == 0 ? "count" : "index";
                     if (!String.IsNullOrEmpty(facet.Value.Prefix))
                     {
-                        parameters["f." + facet.Key + ".facet.prefix"] = facet.Value.Prefix;
+                        parameters["f." + facet.Key + ".facet.prefix"] = facet.Value.Prefix.TrimEnd('*');
                     }
                     if (facetMethods.TryGetValue(facet.Key, out string method))
                     {

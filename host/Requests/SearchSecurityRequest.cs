@@ -1,0 +1,16 @@
+using DM2ContentIndexingMsg;
+
+namespace com.pelvevel.biz.host
+{
+    /// <summary>The arguments of the SearchImpl security and index-server selection helpers and the content-indexing state lookups.</summary>
+    public class SearchSecurityRequest
+    {
+        public int siteMode;
+        public string userName;
+        public int appType;
+        public int subClientId;
+        public int cloudId;
+        public CVSearchReq searchReq;
+        public CIResultType resultType;
+    }
+}
