@@ -34,7 +34,7 @@ namespace BackEnd.Tests
 
         private static string Doc(string id, string name, int appId, int sizeKb)
         {
-            return "{\"CONTENTID\":\"" + id + "\",\"FILE_NAME\":\"" + name + "\",\"APPID\":" + appId + ",\"CLIENTID\":4,\"DATA_TYPE\":1,\"FOLDER\":\"/data\",\"SIZEINKB\":" + sizeKb + "}";
+            return "{\"CONTENTID\":\"" + id + "\",\"FILE_NAME\":\"" + name + "\",\"APPID\":" + appId + ",\"CLIENTID\":4,\"DATA_TYPE\":1,\"CISTATE\":1,\"KEYWORD\":\"" + name + "\",\"FOLDER\":\"/data\",\"SIZEINKB\":" + sizeKb + "}";
         }
 
         private static string SearchReq(int subclientId, string extra = "")
@@ -55,6 +55,51 @@ namespace BackEnd.Tests
             Assert.Contains("<value>beta.txt</value>", resp);
             Assert.Contains("<errLogMessage>Search preparation failed.</errLogMessage>",
                 TestHost.Post("/SearchImpl/Search", "<CVSearchReq><mode>COMPLIANCE</mode></CVSearchReq>"));
+        }
+
+        [Fact]
+        public void SuggestionsAndStatisticsComeFromTheSubclientsCore()
+        {
+            int sc = Subclient("s5core");
+            Seed("s5core", Doc("s5-a", "alpha.txt", sc, 3), Doc("s5-b", "alps.doc", sc, 4), Doc("s5-c", "beta.txt", sc, 5));
+            string req = SearchReq(sc).Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "");
+            Assert.Equal("<ArrayOfString><string>alpha.txt</string><string>alps.doc</string></ArrayOfString>",
+                TestHost.Post("/SearchImpl/SearchSuggestions", "<SearchSuggestionsRequest><fieldName>FILE_NAME</fieldName><prefix>al</prefix><request>" + req + "</request></SearchSuggestionsRequest>"));
+            Assert.Equal("<ArrayOfString />",
+                TestHost.Post("/SearchImpl/SearchSuggestions", "<SearchSuggestionsRequest><fieldName>FILE_NAME</fieldName><prefix>zz</prefix><request>" + req + "</request></SearchSuggestionsRequest>"));
+            Assert.Contains("<totalHits>3</totalHits>", TestHost.Post("/SearchImpl/GetStatistics", SearchReq(sc)));
+        }
+
+        [Fact]
+        public void ContentIndexingStatesAreTheGlobalParametersOfTheResultType()
+        {
+            WebDbStore.Upsert("globalParam", new object[] { "name", "CI_STATE_SKIPPED" }, "name", "CI_STATE_SKIPPED", "value", "4,8");
+            string skip = TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>CI_RESULT_SKIP</resultType><siteMode>1</siteMode></SearchSecurityRequest>");
+            Assert.Equal("<ArrayOfString><string>4</string><string>8</string></ArrayOfString>", skip);
+            Assert.Contains("<string>8</string>", TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>CI_RESULT_ALL</resultType><siteMode>1</siteMode></SearchSecurityRequest>"));
+            Assert.Equal("<ArrayOfString />", TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>EMAILITEM</resultType><siteMode>1</siteMode></SearchSecurityRequest>"));
+        }
+
+        [Fact]
+        public void IndexServerSelectionFollowsTheSubclientsCloudAndCore()
+        {
+            int sc = Subclient("s8core");
+            string servers = TestHost.Post("/SearchImpl/GetCIServer", "<SearchSecurityRequest><subClientId>" + sc + "</subClientId></SearchSecurityRequest>");
+            Assert.Contains("/solr/s8core</cIServerURL>", servers);
+            Assert.Contains("<engineID>" + sc + "</engineID>", servers);
+            Assert.Contains("<int>" + sc + "</int>", TestHost.Post("/SearchImpl/GetSubClientListForUser", "<SearchSecurityRequest><siteMode>1</siteMode><userName>admin</userName></SearchSecurityRequest>"));
+            Assert.Contains("Could not find CI server association", TestHost.Send("/SearchImpl/GetCIServer", TestHost.Admin,
+                "<SearchSecurityRequest><subClientId>999999</subClientId></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void ComplianceSearchTakesTheConfiguredIndexServerRoles()
+        {
+            WebDbStore.Upsert("setting", new object[] { "name", "ComplianceSearchIndexServerRoles" }, "name", "ComplianceSearchIndexServerRoles", "value", "File System Index, ,Exchange Index");
+            Assert.Equal("<ArrayOfString><string>File System Index</string><string>Exchange Index</string><string>OneDrive Index</string><string>SharePoint Index</string></ArrayOfString>",
+                TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>15</siteMode></SearchSecurityRequest>"));
+            Assert.Equal("<ArrayOfString><string>Exchange Index</string></ArrayOfString>",
+                TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>1</siteMode></SearchSecurityRequest>"));
         }
     }
 }

@@ -106,7 +106,7 @@ namespace com.pelvevel.biz.search
                     // are trimmed, so "a, ,b" gives [a, b]. A non-string setting is ignored.
                     if (cRolesForAllModes as string is string cRolesInComplianceMode)
                     {
-                        roles = cRolesInComplianceMode.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(role => role.Trim()).ToList();
+                        roles = cRolesInComplianceMode.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(role => role.Trim()).ToList();
                     }
                 }
                 roles = roles ?? new List<string>();
