@@ -101,5 +101,44 @@ namespace BackEnd.Tests
             Assert.Equal("<ArrayOfString><string>Exchange Index</string></ArrayOfString>",
                 TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>1</siteMode></SearchSecurityRequest>"));
         }
+
+        /// <summary>The download center's index server (found once, then kept) and its packages; package 3 is withdrawn, package 4 above the store's price range.</summary>
+        private static void Packages()
+        {
+            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
+            WebDbStore.Upsert("indexServer", new object[] { "role", "Download Center" }, "cloudId", 90, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "url", url + "/dccore", "role", "Download Center", "version", "11.36");
+            Seed("dccore", "{\"id\":\"p1\",\"PKG_ID\":1,\"PKG_STATUS\":1,\"packageid\":1,\"packagename\":\"agent\",\"category\":\"Tools\",\"categoryid\":3,\"ITEM_PRICE_WEIGHTAGE\":1}",
+                "{\"id\":\"p2\",\"PKG_ID\":2,\"PKG_STATUS\":1,\"packageid\":2,\"packagename\":\"reports\",\"categoryid\":4,\"ITEM_PRICE_WEIGHTAGE\":2}",
+                "{\"id\":\"p3\",\"PKG_ID\":3,\"PKG_STATUS\":0,\"packageid\":3,\"packagename\":\"retired\",\"ITEM_PRICE_WEIGHTAGE\":1}",
+                "{\"id\":\"p4\",\"PKG_ID\":4,\"PKG_STATUS\":1,\"packageid\":4,\"packagename\":\"premium\",\"ITEM_PRICE_WEIGHTAGE\":5}");
+        }
+
+        private const string PackageSearch = "<CVSearchReq><mode>ENDUSER</mode><userInformation><userName>admin</userName></userInformation>"
+            + "<advSearchGrp><cvSearchKeyword><keyword>*</keyword></cvSearchKeyword></advSearchGrp><searchProcessingInfo><resultOffset>0</resultOffset><pageSize>10</pageSize></searchProcessingInfo></CVSearchReq>";
+
+        [Fact]
+        public void DownloadCenterFindsTheActivePackages()
+        {
+            Packages();
+            string found = TestHost.Post("/SearchImplDownloadCenter/Search", PackageSearch);
+            Assert.Contains("<totalHits>3</totalHits>", found);
+            Assert.Contains("<name>agent</name>", found);
+            Assert.Contains("<name>reports</name>", found);
+            Assert.DoesNotContain("retired", found);
+            Assert.Contains("<packageId>2</packageId><name>reports</name>", TestHost.Post("/SearchImplDownloadCenter/GetPackageByID", "<SearchItemsRequest><appId>2</appId></SearchItemsRequest>"));
+            Assert.Equal("", TestHost.Post("/SearchImplDownloadCenter/GetPackageByID", "<SearchItemsRequest><appId>3</appId></SearchItemsRequest>"));
+            Assert.Contains("<errorCode>3001</errorCode>", TestHost.Post("/SearchImplDownloadCenter/Search", PackageSearch.Replace("<advSearchGrp><cvSearchKeyword><keyword>*</keyword></cvSearchKeyword></advSearchGrp>", "")));
+        }
+
+        [Fact]
+        public void SoftwareStoreListsThePackagesOfItsPriceRange()
+        {
+            Packages();
+            string found = TestHost.Post("/SearchImplSoftwareStore/SearchCategory", PackageSearch);
+            Assert.Contains("<totalHits>2</totalHits>", found);
+            Assert.Contains("<name>agent</name>", found);
+            Assert.DoesNotContain("premium", found);
+            Assert.Contains("<errorCode>3008</errorCode>", TestHost.Post("/SearchImplSoftwareStore/SearchCategory", "<CVSearchReq />"));
+        }
     }
 }

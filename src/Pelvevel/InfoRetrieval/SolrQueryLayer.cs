@@ -222,9 +222,15 @@ namespace Pelvevel.InfoRetrieval
             }
         }
 
+        // The phrase quoted once, a phrase given in quotes keeping them.
         public string ProcessStringParameterPhrase(string phrase)
         {
-            return "\"" + (phrase ?? String.Empty).Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
+            phrase = phrase ?? String.Empty;
+            if (phrase.Length > 1 && phrase.StartsWith("\"") && phrase.EndsWith("\""))
+            {
+                phrase = phrase.Substring(1, phrase.Length - 2);
+            }
+            return "\"" + phrase.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"";
         }
 
         public string GetDefaultSolrFieldName(string field)
