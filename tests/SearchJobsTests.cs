@@ -140,5 +140,35 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("premium", found);
             Assert.Contains("<errorCode>3008</errorCode>", TestHost.Post("/SearchImplSoftwareStore/SearchCategory", "<CVSearchReq />"));
         }
+
+        [Fact]
+        public void NotificationSearchRunsOnTheServersTheRequestNames()
+        {
+            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr/s12notif";
+            Seed("s12notif", "{\"CONTENTID\":\"n1\",\"DATA_TYPE\":1,\"conv\":\"disk full\"}", "{\"CONTENTID\":\"n2\",\"DATA_TYPE\":2,\"conv\":\"job done\"}", "{\"CONTENTID\":\"n3\",\"DATA_TYPE\":9,\"conv\":\"other\"}");
+            string req = SearchReq(Subclient("s12notifsc"));
+            string found = TestHost.Post("/SearchImplNotification/SearchExObj", req.Replace("<searchProcessingInfo>",
+                "<listOfCIServer><CIServer><cIServerURL>" + url + "</cIServerURL><cloudID>1</cloudID><version>11.36</version></CIServer></listOfCIServer><searchProcessingInfo>"));
+            Assert.Contains("<totalHits>2</totalHits>", found);
+            Assert.Contains("<value>disk full</value>", found);
+            Assert.DoesNotContain("other", found);
+            Assert.Equal("", TestHost.Post("/SearchImplNotification/SearchExObj", req));
+        }
+
+        [Fact]
+        public void MathAnalyticsSearchesTheAnalyticsServerOfTheRequestedClients()
+        {
+            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr/s12math";
+            Subclient("s12mathsc");
+            WebDbStore.Insert("indexServer", "cloudId", WebDbStore.NewId("indexServer", "cloudId") + 100, "clientId", 4, "clientName", "fileserver1", "hostName", "127.0.0.1", "port", dmConf.GetSetting("IndexServerPort", ""), "url", url, "role", "Math Analytics", "version", "11.36");
+            Seed("s12math", Doc("m1", "one.txt", 0, 1), Doc("m2", "two.txt", 0, 2));
+            string req = "<CVSearchReq><mode>COMPLIANCE</mode><userInformation><userName>admin</userName></userInformation>"
+                + "<advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><clients><CVGalaxySecurityClient><clientId>4</clientId></CVGalaxySecurityClient></clients></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp>"
+                + "<searchProcessingInfo><resultOffset>0</resultOffset><pageSize>10</pageSize>{0}</searchProcessingInfo></CVSearchReq>";
+            string found = TestHost.Post("/SearchImplMathAnalytics/Search", string.Format(req, "<queryParams><SearchParameters><param>SEARCH_REQUEST_TYPE</param><value>GALAXY</value></SearchParameters></queryParams>"));
+            Assert.True(found.Contains("<totalHits>2</totalHits>"), found);
+            Assert.Contains("<value>two.txt</value>", found);
+            Assert.Contains("Search preparation failed.", TestHost.Post("/SearchImplMathAnalytics/Search", string.Format(req, "")));
+        }
     }
 }
