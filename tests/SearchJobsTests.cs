@@ -13,14 +13,14 @@ namespace BackEnd.Tests
         private static readonly HttpClient client = new HttpClient();
 
         /// <summary>An edge-role index server cloud with one core and a subclient indexed in it that the admin may browse.</summary>
-        private static int Subclient(string core)
+        private static int Subclient(string core, string role = "EdgeRole", int appType = 29)
         {
             string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
             int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 100;
             int coreId = WebDbStore.NewId("collection", "coreId") + 100;
-            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", url, "engineType", 1, "role", "EdgeRole", "version", "11.36");
+            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", url, "engineType", 1, "role", role, "version", "11.36");
             WebDbStore.Insert("collection", "coreId", coreId, "cloudId", cloudId, "clientId", 3, "coreName", core);
-            int subclientId = WebDbStore.Insert("subclient", "clientId", 4, "name", core, "appTypeId", 29, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);
+            int subclientId = WebDbStore.Insert("subclient", "clientId", 4, "name", core, "appTypeId", appType, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);
             WebDbStore.Insert("association", "userId", 1, "entityType", 7, "entityId", subclientId, "permissions", "13");
             return subclientId;
         }
@@ -169,6 +169,37 @@ namespace BackEnd.Tests
             Assert.True(found.Contains("<totalHits>2</totalHits>"), found);
             Assert.Contains("<value>two.txt</value>", found);
             Assert.Contains("Search preparation failed.", TestHost.Post("/SearchImplMathAnalytics/Search", string.Format(req, "")));
+        }
+
+        private const string ItemsReq = "<SearchItemsRequest><subclientIds>{0}</subclientIds><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid>"
+            + "<group><filter><filters><FieldValue><field>CONTENTID</field><fieldValues><values><string>s6a</string><string>s6c</string></values></fieldValues><intraFieldOp>OR</intraFieldOp></FieldValue></filters></filter></group>"
+            + "<fields><string>FILE_NAME</string><string>CONTENTID</string></fields><start>0</start><count>10</count><appId>{1}</appId><turboGuids><string>tg-2</string></turboGuids></SearchItemsRequest>";
+
+        [Fact]
+        public void ItemLookupsReadTheNamedItemsOfTheSubclients()
+        {
+            int sc = Subclient("s6core");
+            Seed("s6core", Doc("s6a", "a.txt", sc, 1), Doc("s6b", "b.txt", sc, 2), Doc("s6c", "c.txt", sc, 3));
+            string ids = "<int>" + sc + "</int><int>" + sc + "</int>";
+            foreach (string route in new[] { "/SearchImpl/SearchSubclients", "/SearchImpl/SearchMailByServerType" })
+            {
+                string found = TestHost.Post(route, string.Format(ItemsReq, ids, sc));
+                Assert.Contains("<totalHits>2</totalHits>", found);
+                Assert.Contains("<value>c.txt</value>", found);
+                Assert.DoesNotContain("b.txt", found);
+            }
+            Assert.Contains("Invalid subclient id", TestHost.Send("/SearchImpl/SearchSubclients", TestHost.Admin, string.Format(ItemsReq, "", sc)).Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void LatestBackupMetadataOfAMailboxComesFromItsExchangeIndex()
+        {
+            int sc = Subclient("s6mail", "Exchange Index", 137);
+            Seed("s6mail", "{\"CONTENTID\":\"m-1\",\"CV_TURBO_GUID\":\"tg-1\",\"FILE_NAME\":\"old.msg\"}", "{\"CONTENTID\":\"m-2\",\"CV_TURBO_GUID\":\"tg-2\",\"FILE_NAME\":\"new.msg\"}");
+            string found = TestHost.Post("/SearchImpl/FetchLatestBackupMetadata", string.Format(ItemsReq, "", sc));
+            Assert.Contains("<value>new.msg</value>", found);
+            Assert.DoesNotContain("old.msg", found);
+            Assert.Contains("<errorCode>3008</errorCode>", TestHost.Post("/SearchImpl/FetchLatestBackupMetadata", string.Format(ItemsReq, "", 0)));
         }
     }
 }
