@@ -78,6 +78,8 @@ namespace BackEnd.Tests
             Assert.Equal("<ArrayOfString><string>4</string><string>8</string></ArrayOfString>", skip);
             Assert.Contains("<string>8</string>", TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>CI_RESULT_ALL</resultType><siteMode>1</siteMode></SearchSecurityRequest>"));
             Assert.Equal("<ArrayOfString />", TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>EMAILITEM</resultType><siteMode>1</siteMode></SearchSecurityRequest>"));
+            Assert.Contains("<errorCode>3001</errorCode>", TestHost.Post("/SearchImpl/GetCIResults",
+                "<GetCIResultReq><cloudId>99999</cloudId><eCIResultType>CI_RESULT_SKIP</eCIResultType><jobIdList><ccnJob><jobId>70</jobId></ccnJob></jobIdList><pagesize>10</pagesize></GetCIResultReq>"));
         }
 
         [Fact]
