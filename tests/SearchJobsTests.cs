@@ -13,12 +13,12 @@ namespace BackEnd.Tests
         private static readonly HttpClient client = new HttpClient();
 
         /// <summary>An edge-role index server cloud with one core and a subclient indexed in it that the admin may browse.</summary>
-        private static int Subclient(string core, string role = "EdgeRole", int appType = 29)
+        private static int Subclient(string core, string role = "EdgeRole", int appType = 29, string multiNode = "0")
         {
             string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
             int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 100;
             int coreId = WebDbStore.NewId("collection", "coreId") + 100;
-            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", url, "engineType", 1, "role", role, "version", "11.36");
+            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", url, "engineType", 1, "role", role, "multiNode", multiNode, "version", "11.36");
             WebDbStore.Insert("collection", "coreId", coreId, "cloudId", cloudId, "clientId", 3, "coreName", core);
             int subclientId = WebDbStore.Insert("subclient", "clientId", 4, "name", core, "appTypeId", appType, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);
             WebDbStore.Insert("association", "userId", 1, "entityType", 7, "entityId", subclientId, "permissions", "13");
@@ -202,6 +202,41 @@ namespace BackEnd.Tests
             Assert.Contains("<value>new.msg</value>", found);
             Assert.DoesNotContain("old.msg", found);
             Assert.Contains("<errorCode>3008</errorCode>", TestHost.Post("/SearchImpl/FetchLatestBackupMetadata", string.Format(ItemsReq, "", 0)));
+        }
+
+        [Fact]
+        public void ExportOfAMultiNodeServerStreamsTheRawResults()
+        {
+            int sc = Subclient("s3core", multiNode: "1");
+            Seed("s3core", Doc("s3a", "one.txt", sc, 1), Doc("s3b", "two.txt", sc, 2));
+            string req = SearchReq(sc);
+            string export = "<SearchExportRequest><searchReq>" + req.Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "") + "</searchReq><outType>{0}</outType></SearchExportRequest>";
+            string xml = TestHost.Post("/SearchImpl/ExportSearchResults", string.Format(export, 2));
+            Assert.Contains("\"numFound\":2", xml);
+            Assert.Contains("two.txt", xml);
+            Assert.Contains("two.txt", TestHost.Post("/SearchImpl/ExportRawSearchResults", req));
+            Assert.Contains("Invalid ouput type [99]", TestHost.Send("/SearchImpl/ExportSearchResults", TestHost.Admin, string.Format(export, 99)).Content.ReadAsStringAsync().Result);
+            int single = Subclient("s3single");
+            Assert.Contains("supported only in cloud or cvsolr mode", TestHost.Send("/SearchImpl/ExportRawSearchResults", TestHost.Admin, SearchReq(single)).Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void CompareRunsItsStreamsOnTheSubclientsCore()
+        {
+            int sc = Subclient("s4core", multiNode: "1");
+            Seed("s4core", Doc("s4a", "one.txt", sc, 1), Doc("s4b", "two.txt", sc, 2));
+            string search = "<searchReq>" + SearchReq(sc).Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "") + "</searchReq>";
+            string range = "<timeRange1><fromTime>100</fromTime><toTime>200</toTime></timeRange1><timeRange2><fromTime>300</fromTime><toTime>400</toTime></timeRange2>";
+            string answer = TestHost.Send("/SearchImpl/CompareResults", TestHost.Admin, "<SearchExportRequest><compareReq>" + search + range + "</compareReq><outType>3</outType></SearchExportRequest>").Content.ReadAsStringAsync().Result;
+            Assert.Contains("/solr/s4core/stream", answer);
+            Assert.Contains("Timerange missing", TestHost.Send("/SearchImpl/CompareResults", TestHost.Admin, "<SearchExportRequest><compareReq>" + search + "</compareReq><outType>3</outType></SearchExportRequest>").Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void StreamedResultsNeedAStreamTheSearchOpened()
+        {
+            Assert.Contains("<errorCode>12803</errorCode>", TestHost.Post("/SearchImpl/GetNextSearchResults", "<SearchResultsIdRequest><id>no-such-stream</id></SearchResultsIdRequest>"));
+            Assert.Contains("Cannot find StreamResultId no-such-stream", TestHost.Post("/SearchImpl/EndReadSearchResults", "<SearchResultsIdRequest><id>no-such-stream</id></SearchResultsIdRequest>"));
         }
     }
 }

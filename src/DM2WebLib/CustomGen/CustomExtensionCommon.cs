@@ -26,9 +26,11 @@ namespace DM2WebLib.CustomGen
                 .SelectMany(g => g.filter.filters).Where(f => f != null);
         }
 
+        // The field's filter among the file filters, else the common ones.
         public static FieldValue GetFieldValue(CVSearchReq req, string field)
         {
-            return FileFilterFields(req).FirstOrDefault(f => string.Equals(f.field, field, StringComparison.OrdinalIgnoreCase));
+            IEnumerable<FieldValue> common = (req?.advSearchGrp?.commonFilter ?? new List<CVSearchGroup>()).Where(g => g?.filter?.filters != null).SelectMany(g => g.filter.filters).Where(f => f != null);
+            return FileFilterFields(req).Concat(common).FirstOrDefault(f => string.Equals(f.field, field, StringComparison.OrdinalIgnoreCase));
         }
 
         /// <summary>Every value the file filters give the field.</summary>

@@ -1,7 +1,7 @@
 namespace Pelvevel.InfoRetrieval
 {
     /// <summary>
-    /// The output format of an export; callers pass it as a number.
+    /// The output format of an export; callers pass it as a number (the report writers are the CSV and JSON ones).
     /// </summary>
     public enum CVExportSearchWriter
     {
@@ -12,7 +12,7 @@ namespace Pelvevel.InfoRetrieval
         HTML = 4,
         COLA = 5,
         CVExportDB = 6,
-        CVExportReport_csv = 7,
-        CVExportReport_json = 8
+        CVExportReport_csv = CSV,
+        CVExportReport_json = JSON
     }
 }
