@@ -90,6 +90,8 @@ namespace BackEnd.Tests
             Assert.Contains("/solr/s8core</cIServerURL>", servers);
             Assert.Contains("<engineID>" + sc + "</engineID>", servers);
             Assert.Contains("<int>" + sc + "</int>", TestHost.Post("/SearchImpl/GetSubClientListForUser", "<SearchSecurityRequest><siteMode>1</siteMode><userName>admin</userName></SearchSecurityRequest>"));
+            Assert.Contains("No roles are configured in the cloud to search", TestHost.Send("/SearchImpl/GetSearchIndexServerList", TestHost.Admin,
+                "<SearchSecurityRequest><cloudId>1</cloudId><searchReq>" + SearchReq(sc).Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "") + "</searchReq></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);
             Assert.Contains("Could not find CI server association", TestHost.Send("/SearchImpl/GetCIServer", TestHost.Admin,
                 "<SearchSecurityRequest><subClientId>999999</subClientId></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);
         }
