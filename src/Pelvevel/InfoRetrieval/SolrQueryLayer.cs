@@ -495,7 +495,7 @@ namespace Pelvevel.InfoRetrieval
 
         /// <summary>
         /// Requests named by an enum: facet counts come back as field value to count, download-center
-        /// searches as packages, suggestions as the values of the field the prefix filters (with counts when any match is asked), raw results as a stream, the rest as a search response.
+        /// searches as packages, suggestions and browses as the values of the field the prefix filters, else of the last facet (with counts when any match or a browse is asked), raw results as a stream, the rest as a search response.
         /// </summary>
         public object Execute(Enum requestType, string query, ulong rows = 0, ulong offset = 0)
         {
@@ -515,9 +515,9 @@ namespace Pelvevel.InfoRetrieval
                 }
                 return counts;
             }
-            if (name == "SEARCHSUGGESSIONS" || name == "SEARCHSUGGWCAMBIGSUGGESTIONQUERY")
+            if (name == "SEARCHSUGGESSIONS" || name == "SEARCHSUGGWCAMBIGSUGGESTIONQUERY" || name == "SEARCHBROWSE")
             {
-                string field = facets.FirstOrDefault(f => f.Value.Prefix != null).Key;
+                string field = facets.FirstOrDefault(f => f.Value.Prefix != null).Key ?? facets.Keys.LastOrDefault();
                 JArray terms = Select(query, 0, 0)["facet_counts"]?["facet_fields"]?[field ?? String.Empty] as JArray;
                 Dictionary<string, int> suggestions = new Dictionary<string, int>();
                 for (int i = 0; terms != null && i + 1 < terms.Count; i += 2)
