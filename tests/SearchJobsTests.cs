@@ -68,6 +68,12 @@ namespace BackEnd.Tests
             Assert.Equal("<ArrayOfString />",
                 TestHost.Post("/SearchImpl/SearchSuggestions", "<SearchSuggestionsRequest><fieldName>FILE_NAME</fieldName><prefix>zz</prefix><request>" + req + "</request></SearchSuggestionsRequest>"));
             Assert.Contains("<totalHits>3</totalHits>", TestHost.Post("/SearchImpl/GetStatistics", SearchReq(sc)));
+            WebDbStore.Insert("user", "userId", 51, "userName", "s5browser", "userGuid", "0D5B7C1E-5A5B-4C5D-8E5F-000000000051");
+            WebDbStore.Insert("association", "userId", 51, "entityType", 7, "entityId", sc, "permissions", "13");
+            Seed("s5core", "{\"CONTENTID\":\"s5-d\",\"FILE_NAME\":\"d.txt\",\"APPID\":" + sc + ",\"CLIENTID\":6,\"DATA_TYPE\":1,\"CISTATE\":1,\"KEYWORD\":\"d\"}");
+            Assert.Equal("<ArrayOfString><string>4</string><string>6</string></ArrayOfString>",
+                TestHost.Post("/SearchImpl/BrowseClients", "<SearchBrowseRequest><type>filebrowser</type><userName>s5browser</userName><siteMode>1</siteMode></SearchBrowseRequest>"));
+            Assert.Equal("<ArrayOfString />", TestHost.Post("/SearchImpl/BrowseClients", "<SearchBrowseRequest><type>filebrowser</type><siteMode>1</siteMode></SearchBrowseRequest>"));
         }
 
         [Fact]
