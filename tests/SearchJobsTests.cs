@@ -246,5 +246,18 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>12803</errorCode>", TestHost.Post("/SearchImpl/GetNextSearchResults", "<SearchResultsIdRequest><id>no-such-stream</id></SearchResultsIdRequest>"));
             Assert.Contains("Cannot find StreamResultId no-such-stream", TestHost.Post("/SearchImpl/EndReadSearchResults", "<SearchResultsIdRequest><id>no-such-stream</id></SearchResultsIdRequest>"));
         }
+
+        [Fact]
+        public void SecuredSearchQueryLimitsTheDirectoryUserToItsSubclients()
+        {
+            int sc = Subclient("s8secured");
+            WebDbStore.Insert("provider", "id", 70, "name", "s8dom", "serviceType", 2, "host", "127.0.0.1");
+            WebDbStore.Insert("user", "userId", 52, "userName", "s8dom\\s8user", "userGuid", "0D5B7C1E-5A5B-4C5D-8E5F-000000000052", "providerId", 70);
+            WebDbStore.Insert("association", "userId", 52, "entityType", 7, "entityId", sc, "permissions", "13");
+            string query = TestHost.Post("/SearchImpl/GetSecuredSearchQuery", "<SearchSecurityRequest><siteMode>1</siteMode><userName>s8dom\\s8user</userName><appType>29</appType><subClientId>" + sc + "</subClientId></SearchSecurityRequest>");
+            Assert.Equal("<string>(APPID:(\"" + sc + "\"))</string>", query);
+            int other = Subclient("s8other");
+            Assert.StartsWith("Pelvevel.InfoRetrieval.NoAssociatedClientsException", TestHost.Send("/SearchImpl/GetSecuredSearchQuery", TestHost.Admin, "<SearchSecurityRequest><siteMode>1</siteMode><userName>s8dom\\s8user</userName><appType>29</appType><subClientId>" + other + "</subClientId></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);
+        }
     }
 }
