@@ -1,0 +1,263 @@
+using System.Net.Http;
+using System.Text;
+using DM2WebDB;
+using DM2WebLib;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>The search jobs (S1-S12 in shared/jobs.md), called through the host's routes.</summary>
+    [Collection("host")]
+    public class SearchJobsTests
+    {
+        private static readonly HttpClient client = new HttpClient();
+
+        /// <summary>An edge-role index server cloud with one core and a subclient indexed in it that the admin may browse.</summary>
+        private static int Subclient(string core, string role = "EdgeRole", int appType = 29, string multiNode = "0")
+        {
+            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
+            int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 100;
+            int coreId = WebDbStore.NewId("collection", "coreId") + 100;
+            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", url, "engineType", 1, "role", role, "multiNode", multiNode, "version", "11.36");
+            WebDbStore.Insert("collection", "coreId", coreId, "cloudId", cloudId, "clientId", 3, "coreName", core);
+            int subclientId = WebDbStore.Insert("subclient", "clientId", 4, "name", core, "appTypeId", appType, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);
+            WebDbStore.Insert("association", "userId", 1, "entityType", 7, "entityId", subclientId, "permissions", "13");
+            return subclientId;
+        }
+
+        private static void Seed(string core, params string[] docs)
+        {
+            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
+            string answer = client.PostAsync(url + "/" + core + "/update?commit=true", new StringContent("[" + string.Join(",", docs) + "]", Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("\"status\":0", answer);
+        }
+
+        private static string Doc(string id, string name, int appId, int sizeKb)
+        {
+            return "{\"CONTENTID\":\"" + id + "\",\"FILE_NAME\":\"" + name + "\",\"APPID\":" + appId + ",\"CLIENTID\":4,\"DATA_TYPE\":1,\"CISTATE\":1,\"KEYWORD\":\"" + name + "\",\"FOLDER\":\"/data\",\"SIZEINKB\":" + sizeKb + "}";
+        }
+
+        private static string SearchReq(int subclientId, string extra = "")
+        {
+            return "<CVSearchReq><mode>COMPLIANCE</mode><userInformation><userName>admin</userName></userInformation>"
+                + "<advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>" + subclientId + "</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp>"
+                + "<searchProcessingInfo><resultOffset>0</resultOffset><pageSize>10</pageSize>" + extra + "</searchProcessingInfo></CVSearchReq>";
+        }
+
+        [Fact]
+        public void SearchReturnsTheDocumentsOfTheSubclientsCore()
+        {
+            int sc = Subclient("s1core");
+            Seed("s1core", Doc("s1-a", "alpha.txt", sc, 3), Doc("s1-b", "beta.txt", sc, 5));
+            string resp = TestHost.Post("/SearchImpl/Search", SearchReq(sc));
+            Assert.Contains("<totalHits>2</totalHits>", resp);
+            Assert.Contains("<documentId>s1-a</documentId>", resp);
+            Assert.Contains("<value>beta.txt</value>", resp);
+            Assert.Contains("<errLogMessage>Search preparation failed.</errLogMessage>",
+                TestHost.Post("/SearchImpl/Search", "<CVSearchReq><mode>COMPLIANCE</mode></CVSearchReq>"));
+        }
+
+        [Fact]
+        public void SuggestionsAndStatisticsComeFromTheSubclientsCore()
+        {
+            int sc = Subclient("s5core");
+            Seed("s5core", Doc("s5-a", "alpha.txt", sc, 3), Doc("s5-b", "alps.doc", sc, 4), Doc("s5-c", "beta.txt", sc, 5));
+            string req = SearchReq(sc).Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "");
+            Assert.Equal("<ArrayOfString><string>alpha.txt</string><string>alps.doc</string></ArrayOfString>",
+                TestHost.Post("/SearchImpl/SearchSuggestions", "<SearchSuggestionsRequest><fieldName>FILE_NAME</fieldName><prefix>al</prefix><request>" + req + "</request></SearchSuggestionsRequest>"));
+            Assert.Equal("<ArrayOfString />",
+                TestHost.Post("/SearchImpl/SearchSuggestions", "<SearchSuggestionsRequest><fieldName>FILE_NAME</fieldName><prefix>zz</prefix><request>" + req + "</request></SearchSuggestionsRequest>"));
+            Assert.Contains("<totalHits>3</totalHits>", TestHost.Post("/SearchImpl/GetStatistics", SearchReq(sc)));
+            WebDbStore.Insert("user", "userId", 51, "userName", "s5browser", "userGuid", "0D5B7C1E-5A5B-4C5D-8E5F-000000000051");
+            WebDbStore.Insert("association", "userId", 51, "entityType", 7, "entityId", sc, "permissions", "13");
+            Seed("s5core", "{\"CONTENTID\":\"s5-d\",\"FILE_NAME\":\"d.txt\",\"APPID\":" + sc + ",\"CLIENTID\":6,\"DATA_TYPE\":1,\"CISTATE\":1,\"KEYWORD\":\"d\"}");
+            Assert.Equal("<ArrayOfString><string>4</string><string>6</string></ArrayOfString>",
+                TestHost.Post("/SearchImpl/BrowseClients", "<SearchBrowseRequest><type>filebrowser</type><userName>s5browser</userName><siteMode>1</siteMode></SearchBrowseRequest>"));
+            Assert.Equal("<ArrayOfString />", TestHost.Post("/SearchImpl/BrowseClients", "<SearchBrowseRequest><type>filebrowser</type><siteMode>1</siteMode></SearchBrowseRequest>"));
+        }
+
+        [Fact]
+        public void ContentIndexingStatesAreTheGlobalParametersOfTheResultType()
+        {
+            WebDbStore.Upsert("globalParam", new object[] { "name", "CI_STATE_SKIPPED" }, "name", "CI_STATE_SKIPPED", "value", "4,8");
+            string skip = TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>CI_RESULT_SKIP</resultType><siteMode>1</siteMode></SearchSecurityRequest>");
+            Assert.Equal("<ArrayOfString><string>4</string><string>8</string></ArrayOfString>", skip);
+            Assert.Contains("<string>8</string>", TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>CI_RESULT_ALL</resultType><siteMode>1</siteMode></SearchSecurityRequest>"));
+            Assert.Equal("<ArrayOfString />", TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>EMAILITEM</resultType><siteMode>1</siteMode></SearchSecurityRequest>"));
+            Assert.Contains("<errorCode>3001</errorCode>", TestHost.Post("/SearchImpl/GetCIResults",
+                "<GetCIResultReq><cloudId>99999</cloudId><eCIResultType>CI_RESULT_SKIP</eCIResultType><jobIdList><ccnJob><jobId>70</jobId></ccnJob></jobIdList><pagesize>10</pagesize></GetCIResultReq>"));
+        }
+
+        [Fact]
+        public void IndexServerSelectionFollowsTheSubclientsCloudAndCore()
+        {
+            int sc = Subclient("s8core");
+            string servers = TestHost.Post("/SearchImpl/GetCIServer", "<SearchSecurityRequest><subClientId>" + sc + "</subClientId></SearchSecurityRequest>");
+            Assert.Contains("/solr/s8core</cIServerURL>", servers);
+            Assert.Contains("<engineID>" + sc + "</engineID>", servers);
+            Assert.Contains("<int>" + sc + "</int>", TestHost.Post("/SearchImpl/GetSubClientListForUser", "<SearchSecurityRequest><siteMode>1</siteMode><userName>admin</userName></SearchSecurityRequest>"));
+            Assert.Contains("No roles are configured in the cloud to search", TestHost.Send("/SearchImpl/GetSearchIndexServerList", TestHost.Admin,
+                "<SearchSecurityRequest><cloudId>1</cloudId><searchReq>" + SearchReq(sc).Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "") + "</searchReq></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);
+            Assert.Contains("Could not find CI server association", TestHost.Send("/SearchImpl/GetCIServer", TestHost.Admin,
+                "<SearchSecurityRequest><subClientId>999999</subClientId></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void ComplianceSearchTakesTheConfiguredIndexServerRoles()
+        {
+            WebDbStore.Upsert("setting", new object[] { "name", "ComplianceSearchIndexServerRoles" }, "name", "ComplianceSearchIndexServerRoles", "value", "File System Index, ,Exchange Index");
+            Assert.Equal("<ArrayOfString><string>File System Index</string><string>Exchange Index</string><string>OneDrive Index</string><string>SharePoint Index</string></ArrayOfString>",
+                TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>15</siteMode></SearchSecurityRequest>"));
+            Assert.Equal("<ArrayOfString><string>Exchange Index</string></ArrayOfString>",
+                TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>1</siteMode></SearchSecurityRequest>"));
+        }
+
+        /// <summary>The download center's index server (found once, then kept) and its packages; package 3 is withdrawn, package 4 above the store's price range.</summary>
+        private static void Packages()
+        {
+            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
+            WebDbStore.Upsert("indexServer", new object[] { "role", "Download Center" }, "cloudId", 90, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "url", url + "/dccore", "role", "Download Center", "version", "11.36");
+            Seed("dccore", "{\"id\":\"p1\",\"PKG_ID\":1,\"PKG_STATUS\":1,\"packageid\":1,\"packagename\":\"agent\",\"category\":\"Tools\",\"categoryid\":3,\"ITEM_PRICE_WEIGHTAGE\":1}",
+                "{\"id\":\"p2\",\"PKG_ID\":2,\"PKG_STATUS\":1,\"packageid\":2,\"packagename\":\"reports\",\"categoryid\":4,\"ITEM_PRICE_WEIGHTAGE\":2}",
+                "{\"id\":\"p3\",\"PKG_ID\":3,\"PKG_STATUS\":0,\"packageid\":3,\"packagename\":\"retired\",\"ITEM_PRICE_WEIGHTAGE\":1}",
+                "{\"id\":\"p4\",\"PKG_ID\":4,\"PKG_STATUS\":1,\"packageid\":4,\"packagename\":\"premium\",\"ITEM_PRICE_WEIGHTAGE\":5}");
+        }
+
+        private const string PackageSearch = "<CVSearchReq><mode>ENDUSER</mode><userInformation><userName>admin</userName></userInformation>"
+            + "<advSearchGrp><cvSearchKeyword><keyword>*</keyword></cvSearchKeyword></advSearchGrp><searchProcessingInfo><resultOffset>0</resultOffset><pageSize>10</pageSize></searchProcessingInfo></CVSearchReq>";
+
+        [Fact]
+        public void DownloadCenterFindsTheActivePackages()
+        {
+            Packages();
+            string found = TestHost.Post("/SearchImplDownloadCenter/Search", PackageSearch);
+            Assert.Contains("<totalHits>3</totalHits>", found);
+            Assert.Contains("<name>agent</name>", found);
+            Assert.Contains("<name>reports</name>", found);
+            Assert.DoesNotContain("retired", found);
+            Assert.Contains("<packageId>2</packageId><name>reports</name>", TestHost.Post("/SearchImplDownloadCenter/GetPackageByID", "<SearchItemsRequest><appId>2</appId></SearchItemsRequest>"));
+            Assert.Equal("", TestHost.Post("/SearchImplDownloadCenter/GetPackageByID", "<SearchItemsRequest><appId>3</appId></SearchItemsRequest>"));
+            Assert.Contains("<errorCode>3001</errorCode>", TestHost.Post("/SearchImplDownloadCenter/Search", PackageSearch.Replace("<advSearchGrp><cvSearchKeyword><keyword>*</keyword></cvSearchKeyword></advSearchGrp>", "")));
+        }
+
+        [Fact]
+        public void SoftwareStoreListsThePackagesOfItsPriceRange()
+        {
+            Packages();
+            string found = TestHost.Post("/SearchImplSoftwareStore/SearchCategory", PackageSearch);
+            Assert.Contains("<totalHits>2</totalHits>", found);
+            Assert.Contains("<name>agent</name>", found);
+            Assert.DoesNotContain("premium", found);
+            Assert.Contains("<errorCode>3008</errorCode>", TestHost.Post("/SearchImplSoftwareStore/SearchCategory", "<CVSearchReq />"));
+        }
+
+        [Fact]
+        public void NotificationSearchRunsOnTheServersTheRequestNames()
+        {
+            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr/s12notif";
+            Seed("s12notif", "{\"CONTENTID\":\"n1\",\"DATA_TYPE\":1,\"conv\":\"disk full\"}", "{\"CONTENTID\":\"n2\",\"DATA_TYPE\":2,\"conv\":\"job done\"}", "{\"CONTENTID\":\"n3\",\"DATA_TYPE\":9,\"conv\":\"other\"}");
+            string req = SearchReq(Subclient("s12notifsc"));
+            string found = TestHost.Post("/SearchImplNotification/SearchExObj", req.Replace("<searchProcessingInfo>",
+                "<listOfCIServer><CIServer><cIServerURL>" + url + "</cIServerURL><cloudID>1</cloudID><version>11.36</version></CIServer></listOfCIServer><searchProcessingInfo>"));
+            Assert.Contains("<totalHits>2</totalHits>", found);
+            Assert.Contains("<value>disk full</value>", found);
+            Assert.DoesNotContain("other", found);
+            Assert.Equal("", TestHost.Post("/SearchImplNotification/SearchExObj", req));
+        }
+
+        [Fact]
+        public void MathAnalyticsSearchesTheAnalyticsServerOfTheRequestedClients()
+        {
+            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr/s12math";
+            Subclient("s12mathsc");
+            WebDbStore.Insert("indexServer", "cloudId", WebDbStore.NewId("indexServer", "cloudId") + 100, "clientId", 4, "clientName", "fileserver1", "hostName", "127.0.0.1", "port", dmConf.GetSetting("IndexServerPort", ""), "url", url, "role", "Math Analytics", "version", "11.36");
+            Seed("s12math", Doc("m1", "one.txt", 0, 1), Doc("m2", "two.txt", 0, 2));
+            string req = "<CVSearchReq><mode>COMPLIANCE</mode><userInformation><userName>admin</userName></userInformation>"
+                + "<advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><clients><CVGalaxySecurityClient><clientId>4</clientId></CVGalaxySecurityClient></clients></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp>"
+                + "<searchProcessingInfo><resultOffset>0</resultOffset><pageSize>10</pageSize>{0}</searchProcessingInfo></CVSearchReq>";
+            string found = TestHost.Post("/SearchImplMathAnalytics/Search", string.Format(req, "<queryParams><SearchParameters><param>SEARCH_REQUEST_TYPE</param><value>GALAXY</value></SearchParameters></queryParams>"));
+            Assert.True(found.Contains("<totalHits>2</totalHits>"), found);
+            Assert.Contains("<value>two.txt</value>", found);
+            Assert.Contains("Search preparation failed.", TestHost.Post("/SearchImplMathAnalytics/Search", string.Format(req, "")));
+        }
+
+        private const string ItemsReq = "<SearchItemsRequest><subclientIds>{0}</subclientIds><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid>"
+            + "<group><filter><filters><FieldValue><field>CONTENTID</field><fieldValues><values><string>s6a</string><string>s6c</string></values></fieldValues><intraFieldOp>OR</intraFieldOp></FieldValue></filters></filter></group>"
+            + "<fields><string>FILE_NAME</string><string>CONTENTID</string></fields><start>0</start><count>10</count><appId>{1}</appId><turboGuids><string>tg-2</string></turboGuids></SearchItemsRequest>";
+
+        [Fact]
+        public void ItemLookupsReadTheNamedItemsOfTheSubclients()
+        {
+            int sc = Subclient("s6core");
+            Seed("s6core", Doc("s6a", "a.txt", sc, 1), Doc("s6b", "b.txt", sc, 2), Doc("s6c", "c.txt", sc, 3));
+            string ids = "<int>" + sc + "</int><int>" + sc + "</int>";
+            foreach (string route in new[] { "/SearchImpl/SearchSubclients", "/SearchImpl/SearchMailByServerType" })
+            {
+                string found = TestHost.Post(route, string.Format(ItemsReq, ids, sc));
+                Assert.Contains("<totalHits>2</totalHits>", found);
+                Assert.Contains("<value>c.txt</value>", found);
+                Assert.DoesNotContain("b.txt", found);
+            }
+            Assert.Contains("Invalid subclient id", TestHost.Send("/SearchImpl/SearchSubclients", TestHost.Admin, string.Format(ItemsReq, "", sc)).Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void LatestBackupMetadataOfAMailboxComesFromItsExchangeIndex()
+        {
+            int sc = Subclient("s6mail", "Exchange Index", 137);
+            Seed("s6mail", "{\"CONTENTID\":\"m-1\",\"CV_TURBO_GUID\":\"tg-1\",\"FILE_NAME\":\"old.msg\"}", "{\"CONTENTID\":\"m-2\",\"CV_TURBO_GUID\":\"tg-2\",\"FILE_NAME\":\"new.msg\"}");
+            string found = TestHost.Post("/SearchImpl/FetchLatestBackupMetadata", string.Format(ItemsReq, "", sc));
+            Assert.Contains("<value>new.msg</value>", found);
+            Assert.DoesNotContain("old.msg", found);
+            Assert.Contains("<errorCode>3008</errorCode>", TestHost.Post("/SearchImpl/FetchLatestBackupMetadata", string.Format(ItemsReq, "", 0)));
+        }
+
+        [Fact]
+        public void ExportOfAMultiNodeServerStreamsTheRawResults()
+        {
+            int sc = Subclient("s3core", multiNode: "1");
+            Seed("s3core", Doc("s3a", "one.txt", sc, 1), Doc("s3b", "two.txt", sc, 2));
+            string req = SearchReq(sc);
+            string export = "<SearchExportRequest><searchReq>" + req.Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "") + "</searchReq><outType>{0}</outType></SearchExportRequest>";
+            string xml = TestHost.Post("/SearchImpl/ExportSearchResults", string.Format(export, 2));
+            Assert.Contains("\"numFound\":2", xml);
+            Assert.Contains("two.txt", xml);
+            Assert.Contains("two.txt", TestHost.Post("/SearchImpl/ExportRawSearchResults", req));
+            Assert.Contains("Invalid ouput type [99]", TestHost.Send("/SearchImpl/ExportSearchResults", TestHost.Admin, string.Format(export, 99)).Content.ReadAsStringAsync().Result);
+            int single = Subclient("s3single");
+            Assert.Contains("supported only in cloud or cvsolr mode", TestHost.Send("/SearchImpl/ExportRawSearchResults", TestHost.Admin, SearchReq(single)).Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void CompareRunsItsStreamsOnTheSubclientsCore()
+        {
+            int sc = Subclient("s4core", multiNode: "1");
+            Seed("s4core", Doc("s4a", "one.txt", sc, 1), Doc("s4b", "two.txt", sc, 2));
+            string search = "<searchReq>" + SearchReq(sc).Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "") + "</searchReq>";
+            string range = "<timeRange1><fromTime>100</fromTime><toTime>200</toTime></timeRange1><timeRange2><fromTime>300</fromTime><toTime>400</toTime></timeRange2>";
+            string answer = TestHost.Send("/SearchImpl/CompareResults", TestHost.Admin, "<SearchExportRequest><compareReq>" + search + range + "</compareReq><outType>3</outType></SearchExportRequest>").Content.ReadAsStringAsync().Result;
+            Assert.Contains("/solr/s4core/stream", answer);
+            Assert.Contains("Timerange missing", TestHost.Send("/SearchImpl/CompareResults", TestHost.Admin, "<SearchExportRequest><compareReq>" + search + "</compareReq><outType>3</outType></SearchExportRequest>").Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void StreamedResultsNeedAStreamTheSearchOpened()
+        {
+            Assert.Contains("<errorCode>12803</errorCode>", TestHost.Post("/SearchImpl/GetNextSearchResults", "<SearchResultsIdRequest><id>no-such-stream</id></SearchResultsIdRequest>"));
+            Assert.Contains("Cannot find StreamResultId no-such-stream", TestHost.Post("/SearchImpl/EndReadSearchResults", "<SearchResultsIdRequest><id>no-such-stream</id></SearchResultsIdRequest>"));
+        }
+
+        [Fact]
+        public void SecuredSearchQueryLimitsTheDirectoryUserToItsSubclients()
+        {
+            int sc = Subclient("s8secured");
+            WebDbStore.Insert("provider", "id", 70, "name", "s8dom", "serviceType", 2, "host", "127.0.0.1");
+            WebDbStore.Insert("user", "userId", 52, "userName", "s8dom\\s8user", "userGuid", "0D5B7C1E-5A5B-4C5D-8E5F-000000000052", "providerId", 70);
+            WebDbStore.Insert("association", "userId", 52, "entityType", 7, "entityId", sc, "permissions", "13");
+            string query = TestHost.Post("/SearchImpl/GetSecuredSearchQuery", "<SearchSecurityRequest><siteMode>1</siteMode><userName>s8dom\\s8user</userName><appType>29</appType><subClientId>" + sc + "</subClientId></SearchSecurityRequest>");
+            Assert.Equal("<string>(APPID:(\"" + sc + "\"))</string>", query);
+            int other = Subclient("s8other");
+            Assert.StartsWith("Pelvevel.InfoRetrieval.NoAssociatedClientsException", TestHost.Send("/SearchImpl/GetSecuredSearchQuery", TestHost.Admin, "<SearchSecurityRequest><siteMode>1</siteMode><userName>s8dom\\s8user</userName><appType>29</appType><subClientId>" + other + "</subClientId></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);
+        }
+    }
+}
