@@ -1,3 +1,5 @@
+using System.Text.RegularExpressions;
+using com.pelvevel.biz.host;
 using DM2WebDB;
 using Xunit;
 
@@ -7,18 +9,55 @@ namespace BackEnd.Tests
     [Collection("host")]
     public class DataSourcesJobsTests
     {
-        private const string Req = "<DataSourcesRequest>{0}</DataSourcesRequest>";
+        private static string Ds(string path, string fields)
+        {
+            return TestHost.Post("/DatasourceHandler/" + path, "<DataSourcesRequest>" + fields + "</DataSourcesRequest>");
+        }
+
+        private static int Create(int coreId, string name, string type, string properties)
+        {
+            Program.IndexServer.GetCore("core_" + coreId, true);
+            WebDbStore.Insert("collection", "coreId", coreId, "coreName", "core_" + coreId, "actualCoreName", "core_" + coreId, "cloudId", "1", "clientId", "3");
+            string created = TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><coreId>" + coreId + "</coreId><dataSource><datasourceName>" + name
+                + "</datasourceName><datasourceType>" + type + "</datasourceType><properties>" + properties + "</properties></dataSource><collectionReq><ciserver><cloudID>1</cloudID></ciserver></collectionReq></CreateDataSourceReq>");
+            return int.Parse(Regex.Match(created, "<datasourceId>(\\d+)</datasourceId>").Groups[1].Value);
+        }
+
+        private static string Prop(string name, string value)
+        {
+            return "<SEProperty><propertyName>" + name + "</propertyName><propertyValue>" + value + "</propertyValue></SEProperty>";
+        }
 
         [Fact]
         public void CreatedDataSourceIsReadBackAndDeleted()
         {
-            WebDbStore.Insert("collection", "coreId", "7101", "coreName", "ledger_7101", "actualCoreName", "ledger_7101", "cloudId", "1", "clientId", "3");
-            string created = TestHost.Post("/DatasourceHandler/CreateDatasource",
-                "<CreateDataSourceReq><coreId>7101</coreId><dataSource><datasourceName>ledger-a</datasourceName><datasourceType>SEDS_DATABASE</datasourceType>"
-                + "<properties><SEProperty><propertyName>owner</propertyName><propertyValue>alice</propertyValue></SEProperty></properties></dataSource>"
-                + "<collectionReq><ciserver><cloudID>1</cloudID></ciserver></collectionReq></CreateDataSourceReq>");
-            System.IO.File.WriteAllText("/tmp/join-sea-out.txt", created);
-            Assert.Contains("<datasourceName>ledger-a</datasourceName>", created);
+            int id = Create(7101, "ledger-a", "SEDS_DATABASE", Prop("owner", "alice"));
+            int other = Create(7102, "ledger-b", "SEDS_DATABASE", Prop("owner", "bob"));
+            Assert.Equal("CREATE", (string)Program.IndexServer.SeaDataSource(id)["operationtype"]);
+            Assert.Equal("core_7101", (string)Program.IndexServer.SeaDataSource(id)["corename"]);
+
+            string read = Ds("GetDataSources", "<datasourceId>" + id + "</datasourceId>");
+            Assert.Contains("<datasourceName>ledger-a</datasourceName>", read);
+            Assert.Contains(Prop("owner", "alice"), read);
+            Assert.DoesNotContain("ledger-b", read);
+            Assert.Contains("<dataSourceName>ledger-b</dataSourceName>", Ds("GetDataSourceInfo", "<datasourceId>" + other + "</datasourceId>"));
+            Assert.Equal("<int>" + other + "</int>", Ds("GetDataSourceId", "<datasourceName>ledger-b</datasourceName>"));
+            Assert.Equal("<string>bob</string>", Ds("GetDataSourceProperty", "<datasourceId>" + other + "</datasourceId><propertyName>owner</propertyName>"));
+
+            Assert.Contains("<errorCode>0</errorCode>", Ds("DeleteDatasource", "<datasourceId>" + id + "</datasourceId><forceDelete>true</forceDelete>"));
+            Assert.Null(Program.IndexServer.SeaDataSource(id));
+            Assert.Null(Program.IndexServer.GetCore("core_7101", false));
+            Assert.DoesNotContain("<datasourceName>", Ds("GetDataSources", "<datasourceId>" + id + "</datasourceId>"));
+            Assert.Contains("ledger-b", Ds("GetDataSources", "<datasourceId>" + other + "</datasourceId>"));
+            Assert.DoesNotContain("<errorCode>0</errorCode>", Ds("DeleteDatasource", "<datasourceId>" + id + "</datasourceId><forceDelete>true</forceDelete>"));
+        }
+
+        [Fact]
+        public void CreateRejectsAMissingTypeAndAnUnknownDataSource()
+        {
+            string noType = TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><coreId>1</coreId><dataSource><datasourceName>x</datasourceName><datasourceType>DS_NULL</datasourceType></dataSource></CreateDataSourceReq>");
+            Assert.Contains("is not valid", noType);
+            Assert.Contains("No rows retrieved for for input datasourceid 987654", TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><dataSource><datasourceId>987654</datasourceId><datasourceName>x</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource></CreateDataSourceReq>"));
         }
     }
 }

@@ -1,6 +1,9 @@
 // Stand-in for the index server's data-source servlet (/seaservlet): the data sources it crawls (MANAGEDS
-// create, modify, delete), their crawl schedules (SCHEDULE) and their cores (CREATECORE, DELETECORE).
+// create, modify, delete), their crawl schedules (SCHEDULE) and their cores (CREATECORE, DELETECORE); and its
+// REST ping (/rest/ping).
 using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Linq;
 using System.Collections.Specialized;
 using Newtonsoft.Json.Linq;
 
@@ -16,12 +19,14 @@ namespace IndexServerStandIn
             return seaDataSources.TryGetValue(datasourceId.ToString(), out JObject ds) ? ds : null;
         }
 
-        private JObject SeaServlet(NameValueCollection query)
+        private JObject SeaServlet(string type, NameValueCollection query)
         {
             JObject obj = string.IsNullOrEmpty(query["object"]) ? new JObject() : JObject.Parse(query["object"]);
             string id = (string)obj["customNewId"] ?? (string)obj["id"] ?? (string)obj["dsId"];
-            switch (query["type"])
+            switch (type)
             {
+                case "PING":
+                    return new JObject { ["status"] = "OK" };
                 case "MANAGEDS":
                     string operation = (string)obj["operationtype"];
                     if (string.IsNullOrEmpty(id) || (operation != "CREATE" && !seaDataSources.ContainsKey(id)))
@@ -41,9 +46,11 @@ namespace IndexServerStandIn
                     return new JObject();
                 case "DELETECORE":
                     cores.TryRemove(query["corename"] ?? string.Empty, out SolrCore core);
+                    foreach (KeyValuePair<string, JObject> ds in seaDataSources.Where(d => (string)d.Value["corename"] == query["corename"]))
+                        seaDataSources.TryRemove(ds.Key, out JObject dropped);
                     return new JObject();
             }
-            return new JObject { ["errorObj"] = new JObject { ["errorCode"] = 1, ["errorMessage"] = "No request type " + query["type"] } };
+            return new JObject { ["errorObj"] = new JObject { ["errorCode"] = 1, ["errorMessage"] = "No request type " + type } };
         }
     }
 }

@@ -92,11 +92,12 @@ namespace DM2WebDB.sea
             return Table(WebDbStore.Select("datasource", "ci_id", datasourceId).Where(ds => CanSee(userId, ds)));
         }
 
+        // Type FS, the callers' default, asks for every type.
         public DataTable GetBasicDSInfo(int userId, int datasourceId, int coreId, int type, int cloudId, int permissionType, bool retrieveOnlyIfHandlerExists)
         {
             return Table(WebDbStore.Select("datasource").Where(ds =>
                 (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId) && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId)
-                && (type == 0 || WebDbStore.Int(ds, "dsTypeId") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
+                && (type == 0 || type == (int)DM2ContentIndexingMsg.SEDSType.FS || WebDbStore.Int(ds, "dsTypeId") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
                 && (!retrieveOnlyIfHandlerExists || WebDbStore.Find("searchView", "DataSourceId", WebDbStore.Int(ds, "ci_id")) != null)
                 && CanSee(userId, ds)));
         }
@@ -300,6 +301,7 @@ namespace DM2WebDB.sea
                 collections = sources.GroupBy(ds => WebDbStore.Int(ds, "CoreId")).Select(g => new DM2ContentIndexingMsg.SECollectionInfo
                 {
                     coreId = g.Key, cloudId = WebDbStore.Int(g.First(), "cloud_id"), clientId = WebDbStore.Int(g.First(), "ClientId"), attribute = WebDbStore.Int(g.First(), "core_attribute"),
+                    coreName = WebDbStore.Str(g.First(), "core_name"), computedCoreName = WebDbStore.Str(g.First(), "actual_core_name"),
                     datasources = g.Select(ds => new DM2ContentIndexingMsg.SEDataSource
                     {
                         datasourceId = WebDbStore.Int(ds, "ci_id"), datasourceName = WebDbStore.Str(ds, "ci_name"), datasourceType = (DM2ContentIndexingMsg.SEDSType)WebDbStore.Int(ds, "dsTypeId"),
