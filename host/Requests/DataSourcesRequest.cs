@@ -17,7 +17,6 @@ namespace com.pelvevel.biz.host
         public bool forceDelete;
         public string propertyName;
         public string propertyValue;
-        public List<string> propertyNames;
         public List<SEProperty> properties;
         public string deleteQuery;
         public bool deleteOnlyDataSourceData;
