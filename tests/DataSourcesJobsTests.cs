@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Text.RegularExpressions;
 using com.pelvevel.biz.host;
 using DM2WebDB;
@@ -58,6 +59,32 @@ namespace BackEnd.Tests
             string noType = TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><coreId>1</coreId><dataSource><datasourceName>x</datasourceName><datasourceType>DS_NULL</datasourceType></dataSource></CreateDataSourceReq>");
             Assert.Contains("is not valid", noType);
             Assert.Contains("No rows retrieved for for input datasourceid 987654", TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><dataSource><datasourceId>987654</datasourceId><datasourceName>x</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource></CreateDataSourceReq>"));
+        }
+            [Fact]
+        public void PropertiesAreUpdatedAndTheMarkForDeletionKeepsTheName()
+        {
+            int id = Create(7111, "ledger-p", "SEDS_DATABASE", Prop("owner", "carol"));
+            Assert.Contains("<errorCode>0</errorCode>", Ds("UpdateDSExternalProperty", "<datasourceId>" + id + "</datasourceId><properties>" + Prop("owner", "dave") + Prop("region", "north") + "</properties>"));
+            Assert.Equal("<string>dave</string>", Ds("GetDataSourceProperty", "<datasourceId>" + id + "</datasourceId><propertyName>owner</propertyName>"));
+            Assert.Equal("<string>north</string>", Ds("GetDataSourceProperty", "<datasourceId>" + id + "</datasourceId><propertyName>region</propertyName>"));
+            Assert.Contains("<errorCode>9402</errorCode>", Ds("UpdateDSExternalProperty", "<datasourceId>987655</datasourceId><properties>" + Prop("owner", "x") + "</properties>"));
+
+            Assert.Contains("<errorCode>0</errorCode>", Ds("MarkDSForDeletion", "<datasourceId>" + id + "</datasourceId>"));
+            Assert.Equal("0", WebDbStore.Value("datasource", "ci_attribute", "ci_id", id));
+            Assert.Contains("<datasourceName>ledger-p</datasourceName>", Ds("GetDataSources", "<datasourceId>" + id + "</datasourceId>"));
+            Assert.Contains("<errorCode>9402</errorCode>", Ds("MarkDSForDeletion", "<datasourceId>987655</datasourceId>"));
+        }
+
+        [Fact]
+        public void DeleteDataRemovesTheMatchingDocumentsOfTheDataSource()
+        {
+            int id = Create(7121, "ledger-d", "SEDS_DATABASE", Prop("owner", "erin"));
+            IndexServerStandIn.SolrCore core = Program.IndexServer.GetCore("core_7121", false);
+            foreach (string doc in new[] { "{id:'a',data_source:'" + id + "',kind:'memo'}", "{id:'b',data_source:'" + id + "',kind:'invoice'}", "{id:'c',data_source:'99',kind:'memo'}" })
+                core.Add(Newtonsoft.Json.Linq.JObject.Parse(doc));
+            Assert.Contains("<errorCode>0</errorCode>", Ds("DeleteDatasourceData", "<datasourceId>" + id + "</datasourceId><deleteQuery>kind:memo</deleteQuery><deleteOnlyDataSourceData>true</deleteOnlyDataSourceData>"));
+            Assert.Equal(new[] { "b", "c" }, core.Snapshot().Select(d => (string)d["id"]).OrderBy(s => s));
+            Assert.Contains("Invalid datasource id", Ds("DeleteDatasourceData", "<datasourceId>0</datasourceId>"));
         }
     }
 }

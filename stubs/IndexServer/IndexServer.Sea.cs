@@ -1,10 +1,10 @@
 // Stand-in for the index server's data-source servlet (/seaservlet): the data sources it crawls (MANAGEDS
-// create, modify, delete), their crawl schedules (SCHEDULE) and their cores (CREATECORE, DELETECORE); and its
-// REST ping (/rest/ping).
+// create, modify, delete), their crawl schedules (SCHEDULE) and their cores (CREATECORE, DELETECORE); and the
+// REST paths of a data source's jobs: ping and the deletion of a data source's documents.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
-using System.Linq;
 using System.Collections.Specialized;
+using System.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace IndexServerStandIn
@@ -19,14 +19,32 @@ namespace IndexServerStandIn
             return seaDataSources.TryGetValue(datasourceId.ToString(), out JObject ds) ? ds : null;
         }
 
-        private JObject SeaServlet(string type, NameValueCollection query)
+        private static bool IsSeaPath(List<string> segments)
+        {
+            string path = string.Join("/", segments);
+            return path == "seaservlet" || path == "rest/ping" || segments.Count == 4 && segments[0] == "rest" && segments[1] == "datasource" && segments[3] == "deletedata";
+        }
+
+        private JObject Sea(List<string> segments, NameValueCollection query)
+        {
+            if (segments[0] == "seaservlet")
+                return SeaServlet(query);
+            if (segments.Count == 2)
+                return new JObject { ["status"] = "OK" };
+            SolrCore core = seaDataSources.TryGetValue(segments[2], out JObject ds) ? GetCore((string)ds["corename"], false) : null;
+            if (core == null)
+                return new JObject { ["httpCode"] = 404, ["errorCode"] = 2, ["errorMsg"] = "No data source " + segments[2] };
+            string q = string.IsNullOrEmpty(query["q"]) ? "*:*" : query["q"];
+            int deleted = core.DeleteByQuery(query["includedatasource"] == "true" ? "(" + q + ") AND data_source:" + segments[2] : q);
+            return new JObject { ["httpCode"] = 200, ["errorCode"] = 0, ["response"] = new JObject { ["numDeleted"] = deleted } };
+        }
+
+        private JObject SeaServlet(NameValueCollection query)
         {
             JObject obj = string.IsNullOrEmpty(query["object"]) ? new JObject() : JObject.Parse(query["object"]);
             string id = (string)obj["customNewId"] ?? (string)obj["id"] ?? (string)obj["dsId"];
-            switch (type)
+            switch (query["type"])
             {
-                case "PING":
-                    return new JObject { ["status"] = "OK" };
                 case "MANAGEDS":
                     string operation = (string)obj["operationtype"];
                     if (string.IsNullOrEmpty(id) || (operation != "CREATE" && !seaDataSources.ContainsKey(id)))
@@ -50,7 +68,7 @@ namespace IndexServerStandIn
                         seaDataSources.TryRemove(ds.Key, out JObject dropped);
                     return new JObject();
             }
-            return new JObject { ["errorObj"] = new JObject { ["errorCode"] = 1, ["errorMessage"] = "No request type " + type } };
+            return new JObject { ["errorObj"] = new JObject { ["errorCode"] = 1, ["errorMessage"] = "No request type " + query["type"] } };
         }
     }
 }

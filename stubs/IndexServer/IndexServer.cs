@@ -84,8 +84,8 @@ namespace IndexServerStandIn
                     segments.RemoveAt(0);
                 if (segments.Count == 2 && segments[0] == "messagequeue")
                     body = MessageQueue(segments[1], query["queueName"] ?? string.Empty, content);
-                else if (segments.Count == 1 && segments[0] == "seaservlet" || string.Join("/", segments) == "rest/ping")
-                    body = SeaServlet(segments[0] == "rest" ? "PING" : query["type"], query).ToString(Newtonsoft.Json.Formatting.None);
+                else if (IsSeaPath(segments))
+                    body = Sea(segments, query).ToString(Newtonsoft.Json.Formatting.None);
                 else
                 {
                     string wt = query["wt"] ?? "json";

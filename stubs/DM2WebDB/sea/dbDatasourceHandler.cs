@@ -249,7 +249,7 @@ namespace DM2WebDB.sea
             return GetDataSources(userId, datasourceId, coreId, cloudId, clientId, includeDeleted, 0, 0, basicInfo, includeProperties);
         }
 
-        /// <summary>Adds the datasource (no id) or updates it, with its properties; returns its id.</summary>
+        /// <summary>Adds the datasource (no id) or updates it (its attribute, and its name and type where given), with its properties; returns its id.</summary>
         public int UpdateDataSource(DM2ContentIndexingMsg.SEDataSource dataSource, int userId, int coreId, ref int errCode, ref string errMessage)
         {
             int id = dataSource.datasourceId;
@@ -267,8 +267,11 @@ namespace DM2WebDB.sea
                     "cloud_id", dataSource.cloudID > 0 ? dataSource.cloudID : WebDbStore.Int(core, "cloudId"), "ClientId", dataSource.clientId > 0 ? dataSource.clientId : WebDbStore.Int(core, "clientId"));
                 WebDbStore.Update("collection", new object[] { "coreId", coreId }, "datasourceId", id);
             }
-            WebDbStore.Update("datasource", new object[] { "ci_id", id }, "ci_name", dataSource.datasourceName, "displayName", dataSource.datasourceName,
-                "subclient_type", dataSource.datasourceType.ToString(), "dsTypeId", (int)dataSource.datasourceType, "ci_attribute", dataSource.attribute);
+            WebDbStore.Update("datasource", new object[] { "ci_id", id }, "ci_attribute", dataSource.attribute);
+            if (dataSource.datasourceName != null)
+                WebDbStore.Update("datasource", new object[] { "ci_id", id }, "ci_name", dataSource.datasourceName, "displayName", dataSource.datasourceName);
+            if (dataSource.datasourceType != DM2ContentIndexingMsg.SEDSType.DsTypeNone)
+                WebDbStore.Update("datasource", new object[] { "ci_id", id }, "subclient_type", dataSource.datasourceType.ToString(), "dsTypeId", (int)dataSource.datasourceType);
             foreach (DM2ContentIndexingMsg.SEProperty p in dataSource.properties ?? new List<DM2ContentIndexingMsg.SEProperty>())
                 WebDbStore.Upsert("datasourceProp", new object[] { "datasourceId", id, "name", p.propertyName }, "value", p.propertyValue);
             errCode = 0;
