@@ -86,5 +86,25 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "b", "c" }, core.Snapshot().Select(d => (string)d["id"]).OrderBy(s => s));
             Assert.Contains("Invalid datasource id", Ds("DeleteDatasourceData", "<datasourceId>0</datasourceId>"));
         }
+            private static string Job(string path, string fields)
+        {
+            return TestHost.Post("/DatasourceHandler/" + path, "<DataSourcesJobRequest>" + fields + "</DataSourcesJobRequest>");
+        }
+
+        [Fact]
+        public void CrawlJobStartsThroughTheJobManagerAndReportsItsStatus()
+        {
+            int id = Create(7131, "ledger-j", "SEDS_DATABASE", Prop("pseudoclientid", "4"));
+            string ds = "<datasourceId>" + id + "</datasourceId>";
+            string started = Job("JobOperation", ds);
+            Assert.Contains("<state>RUNNING</state>", started);
+            string jobId = Regex.Match(started, "<jobId>(\\d+)</jobId>").Groups[1].Value;
+            Assert.Contains("<jobId>" + jobId + "</jobId>", Job("GetStatus", ds));
+            Assert.Contains("<jobId>" + jobId + "</jobId>", Job("GetDataSourceHistory", ds));
+            Assert.Contains("<state>KILLED</state>", Job("JobOperation", ds + "<stopJob>true</stopJob><jobId>" + jobId + "</jobId>"));
+            Assert.Contains("<state>KILLED</state>", Job("GetDataSourceJobInfo", ds + "<category>ALL</category>"));
+            Assert.Equal("Killed", WebDbStore.Value("job", "status", "job_id", jobId));
+            Assert.Contains("User may not have permission on this datasource", Job("JobOperation", "<datasourceId>987656</datasourceId>"));
+        }
     }
 }

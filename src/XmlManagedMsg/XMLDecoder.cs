@@ -16,9 +16,11 @@ namespace XmlManagedMsg
     {
         private static readonly ConcurrentDictionary<string, Type> rootTypes = new ConcurrentDictionary<string, Type>();
 
-        /// <summary>Fills target with what the XML holds (fields the XML lacks keep their values) and returns it.</summary>
+        /// <summary>Fills target with what the XML holds (fields the XML lacks keep their values) and returns it; with no target, as ReadXml(xml).</summary>
         public static object ReadXml(string xml, object target)
         {
+            if (target == null)
+                return ReadXml(xml);
             object read = Decode(xml, target.GetType());
             foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {

@@ -35,6 +35,8 @@ namespace DM2WebDB.CommServ
                 reply = SubmitTask(userId, request);
             else if (root.EndsWith("ByJobReq", StringComparison.Ordinal))
                 reply = TaskOfJob(request);
+            else if (root == "PerformMultiCellJobOpReq")
+                reply = JobOperation(request);
             else if (Subject(root, "Set") != null)
                 reply = Store(request, Subject(root, "Set"));
             else if (Subject(root, "Get") != null && WebDbStore.Find("setRequest", "subject", Subject(root, "Get")) != null)
@@ -62,6 +64,16 @@ namespace DM2WebDB.CommServ
                 return Reply("GenericResp", "errorCode", 2, "errorMessage", "No job " + jobId);
             XElement task = XElement.Parse(taskXml);
             return Shape(new XElement("GetTaskDetailResp", task.Elements()));
+        }
+
+        /// <summary>Stops (Killed) or resumes (Running) the request's jobs; an unknown job is an error of the reply.</summary>
+        private static XElement JobOperation(XElement request)
+        {
+            string status = First(request, "operationType") == "RESUME" ? "Running" : "Killed";
+            foreach (string jobId in request.Descendants("jobId").Select(e => e.Value))
+                if (WebDbStore.Update("job", new object[] { "job_id", jobId }, "status", status, "job_end_time", status == "Killed" ? DateTimeOffset.UtcNow.ToUnixTimeSeconds() : 0) == 0)
+                    return Reply("PerformMultiCellJobOpResp", "error", new object[] { new XElement("errorCode", 2), new XElement("errLogMessage", "No job " + jobId) });
+            return Reply("PerformMultiCellJobOpResp");
         }
 
         /// <summary>What a Set/Get request is about ("SetXPropertiesRequest" -> "XProperties"), or null.</summary>
