@@ -106,5 +106,17 @@ namespace BackEnd.Tests
             Assert.Equal("Killed", WebDbStore.Value("job", "status", "job_id", jobId));
             Assert.Contains("User may not have permission on this datasource", Job("JobOperation", "<datasourceId>987656</datasourceId>"));
         }
+    
+        [Fact]
+        public void ScheduleGoesToTheServletAndIsStored()
+        {
+            int id = Create(7141, "ledger-s", "SEDS_DATABASE", Prop("owner", "fay"));
+            string schedule = "<schedule><day>MONDAY</day><hour>4</hour><isActive>true</isActive><minutes>30</minutes><repeatUnits>WEEKLY</repeatUnits></schedule>";
+            Assert.Contains("<datasourceName>ledger-s</datasourceName>", TestHost.Post("/DatasourceHandler/UpdateSchedule", "<SEDataSource><datasourceId>" + id + "</datasourceId>" + schedule + "</SEDataSource>"));
+            Assert.Equal("30", (string)Program.IndexServer.SeaDataSource(id)["schedule"]["minute"]);
+            Assert.Equal("4", WebDbStore.Value("datasourceSchedule", "hour", "datasourceId", id));
+            Assert.Contains("Couldn't fetch coreId for datasource", TestHost.Post("/DatasourceHandler/UpdateSchedule", "<SEDataSource><datasourceId>987657</datasourceId>" + schedule + "</SEDataSource>"));
+            Assert.Contains("Input request is empty", TestHost.Post("/DatasourceHandler/UpdateSchedule", "<SEDataSource><datasourceId>" + id + "</datasourceId></SEDataSource>"));
+        }
     }
 }
