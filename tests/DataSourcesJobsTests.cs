@@ -118,5 +118,23 @@ namespace BackEnd.Tests
             Assert.Contains("Couldn't fetch coreId for datasource", TestHost.Post("/DatasourceHandler/UpdateSchedule", "<SEDataSource><datasourceId>987657</datasourceId>" + schedule + "</SEDataSource>"));
             Assert.Contains("Input request is empty", TestHost.Post("/DatasourceHandler/UpdateSchedule", "<SEDataSource><datasourceId>" + id + "</datasourceId></SEDataSource>"));
         }
+    
+        [Fact]
+        public void EngineQueriesGoToTheCoreOfTheDataSource()
+        {
+            int id = Create(7151, "ledger-q", "SEDS_DATABASE", Prop("owner", "gus"));
+            IndexServerStandIn.SolrCore core = Program.IndexServer.GetCore("core_7151", false);
+            foreach (string doc in new[] { "{id:'m1',kind:'memo'}", "{id:'m2',kind:'memo'}", "{id:'i1',kind:'invoice'}" })
+                core.Add(Newtonsoft.Json.Linq.JObject.Parse(doc));
+            const string q = "<DataSourcesEngineQueryRequest><datasourceId>{0}</datasourceId><handler>{1}</handler><query>{2}</query></DataSourcesEngineQueryRequest>";
+            string found = TestHost.Post("/DatasourceHandler/PerformSearch", string.Format(q, id, "select", "q=kind:memo&amp;fl=id"));
+            Assert.Contains("<errorCode>0</errorCode>", found);
+            Assert.Contains("\"numFound\":2", found);
+            Assert.Contains("{\"id\":\"m2\"}", found);
+            Assert.Contains("\"numDocs\":3", TestHost.Post("/DatasourceHandler/PerformLukeHandler", string.Format(q, id, "", "numTerms=0")));
+            Assert.Contains("Input query handler is empty", TestHost.Post("/DatasourceHandler/PerformSearch", string.Format(q, id, "", "q=*:*")));
+            Assert.EndsWith(System.IO.Path.Combine("core_7151", id.ToString()) + "</uploadPath></SEGetUploadInfoResp>", TestHost.Post("/DatasourceHandler/GetUploadInfoPath", string.Format(q, id, "", "")));
+            Assert.Contains("<errorCode>10061</errorCode>", TestHost.Post("/DatasourceHandler/GetUploadInfoPath", string.Format(q, 0, "", "")));
+        }
     }
 }

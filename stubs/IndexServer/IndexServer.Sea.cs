@@ -1,6 +1,6 @@
 // Stand-in for the index server's data-source servlet (/seaservlet): the data sources it crawls (MANAGEDS
 // create, modify, delete), their crawl schedules (SCHEDULE) and their cores (CREATECORE, DELETECORE); and the
-// REST paths of a data source's jobs: ping and the deletion of a data source's documents.
+// REST paths of a data source's jobs: ping, the deletion of a data source's documents and its upload folder.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -22,7 +22,8 @@ namespace IndexServerStandIn
         private static bool IsSeaPath(List<string> segments)
         {
             string path = string.Join("/", segments);
-            return path == "seaservlet" || path == "rest/ping" || segments.Count == 4 && segments[0] == "rest" && segments[1] == "datasource" && segments[3] == "deletedata";
+            return path == "seaservlet" || path == "rest/ping" || segments.Count == 4 && segments[0] == "rest" && segments[1] == "datasource" && segments[3] == "deletedata"
+                || segments.Count == 4 && path.StartsWith("rest/upload/getinfo/");
         }
 
         private JObject Sea(List<string> segments, NameValueCollection query)
@@ -31,6 +32,9 @@ namespace IndexServerStandIn
                 return SeaServlet(query);
             if (segments.Count == 2)
                 return new JObject { ["status"] = "OK" };
+            if (segments[1] == "upload")
+                return !seaDataSources.TryGetValue(segments[3], out JObject uploaded) ? new JObject { ["httpCode"] = 404, ["errorCode"] = 2, ["errorMsg"] = "No data source " + segments[3] }
+                    : new JObject { ["httpCode"] = 200, ["response"] = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "upload", (string)uploaded["corename"], query["parentFolder"] == "true" ? string.Empty : segments[3]) };
             SolrCore core = seaDataSources.TryGetValue(segments[2], out JObject ds) ? GetCore((string)ds["corename"], false) : null;
             if (core == null)
                 return new JObject { ["httpCode"] = 404, ["errorCode"] = 2, ["errorMsg"] = "No data source " + segments[2] };
