@@ -136,5 +136,28 @@ namespace BackEnd.Tests
             Assert.EndsWith(System.IO.Path.Combine("core_7151", id.ToString()) + "</uploadPath></SEGetUploadInfoResp>", TestHost.Post("/DatasourceHandler/GetUploadInfoPath", string.Format(q, id, "", "")));
             Assert.Contains("<errorCode>10061</errorCode>", TestHost.Post("/DatasourceHandler/GetUploadInfoPath", string.Format(q, 0, "", "")));
         }
+    
+        [Fact]
+        public void MathAnalyticsJobsAreCreatedStartedAndDeleted()
+        {
+            int id = Create(7161, "ledger-m", "SEDS_DATABASE", Prop("owner", "hal"));
+            string create = "<AnalyticsJobRequest><id>" + id + "</id><jobPhase>{0}</jobPhase><name>{1}</name></AnalyticsJobRequest>";
+            string job = "<DataSourcesJobRequest><datasourceId>" + id + "</datasourceId><analyticsJobId>{0}</analyticsJobId></DataSourcesJobRequest>";
+            string out1 = TestHost.Post("/DatasourceHandler/CreateMathAnalyticsJob", string.Format(create, "TRAINING", "forecast"));
+            string out2 = TestHost.Post("/DatasourceHandler/CreateMathAnalyticsJob", string.Format(create, "TRAINING", "cluster"));
+            string jobId = Regex.Match(out1, "<msg>(\\d+)</msg>").Groups[1].Value;
+            string other = Regex.Match(out2, "<msg>(\\d+)</msg>").Groups[1].Value;
+            Assert.NotEqual(jobId, other);
+            Assert.Contains("\"jobName\": \"cluster\"", TestHost.Post("/DatasourceHandler/GetMathAnalyticsJobDetails", string.Format(job, "")));
+            Assert.Contains("\"status\":\"RUNNING\"", TestHost.Post("/DatasourceHandler/StartMathAnalyticsJob", string.Format(job, jobId)));
+            Assert.Contains("<msg>RUNNING</msg>", TestHost.Post("/DatasourceHandler/GetMathAnalyticsJobStatus", string.Format(job, jobId)));
+            Assert.Contains("<msg>CREATED</msg>", TestHost.Post("/DatasourceHandler/GetMathAnalyticsJobStatus", string.Format(job, other)));
+            Assert.Contains("<msg>Job forecast updated</msg>", TestHost.Post("/DatasourceHandler/EditMathAnalyticsJob", string.Format(create, "DATA_CREATION", "forecast")));
+            Assert.Contains("DATA_CREATION&lt;/jobPhase&gt;", TestHost.Post("/DatasourceHandler/GetMathAnalyticsJobConfig", string.Format(job, jobId)));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/DatasourceHandler/DeleteMathAnalyticsJob", string.Format(job, jobId)));
+            Assert.DoesNotContain("forecast", TestHost.Post("/DatasourceHandler/GetMathAnalyticsJobDetails", string.Format(job, "")));
+            Assert.Contains("No math analytics job " + jobId, TestHost.Post("/DatasourceHandler/StartMathAnalyticsJob", string.Format(job, jobId)));
+            Assert.Contains("Job Name is empty", TestHost.Post("/DatasourceHandler/EditMathAnalyticsJob", string.Format(create, "TRAINING", "")));
+        }
     }
 }

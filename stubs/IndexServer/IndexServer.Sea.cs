@@ -1,6 +1,7 @@
 // Stand-in for the index server's data-source servlet (/seaservlet): the data sources it crawls (MANAGEDS
 // create, modify, delete), their crawl schedules (SCHEDULE) and their cores (CREATECORE, DELETECORE); and the
-// REST paths of a data source's jobs: ping, the deletion of a data source's documents and its upload folder.
+// REST paths of a data source's jobs: ping, the deletion of a data source's documents, its upload folder and
+// its math-analytics jobs.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -12,6 +13,8 @@ namespace IndexServerStandIn
     public partial class IndexServer
     {
         private readonly ConcurrentDictionary<string, JObject> seaDataSources = new ConcurrentDictionary<string, JObject>();
+        private readonly ConcurrentDictionary<string, JObject> analyticsJobs = new ConcurrentDictionary<string, JObject>();
+        private int analyticsJobCount;
 
         /// <summary>The data source the servlet holds under the id, or null.</summary>
         public JObject SeaDataSource(int datasourceId)
@@ -23,13 +26,15 @@ namespace IndexServerStandIn
         {
             string path = string.Join("/", segments);
             return path == "seaservlet" || path == "rest/ping" || segments.Count == 4 && segments[0] == "rest" && segments[1] == "datasource" && segments[3] == "deletedata"
-                || segments.Count == 4 && path.StartsWith("rest/upload/getinfo/");
+                || segments.Count == 4 && path.StartsWith("rest/upload/getinfo/") || segments.Count == 4 && path.StartsWith("rest/mathanalytics/");
         }
 
-        private JObject Sea(List<string> segments, NameValueCollection query)
+        private JObject Sea(List<string> segments, NameValueCollection query, string content)
         {
             if (segments[0] == "seaservlet")
                 return SeaServlet(query);
+            if (segments[1] == "mathanalytics")
+                return MathAnalytics(segments[2], segments[3], query, content);
             if (segments.Count == 2)
                 return new JObject { ["status"] = "OK" };
             if (segments[1] == "upload")
@@ -41,6 +46,42 @@ namespace IndexServerStandIn
             string q = string.IsNullOrEmpty(query["q"]) ? "*:*" : query["q"];
             int deleted = core.DeleteByQuery(query["includedatasource"] == "true" ? "(" + q + ") AND data_source:" + segments[2] : q);
             return new JObject { ["httpCode"] = 200, ["errorCode"] = 0, ["response"] = new JObject { ["numDeleted"] = deleted } };
+        }
+
+        /// <summary>The math-analytics jobs of a data source: created and edited by name with their configuration, started, asked about, deleted.</summary>
+        private JObject MathAnalytics(string operation, string id, NameValueCollection query, string content)
+        {
+            JObject job = null;
+            string jobId = operation == "getJobStatus" ? id : query["jobId"];
+            if (operation == "createJob")
+            {
+                jobId = System.Threading.Interlocked.Increment(ref analyticsJobCount).ToString();
+                analyticsJobs[jobId] = new JObject { ["jobId"] = jobId, ["datasourceId"] = id, ["jobName"] = query["jobName"], ["jobPhase"] = query["jobPhase"], ["status"] = "CREATED", ["config"] = content };
+                return new JObject { ["httpCode"] = 200, ["response"] = jobId };
+            }
+            if (operation == "editJob")
+                job = analyticsJobs.Values.FirstOrDefault(j => (string)j["datasourceId"] == id && (string)j["jobName"] == query["jobName"]);
+            else if (operation == "getJobDetails")
+                return new JObject { ["httpCode"] = 200, ["response"] = new JArray(analyticsJobs.Values.Where(j => (string)j["datasourceId"] == id).OrderBy(j => int.Parse((string)j["jobId"])).Select(j => new JObject(j.Properties().Where(p => p.Name != "config")))) };
+            else if (jobId != null && analyticsJobs.TryGetValue(jobId, out job) && operation != "getJobStatus" && (string)job["datasourceId"] != id)
+                job = null;
+            if (job == null)
+                return new JObject { ["httpCode"] = 404, ["errorCode"] = 2, ["errorMsg"] = "No math analytics job " + (jobId ?? query["jobName"]) + " of data source " + id };
+            switch (operation)
+            {
+                case "editJob":
+                    job["config"] = content;
+                    return new JObject { ["httpCode"] = 200, ["response"] = "Job " + job["jobName"] + " updated" };
+                case "deleteJob":
+                    analyticsJobs.TryRemove(jobId, out JObject deleted);
+                    return new JObject { ["httpCode"] = 200, ["response"] = "Job " + jobId + " deleted" };
+                case "getJobConfig":
+                    return new JObject { ["httpCode"] = 200, ["response"] = job["config"] };
+                case "getJobStatus":
+                    return new JObject { ["httpCode"] = 200, ["response"] = job["status"] };
+            }
+            job["status"] = "RUNNING";
+            return new JObject { ["httpCode"] = 200, ["response"] = new JObject { ["jobId"] = job["jobId"], ["jobName"] = job["jobName"], ["status"] = job["status"] } };
         }
 
         private JObject SeaServlet(NameValueCollection query)

@@ -85,7 +85,7 @@ namespace IndexServerStandIn
                 if (segments.Count == 2 && segments[0] == "messagequeue")
                     body = MessageQueue(segments[1], query["queueName"] ?? string.Empty, content);
                 else if (IsSeaPath(segments))
-                    body = Sea(segments, query).ToString(Newtonsoft.Json.Formatting.None);
+                    body = Sea(segments, query, content).ToString(Newtonsoft.Json.Formatting.None);
                 else
                 {
                     string wt = query["wt"] ?? "json";
