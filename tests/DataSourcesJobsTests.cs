@@ -159,5 +159,35 @@ namespace BackEnd.Tests
             Assert.Contains("No math analytics job " + jobId, TestHost.Post("/DatasourceHandler/StartMathAnalyticsJob", string.Format(job, jobId)));
             Assert.Contains("Job Name is empty", TestHost.Post("/DatasourceHandler/EditMathAnalyticsJob", string.Format(create, "TRAINING", "")));
         }
+    
+        [Fact]
+        public void EntitiesHandlersApplicationsAndConnectionsAreLookedUp()
+        {
+            const string e = "<DataSourcesEntityRequest>{0}</DataSourcesEntityRequest>";
+            Assert.Contains("<Item1>1</Item1><Item2>0</Item2>", TestHost.Post("/DatasourceHandler/UpdateEntityById", string.Format(e, "<entityId>7171</entityId><entityDetails /><operationType>1</operationType>")));
+            string entity = TestHost.Post("/DatasourceHandler/GetEntity", string.Format(e, "<entityId>7171</entityId>"));
+            TestHost.Post("/DatasourceHandler/UpdateEntityById", string.Format(e, "<entityId>7171</entityId><operationType>3</operationType>"));
+            Assert.Equal("<EntityDetailsResp />", entity);
+            Assert.Equal("", TestHost.Post("/DatasourceHandler/GetEntity", string.Format(e, "<entityId>7171</entityId>")));
+
+            WebDbStore.Insert("searchView", "SearchViewId", "7172", "ReferenceId", "7170", "SearchViewName", "r1");
+            WebDbStore.Insert("searchView", "SearchViewId", "7173", "ReferenceId", "7170", "SearchViewName", "r2");
+            Assert.Equal("<ArrayOfInt><int>7172</int><int>7173</int></ArrayOfInt>", TestHost.Post("/DatasourceHandler/GetReportHandlers", string.Format(e, "<reportId>7170</reportId>")));
+
+            WebDbStore.Insert("applicationDetails", "accountType", "7174", "appId", "app-7174", "appSecret", "xxxxx" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("s3cret")));
+            string app = TestHost.Post("/DatasourceHandler/GetApplicationDetails", string.Format(e, "<datasourceType>7174</datasourceType>"));
+            Assert.Contains(Prop("appId", "app-7174"), app);
+            Assert.Contains(Prop("appSecret", System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("s3cret"))), app);
+            Assert.DoesNotContain("<properties>", TestHost.Post("/DatasourceHandler/GetApplicationDetails", string.Format(e, "<datasourceType>7175</datasourceType>")));
+
+            string conn = TestHost.Post("/DatasourceHandler/UpdateConnection", "<SEConnectionProperty><connectionName>warehouse</connectionName><machineName>db7</machineName><username>ann</username><port>1433</port></SEConnectionProperty>");
+            string connId = Regex.Match(conn, "<connectionId>(\\d+)</connectionId>").Groups[1].Value;
+            TestHost.Post("/DatasourceHandler/UpdateConnection", "<SEConnectionProperty><connectionId>" + connId + "</connectionId><connectionName>warehouse2</connectionName><machineName>db8</machineName></SEConnectionProperty>");
+            string read = TestHost.Post("/DatasourceHandler/Getconnections", string.Format(e, "<connectionId>" + connId + "</connectionId>"));
+            Assert.Contains("<connectionName>warehouse</connectionName><createUTCTime>", conn);
+            Assert.Contains("<connectionName>warehouse2</connectionName>", read);
+            Assert.Contains("<machineName>db8</machineName>", read);
+            Assert.Contains("Connection 987658 not found", TestHost.Post("/DatasourceHandler/UpdateConnection", "<SEConnectionProperty><connectionId>987658</connectionId></SEConnectionProperty>"));
+        }
     }
 }

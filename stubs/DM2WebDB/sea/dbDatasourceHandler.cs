@@ -228,12 +228,10 @@ namespace DM2WebDB.sea
             return WebDbStore.EnumTable(typeof(ESEConnectionProperty), WebDbStore.Select("connection", "connectionId", connectionId), ESEConnectionProperty.createTime, typeof(DateTime), ESEConnectionProperty.modifiedTime, typeof(DateTime));
         }
 
-        public DataTable GetApplicationDetails(int datasourceId)
+        /// <summary>The application credentials of the account type (applicationDetails rows: accountType, appId, appSecret).</summary>
+        public DataTable GetApplicationDetails(int accountType)
         {
-            DataTable t = WebDbStore.NewTable("appId", typeof(int));
-            foreach (string sc in GetDatasourceProperty(datasourceId, new List<string> { "subclientid" }).Values)
-                t.Rows.Add(int.Parse(sc));
-            return t;
+            return WebDbStore.Typed("applicationDetails", new[] { "appId", "appSecret" }, WebDbStore.Select("applicationDetails", "accountType", accountType), false);
         }
 
         public int UpdateSchedule(int datasourceId, int repeatUnits, bool isActive, int hour, int minutes, int day, ref int code, ref string errorMsg)
