@@ -189,5 +189,20 @@ namespace BackEnd.Tests
             Assert.Contains("<machineName>db8</machineName>", read);
             Assert.Contains("Connection 987658 not found", TestHost.Post("/DatasourceHandler/UpdateConnection", "<SEConnectionProperty><connectionId>987658</connectionId></SEConnectionProperty>"));
         }
+    
+        [Fact]
+        public void SharingADataSourceGrantsThePermissionsToTheUser()
+        {
+            int id = Create(7181, "ledger-sh", "SEDS_DATABASE", Prop("owner", "ivy"));
+            string share = "<UpdateSecurityAssociationRequest><entityAssociated><entity><GenericEntity><_type_>eDataSource</_type_><seaDataSourceId>" + id + "</seaDataSourceId></GenericEntity></entity></entityAssociated>"
+                + "<securityAssociations><associationsOperationType>{0}</associationsOperationType><associations><SecurityAssociationForEntity><userOrGroup><GenericEntity><userId>{1}</userId></GenericEntity></userOrGroup>"
+                + "<properties><permissions><PermissionEntity><permissionId>1</permissionId></PermissionEntity><PermissionEntity><permissionId>31</permissionId></PermissionEntity></permissions></properties></SecurityAssociationForEntity></associations></securityAssociations></UpdateSecurityAssociationRequest>";
+            Assert.Contains("<seaDataSourceId>" + id + "</seaDataSourceId>", TestHost.Post("/DatasourceHandler/SharingDataSource", string.Format(share, "eAssociationAdd", 2)));
+            Assert.Equal("1;31", WebDbStore.Value("association", "permissions", "entityType", 132, "entityId", id, "userId", 2));
+            TestHost.Post("/DatasourceHandler/SharingDataSource", string.Format(share, "eAssociationReplace", 1));
+            Assert.Null(WebDbStore.Find("association", "entityType", 132, "entityId", id, "userId", 2));
+            Assert.NotNull(WebDbStore.Find("association", "entityType", 132, "entityId", id, "userId", 1));
+            Assert.Equal("<ArrayOfGenericEntityResponse />", TestHost.Post("/DatasourceHandler/SharingDataSource", "<UpdateSecurityAssociationRequest />"));
+        }
     }
 }

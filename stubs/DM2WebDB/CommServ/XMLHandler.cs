@@ -37,6 +37,8 @@ namespace DM2WebDB.CommServ
                 reply = TaskOfJob(request);
             else if (root == "PerformMultiCellJobOpReq")
                 reply = JobOperation(request);
+            else if (root == "UpdateSecurityAssociationRequest")
+                reply = Associate(request);
             else if (Subject(root, "Set") != null)
                 reply = Store(request, Subject(root, "Set"));
             else if (Subject(root, "Get") != null && WebDbStore.Find("setRequest", "subject", Subject(root, "Get")) != null)
@@ -74,6 +76,30 @@ namespace DM2WebDB.CommServ
                 if (WebDbStore.Update("job", new object[] { "job_id", jobId }, "status", status, "job_end_time", status == "Killed" ? DateTimeOffset.UtcNow.ToUnixTimeSeconds() : 0) == 0)
                     return Reply("PerformMultiCellJobOpResp", "error", new object[] { new XElement("errorCode", 2), new XElement("errLogMessage", "No job " + jobId) });
             return Reply("PerformMultiCellJobOpResp");
+        }
+
+        /// <summary>Grants (add; replace clears first) or takes back (remove) the users' and groups' permissions on each entity (association rows).</summary>
+        private static XElement Associate(XElement request)
+        {
+            AppMsg.UpdateSecurityAssociationRequest req = (AppMsg.UpdateSecurityAssociationRequest)new XmlSerializer(typeof(AppMsg.UpdateSecurityAssociationRequest)).Deserialize(request.CreateReader());
+            string operation = (req.securityAssociations?.associationsOperationType ?? AppMsg.ListOperationType.eAssociationAdd).ToString().ToUpperInvariant();
+            AppMsg.GenericResponse response = new AppMsg.GenericResponse { response = new List<AppMsg.GenericEntityResponse>() };
+            foreach (CvEntitiesMsg.GenericEntity entity in req.entityAssociated?.entity ?? new List<CvEntitiesMsg.GenericEntity>())
+            {
+                int type = entity._type_ != 0 ? (int)entity._type_ : (int)entity.entityType, id = entity.seaDataSourceId > 0 ? entity.seaDataSourceId : entity.entityId;
+                if (operation.Contains("REPLACE"))
+                    WebDbStore.Delete("association", "entityType", type, "entityId", id);
+                foreach (AppMsg.SecurityAssociationForEntity a in req.securityAssociations?.associations ?? new List<AppMsg.SecurityAssociationForEntity>())
+                    foreach (CvEntitiesMsg.GenericEntity who in a.userOrGroup ?? new List<CvEntitiesMsg.GenericEntity>())
+                        if (operation.Contains("REMOVE") || operation.Contains("DELETE"))
+                            WebDbStore.Delete("association", "entityType", type, "entityId", id, who.userId > 0 ? "userId" : "groupId", who.userId > 0 ? who.userId : who.groupId);
+                        else
+                            WebDbStore.Insert("association", "entityType", type, "entityId", id, "userId", who.userId, "groupId", who.groupId, "permissions", string.Join(";",
+                                (a.properties?.permissions ?? new List<CvEntitiesMsg.PermissionEntity>()).Select(p => (long)p.permissionId)
+                                .Concat((a.properties?.categoryPermission?.categoriesPermissionList ?? new List<CvEntitiesMsg.GenericEntity>()).Select(p => (long)p.permissionId))));
+                response.response.Add(new AppMsg.GenericEntityResponse { entity = entity });
+            }
+            return XElement.Parse(WebDbStore.ToXml(response));
         }
 
         /// <summary>What a Set/Get request is about ("SetXPropertiesRequest" -> "XProperties"), or null.</summary>
