@@ -3,6 +3,7 @@ using AppMsg;
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.sea.DCubeDataContract;
 using DM2ContentIndexingMsg;
+using Newtonsoft.Json;
 
 namespace com.pelvevel.biz.host
 {
@@ -53,12 +54,12 @@ namespace com.pelvevel.biz.host
             { "/DatasourceHandler/SharingReport", Route.Of<UpdateSecurityAssociationRequest>((c, r) => new DatasourceHandler().SharingReport(c.User.userId, r)) },
             { "/SearchHandler/GetSearchViews", Route.Of<DataSourcesViewRequest>((c, r) => new SearchHandler().GetSearchViews(c.User.userId, r.datasourceId, r.viewId, r.startOffset, r.batchCount)) },
             { "/SearchHandler/UpdateSearchView", Route.Of<SESearchView>((c, r) => new SearchHandler().UpdateSearchView(c.User.userId, r)) },
-            { "/SearchHandler/saveHandlerInfo", Route.Of<SearchHandlerInfo>((c, r) => new SearchHandler().saveHandlerInfo(c.User.userId, r)) },
-            { "/SearchHandler/GetHandlers", Route.Of<DataSourcesViewRequest>((c, r) => new SearchHandler().GetHandlers(c.User.userId, r.datasourceId, r.viewId, r.startOffset, r.batchCount)) },
-            { "/SearchHandler/GetDefaultHandler", Route.Of<DataSourcesViewRequest>((c, r) => new SearchHandler().GetDefaultHandler(c.User.userId, r.datasourceId)) },
-            { "/SearchHandler/GetHandlerByHandlerName", Route.Of<DataSourcesViewRequest>((c, r) => new SearchHandler().GetHandlerByHandlerName(c.User.userId, r.datasourceId, r.handlerName)) },
-            { "/SearchHandler/saveFederatedInfo", Route.Of<FederatedSearchInfo>((c, r) => new SearchHandler().saveFederatedInfo(c.User.userId, r)) },
-            { "/SearchHandler/GetFederatedSearchViewInfos", Route.Of<DataSourcesViewRequest>((c, r) => (new SearchHandler().GetFederatedSearchViewInfos(c.User.userId, r.viewId, r.federatedViewName, ref r.query), r.query)) },
+            { "/SearchHandler/saveHandlerInfo", Route.Of<DataSourcesJsonRequest>((c, r) => JsonConvert.SerializeObject(new SearchHandler().saveHandlerInfo(c.User.userId, JsonConvert.DeserializeObject<SearchHandlerInfo>(r.json)))) },
+            { "/SearchHandler/GetHandlers", Route.Of<DataSourcesViewRequest>((c, r) => JsonConvert.SerializeObject(new SearchHandler().GetHandlers(c.User.userId, r.datasourceId, r.viewId, r.startOffset, r.batchCount))) },
+            { "/SearchHandler/GetDefaultHandler", Route.Of<DataSourcesViewRequest>((c, r) => JsonConvert.SerializeObject(new SearchHandler().GetDefaultHandler(c.User.userId, r.datasourceId))) },
+            { "/SearchHandler/GetHandlerByHandlerName", Route.Of<DataSourcesViewRequest>((c, r) => JsonConvert.SerializeObject(new SearchHandler().GetHandlerByHandlerName(c.User.userId, r.datasourceId, r.handlerName))) },
+            { "/SearchHandler/saveFederatedInfo", Route.Of<DataSourcesJsonRequest>((c, r) => JsonConvert.SerializeObject(new SearchHandler().saveFederatedInfo(c.User.userId, JsonConvert.DeserializeObject<FederatedSearchInfo>(r.json)))) },
+            { "/SearchHandler/GetFederatedSearchViewInfos", Route.Of<DataSourcesViewRequest>((c, r) => JsonConvert.SerializeObject((new SearchHandler().GetFederatedSearchViewInfos(c.User.userId, r.viewId, r.federatedViewName, ref r.query), r.query))) },
             { "/SearchHandler/GetReportsViews", Route.Of<DataSourcesViewRequest>((c, r) => new SearchHandler().GetReportsViews(c.User.userId, r.datasourceId, r.viewId, r.startOffset, r.batchCount)) },
             { "/SearchHandler/UpdateReportView", Route.Of<SESearchView>((c, r) => new SearchHandler().UpdateReportView(c.User.userId, r)) },
             { "/SearchHandler/DeleteSESearchView", Route.Of<DataSourcesViewRequest>((c, r) => new SearchHandler().DeleteSESearchView(c.User.userId, r.statusType, r.viewId)) },

@@ -204,5 +204,31 @@ namespace BackEnd.Tests
             Assert.NotNull(WebDbStore.Find("association", "entityType", 132, "entityId", id, "userId", 1));
             Assert.Equal("<ArrayOfGenericEntityResponse />", TestHost.Post("/DatasourceHandler/SharingDataSource", "<UpdateSecurityAssociationRequest />"));
         }
+    
+        [Fact]
+        public void SearchViewsAndHandlersOfADataSource()
+        {
+            int id = Create(7191, "ledger-v", "SEDS_DATABASE", Prop("owner", "jo"));
+            const string v = "<DataSourcesViewRequest><datasourceId>{0}</datasourceId><viewId>{1}</viewId><handlerName>{2}</handlerName><statusType>{3}</statusType></DataSourcesViewRequest>";
+            const string view = "<SESearchView><dataSourceId>{0}</dataSourceId><searchViewName>{1}</searchViewName><viewInfo>{2}</viewInfo></SESearchView>";
+            string a = TestHost.Post("/SearchHandler/UpdateSearchView", string.Format(view, id, "by-owner", "{\"fl\":\"owner\"}"));
+            string b = TestHost.Post("/SearchHandler/UpdateSearchView", string.Format(view, id, "by-date", "{\"fl\":\"date\"}"));
+            string r = TestHost.Post("/SearchHandler/UpdateReportView", string.Format(view, id, "monthly", "{\"report\":1}").Replace("</viewInfo>", "</viewInfo><referenceId>1</referenceId>"));
+            string byOwner = Regex.Match(a, "<searchViewId>(\\d+)</searchViewId>").Groups[1].Value;
+            Assert.Contains("<searchViewName>monthly</searchViewName>", r);
+            string views = TestHost.Post("/SearchHandler/GetSearchViews", string.Format(v, id, 0, "", "View"));
+            Assert.Contains("<searchViewName>by-owner</searchViewName>", views);
+            Assert.Contains("<searchViewName>by-date</searchViewName>", views);
+            Assert.DoesNotContain("monthly", views);
+            Assert.Contains("<searchViewName>monthly</searchViewName>", TestHost.Post("/SearchHandler/GetReportsViews", string.Format(v, id, 0, "", "View")));
+            Assert.Contains("\"handlerName\":\"default\"", TestHost.Post("/SearchHandler/GetHandlers", string.Format(v, id, 0, "", "View")));
+            Assert.Contains("cvdefaults.core_7191.q=", TestHost.Post("/DatasourceHandler/GetHandlerByHandlerName", "<DataSourcesEntityRequest><datasourceId>" + id + "</datasourceId><handlerName>default</handlerName></DataSourcesEntityRequest>"));
+            string saved = TestHost.Post("/SearchHandler/saveHandlerInfo", "<DataSourcesJsonRequest><json>{\"handlerName\":\"memos\",\"dataSourceId\":" + id + ",\"handlerInfo\":{\"defaultParams\":{\"q\":[\"kind:memo\"]}}}</json></DataSourcesJsonRequest>");
+            Assert.Contains("\"defaultParams\":{\"q\":[\"kind:memo\"]}", saved);
+            Assert.Contains("\"handlerName\":\"memos\",\"dataSourceId\":" + id, TestHost.Post("/SearchHandler/GetHandlerByHandlerName", string.Format(v, id, 0, "memos", "View")));
+            TestHost.Post("/SearchHandler/DeleteSESearchView", string.Format(v, id, byOwner, "", "View"));
+            Assert.DoesNotContain("by-owner", TestHost.Post("/SearchHandler/GetSearchViews", string.Format(v, id, 0, "", "View")));
+            Assert.Contains("Empty search view name provided", TestHost.Post("/SearchHandler/UpdateSearchView", string.Format(view, id, "", "x")));
+        }
     }
 }
