@@ -230,5 +230,21 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("by-owner", TestHost.Post("/SearchHandler/GetSearchViews", string.Format(v, id, 0, "", "View")));
             Assert.Contains("Empty search view name provided", TestHost.Post("/SearchHandler/UpdateSearchView", string.Format(view, id, "", "x")));
         }
+    
+        [Fact]
+        public void CrawlJobManagersSubmitTheCrawlTask()
+        {
+            int id = Create(7201, "ledger-c", "SEDS_DATABASE", Prop("subclientid", "11") + Prop("pseudoclientid", "4") + Prop("dcplanid", "5") + Prop("crawltype", "CrawlFull"));
+            const string c = "<DataSourcesCrawlRequest><datasourceId>{0}</datasourceId><subclientIdList><int>11</int></subclientIdList></DataSourcesCrawlRequest>";
+            string[] launched = new[] { "CloudAppDatasourceCrawlJobManager", "DBAnalyticsDatasourceCrawlJobManager", "BackedUpDatasourceCrawlJobManager" }
+                .Select(m => Regex.Match(TestHost.Post("/" + m + "/LauchJob", string.Format(c, id)), "<jobIds><string>(\\d+)</string>").Groups[1].Value).ToArray();
+            Assert.Equal(launched.OrderBy(j => j), WebDbStore.Select("job", "datasourceId", id).Select(j => j["job_id"]).OrderBy(j => j));
+            Assert.Contains("DB_COLLECTION", WebDbStore.Value("task", "xml", "taskId", WebDbStore.Value("job", "taskId", "job_id", launched[1])));
+            string status = TestHost.Post("/DatasourceCrawlStatus/GetDSJobResponse", string.Format(c, id));
+            Assert.Contains("<state>RUNNING</state>", status);
+            Assert.Contains(launched, j => status.Contains("<jobId>" + j + "</jobId>"));
+            int bare = Create(7202, "ledger-c2", "SEDS_DATABASE", Prop("owner", "kim"));
+            Assert.Contains("Unable to get crawl type", TestHost.Send("/DatasourceCrawlStatus/GetDSJobResponse", TestHost.Admin, string.Format(c, bare)).Content.ReadAsStringAsync().GetAwaiter().GetResult());
+        }
     }
 }

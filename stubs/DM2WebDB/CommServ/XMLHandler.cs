@@ -54,7 +54,7 @@ namespace DM2WebDB.CommServ
             int taskId = WebDbStore.NewId("task", "taskId");
             WebDbStore.Insert("task", "taskId", taskId, "userId", userId, "xml", request.ToString(SaveOptions.DisableFormatting));
             int jobId = dmJob.SubmitJob((int)userId, taskId, request.Descendants().Select(e => (string)e.Attribute("taskType") ?? (string)e.Attribute("operationType")).FirstOrDefault(t => t != null) ?? request.Name.LocalName);
-            WebDbStore.Update("job", new object[] { "job_id", jobId }, "clientId", First(request, "clientId"), "subclientId", First(request, "subclientId"));
+            WebDbStore.Update("job", new object[] { "job_id", jobId }, "clientId", First(request, "clientId"), "subclientId", First(request, "subclientId"), "datasourceId", First(request, "dataSourceId"));
             return Reply("CreateTaskResp", "taskId", taskId, "jobIds", jobId);
         }
 

@@ -1,0 +1,12 @@
+using System.Collections.Generic;
+
+namespace com.pelvevel.biz.host
+{
+    /// <summary>The arguments of the crawl-job managers of a data source.</summary>
+    public class DataSourcesCrawlRequest
+    {
+        public int datasourceId;
+        public int localeId;
+        public List<int> subclientIdList;
+    }
+}
