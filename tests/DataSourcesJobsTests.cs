@@ -246,5 +246,24 @@ namespace BackEnd.Tests
             int bare = Create(7202, "ledger-c2", "SEDS_DATABASE", Prop("owner", "kim"));
             Assert.Contains("Unable to get crawl type", TestHost.Send("/DatasourceCrawlStatus/GetDSJobResponse", TestHost.Admin, string.Format(c, bare)).Content.ReadAsStringAsync().GetAwaiter().GetResult());
         }
+    
+        [Fact]
+        public void FederatedViewJoinsTheHandlersOfTwoDataSources()
+        {
+            int a = Create(7211, "ledger-fa", "SEDS_DATABASE", Prop("owner", "lee"));
+            int b = Create(7212, "ledger-fb", "SEDS_DATABASE", Prop("owner", "max"));
+            int fed = Create(7213, "ledger-fed", "SEDS_FEDERATED", Prop("owner", "ned"));
+            const string v = "<DataSourcesViewRequest><datasourceId>{0}</datasourceId><viewId>{1}</viewId><federatedViewName>{2}</federatedViewName><query>{3}</query></DataSourcesViewRequest>";
+            System.Func<int, string> handlerOf = ds => Regex.Match(TestHost.Post("/SearchHandler/GetDefaultHandler", string.Format(v, ds, 0, "", "")), "\"handlerId\":(\\d+)").Groups[1].Value;
+            string saved = TestHost.Post("/SearchHandler/saveFederatedInfo", "<DataSourcesJsonRequest><json>{\"federateSearchName\":\"ledgers\",\"dataSourceId\":" + fed
+                + ",\"handlerInfos\":[{\"handlerId\":" + handlerOf(a) + "},{\"handlerId\":" + handlerOf(b) + "}]}</json></DataSourcesJsonRequest>");
+            string fedId = Regex.Match(saved, "\"federateSearchId\":(\\d+)").Groups[1].Value;
+            Assert.Contains("\"handlerCount\":2", saved);
+            string views = TestHost.Post("/SearchHandler/GetFederatedSearchViewInfos", string.Format(v, 0, fedId, "ledgers", ""));
+            Assert.Contains("\"dataSourceName\":\"ledger-fa\"", views);
+            Assert.Contains("\"coreName\":\"core_7212\"", views);
+            Assert.Contains("Mismatch in input handler id and handler name", TestHost.Post("/SearchHandler/GetFederatedSearchViewInfos", string.Format(v, 0, fedId, "other", "")));
+            Assert.Contains("Handler info cannot be empty", TestHost.Post("/SearchHandler/saveFederatedInfo", "<DataSourcesJsonRequest><json>{\"federateSearchName\":\"x\",\"dataSourceId\":" + fed + "}</json></DataSourcesJsonRequest>"));
+        }
     }
 }

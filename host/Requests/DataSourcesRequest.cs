@@ -16,7 +16,6 @@ namespace com.pelvevel.biz.host
         public string dsList;
         public bool forceDelete;
         public string propertyName;
-        public string propertyValue;
         public List<SEProperty> properties;
         public string deleteQuery;
         public bool deleteOnlyDataSourceData;
