@@ -265,5 +265,17 @@ namespace BackEnd.Tests
             Assert.Contains("Mismatch in input handler id and handler name", TestHost.Post("/SearchHandler/GetFederatedSearchViewInfos", string.Format(v, 0, fedId, "other", "")));
             Assert.Contains("Handler info cannot be empty", TestHost.Post("/SearchHandler/saveFederatedInfo", "<DataSourcesJsonRequest><json>{\"federateSearchName\":\"x\",\"dataSourceId\":" + fed + "}</json></DataSourcesJsonRequest>"));
         }
+    
+        [Fact]
+        public void AClientDataSourceMarkedNotDeletableStays()
+        {
+            int kept = Create(7221, "ledger-keep", "SEDS_DATABASE", Prop("pseudoclientid", "4") + Prop("candelete", "false"));
+            int free = Create(7222, "ledger-free", "SEDS_DATABASE", Prop("pseudoclientid", "4") + Prop("candelete", "true"));
+            Assert.Contains("Data source cannot be deleted", Ds("DeleteDatasource", "<datasourceId>" + kept + "</datasourceId><forceDelete>true</forceDelete>"));
+            Assert.Contains("<datasourceName>ledger-keep</datasourceName>", Ds("GetDataSources", "<datasourceId>" + kept + "</datasourceId>"));
+            Assert.NotNull(Program.IndexServer.GetCore("core_7221", false));
+            Assert.Contains("<errorCode>0</errorCode>", Ds("DeleteDatasource", "<datasourceId>" + free + "</datasourceId><forceDelete>true</forceDelete>"));
+            Assert.DoesNotContain("ledger-free", Ds("GetDataSources", "<datasourceId>" + free + "</datasourceId>"));
+        }
     }
 }
