@@ -277,5 +277,17 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>", Ds("DeleteDatasource", "<datasourceId>" + free + "</datasourceId><forceDelete>true</forceDelete>"));
             Assert.DoesNotContain("ledger-free", Ds("GetDataSources", "<datasourceId>" + free + "</datasourceId>"));
         }
+    
+        [Fact]
+        public void AnOrphanCollectionIsDroppedFromTheIndexServer()
+        {
+            Program.IndexServer.GetCore("core_7231", true);
+            WebDbStore.Insert("collection", "coreId", 7231, "coreName", "core_7231", "actualCoreName", "core_7231", "cloudId", "1", "clientId", "3", "ownerId", "1");
+            Program.IndexServer.GetCore("core_7232", true);
+            Assert.Contains("<errorCode>0</errorCode>", Ds("DeleteOrphanCollection", "<coreId>7231</coreId>"));
+            Assert.Null(Program.IndexServer.GetCore("core_7231", false));
+            Assert.NotNull(Program.IndexServer.GetCore("core_7232", false));
+            Assert.Null(WebDbStore.Find("collection", "coreId", 7231));
+        }
     }
 }

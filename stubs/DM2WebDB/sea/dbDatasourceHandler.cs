@@ -162,8 +162,15 @@ namespace DM2WebDB.sea
             return ids.Distinct().ToDictionary(id => id, id => GetDatasourceProperty(id, names));
         }
 
+        /// <summary>Deletes the datasource with its properties, or with no datasource id the orphan collection of the core.</summary>
         public void DeleteDataSource(int userId, int datasourceId, int coreId, bool forceDelete, ref int errCode, ref string errMessage)
         {
+            if (datasourceId <= 0 && coreId > 0 && WebDbStore.Delete("collection", "coreId", coreId) > 0)
+            {
+                errCode = 0;
+                errMessage = string.Empty;
+                return;
+            }
             Dictionary<string, string> ds = Datasource(datasourceId);
             if (ds == null || !CanSee(userId, ds))
             {
