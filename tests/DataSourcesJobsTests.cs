@@ -226,7 +226,7 @@ namespace BackEnd.Tests
             string saved = TestHost.Post("/SearchHandler/saveHandlerInfo", "<DataSourcesJsonRequest><json>{\"handlerName\":\"memos\",\"dataSourceId\":" + id + ",\"handlerInfo\":{\"defaultParams\":{\"q\":[\"kind:memo\"]}}}</json></DataSourcesJsonRequest>");
             Assert.Contains("\"defaultParams\":{\"q\":[\"kind:memo\"]}", saved);
             Assert.Contains("\"handlerName\":\"memos\",\"dataSourceId\":" + id, TestHost.Post("/SearchHandler/GetHandlerByHandlerName", string.Format(v, id, 0, "memos", "View")));
-            TestHost.Post("/SearchHandler/DeleteSESearchView", string.Format(v, id, byOwner, "", "View"));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchHandler/DeleteSESearchView", string.Format(v, id, byOwner, "", "View")));
             Assert.DoesNotContain("by-owner", TestHost.Post("/SearchHandler/GetSearchViews", string.Format(v, id, 0, "", "View")));
             Assert.Contains("Empty search view name provided", TestHost.Post("/SearchHandler/UpdateSearchView", string.Format(view, id, "", "x")));
         }

@@ -95,11 +95,16 @@ namespace DM2WebDB.sea
             return Views(WebDbStore.Select("searchView", "SearchViewId", id));
         }
 
-        /// <summary>Marks the view deleted (status DELETE) and returns its row.</summary>
+        /// <summary>Marks the view deleted (status DELETE) and returns its row, with ErrorCode 0 and ErrorMsg.</summary>
         public DataTable DeleteSearchView(int userId, int searchViewId, SESearchViewStatusTypes statusType)
         {
             WebDbStore.Update("searchView", new object[] { "SearchViewId", searchViewId }, "Status", (int)SESearchViewStatusTypes.DELETE, "ModifiedByUser", userId, "ModifiedOn", DateTimeOffset.UtcNow.ToUnixTimeSeconds());
-            return Views(WebDbStore.Select("searchView", "SearchViewId", searchViewId));
+            DataTable t = Views(WebDbStore.Select("searchView", "SearchViewId", searchViewId));
+            t.Columns.Add("ErrorCode", typeof(int));
+            t.Columns.Add("ErrorMsg", typeof(string));
+            foreach (DataRow r in t.Rows)
+                r["ErrorCode"] = 0;
+            return t;
         }
 
         public SESearchViewStatusTypes GetSearchViewStatusType(int searchViewId)
