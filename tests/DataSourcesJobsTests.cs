@@ -289,5 +289,19 @@ namespace BackEnd.Tests
             Assert.NotNull(Program.IndexServer.GetCore("core_7232", false));
             Assert.Null(WebDbStore.Find("collection", "coreId", 7231));
         }
+    
+        [Fact]
+        public void ListedDataSourcesComeWithTheirDeleteFlags()
+        {
+            int a = Create(7241, "ledger-la", "SEDS_DATABASE", Prop("candelete", "false") + Prop("appname", "ledger app"));
+            int b = Create(7242, "ledger-lb", "SEDS_DATABASE", Prop("owner", "pat"));
+            int c = Create(7243, "ledger-lc", "SEDS_DATABASE", Prop("owner", "quinn"));
+            string listed = Ds("GetDataSources", "<summary>1</summary><dsList>" + a + "," + b + "</dsList>");
+            Assert.Contains("<datasourceName>ledger-la</datasourceName>", listed);
+            Assert.Contains("<datasourceName>ledger-lb</datasourceName>", listed);
+            Assert.DoesNotContain("ledger-lc", listed);
+            Assert.Contains(Prop("appname", "ledger app"), listed);
+            Assert.Contains("Input datsource type is invalid", Ds("GetDataSources", "<type>99999</type><dsList>" + c + "</dsList>"));
+        }
     }
 }
