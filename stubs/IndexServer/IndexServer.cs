@@ -89,6 +89,8 @@ namespace IndexServerStandIn
                     contentType = "text/html";
                     body = Preview(segments[1], content);
                 }
+                else if (IsSeaPath(segments))
+                    body = Sea(segments, query, content).ToString(Newtonsoft.Json.Formatting.None);
                 else
                 {
                     string wt = query["wt"] ?? "json";

@@ -92,11 +92,12 @@ namespace DM2WebDB.sea
             return Table(WebDbStore.Select("datasource", "ci_id", datasourceId).Where(ds => CanSee(userId, ds)));
         }
 
+        // Type FS (the callers' default) and SEDST_ANY_SERVER ask for every type.
         public DataTable GetBasicDSInfo(int userId, int datasourceId, int coreId, int type, int cloudId, int permissionType, bool retrieveOnlyIfHandlerExists)
         {
             return Table(WebDbStore.Select("datasource").Where(ds =>
                 (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId) && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId)
-                && (type == 0 || WebDbStore.Int(ds, "dsTypeId") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
+                && (type == 0 || type == (int)DM2ContentIndexingMsg.SEDSType.FS || type == (int)DM2ContentIndexingMsg.SEDSType.SEDST_ANY_SERVER || WebDbStore.Int(ds, "dsTypeId") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
                 && (!retrieveOnlyIfHandlerExists || WebDbStore.Find("searchView", "DataSourceId", WebDbStore.Int(ds, "ci_id")) != null)
                 && CanSee(userId, ds)));
         }
@@ -161,8 +162,15 @@ namespace DM2WebDB.sea
             return ids.Distinct().ToDictionary(id => id, id => GetDatasourceProperty(id, names));
         }
 
+        /// <summary>Deletes the datasource with its properties, or with no datasource id the orphan collection of the core.</summary>
         public void DeleteDataSource(int userId, int datasourceId, int coreId, bool forceDelete, ref int errCode, ref string errMessage)
         {
+            if (datasourceId <= 0 && coreId > 0 && WebDbStore.Delete("collection", "coreId", coreId) > 0)
+            {
+                errCode = 0;
+                errMessage = string.Empty;
+                return;
+            }
             Dictionary<string, string> ds = Datasource(datasourceId);
             if (ds == null || !CanSee(userId, ds))
             {
@@ -227,12 +235,10 @@ namespace DM2WebDB.sea
             return WebDbStore.EnumTable(typeof(ESEConnectionProperty), WebDbStore.Select("connection", "connectionId", connectionId), ESEConnectionProperty.createTime, typeof(DateTime), ESEConnectionProperty.modifiedTime, typeof(DateTime));
         }
 
-        public DataTable GetApplicationDetails(int datasourceId)
+        /// <summary>The application credentials of the account type (applicationDetails rows: accountType, appId, appSecret).</summary>
+        public DataTable GetApplicationDetails(int accountType)
         {
-            DataTable t = WebDbStore.NewTable("appId", typeof(int));
-            foreach (string sc in GetDatasourceProperty(datasourceId, new List<string> { "subclientid" }).Values)
-                t.Rows.Add(int.Parse(sc));
-            return t;
+            return WebDbStore.Typed("applicationDetails", new[] { "appId", "appSecret" }, WebDbStore.Select("applicationDetails", "accountType", accountType), false);
         }
 
         public int UpdateSchedule(int datasourceId, int repeatUnits, bool isActive, int hour, int minutes, int day, ref int code, ref string errorMsg)
@@ -248,7 +254,7 @@ namespace DM2WebDB.sea
             return GetDataSources(userId, datasourceId, coreId, cloudId, clientId, includeDeleted, 0, 0, basicInfo, includeProperties);
         }
 
-        /// <summary>Adds the datasource (no id) or updates it, with its properties; returns its id.</summary>
+        /// <summary>Adds the datasource (no id) or updates it (its attribute, and its name and type where given), with its properties; returns its id.</summary>
         public int UpdateDataSource(DM2ContentIndexingMsg.SEDataSource dataSource, int userId, int coreId, ref int errCode, ref string errMessage)
         {
             int id = dataSource.datasourceId;
@@ -266,8 +272,11 @@ namespace DM2WebDB.sea
                     "cloud_id", dataSource.cloudID > 0 ? dataSource.cloudID : WebDbStore.Int(core, "cloudId"), "ClientId", dataSource.clientId > 0 ? dataSource.clientId : WebDbStore.Int(core, "clientId"));
                 WebDbStore.Update("collection", new object[] { "coreId", coreId }, "datasourceId", id);
             }
-            WebDbStore.Update("datasource", new object[] { "ci_id", id }, "ci_name", dataSource.datasourceName, "displayName", dataSource.datasourceName,
-                "subclient_type", dataSource.datasourceType.ToString(), "dsTypeId", (int)dataSource.datasourceType, "ci_attribute", dataSource.attribute);
+            WebDbStore.Update("datasource", new object[] { "ci_id", id }, "ci_attribute", dataSource.attribute);
+            if (dataSource.datasourceName != null)
+                WebDbStore.Update("datasource", new object[] { "ci_id", id }, "ci_name", dataSource.datasourceName, "displayName", dataSource.datasourceName);
+            if (dataSource.datasourceType != DM2ContentIndexingMsg.SEDSType.DsTypeNone)
+                WebDbStore.Update("datasource", new object[] { "ci_id", id }, "subclient_type", dataSource.datasourceType.ToString(), "dsTypeId", (int)dataSource.datasourceType);
             foreach (DM2ContentIndexingMsg.SEProperty p in dataSource.properties ?? new List<DM2ContentIndexingMsg.SEProperty>())
                 WebDbStore.Upsert("datasourceProp", new object[] { "datasourceId", id, "name", p.propertyName }, "value", p.propertyValue);
             errCode = 0;
@@ -300,6 +309,7 @@ namespace DM2WebDB.sea
                 collections = sources.GroupBy(ds => WebDbStore.Int(ds, "CoreId")).Select(g => new DM2ContentIndexingMsg.SECollectionInfo
                 {
                     coreId = g.Key, cloudId = WebDbStore.Int(g.First(), "cloud_id"), clientId = WebDbStore.Int(g.First(), "ClientId"), attribute = WebDbStore.Int(g.First(), "core_attribute"),
+                    coreName = WebDbStore.Str(g.First(), "core_name"), computedCoreName = WebDbStore.Str(g.First(), "actual_core_name"),
                     datasources = g.Select(ds => new DM2ContentIndexingMsg.SEDataSource
                     {
                         datasourceId = WebDbStore.Int(ds, "ci_id"), datasourceName = WebDbStore.Str(ds, "ci_name"), datasourceType = (DM2ContentIndexingMsg.SEDSType)WebDbStore.Int(ds, "dsTypeId"),

@@ -44,7 +44,7 @@ namespace DM2WebDB.sea
         private static DataTable Views(IEnumerable<Dictionary<string, string>> rows)
         {
             return WebDbStore.EnumTable(typeof(ESESearchView), rows, ESESearchView.DataSourceType, typeof(string), ESESearchView.DataSourceName, typeof(string),
-                ESESearchView.CreatedOn, typeof(DateTime), ESESearchView.ModifiedOn, typeof(DateTime));
+                ESESearchView.CreatedOn, typeof(DateTime), ESESearchView.ModifiedOn, typeof(DateTime), ESESearchView.ModifiedByUser, typeof(int));
         }
 
         private static IEnumerable<Dictionary<string, string>> Find(int userId, int datasourceId, int searchViewId, SESearchViewStatusTypes statusType, string searchViewIdValues, int permissionId)
@@ -62,9 +62,13 @@ namespace DM2WebDB.sea
             return Views(Find(userId, datasourceId, searchViewId, statusType, searchViewIdValues, permissionId).Skip(startOffset).Take(batchCount > 0 ? batchCount : int.MaxValue));
         }
 
+        /// <summary>The views with the columns of their datasource (those of dbDatasourceHandler.ESEGetDataSourcesAsTable).</summary>
         public DataTable GetSearchViewWithCollectionInfo(int userId, int datasourceId, int searchViewId, SESearchViewStatusTypes statusType, string searchViewIdValues, int permissionId)
         {
-            return Views(Find(userId, datasourceId, searchViewId, statusType, searchViewIdValues, permissionId));
+            return WebDbStore.Typed("searchViewWithCollection", Enum.GetNames(typeof(ESESearchView)).Concat(Enum.GetNames(typeof(dbDatasourceHandler.ESEGetDataSourcesAsTable))),
+                Find(userId, datasourceId, searchViewId, statusType, searchViewIdValues, permissionId).Select(v => v.Concat(WebDbStore.Find("datasource", "ci_id", WebDbStore.Int(v, "DataSourceId")) ?? new Dictionary<string, string>())
+                    .GroupBy(c => c.Key).ToDictionary(g => g.Key, g => g.First().Value)), true, ESESearchView.DataSourceType, typeof(string), ESESearchView.DataSourceName, typeof(string),
+                ESESearchView.CreatedOn, typeof(DateTime), ESESearchView.ModifiedOn, typeof(DateTime), ESESearchView.ModifiedByUser, typeof(int), dbDatasourceHandler.ESEGetDataSourcesAsTable.subclient_type, typeof(string));
         }
 
         /// <summary>Adds the view (no id) or updates the user's view; returns its row.</summary>
@@ -91,11 +95,16 @@ namespace DM2WebDB.sea
             return Views(WebDbStore.Select("searchView", "SearchViewId", id));
         }
 
-        /// <summary>Marks the view deleted (status DELETE) and returns its row.</summary>
+        /// <summary>Marks the view deleted (status DELETE) and returns its row, with ErrorCode 0 and ErrorMsg.</summary>
         public DataTable DeleteSearchView(int userId, int searchViewId, SESearchViewStatusTypes statusType)
         {
             WebDbStore.Update("searchView", new object[] { "SearchViewId", searchViewId }, "Status", (int)SESearchViewStatusTypes.DELETE, "ModifiedByUser", userId, "ModifiedOn", DateTimeOffset.UtcNow.ToUnixTimeSeconds());
-            return Views(WebDbStore.Select("searchView", "SearchViewId", searchViewId));
+            DataTable t = Views(WebDbStore.Select("searchView", "SearchViewId", searchViewId));
+            t.Columns.Add("ErrorCode", typeof(int));
+            t.Columns.Add("ErrorMsg", typeof(string));
+            foreach (DataRow r in t.Rows)
+                r["ErrorCode"] = 0;
+            return t;
         }
 
         public SESearchViewStatusTypes GetSearchViewStatusType(int searchViewId)
