@@ -47,7 +47,7 @@ namespace DM2WebDB.sea
             return CommServ.XMLHandler.Shape(resp, typeof(WebReportMsg.CommcellProfileResp)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
-        /// <summary>Saves the request's tasks: a task without an id gets the next task id; returns them as a commcell profile response.</summary>
+        /// <summary>Saves the request's tasks: a task without an id gets the next task id, a stored one keeps the task info the request leaves out; returns them as a commcell profile response.</summary>
         public string SaveRequestManagerTask(string requestXml)
         {
             System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(requestXml);
@@ -59,6 +59,10 @@ namespace DM2WebDB.sea
                 int.TryParse(CommServ.XMLHandler.First(info, "taskId"), out id);
                 if (id <= 0)
                     id = WebDbStore.NewId("ediscoveryTask", "taskId");
+                string stored = WebDbStore.Value("ediscoveryTask", "xml", "taskId", id);
+                if (stored != null && info != task)
+                    foreach (System.Xml.Linq.XElement keep in System.Xml.Linq.XElement.Parse(stored).Element("taskInfo").Elements().Where(e => info.Element(e.Name) == null))
+                        info.Add(keep);
                 SetValue(info, "taskId", id);
                 WebDbStore.Upsert("ediscoveryTask", new object[] { "taskId", id }, "name", CommServ.XMLHandler.First(info, "summary"), "ownerId", CommServ.XMLHandler.First(info, "userId"),
                     "xml", new System.Xml.Linq.XElement("tasks", task.Elements()).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
