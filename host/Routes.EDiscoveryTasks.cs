@@ -32,6 +32,17 @@ namespace com.pelvevel.biz.host
             { "/TaskManager/GetTaskOwnerId", Route.Of<EDiscoveryTasksTaskIdRequest>((c, r) => Tasks(c).GetTaskOwnerId(r.taskId)) },
             { "/TaskManager/GetTaskFederatedSearch", Route.Of<EDiscoveryTasksTaskIdRequest>((c, r) => Items(Tasks(c).GetTaskFederatedSearch(r.taskId))) },
             { "/TaskManager/DeleteTask", Route.Of<EDiscoveryTasksTaskRequest>((c, r) => Tasks(c).DeleteTask(r.taskId)) },
+            { "/TaskManager/UpdateTask", Route.Of<EDiscoveryTasksTaskRequest>((c, r) => Tasks(c).UpdateTask(r.taskId, r.request)) },
+            { "/TaskManager/UpdateDocuments", Route.Of<EDiscoveryTasksDatasourceRequest>((c, r) => Tasks(c).UpdateDocuments(r.datasourceId, r.request)) },
+            { "/TaskManager/ExportByTaskId", Route.Of<EDiscoveryTasksTaskRequest>((c, r) => Tasks(c).ExportByTaskId(r.taskId)) },
+            { "/TaskManager/DeleteByTaskId", Route.Of<EDiscoveryTasksTaskRequest>((c, r) => Tasks(c).DeleteByTaskId(r.taskId)) },
+            { "/TaskManager/InvokeWorkflow", Route.Of<EDiscoveryTasksTaskRequest>((c, r) => Tasks(c).InvokeWorkflow(r.taskId, r.extraCopyKey)) },
+            { "/TaskManager/PerformEDiscoveryRequest", Route.Of<AppMsg.EDiscoveryActionReq>((c, r) => { Tasks(c).PerformEDiscoveryRequest(r); return null; }) },
+            { "/TaskManager/ProceedByTaskId", Route.Of<EDiscoveryTasksTaskIdRequest>((c, r) => Tasks(c).ProceedByTaskId(r.taskId)) },
+            { "/TaskManager/PerformEDiscoveryActionLaunchTask", Route.Of<AppMsg.EDiscoveryActionReq>((c, r) => Tasks(c).PerformEDiscoveryActionLaunchTask(r)) },
+            { "/TaskManager/PerformEDiscoveryAction", Route.Of<AppMsg.EDiscoveryActionReq>((c, r) => Tasks(c).PerformEDiscoveryAction(r)) },
+            { "/TaskManager/GetBulkJobOperationStatus", Route.Of<EDiscoveryTasksDatasourceRequest>((c, r) => Tasks(c).GetBulkJobOperationStatus(r.datasourceId)) },
+            { "/TaskManager/GetData", Route.Of<EDiscoveryTasksGetDataRequest>((c, r) => Tasks(c).GetData(r.datasourceId, r.queryParams)) },
         };
     }
 }
