@@ -103,6 +103,18 @@ namespace IndexServerStandIn
             lock (docsLock) return docs.RemoveAll(d => match(d));
         }
 
+        /// <summary>Applies the atomic update fields to every document the query matches (update by query).</summary>
+        public void UpdateByQuery(string query, JObject fields)
+        {
+            List<JObject> hits = Search(query, new string[0], null);
+            foreach (JObject hit in hits)
+            {
+                JObject update = (JObject)fields.DeepClone();
+                update[UniqueKey] = hit[UniqueKey].DeepClone();
+                Add(update);
+            }
+        }
+
         /// <summary>The documents every filter matches, sorted by "field asc|desc, ...".</summary>
         public List<JObject> Search(string q, IEnumerable<string> filters, string sort)
         {
