@@ -1,7 +1,12 @@
 using System;
+using System.Linq;
 using System.Net;
+using System.Net.Http;
+using System.Text;
 using System.Text.RegularExpressions;
+using com.pelvevel.biz.host;
 using DM2WebDB;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace BackEnd.Tests
@@ -25,6 +30,35 @@ namespace BackEnd.Tests
             string resp = TestHost.Post("/TaskManager/ProcessTaskRequest", CreateXml(name, entities, "req-" + name + "@example.com"));
             return int.Parse(Regex.Match(resp, "<taskId>(\\d+)</taskId>").Groups[1].Value);
         }
+
+        private static readonly HttpClient index = new HttpClient();
+
+        /// <summary>
+        /// A task under review: datasource ds (its core keyed by contentid, holding the docs), handler ds+1 on it, federated search ds+2
+        /// (on datasource ds+3) over the handler, review set ds+4; workflows to run the task's actions.
+        /// </summary>
+        private static int ReviewTask(int ds, string docsJson, string extraProps = "")
+        {
+            Program.IndexServer.GetCore("DC_edtask_" + ds, true).UniqueKey = "contentid";
+            WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "DC_edtask_" + ds, "cloud_id", 1, "ClientId", 3, "actual_core_name", "DC_edtask_" + ds, "core_name", "DC_edtask_" + ds,
+                "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "FS", "Permission_SetIds", (int)com.pelvevel.biz.sea.PERMISSION.postData);
+            WebDbStore.Insert("datasource", "ci_id", ds + 3, "ci_name", "fed" + ds, "cloud_id", 1, "ClientId", 3, "subclient_type", "FS");
+            WebDbStore.Insert("searchView", "SearchViewId", ds + 1, "DataSourceId", ds, "SearchViewName", "h" + ds, "Status", 1, "OwnerUserId", 1, "ViewInfo", "{\"query\":\"fq=*:*\"}");
+            WebDbStore.Insert("searchView", "SearchViewId", ds + 2, "DataSourceId", ds + 3, "SearchViewName", "fs" + ds, "Status", 2, "OwnerUserId", 1, "ViewInfo", "{\"searchViewIds\":[" + (ds + 1) + "]}");
+            WebDbStore.Insert("workflow", "name", "FileOperationsBulk", "id", 41, "clientId", 2);
+            WebDbStore.Insert("workflow", "name", "FileOperations", "id", 42, "clientId", 2);
+            index.PostAsync("http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("IndexServerPort", "") + "/solr/DC_edtask_" + ds + "/update?commit=true",
+                new StringContent(docsJson, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+            int taskId = CreateTask(Unique("review"));
+            TestHost.Post("/TaskManager/ProcessTaskRequest", "<EDiscoveryTasksProcessRequest><request><taskReq><tasks><CommcellProfileTask><taskInfo><taskId>" + taskId + "</taskId></taskInfo><taskProps>"
+                + Prop("taskHandlerId", (ds + 2).ToString()) + Prop("taskHandlerName", "fs" + ds) + Prop("reviewSetId", (ds + 4).ToString()) + extraProps
+                + "</taskProps></CommcellProfileTask></tasks></taskReq></request><type>Update</type></EDiscoveryTasksProcessRequest>");
+            return taskId;
+        }
+
+        private static string Prop(string name, string value) => "<ProfileTaskProp><attrName>" + name + "</attrName><attrVal>" + value + "</attrVal></ProfileTaskProp>";
+
+        private static JObject Doc(int ds, string contentId) => Program.IndexServer.GetCore("DC_edtask_" + ds, false).Snapshot().Single(d => (string)d["contentid"] == contentId);
 
         private static string Fails(string path, string token, string xml)
         {
@@ -80,6 +114,46 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/TaskManager/DeleteTask", xml));
             Assert.Null(WebDbStore.Find("ediscoveryTask", "taskId", taskId));
             Assert.Contains("Task Id is invalid", Fails("/TaskManager/DeleteTask", TestHost.Admin, "<EDiscoveryTasksTaskRequest><taskId>0</taskId></EDiscoveryTasksTaskRequest>"));
+        }
+
+        [Fact]
+        public void ReviewDecisionsAreWrittenToTheTasksDocumentsOnly()
+        {
+            int taskId = ReviewTask(8101, "[{\"contentid\":\"a1\",\"data_source\":\"8101\"},{\"contentid\":\"a2\",\"data_source\":\"8101\"},{\"contentid\":\"a3\",\"data_source\":\"8199\"}]");
+            const string update = "<EDiscoveryTasksTaskRequest><taskId>{0}</taskId><request><nameValues>{1}</nameValues></request></EDiscoveryTasksTaskRequest>";
+            const string nv = "<NameValueMap><name>{0}</name><value>{1}</value></NameValueMap>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/TaskManager/UpdateTask", string.Format(update, taskId,
+                string.Format(nv, "datasourceId", 8101) + string.Format(nv, "q", "*:*") + string.Format(nv, "ConsentFor_8105_b", "true"))));
+            Assert.Equal("true", (string)Doc(8101, "a1")["ConsentFor_8105_b"]);
+            Assert.Equal("true", (string)Doc(8101, "a2")["ConsentFor_8105_b"]);
+            Assert.Null(Doc(8101, "a3")["ConsentFor_8105_b"]);
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/TaskManager/UpdateDocuments", "<EDiscoveryTasksDatasourceRequest><datasourceId>8101</datasourceId><request><indexItems>"
+                + "<CVCentralIndexItem><guid>a2</guid><customProperties><nameValues>" + string.Format(nv, "Reviewed_b", "true") + "</nameValues></customProperties></CVCentralIndexItem></indexItems></request></EDiscoveryTasksDatasourceRequest>"));
+            Assert.Equal("true", (string)Doc(8101, "a2")["Reviewed_b"]);
+            Assert.Null(Doc(8101, "a1")["Reviewed_b"]);
+            Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/TaskManager/UpdateTask", string.Format(update, taskId, "")));
+            Assert.Contains("Invalid datasource Id", TestHost.Post("/TaskManager/UpdateTask", string.Format(update, taskId, string.Format(nv, "datasourceId", "x"))));
+        }
+
+        [Fact]
+        public void DeletingATasksItemsRunsTheBulkWorkflowPerHandler()
+        {
+            int taskId = ReviewTask(8201, "[{\"contentid\":\"b1\",\"data_source\":\"8201\"}]");
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/TaskManager/DeleteByTaskId", "<EDiscoveryTasksTaskRequest><taskId>" + taskId + "</taskId></EDiscoveryTasksTaskRequest>"));
+            var job = WebDbStore.Select("job", "job_type", "FileOperationsBulk").Single(j => WebDbStore.Str(j, "workflowInput").Contains("<taskId>" + taskId + "</taskId>"));
+            Assert.Contains("<reqCmd>eDelete</reqCmd>", WebDbStore.Str(job, "workflowInput"));
+            Assert.Contains("Invalid taskId", Fails("/TaskManager/DeleteByTaskId", TestHost.Admin, "<EDiscoveryTasksTaskRequest><taskId>none</taskId></EDiscoveryTasksTaskRequest>"));
+        }
+
+        [Fact]
+        public void RawIndexQueryAnswersFromTheDatasourcesCore()
+        {
+            ReviewTask(8301, "[{\"contentid\":\"c1\",\"FileName\":\"plan.txt\"},{\"contentid\":\"c2\",\"FileName\":\"memo.txt\"}]");
+            string found = TestHost.Post("/TaskManager/GetData", "<EDiscoveryTasksGetDataRequest><datasourceId>8301</datasourceId><queryParams>q=FileName:plan.txt&amp;wt=json</queryParams></EDiscoveryTasksGetDataRequest>");
+            Assert.Contains("\"numFound\":1", found);
+            Assert.Contains("c1", found);
+            Assert.DoesNotContain("c2", found);
+            Fails("/TaskManager/GetData", TestHost.Admin, "<EDiscoveryTasksGetDataRequest><datasourceId>8399</datasourceId><queryParams>q=*:*</queryParams></EDiscoveryTasksGetDataRequest>");
         }
     }
 }
