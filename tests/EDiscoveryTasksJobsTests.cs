@@ -155,5 +155,27 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("c2", found);
             Fails("/TaskManager/GetData", TestHost.Admin, "<EDiscoveryTasksGetDataRequest><datasourceId>8399</datasourceId><queryParams>q=*:*</queryParams></EDiscoveryTasksGetDataRequest>");
         }
+
+        [Fact]
+        public void ApprovalAndProceedRunTheTasksWorkflows()
+        {
+            WebDbStore.Insert("workflow", "name", "GDPR task approval", "id", 43, "clientId", 2);
+            int taskId = ReviewTask(8401, "[{\"contentid\":\"e1\"}]", Prop("type", "delete") + Prop("DeleteFromBackup", "true") + Prop("email", "custodian@example.com")
+                + Prop("Approvers", "[{\"id\":2,\"name\":\"reviewer\",\"text\":\"Reviewer\"}]"));
+            string task = "<EDiscoveryTasksTaskRequest><taskId>" + taskId + "</taskId></EDiscoveryTasksTaskRequest>";
+            string invoked = TestHost.Post("/TaskManager/InvokeWorkflow", task);
+            Assert.Contains("<errorCode>0</errorCode>", invoked);
+            string input = WebDbStore.Value("job", "workflowInput", "job_id", Regex.Match(invoked, "<jobId>(\\d+)</jobId>").Groups[1].Value);
+            Assert.Contains("<INP_OPERATION_TYPE>delete</INP_OPERATION_TYPE><INP_TASK_ID>" + taskId + "</INP_TASK_ID>", input);
+            Assert.Contains("<INP_APPROVER_USERS>9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22</INP_APPROVER_USERS>", input);
+            Assert.Contains("<INP_NOTIFY_USERS>custodian@example.com</INP_NOTIFY_USERS>", input);
+            string proceeded = TestHost.Post("/TaskManager/ProceedByTaskId", "<EDiscoveryTasksTaskIdRequest><taskId>" + taskId + "</taskId></EDiscoveryTasksTaskIdRequest>");
+            input = WebDbStore.Value("job", "workflowInput", "job_id", Regex.Match(proceeded, "<jobId>(\\d+)</jobId>").Groups[1].Value);
+            Assert.Contains("<taskId>" + taskId + "</taskId>", input);
+            Assert.Contains("<reqCmd>Delete</reqCmd>", input);
+            int plain = CreateTask(Unique("plain"));
+            Assert.Contains("There is no task type", Fails("/TaskManager/InvokeWorkflow", TestHost.Admin, task.Replace(taskId.ToString(), plain.ToString())));
+            Assert.Contains("Invalid request id", Fails("/TaskManager/ProceedByTaskId", TestHost.Admin, "<EDiscoveryTasksTaskIdRequest><taskId>0</taskId></EDiscoveryTasksTaskIdRequest>"));
+        }
     }
 }
