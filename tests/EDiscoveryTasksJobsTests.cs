@@ -177,5 +177,27 @@ namespace BackEnd.Tests
             Assert.Contains("There is no task type", Fails("/TaskManager/InvokeWorkflow", TestHost.Admin, task.Replace(taskId.ToString(), plain.ToString())));
             Assert.Contains("Invalid request id", Fails("/TaskManager/ProceedByTaskId", TestHost.Admin, "<EDiscoveryTasksTaskIdRequest><taskId>0</taskId></EDiscoveryTasksTaskIdRequest>"));
         }
+
+        private static string Files(int datasourceType, params string[] paths) => "[" + string.Join(",", paths.Select(p =>
+            "{\"datasourceId\":\"8501\",\"filePath\":\"" + p + "\",\"loginName\":\"admin\",\"DocumentId\":\"" + p + "\",\"ClientId\":4,\"DatasourceType\":" + datasourceType + "}")) + "]";
+
+        [Fact]
+        public void FileActionsRunWorkflowsAndReportTheirJobs()
+        {
+            ReviewTask(8501, "[{\"contentid\":\"f1\"}]");
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/TaskManager/PerformEDiscoveryActionLaunchTask",
+                "<EDiscoveryActionReq><operation>MOVEAWAY</operation><handlerId>8502</handlerId><files>" + Files(5, "/data/move-8501.txt") + "</files></EDiscoveryActionReq>"));
+            var job = WebDbStore.Select("job", "job_type", "FileOperations").Single(j => Encoding.UTF8.GetString(Convert.FromBase64String(
+                Regex.Match(WebDbStore.Str(j, "workflowInput"), "CDATA\\[([A-Za-z0-9+/=]+)\\]").Groups[1].Value)).Contains("/data/move-8501.txt"));
+            Assert.Contains("<reqCmd>MOVEAWAY</reqCmd>", WebDbStore.Str(job, "workflowInput"));
+            string status = TestHost.Post("/TaskManager/GetBulkJobOperationStatus", "<EDiscoveryTasksDatasourceRequest><datasourceId>8501</datasourceId></EDiscoveryTasksDatasourceRequest>");
+            Assert.Contains("<jobId>" + WebDbStore.Str(job, "job_id") + "</jobId>", status);
+            Assert.Contains("<status>ActiveStatus</status>", status);
+            string deleted = TestHost.Post("/TaskManager/PerformEDiscoveryAction", "<EDiscoveryActionReq><operation>DELETE</operation><files>" + Files(27, "/od/x.txt", "/od/y.txt") + "</files></EDiscoveryActionReq>");
+            Assert.Contains("<errorCode>1</errorCode>", deleted);
+            Assert.Contains("/od/x.txt", deleted);
+            Assert.Contains("/od/y.txt", deleted);
+            Assert.Contains("Invalid request", Fails("/TaskManager/PerformEDiscoveryAction", TestHost.Admin, "<EDiscoveryActionReq><operation>DELETE</operation></EDiscoveryActionReq>"));
+        }
     }
 }

@@ -3,14 +3,14 @@ namespace DM2WebDB.WebReports
 {
     public static class DBLayer
     {
-        /// <summary>The e-discovery tasks the request names (its taskId, else its userId's).</summary>
+        /// <summary>The e-discovery tasks the request names (its taskId, else its userId's; those with its prop's value where it gives one).</summary>
         private static string ProfileTasks(object[] arguments)
         {
             System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(arguments[0] as string ?? WebDbStore.ToXml(arguments[0]));
             int taskId, userId;
             int.TryParse(DM2WebDB.CommServ.XMLHandler.First(req, "taskId"), out taskId);
             int.TryParse(DM2WebDB.CommServ.XMLHandler.First(req, "userId"), out userId);
-            return DM2WebDB.sea.dbEdiscovery.ProfileTasks(taskId, userId);
+            return DM2WebDB.sea.dbEdiscovery.ProfileTasks(taskId, userId, DM2WebDB.CommServ.XMLHandler.First(req, "attrName"), DM2WebDB.CommServ.XMLHandler.First(req, "attrVal"));
         }
 
         public static class CommServ
