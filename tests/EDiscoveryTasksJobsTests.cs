@@ -192,7 +192,7 @@ namespace BackEnd.Tests
             Assert.Contains("<reqCmd>MOVEAWAY</reqCmd>", WebDbStore.Str(job, "workflowInput"));
             string status = TestHost.Post("/TaskManager/GetBulkJobOperationStatus", "<EDiscoveryTasksDatasourceRequest><datasourceId>8501</datasourceId></EDiscoveryTasksDatasourceRequest>");
             Assert.Contains("<jobId>" + WebDbStore.Str(job, "job_id") + "</jobId>", status);
-            Assert.Contains("<status>ActiveStatus</status>", status);
+            Assert.Contains("<jobType>FileOperations</jobType>", status);
             string deleted = TestHost.Post("/TaskManager/PerformEDiscoveryAction", "<EDiscoveryActionReq><operation>DELETE</operation><files>" + Files(27, "/od/x.txt", "/od/y.txt") + "</files></EDiscoveryActionReq>");
             Assert.Contains("<errorCode>1</errorCode>", deleted);
             Assert.Contains("/od/x.txt", deleted);

@@ -35,7 +35,7 @@ namespace DM2WebDB
                 && (resultSets.Count == 0 || resultSets.Contains(WebDbStore.Str(j, "resultSetId") ?? string.Empty))), Columns.job_type, typeof(string), Columns.status, typeof(string));
         }
 
-        /// <summary>Fills the status columns of the table's rows from the jobs table (a state kept as text as its status code); ids it cannot find go to notFound. True when every row was found.</summary>
+        /// <summary>Fills the status columns of the table's rows from the jobs table; ids it cannot find go to notFound. True when every row was found.</summary>
         public bool GetStatus(DataTable jobTable, ref List<int> notFound)
         {
             notFound = notFound ?? new List<int>();
@@ -49,26 +49,18 @@ namespace DM2WebDB
                     continue;
                 }
                 foreach (string c in StatusColumns.Where(c => jobTable.Columns.Contains(c) && c != Columns.job_id.ToString()))
-                    row[c] = jobTable.Columns[c].DataType != typeof(int) ? Convert.ChangeType(WebDbStore.Str(job, c), jobTable.Columns[c].DataType, System.Globalization.CultureInfo.InvariantCulture)
-                        : int.TryParse(WebDbStore.Str(job, c), out int number) ? number : c == Columns.status.ToString() ? (int)State(WebDbStore.Str(job, c)) : 0;
+                    row[c] = jobTable.Columns[c].DataType == typeof(int) ? NumberOf(WebDbStore.Str(job, c))
+                        : Convert.ChangeType(WebDbStore.Str(job, c), jobTable.Columns[c].DataType, System.Globalization.CultureInfo.InvariantCulture);
             }
             return notFound.Count == 0;
         }
 
-        // The status code of a job state kept as text (Running, Completed, Failed, ...).
-        private static DM2ContentIndexingDataContract.EJobStatus State(string state)
+        // A job's state is kept by name (Running, Killed, ...); a table typed int takes its number, an empty value 0.
+        private static int NumberOf(string value)
         {
-            switch ((state ?? string.Empty).ToLowerInvariant())
-            {
-                case "running": case "pending": case "waiting": case "queued": case "suspended":
-                    return DM2ContentIndexingDataContract.EJobStatus.ActiveStatus;
-                case "completed":
-                    return DM2ContentIndexingDataContract.EJobStatus.Completed;
-                case "failed": case "killed":
-                    return DM2ContentIndexingDataContract.EJobStatus.CV_JOB_STATUS_FAILED;
-                default:
-                    return state != null && state.StartsWith("Completed", StringComparison.OrdinalIgnoreCase) ? DM2ContentIndexingDataContract.EJobStatus.CompletedWithErrors : DM2ContentIndexingDataContract.EJobStatus.EJOB_STATUS_NONE;
-            }
+            int n;
+            DM2ContentIndexingDataContract.EJobStatus state;
+            return int.TryParse(value, out n) ? n : Enum.TryParse(value, out state) ? (int)state : 0;
         }
 
         /// <summary>Copies the job state into the rows of a downloads table (by RestoreJobID); rows of unknown jobs are dropped when asked.</summary>

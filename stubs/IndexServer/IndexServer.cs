@@ -1,6 +1,6 @@
 // Stand-in for the index server (it can't be had here): a small HTTP server on 127.0.0.1 that keeps
 // documents per core in memory and answers the handlers the jobs call: select, query, cvshardsquery,
-// export, update (JSON or XML; add, delete by id and query, atomic updates also by query, commit), admin ping, luke
+// export, update (JSON or XML; add, delete by id and query, atomic updates, commit), admin ping, luke
 // and cores (STATUS, CREATE, UNLOAD), with the json, xml and csv writers and facet.field / json.facet.
 using System;
 using System.Collections.Concurrent;

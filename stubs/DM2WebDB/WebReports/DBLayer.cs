@@ -3,14 +3,19 @@ namespace DM2WebDB.WebReports
 {
     public static class DBLayer
     {
-        /// <summary>The e-discovery tasks the request names (its taskId, else its userId's; those with its prop's value where it gives one).</summary>
+        /// <summary>The e-discovery tasks the request names (its taskId, else its userId's; of those, the ones with its prop's value where it names one).</summary>
         private static string ProfileTasks(object[] arguments)
         {
             System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(arguments[0] as string ?? WebDbStore.ToXml(arguments[0]));
             int taskId, userId;
             int.TryParse(DM2WebDB.CommServ.XMLHandler.First(req, "taskId"), out taskId);
             int.TryParse(DM2WebDB.CommServ.XMLHandler.First(req, "userId"), out userId);
-            return DM2WebDB.sea.dbEdiscovery.ProfileTasks(taskId, userId, DM2WebDB.CommServ.XMLHandler.First(req, "attrName"), DM2WebDB.CommServ.XMLHandler.First(req, "attrVal"));
+            System.Xml.Linq.XElement tasks = System.Xml.Linq.XElement.Parse(DM2WebDB.sea.dbEdiscovery.ProfileTasks(taskId, userId));
+            System.Xml.Linq.XElement prop = req.Element("prop");
+            if (prop != null)
+                System.Linq.Enumerable.ToList(System.Linq.Enumerable.Where(tasks.Descendants(), t => t.Element("taskInfo") != null && !System.Linq.Enumerable.Any(t.Descendants("ProfileTaskProp"),
+                    p => (string)p.Element("attrName") == (string)prop.Element("attrName") && (string)p.Element("attrVal") == (string)prop.Element("attrVal")))).ForEach(t => t.Remove());
+            return tasks.ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
         public static class CommServ

@@ -94,9 +94,10 @@ namespace DM2WebDB.sea
 
         public DataTable GetBasicDSInfo(int userId, int datasourceId, int coreId, int type, int cloudId, int permissionType, bool retrieveOnlyIfHandlerExists)
         {
+            type = type == (int)DM2ContentIndexingMsg.SEDSType.SEDST_ANY_SERVER ? 0 : type;
             return Table(WebDbStore.Select("datasource").Where(ds =>
                 (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId) && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId)
-                && (type == 0 || type == (int)DM2ContentIndexingMsg.SEDSType.SEDST_ANY_SERVER || WebDbStore.Int(ds, "dsTypeId") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
+                && (type == 0 || WebDbStore.Int(ds, "dsTypeId") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
                 && (!retrieveOnlyIfHandlerExists || WebDbStore.Find("searchView", "DataSourceId", WebDbStore.Int(ds, "ci_id")) != null)
                 && CanSee(userId, ds)));
         }
