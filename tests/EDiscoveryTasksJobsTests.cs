@@ -35,14 +35,16 @@ namespace BackEnd.Tests
 
         /// <summary>
         /// A task under review: datasource ds (its core keyed by contentid, holding the docs), handler ds+1 on it, federated search ds+2
-        /// (on datasource ds+3) over the handler, review set ds+4; workflows to run the task's actions.
+        /// (on its datasource ds+3 of the same name) over the handler, review set (container) ds+4; workflows to run the task's actions.
         /// </summary>
         private static int ReviewTask(int ds, string docsJson, string extraProps = "")
         {
             Program.IndexServer.GetCore("DC_edtask_" + ds, true).UniqueKey = "contentid";
             WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "DC_edtask_" + ds, "cloud_id", 1, "ClientId", 3, "actual_core_name", "DC_edtask_" + ds, "core_name", "DC_edtask_" + ds,
                 "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "FS", "Permission_SetIds", (int)com.pelvevel.biz.sea.PERMISSION.postData);
-            WebDbStore.Insert("datasource", "ci_id", ds + 3, "ci_name", "fed" + ds, "cloud_id", 1, "ClientId", 3, "subclient_type", "FS");
+            WebDbStore.Insert("datasource", "ci_id", ds + 3, "ci_name", "fs" + ds, "cloud_id", 1, "ClientId", 3, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "FS");
+            WebDbStore.Insert("container", "containerId", ds + 4, "containerGuid", "rs-" + ds, "containerName", "rs" + ds, "entityType", (int)com.pelvevel.biz.Ediscovery.Container_Type.Review_Set_Container,
+                "userGuid", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
             WebDbStore.Insert("searchView", "SearchViewId", ds + 1, "DataSourceId", ds, "SearchViewName", "h" + ds, "Status", 1, "OwnerUserId", 1, "ViewInfo", "{\"query\":\"fq=*:*\"}");
             WebDbStore.Insert("searchView", "SearchViewId", ds + 2, "DataSourceId", ds + 3, "SearchViewName", "fs" + ds, "Status", 2, "OwnerUserId", 1, "ViewInfo", "{\"searchViewIds\":[" + (ds + 1) + "]}");
             WebDbStore.Insert("workflow", "name", "FileOperationsBulk", "id", 41, "clientId", 2);
@@ -198,6 +200,17 @@ namespace BackEnd.Tests
             Assert.Contains("/od/x.txt", deleted);
             Assert.Contains("/od/y.txt", deleted);
             Assert.Contains("Invalid request", Fails("/TaskManager/PerformEDiscoveryAction", TestHost.Admin, "<EDiscoveryActionReq><operation>DELETE</operation></EDiscoveryActionReq>"));
+        }
+
+        [Fact]
+        public void ExportingATaskGathersItsConsentedItemsUntilTheZipProgram()
+        {
+            const string file = "\"IsFile\":1,\"data_source\":\"8601\",\"ClientId\":4,\"AchiveFileId\":7,\"ApplicationId\":11,\"AppType\":29,\"CommcellNumber\":1";
+            int taskId = ReviewTask(8601, "[{\"contentid\":\"g1\",\"ConsentFor_8605_b\":true,\"Url\":\"/data/g1.txt\"," + file + "},{\"contentid\":\"g2\",\"Url\":\"/data/g2.txt\"," + file + "}]",
+                Prop("taskUserId", "req@example.com"));
+            Assert.Contains("Failed to export items for task Id [" + taskId + "]", Fails("/TaskManager/ExportByTaskId", TestHost.Admin, "<EDiscoveryTasksTaskRequest><taskId>" + taskId + "</taskId></EDiscoveryTasksTaskRequest>"));
+            Assert.StartsWith("Multi_File_Download_", WebDbStore.Value("download", "Description", "containerGuid", "rs-8601"));
+            Assert.Contains("Could not find task", Fails("/TaskManager/ExportByTaskId", TestHost.Admin, "<EDiscoveryTasksTaskRequest><taskId>987655</taskId></EDiscoveryTasksTaskRequest>"));
         }
     }
 }
