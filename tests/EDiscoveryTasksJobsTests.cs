@@ -212,5 +212,16 @@ namespace BackEnd.Tests
             Assert.StartsWith("Multi_File_Download_", WebDbStore.Value("download", "Description", "containerGuid", "rs-8601"));
             Assert.Contains("Could not find task", Fails("/TaskManager/ExportByTaskId", TestHost.Admin, "<EDiscoveryTasksTaskRequest><taskId>987655</taskId></EDiscoveryTasksTaskRequest>"));
         }
+
+        [Fact]
+        public void ApprovalRequestIsCheckedAndNeedsAProjectOfTheRequester()
+        {
+            const string req = "<EDiscoveryActionReq><operation>DELETE</operation><files>[{{\"datasourceId\":\"8701\",\"filePath\":\"/data/h1.txt\",\"loginName\":\"admin\"}}]</files><options>{0}</options></EDiscoveryActionReq>";
+            Assert.Contains("Invalid action request", Fails("/TaskManager/PerformEDiscoveryRequest", TestHost.Admin, string.Format(req, "")));
+            Assert.Contains("Invalid request details info: request name: []", Fails("/TaskManager/PerformEDiscoveryRequest", TestHost.Admin,
+                string.Format(req, "{\"Reviewers\":\"[{\\\"id\\\":2,\\\"name\\\":\\\"reviewer\\\"}]\",\"ClientId\":8701}")));
+            Assert.Contains("Failed to get client's properties for this clientId: 8701", Fails("/TaskManager/PerformEDiscoveryRequest", TestHost.Admin,
+                string.Format(req, "{\"Name\":\"" + Unique("approval") + "\",\"Reviewers\":\"[{\\\"id\\\":2,\\\"name\\\":\\\"reviewer\\\"}]\",\"ClientId\":8701}")));
+        }
     }
 }

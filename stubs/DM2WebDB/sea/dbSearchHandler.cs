@@ -44,7 +44,7 @@ namespace DM2WebDB.sea
         private static DataTable Views(IEnumerable<Dictionary<string, string>> rows)
         {
             return WebDbStore.EnumTable(typeof(ESESearchView), rows, ESESearchView.DataSourceType, typeof(string), ESESearchView.DataSourceName, typeof(string),
-                ESESearchView.CreatedOn, typeof(DateTime), ESESearchView.ModifiedOn, typeof(DateTime));
+                ESESearchView.CreatedOn, typeof(DateTime), ESESearchView.ModifiedOn, typeof(DateTime), ESESearchView.ModifiedByUser, typeof(int));
         }
 
         private static IEnumerable<Dictionary<string, string>> Find(int userId, int datasourceId, int searchViewId, SESearchViewStatusTypes statusType, string searchViewIdValues, int permissionId)
