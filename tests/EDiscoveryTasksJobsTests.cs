@@ -87,6 +87,20 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ConfiguringATaskChangesItsProgressForThoseWhoMayViewIt()
+        {
+            int taskId = CreateTask(Unique("conf"));
+            string configure = "<EDiscoveryTasksProcessRequest><request><taskReq><tasks><CommcellProfileTask><taskInfo><taskId>" + taskId + "</taskId></taskInfo><taskProps>{0}</taskProps>"
+                + "</CommcellProfileTask></tasks></taskReq></request><type>Configure</type></EDiscoveryTasksProcessRequest>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/TaskManager/ProcessTaskRequest", string.Format(configure, Prop("progress", "TASK_WIZARD_COMPLETE"))));
+            string stored = WebDbStore.Value("ediscoveryTask", "xml", "taskId", taskId);
+            Assert.Contains("<attrName>progress</attrName><attrVal>TASK_WIZARD_COMPLETE</attrVal>", stored);
+            Assert.Contains("<attrName>EntityNameList</attrName><attrVal>Email,SSN</attrVal>", stored);
+            Assert.Contains("privilege", Fails("/TaskManager/ProcessTaskRequest", Reviewer, string.Format(configure, Prop("progress", "Completed"))));
+            Assert.Contains("Failed to edit existing task", Fails("/TaskManager/ProcessTaskRequest", TestHost.Admin, string.Format(configure, Prop("EnableContentSearch", "true"))));
+        }
+
+        [Fact]
         public void TaskQueriesReadTheStoredTaskBack()
         {
             int taskId = CreateTask(Unique("query"));
