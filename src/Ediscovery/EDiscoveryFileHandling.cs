@@ -36,7 +36,7 @@ namespace com.pelvevel.biz.Ediscovery
                     $"Nothing to share for user [{userId}], client [{clientId}], requestor [{requestorEmailId}]: [{filePath}]");
                 return null;
             }
-            return new AppMsg.CreateShareFolderReq();
+            return new AppMsg.CreateShareFolderReq { clientId = clientId, user = shareUser, requestorEmailId = requestorEmailId, path = filePath };
         }
     }
 }

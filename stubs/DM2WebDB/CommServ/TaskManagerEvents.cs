@@ -45,11 +45,17 @@ namespace DM2WebDB.CommServ
             args.RetList = new List<com.pelvevel.biz.sea.WorkflowFile>(args.FileList ?? new List<com.pelvevel.biz.sea.WorkflowFile>());
         }
 
-        /// <summary>Keeps a share with a new id and answers its browse URL.</summary>
+        /// <summary>Keeps a share of the file for its user and requester (fileShare rows) and answers its browse URL; a request without a file or user fails.</summary>
         public static void ShareFile(object sender, ShareDataEventArgs args)
         {
+            AppMsg.CreateShareFolderReq req = args.ShareFileReq;
+            if (string.IsNullOrEmpty(req?.path) || string.IsNullOrEmpty(req.user?.userName))
+            {
+                args.ShareFileResp = new AppMsg.SharedFoldersResp { resp = new AppMsg.GenericResp { errorCode = 2, errorMessage = "No file or user to share with" } };
+                return;
+            }
             string shareId = Guid.NewGuid().ToString("N");
-            new dmShare().Insert(shareId, string.Empty, "/share/" + shareId, shareId, string.Empty, 0);
+            WebDbStore.Insert("fileShare", "shareId", shareId, "clientId", req.clientId, "path", req.path, "userName", req.user.userName, "email", req.requestorEmailId);
             args.ShareFileResp = new AppMsg.SharedFoldersResp
             {
                 resp = new AppMsg.GenericResp(),
