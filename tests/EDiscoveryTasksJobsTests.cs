@@ -237,5 +237,17 @@ namespace BackEnd.Tests
             Assert.Contains("Failed to get client's properties for this clientId: 8701", Fails("/TaskManager/PerformEDiscoveryRequest", TestHost.Admin,
                 string.Format(req, "{\"Name\":\"" + Unique("approval") + "\",\"Reviewers\":\"[{\\\"id\\\":2,\\\"name\\\":\\\"reviewer\\\"}]\",\"ClientId\":8701}")));
         }
+
+        [Fact]
+        public void DeletingAReviewedTaskCleansItsReviewSetAndFederatedSearch()
+        {
+            int taskId = ReviewTask(8901, "[{\"contentid\":\"k1\"}]");
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/TaskManager/DeleteTask", "<EDiscoveryTasksTaskRequest><taskId>" + taskId + "</taskId></EDiscoveryTasksTaskRequest>"));
+            Assert.Null(WebDbStore.Find("ediscoveryTask", "taskId", taskId));
+            Assert.Equal(((int)DM2WebDB.sea.dbSearchHandler.SESearchViewStatusTypes.DELETE).ToString(), WebDbStore.Value("searchView", "Status", "SearchViewId", 8903));
+            Assert.Equal(((int)DM2WebDB.sea.dbSearchHandler.SESearchViewStatusTypes.DELETE).ToString(), WebDbStore.Value("searchView", "Status", "SearchViewId", 8902));
+            Assert.Null(WebDbStore.Find("datasource", "ci_id", 8904));
+            Assert.NotNull(WebDbStore.Find("datasource", "ci_id", 8901));
+        }
     }
 }

@@ -95,11 +95,12 @@ namespace DM2WebDB.sea
             return Views(WebDbStore.Select("searchView", "SearchViewId", id));
         }
 
-        /// <summary>Marks the view deleted (status DELETE) and returns its row.</summary>
+        /// <summary>Marks the view deleted (status DELETE); the row answers ErrorCode and ErrorMsg (2 for no such view).</summary>
         public DataTable DeleteSearchView(int userId, int searchViewId, SESearchViewStatusTypes statusType)
         {
-            WebDbStore.Update("searchView", new object[] { "SearchViewId", searchViewId }, "Status", (int)SESearchViewStatusTypes.DELETE, "ModifiedByUser", userId, "ModifiedOn", DateTimeOffset.UtcNow.ToUnixTimeSeconds());
-            return Views(WebDbStore.Select("searchView", "SearchViewId", searchViewId));
+            bool deleted = WebDbStore.Update("searchView", new object[] { "SearchViewId", searchViewId }, "Status", (int)SESearchViewStatusTypes.DELETE, "ModifiedByUser", userId, "ModifiedOn", DateTimeOffset.UtcNow.ToUnixTimeSeconds()) > 0;
+            return WebDbStore.Typed("DeleteSearchView", new[] { "ErrorCode", "ErrorMsg" },
+                new[] { new Dictionary<string, string> { ["ErrorCode"] = deleted ? "0" : "2", ["ErrorMsg"] = deleted ? string.Empty : "No search view " + searchViewId } }, false, "ErrorCode", typeof(int));
         }
 
         public SESearchViewStatusTypes GetSearchViewStatusType(int searchViewId)
