@@ -239,7 +239,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void DeletingAReviewedTaskCleansItsReviewSetAndFederatedSearch()
+        public void DeletingAReviewedTaskRemovesItsFederatedSearch()
         {
             int taskId = ReviewTask(8901, "[{\"contentid\":\"k1\"}]");
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/TaskManager/DeleteTask", "<EDiscoveryTasksTaskRequest><taskId>" + taskId + "</taskId></EDiscoveryTasksTaskRequest>"));
