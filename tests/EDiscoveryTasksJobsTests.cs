@@ -33,10 +33,7 @@ namespace BackEnd.Tests
 
         private static readonly HttpClient index = new HttpClient();
 
-        /// <summary>
-        /// A task under review: datasource ds (its core keyed by contentid, holding the docs), handler ds+1 on it, federated search ds+2
-        /// (on its datasource ds+3 of the same name) over the handler, review set (container) ds+4; workflows to run the task's actions.
-        /// </summary>
+        /// <summary>A task under review: datasource ds with the docs, handler ds+1, federated search ds+2 on datasource ds+3, review set ds+4.</summary>
         private static int ReviewTask(int ds, string docsJson, string extraProps = "")
         {
             Program.IndexServer.GetCore("DC_edtask_" + ds, true).UniqueKey = "contentid";

@@ -1,6 +1,4 @@
-// Stand-in for the management server's answers to the e-discovery task events (TaskManager's SubmitWorkflow,
-// SendWorkQueue, ExportOneDriveFiles, DeleteOneDriveFiles, ShareFile), which the start subscribes: workflow jobs,
-// work-queue items and shares kept in the stand-in's tables; OneDrive cannot be reached here.
+// Stand-in for the management server's answers to TaskManager's events (workflow jobs, work-queue items, file shares; OneDrive is out of reach).
 using System;
 using System.Collections.Generic;
 using com.pelvevel.biz.Ediscovery;
