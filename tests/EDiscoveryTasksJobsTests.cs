@@ -112,6 +112,13 @@ namespace BackEnd.Tests
             Assert.Matches(">7</anyType>.*>fs7</anyType>.*>9</anyType>", TestHost.Post("/TaskManager/GetTaskFederatedSearch", string.Format(ids, 0)));
             Assert.Contains("<Delete>true</Delete>", TestHost.Post("/TaskManager/CheckUserPermissionAgainstTask", string.Format(ids, 1)));
             Assert.Contains("<Delete>false</Delete>", TestHost.Post("/TaskManager/CheckUserPermissionAgainstTask", string.Format(ids, 2)));
+            WebDbStore.Insert("association", "userId", 2, "entityType", (int)CvEntitiesMsg.EntityType.EDISCOVERY_TASK_ENTITY, "entityId", taskId,
+                "permissions", (int)com.pelvevel.biz.Ediscovery.LOPRFeature.EDiscoveryTaskView + ";" + (int)com.pelvevel.biz.Ediscovery.LOPRFeature.EDiscoveryTaskEdit);
+            string shared = TestHost.Post("/TaskManager/CheckUserPermissionAgainstTask", string.Format(ids, 2));
+            Assert.Contains("<View>true</View>", shared);
+            Assert.Contains("<Edit>true</Edit>", shared);
+            Assert.Contains("<Delete>false</Delete>", shared);
+            Assert.Contains("<Create>false</Create>", shared);
             string unknown = ids.Replace("<taskId>" + taskId, "<taskId>987654");
             Assert.Contains("Could not find task", TestHost.Post("/TaskManager/LoadEntities", string.Format(unknown, 0)));
             Assert.Contains("privilege", Fails("/TaskManager/GetTaskOwnerId", TestHost.Admin, string.Format(unknown, 0)));
