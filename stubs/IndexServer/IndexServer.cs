@@ -260,7 +260,8 @@ namespace IndexServerStandIn
             }
             else if (content.StartsWith("["))
             {
-                foreach (JObject doc in JArray.Parse(content).OfType<JObject>()) core.Add(doc);
+                foreach (JObject doc in JArray.Parse(content).OfType<JObject>())
+                    if (doc["query"] != null && doc["doc"] is JObject) core.UpdateByQuery((string)doc["query"], (JObject)doc["doc"]); else core.Add(doc);
             }
             else if (content.StartsWith("{"))
             {

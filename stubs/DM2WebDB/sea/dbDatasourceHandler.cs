@@ -95,6 +95,7 @@ namespace DM2WebDB.sea
         // Type FS (the callers' default) and SEDST_ANY_SERVER ask for every type.
         public DataTable GetBasicDSInfo(int userId, int datasourceId, int coreId, int type, int cloudId, int permissionType, bool retrieveOnlyIfHandlerExists)
         {
+            type = type == (int)DM2ContentIndexingMsg.SEDSType.SEDST_ANY_SERVER ? 0 : type;
             return Table(WebDbStore.Select("datasource").Where(ds =>
                 (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId) && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId)
                 && (type == 0 || type == (int)DM2ContentIndexingMsg.SEDSType.FS || type == (int)DM2ContentIndexingMsg.SEDSType.SEDST_ANY_SERVER || WebDbStore.Int(ds, "dsTypeId") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)

@@ -39,15 +39,16 @@ namespace DM2WebDB.sea
         }
 
         /// <summary>The stored tasks (all, or the one with that id, or the owner's) as a commcell profile response.</summary>
-        internal static string ProfileTasks(int taskId, int ownerId)
+        internal static string ProfileTasks(int taskId, int ownerId, WebReportMsg.ProfileTaskProp prop = null)
         {
             System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("CommcellProfileResp", new System.Xml.Linq.XElement("msg", new System.Xml.Linq.XElement("errorCode", 0)));
-            foreach (Dictionary<string, string> t in WebDbStore.Select("ediscoveryTask").Where(t => taskId > 0 ? WebDbStore.Int(t, "taskId") == taskId : ownerId <= 0 || WebDbStore.Int(t, "ownerId") == ownerId))
+            foreach (Dictionary<string, string> t in WebDbStore.Select("ediscoveryTask").Where(t => taskId > 0 ? WebDbStore.Int(t, "taskId") == taskId : ownerId <= 0 || WebDbStore.Int(t, "ownerId") == ownerId)
+                .Where(t => string.IsNullOrEmpty(prop?.attrName) || System.Xml.Linq.XElement.Parse(WebDbStore.Str(t, "xml")).DescendantsAndSelf().Any(e => (string)e.Attribute(prop.attrName) == prop.attrVal || (e.Name.LocalName == prop.attrName && !e.HasElements && e.Value == prop.attrVal))))
                 resp.Add(System.Xml.Linq.XElement.Parse(WebDbStore.Str(t, "xml")));
             return CommServ.XMLHandler.Shape(resp, typeof(WebReportMsg.CommcellProfileResp)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
-        /// <summary>Saves the request's tasks: a task without an id gets the next task id; returns them as a commcell profile response.</summary>
+        /// <summary>Saves the request's tasks: a task without an id gets the next task id, a stored one keeps the task info the request leaves out; returns them as a commcell profile response.</summary>
         public string SaveRequestManagerTask(string requestXml)
         {
             System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(requestXml);
@@ -59,6 +60,10 @@ namespace DM2WebDB.sea
                 int.TryParse(CommServ.XMLHandler.First(info, "taskId"), out id);
                 if (id <= 0)
                     id = WebDbStore.NewId("ediscoveryTask", "taskId");
+                string stored = WebDbStore.Value("ediscoveryTask", "xml", "taskId", id);
+                if (stored != null && info != task)
+                    foreach (System.Xml.Linq.XElement keep in System.Xml.Linq.XElement.Parse(stored).Element("taskInfo").Elements().Where(e => info.Element(e.Name) == null))
+                        info.Add(keep);
                 SetValue(info, "taskId", id);
                 WebDbStore.Upsert("ediscoveryTask", new object[] { "taskId", id }, "name", CommServ.XMLHandler.First(info, "summary"), "ownerId", CommServ.XMLHandler.First(info, "userId"),
                     "xml", new System.Xml.Linq.XElement("tasks", task.Elements()).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));

@@ -95,16 +95,12 @@ namespace DM2WebDB.sea
             return Views(WebDbStore.Select("searchView", "SearchViewId", id));
         }
 
-        /// <summary>Marks the view deleted (status DELETE) and returns its row, with ErrorCode 0 and ErrorMsg.</summary>
+        /// <summary>Marks the view deleted (status DELETE); the row answers ErrorCode and ErrorMsg (2 for no such view).</summary>
         public DataTable DeleteSearchView(int userId, int searchViewId, SESearchViewStatusTypes statusType)
         {
-            WebDbStore.Update("searchView", new object[] { "SearchViewId", searchViewId }, "Status", (int)SESearchViewStatusTypes.DELETE, "ModifiedByUser", userId, "ModifiedOn", DateTimeOffset.UtcNow.ToUnixTimeSeconds());
-            DataTable t = Views(WebDbStore.Select("searchView", "SearchViewId", searchViewId));
-            t.Columns.Add("ErrorCode", typeof(int));
-            t.Columns.Add("ErrorMsg", typeof(string));
-            foreach (DataRow r in t.Rows)
-                r["ErrorCode"] = 0;
-            return t;
+            bool deleted = WebDbStore.Update("searchView", new object[] { "SearchViewId", searchViewId }, "Status", (int)SESearchViewStatusTypes.DELETE, "ModifiedByUser", userId, "ModifiedOn", DateTimeOffset.UtcNow.ToUnixTimeSeconds()) > 0;
+            return WebDbStore.Typed("DeleteSearchView", new[] { "ErrorCode", "ErrorMsg" },
+                new[] { new Dictionary<string, string> { ["ErrorCode"] = deleted ? "0" : "2", ["ErrorMsg"] = deleted ? string.Empty : "No search view " + searchViewId } }, false, "ErrorCode", typeof(int));
         }
 
         public SESearchViewStatusTypes GetSearchViewStatusType(int searchViewId)
