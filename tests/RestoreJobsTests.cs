@@ -32,17 +32,9 @@ namespace BackEnd.Tests
             return Regex.Match(xml, "<" + tag + ">([^<]*)</" + tag + ">").Groups[1].Value;
         }
 
-        // The web server is a client of the commcell: restores go to it.
-        private static void WebServerClient()
-        {
-            if (WebDbStore.Find("client", "name", Dns.GetHostName()) == null)
-                WebDbStore.Insert("client", "id", WebDbStore.NewId("client", "id"), "name", Dns.GetHostName(), "hostName", "127.0.0.1", "commCellNumber", 1);
-        }
-
         [Fact]
         public void AddRestoreItemsSubmitsAJobThatStartRestoreProcessStartsOnceForBothCommCells()
         {
-            WebServerClient();
             string added = TestHost.Post("/Restore/addRestoreItems", "<RestoreItemsRequest><request><userguid>" + AdminGuid + "</userguid>" + NewContainer(3)
                 + Items("listOfItems", "r1-a.txt", "r1-b.txt") + "</request></RestoreItemsRequest>");
             string searchId = Tag(added, "searchId");
@@ -67,7 +59,6 @@ namespace BackEnd.Tests
         [Fact]
         public void RestoreByGResultItemAddsAndStartsTheRestoreOfAReviewSet()
         {
-            WebServerClient();
             string resp = TestHost.Post("/Restore/restoreByGResultItem", "<RestoreItemsRequest>" + Items("restoreItems", "r1g-a.txt", "r1g-b.txt") + NewContainer(3) + "</RestoreItemsRequest>");
             string jobId = Tag(resp, "jobId");
             Assert.True(int.Parse(jobId) > 0, resp);
@@ -122,7 +113,6 @@ namespace BackEnd.Tests
         [Fact]
         public void LegalHoldRestoreGoesToANewReviewSetAndADownload()
         {
-            WebServerClient();
             string name = "r4-" + System.Guid.NewGuid().ToString("N");
             string resp = TestHost.Post("/Restore/restoreByReviewSetID", "<RestoreByReviewSetIDReq><userGuid>" + AdminGuid + "</userGuid>"
                 + NewContainer(9).Replace("</container>", "<legalHold><backupsetId>21</backupsetId></legalHold></container>") + "<destContainer><containerName>" + name
@@ -193,7 +183,6 @@ namespace BackEnd.Tests
         [Fact]
         public void EmailToXmlDownloadLaunchesTheMailboxRestoreAsTheSubmittedJob()
         {
-            WebServerClient();
             string mail = "<GResultItem><aFileId>{0}</aFileId><aFileOffset>{0}</aFileOffset><appId>{1}</appId><appType>137</appType><commcellNo>2</commcellNo><documentId>r7-mail-{0}</documentId>"
                 + "<fileName>m{0}</fileName><appSpecific><eMail><owner>MBX-R7</owner><smtpFrom>a@example.com</smtpFrom></eMail></appSpecific></GResultItem>";
             string resp = TestHost.Post("/EmailXMLDownloadManager/Download", "<RestoreManagerRequest><request><userguid>" + AdminGuid + "</userguid><listOfItems><resultItem>"
@@ -302,7 +291,7 @@ namespace BackEnd.Tests
         {
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-readme-" + System.Guid.NewGuid().ToString("N") + ".txt");
             System.IO.File.WriteAllText(file, "read me first");
-            WebDbStore.Insert("dcRepository", "repositoryId", 8100, "serverType", 1, "networkPath", System.IO.Path.GetTempPath());
+            WebDbStore.Insert("dcRepository", "repositoryId", 8100, "clientId", 5, "serverType", 1, "networkPath", System.IO.Path.GetTempPath());
             WebDbStore.Insert("dcPackage", "PackageId", 8101, "PlatformId", 1, "PkgPlatformMappingId", 81011, "readMeLocation", file, "readmeRepositoryId", 8100, "publishTime", 0);
             WebDbStore.Insert("dcPackage", "PackageId", 8102, "PlatformId", 1, "PkgPlatformMappingId", 81021, "publishTime", 0);
             const string req = "<RestorePackageRequest><packageId>{0}</packageId><platformId>1</platformId></RestorePackageRequest>";

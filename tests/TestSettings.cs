@@ -32,6 +32,7 @@ namespace BackEnd.Tests
                             "<add key=\"IndexServerPort\" value=\"" + FreePort() + "\" />" +
                             "<add key=\"LogFolder\" value=\"logs\" />" +
                             "<add key=\"DebugLevel\" value=\"5\" />" +
+                            "<add key=\"ClientName\" value=\"webserver\" />" +
                             "<add key=\"DataFolder\" value=\"" + Path.Combine(AppContext.BaseDirectory, "stubs", "data") + "\" />" +
                             "</settings>");
                         dmConf.Load(settings);
