@@ -1,4 +1,7 @@
 using System.Collections.Generic;
+using com.pelvevel.biz.indexing;
+using com.pelvevel.biz.sea;
+using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.host
 {
@@ -6,6 +9,22 @@ namespace com.pelvevel.biz.host
     {
         private static Dictionary<string, Route> DataSourcesEngine() => new Dictionary<string, Route>
         {
+            { "/DCubeSearch/PerformSearch", Route.Of<DataSourcesEngineSearchRequest>((c, r) => { string s = null; Error e = new DCubeSearch().getInstance(r.type).PerformSearch(c.User.userId, r.handlerId, r.handlerName, r.query, r.searchRequest, ref s); return new DataSourcesEngineReply { error = e, response = s }; }) },
+            { "/DCubeSearch/BuildQuery", Route.Of<DataSourcesEngineSearchRequest>((c, r) => { string s = null; Error e = new DCubeSearch().getInstance(r.type).BuildQuery(c.User.userId, r.handlerId, r.handlerName, r.query, r.searchRequest, ref s); return new DataSourcesEngineReply { error = e, response = s }; }) },
+            { "/SchemaConfigHandler/GetSchemaFieldForDataSource", Route.Of<DataSourcesEngineSchemaRequest>((c, r) => new SchemaConfigHandler().GetSchemaFieldForDataSource(c.User.userId, r.datasourceId, r.retrieveDynamicField, r.retrieveInternalCopyField)) },
+            { "/SchemaConfigHandler/GetSchemaFieldForHandler", Route.Of<DataSourcesEngineSchemaRequest>((c, r) => new SchemaConfigHandler().GetSchemaFieldForHandler(c.User.userId, r.handlerId, r.retrieveDynamicField, r.retrieveInternalCopyField, r.fields)) },
+            { "/SchemaConfigHandler/UpdateSchema", Route.Of<ManageSchemaReq>((c, r) => new SchemaConfigHandler().UpdateSchema(c.User.userId, r)) },
+            { "/SchemaConfigHandler/DeleteField", Route.Of<DataSourcesEngineSchemaRequest>((c, r) => new SchemaConfigHandler().DeleteField(c.User.userId, r.datasourceId, r.fieldName)) },
+            { "/SchemaConfigHandler/UpdateSchemaAddFieldType", Route.Of<DataSourcesEngineSchemaRequest>((c, r) => new SchemaConfigHandler().UpdateSchemaAddFieldType(c.User.userId, r.datasourceId, r.fieldTypes)) },
+            { "/SchemaConfigHandler/GetJDBCDrivers", Route.Of<DataSourcesEngineSchemaRequest>((c, r) => new SchemaConfigHandler().GetJDBCDrivers(r.cloudId)) },
+            { "/CollectionHandler/CreateCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => new CollectionHandler().CreateCollection(r.collection, c.User.userId, r.dsType)) },
+            { "/CollectionHandler/GetCollections", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => new CollectionHandler().GetCollections(c.User.userId)) },
+            { "/CollectionHandler/GetEngineStatsInfo", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => new CollectionHandler().GetEngineStatsInfo(r.cloudId, c.User.userId, r.dsType.ToString())) },
+            { "/CloudAPI/PingCheck", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => CloudAPI.PingCheck(r.cloudId)) },
+            { "/CloudAPI/CollectionExists", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => CloudAPI.CollectionExists(r.cloudId, r.collectionName)) },
+            { "/CloudAPI/CreateCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => CloudAPI.CreateCollection(r.cloudId, r.collectionName, r.cloudParams)) },
+            { "/CloudAPI/UpdateCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => CloudAPI.UpdateCollection(r.cloudId, r.collectionName, r.cloudParams)) },
+            { "/CloudAPI/DeleteCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => CloudAPI.DeleteCollection(r.cloudId, r.collectionName, r.cloudParams)) },
         };
     }
 }

@@ -62,9 +62,13 @@ namespace DM2WebDB.sea
             return Views(Find(userId, datasourceId, searchViewId, statusType, searchViewIdValues, permissionId).Skip(startOffset).Take(batchCount > 0 ? batchCount : int.MaxValue));
         }
 
+        // A view row with the columns of its data source's row (ESEGetDataSourcesAsTable).
         public DataTable GetSearchViewWithCollectionInfo(int userId, int datasourceId, int searchViewId, SESearchViewStatusTypes statusType, string searchViewIdValues, int permissionId)
         {
-            return Views(Find(userId, datasourceId, searchViewId, statusType, searchViewIdValues, permissionId));
+            return WebDbStore.Typed("SearchViewWithCollection", Enum.GetNames(typeof(ESESearchView)).Concat(Enum.GetNames(typeof(dbDatasourceHandler.ESEGetDataSourcesAsTable))),
+                Find(userId, datasourceId, searchViewId, statusType, searchViewIdValues, permissionId).Select(v => v.Concat((WebDbStore.Find("datasource", "ci_id", WebDbStore.Int(v, "DataSourceId"))
+                    ?? new Dictionary<string, string>()).Where(p => !v.ContainsKey(p.Key))).ToDictionary(p => p.Key, p => p.Value)), true, ESESearchView.DataSourceType, typeof(string),
+                ESESearchView.DataSourceName, typeof(string), ESESearchView.CreatedOn, typeof(DateTime), ESESearchView.ModifiedOn, typeof(DateTime), "subclient_type", typeof(string));
         }
 
         /// <summary>Adds the view (no id) or updates the user's view; returns its row.</summary>

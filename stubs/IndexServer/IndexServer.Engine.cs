@@ -1,0 +1,172 @@
+// Stand-in for the index server's engine services (rest/, api/admin/, seaservlet): ping, schemas kept
+// per core, collections created and deleted in the core map, crawl jobs started and stopped per data
+// source and read back by status, and the servlet's core creation.
+using System;
+using System.Collections.Concurrent;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using Newtonsoft.Json.Linq;
+
+namespace IndexServerStandIn
+{
+    public partial class IndexServer
+    {
+        private readonly ConcurrentDictionary<string, JObject> schemas = new ConcurrentDictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
+        private readonly ConcurrentDictionary<string, JObject> jobs = new ConcurrentDictionary<string, JObject>();
+        private int lastJobId;
+
+        private static bool IsEngine(List<string> segments)
+        {
+            return segments.Count > 0 && (segments[0] == "rest" || segments[0] == "api" || segments[0] == "seaservlet");
+        }
+
+        private string Engine(string method, List<string> segments, NameValueCollection query, string content, ref int status)
+        {
+            string path = string.Join("/", segments);
+            if (path == "rest/ping")
+                return new JObject { ["status"] = "OK" }.ToString();
+            if (segments.Count >= 4 && segments[1] == "schema")
+                return Schema(segments[2], segments[3], segments.Count > 4 ? segments[4] : null, query, content).ToString();
+            if (segments.Count == 4 && segments[1] == "job")
+                return Job(segments[3], segments[2] == "stop").ToString();
+            if (segments.Count == 3 && segments[1] == "dsstatus")
+                return DsStatus(segments[2]).ToString();
+            if (path.StartsWith("api/admin/collection"))
+                return Collection(method, segments.Skip(3).ToList(), content, ref status).ToString();
+            if (path == "seaservlet")
+                return Servlet(query, ref status).ToString();
+            status = 404;
+            throw new InvalidOperationException("No engine service /" + path);
+        }
+
+        private static JObject Ok(JToken response)
+        {
+            return new JObject { ["httpCode"] = 200, ["errorCode"] = 0, ["response"] = response };
+        }
+
+        private static JObject Failed(int code, string message)
+        {
+            return new JObject { ["httpCode"] = 400, ["errorCode"] = code, ["errorMsg"] = message };
+        }
+
+        // A core's schema: what was posted for it, and the fields of its documents that were not.
+        private JObject Schema(string core, string operation, string field, NameValueCollection query, string content)
+        {
+            JObject schema = schemas.GetOrAdd(core, c => new JObject { ["schemaFields"] = new JArray(), ["dynSchemaFields"] = new JArray(), ["fieldTypes"] = new JArray(), ["uniqueKey"] = "id" });
+            lock (schema)
+            {
+                JArray fields = (JArray)schema["schemaFields"];
+                switch (operation)
+                {
+                    case "get":
+                        JObject answer = (JObject)schema.DeepClone();
+                        SolrCore docs = GetCore(core, false);
+                        if (docs == null && fields.Count == 0)
+                            return new JObject { ["errorObj"] = new JObject { ["errorCode"] = 404, ["errorMessage"] = "No collection " + core } };
+                        foreach (string name in (docs?.Snapshot() ?? new List<JObject>()).SelectMany(d => d.Properties().Select(p => p.Name)).Distinct())
+                            if (!fields.Any(f => (string)f["fieldName"] == name))
+                                ((JArray)answer["schemaFields"]).Add(new JObject { ["fieldName"] = name, ["type"] = "string", ["indexed"] = true, ["stored"] = true });
+                        if (query["retrieveDynamicField"] == null)
+                            answer.Remove("dynSchemaFields");
+                        return new JObject { ["response"] = answer };
+                    case "update":
+                        JObject posted = JObject.Parse(content);
+                        if (!(posted["schemaFields"] is JArray postedFields) || postedFields.Count == 0)
+                            return Failed(10617, "No schema fields to update");
+                        foreach (string list in new[] { "schemaFields", "dynSchemaFields" })
+                            foreach (JObject f in (posted[list] as JArray ?? new JArray()).OfType<JObject>())
+                            {
+                                JArray target = (JArray)schema[list];
+                                target.Where(t => (string)t["fieldName"] == (string)f["fieldName"]).ToList().ForEach(t => t.Remove());
+                                target.Add(f);
+                            }
+                        foreach (string key in new[] { "uniqueKey", "defaultSearchField" })
+                            if (!string.IsNullOrEmpty((string)posted[key]))
+                                schema[key] = posted[key];
+                        return Ok(new JObject { ["fields"] = fields.Count });
+                    case "delete":
+                        JToken known = fields.FirstOrDefault(f => (string)f["fieldName"] == field);
+                        if (known == null)
+                            return Failed(10618, "No field " + field + " in the schema of " + core);
+                        known.Remove();
+                        return Ok(new JObject { ["fields"] = fields.Count });
+                    case "addFieldType":
+                        foreach (JProperty type in JObject.Parse(content).Properties())
+                            if (!schema["fieldTypes"].Any(t => (string)t == type.Name))
+                                ((JArray)schema["fieldTypes"]).Add(type.Name);
+                        return new JObject { ["errorCode"] = 0, ["errorMsg"] = string.Empty };
+                }
+            }
+            throw new InvalidOperationException("No schema operation " + operation);
+        }
+
+        // Start gives the data source a new job in state RUNNING unless one runs; stop ends the running one.
+        private JObject Job(string datasourceId, bool stop)
+        {
+            lock (jobs)
+            {
+                jobs.TryGetValue(datasourceId, out JObject job);
+                bool running = job != null && (string)job["crawlState"] == "RUNNING";
+                if (stop != running)
+                    return Failed(stop ? 10652 : 10651, "Job of data source " + datasourceId + (stop ? " is not running" : " is already running"));
+                if (!stop)
+                    jobs[datasourceId] = job = new JObject { ["jobId"] = (++lastJobId).ToString(), ["count"] = GetCoreCount(datasourceId), ["numAdded"] = 0 };
+                job["crawlState"] = stop ? "STOPPED" : "RUNNING";
+                return Ok(job.DeepClone());
+            }
+        }
+
+        private long GetCoreCount(string name)
+        {
+            return GetCore(name, false)?.Count ?? 0;
+        }
+
+        private JObject DsStatus(string jobId)
+        {
+            JObject job = jobs.Values.FirstOrDefault(j => (string)j["jobId"] == jobId);
+            return job == null ? Failed(404, "No job " + jobId) : Ok(job.DeepClone());
+        }
+
+        // The collection API: PUT creates, POST modify updates, DELETE removes (one, or "all" of a list), GET exists/{name}.
+        private JObject Collection(string method, List<string> rest, string content, ref int status)
+        {
+            if (method == "GET" && rest.Count == 2 && rest[0] == "exists")
+                return new JObject { ["response"] = new JObject { [rest[1]] = GetCore(rest[1], false) != null } };
+            JArray requests = rest.Count == 1 && rest[0] == "all" ? JArray.Parse(content) : new JArray(JObject.Parse(content));
+            foreach (JObject request in requests.OfType<JObject>())
+            {
+                string name = (string)request["collectionName"];
+                bool exists = GetCore(name, false) != null;
+                if (method == "PUT" ? exists : !exists)
+                {
+                    status = 400;
+                    return Failed(400, "Collection " + name + (exists ? " already exists" : " does not exist"));
+                }
+                if (method == "DELETE")
+                {
+                    cores.TryRemove(name, out SolrCore removed);
+                    schemas.TryRemove(name, out JObject schema);
+                }
+                else
+                    GetCore(name, true);
+            }
+            return Ok(new JObject { ["collections"] = cores.Count });
+        }
+
+        private JObject Servlet(NameValueCollection query, ref int status)
+        {
+            switch (query["type"])
+            {
+                case "CREATECORE":
+                    string name = query["corename"];
+                    if (string.IsNullOrWhiteSpace(name) || GetCore(name, false) != null)
+                        return new JObject { ["errorObj"] = new JObject { ["errorCode"] = 400, ["errorMessage"] = "Cannot create core [" + name + "]" } };
+                    GetCore(name, true);
+                    return new JObject { ["corename"] = name };
+            }
+            status = 400;
+            throw new InvalidOperationException("No servlet request " + query["type"]);
+        }
+    }
+}
