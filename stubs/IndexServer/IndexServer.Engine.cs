@@ -1,6 +1,6 @@
-// Stand-in for the index server's engine services (rest/, api/admin/, seaservlet): ping, schemas kept
-// per core, collections created and deleted in the core map, crawl jobs started and stopped per data
-// source and read back by status, and the servlet's core creation.
+// Stand-in for the index server's engine services (rest/, api/admin/): ping, schemas kept per core,
+// collections created and deleted in the core map, crawl jobs started and stopped per data source and
+// read back by status.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,24 +18,22 @@ namespace IndexServerStandIn
 
         private static bool IsEngine(List<string> segments)
         {
-            return segments.Count > 0 && (segments[0] == "rest" || segments[0] == "api" || segments[0] == "seaservlet");
+            return segments.Count > 0 && (segments[0] == "rest" || segments[0] == "api");
         }
 
-        private string Engine(string method, List<string> segments, NameValueCollection query, string content, ref int status)
+        private JObject Engine(string method, List<string> segments, NameValueCollection query, string content, ref int status)
         {
             string path = string.Join("/", segments);
             if (path == "rest/ping")
-                return new JObject { ["status"] = "OK" }.ToString();
+                return new JObject { ["status"] = "OK" };
             if (segments.Count >= 4 && segments[1] == "schema")
-                return Schema(segments[2], segments[3], segments.Count > 4 ? segments[4] : null, query, content).ToString();
+                return Schema(segments[2], segments[3], segments.Count > 4 ? segments[4] : null, query, content);
             if (segments.Count == 4 && segments[1] == "job")
-                return Job(segments[3], segments[2] == "stop").ToString();
+                return Job(segments[3], segments[2] == "stop");
             if (segments.Count == 3 && segments[1] == "dsstatus")
-                return DsStatus(segments[2]).ToString();
+                return DsStatus(segments[2]);
             if (path.StartsWith("api/admin/collection"))
-                return Collection(method, segments.Skip(3).ToList(), content, ref status).ToString();
-            if (path == "seaservlet")
-                return Servlet(query, ref status).ToString();
+                return Collection(method, segments.Skip(3).ToList(), content, ref status);
             status = 404;
             throw new InvalidOperationException("No engine service /" + path);
         }
@@ -152,21 +150,6 @@ namespace IndexServerStandIn
                     GetCore(name, true);
             }
             return Ok(new JObject { ["collections"] = cores.Count });
-        }
-
-        private JObject Servlet(NameValueCollection query, ref int status)
-        {
-            switch (query["type"])
-            {
-                case "CREATECORE":
-                    string name = query["corename"];
-                    if (string.IsNullOrWhiteSpace(name) || GetCore(name, false) != null)
-                        return new JObject { ["errorObj"] = new JObject { ["errorCode"] = 400, ["errorMessage"] = "Cannot create core [" + name + "]" } };
-                    GetCore(name, true);
-                    return new JObject { ["corename"] = name };
-            }
-            status = 400;
-            throw new InvalidOperationException("No servlet request " + query["type"]);
         }
     }
 }

@@ -84,11 +84,10 @@ namespace IndexServerStandIn
                     segments.RemoveAt(0);
                 if (segments.Count == 2 && segments[0] == "messagequeue")
                     body = MessageQueue(segments[1], query["queueName"] ?? string.Empty, content);
-                else if (IsEngine(segments)) body = Engine(http.Request.HttpMethod, segments, query, content, ref status);
                 else
                 {
                     string wt = query["wt"] ?? "json";
-                    JObject result = Handle(segments, query, content, ref status);
+                    JObject result = IsEngine(segments) ? Engine(http.Request.HttpMethod, segments, query, content, ref status) : Handle(segments, query, content, ref status);
                     if (wt == "xml")
                     {
                         contentType = "application/xml";

@@ -1,0 +1,83 @@
+using System.Net.Http;
+using System.Text;
+using DM2WebDB;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>The data-source engine jobs (D13-D24 in shared/jobs.md), called through the host's routes.</summary>
+    [Collection("host")]
+    public class DataSourcesEngineJobsTests
+    {
+        private static readonly HttpClient engine = new HttpClient();
+
+        private static string Engine(string path)
+        {
+            return "http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("IndexServerPort", "") + "/solr/" + path;
+        }
+
+        private static void Index(string core, string json)
+        {
+            engine.PostAsync(Engine(core + "/update?commit=true"), new StringContent(json, Encoding.UTF8, "application/json")).Result.EnsureSuccessStatusCode();
+        }
+
+        private static void DataSource(int id, string core)
+        {
+            WebDbStore.Insert("datasource", "ci_id", id, "ci_name", core, "cloud_id", 1, "ClientId", 3, "actual_core_name", core, "core_name", core,
+                "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "FS");
+        }
+
+        [Fact]
+        public void HandlerSearchRunsTheViewQueryOnTheDataSourceCore()
+        {
+            DataSource(7301, "DC_cube_7301");
+            Index("DC_cube_7301", "[{\"id\":\"m1\",\"kind\":\"memo\",\"title\":\"budget\"},{\"id\":\"m2\",\"kind\":\"memo\",\"title\":\"plan\"},{\"id\":\"l1\",\"kind\":\"letter\",\"title\":\"budget\"}]");
+            WebDbStore.Insert("searchView", "SearchViewId", 7311, "DataSourceId", 7301, "SearchViewName", "memos", "Status", 1, "OwnerUserId", 1,
+                "ViewInfo", "{\"inputHandler\":{},\"query\":\"fq=kind:memo\"}");
+            const string req = "<DataSourcesEngineSearchRequest><type>Handler</type><handlerId>7311</handlerId><handlerName>{0}</handlerName><query>q=*:*&amp;wt=json</query></DataSourcesEngineSearchRequest>";
+            string found = TestHost.Post("/DCubeSearch/PerformSearch", string.Format(req, "memos"));
+            Assert.Contains("m1", found);
+            Assert.Contains("m2", found);
+            Assert.DoesNotContain("l1", found);
+            Assert.Contains("fq=kind:memo", TestHost.Post("/DCubeSearch/BuildQuery", string.Format(req, "memos")));
+            Assert.Contains("<errorCode>10851</errorCode>", TestHost.Post("/DCubeSearch/PerformSearch", string.Format(req, "letters")));
+        }
+
+        [Fact]
+        public void SchemaFieldsAreUpdatedReadBackAndDeleted()
+        {
+            DataSource(7401, "DC_schema_7401");
+            const string field = "<CVSchemaField><fieldName>{0}</fieldName><type>{1}</type><indexed>true</indexed><stored>true</stored></CVSchemaField>";
+            string updated = TestHost.Post("/SchemaConfigHandler/UpdateSchema", "<ManageSchemaReq><datasourceId>7401</datasourceId><schema><schemaFields>"
+                + string.Format(field, "owner", "string") + string.Format(field, "size", "plong") + "</schemaFields></schema></ManageSchemaReq>");
+            Assert.Contains("<errorCode>0</errorCode>", updated);
+            const string get = "<DataSourcesEngineSchemaRequest><datasourceId>7401</datasourceId><fieldName>{0}</fieldName></DataSourcesEngineSchemaRequest>";
+            string schema = TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", string.Format(get, ""));
+            Assert.Contains("<fieldName>owner</fieldName>", schema);
+            Assert.Contains("<type>plong</type>", schema);
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SchemaConfigHandler/DeleteField", string.Format(get, "owner")));
+            schema = TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", string.Format(get, ""));
+            Assert.DoesNotContain("<fieldName>owner</fieldName>", schema);
+            Assert.Contains("<fieldName>size</fieldName>", schema);
+            Assert.DoesNotContain("<errorCode>0</errorCode>", TestHost.Post("/SchemaConfigHandler/DeleteField", string.Format(get, "owner")));
+            Assert.Contains("<errorCode>10617</errorCode>", TestHost.Post("/SchemaConfigHandler/UpdateSchema", "<ManageSchemaReq><datasourceId>7401</datasourceId><schema /></ManageSchemaReq>"));
+        }
+
+        [Fact]
+        public void CollectionsAreCreatedFoundAndDeletedOnTheCloud()
+        {
+            WebDbStore.Upsert("globalParam", new object[] { "name", "HardDeleteIndexServerCollection" }, "value", "1");
+            const string req = "<DataSourcesEngineCollectionRequest><cloudId>{0}</cloudId><collectionName>{1}</collectionName></DataSourcesEngineCollectionRequest>";
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/CloudAPI/PingCheck", string.Format(req, 1, "")));
+            Assert.Equal("<boolean>false</boolean>", TestHost.Post("/CloudAPI/CollectionExists", string.Format(req, 1, "coll_7501")));
+            Assert.Contains("<statusCode>OK</statusCode>", TestHost.Post("/CloudAPI/CreateCollection", string.Format(req, 1, "coll_7501")));
+            Assert.Contains("<statusCode>OK</statusCode>", TestHost.Post("/CloudAPI/CreateCollection", string.Format(req, 1, "coll_7502")));
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/CloudAPI/CollectionExists", string.Format(req, 1, "coll_7501")));
+            Assert.DoesNotContain("<statusCode>OK</statusCode>", TestHost.Post("/CloudAPI/CreateCollection", string.Format(req, 1, "coll_7501")));
+            Assert.Contains("<statusCode>OK</statusCode>", TestHost.Post("/CloudAPI/DeleteCollection", string.Format(req, 1, "coll_7501")));
+            Assert.Equal("<boolean>false</boolean>", TestHost.Post("/CloudAPI/CollectionExists", string.Format(req, 1, "coll_7501")));
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/CloudAPI/CollectionExists", string.Format(req, 1, "coll_7502")));
+            Assert.Equal("<boolean>false</boolean>", TestHost.Post("/CloudAPI/PingCheck", string.Format(req, 9999, "")));
+        }
+    }
+}
