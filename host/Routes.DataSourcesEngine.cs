@@ -7,6 +7,8 @@ namespace com.pelvevel.biz.host
 {
     public static partial class Routes
     {
+        private static DataSourcesEngineReply Reply(DM2WebLib.HttpUtil.HttpResp resp) => new DataSourcesEngineReply { status = (int)resp.statusCode, response = resp.responseString ?? resp.exceptionStr };
+
         private static Dictionary<string, Route> DataSourcesEngine() => new Dictionary<string, Route>
         {
             { "/DCubeSearch/PerformSearch", Route.Of<DataSourcesEngineSearchRequest>((c, r) => { string s = null; Error e = new DCubeSearch().getInstance(r.type).PerformSearch(c.User.userId, r.handlerId, r.handlerName, r.query, r.searchRequest, ref s); return new DataSourcesEngineReply { error = e, response = s }; }) },
@@ -22,9 +24,9 @@ namespace com.pelvevel.biz.host
             { "/CollectionHandler/GetEngineStatsInfo", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => new CollectionHandler().GetEngineStatsInfo(r.cloudId, c.User.userId, r.dsType.ToString())) },
             { "/CloudAPI/PingCheck", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => CloudAPI.PingCheck(r.cloudId)) },
             { "/CloudAPI/CollectionExists", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => CloudAPI.CollectionExists(r.cloudId, r.collectionName)) },
-            { "/CloudAPI/CreateCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => CloudAPI.CreateCollection(r.cloudId, r.collectionName, r.cloudParams)) },
-            { "/CloudAPI/UpdateCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => CloudAPI.UpdateCollection(r.cloudId, r.collectionName, r.cloudParams)) },
-            { "/CloudAPI/DeleteCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => CloudAPI.DeleteCollection(r.cloudId, r.collectionName, r.cloudParams)) },
+            { "/CloudAPI/CreateCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => Reply(CloudAPI.CreateCollection(r.cloudId, r.collectionName, r.cloudParams))) },
+            { "/CloudAPI/UpdateCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => Reply(CloudAPI.UpdateCollection(r.cloudId, r.collectionName, r.cloudParams))) },
+            { "/CloudAPI/DeleteCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => Reply(CloudAPI.DeleteCollection(r.cloudId, r.collectionName, r.cloudParams))) },
         };
     }
 }

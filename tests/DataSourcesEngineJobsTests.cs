@@ -70,11 +70,11 @@ namespace BackEnd.Tests
             const string req = "<DataSourcesEngineCollectionRequest><cloudId>{0}</cloudId><collectionName>{1}</collectionName></DataSourcesEngineCollectionRequest>";
             Assert.Equal("<boolean>true</boolean>", TestHost.Post("/CloudAPI/PingCheck", string.Format(req, 1, "")));
             Assert.Equal("<boolean>false</boolean>", TestHost.Post("/CloudAPI/CollectionExists", string.Format(req, 1, "coll_7501")));
-            Assert.Contains("<statusCode>OK</statusCode>", TestHost.Post("/CloudAPI/CreateCollection", string.Format(req, 1, "coll_7501")));
-            Assert.Contains("<statusCode>OK</statusCode>", TestHost.Post("/CloudAPI/CreateCollection", string.Format(req, 1, "coll_7502")));
+            Assert.Contains("<status>200</status>", TestHost.Post("/CloudAPI/CreateCollection", string.Format(req, 1, "coll_7501")));
+            Assert.Contains("<status>200</status>", TestHost.Post("/CloudAPI/CreateCollection", string.Format(req, 1, "coll_7502")));
             Assert.Equal("<boolean>true</boolean>", TestHost.Post("/CloudAPI/CollectionExists", string.Format(req, 1, "coll_7501")));
-            Assert.DoesNotContain("<statusCode>OK</statusCode>", TestHost.Post("/CloudAPI/CreateCollection", string.Format(req, 1, "coll_7501")));
-            Assert.Contains("<statusCode>OK</statusCode>", TestHost.Post("/CloudAPI/DeleteCollection", string.Format(req, 1, "coll_7501")));
+            Assert.DoesNotContain("<status>200</status>", TestHost.Post("/CloudAPI/CreateCollection", string.Format(req, 1, "coll_7501")));
+            Assert.Contains("<status>200</status>", TestHost.Post("/CloudAPI/DeleteCollection", string.Format(req, 1, "coll_7501")));
             Assert.Equal("<boolean>false</boolean>", TestHost.Post("/CloudAPI/CollectionExists", string.Format(req, 1, "coll_7501")));
             Assert.Equal("<boolean>true</boolean>", TestHost.Post("/CloudAPI/CollectionExists", string.Format(req, 1, "coll_7502")));
             Assert.Equal("<boolean>false</boolean>", TestHost.Post("/CloudAPI/PingCheck", string.Format(req, 9999, "")));

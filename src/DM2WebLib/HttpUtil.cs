@@ -81,7 +81,7 @@ namespace DM2WebLib
 
         public static HttpResp HttpDelete(HttpReq req)
         {
-            return Send(HttpMethod.Delete, req, ConstructGetUri(req.inputUrl, req.urlParams), null);
+            return Send(HttpMethod.Delete, req, ConstructGetUri(req.inputUrl, req.urlParams), req.bodyData == null ? null : StringContent(req));
         }
 
         /// <summary>Posts the url parameters as a form.</summary>
