@@ -27,6 +27,9 @@ namespace com.pelvevel.biz.host
             { "/CloudAPI/CreateCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => Reply(CloudAPI.CreateCollection(r.cloudId, r.collectionName, r.cloudParams))) },
             { "/CloudAPI/UpdateCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => Reply(CloudAPI.UpdateCollection(r.cloudId, r.collectionName, r.cloudParams))) },
             { "/CloudAPI/DeleteCollection", Route.Of<DataSourcesEngineCollectionRequest>((c, r) => Reply(CloudAPI.DeleteCollection(r.cloudId, r.collectionName, r.cloudParams))) },
+            { "/SEMetaInfoHandler/getInfo", Route.Of<SEGenericMetaInfo>((c, r) => new SEMetaInfoHandler().getInfo(c.User.userId, r)) },
+            { "/SECommcellHandler/GetSECommcell", Route.Of<DataSourcesEngineCommcellRequest>((c, r) => new SECommcellHandler().GetSECommcell(c.User.userId, r.commcellId, r.includeBasicInfo, r.isFlaReq)) },
+            { "/SECommcellHandler/GetSECommcellWithWebconsoleUrl", Route.Of<DataSourcesEngineCommcellRequest>((c, r) => new SECommcellHandler().GetSECommcellWithWebconsoleUrl(c.User.userId, r.commcellId)) },
         };
     }
 }

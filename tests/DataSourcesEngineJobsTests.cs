@@ -79,5 +79,39 @@ namespace BackEnd.Tests
             Assert.Equal("<boolean>true</boolean>", TestHost.Post("/CloudAPI/CollectionExists", string.Format(req, 1, "coll_7502")));
             Assert.Equal("<boolean>false</boolean>", TestHost.Post("/CloudAPI/PingCheck", string.Format(req, 9999, "")));
         }
+    
+        [Fact]
+        public void MetaInfoProbeDescribesTheDataSourceCollection()
+        {
+            DataSource(7601, "DC_meta_7601");
+            Index("DC_meta_7601", "[{\"id\":\"r1\",\"region\":\"north\"},{\"id\":\"r2\",\"amount\":\"5\"}]");
+            const string probe = "<SEGenericMetaInfo><cloudId>1</cloudId><url>jdbc:db://nowhere</url><additionalInfos><nameValues><NameValueMap><name>datasourceId</name><value>{0}</value></NameValueMap></nameValues></additionalInfos></SEGenericMetaInfo>";
+            string info = TestHost.Post("/SEMetaInfoHandler/getInfo", string.Format(probe, 7601));
+            Assert.Contains("<tableName>DC_meta_7601</tableName>", info);
+            Assert.Contains("<columnName>region</columnName>", info);
+            Assert.Contains("<columnName>amount</columnName>", info);
+            Assert.Contains("<rowsCnt>2</rowsCnt>", info);
+            Assert.Contains("<string>north</string>", info);
+            Assert.Contains("<errorCode>", TestHost.Post("/SEMetaInfoHandler/getInfo", string.Format(probe, 7699)));
+            Assert.Contains("<errorCode>10553</errorCode>", TestHost.Post("/SEMetaInfoHandler/getInfo", "<SEGenericMetaInfo><cloudId>9999</cloudId></SEGenericMetaInfo>"));
+        }
+
+        [Fact]
+        public void RemoteCommcellsComeWithTheWebconsoleUrlOfTheirDatabase()
+        {
+            WebDbStore.Insert("commcell", "iID", 7701, "iClientId", 77, "vcCommcellAlias", "east", "vcCCHostName", "cs-east", "vcSqlInstance", "COMMVAULT", "vcSqlAccessInfo", "sa:pw1",
+                "webconsoleUrl", "http://cs-east/webconsole/applications/");
+            WebDbStore.Insert("commcell", "iID", 7702, "iClientId", 78, "vcCommcellAlias", "west", "vcCCHostName", "cs-west", "vcSqlInstance", "COMMVAULT",
+                "webconsoleUrl", "http://cs-west/webconsole/");
+            const string req = "<DataSourcesEngineCommcellRequest><commcellId>{0}</commcellId><includeBasicInfo>{1}</includeBasicInfo></DataSourcesEngineCommcellRequest>";
+            string one = TestHost.Post("/SECommcellHandler/GetSECommcell", string.Format(req, 7701, "false"));
+            Assert.Contains("<CCHostName>cs-east</CCHostName>", one);
+            Assert.DoesNotContain("west", one);
+            Assert.DoesNotContain("<CCHostName>", TestHost.Post("/SECommcellHandler/GetSECommcell", string.Format(req, 7701, "true")));
+            string all = TestHost.Post("/SECommcellHandler/GetSECommcellWithWebconsoleUrl", string.Format(req, 0, "false"));
+            Assert.Contains("<aliasName>east</aliasName><flags>0</flags><ProxyPortNumber>0</ProxyPortNumber><RemoteRegistered>0</RemoteRegistered><CommcellId>0</CommcellId><WebconsoleUrl>http://cs-east/webconsole/</WebconsoleUrl>", all);
+            Assert.Contains("<aliasName>west</aliasName>", all);
+            Assert.DoesNotContain("http://cs-west", all);
+        }
     }
 }

@@ -1,6 +1,6 @@
 // Stand-in for the index server's engine services (rest/, api/admin/): ping, schemas kept per core,
 // collections created and deleted in the core map, crawl jobs started and stopped per data source and
-// read back by status.
+// read back by status, and the metadata probe of a data source's collection.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -26,6 +26,8 @@ namespace IndexServerStandIn
             string path = string.Join("/", segments);
             if (path == "rest/ping")
                 return new JObject { ["status"] = "OK" };
+            if (path == "rest/metainfo")
+                return MetaInfo(content);
             if (segments.Count >= 4 && segments[1] == "schema")
                 return Schema(segments[2], segments[3], segments.Count > 4 ? segments[4] : null, query, content);
             if (segments.Count == 4 && segments[1] == "job")
@@ -51,20 +53,16 @@ namespace IndexServerStandIn
         // A core's schema: what was posted for it, and the fields of its documents that were not.
         private JObject Schema(string core, string operation, string field, NameValueCollection query, string content)
         {
-            JObject schema = schemas.GetOrAdd(core, c => new JObject { ["schemaFields"] = new JArray(), ["dynSchemaFields"] = new JArray(), ["fieldTypes"] = new JArray(), ["uniqueKey"] = "id" });
+            JObject schema = NewSchema(core);
             lock (schema)
             {
                 JArray fields = (JArray)schema["schemaFields"];
                 switch (operation)
                 {
                     case "get":
-                        JObject answer = (JObject)schema.DeepClone();
-                        SolrCore docs = GetCore(core, false);
-                        if (docs == null && fields.Count == 0)
+                        if (GetCore(core, false) == null && fields.Count == 0)
                             return new JObject { ["errorObj"] = new JObject { ["errorCode"] = 404, ["errorMessage"] = "No collection " + core } };
-                        foreach (string name in (docs?.Snapshot() ?? new List<JObject>()).SelectMany(d => d.Properties().Select(p => p.Name)).Distinct())
-                            if (!fields.Any(f => (string)f["fieldName"] == name))
-                                ((JArray)answer["schemaFields"]).Add(new JObject { ["fieldName"] = name, ["type"] = "string", ["indexed"] = true, ["stored"] = true });
+                        JObject answer = SchemaOf(core, schema);
                         if (query["retrieveDynamicField"] == null)
                             answer.Remove("dynSchemaFields");
                         return new JObject { ["response"] = answer };
@@ -97,6 +95,40 @@ namespace IndexServerStandIn
                 }
             }
             throw new InvalidOperationException("No schema operation " + operation);
+        }
+
+        private JObject NewSchema(string core)
+        {
+            return schemas.GetOrAdd(core, c => new JObject { ["schemaFields"] = new JArray(), ["dynSchemaFields"] = new JArray(), ["fieldTypes"] = new JArray(), ["uniqueKey"] = "id" });
+        }
+
+        private JObject SchemaOf(string core, JObject schema)
+        {
+            JObject answer = (JObject)schema.DeepClone();
+            JArray fields = (JArray)answer["schemaFields"];
+            foreach (string name in (GetCore(core, false)?.Snapshot() ?? new List<JObject>()).SelectMany(d => d.Properties().Select(p => p.Name)).Distinct().ToList())
+                if (!fields.Any(f => (string)f["fieldName"] == name))
+                    fields.Add(new JObject { ["fieldName"] = name, ["type"] = "string", ["indexed"] = true, ["stored"] = true });
+            return answer;
+        }
+
+        // The probe answers for the collection of the data source it names (DSCoreName): a table of its schema's columns, its row count and first rows.
+        private JObject MetaInfo(string content)
+        {
+            JObject probe = JObject.Parse(content);
+            string core = (string)probe["additionalInfos"]?["DSCoreName"];
+            if (string.IsNullOrEmpty(core) || GetCore(core, false) == null)
+                return Failed(404, "Repository not reachable: " + ((string)probe["url"] ?? core));
+            JObject schema = NewSchema(core);
+            JObject view;
+            lock (schema)
+                view = SchemaOf(core, schema);
+            List<string> columns = view["schemaFields"].Select(f => (string)f["fieldName"]).ToList();
+            JArray rows = new JArray(GetCore(core, false).Snapshot().Take(10).Select(d => new JArray(columns.Select(c => d[c]?.ToString() ?? string.Empty))));
+            probe["schemaInfo"] = new JObject { ["tablesInfo"] = new JArray(new JObject { ["tableName"] = core, ["primaryKey"] = new JArray(view["uniqueKey"]),
+                ["columnNames"] = new JArray(view["schemaFields"].Select(f => new JObject { ["columnName"] = f["fieldName"], ["dataType"] = f["type"] })),
+                ["outputInfos"] = new JObject { ["rowsCnt"] = GetCoreCount(core), ["rows"] = rows } }) };
+            return Ok(probe);
         }
 
         // Start gives the data source a new job in state RUNNING unless one runs; stop ends the running one.

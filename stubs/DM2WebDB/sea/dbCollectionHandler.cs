@@ -66,15 +66,19 @@ namespace DM2WebDB.sea
         /// <summary>The commcells the search engine knows (all, or the one asked for); columns as ESECommcell.</summary>
         public DataTable GetSECommcell(int userId, int commcellId, bool isFlaReq)
         {
-            List<object> intColumns = Enum.GetNames(typeof(ESECommcell)).Where(c => c.StartsWith("i")).SelectMany(c => new object[] { c, typeof(int) }).ToList();
-            return WebDbStore.EnumTable(typeof(ESECommcell), WebDbStore.Select("commcell").Where(c => commcellId == 0 || WebDbStore.Int(c, "iID") == commcellId), intColumns.ToArray());
+            List<object> intColumns = Enum.GetNames(typeof(ESECommcell)).Where(c => c.StartsWith("i")).SelectMany(c => new object[] { c, typeof(int) }).Concat(new object[] { ESECommcell.vcCommcellGUID, typeof(string) }).ToList();
+            DataTable t = WebDbStore.EnumTable(typeof(ESECommcell), WebDbStore.Select("commcell").Where(c => commcellId == 0 || WebDbStore.Int(c, "iID") == commcellId), intColumns.ToArray());
+            foreach (DataRow r in t.Rows.Cast<DataRow>().Where(r => r.IsNull(ESECommcell.iSEAdvErrorCode.ToString())))
+                r[ESECommcell.iSEAdvErrorCode.ToString()] = 0;
+            return t;
         }
 
-        /// <summary>The web-console URL setting (column value) of the commcell whose URL starts like the given one.</summary>
+        /// <summary>The web-console URL setting (column value) of the commcell whose database the connection string names with its stored user and password (none without them).</summary>
         public DataTable GetWebconsoleUrl(string url)
         {
             DataTable t = WebDbStore.NewTable("value", typeof(string));
-            foreach (Dictionary<string, string> c in WebDbStore.Select("commcell").Where(c => url.StartsWith("http://" + WebDbStore.Str(c, "vcCCHostName"), StringComparison.OrdinalIgnoreCase) || url.StartsWith("https://" + WebDbStore.Str(c, "vcCCHostName"), StringComparison.OrdinalIgnoreCase)))
+            foreach (Dictionary<string, string> c in WebDbStore.Select("commcell").Where(c => url.StartsWith("server=" + WebDbStore.Str(c, "vcCCHostName") + "\\" + WebDbStore.Str(c, "vcSqlInstance") + ";", StringComparison.OrdinalIgnoreCase)
+                && (WebDbStore.Str(c, "vcSqlAccessInfo") ?? string.Empty).Contains(":") && url.Contains(";uid=" + WebDbStore.Str(c, "vcSqlAccessInfo").Replace(":", ";pwd=") + ";")))
                 t.Rows.Add(WebDbStore.Str(c, "webconsoleUrl"));
             return t;
         }
