@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using com.pelvevel.biz.com.pelvevel.biz.indexing;
 using com.pelvevel.biz.indexing;
 using com.pelvevel.biz.sea;
 using DM2ContentIndexingMsg;
@@ -30,6 +31,9 @@ namespace com.pelvevel.biz.host
             { "/SEMetaInfoHandler/getInfo", Route.Of<SEGenericMetaInfo>((c, r) => new SEMetaInfoHandler().getInfo(c.User.userId, r)) },
             { "/SECommcellHandler/GetSECommcell", Route.Of<DataSourcesEngineCommcellRequest>((c, r) => new SECommcellHandler().GetSECommcell(c.User.userId, r.commcellId, r.includeBasicInfo, r.isFlaReq)) },
             { "/SECommcellHandler/GetSECommcellWithWebconsoleUrl", Route.Of<DataSourcesEngineCommcellRequest>((c, r) => new SECommcellHandler().GetSECommcellWithWebconsoleUrl(c.User.userId, r.commcellId)) },
+            { "/DataSourceRoutesHandler/CreateRoutes", Route.Of<SEDataSourceRoutesFDS>((c, r) => new DataSourceRoutesHandler().CreateRoutes(r)) },
+            { "/DataSourceRoutesHandler/GetRoutes", Route.Of<SEGetDataSourceRoutesReq>((c, r) => new DataSourceRoutesHandler().GetRoutes(r)) },
+            { "/DataSourceRoutesHandler/GetShardSolrUrls", Route.Of<DataSourcesEngineRoutesRequest>((c, r) => new DataSourceRoutesHandler().GetShardSolrUrls(r.multinodeDsId)) },
         };
     }
 }

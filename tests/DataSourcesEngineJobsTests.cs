@@ -113,5 +113,17 @@ namespace BackEnd.Tests
             Assert.Contains("<aliasName>west</aliasName>", all);
             Assert.DoesNotContain("http://cs-west", all);
         }
+    
+        [Fact]
+        public void MultiNodeRoutesGiveTheShardUrlsOfTheirNodes()
+        {
+            const string entry = "<SEDataSourceRouteEntry><coreName>{0}</coreName><datasourceId>{1}</datasourceId><routeNode><clientEntity><hostName>{2}</hostName></clientEntity><portNumber>{3}</portNumber></routeNode></SEDataSourceRouteEntry>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/DataSourceRoutesHandler/CreateRoutes", "<SEDataSourceRoutesFDS><federatedDataSourceId>7801</federatedDataSourceId><entries>"
+                + string.Format(entry, "shard_a", 7802, "node1", 20000) + string.Format(entry, "shard_b", 7803, "node2", 20001) + "</entries></SEDataSourceRoutesFDS>"));
+            Assert.Contains("<coreName>shard_b</coreName>", TestHost.Post("/DataSourceRoutesHandler/GetRoutes", "<SEGetDataSourceRoutesReq><federatedDataSourceId>7801</federatedDataSourceId></SEGetDataSourceRoutesReq>"));
+            Assert.Equal("<ArrayOfString><string>node1:20000/solr/shard_a</string><string>node2:20001/solr/shard_b</string></ArrayOfString>",
+                TestHost.Post("/DataSourceRoutesHandler/GetShardSolrUrls", "<DataSourcesEngineRoutesRequest><multinodeDsId>7801</multinodeDsId></DataSourcesEngineRoutesRequest>"));
+            Assert.Equal("<ArrayOfString />", TestHost.Post("/DataSourceRoutesHandler/GetShardSolrUrls", "<DataSourcesEngineRoutesRequest><multinodeDsId>7899</multinodeDsId></DataSourcesEngineRoutesRequest>"));
+        }
     }
 }

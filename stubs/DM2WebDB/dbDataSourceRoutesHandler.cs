@@ -17,16 +17,16 @@ namespace DM2WebDB
             return t;
         }
 
-        /// <summary>The stored routes of the federated datasource as one row holding the routes XML.</summary>
+        /// <summary>The stored routes of the federated datasource as one row holding the routes XML: one route set (the datasource) with its entries.</summary>
         public DataTable GetRoutes(DM2ContentIndexingMsg.SEGetDataSourceRoutesReq req)
         {
             DataTable t = WebDbStore.NewTable("routes", typeof(string));
             string xml = WebDbStore.Value("dataSourceRoutes", "xml", "federatedDataSourceId", req.federatedDataSourceId);
             if (xml != null)
             {
-                System.Xml.Linq.XElement routes = System.Xml.Linq.XElement.Parse(xml);
-                routes.Name = "SEDataSourceRoutes";
-                t.Rows.Add(routes.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
+                System.Xml.Linq.XElement set = new System.Xml.Linq.XElement("SEDataSourceRouteEntry", new System.Xml.Linq.XElement("datasourceId", req.federatedDataSourceId),
+                    System.Xml.Linq.XElement.Parse(xml).Element("entries"));
+                t.Rows.Add(new System.Xml.Linq.XElement("SEDataSourceRoutes", new System.Xml.Linq.XElement("routes", set)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
             }
             return t;
         }
