@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using com.pelvevel.biz.com.pelvevel.biz.indexing;
 using com.pelvevel.biz.indexing;
+using com.pelvevel.biz.indexing.datacontract;
 using com.pelvevel.biz.sea;
 using DM2ContentIndexingMsg;
 
@@ -34,6 +35,9 @@ namespace com.pelvevel.biz.host
             { "/DataSourceRoutesHandler/CreateRoutes", Route.Of<SEDataSourceRoutesFDS>((c, r) => new DataSourceRoutesHandler().CreateRoutes(r)) },
             { "/DataSourceRoutesHandler/GetRoutes", Route.Of<SEGetDataSourceRoutesReq>((c, r) => new DataSourceRoutesHandler().GetRoutes(r)) },
             { "/DataSourceRoutesHandler/GetShardSolrUrls", Route.Of<DataSourcesEngineRoutesRequest>((c, r) => new DataSourceRoutesHandler().GetShardSolrUrls(r.multinodeDsId)) },
+            { "/CloudSchemaManager/SyncSchemaInfo", Route.Of<DataSourcesEngineSchemaRequest>((c, r) => new CloudSchemaManager().SyncSchemaInfo(c.User.userId, r.datasourceId, r.forceSync)) },
+            { "/CloudSchemaManager/UpdateSchema", Route.Of<SchemaRequest>((c, r) => new CloudSchemaManager().UpdateSchema(c.User.userId, r)) },
+            { "/CloudSchemaManager/UpdateConfig", Route.Of<ConfigRequest>((c, r) => new CloudSchemaManager().UpdateConfig(c.User.userId, r)) },
         };
     }
 }

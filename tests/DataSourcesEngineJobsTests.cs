@@ -125,5 +125,27 @@ namespace BackEnd.Tests
                 TestHost.Post("/DataSourceRoutesHandler/GetShardSolrUrls", "<DataSourcesEngineRoutesRequest><multinodeDsId>7801</multinodeDsId></DataSourcesEngineRoutesRequest>"));
             Assert.Equal("<ArrayOfString />", TestHost.Post("/DataSourceRoutesHandler/GetShardSolrUrls", "<DataSourcesEngineRoutesRequest><multinodeDsId>7899</multinodeDsId></DataSourcesEngineRoutesRequest>"));
         }
+    
+        [Fact]
+        public void CloudSchemaEditsReachTheCollectionSchema()
+        {
+            DataSource(7901, "DC_cs_7901");
+            TestHost.Post("/CloudAPI/CreateCollection", "<DataSourcesEngineCollectionRequest><cloudId>1</cloudId><collectionName>DC_cs_7901</collectionName></DataSourcesEngineCollectionRequest>");
+            const string field = "<FieldObject><fieldName>{0}</fieldName><operation>{1}</operation><datatype>{2}</datatype><features>Searchable ShowInResults</features></FieldObject>";
+            const string edit = "<SchemaRequest><datasourceId>7901</datasourceId><fieldObjects>{0}</fieldObjects></SchemaRequest>";
+            string added = TestHost.Post("/CloudSchemaManager/UpdateSchema", string.Format(edit, string.Format(field, "invoice_no", "ADD", "Long") + string.Format(field, "vendor", "ADD", "String")));
+            Assert.DoesNotContain("<errorCode>", added);
+            const string get = "<DataSourcesEngineSchemaRequest><datasourceId>7901</datasourceId></DataSourcesEngineSchemaRequest>";
+            string schema = TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", get);
+            Assert.Contains("<fieldName>invoice_no</fieldName><indexed>true</indexed>", schema);
+            Assert.Contains("<type>plong</type>", schema);
+            Assert.Contains("<fieldName>vendor</fieldName>", schema);
+            Assert.Contains("<errorCode>12605</errorCode>", TestHost.Post("/CloudSchemaManager/UpdateSchema", string.Format(edit, string.Format(field, "vendor", "ADD", "String"))));
+            TestHost.Post("/CloudSchemaManager/UpdateSchema", string.Format(edit, string.Format(field, "vendor", "DELETE", "String")));
+            schema = TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", get);
+            Assert.DoesNotContain("vendor", schema);
+            Assert.Contains("invoice_no", schema);
+            Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/CloudSchemaManager/UpdateSchema", "<SchemaRequest />"));
+        }
     }
 }

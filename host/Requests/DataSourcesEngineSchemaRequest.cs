@@ -11,6 +11,7 @@ namespace com.pelvevel.biz.host
         public int cloudId;
         public bool retrieveDynamicField;
         public bool retrieveInternalCopyField;
+        public bool forceSync;
         public string fieldName;
         public List<string> fields;
         public NameValuePairsLst fieldTypes;

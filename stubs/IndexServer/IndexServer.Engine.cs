@@ -1,6 +1,7 @@
 // Stand-in for the index server's engine services (rest/, api/admin/): ping, schemas kept per core,
 // collections created and deleted in the core map, crawl jobs started and stopped per data source and
-// read back by status, and the metadata probe of a data source's collection.
+// read back by status, the metadata probe of a data source's collection, and each core's schema and
+// config APIs (what luke reports includes the schema's fields).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -18,7 +19,7 @@ namespace IndexServerStandIn
 
         private static bool IsEngine(List<string> segments)
         {
-            return segments.Count > 0 && (segments[0] == "rest" || segments[0] == "api");
+            return segments.Count > 0 && (segments[0] == "rest" || segments[0] == "api") || segments.Count == 2 && (segments[1] == "schema" || segments[1] == "config");
         }
 
         private JObject Engine(string method, List<string> segments, NameValueCollection query, string content, ref int status)
@@ -26,6 +27,8 @@ namespace IndexServerStandIn
             string path = string.Join("/", segments);
             if (path == "rest/ping")
                 return new JObject { ["status"] = "OK" };
+            if (segments.Count == 2 && segments[0] != "rest" && segments[0] != "api")
+                return CoreSchema(segments[0], segments[1] == "config", method, content, ref status);
             if (path == "rest/metainfo")
                 return MetaInfo(content);
             if (segments.Count >= 4 && segments[1] == "schema")
@@ -129,6 +132,98 @@ namespace IndexServerStandIn
                 ["columnNames"] = new JArray(view["schemaFields"].Select(f => new JObject { ["columnName"] = f["fieldName"], ["dataType"] = f["type"] })),
                 ["outputInfos"] = new JObject { ["rowsCnt"] = GetCoreCount(core), ["rows"] = rows } }) };
             return Ok(probe);
+        }
+
+        // The core's schema API (GET; POST of add-/replace-/delete- field, dynamic-field, copy-field commands) on the schema kept for the core;
+        // the config API records set-/unset- property and component commands.
+        private JObject CoreSchema(string core, bool config, string method, string content, ref int status)
+        {
+            if (GetCore(core, false) == null)
+            {
+                status = 404;
+                throw new InvalidOperationException("No such core: " + core);
+            }
+            JObject schema = NewSchema(core);
+            lock (schema)
+            {
+                if (method == "GET")
+                    return new JObject { ["schema"] = new JObject { ["uniqueKey"] = schema["uniqueKey"], ["fields"] = Definitions(schema["schemaFields"]), ["dynamicFields"] = Definitions(schema["dynSchemaFields"]),
+                        ["copyFields"] = new JArray(schema["schemaFields"].SelectMany(f => (f["copyFields"] ?? new JArray()).Select(d => new JObject { ["source"] = f["fieldName"], ["dest"] = d }))) } };
+                JArray errors = new JArray();
+                using (Newtonsoft.Json.JsonTextReader reader = new Newtonsoft.Json.JsonTextReader(new System.IO.StringReader(content)))
+                    for (reader.Read(); reader.Read() && reader.TokenType == Newtonsoft.Json.JsonToken.PropertyName;)
+                    {
+                        string command = (string)reader.Value;
+                        reader.Read();
+                        JToken body = JToken.Load(reader);
+                        string error = config ? Configure(schema, command, body) : Edit(schema, command, body);
+                        if (error != null)
+                            errors.Add(command + ": " + error);
+                    }
+                if (errors.Count == 0)
+                    return new JObject { ["responseHeader"] = new JObject { ["status"] = 0 } };
+                status = 400;
+                return new JObject { ["responseHeader"] = new JObject { ["status"] = 400 }, ["error"] = new JObject { ["msg"] = string.Join("; ", errors), ["details"] = errors } };
+            }
+        }
+
+        private static JArray Definitions(JToken fields)
+        {
+            return new JArray(fields.Select(f => new JObject { ["name"] = f["fieldName"], ["type"] = f["type"], ["indexed"] = f["indexed"] ?? true, ["stored"] = f["stored"] ?? true,
+                ["docValues"] = f["docValues"] ?? false, ["multiValued"] = f["multiValued"] ?? false }));
+        }
+
+        private static string Edit(JObject schema, string command, JToken body)
+        {
+            string list = command.EndsWith("dynamic-field") ? "dynSchemaFields" : "schemaFields";
+            JArray fields = (JArray)schema[list];
+            if (command.EndsWith("copy-field"))
+            {
+                JObject source = fields.OfType<JObject>().FirstOrDefault(f => (string)f["fieldName"] == (string)body["source"]);
+                if (source == null)
+                    return "no field " + body["source"];
+                JArray dests = (JArray)(source["copyFields"] as JArray ?? (source["copyFields"] = new JArray()));
+                JToken dest = dests.FirstOrDefault(d => (string)d == (string)body["dest"]);
+                if (command.StartsWith("add-"))
+                    dests.Add(body["dest"]);
+                else if (dest == null)
+                    return "no copy of " + body["source"] + " to " + body["dest"];
+                else
+                    dest.Remove();
+                return null;
+            }
+            string name = body.Type == JTokenType.Object ? (string)body["name"] : (string)body;
+            JObject known = fields.OfType<JObject>().FirstOrDefault(f => (string)f["fieldName"] == name);
+            if (command.StartsWith("add-") == (known != null))
+                return known != null ? "field " + name + " already exists" : "no field " + name;
+            known?.Remove();
+            if (!command.StartsWith("delete-"))
+                fields.Add(new JObject { ["fieldName"] = name, ["type"] = body["type"], ["indexed"] = body["indexed"] ?? true, ["stored"] = body["stored"] ?? true,
+                    ["docValues"] = body["docValues"] ?? false, ["multiValued"] = body["multiValued"] ?? false, ["required"] = body["required"] ?? false, ["copyFields"] = known?["copyFields"] ?? new JArray() });
+            return null;
+        }
+
+        private static string Configure(JObject schema, string command, JToken body)
+        {
+            JObject settings = (JObject)(schema["config"] ?? (schema["config"] = new JObject()));
+            string name = body.Type == JTokenType.Object ? ((string)body["name"] ?? ((JObject)body).Properties().First().Name) : (string)body;
+            if ((command.StartsWith("delete-") || command.StartsWith("unset-")) && settings[name] == null)
+                return "no " + name;
+            if (command.StartsWith("delete-") || command.StartsWith("unset-"))
+                settings.Remove(name);
+            else
+                settings[name] = body.Type == JTokenType.Object && body["name"] == null ? ((JObject)body)[name] : body;
+            return null;
+        }
+
+        // Luke's view of the schema kept for the core: type and I(ndexed) S(tored) D(ocValues) M(ultiValued) flags.
+        private void LukeFields(string core, JObject fields)
+        {
+            JObject schema = NewSchema(core);
+            lock (schema)
+                foreach (JObject f in schema["schemaFields"].Concat(schema["dynSchemaFields"]).OfType<JObject>())
+                    fields[(string)f["fieldName"]] = new JObject { ["type"] = f["type"], ["schema"] = ((bool?)f["indexed"] == false ? "-" : "I") + ((bool?)f["stored"] == false ? "-" : "S")
+                        + ((bool?)f["docValues"] == true ? "D" : "-") + ((bool?)f["multiValued"] == true ? "M" : "-") };
         }
 
         // Start gives the data source a new job in state RUNNING unless one runs; stop ends the running one.

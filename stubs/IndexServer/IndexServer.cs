@@ -196,6 +196,7 @@ namespace IndexServerStandIn
                     JObject fields = new JObject();
                     foreach (string name in core.Snapshot().SelectMany(d => d.Properties().Select(p => p.Name)).Distinct())
                         fields[name] = new JObject { ["type"] = "string" };
+                    LukeFields(core.Name, fields);
                     return new JObject { ["responseHeader"] = header, ["index"] = new JObject { ["numDocs"] = core.Count }, ["fields"] = fields };
             }
             if (isUpdate)
