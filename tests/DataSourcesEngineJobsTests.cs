@@ -147,5 +147,22 @@ namespace BackEnd.Tests
             Assert.Contains("invoice_no", schema);
             Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/CloudSchemaManager/UpdateSchema", "<SchemaRequest />"));
         }
+    
+        [Fact]
+        public void SchemaSyncAppliesTheTemplateOfTheSourceType()
+        {
+            DataSource(7951, "DC_sync_7951");
+            WebDbStore.Update("datasource", new object[] { "ci_id", 7951 }, "ownerId", 1);
+            WebDbStore.Insert("datasourceProp", "datasourceId", 7951, "name", "sourcetype", "value", "FS");
+            WebDbStore.Insert("datasourceProp", "datasourceId", 7951, "name", "subsourcetype", "value", "SUBSOURCE_NONE");
+            DataSource(7952, "DC_sync_7952");
+            TestHost.Post("/CloudAPI/CreateCollection", "<DataSourcesEngineCollectionRequest><cloudId>1</cloudId><collectionName>DC_sync_7951</collectionName></DataSourcesEngineCollectionRequest>");
+            string synced = TestHost.Post("/CloudSchemaManager/SyncSchemaInfo", "<DataSourcesEngineSchemaRequest><datasourceId>7951</datasourceId><forceSync>true</forceSync></DataSourcesEngineSchemaRequest>");
+            Assert.Equal("<ErrorInfo><errorCode>0</errorCode></ErrorInfo>", synced);
+            string schema = TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", "<DataSourcesEngineSchemaRequest><datasourceId>7951</datasourceId></DataSourcesEngineSchemaRequest>");
+            Assert.Contains("<fieldName>Size</fieldName><indexed>true</indexed><multiValued>false</multiValued>", schema);
+            Assert.Contains("<fieldName>DocumentType</fieldName>", schema);
+            Assert.Contains("<errorCode>10640</errorCode>", TestHost.Post("/CloudSchemaManager/SyncSchemaInfo", "<DataSourcesEngineSchemaRequest><datasourceId>7952</datasourceId></DataSourcesEngineSchemaRequest>"));
+        }
     }
 }
