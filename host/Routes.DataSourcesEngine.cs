@@ -38,6 +38,9 @@ namespace com.pelvevel.biz.host
             { "/CloudSchemaManager/SyncSchemaInfo", Route.Of<DataSourcesEngineSchemaRequest>((c, r) => new CloudSchemaManager().SyncSchemaInfo(c.User.userId, r.datasourceId, r.forceSync)) },
             { "/CloudSchemaManager/UpdateSchema", Route.Of<SchemaRequest>((c, r) => new CloudSchemaManager().UpdateSchema(c.User.userId, r)) },
             { "/CloudSchemaManager/UpdateConfig", Route.Of<ConfigRequest>((c, r) => new CloudSchemaManager().UpdateConfig(c.User.userId, r)) },
+            { "/PostDataHandler/PostCSVData", Route.Of<DataSourcesEnginePostRequest>((c, r) => new PostDataHandler().PostCSVData(c.User.userId, r.datasourceId, r.data, System.Web.HttpUtility.ParseQueryString(r.queryParams ?? string.Empty))) },
+            { "/PostDataHandler/PostJSONData", Route.Of<DataSourcesEnginePostRequest>((c, r) => new PostDataHandler().PostJSONData(c.User.userId, r.datasourceId, r.data, System.Web.HttpUtility.ParseQueryString(r.queryParams ?? string.Empty))) },
+            { "/PostDataHandler/PostXMLData", Route.Of<DataSourcesEnginePostRequest>((c, r) => new PostDataHandler().PostXMLData(c.User.userId, r.datasourceId, r.data, System.Web.HttpUtility.ParseQueryString(r.queryParams ?? string.Empty))) },
         };
     }
 }

@@ -164,5 +164,24 @@ namespace BackEnd.Tests
             Assert.Contains("<fieldName>DocumentType</fieldName>", schema);
             Assert.Contains("<errorCode>10640</errorCode>", TestHost.Post("/CloudSchemaManager/SyncSchemaInfo", "<DataSourcesEngineSchemaRequest><datasourceId>7952</datasourceId></DataSourcesEngineSchemaRequest>"));
         }
+    
+        [Fact]
+        public void PushedDataLandsInTheDataSourceCore()
+        {
+            DataSource(8001, "DC_push_8001");
+            WebDbStore.Update("datasource", new object[] { "ci_id", 8001 }, "Permission_SetIds", "0");
+            DataSource(8002, "DC_push_8002");
+            const string push = "<DataSourcesEnginePostRequest><datasourceId>{0}</datasourceId><data>{1}</data><queryParams>enablehardcommit=true</queryParams></DataSourcesEnginePostRequest>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/PostDataHandler/PostJSONData", string.Format(push, 8001, "[{\"id\":\"p1\",\"city\":\"Oslo\"},{\"id\":\"p2\",\"city\":\"Rome\"}]")));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/PostDataHandler/PostXMLData", string.Format(push, 8001,
+                System.Security.SecurityElement.Escape("<add><doc><field name=\"id\">p3</field><field name=\"city\">Lima</field></doc></add>"))));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/PostDataHandler/PostCSVData", string.Format(push, 8001, "id,city\nc1,\"Quito, EC\"\nc2,Kyiv")));
+            string found = engine.GetStringAsync(Engine("DC_push_8001/select?q=*:*&wt=json")).Result;
+            Assert.Contains("\"numFound\":5", found);
+            Assert.Contains("Quito, EC", found);
+            Assert.Contains("Lima", found);
+            Assert.Contains("<errorCode>10627</errorCode>", TestHost.Post("/PostDataHandler/PostJSONData", string.Format(push, 8002, "[{\"id\":\"x\"}]")));
+            Assert.Contains("<errorCode>10627</errorCode>", TestHost.Post("/PostDataHandler/PostCSVData", string.Format(push, 0, "id\nx")));
+        }
     }
 }

@@ -226,6 +226,14 @@ namespace IndexServerStandIn
                         + ((bool?)f["docValues"] == true ? "D" : "-") + ((bool?)f["multiValued"] == true ? "M" : "-") };
         }
 
+        // CSV posted to update: the first line names the fields, each further line is a document (values may be quoted with ").
+        private static IEnumerable<JObject> CsvDocuments(string content)
+        {
+            List<List<string>> lines = content.Split('\n').Select(l => l.TrimEnd('\r')).Where(l => l.Length > 0)
+                .Select(l => System.Text.RegularExpressions.Regex.Matches(l, "(?<=^|,)(\"(?:[^\"]|\"\")*\"|[^,]*)").Select(m => m.Value.StartsWith("\"") ? m.Value.Substring(1, m.Value.Length - 2).Replace("\"\"", "\"") : m.Value).ToList()).ToList();
+            return lines.Skip(1).Select(values => new JObject(lines[0].Zip(values, (field, value) => new JProperty(field, value))));
+        }
+
         // Start gives the data source a new job in state RUNNING unless one runs; stop ends the running one.
         private JObject Job(string datasourceId, bool stop)
         {

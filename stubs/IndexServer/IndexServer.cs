@@ -273,6 +273,8 @@ namespace IndexServerStandIn
                     }
                 }
             }
+            else if (content.Length > 0)
+                foreach (JObject doc in CsvDocuments(content)) core.Add(doc);
         }
 
         /// <summary>JSON update commands in order; the same command may stand several times.</summary>
