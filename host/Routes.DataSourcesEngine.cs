@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using com.pelvevel.biz.cloud;
 using com.pelvevel.biz.com.pelvevel.biz.indexing;
 using com.pelvevel.biz.indexing;
 using com.pelvevel.biz.indexing.datacontract;
@@ -41,6 +42,9 @@ namespace com.pelvevel.biz.host
             { "/PostDataHandler/PostCSVData", Route.Of<DataSourcesEnginePostRequest>((c, r) => new PostDataHandler().PostCSVData(c.User.userId, r.datasourceId, r.data, System.Web.HttpUtility.ParseQueryString(r.queryParams ?? string.Empty))) },
             { "/PostDataHandler/PostJSONData", Route.Of<DataSourcesEnginePostRequest>((c, r) => new PostDataHandler().PostJSONData(c.User.userId, r.datasourceId, r.data, System.Web.HttpUtility.ParseQueryString(r.queryParams ?? string.Empty))) },
             { "/PostDataHandler/PostXMLData", Route.Of<DataSourcesEnginePostRequest>((c, r) => new PostDataHandler().PostXMLData(c.User.userId, r.datasourceId, r.data, System.Web.HttpUtility.ParseQueryString(r.queryParams ?? string.Empty))) },
+            { "/CloudConfigurationFactory/UpdateCloudInfo", Route.Of<AppMsg.CloudInfo>((c, r) => CloudConfigurationFactory.GetInstance(r).UpdateCloudInfo(c.User.userId, r, false)) },
+            { "/CloudConfigurationFactory/ReconfigureCloud", Route.Of<AppMsg.CloudInfo>((c, r) => CloudConfigurationFactory.GetInstance(r).ReconfigureCloud(c.User.userId, r)) },
+            { "/CloudConfigurationFactory/UpdateRoles", Route.Of<AppMsg.RoleOperation>((c, r) => CloudConfigurationFactory.GetInstance(r).UpdateRoles(c.User.userId, r)) },
         };
     }
 }

@@ -183,5 +183,22 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>10627</errorCode>", TestHost.Post("/PostDataHandler/PostJSONData", string.Format(push, 8002, "[{\"id\":\"x\"}]")));
             Assert.Contains("<errorCode>10627</errorCode>", TestHost.Post("/PostDataHandler/PostCSVData", string.Format(push, 0, "id\nx")));
         }
+    
+        [Fact]
+        public void IndexServerCloudIsCreatedWithItsPseudoClientAndDeleted()
+        {
+            string created = TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo", "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>CREATE</opType>"
+                + "<cloudInfoEntity><cloudName>idx_8101</cloudName></cloudInfoEntity></CloudInfo>");
+            int cloudId = int.Parse(System.Text.RegularExpressions.Regex.Match(created, "<cloudId>(\\d+)</cloudId>").Groups[1].Value);
+            Assert.True(cloudId > 1, created);
+            Assert.Equal(WebDbStore.Value("client", "id", "name", "idx_8101"), WebDbStore.Value("cloud", "pseudoClientId", "cloudId", cloudId));
+            Assert.DoesNotContain("<errorCode>", created);
+            string deleted = TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo", "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>DELETE</opType>"
+                + "<cloudInfoEntity><cloudId>" + cloudId + "</cloudId><cloudName>idx_8101</cloudName></cloudInfoEntity></CloudInfo>");
+            Assert.DoesNotContain("<errorCode>", deleted);
+            Assert.Null(WebDbStore.Find("cloud", "cloudId", cloudId));
+            Assert.Contains("doesn't have any valid characters", TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo",
+                "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>CREATE</opType><cloudInfoEntity><cloudName>%%%</cloudName></cloudInfoEntity></CloudInfo>"));
+        }
     }
 }

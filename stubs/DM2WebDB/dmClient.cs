@@ -144,10 +144,10 @@ namespace DM2WebDB
 
         public DataTable GetVersionOfClient(int clientId)
         {
-            DataTable t = WebDbStore.NewTable("clientId", typeof(int), "version", typeof(string));
+            DataTable t = WebDbStore.NewTable("clientId", typeof(int), "version", typeof(string), "isWindows", typeof(bool));
             Dictionary<string, string> client = Client(clientId);
             if (client != null)
-                t.Rows.Add(clientId, WebDbStore.Str(client, "version"));
+                t.Rows.Add(clientId, WebDbStore.Str(client, "version"), WebDbStore.Int(client, "isWindows") != 0);
             return t;
         }
 
