@@ -200,5 +200,19 @@ namespace BackEnd.Tests
             Assert.Contains("doesn't have any valid characters", TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo",
                 "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>CREATE</opType><cloudInfoEntity><cloudName>%%%</cloudName></cloudInfoEntity></CloudInfo>"));
         }
+    
+        [Fact]
+        public void StatusSyncRecordsTheDocumentCountOfEachDataSourceCore()
+        {
+            DataSource(8201, "DC_stat_8201");
+            DataSource(8202, "DC_stat_8202");
+            Index("DC_stat_8201", "[{\"id\":\"s1\"},{\"id\":\"s2\"},{\"id\":\"s3\"}]");
+            Index("DC_stat_8202", "[{\"id\":\"t1\"}]");
+            DataSource(8203, "DC_stat_8203_missing");
+            Assert.Equal("<HttpStatusCode>OK</HttpStatusCode>", TestHost.Post("/DatasourceStatusSync/StatusSync", "<DataSourcesEngineSyncRequest />"));
+            Assert.Contains("TotalDocs=\"3\"", WebDbStore.Value("datasourceProp", "value", "datasourceId", "8201", "name", "statusinfo"));
+            Assert.Contains("TotalDocs=\"1\"", WebDbStore.Value("datasourceProp", "value", "datasourceId", "8202", "name", "statusinfo"));
+            Assert.Null(WebDbStore.Value("datasourceProp", "value", "datasourceId", "8203", "name", "statusinfo"));
+        }
     }
 }

@@ -333,19 +333,16 @@ namespace DM2WebDB.sea
             return new DM2ContentIndexingMsg.Error { errorCode = 0, errLogMessage = string.Empty };
         }
 
-        /// <summary>The user's datasources with their latest job state (columns of ESEGetDataSourcesAsTable, job_id, status).</summary>
+        /// <summary>The user's datasources (all for user 0) with their last synced status (columns of DatasourceStatusSync's ESEGetStatsInfoDataSources: DataSourceId ... StatusInfo, the statusinfo property).</summary>
         public DataTable GetStatusInfoForUserDataSources(int userId)
         {
-            DataTable t = Table(WebDbStore.Select("datasource").Where(ds => WebDbStore.Int(ds, "ownerId") == userId || CanSee(userId, ds)));
-            t.Columns.Add("job_id", typeof(int));
-            t.Columns.Add("status", typeof(string));
-            foreach (DataRow r in t.Rows)
-            {
-                Dictionary<string, string> job = WebDbStore.Select("job", "datasourceId", r[ESEGetDataSourcesAsTable.ci_id.ToString()]).OrderBy(j => WebDbStore.Int(j, "job_id")).LastOrDefault();
-                r["job_id"] = WebDbStore.Int(job, "job_id");
-                r["status"] = (object)WebDbStore.Str(job, "status") ?? DBNull.Value;
-            }
-            return t;
+            return WebDbStore.Typed("ESEGetStatsInfoDataSources", new[] { "DataSourceId", "DataSourceName", "DataSourceType", "CloudID", "ClientID", "ActualCoreName", "AppName", "StatusInfo", "MultinodeDSId" },
+                WebDbStore.Select("datasource").Where(ds => WebDbStore.Int(ds, "ownerId") == userId || CanSee(userId, ds)).Select(ds => new Dictionary<string, string>
+                {
+                    ["DataSourceId"] = WebDbStore.Str(ds, "ci_id"), ["DataSourceName"] = WebDbStore.Str(ds, "ci_name"), ["DataSourceType"] = WebDbStore.Str(ds, "subclient_type"),
+                    ["CloudID"] = WebDbStore.Str(ds, "cloud_id"), ["ClientID"] = WebDbStore.Str(ds, "ClientId"), ["ActualCoreName"] = WebDbStore.Str(ds, "actual_core_name"),
+                    ["StatusInfo"] = WebDbStore.Value("datasourceProp", "value", "datasourceId", WebDbStore.Str(ds, "ci_id"), "name", "statusinfo"), ["MultinodeDSId"] = WebDbStore.Str(ds, "multinode_ds_id")
+                }), false, "DataSourceId", typeof(int), "CloudID", typeof(int), "ClientID", typeof(int), "MultinodeDSId", typeof(int));
         }
 
         public class DSPropertyInfo
