@@ -48,6 +48,7 @@ namespace com.pelvevel.biz.host
             { "/DatasourceStatusSync/StatusSync", Route.Of<DataSourcesEngineSyncRequest>((c, r) => new DatasourceStatusSync().StatusSync()) },
             { "/CvCloudDataMeteringSync/PerformSync", Route.Of<DataSourcesEngineSyncRequest>((c, r) => new CvCloudDataMeteringSync().PerformSync()) },
             { "/IndexServerStatsSync/SyncIndexServerStats", Route.Of<DataSourcesEngineSyncRequest>((c, r) => new IndexServerStatsSync().SyncIndexServerStats(r.indexServerClientId)) },
+            { "/DCubeDownloadCrawler/DoDownload", Route.Of<DataSourcesEngineDownloadRequest>((c, r) => new DCubeDownloadCrawler().getInstance(r.type).DoDownload(c.User.userId, r.datasourceId, r.webconsoleUrl)) },
         };
     }
 }

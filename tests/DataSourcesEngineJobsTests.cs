@@ -214,5 +214,15 @@ namespace BackEnd.Tests
             Assert.Contains("TotalDocs=\"1\"", WebDbStore.Value("datasourceProp", "value", "datasourceId", "8202", "name", "statusinfo"));
             Assert.Null(WebDbStore.Value("datasourceProp", "value", "datasourceId", "8203", "name", "statusinfo"));
         }
+    
+        [Fact]
+        public void CrawlerPackageStopsAtTheWindowsIniWriter()
+        {
+            DataSource(8301, "DC_crawl_8301");
+            const string req = "<DataSourcesEngineDownloadRequest><type>File</type><datasourceId>{0}</datasourceId><webconsoleUrl>http://cs/webconsole/</webconsoleUrl></DataSourcesEngineDownloadRequest>";
+            Assert.Contains("Unable to load shared library 'kernel32'", TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 8301)));
+            Assert.Contains("Invalid datasource information provided", TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 8399)));
+            Assert.Contains("Invalid datasource id is provided", TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 0)));
+        }
     }
 }
