@@ -224,5 +224,18 @@ namespace BackEnd.Tests
             Assert.Contains("Invalid datasource information provided", TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 8399)));
             Assert.Contains("Invalid datasource id is provided", TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 0)));
         }
+    
+        [Fact]
+        public void CollectionOfAnExistingCoreIsRecordedAndListed()
+        {
+            Index("coll_8401", "[{\"id\":\"k1\"}]");
+            const string req = "<DataSourcesEngineCollectionRequest><dsType>FS</dsType><collection><attribute>3</attribute><ciserver><cloudID>1</cloudID><clientId>3</clientId></ciserver><collectionName>{0}</collectionName></collection></DataSourcesEngineCollectionRequest>";
+            string created = TestHost.Post("/CollectionHandler/CreateCollection", string.Format(req, "coll_8401"));
+            Assert.Contains("<computedCoreName>coll_8401</computedCoreName>", created);
+            Assert.Contains("[coll_8402] for client [http://127.0.0.1:", TestHost.Post("/CollectionHandler/CreateCollection", string.Format(req, "coll_8402")));
+            string listed = TestHost.Post("/CollectionHandler/GetCollections", "<DataSourcesEngineCollectionRequest />");
+            Assert.Contains("<coreName>coll_8401</coreName>", listed);
+            Assert.DoesNotContain("coll_8402", listed);
+        }
     }
 }
