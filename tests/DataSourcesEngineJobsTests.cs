@@ -55,6 +55,15 @@ namespace BackEnd.Tests
             string schema = TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", string.Format(get, ""));
             Assert.Contains("<fieldName>owner</fieldName>", schema);
             Assert.Contains("<type>plong</type>", schema);
+            WebDbStore.Insert("searchView", "SearchViewId", 7411, "DataSourceId", 7401, "SearchViewName", "owners", "Status", 1, "OwnerUserId", 1, "DataSourceType", "INDEXING_V2_DATASOURCE",
+                "ViewInfo", "{\"inputHandler\":{\"invariantParams\":{\"fl\":[\"owner\"]}}}");
+            string handler = TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForHandler", "<DataSourcesEngineSchemaRequest><handlerId>7411</handlerId></DataSourcesEngineSchemaRequest>");
+            Assert.Contains("<fieldName>owner</fieldName>", handler);
+            Assert.DoesNotContain("<fieldName>size</fieldName>", handler);
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SchemaConfigHandler/UpdateSchemaAddFieldType", "<DataSourcesEngineSchemaRequest><datasourceId>7401</datasourceId><fieldTypes><nameValuePairsLst>"
+                + "<ArrayOfNameValuePair><NameValuePair><key>format</key><value>yyyyMMdd</value></NameValuePair><NameValuePair><key>type</key><value>date</value></NameValuePair></ArrayOfNameValuePair>"
+                + "</nameValuePairsLst></fieldTypes></DataSourcesEngineSchemaRequest>"));
+            Assert.Contains("<fieldTypes><string>yyyyMMdd</string></fieldTypes>", TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", string.Format(get, "")));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SchemaConfigHandler/DeleteField", string.Format(get, "owner")));
             schema = TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", string.Format(get, ""));
             Assert.DoesNotContain("<fieldName>owner</fieldName>", schema);
