@@ -49,6 +49,8 @@ namespace com.pelvevel.biz.host
             { "/CvCloudDataMeteringSync/PerformSync", Route.Of<DataSourcesEngineSyncRequest>((c, r) => new CvCloudDataMeteringSync().PerformSync()) },
             { "/IndexServerStatsSync/SyncIndexServerStats", Route.Of<DataSourcesEngineSyncRequest>((c, r) => new IndexServerStatsSync().SyncIndexServerStats(r.indexServerClientId)) },
             { "/DCubeDownloadCrawler/DoDownload", Route.Of<DataSourcesEngineDownloadRequest>((c, r) => new DCubeDownloadCrawler().getInstance(r.type).DoDownload(c.User.userId, r.datasourceId, r.webconsoleUrl)) },
+            { "/CloudUtils/CreateLegacyCloud", Route.Of<DataSourcesEngineLegacyCloudRequest>((c, r) => CloudUtils.CreateLegacyCloud(c.User.userId, c.User.userGuid, r.clientId, r.roleId, r.indexPath, r.memory, r.portNo)) },
+            { "/CloudUtils/IndexServerConfigure", Route.Of<AppMsg.IndexServerInfo>((c, r) => new CloudUtils().IndexServerConfigure(c.User.userId, r)) },
         };
     }
 }

@@ -246,5 +246,13 @@ namespace BackEnd.Tests
             Assert.Contains("<coreName>coll_8401</coreName>", listed);
             Assert.DoesNotContain("coll_8402", listed);
         }
+    
+        [Fact]
+        public void LegacyCloudChecksTheRoleAndNodeItIsGiven()
+        {
+            const string req = "<DataSourcesEngineLegacyCloudRequest><clientId>{0}</clientId><roleId>{1}</roleId><indexPath>/tmp/idx</indexPath></DataSourcesEngineLegacyCloudRequest>";
+            Assert.Contains("<errorCode>12751</errorCode><errorMessage>Invalid RoleId [0]</errorMessage>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 4, 0)));
+            Assert.Contains("<errorCode>12742</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 0, 1)));
+        }
     }
 }
