@@ -1,12 +1,17 @@
 // Stand-in for the index server's engine services (rest/, api/admin/): ping, schemas kept per core,
 // collections created and deleted in the core map, crawl jobs started and stopped per data source and
-// read back by status, the metadata probe of a data source's collection, and each core's schema and
-// config APIs (what luke reports includes the schema's fields).
+// read back by status, the metadata probe of a data source's collection, each core's schema and config
+// APIs (what luke reports includes the schema's fields), node stats and the CSV export service.
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
 using System.Linq;
+using System.Net;
+using System.Text;
+using System.Web;
+using System.Xml.Linq;
+using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace IndexServerStandIn
@@ -17,20 +22,65 @@ namespace IndexServerStandIn
         private readonly ConcurrentDictionary<string, JObject> jobs = new ConcurrentDictionary<string, JObject>();
         private int lastJobId;
 
-        private static bool IsEngine(List<string> segments)
+        // Answers the engine's services itself (their answers may be XML or files); false for the paths the core handlers answer.
+        private bool Engine(HttpListenerContext http)
         {
-            return segments.Count > 0 && (segments[0] == "rest" || segments[0] == "api") || segments.Count == 2 && (segments[1] == "schema" || segments[1] == "config");
+            List<string> segments = http.Request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString)
+                .SkipWhile(s => s.Equals("solr", StringComparison.OrdinalIgnoreCase)).ToList();
+            if (!(segments.Count > 0 && (segments[0] == "rest" || segments[0] == "api") || segments.Count == 2 && (segments[1] == "schema" || segments[1] == "config")))
+                return false;
+            int status = 200;
+            object answer;
+            try
+            {
+                NameValueCollection query = HttpUtility.ParseQueryString(http.Request.Url.Query);
+                string content;
+                using (System.IO.StreamReader reader = new System.IO.StreamReader(http.Request.InputStream, Encoding.UTF8))
+                    content = reader.ReadToEnd();
+                if (http.Request.ContentType != null && http.Request.ContentType.StartsWith("application/x-www-form-urlencoded"))
+                {
+                    query.Add(HttpUtility.ParseQueryString(content));
+                    content = string.Empty;
+                }
+                answer = Engine(http.Request.HttpMethod, segments, query, content, ref status);
+            }
+            catch (Exception e)
+            {
+                status = status == 200 ? 400 : status;
+                answer = new JObject { ["responseHeader"] = new JObject { ["status"] = status }, ["error"] = new JObject { ["msg"] = e.Message, ["code"] = status } };
+            }
+            ExportFile file = answer as ExportFile;
+            byte[] bytes = file?.Bytes ?? Encoding.UTF8.GetBytes(answer is JToken json ? json.ToString(Formatting.None) : answer.ToString());
+            try
+            {
+                http.Response.StatusCode = status;
+                http.Response.ContentType = file != null ? "application/zip" : answer is JToken ? "application/json; charset=utf-8" : "application/xml; charset=utf-8";
+                if (file != null)
+                    http.Response.AddHeader("Content-Disposition", "attachment; filename=" + file.Name);
+                http.Response.ContentLength64 = bytes.Length;
+                http.Response.OutputStream.Write(bytes, 0, bytes.Length);
+                http.Response.Close();
+            }
+            catch (Exception e) when (e is ObjectDisposedException || e is HttpListenerException)
+            {
+                // the server stopped or the caller went away
+            }
+            return true;
         }
 
-        private JObject Engine(string method, List<string> segments, NameValueCollection query, string content, ref int status)
+        private object Engine(string method, List<string> segments, NameValueCollection query, string content, ref int status)
         {
             string path = string.Join("/", segments);
-            if (path == "rest/ping")
-                return new JObject { ["status"] = "OK" };
             if (segments.Count == 2 && segments[0] != "rest" && segments[0] != "api")
                 return CoreSchema(segments[0], segments[1] == "config", method, content, ref status);
+            if (path == "rest/ping")
+                return new JObject { ["status"] = "OK" };
             if (path == "rest/metainfo")
                 return MetaInfo(content);
+            if (path == "rest/admin/stats")
+                return Stats();
+            if (path.StartsWith("rest/DSExportData/exportCSV"))
+                return Export(segments.Count > 3 ? segments[3] : null, query, content, ref status);
             if (segments.Count >= 4 && segments[1] == "schema")
                 return Schema(segments[2], segments[3], segments.Count > 4 ? segments[4] : null, query, content);
             if (segments.Count == 4 && segments[1] == "job")
@@ -41,6 +91,61 @@ namespace IndexServerStandIn
                 return Collection(method, segments.Skip(3).ToList(), content, ref status);
             status = 404;
             throw new InvalidOperationException("No engine service /" + path);
+        }
+
+        // The node's shards: each core with its document count, in the node-stats message form.
+        private string Stats()
+        {
+            return new XElement("IndexServerNodeShards", new XElement("shardInfo", cores.Values.OrderBy(c => c.Name).Select(c => new XElement("IndexServerNodeShardInfo",
+                new XElement("coreName", c.Name), new XElement("dataStats", new XElement("SearchServerDataStat", new XElement("propertyName", "numDocs"),
+                new XElement("propertyValue", c.Count))))))).ToString(SaveOptions.DisableFormatting);
+        }
+
+        private class ExportFile
+        {
+            public string Name;
+            public byte[] Bytes;
+        }
+
+        private readonly ConcurrentDictionary<string, string> exports = new ConcurrentDictionary<string, string>();
+
+        // CSV export: start runs the posted query (crawl parameters: coreName, q, fq, fl) on the core at once and keeps the CSV under a
+        // token; status says finished with the row count; downloadcsv gives the CSV zipped; deleteFile forgets it.
+        private object Export(string operation, NameValueCollection query, string content, ref int status)
+        {
+            string token = query["token"] ?? query["fileName"];
+            switch (operation)
+            {
+                case null:
+                    NameValueCollection parameters = new NameValueCollection();
+                    foreach (JObject p in (JObject.Parse(content)["crawlParamList"] as JArray ?? new JArray()).OfType<JObject>())
+                        parameters.Add((string)p["key"], (string)p["value"]);
+                    SolrCore core = GetCore(parameters["coreName"] ?? string.Empty, false);
+                    if (core == null)
+                        return new JObject { ["errorCode"] = 10559, ["errorMsg"] = "No collection " + parameters["coreName"] };
+                    parameters["wt"] = "csv";
+                    parameters["rows"] = int.MaxValue.ToString();
+                    token = Guid.NewGuid().ToString("N");
+                    exports[token] = ToCsv(Select(core, parameters, new JObject(), false), true);
+                    return new JObject { ["errorCode"] = 0, ["errorMsg"] = string.Empty, ["response"] = "token:" + token };
+                case "status":
+                    return exports.TryGetValue(token ?? string.Empty, out string csv) ? new JObject { ["response"] = new JObject { ["status"] = "finished", ["token"] = token, ["rows"] = csv.Split('\n').Count(l => l.Length > 0) - 1 } }
+                        : new JObject { ["response"] = new JObject { ["status"] = "Exception", ["token"] = token } };
+                case "downloadcsv":
+                    if (!exports.TryGetValue(token ?? string.Empty, out string data))
+                        break;
+                    using (System.IO.MemoryStream zip = new System.IO.MemoryStream())
+                    {
+                        using (System.IO.Compression.ZipArchive archive = new System.IO.Compression.ZipArchive(zip, System.IO.Compression.ZipArchiveMode.Create, true))
+                        using (System.IO.StreamWriter writer = new System.IO.StreamWriter(archive.CreateEntry(token + ".csv").Open()))
+                            writer.Write(data);
+                        return new ExportFile { Name = query["saveAs"] ?? token + ".zip", Bytes = zip.ToArray() };
+                    }
+                case "deleteFile":
+                    return new JObject { ["errorCode"] = exports.TryRemove(token ?? string.Empty, out string removed) ? 0 : 404 };
+            }
+            status = 404;
+            throw new InvalidOperationException("No export " + token);
         }
 
         private static JObject Ok(JToken response)

@@ -68,6 +68,7 @@ namespace IndexServerStandIn
             int status = 200;
             string contentType = "application/json";
             string body;
+            if (Engine(http)) return;
             try
             {
                 NameValueCollection query = HttpUtility.ParseQueryString(http.Request.Url.Query);
@@ -87,7 +88,7 @@ namespace IndexServerStandIn
                 else
                 {
                     string wt = query["wt"] ?? "json";
-                    JObject result = IsEngine(segments) ? Engine(http.Request.HttpMethod, segments, query, content, ref status) : Handle(segments, query, content, ref status);
+                    JObject result = Handle(segments, query, content, ref status);
                     if (wt == "xml")
                     {
                         contentType = "application/xml";
