@@ -4,6 +4,7 @@ using com.pelvevel.biz.com.pelvevel.biz.indexing;
 using com.pelvevel.biz.indexing;
 using com.pelvevel.biz.indexing.datacontract;
 using com.pelvevel.biz.sea;
+using com.pelvevel.biz.sea.ExportHandler;
 using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.host
@@ -51,6 +52,9 @@ namespace com.pelvevel.biz.host
             { "/DCubeDownloadCrawler/DoDownload", Route.Of<DataSourcesEngineDownloadRequest>((c, r) => new DCubeDownloadCrawler().getInstance(r.type).DoDownload(c.User.userId, r.datasourceId, r.webconsoleUrl)) },
             { "/CloudUtils/CreateLegacyCloud", Route.Of<DataSourcesEngineLegacyCloudRequest>((c, r) => CloudUtils.CreateLegacyCloud(c.User.userId, c.User.userGuid, r.clientId, r.roleId, r.indexPath, r.memory, r.portNo)) },
             { "/CloudUtils/IndexServerConfigure", Route.Of<AppMsg.IndexServerInfo>((c, r) => new CloudUtils().IndexServerConfigure(c.User.userId, r)) },
+            { "/ExportHandler/exportCSV", Route.Of<DataSourcesEngineExportRequest>((c, r) => new ExportHandler().exportCSV(c.User.userId, c.User.userGuid, r.solrUrl, r.coreName, r.searchRequest, null)) },
+            { "/ExportHandler/exportHandlerCSV", Route.Of<DataSourcesEngineExportRequest>((c, r) => new ExportHandler().exportCSV(c.User.userId, c.User.userGuid, r.handlerId, r.searchRequest, r.type, null)) },
+            { "/ExportHandler/getExportStatus", Route.Of<DataSourcesEngineExportRequest>((c, r) => new ExportHandler().getExportStatus(c.User.userId, r.handlerId, r.token)) },
         };
     }
 }

@@ -254,5 +254,32 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>12751</errorCode><errorMessage>Invalid RoleId [0]</errorMessage>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 4, 0)));
             Assert.Contains("<errorCode>12742</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 0, 1)));
         }
+    
+        [Fact]
+        public void IndexServerStatsAreSavedPerCore()
+        {
+            Index("stats_8501", "[{\"id\":\"a\"},{\"id\":\"b\"}]");
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/IndexServerStatsSync/SyncIndexServerStats", "<DataSourcesEngineSyncRequest><indexServerClientId>3</indexServerClientId></DataSourcesEngineSyncRequest>"));
+            Assert.Contains(WebDbStore.Select("indexServerStats"), r => r["xml"].Contains("<coreName>stats_8501</coreName>") && r["xml"].Contains("<propertyValue>2</propertyValue>"));
+            Assert.DoesNotContain("<errorCode>0</errorCode>", TestHost.Post("/IndexServerStatsSync/SyncIndexServerStats", "<DataSourcesEngineSyncRequest><indexServerClientId>9999</indexServerClientId></DataSourcesEngineSyncRequest>"));
+        }
+
+        [Fact]
+        public void CsvExportIsDownloadedIntoADownloadSet()
+        {
+            Index("exp_8601", "[{\"id\":\"e1\",\"city\":\"Oslo\"},{\"id\":\"e2\",\"city\":\"Rome\"},{\"id\":\"e3\",\"city\":\"Lima\"}]");
+            string solr = "http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("IndexServerPort", "") + "/solr";
+            const string export = "<DataSourcesEngineExportRequest><solrUrl>{0}</solrUrl><coreName>exp_8601</coreName><searchRequest><searchParams>{1}<NameValuePair><key>q</key><value>*:*</value></NameValuePair></searchParams></searchRequest></DataSourcesEngineExportRequest>";
+            string started = TestHost.Post("/ExportHandler/exportCSV", string.Format(export, solr, "<NameValuePair><key>fl</key><value>id,city</value></NameValuePair>"));
+            string token = System.Text.RegularExpressions.Regex.Match(started, "<name>(\\w+)</name><value>starting</value>").Groups[1].Value;
+            string status = string.Empty;
+            for (int i = 0; i < 50 && !status.Contains("downloadGuid"); i++, System.Threading.Thread.Sleep(100))
+                status = TestHost.Post("/ExportHandler/getExportStatus", "<DataSourcesEngineExportRequest><token>" + token + "</token></DataSourcesEngineExportRequest>");
+            Assert.Contains("\"status\":\"finished\"", status);
+            Assert.Contains("\"rows\":3", status);
+            Assert.Contains("\"downloadGuid\":", status);
+            Assert.Contains("Exception", engine.GetStringAsync(Engine("rest/DSExportData/exportCSV/status?token=" + token)).Result);
+            Assert.Contains("<errorCode>10734</errorCode>", TestHost.Post("/ExportHandler/exportCSV", string.Format(export, solr, "")));
+        }
     }
 }

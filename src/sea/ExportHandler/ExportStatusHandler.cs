@@ -43,7 +43,7 @@ namespace com.pelvevel.biz.sea.ExportHandler
         {
             Directory.CreateDirectory(GetTokenDirectory(token));
             // The returned path ends in a backslash so callers can append a file name directly.
-            return Path.Combine(exportParentPath, (token+"\\"));
+            return Path.Combine(exportParentPath, token + Path.DirectorySeparatorChar);
         }
 
         private bool IsFileLocked(string fileName)
