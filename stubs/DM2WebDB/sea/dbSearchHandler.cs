@@ -62,13 +62,13 @@ namespace DM2WebDB.sea
             return Views(Find(userId, datasourceId, searchViewId, statusType, searchViewIdValues, permissionId).Skip(startOffset).Take(batchCount > 0 ? batchCount : int.MaxValue));
         }
 
-        // A view row with the columns of its data source's row (ESEGetDataSourcesAsTable).
+        /// <summary>The views with the columns of their datasource (those of dbDatasourceHandler.ESEGetDataSourcesAsTable).</summary>
         public DataTable GetSearchViewWithCollectionInfo(int userId, int datasourceId, int searchViewId, SESearchViewStatusTypes statusType, string searchViewIdValues, int permissionId)
         {
-            return WebDbStore.Typed("SearchViewWithCollection", Enum.GetNames(typeof(ESESearchView)).Concat(Enum.GetNames(typeof(dbDatasourceHandler.ESEGetDataSourcesAsTable))),
-                Find(userId, datasourceId, searchViewId, statusType, searchViewIdValues, permissionId).Select(v => v.Concat((WebDbStore.Find("datasource", "ci_id", WebDbStore.Int(v, "DataSourceId"))
-                    ?? new Dictionary<string, string>()).Where(p => !v.ContainsKey(p.Key))).ToDictionary(p => p.Key, p => p.Value)), true, ESESearchView.DataSourceType, typeof(string),
-                ESESearchView.DataSourceName, typeof(string), ESESearchView.CreatedOn, typeof(DateTime), ESESearchView.ModifiedOn, typeof(DateTime), "subclient_type", typeof(string));
+            return WebDbStore.Typed("searchViewWithCollection", Enum.GetNames(typeof(ESESearchView)).Concat(Enum.GetNames(typeof(dbDatasourceHandler.ESEGetDataSourcesAsTable))),
+                Find(userId, datasourceId, searchViewId, statusType, searchViewIdValues, permissionId).Select(v => v.Concat(WebDbStore.Find("datasource", "ci_id", WebDbStore.Int(v, "DataSourceId")) ?? new Dictionary<string, string>())
+                    .GroupBy(c => c.Key).ToDictionary(g => g.Key, g => g.First().Value)), true, ESESearchView.DataSourceType, typeof(string), ESESearchView.DataSourceName, typeof(string),
+                ESESearchView.CreatedOn, typeof(DateTime), ESESearchView.ModifiedOn, typeof(DateTime), ESESearchView.ModifiedByUser, typeof(int), dbDatasourceHandler.ESEGetDataSourcesAsTable.subclient_type, typeof(string));
         }
 
         /// <summary>Adds the view (no id) or updates the user's view; returns its row.</summary>
