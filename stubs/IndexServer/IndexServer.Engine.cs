@@ -86,7 +86,7 @@ namespace IndexServerStandIn
             if (segments.Count == 4 && segments[1] == "job")
                 return Job(segments[3], segments[2] == "stop");
             if (segments.Count == 3 && segments[1] == "dsstatus")
-                return DsStatus(segments[2]);
+                return DsStatus(segments[2], query);
             if (path.StartsWith("api/admin/collection"))
                 return Collection(method, segments.Skip(3).ToList(), content, ref status);
             status = 404;
@@ -339,18 +339,18 @@ namespace IndexServerStandIn
             return lines.Skip(1).Select(values => new JObject(lines[0].Zip(values, (field, value) => new JProperty(field, value))));
         }
 
-        // Start gives the data source a new job in state RUNNING unless one runs; stop ends the running one.
+        // Start gives the data source a new job in state DS_RUNNING unless one runs; stop ends the running one.
         private JObject Job(string datasourceId, bool stop)
         {
             lock (jobs)
             {
                 jobs.TryGetValue(datasourceId, out JObject job);
-                bool running = job != null && (string)job["crawlState"] == "RUNNING";
+                bool running = job != null && (string)job["crawlState"] == "DS_RUNNING";
                 if (stop != running)
                     return Failed(stop ? 10652 : 10651, "Job of data source " + datasourceId + (stop ? " is not running" : " is already running"));
                 if (!stop)
-                    jobs[datasourceId] = job = new JObject { ["jobId"] = (++lastJobId).ToString(), ["count"] = GetCoreCount(datasourceId), ["numAdded"] = 0 };
-                job["crawlState"] = stop ? "STOPPED" : "RUNNING";
+                    jobs[datasourceId] = job = new JObject { ["jobId"] = (++lastJobId).ToString(), ["count"] = 0, ["numAdded"] = 0 };
+                job["crawlState"] = stop ? "DS_STOPPED" : "DS_RUNNING";
                 return Ok(job.DeepClone());
             }
         }
@@ -360,10 +360,15 @@ namespace IndexServerStandIn
             return GetCore(name, false)?.Count ?? 0;
         }
 
-        private JObject DsStatus(string jobId)
+        // Status keyed by data source: of the sources named (byCollection), or of the source whose job has the id.
+        private JObject DsStatus(string jobId, NameValueCollection query)
         {
-            JObject job = jobs.Values.FirstOrDefault(j => (string)j["jobId"] == jobId);
-            return job == null ? Failed(404, "No job " + jobId) : Ok(job.DeepClone());
+            JObject answer = new JObject();
+            lock (jobs)
+                foreach (string id in (jobId == "byCollection" ? query.GetValues("collection") ?? new string[0] : new[] { query["dsId"] ?? string.Empty })
+                    .Where(i => jobs.ContainsKey(i) && (jobId == "byCollection" || (string)jobs[i]["jobId"] == jobId)))
+                    answer[id] = jobs[id].DeepClone();
+            return Ok(answer);
         }
 
         // The collection API: PUT creates, POST modify updates, DELETE removes (one, or "all" of a list), GET exists/{name}.
