@@ -109,8 +109,7 @@ namespace IndexServerStandIn
 
         private readonly ConcurrentDictionary<string, string> exports = new ConcurrentDictionary<string, string>();
 
-        // CSV export: start runs the posted query (crawl parameters: coreName, q, fq, fl) on the core at once and keeps the CSV under a
-        // token; status says finished with the row count; downloadcsv gives the CSV zipped; deleteFile forgets it.
+        // CSV export: start runs the posted crawl parameters (coreName, q, fq, fl) at once and keeps the CSV under a token; status, downloadcsv (zip), deleteFile.
         private object Export(string operation, NameValueCollection query, string content, ref int status)
         {
             string token = query["token"] ?? query["fileName"];
@@ -239,8 +238,7 @@ namespace IndexServerStandIn
             return Ok(probe);
         }
 
-        // The core's schema API (GET; POST of add-/replace-/delete- field, dynamic-field, copy-field commands) on the schema kept for the core;
-        // the config API records set-/unset- property and component commands.
+        // The core's schema API (GET; POST of field, dynamic-field, copy-field commands) on the schema kept for it; the config API records its commands.
         private JObject CoreSchema(string core, bool config, string method, string content, ref int status)
         {
             if (GetCore(core, false) == null)
