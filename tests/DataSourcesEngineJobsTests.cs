@@ -1,5 +1,6 @@
 using System.Net.Http;
 using System.Text;
+using System.Linq;
 using DM2WebDB;
 using Xunit;
 
@@ -280,6 +281,24 @@ namespace BackEnd.Tests
             Assert.Contains("\"downloadGuid\":", status);
             Assert.Contains("Exception", engine.GetStringAsync(Engine("rest/DSExportData/exportCSV/status?token=" + token)).Result);
             Assert.Contains("<errorCode>10734</errorCode>", TestHost.Post("/ExportHandler/exportCSV", string.Format(export, solr, "")));
+        }
+    
+        [Fact]
+        public void MeteringSyncCountsTheIndexedDocumentsOfEachClient()
+        {
+            WebDbStore.Insert("collection", "coreId", 8701, "coreName", "cv_8701", "cloudId", 1, "clientId", 3, "sourceType", "eCVCloud", "subSourceType", "eCloudGCP");
+            Index("cv_8701", "[{\"id\":\"m1\",\"DocumentType\":1,\"ClientId\":11,\"ContentIndexingStatus\":1,\"Size\":100,\"timestamp\":\"2026-01-02T00:00:00Z\"},"
+                + "{\"id\":\"m2\",\"DocumentType\":1,\"ClientId\":11,\"Size\":50,\"timestamp\":\"2026-01-03T00:00:00Z\"},"
+                + "{\"id\":\"m3\",\"DocumentType\":1,\"ClientId\":12,\"data_source\":77,\"ContentIndexingStatus\":1,\"TotalEntityCount\":4,\"Size\":7,\"timestamp\":\"2026-01-04T00:00:00Z\"}]");
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CvCloudDataMeteringSync/PerformSync", "<DataSourcesEngineSyncRequest />"));
+            string stats = System.Text.RegularExpressions.Regex.Replace(WebDbStore.Select("searchServerDataStats").Last(r => r["xml"].Contains("cv_8701"))["xml"], ">\\s+<", "><");
+            const string stat = "<datasourceId>{0}</datasourceId><entityId>{1}</entityId><entityType>eNullEntity</entityType><propertyName>{2}</propertyName><propertyValue>{3}</propertyValue>";
+            Assert.Contains(string.Format(stat, 0, 11, "Total Documents", 2), stats);
+            Assert.Contains(string.Format(stat, 0, 11, "Successfully Content Indexed Documents", 1), stats);
+            Assert.Contains(string.Format(stat, 0, 11, "Content Indexed File Size", 100), stats);
+            Assert.Contains(string.Format(stat, 0, 11, "Documents with entities", 0), stats);
+            Assert.Contains(string.Format(stat, 77, 12, "Documents with entities", 1), stats);
+            Assert.Contains(string.Format(stat, 77, 12, "Total File Size", 7), stats);
         }
     }
 }

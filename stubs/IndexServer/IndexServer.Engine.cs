@@ -337,6 +337,19 @@ namespace IndexServerStandIn
             return lines.Skip(1).Select(values => new JObject(lines[0].Zip(values, (field, value) => new JProperty(field, value))));
         }
 
+        // A JSON facet function over the bucket's documents: sum(field), max(field) or min(field) of its numeric values (dates as they sort).
+        private static JToken Aggregate(string function, List<JObject> docs)
+        {
+            System.Text.RegularExpressions.Match m = System.Text.RegularExpressions.Regex.Match(function.Trim(), @"^(sum|max|min)\((\w+)\)$");
+            if (!m.Success)
+                return null;
+            List<string> values = docs.SelectMany(d => SolrQuery.Values(d, m.Groups[2].Value)).ToList();
+            if (m.Groups[1].Value == "sum")
+                return values.Sum(v => double.TryParse(v, System.Globalization.NumberStyles.Any, System.Globalization.CultureInfo.InvariantCulture, out double n) ? n : 0);
+            List<string> sorted = values.OrderBy(v => v.PadLeft(30, '0'), StringComparer.Ordinal).ToList();
+            return sorted.Count == 0 ? null : m.Groups[1].Value == "max" ? sorted.Last() : sorted.First();
+        }
+
         // Start gives the data source a new job in state DS_RUNNING unless one runs; stop ends the running one.
         private JObject Job(string datasourceId, bool stop)
         {

@@ -358,6 +358,7 @@ namespace IndexServerStandIn
             foreach (JProperty facet in spec.Properties())
             {
                 JObject f = facet.Value as JObject;
+                if (f == null && facet.Value.Type == JTokenType.String) result[facet.Name] = Aggregate((string)facet.Value, docs);
                 if (f == null) continue;
                 string type = (string)f["type"] ?? "terms";
                 if (type == "query")

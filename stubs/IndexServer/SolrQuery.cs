@@ -128,6 +128,7 @@ namespace IndexServerStandIn
                     if (Peek() == ")") pos++;
                     return group;
                 }
+                if (rest.Length == 0 && Peek() != null && Peek() != ")" && Peek() != "AND" && Peek() != "OR") rest = tokens[pos++];
                 return Term(f, rest);
             }
             return Term(field, t);
