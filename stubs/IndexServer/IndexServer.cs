@@ -68,6 +68,7 @@ namespace IndexServerStandIn
             int status = 200;
             string contentType = "application/json";
             string body;
+            if (Engine(http)) return;
             try
             {
                 NameValueCollection query = HttpUtility.ParseQueryString(http.Request.Url.Query);
@@ -203,6 +204,7 @@ namespace IndexServerStandIn
                     JObject fields = new JObject();
                     foreach (string name in core.Snapshot().SelectMany(d => d.Properties().Select(p => p.Name)).Distinct())
                         fields[name] = new JObject { ["type"] = "string" };
+                    LukeFields(core.Name, fields);
                     return new JObject { ["responseHeader"] = header, ["index"] = new JObject { ["numDocs"] = core.Count }, ["fields"] = fields };
             }
             if (isUpdate)
@@ -280,6 +282,8 @@ namespace IndexServerStandIn
                     }
                 }
             }
+            else if (content.Length > 0)
+                foreach (JObject doc in CsvDocuments(content)) core.Add(doc);
         }
 
         /// <summary>JSON update commands in order; the same command may stand several times.</summary>
@@ -363,6 +367,7 @@ namespace IndexServerStandIn
             foreach (JProperty facet in spec.Properties())
             {
                 JObject f = facet.Value as JObject;
+                if (f == null && facet.Value.Type == JTokenType.String) result[facet.Name] = Aggregate((string)facet.Value, docs);
                 if (f == null) continue;
                 string type = (string)f["type"] ?? "terms";
                 if (type == "query")
