@@ -288,7 +288,7 @@ namespace BackEnd.Tests
         public void ReviewSetAnalysisRunsUpToTheRScript()
         {
             WebDbStore.Insert("dcLookupEntityProp", "entityType", "4", "id", "9181", "name", "9181_ConversationDataSourceId", "value", "9182");
-            WebDbStore.Insert("datasource", "ci_id", "9182", "ci_name", "r18-conversations", "core_name", "r18_conv_core", "cloud_id", "1");
+            WebDbStore.Insert("datasource", "ci_id", "9182", "ci_name", "r18-conversations", "core_name", "r18_conv_core", "actual_core_name", "r18_conv_core", "cloud_id", "1");
             Assert.Contains("<errLogMessage>Error occurred while running R script</errLogMessage><errorCode>4520</errorCode>",
                 TestHost.Post("/ReviewSet/analyseReviewSetData", "<AnalyzeDataReq><analyzeDataOption>CONVERSATION_DATA</analyzeDataOption><containerId>9181</containerId></AnalyzeDataReq>"));
             string input = System.IO.Path.Combine(DM2WebLib.dmConf.getGalaxyHomeDir(), "Base", "ReviewSetAnalysis", "9181_CONVERSATION_DATA.json");

@@ -214,15 +214,15 @@ namespace BackEnd.Tests
         [Fact]
         public void StatusSyncRecordsTheDocumentCountOfEachDataSourceCore()
         {
-            DataSource(8201, "DC_stat_8201");
-            DataSource(8202, "DC_stat_8202");
-            Index("DC_stat_8201", "[{\"id\":\"s1\"},{\"id\":\"s2\"},{\"id\":\"s3\"}]");
-            Index("DC_stat_8202", "[{\"id\":\"t1\"}]");
-            DataSource(8203, "DC_stat_8203_missing");
+            DataSource(8251, "DC_stat_8251");
+            DataSource(8252, "DC_stat_8252");
+            Index("DC_stat_8251", "[{\"id\":\"s1\"},{\"id\":\"s2\"},{\"id\":\"s3\"}]");
+            Index("DC_stat_8252", "[{\"id\":\"t1\"}]");
+            DataSource(8253, "DC_stat_8253_missing");
             Assert.Equal("<HttpStatusCode>OK</HttpStatusCode>", TestHost.Post("/DatasourceStatusSync/StatusSync", "<DataSourcesEngineSyncRequest />"));
-            Assert.Contains("TotalDocs=\"3\"", WebDbStore.Value("datasourceProp", "value", "datasourceId", "8201", "name", "statusinfo"));
-            Assert.Contains("TotalDocs=\"1\"", WebDbStore.Value("datasourceProp", "value", "datasourceId", "8202", "name", "statusinfo"));
-            Assert.Null(WebDbStore.Value("datasourceProp", "value", "datasourceId", "8203", "name", "statusinfo"));
+            Assert.Contains("TotalDocs=\"3\"", WebDbStore.Value("datasourceProp", "value", "datasourceId", "8251", "name", "statusinfo"));
+            Assert.Contains("TotalDocs=\"1\"", WebDbStore.Value("datasourceProp", "value", "datasourceId", "8252", "name", "statusinfo"));
+            Assert.Null(WebDbStore.Value("datasourceProp", "value", "datasourceId", "8253", "name", "statusinfo"));
         }
     
         [Fact]

@@ -39,7 +39,7 @@ namespace BackEnd.Tests
             Program.IndexServer.GetCore("DC_edtask_" + ds, true).UniqueKey = "contentid";
             WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "DC_edtask_" + ds, "cloud_id", 1, "ClientId", 3, "actual_core_name", "DC_edtask_" + ds, "core_name", "DC_edtask_" + ds,
                 "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "FS", "Permission_SetIds", (int)com.pelvevel.biz.sea.PERMISSION.postData);
-            WebDbStore.Insert("datasource", "ci_id", ds + 3, "ci_name", "fs" + ds, "cloud_id", 1, "ClientId", 3, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "FS");
+            WebDbStore.Insert("datasource", "ci_id", ds + 3, "ci_name", "fs" + ds, "cloud_id", 1, "actual_core_name", "fs" + ds, "ClientId", 3, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "FS");
             WebDbStore.Insert("container", "containerId", ds + 4, "containerGuid", "rs-" + ds, "containerName", "rs" + ds, "entityType", (int)com.pelvevel.biz.Ediscovery.Container_Type.Review_Set_Container,
                 "userGuid", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
             WebDbStore.Insert("searchView", "SearchViewId", ds + 1, "DataSourceId", ds, "SearchViewName", "h" + ds, "Status", 1, "OwnerUserId", 1, "ViewInfo", "{\"query\":\"fq=*:*\"}");

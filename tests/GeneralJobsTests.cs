@@ -84,7 +84,7 @@ namespace BackEnd.Tests
         [Fact]
         public void DataSourceOfASubclientComesWithItsIndexServer()
         {
-            WebDbStore.Insert("datasource", "ci_id", "901", "ci_name", "contracts", "cloud_id", "1");
+            WebDbStore.Insert("datasource", "ci_id", "901", "ci_name", "contracts", "actual_core_name", "contracts", "cloud_id", "1");
             WebDbStore.Insert("datasourceProp", "datasourceId", "901", "name", "subclientid", "value", "3901");
             const string sub = "<SubClientRequest><subClientId>{0}</subClientId></SubClientRequest>";
             Assert.Equal("<int>901</int>", TestHost.Post("/DataSourceImpl/GetDataSourceIdForSubClient", string.Format(sub, 3901)));

@@ -27,7 +27,7 @@ namespace IndexServerStandIn
         {
             List<string> segments = http.Request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString)
                 .SkipWhile(s => s.Equals("solr", StringComparison.OrdinalIgnoreCase)).ToList();
-            if (!(segments.Count > 0 && (segments[0] == "rest" || segments[0] == "api") || segments.Count == 2 && (segments[1] == "schema" || segments[1] == "config")))
+            if (IsSeaPath(segments) || !(segments.Count > 0 && (segments[0] == "rest" || segments[0] == "api") || segments.Count == 2 && (segments[1] == "schema" || segments[1] == "config")))
                 return false;
             int status = 200;
             object answer;
@@ -73,8 +73,6 @@ namespace IndexServerStandIn
             string path = string.Join("/", segments);
             if (segments.Count == 2 && segments[0] != "rest" && segments[0] != "api")
                 return CoreSchema(segments[0], segments[1] == "config", method, content, ref status);
-            if (path == "rest/ping")
-                return new JObject { ["status"] = "OK" };
             if (path == "rest/metainfo")
                 return MetaInfo(content);
             if (path == "rest/admin/stats")
