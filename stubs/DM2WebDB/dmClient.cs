@@ -474,7 +474,7 @@ namespace DM2WebDB
             int taskId;
             int.TryParse(CommServ.XMLHandler.First(System.Xml.Linq.XElement.Parse(WebDbStore.ToXml(req)), "taskId"), out taskId);
             WebReportMsg.CommcellProfileResp resp = new WebReportMsg.CommcellProfileResp();
-            DbHelper.CopyFrom(sea.dbEdiscovery.ProfileTasks(taskId, req.userId), resp);
+            DbHelper.CopyFrom(sea.dbEdiscovery.ProfileTasks(taskId, req.userId, req.prop), resp);
             return resp;
         }
 

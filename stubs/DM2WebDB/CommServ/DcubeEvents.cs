@@ -46,7 +46,10 @@ namespace DM2WebDB.CommServ
                 case ClientDeleteEventArgs delete:
                     int deleted = 0;
                     foreach (CvEntitiesMsg.GenericEntity entity in delete.Associations.entity)
+                    {
                         deleted += WebDbStore.Delete("client", "id", entity.clientId);
+                        WebDbStore.Delete("setRequest", "subject", "EDiscoveryClientProperties", "key", entity.clientId);
+                    }
                     if (deleted == 0)
                         args.ErrorMsg = "No such client";
                     delete.DeleteResponse = WebDbStore.ToXml(new AppMsg.GenericResp { errorCode = deleted == 0 ? 2 : 0, errorMessage = args.ErrorMsg });

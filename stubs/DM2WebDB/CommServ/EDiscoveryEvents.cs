@@ -29,7 +29,8 @@ namespace DM2WebDB.CommServ
                     "commCellNumber", 1, "clientType", (int)req.clientInfo.clientType, "planId", req.clientInfo.plan?.planId ?? 0);
                 AppMsg.EDiscoveryInfo info = req.clientInfo.edgeDrivePseudoClientProperties?.eDiscoveryInfo ?? new AppMsg.EDiscoveryInfo();
                 info.plan = info.plan ?? req.clientInfo.plan;
-                info.userCapabilities = info.userCapabilities ?? req.clientInfo.edgeDrivePseudoClientProperties?.edgeDriveAssociations?.userCapabilities;
+                if (!(info.userCapabilities?.Count > 0))
+                    info.userCapabilities = req.clientInfo.edgeDrivePseudoClientProperties?.edgeDriveAssociations?.userCapabilities;
                 if (info.clientOwners?.owners == null || info.clientOwners.owners.Count == 0)
                     info.clientOwners = new AppMsg.ClientOwners { owners = new List<CvEntitiesMsg.GenericEntity> { new CvEntitiesMsg.GenericEntity { userId = (sender as EdiscoveryHelper)?.UserId ?? 0 } } };
                 string set = WebDbStore.ToXml(new AppMsg.SetEDiscoveryClientPropertiesRequest { eDiscoveryClientProp = new AppMsg.EDiscoveryClientProperties

@@ -39,10 +39,11 @@ namespace DM2WebDB.sea
         }
 
         /// <summary>The stored tasks (all, or the one with that id, or the owner's) as a commcell profile response.</summary>
-        internal static string ProfileTasks(int taskId, int ownerId)
+        internal static string ProfileTasks(int taskId, int ownerId, WebReportMsg.ProfileTaskProp prop = null)
         {
             System.Xml.Linq.XElement resp = new System.Xml.Linq.XElement("CommcellProfileResp", new System.Xml.Linq.XElement("msg", new System.Xml.Linq.XElement("errorCode", 0)));
-            foreach (Dictionary<string, string> t in WebDbStore.Select("ediscoveryTask").Where(t => taskId > 0 ? WebDbStore.Int(t, "taskId") == taskId : ownerId <= 0 || WebDbStore.Int(t, "ownerId") == ownerId))
+            foreach (Dictionary<string, string> t in WebDbStore.Select("ediscoveryTask").Where(t => taskId > 0 ? WebDbStore.Int(t, "taskId") == taskId : ownerId <= 0 || WebDbStore.Int(t, "ownerId") == ownerId)
+                .Where(t => string.IsNullOrEmpty(prop?.attrName) || System.Xml.Linq.XElement.Parse(WebDbStore.Str(t, "xml")).DescendantsAndSelf().Any(e => (string)e.Attribute(prop.attrName) == prop.attrVal || (e.Name.LocalName == prop.attrName && !e.HasElements && e.Value == prop.attrVal))))
                 resp.Add(System.Xml.Linq.XElement.Parse(WebDbStore.Str(t, "xml")));
             return CommServ.XMLHandler.Shape(resp, typeof(WebReportMsg.CommcellProfileResp)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
