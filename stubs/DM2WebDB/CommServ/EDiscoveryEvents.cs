@@ -114,5 +114,108 @@ namespace DM2WebDB.CommServ
         {
             WebDbStore.Delete("backupSet", "clientId", WebDbStore.Value("client", "id", "name", args.ClientName) ?? "0", "name", args.BackupSetName);
         }
+
+        /// <summary>Creates the backup set the request names on its client with the next id.</summary>
+        public static void CreateBackupSet(object sender, CreateBackupSetEventArgs args)
+        {
+            System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(args.CreateReqXml);
+            string clientId = XMLHandler.First(req, "clientId") ?? WebDbStore.Value("client", "id", "name", XMLHandler.First(req, "clientName") ?? string.Empty), name = XMLHandler.First(req, "backupsetName");
+            AppMsg.GenericEntityResponse resp = new AppMsg.GenericEntityResponse();
+            if (WebDbStore.Find("client", "id", clientId ?? "0") == null || string.IsNullOrEmpty(name) || WebDbStore.Find("backupSet", "clientId", clientId, "name", name) != null)
+            {
+                resp.errorCode = 2;
+                resp.errorString = "Cannot create backup set " + name;
+            }
+            else
+            {
+                int id = WebDbStore.NewId("backupSet", "id");
+                WebDbStore.Insert("backupSet", "id", id, "clientId", clientId, "name", name, "xml", args.CreateReqXml);
+                resp.entity = new CvEntitiesMsg.GenericEntity { backupsetId = id, clientId = int.Parse(clientId), backupsetName = name };
+            }
+            args.CreateResponse = WebDbStore.ToXml(new AppMsg.GenericResponse { response = new List<AppMsg.GenericEntityResponse> { resp } });
+        }
+
+        /// <summary>Creates the subclient the request names under its client and backup set with the next id.</summary>
+        public static void CreateSubclient(object sender, CreateSubclientEventArgs args)
+        {
+            System.Xml.Linq.XElement req = System.Xml.Linq.XElement.Parse(args.CreateReqXml);
+            string clientId = XMLHandler.First(req, "clientId") ?? "0", name = XMLHandler.First(req, "subclientName");
+            AppMsg.GenericEntityResponse resp = new AppMsg.GenericEntityResponse();
+            if (WebDbStore.Find("client", "id", clientId) == null || string.IsNullOrEmpty(name))
+            {
+                resp.errorCode = 2;
+                resp.errorString = "Cannot create subclient " + name + " on client " + clientId;
+            }
+            else
+            {
+                int id = WebDbStore.NewId("subclient", "id");
+                WebDbStore.Insert("subclient", "id", id, "clientId", clientId, "name", name, "backupSetId", XMLHandler.First(req, "backupsetId"), "instanceId", XMLHandler.First(req, "instanceId"),
+                    "appTypeId", XMLHandler.First(req, "applicationId"), "guid", Guid.NewGuid().ToString().ToUpperInvariant(), "content", XMLHandler.First(req, "path"));
+                resp.entity = new CvEntitiesMsg.GenericEntity { subclientId = id, clientId = int.Parse(clientId) };
+            }
+            args.CreateResponse = WebDbStore.ToXml(new AppMsg.CreateSubClientResponse { response = resp });
+        }
+
+        /// <summary>Deletes the subclients the associations name.</summary>
+        public static void DeleteSubclient(object sender, DeleteSubclientEventArgs args)
+        {
+            int deleted = (args.Associations?.entity ?? new List<CvEntitiesMsg.GenericEntity>()).Sum(e => WebDbStore.Delete("subclient", "id", e.subclientId));
+            args.DeleteResponse = WebDbStore.ToXml(new AppMsg.GenericResp { errorCode = deleted == 0 ? 2 : 0, errorMessage = deleted == 0 ? "No such subclient" : string.Empty });
+        }
+
+        /// <summary>The folders (and, unless only folders are asked, files) of the path on this machine, for a known client.</summary>
+        public static void BrowseFSClient(object sender, BrowseFSClientEventArgs args)
+        {
+            if (WebDbStore.Find("client", "id", args.ClientId) == null || !Directory.Exists(args.Path))
+                return;
+            DirectoryInfo dir = new DirectoryInfo(args.Path);
+            IEnumerable<FileSystemInfo> items = args.ShowFoldersOnly ? dir.GetDirectories() : dir.GetFileSystemInfos();
+            args.MachineResp = WebDbStore.ToXml(new AppMsg.MachineBrowseResp
+            {
+                path = args.Path,
+                browseItems = items.Select(i => new AppMsg.MachineBrowseItem { name = i.Name, fullPath = i.FullName, fileType = i is DirectoryInfo ? 1UL : 0UL,
+                    fileSize = (i as FileInfo)?.Length ?? 0, utime = (ulong)new DateTimeOffset(i.LastWriteTimeUtc).ToUnixTimeSeconds() }).ToList()
+            });
+        }
+
+        /// <summary>The cloud storage items (cloudStorageItem rows: clientId, path, name, isFolder, size) under the asked path of the asked client.</summary>
+        public static void BrowseCloudStorage(object sender, MachineBrowseEventArgs args)
+        {
+            string path = args.BrowseRequest?.path ?? "/";
+            args.BrowseResponse = new AppMsg.MachineBrowseResp
+            {
+                path = path,
+                browseItems = WebDbStore.Select("cloudStorageItem", "clientId", args.BrowseRequest?.clientEntity?.clientId ?? 0, "path", path).Select(i => new AppMsg.MachineBrowseItem
+                {
+                    name = WebDbStore.Str(i, "name"), fullPath = path.TrimEnd('/') + "/" + WebDbStore.Str(i, "name"), fileType = (ulong)WebDbStore.Int(i, "isFolder"), fileSize = WebDbStore.Int(i, "size")
+                }).ToList()
+            };
+        }
+
+        /// <summary>The browse request message carries no fields here, so the answer is an error saying so.</summary>
+        public static void DoBrowse(object sender, BrowseCloudAppsEventArgs args)
+        {
+            args.BrowseResponse = new databrowseDataContract.BrowseResponseList { browseResponses = new List<databrowseDataContract.BrowseResponse> { new databrowseDataContract.BrowseResponse
+            {
+                messages = new List<databrowseDataContract.BrowseError> { new databrowseDataContract.BrowseError { errorMessage = "No cloud application browse on this machine" } }
+            } } };
+        }
+
+        /// <summary>The access nodes of the backup set (spMemberServer rows: backupSetId, clientId, clientName); sites are not kept here.</summary>
+        public static void SharepointV2Browse(object sender, SharepointV2EventArgs args)
+        {
+            if (args.Type != SharepointBrowseEventType.AccessNodes)
+                return;
+            args.AccessNodesResp = new AppMsg.GetSPMemberServersResponse { spMemberServers = new AppMsg.MemberServers { memberServers = WebDbStore.Select("spMemberServer", "backupSetId", args.BackupSetId)
+                .Select(m => new AppMsg.MemberServer { client = new CvEntitiesMsg.GenericEntity { clientId = WebDbStore.Int(m, "clientId"), clientName = WebDbStore.Str(m, "clientName") } }).ToList() } };
+        }
+
+        /// <summary>Queues the work request for the client or client group (workQueue rows); a client that does not exist fails it.</summary>
+        public static void SubmitWorkQueue(object sender, WorkQueueEventArgs args)
+        {
+            args.EventResult = args.ClientGroupId > 0 || WebDbStore.Find("client", "id", args.ClientId) != null;
+            if (args.EventResult)
+                WebDbStore.Insert("workQueue", "id", WebDbStore.NewId("workQueue", "id"), "clientId", args.ClientId, "clientGroupId", args.ClientGroupId, "xml", args.WQReqXML, "sentInfo", args.SentInfo);
+        }
     }
 }

@@ -74,9 +74,31 @@ namespace DM2WebDB.CommServ
         private static XElement Store(XElement request, string subject)
         {
             string key = First(request, "clientId") ?? First(request, "id");
+            string before = WebDbStore.Value("setRequest", "xml", "subject", subject, "key", key);
+            if (before != null)
+                request = Merge(XElement.Parse(before), request);
             WebDbStore.Delete("setRequest", "subject", subject, "key", key);
             WebDbStore.Insert("setRequest", "subject", subject, "key", key, "root", request.Name.LocalName, "xml", request.ToString(SaveOptions.DisableFormatting));
             return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
+        }
+
+        /// <summary>The stored set request with the fields the new one gives replaced (a field that is no list recursively).</summary>
+        private static XElement Merge(XElement stored, XElement update)
+        {
+            foreach (XElement field in update.Elements())
+            {
+                XElement old = stored.Element(field.Name);
+                bool single = field.HasElements && !field.Elements().Any(e => char.IsUpper(e.Name.LocalName[0]) || e.Name.LocalName == "string" || e.Name.LocalName == "int");
+                if (old != null && field.IsEmpty)
+                    continue;
+                if (old != null && single && old.HasElements)
+                    Merge(old, field);
+                else if (old != null)
+                    old.ReplaceWith(field);
+                else
+                    stored.Add(field);
+            }
+            return stored;
         }
 
         /// <summary>The response message whose list fields hold the same-named fields of the stored Set requests (of the entity the Get names, or all).</summary>
