@@ -58,5 +58,36 @@ namespace BackEnd.Tests
             Assert.NotNull(WebDbStore.Find("user", "userName", "EDiscoveryUser_case-epsilon"));
             Assert.Contains("is null for the client:" + delta, TestHost.Post("/EDiscoverySvc/EDiscoveryDeleteClient", Client(delta)));
         }
+
+        [Fact]
+        public void SetProjectPropertiesKeepsWhatItDoesNotName()
+        {
+            string zeta = Id(Create("case-zeta", 903));
+            Assert.Equal("<int>0</int>", TestHost.Post("/EDiscoverySvc/SaveDatasourcesToClient", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>" + zeta
+                + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><federatedDataSource><seaDataSourceId>7301</seaDataSourceId></federatedDataSource><dataSources><SEADataSourceEntity><seaDataSourceId>7302</seaDataSourceId></SEADataSourceEntity><SEADataSourceEntity><seaDataSourceId>7303</seaDataSourceId></SEADataSourceEntity></dataSources></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>"));
+            TestHost.Post("/EDiscoverySvc/SetEDiscoveryClientProperties", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>" + zeta
+                + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><numberOfCustodians>5</numberOfCustodians></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>");
+            string props = TestHost.Post("/EDiscoverySvc/GetEDiscoveryClientProperties", Client(zeta));
+            Assert.Contains("<numberOfCustodians>5</numberOfCustodians>", props);
+            Assert.Contains("<plan><planId>903</planId></plan>", props);
+            Assert.Matches("<federatedDataSource>.*<seaDataSourceId>7301</seaDataSourceId>", props);
+            Assert.Matches("<seaDataSourceId>7302</seaDataSourceId>.*<seaDataSourceId>7303</seaDataSourceId>", props);
+            Assert.Contains("is null for the client:0", TestHost.Send("/EDiscoverySvc/GetEDiscoveryClientProperties_wpr", TestHost.Admin, Client("0")).Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
+        public void BrowseAssetListsTheFoldersOfAClientPath()
+        {
+            string root = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "edproj-browse-" + System.Guid.NewGuid().ToString("N"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "beta"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(root, "alpha"));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(root, "note.txt"), "x");
+            string browse(int clientId) => TestHost.Post("/EDiscoverySvc/BrowseAsset", "<EDiscoveryBrowseReq><browseItem><clientID>" + clientId + "</clientID><path>" + root
+                + "</path></browseItem><browseType>LOCAL</browseType><datasourceType>SE_CV_DS_TYPE_NTFS_FILE_SYSTEM</datasourceType></EDiscoveryBrowseReq>");
+            string listed = browse(4);
+            Assert.Matches("<name>alpha</name><fullPath>" + root + "/alpha</fullPath><fileType>1</fileType>.*<name>beta</name>", listed);
+            Assert.DoesNotContain("note.txt", listed);
+            Assert.Contains("Client is deleted", browse(99871));
+        }
     }
 }
