@@ -89,5 +89,19 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("note.txt", listed);
             Assert.Contains("Client is deleted", browse(99871));
         }
+
+        [Fact]
+        public void EditSecuritySharesTheProjectWithDataProtectionAndItsPlanForView()
+        {
+            string eta = Id(Create("case-eta", 904));
+            string share(string type) => TestHost.Post("/EDiscoverySvc/EditSecurity", "<EDiscoverySecurityRequest><security><entityAssociated><entity><GenericEntity><_type_>" + type + "</_type_><clientId>" + eta
+                + "</clientId></GenericEntity></entity></entityAssociated><securityAssociations><associations><SecurityAssociationForEntity><userOrGroup><GenericEntity><userId>2</userId></GenericEntity></userOrGroup>"
+                + "<properties><categoryPermission><categoriesPermissionList><GenericEntity><permissionId>2</permissionId></GenericEntity></categoriesPermissionList></categoryPermission></properties>"
+                + "</SecurityAssociationForEntity></associations></securityAssociations></security></EDiscoverySecurityRequest>");
+            Assert.Contains("<errorCode>0</errorCode>", share("EntityType_CLIENT"));
+            Assert.Equal("2;5;6", WebDbStore.Value("association", "permissions", "userId", 2, "entityType", 3, "entityId", eta));
+            Assert.Equal("3", WebDbStore.Value("association", "roleId", "userId", 2, "entityType", 194, "entityId", 904));
+            Assert.Contains("Invalid entityType passed.", share("EntityType_USER"));
+        }
     }
 }

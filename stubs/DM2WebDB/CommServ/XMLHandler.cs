@@ -35,6 +35,8 @@ namespace DM2WebDB.CommServ
                 reply = SubmitTask(userId, request);
             else if (root.EndsWith("ByJobReq", StringComparison.Ordinal))
                 reply = TaskOfJob(request);
+            else if (root == "UpdateSecurityAssociationRequest")
+                reply = UpdateSecurity(request);
             else if (Subject(root, "Set") != null)
                 reply = Store(request, Subject(root, "Set"));
             else if (Subject(root, "Get") != null && WebDbStore.Find("setRequest", "subject", Subject(root, "Get")) != null)
@@ -79,6 +81,26 @@ namespace DM2WebDB.CommServ
                 request = Merge(XElement.Parse(before), request);
             WebDbStore.Delete("setRequest", "subject", subject, "key", key);
             WebDbStore.Insert("setRequest", "subject", subject, "key", key, "root", request.Name.LocalName, "xml", request.ToString(SaveOptions.DisableFormatting));
+            return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
+        }
+
+        /// <summary>An association row per entity and user or group (userId/groupId, entityType, entityId, permissions, roleId), replacing theirs.</summary>
+        private static XElement UpdateSecurity(XElement request)
+        {
+            foreach (XElement entity in request.Elements("entityAssociated").Elements("entity").Elements())
+            {
+                string type = (string)entity.Element("_type_"), id = new[] { "clientId", "seaDataSourceId", "entityId" }.Select(n => (string)entity.Element(n)).FirstOrDefault(v => v != null && v != "0") ?? "0";
+                int entityType = Enum.TryParse(type, out CvEntitiesMsg.EntityType t) && t != CvEntitiesMsg.EntityType.eNullEntity ? (int)t : (int?)entity.Element("entityType") ?? 0;
+                foreach (XElement association in request.Elements("securityAssociations").Elements("associations").Elements())
+                    foreach (XElement who in association.Elements("userOrGroup").Elements())
+                    {
+                        string userId = (string)who.Element("userId"), groupId = (string)who.Element("userGroupId");
+                        object[] key = userId != null && userId != "0" ? new object[] { "userId", userId } : new object[] { "groupId", groupId };
+                        WebDbStore.Delete("association", key.Concat(new object[] { "entityType", entityType, "entityId", id }).ToArray());
+                        WebDbStore.Insert("association", key.Concat(new object[] { "entityType", entityType, "entityId", id, "roleId", First(association, "roleId"),
+                            "permissions", string.Join(";", association.Descendants("categoriesPermissionList").Elements().Select(p => (string)p.Element("permissionId"))) }).ToArray());
+                    }
+            }
             return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
         }
 
