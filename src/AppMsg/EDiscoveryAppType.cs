@@ -2,7 +2,7 @@ namespace AppMsg
 {
     public enum EDiscoveryAppType
     {
-        GDPR,
-        INVENTORY
+        INVENTORY,
+        GDPR
     }
 }
