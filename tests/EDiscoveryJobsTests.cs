@@ -103,5 +103,44 @@ namespace BackEnd.Tests
             Assert.Equal("3", WebDbStore.Value("association", "roleId", "userId", 2, "entityType", 194, "entityId", 904));
             Assert.Contains("Invalid entityType passed.", share("EntityType_USER"));
         }
+
+        [Fact]
+        public void CaseManagerSummaryAddsCustodiansAndTheMetricsOfEachBackupSet()
+        {
+            string metrics(int items, int size) => System.Security.SecurityElement.Escape("<CaseManagerMetrics><numberOfItems>" + items + "</numberOfItems><sizeOfItems>" + size + "</sizeOfItems></CaseManagerMetrics>");
+            string resp = TestHost.Post("/EDiscoverySvc/getCaseManagerSummary", "<EDiscoverySummaryRequest><summaryType>CASE_MANAGER</summaryType><caseManagerList><eDiscoveryClientProp>"
+                + "<EDiscoveryClientProperties><eDiscoveryClientInfo><numberOfCustodians>2</numberOfCustodians></eDiscoveryClientInfo><metricsBackupSetList><MetricsBackupSet><metrics>" + metrics(10, 1000)
+                + "</metrics></MetricsBackupSet><MetricsBackupSet><metrics></metrics></MetricsBackupSet></metricsBackupSetList></EDiscoveryClientProperties>"
+                + "<EDiscoveryClientProperties><eDiscoveryClientInfo><numberOfCustodians>3</numberOfCustodians></eDiscoveryClientInfo><metricsBackupSetList><MetricsBackupSet><metrics>" + metrics(5, 250)
+                + "</metrics></MetricsBackupSet></metricsBackupSetList></EDiscoveryClientProperties></eDiscoveryClientProp></caseManagerList></EDiscoverySummaryRequest>");
+            Assert.Contains("<totalCount>2</totalCount>", resp);
+            Assert.Contains("<totalCustodians>5</totalCustodians>", resp);
+            Assert.Contains("<totalEmails>15</totalEmails>", resp);
+            Assert.Contains("<totalSizeOfFiles>1250</totalSizeOfFiles>", resp);
+        }
+
+        [Fact]
+        public void RequestManagerCountsTheUsersNewAndOpenRequestsLeavingActionsOut()
+        {
+            string summary() => TestHost.Send("/EDiscoverySvc/getEDiscoverySummary", "QSDK tok-reviewer-2", "<EDiscoverySummaryRequest><summaryType>REQUEST_MANAGER</summaryType></EDiscoverySummaryRequest>").Content.ReadAsStringAsync().Result;
+            int count(string resp, string field) => int.Parse(Regex.Match(resp, "<" + field + ">(\\d+)</" + field + ">").Groups[1].Value);
+            string before = summary();
+            void task(int id, string progress, string type) => WebDbStore.Insert("ediscoveryTask", "taskId", id, "ownerId", 2, "xml", "<tasks><taskInfo><taskId>" + id + "</taskId><summary>request " + id
+                + "</summary></taskInfo><taskProps><ProfileTaskProp><attrName>progress</attrName><attrVal>" + progress + "</attrVal></ProfileTaskProp><ProfileTaskProp><attrName>type</attrName><attrVal>" + type + "</attrVal></ProfileTaskProp></taskProps></tasks>");
+            task(9601, "eNew", "request");
+            task(9602, "eRunning", "request");
+            task(9603, "ePended", "request");
+            task(9604, "eNew", "action");
+            string after = summary();
+            Assert.Equal(3, count(after, "totalCount") - count(before, "totalCount"));
+            Assert.Equal(1, count(after, "totalNewRequests") - count(before, "totalNewRequests"));
+            Assert.Equal(2, count(after, "totalOpenRequests") - count(before, "totalOpenRequests"));
+            string open = TestHost.Send("/EDiscoverySvc/getRequestList", "QSDK tok-reviewer-2", "<EDiscoverySummaryRequest><statusType>OpenRequests</statusType></EDiscoverySummaryRequest>").Content.ReadAsStringAsync().Result;
+            Assert.Contains("request 9602", open);
+            Assert.Contains("request 9603", open);
+            Assert.DoesNotContain("request 9601", open);
+            Assert.DoesNotContain("request 9604", open);
+            Assert.Equal("<ActivateSummaryResponse />", TestHost.Post("/EDiscoverySvc/getEDiscoverySummary", "<EDiscoverySummaryRequest><summaryType>NO_SUCH_SUMMARY</summaryType></EDiscoverySummaryRequest>"));
+        }
     }
 }
