@@ -142,5 +142,26 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("request 9604", open);
             Assert.Equal("<ActivateSummaryResponse />", TestHost.Post("/EDiscoverySvc/getEDiscoverySummary", "<EDiscoverySummaryRequest><summaryType>NO_SUCH_SUMMARY</summaryType></EDiscoverySummaryRequest>"));
         }
+
+        [Fact]
+        public void ClientTreeGroupsTheDataSourcesOfEachFileServerWithTheirPlanNames()
+        {
+            WebDbStore.Insert("client", "id", 9701, "name", "fs-tree", "hostName", "fs-tree.example.com");
+            WebDbStore.Insert("subclient", "id", 9711, "clientId", 9701, "name", "docs", "content", "/srv/docs");
+            WebDbStore.Insert("plan", "planId", 9721, "xml", WebDbStore.ToXml(new ApiMsg.PlanInfo { summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planId = 9721, planName = "fso-plan" } } }));
+            WebDbStore.Insert("datasource", "ci_id", 9731, "ci_name", "fs-tree-docs", "displayName", "Docs", "ClientId", 9701, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+            WebDbStore.Insert("datasource", "ci_id", 9732, "ci_name", "fs-tree-home", "displayName", "Home", "ClientId", 9701, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+            WebDbStore.Insert("datasourceProp", "datasourceId", 9731, "name", "subclientid", "value", "9711");
+            WebDbStore.Insert("datasourceProp", "datasourceId", 9731, "name", "dcplanid", "value", "9721");
+            WebDbStore.Insert("datasourceProp", "datasourceId", 9732, "name", "dcplanid", "value", "9799");
+            string tree = TestHost.Post("/EDiscoverySvc/GetEdiscoveryClientDetails", "<EDiscoveryClientRequest><clientId>9701</clientId></EDiscoveryClientRequest>");
+            Assert.Contains("<totalClientCount>1</totalClientCount><totalDsCount>2</totalDsCount>", tree);
+            Assert.Contains("<clientName>fs-tree</clientName>", tree);
+            Assert.Matches("<name>planName</name><value>fso-plan</value>.*<name>subclientName</name><value>docs</value>.*<seaDataSourceId>9731</seaDataSourceId></dsEntity><path>/srv/docs</path>", tree);
+            Assert.Matches("<name>planId</name><value>9799</value></NameValueMap><NameValueMap><name>subclientid</name>.*<seaDataSourceId>9732</seaDataSourceId>", tree);
+            Assert.Single(Regex.Matches(tree, "planName"));
+            Assert.Contains("<value>fs-tree.example.com</value>", tree);
+            Assert.Contains("Invalid client Id passed [0].", TestHost.Post("/EDiscoverySvc/GetEdiscoveryClientDetails", "<EDiscoveryClientRequest><clientId>0</clientId></EDiscoveryClientRequest>"));
+        }
     }
 }

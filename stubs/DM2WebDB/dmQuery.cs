@@ -103,7 +103,8 @@ namespace DM2WebDB
             string datasourceType, string dsDisplayNameFilter, string planNameFilter, string crawlType, int sortBy, int sortDir)
         {
             DataTable t = WebDbStore.NewTable("clientId", typeof(int), "clientDisplayName", typeof(string), "datasourceId", typeof(int), "dsDisplayName", typeof(string),
-                "subClientId", typeof(int), "subClientName", typeof(string), "crawlType", typeof(int), "includeDirectoryPath", typeof(string));
+                "subClientId", typeof(int), "subClientName", typeof(string), "crawlType", typeof(int), "includeDirectoryPath", typeof(string),
+                "clientName", typeof(string), "nethostName", typeof(string), "datasourceName", typeof(string), "datasourceType", typeof(string));
             List<string> types = (datasourceType ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
             List<Dictionary<string, string>> rows = WebDbStore.Select("datasource").Where(ds => (clientId == 0 || WebDbStore.Int(ds, "ClientId") == clientId)
                 && (types.Count == 0 || types.Contains(WebDbStore.Str(ds, "subclient_type"))) && (string.IsNullOrEmpty(dsDisplayNameFilter) || (WebDbStore.Str(ds, "displayName") ?? string.Empty).Contains(dsDisplayNameFilter))
@@ -123,7 +124,8 @@ namespace DM2WebDB
                 string crawl;
                 t.Rows.Add(WebDbStore.Int(ds, "ClientId"), WebDbStore.Value("client", "displayName", "id", WebDbStore.Str(ds, "ClientId")) ?? WebDbStore.Value("client", "name", "id", WebDbStore.Str(ds, "ClientId")),
                     id, WebDbStore.Str(ds, "displayName"), subclientId, WebDbStore.Value("subclient", "name", "id", subclientId), props.TryGetValue("crawltype", out crawl) ? int.Parse(crawl) : 0,
-                    string.Join(";", WebDbStore.List(WebDbStore.Find("subclient", "id", subclientId), "content")));
+                    string.Join(";", WebDbStore.List(WebDbStore.Find("subclient", "id", subclientId), "content")), WebDbStore.Value("client", "name", "id", WebDbStore.Str(ds, "ClientId")),
+                    WebDbStore.Value("client", "hostName", "id", WebDbStore.Str(ds, "ClientId")), WebDbStore.Str(ds, "ci_name"), WebDbStore.Str(ds, "subclient_type"));
             }
             return t;
         }
