@@ -379,12 +379,6 @@ namespace DM2WebDB
             };
         }
 
-        /// <summary>The flat view's status: a completed (or unset) cloud or node is a successful one.</summary>
-        private static AppMsg.OperationStatus FlatStatus(string status)
-        {
-            return status == null || status == AppMsg.OperationStatus.COMPLETED.ToString() ? AppMsg.OperationStatus.e_OperationStatus_Success : Parse<AppMsg.OperationStatus>(status);
-        }
-
         /// <summary>One entry per node of the cloud (of every cloud when 0), with the cloud's and the node's details.</summary>
         public AppMsg.AnalyticsNodesInfo GetAnalyticsEngineFlatNodeInfos(int cloudId)
         {
@@ -398,7 +392,8 @@ namespace DM2WebDB
                     {
                         cloudID = id, engineName = WebDbStore.Str(n, "engineName") ?? WebDbStore.Str(cloud, "name"), serverType = (AppMsg.CloudServerType)WebDbStore.Int(cloud, "serverType"),
                         indexServerClientId = WebDbStore.Int(cloud, "pseudoClientId"), internalCloudName = WebDbStore.Str(cloud, "name"), indexSrvPoolClientId = WebDbStore.Int(cloud, "poolClientId"),
-                        cloudStatus = FlatStatus(WebDbStore.Str(cloud, "status")), nodeStatus = FlatStatus(WebDbStore.Str(n, "status")),
+                        cloudStatus = WebDbStore.Str(cloud, "status") == null ? AppMsg.OperationStatus.COMPLETED : Parse<AppMsg.OperationStatus>(WebDbStore.Str(cloud, "status")),
+                        nodeStatus = WebDbStore.Str(n, "status") == null ? AppMsg.OperationStatus.COMPLETED : Parse<AppMsg.OperationStatus>(WebDbStore.Str(n, "status")),
                         rolesInfo = WebDbStore.Select("cloudRole", "cloudId", id).Select(r => WebDbStore.Int(r, "roleId")).ToList(),
                         cIServerURL = WebDbStore.Str(n, "url"), clientId = WebDbStore.Int(n, "clientId"), clientName = WebDbStore.Str(n, "clientName"), basePort = WebDbStore.Int(n, "port"),
                         hostName = WebDbStore.Str(n, "hostName"), clientMangledName = WebDbStore.Str(n, "clientName")
