@@ -163,5 +163,25 @@ namespace BackEnd.Tests
             Assert.Contains("<value>fs-tree.example.com</value>", tree);
             Assert.Contains("Invalid client Id passed [0].", TestHost.Post("/EDiscoverySvc/GetEdiscoveryClientDetails", "<EDiscoveryClientRequest><clientId>0</clientId></EDiscoveryClientRequest>"));
         }
+
+        [Fact]
+        public void DeleteDataSourceTakesItOffItsProjectOnly()
+        {
+            string theta = Id(Create("case-theta", 905));
+            foreach (int ds in new[] { 9741, 9742 })
+                WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "theta-" + ds, "ClientId", 4, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+            TestHost.Post("/EDiscoverySvc/SaveDatasourcesToClient", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>" + theta
+                + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><dataSourcesOperationType>OP_ADD</dataSourcesOperationType><dataSources><SEADataSourceEntity><seaDataSourceId>9741</seaDataSourceId></SEADataSourceEntity></dataSources></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>");
+            TestHost.Post("/EDiscoverySvc/SaveDatasourcesToClient", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>" + theta
+                + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><dataSourcesOperationType>OP_ADD</dataSourcesOperationType><dataSources><SEADataSourceEntity><seaDataSourceId>9742</seaDataSourceId></SEADataSourceEntity></dataSources></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>");
+            string deleted = TestHost.Post("/EDiscoverySvc/DeleteEDiscoveryDatasource", "<EDiscoveryDatasourceRequest><clientId>" + theta + "</clientId><datasourceId>9741</datasourceId></EDiscoveryDatasourceRequest>");
+            Assert.Contains("<errorCode>0</errorCode>", deleted);
+            string props = TestHost.Post("/EDiscoverySvc/GetEDiscoveryClientProperties", Client(theta));
+            Assert.DoesNotContain("<seaDataSourceId>9741</seaDataSourceId>", props);
+            Assert.Contains("<seaDataSourceId>9742</seaDataSourceId>", props);
+            Assert.Contains("<plan><planId>905</planId></plan><", props);
+            Assert.Contains("<numberOfCustodians>2</numberOfCustodians>", props);
+            Assert.Null(WebDbStore.Find("datasource", "ci_id", 9741));
+        }
     }
 }

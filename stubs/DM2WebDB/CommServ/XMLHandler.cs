@@ -104,23 +104,35 @@ namespace DM2WebDB.CommServ
             return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
         }
 
-        /// <summary>The stored set request with the fields the new one gives replaced (a field that is no list recursively).</summary>
+        /// <summary>The stored set request with the fields the new one gives replaced (a field that is no list recursively; a list added to or removed from as its operation type says; empty or 0 keeps the stored value).</summary>
         private static XElement Merge(XElement stored, XElement update)
         {
             foreach (XElement field in update.Elements())
             {
                 XElement old = stored.Element(field.Name);
                 bool single = field.HasElements && !field.Elements().Any(e => char.IsUpper(e.Name.LocalName[0]) || e.Name.LocalName == "string" || e.Name.LocalName == "int");
-                if (old != null && field.IsEmpty)
+                if (old != null && (field.IsEmpty || (!field.HasElements && field.Value == "0")))
                     continue;
+                string listOperation = (string)update.Element(field.Name.LocalName + "OperationType") ?? string.Empty;
                 if (old != null && single && old.HasElements)
                     Merge(old, field);
+                else if (old != null && !single && field.HasElements && (listOperation.ToUpperInvariant().Contains("ADD") || listOperation.ToUpperInvariant().Contains("MERGE")))
+                    old.Add(field.Elements().Where(item => !old.Elements().Any(o => ItemKey(o) == ItemKey(item))).ToList());
+                else if (old != null && !single && listOperation.ToUpperInvariant().Contains("REMOVE"))
+                    old.Elements().Where(o => field.Elements().Any(item => ItemKey(o) == ItemKey(item))).Remove();
                 else if (old != null)
                     old.ReplaceWith(field);
                 else
                     stored.Add(field);
             }
             return stored;
+        }
+
+        /// <summary>What names a list item: its first id field that is set, else its whole XML.</summary>
+        private static string ItemKey(XElement item)
+        {
+            return item.Elements().Where(e => !e.HasElements && e.Name.LocalName.EndsWith("Id", StringComparison.Ordinal) && e.Value != "0" && e.Value != string.Empty)
+                .Select(e => e.Name.LocalName + "=" + e.Value).FirstOrDefault() ?? item.ToString(SaveOptions.DisableFormatting);
         }
 
         /// <summary>The response message whose list fields hold the same-named fields of the stored Set requests (of the entity the Get names, or all).</summary>
