@@ -183,5 +183,32 @@ namespace BackEnd.Tests
             Assert.Contains("<numberOfCustodians>2</numberOfCustodians>", props);
             Assert.Null(WebDbStore.Find("datasource", "ci_id", 9741));
         }
+
+        private static void Inventory(int id, string name, string metadata)
+        {
+            WebDbStore.Insert("datasource", "ci_id", id, "ci_name", name, "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.eDiscovery_Inventory, "subclient_type", "eDiscovery_Inventory");
+            if (metadata != null)
+                WebDbStore.Insert("datasourceProp", "datasourceId", id, "name", "ediscoveryproperty", "value", metadata);
+        }
+
+        [Fact]
+        public void InventoriesListWithTheirAssetsAndAreNotDeletedWhileAProjectUsesThem()
+        {
+            string iota = Id(Create("case-iota", 906));
+            Inventory(9751, "inv-free", "{\"cloudId\":1,\"associatedDatasource\":[{\"datasourceId\":9753,\"givenName\":\"hr-share\",\"type\":\"EntityType_CLIENT\"}]}");
+            Inventory(9752, "inv-used", "{\"cloudId\":1,\"associatedDatasource\":[],\"usedByClients\":[" + iota + "]}");
+            Inventory(9754, "inv-no-metadata", null);
+            string list = TestHost.Post("/EDiscoverySvc/ListInventories", "<EDiscoveryInventoryRequest />");
+            Assert.Contains("<inventoryId>9751</inventoryId><inventoryName>inv-free</inventoryName>", list);
+            Assert.Contains("<inventoryId>9752</inventoryId><inventoryName>inv-used</inventoryName>", list);
+            Assert.DoesNotContain("inv-no-metadata", list);
+            string inventory(string verb, int id) => TestHost.Post("/EDiscoverySvc/" + verb, "<EDiscoveryInventoryRequest><inventoryId>" + id + "</inventoryId></EDiscoveryInventoryRequest>");
+            Assert.Contains("<name>hr-share</name><type>CLIENT</type><assetId>9753</assetId>", inventory("InventoryDetails", 9751));
+            Assert.Contains("Invalid request passed", inventory("InventoryDetails", 0));
+            Assert.Contains("Inventory is getting used by the client[case-iota]", inventory("DeleteInventory", 9752));
+            Assert.NotNull(WebDbStore.Find("datasource", "ci_id", 9752));
+            Assert.Contains("<errorCode>0</errorCode>", inventory("DeleteInventory", 9751));
+            Assert.Null(WebDbStore.Find("datasource", "ci_id", 9751));
+        }
     }
 }

@@ -10,7 +10,7 @@ namespace DM2ContentIndexingMsg
         public string computedCoreName;
         public int coreId;
         public string coreName;
-        public string createUTCTime;
+        public long createUTCTime;
         public List<SEDataSource> datasources;
         public string ownerUserId;
         public CVSchema schema;
