@@ -210,5 +210,16 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>", inventory("DeleteInventory", 9751));
             Assert.Null(WebDbStore.Find("datasource", "ci_id", 9751));
         }
+
+        [Fact]
+        public void CrawlPicksTheJobServiceByTheStoredDataSourceType()
+        {
+            WebDbStore.Insert("datasource", "ci_id", 9761, "ci_name", "kappa-mail", "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", 5, "subclient_type", "DSEXCHANGEMBX");
+            string crawl(int type, int ds) => TestHost.Post("/EDiscoverySvc/EDiscoveryCrawl", "<EDiscoveryDatasourceRequest><type>" + type + "</type><datasourceId>" + ds + "</datasourceId></EDiscoveryDatasourceRequest>");
+            Assert.Contains("This datasource type [DSEXCHANGEMBX] is not supported", crawl(1, 9761));
+            Assert.Contains("Failed to perform Data source upgrade for [9769]", crawl(1, 9769));
+            Assert.Contains("User may not have permission on this datasource", crawl(0, 9769));
+            Assert.Contains("Couldn't fetch Datasource information for id 9769 and userid 1", TestHost.Post("/EDiscoverySvc/EDiscoveryStatus", "<EDiscoveryDatasourceRequest><datasourceId>9769</datasourceId></EDiscoveryDatasourceRequest>"));
+        }
     }
 }
