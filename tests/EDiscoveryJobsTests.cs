@@ -221,5 +221,29 @@ namespace BackEnd.Tests
             Assert.Contains("User may not have permission on this datasource", crawl(0, 9769));
             Assert.Contains("Couldn't fetch Datasource information for id 9769 and userid 1", TestHost.Post("/EDiscoverySvc/EDiscoveryStatus", "<EDiscoveryDatasourceRequest><datasourceId>9769</datasourceId></EDiscoveryDatasourceRequest>"));
         }
+
+        [Fact]
+        public void DataSourceStatsPageAndFilterTheProjectsDataSourcesByDisplayName()
+        {
+            string lambda = Id(Create("case-lambda", 907));
+            string[] names = { "Finance", "Legal", "Finance archive" };
+            for (int i = 0; i < 3; i++)
+            {
+                WebDbStore.Insert("datasource", "ci_id", 9771 + i, "ci_name", "lambda-" + i, "displayName", names[i], "ClientId", 4, "CoreId", 9771 + i, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+                TestHost.Post("/EDiscoverySvc/SaveDatasourcesToClient", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>" + lambda
+                    + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><dataSourcesOperationType>OP_ADD</dataSourcesOperationType><dataSources><SEADataSourceEntity><seaDataSourceId>" + (9771 + i)
+                    + "</seaDataSourceId></SEADataSourceEntity></dataSources></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>");
+            }
+            string stats(int start, int count, string search) => TestHost.Post("/EDiscoverySvc/GetEDiscoveryDatasourceStats", "<EDiscoveryDatasourceRequest><id>" + lambda + "</id><type>1</type><start>" + start
+                + "</start><count>" + count + "</count><search>" + search + "</search></EDiscoveryDatasourceRequest>");
+            Assert.Equal(3, Regex.Matches(stats(0, 0, ""), "<SECollectionInfo>").Count);
+            string finance = stats(0, 0, "finance");
+            Assert.Contains("<totalCount>2</totalCount>", finance);
+            Assert.DoesNotContain("Legal", finance);
+            string page = stats(1, 1, "");
+            Assert.Contains("<totalCount>3</totalCount>", page);
+            Assert.Single(Regex.Matches(page, "<SECollectionInfo>"));
+            Assert.Contains("is null for the client:99773", TestHost.Post("/EDiscoverySvc/GetEDiscoveryDatasourceStats", "<EDiscoveryDatasourceRequest><id>99773</id><type>1</type></EDiscoveryDatasourceRequest>"));
+        }
     }
 }

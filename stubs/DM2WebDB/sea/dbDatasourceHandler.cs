@@ -303,7 +303,7 @@ namespace DM2WebDB.sea
                     coreId = g.Key, cloudId = WebDbStore.Int(g.First(), "cloud_id"), clientId = WebDbStore.Int(g.First(), "ClientId"), attribute = WebDbStore.Int(g.First(), "core_attribute"),
                     datasources = g.Select(ds => new DM2ContentIndexingMsg.SEDataSource
                     {
-                        datasourceId = WebDbStore.Int(ds, "ci_id"), datasourceName = WebDbStore.Str(ds, "ci_name"), datasourceType = (DM2ContentIndexingMsg.SEDSType)WebDbStore.Int(ds, "dsTypeId"),
+                        datasourceId = WebDbStore.Int(ds, "ci_id"), datasourceName = WebDbStore.Str(ds, "ci_name"), datasourceType = (DM2ContentIndexingMsg.SEDSType)WebDbStore.Int(ds, "dsTypeId"), displayName = WebDbStore.Str(ds, "displayName"),
                         coreId = g.Key, cloudID = WebDbStore.Int(ds, "cloud_id"), clientId = WebDbStore.Int(ds, "ClientId"), attribute = WebDbStore.Int(ds, "ci_attribute"), actualCoreName = WebDbStore.Str(ds, "actual_core_name"),
                         properties = new dbDatasourceHandler().GetDatasourceProperty(WebDbStore.Int(ds, "ci_id"), null).Select(p => new DM2ContentIndexingMsg.SEProperty { propertyName = p.Key, propertyValue = p.Value }).ToList()
                     }).ToList()
