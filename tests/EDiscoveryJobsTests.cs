@@ -245,5 +245,22 @@ namespace BackEnd.Tests
             Assert.Single(Regex.Matches(page, "<SECollectionInfo>"));
             Assert.Contains("is null for the client:99773", TestHost.Post("/EDiscoverySvc/GetEDiscoveryDatasourceStats", "<EDiscoveryDatasourceRequest><id>99773</id><type>1</type></EDiscoveryDatasourceRequest>"));
         }
+
+        [Fact]
+        public void SharingAProjectOfDataGovernanceNeedsShareAndCoversItsPlansAndDataSources()
+        {
+            WebDbStore.Insert("client", "id", 9781, "name", "fs-share", "hostName", "fs-share.example.com");
+            WebDbStore.Insert("datasource", "ci_id", 9782, "ci_name", "fs-share-docs", "displayName", "Docs", "ClientId", 9781, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+            WebDbStore.Insert("datasourceProp", "datasourceId", 9782, "name", "dcplanid", "value", "9783");
+            string share(string token) => TestHost.Send("/EDiscoverySvc/EditSecurity", token, "<EDiscoverySecurityRequest><appType>1</appType><security><entityAssociated><entity><GenericEntity><_type_>EntityType_CLIENT</_type_><clientId>9781</clientId></GenericEntity></entity></entityAssociated>"
+                + "<securityAssociations><associations><SecurityAssociationForEntity><userOrGroup><GenericEntity><userGroupId>3</userGroupId></GenericEntity></userOrGroup><properties><categoryPermission><categoriesPermissionList>"
+                + "<GenericEntity><permissionId>2</permissionId></GenericEntity></categoriesPermissionList></categoryPermission></properties></SecurityAssociationForEntity></associations></securityAssociations></security></EDiscoverySecurityRequest>").Content.ReadAsStringAsync().Result;
+            Assert.Contains("User doesnot have permission to change security", share("QSDK tok-reviewer-2"));
+            Assert.Null(WebDbStore.Find("association", "groupId", 3, "entityType", 3, "entityId", 9781));
+            Assert.DoesNotContain("<errorCode>", share(TestHost.Admin).Replace("<errorCode>0</errorCode>", ""));
+            Assert.Equal("2;3", WebDbStore.Value("association", "permissions", "groupId", 3, "entityType", 3, "entityId", 9781));
+            Assert.Equal("3", WebDbStore.Value("association", "roleId", "groupId", 3, "entityType", 194, "entityId", 9783));
+            Assert.NotNull(WebDbStore.Find("association", "groupId", 3, "entityType", 132, "entityId", 9782));
+        }
     }
 }
