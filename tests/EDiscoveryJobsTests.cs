@@ -262,5 +262,23 @@ namespace BackEnd.Tests
             Assert.Equal("3", WebDbStore.Value("association", "roleId", "groupId", 3, "entityType", 194, "entityId", 9783));
             Assert.NotNull(WebDbStore.Find("association", "groupId", 3, "entityType", 132, "entityId", 9782));
         }
+
+        [Fact]
+        public void RemoveAssetsDeletesTheirDataSourcesAndKeepsTheOthersInTheInventory()
+        {
+            Inventory(9791, "inv-assets", "{\"cloudId\":1,\"associatedDatasource\":[{\"datasourceId\":9792,\"givenName\":\"share-a\"},{\"datasourceId\":9793,\"givenName\":\"share-b\"}]}");
+            foreach (int ds in new[] { 9792, 9793 })
+                WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "asset-" + ds, "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+            string remove(string assets) => TestHost.Post("/EDiscoverySvc/RemoveAssets", "<EDiscoveryInventoryRequest><inventoryId>9791</inventoryId><request><inventoryId>9791</inventoryId>" + assets + "</request></EDiscoveryInventoryRequest>");
+            Assert.Contains("<errorCode>0</errorCode>", remove("<assets><InventoryAsset><assetId>9792</assetId></InventoryAsset></assets>"));
+            Assert.Null(WebDbStore.Find("datasource", "ci_id", 9792));
+            Assert.NotNull(WebDbStore.Find("datasource", "ci_id", 9793));
+            string details = TestHost.Post("/EDiscoverySvc/InventoryDetails", "<EDiscoveryInventoryRequest><inventoryId>9791</inventoryId></EDiscoveryInventoryRequest>");
+            Assert.Contains("<name>share-b</name>", details);
+            Assert.DoesNotContain("share-a", details);
+            remove("<assets><InventoryAsset><assetId>9799</assetId></InventoryAsset></assets>");
+            Assert.NotNull(WebDbStore.Find("datasource", "ci_id", 9793));
+            Assert.Contains("<name>share-b</name>", TestHost.Post("/EDiscoverySvc/InventoryDetails", "<EDiscoveryInventoryRequest><inventoryId>9791</inventoryId></EDiscoveryInventoryRequest>"));
+        }
     }
 }
