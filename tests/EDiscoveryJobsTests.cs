@@ -31,6 +31,9 @@ namespace BackEnd.Tests
             Assert.NotEqual(alpha, beta);
             string userId = WebDbStore.Value("user", "userId", "userName", "EDiscoveryUser_case-alpha");
             Assert.NotNull(userId);
+            for (int i = 0; i < 50 && WebDbStore.Find("edgeDrive", "userId", userId) == null; i++)
+                System.Threading.Thread.Sleep(100);
+            Assert.Equal("3", WebDbStore.Value("edgeDrive", "clientId", "userId", userId));
             string props = TestHost.Post("/EDiscoverySvc/GetEDiscoveryClientProperties", Client(alpha));
             Assert.Contains("<clientName>case-alpha</clientName>", props);
             Assert.Contains("<plan><planId>901</planId></plan>", props);
@@ -50,7 +53,7 @@ namespace BackEnd.Tests
             string delta = Id(Create("case-delta", 902)), epsilon = Id(Create("case-epsilon", 902));
             HttpResponseMessage byReviewer = TestHost.Send("/EDiscoverySvc/EDiscoveryDeleteClient", "QSDK tok-reviewer-2", Client(delta));
             Assert.Contains("<errorCode>1006</errorCode>", byReviewer.Content.ReadAsStringAsync().Result);
-            WebDbStore.Insert("ediscoveryTask", "taskId", 9021, "name", "hold", "ownerId", 1, "xml", "<tasks><taskInfo><summary>Hold epsilon</summary><clientId>" + epsilon + "</clientId></taskInfo></tasks>");
+            WebDbStore.Insert("ediscoveryTask", "taskId", 9021, "name", "hold", "ownerId", 0, "xml", "<tasks><taskInfo><summary>Hold epsilon</summary><clientId>" + epsilon + "</clientId></taskInfo></tasks>");
             Assert.Contains("Project is used by Task[Hold epsilon]", TestHost.Post("/EDiscoverySvc/EDiscoveryDeleteClient", Client(epsilon)));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/EDiscoveryDeleteClient", Client(delta)));
             Assert.Null(WebDbStore.Find("client", "id", delta));
