@@ -36,7 +36,7 @@ namespace DM2WebDB.CommServ
             else if (root.EndsWith("ByJobReq", StringComparison.Ordinal))
                 reply = TaskOfJob(request);
             else if (root == "UpdateSecurityAssociationRequest")
-                reply = UpdateSecurity(request);
+                reply = Associate(request);
             else if (Subject(root, "Set") != null)
                 reply = Store(request, Subject(root, "Set"));
             else if (Subject(root, "Get") != null && WebDbStore.Find("setRequest", "subject", Subject(root, "Get")) != null)
@@ -84,24 +84,31 @@ namespace DM2WebDB.CommServ
             return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
         }
 
-        /// <summary>An association row per entity and user or group (userId/groupId, entityType, entityId, permissions, roleId), replacing theirs.</summary>
-        private static XElement UpdateSecurity(XElement request)
+        /// <summary>Grants (add; replace clears first) or takes back (remove) the users' and groups' permissions and role on each entity (association rows).</summary>
+        private static XElement Associate(XElement request)
         {
-            foreach (XElement entity in request.Elements("entityAssociated").Elements("entity").Elements())
+            AppMsg.UpdateSecurityAssociationRequest req = (AppMsg.UpdateSecurityAssociationRequest)new XmlSerializer(typeof(AppMsg.UpdateSecurityAssociationRequest)).Deserialize(request.CreateReader());
+            string operation = (req.securityAssociations?.associationsOperationType ?? AppMsg.ListOperationType.eAssociationAdd).ToString().ToUpperInvariant();
+            AppMsg.GenericResponse response = new AppMsg.GenericResponse { response = new List<AppMsg.GenericEntityResponse>() };
+            foreach (CvEntitiesMsg.GenericEntity entity in req.entityAssociated?.entity ?? new List<CvEntitiesMsg.GenericEntity>())
             {
-                string type = (string)entity.Element("_type_"), id = new[] { "clientId", "seaDataSourceId", "entityId" }.Select(n => (string)entity.Element(n)).FirstOrDefault(v => v != null && v != "0") ?? "0";
-                int entityType = Enum.TryParse(type, out CvEntitiesMsg.EntityType t) && t != CvEntitiesMsg.EntityType.eNullEntity ? (int)t : (int?)entity.Element("entityType") ?? 0;
-                foreach (XElement association in request.Elements("securityAssociations").Elements("associations").Elements())
-                    foreach (XElement who in association.Elements("userOrGroup").Elements())
-                    {
-                        string userId = (string)who.Element("userId"), groupId = (string)who.Element("userGroupId");
-                        object[] key = userId != null && userId != "0" ? new object[] { "userId", userId } : new object[] { "groupId", groupId };
-                        WebDbStore.Delete("association", key.Concat(new object[] { "entityType", entityType, "entityId", id }).ToArray());
-                        WebDbStore.Insert("association", key.Concat(new object[] { "entityType", entityType, "entityId", id, "roleId", First(association, "roleId"),
-                            "permissions", string.Join(";", association.Descendants("categoriesPermissionList").Elements().Select(p => (string)p.Element("permissionId"))) }).ToArray());
-                    }
+                int type = entity._type_ != 0 ? (int)entity._type_ : (int)entity.entityType, id = entity.seaDataSourceId > 0 ? entity.seaDataSourceId : entity.clientId > 0 ? entity.clientId : entity.entityId;
+                if (operation.Contains("REPLACE"))
+                    WebDbStore.Delete("association", "entityType", type, "entityId", id);
+                foreach (AppMsg.SecurityAssociationForEntity a in req.securityAssociations?.associations ?? new List<AppMsg.SecurityAssociationForEntity>())
+                    foreach (CvEntitiesMsg.GenericEntity who in a.userOrGroup ?? new List<CvEntitiesMsg.GenericEntity>())
+                        if (operation.Contains("REMOVE") || operation.Contains("DELETE"))
+                            WebDbStore.Delete("association", "entityType", type, "entityId", id, who.userId > 0 ? "userId" : "groupId", who.userId > 0 ? who.userId : who.groupId > 0 ? who.groupId : who.userGroupId);
+                        else
+                        {
+                            WebDbStore.Delete("association", "entityType", type, "entityId", id, who.userId > 0 ? "userId" : "groupId", who.userId > 0 ? who.userId : who.groupId > 0 ? who.groupId : who.userGroupId);
+                            WebDbStore.Insert("association", "entityType", type, "entityId", id, "userId", who.userId, "groupId", who.groupId > 0 ? who.groupId : who.userGroupId, "roleId", a.properties?.role?.roleId ?? 0, "permissions", string.Join(";",
+                                (a.properties?.permissions ?? new List<CvEntitiesMsg.PermissionEntity>()).Select(p => (long)p.permissionId)
+                                .Concat((a.properties?.categoryPermission?.categoriesPermissionList ?? new List<CvEntitiesMsg.GenericEntity>()).Select(p => (long)p.permissionId))));
+                        }
+                response.response.Add(new AppMsg.GenericEntityResponse { entity = entity });
             }
-            return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
+            return XElement.Parse(WebDbStore.ToXml(response));
         }
 
         /// <summary>The stored set request with the fields the new one gives replaced (a field that is no list recursively; a list added to or removed from as its operation type says; empty or 0 keeps the stored value).</summary>
