@@ -92,12 +92,12 @@ namespace DM2WebDB.sea
             return Table(WebDbStore.Select("datasource", "ci_id", datasourceId).Where(ds => CanSee(userId, ds)));
         }
 
-        // Type FS, the callers' default, asks for every type.
+        // Type FS (the callers' default) and SEDST_ANY_SERVER ask for every type.
         public DataTable GetBasicDSInfo(int userId, int datasourceId, int coreId, int type, int cloudId, int permissionType, bool retrieveOnlyIfHandlerExists)
         {
             return Table(WebDbStore.Select("datasource").Where(ds =>
                 (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId) && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId)
-                && (type == 0 || type == (int)DM2ContentIndexingMsg.SEDSType.FS || WebDbStore.Int(ds, "dsTypeId") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
+                && (type == 0 || type == (int)DM2ContentIndexingMsg.SEDSType.FS || type == (int)DM2ContentIndexingMsg.SEDSType.SEDST_ANY_SERVER || WebDbStore.Int(ds, "dsTypeId") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
                 && (!retrieveOnlyIfHandlerExists || WebDbStore.Find("searchView", "DataSourceId", WebDbStore.Int(ds, "ci_id")) != null)
                 && CanSee(userId, ds)));
         }
