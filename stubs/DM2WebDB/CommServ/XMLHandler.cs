@@ -66,24 +66,6 @@ namespace DM2WebDB.CommServ
             return Shape(new XElement("GetTaskDetailResp", task.Elements()));
         }
 
-        /// <summary>What a Set/Get request is about ("SetXPropertiesRequest" -> "XProperties"), or null.</summary>
-        private static string Subject(string root, string verb)
-        {
-            string name = root.Substring(root.IndexOf('_') + 1);
-            return name.StartsWith(verb, StringComparison.Ordinal) && name.EndsWith("Request", StringComparison.Ordinal) ? name.Substring(verb.Length, name.Length - verb.Length - 7) : null;
-        }
-
-        private static XElement Store(XElement request, string subject)
-        {
-            string key = First(request, "clientId") ?? First(request, "id");
-            string before = WebDbStore.Value("setRequest", "xml", "subject", subject, "key", key);
-            if (before != null)
-                request = Merge(XElement.Parse(before), request);
-            WebDbStore.Delete("setRequest", "subject", subject, "key", key);
-            WebDbStore.Insert("setRequest", "subject", subject, "key", key, "root", request.Name.LocalName, "xml", request.ToString(SaveOptions.DisableFormatting));
-            return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
-        }
-
         /// <summary>Grants (add; replace clears first) or takes back (remove) the users' and groups' permissions and role on each entity (association rows).</summary>
         private static XElement Associate(XElement request)
         {
@@ -109,6 +91,24 @@ namespace DM2WebDB.CommServ
                 response.response.Add(new AppMsg.GenericEntityResponse { entity = entity });
             }
             return XElement.Parse(WebDbStore.ToXml(response));
+        }
+
+        /// <summary>What a Set/Get request is about ("SetXPropertiesRequest" -> "XProperties"), or null.</summary>
+        private static string Subject(string root, string verb)
+        {
+            string name = root.Substring(root.IndexOf('_') + 1);
+            return name.StartsWith(verb, StringComparison.Ordinal) && name.EndsWith("Request", StringComparison.Ordinal) ? name.Substring(verb.Length, name.Length - verb.Length - 7) : null;
+        }
+
+        private static XElement Store(XElement request, string subject)
+        {
+            string key = First(request, "clientId") ?? First(request, "id");
+            string before = WebDbStore.Value("setRequest", "xml", "subject", subject, "key", key);
+            if (before != null)
+                request = Merge(XElement.Parse(before), request);
+            WebDbStore.Delete("setRequest", "subject", subject, "key", key);
+            WebDbStore.Insert("setRequest", "subject", subject, "key", key, "root", request.Name.LocalName, "xml", request.ToString(SaveOptions.DisableFormatting));
+            return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
         }
 
         /// <summary>The stored set request with the fields the new one gives replaced (a field that is no list recursively; a list added to or removed from as its operation type says; empty or 0 keeps the stored value).</summary>
