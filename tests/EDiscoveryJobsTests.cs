@@ -152,8 +152,8 @@ namespace BackEnd.Tests
             WebDbStore.Insert("client", "id", 9701, "name", "fs-tree", "hostName", "fs-tree.example.com");
             WebDbStore.Insert("subclient", "id", 9711, "clientId", 9701, "name", "docs", "content", "/srv/docs");
             WebDbStore.Insert("plan", "planId", 9721, "xml", WebDbStore.ToXml(new ApiMsg.PlanInfo { summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planId = 9721, planName = "fso-plan" } } }));
-            WebDbStore.Insert("datasource", "ci_id", 9731, "ci_name", "fs-tree-docs", "displayName", "Docs", "ClientId", 9701, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
-            WebDbStore.Insert("datasource", "ci_id", 9732, "ci_name", "fs-tree-home", "displayName", "Home", "ClientId", 9701, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+            WebDbStore.Insert("datasource", "ci_id", 9731, "ci_name", "fs-tree-docs", "actual_core_name", "fs-tree-docs", "displayName", "Docs", "ClientId", 9701, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+            WebDbStore.Insert("datasource", "ci_id", 9732, "ci_name", "fs-tree-home", "actual_core_name", "fs-tree-home", "displayName", "Home", "ClientId", 9701, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
             WebDbStore.Insert("datasourceProp", "datasourceId", 9731, "name", "subclientid", "value", "9711");
             WebDbStore.Insert("datasourceProp", "datasourceId", 9731, "name", "dcplanid", "value", "9721");
             WebDbStore.Insert("datasourceProp", "datasourceId", 9732, "name", "dcplanid", "value", "9799");
@@ -172,7 +172,7 @@ namespace BackEnd.Tests
         {
             string theta = Id(Create("case-theta", 905));
             foreach (int ds in new[] { 9741, 9742 })
-                WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "theta-" + ds, "ClientId", 4, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+                WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "theta-" + ds, "actual_core_name", "theta-" + ds, "ClientId", 4, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
             TestHost.Post("/EDiscoverySvc/SaveDatasourcesToClient", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>" + theta
                 + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><dataSourcesOperationType>OP_ADD</dataSourcesOperationType><dataSources><SEADataSourceEntity><seaDataSourceId>9741</seaDataSourceId></SEADataSourceEntity></dataSources></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>");
             TestHost.Post("/EDiscoverySvc/SaveDatasourcesToClient", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>" + theta
@@ -189,7 +189,7 @@ namespace BackEnd.Tests
 
         private static void Inventory(int id, string name, string metadata)
         {
-            WebDbStore.Insert("datasource", "ci_id", id, "ci_name", name, "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.eDiscovery_Inventory, "subclient_type", "eDiscovery_Inventory");
+            WebDbStore.Insert("datasource", "ci_id", id, "ci_name", name, "actual_core_name", name, "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.eDiscovery_Inventory, "subclient_type", "eDiscovery_Inventory");
             if (metadata != null)
                 WebDbStore.Insert("datasourceProp", "datasourceId", id, "name", "ediscoveryproperty", "value", metadata);
         }
@@ -217,7 +217,7 @@ namespace BackEnd.Tests
         [Fact]
         public void CrawlPicksTheJobServiceByTheStoredDataSourceType()
         {
-            WebDbStore.Insert("datasource", "ci_id", 9761, "ci_name", "kappa-mail", "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", 5, "subclient_type", "DSEXCHANGEMBX");
+            WebDbStore.Insert("datasource", "ci_id", 9761, "ci_name", "kappa-mail", "actual_core_name", "kappa-mail", "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", 5, "subclient_type", "DSEXCHANGEMBX");
             string crawl(int type, int ds) => TestHost.Post("/EDiscoverySvc/EDiscoveryCrawl", "<EDiscoveryDatasourceRequest><type>" + type + "</type><datasourceId>" + ds + "</datasourceId></EDiscoveryDatasourceRequest>");
             Assert.Contains("This datasource type [DSEXCHANGEMBX] is not supported", crawl(1, 9761));
             Assert.Contains("Failed to perform Data source upgrade for [9769]", crawl(1, 9769));
@@ -232,7 +232,7 @@ namespace BackEnd.Tests
             string[] names = { "Finance", "Legal", "Finance archive" };
             for (int i = 0; i < 3; i++)
             {
-                WebDbStore.Insert("datasource", "ci_id", 9771 + i, "ci_name", "lambda-" + i, "displayName", names[i], "ClientId", 4, "CoreId", 9771 + i, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+                WebDbStore.Insert("datasource", "ci_id", 9771 + i, "ci_name", "lambda-" + i, "actual_core_name", "lambda-" + i, "displayName", names[i], "ClientId", 4, "CoreId", 9771 + i, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
                 TestHost.Post("/EDiscoverySvc/SaveDatasourcesToClient", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>" + lambda
                     + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><dataSourcesOperationType>OP_ADD</dataSourcesOperationType><dataSources><SEADataSourceEntity><seaDataSourceId>" + (9771 + i)
                     + "</seaDataSourceId></SEADataSourceEntity></dataSources></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>");
@@ -253,7 +253,7 @@ namespace BackEnd.Tests
         public void SharingAProjectOfDataGovernanceNeedsShareAndCoversItsPlansAndDataSources()
         {
             WebDbStore.Insert("client", "id", 9781, "name", "fs-share", "hostName", "fs-share.example.com");
-            WebDbStore.Insert("datasource", "ci_id", 9782, "ci_name", "fs-share-docs", "displayName", "Docs", "ClientId", 9781, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+            WebDbStore.Insert("datasource", "ci_id", 9782, "ci_name", "fs-share-docs", "actual_core_name", "fs-share-docs", "displayName", "Docs", "ClientId", 9781, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
             WebDbStore.Insert("datasourceProp", "datasourceId", 9782, "name", "dcplanid", "value", "9783");
             string share(string token) => TestHost.Send("/EDiscoverySvc/EditSecurity", token, "<EDiscoverySecurityRequest><appType>1</appType><security><entityAssociated><entity><GenericEntity><_type_>EntityType_CLIENT</_type_><clientId>9781</clientId></GenericEntity></entity></entityAssociated>"
                 + "<securityAssociations><associations><SecurityAssociationForEntity><userOrGroup><GenericEntity><userGroupId>3</userGroupId></GenericEntity></userOrGroup><properties><categoryPermission><categoriesPermissionList>"
@@ -271,7 +271,7 @@ namespace BackEnd.Tests
         {
             Inventory(9791, "inv-assets", "{\"cloudId\":1,\"associatedDatasource\":[{\"datasourceId\":9792,\"givenName\":\"share-a\"},{\"datasourceId\":9793,\"givenName\":\"share-b\"}]}");
             foreach (int ds in new[] { 9792, 9793 })
-                WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "asset-" + ds, "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+                WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "asset-" + ds, "actual_core_name", "asset-" + ds, "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
             string remove(string assets) => TestHost.Post("/EDiscoverySvc/RemoveAssets", "<EDiscoveryInventoryRequest><inventoryId>9791</inventoryId><request><inventoryId>9791</inventoryId>" + assets + "</request></EDiscoveryInventoryRequest>");
             Assert.Contains("<errorCode>0</errorCode>", remove("<assets><InventoryAsset><assetId>9792</assetId></InventoryAsset></assets>"));
             Assert.Null(WebDbStore.Find("datasource", "ci_id", 9792));
