@@ -97,20 +97,13 @@ namespace DM2WebDB
 
         public DataTable GetAnalyticsEngineByType(string type, int userId)
         {
-            return ServersTable(Servers().Where(s => HasRole(s, type)));
-        }
-
-        /// <summary>Whether the index server has the role: its own, or one its cloud is configured with (cloudRole rows naming roleMaster rows).</summary>
-        private static bool HasRole(Dictionary<string, string> server, string type)
-        {
-            return string.Equals(WebDbStore.Str(server, "role"), type, StringComparison.OrdinalIgnoreCase) || WebDbStore.Select("cloudRole", "cloudId", WebDbStore.Str(server, "cloudId"))
-                .Any(r => string.Equals(WebDbStore.Value("roleMaster", "roleName", "roleId", WebDbStore.Str(r, "roleId")), type, StringComparison.OrdinalIgnoreCase));
+            return ServersTable(Servers().Where(s => string.Equals(WebDbStore.Str(s, "role"), type, StringComparison.OrdinalIgnoreCase)));
         }
 
         public DataTable GetPreferredClientsForCloudId(int cloudId, string type, DM2WebLib.DM2PreferredClientSortClause sortClause)
         {
             DataTable t = WebDbStore.NewTable(Columns_GetPrefferedClients.CLIENT_ID.ToString(), typeof(int), Columns_GetPrefferedClients.CLOUD_ID.ToString(), typeof(int), Columns_GetPrefferedClients.TotalCvShardsCount.ToString(), typeof(int));
-            foreach (Dictionary<string, string> s in WebDbStore.Select("indexServer", "cloudId", cloudId).Where(s => string.IsNullOrEmpty(type) || HasRole(s, type)))
+            foreach (Dictionary<string, string> s in WebDbStore.Select("indexServer", "cloudId", cloudId).Where(s => string.IsNullOrEmpty(type) || string.Equals(WebDbStore.Str(s, "role"), type, StringComparison.OrdinalIgnoreCase)))
                 t.Rows.Add(WebDbStore.Int(s, "clientId"), cloudId, WebDbStore.Int(s, "shards"));
             return t;
         }
