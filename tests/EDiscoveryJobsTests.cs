@@ -91,6 +91,7 @@ namespace BackEnd.Tests
             Assert.Matches("<name>alpha</name><fullPath>" + root + "/alpha</fullPath><fileType>1</fileType>.*<name>beta</name>", listed);
             Assert.DoesNotContain("note.txt", listed);
             Assert.Contains("Client is deleted", browse(99871));
+            System.IO.Directory.Delete(root, true);
         }
 
         [Fact]
