@@ -138,7 +138,7 @@ namespace DM2WebDB.CommServ
             return Reply("PerformMultiCellJobOpResp");
         }
 
-        /// <summary>Grants (add; replace clears first) or takes back (remove) the users' and groups' permissions on each entity (association rows).</summary>
+        /// <summary>Grants (add; replace clears first) or takes back (remove) the users' and groups' permissions and role on each entity (association rows).</summary>
         private static XElement Associate(XElement request)
         {
             AppMsg.UpdateSecurityAssociationRequest req = (AppMsg.UpdateSecurityAssociationRequest)new XmlSerializer(typeof(AppMsg.UpdateSecurityAssociationRequest)).Deserialize(request.CreateReader());
@@ -146,17 +146,20 @@ namespace DM2WebDB.CommServ
             AppMsg.GenericResponse response = new AppMsg.GenericResponse { response = new List<AppMsg.GenericEntityResponse>() };
             foreach (CvEntitiesMsg.GenericEntity entity in req.entityAssociated?.entity ?? new List<CvEntitiesMsg.GenericEntity>())
             {
-                int type = entity._type_ != 0 ? (int)entity._type_ : (int)entity.entityType, id = entity.seaDataSourceId > 0 ? entity.seaDataSourceId : entity.entityId;
+                int type = entity._type_ != 0 ? (int)entity._type_ : (int)entity.entityType, id = entity.seaDataSourceId > 0 ? entity.seaDataSourceId : entity.clientId > 0 ? entity.clientId : entity.entityId;
                 if (operation.Contains("REPLACE"))
                     WebDbStore.Delete("association", "entityType", type, "entityId", id);
                 foreach (AppMsg.SecurityAssociationForEntity a in req.securityAssociations?.associations ?? new List<AppMsg.SecurityAssociationForEntity>())
                     foreach (CvEntitiesMsg.GenericEntity who in a.userOrGroup ?? new List<CvEntitiesMsg.GenericEntity>())
                         if (operation.Contains("REMOVE") || operation.Contains("DELETE"))
-                            WebDbStore.Delete("association", "entityType", type, "entityId", id, who.userId > 0 ? "userId" : "groupId", who.userId > 0 ? who.userId : who.groupId);
+                            WebDbStore.Delete("association", "entityType", type, "entityId", id, who.userId > 0 ? "userId" : "groupId", who.userId > 0 ? who.userId : who.groupId > 0 ? who.groupId : who.userGroupId);
                         else
-                            WebDbStore.Insert("association", "entityType", type, "entityId", id, "userId", who.userId, "groupId", who.groupId, "permissions", string.Join(";",
+                        {
+                            WebDbStore.Delete("association", "entityType", type, "entityId", id, who.userId > 0 ? "userId" : "groupId", who.userId > 0 ? who.userId : who.groupId > 0 ? who.groupId : who.userGroupId);
+                            WebDbStore.Insert("association", "entityType", type, "entityId", id, "userId", who.userId, "groupId", who.groupId > 0 ? who.groupId : who.userGroupId, "roleId", a.properties?.role?.roleId ?? 0, "permissions", string.Join(";",
                                 (a.properties?.permissions ?? new List<CvEntitiesMsg.PermissionEntity>()).Select(p => (long)p.permissionId)
                                 .Concat((a.properties?.categoryPermission?.categoriesPermissionList ?? new List<CvEntitiesMsg.GenericEntity>()).Select(p => (long)p.permissionId))));
+                        }
                 response.response.Add(new AppMsg.GenericEntityResponse { entity = entity });
             }
             return XElement.Parse(WebDbStore.ToXml(response));
@@ -172,9 +175,43 @@ namespace DM2WebDB.CommServ
         private static XElement Store(XElement request, string subject)
         {
             string key = First(request, "clientId") ?? First(request, "id");
+            string before = WebDbStore.Value("setRequest", "xml", "subject", subject, "key", key);
+            if (before != null)
+                request = Merge(XElement.Parse(before), request);
             WebDbStore.Delete("setRequest", "subject", subject, "key", key);
             WebDbStore.Insert("setRequest", "subject", subject, "key", key, "root", request.Name.LocalName, "xml", request.ToString(SaveOptions.DisableFormatting));
             return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
+        }
+
+        /// <summary>The stored set request with the fields the new one gives replaced (a field that is no list recursively; a list added to or removed from as its operation type says; empty or 0 keeps the stored value).</summary>
+        private static XElement Merge(XElement stored, XElement update)
+        {
+            foreach (XElement field in update.Elements())
+            {
+                XElement old = stored.Element(field.Name);
+                bool single = field.HasElements && !field.Elements().Any(e => char.IsUpper(e.Name.LocalName[0]) || e.Name.LocalName == "string" || e.Name.LocalName == "int");
+                if (old != null && (field.IsEmpty || (!field.HasElements && field.Value == "0")))
+                    continue;
+                string listOperation = (string)update.Element(field.Name.LocalName + "OperationType") ?? string.Empty;
+                if (old != null && single && old.HasElements)
+                    Merge(old, field);
+                else if (old != null && !single && field.HasElements && (listOperation.ToUpperInvariant().Contains("ADD") || listOperation.ToUpperInvariant().Contains("MERGE")))
+                    old.Add(field.Elements().Where(item => !old.Elements().Any(o => ItemKey(o) == ItemKey(item))).ToList());
+                else if (old != null && !single && listOperation.ToUpperInvariant().Contains("REMOVE"))
+                    old.Elements().Where(o => field.Elements().Any(item => ItemKey(o) == ItemKey(item))).Remove();
+                else if (old != null)
+                    old.ReplaceWith(field);
+                else
+                    stored.Add(field);
+            }
+            return stored;
+        }
+
+        /// <summary>What names a list item: its first id field that is set, else its whole XML.</summary>
+        private static string ItemKey(XElement item)
+        {
+            return item.Elements().Where(e => !e.HasElements && e.Name.LocalName.EndsWith("Id", StringComparison.Ordinal) && e.Value != "0" && e.Value != string.Empty)
+                .Select(e => e.Name.LocalName + "=" + e.Value).FirstOrDefault() ?? item.ToString(SaveOptions.DisableFormatting);
         }
 
         /// <summary>The response message whose list fields hold the same-named fields of the stored Set requests (of the entity the Get names, or all).</summary>
