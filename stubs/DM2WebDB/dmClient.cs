@@ -27,7 +27,8 @@ namespace DM2WebDB
             CommCellId,
             subclientGUID,
             CommCell_Number,
-            Instance_Id
+            Instance_Id,
+            CLIENT_GUID = 32
         }
 
         public enum Columns_CloudSubClients
@@ -117,9 +118,9 @@ namespace DM2WebDB
 
         public DataTable GetAllClients()
         {
-            DataTable t = WebDbStore.NewTable(Columns.CLIENT_ID.ToString(), typeof(int), Columns.CLIENT_NAME.ToString(), typeof(string), "id", typeof(int), "name", typeof(string));
+            DataTable t = WebDbStore.NewTable(Columns.CLIENT_ID.ToString(), typeof(int), Columns.CLIENT_NAME.ToString(), typeof(string), "id", typeof(int), "name", typeof(string), Columns.CLIENT_GUID.ToString(), typeof(string));
             foreach (Dictionary<string, string> c in WebDbStore.Select("client"))
-                t.Rows.Add(WebDbStore.Int(c, "id"), WebDbStore.Str(c, "name"), WebDbStore.Int(c, "id"), WebDbStore.Str(c, "name"));
+                t.Rows.Add(WebDbStore.Int(c, "id"), WebDbStore.Str(c, "name"), WebDbStore.Int(c, "id"), WebDbStore.Str(c, "name"), WebDbStore.Str(c, "guid"));
             return t;
         }
 
