@@ -1,6 +1,8 @@
+using System.Collections.Generic;
 using System.Linq;
 using com.pelvevel.biz.host;
 using DM2WebDB;
+using Newtonsoft.Json.Linq;
 using Xunit;
 using Xunit.Abstractions;
 
@@ -13,19 +15,55 @@ namespace BackEnd.Tests
         private readonly ITestOutputHelper output;
         public SearchIndexJobsTests(ITestOutputHelper output) { this.output = output; }
 
-        [Fact]
-        public void Probe()
+        /// <summary>A subclient of its own cloud, whose file-system index server is a core of the index-server stand-in.</summary>
+        private static List<JObject> Subclient(int id, string role = "FSRole", int clientType = 21)
         {
-            WebDbStore.Insert("subclient", "id", "1601", "clientId", "4", "name", "idx1601", "appTypeId", "29", "cloudId", "16", "indexingClientType", "21");
-            WebDbStore.Insert("indexServer", "cloudId", "16", "clientId", "3", "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", Program.IndexServer.BaseUrl + "/fs1601", "version", "11.36", "port", Program.IndexServer.Port.ToString(), "engineType", "1", "role", "FSRole");
-            string resp = TestHost.Post("/SearchImpl/InsertNewItems",
-                "<CVCentralIndexItemReq><appId><subclientId>1601</subclientId></appId><indexItems>"
-                + "<CVCentralIndexItem><guid>g-ins-1</guid><name>a.txt</name><itemPath>/data/a.txt</itemPath><customProperties><nameValues><NameValueMap><name>FileName</name><value>a.txt</value></NameValueMap></nameValues></customProperties></CVCentralIndexItem>"
-                + "</indexItems></CVCentralIndexItemReq>");
-            output.WriteLine(resp);
-            var f = typeof(IndexStandInProbe);
-            output.WriteLine(TestSettings.Folder); output.WriteLine(string.Join("\n", Program.IndexServer.GetCore("fs1601", true).Snapshot().Select(d => d.ToString())));
+            WebDbStore.Insert("subclient", "id", id.ToString(), "clientId", "4", "name", "idx" + id, "appTypeId", "29", "cloudId", id.ToString(), "indexingClientType", clientType.ToString());
+            WebDbStore.Insert("indexServer", "cloudId", id.ToString(), "clientId", "3", "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver",
+                "url", Program.IndexServer.BaseUrl + "/core" + id, "version", "11.36", "port", Program.IndexServer.Port.ToString(), "engineType", "1", "role", role);
+            return Docs(id);
+        }
+
+        private static List<JObject> Docs(int id)
+        {
+            return Program.IndexServer.GetCore("core" + id, true).Snapshot().ToList();
+        }
+
+        private static string Map(string element, params string[] props)
+        {
+            string values = "";
+            for (int i = 0; i + 1 < props.Length; i += 2)
+                values += "<NameValueMap><name>" + props[i] + "</name><value>" + props[i + 1] + "</value></NameValueMap>";
+            return "<" + element + "><nameValues>" + values + "</nameValues></" + element + ">";
+        }
+
+        /// <summary>An item of an index request: its extra elements (guid, datatype, oldProperties, ...) and the custom properties to write.</summary>
+        private static string Item(string elements, params string[] props)
+        {
+            return "<CVCentralIndexItem>" + elements + Map("customProperties", props) + "</CVCentralIndexItem>";
+        }
+
+        private static string Req(int subclient, params string[] items)
+        {
+            return "<CVCentralIndexItemReq><appId><subclientId>" + subclient + "</subclientId></appId><indexItems>" + string.Concat(items) + "</indexItems></CVCentralIndexItemReq>";
+        }
+
+        [Fact]
+        public void InsertedItemsAreUpdatedAndSoftDeletedByTheirOldProperties()
+        {
+            Subclient(1601);
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/InsertNewItems",
+                Req(1601, Item("", "CONTENTID", "g-1", "FileName", "a.txt"), Item("", "CONTENTID", "g-2", "FileName", "b.txt"))));
+            Assert.Equal(new[] { "a.txt", "b.txt" }, Docs(1601).Select(d => (string)d["FileName"]).OrderBy(n => n));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/UpdateItems", Req(1601, Item(Map("oldProperties", "FileName", "a.txt"), "Tag", "hot"))));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>1</datatype>" + Map("oldProperties", "CONTENTID", "g-2")))));
+            JObject a = Docs(1601).Single(d => (string)d["CONTENTID"] == "g-1"), b = Docs(1601).Single(d => (string)d["CONTENTID"] == "g-2");
+            Assert.Equal("hot", (string)a["Tag"].First);
+            Assert.Null(a["CISTATE"]);
+            Assert.Null(b["Tag"]);
+            Assert.NotNull(b["CISTATE"]);
+            Assert.NotNull(b["DATE_DELETED"]);
+            Assert.Contains("item path is missing", TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>0</datatype>"))));
         }
     }
-    class IndexStandInProbe {}
 }
