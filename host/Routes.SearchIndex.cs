@@ -20,6 +20,9 @@ namespace com.pelvevel.biz.host
             { "/SearchImpl/PruneDeletedItems", Route.Of<CVCentralIndexItemReq>((c, r) => new SearchImpl().PruneDeletedItems(r)) },
             { "/SearchImpl/EraseByQuery", Route.Of<DM2ContentIndexingMsg.CVSearchReq>((c, r) => new SearchImpl().EraseByQuery(r)) },
             { "/SearchImpl/UpdateMetadata", Route.Of<CVCentralIndexItemReq>((c, r) => new SearchImpl().UpdateMetadata(r)) },
+            { "/SearchImpl/ProcessCollect", Route.Of<CVCentralIndexItemReq>((c, r) => new SearchImpl().ProcessCollect(r)) },
+            { "/SearchImpl/PollCollectStatus", Route.Of<CVCentralIndexItemReq>((c, r) => new SearchImpl().PollCollectStatus(r)) },
+            { "/SearchImpl/DeleteCollectResponse", Route.Of<CVCentralIndexItemReq>((c, r) => new SearchImpl().DeleteCollectResponse(r)) },
         };
     }
 }

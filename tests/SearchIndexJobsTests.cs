@@ -65,5 +65,26 @@ namespace BackEnd.Tests
             Assert.NotNull(b["DATE_DELETED"]);
             Assert.Contains("item path is missing", TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>0</datatype>"))));
         }
+
+        [Fact]
+        public void CollectFileIsParsedIntoInsertsOfItsLines()
+        {
+            Subclient(1701);
+            string file = System.IO.Path.Combine(TestSettings.Folder, "collect1701.txt");
+            System.IO.File.WriteAllLines(file, new[] { "<ADD>|<BAP>c-1|<ERP>/data/c1.txt|<CPRP>Owner:ann", "<ADD>|<BAP>c-2|<ERP>/data/c2.txt|<CPRP>Owner:bob" });
+            const string req = "<CVCentralIndexItemReq><appId><subclientId>1701</subclientId></appId><tranClientId>4</tranClientId>{0}</CVCentralIndexItemReq>";
+            string tran = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/SearchImpl/ProcessCollect", string.Format(req, "<collectPath>" + file + "</collectPath>")), "<transactionID>(.*)</transactionID>").Groups[1].Value;
+            string poll = "";
+            for (int i = 0; i < 100 && !poll.Contains("<status>ProcessDone</status>"); i++)
+            {
+                System.Threading.Thread.Sleep(50);
+                poll = TestHost.Post("/SearchImpl/PollCollectStatus", string.Format(req, "<transactionID>" + tran + "</transactionID>"));
+            }
+            Assert.Contains("<processed>2</processed>", poll);
+            Assert.Equal(new[] { "/data/c1.txt ann c-1", "/data/c2.txt bob c-2" }, Docs(1701).Select(d => d["CI_URL"] + " " + d["Owner"] + " " + d["CONTENTID"]).OrderBy(x => x));
+            Assert.Equal("<CVCentralIndexItemResp />", TestHost.Post("/SearchImpl/DeleteCollectResponse", string.Format(req, "<transactionID>" + tran + "</transactionID>")));
+            Assert.False(System.IO.File.Exists(System.Text.RegularExpressions.Regex.Match(poll, "<modifiedCollectPath>(.*)</modifiedCollectPath>").Groups[1].Value));
+            Assert.Contains("Collect file does not exist", TestHost.Post("/SearchImpl/ProcessCollect", string.Format(req, "<collectPath>" + file + ".missing</collectPath>")));
+        }
     }
 }
