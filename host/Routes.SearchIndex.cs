@@ -23,6 +23,22 @@ namespace com.pelvevel.biz.host
             { "/SearchImpl/ProcessCollect", Route.Of<CVCentralIndexItemReq>((c, r) => new SearchImpl().ProcessCollect(r)) },
             { "/SearchImpl/PollCollectStatus", Route.Of<CVCentralIndexItemReq>((c, r) => new SearchImpl().PollCollectStatus(r)) },
             { "/SearchImpl/DeleteCollectResponse", Route.Of<CVCentralIndexItemReq>((c, r) => new SearchImpl().DeleteCollectResponse(r)) },
+            { "/SearchImpl/ProcessRetentionRules", Route.Of<CVCentralIndexItemReq>((c, r) => new SearchImpl().ProcessRetentionRules(r)) },
+            { "/SearchImpl/ProcessExchangeIdxRetentionRules", Route.Of<CVExchangeIndexItemReq>((c, r) => new SearchImpl().ProcessExchangeIdxRetentionRules(r)) },
+            { "/SearchImpl/ProcessIdxRetentionRules", Route.Of<IdxRetentionReq>((c, r) => new SearchImpl().ProcessIdxRetentionRules(r)) },
+            { "/SearchImpl/ProcessCIPreviewRetention", Route.Of<CVCentralIndexItemReq>((c, r) => new SearchImpl().ProcessCIPreviewRetention(r)) },
+            { "/SearchImpl/DropSubclientItemsFromIndex", Route.Of<DM2ContentIndexingMsg.SubClientIdxServerInfo>((c, r) => new SearchImpl().DropSubclientItemsFromIndex(r)) },
+            { "/SearchImpl/ProcessExchangeIdxReparation", Route.Of<ExchangeIdxReparationReq>((c, r) => new SearchImpl().ProcessExchangeIdxReparation(r)) },
+            { "/SearchImpl/processExchangeIdxStatsReq", Route.Of<IndexingMsg.ExchangeIdxStatsReq>((c, r) => new SearchImpl().processExchangeIdxStatsReq(r)) },
+            { "/SearchImpl/populateIdxStatsReq", Route.Of<IndexingMsg.PopulateIdxStatsReq>((c, r) => new SearchImpl().populateIdxStatsReq(r)) },
+            { "/SearchImpl/StartSpaceReclamation", Route.Of<IndexingMsg.StartSpaceReclamationReq>((c, r) => new SearchImpl().StartSpaceReclamation(r)) },
+            { "/IndexOperationDeleteImpl/PerformIndexOperation", Route.Of<DM2ContentIndexingMsg.CVIndexOperationReq>((c, r) => new IndexOperationDeleteImpl().PerformIndexOperation(r)) },
+            { "/SearchImpl/GetIndexOperationStatus", Route.Of<SearchIndexTokenRequest>((c, r) => new SearchImpl().GetIndexOperationStatus(r.token)) },
+            { "/SearchImpl/PerformImportIndexOperation", Route.Of<DM2ContentIndexingMsg.CVImportIndexReq>((c, r) => new SearchImpl().PerformImportIndexOperation(r)) },
+            { "/SearchImpl/BeginAsyncTask", Route.Of<DM2ContentIndexingMsg.AsyncTaskReq>((c, r) => new SearchImpl().BeginAsyncTask(r)) },
+            { "/SearchImpl/PollAsyncTaskStatus", Route.Of<DM2ContentIndexingMsg.AsyncTaskReq>((c, r) => new SearchImpl().PollAsyncTaskStatus(r)) },
+            { "/SearchImpl/EndAsyncTask", Route.Of<DM2ContentIndexingMsg.AsyncTaskReq>((c, r) => new SearchImpl().EndAsyncTask(r)) },
+            { "/SearchImpl/DoSearchAndUpdate", Route.Of<DM2ContentIndexingMsg.SearchAndUpdateReq>((c, r) => new SearchImpl().DoSearchAndUpdate(r)) },
         };
     }
 }

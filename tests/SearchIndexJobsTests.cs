@@ -86,5 +86,17 @@ namespace BackEnd.Tests
             Assert.False(System.IO.File.Exists(System.Text.RegularExpressions.Regex.Match(poll, "<modifiedCollectPath>(.*)</modifiedCollectPath>").Groups[1].Value));
             Assert.Contains("Collect file does not exist", TestHost.Post("/SearchImpl/ProcessCollect", string.Format(req, "<collectPath>" + file + ".missing</collectPath>")));
         }
+
+        [Fact]
+        public void RetentionPurgesTheItemsMatchingEveryRuleOfARule()
+        {
+            Subclient(1801);
+            TestHost.Post("/SearchImpl/InsertNewItems", Req(1801, Item("", "CONTENTID", "r-1", "Owner", "ann", "Kind", "tmp"), Item("", "CONTENTID", "r-2", "Owner", "ann", "Kind", "doc"), Item("", "CONTENTID", "r-3", "Owner", "bob", "Kind", "tmp")));
+            string purge = Req(1801, Item("", "Owner", "ann", "Kind", "tmp"), Item("", "Owner", "bob", "Kind", "doc")).Replace("</appId>", "</appId><opType>ATOMIC_PURGE_BY_RULES</opType>");
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessRetentionRules", purge));
+            Assert.Equal(new[] { "r-2", "r-3" }, Docs(1801).Select(d => (string)d["CONTENTID"]).OrderBy(x => x));
+            Assert.Contains("No rules specified", TestHost.Post("/SearchImpl/ProcessRetentionRules", Req(1801, Item("")).Replace("</appId>", "</appId><opType>ATOMIC_PURGE_BY_RULES</opType>")));
+            Assert.Equal(2, Docs(1801).Count);
+        }
     }
 }
