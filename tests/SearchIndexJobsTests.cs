@@ -29,6 +29,18 @@ namespace BackEnd.Tests
             return Program.IndexServer.GetCore("core" + id, true).Snapshot().ToList();
         }
 
+        /// <summary>Documents put straight into the subclient's core: each a list of field, value pairs.</summary>
+        private static void Seed(int id, params string[][] docs)
+        {
+            foreach (string[] fields in docs)
+            {
+                JObject doc = new JObject { ["id"] = System.Guid.NewGuid().ToString() };
+                for (int i = 0; i + 1 < fields.Length; i += 2)
+                    doc[fields[i]] = fields[i + 1];
+                Program.IndexServer.GetCore("core" + id, true).Add(doc);
+            }
+        }
+
         private static string Map(string element, params string[] props)
         {
             string values = "";
@@ -97,6 +109,23 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "r-2", "r-3" }, Docs(1801).Select(d => (string)d["CONTENTID"]).OrderBy(x => x));
             Assert.Contains("No rules specified", TestHost.Post("/SearchImpl/ProcessRetentionRules", Req(1801, Item("")).Replace("</appId>", "</appId><opType>ATOMIC_PURGE_BY_RULES</opType>")));
             Assert.Equal(2, Docs(1801).Count);
+        }
+
+        [Fact]
+        public void TeamsIndexRetentionHidesTheListedTeamsItemsDeletedBeforeTheDays()
+        {
+            Subclient(1802, "FSRole", 30);
+            WebDbStore.Update("subclient", new object[] { "id", "1802" }, "appTypeId", "1004");
+            string now = System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            Seed(1802, new[] { "CONTENTID", "t-1", "TEAMS_GUID", "team-a", "DATE_DELETED", "2020-01-01T00:00:00Z", "CISTATE", "3334", "IS_VISIBLE", "true", "APPID", "1802" },
+                new[] { "CONTENTID", "t-2", "TEAMS_GUID", "team-b", "DATE_DELETED", "2020-01-01T00:00:00Z", "CISTATE", "3334", "IS_VISIBLE", "true", "APPID", "1802" },
+                new[] { "CONTENTID", "t-3", "TEAMS_GUID", "team-a", "DATE_DELETED", now, "CISTATE", "3334", "IS_VISIBLE", "true", "APPID", "1802" });
+            WebDbStore.Insert("retentionInfo", "subclientId", "1802", "xml", "<GetIdxRetentionInfoResp><idxRetentionInfoResp><subclient><subclientId>1802</subclientId></subclient><objectLists><IdxRetentionInfo>"
+                + "<policy><cloudAppPolicy><retentionPolicy><type>DELETE_FILES_OLDER_THAN_X_DAYS</type><numOfDaysForMediaPruning>30</numOfDaysForMediaPruning></retentionPolicy></cloudAppPolicy></policy>"
+                + "<objectIds><string>TEAM-A</string></objectIds></IdxRetentionInfo></objectLists></idxRetentionInfoResp></GetIdxRetentionInfoResp>");
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessIdxRetentionRules", "<IdxRetentionReq><indexServerClientId>3</indexServerClientId><appType>1004</appType></IdxRetentionReq>"));
+            Assert.Equal(new[] { "t-1 false 0", "t-2 true ", "t-3 true " }, Docs(1802).Select(d => d["CONTENTID"] + " " + d["IS_VISIBLE"] + " " + d["RETENTION_TYPE"]).OrderBy(x => x));
+            Assert.Contains("Unsupported appType", TestHost.Post("/SearchImpl/ProcessIdxRetentionRules", "<IdxRetentionReq><indexServerClientId>3</indexServerClientId><appType>29</appType></IdxRetentionReq>"));
         }
     }
 }
