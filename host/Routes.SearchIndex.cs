@@ -39,6 +39,8 @@ namespace com.pelvevel.biz.host
             { "/SearchImpl/PollAsyncTaskStatus", Route.Of<DM2ContentIndexingMsg.AsyncTaskReq>((c, r) => new SearchImpl().PollAsyncTaskStatus(r)) },
             { "/SearchImpl/EndAsyncTask", Route.Of<DM2ContentIndexingMsg.AsyncTaskReq>((c, r) => new SearchImpl().EndAsyncTask(r)) },
             { "/SearchImpl/DoSearchAndUpdate", Route.Of<DM2ContentIndexingMsg.SearchAndUpdateReq>((c, r) => new SearchImpl().DoSearchAndUpdate(r)) },
+            { "/ViewSourceWrapper/GetDocPreview", Route.Of<SearchIndexPreviewRequest>((c, r) => new ViewSourceWrapper().GetDocPreview(c.User.userName, r.mode, r.docid, r.cloudId, r.keyword, r.returnType)) },
+            { "/ViewSourceWrapper/GetThumbnail", Route.Of<SearchIndexPreviewRequest>((c, r) => new ViewSourceWrapper().GetThumbnail(c.User.userName, r.mode, r.docid, r.cloudId, r.afid, r.keyword, r.returnType)) },
         };
     }
 }

@@ -61,10 +61,10 @@ namespace DM2WebDB
             { Columns_GetFastServers.INDEX_SERVER_CLIENT_ID, "#clientId" }, { Columns_GetFastServers.IDA_TYPE, "#engineType" },
             { Columns_GetFastServers.SEC_ANALYTICS_ENGINE_SERVER_TYPE, "#engineType" }, { Columns_GetFastServers.CIServerURL, "url" },
             { Columns_GetFastServers.ClientID, "#clientId" }, { Columns_GetFastServers.ClientName, "clientName" },
-            { Columns_GetFastServers.CloudID, "#cloudId" }, { Columns_GetFastServers.HostName, "hostName" },
+            { Columns_GetFastServers.CloudID, "#cloudId" }, { Columns_GetFastServers.HostName, "url" },
             { Columns_GetFastServers.FastServerHostName, "hostName" }, { Columns_GetFastServers.FSName, "engineName" },
             { Columns_GetFastServers.EngineName, "engineName" }, { Columns_GetFastServers.IndexServerEngineName, "engineName" },
-            { Columns_GetFastServers.IndexEngineType, "#engineType" }, { Columns_GetFastServers.Version, "version" },
+            { Columns_GetFastServers.IndexEngineType, "indexEngineType" }, { Columns_GetFastServers.Version, "version" },
             { Columns_GetFastServers.Port, "#port" }, { Columns_GetFastServers.BasePort, "#port" },
             { Columns_GetFastServers.CloudId, "#cloudId" }, { Columns_GetFastServers.ClientId, "#clientId" }
         };
