@@ -127,5 +127,16 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "t-1 false 0", "t-2 true ", "t-3 true " }, Docs(1802).Select(d => d["CONTENTID"] + " " + d["IS_VISIBLE"] + " " + d["RETENTION_TYPE"]).OrderBy(x => x));
             Assert.Contains("Unsupported appType", TestHost.Post("/SearchImpl/ProcessIdxRetentionRules", "<IdxRetentionReq><indexServerClientId>3</indexServerClientId><appType>29</appType></IdxRetentionReq>"));
         }
+
+        [Fact]
+        public void ThumbnailIsTheStoredImageOfTheDocument()
+        {
+            Seed(1401, new[] { "CONTENTID", "p-1", "content", "quarterly tax report", "thumbnailimage", System.Convert.ToBase64String(new byte[] { 1, 2, 3 }) },
+                new[] { "CONTENTID", "p-2", "content", "minutes", "thumbnailimage", System.Convert.ToBase64String(new byte[] { 9, 8 }) });
+            const string req = "<SearchIndexPreviewRequest><mode>0</mode><docid>{0}</docid></SearchIndexPreviewRequest>";
+            Assert.Equal("<base64Binary>AQID</base64Binary>", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-1")));
+            Assert.Equal("<base64Binary>CQg=</base64Binary>", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-2")));
+            Assert.Equal("", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-404")));
+        }
     }
 }

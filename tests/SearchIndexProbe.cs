@@ -17,6 +17,7 @@ namespace BackEnd.Tests
                 "url", com.pelvevel.biz.host.Program.IndexServer.BaseUrl + "/core1401", "version", "11.36", "port", com.pelvevel.biz.host.Program.IndexServer.Port.ToString(), "engineType", "1", "role", "FSRole");
             var core = com.pelvevel.biz.host.Program.IndexServer.GetCore("core1401", true);
             core.Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "x1", ["CONTENTID"] = "p-1", ["APPID"] = "1401", ["content"] = "The quarterly tax report", ["FILE_NAME"] = "tax.txt", ["thumbnailimage"] = System.Convert.ToBase64String(new byte[] { 1, 2, 3 }) });
+            foreach (var m in new[]{1,3,5,6,7,9}) P("/ViewSourceWrapper/GetDocPreview", "<SearchIndexPreviewRequest><mode>" + m + "</mode><docid>p-1</docid><cloudId>1401</cloudId><keyword>tax</keyword></SearchIndexPreviewRequest>");
             P("/ViewSourceWrapper/GetDocPreview", "<SearchIndexPreviewRequest><mode>2</mode><docid>p-1</docid><cloudId>1401</cloudId><keyword>tax</keyword></SearchIndexPreviewRequest>");
             P("/ViewSourceWrapper/GetThumbnail", "<SearchIndexPreviewRequest><mode>0</mode><docid>p-1</docid><cloudId>1401</cloudId></SearchIndexPreviewRequest>");
             P("/SearchImpl/GetIndexOperationStatus", "<SearchIndexTokenRequest><token>nope</token></SearchIndexTokenRequest>");
