@@ -138,5 +138,21 @@ namespace BackEnd.Tests
             Assert.Equal("<base64Binary>CQg=</base64Binary>", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-2")));
             Assert.Equal("", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-404")));
         }
+
+        [Fact]
+        public void BulkDeleteBySearchSoftDeletesTheFilesOfThePermittedSubclient()
+        {
+            Subclient(2201, "ExchangeRole", 19);
+            Subclient(2202, "ExchangeRole", 19);
+            WebDbStore.Insert("association", "entityType", "7", "userId", "1", "entityId", "2201", "permissions", "0;13");
+            Seed(2201, new[] { "CONTENTID", "d-1", "APPID", "2201", "DATA_TYPE", "1" }, new[] { "CONTENTID", "d-2", "APPID", "2201", "DATA_TYPE", "5" });
+            const string req = "<CVIndexOperationReq><opType>DELETE</opType><searchReq><mode>ADMIN</mode><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>{0}</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq></CVIndexOperationReq>";
+            Assert.Contains("<updatedRows>1</updatedRows>", TestHost.Post("/IndexOperationDeleteImpl/PerformIndexOperation", string.Format(req, 2201)));
+            Assert.Equal(new[] { "d-1 3334", "d-2 " }, Docs(2201).Select(d => d["CONTENTID"] + " " + d["CISTATE"]).OrderBy(x => x));
+            Seed(2202, new[] { "CONTENTID", "d-3", "APPID", "2202", "DATA_TYPE", "1" });
+            Assert.Contains("No associated clients", TestHost.Post("/IndexOperationDeleteImpl/PerformIndexOperation", string.Format(req, 2202)));
+            Assert.Null(Docs(2202).Single()["CISTATE"]);
+            Assert.Contains("<status>NoRecordsFound</status>", TestHost.Post("/SearchImpl/GetIndexOperationStatus", "<SearchIndexTokenRequest><token>no-such-token</token></SearchIndexTokenRequest>"));
+        }
     }
 }

@@ -17,7 +17,15 @@ namespace BackEnd.Tests
                 "url", com.pelvevel.biz.host.Program.IndexServer.BaseUrl + "/core1401", "version", "11.36", "port", com.pelvevel.biz.host.Program.IndexServer.Port.ToString(), "engineType", "1", "role", "FSRole");
             var core = com.pelvevel.biz.host.Program.IndexServer.GetCore("core1401", true);
             core.Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "x1", ["CONTENTID"] = "p-1", ["APPID"] = "1401", ["content"] = "The quarterly tax report", ["FILE_NAME"] = "tax.txt", ["thumbnailimage"] = System.Convert.ToBase64String(new byte[] { 1, 2, 3 }) });
-            foreach (var m in new[]{1,3,5,6,7,9}) P("/ViewSourceWrapper/GetDocPreview", "<SearchIndexPreviewRequest><mode>" + m + "</mode><docid>p-1</docid><cloudId>1401</cloudId><keyword>tax</keyword></SearchIndexPreviewRequest>");
+            WebDbStore.Insert("subclient", "id", "2201", "clientId", "4", "name", "idx2201", "appTypeId", "137", "cloudId", "2201", "indexingClientType", "19", "ownerGuids", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
+            WebDbStore.Insert("indexServer", "cloudId", "2201", "clientId", "3", "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver2201",
+                "url", com.pelvevel.biz.host.Program.IndexServer.BaseUrl + "/core2201", "version", "11.36", "port", com.pelvevel.biz.host.Program.IndexServer.Port.ToString(), "engineType", "1", "role", "ExchangeRole");
+            WebDbStore.Insert("association", "entityType", "7", "userId", "1", "entityId", "2201", "permissions", "0;13");
+            var c2 = com.pelvevel.biz.host.Program.IndexServer.GetCore("core2201", true);
+            c2.Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "d1", ["CONTENTID"] = "d-1", ["APPID"] = "2201", ["FileName"] = "old.txt", ["DATA_TYPE"] = "1"});
+            c2.Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "d2", ["CONTENTID"] = "d-2", ["APPID"] = "2201", ["FileName"] = "new.txt", ["DATA_TYPE"] = "5"});
+            foreach (var m in new[]{"COMPLIANCE","ADMIN","WebConsole"}) P("/IndexOperationDeleteImpl/PerformIndexOperation", "<CVIndexOperationReq><opType>DELETE</opType><searchReq><mode>" + m + "</mode><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>2201</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq></CVIndexOperationReq>");
+            o.WriteLine(string.Join("\n", c2.Snapshot()));
             P("/ViewSourceWrapper/GetDocPreview", "<SearchIndexPreviewRequest><mode>2</mode><docid>p-1</docid><cloudId>1401</cloudId><keyword>tax</keyword></SearchIndexPreviewRequest>");
             P("/ViewSourceWrapper/GetThumbnail", "<SearchIndexPreviewRequest><mode>0</mode><docid>p-1</docid><cloudId>1401</cloudId></SearchIndexPreviewRequest>");
             P("/SearchImpl/GetIndexOperationStatus", "<SearchIndexTokenRequest><token>nope</token></SearchIndexTokenRequest>");

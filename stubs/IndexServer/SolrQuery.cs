@@ -160,6 +160,8 @@ namespace IndexServerStandIn
                 return doc => Values(doc, field).Any(v =>
                     (low == "*" || Compare(v, low) > (lowIn ? -1 : 0)) && (high == "*" || Compare(v, high) < (highIn ? 1 : 0)));
             }
+            if (field == "_query_")
+                return Parse(Regex.Replace(Unquote(value), @"^\{![^}]*\}", ""));
             if (value.StartsWith("\""))
             {
                 string phrase = Unquote(value);

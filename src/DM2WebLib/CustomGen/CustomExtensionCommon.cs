@@ -147,9 +147,11 @@ namespace DM2WebLib.CustomGen
         /// <summary>One response of the responses per subclient: all their job ids and errors.</summary>
         public static CVIndexOperationResp CombineResponse(this ConcurrentDictionary<string, CVIndexOperationResp> responses)
         {
-            CVIndexOperationResp combined = new CVIndexOperationResp { jobIds = new List<long>(), errList = new List<Error>() };
+            CVIndexOperationResp combined = new CVIndexOperationResp { jobIds = new List<long>(), errList = new List<Error>(), processingInfo = new GProcessingInfo() };
             foreach (CVIndexOperationResp response in responses.Values.Where(r => r != null))
             {
+                combined.processingInfo.totalHits += response.processingInfo?.totalHits ?? 0;
+                combined.processingInfo.updatedRows += response.processingInfo?.updatedRows ?? 0;
                 if (response.jobIds != null)
                     combined.jobIds.AddRange(response.jobIds);
                 if (response.errList != null)
