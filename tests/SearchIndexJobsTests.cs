@@ -154,5 +154,29 @@ namespace BackEnd.Tests
             Assert.Null(Docs(2202).Single()["CISTATE"]);
             Assert.Contains("<status>NoRecordsFound</status>", TestHost.Post("/SearchImpl/GetIndexOperationStatus", "<SearchIndexTokenRequest><token>no-such-token</token></SearchIndexTokenRequest>"));
         }
+
+        [Fact]
+        public void SearchAndUpdateTagsTheDocumentsTheSearchFinds()
+        {
+            Subclient(2401);
+            Seed(2401, new[] { "CONTENTID", "s-1", "Owner", "ann" }, new[] { "CONTENTID", "s-2", "Owner", "ann" }, new[] { "CONTENTID", "s-3", "Owner", "bob" });
+            string update = "<ciServers><CIServer><cIServerURL>" + Program.IndexServer.BaseUrl + "/core2401</cIServerURL></CIServer></ciServers><searchParams>{0}</searchParams>"
+                + "<updateFields><updateTagIds><tagIds><int>7</int><int>8</int></tagIds></updateTagIds></updateFields>";
+            Assert.Contains("<numFound>2</numFound><numUpdated>2</numUpdated>", TestHost.Post("/SearchImpl/DoSearchAndUpdate", "<SearchAndUpdateReq>" + string.Format(update, "q=Owner:ann") + "</SearchAndUpdateReq>"));
+            Assert.Equal(new[] { "s-1 7,8", "s-2 7,8", "s-3 " }, Docs(2401).Select(d => d["CONTENTID"] + " " + string.Join(",", d["TAGID"] ?? new JArray())).OrderBy(x => x));
+            string task = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/SearchImpl/BeginAsyncTask",
+                "<AsyncTaskReq><taskType>SEARCH_AND_UPDATE_FOR_USER</taskType><searchAndUpdateReq>" + string.Format(update, "q=Owner:bob") + "</searchAndUpdateReq></AsyncTaskReq>"), "<taskId>(.*)</taskId>").Groups[1].Value;
+            string poll = "";
+            for (int i = 0; i < 100 && !poll.Contains("<state>COMPLETED</state>"); i++)
+            {
+                System.Threading.Thread.Sleep(20);
+                poll = TestHost.Post("/SearchImpl/PollAsyncTaskStatus", "<AsyncTaskReq><taskId>" + task + "</taskId></AsyncTaskReq>");
+            }
+            Assert.Contains("<numFound>1</numFound><numUpdated>1</numUpdated>", poll);
+            Assert.Contains("<state>COMPLETED</state>", TestHost.Post("/SearchImpl/EndAsyncTask", "<AsyncTaskReq><taskId>" + task + "</taskId></AsyncTaskReq>"));
+            Assert.Contains("Invalid task id", TestHost.Post("/SearchImpl/PollAsyncTaskStatus", "<AsyncTaskReq><taskId>" + task + "</taskId></AsyncTaskReq>"));
+            Assert.Equal("7,8", string.Join(",", Docs(2401).Single(d => (string)d["CONTENTID"] == "s-3")["TAGID"]));
+            Assert.Contains("searchParams is not set", TestHost.Post("/SearchImpl/BeginAsyncTask", "<AsyncTaskReq><taskType>SEARCH_AND_UPDATE_FOR_USER</taskType><searchAndUpdateReq>" + string.Format(update, "") + "</searchAndUpdateReq></AsyncTaskReq>"));
+        }
     }
 }

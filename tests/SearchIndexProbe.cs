@@ -25,7 +25,9 @@ namespace BackEnd.Tests
             c2.Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "d1", ["CONTENTID"] = "d-1", ["APPID"] = "2201", ["FileName"] = "old.txt", ["DATA_TYPE"] = "1"});
             c2.Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "d2", ["CONTENTID"] = "d-2", ["APPID"] = "2201", ["FileName"] = "new.txt", ["DATA_TYPE"] = "5"});
             foreach (var m in new[]{"COMPLIANCE","ADMIN","WebConsole"}) P("/IndexOperationDeleteImpl/PerformIndexOperation", "<CVIndexOperationReq><opType>DELETE</opType><searchReq><mode>" + m + "</mode><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>2201</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq></CVIndexOperationReq>");
-            o.WriteLine(string.Join("\n", c2.Snapshot()));
+            c2.Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "d9", ["CONTENTID"] = "p-9", ["APPID"] = "2201", ["DATA_TYPE"] = "1", ["content"] = "the tax memo", ["FILE_NAME"] = "memo.txt" });
+            foreach (var m in new[]{"1","2","9"}) P("/ViewSourceWrapper/GetDocPreview", "<SearchIndexPreviewRequest><mode>" + m + "</mode><docid>p-9</docid><keyword>tax</keyword></SearchIndexPreviewRequest>");
+            o.WriteLine(TestSettings.Folder);
             P("/ViewSourceWrapper/GetDocPreview", "<SearchIndexPreviewRequest><mode>2</mode><docid>p-1</docid><cloudId>1401</cloudId><keyword>tax</keyword></SearchIndexPreviewRequest>");
             P("/ViewSourceWrapper/GetThumbnail", "<SearchIndexPreviewRequest><mode>0</mode><docid>p-1</docid><cloudId>1401</cloudId></SearchIndexPreviewRequest>");
             P("/SearchImpl/GetIndexOperationStatus", "<SearchIndexTokenRequest><token>nope</token></SearchIndexTokenRequest>");

@@ -7,7 +7,7 @@ namespace DM2ContentIndexingMsg
         QUEUED,
         ERROR,
         FAILED,
-        IN_PROGRESS,
-        SUBMITTED
+        IN_PROGRESS = IN_PROGERSS,
+        SUBMITTED = QUEUED
     }
 }

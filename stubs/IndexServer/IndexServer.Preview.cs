@@ -1,4 +1,5 @@
-// Stand-in for the index server's preview handler (/viewsourceservlet): the stored preview of a document.
+// Stand-in for the index server's preview handler (/viewsourceservlet): the stored preview of a document; and its
+// search-and-update handler (an update carrying SEARCH_PARAMS): the tag ids of the message added to the documents found.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -6,12 +7,46 @@ using System.Linq;
 using System.Net;
 using System.Text;
 using System.Text.RegularExpressions;
+using System.Xml.Linq;
 using Newtonsoft.Json.Linq;
 
 namespace IndexServerStandIn
 {
     public partial class IndexServer
     {
+        /// <summary>Answers the preview and search-and-update handlers; false for any other request.</summary>
+        private bool ServePart(HttpListenerContext http, List<string> segments, NameValueCollection query, string content)
+        {
+            if (segments.LastOrDefault() == "viewsourceservlet")
+                ViewSource(http, segments.Count == 2 ? new[] { GetCore(segments[0], false) }.Where(c => c != null) : cores.Values, query);
+            else if (segments.Count == 2 && segments[1] == "update" && query["SEARCH_PARAMS"] != null && GetCore(segments[0], false) != null)
+                SearchAndUpdate(http, GetCore(segments[0], false), query, content);
+            else
+                return false;
+            return true;
+        }
+
+        /// <summary>
+        /// One page (ROWS from the CURSOR_MARK offset, "*" is 0) of the documents the q and fq of SEARCH_PARAMS find gets
+        /// the message's tag ids added to TAGID; answers numFound, updatedRows and the next cursor mark.
+        /// </summary>
+        private static void SearchAndUpdate(HttpListenerContext http, SolrCore core, NameValueCollection query, string content)
+        {
+            NameValueCollection search = System.Web.HttpUtility.ParseQueryString(query["SEARCH_PARAMS"]);
+            List<string> tagIds = XElement.Parse(content).Descendants("tagIds").Elements().Select(e => e.Value).ToList();
+            List<JObject> hits = core.Search(search["q"], search.GetValues("fq") ?? new string[0], core.UniqueKey + " asc");
+            int start = query["CURSOR_MARK"] == "*" ? 0 : int.Parse(query["CURSOR_MARK"] ?? "0");
+            List<JObject> page = hits.Skip(start).Take(int.Parse(query["ROWS"] ?? "10")).ToList();
+            foreach (JObject doc in page)
+                core.Add(new JObject { [core.UniqueKey] = doc[core.UniqueKey], ["TAGID"] = new JObject { ["add-distinct"] = new JArray(tagIds) } });
+            byte[] body = Encoding.UTF8.GetBytes(new JObject { ["responseHeader"] = new JObject { ["status"] = 0 }, ["numFound"] = hits.Count, ["updatedRows"] = page.Count,
+                ["nextCursorMark"] = (start + page.Count).ToString() }.ToString(Newtonsoft.Json.Formatting.None));
+            http.Response.ContentType = "application/json; charset=utf-8";
+            http.Response.ContentLength64 = body.Length;
+            http.Response.OutputStream.Write(body, 0, body.Length);
+            http.Response.Close();
+        }
+
         /// <summary>
         /// The document whose CONTENTID (else id) is docid, in the named core or any core, within the fq filter:
         /// its "content" as HTML with the juniper keyword (query.ANY(word)) marked, as XML for returntype=xml,

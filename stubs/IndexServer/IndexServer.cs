@@ -82,7 +82,7 @@ namespace IndexServerStandIn
                 List<string> segments = http.Request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToList();
                 while (segments.Count > 0 && segments[0].Equals("solr", StringComparison.OrdinalIgnoreCase))
                     segments.RemoveAt(0);
-                if (segments.LastOrDefault() == "viewsourceservlet") { ViewSource(http, segments.Count == 2 ? new[] { GetCore(segments[0], false) }.Where(c => c != null) : cores.Values, query); return; }
+                if (ServePart(http, segments, query, content)) return;
                 if (segments.Count == 2 && segments[0] == "messagequeue")
                     body = MessageQueue(segments[1], query["queueName"] ?? string.Empty, content);
                 else

@@ -533,10 +533,17 @@ namespace Pelvevel.InfoRetrieval
             return Host().BaseUrl + "/select?" + String.Join("&", Pairs(SelectParameters(query, rows, offset)).Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
         }
 
+        /// <summary>The update's count of changed documents; a search-and-update also answers its hits and next cursor mark.</summary>
         public CVSearchResp UpdateDocuments(string updateString, Dictionary<string, string> parameters)
         {
-            return ToUpdateResponse(PostUpdate(updateString, parameters));
+            lastUpdateAnswer = null;
+            CVSearchResp resp = ToUpdateResponse(PostUpdate(updateString, parameters));
+            resp.proccessingInfo.totalHits = (long?)lastUpdateAnswer?["numFound"] ?? 0;
+            resp.proccessingInfo.nextCursorMark = (string)lastUpdateAnswer?["nextCursorMark"];
+            return resp;
         }
+
+        private JObject lastUpdateAnswer;
 
         public CVSearchResp InsertDocuments(string insertString, Dictionary<string, string> parameters, int retries = 0)
         {
@@ -917,8 +924,8 @@ namespace Pelvevel.InfoRetrieval
             string body = (updateString ?? String.Empty).Trim();
             if (body.StartsWith("<") || body.StartsWith("{"))
             {
-                Send(HttpMethod.Post, url, null, body.StartsWith("<") ? new StringContent(body, Encoding.UTF8, "application/xml") : new StringContent(body, Encoding.UTF8, "application/json"));
-                return 1;
+                lastUpdateAnswer = Send(HttpMethod.Post, url, null, body.StartsWith("<") ? new StringContent(body, Encoding.UTF8, "application/xml") : new StringContent(body, Encoding.UTF8, "application/json"));
+                return (int?)lastUpdateAnswer["updatedRows"] ?? 1;
             }
             JArray docs = new JArray();
             foreach (JObject command in (body.Length == 0 ? new JArray() : JArray.Parse(body)).OfType<JObject>())
