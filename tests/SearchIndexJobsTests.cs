@@ -178,5 +178,28 @@ namespace BackEnd.Tests
             Assert.Equal("7,8", string.Join(",", Docs(2401).Single(d => (string)d["CONTENTID"] == "s-3")["TAGID"]));
             Assert.Contains("searchParams is not set", TestHost.Post("/SearchImpl/BeginAsyncTask", "<AsyncTaskReq><taskType>SEARCH_AND_UPDATE_FOR_USER</taskType><searchAndUpdateReq>" + string.Format(update, "") + "</searchAndUpdateReq></AsyncTaskReq>"));
         }
+
+        [Fact]
+        public void ImportIndexMergesTheSourceSearchIntoTheDestination()
+        {
+            Subclient(2301);
+            Subclient(2302);
+            WebDbStore.Insert("roleMaster", "roleId", "2301", "roleName", "FSRole", "roleVersion", "FSRole 1.0", "hidden", "0");
+            foreach (string cloud in new[] { "2301", "2302" })
+            {
+                WebDbStore.Insert("cloud", "cloudId", cloud, "name", "import" + cloud, "pseudoClientId", "3", "status", "e_OperationStatus_Success");
+                WebDbStore.Insert("cloudRole", "cloudId", cloud, "roleId", "2301");
+                WebDbStore.Update("indexServer", new object[] { "cloudId", cloud }, "status", "e_OperationStatus_Success", "collections", "core" + cloud);
+            }
+            WebDbStore.Insert("association", "entityType", "7", "userId", "1", "entityId", "2302", "permissions", "13");
+            Seed(2302, new[] { "CONTENTID", "i-1", "APPID", "2302", "DATA_TYPE", "1", "Owner", "ann" }, new[] { "CONTENTID", "i-2", "APPID", "2302", "DATA_TYPE", "1", "Owner", "bob" },
+                new[] { "CONTENTID", "i-3", "APPID", "2302", "DATA_TYPE", "5", "Owner", "bob" });
+            const string req = "<CVImportIndexReq><destinationAppId>2301</destinationAppId><destinationClientId>4</destinationClientId><importOpType>MERGE</importOpType>{0}"
+                + "<searchReq><mode>ADMIN</mode><userInformation><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid></userInformation><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>2302</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq></CVImportIndexReq>";
+            Assert.Contains("Job Token is missing", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "")));
+            Assert.Empty(Docs(2301));
+            Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "<importJobToken>tok-2301</importJobToken>")));
+            Assert.Equal(new[] { "i-1 2302", "i-2 2302" }, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"]).OrderBy(x => x));
+        }
     }
 }

@@ -149,7 +149,7 @@ namespace DM2WebDB
             {
                 cIServerURL = WebDbStore.Str(s, "url"), clientId = WebDbStore.Int(s, "clientId"), clientName = WebDbStore.Str(s, "clientName"), cloudID = WebDbStore.Int(s, "cloudId"),
                 hostName = WebDbStore.Str(s, "hostName"), basePort = WebDbStore.Int(s, "port"), engineName = WebDbStore.Str(s, "engineName"), version = WebDbStore.Str(s, "version"),
-                indexServerClientId = WebDbStore.Int(s, "clientId")
+                indexServerClientId = WebDbStore.Int(s, "clientId"), collections = WebDbStore.List(s, "collections")
             };
         }
 
