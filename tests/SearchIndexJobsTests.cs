@@ -201,5 +201,23 @@ namespace BackEnd.Tests
             Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "<importJobToken>tok-2301</importJobToken>")));
             Assert.Equal(new[] { "i-1 2302", "i-2 2302" }, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"]).OrderBy(x => x));
         }
+
+        [Fact]
+        public void SensitiveEntitiesAreTheEntityFieldsOfTheDocument()
+        {
+            WebDbStore.Insert("datasource", "ci_id", "1501", "ci_name", "redact1501", "cloud_id", "1501", "ownerId", "1", "CoreId", "1501", "core_name", "redact1501", "actual_core_name", "redact1501");
+            WebDbStore.Insert("collection", "coreId", "1501", "coreName", "redact1501", "actualCoreName", "redact1501", "cloudId", "1501", "datasourceId", "1501");
+            WebDbStore.Insert("indexServer", "cloudId", "1501", "clientId", "3", "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "analytics1501",
+                "url", "http://127.0.0.1:" + Program.IndexServer.Port, "version", "11.36", "port", Program.IndexServer.Port.ToString(), "engineType", "1", "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("cloud", "cloudId", "1501", "name", "analytics1501", "pseudoClientId", "3", "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("roleMaster", "roleId", "1501", "roleName", "Data Analytics", "roleVersion", "Data Analytics 1.0", "hidden", "0");
+            WebDbStore.Insert("cloudRole", "cloudId", "1501", "roleId", "1501");
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
+            Program.IndexServer.GetCore("redact1501", true).Add(new JObject { ["id"] = "r1", ["contentid"] = "doc-1", ["entity_ssn"] = new JArray("123-45-6789"), ["entity_email"] = new JArray("a@b.com"), ["title"] = "x" });
+            Program.IndexServer.GetCore("redact1501", true).Add(new JObject { ["id"] = "r2", ["contentid"] = "doc-2", ["entity_ssn"] = new JArray("987-65-4321") });
+            const string req = "<SearchIndexSensitiveEntitiesRequest><datasourceId>{0}</datasourceId><documentId>doc-1</documentId></SearchIndexSensitiveEntitiesRequest>";
+            Assert.Equal("<ArrayOfString><string>123-45-6789</string><string>a%40b.com</string></ArrayOfString>", TestHost.Post("/OnlinePreviewRequestProcessor/ObtainSensitiveEntities", string.Format(req, 1501)));
+            Assert.Contains("Failed to obtain sensitive entities", TestHost.Send("/OnlinePreviewRequestProcessor/ObtainSensitiveEntities", TestHost.Admin, string.Format(req, 1599)).Content.ReadAsStringAsync().GetAwaiter().GetResult());
+        }
     }
 }
