@@ -42,6 +42,8 @@ namespace com.pelvevel.biz.host
             { "/ViewSourceWrapper/GetDocPreview", Route.Of<SearchIndexPreviewRequest>((c, r) => new ViewSourceWrapper().GetDocPreview(c.User.userName, r.mode, r.docid, r.cloudId, r.keyword, r.returnType)) },
             { "/ViewSourceWrapper/GetThumbnail", Route.Of<SearchIndexPreviewRequest>((c, r) => new ViewSourceWrapper().GetThumbnail(c.User.userName, r.mode, r.docid, r.cloudId, r.afid, r.keyword, r.returnType)) },
             { "/OnlinePreviewRequestProcessor/ObtainSensitiveEntities", Route.Of<SearchIndexSensitiveEntitiesRequest>((c, r) => new OnlinePreviewRequestProcessor().ObtainSensitiveEntities(r.datasourceId, r.documentId, c.User.userId, r.redactionEntities)) },
+            { "/ReviewSetSearchImpl/Search", Route.Of<DM2ContentIndexingMsg.CVSearchReq>((c, r) => new ReviewSetSearchImpl().Search(r)) },
+            { "/ReviewSetSearchImpl/FetchItemsForRestore", Route.Of<DM2ContentIndexingMsg.CVSearchReq>((c, r) => new ReviewSetSearchImpl().FetchItemsForRestore(r)) },
         };
     }
 }

@@ -219,5 +219,26 @@ namespace BackEnd.Tests
             Assert.Equal("<ArrayOfString><string>123-45-6789</string><string>a%40b.com</string></ArrayOfString>", TestHost.Post("/OnlinePreviewRequestProcessor/ObtainSensitiveEntities", string.Format(req, 1501)));
             Assert.Contains("Failed to obtain sensitive entities", TestHost.Send("/OnlinePreviewRequestProcessor/ObtainSensitiveEntities", TestHost.Admin, string.Format(req, 1599)).Content.ReadAsStringAsync().GetAwaiter().GetResult());
         }
+
+        [Fact]
+        public void ReviewSetSearchFindsTheItemsOfTheReviewSet()
+        {
+            WebDbStore.Insert("container", "containerId", "1301", "containerGuid", "C0FFEE00-0000-4000-8000-000000001301", "containerName", "rs1301", "cloudId", "1301", "userGuid", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
+            WebDbStore.Insert("indexServer", "cloudId", "1301", "clientId", "3", "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "reviewset1301",
+                "url", Program.IndexServer.BaseUrl + "/rscore1301", "version", "11.36", "port", Program.IndexServer.Port.ToString(), "engineType", "1", "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("cloud", "cloudId", "1301", "name", "reviewset1301", "pseudoClientId", "3", "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("roleMaster", "roleId", "1301", "roleName", "Review Set", "roleVersion", "RSolr 1.0", "hidden", "0");
+            WebDbStore.Insert("cloudRole", "cloudId", "1301", "roleId", "1301");
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
+            Program.IndexServer.GetCore("rscore1301", true).Add(new JObject { ["id"] = "rs1", ["CONTAINER_ID"] = "1301", ["contid"] = "1301", ["CONTENTID"] = "v-1", ["FileName"] = "a.txt" });
+            Program.IndexServer.GetCore("rscore1301", true).Add(new JObject { ["id"] = "rs2", ["CONTAINER_ID"] = "1302", ["contid"] = "1302", ["CONTENTID"] = "v-2", ["FileName"] = "b.txt" });
+            const string req = "<CVSearchReq><userInformation><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid></userInformation><advSearchGrp><commonFilter><CVSearchGroup><filter><filters><FieldValue><field>CONTAINER_ID</field><fieldValues><values><string>{0}</string></values></fieldValues></FieldValue></filters></filter></CVSearchGroup></commonFilter></advSearchGrp><searchProcessingInfo><pageSize>10</pageSize><resultOffset>0</resultOffset></searchProcessingInfo></CVSearchReq>";
+            string found = TestHost.Post("/ReviewSetSearchImpl/Search", string.Format(req, 1301));
+            Assert.Contains("<totalHits>1</totalHits>", found);
+            Assert.Contains("<documentId>v-1</documentId>", found);
+            Assert.DoesNotContain("v-2", found);
+            Assert.Contains("<documentId>v-1</documentId>", TestHost.Post("/ReviewSetSearchImpl/FetchItemsForRestore", string.Format(req, 1301)));
+            Assert.Contains("Search request does not contain common-filter", TestHost.Post("/ReviewSetSearchImpl/Search", "<CVSearchReq><advSearchGrp /></CVSearchReq>"));
+        }
     }
 }
