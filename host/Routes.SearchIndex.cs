@@ -44,6 +44,8 @@ namespace com.pelvevel.biz.host
             { "/OnlinePreviewRequestProcessor/ObtainSensitiveEntities", Route.Of<SearchIndexSensitiveEntitiesRequest>((c, r) => new OnlinePreviewRequestProcessor().ObtainSensitiveEntities(r.datasourceId, r.documentId, c.User.userId, r.redactionEntities)) },
             { "/ReviewSetSearchImpl/Search", Route.Of<DM2ContentIndexingMsg.CVSearchReq>((c, r) => new ReviewSetSearchImpl().Search(r)) },
             { "/ReviewSetSearchImpl/FetchItemsForRestore", Route.Of<DM2ContentIndexingMsg.CVSearchReq>((c, r) => new ReviewSetSearchImpl().FetchItemsForRestore(r)) },
+            { "/ReviewSetIndexStore/DeleteItems", Route.Of<SearchIndexContainerRequest>((c, r) => new ReviewSetIndexStore().DeleteItems(c.User.userGuid, r.container)) },
+            { "/ReviewSetIndexStore/Commit", Route.Of<SearchIndexContainerRequest>((c, r) => { new ReviewSetIndexStore().Commit(r.container); return true; }) },
         };
     }
 }

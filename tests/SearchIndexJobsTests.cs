@@ -238,6 +238,10 @@ namespace BackEnd.Tests
             Assert.Contains("<documentId>v-1</documentId>", found);
             Assert.DoesNotContain("v-2", found);
             Assert.Contains("<documentId>v-1</documentId>", TestHost.Post("/ReviewSetSearchImpl/FetchItemsForRestore", string.Format(req, 1301)));
+            const string container = "<SearchIndexContainerRequest><container><containerId>1301</containerId><cloudId>1301</cloudId></container></SearchIndexContainerRequest>";
+            Assert.Equal("<int>0</int>", TestHost.Post("/ReviewSetIndexStore/DeleteItems", container));
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/ReviewSetIndexStore/Commit", container));
+            Assert.Equal(new[] { "v-2" }, Program.IndexServer.GetCore("rscore1301", false).Snapshot().Select(d => (string)d["CONTENTID"]));
             Assert.Contains("Search request does not contain common-filter", TestHost.Post("/ReviewSetSearchImpl/Search", "<CVSearchReq><advSearchGrp /></CVSearchReq>"));
         }
     }
