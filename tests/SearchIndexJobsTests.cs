@@ -244,5 +244,19 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "v-2" }, Program.IndexServer.GetCore("rscore1301", false).Snapshot().Select(d => (string)d["CONTENTID"]));
             Assert.Contains("Search request does not contain common-filter", TestHost.Post("/ReviewSetSearchImpl/Search", "<CVSearchReq><advSearchGrp /></CVSearchReq>"));
         }
+
+        [Fact]
+        public void ExchangeRepairKeepsTheNewestOfDuplicateFolders()
+        {
+            Subclient(1901, "ExchangeRole", 19);
+            WebDbStore.Update("subclient", new object[] { "id", "1901" }, "appTypeId", "137");
+            Seed(1901, new[] { "CONTENTID", "f-1", "APPID", "1901", "DATA_TYPE", "4", "CISTATE", "1", "IS_VISIBLE", "TRUE", "OWNER", "mbx-1", "LINKS", "{mbx-1}\\Inbox", "EMAIL_MODIFIED_TIME", "100" },
+                new[] { "CONTENTID", "f-2", "APPID", "1901", "DATA_TYPE", "4", "CISTATE", "1", "IS_VISIBLE", "TRUE", "OWNER", "mbx-1", "LINKS", "{mbx-1}\\Inbox", "EMAIL_MODIFIED_TIME", "200" },
+                new[] { "CONTENTID", "f-3", "APPID", "1901", "DATA_TYPE", "4", "CISTATE", "1", "IS_VISIBLE", "TRUE", "OWNER", "mbx-1", "LINKS", "{mbx-1}\\Sent", "EMAIL_MODIFIED_TIME", "100" });
+            const string req = "<ExchangeIdxReparationReq><reparationType>0</reparationType>{0}</ExchangeIdxReparationReq>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessExchangeIdxReparation", string.Format(req, "<scInfo><ExchSubclientInfo><subclientId>1901</subclientId></ExchSubclientInfo></scInfo>")));
+            Assert.Equal(new[] { "f-1 FALSE 256", "f-2 TRUE ", "f-3 TRUE " }, Docs(1901).Select(d => d["CONTENTID"] + " " + d["IS_VISIBLE"] + " " + d["EXCH_IMPORT_STATUS"]).OrderBy(x => x));
+            Assert.Contains("SubclientId is missing", TestHost.Post("/SearchImpl/ProcessExchangeIdxReparation", string.Format(req, "")));
+        }
     }
 }

@@ -1163,6 +1163,10 @@ namespace Pelvevel.InfoRetrieval
                 item.documentId = (string)doc["CONTENTID"];
                 item.parentGuid = (string)doc["PARENT_GUID"];
                 item.filePath = (string)doc["CI_URL"];
+                if (doc["LINKS"] != null || doc["EMAIL_MODIFIED_TIME"] != null)
+                {
+                    item.appSpecific = new DM2ContentIndexingDataContract.GAppSpecificResult { eMail = new DM2ContentIndexingDataContract.GEMailResult { links = (string)doc["LINKS"], msgModifiedTime = (int?)doc["EMAIL_MODIFIED_TIME"] ?? 0 } };
+                }
                 response.searchResult.resultItem.Add(item);
             }
             if (answer["facet_counts"]?["facet_fields"] is JObject facetFields)
