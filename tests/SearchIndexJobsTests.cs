@@ -258,5 +258,19 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "f-1 FALSE 256", "f-2 TRUE ", "f-3 TRUE " }, Docs(1901).Select(d => d["CONTENTID"] + " " + d["IS_VISIBLE"] + " " + d["EXCH_IMPORT_STATUS"]).OrderBy(x => x));
             Assert.Contains("SubclientId is missing", TestHost.Post("/SearchImpl/ProcessExchangeIdxReparation", string.Format(req, "")));
         }
+
+        [Fact]
+        public void DroppingADeletedExchangeSubclientRemovesOnlyItsItems()
+        {
+            Subclient(1803, "ExchangeRole", 19);
+            Subclient(1804, "ExchangeRole", 19);
+            WebDbStore.Update("subclient", new object[] { "id", "1803" }, "deleted", "1");
+            Seed(1803, new[] { "CONTENTID", "x-1", "APPID", "1803" }, new[] { "CONTENTID", "x-2", "APPID", "1803" }, new[] { "CONTENTID", "x-3", "APPID", "1804" });
+            const string req = "<SubClientIdxServerInfo><appId><subclientId>{0}</subclientId></appId><indexServers><listOfCIServer><CIServer><cIServerURL>{1}</cIServerURL><version>11.36</version><cloudID>{0}</cloudID></CIServer></listOfCIServer></indexServers></SubClientIdxServerInfo>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/DropSubclientItemsFromIndex", string.Format(req, 1803, Program.IndexServer.BaseUrl + "/core1803")));
+            Assert.Equal("x-3", (string)Docs(1803).Single()["CONTENTID"]);
+            Assert.Contains("is a valid subclient", TestHost.Post("/SearchImpl/DropSubclientItemsFromIndex", string.Format(req, 1804, Program.IndexServer.BaseUrl + "/core1803")));
+            Assert.Single(Docs(1803));
+        }
     }
 }

@@ -267,9 +267,10 @@ namespace DM2WebDB
             return SubInt(subclientId, "permissionCheck") != 0;
         }
 
+        /// <summary>Whether the subclient exists and is not marked deleted.</summary>
         public bool IsSubclientValid(int subclientId)
         {
-            return Subclient(subclientId) != null;
+            return Subclient(subclientId) != null && SubInt(subclientId, "deleted") == 0;
         }
 
         public bool IsCaseMgrSubclient(int subclientId)
