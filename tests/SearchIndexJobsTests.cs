@@ -272,5 +272,16 @@ namespace BackEnd.Tests
             Assert.Contains("is a valid subclient", TestHost.Post("/SearchImpl/DropSubclientItemsFromIndex", string.Format(req, 1804, Program.IndexServer.BaseUrl + "/core1803")));
             Assert.Single(Docs(1803));
         }
+
+        [Fact]
+        public void PreviewRetentionClearsThePreviewsOfAgedExchangeItems()
+        {
+            Subclient(1805, "FSRole", 19);
+            Seed(1805, new[] { "CONTENTID", "y-1", "APPID", "1805", "IS_VISIBLE", "TRUE", "PREVIEW_PATH", "/p/y1" }, new[] { "CONTENTID", "y-2", "APPID", "1805", "IS_VISIBLE", "FALSE", "PREVIEW_PATH", "/p/y2" },
+                new[] { "CONTENTID", "y-3", "APPID", "1805", "IS_VISIBLE", "FALSE" });
+            Assert.Contains("<status>ProcessDone</status>", TestHost.Post("/SearchImpl/ProcessCIPreviewRetention", Req(1805, Item("", "CI_RETENTION_TYPE", "0"))));
+            Assert.Equal(new[] { "y-1 /p/y1", "y-2 ", "y-3 " }, Docs(1805).Select(d => d["CONTENTID"] + " " + d["PREVIEW_PATH"]).OrderBy(x => x));
+            Assert.Contains("CI_RETENTION_TYPE is missing", TestHost.Post("/SearchImpl/ProcessCIPreviewRetention", Req(1805, Item("", "OTHER", "0"))));
+        }
     }
 }
