@@ -83,6 +83,7 @@ namespace IndexServerStandIn
                 List<string> segments = http.Request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToList();
                 while (segments.Count > 0 && segments[0].Equals("solr", StringComparison.OrdinalIgnoreCase))
                     segments.RemoveAt(0);
+                if (ServePart(http, segments, query, content)) return;
                 if (segments.Count == 2 && segments[0] == "messagequeue")
                     body = MessageQueue(segments[1], query["queueName"] ?? string.Empty, content);
                 else if (segments.Count == 2 && segments[0] == "genPreview")

@@ -550,10 +550,17 @@ namespace Pelvevel.InfoRetrieval
             return Host().BaseUrl + "/select?" + String.Join("&", Pairs(SelectParameters(query, rows, offset)).Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
         }
 
+        /// <summary>The update's count of changed documents; a search-and-update also answers its hits and next cursor mark.</summary>
         public CVSearchResp UpdateDocuments(string updateString, Dictionary<string, string> parameters)
         {
-            return ToUpdateResponse(PostUpdate(updateString, parameters));
+            lastUpdateAnswer = null;
+            CVSearchResp resp = ToUpdateResponse(PostUpdate(updateString, parameters));
+            resp.proccessingInfo.totalHits = (long?)lastUpdateAnswer?["numFound"] ?? 0;
+            resp.proccessingInfo.nextCursorMark = (string)lastUpdateAnswer?["nextCursorMark"];
+            return resp;
         }
+
+        private JObject lastUpdateAnswer;
 
         public CVSearchResp InsertDocuments(string insertString, Dictionary<string, string> parameters, int retries = 0)
         {
@@ -934,8 +941,8 @@ namespace Pelvevel.InfoRetrieval
             string body = (updateString ?? String.Empty).Trim();
             if (body.StartsWith("<") || body.StartsWith("{"))
             {
-                Send(HttpMethod.Post, url, null, body.StartsWith("<") ? new StringContent(body, Encoding.UTF8, "application/xml") : new StringContent(body, Encoding.UTF8, "application/json"));
-                return 1;
+                lastUpdateAnswer = Send(HttpMethod.Post, url, null, body.StartsWith("<") ? new StringContent(body, Encoding.UTF8, "application/xml") : new StringContent(body, Encoding.UTF8, "application/json"));
+                return (int?)lastUpdateAnswer["updatedRows"] ?? 1;
             }
             JArray docs = new JArray();
             foreach (JObject command in (body.Length == 0 ? new JArray() : JArray.Parse(body)).OfType<JObject>())
@@ -1173,6 +1180,10 @@ namespace Pelvevel.InfoRetrieval
                 item.documentId = (string)doc["CONTENTID"];
                 item.parentGuid = (string)doc["PARENT_GUID"];
                 item.filePath = (string)doc["CI_URL"];
+                if (doc["LINKS"] != null || doc["EMAIL_MODIFIED_TIME"] != null)
+                {
+                    item.appSpecific = new DM2ContentIndexingDataContract.GAppSpecificResult { eMail = new DM2ContentIndexingDataContract.GEMailResult { links = (string)doc["LINKS"], msgModifiedTime = (int?)doc["EMAIL_MODIFIED_TIME"] ?? 0 } };
+                }
                 response.searchResult.resultItem.Add(item);
             }
             if (answer["facet_counts"]?["facet_fields"] is JObject facetFields)

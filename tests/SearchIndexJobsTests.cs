@@ -1,0 +1,287 @@
+using System.Collections.Generic;
+using System.Linq;
+using com.pelvevel.biz.host;
+using DM2WebDB;
+using Newtonsoft.Json.Linq;
+using Xunit;
+using Xunit.Abstractions;
+
+namespace BackEnd.Tests
+{
+    /// <summary>The index write side and index maintenance jobs (S13 to S24 in shared/jobs.md), called through the host's routes.</summary>
+    [Collection("host")]
+    public class SearchIndexJobsTests
+    {
+        private readonly ITestOutputHelper output;
+        public SearchIndexJobsTests(ITestOutputHelper output) { this.output = output; }
+
+        /// <summary>A subclient of its own cloud, whose file-system index server is a core of the index-server stand-in.</summary>
+        private static List<JObject> Subclient(int id, string role = "FSRole", int clientType = 21)
+        {
+            WebDbStore.Insert("subclient", "id", id.ToString(), "clientId", "4", "name", "idx" + id, "appTypeId", "29", "cloudId", id.ToString(), "indexingClientType", clientType.ToString());
+            WebDbStore.Insert("indexServer", "cloudId", id.ToString(), "clientId", "3", "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver",
+                "url", Program.IndexServer.BaseUrl + "/core" + id, "version", "11.36", "port", Program.IndexServer.Port.ToString(), "engineType", "1", "role", role);
+            return Docs(id);
+        }
+
+        private static List<JObject> Docs(int id)
+        {
+            return Program.IndexServer.GetCore("core" + id, true).Snapshot().ToList();
+        }
+
+        /// <summary>Documents put straight into the subclient's core: each a list of field, value pairs.</summary>
+        private static void Seed(int id, params string[][] docs)
+        {
+            foreach (string[] fields in docs)
+            {
+                JObject doc = new JObject { ["id"] = System.Guid.NewGuid().ToString() };
+                for (int i = 0; i + 1 < fields.Length; i += 2)
+                    doc[fields[i]] = fields[i + 1];
+                Program.IndexServer.GetCore("core" + id, true).Add(doc);
+            }
+        }
+
+        private static string Map(string element, params string[] props)
+        {
+            string values = "";
+            for (int i = 0; i + 1 < props.Length; i += 2)
+                values += "<NameValueMap><name>" + props[i] + "</name><value>" + props[i + 1] + "</value></NameValueMap>";
+            return "<" + element + "><nameValues>" + values + "</nameValues></" + element + ">";
+        }
+
+        /// <summary>An item of an index request: its extra elements (guid, datatype, oldProperties, ...) and the custom properties to write.</summary>
+        private static string Item(string elements, params string[] props)
+        {
+            return "<CVCentralIndexItem>" + elements + Map("customProperties", props) + "</CVCentralIndexItem>";
+        }
+
+        private static string Req(int subclient, params string[] items)
+        {
+            return "<CVCentralIndexItemReq><appId><subclientId>" + subclient + "</subclientId></appId><indexItems>" + string.Concat(items) + "</indexItems></CVCentralIndexItemReq>";
+        }
+
+        [Fact]
+        public void InsertedItemsAreUpdatedAndSoftDeletedByTheirOldProperties()
+        {
+            Subclient(1601);
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/InsertNewItems",
+                Req(1601, Item("", "CONTENTID", "g-1", "FileName", "a.txt"), Item("", "CONTENTID", "g-2", "FileName", "b.txt"))));
+            Assert.Equal(new[] { "a.txt", "b.txt" }, Docs(1601).Select(d => (string)d["FileName"]).OrderBy(n => n));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/UpdateItems", Req(1601, Item(Map("oldProperties", "FileName", "a.txt"), "Tag", "hot"))));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>1</datatype>" + Map("oldProperties", "CONTENTID", "g-2")))));
+            JObject a = Docs(1601).Single(d => (string)d["CONTENTID"] == "g-1"), b = Docs(1601).Single(d => (string)d["CONTENTID"] == "g-2");
+            Assert.Equal("hot", (string)a["Tag"].First);
+            Assert.Null(a["CISTATE"]);
+            Assert.Null(b["Tag"]);
+            Assert.NotNull(b["CISTATE"]);
+            Assert.NotNull(b["DATE_DELETED"]);
+            Assert.Contains("item path is missing", TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>0</datatype>"))));
+        }
+
+        [Fact]
+        public void CollectFileIsParsedIntoInsertsOfItsLines()
+        {
+            Subclient(1701);
+            string file = System.IO.Path.Combine(TestSettings.Folder, "collect1701.txt");
+            System.IO.File.WriteAllLines(file, new[] { "<ADD>|<BAP>c-1|<ERP>/data/c1.txt|<CPRP>Owner:ann", "<ADD>|<BAP>c-2|<ERP>/data/c2.txt|<CPRP>Owner:bob" });
+            const string req = "<CVCentralIndexItemReq><appId><subclientId>1701</subclientId></appId><tranClientId>4</tranClientId>{0}</CVCentralIndexItemReq>";
+            string tran = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/SearchImpl/ProcessCollect", string.Format(req, "<collectPath>" + file + "</collectPath>")), "<transactionID>(.*)</transactionID>").Groups[1].Value;
+            string poll = "";
+            for (int i = 0; i < 100 && !poll.Contains("<status>ProcessDone</status>"); i++)
+            {
+                System.Threading.Thread.Sleep(50);
+                poll = TestHost.Post("/SearchImpl/PollCollectStatus", string.Format(req, "<transactionID>" + tran + "</transactionID>"));
+            }
+            Assert.Contains("<processed>2</processed>", poll);
+            Assert.Equal(new[] { "/data/c1.txt ann c-1", "/data/c2.txt bob c-2" }, Docs(1701).Select(d => d["CI_URL"] + " " + d["Owner"] + " " + d["CONTENTID"]).OrderBy(x => x));
+            Assert.Equal("<CVCentralIndexItemResp />", TestHost.Post("/SearchImpl/DeleteCollectResponse", string.Format(req, "<transactionID>" + tran + "</transactionID>")));
+            Assert.False(System.IO.File.Exists(System.Text.RegularExpressions.Regex.Match(poll, "<modifiedCollectPath>(.*)</modifiedCollectPath>").Groups[1].Value));
+            Assert.Contains("Collect file does not exist", TestHost.Post("/SearchImpl/ProcessCollect", string.Format(req, "<collectPath>" + file + ".missing</collectPath>")));
+        }
+
+        [Fact]
+        public void RetentionPurgesTheItemsMatchingEveryRuleOfARule()
+        {
+            Subclient(1801);
+            TestHost.Post("/SearchImpl/InsertNewItems", Req(1801, Item("", "CONTENTID", "r-1", "Owner", "ann", "Kind", "tmp"), Item("", "CONTENTID", "r-2", "Owner", "ann", "Kind", "doc"), Item("", "CONTENTID", "r-3", "Owner", "bob", "Kind", "tmp")));
+            string purge = Req(1801, Item("", "Owner", "ann", "Kind", "tmp"), Item("", "Owner", "bob", "Kind", "doc")).Replace("</appId>", "</appId><opType>ATOMIC_PURGE_BY_RULES</opType>");
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessRetentionRules", purge));
+            Assert.Equal(new[] { "r-2", "r-3" }, Docs(1801).Select(d => (string)d["CONTENTID"]).OrderBy(x => x));
+            Assert.Contains("No rules specified", TestHost.Post("/SearchImpl/ProcessRetentionRules", Req(1801, Item("")).Replace("</appId>", "</appId><opType>ATOMIC_PURGE_BY_RULES</opType>")));
+            Assert.Equal(2, Docs(1801).Count);
+        }
+
+        [Fact]
+        public void TeamsIndexRetentionHidesTheListedTeamsItemsDeletedBeforeTheDays()
+        {
+            Subclient(1802, "FSRole", 30);
+            WebDbStore.Update("subclient", new object[] { "id", "1802" }, "appTypeId", "1004");
+            string now = System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
+            Seed(1802, new[] { "CONTENTID", "t-1", "TEAMS_GUID", "team-a", "DATE_DELETED", "2020-01-01T00:00:00Z", "CISTATE", "3334", "IS_VISIBLE", "true", "APPID", "1802" },
+                new[] { "CONTENTID", "t-2", "TEAMS_GUID", "team-b", "DATE_DELETED", "2020-01-01T00:00:00Z", "CISTATE", "3334", "IS_VISIBLE", "true", "APPID", "1802" },
+                new[] { "CONTENTID", "t-3", "TEAMS_GUID", "team-a", "DATE_DELETED", now, "CISTATE", "3334", "IS_VISIBLE", "true", "APPID", "1802" });
+            WebDbStore.Insert("retentionInfo", "subclientId", "1802", "xml", "<GetIdxRetentionInfoResp><idxRetentionInfoResp><subclient><subclientId>1802</subclientId></subclient><objectLists><IdxRetentionInfo>"
+                + "<policy><cloudAppPolicy><retentionPolicy><type>DELETE_FILES_OLDER_THAN_X_DAYS</type><numOfDaysForMediaPruning>30</numOfDaysForMediaPruning></retentionPolicy></cloudAppPolicy></policy>"
+                + "<objectIds><string>TEAM-A</string></objectIds></IdxRetentionInfo></objectLists></idxRetentionInfoResp></GetIdxRetentionInfoResp>");
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessIdxRetentionRules", "<IdxRetentionReq><indexServerClientId>3</indexServerClientId><appType>1004</appType></IdxRetentionReq>"));
+            Assert.Equal(new[] { "t-1 false 0", "t-2 true ", "t-3 true " }, Docs(1802).Select(d => d["CONTENTID"] + " " + d["IS_VISIBLE"] + " " + d["RETENTION_TYPE"]).OrderBy(x => x));
+            Assert.Contains("Unsupported appType", TestHost.Post("/SearchImpl/ProcessIdxRetentionRules", "<IdxRetentionReq><indexServerClientId>3</indexServerClientId><appType>29</appType></IdxRetentionReq>"));
+        }
+
+        [Fact]
+        public void ThumbnailIsTheStoredImageOfTheDocument()
+        {
+            Seed(1401, new[] { "CONTENTID", "p-1", "content", "quarterly tax report", "thumbnailimage", System.Convert.ToBase64String(new byte[] { 1, 2, 3 }) },
+                new[] { "CONTENTID", "p-2", "content", "minutes", "thumbnailimage", System.Convert.ToBase64String(new byte[] { 9, 8 }) });
+            const string req = "<SearchIndexPreviewRequest><mode>0</mode><docid>{0}</docid></SearchIndexPreviewRequest>";
+            Assert.Equal("<base64Binary>AQID</base64Binary>", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-1")));
+            Assert.Equal("<base64Binary>CQg=</base64Binary>", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-2")));
+            Assert.Equal("", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-404")));
+        }
+
+        [Fact]
+        public void BulkDeleteBySearchSoftDeletesTheFilesOfThePermittedSubclient()
+        {
+            Subclient(2201, "ExchangeRole", 19);
+            Subclient(2202, "ExchangeRole", 19);
+            WebDbStore.Insert("association", "entityType", "7", "userId", "1", "entityId", "2201", "permissions", "0;13");
+            Seed(2201, new[] { "CONTENTID", "d-1", "APPID", "2201", "DATA_TYPE", "1" }, new[] { "CONTENTID", "d-2", "APPID", "2201", "DATA_TYPE", "5" });
+            const string req = "<CVIndexOperationReq><opType>DELETE</opType><searchReq><mode>ADMIN</mode><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>{0}</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq></CVIndexOperationReq>";
+            Assert.Contains("<updatedRows>1</updatedRows>", TestHost.Post("/IndexOperationDeleteImpl/PerformIndexOperation", string.Format(req, 2201)));
+            Assert.Equal(new[] { "d-1 3334", "d-2 " }, Docs(2201).Select(d => d["CONTENTID"] + " " + d["CISTATE"]).OrderBy(x => x));
+            Seed(2202, new[] { "CONTENTID", "d-3", "APPID", "2202", "DATA_TYPE", "1" });
+            Assert.Contains("No associated clients", TestHost.Post("/IndexOperationDeleteImpl/PerformIndexOperation", string.Format(req, 2202)));
+            Assert.Null(Docs(2202).Single()["CISTATE"]);
+            Assert.Contains("<status>NoRecordsFound</status>", TestHost.Post("/SearchImpl/GetIndexOperationStatus", "<SearchIndexTokenRequest><token>no-such-token</token></SearchIndexTokenRequest>"));
+        }
+
+        [Fact]
+        public void SearchAndUpdateTagsTheDocumentsTheSearchFinds()
+        {
+            Subclient(2401);
+            Seed(2401, new[] { "CONTENTID", "s-1", "Owner", "ann" }, new[] { "CONTENTID", "s-2", "Owner", "ann" }, new[] { "CONTENTID", "s-3", "Owner", "bob" });
+            string update = "<ciServers><CIServer><cIServerURL>" + Program.IndexServer.BaseUrl + "/core2401</cIServerURL></CIServer></ciServers><searchParams>{0}</searchParams>"
+                + "<updateFields><updateTagIds><tagIds><int>7</int><int>8</int></tagIds></updateTagIds></updateFields>";
+            Assert.Contains("<numFound>2</numFound><numUpdated>2</numUpdated>", TestHost.Post("/SearchImpl/DoSearchAndUpdate", "<SearchAndUpdateReq>" + string.Format(update, "q=Owner:ann") + "</SearchAndUpdateReq>"));
+            Assert.Equal(new[] { "s-1 7,8", "s-2 7,8", "s-3 " }, Docs(2401).Select(d => d["CONTENTID"] + " " + string.Join(",", d["TAGID"] ?? new JArray())).OrderBy(x => x));
+            string task = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/SearchImpl/BeginAsyncTask",
+                "<AsyncTaskReq><taskType>SEARCH_AND_UPDATE_FOR_USER</taskType><searchAndUpdateReq>" + string.Format(update, "q=Owner:bob") + "</searchAndUpdateReq></AsyncTaskReq>"), "<taskId>(.*)</taskId>").Groups[1].Value;
+            string poll = "";
+            for (int i = 0; i < 100 && !poll.Contains("<state>COMPLETED</state>"); i++)
+            {
+                System.Threading.Thread.Sleep(20);
+                poll = TestHost.Post("/SearchImpl/PollAsyncTaskStatus", "<AsyncTaskReq><taskId>" + task + "</taskId></AsyncTaskReq>");
+            }
+            Assert.Contains("<numFound>1</numFound><numUpdated>1</numUpdated>", poll);
+            Assert.Contains("<state>COMPLETED</state>", TestHost.Post("/SearchImpl/EndAsyncTask", "<AsyncTaskReq><taskId>" + task + "</taskId></AsyncTaskReq>"));
+            Assert.Contains("Invalid task id", TestHost.Post("/SearchImpl/PollAsyncTaskStatus", "<AsyncTaskReq><taskId>" + task + "</taskId></AsyncTaskReq>"));
+            Assert.Equal("7,8", string.Join(",", Docs(2401).Single(d => (string)d["CONTENTID"] == "s-3")["TAGID"]));
+            Assert.Contains("searchParams is not set", TestHost.Post("/SearchImpl/BeginAsyncTask", "<AsyncTaskReq><taskType>SEARCH_AND_UPDATE_FOR_USER</taskType><searchAndUpdateReq>" + string.Format(update, "") + "</searchAndUpdateReq></AsyncTaskReq>"));
+        }
+
+        [Fact]
+        public void ImportIndexMergesTheSourceSearchIntoTheDestination()
+        {
+            Subclient(2301);
+            Subclient(2302);
+            WebDbStore.Insert("roleMaster", "roleId", "2301", "roleName", "FSRole", "roleVersion", "FSRole 1.0", "hidden", "0");
+            foreach (string cloud in new[] { "2301", "2302" })
+            {
+                WebDbStore.Insert("cloud", "cloudId", cloud, "name", "import" + cloud, "pseudoClientId", "3", "status", "e_OperationStatus_Success");
+                WebDbStore.Insert("cloudRole", "cloudId", cloud, "roleId", "2301");
+                WebDbStore.Update("indexServer", new object[] { "cloudId", cloud }, "status", "e_OperationStatus_Success", "collections", "core" + cloud);
+            }
+            WebDbStore.Insert("association", "entityType", "7", "userId", "1", "entityId", "2302", "permissions", "13");
+            Seed(2302, new[] { "CONTENTID", "i-1", "APPID", "2302", "DATA_TYPE", "1", "Owner", "ann" }, new[] { "CONTENTID", "i-2", "APPID", "2302", "DATA_TYPE", "1", "Owner", "bob" },
+                new[] { "CONTENTID", "i-3", "APPID", "2302", "DATA_TYPE", "5", "Owner", "bob" });
+            const string req = "<CVImportIndexReq><destinationAppId>2301</destinationAppId><destinationClientId>4</destinationClientId><importOpType>MERGE</importOpType>{0}"
+                + "<searchReq><mode>ADMIN</mode><userInformation><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid></userInformation><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>2302</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq></CVImportIndexReq>";
+            Assert.Contains("Job Token is missing", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "")));
+            Assert.Empty(Docs(2301));
+            Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "<importJobToken>tok-2301</importJobToken>")));
+            Assert.Equal(new[] { "i-1 2302", "i-2 2302" }, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"]).OrderBy(x => x));
+        }
+
+        [Fact]
+        public void SensitiveEntitiesAreTheEntityFieldsOfTheDocument()
+        {
+            WebDbStore.Insert("datasource", "ci_id", "1501", "ci_name", "redact1501", "cloud_id", "1501", "ownerId", "1", "CoreId", "1501", "core_name", "redact1501", "actual_core_name", "redact1501");
+            WebDbStore.Insert("collection", "coreId", "1501", "coreName", "redact1501", "actualCoreName", "redact1501", "cloudId", "1501", "datasourceId", "1501");
+            WebDbStore.Insert("indexServer", "cloudId", "1501", "clientId", "3", "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "analytics1501",
+                "url", "http://127.0.0.1:" + Program.IndexServer.Port, "version", "11.36", "port", Program.IndexServer.Port.ToString(), "engineType", "1", "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("cloud", "cloudId", "1501", "name", "analytics1501", "pseudoClientId", "3", "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("roleMaster", "roleId", "1501", "roleName", "Data Analytics", "roleVersion", "Data Analytics 1.0", "hidden", "0");
+            WebDbStore.Insert("cloudRole", "cloudId", "1501", "roleId", "1501");
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
+            Program.IndexServer.GetCore("redact1501", true).Add(new JObject { ["id"] = "r1", ["contentid"] = "doc-1", ["entity_ssn"] = new JArray("123-45-6789"), ["entity_email"] = new JArray("a@b.com"), ["title"] = "x" });
+            Program.IndexServer.GetCore("redact1501", true).Add(new JObject { ["id"] = "r2", ["contentid"] = "doc-2", ["entity_ssn"] = new JArray("987-65-4321") });
+            const string req = "<SearchIndexSensitiveEntitiesRequest><datasourceId>{0}</datasourceId><documentId>doc-1</documentId></SearchIndexSensitiveEntitiesRequest>";
+            Assert.Equal("<ArrayOfString><string>123-45-6789</string><string>a%40b.com</string></ArrayOfString>", TestHost.Post("/OnlinePreviewRequestProcessor/ObtainSensitiveEntities", string.Format(req, 1501)));
+            Assert.Contains("Failed to obtain sensitive entities", TestHost.Send("/OnlinePreviewRequestProcessor/ObtainSensitiveEntities", TestHost.Admin, string.Format(req, 1599)).Content.ReadAsStringAsync().GetAwaiter().GetResult());
+        }
+
+        [Fact]
+        public void ReviewSetSearchFindsTheItemsOfTheReviewSet()
+        {
+            WebDbStore.Insert("container", "containerId", "1301", "containerGuid", "C0FFEE00-0000-4000-8000-000000001301", "containerName", "rs1301", "cloudId", "1301", "userGuid", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
+            WebDbStore.Insert("indexServer", "cloudId", "1301", "clientId", "3", "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "reviewset1301",
+                "url", Program.IndexServer.BaseUrl + "/rscore1301", "version", "11.36", "port", Program.IndexServer.Port.ToString(), "engineType", "1", "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("cloud", "cloudId", "1301", "name", "reviewset1301", "pseudoClientId", "3", "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("roleMaster", "roleId", "1301", "roleName", "Review Set", "roleVersion", "RSolr 1.0", "hidden", "0");
+            WebDbStore.Insert("cloudRole", "cloudId", "1301", "roleId", "1301");
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
+            Program.IndexServer.GetCore("rscore1301", true).Add(new JObject { ["id"] = "rs1", ["CONTAINER_ID"] = "1301", ["contid"] = "1301", ["CONTENTID"] = "v-1", ["FileName"] = "a.txt" });
+            Program.IndexServer.GetCore("rscore1301", true).Add(new JObject { ["id"] = "rs2", ["CONTAINER_ID"] = "1302", ["contid"] = "1302", ["CONTENTID"] = "v-2", ["FileName"] = "b.txt" });
+            const string req = "<CVSearchReq><userInformation><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid></userInformation><advSearchGrp><commonFilter><CVSearchGroup><filter><filters><FieldValue><field>CONTAINER_ID</field><fieldValues><values><string>{0}</string></values></fieldValues></FieldValue></filters></filter></CVSearchGroup></commonFilter></advSearchGrp><searchProcessingInfo><pageSize>10</pageSize><resultOffset>0</resultOffset></searchProcessingInfo></CVSearchReq>";
+            string found = TestHost.Post("/ReviewSetSearchImpl/Search", string.Format(req, 1301));
+            Assert.Contains("<totalHits>1</totalHits>", found);
+            Assert.Contains("<documentId>v-1</documentId>", found);
+            Assert.DoesNotContain("v-2", found);
+            Assert.Contains("<documentId>v-1</documentId>", TestHost.Post("/ReviewSetSearchImpl/FetchItemsForRestore", string.Format(req, 1301)));
+            const string container = "<SearchIndexContainerRequest><container><containerId>1301</containerId><cloudId>1301</cloudId></container></SearchIndexContainerRequest>";
+            Assert.Equal("<int>0</int>", TestHost.Post("/ReviewSetIndexStore/DeleteItems", container));
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/ReviewSetIndexStore/Commit", container));
+            Assert.Equal(new[] { "v-2" }, Program.IndexServer.GetCore("rscore1301", false).Snapshot().Select(d => (string)d["CONTENTID"]));
+            Assert.Contains("Search request does not contain common-filter", TestHost.Post("/ReviewSetSearchImpl/Search", "<CVSearchReq><advSearchGrp /></CVSearchReq>"));
+        }
+
+        [Fact]
+        public void ExchangeRepairKeepsTheNewestOfDuplicateFolders()
+        {
+            Subclient(1901, "ExchangeRole", 19);
+            WebDbStore.Update("subclient", new object[] { "id", "1901" }, "appTypeId", "137");
+            Seed(1901, new[] { "CONTENTID", "f-1", "APPID", "1901", "DATA_TYPE", "4", "CISTATE", "1", "IS_VISIBLE", "TRUE", "OWNER", "mbx-1", "LINKS", "{mbx-1}\\Inbox", "EMAIL_MODIFIED_TIME", "100" },
+                new[] { "CONTENTID", "f-2", "APPID", "1901", "DATA_TYPE", "4", "CISTATE", "1", "IS_VISIBLE", "TRUE", "OWNER", "mbx-1", "LINKS", "{mbx-1}\\Inbox", "EMAIL_MODIFIED_TIME", "200" },
+                new[] { "CONTENTID", "f-3", "APPID", "1901", "DATA_TYPE", "4", "CISTATE", "1", "IS_VISIBLE", "TRUE", "OWNER", "mbx-1", "LINKS", "{mbx-1}\\Sent", "EMAIL_MODIFIED_TIME", "100" });
+            const string req = "<ExchangeIdxReparationReq><reparationType>0</reparationType>{0}</ExchangeIdxReparationReq>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessExchangeIdxReparation", string.Format(req, "<scInfo><ExchSubclientInfo><subclientId>1901</subclientId></ExchSubclientInfo></scInfo>")));
+            Assert.Equal(new[] { "f-1 FALSE 256", "f-2 TRUE ", "f-3 TRUE " }, Docs(1901).Select(d => d["CONTENTID"] + " " + d["IS_VISIBLE"] + " " + d["EXCH_IMPORT_STATUS"]).OrderBy(x => x));
+            Assert.Contains("SubclientId is missing", TestHost.Post("/SearchImpl/ProcessExchangeIdxReparation", string.Format(req, "")));
+        }
+
+        [Fact]
+        public void DroppingADeletedExchangeSubclientRemovesOnlyItsItems()
+        {
+            Subclient(1803, "ExchangeRole", 19);
+            Subclient(1804, "ExchangeRole", 19);
+            WebDbStore.Update("subclient", new object[] { "id", "1803" }, "deleted", "1");
+            Seed(1803, new[] { "CONTENTID", "x-1", "APPID", "1803" }, new[] { "CONTENTID", "x-2", "APPID", "1803" }, new[] { "CONTENTID", "x-3", "APPID", "1804" });
+            const string req = "<SubClientIdxServerInfo><appId><subclientId>{0}</subclientId></appId><indexServers><listOfCIServer><CIServer><cIServerURL>{1}</cIServerURL><version>11.36</version><cloudID>{0}</cloudID></CIServer></listOfCIServer></indexServers></SubClientIdxServerInfo>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/DropSubclientItemsFromIndex", string.Format(req, 1803, Program.IndexServer.BaseUrl + "/core1803")));
+            Assert.Equal("x-3", (string)Docs(1803).Single()["CONTENTID"]);
+            Assert.Contains("is a valid subclient", TestHost.Post("/SearchImpl/DropSubclientItemsFromIndex", string.Format(req, 1804, Program.IndexServer.BaseUrl + "/core1803")));
+            Assert.Single(Docs(1803));
+        }
+
+        [Fact]
+        public void PreviewRetentionClearsThePreviewsOfAgedExchangeItems()
+        {
+            Subclient(1805, "FSRole", 19);
+            Seed(1805, new[] { "CONTENTID", "y-1", "APPID", "1805", "IS_VISIBLE", "TRUE", "PREVIEW_PATH", "/p/y1" }, new[] { "CONTENTID", "y-2", "APPID", "1805", "IS_VISIBLE", "FALSE", "PREVIEW_PATH", "/p/y2" },
+                new[] { "CONTENTID", "y-3", "APPID", "1805", "IS_VISIBLE", "FALSE" });
+            Assert.Contains("<status>ProcessDone</status>", TestHost.Post("/SearchImpl/ProcessCIPreviewRetention", Req(1805, Item("", "CI_RETENTION_TYPE", "0"))));
+            Assert.Equal(new[] { "y-1 /p/y1", "y-2 ", "y-3 " }, Docs(1805).Select(d => d["CONTENTID"] + " " + d["PREVIEW_PATH"]).OrderBy(x => x));
+            Assert.Contains("CI_RETENTION_TYPE is missing", TestHost.Post("/SearchImpl/ProcessCIPreviewRetention", Req(1805, Item("", "OTHER", "0"))));
+        }
+    }
+}
