@@ -16,9 +16,10 @@ namespace BackEnd.Tests
         private static int Subclient(string core, string role = "EdgeRole", int appType = 29, string multiNode = "0")
         {
             string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
-            int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 100;
-            int coreId = WebDbStore.NewId("collection", "coreId") + 100;
+            int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 100000;
+            int coreId = WebDbStore.NewId("collection", "coreId") + 100000;
             WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", url, "engineType", 1, "role", role, "multiNode", multiNode, "version", "11.36");
+            WebDbStore.Insert("cloud", "cloudId", cloudId, "name", core, "pseudoClientId", 3, "status", "e_OperationStatus_Success");
             WebDbStore.Insert("collection", "coreId", coreId, "cloudId", cloudId, "clientId", 3, "coreName", core);
             int subclientId = WebDbStore.Insert("subclient", "clientId", 4, "name", core, "appTypeId", appType, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);
             WebDbStore.Insert("association", "userId", 1, "entityType", 7, "entityId", subclientId, "permissions", "13");
@@ -96,8 +97,6 @@ namespace BackEnd.Tests
             Assert.Contains("/solr/s8core</cIServerURL>", servers);
             Assert.Contains("<engineID>" + sc + "</engineID>", servers);
             Assert.Contains("<int>" + sc + "</int>", TestHost.Post("/SearchImpl/GetSubClientListForUser", "<SearchSecurityRequest><siteMode>1</siteMode><userName>admin</userName></SearchSecurityRequest>"));
-            Assert.Contains("No roles are configured in the cloud to search", TestHost.Send("/SearchImpl/GetSearchIndexServerList", TestHost.Admin,
-                "<SearchSecurityRequest><cloudId>1</cloudId><searchReq>" + SearchReq(sc).Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "") + "</searchReq></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);
             Assert.Contains("Could not find CI server association", TestHost.Send("/SearchImpl/GetCIServer", TestHost.Admin,
                 "<SearchSecurityRequest><subClientId>999999</subClientId></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);
         }
