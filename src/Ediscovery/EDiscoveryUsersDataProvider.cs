@@ -1,6 +1,4 @@
 using System.Collections.Generic;
-using System.Data;
-using System.Data.SqlClient;
 using DM2WebDB;
 
 namespace com.pelvevel.biz.Ediscovery
@@ -25,26 +23,7 @@ namespace com.pelvevel.biz.Ediscovery
 
         public override CvSqlDataReader executeSP(string dbConnectionString)
         {
-            SqlConnection connection = new SqlConnection(dbConnectionString);
-            try
-            {
-                SqlCommand command = new SqlCommand("EDiscoveryGetUsers", connection) { CommandType = CommandType.StoredProcedure };
-                if (parameters != null)
-                {
-                    foreach (KeyValuePair<string, object> parameter in parameters)
-                    {
-                        // A name without '@' gets it added by SqlClient.
-                        command.Parameters.AddWithValue(parameter.Key, parameter.Value);
-                    }
-                }
-                connection.Open();
-                return new CvSqlDataReader(command.ExecuteReader(CommandBehavior.CloseConnection));
-            }
-            catch
-            {
-                connection.Dispose();
-                throw;
-            }
+            return new DM2WebDB.sea.dbDatasourceHandler().BuildSqlDataReaderForProcedure(dbConnectionString, "EDiscoveryGetUsers", parameters);
         }
     }
 }
