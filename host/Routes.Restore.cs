@@ -24,7 +24,7 @@ namespace com.pelvevel.biz.host
             { "/DownLoad/GetAndUpdateDownloadStatus", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().GetAndUpdateDownloadStatus(r.downloadId)) },
             { "/DownLoad/isValidURL", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().isValidURL(r.downloadId, r.token, r.mode)) },
             { "/DownLoad/downLoadFile", Route.Of<RestoreDownloadRequest>((c, r) => new DownLoad().downLoadFile(r.path)) },
-            { "/RestoreAll/restoreAll", Route.Of<RestoreBatchRequest>((c, r) => new RestoreAll().restoreAll(r.request, false, r.forceAll, 0, null)) },
+            { "/RestoreAll/restoreAll", Route.Of<RestoreBatchRequest>((c, r) => new RestoreAll().restoreAll(r.request, default(EventOperation))) },
             { "/RestoreAll/BatchSubmission", Route.Of<RestoreBatchRequest>((c, r) => new RestoreAll().BatchSubmission(r.restoreItems, r.container, c.User.userGuid, r.restoreType, r.downLoadDesc, r.downloadContainer, null, r.forceAll, false, 0, r.grouping, r.eContext)) },
             { "/ComplianceDownloadManager/Download", Route.Of<RestoreManagerRequest>((c, r) => new ComplianceDownloadManager().Download(r.request, c.User.userGuid)) },
             { "/ComplianceDownloadManager/RetryDownload", Route.Of<RestoreManagerRequest>((c, r) => new ComplianceDownloadManager().RetryDownload(r.downloadId, c.User.userGuid)) },

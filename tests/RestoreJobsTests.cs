@@ -111,6 +111,14 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void RestoreAllOfAReviewSetIsHandedToTheBulkRestoreRequest()
+        {
+            string resp = TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request>" + NewContainer(3) + "<restoreType>2</restoreType><downLoadDesc>r3-all</downLoadDesc>"
+                + NewContainer(4).Replace("container>", "downloadContainer>") + "<eContext>Review_Set</eContext><userInfo><userGuid>" + AdminGuid + "</userGuid></userInfo></request></RestoreBatchRequest>");
+            System.IO.File.WriteAllText("/tmp/w3r.txt", resp); Assert.Equal("", resp);
+        }
+
+        [Fact]
         public void LegalHoldRestoreGoesToANewReviewSetAndADownload()
         {
             string name = "r4-" + System.Guid.NewGuid().ToString("N");

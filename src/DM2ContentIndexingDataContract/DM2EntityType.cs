@@ -30,6 +30,7 @@ namespace DM2ContentIndexingDataContract
         ReviewSet,
         Tag,
         VIEW,
-        Webconsole_SP_FC_ContainerCompliance
+        // The compliance page's container type is the review set.
+        Webconsole_SP_FC_ContainerCompliance = ENTITY_REVIEW
     }
 }

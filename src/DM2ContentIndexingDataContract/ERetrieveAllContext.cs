@@ -6,8 +6,8 @@ namespace DM2ContentIndexingDataContract
         C_DOWNLOAD_SET,
         C_SEARCH_TAB,
         EXPORT_ALL,
-        Export_Set,
-        Review_Set,
-        Search
+        Export_Set = C_DOWNLOAD_SET,
+        Review_Set = C_CONTAINER,
+        Search = C_SEARCH_TAB
     }
 }

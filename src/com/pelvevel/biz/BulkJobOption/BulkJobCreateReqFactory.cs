@@ -10,7 +10,6 @@ namespace com.pelvevel.biz.BulkJobOption
             RestoreOperation
         }
 
-        // Null for operations no class submits as one job (restores), so the caller falls back to its own way.
         public static IBulkJobCreateReq GetObject(BulkOperationType operationType)
         {
             switch (operationType)
@@ -18,6 +17,8 @@ namespace com.pelvevel.biz.BulkJobOption
                 case BulkOperationType.AddItemsToLH:
                 case BulkOperationType.AddItemsToRS:
                     return new AddItemsBulkReq(operationType);
+                case BulkOperationType.RestoreOperation:
+                    return new RestoreBulkReq(operationType);
                 default:
                     return null;
             }
