@@ -95,6 +95,52 @@ namespace BackEnd.Tests
             Assert.Equal(2, WebDbStore.Select("resultSetItem", "containerGuid", guid).Count);
         }
 
+        private static readonly object cloudLock = new object();
+        private static bool cloudSeeded;
+
+        /// <summary>The review-set index: cloud 5181 with the "Review Set" role on the web server's client (5).</summary>
+        internal static void ReviewSetCloud()
+        {
+            lock (cloudLock)
+            {
+                if (cloudSeeded) return;
+                WebDbStore.Insert("indexServer", "cloudId", "5181", "clientId", "5", "clientName", "webserver", "hostName", "127.0.0.1", "engineName", "reviewset5181",
+                    "url", com.pelvevel.biz.host.Program.IndexServer.BaseUrl + "/rscore5181", "version", "11.36", "port", com.pelvevel.biz.host.Program.IndexServer.Port.ToString(), "engineType", "1", "status", "e_OperationStatus_Success");
+                WebDbStore.Insert("cloud", "cloudId", "5181", "name", "reviewset5181", "pseudoClientId", "5", "status", "e_OperationStatus_Success");
+                WebDbStore.Insert("roleMaster", "roleId", "5181", "roleName", "Review Set", "roleVersion", "RSolr 1.0", "hidden", "0");
+                WebDbStore.Insert("cloudRole", "cloudId", "5181", "roleId", "5181");
+                com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore5181", true);
+                com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
+                cloudSeeded = true;
+            }
+        }
+
+        [Fact]
+        public void IndexedItemsOfAReviewSetAreListedAndDeleted()
+        {
+            ReviewSetCloud();
+            string set = Op("ADD", "r18-indexed", "<containerOwnerType>USER_CONTAINER</containerOwnerType>");
+            string guid = System.Text.RegularExpressions.Regex.Match(set, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value, id = Id(set);
+            foreach (string doc in new[] { "x", "y", "z" })
+            {
+                com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore5181", true).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "r18-" + id + doc, ["CONTAINER_ID"] = doc == "z" ? "0" : id,
+                    ["contid"] = id, ["CONTENTID"] = "d-r18-" + doc, ["FileName"] = doc + ".txt", ["Url"] = "/data/" + doc + ".txt" });
+            }
+            string container = "<container><containerGuid>" + guid + "</containerGuid><containerId>" + id + "</containerId><containerType>ENTITY_REVIEW</containerType></container>";
+            string get = "<GetContainerItemReq><containerOpReq>" + container + "<userGuid>" + Admin + "</userGuid></containerOpReq><pagingData><pageSize>10</pageSize></pagingData></GetContainerItemReq>";
+            string items = TestHost.Post("/ContainerManagement/GetItems", get);
+            Assert.Contains("<totalHits>2</totalHits>", items);
+            Assert.Contains("<documentId>d-r18-x</documentId>", items);
+            Assert.Contains("<documentId>d-r18-y</documentId>", items);
+            Assert.DoesNotContain("d-r18-z", items);
+            Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req>" + container + "<operationType>DELETEITEM</operationType><resultItems><resultItem>"
+                + "<GResultItem><documentId>d-r18-x</documentId></GResultItem></resultItem></resultItems><userInfo><userGuid>" + Admin + "</userGuid></userInfo></req></ContainersItemOperationRequest>"));
+            string after = TestHost.Post("/ContainerManagement/GetItems", get);
+            Assert.Contains("<totalHits>1</totalHits>", after);
+            Assert.DoesNotContain("d-r18-x", after);
+            Assert.Contains("User does not have view access to the container", TestHost.Post("/ContainerManagement/GetItems", get.Replace(Admin, Reviewer).Replace("</containerType>", "</containerType><containerOwnerType>USER_CONTAINER</containerOwnerType>")));
+        }
+
         [Fact]
         public void QueriesAreSavedToAQuerySetListedAndDeleted()
         {
