@@ -142,6 +142,32 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void SearchResultsAreExportedAsAStreamedCsv()
+        {
+            string url = com.pelvevel.biz.host.Program.IndexServer.BaseUrl;
+            int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 100000, coreId = WebDbStore.NewId("collection", "coreId") + 100000;
+            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", url, "engineType", 1, "role", "EdgeRole", "multiNode", "0", "version", "11.36");
+            WebDbStore.Insert("cloud", "cloudId", cloudId, "name", "r15core", "pseudoClientId", 3, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("collection", "coreId", coreId, "cloudId", cloudId, "clientId", 3, "coreName", "r15core");
+            int sc = WebDbStore.Insert("subclient", "clientId", 4, "name", "r15core", "appTypeId", 29, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);
+            WebDbStore.Insert("association", "userId", 1, "entityType", 7, "entityId", sc, "permissions", "13");
+            foreach (string name in new[] { "r15-one.txt", "r15-two.txt" })
+            {
+                com.pelvevel.biz.host.Program.IndexServer.GetCore("r15core", true).Add(new Newtonsoft.Json.Linq.JObject { ["CONTENTID"] = name, ["FILE_NAME"] = name, ["APPID"] = sc, ["CLIENTID"] = 4,
+                    ["DATA_TYPE"] = 1, ["CISTATE"] = 1, ["FOLDER"] = "/data", ["SIZEINKB"] = 3 });
+            }
+            string export = "<SearchExportRequest><searchReq><mode>COMPLIANCE</mode><userInformation><userName>admin</userName></userInformation><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>" + sc
+                + "</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp><searchProcessingInfo><resultOffset>0</resultOffset><pageSize>10</pageSize></searchProcessingInfo></searchReq><outType>{0}</outType></SearchExportRequest>";
+            string csv = TestHost.Send("/SearchImpl/ExportSearchResults", TestHost.Admin, string.Format(export, 0)).Content.ReadAsStringAsync().Result;
+            Assert.Contains("\"numFound\":2", csv);
+            string report = System.IO.Directory.GetFiles(TestSettings.Folder, "AnalyticsReport.csv", System.IO.SearchOption.AllDirectories).Select(System.IO.File.ReadAllText).Single(t => t.Contains("r15-one.txt"));
+            Assert.Equal(3, report.Trim().Split('\n').Length);
+            Assert.Contains(",4," + sc + ",3,", report);
+            Assert.Contains("r15-two.txt", report);
+            Assert.Contains("Export Search request supplied is NULL", TestHost.Send("/SearchImpl/ExportSearchResults", TestHost.Admin, "<SearchExportRequest><outType>0</outType></SearchExportRequest>").Content.ReadAsStringAsync().Result);
+        }
+
+        [Fact]
         public void QueriesAreSavedToAQuerySetListedAndDeleted()
         {
             string made = TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container><containerName>r20-queries</containerName><containerOwnerType>USER_CONTAINER</containerOwnerType></container>"

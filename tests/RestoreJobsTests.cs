@@ -113,9 +113,17 @@ namespace BackEnd.Tests
         [Fact]
         public void RestoreAllOfAReviewSetIsHandedToTheBulkRestoreRequest()
         {
-            string resp = TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request>" + NewContainer(3) + "<restoreType>2</restoreType><downLoadDesc>r3-all</downLoadDesc>"
-                + NewContainer(4).Replace("container>", "downloadContainer>") + "<eContext>Review_Set</eContext><userInfo><userGuid>" + AdminGuid + "</userGuid></userInfo></request></RestoreBatchRequest>");
-            System.IO.File.WriteAllText("/tmp/w3r.txt", resp); Assert.Equal("", resp);
+            ContainersJobsTests.ReviewSetCloud();
+            string set = NewContainer(3), id = Tag(set, "containerId");
+            foreach (string doc in new[] { "a", "b" })
+            {
+                com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore5181", true).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "r3-" + id + doc, ["CONTAINER_ID"] = id, ["contid"] = id,
+                    ["CONTENTID"] = "d-r3-" + doc, ["FileName"] = doc + ".txt", ["Url"] = "/data/r3-" + doc + ".txt" });
+            }
+            string resp = TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request>" + set + "<restoreType>1</restoreType><eContext>Review_Set</eContext><userInfo><userGuid>" + AdminGuid + "</userGuid></userInfo></request></RestoreBatchRequest>");
+            Assert.DoesNotContain("Job could not be submitted", resp);
+            Assert.Contains("<errorString>Compliance operation failed</errorString>", resp);
+            Assert.Contains("<errorCode>1006</errorCode>", TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request>" + set + "<userInfo /></request></RestoreBatchRequest>"));
         }
 
         [Fact]

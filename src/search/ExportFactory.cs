@@ -16,6 +16,7 @@ namespace com.pelvevel.biz.search
             SolrExportCriteria solrExportCriteria = null;
             switch (expInput.exportType)
             {
+                case CVExportSearchType.NORMAL:
                 case CVExportSearchType.VALIDATION:
 
                     // For VALIDATION, file type 13 selects review set export and any other selects
