@@ -95,6 +95,78 @@ namespace BackEnd.Tests
             Assert.Equal(2, WebDbStore.Select("resultSetItem", "containerGuid", guid).Count);
         }
 
+        private static readonly object cloudLock = new object();
+        private static bool cloudSeeded;
+
+        /// <summary>The review-set index: cloud 5181 with the "Review Set" role on the web server's client (5).</summary>
+        internal static void ReviewSetCloud()
+        {
+            lock (cloudLock)
+            {
+                if (cloudSeeded) return;
+                WebDbStore.Insert("indexServer", "cloudId", "5181", "clientId", "5", "clientName", "webserver", "hostName", "127.0.0.1", "engineName", "reviewset5181",
+                    "url", com.pelvevel.biz.host.Program.IndexServer.BaseUrl + "/rscore5181", "version", "11.36", "port", com.pelvevel.biz.host.Program.IndexServer.Port.ToString(), "engineType", "1", "status", "e_OperationStatus_Success");
+                WebDbStore.Insert("cloud", "cloudId", "5181", "name", "reviewset5181", "pseudoClientId", "5", "status", "e_OperationStatus_Success");
+                WebDbStore.Insert("roleMaster", "roleId", "5181", "roleName", "Review Set", "roleVersion", "RSolr 1.0", "hidden", "0");
+                WebDbStore.Insert("cloudRole", "cloudId", "5181", "roleId", "5181");
+                com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore5181", true);
+                com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
+                cloudSeeded = true;
+            }
+        }
+
+        [Fact]
+        public void IndexedItemsOfAReviewSetAreListedAndDeleted()
+        {
+            ReviewSetCloud();
+            string set = Op("ADD", "r18-indexed", "<containerOwnerType>USER_CONTAINER</containerOwnerType>");
+            string guid = System.Text.RegularExpressions.Regex.Match(set, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value, id = Id(set);
+            foreach (string doc in new[] { "x", "y", "z" })
+            {
+                com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore5181", true).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "r18-" + id + doc, ["CONTAINER_ID"] = doc == "z" ? "0" : id,
+                    ["contid"] = id, ["CONTENTID"] = "d-r18-" + doc, ["FileName"] = doc + ".txt", ["Url"] = "/data/" + doc + ".txt" });
+            }
+            string container = "<container><containerGuid>" + guid + "</containerGuid><containerId>" + id + "</containerId><containerType>ENTITY_REVIEW</containerType></container>";
+            string get = "<GetContainerItemReq><containerOpReq>" + container + "<userGuid>" + Admin + "</userGuid></containerOpReq><pagingData><pageSize>10</pageSize></pagingData></GetContainerItemReq>";
+            string items = TestHost.Post("/ContainerManagement/GetItems", get);
+            Assert.Contains("<totalHits>2</totalHits>", items);
+            Assert.Contains("<documentId>d-r18-x</documentId>", items);
+            Assert.Contains("<documentId>d-r18-y</documentId>", items);
+            Assert.DoesNotContain("d-r18-z", items);
+            Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req>" + container + "<operationType>DELETEITEM</operationType><resultItems><resultItem>"
+                + "<GResultItem><documentId>d-r18-x</documentId></GResultItem></resultItem></resultItems><userInfo><userGuid>" + Admin + "</userGuid></userInfo></req></ContainersItemOperationRequest>"));
+            string after = TestHost.Post("/ContainerManagement/GetItems", get);
+            Assert.Contains("<totalHits>1</totalHits>", after);
+            Assert.DoesNotContain("d-r18-x", after);
+            Assert.Contains("User does not have view access to the container", TestHost.Post("/ContainerManagement/GetItems", get.Replace(Admin, Reviewer).Replace("</containerType>", "</containerType><containerOwnerType>USER_CONTAINER</containerOwnerType>")));
+        }
+
+        [Fact]
+        public void SearchResultsAreExportedAsAStreamedCsv()
+        {
+            string url = com.pelvevel.biz.host.Program.IndexServer.BaseUrl;
+            int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 100000, coreId = WebDbStore.NewId("collection", "coreId") + 100000;
+            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", url, "engineType", 1, "role", "EdgeRole", "multiNode", "0", "version", "11.36");
+            WebDbStore.Insert("cloud", "cloudId", cloudId, "name", "r15core", "pseudoClientId", 3, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("collection", "coreId", coreId, "cloudId", cloudId, "clientId", 3, "coreName", "r15core");
+            int sc = WebDbStore.Insert("subclient", "clientId", 4, "name", "r15core", "appTypeId", 29, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);
+            WebDbStore.Insert("association", "userId", 1, "entityType", 7, "entityId", sc, "permissions", "13");
+            foreach (string name in new[] { "r15-one.txt", "r15-two.txt" })
+            {
+                com.pelvevel.biz.host.Program.IndexServer.GetCore("r15core", true).Add(new Newtonsoft.Json.Linq.JObject { ["CONTENTID"] = name, ["FILE_NAME"] = name, ["APPID"] = sc, ["CLIENTID"] = 4,
+                    ["DATA_TYPE"] = 1, ["CISTATE"] = 1, ["FOLDER"] = "/data", ["SIZEINKB"] = 3 });
+            }
+            string export = "<SearchExportRequest><searchReq><mode>COMPLIANCE</mode><userInformation><userName>admin</userName></userInformation><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>" + sc
+                + "</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp><searchProcessingInfo><resultOffset>0</resultOffset><pageSize>10</pageSize></searchProcessingInfo></searchReq><outType>{0}</outType></SearchExportRequest>";
+            string csv = TestHost.Send("/SearchImpl/ExportSearchResults", TestHost.Admin, string.Format(export, 0)).Content.ReadAsStringAsync().Result;
+            Assert.Contains("\"numFound\":2", csv);
+            string report = System.IO.Directory.GetFiles(TestSettings.Folder, "AnalyticsReport.csv", System.IO.SearchOption.AllDirectories).Select(System.IO.File.ReadAllText).Single(t => t.Contains("r15-one.txt"));
+            Assert.Equal(3, report.Trim().Split('\n').Length);
+            Assert.Contains(",4," + sc + ",3,", report);
+            Assert.Contains("r15-two.txt", report);
+            Assert.Contains("Export Search request supplied is NULL", TestHost.Send("/SearchImpl/ExportSearchResults", TestHost.Admin, "<SearchExportRequest><outType>0</outType></SearchExportRequest>").Content.ReadAsStringAsync().Result);
+        }
+
         [Fact]
         public void QueriesAreSavedToAQuerySetListedAndDeleted()
         {

@@ -111,6 +111,22 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void RestoreAllOfAReviewSetIsHandedToTheBulkRestoreRequest()
+        {
+            ContainersJobsTests.ReviewSetCloud();
+            string set = NewContainer(3), id = Tag(set, "containerId");
+            foreach (string doc in new[] { "a", "b" })
+            {
+                com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore5181", true).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "r3-" + id + doc, ["CONTAINER_ID"] = id, ["contid"] = id,
+                    ["CONTENTID"] = "d-r3-" + doc, ["FileName"] = doc + ".txt", ["Url"] = "/data/r3-" + doc + ".txt" });
+            }
+            string resp = TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request>" + set + "<restoreType>1</restoreType><eContext>Review_Set</eContext><userInfo><userGuid>" + AdminGuid + "</userGuid></userInfo></request></RestoreBatchRequest>");
+            Assert.DoesNotContain("Job could not be submitted", resp);
+            Assert.Contains("<errorString>Compliance operation failed</errorString>", resp);
+            Assert.Contains("<errorCode>1006</errorCode>", TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request>" + set + "<userInfo /></request></RestoreBatchRequest>"));
+        }
+
+        [Fact]
         public void LegalHoldRestoreGoesToANewReviewSetAndADownload()
         {
             string name = "r4-" + System.Guid.NewGuid().ToString("N");
