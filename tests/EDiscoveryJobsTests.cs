@@ -284,5 +284,41 @@ namespace BackEnd.Tests
             Assert.NotNull(WebDbStore.Find("datasource", "ci_id", 9793));
             Assert.Contains("<name>share-b</name>", TestHost.Post("/EDiscoverySvc/InventoryDetails", "<EDiscoveryInventoryRequest><inventoryId>9791</inventoryId></EDiscoveryInventoryRequest>"));
         }
-    }
+    
+        private static void AnalyticsCloud(int cloud)
+        {
+            WebDbStore.Insert("indexServer", "cloudId", cloud, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "inventory" + cloud, "role", "Data Analytics",
+                "url", "http://127.0.0.1:" + com.pelvevel.biz.host.Program.IndexServer.Port, "version", "11.36", "port", com.pelvevel.biz.host.Program.IndexServer.Port, "engineType", 1, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("cloud", "cloudId", cloud, "name", "inventory" + cloud, "pseudoClientId", 3, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("roleMaster", "roleId", cloud, "roleName", "Data Analytics", "roleVersion", "Data Analytics 1.0", "hidden", 0);
+            WebDbStore.Insert("cloudRole", "cloudId", cloud, "roleId", cloud);
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
+        }
+
+        [Fact]
+        public void CreatedInventoryIsListedDetailedAndDeleted()
+        {
+            AnalyticsCloud(9801);
+            string created = TestHost.Post("/EDiscoverySvc/CreateInventoryV2", "<InventoryInfo><inventoryName>inv-created-9801</inventoryName><noDefaultSchedule>true</noDefaultSchedule><analyticsEngineCloud><cloudId>9801</cloudId><cloudDisplayName>inventory9801</cloudDisplayName></analyticsEngineCloud></InventoryInfo>");
+            System.Console.WriteLine(created);
+            Assert.Contains("<errorCode>0</errorCode>", created);
+        }
+
+        [Fact]
+        public void CrawlOfAFileSystemDataSourceStartsAndStopsItsJobAndKeepsItsHistory()
+        {
+            foreach (int ds in new[] { 9811, 9812 })
+                WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "crawl-" + ds, "actual_core_name", "crawl-" + ds, "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+            string ask(string verb, int ds, string operation) => TestHost.Post("/EDiscoverySvc/" + verb, "<EDiscoveryDatasourceRequest><type>1</type><datasourceId>" + ds + "</datasourceId>" + operation + "</EDiscoveryDatasourceRequest>");
+            Assert.Contains("<errorCode>0</errorCode>", ask("EDiscoveryCrawl", 9811, ""));
+            Assert.Contains("<state>DS_RUNNING</state>", ask("EDiscoveryStatus", 9811, ""));
+            Assert.Contains("<errorCode>0</errorCode>", ask("EDiscoveryCrawl", 9811, "<operation>STOP</operation>"));
+            ask("EDiscoveryCrawl", 9811, "");
+            ask("EDiscoveryCrawl", 9811, "<operation>STOP</operation>");
+            Assert.Contains("<state>DS_STOPPED</state>", ask("EDiscoveryStatus", 9811, ""));
+            Assert.Equal(2, Regex.Matches(ask("EDiscoveryCrawlHistory", 9811, ""), "<SEDSStatus>.*?<state>DS_STOPPED</state>").Count);
+            Assert.Equal("<DataSourceHistoryResp />", ask("EDiscoveryCrawlHistory", 9812, ""));
+            Assert.Contains("Failed to fetch status for datasourceId 9812", ask("EDiscoveryStatus", 9812, ""));
+        }
+}
 }

@@ -6,7 +6,7 @@ namespace DM2ContentIndexingMsg
         public CIServer ciserver;
         public string collectionName;
         public string description;
-        public string maxFieldCount;
+        public int maxFieldCount;
         public string schemaType;
         public CloudSourceType sourceType;
         public CloudSubSourceType subsourceType;

@@ -20,6 +20,7 @@ namespace IndexServerStandIn
     {
         private readonly ConcurrentDictionary<string, JObject> schemas = new ConcurrentDictionary<string, JObject>(StringComparer.OrdinalIgnoreCase);
         private readonly ConcurrentDictionary<string, JObject> jobs = new ConcurrentDictionary<string, JObject>();
+        private readonly ConcurrentDictionary<string, JArray> histories = new ConcurrentDictionary<string, JArray>();
         private int lastJobId;
 
         // Answers the engine's services itself (their answers may be XML or files); false for the paths the core handlers answer.
@@ -83,8 +84,13 @@ namespace IndexServerStandIn
                 return Schema(segments[2], segments[3], segments.Count > 4 ? segments[4] : null, query, content);
             if (segments.Count == 4 && segments[1] == "job")
                 return Job(segments[3], segments[2] == "stop");
+            if (segments.Count == 3 && segments[1] == "dshistory")
+                lock (jobs)
+                    return Ok(histories.TryGetValue(segments[2], out JArray history) ? history.DeepClone() : new JArray());
             if (segments.Count == 3 && segments[1] == "dsstatus")
                 return DsStatus(segments[2], query);
+            if (segments.Count == 2 && segments[1] == "dsstatus")
+                return DsStatus(null, query);
             if (path.StartsWith("api/admin/collection"))
                 return Collection(method, segments.Skip(3).ToList(), content, ref status);
             status = 404;
@@ -358,8 +364,13 @@ namespace IndexServerStandIn
                 if (stop != running)
                     return Failed(stop ? 10652 : 10651, "Job of data source " + datasourceId + (stop ? " is not running" : " is already running"));
                 if (!stop)
-                    jobs[datasourceId] = job = new JObject { ["jobId"] = (++lastJobId).ToString(), ["count"] = 0, ["numAdded"] = 0 };
+                {
+                    jobs[datasourceId] = job = new JObject { ["jobId"] = (++lastJobId).ToString(), ["count"] = 0, ["numAdded"] = 0, ["crawlStartUTC"] = DateTime.UtcNow.ToString("o"), ["crawlStopUTC"] = "" };
+                    histories.GetOrAdd(datasourceId, id => new JArray()).Add(job);
+                }
                 job["crawlState"] = stop ? "DS_STOPPED" : "DS_RUNNING";
+                if (stop)
+                    job["crawlStopUTC"] = DateTime.UtcNow.ToString("o");
                 return Ok(job.DeepClone());
             }
         }
@@ -369,13 +380,13 @@ namespace IndexServerStandIn
             return GetCore(name, false)?.Count ?? 0;
         }
 
-        // Status keyed by data source: of the sources named (byCollection), or of the source whose job has the id.
+        // Status keyed by data source: of the sources named (byCollection, or dsId without a job id), or of the source whose job has the id.
         private JObject DsStatus(string jobId, NameValueCollection query)
         {
             JObject answer = new JObject();
             lock (jobs)
-                foreach (string id in (jobId == "byCollection" ? query.GetValues("collection") ?? new string[0] : new[] { query["dsId"] ?? string.Empty })
-                    .Where(i => jobs.ContainsKey(i) && (jobId == "byCollection" || (string)jobs[i]["jobId"] == jobId)))
+                foreach (string id in (jobId == "byCollection" ? query.GetValues("collection") ?? new string[0] : jobId == null ? query.GetValues("dsId") ?? new string[0] : new[] { query["dsId"] ?? string.Empty })
+                    .Where(i => jobs.ContainsKey(i) && (jobId == "byCollection" || jobId == null || (string)jobs[i]["jobId"] == jobId)))
                     answer[id] = jobs[id].DeepClone();
             return Ok(answer);
         }
