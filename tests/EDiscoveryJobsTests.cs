@@ -1,3 +1,4 @@
+using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using DM2WebDB;
@@ -287,7 +288,7 @@ namespace BackEnd.Tests
     
         private static void AnalyticsCloud(int cloud)
         {
-            WebDbStore.Insert("indexServer", "cloudId", cloud, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "inventory" + cloud, "role", "Data Analytics",
+            WebDbStore.Insert("indexServer", "cloudId", cloud, "clientId", cloud, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "inventory" + cloud, "role", "Data Analytics",
                 "url", "http://127.0.0.1:" + com.pelvevel.biz.host.Program.IndexServer.Port, "version", "11.36", "port", com.pelvevel.biz.host.Program.IndexServer.Port, "engineType", 1, "status", "e_OperationStatus_Success");
             WebDbStore.Insert("cloud", "cloudId", cloud, "name", "inventory" + cloud, "pseudoClientId", 3, "status", "e_OperationStatus_Success");
             WebDbStore.Insert("roleMaster", "roleId", cloud, "roleName", "Data Analytics", "roleVersion", "Data Analytics 1.0", "hidden", 0);
@@ -319,6 +320,30 @@ namespace BackEnd.Tests
             Assert.Equal(2, Regex.Matches(ask("EDiscoveryCrawlHistory", 9811, ""), "<SEDSStatus>.*?<state>DS_STOPPED</state>").Count);
             Assert.Equal("<DataSourceHistoryResp />", ask("EDiscoveryCrawlHistory", 9812, ""));
             Assert.Contains("Failed to fetch status for datasourceId 9812", ask("EDiscoveryStatus", 9812, ""));
+        }
+
+        [Fact]
+        public void FileSystemDataSourceIsCreatedInItsProject()
+        {
+            string mu = Id(Create("case-mu", 908));
+            AnalyticsCloud(9822);
+            WebDbStore.Insert("indexServer", "cloudId", 9823, "clientId", 9823, "clientName", "ca9823", "hostName", "127.0.0.1", "role", "Content Analyzer", "url", "http://127.0.0.1:" + com.pelvevel.biz.host.Program.IndexServer.Port, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("cloud", "cloudId", 9823, "name", "ca9823", "pseudoClientId", 9823, "status", "e_OperationStatus_Success");
+            TestHost.Post("/EDiscoverySvc/SetEDiscoveryClientProperties", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>" + mu
+                + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><contentAnalyzerCloud><cloudId>9823</cloudId></contentAnalyzerCloud><indexServer><clientId>9822</clientId></indexServer></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>");
+            WebDbStore.Insert("plan", "planId", 9821, "xml", WebDbStore.ToXml(new ApiMsg.PlanInfo { summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planId = 9821, planName = "dc-plan" } } }));
+            string request = "<ClientDatasource><clientId>" + mu + "</clientId><cloudId>9822</cloudId><indexServerClientId>9822</indexServerClientId><datasourceId>" + mu + "</datasourceId><datasources><SEDataSource>{0}<datasourceName>hr docs</datasourceName><datasourceType>SE_CV_DS_TYPE_NTFS_FILE_SYSTEM</datasourceType>"
+                + "<properties><SEProperty><propertyName>includedirectoriespath</propertyName><propertyValue>{1}</propertyValue></SEProperty><SEProperty><propertyName>dcplanid</propertyName><propertyValue>{2}</propertyValue></SEProperty></properties></SEDataSource></datasources></ClientDatasource>";
+            string created = TestHost.Post("/EDiscoverySvc/CreateEDiscoveryDatasource", string.Format(request, "", "/tmp", "9821"));
+            string ds = Regex.Match(created, "<datasourceId>(\\d+)</datasourceId>").Groups[1].Value;
+            Assert.Contains("<errorCode>0</errorCode>", created);
+            Assert.Equal("9822", WebDbStore.Value("datasource", "cloud_id", "ci_id", ds));
+            Assert.Equal("/tmp", WebDbStore.Value("datasourceProp", "value", "datasourceId", ds, "name", "includedirectoriespath"));
+            TestHost.Post("/EDiscoverySvc/EditEDiscoveryDatasource", string.Format(request, "<datasourceId>" + ds + "</datasourceId>", "/var", "9821"));
+            Assert.Equal("/var", WebDbStore.Value("datasourceProp", "value", "datasourceId", ds, "name", "includedirectoriespath"));
+            Assert.Contains("Invalid plan Id", TestHost.Post("/EDiscoverySvc/CreateEDiscoveryDatasource", string.Format(request, "", "/srv", "0")));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/DeleteEDiscoveryDatasource", "<EDiscoveryDatasourceRequest><clientId>" + mu + "</clientId><datasourceId>" + ds + "</datasourceId></EDiscoveryDatasourceRequest>"));
+            Assert.Null(WebDbStore.Find("datasource", "ci_id", ds));
         }
 }
 }
