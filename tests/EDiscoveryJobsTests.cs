@@ -1,4 +1,3 @@
-using System.Linq;
 using System.Net.Http;
 using System.Text.RegularExpressions;
 using DM2WebDB;
@@ -301,8 +300,18 @@ namespace BackEnd.Tests
         {
             AnalyticsCloud(9801);
             string created = TestHost.Post("/EDiscoverySvc/CreateInventoryV2", "<InventoryInfo><inventoryName>inv-created-9801</inventoryName><noDefaultSchedule>true</noDefaultSchedule><analyticsEngineCloud><cloudId>9801</cloudId><cloudDisplayName>inventory9801</cloudDisplayName></analyticsEngineCloud></InventoryInfo>");
-            System.Console.WriteLine(created);
+            string inv = Regex.Match(created, "<inventoryId>(\\d+)</inventoryId>").Groups[1].Value;
+            string ask(string verb) => TestHost.Post("/EDiscoverySvc/" + verb, "<EDiscoveryInventoryRequest><inventoryId>" + inv + "</inventoryId></EDiscoveryInventoryRequest>");
             Assert.Contains("<errorCode>0</errorCode>", created);
+            Assert.Contains("<inventoryId>" + inv + "</inventoryId><inventoryName>invcreated9801</inventoryName>", ask("ListInventories"));
+            string details = ask("InventoryDetails");
+            Assert.Contains("<name>eDiscoveryClient_invcreated9801</name>", details);
+            Assert.Contains("<name>eDiscoveryUsers_invcreated9801</name>", details);
+            Assert.Contains("<cloudId>9801</cloudId><cloudDisplayName>inventory9801</cloudDisplayName>", details);
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/EditInventory", "<InventoryInfo><inventoryId>" + inv + "</inventoryId><inventoryName>inv-created-9801</inventoryName><followScheduleCrawl>true</followScheduleCrawl></InventoryInfo>"));
+            Assert.Contains("Inventory [inv-created-9801] already exists.", TestHost.Post("/EDiscoverySvc/CreateInventoryV2", "<InventoryInfo><inventoryName>inv-created-9801</inventoryName><noDefaultSchedule>true</noDefaultSchedule><analyticsEngineCloud><cloudId>9801</cloudId></analyticsEngineCloud></InventoryInfo>"));
+            Assert.Contains("<errorCode>0</errorCode>", ask("DeleteInventory"));
+            Assert.Null(WebDbStore.Find("datasource", "ci_id", inv));
         }
 
         [Fact]
@@ -345,5 +354,5 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/DeleteEDiscoveryDatasource", "<EDiscoveryDatasourceRequest><clientId>" + mu + "</clientId><datasourceId>" + ds + "</datasourceId></EDiscoveryDatasourceRequest>"));
             Assert.Null(WebDbStore.Find("datasource", "ci_id", ds));
         }
-}
+    }
 }
