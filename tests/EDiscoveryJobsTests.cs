@@ -284,5 +284,75 @@ namespace BackEnd.Tests
             Assert.NotNull(WebDbStore.Find("datasource", "ci_id", 9793));
             Assert.Contains("<name>share-b</name>", TestHost.Post("/EDiscoverySvc/InventoryDetails", "<EDiscoveryInventoryRequest><inventoryId>9791</inventoryId></EDiscoveryInventoryRequest>"));
         }
+    
+        private static void AnalyticsCloud(int cloud)
+        {
+            WebDbStore.Insert("indexServer", "cloudId", cloud, "clientId", cloud, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "inventory" + cloud, "role", "Data Analytics",
+                "url", "http://127.0.0.1:" + com.pelvevel.biz.host.Program.IndexServer.Port, "version", "11.36", "port", com.pelvevel.biz.host.Program.IndexServer.Port, "engineType", 1, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("cloud", "cloudId", cloud, "name", "inventory" + cloud, "pseudoClientId", 3, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("roleMaster", "roleId", cloud, "roleName", "Data Analytics", "roleVersion", "Data Analytics 1.0", "hidden", 0);
+            WebDbStore.Insert("cloudRole", "cloudId", cloud, "roleId", cloud);
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
+        }
+
+        [Fact]
+        public void CreatedInventoryIsListedDetailedAndDeleted()
+        {
+            AnalyticsCloud(9801);
+            string created = TestHost.Post("/EDiscoverySvc/CreateInventoryV2", "<InventoryInfo><inventoryName>inv-created-9801</inventoryName><noDefaultSchedule>true</noDefaultSchedule><analyticsEngineCloud><cloudId>9801</cloudId><cloudDisplayName>inventory9801</cloudDisplayName></analyticsEngineCloud></InventoryInfo>");
+            string inv = Regex.Match(created, "<inventoryId>(\\d+)</inventoryId>").Groups[1].Value;
+            string ask(string verb) => TestHost.Post("/EDiscoverySvc/" + verb, "<EDiscoveryInventoryRequest><inventoryId>" + inv + "</inventoryId></EDiscoveryInventoryRequest>");
+            Assert.Contains("<errorCode>0</errorCode>", created);
+            Assert.Contains("<inventoryId>" + inv + "</inventoryId><inventoryName>invcreated9801</inventoryName>", ask("ListInventories"));
+            string details = ask("InventoryDetails");
+            Assert.Contains("<name>eDiscoveryClient_invcreated9801</name>", details);
+            Assert.Contains("<name>eDiscoveryUsers_invcreated9801</name>", details);
+            Assert.Contains("<cloudId>9801</cloudId><cloudDisplayName>inventory9801</cloudDisplayName>", details);
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/EditInventory", "<InventoryInfo><inventoryId>" + inv + "</inventoryId><inventoryName>inv-created-9801</inventoryName><followScheduleCrawl>true</followScheduleCrawl></InventoryInfo>"));
+            Assert.Contains("Inventory [inv-created-9801] already exists.", TestHost.Post("/EDiscoverySvc/CreateInventoryV2", "<InventoryInfo><inventoryName>inv-created-9801</inventoryName><noDefaultSchedule>true</noDefaultSchedule><analyticsEngineCloud><cloudId>9801</cloudId></analyticsEngineCloud></InventoryInfo>"));
+            Assert.Contains("<errorCode>0</errorCode>", ask("DeleteInventory"));
+            Assert.Null(WebDbStore.Find("datasource", "ci_id", inv));
+        }
+
+        [Fact]
+        public void CrawlOfAFileSystemDataSourceStartsAndStopsItsJobAndKeepsItsHistory()
+        {
+            foreach (int ds in new[] { 9811, 9812 })
+                WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "crawl-" + ds, "actual_core_name", "crawl-" + ds, "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+            string ask(string verb, int ds, string operation) => TestHost.Post("/EDiscoverySvc/" + verb, "<EDiscoveryDatasourceRequest><type>1</type><datasourceId>" + ds + "</datasourceId>" + operation + "</EDiscoveryDatasourceRequest>");
+            Assert.Contains("<errorCode>0</errorCode>", ask("EDiscoveryCrawl", 9811, ""));
+            Assert.Contains("<state>DS_RUNNING</state>", ask("EDiscoveryStatus", 9811, ""));
+            Assert.Contains("<errorCode>0</errorCode>", ask("EDiscoveryCrawl", 9811, "<operation>STOP</operation>"));
+            ask("EDiscoveryCrawl", 9811, "");
+            ask("EDiscoveryCrawl", 9811, "<operation>STOP</operation>");
+            Assert.Contains("<state>DS_STOPPED</state>", ask("EDiscoveryStatus", 9811, ""));
+            Assert.Equal(2, Regex.Matches(ask("EDiscoveryCrawlHistory", 9811, ""), "<SEDSStatus>.*?<state>DS_STOPPED</state>").Count);
+            Assert.Equal("<DataSourceHistoryResp />", ask("EDiscoveryCrawlHistory", 9812, ""));
+            Assert.Contains("Failed to fetch status for datasourceId 9812", ask("EDiscoveryStatus", 9812, ""));
+        }
+
+        [Fact]
+        public void FileSystemDataSourceIsCreatedInItsProject()
+        {
+            string mu = Id(Create("case-mu", 908));
+            AnalyticsCloud(9822);
+            WebDbStore.Insert("indexServer", "cloudId", 9823, "clientId", 9823, "clientName", "ca9823", "hostName", "127.0.0.1", "role", "Content Analyzer", "url", "http://127.0.0.1:" + com.pelvevel.biz.host.Program.IndexServer.Port, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("cloud", "cloudId", 9823, "name", "ca9823", "pseudoClientId", 9823, "status", "e_OperationStatus_Success");
+            TestHost.Post("/EDiscoverySvc/SetEDiscoveryClientProperties", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>" + mu
+                + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><contentAnalyzerCloud><cloudId>9823</cloudId></contentAnalyzerCloud><indexServer><clientId>9822</clientId></indexServer></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>");
+            WebDbStore.Insert("plan", "planId", 9821, "xml", WebDbStore.ToXml(new ApiMsg.PlanInfo { summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planId = 9821, planName = "dc-plan" } } }));
+            string request = "<ClientDatasource><clientId>" + mu + "</clientId><cloudId>9822</cloudId><indexServerClientId>9822</indexServerClientId><datasourceId>" + mu + "</datasourceId><datasources><SEDataSource>{0}<datasourceName>hr docs</datasourceName><datasourceType>SE_CV_DS_TYPE_NTFS_FILE_SYSTEM</datasourceType>"
+                + "<properties><SEProperty><propertyName>includedirectoriespath</propertyName><propertyValue>{1}</propertyValue></SEProperty><SEProperty><propertyName>dcplanid</propertyName><propertyValue>{2}</propertyValue></SEProperty></properties></SEDataSource></datasources></ClientDatasource>";
+            string created = TestHost.Post("/EDiscoverySvc/CreateEDiscoveryDatasource", string.Format(request, "", "/tmp", "9821"));
+            string ds = Regex.Match(created, "<datasourceId>(\\d+)</datasourceId>").Groups[1].Value;
+            Assert.Contains("<errorCode>0</errorCode>", created);
+            Assert.Equal("9822", WebDbStore.Value("datasource", "cloud_id", "ci_id", ds));
+            Assert.Equal("/tmp", WebDbStore.Value("datasourceProp", "value", "datasourceId", ds, "name", "includedirectoriespath"));
+            TestHost.Post("/EDiscoverySvc/EditEDiscoveryDatasource", string.Format(request, "<datasourceId>" + ds + "</datasourceId>", "/var", "9821"));
+            Assert.Equal("/var", WebDbStore.Value("datasourceProp", "value", "datasourceId", ds, "name", "includedirectoriespath"));
+            Assert.Contains("Invalid plan Id", TestHost.Post("/EDiscoverySvc/CreateEDiscoveryDatasource", string.Format(request, "", "/srv", "0")));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/DeleteEDiscoveryDatasource", "<EDiscoveryDatasourceRequest><clientId>" + mu + "</clientId><datasourceId>" + ds + "</datasourceId></EDiscoveryDatasourceRequest>"));
+            Assert.Null(WebDbStore.Find("datasource", "ci_id", ds));
+        }
     }
 }
