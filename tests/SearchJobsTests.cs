@@ -228,14 +228,19 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void CompareRunsItsStreamsOnTheSubclientsCore()
+        public void CompareListsWhatChangedBetweenTheTwoBackupTimes()
         {
             int sc = Subclient("s4core", multiNode: "1");
-            Seed("s4core", Doc("s4a", "one.txt", sc, 1), Doc("s4b", "two.txt", sc, 2));
-            string search = "<searchReq>" + SearchReq(sc).Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "") + "</searchReq>";
+            string v = "{{\"id\":\"{0}@{1}\",\"CONTENTID\":\"{0}\",\"FILE_NAME\":\"{0}.txt\",\"BACKUPTIME\":\"1970-01-01T00:{1}Z\",\"CONTENT_HASH\":\"{2}\",\"APPID\":" + sc + ",\"DATA_TYPE\":1,\"CISTATE\":1}}";
+            Seed("s4core", string.Format(v, "s4same", "02:30", "h1"), string.Format(v, "s4same", "05:50", "h1"), string.Format(v, "s4changed", "02:30", "h1"), string.Format(v, "s4changed", "05:50", "h2"),
+                string.Format(v, "s4gone", "02:30", "h1"), string.Format(v, "s4new", "05:50", "h1"), string.Format(v, "s4later", "08:20", "h1"));
+            string fields = "<queryParams><SearchParameters><param>RESPONSE_FIELD_LIST</param><value>CONTENTID,FILE_NAME,CONTENT_HASH,COMPARE_RESULT</value></SearchParameters></queryParams>";
+            string search = "<searchReq>" + SearchReq(sc, fields).Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "") + "</searchReq>";
             string range = "<timeRange1><fromTime>100</fromTime><toTime>200</toTime></timeRange1><timeRange2><fromTime>300</fromTime><toTime>400</toTime></timeRange2>";
             string answer = TestHost.Send("/SearchImpl/CompareResults", TestHost.Admin, "<SearchExportRequest><compareReq>" + search + range + "</compareReq><outType>3</outType></SearchExportRequest>").Content.ReadAsStringAsync().Result;
-            Assert.Contains("/solr/s4core/stream", answer);
+            Assert.Equal("<string>{\"result-set\":{\"docs\":[{\"CONTENTID\":\"s4new\",\"FILE_NAME\":\"s4new.txt\",\"CONTENT_HASH\":\"h1\",\"COMPARE_RESULT\":\"ADDED\"},"
+                + "{\"CONTENTID\":\"s4gone\",\"FILE_NAME\":\"s4gone.txt\",\"CONTENT_HASH\":\"h1\",\"COMPARE_RESULT\":\"DELETED\"},"
+                + "{\"CONTENTID\":\"s4changed\",\"FILE_NAME\":\"s4changed.txt\",\"CONTENT_HASH\":\"h2\",\"COMPARE_RESULT\":\"MODIFIED\"},{\"EOF\":true,\"RESPONSE_TIME\":0}]}}</string>", answer);
             Assert.Contains("Timerange missing", TestHost.Send("/SearchImpl/CompareResults", TestHost.Admin, "<SearchExportRequest><compareReq>" + search + "</compareReq><outType>3</outType></SearchExportRequest>").Content.ReadAsStringAsync().Result);
         }
 

@@ -199,6 +199,7 @@ namespace IndexServerStandIn
                     return Select(core, query, header, false);
                 case "export":
                     return Select(core, query, header, true);
+                case "stream": return StreamHandler(query, header);
                 case "admin/ping":
                     return new JObject { ["responseHeader"] = header, ["status"] = "OK" };
                 case "admin/luke":

@@ -51,7 +51,7 @@ namespace Pelvevel.InfoRetrieval
             {
                 text = Convert.ToString(value);
             }
-            parameters.Add(type == StreamDecoratorTypes.FIELD_LIST ? text : String.Format("{0}=\"{1}\"", Keyword(), text));
+            parameters.Add(type == StreamDecoratorTypes.FIELD_LIST ? text : String.Format("{0}=\"{1}\"", Keyword(name), text));
             return this;
         }
 
@@ -77,20 +77,20 @@ namespace Pelvevel.InfoRetrieval
                 case StreamDecoratorTypes.MERGE_STREAM:
                     return "merge";
                 case StreamDecoratorTypes.DIFF:
-                    return "complement";
+                    return "diff";
                 default:
                     return "search";
             }
         }
 
-        private string Keyword()
+        private string Keyword(string name)
         {
             switch (type)
             {
                 case StreamDecoratorTypes.MERGE_STREAM:
                     return "on";
                 case StreamDecoratorTypes.DIFF:
-                    return "onFields";
+                    return name == "COMPARE" ? "compareOn" : "on";
                 default:
                     return "by";
             }

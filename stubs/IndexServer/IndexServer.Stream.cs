@@ -1,0 +1,132 @@
+// Stand-in for the index server's streaming-expression handler (/solr/<core>/stream, expr=...): search, select, sort,
+// merge and diff computed from the cores' documents; the tuples end with an EOF tuple.
+using System;
+using System.Collections.Generic;
+using System.Collections.Specialized;
+using System.Linq;
+using System.Text;
+using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
+
+namespace IndexServerStandIn
+{
+    public partial class IndexServer
+    {
+        /// <summary>A parsed expression: function(stream, ..., key="value", ..., bare, ...).</summary>
+        private sealed class StreamExpr
+        {
+            public string Function;
+            public readonly List<StreamExpr> Streams = new List<StreamExpr>();
+            public readonly List<KeyValuePair<string, string>> Params = new List<KeyValuePair<string, string>>();
+            public readonly List<string> Bare = new List<string>();
+
+            public string this[string key] => Params.Where(p => p.Key == key).Select(p => p.Value).FirstOrDefault();
+        }
+
+        private JObject StreamHandler(NameValueCollection query, JObject header)
+        {
+            int at = 0;
+            StreamExpr expr = ParseStream(query["expr"] ?? throw new InvalidOperationException("No expr"), ref at);
+            JArray docs = new JArray(RunStream(expr));
+            docs.Add(new JObject { ["EOF"] = true, ["RESPONSE_TIME"] = 0 });
+            return new JObject { ["result-set"] = new JObject { ["docs"] = docs } };
+        }
+
+        private List<JObject> RunStream(StreamExpr e)
+        {
+            switch (e.Function)
+            {
+                case "search":
+                    SolrCore core = GetCore(e.Bare.FirstOrDefault() ?? string.Empty, false) ?? throw new InvalidOperationException("No such core: " + e.Bare.FirstOrDefault());
+                    List<JObject> hits = core.Search(e["q"], e.Params.Where(p => Regex.IsMatch(p.Key, @"^fq(#\d+)?$")).Select(p => p.Value), e["sort"]);
+                    return e["fl"] == null ? hits : Pick(hits, e["fl"].Split(','));
+                case "select":
+                    return Pick(RunStream(e.Streams[0]), e.Bare);
+                case "sort":
+                    return SortTuples(RunStream(e.Streams[0]), e["by"]);
+                case "merge":
+                    return SortTuples(e.Streams.SelectMany(RunStream).ToList(), e["on"]);
+                case "diff":
+                    return Diff(RunStream(e.Streams[0]), RunStream(e.Streams[1]), e["on"], e["compareOn"]);
+            }
+            throw new InvalidOperationException("No stream function " + e.Function);
+        }
+
+        /// <summary>
+        /// Left and right matched on the id field: only on the right ADDED, only on the left DELETED, on both with another
+        /// compare value MODIFIED (the right tuple); unchanged ones are left out. COMPARE_RESULT says which.
+        /// </summary>
+        private static List<JObject> Diff(List<JObject> left, List<JObject> right, string on, string compareOn)
+        {
+            Func<JObject, string> id = d => SolrQuery.Values(d, on).FirstOrDefault();
+            Func<JObject, string> value = d => string.Join(",", SolrQuery.Values(d, compareOn ?? on));
+            ILookup<string, JObject> before = left.ToLookup(id), after = right.ToLookup(id);
+            List<JObject> result = new List<JObject>();
+            foreach (JObject doc in right.Where(d => !before.Contains(id(d))))
+                result.Add(Marked(doc, "ADDED"));
+            foreach (JObject doc in left.Where(d => !after.Contains(id(d))))
+                result.Add(Marked(doc, "DELETED"));
+            foreach (JObject doc in right.Where(d => before.Contains(id(d)) && before[id(d)].All(b => value(b) != value(d))))
+                result.Add(Marked(doc, "MODIFIED"));
+            return result;
+        }
+
+        private static JObject Marked(JObject doc, string result)
+        {
+            JObject copy = (JObject)doc.DeepClone();
+            copy["COMPARE_RESULT"] = result;
+            return copy;
+        }
+
+        private static List<JObject> Pick(List<JObject> docs, IEnumerable<string> fields)
+        {
+            List<string> names = fields.Select(f => f.Trim()).Where(f => f.Length > 0).ToList();
+            return names.Contains("*") ? docs : docs.Select(d => new JObject(d.Properties().Where(p => names.Contains(p.Name)))).ToList();
+        }
+
+        private static List<JObject> SortTuples(List<JObject> docs, string by)
+        {
+            IOrderedEnumerable<JObject> ordered = null;
+            Comparer<string> cmp = Comparer<string>.Create((a, b) => a == null ? (b == null ? 0 : 1) : b == null ? -1 : SolrQuery.Compare(a, b));
+            foreach (string[] clause in (by ?? string.Empty).Split(',').Select(c => c.Trim().Split(' ')).Where(c => c[0].Length > 0))
+            {
+                Func<JObject, string> key = d => SolrQuery.Values(d, clause[0]).FirstOrDefault();
+                bool desc = clause.Length > 1 && clause[1] == "desc";
+                ordered = ordered == null ? (desc ? docs.OrderByDescending(key, cmp) : docs.OrderBy(key, cmp)) : (desc ? ordered.ThenByDescending(key, cmp) : ordered.ThenBy(key, cmp));
+            }
+            return ordered?.ToList() ?? docs;
+        }
+
+        /// <summary>function(arg, ...): an argument is a nested function, key="value" (\" escapes a quote) or a bare word.</summary>
+        private static StreamExpr ParseStream(string text, ref int at)
+        {
+            StreamExpr e = new StreamExpr { Function = Regex.Match(text.Substring(at), @"^\s*(\w+)\s*\(").Groups[1].Value };
+            if (e.Function.Length == 0) throw new InvalidOperationException("Bad stream expression at " + at);
+            at = text.IndexOf('(', at) + 1;
+            while (true)
+            {
+                while (at < text.Length && (char.IsWhiteSpace(text[at]) || text[at] == ',')) at++;
+                if (at >= text.Length) throw new InvalidOperationException("Unclosed stream expression");
+                if (text[at] == ')') { at++; return e; }
+                Match head = Regex.Match(text.Substring(at), @"^([\w.#]+)\s*(\(|=\s*)?");
+                if (head.Groups[2].Value == "(")
+                    e.Streams.Add(ParseStream(text, ref at));
+                else if (head.Groups[2].Success && text[at + head.Length] == '"')
+                {
+                    at += head.Length + 1;
+                    StringBuilder value = new StringBuilder();
+                    for (; text[at] != '"'; at++)
+                        value.Append(text[at] == '\\' && text[at + 1] == '"' ? text[++at] : text[at]);
+                    at++;
+                    e.Params.Add(new KeyValuePair<string, string>(head.Groups[1].Value, value.ToString()));
+                }
+                else
+                {
+                    int end = text.IndexOfAny(new[] { ',', ')' }, at);
+                    e.Bare.Add(text.Substring(at, end - at).Trim());
+                    at = end;
+                }
+            }
+        }
+    }
+}
