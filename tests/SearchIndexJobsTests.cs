@@ -283,5 +283,24 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "y-1 /p/y1", "y-2 ", "y-3 " }, Docs(1805).Select(d => d["CONTENTID"] + " " + d["PREVIEW_PATH"]).OrderBy(x => x));
             Assert.Contains("CI_RETENTION_TYPE is missing", TestHost.Post("/SearchImpl/ProcessCIPreviewRetention", Req(1805, Item("", "OTHER", "0"))));
         }
+
+        [Fact]
+        public void ExchangeIndexStatisticsSumTheVisibleMailOfEachSubclient()
+        {
+            foreach (int id in new[] { 2001, 2002 })
+            {
+                Subclient(id, "ExchangeRole", 19);
+                WebDbStore.Update("subclient", new object[] { "id", id.ToString() }, "appTypeId", "137");
+            }
+            string[] Mail(string app, string size, string ci, string visible = "true") => new[] { "DATA_TYPE", "2", "APPID", app, "IS_VISIBLE", visible, "SIZEINKB", size, "CI_STATUS", ci };
+            Seed(2001, Mail("2001", "10", "1"), Mail("2001", "5", "1"), Mail("2001", "7", "0"), Mail("2001", "100", "1", "false"), Mail("2009", "50", "1"));
+            Seed(2002, Mail("2002", "4", "1"));
+            const string req = "<ExchangeIdxStatsReq><type>PER_SUBCLIENT</type>{0}<scInfo><SubClientEntity><subclientId>2001</subclientId></SubClientEntity><SubClientEntity><subclientId>2002</subclientId></SubClientEntity></scInfo></ExchangeIdxStatsReq>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/processExchangeIdxStatsReq", string.Format(req, "<clientId>2000</clientId><isclientIdSet>true</isclientIdSet>")));
+            string written = WebDbStore.Select("spRequest", "messageId", 818007943).Select(r => WebDbStore.Str(r, "xml")).Last(x => x.Contains("<clientId>2000</clientId>"));
+            Assert.Matches("<subclientId>2001</subclientId>\\s*<stat>\\s*<itemsIndexed>3</itemsIndexed>\\s*<itemsContentIndexed>2</itemsContentIndexed>\\s*<applicationSize>22</applicationSize>", written);
+            Assert.Matches("<subclientId>2002</subclientId>\\s*<stat>\\s*<itemsIndexed>1</itemsIndexed>\\s*<itemsContentIndexed>1</itemsContentIndexed>\\s*<applicationSize>4</applicationSize>", written);
+            Assert.Contains("ClientId is missing.", TestHost.Post("/SearchImpl/processExchangeIdxStatsReq", string.Format(req, "")));
+        }
     }
 }

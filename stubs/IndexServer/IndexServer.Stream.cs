@@ -1,5 +1,5 @@
 // Stand-in for the index server's streaming-expression handler (/solr/<core>/stream, expr=...): search, select, sort,
-// merge and diff computed from the cores' documents; the tuples end with an EOF tuple.
+// merge and diff computed from the cores' documents; the tuples end with an EOF tuple. And the stats component of a select.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -76,6 +76,37 @@ namespace IndexServerStandIn
             JObject copy = (JObject)doc.DeepClone();
             copy["COMPARE_RESULT"] = result;
             return copy;
+        }
+
+        /// <summary>
+        /// stats.field: count, missing, min, max, sum, mean of the field's numbers in the hits; f.FIELD.stats.facet: the same
+        /// per value of the facet field (under facets.FACET.VALUE).
+        /// </summary>
+        private static JObject Stats(List<JObject> hits, NameValueCollection query)
+        {
+            JObject fields = new JObject();
+            foreach (string field in query.GetValues("stats.field") ?? new string[0])
+            {
+                JObject stats = FieldStats(hits, field);
+                string[] groups = query.GetValues("f." + field + ".stats.facet") ?? query.GetValues("stats.facet") ?? new string[0];
+                if (groups.Length > 0)
+                    stats["facets"] = new JObject(groups.Select(g => new JProperty(g, new JObject(hits.Where(d => SolrQuery.Values(d, g).Any())
+                        .GroupBy(d => SolrQuery.Values(d, g).First()).Select(b => new JProperty(b.Key, FieldStats(b.ToList(), field)))))));
+                fields[field] = stats;
+            }
+            return new JObject { ["stats_fields"] = fields };
+        }
+
+        private static JObject FieldStats(List<JObject> docs, string field)
+        {
+            List<double> values = docs.SelectMany(d => SolrQuery.Values(d, field)).Select(v => double.TryParse(v, System.Globalization.NumberStyles.Float, System.Globalization.CultureInfo.InvariantCulture, out double x) ? (double?)x : null)
+                .Where(v => v.HasValue).Select(v => v.Value).ToList();
+            return new JObject
+            {
+                ["count"] = values.Count, ["missing"] = docs.Count(d => !SolrQuery.Values(d, field).Any()),
+                ["min"] = values.Count == 0 ? null : (JToken)values.Min(), ["max"] = values.Count == 0 ? null : (JToken)values.Max(),
+                ["sum"] = values.Sum(), ["mean"] = values.Count == 0 ? null : (JToken)values.Average()
+            };
         }
 
         private static List<JObject> Pick(List<JObject> docs, IEnumerable<string> fields)

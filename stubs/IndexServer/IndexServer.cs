@@ -325,6 +325,7 @@ namespace IndexServerStandIn
                 ["responseHeader"] = header,
                 ["response"] = new JObject { ["numFound"] = hits.Count, ["start"] = start, ["docs"] = docs }
             };
+            if (query["stats"] == "true") result["stats"] = Stats(hits, query);
             string[] facetFields = query.GetValues("facet.field");
             if (query["facet"] == "true" && facetFields != null)
             {

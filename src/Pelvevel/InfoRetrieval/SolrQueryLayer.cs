@@ -858,6 +858,10 @@ namespace Pelvevel.InfoRetrieval
                 dynamic statsInfo = stats[i];
                 parameters["stats"] = "true";
                 parameters["stats.field" + (i == 0 ? String.Empty : "#" + i)] = (string)statsInfo.statsField;
+                foreach (dynamic group in (IEnumerable<object>)statsInfo.statsGroup ?? new object[0])
+                {
+                    parameters["f." + (string)statsInfo.statsField + ".stats.facet#" + (string)group.groupName] = (string)group.groupName;
+                }
             }
             AddGrouping(parameters);
             if (EnableSpellCheck)
@@ -1190,7 +1194,28 @@ namespace Pelvevel.InfoRetrieval
             {
                 response.facetResults = new SearchFacetResults { facetResult = facetFields.Properties().Select(ToFacet).ToList() };
             }
+            if (answer["stats"]?["stats_fields"] is JObject statsFields)
+            {
+                response.facetResults = response.facetResults ?? new SearchFacetResults();
+                response.facetResults.statsResult = statsFields.Properties().Select(ToStats).ToList();
+            }
             return response;
+        }
+
+        /// <summary>A stats field's answer: its count, sum and max, and per stats.facet field the same for each value.</summary>
+        private static databrowseMsg.StatsInfo ToStats(JProperty field)
+        {
+            Func<JToken, databrowseMsg.Statistics> statistics = s => new databrowseMsg.Statistics { count = (long?)s?["count"], sum = (double?)s?["sum"], max = (double?)s?["max"] };
+            return new databrowseMsg.StatsInfo
+            {
+                statsField = field.Name,
+                statistics = statistics(field.Value),
+                statsGroup = (field.Value["facets"] as JObject)?.Properties().Select(g => new databrowseMsg.StatsGroup
+                {
+                    groupName = g.Name,
+                    groupItem = ((JObject)g.Value).Properties().Select(v => new databrowseMsg.GroupItem { groupItemName = v.Name, groupItemDisplayName = v.Name, statistics = statistics(v.Value) }).ToList()
+                }).ToList()
+            };
         }
 
         /// <summary>
