@@ -302,5 +302,19 @@ namespace BackEnd.Tests
             Assert.Matches("<subclientId>2002</subclientId>\\s*<stat>\\s*<itemsIndexed>1</itemsIndexed>\\s*<itemsContentIndexed>1</itemsContentIndexed>\\s*<applicationSize>4</applicationSize>", written);
             Assert.Contains("ClientId is missing.", TestHost.Post("/SearchImpl/processExchangeIdxStatsReq", string.Format(req, "")));
         }
+
+        [Fact]
+        public void TeamsIndexStatisticsCountTheLatestVersionOfEachVisibleItem()
+        {
+            Subclient(2003, "TeamsRole", 30);
+            WebDbStore.Update("subclient", new object[] { "id", "2003" }, "appTypeId", "1004");
+            string[] Item(string guid, string time, string size, string ci, string visible = "true") => new[] { "CV_OBJECT_GUID", guid, "BACKUPTIME", time, "APPID", "2003", "IS_VISIBLE", visible, "CISTATE", "1", "SIZEINKB", size, "CI_STATUS", ci };
+            Seed(2003, Item("o-1", "2024-01-01T00:00:00Z", "100", "0"), Item("o-1", "2024-02-01T00:00:00Z", "8", "1"), Item("o-2", "2024-01-01T00:00:00Z", "3", "0"), Item("o-3", "2024-01-01T00:00:00Z", "50", "1", "false"));
+            const string req = "<PopulateIdxStatsReq><appType>1004</appType><isappTypeSet>true</isappTypeSet>{0}</PopulateIdxStatsReq>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/populateIdxStatsReq", string.Format(req, "<teamsIdxStatsReq><TeamsIdxStatsReq><subclientId>2003</subclientId><type>POPULATE_NORMAL</type></TeamsIdxStatsReq></teamsIdxStatsReq>")));
+            string written = WebDbStore.Select("spRequest", "messageId", 818007943).Select(r => WebDbStore.Str(r, "xml")).Last(x => x.Contains("<subclientId>2003</subclientId>"));
+            Assert.Matches("<itemsIndexed>2</itemsIndexed>\\s*<itemsContentIndexed>1</itemsContentIndexed>\\s*<applicationSize>11</applicationSize>", written);
+            Assert.Contains("not supported for app type [1004]", TestHost.Post("/SearchImpl/populateIdxStatsReq", string.Format(req, "")));
+        }
     }
 }

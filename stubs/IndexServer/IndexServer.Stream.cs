@@ -43,9 +43,9 @@ namespace IndexServerStandIn
                 case "select":
                     return Pick(RunStream(e.Streams[0]), e.Bare);
                 case "sort":
-                    return SortTuples(RunStream(e.Streams[0]), e["by"]);
+                    return SolrCore.Sorted(RunStream(e.Streams[0]), e["by"]);
                 case "merge":
-                    return SortTuples(e.Streams.SelectMany(RunStream).ToList(), e["on"]);
+                    return SolrCore.Sorted(e.Streams.SelectMany(RunStream).ToList(), e["on"]);
                 case "diff":
                     return Diff(RunStream(e.Streams[0]), RunStream(e.Streams[1]), e["on"], e["compareOn"]);
             }
@@ -113,19 +113,6 @@ namespace IndexServerStandIn
         {
             List<string> names = fields.Select(f => f.Trim()).Where(f => f.Length > 0).ToList();
             return names.Contains("*") ? docs : docs.Select(d => new JObject(d.Properties().Where(p => names.Contains(p.Name)))).ToList();
-        }
-
-        private static List<JObject> SortTuples(List<JObject> docs, string by)
-        {
-            IOrderedEnumerable<JObject> ordered = null;
-            Comparer<string> cmp = Comparer<string>.Create((a, b) => a == null ? (b == null ? 0 : 1) : b == null ? -1 : SolrQuery.Compare(a, b));
-            foreach (string[] clause in (by ?? string.Empty).Split(',').Select(c => c.Trim().Split(' ')).Where(c => c[0].Length > 0))
-            {
-                Func<JObject, string> key = d => SolrQuery.Values(d, clause[0]).FirstOrDefault();
-                bool desc = clause.Length > 1 && clause[1] == "desc";
-                ordered = ordered == null ? (desc ? docs.OrderByDescending(key, cmp) : docs.OrderBy(key, cmp)) : (desc ? ordered.ThenByDescending(key, cmp) : ordered.ThenBy(key, cmp));
-            }
-            return ordered?.ToList() ?? docs;
         }
 
         /// <summary>function(arg, ...): an argument is a nested function, key="value" (\" escapes a quote) or a bare word.</summary>

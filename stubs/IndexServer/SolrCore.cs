@@ -3,6 +3,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Newtonsoft.Json.Linq;
 
 namespace IndexServerStandIn
@@ -119,9 +120,26 @@ namespace IndexServerStandIn
         public List<JObject> Search(string q, IEnumerable<string> filters, string sort)
         {
             List<Func<JObject, bool>> all = new List<Func<JObject, bool>> { SolrQuery.Parse(q) };
-            all.AddRange(filters.Select(SolrQuery.Parse));
+            all.AddRange(filters.Where(f => !f.StartsWith("{!collapse")).Select(SolrQuery.Parse));
             List<JObject> hits;
             lock (docsLock) hits = docs.Where(d => all.All(f => f(d))).ToList();
+            foreach (string collapse in filters.Where(f => f.StartsWith("{!collapse")))
+                hits = Collapse(hits, collapse);
+            return Sorted(hits, sort);
+        }
+
+        /// <summary>{!collapse field=F nullPolicy=ignore|expand|collapse sort="..."}: the first hit by the sort of each value of F.</summary>
+        private static List<JObject> Collapse(List<JObject> hits, string collapse)
+        {
+            string field = Regex.Match(collapse, @"field=([^\s}]+)").Groups[1].Value, policy = Regex.Match(collapse, @"nullPolicy=(\w+)").Groups[1].Value;
+            string sort = Regex.Match(collapse, "sort=\"([^\"]*)\"").Groups[1].Value;
+            return hits.GroupBy(d => SolrQuery.Values(d, field).FirstOrDefault())
+                .SelectMany(g => g.Key != null ? Sorted(g.ToList(), sort).Take(1) : policy == "expand" ? g : policy == "collapse" ? g.Take(1) : Enumerable.Empty<JObject>()).ToList();
+        }
+
+        /// <summary>The hits sorted by "field asc|desc, ..." (score ignored).</summary>
+        internal static List<JObject> Sorted(List<JObject> hits, string sort)
+        {
             if (!string.IsNullOrWhiteSpace(sort))
             {
                 IOrderedEnumerable<JObject> ordered = null;
