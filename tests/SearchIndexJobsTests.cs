@@ -316,5 +316,21 @@ namespace BackEnd.Tests
             Assert.Matches("<itemsIndexed>2</itemsIndexed>\\s*<itemsContentIndexed>1</itemsContentIndexed>\\s*<applicationSize>11</applicationSize>", written);
             Assert.Contains("not supported for app type [1004]", TestHost.Post("/SearchImpl/populateIdxStatsReq", string.Format(req, "")));
         }
+
+        [Fact]
+        public void SpaceReclamationRecordsTheItemsOfEachArchiveFileOfTheIndex()
+        {
+            Subclient(2101, "ExchangeRole", 19);
+            WebDbStore.Update("subclient", new object[] { "id", "2101" }, "appTypeId", "137");
+            string[] Mail(string app, string afile, string offset, string visible, string job = "7") => new[] { "APPID", app, "BKPJOBID", job, "AFILEID", afile, "AFILEOFFSET", offset, "IS_VISIBLE", visible, "COMMCELLNO", "2" };
+            Seed(2101, Mail("2101", "21011", "100", "true"), Mail("2101", "21011", "300", "false", "9"), Mail("2101", "21012", "50", "true"), Mail("2101", "21013", "10", "false"), Mail("2109", "21019", "5", "true"));
+            WebDbStore.Insert("archiveFile", "id", "21011");
+            WebDbStore.Insert("archiveFile", "id", "21012");
+            const string req = "<StartSpaceReclamationReq><appType>{0}</appType><subclientId>2101</subclientId><indexServerClientId>3</indexServerClientId></StartSpaceReclamationReq>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/StartSpaceReclamation", string.Format(req, 137)));
+            Assert.Equal(new[] { "21011 2 1 1 300 2", "21012 1 1 0 50 2", "21013 1 0 1 10 2" }, WebDbStore.Select("archiveFileIndex", "subclientId", 2101)
+                .Select(r => string.Join(" ", new[] { "afileId", "totalItemsCount", "validItemsCount", "maskedItemsCount", "maxAfileOffset", "commcellNo" }.Select(c => WebDbStore.Str(r, c)))).OrderBy(x => x));
+            Assert.Contains("Unsupported appType [29]", TestHost.Post("/SearchImpl/StartSpaceReclamation", string.Format(req, 29)));
+        }
     }
 }

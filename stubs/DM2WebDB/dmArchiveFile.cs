@@ -81,7 +81,7 @@ namespace DM2WebDB
             foreach (IndexingMsg.IdxArchiveFileIndexInfo a in archList.archiveFileInfo ?? new List<IndexingMsg.IdxArchiveFileIndexInfo>())
             {
                 WebDbStore.Upsert("archiveFileIndex", new object[] { "subclientId", archList.subclientId, "afileId", a.afileId }, "totalItemsCount", a.totalItemsCount,
-                    "validItemsCount", a.validItemsCount, "maskedItemsCount", a.maskedItemsCount, "commcellNo", a.commcellNo);
+                    "validItemsCount", a.validItemsCount, "maskedItemsCount", a.maskedItemsCount, "commcellNo", a.commcellNo, "maxAfileOffset", a.maxAfileOffset);
                 if (WebDbStore.Find("archiveFile", "id", a.afileId) == null)
                     resp.indexOnlyAFileCount++;
                 else

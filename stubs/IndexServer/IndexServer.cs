@@ -382,7 +382,7 @@ namespace IndexServerStandIn
                 List<KeyValuePair<string, List<JObject>>> buckets = Buckets(docs, (string)f["field"]);
                 int limit = f["limit"] == null ? 10 : (int)f["limit"];
                 JArray list = new JArray();
-                foreach (var b in buckets.Take(limit < 0 ? int.MaxValue : limit))
+                foreach (var b in buckets.Skip(f["offset"] == null ? 0 : (int)f["offset"]).Take(limit < 0 ? int.MaxValue : limit))
                 {
                     JObject bucket = JsonFacet((JObject)f["facet"] ?? new JObject(), b.Value);
                     bucket.AddFirst(new JProperty("val", b.Key));

@@ -37,6 +37,7 @@ namespace Pelvevel.InfoRetrieval
             public int Offset;
             public int Count = -1;
             public int SortOrder;
+            public List<databrowseMsg.FacetInfo> SubFacets;
         }
 
         /// <summary>
@@ -286,6 +287,7 @@ namespace Pelvevel.InfoRetrieval
         {
             dynamic facet = facetInfo;
             AddFacet((string)facet.name, null, (int)facet.offset, (int)facet.count, 0);
+            facets[(string)facet.name].SubFacets = (facetInfo as databrowseMsg.FacetInfo)?.advOptions?.subFacets;
         }
 
         /// <summary>
@@ -835,9 +837,15 @@ namespace Pelvevel.InfoRetrieval
             {
                 parameters["facet"] = "true";
                 int f = 0;
+                JObject nested = new JObject();
                 foreach (KeyValuePair<string, FacetRequest> facet in facets)
                 {
                     string suffix = f++ == 0 ? String.Empty : "#" + f;
+                    if (facet.Value.SubFacets?.Count > 0)
+                    {
+                        nested[facet.Key] = TermsFacet(facet.Key, facet.Value.Offset, facet.Value.Count, facet.Value.SubFacets);
+                        continue;
+                    }
                     parameters["facet.field" + suffix] = facet.Key;
                     parameters["f." + facet.Key + ".facet.offset"] = facet.Value.Offset.ToString();
                     parameters["f." + facet.Key + ".facet.limit"] = facet.Value.Count.ToString();
@@ -851,6 +859,10 @@ namespace Pelvevel.InfoRetrieval
                     {
                         parameters["f." + facet.Key + ".facet.method"] = method;
                     }
+                }
+                if (nested.Count > 0)
+                {
+                    parameters["json.facet"] = nested.ToString(Formatting.None);
                 }
             }
             for (int i = 0; i < stats.Count; i++)
@@ -1194,12 +1206,38 @@ namespace Pelvevel.InfoRetrieval
             {
                 response.facetResults = new SearchFacetResults { facetResult = facetFields.Properties().Select(ToFacet).ToList() };
             }
+            if (answer["facets"] is JObject nestedFacets)
+            {
+                response.facetResults = response.facetResults ?? new SearchFacetResults();
+                response.facetResults.facetResult = (response.facetResults.facetResult ?? new List<databrowseMsg.FacetInfo>()).Concat(ToNestedFacets(nestedFacets)).ToList();
+            }
             if (answer["stats"]?["stats_fields"] is JObject statsFields)
             {
                 response.facetResults = response.facetResults ?? new SearchFacetResults();
                 response.facetResults.statsResult = statsFields.Properties().Select(ToStats).ToList();
             }
             return response;
+        }
+
+        /// <summary>A terms facet of the JSON facet API, its sub-facets nested in it (a facet with sub-facets cannot be a facet.field).</summary>
+        private static JObject TermsFacet(string field, int offset, int count, IEnumerable<databrowseMsg.FacetInfo> subFacets)
+        {
+            JObject facet = new JObject { ["type"] = "terms", ["field"] = field, ["offset"] = offset, ["limit"] = count > 0 ? count : -1, ["mincount"] = 1 };
+            if (subFacets != null)
+            {
+                facet["facet"] = new JObject(subFacets.Select(s => new JProperty(s.name, TermsFacet(s.name, s.offset, s.count, s.advOptions?.subFacets))));
+            }
+            return facet;
+        }
+
+        /// <summary>The JSON facet answer's terms facets: a facet per field, a string parameter per bucket, its sub-facets nested.</summary>
+        private static List<databrowseMsg.FacetInfo> ToNestedFacets(JObject facets)
+        {
+            return facets.Properties().Where(p => (p.Value as JObject)?["buckets"] is JArray).Select(p => new databrowseMsg.FacetInfo
+            {
+                name = p.Name,
+                stringParameter = ((JArray)p.Value["buckets"]).OfType<JObject>().Select(b => new databrowseMsg.StringParameter { name = (string)b["val"], count = (int)b["count"], subFacets = ToNestedFacets(b) }).ToList()
+            }).ToList();
         }
 
         /// <summary>A stats field's answer: its count, sum and max, and per stats.facet field the same for each value.</summary>
