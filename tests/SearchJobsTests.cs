@@ -1,3 +1,5 @@
+using System.Collections.Generic;
+using System.Linq;
 using System.Net.Http;
 using System.Text;
 using DM2WebDB;
@@ -245,8 +247,27 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void StreamedResultsNeedAStreamTheSearchOpened()
+        public void ACloudSearchStreamsItsResultsBatchByBatch()
         {
+            int sc = Subclient("s2core");
+            Dictionary<string, string> server = WebDbStore.Select("indexServer").Last(r => r["role"] == "EdgeRole");
+            WebDbStore.Update("indexServer", new object[] { "cloudId", server["cloudId"] }, "url", "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", ""), "serverType", "CVCloud_CEArchiver_e", "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("roleMaster", "roleId", "2201", "roleName", "EdgeRole", "roleVersion", "EdgeRole 1.0", "hidden", "0");
+            WebDbStore.Insert("cloudRole", "cloudId", server["cloudId"], "roleId", "2201");
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
+            Seed("s2core", Doc("s2a", "a.txt", sc, 1), Doc("s2b", "b.txt", sc, 2), Doc("s2c", "c.txt", sc, 3));
+            string first = TestHost.Post("/SearchImpl/Search", SearchReq(sc, "<queryParams><SearchParameters><param>USE_STREAMING_API</param><value>true</value></SearchParameters></queryParams>").Replace("<pageSize>10</pageSize>", "<pageSize>1</pageSize>"));
+            Assert.Contains("<documentId>s2a</documentId>", first);
+            string id = System.Text.RegularExpressions.Regex.Match(first, "<streamResultsId>(\\w+)</streamResultsId>").Groups[1].Value;
+            string idReq = "<SearchResultsIdRequest><id>" + id + "</id></SearchResultsIdRequest>";
+            string second = TestHost.Post("/SearchImpl/GetNextSearchResults", idReq);
+            Assert.Contains("<documentId>s2b</documentId>", second);
+            Assert.DoesNotContain("s2c", second);
+            string last = TestHost.Post("/SearchImpl/GetNextSearchResults", idReq);
+            Assert.Contains("<documentId>s2c</documentId>", last);
+            Assert.Contains("<errorCode>12801</errorCode>", last);
+            Assert.DoesNotContain("<errorCode>", TestHost.Post("/SearchImpl/EndReadSearchResults", idReq).Replace("<errorCode>0</errorCode>", ""));
+            Assert.Contains("<errorCode>12803</errorCode>", TestHost.Post("/SearchImpl/GetNextSearchResults", idReq));
             Assert.Contains("<errorCode>12803</errorCode>", TestHost.Post("/SearchImpl/GetNextSearchResults", "<SearchResultsIdRequest><id>no-such-stream</id></SearchResultsIdRequest>"));
             Assert.Contains("Cannot find StreamResultId no-such-stream", TestHost.Post("/SearchImpl/EndReadSearchResults", "<SearchResultsIdRequest><id>no-such-stream</id></SearchResultsIdRequest>"));
         }

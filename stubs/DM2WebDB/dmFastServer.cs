@@ -150,7 +150,8 @@ namespace DM2WebDB
                 cIServerURL = WebDbStore.Str(s, "url"), clientId = WebDbStore.Int(s, "clientId"), clientName = WebDbStore.Str(s, "clientName"), cloudID = WebDbStore.Int(s, "cloudId"),
                 hostName = WebDbStore.Str(s, "hostName"), basePort = WebDbStore.Int(s, "port"), engineName = WebDbStore.Str(s, "engineName"), version = WebDbStore.Str(s, "version"),
                 indexServerClientId = WebDbStore.Int(s, "clientId"), context = WebDbStore.Str(s, "context"), isMultiNodeDataSource = WebDbStore.Str(s, "multiNode") == "1",
-                collections = WebDbStore.List(s, "collections")
+                collections = WebDbStore.List(s, "collections"),
+                serverType = Enum.TryParse(WebDbStore.Str(s, "serverType"), out AppMsg.CloudServerType type) ? type : default(AppMsg.CloudServerType)
             };
         }
 

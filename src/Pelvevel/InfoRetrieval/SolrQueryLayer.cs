@@ -462,8 +462,10 @@ namespace Pelvevel.InfoRetrieval
         public CVSearchResp Execute(string query, ulong rows, ulong offset)
         {
             CVSearchResp response = ToSearchResponse(Select(query, rows, offset));
-            if (ExtendedSearchParameters.TryGetValue(Constants.ExtendedParams.streamResults.ToString(), out List<string> streaming) && IsTrue(streaming?.FirstOrDefault()))
+            if ((ExtendedSearchParameters.TryGetValue(Constants.ExtendedParams.streamResults.ToString(), out List<string> streaming) && IsTrue(streaming?.FirstOrDefault()))
+                || (ExtendedSearchParameters.TryGetValue(Constants.ExtendedParams.IS_STREAMING_REQUESTED.ToString(), out List<string> requested) && IsTrue(requested?.FirstOrDefault())))
             {
+                ExtendedSearchParameters[Constants.ExtendedParams.streamResults.ToString()] = new List<string> { "true" };
                 StartStream(response, query, rows, offset);
             }
             return response;
@@ -482,6 +484,7 @@ namespace Pelvevel.InfoRetrieval
             }
             SolrQueryLayer streamLayer = new SolrQueryLayer(this, ExportType.Paging);
             streamLayer.ExtendedSearchParameters.Remove(Constants.ExtendedParams.streamResults.ToString());
+            streamLayer.ExtendedSearchParameters.Remove(Constants.ExtendedParams.IS_STREAMING_REQUESTED.ToString());
             ulong read = (ulong)(response.searchResult?.resultItem?.Count ?? 0);
             CvSearchResponseStreamReader reader = new CvSearchResponseStreamReader(streamLayer, query, batch > 0 ? batch : (ulong)ConfigParams.StreamReader.MaxDocumentsPerResponse, offset + read, response.proccessingInfo.totalHits);
             response.streamResultsId = Guid.NewGuid().ToString("N");
