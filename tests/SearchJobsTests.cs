@@ -251,9 +251,7 @@ namespace BackEnd.Tests
         {
             int sc = Subclient("s2core");
             Dictionary<string, string> server = WebDbStore.Select("indexServer").Last(r => r["role"] == "EdgeRole");
-            WebDbStore.Update("indexServer", new object[] { "cloudId", server["cloudId"] }, "url", "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", ""), "serverType", "CVCloud_CEArchiver_e", "status", "e_OperationStatus_Success");
-            WebDbStore.Insert("roleMaster", "roleId", "2201", "roleName", "EdgeRole", "roleVersion", "EdgeRole 1.0", "hidden", "0");
-            WebDbStore.Insert("cloudRole", "cloudId", server["cloudId"], "roleId", "2201");
+            WebDbStore.Update("indexServer", new object[] { "cloudId", server["cloudId"] }, "url", "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", ""), "serverType", "CVCloud_CEArchiver_e", "status", "e_OperationStatus_Success", "clientId", "2299");
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
             Seed("s2core", Doc("s2a", "a.txt", sc, 1), Doc("s2b", "b.txt", sc, 2), Doc("s2c", "c.txt", sc, 3));
             string first = TestHost.Post("/SearchImpl/Search", SearchReq(sc, "<queryParams><SearchParameters><param>USE_STREAMING_API</param><value>true</value></SearchParameters></queryParams>").Replace("<pageSize>10</pageSize>", "<pageSize>1</pageSize>"));
