@@ -52,10 +52,7 @@ namespace IndexServerStandIn
             throw new InvalidOperationException("No stream function " + e.Function);
         }
 
-        /// <summary>
-        /// Left and right matched on the id field: only on the right ADDED, only on the left DELETED, on both with another
-        /// compare value MODIFIED (the right tuple); unchanged ones are left out. COMPARE_RESULT says which.
-        /// </summary>
+        /// <summary>Matched on the id field, COMPARE_RESULT: only right ADDED, only left DELETED, another compare value MODIFIED (right tuple); unchanged left out.</summary>
         private static List<JObject> Diff(List<JObject> left, List<JObject> right, string on, string compareOn)
         {
             Func<JObject, string> id = d => SolrQuery.Values(d, on).FirstOrDefault();
@@ -78,10 +75,7 @@ namespace IndexServerStandIn
             return copy;
         }
 
-        /// <summary>
-        /// stats.field: count, missing, min, max, sum, mean of the field's numbers in the hits; f.FIELD.stats.facet: the same
-        /// per value of the facet field (under facets.FACET.VALUE).
-        /// </summary>
+        /// <summary>stats.field: count, missing, min, max, sum, mean of its numbers in the hits; f.F.stats.facet: the same per value (facets.G.value).</summary>
         private static JObject Stats(List<JObject> hits, NameValueCollection query)
         {
             JObject fields = new JObject();
