@@ -1,5 +1,3 @@
-using System.Collections.Generic;
-using System.Linq;
 using System.Net.Http;
 using System.Text;
 using DM2WebDB;
@@ -250,8 +248,7 @@ namespace BackEnd.Tests
         public void ACloudSearchStreamsItsResultsBatchByBatch()
         {
             int sc = Subclient("s2core");
-            Dictionary<string, string> server = WebDbStore.Select("indexServer").Last(r => r["role"] == "EdgeRole");
-            WebDbStore.Update("indexServer", new object[] { "cloudId", server["cloudId"] }, "url", "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", ""), "serverType", "CVCloud_CEArchiver_e", "status", "e_OperationStatus_Success", "clientId", "2299");
+            WebDbStore.Update("indexServer", new object[] { "cloudId", WebDbStore.IntValue("subclient", "cloudId", "id", sc) }, "url", "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", ""), "serverType", "CVCloud_CEArchiver_e", "status", "e_OperationStatus_Success", "clientId", "2299");
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
             Seed("s2core", Doc("s2a", "a.txt", sc, 1), Doc("s2b", "b.txt", sc, 2), Doc("s2c", "c.txt", sc, 3));
             string first = TestHost.Post("/SearchImpl/Search", SearchReq(sc, "<queryParams><SearchParameters><param>USE_STREAMING_API</param><value>true</value></SearchParameters></queryParams>").Replace("<pageSize>10</pageSize>", "<pageSize>1</pageSize>"));
