@@ -283,5 +283,54 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "y-1 /p/y1", "y-2 ", "y-3 " }, Docs(1805).Select(d => d["CONTENTID"] + " " + d["PREVIEW_PATH"]).OrderBy(x => x));
             Assert.Contains("CI_RETENTION_TYPE is missing", TestHost.Post("/SearchImpl/ProcessCIPreviewRetention", Req(1805, Item("", "OTHER", "0"))));
         }
+
+        [Fact]
+        public void ExchangeIndexStatisticsSumTheVisibleMailOfEachSubclient()
+        {
+            foreach (int id in new[] { 2001, 2002 })
+            {
+                Subclient(id, "ExchangeRole", 19);
+                WebDbStore.Update("subclient", new object[] { "id", id.ToString() }, "appTypeId", "137");
+            }
+            string[] Mail(string app, string size, string ci, string visible = "true") => new[] { "DATA_TYPE", "2", "APPID", app, "IS_VISIBLE", visible, "SIZEINKB", size, "CI_STATUS", ci };
+            Seed(2001, Mail("2001", "10", "1"), Mail("2001", "5", "1"), Mail("2001", "7", "0"), Mail("2001", "100", "1", "false"), Mail("2009", "50", "1"));
+            Seed(2002, Mail("2002", "4", "1"));
+            const string req = "<ExchangeIdxStatsReq><type>PER_SUBCLIENT</type>{0}<scInfo><SubClientEntity><subclientId>2001</subclientId></SubClientEntity><SubClientEntity><subclientId>2002</subclientId></SubClientEntity></scInfo></ExchangeIdxStatsReq>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/processExchangeIdxStatsReq", string.Format(req, "<clientId>2000</clientId><isclientIdSet>true</isclientIdSet>")));
+            string written = WebDbStore.Select("spRequest", "messageId", 818007943).Select(r => WebDbStore.Str(r, "xml")).Last(x => x.Contains("<clientId>2000</clientId>"));
+            Assert.Matches("<subclientId>2001</subclientId>\\s*<stat>\\s*<itemsIndexed>3</itemsIndexed>\\s*<itemsContentIndexed>2</itemsContentIndexed>\\s*<applicationSize>22</applicationSize>", written);
+            Assert.Matches("<subclientId>2002</subclientId>\\s*<stat>\\s*<itemsIndexed>1</itemsIndexed>\\s*<itemsContentIndexed>1</itemsContentIndexed>\\s*<applicationSize>4</applicationSize>", written);
+            Assert.Contains("ClientId is missing.", TestHost.Post("/SearchImpl/processExchangeIdxStatsReq", string.Format(req, "")));
+        }
+
+        [Fact]
+        public void TeamsIndexStatisticsCountTheLatestVersionOfEachVisibleItem()
+        {
+            Subclient(2003, "TeamsRole", 30);
+            WebDbStore.Update("subclient", new object[] { "id", "2003" }, "appTypeId", "1004");
+            string[] Item(string guid, string time, string size, string ci, string visible = "true") => new[] { "CV_OBJECT_GUID", guid, "BACKUPTIME", time, "APPID", "2003", "IS_VISIBLE", visible, "CISTATE", "1", "SIZEINKB", size, "CI_STATUS", ci };
+            Seed(2003, Item("o-1", "2024-01-01T00:00:00Z", "100", "0"), Item("o-1", "2024-02-01T00:00:00Z", "8", "1"), Item("o-2", "2024-01-01T00:00:00Z", "3", "0"), Item("o-3", "2024-01-01T00:00:00Z", "50", "1", "false"));
+            const string req = "<PopulateIdxStatsReq><appType>1004</appType><isappTypeSet>true</isappTypeSet>{0}</PopulateIdxStatsReq>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/populateIdxStatsReq", string.Format(req, "<teamsIdxStatsReq><TeamsIdxStatsReq><subclientId>2003</subclientId><type>POPULATE_NORMAL</type></TeamsIdxStatsReq></teamsIdxStatsReq>")));
+            string written = WebDbStore.Select("spRequest", "messageId", 818007943).Select(r => WebDbStore.Str(r, "xml")).Last(x => x.Contains("<subclientId>2003</subclientId>"));
+            Assert.Matches("<itemsIndexed>2</itemsIndexed>\\s*<itemsContentIndexed>1</itemsContentIndexed>\\s*<applicationSize>11</applicationSize>", written);
+            Assert.Contains("not supported for app type [1004]", TestHost.Post("/SearchImpl/populateIdxStatsReq", string.Format(req, "")));
+        }
+
+        [Fact]
+        public void SpaceReclamationRecordsTheItemsOfEachArchiveFileOfTheIndex()
+        {
+            Subclient(2101, "ExchangeRole", 19);
+            WebDbStore.Update("subclient", new object[] { "id", "2101" }, "appTypeId", "137");
+            string[] Mail(string app, string afile, string offset, string visible, string job = "7") => new[] { "APPID", app, "BKPJOBID", job, "AFILEID", afile, "AFILEOFFSET", offset, "IS_VISIBLE", visible, "COMMCELLNO", "2" };
+            Seed(2101, Mail("2101", "21011", "100", "true"), Mail("2101", "21011", "300", "false", "9"), Mail("2101", "21012", "50", "true"), Mail("2101", "21013", "10", "false"), Mail("2109", "21019", "5", "true"));
+            WebDbStore.Insert("archiveFile", "id", "21011");
+            WebDbStore.Insert("archiveFile", "id", "21012");
+            const string req = "<StartSpaceReclamationReq><appType>{0}</appType><subclientId>2101</subclientId><indexServerClientId>3</indexServerClientId></StartSpaceReclamationReq>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/StartSpaceReclamation", string.Format(req, 137)));
+            Assert.Equal(new[] { "21011 2 1 1 300 2", "21012 1 1 0 50 2", "21013 1 0 1 10 2" }, WebDbStore.Select("archiveFileIndex", "subclientId", 2101)
+                .Select(r => string.Join(" ", new[] { "afileId", "totalItemsCount", "validItemsCount", "maskedItemsCount", "maxAfileOffset", "commcellNo" }.Select(c => WebDbStore.Str(r, c)))).OrderBy(x => x));
+            Assert.Contains("Unsupported appType [29]", TestHost.Post("/SearchImpl/StartSpaceReclamation", string.Format(req, 29)));
+        }
     }
 }

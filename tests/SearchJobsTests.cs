@@ -228,20 +228,41 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void CompareRunsItsStreamsOnTheSubclientsCore()
+        public void CompareListsWhatChangedBetweenTheTwoBackupTimes()
         {
             int sc = Subclient("s4core", multiNode: "1");
-            Seed("s4core", Doc("s4a", "one.txt", sc, 1), Doc("s4b", "two.txt", sc, 2));
-            string search = "<searchReq>" + SearchReq(sc).Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "") + "</searchReq>";
+            string v = "{{\"id\":\"{0}@{1}\",\"CONTENTID\":\"{0}\",\"FILE_NAME\":\"{0}.txt\",\"BACKUPTIME\":\"1970-01-01T00:{1}Z\",\"CONTENT_HASH\":\"{2}\",\"APPID\":" + sc + ",\"DATA_TYPE\":1,\"CISTATE\":1}}";
+            Seed("s4core", string.Format(v, "s4same", "02:30", "h1"), string.Format(v, "s4same", "05:50", "h1"), string.Format(v, "s4changed", "02:30", "h1"), string.Format(v, "s4changed", "05:50", "h2"),
+                string.Format(v, "s4gone", "02:30", "h1"), string.Format(v, "s4new", "05:50", "h1"), string.Format(v, "s4later", "08:20", "h1"));
+            string fields = "<queryParams><SearchParameters><param>RESPONSE_FIELD_LIST</param><value>CONTENTID,FILE_NAME,CONTENT_HASH,COMPARE_RESULT</value></SearchParameters></queryParams>";
+            string search = "<searchReq>" + SearchReq(sc, fields).Replace("<CVSearchReq>", "").Replace("</CVSearchReq>", "") + "</searchReq>";
             string range = "<timeRange1><fromTime>100</fromTime><toTime>200</toTime></timeRange1><timeRange2><fromTime>300</fromTime><toTime>400</toTime></timeRange2>";
             string answer = TestHost.Send("/SearchImpl/CompareResults", TestHost.Admin, "<SearchExportRequest><compareReq>" + search + range + "</compareReq><outType>3</outType></SearchExportRequest>").Content.ReadAsStringAsync().Result;
-            Assert.Contains("/solr/s4core/stream", answer);
+            Assert.Equal("<string>{\"result-set\":{\"docs\":[{\"CONTENTID\":\"s4new\",\"FILE_NAME\":\"s4new.txt\",\"CONTENT_HASH\":\"h1\",\"COMPARE_RESULT\":\"ADDED\"},"
+                + "{\"CONTENTID\":\"s4gone\",\"FILE_NAME\":\"s4gone.txt\",\"CONTENT_HASH\":\"h1\",\"COMPARE_RESULT\":\"DELETED\"},"
+                + "{\"CONTENTID\":\"s4changed\",\"FILE_NAME\":\"s4changed.txt\",\"CONTENT_HASH\":\"h2\",\"COMPARE_RESULT\":\"MODIFIED\"},{\"EOF\":true,\"RESPONSE_TIME\":0}]}}</string>", answer);
             Assert.Contains("Timerange missing", TestHost.Send("/SearchImpl/CompareResults", TestHost.Admin, "<SearchExportRequest><compareReq>" + search + "</compareReq><outType>3</outType></SearchExportRequest>").Content.ReadAsStringAsync().Result);
         }
 
         [Fact]
-        public void StreamedResultsNeedAStreamTheSearchOpened()
+        public void ACloudSearchStreamsItsResultsBatchByBatch()
         {
+            int sc = Subclient("s2core");
+            WebDbStore.Update("indexServer", new object[] { "cloudId", WebDbStore.IntValue("subclient", "cloudId", "id", sc) }, "url", "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", ""), "serverType", "CVCloud_CEArchiver_e", "status", "e_OperationStatus_Success", "clientId", "2299");
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
+            Seed("s2core", Doc("s2a", "a.txt", sc, 1), Doc("s2b", "b.txt", sc, 2), Doc("s2c", "c.txt", sc, 3));
+            string first = TestHost.Post("/SearchImpl/Search", SearchReq(sc, "<queryParams><SearchParameters><param>USE_STREAMING_API</param><value>true</value></SearchParameters></queryParams>").Replace("<pageSize>10</pageSize>", "<pageSize>1</pageSize>"));
+            Assert.Contains("<documentId>s2a</documentId>", first);
+            string id = System.Text.RegularExpressions.Regex.Match(first, "<streamResultsId>(\\w+)</streamResultsId>").Groups[1].Value;
+            string idReq = "<SearchResultsIdRequest><id>" + id + "</id></SearchResultsIdRequest>";
+            string second = TestHost.Post("/SearchImpl/GetNextSearchResults", idReq);
+            Assert.Contains("<documentId>s2b</documentId>", second);
+            Assert.DoesNotContain("s2c", second);
+            string last = TestHost.Post("/SearchImpl/GetNextSearchResults", idReq);
+            Assert.Contains("<documentId>s2c</documentId>", last);
+            Assert.Contains("<errorCode>12801</errorCode>", last);
+            Assert.DoesNotContain("<errorCode>", TestHost.Post("/SearchImpl/EndReadSearchResults", idReq).Replace("<errorCode>0</errorCode>", ""));
+            Assert.Contains("<errorCode>12803</errorCode>", TestHost.Post("/SearchImpl/GetNextSearchResults", idReq));
             Assert.Contains("<errorCode>12803</errorCode>", TestHost.Post("/SearchImpl/GetNextSearchResults", "<SearchResultsIdRequest><id>no-such-stream</id></SearchResultsIdRequest>"));
             Assert.Contains("Cannot find StreamResultId no-such-stream", TestHost.Post("/SearchImpl/EndReadSearchResults", "<SearchResultsIdRequest><id>no-such-stream</id></SearchResultsIdRequest>"));
         }

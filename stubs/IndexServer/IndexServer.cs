@@ -199,6 +199,7 @@ namespace IndexServerStandIn
                     return Select(core, query, header, false);
                 case "export":
                     return Select(core, query, header, true);
+                case "stream": return StreamHandler(query, header);
                 case "admin/ping":
                     return new JObject { ["responseHeader"] = header, ["status"] = "OK" };
                 case "admin/luke":
@@ -324,6 +325,7 @@ namespace IndexServerStandIn
                 ["responseHeader"] = header,
                 ["response"] = new JObject { ["numFound"] = hits.Count, ["start"] = start, ["docs"] = docs }
             };
+            if (query["stats"] == "true") result["stats"] = Stats(hits, query);
             string[] facetFields = query.GetValues("facet.field");
             if (query["facet"] == "true" && facetFields != null)
             {
@@ -380,7 +382,7 @@ namespace IndexServerStandIn
                 List<KeyValuePair<string, List<JObject>>> buckets = Buckets(docs, (string)f["field"]);
                 int limit = f["limit"] == null ? 10 : (int)f["limit"];
                 JArray list = new JArray();
-                foreach (var b in buckets.Take(limit < 0 ? int.MaxValue : limit))
+                foreach (var b in buckets.Skip(f["offset"] == null ? 0 : (int)f["offset"]).Take(limit < 0 ? int.MaxValue : limit))
                 {
                     JObject bucket = JsonFacet((JObject)f["facet"] ?? new JObject(), b.Value);
                     bucket.AddFirst(new JProperty("val", b.Key));
