@@ -7,8 +7,8 @@ namespace DM2WebLib.Utils
         CommCell,
         ForestDomain,
         ADFR,
-        eCVC,
-        eDOMINO,
+        eCVC = CommCell,
+        eDOMINO = 5,
         GDPR
     }
 }
