@@ -80,7 +80,7 @@ namespace IndexServerStandIn
                     content = "<preview docid=\"" + WebUtility.HtmlEncode(docId) + "\"><content>" + content + "</content></preview>";
                 }
                 else
-                    content = "<html><head><title>" + WebUtility.HtmlEncode(SolrQuery.Text(doc["FILE_NAME"]) ?? docId) + "</title></head><body>" + content + "</body></html>";
+                    content = "<html><head><title>" + WebUtility.HtmlEncode(doc["FILE_NAME"] == null ? docId : SolrQuery.Text(doc["FILE_NAME"])) + "</title></head><body>" + content + "</body></html>";
                 body = Encoding.UTF8.GetBytes(content);
             }
             http.Response.ContentType = type + "; charset=utf-8";

@@ -1,0 +1,58 @@
+using System.Linq;
+using System.Net.Http;
+using System.Text;
+using DM2WebDB;
+using DM2WebLib;
+using Xunit;
+
+namespace BackEnd.Tests
+{
+    /// <summary>The search security, content-indexing, folder-browse and index-server lookup jobs (S5, S7, S8, S9, S14 in shared/jobs.md) left open by the first join.</summary>
+    [Collection("host")]
+    public class SearchSecurityJobsTests
+    {
+        private static readonly HttpClient client = new HttpClient();
+        private static string IndexUrl => "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
+
+        /// <summary>A subclient of client 4 indexed in its own cloud's core, which the admin may browse.</summary>
+        private static int Subclient(string core, string role = "EdgeRole", int appType = 29)
+        {
+            int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 200000;
+            int coreId = WebDbStore.NewId("collection", "coreId") + 200000;
+            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", IndexUrl, "engineType", 1, "role", role, "version", "11.36");
+            WebDbStore.Insert("cloud", "cloudId", cloudId, "name", core, "pseudoClientId", 3, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("collection", "coreId", coreId, "cloudId", cloudId, "clientId", 3, "coreName", core);
+            int subclientId = WebDbStore.Insert("subclient", "clientId", 4, "name", core, "appTypeId", appType, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);
+            WebDbStore.Insert("association", "userId", 1, "entityType", 7, "entityId", subclientId, "permissions", "13");
+            return subclientId;
+        }
+
+        private static void Seed(string core, params string[] docs)
+        {
+            string answer = client.PostAsync(IndexUrl + "/" + core + "/update?commit=true", new StringContent("[" + string.Join(",", docs) + "]", Encoding.UTF8, "application/json")).Result.Content.ReadAsStringAsync().Result;
+            Assert.Contains("\"status\":0", answer);
+        }
+
+        [Fact]
+        public void SecuredSearchQueryOfALocalUserTakesTheManagementServersDomain()
+        {
+            int sc = Subclient("w3s8local");
+            string query = TestHost.Post("/SearchImpl/GetSecuredSearchQuery", "<SearchSecurityRequest><siteMode>1</siteMode><userName>admin</userName><appType>29</appType><subClientId>" + sc + "</subClientId></SearchSecurityRequest>");
+            Assert.Equal("<string>(APPID:(\"" + sc + "\"))</string>", query);
+        }
+
+        [Fact]
+        public void DocumentPreviewShowsOnlyDocumentsOfSubclientsTheUserMayBrowse()
+        {
+            int sc = Subclient("w3s14prev");
+            int hidden = WebDbStore.Insert("subclient", "clientId", 4, "name", "w3s14hidden", "appTypeId", 29);
+            Seed("w3s14prev", "{\"CONTENTID\":\"w3p-1\",\"APPID\":" + sc + ",\"content\":\"quarterly tax report\"}",
+                "{\"CONTENTID\":\"w3p-2\",\"APPID\":" + hidden + ",\"content\":\"salary list\"}");
+            int cloudId = WebDbStore.Int(WebDbStore.Select("subclient", "id", sc).Single(), "cloudId");
+            const string req = "<SearchIndexPreviewRequest><mode>1</mode><docid>{0}</docid><cloudId>{1}</cloudId><keyword>tax</keyword></SearchIndexPreviewRequest>";
+            string preview = TestHost.Post("/ViewSourceWrapper/GetDocPreview", string.Format(req, "w3p-1", cloudId));
+            Assert.Contains("quarterly <b class=\"hl\">tax</b> report", System.Net.WebUtility.HtmlDecode(preview));
+            Assert.Equal("", TestHost.Post("/ViewSourceWrapper/GetDocPreview", string.Format(req, "w3p-2", cloudId)));
+        }
+    }
+}
