@@ -54,5 +54,25 @@ namespace BackEnd.Tests
             Assert.Contains("quarterly <b class=\"hl\">tax</b> report", System.Net.WebUtility.HtmlDecode(preview));
             Assert.Equal("", TestHost.Post("/ViewSourceWrapper/GetDocPreview", string.Format(req, "w3p-2", cloudId)));
         }
+
+        [Fact]
+        public void ContentIndexingResultsOfALegacyEngineComeFromItsCloud()
+        {
+            int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 200000, sc = 7001;
+            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "w3s7engine", "url", IndexUrl + "/w3s7core", "port", dmConf.GetSetting("IndexServerPort", ""), "role", "Search", "version", "5.3");
+            WebDbStore.Insert("cloud", "cloudId", cloudId, "name", "w3s7engine", "pseudoClientId", 3, "status", "e_OperationStatus_Success");
+            DM2WebLib.DM2Cache.CacheImpl.RemoveEntity(DM2WebLib.DM2Cache.CacheImpl.CacheEntity.CISERVER);
+            WebDbStore.Upsert("globalParam", new object[] { "name", "CI_STATE_FAILED" }, "name", "CI_STATE_FAILED", "value", "2");
+            Seed("w3s7core", "{\"CONTENTID\":\"w3c-1\",\"APPID\":" + sc + ",\"cijid\":701,\"cistate\":2,\"DATA_TYPE\":1,\"FILE_NAME\":\"failed.txt\"}",
+                "{\"CONTENTID\":\"w3c-2\",\"APPID\":" + sc + ",\"cijid\":701,\"cistate\":1,\"DATA_TYPE\":1,\"FILE_NAME\":\"done.txt\"}",
+                "{\"CONTENTID\":\"w3c-3\",\"APPID\":" + sc + ",\"cijid\":702,\"cistate\":2,\"DATA_TYPE\":1,\"FILE_NAME\":\"other.txt\"}");
+            string req = "<GetCIResultReq><cloudId>" + cloudId + "</cloudId><eCIResultType>CIStateFailed</eCIResultType><jobIdList>{0}</jobIdList><pagesize>10</pagesize></GetCIResultReq>";
+            string found = TestHost.Post("/SearchWrapper/GetCIResults", string.Format(req, "<ccnJob><jobId>701</jobId></ccnJob>"));
+            Assert.Contains("<errList />", found);
+            Assert.Contains("<value>failed.txt</value>", found);
+            Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/SearchWrapper/GetCIResults", string.Format(req, "")));
+            Assert.Contains("<totalHits>3</totalHits>", TestHost.Post("/SearchWrapper/GetDocumentCount", "<GetDocCountReq><cloudid>" + cloudId + "</cloudid></GetDocCountReq>"));
+            Assert.Contains("CIServer info is null", TestHost.Post("/SearchWrapper/GetDocumentCount", "<GetDocCountReq><cloudid>999999</cloudid></GetDocCountReq>"));
+        }
     }
 }

@@ -57,7 +57,7 @@ namespace DM2WebDB
             { Columns_GetFastServers.SERVER_NAME, "engineName" }, { Columns_GetFastServers.SERVER_URL, "url" },
             { Columns_GetFastServers.CLOUD_ID, "#cloudId" }, { Columns_GetFastServers.CLIENT_ID, "#clientId" },
             { Columns_GetFastServers.CLIENT_NAME, "clientName" }, { Columns_GetFastServers.CLIENT_HOSTNAME, "hostName" },
-            { Columns_GetFastServers.CLIENT_VERSIONNAME, "version" }, { Columns_GetFastServers.SHARD_BASE_PORT, "port" },
+            { Columns_GetFastServers.CLIENT_VERSIONNAME, "version" }, { Columns_GetFastServers.SHARD_BASE_PORT, "#port" },
             { Columns_GetFastServers.INDEX_SERVER_CLIENT_ID, "#clientId" }, { Columns_GetFastServers.IDA_TYPE, "#engineType" },
             { Columns_GetFastServers.SEC_ANALYTICS_ENGINE_SERVER_TYPE, "#engineType" }, { Columns_GetFastServers.CIServerURL, "url" },
             { Columns_GetFastServers.ClientID, "#clientId" }, { Columns_GetFastServers.ClientName, "clientName" },

@@ -15,6 +15,8 @@ namespace Pelvevel.InfoRetrieval
         public List<IRFilterCriteriaGroup> Groups = new List<IRFilterCriteriaGroup>();
         public List<IRFilterCriteriaGroup> SupplementaryCriteria = new List<IRFilterCriteriaGroup>();
 
+        public CriteriaGroupBinder() { }
+
         public CriteriaGroupBinder(string groupName)
         {
             GroupName = groupName;

@@ -13,8 +13,11 @@ namespace Pelvevel.InfoRetrieval
         public IRBooleanOperator IntraGroupBooleanOperator = IRBooleanOperator.AND;
         public IRBooleanOperator AuxSetBooleanOperator = IRBooleanOperator.AND;
         public IRBooleanOperator AuxBindingBooleanOperator = IRBooleanOperator.AND;
+        [System.Xml.Serialization.XmlIgnore]
         public Dictionary<string, ValueOperatorSet> FieldValueMap = new Dictionary<string, ValueOperatorSet>();
         public List<IRFilterCriteriaGroup> AuxCriteria = new List<IRFilterCriteriaGroup>();
+
+        public IRFilterCriteriaGroup() { }
 
         public IRFilterCriteriaGroup(string groupName)
         {

@@ -419,11 +419,11 @@ namespace com.pelvevel.biz.search
             }
         }
 
-        // Role and core of the subclient the request's galaxy filter names first.
+        // Role and core of the subclient the request's galaxy filter names first; null when it names none.
         public static CIEngineRoleDetails GetCIEngineRoleDetails(CVSearchReq req)
         {
             int appId = req?.advSearchGrp?.galaxyFilter?.FirstOrDefault(g => g?.appIdList?.Count > 0)?.appIdList[0] ?? 0;
-            return new CIEngineRoleDetails { Role = GetRoleName(appId) };
+            return appId == 0 ? null : new CIEngineRoleDetails { Role = GetRoleName(appId) };
         }
 
         // Prefix of the role's standalone cores; empty for roles without one.
