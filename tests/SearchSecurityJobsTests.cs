@@ -74,5 +74,36 @@ namespace BackEnd.Tests
             Assert.Contains("<totalHits>3</totalHits>", TestHost.Post("/SearchWrapper/GetDocumentCount", "<GetDocCountReq><cloudid>" + cloudId + "</cloudid></GetDocCountReq>"));
             Assert.Contains("CIServer info is null", TestHost.Post("/SearchWrapper/GetDocumentCount", "<GetDocCountReq><cloudid>999999</cloudid></GetDocCountReq>"));
         }
+
+        /// <summary>An index-server cloud of the given role in the engine map (cloud, role and server rows, all in service).</summary>
+        private static int IndexServerCloud(string name, string role, int roleId)
+        {
+            int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 200000;
+            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", name, "url", IndexUrl + "/" + name,
+                "port", dmConf.GetSetting("IndexServerPort", ""), "engineType", 1, "version", "11.36", "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("cloud", "cloudId", cloudId, "name", name, "pseudoClientId", 3, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("roleMaster", "roleId", roleId, "roleName", role, "roleVersion", role + " 1.0", "hidden", "0");
+            WebDbStore.Insert("cloudRole", "cloudId", cloudId, "roleId", roleId);
+            return cloudId;
+        }
+
+        [Fact]
+        public void IndexServerLookupsAnswerFromTheEngineMap()
+        {
+            int exchange = IndexServerCloud("w3s9mail", "Exchange Index", 209001);
+            int files = IndexServerCloud("w3s9files", "FileSystem Index", 209002);
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
+            const string req = "<SearchSecurityRequest><siteMode>1</siteMode><cloudId>{0}</cloudId></SearchSecurityRequest>";
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/IndexServerImpl/IsIndexServer", string.Format(req, files)));
+            Assert.Equal("<boolean>false</boolean>", TestHost.Post("/IndexServerImpl/IsIndexServer", string.Format(req, 999999)));
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/ExchangeIndexServerImpl/IsExchangeIndexServer", string.Format(req, exchange)));
+            Assert.Equal("<boolean>false</boolean>", TestHost.Post("/ExchangeIndexServerImpl/IsExchangeIndexServer", string.Format(req, files)));
+            string mail = TestHost.Post("/ExchangeIndexServerImpl/GetExchangeServers", string.Format(req, 0));
+            Assert.Contains("<cloudID>" + exchange + "</cloudID>", mail);
+            Assert.DoesNotContain("<cloudID>" + files + "</cloudID>", mail);
+            string search = TestHost.Post("/IndexServerImpl/GetIndexServersForSearch", string.Format(req, 0));
+            Assert.Contains("<cloudID>" + exchange + "</cloudID>", search);
+            Assert.DoesNotContain("<cloudID>" + files + "</cloudID>", search);
+        }
     }
 }
