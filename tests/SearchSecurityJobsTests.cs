@@ -105,5 +105,25 @@ namespace BackEnd.Tests
             Assert.Contains("<cloudID>" + exchange + "</cloudID>", search);
             Assert.DoesNotContain("<cloudID>" + files + "</cloudID>", search);
         }
+
+        [Fact]
+        public void FolderBrowseListsTheSubfoldersOfTheRoot()
+        {
+            int sc = Subclient("w3s5fold");
+            WebDbStore.Insert("user", "userId", 205001, "userName", "w3s5browser", "userGuid", "0D5B7C1E-5A5B-4C5D-8E5F-000000205001");
+            WebDbStore.Insert("association", "userId", 205001, "entityType", 7, "entityId", sc, "permissions", "13");
+            Seed("w3s5fold", "{\"CONTENTID\":\"w3f-1\",\"APPID\":" + sc + ",\"CLIENTID\":4,\"DATA_TYPE\":1,\"CISTATE\":1,\"FILE_NAME\":\"a.txt\",\"FILE_FOLDER_PATH\":\"\\\\data\\\\reports\",\"filefolder_string\":\"\\\\data\\\\reports\"}",
+                "{\"CONTENTID\":\"w3f-2\",\"APPID\":" + sc + ",\"CLIENTID\":4,\"DATA_TYPE\":1,\"CISTATE\":1,\"FILE_NAME\":\"b.txt\",\"FILE_FOLDER_PATH\":\"\\\\data\\\\tax\\\\2025\",\"filefolder_string\":\"\\\\data\\\\tax\\\\2025\"}",
+                "{\"CONTENTID\":\"w3f-3\",\"APPID\":" + sc + ",\"CLIENTID\":4,\"DATA_TYPE\":1,\"CISTATE\":1,\"FILE_NAME\":\"c.txt\",\"FILE_FOLDER_PATH\":\"\\\\home\",\"filefolder_string\":\"\\\\home\"}");
+            const string req = "<SearchBrowseRequest><subClient>4</subClient><type>filebrowser</type><rootFolder>{0}</rootFolder><userName>w3s5browser</userName><siteMode>1</siteMode></SearchBrowseRequest>";
+            string folders = TestHost.Post("/SearchImpl/BrowseFolders", string.Format(req, "\\data"));
+            Assert.Equal("<ArrayOfString><string>reports</string><string>tax</string></ArrayOfString>", folders);
+            string tree = TestHost.Post("/SearchImpl/BrowseFolderData", string.Format(req, "\\data"));
+            Assert.Contains("<folderName>2025</folderName><fullPath>data\\tax\\2025</fullPath>", tree);
+            Assert.DoesNotContain("home", tree);
+            Assert.Equal("<ArrayOfString />", TestHost.Post("/SearchImpl/BrowseFolders", string.Format(req, "\\nowhere")));
+            System.Console.WriteLine("DBG4 " + TestHost.Post("/SearchImpl/GetFolders", string.Format(req, "\\data")));
+            System.Console.WriteLine("DBG5 " + TestHost.Post("/SearchImpl/GetDataForFolder", string.Format(req, "\\data\\tax").Replace("</siteMode>", "</siteMode><start>0</start><rows>10</rows>")));
+        }
     }
 }

@@ -207,6 +207,8 @@ namespace IndexServerStandIn
                 return ((DateTime)t).ToUniversalTime().ToString("yyyy-MM-dd'T'HH:mm:ss'Z'", CultureInfo.InvariantCulture);
             if (t.Type == JTokenType.Boolean)
                 return (bool)t ? "true" : "false";
+            if (t.Type == JTokenType.String)
+                return (string)t;
             return t.ToString(Newtonsoft.Json.Formatting.None).Trim('"');
         }
 
