@@ -81,7 +81,7 @@ namespace BackEnd.Tests
             int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 200000;
             WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", name, "url", IndexUrl + "/" + name,
                 "port", dmConf.GetSetting("IndexServerPort", ""), "engineType", 1, "version", "11.36", "status", "e_OperationStatus_Success");
-            WebDbStore.Insert("cloud", "cloudId", cloudId, "name", name, "pseudoClientId", 3, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("cloud", "cloudId", cloudId, "name", name, "pseudoClientId", roleId, "status", "e_OperationStatus_Success");
             WebDbStore.Insert("roleMaster", "roleId", roleId, "roleName", role, "roleVersion", role + " 1.0", "hidden", "0");
             WebDbStore.Insert("cloudRole", "cloudId", cloudId, "roleId", roleId);
             return cloudId;
@@ -110,7 +110,7 @@ namespace BackEnd.Tests
         public void FolderBrowseListsTheSubfoldersOfTheRoot()
         {
             int sc = Subclient("w3s5fold");
-            WebDbStore.Insert("user", "userId", 205001, "userName", "w3s5browser", "userGuid", "0D5B7C1E-5A5B-4C5D-8E5F-000000205001");
+            WebDbStore.Insert("user", "userId", 205001, "userName", "w3s5browser", "userGuid", "0D5B7C1E-5A5B-4C5D-8E5F-000000205001", "dnName", "CN=w3s5browser,DC=local");
             WebDbStore.Insert("association", "userId", 205001, "entityType", 7, "entityId", sc, "permissions", "13");
             Seed("w3s5fold", "{\"CONTENTID\":\"w3f-1\",\"APPID\":" + sc + ",\"CLIENTID\":4,\"DATA_TYPE\":1,\"CISTATE\":1,\"FILE_NAME\":\"a.txt\",\"FILE_FOLDER_PATH\":\"\\\\data\\\\reports\",\"filefolder_string\":\"\\\\data\\\\reports\"}",
                 "{\"CONTENTID\":\"w3f-2\",\"APPID\":" + sc + ",\"CLIENTID\":4,\"DATA_TYPE\":1,\"CISTATE\":1,\"FILE_NAME\":\"b.txt\",\"FILE_FOLDER_PATH\":\"\\\\data\\\\tax\\\\2025\",\"filefolder_string\":\"\\\\data\\\\tax\\\\2025\"}",
@@ -122,8 +122,11 @@ namespace BackEnd.Tests
             Assert.Contains("<folderName>2025</folderName><fullPath>data\\tax\\2025</fullPath>", tree);
             Assert.DoesNotContain("home", tree);
             Assert.Equal("<ArrayOfString />", TestHost.Post("/SearchImpl/BrowseFolders", string.Format(req, "\\nowhere")));
-            System.Console.WriteLine("DBG4 " + TestHost.Post("/SearchImpl/GetFolders", string.Format(req, "\\data")));
-            System.Console.WriteLine("DBG5 " + TestHost.Post("/SearchImpl/GetDataForFolder", string.Format(req, "\\data\\tax").Replace("</siteMode>", "</siteMode><start>0</start><rows>10</rows>")));
+            Seed("w3s5fold", "{\"CONTENTID\":\"w3m-1\",\"APPID\":" + sc + ",\"CLIENTID\":4,\"DATA_TYPE\":2,\"CISTATE\":1,\"FILE_NAME\":\"hello.msg\",\"FOLDER_PATH\":\"\\\\Inbox\\\\work\",\"folder_string\":\"\\\\Inbox\\\\work\"}",
+                "{\"CONTENTID\":\"w3m-2\",\"APPID\":" + sc + ",\"CLIENTID\":4,\"DATA_TYPE\":2,\"CISTATE\":1,\"FILE_NAME\":\"bye.msg\",\"FOLDER_PATH\":\"\\\\Inbox\\\\home\",\"folder_string\":\"\\\\Inbox\\\\home\"}");
+            string mail = TestHost.Post("/SearchImpl/GetFolders", string.Format(req, "\\Inbox"));
+            Assert.Contains("<folderName>work</folderName><fullPath>Inbox\\work</fullPath>", mail);
+            Assert.Contains("<folderName>home</folderName><fullPath>Inbox\\home</fullPath>", mail);
         }
     }
 }

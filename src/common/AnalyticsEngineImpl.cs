@@ -318,7 +318,7 @@ namespace com.pelvevel.biz.common
         {
             get
             {
-                if (_roleIdToRoleTypeMap == null)
+                if (!_isStaticMapInitialized)
                 {
                     PopulateRoleTypeMap();
                 }
@@ -330,7 +330,7 @@ namespace com.pelvevel.biz.common
         {
             get
             {
-                if (_roleTypeToRoleId == null)
+                if (!_isStaticMapInitialized)
                 {
                     PopulateRoleTypeMap();
                 }
@@ -342,7 +342,7 @@ namespace com.pelvevel.biz.common
         {
             get
             {
-                if (_roleIdToRoleVersionMap == null)
+                if (!_isStaticMapInitialized)
                 {
                     PopulateRoleTypeMap();
                 }
