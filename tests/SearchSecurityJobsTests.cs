@@ -107,7 +107,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void FolderBrowseListsTheSubfoldersOfTheRoot()
+        public void FolderBrowseListsTheSubfoldersOfTheRootAndTheItemsOfAFolder()
         {
             int sc = Subclient("w3s5fold");
             WebDbStore.Insert("user", "userId", 205001, "userName", "w3s5browser", "userGuid", "0D5B7C1E-5A5B-4C5D-8E5F-000000205001", "dnName", "CN=w3s5browser,DC=local");
@@ -127,6 +127,9 @@ namespace BackEnd.Tests
             string mail = TestHost.Post("/SearchImpl/GetFolders", string.Format(req, "\\Inbox"));
             Assert.Contains("<folderName>work</folderName><fullPath>Inbox\\work</fullPath>", mail);
             Assert.Contains("<folderName>home</folderName><fullPath>Inbox\\home</fullPath>", mail);
+            string data = TestHost.Post("/SearchImpl/GetDataForFolder", string.Format(req, "\\Inbox\\work").Replace("w3s5browser", "CN=w3s5browser,DC=local").Replace("</siteMode>", "</siteMode><start>0</start><rows>10</rows>"));
+            Assert.Contains("<totalHits>1</totalHits>", data);
+            Assert.Contains("<value>hello.msg</value>", data);
         }
     }
 }

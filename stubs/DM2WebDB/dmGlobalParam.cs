@@ -51,7 +51,7 @@ namespace DM2WebDB
             get
             {
                 int value;
-                return int.TryParse(GetGlobalParam("ImplicitSearchByDisplayNameForEmailFields") as string, out value) ? value : (int?)null;
+                return int.TryParse(GetGlobalParam("ImplicitSearchByDisplayNameForEmailFields") as string, out value) ? value : 0;
             }
         }
 
