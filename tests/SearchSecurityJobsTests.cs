@@ -15,14 +15,14 @@ namespace BackEnd.Tests
         private static string IndexUrl => "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
 
         /// <summary>A subclient of client 4 indexed in its own cloud's core, which the admin may browse.</summary>
-        private static int Subclient(string core, string role = "EdgeRole", int appType = 29)
+        private static int Subclient(string core)
         {
             int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 200000;
             int coreId = WebDbStore.NewId("collection", "coreId") + 200000;
-            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", IndexUrl, "engineType", 1, "role", role, "version", "11.36");
+            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", IndexUrl, "engineType", 1, "role", "EdgeRole", "version", "11.36");
             WebDbStore.Insert("cloud", "cloudId", cloudId, "name", core, "pseudoClientId", 3, "status", "e_OperationStatus_Success");
             WebDbStore.Insert("collection", "coreId", coreId, "cloudId", cloudId, "clientId", 3, "coreName", core);
-            int subclientId = WebDbStore.Insert("subclient", "clientId", 4, "name", core, "appTypeId", appType, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);
+            int subclientId = WebDbStore.Insert("subclient", "clientId", 4, "name", core, "appTypeId", 29, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);
             WebDbStore.Insert("association", "userId", 1, "entityType", 7, "entityId", subclientId, "permissions", "13");
             return subclientId;
         }
