@@ -166,6 +166,11 @@ namespace BackEnd.Tests
             Assert.Single(Regex.Matches(tree, "planName"));
             Assert.Contains("<value>fs-tree.example.com</value>", tree);
             Assert.Contains("Invalid client Id passed [0].", TestHost.Post("/EDiscoverySvc/GetEdiscoveryClientDetails", "<EDiscoveryClientRequest><clientId>0</clientId></EDiscoveryClientRequest>"));
+            WebDbStore.Insert("clientGroupMember", "clientGroupId", 9702, "clientId", 9701);
+            string group(int id) => TestHost.Post("/EDiscoverySvc/GetEdiscoveryClientGroupDetails", "<EDiscoveryClientRequest><clientGroupId>" + id + "</clientGroupId></EDiscoveryClientRequest>");
+            Assert.Contains("<clientName>fs-tree</clientName>", group(9702));
+            Assert.DoesNotContain("fs-tree", group(9701));
+            Assert.Contains("<clientName>fs-tree</clientName>", TestHost.Post("/EDiscoverySvc/GetEdiscoveryClients", "<EDiscoveryClientRequest><datasourceType>SE_CV_DS_TYPE_NTFS_FILE_SYSTEM</datasourceType><nameFilter>fs-tree</nameFilter></EDiscoveryClientRequest>"));
         }
 
         [Fact]

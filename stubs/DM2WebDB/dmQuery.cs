@@ -106,8 +106,8 @@ namespace DM2WebDB
                 "subClientId", typeof(int), "subClientName", typeof(string), "crawlType", typeof(int), "includeDirectoryPath", typeof(string),
                 "clientName", typeof(string), "nethostName", typeof(string), "datasourceName", typeof(string), "datasourceType", typeof(string));
             List<string> types = (datasourceType ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).ToList();
-            List<Dictionary<string, string>> rows = WebDbStore.Select("datasource").Where(ds => (clientId == 0 || WebDbStore.Int(ds, "ClientId") == clientId)
-                && (types.Count == 0 || types.Contains(WebDbStore.Str(ds, "subclient_type"))) && (string.IsNullOrEmpty(dsDisplayNameFilter) || (WebDbStore.Str(ds, "displayName") ?? string.Empty).Contains(dsDisplayNameFilter))
+            List<Dictionary<string, string>> rows = WebDbStore.Select("datasource").Where(ds => (clientId == 0 || (clientGroup == 0 ? WebDbStore.Int(ds, "ClientId") == clientId : WebDbStore.Find("clientGroupMember", "clientGroupId", clientId, "clientId", WebDbStore.Str(ds, "ClientId")) != null))
+                && (types.Count == 0 || types.Contains(Enum.TryParse(WebDbStore.Str(ds, "subclient_type"), out DM2ContentIndexingMsg.SEDSType t) ? t.ToString() : WebDbStore.Str(ds, "subclient_type"))) && (string.IsNullOrEmpty(dsDisplayNameFilter) || (WebDbStore.Str(ds, "displayName") ?? string.Empty).Contains(dsDisplayNameFilter))
                 && (string.IsNullOrEmpty(clientNameFilter) || (WebDbStore.Value("client", "name", "id", WebDbStore.Str(ds, "ClientId")) ?? string.Empty).Contains(clientNameFilter))
                 && (string.IsNullOrEmpty(crawlType) || Property(ds, "crawltype") == crawlType) && (string.IsNullOrEmpty(planNameFilter) || (Property(ds, "planName") ?? string.Empty).Contains(planNameFilter))
                 && (clientGroupFilter == 0 || WebDbStore.Find("clientGroupMember", "clientGroupId", clientGroupFilter, "clientId", WebDbStore.Str(ds, "ClientId")) != null)
