@@ -57,7 +57,7 @@ namespace com.pelvevel.biz.host
             { "/EDiscoverySvc/ListInventories", Route.Of<EDiscoveryInventoryRequest>((c, r) => Svc(c).ListInventories()) },
             { "/EDiscoverySvc/InventoryDetails", Route.Of<EDiscoveryInventoryRequest>((c, r) => Svc(c).InventoryDetails(r.inventoryId)) },
             { "/EDiscoverySvc/DeleteInventory", Route.Of<EDiscoveryInventoryRequest>((c, r) => Svc(c).DeleteInventory(r.inventoryId)) },
-            { "/EDiscoverySvc/GetSupportedServers", Route.Of<EDiscoveryInventoryRequest>((c, r) => Svc(c).GetSupportedServers()) },
+            { "/EDiscoverySvc/GetSupportedServers", Route.Of<EDiscoveryInventoryRequest>((c, r) => Newtonsoft.Json.JsonConvert.SerializeObject(Svc(c).GetSupportedServers())) },
             { "/EDiscoverySvc/CreateEDiscoveryDatasource", Route.Of<DM2ContentIndexingMsg.ClientDatasource>((c, r) => Svc(c).CreateEDiscoveryDatasource(r)) },
             { "/EDiscoverySvc/EditEDiscoveryDatasource", Route.Of<DM2ContentIndexingMsg.ClientDatasource>((c, r) => Svc(c).EditEDiscoveryDatasource(r)) },
             { "/EDiscoverySvc/DeleteEDiscoveryDatasource", Route.Of<EDiscoveryDatasourceRequest>((c, r) => Svc(c).DeleteEDiscoveryDatasource(r.clientId, r.datasourceId)) },

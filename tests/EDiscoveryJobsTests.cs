@@ -313,10 +313,13 @@ namespace BackEnd.Tests
             Assert.Contains("<name>eDiscoveryClient_invcreated9801</name>", details);
             Assert.Contains("<name>eDiscoveryUsers_invcreated9801</name>", details);
             Assert.Contains("<cloudId>9801</cloudId><cloudDisplayName>inventory9801</cloudDisplayName>", details);
-            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/EditInventory", "<InventoryInfo><inventoryId>" + inv + "</inventoryId><inventoryName>inv-created-9801</inventoryName><followScheduleCrawl>true</followScheduleCrawl></InventoryInfo>"));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/EditInventory", "<InventoryInfo><inventoryId>" + inv + "</inventoryId><inventoryName>inv-created-9801</inventoryName><followScheduleCrawl>true</followScheduleCrawl>"
+                + "<assets><InventoryAsset><name>host-9801</name><type>EntityType_DATASOURCE</type><propertyValues><nameValues><NameValueMap><name>dNSHostName</name><value>host-9801</value></NameValueMap></nameValues></propertyValues></InventoryAsset></assets></InventoryInfo>"));
             Assert.Contains("Inventory [inv-created-9801] already exists.", TestHost.Post("/EDiscoverySvc/CreateInventoryV2", "<InventoryInfo><inventoryName>inv-created-9801</inventoryName><noDefaultSchedule>true</noDefaultSchedule><analyticsEngineCloud><cloudId>9801</cloudId></analyticsEngineCloud></InventoryInfo>"));
             Assert.Contains("<errorCode>0</errorCode>", ask("DeleteInventory"));
             Assert.Null(WebDbStore.Find("datasource", "ci_id", inv));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/CreateInventory", "<InventoryInfo><inventoryName>inv-v1-9801</inventoryName><analyticsEngineCloud><cloudId>9801</cloudId></analyticsEngineCloud></InventoryInfo>"));
+            Assert.Contains("\"handlerName\":\"GetFileServers\"", ask("GetSupportedServers"));
         }
 
         [Fact]
@@ -353,6 +356,7 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>", created);
             Assert.Equal("9822", WebDbStore.Value("datasource", "cloud_id", "ci_id", ds));
             Assert.Equal("/tmp", WebDbStore.Value("datasourceProp", "value", "datasourceId", ds, "name", "includedirectoriespath"));
+            Assert.Contains("<seaDataSourceId>" + ds + "</seaDataSourceId>", TestHost.Post("/EDiscoverySvc/GetEDiscoveryClientProperties", Client(mu)));
             TestHost.Post("/EDiscoverySvc/EditEDiscoveryDatasource", string.Format(request, "<datasourceId>" + ds + "</datasourceId>", "/var", "9821"));
             Assert.Equal("/var", WebDbStore.Value("datasourceProp", "value", "datasourceId", ds, "name", "includedirectoriespath"));
             Assert.Contains("Invalid plan Id", TestHost.Post("/EDiscoverySvc/CreateEDiscoveryDatasource", string.Format(request, "", "/srv", "0")));

@@ -194,7 +194,7 @@ namespace DM2WebDB
         }
 
         private static readonly System.Text.RegularExpressions.Regex IntColumn = new System.Text.RegularExpressions.Regex(
-            "(id|Id|ID|_code|Code|CODE|type|Type|TYPE|attribute|Attribute|ATTRIBUTE|status|Status|STATUS|flags|Flags|Time|TIME|time|port|Port|Count|NUM_\\w+)$");
+            "((?<![Gg][Uu])(id|Id|ID)|_code|Code|CODE|type|Type|TYPE|attribute|Attribute|ATTRIBUTE|status|Status|STATUS|flags|Flags|Time|TIME|time|port|Port|Count|NUM_\\w+)$");
 
         /// <summary>A table whose columns are the names of an enum (ids, types, states and times typed int unless given), filled from the rows' attributes of the same names.</summary>
         public static DataTable EnumTable(Type columnsEnum, IEnumerable<Dictionary<string, string>> rows, params object[] columnTypes)

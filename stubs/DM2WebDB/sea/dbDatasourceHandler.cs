@@ -272,6 +272,8 @@ namespace DM2WebDB.sea
                 WebDbStore.Insert("datasource", "ci_id", id, "CoreId", coreId, "ownerId", userId, "core_name", WebDbStore.Str(core, "coreName"), "actual_core_name", WebDbStore.Str(core, "actualCoreName"),
                     "cloud_id", dataSource.cloudID > 0 ? dataSource.cloudID : WebDbStore.Int(core, "cloudId"), "ClientId", dataSource.clientId > 0 ? dataSource.clientId : WebDbStore.Int(core, "clientId"));
                 WebDbStore.Update("collection", new object[] { "coreId", coreId }, "datasourceId", id);
+                WebDbStore.Update("datasource", new object[] { "ci_id", id }, "Permission_SetIds", (int)com.pelvevel.biz.sea.PERMISSION.postData);
+                WebDbStore.Insert("entity", "entityType", 132, "entityId", id, "creatorId", userId);
             }
             WebDbStore.Update("datasource", new object[] { "ci_id", id }, "ci_attribute", dataSource.attribute);
             if (dataSource.datasourceName != null)
