@@ -20,13 +20,13 @@ namespace System.ServiceModel.Web
         }
 
         /// <summary>
-        /// Always throws, so any code that reads the current context fails at that point.
+        /// Outside a WCF service there is no operation context: null.
         /// </summary>
         public static WebOperationContext Current
         {
             get
             {
-                throw new NotImplementedException();
+                return null;
             }
         }
 
