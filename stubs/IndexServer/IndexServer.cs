@@ -209,6 +209,7 @@ namespace IndexServerStandIn
                     LukeFields(core.Name, fields);
                     return new JObject { ["responseHeader"] = header, ["index"] = new JObject { ["numDocs"] = core.Count }, ["fields"] = fields };
             }
+            if (isUpdate && query["remoteSolrs"] != null) return CopyFromRemote(core, query, header);
             if (isUpdate)
             {
                 Update(core, content, query);

@@ -560,6 +560,7 @@ namespace Pelvevel.InfoRetrieval
         {
             lastUpdateAnswer = null;
             CVSearchResp resp = ToUpdateResponse(PostUpdate(updateString, parameters));
+            resp.searchResult = lastUpdateAnswer?["response"] == null ? null : ToSearchResponse(lastUpdateAnswer).searchResult;
             resp.proccessingInfo.totalHits = (long?)lastUpdateAnswer?["numFound"] ?? 0;
             resp.proccessingInfo.nextCursorMark = (string)lastUpdateAnswer?["nextCursorMark"];
             return resp;
@@ -949,8 +950,8 @@ namespace Pelvevel.InfoRetrieval
 
         /// <summary>
         /// Sends an update to the handler the parameters name (else /update): XML and delete commands
-        /// as they are, JSON commands as documents to add or, where a command has a query, as atomic
-        /// changes of every document the query matches.
+        /// as they are, a query (a copy of the documents it finds) as the query it is, JSON commands as
+        /// documents to add or, where a command has a query, as atomic changes of every document the query matches.
         /// </summary>
         private int PostUpdate(HostInfo host, string updateString, Dictionary<string, string> parameters)
         {
@@ -962,6 +963,11 @@ namespace Pelvevel.InfoRetrieval
             {
                 lastUpdateAnswer = Send(HttpMethod.Post, url, null, body.StartsWith("<") ? new StringContent(body, Encoding.UTF8, "application/xml") : new StringContent(body, Encoding.UTF8, "application/json"));
                 return (int?)lastUpdateAnswer["updatedRows"] ?? 1;
+            }
+            if (body.Length > 0 && !body.StartsWith("["))
+            {
+                lastUpdateAnswer = Send(HttpMethod.Post, url, new Dictionary<string, string> { { "q", body } }, null);
+                return (int?)lastUpdateAnswer["updatedRows"] ?? 0;
             }
             JArray docs = new JArray();
             foreach (JObject command in (body.Length == 0 ? new JArray() : JArray.Parse(body)).OfType<JObject>())
@@ -1010,7 +1016,7 @@ namespace Pelvevel.InfoRetrieval
             StringBuilder query = new StringBuilder();
             foreach (KeyValuePair<string, string> parameter in parameters ?? Enumerable.Empty<KeyValuePair<string, string>>())
             {
-                string name = parameter.Key.Equals("COMMIT", StringComparison.OrdinalIgnoreCase) ? "commit" : parameter.Key;
+                string name = parameter.Key.Equals("COMMIT", StringComparison.OrdinalIgnoreCase) ? "commit" : parameter.Key.Split('#')[0];
                 string value = name == "commit" ? parameter.Value?.ToLowerInvariant() : parameter.Value;
                 query.Append('&').Append(Uri.EscapeDataString(name)).Append('=').Append(Uri.EscapeDataString(value ?? String.Empty));
             }
@@ -1180,7 +1186,7 @@ namespace Pelvevel.InfoRetrieval
 
         /// <summary>
         /// Each document (of the flat list or of the grouped one) becomes a result item carrying
-        /// every returned field as a name/value pair.
+        /// every returned field as a name/value pair, and the index fields it has members for in them.
         /// </summary>
         private static CVSearchResp ToSearchResponse(JObject answer)
         {
@@ -1199,6 +1205,10 @@ namespace Pelvevel.InfoRetrieval
                 item.documentId = (string)doc["CONTENTID"];
                 item.parentGuid = (string)doc["PARENT_GUID"];
                 item.filePath = (string)doc["CI_URL"];
+                item.aFileId = Number(doc, "AFILEID"); item.aFileOffset = Number(doc, "AFILEOFFSET"); item.aFileLength = Number(doc, "AFILELENGTH");
+                item.appId = (int)Number(doc, "APPID"); item.appType = (int)Number(doc, "APPTYPE"); item.clientId = (int)Number(doc, "CLIENTID"); item.commcellNo = (int)Number(doc, "COMMCELLNO");
+                item.dataType = (int)Number(doc, "DATA_TYPE"); item.jobId = Number(doc, "JOBID"); item.modifiedTime = Number(doc, "MODIFIEDTIME"); item.sizeKB = Number(doc, "SIZEINKB");
+                item.fileName = Text(doc, "FILE_NAME"); item.turboGuid = Text(doc, "CV_TURBO_GUID");
                 if (doc["LINKS"] != null || doc["EMAIL_MODIFIED_TIME"] != null)
                 {
                     item.appSpecific = new DM2ContentIndexingDataContract.GAppSpecificResult { eMail = new DM2ContentIndexingDataContract.GEMailResult { links = (string)doc["LINKS"], msgModifiedTime = (int?)doc["EMAIL_MODIFIED_TIME"] ?? 0 } };
