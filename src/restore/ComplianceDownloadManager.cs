@@ -275,6 +275,10 @@ namespace com.pelvevel.biz.restore
                 return null;
             }
         }
+        protected override bool UpdateDownloadRetryOption(string downloadId, string retryOption)
+        {
+            return new dmDownload().UpdateRetryOption(downloadId, retryOption);
+        }
         protected override void FillDownloadRequest(DownloadRequest downloadReq, string retryOptionXML)
         {
             var retryOption = new ComplianceDownloadRetryOptions();

@@ -111,12 +111,13 @@ namespace DM2WebDB
                 Columns.USERGUID, typeof(string), Columns.DownLoadSetID, typeof(string), Columns.ContainerId, typeof(string), Columns.CreateTime, typeof(DateTime));
         }
 
-        /// <summary>Adds the download whose columns were set, with a new GUID, the user, the time and the status not started.</summary>
+        /// <summary>Adds the download whose columns were set, with a new GUID, the user, the time, the status not started and no size, type, items or attribute yet.</summary>
         public bool Insert()
         {
             string id = Guid.NewGuid().ToString();
             this[Columns.DownLoadID.ToString()] = id;
-            List<object> pairs = new List<object> { Columns.USERGUID.ToString(), userGuid, Columns.DownLoadTime.ToString(), DateTimeOffset.UtcNow.ToUnixTimeSeconds(), Columns.CreateTime.ToString(), DateTimeOffset.UtcNow.ToUnixTimeSeconds(), Columns.Status.ToString(), (int)EDMDownloadStatus.DM_DOWNLOAD_NOT_STARTED };
+            List<object> pairs = new List<object> { Columns.USERGUID.ToString(), userGuid, Columns.DownLoadTime.ToString(), DateTimeOffset.UtcNow.ToUnixTimeSeconds(), Columns.CreateTime.ToString(), DateTimeOffset.UtcNow.ToUnixTimeSeconds(), Columns.Status.ToString(), (int)EDMDownloadStatus.DM_DOWNLOAD_NOT_STARTED,
+                Columns.FileSizeKB.ToString(), 0, Columns.FileType.ToString(), 0, Columns.TotalItemsInDownLoad.ToString(), 0, Columns.SuccessItemsInDownLoad.ToString(), 0, Columns.Attribute.ToString(), 0 };
             foreach (KeyValuePair<string, object> v in values)
                 pairs.AddRange(new[] { v.Key, v.Value });
             WebDbStore.Insert("download", pairs.ToArray());
@@ -151,6 +152,11 @@ namespace DM2WebDB
         public bool UpdateRestoreJobID(string downloadId, int restoreJobId)
         {
             return Set(downloadId, Columns.RestoreJobID.ToString(), restoreJobId);
+        }
+
+        public bool UpdateRetryOption(string downloadId, string retryOption)
+        {
+            return Set(downloadId, Columns.RETRY_OPTION.ToString(), retryOption);
         }
 
         public bool Update(string downloadId, int restoreJobId, string destinationPath, long fileSizeKB, string description, EDMDownload attribute, int fileType = 0)
@@ -296,8 +302,8 @@ namespace DM2WebDB
         private static DataTable ItemsTable(IEnumerable<Dictionary<string, string>> items)
         {
             return WebDbStore.Typed("downloadItem", new[] { "id", "downloadId", "resultItem", "status", "filePath", "newPath", "documentId", "appId", "modifiedTime", dmResultSet.Columns.APP_TYPE.ToString(),
-                dmResultSet.Columns.AFILEID.ToString(), dmResultSet.Columns.AFILE_OFFSET.ToString(), dmResultSet.Columns.COMMCELL_ID.ToString(), dmResultSet.Columns.DOCUMENT_ID.ToString(), dmResultSet.Columns.TURBO_GUID.ToString() },
-                items.Select(i => new Dictionary<string, string>(i) { [dmResultSet.Columns.DOCUMENT_ID.ToString()] = WebDbStore.Str(i, "documentId") }), false, dmResultSet.Columns.APP_TYPE, typeof(int),
+                dmResultSet.Columns.AFILEID.ToString(), dmResultSet.Columns.AFILE_OFFSET.ToString(), dmResultSet.Columns.COMMCELL_ID.ToString(), dmResultSet.Columns.DOCUMENT_ID.ToString(), dmResultSet.Columns.TURBO_GUID.ToString(), dmResultSet.Columns.OREG_FILE_PATH.ToString() },
+                items.Select(i => new Dictionary<string, string>(i) { [dmResultSet.Columns.DOCUMENT_ID.ToString()] = WebDbStore.Str(i, "documentId"), [dmResultSet.Columns.OREG_FILE_PATH.ToString()] = WebDbStore.Str(i, "filePath") }), false, dmResultSet.Columns.APP_TYPE, typeof(int),
                 dmResultSet.Columns.AFILEID, typeof(long), dmResultSet.Columns.AFILE_OFFSET, typeof(long), dmResultSet.Columns.COMMCELL_ID, typeof(int));
         }
 
