@@ -1,6 +1,6 @@
 // Stand-in for the native wrapper that connects a UNC share with credentials (Windows networking,
-// not on this machine): the share is taken as a folder this machine reaches as it is, and a path
-// that does not exist fails as the native connect would.
+// not on this machine): a share \\host\share is the folder host/share of this machine, as
+// ShareCollection reads a host, and a path that does not exist fails as the native connect would.
 using System;
 using System.ComponentModel;
 using System.IO;
@@ -14,7 +14,8 @@ namespace DM2WebLib.UnManagedWrappers
 
         public NetworkConnection(string networkName, NetworkCredential credentials)
         {
-            if (!Directory.Exists(networkName) && !File.Exists(networkName))
+            string folder = networkName.TrimStart('\\').Replace('\\', '/');
+            if (!Directory.Exists(folder) && !File.Exists(folder))
                 throw new Win32Exception(ERROR_BAD_NETPATH, "The network path was not found: " + networkName);
         }
 
