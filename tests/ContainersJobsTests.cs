@@ -119,14 +119,16 @@ namespace BackEnd.Tests
         public void IndexedItemsOfAReviewSetAreListedAndDeleted()
         {
             ReviewSetCloud();
-            string set = Op("ADD", "r18-indexed", "<containerOwnerType>USER_CONTAINER</containerOwnerType>");
+            string set = TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container><containerName>r18-indexed</containerName><containerOwnerType>USER_CONTAINER</containerOwnerType><containerType>REVIEWSET</containerType></container>"
+                + "<entityType>REVIEWSET</entityType><fromSite>COMPLIANCE</fromSite><operationType>ADD</operationType><userGuid>" + Admin + "</userGuid></ContainerOperationReq>"), source = Id(Op("ADD", "r18-source"));
+            Assert.DoesNotContain("<cloudId>0</cloudId>", set);
             string guid = System.Text.RegularExpressions.Regex.Match(set, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value, id = Id(set);
             foreach (string doc in new[] { "x", "y", "z" })
-            {
-                com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore5181", true).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "r18-" + id + doc, ["CONTAINER_ID"] = doc == "z" ? "0" : id,
-                    ["contid"] = id, ["CONTENTID"] = "d-r18-" + doc, ["FileName"] = doc + ".txt", ["Url"] = "/data/" + doc + ".txt" });
-            }
+                com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore" + source, true).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "r18-" + doc, ["CONTENTID"] = "d-r18-" + doc, ["FILE_NAME"] = doc + ".txt" });
             string container = "<container><containerGuid>" + guid + "</containerGuid><containerId>" + id + "</containerId><containerType>ENTITY_REVIEW</containerType></container>";
+            Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req>" + container + "<operationType>ADDITEM</operationType><orgContainer><containerGuid>r18-source</containerGuid><containerId>"
+                + source + "</containerId></orgContainer><resultItems><resultItem><GResultItem><aFileId>7</aFileId><documentId>d-r18-x</documentId></GResultItem><GResultItem><aFileId>8</aFileId><documentId>d-r18-y</documentId></GResultItem></resultItem></resultItems>"
+                + "<userInfo><userGuid>" + Admin + "</userGuid></userInfo></req><addToIndex>true</addToIndex></ContainersItemOperationRequest>"));
             string get = "<GetContainerItemReq><containerOpReq>" + container + "<userGuid>" + Admin + "</userGuid></containerOpReq><pagingData><pageSize>10</pageSize></pagingData></GetContainerItemReq>";
             string items = TestHost.Post("/ContainerManagement/GetItems", get);
             Assert.Contains("<totalHits>2</totalHits>", items);
@@ -263,15 +265,24 @@ namespace BackEnd.Tests
                 + description + "</string></values></FilterCondition></whereClauses></filter><pagingData><pageSize>10</pageSize></pagingData></GetContainerItemReq>");
         }
 
+        // A download of one item, made by the download job in the set.
+        private static string NewDownload(string made, string description)
+        {
+            string guid = System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
+            return System.Text.RegularExpressions.Regex.Match(TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request><container><containerId>" + Id(made) + "</containerId><containerGuid>" + guid
+                + "</containerGuid></container><downLoadDesc>" + description + "</downLoadDesc><restoreType>2</restoreType><insertPoerRstReq><userguid>" + Admin + "</userguid><listOfItems><resultItem><GResultItem><aFileId>9901</aFileId>"
+                + "<appId>11</appId><appType>33</appType><commcellNo>2</commcellNo><documentId>r19-" + description + "</documentId><filePath>/data/" + description + ".txt</filePath></GResultItem></resultItem></listOfItems></insertPoerRstReq></request></RestoreDownloadRequest>"),
+                "<downLoadId>([^<]+)</downLoadId>").Groups[1].Value;
+        }
+
         [Fact]
         public void DescriptionFilterNarrowsExportSetsButNotAsyncExportSets()
         {
             foreach (string type in new[] { "ENTITY_EXPORT", "ENTITY_ASYNC_EXPORT" })
             {
                 string made = ExportSet("r19-filter-" + type, type);
-                string guid = System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
                 foreach (string d in new[] { "may mail", "june files" })
-                    WebDbStore.Insert("download", "DownLoadID", guid + d, "DownLoadSetID", guid, "Description", d, "FileSizeKB", "1", "FileType", "1", "RestoreJobID", "0", "Status", "3", "Attribute", "0", "TotalItemsInDownLoad", "1", "SuccessItemsInDownLoad", "1");
+                    NewDownload(made, d);
                 string listed = Downloads(made, type, "june files");
                 Assert.Contains("<description>june files</description>", listed);
                 Assert.Equal(type == "ENTITY_EXPORT" ? 1 : 2, System.Text.RegularExpressions.Regex.Matches(listed, "<GDownLoadItem>").Count);
@@ -282,14 +293,13 @@ namespace BackEnd.Tests
         public void DownloadsOfAnExportSetAreListedAndGoWithTheSet()
         {
             string made = ExportSet("r19-exports", "ENTITY_EXPORT");
-            string guid = System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
-            foreach (string[] d in new[] { new[] { "r19-d1", "march mail", "120" }, new[] { "r19-d2", "april files", "64" } })
-                WebDbStore.Insert("download", "DownLoadID", d[0], "DownLoadSetID", guid, "Description", d[1], "FileSizeKB", d[2], "FileType", "1", "RestoreJobID", "0", "Status", "3", "DestinationPath", "/tmp/" + d[0], "UserGUID", Admin, "Attribute", "0", "TotalItemsInDownLoad", d[2].Length.ToString(), "SuccessItemsInDownLoad", "2");
+            string guid = System.Text.RegularExpressions.Regex.Match(made, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value, march = NewDownload(made, "march mail");
+            NewDownload(made, "april files");
             string set = "<container><containerGuid>" + guid + "</containerGuid><containerId>" + Id(made) + "</containerId><containerType>ENTITY_EXPORT</containerType></container>";
             string listed = TestHost.Post("/ContainerManagement/GetItems", "<GetContainerItemReq><containerOpReq>" + set + "<entityType>ENTITY_EXPORT</entityType><userGuid>" + Admin + "</userGuid></containerOpReq><pagingData><pageSize>10</pageSize></pagingData></GetContainerItemReq>");
             Assert.Contains("<totalHits>2</totalHits>", listed);
-            Assert.Contains("<description>march mail</description><destinationPath>/tmp/r19-d1</destinationPath><downLoadID>r19-d1</downLoadID>", listed);
-            Assert.Contains("<fileSizeKB>64</fileSizeKB>", listed);
+            Assert.Contains("<description>march mail</description><destinationPath /><downLoadID>" + march + "</downLoadID><downLoadSetID>" + guid + "</downLoadSetID>", listed);
+            Assert.Contains("<totalItemsCount>1</totalItemsCount>", listed);
             Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/deleteContainers", "<ContainerDeleteRequest><containers>" + set.Replace("container>", "Container>") + "</containers><entityType>ENTITY_EXPORT</entityType><userInfo><userGuid>" + Admin + "</userGuid></userInfo></ContainerDeleteRequest>"));
             Assert.Empty(WebDbStore.Select("download", "DownLoadSetID", guid));
             Assert.Null(WebDbStore.Find("container", "containerGuid", guid));
@@ -310,6 +320,11 @@ namespace BackEnd.Tests
             Assert.Contains("<name>packages</name><fileType>1</fileType>", TestHost.Post("/BrowseManager/browseAkamaiLocation", string.Format(req, "")));
             Assert.Equal("", TestHost.Post("/BrowseManager/browseAkamaiLocation", string.Format(req, "packages/../..")));
             System.IO.Directory.Delete(root, true);
+            string host = "r13host-" + System.Guid.NewGuid().ToString("N");
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(host, "legal"));
+            Assert.Contains("<name>legal</name>", TestHost.Post("/EDiscoverySvc/BrowseAsset", "<EDiscoveryBrowseReq><browseItem><clientID>0</clientID><path>\\\\" + host
+                + "</path><user><userName>svc</userName></user></browseItem><browseType>UNC</browseType><datasourceType>SE_CV_DS_TYPE_NTFS_FILE_SYSTEM</datasourceType></EDiscoveryBrowseReq>"));
+            System.IO.Directory.Delete(host, true);
         }
 
         [Fact]

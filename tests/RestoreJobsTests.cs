@@ -118,11 +118,12 @@ namespace BackEnd.Tests
             foreach (string doc in new[] { "a", "b" })
             {
                 com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore5181", true).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "r3-" + id + doc, ["CONTAINER_ID"] = id, ["contid"] = id,
-                    ["CONTENTID"] = "d-r3-" + doc, ["FileName"] = doc + ".txt", ["Url"] = "/data/r3-" + doc + ".txt" });
+                    ["CONTENTID"] = "d-r3-" + id + doc, ["FILE_NAME"] = doc + ".txt", ["CI_URL"] = "/data/r3-" + doc + ".txt", ["AFILEID"] = "311", ["AFILEOFFSET"] = doc == "a" ? "0" : "64", ["COMMCELLNO"] = "2", ["APPID"] = "11" });
             }
-            string resp = TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request>" + set + "<restoreType>1</restoreType><eContext>Review_Set</eContext><userInfo><userGuid>" + AdminGuid + "</userGuid></userInfo></request></RestoreBatchRequest>");
-            Assert.DoesNotContain("Job could not be submitted", resp);
-            Assert.Contains("<errorString>Compliance operation failed</errorString>", resp);
+            Assert.Equal("<StartPowerRestoreResp><errList /></StartPowerRestoreResp>", TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request>" + set
+                + "<restoreType>1</restoreType><eContext>Review_Set</eContext><userInfo><userGuid>" + AdminGuid + "</userGuid></userInfo></request></RestoreBatchRequest>"));
+            string items = WebDbStore.Select("task").Select(t => WebDbStore.Str(t, "itemsXml")).Last(x => x != null && x.Contains("d-r3-" + id + "a"));
+            Assert.Contains("d-r3-" + id + "b", items);
             Assert.Contains("<errorCode>1006</errorCode>", TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request>" + set + "<userInfo /></request></RestoreBatchRequest>"));
         }
 
@@ -152,7 +153,6 @@ namespace BackEnd.Tests
             Assert.Equal("<GenericResp><errorCode>0</errorCode></GenericResp>", TestHost.Post("/DownloadManager/OnDownloadJobComplete", "<RestoreManagerRequest><callback><jobId>" + jobId + "</jobId></callback></RestoreManagerRequest>"));
             Assert.Contains(System.IO.Directory.GetFiles(DM2WebLib.dmConf.GetFolderSetting("MailFolder", "Mail")), f => System.IO.File.ReadAllText(f).Contains("//dl/r5"));
 
-            WebDbStore.Update("download", new object[] { "DownLoadID", downloadId }, "RETRY_OPTION", "<ComplianceDownloadRetryOptions>" + data + "</ComplianceDownloadRetryOptions>");
             string retried = TestHost.Post("/ComplianceDownloadManager/RetryDownload", "<RestoreManagerRequest><downloadId>" + downloadId + "</downloadId></RestoreManagerRequest>");
             Assert.True(int.Parse(Tag(retried, "jobId")) > int.Parse(jobId), retried);
             Assert.Equal(2, WebDbStore.Select("downloadItem", "downloadId", Tag(retried, "downloadId")).Count);
@@ -281,7 +281,8 @@ namespace BackEnd.Tests
             Assert.Contains("Database has no values", TestHost.Post("/GetCIFile/getDownloadFile", string.Format(req, "no-such-download", "")));
             Assert.Equal("<string />", TestHost.Post("/GetCIFile/viewEDRMXml", "<RestoreFileRequest><downloadId>" + downloadId + "</downloadId><userInfo><userGuid>" + AdminGuid
                 + "</userGuid><userName>admin</userName></userInfo><pageSize>10</pageSize><prefix>http://x/</prefix></RestoreFileRequest>"));
-            Assert.NotEmpty(System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", AdminGuid), "r10-report*.txt"));
+            string page = System.IO.File.ReadAllLines(System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", AdminGuid), "r10-report*.txt").Single())[0];
+            Assert.Contains("<ExternalFile FilePath=\"" + file + "\"", System.IO.File.ReadAllText(page));
         }
 
         [Fact]
