@@ -38,8 +38,8 @@ namespace DM2WebDB
 
         public DataTable getUserPreferences(string userGuids, string viewId, string prefNames, string siteMode, int offSet, int size, string sortBy, string groups, ref long count, bool showDefault)
         {
-            HashSet<string> users = new HashSet<string>((userGuids ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()), StringComparer.OrdinalIgnoreCase);
-            HashSet<string> names = new HashSet<string>((prefNames ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()));
+            HashSet<string> users = new HashSet<string>((userGuids ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()), StringComparer.OrdinalIgnoreCase);
+            HashSet<string> names = new HashSet<string>((prefNames ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()));
             List<Dictionary<string, string>> rows = WebDbStore.Select("userPref").Where(p => (users.Count == 0 || users.Contains(WebDbStore.Str(p, Columns.UserGUID.ToString()) ?? string.Empty) || (showDefault && string.IsNullOrEmpty(WebDbStore.Str(p, Columns.UserGUID.ToString()))))
                 && (names.Count == 0 || names.Contains(WebDbStore.Str(p, Columns.Name.ToString()))) && (string.IsNullOrEmpty(viewId) || WebDbStore.Str(p, Columns.Setting.ToString()) == viewId)).ToList();
             count = rows.Count;
@@ -48,7 +48,7 @@ namespace DM2WebDB
 
         public DataTable getAllUsersSession(int offSet, int size, string sortBy, ref long count, string users)
         {
-            HashSet<string> guids = new HashSet<string>((users ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()), StringComparer.OrdinalIgnoreCase);
+            HashSet<string> guids = new HashSet<string>((users ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()), StringComparer.OrdinalIgnoreCase);
             List<Dictionary<string, string>> rows = WebDbStore.Select("session").Where(s => guids.Count == 0 || guids.Contains(WebDbStore.Str(s, "UserGuid"))).ToList();
             count = rows.Count;
             DataTable t = Table(Enumerable.Empty<Dictionary<string, string>>());
