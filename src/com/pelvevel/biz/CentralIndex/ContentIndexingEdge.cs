@@ -3,6 +3,7 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Threading;
+using System.Threading.Tasks;
 using AppMsg;
 using GenericResp = AppMsg.GenericResp;
 using NameValueMap = AppMsg.NameValueMap;
@@ -118,6 +119,17 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
             {
                 output.CompleteAdding();
             }
+        }
+
+        /// <summary>
+        /// The text and insert pipeline; an item found in the index is restored into its buffer, else the caller fills it.
+        /// </summary>
+        public override Tuple<List<Task>, BlockingCollection<SearchTextReq>> GetTaskDelegates(object input = null)
+        {
+            Tuple<List<Task>, BlockingCollection<SearchTextReq>> pipeline = GetTaskDelegatesImpl(input);
+            if (input != null)
+                pipeline.Item1.Add(Task.Factory.StartNew(() => DownloadTask(pipeline.Item2, (GResultItem)input), TaskCreationOptions.LongRunning));
+            return pipeline;
         }
 
         private static NameValueMaps ToIndexProperties(DM2ContentIndexingMsg.NameValueMaps properties)

@@ -131,6 +131,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                         response.error.errorMessage = ex.Message;
                         response.error.errorCode = 3001;
                         IndexLogger.Logger.DebugLvl(function, 1, req.jobId, "Failed to run content index, error :{0}", ex);
+                        continueLoopAfterProcess = false;
                     }
                 }
             }
