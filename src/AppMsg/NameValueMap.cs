@@ -10,7 +10,7 @@ namespace AppMsg
 
         public bool isvaluesSet
         {
-            get { return values != null; }
+            get { return values != null && values.Count > 0; }
         }
 
         public string Name
