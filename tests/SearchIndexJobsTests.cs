@@ -114,7 +114,7 @@ namespace BackEnd.Tests
         [Fact]
         public void TeamsIndexRetentionHidesTheListedTeamsItemsDeletedBeforeTheDays()
         {
-            Subclient(1802, "FSRole", 30);
+            Subclient(1802, "TeamsRole", 30);
             WebDbStore.Update("subclient", new object[] { "id", "1802" }, "appTypeId", "1004");
             string now = System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
             Seed(1802, new[] { "CONTENTID", "t-1", "TEAMS_GUID", "team-a", "DATE_DELETED", "2020-01-01T00:00:00Z", "CISTATE", "3334", "IS_VISIBLE", "true", "APPID", "1802" },
@@ -276,7 +276,7 @@ namespace BackEnd.Tests
         [Fact]
         public void PreviewRetentionClearsThePreviewsOfAgedExchangeItems()
         {
-            Subclient(1805, "FSRole", 19);
+            Subclient(1805, "ExchangeRole", 19);
             Seed(1805, new[] { "CONTENTID", "y-1", "APPID", "1805", "IS_VISIBLE", "TRUE", "PREVIEW_PATH", "/p/y1" }, new[] { "CONTENTID", "y-2", "APPID", "1805", "IS_VISIBLE", "FALSE", "PREVIEW_PATH", "/p/y2" },
                 new[] { "CONTENTID", "y-3", "APPID", "1805", "IS_VISIBLE", "FALSE" });
             Assert.Contains("<status>ProcessDone</status>", TestHost.Post("/SearchImpl/ProcessCIPreviewRetention", Req(1805, Item("", "CI_RETENTION_TYPE", "0"))));

@@ -2,8 +2,8 @@ namespace AppMsg
 {
     public enum AnalyticsEngineType
     {
-        NONE,
-        Typea,
-        Edge
+        Edge,
+        NONE = Edge,
+        Typea
     }
 }
