@@ -2,5 +2,9 @@ namespace AppMsg
 {
     public class StoreApp
     {
+        public int appId;
+        public string appName;
+        public bool isPublic;
+        public bool quickAccess;
     }
 }

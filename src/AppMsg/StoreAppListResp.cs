@@ -1,6 +1,9 @@
+using System.Collections.Generic;
+
 namespace AppMsg
 {
     public class StoreAppListResp
     {
+        public List<StoreApp> apps;
     }
 }

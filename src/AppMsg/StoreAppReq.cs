@@ -2,5 +2,6 @@ namespace AppMsg
 {
     public class StoreAppReq
     {
+        public StoreApp app;
     }
 }

@@ -34,17 +34,22 @@ namespace DM2WebDB
             return new AppMsg.DCSaveLookupEntityResp();
         }
 
+        /// <summary>The apps the user sees (own and public), or the one the app id names.</summary>
         public AppMsg.StoreAppListResp GetCVApps(int userId, int appId)
         {
-            return new AppMsg.StoreAppListResp();
+            return new AppMsg.StoreAppListResp { apps = WebDbStore.Select("storeApp").Where(r => Visible(r, userId) && (appId == 0 || WebDbStore.Int(r, "id") == appId)).Select(App).ToList() };
         }
 
-        /// <summary>Keeps the app of the request as the user's (next app id); answers the app.</summary>
+        /// <summary>Keeps the app of the request as the user's: without an id under the next app id, else in place of the user's app
+        /// of that id (another's app is refused: null); answers the app kept.</summary>
         public AppMsg.StoreApp SetCVApp(int userId, AppMsg.StoreAppReq req)
         {
-            string xml = WebDbStore.ToXml(req);
-            WebDbStore.Insert("storeApp", "ownerId", userId, "isPublic", 0, "quickAccess", 0, "xml", xml.Replace("StoreAppReq", "StoreApp"));
-            return new AppMsg.StoreApp();
+            AppMsg.StoreApp app = req.app ?? new AppMsg.StoreApp();
+            if (app.appId != 0 && WebDbStore.Delete("storeApp", "id", app.appId, "ownerId", userId) == 0)
+                return null;
+            app.appId = app.appId != 0 ? app.appId : WebDbStore.NewId("storeApp", "id");
+            WebDbStore.Insert("storeApp", "id", app.appId, "ownerId", userId, "isPublic", app.isPublic ? 1 : 0, "quickAccess", app.quickAccess ? 1 : 0, "xml", WebDbStore.ToXml(app));
+            return app;
         }
 
         public AppMsg.GenericResp DeleteCVApp(int userId, int appId)
