@@ -9,6 +9,7 @@ using com.pelvevel.biz.jobStatus;
 using com.pelvevel.biz.objectServer;
 using com.pelvevel.biz.queue;
 using com.pelvevel.biz.Routing;
+using com.pelvevel.biz.security;
 using com.pelvevel.biz.softwarestore;
 using com.pelvevel.biz.webreports;
 using com.pelvevel.biz.webanalytics;
@@ -72,8 +73,11 @@ namespace com.pelvevel.biz.host
             { "/StoreAppHandler/DeleteCVApp", Route.Of<StoreAppRequest>((c, r) => Store(c).DeleteCVApp(r.appId)) },
             { "/JobStatus/getJobStatusList", Route.Of<DM2ContentIndexingDataContract.JobStatusRequest>((c, r) => new JobStatus().getJobStatusList(r)) },
             { "/JobStatus/GetStatusForJobs", Route.Of<JobIdsRequest>((c, r) => new JobStatus().GetStatusForJobs(r.jobIds)) },
+            { "/JobStatus/SyncDM2JobStatus", Route.Of<SyncJobStatusRequest>((c, r) => { new JobStatus().SyncDM2JobStatus(r.userGUID); return null; }) },
+            { "/JobStatus/SyncDM2JobStatusOfResultSets", Route.Of<SyncJobStatusRequest>((c, r) => { new JobStatus().SyncDM2JobStatus(r.resultSetIds); return null; }) },
             { "/EDiscoveryAudit/Audit", Route.Of<EntityAuditRequest>((c, r) => { new EDiscoveryAudit().Audit(c.User.userId, r.messages, r.entityType, r.entityId, r.operation); return null; }) },
             { "/EDiscoveryAudit/GetAuditInfo", Route.Of<EntityAuditRequest>((c, r) => new EDiscoveryAudit().GetAuditInfo(r.playbackLevel, r.entityType, r.entityId)) },
+            { "/ItemAudit/Query", Route.Of<DM2ContentIndexingDataContract.AuditQueryRequest>((c, r) => new ItemAudit().Query(r)) },
             { "/AdminPreference/performAdminPrefOperation", Route.Of<DM2ContentIndexingMsg.GetAdminPrefOperReq>((c, r) => new AdminPreference().performAdminPrefOperation(r)) },
             { "/AdminPreference/getAdminPreference", Route.Of<DM2ContentIndexingMsg.GetAdminPrefFilterReq>((c, r) => new AdminPreference().getAdminPreference(r)) },
             { "/AdminPreference/getCIServers", Route.Of<DM2ContentIndexingMsg.PagingConfig>((c, r) => new AdminPreference().getCIServers(r)) },
@@ -82,18 +86,37 @@ namespace com.pelvevel.biz.host
             { "/WebAnalytics/updateSite", Route.Of<IndexingAndQueryMsg.WARegisterSiteData>((c, r) => new WebAnalytics().updateSite(r)) },
             { "/WebAnalytics/deleteSite", Route.Of<IndexingAndQueryMsg.WARegisterSiteData>((c, r) => new WebAnalytics().deleteSite(r)) },
             { "/WebAnalytics/getSites", Route.Of<SitesRequest>((c, r) => new WebAnalytics().getSites(r.email, c.User.userId)) },
+            { "/WebAnalytics/getDomains", Route.Of<SitesRequest>((c, r) => new WebAnalytics().getDomains(r.siteGUID)) },
+            { "/WebAnalytics/addViewOnlyUser", Route.Of<IndexingAndQueryMsg.WARegisterSiteData>((c, r) => new WebAnalytics().addViewOnlyUser(r, c.User.userId)) },
+            { "/WebAnalytics/deleteView", Route.Of<IndexingAndQueryMsg.WARegisterSiteData>((c, r) => new WebAnalytics().deleteView(r, c.User.userId)) },
+            { "/WebAnalytics/getViewOnlyUser", Route.Of<SitesRequest>((c, r) => new WebAnalytics().getViewOnlyUser(r.siteGUID)) },
+            { "/WebAnalytics/getSiteTitle", Route.Of<SitesRequest>((c, r) => new WebAnalytics().getSiteTitle(r.siteGUID, r.email, c.User.userId)) },
+            { "/WebAnalytics/getSiteData", Route.Of<SitesRequest>((c, r) => new WebAnalytics().getSiteData(r.siteGUID)) },
+            { "/WebAnalytics/getMediaAgents", Route.Of<SitesRequest>((c, r) => new WebAnalytics().getMediaAgents(c.User.userId)) },
+            { "/WebAnalytics/configureAnalyticsRole", Route.Of<SitesRequest>((c, r) => new WebAnalytics().configureAnalyticsRole(r.clientID, r.indexPath, r.roleType, c.User.userGuid, c.User.userName, r.memory)) },
             { "/Commands/UpdateOrAddCommand", Route.Of<CommandInsertRequest>((c, r) => new Commands().UpdateOrAddCommand(r.command, User(c), new HandleXMLReqInterface((uint)c.User.userId), r.operation, string.Empty)) },
             { "/Commands/ViewCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdViewReq>((c, r) => new Commands().ViewCommands(r, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
             { "/Commands/ValidateAction", Route.Of<DM2ContentIndexingMsg.DM2CmdValidateActionReq>((c, r) => new Commands().ValidateAction(r, User(c))) },
             { "/Commands/DeleteCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdDeleteReq>((c, r) => new Commands().DeleteCommands(r, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
+            { "/Commands/GetCommand", Route.Of<CommandRequest>((c, r) => new Commands().GetCommand(r.commandId, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
+            { "/Commands/RunCommand", Route.Of<CommandRequest>((c, r) => new Commands().RunCommand(r.commandId, User(c), new HandleXMLReqInterface((uint)c.User.userId), string.Empty)) },
+            { "/Commands/ExecuteCommand", Route.Of<CommandRequest>((c, r) => new Commands().ExecuteCommand(r.commandId, r.jobId, r.loginToken)) },
+            { "/Commands/GetCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdRequest>((c, r) => new Commands().GetCommands(r, c.User.userName)) },
+            { "/Commands/OnEditCommand", Route.Of<CommandRequest>((c, r) => new Commands().OnEditCommand(r.commandId, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
+            { "/Commands/GetOutlookCommands", Route.Of<CommandRequest>((c, r) => new Commands().GetOutlookCommands(User(c))) },
+            { "/CommandClient/RegisterProxy", Route.Of<CommandRequest>((c, r) => { new CommandClient().RegisterProxy(r.proxyURL); return null; }) },
             { "/utils/CreateUser", Route.Of<NewUserRequest>((c, r) => { r.result = utils.CreateUser(r.emailId, 0, r.domainName, r.domainId, r.userGuid, ref r.username, ref r.userId); return r; }) },
             { "/utils/AddUserIntoUserGroup", Route.Of<NewUserRequest>((c, r) => { r.result = utils.AddUserIntoUserGroup(r.userGroupId, r.userId, 0, ref r.errorString) ? 0 : 1; return r; }) },
+            { "/utils/createSAMLUser", Route.Of<NewUserRequest>((c, r) => { r.result = utils.createSAMLUser(r.emailId, r.username, 0); return r; }) },
+            { "/TokenHelper/GetQsdkTokenForAnyTokenType", Route.Of<NewUserRequest>((c, r) => TokenHelper.GetQsdkTokenForAnyTokenType()) },
             { "/utils/SubmitJob", Route.Of<TMMsgMsg.CreateTaskReq>((c, r) => utils.SubmitJob((uint)c.User.userId, r, "utils:SubmitJob")) },
             { "/UserAndUserGroupDiscovery/getDiscoveryComplianceUsersAndGroupsWrap", Route.Of<DM2ContentIndexingMsg.UserInfo>((c, r) => global::com.pelvevel.biz.com.pelvevel.biz.helper.discovery.UserAndUserGroupDiscovery.getDiscoveryComplianceUsersAndGroupsWrap(r)) },
             { "/utils/StartRestoreToZIP", Route.Of<RestoreToZipRequest>((c, r) => utils.StartRestoreToZIP(r.zipMode, r.downloadID, r.siteMode, r.txtFileLocation, r.cabFileLocation)) },
             { "/XMLAudit/ComplianceSearchAuditXML", Route.Of<DM2ContentIndexingMsg.CVSearchReq>((c, r) => { new XMLAudit().ComplianceSearchAuditXML(r); return null; }) },
             { "/BrowseImpl/doWebService", Route.Of<DM2ContentIndexingDataContract.WebServiceReq>((c, r) => new global::com.pelvevel.biz.browse.BrowseImpl(r).doWebService()) },
+            { "/BrowseImpl/getBrowseClientsContents", Route.Of<DM2ContentIndexingDataContract.BrowseClientRequest>((c, r) => new global::com.pelvevel.biz.browse.BrowseImpl().getBrowseClientsContents(r)) },
             { "/IndexBasedCI/IndexContent", Route.Of<IndexContentRequest>((c, r) => new global::com.pelvevel.biz.com.pelvevel.biz.CentralIndex.IndexBasedCI(r.roleName).IndexContent(r.request)) },
+            { "/IndexBasedCI/IndexContentFromFile", Route.Of<IndexContentRequest>((c, r) => new global::com.pelvevel.biz.com.pelvevel.biz.CentralIndex.IndexBasedCI(r.roleName).IndexContentFromFile(r.request)) },
             { "/DM2Session/UpdateSession", Route.Of<UpdateSessionRequest>((c, r) => DM2Session.UpdateSession(r.key)) },
         };
     }

@@ -1,6 +1,6 @@
 namespace com.pelvevel.biz.host
 {
-    /// <summary>The arguments of utils.CreateUser and AddUserIntoUserGroup; the call's result and the user it made come back in it.</summary>
+    /// <summary>The arguments of utils.CreateUser, createSAMLUser and AddUserIntoUserGroup (TokenHelper reads the caller's token); the call's result and the user it made come back in it.</summary>
     public class NewUserRequest
     {
         public string emailId;
