@@ -1,4 +1,7 @@
+using System.Linq;
+using com.pelvevel.biz.host;
 using DM2WebDB;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace BackEnd.Tests
@@ -7,6 +10,19 @@ namespace BackEnd.Tests
     [Collection("host")]
     public class GeneralJobsTests
     {
+        /// <summary>A subclient of its own index-server cloud of the role; its core (made only when documents are given) holds the documents.</summary>
+        private static IndexServerStandIn.SolrCore Indexed(int id, string role, int clientType, int appType, params JObject[] docs)
+        {
+            WebDbStore.Insert("subclient", "id", id, "clientId", 4, "name", "g" + id, "appTypeId", appType, "cloudId", id, "coreId", id, "indexingClientType", clientType);
+            WebDbStore.Insert("indexServer", "cloudId", id, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", Program.IndexServer.BaseUrl,
+                "engineType", 1, "role", role, "version", "11.36", "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("collection", "coreId", id, "cloudId", id, "clientId", 3, "coreName", "gcore" + id);
+            IndexServerStandIn.SolrCore core = docs.Length > 0 ? Program.IndexServer.GetCore("gcore" + id, true) : null;
+            foreach (JObject doc in docs)
+                core.Add(doc);
+            return core;
+        }
+
         [Fact]
         public void DataServiceRunsEachNamedProviderAndReportsUnknownOnes()
         {
@@ -50,10 +66,49 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void WebReportsHandsTheRequestToTheReportEngine()
+        public void WebReportsHandsTheCallersRequestToTheReportEngine()
         {
-            Assert.Equal("<string>&lt;ReportEngineResponse requestType=\"3\" userId=\"1\" requestLength=\"14\" rendered=\"false\" /&gt;</string>",
-                TestHost.Post("/WebReports/WebReports_GenericHandler", "<GenericHandlerRequest><request>&lt;Report id=7/&gt;</request><requestType>3</requestType></GenericHandlerRequest>"));
+            string report = TestHost.Send("/WebReports/WebReports_GenericHandler", "QSDK tok-reviewer-2",
+                "<GenericHandlerRequest><request>&lt;Report id=7/&gt;</request><requestType>3</requestType></GenericHandlerRequest>").Content.ReadAsStringAsync().Result;
+            Assert.Contains("requestType=\"3\" userId=\"2\" requestLength=\"14\"", report);
+        }
+
+        [Fact]
+        public void UserPreferencesOfSeveralUsersAreReadByName()
+        {
+            WebDbStore.Insert("userPref", "UserName", "admin", "Name", "g4Density", "Value", "compact", "UserGUID", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
+            WebDbStore.Insert("userPref", "UserName", "reviewer", "Name", "g4Density", "Value", "roomy", "UserGUID", "9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22");
+            WebDbStore.Insert("userPref", "UserName", "reviewer", "Name", "g4Language", "Value", "de", "UserGUID", "9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22");
+            string prefs = TestHost.Post("/UserPreferences/getUserPreferences", "<GetUserPreferenceReq><userGUIDs><string>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</string>"
+                + "<string>9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22</string></userGUIDs><prefNames><string>g4Density</string></prefNames></GetUserPreferenceReq>");
+            Assert.Contains("<prefValue>compact</prefValue>", prefs);
+            Assert.Contains("<prefValue>roomy</prefValue>", prefs);
+            Assert.DoesNotContain("g4Language", prefs);
+        }
+
+        [Fact]
+        public void EdgeContentIndexingEndsAfterItsLastBatchAndOnAnIndexServerError()
+        {
+            JObject Doc(string id) => new JObject { ["id"] = id, ["CONTENTID"] = id, ["APPID"] = "6701", ["CISTATE"] = "1", ["AFILEID"] = "501", ["AFILEOFFSET"] = "0", ["FILE_NAME"] = id + ".txt",
+                ["COMMCELLNO"] = "1", ["CV_TURBO_GUID"] = "T-" + id, ["CI_STATUS"] = "0", ["DATA_TYPE"] = "1" };
+            Indexed(6701, "EdgeRole", 16, 29, Doc("e-1"), Doc("e-2"));
+            Indexed(6702, "EdgeRole", 16, 29);
+            const string req = "<IndexContentRequest><roleName>EdgeRole</roleName><request><appId><subclientId>{0}</subclientId></appId></request></IndexContentRequest>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6701)));
+            Assert.Contains("No such core: gcore6702", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6702)));
+        }
+
+        [Fact]
+        public void ExchangeRetentionHidesOldMailOfTheMailboxesNotSkipped()
+        {
+            JObject Mail(string id, string owner, string received) => new JObject { ["id"] = id, ["DATA_TYPE"] = "0", ["CISTATE"] = "1", ["IS_VISIBLE"] = "true", ["EMAIL_RECEIVED_TIME"] = received,
+                ["CVOWNER"] = owner, ["APPID"] = "6703" };
+            IndexServerStandIn.SolrCore core = Indexed(6703, "ExchangeRole", 19, 137, Mail("m-1", "MBX-A", "2020-01-05T00:00:00Z"), Mail("m-2", "MBX-B", "2020-01-05T00:00:00Z"),
+                Mail("m-3", "MBX-B", System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ")));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessExchangeIdxRetentionRules", "<CVExchangeIndexItemReq><appId><subclientId>6703</subclientId></appId>"
+                + "<user><userGUID>MBX-A</userGUID></user><indexItems><CVCentralIndexItem><customProperties><nameValues><NameValueMap><name>IDX_RETENTION_DAYS</name><value>30</value></NameValueMap>"
+                + "<NameValueMap><name>IDX_RETENTION_GUID</name><value>MBX-A</value></NameValueMap></nameValues></customProperties></CVCentralIndexItem></indexItems></CVExchangeIndexItemReq>"));
+            Assert.Equal(new[] { "m-1 true", "m-2 FALSE", "m-3 true" }, core.Snapshot().Select(d => d["id"] + " " + d["IS_VISIBLE"]).OrderBy(x => x));
         }
 
         [Fact]
@@ -145,14 +200,21 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void StoreAppsAreDeletedOnlyByTheirOwner()
+        public void StoreAppsAreListedToTheirOwnerOrAllWhenPublicAndDeletedOnlyByTheirOwner()
         {
-            TestHost.Post("/StoreAppHandler/SetCVApp", "<StoreAppReq />");
-            string appId = WebDbStore.Select("storeApp", "ownerId", 1)[^1]["id"];
+            const string reviewer = "QSDK tok-reviewer-2";
+            string shared = TestHost.Send("/StoreAppHandler/SetCVApp", reviewer, "<StoreAppReq><app><appName>g20-shared</appName><isPublic>true</isPublic></app></StoreAppReq>").Content.ReadAsStringAsync().Result;
+            string own = TestHost.Post("/StoreAppHandler/SetCVApp", "<StoreAppReq><app><appName>g20-own</appName></app></StoreAppReq>");
+            string appId = System.Text.RegularExpressions.Regex.Match(own, "<appId>(\\d+)</appId>").Groups[1].Value;
+            Assert.NotEqual(appId, System.Text.RegularExpressions.Regex.Match(shared, "<appId>(\\d+)</appId>").Groups[1].Value);
+            string seen = TestHost.Send("/StoreAppHandler/GetCVApps", reviewer, "<StoreAppRequest />").Content.ReadAsStringAsync().Result;
+            Assert.Contains("<appName>g20-shared</appName>", seen);
+            Assert.DoesNotContain("g20-own", seen);
+            Assert.Contains("<appName>g20-own</appName>", TestHost.Post("/StoreAppHandler/GetCVApps", "<StoreAppRequest><appId>" + appId + "</appId></StoreAppRequest>"));
             const string app = "<StoreAppRequest><appId>{0}</appId></StoreAppRequest>";
-            Assert.Contains("<errorCode>2</errorCode>", TestHost.Send("/StoreAppHandler/DeleteCVApp", "QSDK tok-reviewer-2", string.Format(app, appId)).Content.ReadAsStringAsync().Result);
+            Assert.Contains("<errorCode>2</errorCode>", TestHost.Send("/StoreAppHandler/DeleteCVApp", reviewer, string.Format(app, appId)).Content.ReadAsStringAsync().Result);
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/StoreAppHandler/DeleteCVApp", string.Format(app, appId)));
-            Assert.Contains("<errorCode>2</errorCode>", TestHost.Post("/StoreAppHandler/DeleteCVApp", string.Format(app, appId)));
+            Assert.DoesNotContain("g20-own", TestHost.Post("/StoreAppHandler/GetCVApps", "<StoreAppRequest />"));
         }
 
         [Fact]
@@ -216,6 +278,7 @@ namespace BackEnd.Tests
             string sites = TestHost.Post("/WebAnalytics/getSites", "<SitesRequest><email>owner@example.com</email></SitesRequest>");
             Assert.Contains("<siteGUID>WA-2</siteGUID>", sites);
             Assert.DoesNotContain("WA-1", sites);
+            Assert.Contains("<siteData>{}</siteData>", TestHost.Post("/WebAnalytics/getSiteData", "<SitesRequest><siteGUID>WA-2</siteGUID></SitesRequest>"));
             Assert.Contains("<errorCode>12008</errorCode>", TestHost.Post("/WebAnalytics/addSite", string.Format(site, "", "WA-3")));
         }
 
@@ -224,16 +287,19 @@ namespace BackEnd.Tests
         {
             const string add = "<CommandInsertRequest><command><actions><DM2CmdAction><actionId>3</actionId></DM2CmdAction></actions><basicInfo><name>{0}</name><retentionPeriod>-1</retentionPeriod></basicInfo>"
                 + "{1}</command><operation>OPERATION_ADD</operation></CommandInsertRequest>";
-            const string users = "<users><DM2CmdTarget><entityId>1</entityId></DM2CmdTarget></users>";
+            const string users = "<users><DM2CmdTarget><entityId>9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22</entityId></DM2CmdTarget></users>";
             Assert.Contains("<errList />", TestHost.Post("/Commands/UpdateOrAddCommand", string.Format(add, "cmd-sync", users)));
             TestHost.Post("/Commands/UpdateOrAddCommand", string.Format(add, "cmd-clean", users));
             string view = TestHost.Post("/Commands/ViewCommands", "<DM2CmdViewReq><pagesize>100</pagesize></DM2CmdViewReq>");
             Assert.Contains("<createdByName>admin</createdByName>", view);
             string id = System.Text.RegularExpressions.Regex.Match(view, "<cmdid>(\\d+)</cmdid>((?!</DM2BasicCmdInfo>).)*<name>cmd-sync<").Groups[1].Value;
+            const string cmd = "<CommandRequest><commandId>{0}</commandId></CommandRequest>";
+            Assert.Contains("<entityInfo>reviewer</entityInfo>", TestHost.Post("/Commands/GetCommand", string.Format(cmd, id)));
             TestHost.Post("/Commands/DeleteCommands", "<DM2CmdDeleteReq><commandIds><int>" + id + "</int></commandIds></DM2CmdDeleteReq>");
             view = TestHost.Post("/Commands/ViewCommands", "<DM2CmdViewReq><pagesize>100</pagesize></DM2CmdViewReq>");
             Assert.DoesNotContain("cmd-sync", view);
             Assert.Contains("<name>cmd-clean</name>", view);
+            Assert.Contains("<errorCode>11731</errorCode>", TestHost.Post("/Commands/RunCommand", string.Format(cmd, id)));
             Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/Commands/UpdateOrAddCommand", string.Format(add, "cmd-none", "")));
         }
 
@@ -246,6 +312,8 @@ namespace BackEnd.Tests
             string userId = System.Text.RegularExpressions.Regex.Match(created, "<userId>(\\d+)</userId>").Groups[1].Value;
             Assert.Contains("<result>2</result>", TestHost.Post("/utils/CreateUser", "<NewUserRequest><emailId>erin@corp.example</emailId><domainName>CORP</domainName><domainId>4</domainId></NewUserRequest>"));
             Assert.Contains("<result>1</result>", TestHost.Post("/utils/CreateUser", "<NewUserRequest><username>OTHER\\erin</username><domainName>CORP</domainName></NewUserRequest>"));
+            Assert.Contains("<result>0</result>", TestHost.Post("/utils/createSAMLUser", "<NewUserRequest><emailId>sam@corp.example</emailId></NewUserRequest>"));
+            Assert.Contains("<result>2</result>", TestHost.Post("/utils/createSAMLUser", "<NewUserRequest><emailId>sam@corp.example</emailId></NewUserRequest>"));
             Assert.Contains("<result>0</result>", TestHost.Post("/utils/AddUserIntoUserGroup", "<NewUserRequest><userId>" + userId + "</userId><userGroupId>2</userGroupId></NewUserRequest>"));
             Assert.Contains(2, new dmSecurity().GetGroupIdsOfUser(int.Parse(userId)));
         }
