@@ -106,9 +106,9 @@ namespace BackEnd.Tests
         {
             WebDbStore.Upsert("setting", new object[] { "name", "ComplianceSearchIndexServerRoles" }, "name", "ComplianceSearchIndexServerRoles", "value", "File System Index, ,Exchange Index");
             Assert.Equal("<ArrayOfString><string>File System Index</string><string>Exchange Index</string><string>OneDrive Index</string><string>SharePoint Index</string></ArrayOfString>",
-                TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>15</siteMode></SearchSecurityRequest>"));
-            Assert.Equal("<ArrayOfString><string>Exchange Index</string></ArrayOfString>",
                 TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>1</siteMode></SearchSecurityRequest>"));
+            Assert.Equal("<ArrayOfString><string>Exchange Index</string></ArrayOfString>",
+                TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>2</siteMode></SearchSecurityRequest>"));
         }
 
         /// <summary>The download center's index server (found once, then kept) and its packages; package 3 is withdrawn, package 4 above the store's price range.</summary>

@@ -6,14 +6,18 @@ namespace DM2ContentIndexingDataContract
         ADVANCED_SEARCH,
         Adv,
         CLASSIC,
-        CLOUD,
-        COMPLIANCE,
+        // Compliance is one mode with its cloud (admin) and e-discovery names: the zip program gets
+        // "-compliance" for COMPLIANCE (RestoreUtilities.StartRestoreToZIP) and for EDISCOVERY
+        // (utils.StartRestoreToZIP); CLOUD and DM_ADMIN set the same restore option (Restore.fillPowerRestoreData,
+        // MultiItemDownload.getExtendedOption). The members after them keep their values.
+        COMPLIANCE = CLASSIC + 2,
+        CLOUD = COMPLIANCE,
         CS,
-        Compliance,
-        ComplianceSearch,
-        DM_ADMIN,
-        EDISCOVERY,
-        EndUser,
+        Compliance = COMPLIANCE,
+        ComplianceSearch = CS + 2,
+        DM_ADMIN = COMPLIANCE,
+        EDISCOVERY = COMPLIANCE,
+        EndUser = ComplianceSearch + 3,
         HOME,
         INDEXER,
         Live,
@@ -22,7 +26,7 @@ namespace DM2ContentIndexingDataContract
         UI,
         Viewonly,
         WS,
-        eDiscovery,
-        global
+        eDiscovery = COMPLIANCE,
+        global = WS + 2
     }
 }
