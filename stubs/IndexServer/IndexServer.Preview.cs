@@ -1,5 +1,6 @@
 // Stand-in for the index server's preview handler (/viewsourceservlet): the stored preview of a document; and its
-// search-and-update handler (an update carrying SEARCH_PARAMS): the tag ids of the message added to the documents found.
+// search-and-update handler (an update carrying SEARCH_PARAMS): the tag ids of the message added to the documents found; and
+// the preview service's preview and analysis requests (/genPreview/home, /doAnalysis/home: PreviewService.cs).
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -21,6 +22,8 @@ namespace IndexServerStandIn
                 ViewSource(http, segments.Count == 2 ? new[] { GetCore(segments[0], false) }.Where(c => c != null) : cores.Values, query);
             else if (segments.Count == 2 && segments[1] == "update" && query["SEARCH_PARAMS"] != null && GetCore(segments[0], false) != null)
                 SearchAndUpdate(http, GetCore(segments[0], false), query, content);
+            else if (segments.Count == 2 && segments[1] == "home" && (segments[0] == "genPreview" || segments[0] == "doAnalysis"))
+                Reply(http, segments[0] == "genPreview" ? GeneratePreview(JObject.Parse(content)) : Analyse(JObject.Parse(content)));
             else
                 return false;
             return true;
@@ -39,8 +42,13 @@ namespace IndexServerStandIn
             List<JObject> page = hits.Skip(start).Take(int.Parse(query["ROWS"] ?? "10")).ToList();
             foreach (JObject doc in page)
                 core.Add(new JObject { [core.UniqueKey] = doc[core.UniqueKey], ["TAGID"] = new JObject { ["add-distinct"] = new JArray(tagIds) } });
-            byte[] body = Encoding.UTF8.GetBytes(new JObject { ["responseHeader"] = new JObject { ["status"] = 0 }, ["numFound"] = hits.Count, ["updatedRows"] = page.Count,
-                ["nextCursorMark"] = (start + page.Count).ToString() }.ToString(Newtonsoft.Json.Formatting.None));
+            Reply(http, new JObject { ["responseHeader"] = new JObject { ["status"] = 0 }, ["numFound"] = hits.Count, ["updatedRows"] = page.Count,
+                ["nextCursorMark"] = (start + page.Count).ToString() });
+        }
+
+        private static void Reply(HttpListenerContext http, JObject answer)
+        {
+            byte[] body = Encoding.UTF8.GetBytes(answer.ToString(Newtonsoft.Json.Formatting.None));
             http.Response.ContentType = "application/json; charset=utf-8";
             http.Response.ContentLength64 = body.Length;
             http.Response.OutputStream.Write(body, 0, body.Length);

@@ -1,9 +1,12 @@
-// Stand-in for the content preview service's highlighting (/genPreview/PreviewHighlight) on the index-server stand-in.
+// Stand-in for the content preview service on the index-server stand-in: highlighting (/genPreview/PreviewHighlight), the preview
+// (and search text) of a restored item (/genPreview/home) and its PDF (/doAnalysis/home).
 using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
+using Newtonsoft.Json.Linq;
 
 namespace IndexServerStandIn
 {
@@ -21,6 +24,46 @@ namespace IndexServerStandIn
             foreach (string keyword in fields["keywords"].Split(new[] { ' ' }, StringSplitOptions.RemoveEmptyEntries))
                 text = Regex.Replace(text, Regex.Escape(keyword), m => string.Format(marker, m.Value), RegexOptions.IgnoreCase);
             return text;
+        }
+
+        /// <summary>
+        /// The preview (an HTML page of the text) of the request's RestoredItemPath written into its OutputDir (made where missing), with the text as search
+        /// text for ExtractionMode 8 (preview and search text); 0 (not given) and 4 ask for the preview alone. Answers the paths.
+        /// </summary>
+        private static JObject GeneratePreview(JObject request)
+        {
+            int mode = (int)request["ExtractionMode"];
+            if (mode != 0 && mode != 4 && mode != 8)
+                throw new ArgumentException("No preview extraction mode " + mode);
+            string item = (string)request["RestoredItemPath"], text = File.ReadAllText(item), output = Path.Combine(Directory.CreateDirectory((string)request["OutputDir"]).FullName, Path.GetFileNameWithoutExtension(item));
+            File.WriteAllText(output + "_preview.html", "<html><head><title>" + System.Net.WebUtility.HtmlEncode(Path.GetFileName(item)) + "</title></head><body><pre>"
+                + System.Net.WebUtility.HtmlEncode(text) + "</pre></body></html>");
+            if (mode == 8)
+                File.WriteAllText(output + "_searchtext.txt", text);
+            return new JObject { ["Success"] = true, ["PreviewPath"] = output + "_preview.html", ["SearchTextPath"] = mode == 8 ? output + "_searchtext.txt" : null };
+        }
+
+        /// <summary>The request's RestoredItemPath as a PDF (its text on one page) in its OutputDir, for ExtractionMode 2 (convert to PDF); answers the PDFFilePath property.</summary>
+        private static JObject Analyse(JObject request)
+        {
+            if ((int)request["ExtractionMode"] != 2)
+                throw new ArgumentException("No analysis mode " + request["ExtractionMode"]);
+            string item = (string)request["RestoredItemPath"], pdf = Path.Combine(Directory.CreateDirectory((string)request["OutputDir"]).FullName, Path.GetFileNameWithoutExtension(item) + ".pdf");
+            string page = "BT /F1 10 Tf 40 760 Td 12 TL" + string.Concat(File.ReadAllLines(item).Select(l => " (" + Regex.Replace(l, @"[()\\]", @"\$0") + ") '")) + " ET";
+            string[] objects = { "<</Type/Catalog/Pages 2 0 R>>", "<</Type/Pages/Kids[3 0 R]/Count 1>>", "<</Type/Page/Parent 2 0 R/MediaBox[0 0 612 792]/Contents 4 0 R/Resources<</Font<</F1 5 0 R>>>>>>",
+                "<</Length " + page.Length + ">>stream\n" + page + "\nendstream\n", "<</Type/Font/Subtype/Type1/BaseFont/Helvetica>>" };
+            StringBuilder body = new StringBuilder("%PDF-1.4\n");
+            List<int> offsets = new List<int>();
+            for (int i = 0; i < objects.Length; i++)
+            {
+                offsets.Add(body.Length);
+                body.Append(i + 1).Append(" 0 obj").Append(objects[i]).Append("endobj\n");
+            }
+            int xref = body.Length;
+            body.Append("xref\n0 6\n0000000000 65535 f \n").Append(string.Concat(offsets.Select(o => o.ToString("D10") + " 00000 n \n")))
+                .Append("trailer<</Size 6/Root 1 0 R>>\nstartxref\n" + xref + "\n%%EOF\n");
+            File.WriteAllText(pdf, body.ToString(), Encoding.Latin1);
+            return new JObject { ["Success"] = true, ["CustomProperties"] = new JObject { ["nameValues"] = new JArray(new JObject { ["name"] = "PDFFilePath", ["values"] = new JArray(pdf) }) } };
         }
     }
 }
