@@ -1,14 +1,22 @@
-// Stand-in for the native recall interface's channel to the media agents holding archived items (other machines): URLs are read, every recall fails.
+// Stand-in for the native recall interface's channel to the media agents holding archived items: an archived item is the file
+// <archive file id>_<offset> of the archive folder (the ArchiveFolder the start puts in the environment); an unknown item fails.
 using System;
+using System.IO;
 using System.Linq;
 using System.Net;
 using System.Reflection;
 
 namespace Pelvevel.Messaging.RecallService
 {
-    internal class MediaAgentRecallService : IRecallService
+    internal class MediaAgentRecallService : IRecallService, IRetrieveResult, IRestoreResult
     {
         private const int NoMediaAgentError = 1004;
+
+        public string CacheItemPath { get; private set; }
+
+        public string CachePrimaryItemPath { get; private set; }
+
+        public string RestoredItemId { get; private set; }
 
         /// <summary>Reads the URL's query parameters (name=value, names as RecallParameter's properties, any case).</summary>
         public RecallParameter ParseParameter(string url)
@@ -25,21 +33,39 @@ namespace Pelvevel.Messaging.RecallService
             return parameter;
         }
 
+        /// <summary>Copies the item into the destination folder (a "cache*original" destination also to the original path) under its ItemName.</summary>
         public IRetrieveResult Retrieve(string url, string destinationPath, string userGuid)
         {
-            throw Unreachable(url);
+            RecallParameter parameter = ParseParameter(url);
+            string item = Item(url, parameter), cache = destinationPath.Split('*')[0];
+            Directory.CreateDirectory(cache);
+            CachePrimaryItemPath = CacheItemPath = Path.Combine(cache, parameter.ItemName ?? Path.GetFileName(item));
+            File.Copy(item, CacheItemPath, true);
+            if (destinationPath.Contains('*'))
+            {
+                CacheItemPath = destinationPath.Substring(destinationPath.IndexOf('*') + 1);
+                Directory.CreateDirectory(Path.GetDirectoryName(CacheItemPath));
+                File.Copy(item, CacheItemPath, true);
+            }
+            return this;
         }
 
+        /// <summary>The item is restored where it was archived from: answers a new restored item id.</summary>
         public IRestoreResult Restore(string url)
         {
-            throw Unreachable(url);
+            Item(url, ParseParameter(url));
+            RestoredItemId = Guid.NewGuid().ToString();
+            return this;
         }
 
-        private static InvalidOperationException Unreachable(string url)
+        private static string Item(string url, RecallParameter parameter)
         {
-            InvalidOperationException e = new InvalidOperationException("No media agent is reachable to recall the item of [" + url + "]");
+            string item = Path.Combine(Environment.GetEnvironmentVariable("ArchiveFolder") ?? string.Empty, parameter.AFileNumber + "_" + parameter.AFileOffset);
+            if (File.Exists(item))
+                return item;
+            InvalidOperationException e = new InvalidOperationException("The archive holds no item of [" + url + "]");
             e.Data["ErrorCode"] = NoMediaAgentError;
-            return e;
+            throw e;
         }
     }
 }
