@@ -1,4 +1,4 @@
-// Stand-in for the management server's database reader: a data reader that closes its connection when disposed.
+// Stand-in for the management server's database reader: a data reader over the rows the database stand-in answers (sea/dbSql.cs).
 using System;
 using System.Data.Common;
 

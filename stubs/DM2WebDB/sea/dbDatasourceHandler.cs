@@ -455,13 +455,13 @@ namespace DM2WebDB.sea
             });
         }
 
-        /// <summary>Runs the caller's query on the database of the connection string; the reader closes the connection when disposed.</summary>
+        /// <summary>Answers the caller's query from the stand-in's tables (dbSql), as a reader.</summary>
         public CvSqlDataReader BuildSqlDataReaderForQuery(string dbConnectionString, string query)
         {
             return Read(dbConnectionString, query, CommandType.Text, null);
         }
 
-        /// <summary>Runs the stored procedure with the parameters (SqlClient adds a missing '@' to a name), as BuildSqlDataReaderForQuery.</summary>
+        /// <summary>Answers the stored procedure with the parameters (a name may carry its '@'), as BuildSqlDataReaderForQuery.</summary>
         public CvSqlDataReader BuildSqlDataReaderForProcedure(string dbConnectionString, string procedure, Dictionary<string, object> parameters)
         {
             return Read(dbConnectionString, procedure, CommandType.StoredProcedure, parameters);
@@ -469,20 +469,7 @@ namespace DM2WebDB.sea
 
         private static CvSqlDataReader Read(string dbConnectionString, string commandText, CommandType type, Dictionary<string, object> parameters)
         {
-            System.Data.SqlClient.SqlConnection connection = new System.Data.SqlClient.SqlConnection(dbConnectionString);
-            try
-            {
-                System.Data.SqlClient.SqlCommand command = new System.Data.SqlClient.SqlCommand(commandText, connection) { CommandType = type };
-                foreach (KeyValuePair<string, object> parameter in parameters ?? new Dictionary<string, object>())
-                    command.Parameters.AddWithValue(parameter.Key, parameter.Value);
-                connection.Open();
-                return new CvSqlDataReader(command.ExecuteReader(CommandBehavior.CloseConnection));
-            }
-            catch
-            {
-                connection.Dispose();
-                throw;
-            }
+            return new CvSqlDataReader(dbSql.Run(commandText, type, parameters).CreateDataReader());
         }
     }
 }
