@@ -32,6 +32,11 @@ namespace com.pelvevel.biz.host
                 IndexServer.Start();
             }
             int port = int.Parse(dmConf.GetSetting("WebServicePort", "8405"));
+            // The stand-ins of outside programs: the recall's archive folder, the host the zip program calls back and the zip program where the code starts it.
+            Environment.SetEnvironmentVariable("ArchiveFolder", dmConf.GetFolderSetting("ArchiveFolder", Path.Combine(dataFolder, "archive")));
+            Environment.SetEnvironmentVariable("WebServiceURL", "http://127.0.0.1:" + port);
+            if (!OperatingSystem.IsWindows())
+                File.Copy(Path.Combine(AppContext.BaseDirectory, "Dm2ZipFiles.py"), Directory.CreateDirectory(dmConf.getGalaxyHomeDir() + "\\Base").FullName + "\\Dm2ZipFiles.exe", true);
             WebServiceHost host = new WebServiceHost(port, Routes.Table);
             host.Start();
             GlobalInitializer.getLogger().DebugLvl("Program:Start", 1, "Serving {0} routes on 127.0.0.1:{1}", Routes.Table.Count, port);
