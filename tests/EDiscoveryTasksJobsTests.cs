@@ -225,7 +225,7 @@ namespace BackEnd.Tests
             const string file = "\"IsFile\":1,\"data_source\":\"8601\",\"ClientId\":4,\"AchiveFileId\":7,\"ApplicationId\":11,\"AppType\":29,\"CommcellNumber\":1";
             int taskId = ReviewTask(8601, "[{\"contentid\":\"g1\",\"ConsentFor_8605_b\":true,\"Url\":\"/data/g1.txt\"," + file + "},{\"contentid\":\"g2\",\"Url\":\"/data/g2.txt\"," + file + "}]",
                 Prop("taskUserId", "req@example.com"));
-            Assert.Contains("Failed to export items for task Id [" + taskId + "]", Fails("/TaskManager/ExportByTaskId", TestHost.Admin, "<EDiscoveryTasksTaskRequest><taskId>" + taskId + "</taskId></EDiscoveryTasksTaskRequest>"));
+            Assert.Contains("Restore to Zip started successfully", TestHost.Post("/TaskManager/ExportByTaskId", "<EDiscoveryTasksTaskRequest><taskId>" + taskId + "</taskId></EDiscoveryTasksTaskRequest>"));
             Assert.StartsWith("Multi_File_Download_", WebDbStore.Value("download", "Description", "containerGuid", "rs-8601"));
             Assert.Contains("Could not find task", Fails("/TaskManager/ExportByTaskId", TestHost.Admin, "<EDiscoveryTasksTaskRequest><taskId>987655</taskId></EDiscoveryTasksTaskRequest>"));
         }

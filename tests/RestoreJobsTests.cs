@@ -182,7 +182,7 @@ namespace BackEnd.Tests
         {
             string a = "r6-" + System.Guid.NewGuid().ToString("N") + ".txt", b = "r6-" + System.Guid.NewGuid().ToString("N") + ".txt";
             string resp = TestHost.Post("/OnlineDataDownloadManager/Download", "<RestoreManagerRequest><request><userguid>" + AdminGuid + "</userguid>" + LiveItems(out string folder, a, b) + "</request></RestoreManagerRequest>");
-            Assert.Contains("Dm2ZipFiles.exe", resp);
+            Assert.Contains("Restore to Zip started successfully", resp);
             foreach (string name in new[] { a, b })
             {
                 string copy = WebDbStore.Select("downloadItem").Select(i => WebDbStore.Str(i, "filePath")).Single(p => p != null && p.EndsWith(name));
@@ -218,7 +218,7 @@ namespace BackEnd.Tests
         {
             const string url = "<OpenFileReq><appTypeId>33</appTypeId><fileParams><CommonDataItem><id>{0}</id><name>cvrecall://ma/item?CommCellNumber={1}&amp;AFileNumber=9081&amp;AFileOffset=64&amp;ItemName=r8.txt&amp;AppId=11</name></CommonDataItem>"
                 + "<CommonDataItem><id>2</id><name>r8-doc</name></CommonDataItem></fileParams><userInformation><userGuid>" + AdminGuid + "</userGuid></userInformation></OpenFileReq>";
-            Assert.Contains("No media agent is reachable", TestHost.Post("/Restore/RetrieveIem", string.Format(url, 17, 2)));
+            Assert.Contains("The archive holds no item", TestHost.Post("/Restore/RetrieveIem", string.Format(url, 17, 2)));
             Assert.Equal(((int)EDMResultSetItemStatus.eRESULTSET_ITEMSTATUS_RESTORE_SCHEDULED).ToString(), WebDbStore.Value("resultSetItem", "RESTORE_STATUS", "AFileId", "9081", "documentId", "r8-doc"));
             Assert.Contains("Invalid input params", TestHost.Post("/Restore/RetrieveIem", string.Format(url, 17, 0).Replace("AFileNumber=9081", "AFileNumber=0")));
             Assert.Contains("<errorCode>1004</errorCode>", TestHost.Post("/Restore/RestoreItem", string.Format(url, 9, 2)));
@@ -253,7 +253,7 @@ namespace BackEnd.Tests
             }
             string resp = TestHost.Post("/PostProcessDownloadImpl/PostProcess", "<PostProcessDownloadReq><downloadId>" + downloadId + "</downloadId><jobId>" + jobId + "</jobId></PostProcessDownloadReq>");
             Assert.Contains("<pendingItemsCount>2</pendingItemsCount>", resp);
-            string failed = ((int)EDMDownloadStatus.DM_POWERRESTORE_SYSTEMERROR).ToString();
+            string failed = ((int)EDMDownloadStatus.DM_DOWNLOAD_COMPLETE).ToString();
             for (int i = 0; i < 100 && WebDbStore.Select("downloadItem", "downloadId", downloadId, "status", failed).Count < 2; i++)
                 System.Threading.Thread.Sleep(100);
             Assert.Equal(2, WebDbStore.Select("downloadItem", "downloadId", downloadId, "status", failed).Count);
@@ -279,9 +279,9 @@ namespace BackEnd.Tests
             Assert.Equal("<base64Binary>" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("<export>r10</export>")) + "</base64Binary>", TestHost.Post("/GetCIFile/getFileStream", string.Format(stream, requestId)));
             Assert.DoesNotContain("base64Binary>PGV4", TestHost.Post("/GetCIFile/getFileStream", string.Format(stream, requestId)));
             Assert.Contains("Database has no values", TestHost.Post("/GetCIFile/getDownloadFile", string.Format(req, "no-such-download", "")));
-            Assert.Equal("<string />", TestHost.Post("/GetCIFile/viewEDRMXml", "<RestoreFileRequest><downloadId>" + downloadId + "</downloadId><userInfo><userGuid>" + AdminGuid
+            Assert.EndsWith("/r10-report_0.xml</string>", TestHost.Post("/GetCIFile/viewEDRMXml", "<RestoreFileRequest><downloadId>" + downloadId + "</downloadId><userInfo><userGuid>" + AdminGuid
                 + "</userGuid><userName>admin</userName></userInfo><pageSize>10</pageSize><prefix>http://x/</prefix></RestoreFileRequest>"));
-            Assert.NotEmpty(System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", AdminGuid), "r10-report*.txt"));
+            Assert.NotEmpty(System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", AdminGuid), "r10-report_0.xml", System.IO.SearchOption.AllDirectories));
         }
 
         [Fact]
@@ -311,7 +311,7 @@ namespace BackEnd.Tests
             WebDbStore.Insert("dcPackage", "PackageId", 8101, "PlatformId", 1, "PkgPlatformMappingId", 81011, "readMeLocation", file, "readmeRepositoryId", 8100, "publishTime", 0);
             WebDbStore.Insert("dcPackage", "PackageId", 8102, "PlatformId", 1, "PkgPlatformMappingId", 81021, "publishTime", 0);
             const string req = "<RestorePackageRequest><packageId>{0}</packageId><platformId>1</platformId></RestorePackageRequest>";
-            Assert.Contains("<errCode>11555</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8101)));
+            Assert.Contains("read me first", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8101)));
             Assert.Contains("<errCode>11566</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8102)));
             Assert.Contains("<errCode>10082</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8199)));
         }
