@@ -39,7 +39,7 @@ elif len(args) > 2 and args[2] == "-webJob":
     with zipfile.ZipFile(folder + "\\" + download + ".zip", "w", zipfile.ZIP_DEFLATED) as out:
         for path, name in files:
             out.write(path, name)
-    if args[args.index("-oncompletecallback") + 1] == "1" if "-oncompletecallback" in args else False:
+    if "-oncompletecallback 1" in " ".join(args):
         body = ("<RestoreManagerRequest><callback><jobId>0</jobId><param>" + download + "</param></callback></RestoreManagerRequest>").encode()
         urllib.request.urlopen(urllib.request.Request(os.environ["WebServiceURL"] + "/DownloadManager/OnDownloadJobComplete", body,
                                                       {"Authtoken": os.environ.get("WebServiceAuthtoken", "")}))
