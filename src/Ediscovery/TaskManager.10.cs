@@ -26,9 +26,6 @@ namespace com.pelvevel.biz.Ediscovery
     public partial class TaskManager
     {
         #region Inner classes
-            public XmlDocument doc;
-            public XmlElement inputNode;
-
 
         private struct WorkflowInputContext
         {
@@ -69,10 +66,10 @@ namespace com.pelvevel.biz.Ediscovery
                 input.inputNode = input.doc.CreateElement(WorkflowInput.inputs.ToString());
                 input.doc.AppendChild(input.inputNode);
                 input.AddInput(WorkflowInput.INP_OPERATION, this.opType);
-                // In bulk mode the handler id goes under the handler id node; otherwise
+                // In bulk mode the handler id goes under the search keyword node; otherwise
                 // explicitly passed files take precedence over the request's own file list, and an
                 // empty string counts as not passed.
-                input.AddInput(context.isBulkOperation ? WorkflowInput.INP_HANDLERID : WorkflowInput.INP_FILES, context.isBulkOperation ? String.Format("{0}", context.req.handlerId) : !string.IsNullOrEmpty(context.files) ? context.files : context.req.files);
+                input.AddInput(context.isBulkOperation ? WorkflowInput.INP_SEARCH_KEYWORD : WorkflowInput.INP_SELECTED_FILES, context.isBulkOperation ? String.Format("{0}", context.req.handlerId) : !string.IsNullOrEmpty(context.files) ? context.files : context.req.files);
                 input.AddInput(WorkflowInput.INP_DEST_LOC, context.req.newDestination);
                 input.AddInput(WorkflowInput.INP_DEST_USER, context.req.username);
                 input.AddInput(WorkflowInput.INP_STORAGE_POLICY, context.req.storagePolicy);
@@ -88,7 +85,7 @@ namespace com.pelvevel.biz.Ediscovery
                 this.ApprovalList.ForEach(new Action<string>(input.AddSecondApproval));
                 // Bulk runs send the search request so the workflow can resolve files itself;
                 // single runs send the client the files were collected on instead.
-                input.AddInput(context.isBulkOperation ? WorkflowInput.INP_SEARCHREQUEST : WorkflowInput.INP_CLIENT_ID, context.isBulkOperation ? context.req.searchRequest : String.Format("{0}", context.executedClientId));
+                input.AddInput(context.isBulkOperation ? WorkflowInput.INP_SEARCH_REQUEST : WorkflowInput.INP_CLIENT_ID, context.isBulkOperation ? context.req.searchRequest : String.Format("{0}", context.executedClientId));
                 // The index config node depends on the operation: risk JSON for
                 // REPLACE_BROKEN_ACL, an expiry JSON built from 0 for UPDATE_EXPIRY, and the
                 // caller's index update string for anything else.

@@ -22,8 +22,8 @@ namespace com.pelvevel.biz.Ediscovery
         //always the same input value
         inputs,
         INP_OPERATION,
-        INP_SEARCH_KEYWORD,
-        INP_SELECTED_FILES,
+        INP_HANDLERID,
+        INP_FILES,
         INP_DEST_LOC,
         INP_DEST_USER,
         INP_DEST_PASSWORD,
@@ -34,7 +34,7 @@ namespace com.pelvevel.biz.Ediscovery
         INP_WAIT_FOR_JOBS,
         INP_DELETE_FILES_POST_BACKUP,
         INP_SECOND_APPROVAL,
-        INP_SEARCH_REQUEST,
+        INP_SEARCHREQUEST,
         INP_CLIENT_ID,
         INP_INDEX_CONFIG,
         INP_RETENTION_YEARS,
@@ -44,11 +44,11 @@ namespace com.pelvevel.biz.Ediscovery
         INP_DELETE_FROM_BACKUP,
         INP_TASK_ID,
         INP_NOTIFY_USERS,
-        INP_APPROVER_USERS,
         INP_OPERATION_TYPE,
-        INP_HANDLERID,
-        INP_FILES,
-        INP_SEARCHREQUEST
+        INP_APPROVER_USERS,
+        INP_SEARCH_KEYWORD = INP_HANDLERID,
+        INP_SELECTED_FILES = INP_FILES,
+        INP_SEARCH_REQUEST = INP_SEARCHREQUEST
     }
 
     public delegate void ShareFileEventHandler(object sender, ShareDataEventArgs args);
