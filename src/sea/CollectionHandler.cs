@@ -1005,7 +1005,7 @@ namespace com.pelvevel.biz.sea
                         var cloudCollections = msg.cloudCollections;
                         // A cloud engine is asked for all of this cloud's collections in one call.
                         string corenameList = string.Join(",", cloudCollections.Select(pair => pair.Key).ToArray());
-                        url = SEACommonUtils.getSolrBaseURL(tCIServer.cIServerURL) + string.Format("/api/alert/{0}", corenameList);
+                        url = SEACommonUtils.getSolrBaseURL(msg.cloudId) + string.Format("/api/alert/{0}", corenameList);
                         // The timeout comes from the status timeout setting, so one slow engine
                         // holds its Parallel.ForEach slot for at most that long.
                         HttpResp resp = HttpUtil.HttpGet(new HttpUtil.HttpReq { inputUrl = url, logReq = true, logResp = false, timeOut = DatasourceHandler.GetDCubeStatusTimeOut()});

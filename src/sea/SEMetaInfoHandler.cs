@@ -189,7 +189,7 @@ namespace com.pelvevel.biz.sea
                         if (dsInfo != null && dsInfo.dataSourceId == dsId)
                         {
                             updatedReq.Add("DSCoreName", CollectionHandler.GetCollectionName(dsInfo));
-                            updatedReq.Add("DSCloudUrl", SEACommonUtils.getSolrBaseURL(SEACommonUtils.getSEAServer(dsInfo.cloudID)?.cIServerURL));
+                            updatedReq.Add("DSCloudUrl", SEACommonUtils.getSolrBaseURL(dsInfo.cloudID));
                         }
                     }
                     else if (requestDic.Key.Equals("commcellId"))

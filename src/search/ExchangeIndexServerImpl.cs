@@ -397,7 +397,7 @@ namespace com.pelvevel.biz.search
       var dbClient = new DM2WebDB.dmClient();
 
       // Subclients for all of the user's guids, delegates included, are flattened into one list.
-      var userAppIds = dbClient.GetVirtualExchangeSubClientsForUser(_allUserGuids, SearchProviderSubType.ExchangeEnterpriseUserMailbox)?.ToList();
+      var userAppIds = dbClient.GetVirtualExchangeSubClientsForUser(_allUserGuids, SearchProviderSubType.ExchangeEnterpriseUserMailbox)?.SelectMany(d => d.Value)?.ToList();
 
       if (userAppIds == null || userAppIds.Count == 0)
       {

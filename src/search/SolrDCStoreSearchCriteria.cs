@@ -31,7 +31,7 @@ namespace com.pelvevel.biz.search
             queryList.Add(qUPWFilter);
             queryList.Add(qCertifiedFilter);
             var qUncertifiedCriteria = QueryLayer.BuildQuery(queryList, QueryOperator.Or);
-            QueryLayer.BuildQueryFilter(qUncertifiedCriteria);
+            string filter = QueryLayer.BuildQueryFilter(qUncertifiedCriteria);
         }
     }
 

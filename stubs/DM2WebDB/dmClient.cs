@@ -364,9 +364,9 @@ namespace DM2WebDB
             return UserMailboxSubclients(new[] { userGuid }, true);
         }
 
-        public List<int> GetVirtualExchangeSubClientsForUser(List<string> userGuids, DM2WebLib.SearchProviderSubType subType)
+        public Dictionary<string, List<int>> GetVirtualExchangeSubClientsForUser(List<string> userGuids, DM2WebLib.SearchProviderSubType subType)
         {
-            return UserMailboxSubclients(userGuids, true);
+            return userGuids.Distinct(StringComparer.OrdinalIgnoreCase).ToDictionary(g => g, g => UserMailboxSubclients(new[] { g }, true));
         }
 
         public List<int> GetInactiveVirtualExchangeSubclientForUser(string userGuid)

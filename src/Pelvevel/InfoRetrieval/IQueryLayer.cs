@@ -53,8 +53,8 @@ namespace Pelvevel.InfoRetrieval
         void AddGraphQueryParameter(string from, string to, string query = null, bool returnRoot = true, int maxDepth = -1, string traversalFilter = null, bool isFilterEscaped = false);
         string ProcessStringParameterPhrase(string phrase);
         string GetDefaultSolrFieldName(string field);
-        void BuildQueryFilter(string filter);
-        void BuildQueryFilter(string filter, string localParams);
+        string BuildQueryFilter(string filter);
+        string BuildQueryFilter(string filter, string localParams);
         void BuildPostQueryFilter(string filter);
         void BuildPostQueryFilter(string field, IEnumerable<string> values, QueryOperator op);
         string BuildCollapseQueryFilter(string field, string sortSpec, NullPolicy policy = NullPolicy.Default);

@@ -239,17 +239,20 @@ namespace Pelvevel.InfoRetrieval
             return String.IsNullOrWhiteSpace(field) ? null : field.Trim();
         }
 
-        public void BuildQueryFilter(string filter)
+        public string BuildQueryFilter(string filter)
         {
-            BuildQueryFilter(filter, String.Empty);
+            return BuildQueryFilter(filter, String.Empty);
         }
 
-        public void BuildQueryFilter(string filter, string localParams)
+        /// <summary>Adds the filter (after its local parameters) and returns it as added; a blank filter adds nothing and returns null.</summary>
+        public string BuildQueryFilter(string filter, string localParams)
         {
-            if (!String.IsNullOrWhiteSpace(filter))
+            if (String.IsNullOrWhiteSpace(filter))
             {
-                filters.Add(localParams + filter);
+                return null;
             }
+            filters.Add(localParams + filter);
+            return localParams + filter;
         }
 
         public void BuildPostQueryFilter(string filter)

@@ -62,6 +62,11 @@ namespace com.pelvevel.biz.sea
             return HttpUtil.CombineUrl(serverUrl, SOLR);
         }
 
+        public static string getSolrBaseURL(int cloudId)
+        {
+            return GetSolrBaseUrl(cloudId, 0);
+        }
+
         public static string GetSolrBaseUrl(int cloudId, int clientId)
         {
             return getSolrBaseURL(getSEAServer(cloudId, clientId)?.cIServerURL);
