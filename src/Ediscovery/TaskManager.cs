@@ -490,7 +490,8 @@ namespace com.pelvevel.biz.Ediscovery
             // operation goes through the root execution workflow with the index update JSON built
             // below.
             var response = actionRequest.operation == EDiscoveryOperation.GenerateArchiveTask ? this.PerformArchiveActionInBulk() :
-                SubmitWorkFlow(this.actionRequest, 0, false, 0, true, 0, FormIndexUpdate());
+                SubmitWorkFlow(actionRequest: this.actionRequest, userId: 0, isExecutionWorkflow: true, runAtClient: 0,
+                    isRootWorkflow: true, exeProfileId: 0, indexUpdateJson: FormIndexUpdate(), clientHostName: "");
 
             logger.DebugLvl(function, 10, $"Workflow result: errorcode: [{response?.errorCode}], error Message: [{response?.errorMsg}], jobId: [{response?.jobId}]");
 

@@ -124,7 +124,7 @@ namespace com.pelvevel.biz.sea
             _planConfig = planConfig;
 
             //Attributes that we are looking for for possible overriden attributes.
-            if (planConfig == PlanConfig.Unknown)
+            if (planConfig == PlanConfig.PLAN_CONFIG)
             {
                 // The list is null for the constructors that take ids. In that case only dcplanid
                 // is read.
@@ -132,7 +132,7 @@ namespace com.pelvevel.biz.sea
                 _propNames.Add("dcplanid");
             }
             _propDic = GetAllProps();
-            if (planConfig == PlanConfig.Unknown)
+            if (planConfig == PlanConfig.PLAN_CONFIG)
             {
 
                 // A missing, non-numeric, zero or negative plan id becomes 0 and raises 11531. For

@@ -49,5 +49,14 @@ namespace com.pelvevel.biz.sea
         }
 
         private const string SqlVersionProperty = "sqlversion";
+
+        /// <summary>
+        /// GetDataSources' names for MassageSEProperty (generic only to stand beside the one of the same parameter types):
+        /// the schema goes to the GUI as JSON with its secrets decoded for edit, which is the reverse massage.
+        /// </summary>
+        public static void MassageSEProperty<T>(T collectionResp, bool guiSchemaToJson, bool isEdit) where T : GetCollectionsResp
+        {
+            MassageSEProperty(collectionResp, isDeMassage: guiSchemaToJson, isEdit: isEdit);
+        }
     }
 }

@@ -550,7 +550,7 @@ namespace com.pelvevel.biz.sea
                 resp = new dbDatasourceHandler().GetDataSources(userId, datasourceId, coreId, type, summary, 0, 0, retrieveOnlyIfHandlerExists, ignoreFedSearch,
                     dsList);
 
-                MassageSEProperty(resp, isDeMassage: true, isEdit: isEdit);
+                MassageSEProperty(resp, guiSchemaToJson: true, isEdit: isEdit);
 
                 #region Add datasource delete info
                 // Delete details are added only for summary 1.

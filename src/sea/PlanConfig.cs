@@ -8,6 +8,7 @@ namespace com.pelvevel.biz.sea
         Unknown = 0,
         EntityOrContentExtractionEnabled = 1,
         EntityAndContentExtractionDisabled = 2,
-        IgnoreCheck = 3
+        IgnoreCheck = 3,
+        PLAN_CONFIG = Unknown
     }
 }

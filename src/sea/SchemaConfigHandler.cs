@@ -845,7 +845,7 @@ namespace com.pelvevel.biz.sea
                 {
                     var outSchemaField = new FieldObject();
                     outSchemaField.fieldName = inpSchemaField.fieldName;
-                    outSchemaField.operation = isEdit ? FieldOperationType.UPDATE: FieldOperationType.ADD;
+                    outSchemaField.operation = isEdit ? FieldOperationType.EDIT: FieldOperationType.ADD;
                     outSchemaField.datatype = MapDataType(inpSchemaField.type);
                     outSchemaField.features = FeatureList.None;
                     if(inpSchemaField.indexed)

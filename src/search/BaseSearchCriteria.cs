@@ -367,7 +367,7 @@ namespace com.pelvevel.biz.search
             bool retVal = false;
             // userInformation.domain must be non-null when userInformation is set, since it is
             // dereferenced without a check.
-            if (null != userInformation && userInformation.domain.serviceType == (int)ProviderType.LN)
+            if (null != userInformation && userInformation.domain.serviceType == (int)ProviderType.LDAP)
             {
                 try
                 {

@@ -152,7 +152,7 @@ namespace com.pelvevel.biz.search
             string query = QueryLayer.BuildFinalAtomicUpdateQuery(queryList.ToList<string>());
             // Only renames are committed quickly, so renamed paths become searchable at once; all
             // other updates are left for a later commit.
-            var commitoption = (req.opType == IndexOperationType.RENAME_ITEMS || req.opType == IndexOperationType.RENAME_STORE) ? CommitOption.InMemory : CommitOption.None;
+            var commitoption = (req.opType == IndexOperationType.RENAME_ITEMS || req.opType == IndexOperationType.RENAME_STORE) ? CommitOption.QUICK : CommitOption.NO_COMMIT;
             SubmitUpdateQuery(query, commitoption, versionFlags,
                                                                 Pelvevel.InfoRetrieval.Constants.EdgeOperationName.UPDATE_ITEM, logQuery);
         }

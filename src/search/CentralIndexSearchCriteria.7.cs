@@ -288,7 +288,9 @@ namespace com.pelvevel.biz.search
         {
             InMemory,
             Disk,
-            None
+            None,
+            QUICK = InMemory,
+            NO_COMMIT = None
         }
 
         [Flags]

@@ -269,10 +269,17 @@ namespace com.pelvevel.biz.search {
                 queryList.Add(QueryLayer.BuildAtomicUpdateQuery(new List<string>() { updateQuery }, deleteQuery));
                 var updateRequestStr = QueryLayer.BuildFinalAtomicUpdateQuery(queryList.ToList());
                 // The latest-core update does not wait for sync.
-                SubmitUpdateQuery(updateRequestStr, false, AppMsg.VersionFlags.NONE);
+                SubmitUpdateQuery(updateRequestStr, skipWaitForSync: true);
             };
 
         }
+
+        /// <summary>The update is committed, so the call waits for the index to sync it, unless skipWaitForSync.</summary>
+        private void SubmitUpdateQuery(string updateString, bool skipWaitForSync)
+        {
+            SubmitUpdateQuery(updateString, !skipWaitForSync, AppMsg.VersionFlags.NONE);
+        }
+
         protected override GroupType GetGroupType(string fieldName)
         {
             GroupType groupType = GroupType.Default;

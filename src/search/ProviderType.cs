@@ -21,6 +21,9 @@ namespace com.pelvevel.biz.search
         public const int DUMMY_DOMAIN = 12;
         public const int AZURE_AD = 13;
         public const int DynamicLDAP = 14;
+        public const int LDAP = LN;
+        public const int DominoMailbox = LN;
+        public const int ExchangeMailbox = AD;
 
 
     }

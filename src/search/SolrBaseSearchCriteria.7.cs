@@ -56,7 +56,8 @@ namespace com.pelvevel.biz.search
             CIStatusFilter = 26,
             GUID = 27,
             ValidAfidFilter = 28,
-            IndexLookup = 29
+            IndexLookup = 29,
+            Normal = Default
 
         }
 

@@ -458,7 +458,7 @@ namespace com.pelvevel.biz.search
                     {
                         type = (GroupType)fieldValue.groupType;
                     }
-                    if (type == GroupType.Default)
+                    if (type == GroupType.Normal)
                     {
                         List<string> list = new List<string>();
                         // Null values are skipped and the rest are trimmed. If every value is

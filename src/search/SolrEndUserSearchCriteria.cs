@@ -103,7 +103,7 @@ namespace com.pelvevel.biz.search
                 GlobalInitializer.getLogger().DebugLvl(FUNCTION_NAME, 1, "Email security criteria for {0} is not found in cache, so building it fresh", searchRequest.userInformation.userGuid);
                 QueryLayer.BuildQuery(ENUMFields.DCFLAGS.ToString(), "RMS", QueryOperator.Not, false);
 
-                if ((searchRequest.userInformation != null && searchRequest.userInformation.domain.serviceType == ProviderType.LN.GetHashCode()) || (searchRequest.dominoUserInformation != null && searchRequest.dominoUserInformation.domain.serviceType == ProviderType.LN.GetHashCode()))
+                if ((searchRequest.userInformation != null && searchRequest.userInformation.domain.serviceType == ProviderType.DominoMailbox.GetHashCode()) || (searchRequest.dominoUserInformation != null && searchRequest.dominoUserInformation.domain.serviceType == ProviderType.DominoMailbox.GetHashCode()))
                 {
                     string dominoCanonicalName = DM2WebDB.dmSecurity.GetCanonicalName(searchRequest.userInformation.userGuid);
                     string message = string.Format("Building criteria for user :{0}, canonicalName:{1}", searchRequest.userInformation.userGuid, dominoCanonicalName);
@@ -130,7 +130,7 @@ namespace com.pelvevel.biz.search
                         throw new Exception(message1);
                     }
                 }
-                else if (searchRequest.userInformation != null && searchRequest.userInformation.domain.serviceType == ProviderType.AD.GetHashCode())
+                else if (searchRequest.userInformation != null && searchRequest.userInformation.domain.serviceType == ProviderType.ExchangeMailbox.GetHashCode())
                 {
                     GlobalInitializer.getLogger().DebugLvl(FUNCTION_NAME, 5, "Building criteria for user :[{0}]", searchRequest.userInformation.userName);
                     InitADAuthenticator(this.searchRequest.userInformation.userName, null);
@@ -460,7 +460,7 @@ namespace com.pelvevel.biz.search
         {
             string FUNCTION_NAME = "EndUserSearchCriteria:InitLNAuthenticator";
             bool result = false;
-            if (userInformation != null && userInformation.domain.serviceType == ProviderType.LN.GetHashCode())
+            if (userInformation != null && userInformation.domain.serviceType == ProviderType.DominoMailbox.GetHashCode())
             {
                 try
                 {

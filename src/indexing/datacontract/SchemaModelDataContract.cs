@@ -38,7 +38,8 @@ namespace com.pelvevel.biz.indexing.datacontract
         NONE,
         ADD,
         UPDATE,
-        DELETE
+        DELETE,
+        EDIT = UPDATE
     }
 
     #region enum

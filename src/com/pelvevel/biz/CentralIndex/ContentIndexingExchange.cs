@@ -399,7 +399,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
 
             IndexLogger.Logger.DebugLvl(function, 10, JobId, "calling  InsertNewItems to update the entry in the index server.");
             // Replaces the item's attachments without deleting the existing entry.
-            Criteria.InsertNewItems(request, false, true, extraParams);
+            Criteria.InsertNewItems(request, replaceItemAttachment: true, deleteExisting: false, extraParams);
         }
 
         public override void AddOtherIndexFields(ref AppMsg.NameValueMaps properties)
