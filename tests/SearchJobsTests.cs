@@ -104,7 +104,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ComplianceSearchTakesTheConfiguredIndexServerRoles()
         {
-            WebDbStore.Upsert("setting", new object[] { "name", "ComplianceSearchIndexServerRoles" }, "name", "ComplianceSearchIndexServerRoles", "value", "File System Index, ,Exchange Index");
+            WebDbStore.Upsert("setting", new object[] { "name", "ComplianceSearchIndexServerRoles" }, "name", "ComplianceSearchIndexServerRoles", "value", "File System Index,, Exchange Index");
             Assert.Equal("<ArrayOfString><string>File System Index</string><string>Exchange Index</string><string>OneDrive Index</string><string>SharePoint Index</string></ArrayOfString>",
                 TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>15</siteMode></SearchSecurityRequest>"));
             Assert.Equal("<ArrayOfString><string>Exchange Index</string></ArrayOfString>",

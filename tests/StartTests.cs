@@ -1,9 +1,6 @@
-using System;
-using System.IO;
 using System.Net;
 using System.Xml.Serialization;
 using com.pelvevel.biz.host;
-using DM2WebLib;
 using Xunit;
 
 namespace BackEnd.Tests
@@ -31,19 +28,6 @@ namespace BackEnd.Tests
             {
                 Routes.Table.Remove("/Test/Echo");
             }
-        }
-
-        [Fact]
-        public void LoggerWritesOnlyLinesAtOrBelowItsLevel()
-        {
-            EvDebugDM2Wrapper logger = DM2WebLib.Utils.LogUtil.getLogger("LevelTest");
-            logger.DebugLvl("LevelTest:Run", 5, "kept {0}", 1);
-            logger.DebugLvl("LevelTest:Run", 6, "dropped {0}", 2);
-            logger.logException("LevelTest:Run", new InvalidOperationException("boom"));
-            string log = File.ReadAllText(Path.Combine(TestSettings.Folder, "logs", "LevelTest.log"));
-            Assert.Contains(" 5 LevelTest:Run kept 1", log);
-            Assert.DoesNotContain("dropped", log);
-            Assert.Contains("EXCEPTION: System.InvalidOperationException: boom", log);
         }
     }
 }

@@ -77,11 +77,6 @@ namespace DM2WebLib
             get { return ThreadSpecific.JobId; }
         }
 
-        public void SetLogLevel(int level)
-        {
-            logLevel = level;
-        }
-
         /// <summary>
         /// Points this logger at logDir/appName.log with the given level; the other arguments of the
         /// native logger (id, rollover and flush switches) have no meaning for a plain file.

@@ -103,10 +103,11 @@ namespace com.pelvevel.biz.search
                 if (cRolesForAllModes != null)
                 {
                     // The setting is a comma-separated list. Empty entries are dropped and names
-                    // are trimmed, so "a, ,b" gives [a, b]. A non-string setting is ignored.
+                    // are trimmed, so "a,, b" gives [a, b], but a blank entry " " gives "". A
+                    // non-string setting is ignored.
                     if (cRolesForAllModes as string is string cRolesInComplianceMode)
                     {
-                        roles = cRolesInComplianceMode.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries).Select(role => role.Trim()).ToList();
+                        roles = cRolesInComplianceMode.Split(new char[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(role => role.Trim()).ToList();
                     }
                 }
                 roles = roles ?? new List<string>();

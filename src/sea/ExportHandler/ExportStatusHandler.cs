@@ -42,7 +42,7 @@ namespace com.pelvevel.biz.sea.ExportHandler
         public string getDownloadPath(string token)
         {
             Directory.CreateDirectory(GetTokenDirectory(token));
-            // The returned path ends in a backslash so callers can append a file name directly.
+            // The returned path ends in a directory separator so callers can append a file name directly.
             return Path.Combine(exportParentPath, token + Path.DirectorySeparatorChar);
         }
 

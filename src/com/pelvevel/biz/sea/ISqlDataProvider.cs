@@ -6,7 +6,8 @@ namespace com.pelvevel.biz.com.pelvevel.biz.sea
         DownloadCenter,
         EdiscoveryClients,
         EdiscoveryUsers,
-        Base
+        Base,
+        Agent = DownloadCenter
     };
     /// <summary>
     /// Runs a stored procedure, then lets the caller consume rows one at a time from the reader.

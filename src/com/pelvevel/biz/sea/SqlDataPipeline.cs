@@ -10,6 +10,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.sea
     using System.Collections.Generic;
     using System.Linq;
     using System.Threading.Tasks;
+    using DataProviderType = DataProviderTypeEnum;
 
     /// <summary>
     /// Streams rows from a provider through its blocking queue: a producer task fills the queue and
@@ -92,7 +93,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.sea
                             {
                                 itemListCount += DataBatchSize;
 
-                                if (sqlDataProvider.DataProviderType == DataProviderTypeEnum.DownloadCenter)
+                                if (sqlDataProvider.DataProviderType == DataProviderType.Agent)
                                 {
                                     // The last-post flag is read at the time of posting, so a full
                                     // batch only counts as last if the producer has already
@@ -118,7 +119,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.sea
                         if (sqlDataProvider.sqlDataRowQueue.IsCompleted == true && dataList.Count() > 0)
                         {
                             itemListCount += dataList.Count();
-                            if (sqlDataProvider.DataProviderType == DataProviderTypeEnum.DownloadCenter)
+                            if (sqlDataProvider.DataProviderType == DataProviderType.Agent)
                             {
                                 success &= sqlDataProvider.POSTDataString(
                                     JsonConvert.SerializeObject(dataList),
