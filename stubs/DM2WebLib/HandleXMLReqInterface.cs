@@ -10,7 +10,7 @@ namespace DM2WebLib
             this.userId = userId;
         }
 
-        /// <summary>Sends the request XML with the message tag; returns the reply XML and sets resp's error from the call.</summary>
+        /// <summary>Sends the request XML with the message tag; returns the reply XML (which the handler writes over the request) and sets resp's error from the call.</summary>
         public string Invoke(string methodName, string apiRequest, uint messageTag, ref DM2ContentIndexingMsg.GenericResp resp, string context)
         {
             string request = apiRequest;
@@ -18,7 +18,7 @@ namespace DM2WebLib
             int error = DM2WebDB.CommServ.XMLHandler.HandleXMLReq(userId, 0, messageTag, ref request, ref reply);
             resp.errorCode = error;
             resp.errorMessage = error == 0 ? string.Empty : reply;
-            return error == 0 ? reply : null;
+            return error == 0 ? request : null;
         }
 
         public string Invoke(string methodName, string apiRequest, uint messageTag, ref CVGuiMsg.GenericResp resp, string context)

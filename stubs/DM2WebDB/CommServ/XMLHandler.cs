@@ -12,9 +12,11 @@ namespace DM2WebDB.CommServ
     {
         /// <summary>
         /// Records the request; a task request (root *CreateTaskReq) gets the next task id and a job with the next
-        /// job id in state Running (or runs as the existing job its server options name); a task-detail request for a job
-        /// answers that job's task as submitted; any other request is stored and acknowledged. The reply goes back in
-        /// xmlRequest, xmlResponse is the error text (empty on success); returns 0, or 1 for XML that does not parse.
+        /// job id in state Running (or runs as the existing job its server options name); a task-detail request (of a task
+        /// or of a job) answers that task as submitted; a Set request is stored (for a client that exists) and a Get
+        /// request reads the stored ones back; a request of no other kind here is an error naming it. The reply goes back
+        /// in xmlRequest, xmlResponse is the error text (empty on success); returns 0, or the error code (1 for XML that does
+        /// not parse, which is left in xmlRequest).
         /// </summary>
         public static int HandleXMLReq(uint userId, uint localeId, uint messageId, ref string xmlRequest, ref string xmlResponse)
         {
@@ -39,21 +41,66 @@ namespace DM2WebDB.CommServ
                 reply = AddUsersToGroups(request);
             else if (root.EndsWith("TaskOperationReq", StringComparison.Ordinal))
                 reply = OperateTasks(request);
-            else if (root.EndsWith("ByJobReq", StringComparison.Ordinal))
-                reply = TaskOfJob(request);
+            else if (root.EndsWith("ByJobReq", StringComparison.Ordinal) || root == "GetTaskDetailReq")
+                reply = TaskDetail(request);
+            else if (root == "JobListRequest")
+                reply = Shape(new XElement("JobListResponse", Values(request, "jobId").Select(id => WebDbStore.Find("job", "job_id", id)).Where(j => j != null)
+                    .Select(j => new XElement("jobs", new XElement("jobSummary", new XElement("status", WebDbStore.Str(j, "status")))))));
+            else if (root == "GetInstancePropertiesRequest")
+                reply = Instances(request);
+            else if (root == "UpdateSubClientPropertiesRequest" && WebDbStore.Find("subclient", "id", First(request, "subclientId")) is Dictionary<string, string> subclient)
+                reply = SetContent(subclient, request);
+            else if (root == "SendEmailReq")
+                reply = XElement.Parse(WebDbStore.ToXml(DM2WebLib.cvSMTPEmailTemplateMgr.WriteMail(First(request, "fromEmail"), new[] { First(request, "toEmail") }, First(request, "subject"),
+                    (int)userId, (int)localeId, First(request, "body"))));
             else if (root == "PerformMultiCellJobOpReq")
                 reply = JobOperation(request);
             else if (root == "UpdateSecurityAssociationRequest")
                 reply = Associate(request);
-            else if (Subject(root, "Set") != null)
+            else if (Subject(root, "Set") != null && (First(request, "clientId") == null || WebDbStore.Find("client", "id", First(request, "clientId")) != null))
                 reply = Store(request, Subject(root, "Set"));
-            else if (Subject(root, "Get") != null && WebDbStore.Find("setRequest", "subject", Subject(root, "Get")) != null)
+            else if (Subject(root, "Get") != null && MessageType(root.Replace("Request", "Response")) != null)
                 reply = ReadBack(request, Subject(root, "Get"), root.Replace("Request", "Response"));
+            else if (Subject(root, "Set") != null)
+                return Error(MessageType(root.Replace("Request", "Response")) != null ? root.Replace("Request", "Response") : "GenericResponse", "No client " + First(request, "clientId"), ref xmlRequest, ref xmlResponse);
             else
-                reply = Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
+                return Error("GenericResponse", root == "UpdateSubClientPropertiesRequest" ? "No subclient " + First(request, "subclientId") : "Unknown request " + root, ref xmlRequest, ref xmlResponse);
             xmlRequest = reply.ToString(SaveOptions.DisableFormatting);
             xmlResponse = string.Empty;
             return 0;
+        }
+
+        /// <summary>The error reply (of that root: its response with error code 2 and the text) in xmlRequest, the text in xmlResponse; returns 2.</summary>
+        private static int Error(string root, string message, ref string xmlRequest, ref string xmlResponse)
+        {
+            xmlRequest = Shape(new XElement(root, new XElement("response", new XElement("errorCode", 2), new XElement("errorString", message)))).ToString(SaveOptions.DisableFormatting);
+            xmlResponse = message;
+            return 2;
+        }
+
+        /// <summary>The values of the request's fields of that name (a list field's items).</summary>
+        private static IEnumerable<string> Values(XElement request, string name)
+        {
+            return request.Descendants(name).SelectMany(e => e.HasElements ? e.Elements() : new[] { e }).Select(e => e.Value);
+        }
+
+        /// <summary>The request's instances (instance rows): type, client and proxy servers (proxyClientIds).</summary>
+        private static XElement Instances(XElement request)
+        {
+            return Shape(new XElement("GetInstancePropertiesResponse", Values(request, "instanceId").Select(id => WebDbStore.Find("instance", "id", id)).Where(i => i != null)
+                .Select(i => new XElement("instanceProperties", new XElement("instance", new XElement("instanceId", WebDbStore.Str(i, "id")), new XElement("clientId", WebDbStore.Str(i, "clientId"))),
+                    new XElement("cloudAppsInstance", new XElement("instanceType", WebDbStore.Int(i, "instanceType")),
+                        new XElement("generalCloudProperties", WebDbStore.List(i, "proxyClientIds").Select(c => new XElement("proxyServers", new XElement("clientId", c)))))))));
+        }
+
+        /// <summary>The subclient's content becomes the request's content paths (added to it unless the operation resets or overwrites it).</summary>
+        private static XElement SetContent(Dictionary<string, string> subclient, XElement request)
+        {
+            string operation = (First(request, "contentOperationType") ?? string.Empty).ToUpperInvariant();
+            List<string> paths = request.Descendants("content").Select(c => First(c, "path") ?? First(c, "ContentPath")).Where(p => p != null).ToList();
+            WebDbStore.Update("subclient", new object[] { "id", WebDbStore.Str(subclient, "id") }, "content",
+                string.Join(";", (operation.Contains("RESET") || operation.Contains("OVERWRITE") ? new List<string>() : WebDbStore.List(subclient, "content")).Concat(paths)));
+            return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
         }
 
         private static XElement SubmitTask(uint userId, XElement request)
@@ -118,12 +165,12 @@ namespace DM2WebDB.CommServ
             return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
         }
 
-        private static XElement TaskOfJob(XElement request)
+        private static XElement TaskDetail(XElement request)
         {
             string jobId = (string)request.Attribute("jobId") ?? (string)request.Element("jobId");
-            string taskXml = WebDbStore.Value("task", "xml", "taskId", WebDbStore.Value("job", "taskId", "job_id", jobId));
+            string taskXml = WebDbStore.Value("task", "xml", "taskId", jobId == null ? First(request, "taskId") : WebDbStore.Value("job", "taskId", "job_id", jobId));
             if (taskXml == null)
-                return Reply("GenericResp", "errorCode", 2, "errorMessage", "No job " + jobId);
+                return Reply("GenericResp", "errorCode", 2, "errorMessage", jobId == null ? "No task " + First(request, "taskId") : "No job " + jobId);
             XElement task = XElement.Parse(taskXml);
             return Shape(new XElement("GetTaskDetailResp", task.Elements()));
         }
