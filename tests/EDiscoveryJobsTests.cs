@@ -76,6 +76,9 @@ namespace BackEnd.Tests
             Assert.Matches("<federatedDataSource>.*<seaDataSourceId>7301</seaDataSourceId>", props);
             Assert.Matches("<seaDataSourceId>7302</seaDataSourceId>.*<seaDataSourceId>7303</seaDataSourceId>", props);
             Assert.Contains("is null for the client:0", TestHost.Send("/EDiscoverySvc/GetEDiscoveryClientProperties_wpr", TestHost.Admin, Client("0")).Content.ReadAsStringAsync().Result);
+            Assert.Equal("<int>2</int>", TestHost.Post("/EDiscoverySvc/SaveDatasourcesToClient", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>99874"
+                + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><numberOfCustodians>3</numberOfCustodians></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>"));
+            Assert.Contains("is null for the client:99874", TestHost.Send("/EDiscoverySvc/GetEDiscoveryClientProperties_wpr", TestHost.Admin, Client("99874")).Content.ReadAsStringAsync().Result);
         }
 
         [Fact]
