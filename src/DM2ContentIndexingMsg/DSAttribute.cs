@@ -2,6 +2,6 @@ namespace DM2ContentIndexingMsg
 {
     public enum DSAttribute
     {
-        MarkedForDeletion
+        MarkedForDeletion = 0x0004
     }
 }

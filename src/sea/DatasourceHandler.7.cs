@@ -268,7 +268,7 @@ namespace com.pelvevel.biz.sea
 
       private bool IsStatusSuspended(SEJobState status)
       {
-        return status == SEJobState.DS_PAUSED || status == SEJobState.DS_STOPPED || status == SEJobState.SUSPENDED || status == SEJobState.KILLED;
+        return status == SEJobState.DS_PAUSED || status == SEJobState.DS_STOPPED;
       }
 
       /// <summary>
