@@ -240,12 +240,15 @@ namespace DM2WebDB
             }
         }
 
-        /// <summary>The next id of a table's id column (one more than the largest).</summary>
+        private static readonly Dictionary<string, int> handedOut = new Dictionary<string, int>();
+
+        /// <summary>The next id of a table's id column (one more than the largest, or than the last handed out, so that two callers inserting at once never get one id).</summary>
         public static int NewId(string table, string column)
         {
             lock (dbLock)
             {
-                return NextId(Table(table), column);
+                int id = Math.Max(NextId(Table(table), column), handedOut.TryGetValue(table + "." + column, out int last) ? last + 1 : 0);
+                return handedOut[table + "." + column] = id;
             }
         }
 

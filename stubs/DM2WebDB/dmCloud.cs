@@ -205,7 +205,7 @@ namespace DM2WebDB
             WebDbStore.Update("cloud", new object[] { "cloudId", cloudId }, "name", entity.cloudName ?? WebDbStore.Value("cloud", "name", "cloudId", cloudId),
                 "displayName", entity.cloudDisplayName ?? WebDbStore.Value("cloud", "displayName", "cloudId", cloudId),
                 "pseudoClientId", cloudInfo.indexServerClient != null && cloudInfo.indexServerClient.clientId > 0 ? cloudInfo.indexServerClient.clientId
-                    : WebDbStore.IntValue("cloud", "pseudoClientId", "cloudId", cloudId) > 0 ? WebDbStore.IntValue("cloud", "pseudoClientId", "cloudId", cloudId) : WebDbStore.IntValue("client", "id", "name", entity.cloudName));
+                    : WebDbStore.IntValue("cloud", "pseudoClientId", "cloudId", cloudId) > 0 ? WebDbStore.IntValue("cloud", "pseudoClientId", "cloudId", cloudId) : WebDbStore.IntValue("client", "id", "name", string.IsNullOrEmpty(entity.cloudDisplayName) ? entity.cloudName : entity.cloudDisplayName));
             foreach (AppMsg.CloudNodeInfo node in cloudInfo.cloudNodes ?? new List<AppMsg.CloudNodeInfo>())
             {
                 int clientId = node.nodeClientEntity == null ? 0 : node.nodeClientEntity.clientId;

@@ -259,7 +259,7 @@ namespace DM2WebDB.sea
         public int UpdateDataSource(DM2ContentIndexingMsg.SEDataSource dataSource, int userId, int coreId, ref int errCode, ref string errMessage)
         {
             int id = dataSource.datasourceId;
-            if (id > 0 && Datasource(id) == null)
+            if (id > 0 && (Datasource(id) == null || !CanSee(userId, Datasource(id))))
             {
                 errCode = 9402;
                 errMessage = "Datasource " + id + " not found";
@@ -324,7 +324,7 @@ namespace DM2WebDB.sea
         /// <summary>Sets the properties of the datasource; returns 0, or 9402 when there is no such datasource.</summary>
         public int UpdateDSExternalProperty(DM2ContentIndexingMsg.SEDataSource dataSource, int userId, ref string errMessage)
         {
-            if (Datasource(dataSource.datasourceId) == null)
+            if (Datasource(dataSource.datasourceId) == null || !CanSee(userId, Datasource(dataSource.datasourceId)))
             {
                 errMessage = "Datasource " + dataSource.datasourceId + " not found";
                 return 9402;
@@ -334,9 +334,12 @@ namespace DM2WebDB.sea
             return 0;
         }
 
-        /// <summary>Deletes every datasource of the cloud, with its properties and collections.</summary>
+        /// <summary>Deletes every datasource of the cloud, with its properties and collections; none when the user can't see one of them.</summary>
         public DM2ContentIndexingMsg.Error DeleteCloudDataSource(int userId, int cloudId)
         {
+            Dictionary<string, string> hidden = WebDbStore.Select("datasource", "cloud_id", cloudId).FirstOrDefault(ds => !CanSee(userId, ds));
+            if (hidden != null)
+                return new DM2ContentIndexingMsg.Error { errorCode = 9402, errLogMessage = "Datasource " + WebDbStore.Str(hidden, "ci_id") + " not found" };
             foreach (Dictionary<string, string> ds in WebDbStore.Select("datasource", "cloud_id", cloudId))
                 WebDbStore.Delete("datasourceProp", "datasourceId", WebDbStore.Str(ds, "ci_id"));
             WebDbStore.Delete("datasource", "cloud_id", cloudId);

@@ -249,6 +249,9 @@ namespace com.pelvevel.biz.indexing.role
                 null, templateOnly: true, persistIndex: false);
             Add(RoleInfo.DATA_ANALYTICS, CloudSourceType.DATACUBE, CloudSubSourceType.STANDARD, RoleConstants.CollectionNameConst.DATACUBE,
                 null, templateOnly: true, persistIndex: false, anySubSource: true);
+            Add(RoleInfo.DATA_ANALYTICS, CloudSourceType.CV_CLOUD_FILES, CloudSubSourceType.CV_MS_365, RoleConstants.CollectionNameConst.DATACUBE, null, templateOnly: true, persistIndex: false);
+            Add(RoleInfo.DATA_ANALYTICS, CloudSourceType.CV_CLOUD_FILES, CloudSubSourceType.CV_MS_365_BLOB, RoleConstants.CollectionNameConst.DATACUBE, null, templateOnly: true, persistIndex: false);
+            Add(RoleInfo.DATA_ANALYTICS, CloudSourceType.CV_CLOUD_FILES, CloudSubSourceType.CV_NEWS, RoleConstants.CollectionNameConst.DATACUBE, null, templateOnly: true, persistIndex: false);
 
             // Review Set: one collection per review set, made when the review set is.
             Add(RoleInfo.REVIEW_SET, CloudSourceType.REVIEWSET, CloudSubSourceType.Default, RoleConstants.RoleIndexDirectory.REVIEW_SET.ToLowerInvariant(),
