@@ -1,7 +1,9 @@
 // Stand-in for the index server's engine services (rest/, api/admin/): ping, schemas kept per core,
 // collections created and deleted in the core map, crawl jobs started and stopped per data source and
-// read back by status, the metadata probe of a data source's collection, each core's schema and config
-// APIs (what luke reports includes the schema's fields), node stats and the CSV export service.
+// read back by status (a crawler may set it), the metadata probe of a data source's collection, each core's
+// schema and config APIs (what luke reports includes the schema's fields), node stats, engine statistics
+// by data-source type, the routes of multinode data sources, the CSV export service and the offline
+// crawler's download (config.ini and the crawler).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -93,6 +95,16 @@ namespace IndexServerStandIn
                 return DsStatus(null, query);
             if (path.StartsWith("api/admin/collection"))
                 return Collection(method, segments.Skip(3).ToList(), content, ref status);
+            if (path == "api/admin/cvroutes/update")
+                return Routes(content);
+            if (segments.Count == 4 && segments[1] == "dsstatus" && segments[2] == "setstatus")
+                return SetStatus(segments[3], content);
+            if (path == "rest/engineinfo")
+                return EngineInfo(query["corename"]);
+            if (path == "rest/datasource/download/fsconfig")
+                return FsConfig(query["datasourceId"], ref status);
+            if (path == "rest/datasource/download/fscrawler")
+                return new ExportFile { Name = "fscrawler", Bytes = Encoding.UTF8.GetBytes(Crawler) };
             status = 404;
             throw new InvalidOperationException("No engine service /" + path);
         }
@@ -122,6 +134,9 @@ namespace IndexServerStandIn
                 case null:
                     NameValueCollection parameters = new NameValueCollection();
                     foreach (JObject p in (JObject.Parse(content)["crawlParamList"] as JArray ?? new JArray()).OfType<JObject>())
+                        parameters.Add((string)p["key"], (string)p["value"]);
+                    // the view's parameters: its filters apply with the request's, its other parameters where the request has none
+                    foreach (JObject p in (JObject.Parse(content)["solrParamList"] as JArray ?? new JArray()).OfType<JObject>().Where(p => (string)p["key"] == "fq" || parameters[(string)p["key"]] == null))
                         parameters.Add((string)p["key"], (string)p["value"]);
                     SolrCore core = GetCore(parameters["coreName"] ?? string.Empty, false);
                     if (core == null)
@@ -374,6 +389,48 @@ namespace IndexServerStandIn
                 return Ok(job.DeepClone());
             }
         }
+
+        // A crawler's status of its data source, merged into the job status that dsstatus reads (a new one has no crawl times yet).
+        private JObject SetStatus(string datasourceId, string content)
+        {
+            lock (jobs)
+            {
+                jobs.GetOrAdd(datasourceId, id => new JObject { ["crawlStartUTC"] = "", ["crawlStopUTC"] = "" }).Merge(JObject.Parse(content));
+                return Ok(jobs[datasourceId].DeepClone());
+            }
+        }
+
+        // The routes of multinode data sources posted to the node: taken when each route set names its federated data source and shard entries.
+        private static JObject Routes(string content)
+        {
+            List<XElement> sets = XElement.Parse(content).Elements("routes").Elements("SEDataSourceRouteEntry").ToList();
+            return sets.Count == 0 || sets.Any(s => s.Element("datasourceId") == null || !s.Elements("entries").Elements().Any()) ? Failed(15701, "No routes posted")
+                : new JObject { ["httpCode"] = 200, ["errorCode"] = 0, ["response"] = "true" };
+        }
+
+        // The named cores by the type the data-source servlet holds for them: documents, index size (of the documents' JSON), active (holding documents) and inactive (empty or missing) cores.
+        private JObject EngineInfo(string coreNames)
+        {
+            List<string> named = (coreNames ?? string.Empty).Split(',').Distinct().ToList();
+            return Ok(new JArray(named.GroupBy(c => (string)seaDataSources.Values.FirstOrDefault(d => (string)d["corename"] == c)?["type"]).Where(g => g.Key != null)
+                .Select(g => new JObject { ["type"] = g.Key, ["totalDocs"] = g.Sum(GetCoreCount), ["totalSizeInBytes"] = g.Sum(c => GetCore(c, false)?.Snapshot().Sum(d => (long)d.ToString(Formatting.None).Length) ?? 0),
+                    ["active"] = g.Count(c => GetCoreCount(c) > 0), ["inactive"] = g.Count(c => GetCoreCount(c) == 0) })));
+        }
+
+        // The offline crawler's config.ini for a data source the servlet holds: its id and the collection the crawler pushes to.
+        private object FsConfig(string datasourceId, ref int status)
+        {
+            if (!seaDataSources.TryGetValue(datasourceId ?? string.Empty, out JObject ds))
+            {
+                status = 404;
+                throw new InvalidOperationException("No data source " + datasourceId);
+            }
+            return new ExportFile { Name = "config.ini", Bytes = Encoding.UTF8.GetBytes("[Search_Engine]\ndatasourceId=" + datasourceId + "\nurl=" + BaseUrl + "/" + ds["corename"] + "\n") };
+        }
+
+        // The offline crawler (a shell script here): pushes the path and size of each file under the folder it is given to the url of its config.ini.
+        private const string Crawler = "#!/bin/sh\nurl=$(sed -n 's/^url=//p' config.ini)\nfind \"${1:-.}\" -type f | while read -r f; do\n"
+            + "  curl -s -H 'Content-Type: application/json' -d \"[{\\\"id\\\":\\\"$f\\\",\\\"Size\\\":$(stat -c%s \"$f\")}]\" \"$url/update?commit=true\"\ndone\n";
 
         private long GetCoreCount(string name)
         {

@@ -1,7 +1,8 @@
 // Stand-in for the index server's data-source servlet (/seaservlet): the data sources it crawls (MANAGEDS
-// create, modify, delete), their crawl schedules (SCHEDULE) and their cores (CREATECORE, DELETECORE); and the
-// REST paths of a data source's jobs: ping, the deletion of a data source's documents, its upload folder and
-// its math-analytics jobs.
+// create, modify, delete), their crawl schedules (SCHEDULE), their cores (CREATECORE, DELETECORE) and the JDBC
+// drivers it holds (GETJDBCDRIVERS: the .jar files of the folder jdbc beside the program); and the REST paths
+// of a data source's jobs: ping, the deletion of a data source's documents, its push counter (the documents of
+// its core that are its own or no other's), its upload folder and its math-analytics jobs.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -25,11 +26,11 @@ namespace IndexServerStandIn
         private static bool IsSeaPath(List<string> segments)
         {
             string path = string.Join("/", segments);
-            return path == "seaservlet" || path == "rest/ping" || segments.Count == 4 && segments[0] == "rest" && segments[1] == "datasource" && segments[3] == "deletedata"
+            return path == "seaservlet" || path == "rest/ping" || path == "rest/datasource/getPushCounter" || segments.Count == 4 && segments[0] == "rest" && segments[1] == "datasource" && segments[3] == "deletedata"
                 || segments.Count == 4 && path.StartsWith("rest/upload/getinfo/") || segments.Count == 4 && path.StartsWith("rest/mathanalytics/");
         }
 
-        private JObject Sea(List<string> segments, NameValueCollection query, string content)
+        private JToken Sea(List<string> segments, NameValueCollection query, string content)
         {
             if (segments[0] == "seaservlet")
                 return SeaServlet(query);
@@ -37,6 +38,9 @@ namespace IndexServerStandIn
                 return MathAnalytics(segments[2], segments[3], query, content);
             if (segments.Count == 2)
                 return new JObject { ["status"] = "OK" };
+            if (segments.Count == 3)
+                return !seaDataSources.TryGetValue(query["datasourceId"] ?? string.Empty, out JObject pushed) ? new JObject { ["httpCode"] = 404, ["errorCode"] = 2, ["errorMsg"] = "No data source " + query["datasourceId"] }
+                    : new JObject { ["httpCode"] = 200, ["errorCode"] = 0, ["response"] = (GetCore((string)pushed["corename"], false)?.Snapshot().Count(d => d["data_source"] == null || d["data_source"].ToString() == query["datasourceId"]) ?? 0).ToString() };
             if (segments[1] == "upload")
                 return !seaDataSources.TryGetValue(segments[3], out JObject uploaded) ? new JObject { ["httpCode"] = 404, ["errorCode"] = 2, ["errorMsg"] = "No data source " + segments[3] }
                     : new JObject { ["httpCode"] = 200, ["response"] = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "upload", (string)uploaded["corename"], query["parentFolder"] == "true" ? string.Empty : segments[3]) };
@@ -84,7 +88,7 @@ namespace IndexServerStandIn
             return new JObject { ["httpCode"] = 200, ["response"] = new JObject { ["jobId"] = job["jobId"], ["jobName"] = job["jobName"], ["status"] = job["status"] } };
         }
 
-        private JObject SeaServlet(NameValueCollection query)
+        private JToken SeaServlet(NameValueCollection query)
         {
             JObject obj = string.IsNullOrEmpty(query["object"]) ? new JObject() : JObject.Parse(query["object"]);
             string id = (string)obj["customNewId"] ?? (string)obj["id"] ?? (string)obj["dsId"];
@@ -112,6 +116,9 @@ namespace IndexServerStandIn
                     foreach (KeyValuePair<string, JObject> ds in seaDataSources.Where(d => (string)d.Value["corename"] == query["corename"]))
                         seaDataSources.TryRemove(ds.Key, out JObject dropped);
                     return new JObject();
+                case "GETJDBCDRIVERS":
+                    string drivers = System.IO.Path.Combine(System.AppContext.BaseDirectory, "jdbc");
+                    return new JArray(System.IO.Directory.Exists(drivers) ? System.IO.Directory.GetFiles(drivers, "*.jar").Select(System.IO.Path.GetFileName).OrderBy(f => f) : Enumerable.Empty<string>());
             }
             return new JObject { ["errorObj"] = new JObject { ["errorCode"] = 1, ["errorMessage"] = "No request type " + query["type"] } };
         }

@@ -1,8 +1,13 @@
-// Stand-in for the native indexing-metadata library (libcvDM2MRetrieveIndexingMetaData.so): MD5 hashing is computed; index lookups and analytics-node commands fail, as no media agent or node answers.
+// Stand-in for the native indexing-metadata library (libcvDM2MRetrieveIndexingMetaData.so): MD5 hashing is computed;
+// index lookups and the other analytics-node commands fail, as no media agent or node answers. Bringing up the
+// analytics service configures this machine as the node: the folders its settings name (PathInfo, analyticsDataDir)
+// are made, and it succeeds where they can be.
 #include <cstdint>
 #include <cstdio>
 #include <cstdlib>
 #include <cstring>
+#include <string>
+#include <sys/stat.h>
 
 static const uint32_t K[64] = {
     0xd76aa478, 0xe8c7b756, 0x242070db, 0xc1bdceee, 0xf57c0faf, 0x4787c62a, 0xa8304613, 0xfd469501,
@@ -82,7 +87,23 @@ extern "C" int CVCIMDHash(const char* input, char* hash)
 extern "C" void* createManagedCVAnalyticsOperation() { return malloc(1); }
 extern "C" void deleteManagedCVAnalyticsOperation(void* handle) { free(handle); }
 extern "C" int BringDownCloudAnalyticsService(void*, int, int, int* returnCode) { return Fail(returnCode, 1); }
-extern "C" int BringUpCloudAnalyticsService(void*, int, int, int* returnCode, const char*) { return Fail(returnCode, 1); }
+extern "C" int BringUpCloudAnalyticsService(void*, int, int, int* returnCode, const char* inputXml)
+{
+    std::string xml(inputXml != nullptr ? inputXml : "");
+    for (const char* key : {"<keyName>PathInfo</keyName>", "<keyName>analyticsDataDir</keyName>"})
+        for (size_t at = xml.find(key); at != std::string::npos; at = xml.find(key, at + 1))
+        {
+            size_t from = xml.find("<value>", at) + 7, to = xml.find("</value>", from);
+            std::string path = xml.substr(from, to - from);
+            for (size_t slash = path.find('/', 1); slash != std::string::npos; slash = path.find('/', slash + 1))
+                mkdir(path.substr(0, slash).c_str(), 0755);
+            struct stat info;
+            if (mkdir(path.c_str(), 0755) != 0 && (stat(path.c_str(), &info) != 0 || !S_ISDIR(info.st_mode)))
+                return Fail(returnCode, 1);
+        }
+    *returnCode = 0;
+    return 1;
+}
 
 extern "C" int StartIndexAutoscaleJob(void*, long long, long long, unsigned long long* jobId, int* errorCode, char* errorMessage, unsigned int size)
 {
