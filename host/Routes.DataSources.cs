@@ -12,6 +12,8 @@ namespace com.pelvevel.biz.host
         private static Dictionary<string, Route> DataSources() => new Dictionary<string, Route>
         {
             { "/DatasourceHandler/CreateDatasource", Route.Of<CreateDataSourceReq>((c, r) => new DatasourceHandler().CreateDatasource(r, c.User.userId)) },
+            { "/DatasourceHandler/CreateCloudDatasource", Route.Of<DataSourcesCreateRequest>((c, r) => new DatasourceHandler().CreateCloudDatasource(r.req, r.collectionInternalReq, c.User.userId)) },
+            { "/DatasourceHandler/CreateDataSourceWrap", Route.Of<DataSourcesCreateRequest>((c, r) => (new DatasourceHandler().CreateDataSourceWrap(r.req, c.User.userId, ref r.respError), r.respError)) },
             { "/DatasourceHandler/GetDataSources", Route.Of<DataSourcesRequest>((c, r) => new DatasourceHandler().GetDataSources(c.User.userId, r.datasourceId, r.coreId, r.type, r.summary, dsList: r.dsList)) },
             { "/DatasourceHandler/GetDataSourceInfo", Route.Of<DataSourcesRequest>((c, r) => new DatasourceHandler().GetDataSourceInfo(c.User.userId, r.datasourceId, true)) },
             { "/DatasourceHandler/GetDataSourcesBasicInfo", Route.Of<DataSourcesRequest>((c, r) => new DatasourceHandler().GetDataSourcesBasicInfo(c.User.userId, r.datasourceId, r.coreId, r.dsType, r.cloudId)) },
@@ -31,6 +33,9 @@ namespace com.pelvevel.biz.host
             { "/CloudAppDatasourceCrawlJobManager/LauchJob", Route.Of<DataSourcesCrawlRequest>((c, r) => new CloudAppDatasourceCrawlJobManager(c.User.userId, r.datasourceId, r.localeId, r.subclientIdList).LauchJob()) },
             { "/DBAnalyticsDatasourceCrawlJobManager/LauchJob", Route.Of<DataSourcesCrawlRequest>((c, r) => new DBAnalyticsDatasourceCrawlJobManager(c.User.userId, r.datasourceId, r.localeId).LauchJob()) },
             { "/BackedUpDatasourceCrawlJobManager/LauchJob", Route.Of<DataSourcesCrawlRequest>((c, r) => new BackedUpDatasourceCrawlJobManager(c.User.userId, r.datasourceId, r.localeId, PlanConfig.Unknown, r.subclientIdList).LauchJob()) },
+            { "/FileAnalyticsJobManager/LauchJob", Route.Of<DataSourcesCrawlRequest>((c, r) => new FileAnalyticsJobManager(c.User.userId, r.datasourceId, r.localeId, r.planConfig, r.entityId, r.entityType, r.subclientIdList).LauchJob()) },
+            { "/ImportIndexJobManager/LauchJob", Route.Of<DataSourcesCrawlRequest>((c, r) => new ImportIndexJobManager(c.User.userId, r.datasourceId, r.localeId).LauchJob()) },
+            { "/ImportIndexExchangeJobManager/LauchJob", Route.Of<DataSourcesCrawlRequest>((c, r) => new ImportIndexExchangeJobManager(c.User.userId, r.datasourceId, r.localeId).LauchJob()) },
             { "/DatasourceCrawlStatus/GetDSJobResponse", Route.Of<DataSourcesCrawlRequest>((c, r) => new DatasourceCrawlStatus(c.User.userId, r.datasourceId, r.localeId).GetDSJobResponse()) },
             { "/DatasourceHandler/UpdateSchedule", Route.Of<SEDataSource>((c, r) => new DatasourceHandler().UpdateSchedule(c.User.userId, r)) },
             { "/DatasourceHandler/PerformSearch", Route.Of<DataSourcesEngineQueryRequest>((c, r) => (new DatasourceHandler().PerformSearch(c.User.userId, r.datasourceId, r.handler, r.query, r.searchRequest, ref r.searchResponse), r.searchResponse)) },

@@ -6,6 +6,7 @@ using com.pelvevel.biz.indexing.datacontract;
 using com.pelvevel.biz.sea;
 using com.pelvevel.biz.sea.ExportHandler;
 using DM2ContentIndexingMsg;
+using Newtonsoft.Json;
 
 namespace com.pelvevel.biz.host
 {
@@ -39,7 +40,8 @@ namespace com.pelvevel.biz.host
             { "/DataSourceRoutesHandler/GetShardSolrUrls", Route.Of<DataSourcesEngineRoutesRequest>((c, r) => new DataSourceRoutesHandler().GetShardSolrUrls(r.multinodeDsId)) },
             { "/CloudSchemaManager/SyncSchemaInfo", Route.Of<DataSourcesEngineSchemaRequest>((c, r) => new CloudSchemaManager().SyncSchemaInfo(c.User.userId, r.datasourceId, r.forceSync)) },
             { "/CloudSchemaManager/UpdateSchema", Route.Of<SchemaRequest>((c, r) => new CloudSchemaManager().UpdateSchema(c.User.userId, r)) },
-            { "/CloudSchemaManager/UpdateConfig", Route.Of<ConfigRequest>((c, r) => new CloudSchemaManager().UpdateConfig(c.User.userId, r)) },
+            { "/CloudSchemaManager/UpdateConfig", Route.Of<DataSourcesJsonRequest>((c, r) => JsonConvert.SerializeObject(new CloudSchemaManager().UpdateConfig(c.User.userId, JsonConvert.DeserializeObject<ConfigRequest>(r.json)))) },
+            { "/CloudSchemaManager/GetSchema", Route.Of<DataSourcesEngineSchemaRequest>((c, r) => JsonConvert.SerializeObject(new CloudSchemaManager().GetSchema(c.User.userId, r.datasourceId))) },
             { "/PostDataHandler/PostCSVData", Route.Of<DataSourcesEnginePostRequest>((c, r) => new PostDataHandler().PostCSVData(c.User.userId, r.datasourceId, r.data, System.Web.HttpUtility.ParseQueryString(r.queryParams ?? string.Empty))) },
             { "/PostDataHandler/PostJSONData", Route.Of<DataSourcesEnginePostRequest>((c, r) => new PostDataHandler().PostJSONData(c.User.userId, r.datasourceId, r.data, System.Web.HttpUtility.ParseQueryString(r.queryParams ?? string.Empty))) },
             { "/PostDataHandler/PostXMLData", Route.Of<DataSourcesEnginePostRequest>((c, r) => new PostDataHandler().PostXMLData(c.User.userId, r.datasourceId, r.data, System.Web.HttpUtility.ParseQueryString(r.queryParams ?? string.Empty))) },

@@ -8,5 +8,8 @@ namespace com.pelvevel.biz.host
         public int datasourceId;
         public int localeId;
         public List<int> subclientIdList;
+        public global::com.pelvevel.biz.sea.PlanConfig planConfig;
+        public int entityId;
+        public CvEntitiesMsg.EntityType entityType;
     }
 }
