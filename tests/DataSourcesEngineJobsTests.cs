@@ -42,6 +42,12 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("l1", found);
             Assert.Contains("fq=kind:memo", TestHost.Post("/DCubeSearch/BuildQuery", string.Format(req, "memos")));
             Assert.Contains("<errorCode>10851</errorCode>", TestHost.Post("/DCubeSearch/PerformSearch", string.Format(req, "letters")));
+            string token = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/ExportHandler/exportHandlerCSV", "<DataSourcesEngineExportRequest><handlerId>7311</handlerId><type>Handler</type><searchRequest><searchParams>"
+                + "<NameValuePair><key>fl</key><value>id</value></NameValuePair><NameValuePair><key>q</key><value>*:*</value></NameValuePair></searchParams></searchRequest></DataSourcesEngineExportRequest>"), "<name>(\\w+)</name>").Groups[1].Value;
+            string status = string.Empty;
+            for (int i = 0; i < 50 && !status.Contains("rows"); i++, System.Threading.Thread.Sleep(100))
+                status = TestHost.Post("/ExportHandler/getExportStatus", "<DataSourcesEngineExportRequest><handlerId>7311</handlerId><token>" + token + "</token></DataSourcesEngineExportRequest>");
+            Assert.Contains("\"rows\":2", status);
         }
 
         [Fact]
@@ -71,6 +77,7 @@ namespace BackEnd.Tests
             Assert.Contains("<fieldName>size</fieldName>", schema);
             Assert.DoesNotContain("<errorCode>0</errorCode>", TestHost.Post("/SchemaConfigHandler/DeleteField", string.Format(get, "owner")));
             Assert.Contains("<errorCode>10617</errorCode>", TestHost.Post("/SchemaConfigHandler/UpdateSchema", "<ManageSchemaReq><datasourceId>7401</datasourceId><schema /></ManageSchemaReq>"));
+            Assert.Equal("<GetJDBCDriversResp><drivers /></GetJDBCDriversResp>", TestHost.Post("/SchemaConfigHandler/GetJDBCDrivers", "<DataSourcesEngineSchemaRequest><cloudId>1</cloudId></DataSourcesEngineSchemaRequest>"));
         }
 
         [Fact]
@@ -127,6 +134,7 @@ namespace BackEnd.Tests
         [Fact]
         public void MultiNodeRoutesGiveTheShardUrlsOfTheirNodes()
         {
+            DataSource(7801, "DC_fed_7801");
             const string entry = "<SEDataSourceRouteEntry><coreName>{0}</coreName><datasourceId>{1}</datasourceId><routeNode><clientEntity><hostName>{2}</hostName></clientEntity><portNumber>{3}</portNumber></routeNode></SEDataSourceRouteEntry>";
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/DataSourceRoutesHandler/CreateRoutes", "<SEDataSourceRoutesFDS><federatedDataSourceId>7801</federatedDataSourceId><entries>"
                 + string.Format(entry, "shard_a", 7802, "node1", 20000) + string.Format(entry, "shard_b", 7803, "node2", 20001) + "</entries></SEDataSourceRoutesFDS>"));
@@ -134,6 +142,7 @@ namespace BackEnd.Tests
             Assert.Equal("<ArrayOfString><string>node1:20000/solr/shard_a</string><string>node2:20001/solr/shard_b</string></ArrayOfString>",
                 TestHost.Post("/DataSourceRoutesHandler/GetShardSolrUrls", "<DataSourcesEngineRoutesRequest><multinodeDsId>7801</multinodeDsId></DataSourcesEngineRoutesRequest>"));
             Assert.Equal("<ArrayOfString />", TestHost.Post("/DataSourceRoutesHandler/GetShardSolrUrls", "<DataSourcesEngineRoutesRequest><multinodeDsId>7899</multinodeDsId></DataSourcesEngineRoutesRequest>"));
+            Assert.Contains("<errorCode>9402</errorCode>", TestHost.Post("/DataSourceRoutesHandler/CreateRoutes", "<SEDataSourceRoutesFDS><federatedDataSourceId>7899</federatedDataSourceId><entries>" + string.Format(entry, "shard_c", 7804, "node3", 20002) + "</entries></SEDataSourceRoutesFDS>"));
         }
     
         [Fact]
@@ -156,6 +165,9 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("vendor", schema);
             Assert.Contains("invoice_no", schema);
             Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/CloudSchemaManager/UpdateSchema", "<SchemaRequest />"));
+            const string config = "<DataSourcesJsonRequest><json>{{\"datasourceId\":{0},\"requestWrapper\":{{\"propertiesRequest\":[{{\"componentInfo\":{{\"name\":\"maxRows\",\"value\":\"500\"}},\"configPropertyType\":\"USER_PROPERTY\",\"operationType\":\"ADD\"}}]}}}}</json></DataSourcesJsonRequest>";
+            Assert.Contains("\"httpErrorCode\":200,\"error\":null", TestHost.Post("/CloudSchemaManager/UpdateConfig", string.Format(config, 7901)));
+            Assert.Contains("\"errorCode\":", TestHost.Post("/CloudSchemaManager/UpdateConfig", string.Format(config, 7999)));
         }
     
         [Fact]
@@ -172,6 +184,7 @@ namespace BackEnd.Tests
             string schema = TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", "<DataSourcesEngineSchemaRequest><datasourceId>7951</datasourceId></DataSourcesEngineSchemaRequest>");
             Assert.Contains("<fieldName>Size</fieldName><indexed>true</indexed><multiValued>false</multiValued>", schema);
             Assert.Contains("<fieldName>DocumentType</fieldName>", schema);
+            Assert.Contains("\"Size\":", TestHost.Post("/CloudSchemaManager/GetSchema", "<DataSourcesEngineSchemaRequest><datasourceId>7951</datasourceId></DataSourcesEngineSchemaRequest>"));
             Assert.Contains("<errorCode>10640</errorCode>", TestHost.Post("/CloudSchemaManager/SyncSchemaInfo", "<DataSourcesEngineSchemaRequest><datasourceId>7952</datasourceId></DataSourcesEngineSchemaRequest>"));
         }
     
@@ -197,18 +210,24 @@ namespace BackEnd.Tests
         [Fact]
         public void IndexServerCloudIsCreatedWithItsPseudoClientAndDeleted()
         {
+            string dataDir = System.IO.Path.Combine(TestSettings.Folder, "idx_8101");
+            WebDbStore.Insert("client", "id", 8105, "name", "node8105", "hostName", "127.0.0.1");
             string created = TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo", "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>CREATE</opType>"
-                + "<cloudInfoEntity><cloudName>idx_8101</cloudName></cloudInfoEntity></CloudInfo>");
+                + "<cloudInfoEntity><cloudName>idx_8101</cloudName><cloudDisplayName>Index 8101</cloudDisplayName></cloudInfoEntity><cloudMetaInfos><NameValueMap><name>INDEXLOCATION</name><value>" + dataDir + "</value></NameValueMap></cloudMetaInfos>"
+                + "<cloudNodes><CloudNodeInfo><opType>CREATE</opType><nodeClientEntity><clientId>8105</clientId></nodeClientEntity></CloudNodeInfo></cloudNodes><solrCloudInfo><cloudPoolInfo><cloudId>3</cloudId></cloudPoolInfo></solrCloudInfo></CloudInfo>");
             int cloudId = int.Parse(System.Text.RegularExpressions.Regex.Match(created, "<cloudId>(\\d+)</cloudId>").Groups[1].Value);
             Assert.True(cloudId > 1, created);
-            Assert.Equal(WebDbStore.Value("client", "id", "name", "idx_8101"), WebDbStore.Value("cloud", "pseudoClientId", "cloudId", cloudId));
-            Assert.DoesNotContain("<errorCode>", created);
+            Assert.Equal(WebDbStore.Value("client", "id", "name", "Index 8101"), WebDbStore.Value("cloud", "pseudoClientId", "cloudId", cloudId));
+            Assert.True(System.IO.Directory.Exists(dataDir));
+            Assert.DoesNotContain("<errorCode>", created.Replace("<errorCode>0</errorCode>", ""));
             string deleted = TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo", "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>DELETE</opType>"
                 + "<cloudInfoEntity><cloudId>" + cloudId + "</cloudId><cloudName>idx_8101</cloudName></cloudInfoEntity></CloudInfo>");
             Assert.DoesNotContain("<errorCode>", deleted);
             Assert.Null(WebDbStore.Find("cloud", "cloudId", cloudId));
             Assert.Contains("doesn't have any valid characters", TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo",
-                "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>CREATE</opType><cloudInfoEntity><cloudName>%%%</cloudName></cloudInfoEntity></CloudInfo>"));
+                "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>CREATE</opType><cloudInfoEntity><cloudName>%%%</cloudName></cloudInfoEntity><solrCloudInfo><cloudPoolInfo><cloudId>3</cloudId></cloudPoolInfo></solrCloudInfo></CloudInfo>"));
+            Assert.Contains("required index serve pool information", TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo",
+                "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>CREATE</opType><cloudInfoEntity><cloudName>idx_8102</cloudName></cloudInfoEntity></CloudInfo>"));
         }
     
         [Fact]
@@ -226,22 +245,30 @@ namespace BackEnd.Tests
         }
     
         [Fact]
-        public void CrawlerPackageStopsAtTheWindowsIniWriter()
+        public void CrawlerPackageCarriesTheWebconsoleInItsConfiguration()
         {
             DataSource(8301, "DC_crawl_8301");
-            const string req = "<DataSourcesEngineDownloadRequest><type>File</type><datasourceId>{0}</datasourceId><webconsoleUrl>http://cs/webconsole/</webconsoleUrl></DataSourcesEngineDownloadRequest>";
-            Assert.Contains("Unable to load shared library 'kernel32'", TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 8301)));
-            Assert.Contains("Invalid datasource information provided", TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 8399)));
-            Assert.Contains("Invalid datasource id is provided", TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 0)));
+            const string req = "<DataSourcesEngineDownloadRequest><type>File</type><datasourceId>{0}</datasourceId><webconsoleUrl>http://cs8301/webconsole/</webconsoleUrl></DataSourcesEngineDownloadRequest>";
+            string packed = TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 8301));
+            Assert.Matches("<errLogMessage>[0-9a-f-]{36}</errLogMessage><errorCode>0</errorCode>", packed);
+            Assert.Contains(System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "DataCubeFsCrawler"), "*config.ini", System.IO.SearchOption.AllDirectories),
+                f => System.IO.File.ReadAllText(f).Contains("WebconsoleUrl=http://cs8301/webconsole/"));
+            string unknown = TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 8399));
+            Assert.Contains("Invalid datasource information provided", unknown);
+            Assert.DoesNotContain("<errorCode>0</errorCode>", unknown);
+            Assert.DoesNotContain("<errorCode>0</errorCode>", TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 0)));
         }
     
         [Fact]
         public void CollectionOfAnExistingCoreIsRecordedAndListed()
         {
             Index("coll_8401", "[{\"id\":\"k1\"}]");
-            const string req = "<DataSourcesEngineCollectionRequest><dsType>FS</dsType><collection><attribute>3</attribute><ciserver><cloudID>1</cloudID><clientId>3</clientId></ciserver><collectionName>{0}</collectionName></collection></DataSourcesEngineCollectionRequest>";
+            const string req = "<DataSourcesEngineCollectionRequest><dsType>FS</dsType><collection><attribute>3</attribute><ciserver><cloudID>2</cloudID><clientId>6</clientId></ciserver><collectionName>{0}</collectionName></collection></DataSourcesEngineCollectionRequest>";
             string created = TestHost.Post("/CollectionHandler/CreateCollection", string.Format(req, "coll_8401"));
             Assert.Contains("<computedCoreName>coll_8401</computedCoreName>", created);
+            TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><coreId>" + System.Text.RegularExpressions.Regex.Match(created, "<coreId>(\\d+)</coreId>").Groups[1].Value
+                + "</coreId><dataSource><datasourceName>stats8401</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource><collectionReq><ciserver><cloudID>2</cloudID></ciserver></collectionReq></CreateDataSourceReq>");
+            Assert.Contains("<active>1</active><inactive>0</inactive><totalDocs>1</totalDocs>", TestHost.Post("/CollectionHandler/GetEngineStatsInfo", "<DataSourcesEngineCollectionRequest><cloudId>2</cloudId><dsType>SEDS_DATABASE</dsType></DataSourcesEngineCollectionRequest>"));
             Assert.Contains("[coll_8402] for client [http://127.0.0.1:", TestHost.Post("/CollectionHandler/CreateCollection", string.Format(req, "coll_8402")));
             string listed = TestHost.Post("/CollectionHandler/GetCollections", "<DataSourcesEngineCollectionRequest />");
             Assert.Contains("<coreName>coll_8401</coreName>", listed);

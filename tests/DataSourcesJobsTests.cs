@@ -60,7 +60,44 @@ namespace BackEnd.Tests
             Assert.Contains("is not valid", noType);
             Assert.Contains("No rows retrieved for for input datasourceid 987654", TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><dataSource><datasourceId>987654</datasourceId><datasourceName>x</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource></CreateDataSourceReq>"));
         }
-            [Fact]
+        [Fact]
+        public void CreateDataSourceWrapAnswersTheCreatedDataSource()
+        {
+            Program.IndexServer.GetCore("core_7103", true);
+            WebDbStore.Insert("collection", "coreId", 7103, "coreName", "core_7103", "actualCoreName", "core_7103", "cloudId", "1", "clientId", "3");
+            string wrapped = TestHost.Post("/DatasourceHandler/CreateDataSourceWrap", "<DataSourcesCreateRequest><req><coreId>7103</coreId><dataSource><datasourceName>ledger-w</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource>"
+                + "<collectionReq><ciserver><cloudID>1</cloudID></ciserver></collectionReq></req></DataSourcesCreateRequest>");
+            Assert.Contains("<dataSourceName>ledger-w</dataSourceName>", wrapped);
+            Assert.DoesNotContain("<errorCode>", wrapped);
+        }
+
+        [Fact]
+        public void ACloudModeCloudCreatesAFileSystemDataSourceAndRefusesADatabase()
+        {
+            WebDbStore.Insert("cloud", "cloudId", 7250, "name", "cm7250", "pseudoClientId", 7250, "serverType", 25, "status", "e_OperationStatus_Success", "dataDirectory", "/tmp/index7250");
+            WebDbStore.Insert("indexServer", "cloudId", 7250, "clientId", 7250, "clientName", "cm7250", "hostName", "127.0.0.1", "url", Program.IndexServer.BaseUrl, "port", Program.IndexServer.Port,
+                "engineType", 1, "role", "Data Analytics", "version", "11.36", "status", "e_OperationStatus_Success");
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
+            const string req = "<CreateDataSourceReq><dataSource><datasourceName>{0}</datasourceName><datasourceType>{1}</datasourceType></dataSource><collectionReq><collectionName>{0}</collectionName><ciserver><cloudID>7250</cloudID></ciserver></collectionReq></CreateDataSourceReq>";
+            string created = TestHost.Post("/DatasourceHandler/CreateDatasource", string.Format(req, "fjord7250", "DS_FILE_SYSTEM"));
+            Assert.Contains("<datasourceName>fjord7250</datasourceName>", created);
+            Assert.NotNull(Program.IndexServer.GetCore(Regex.Match(created, "<computedCoreName>(DC_DS_FILE_SYSTEM_fjord7250_\\d+)<").Groups[1].Value, false));
+            string refused = TestHost.Post("/DatasourceHandler/CreateDatasource", string.Format(req, "ledger7250", "SEDS_DATABASE"));
+            Assert.Contains("not supported in cloud mode", refused);
+            Assert.DoesNotContain("<errorCode>0</errorCode>", refused);
+        }
+
+        [Fact]
+        public void AStandaloneCloudSpreadsTheShardsOfItsMultinodeDataSourceOverItsNode()
+        {
+            TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><dataSource><datasourceName>fell7260</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource><collectionReq>"
+                + "<collectionName>fell7260</collectionName><ciserver><cloudID>2</cloudID></ciserver><sourceType>SE_DSTYPE_FS_ONLY</sourceType><subsourceType>SE_DSTYPE_FS_INDEX</subsourceType></collectionReq></CreateDataSourceReq>");
+            string multinode = Regex.Match(Ds("GetDataSourceId", "<datasourceName>fsindex_dataanalytics_multinode</datasourceName>"), "\\d+").Value;
+            string urls = TestHost.Post("/DataSourceRoutesHandler/GetShardSolrUrls", "<DataSourcesEngineRoutesRequest><multinodeDsId>" + multinode + "</multinodeDsId></DataSourcesEngineRoutesRequest>");
+            Assert.Equal(8, Regex.Matches(urls, "127.0.0.1:" + Program.IndexServer.Port + "/solr/fsindex_dataanalytics_shard_[0-7]<").Select(m => m.Value).Distinct().Count());
+        }
+
+        [Fact]
         public void PropertiesAreUpdatedAndTheMarkForDeletionKeepsTheName()
         {
             int id = Create(7111, "ledger-p", "SEDS_DATABASE", Prop("owner", "carol"));
@@ -70,9 +107,22 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>9402</errorCode>", Ds("UpdateDSExternalProperty", "<datasourceId>987655</datasourceId><properties>" + Prop("owner", "x") + "</properties>"));
 
             Assert.Contains("<errorCode>0</errorCode>", Ds("MarkDSForDeletion", "<datasourceId>" + id + "</datasourceId>"));
-            Assert.Equal("0", WebDbStore.Value("datasource", "ci_attribute", "ci_id", id));
+            Assert.Equal("4", WebDbStore.Value("datasource", "ci_attribute", "ci_id", id));
             Assert.Contains("<datasourceName>ledger-p</datasourceName>", Ds("GetDataSources", "<datasourceId>" + id + "</datasourceId>"));
             Assert.Contains("<errorCode>9402</errorCode>", Ds("MarkDSForDeletion", "<datasourceId>987655</datasourceId>"));
+        }
+
+        [Fact]
+        public void AUserWithoutRightsOnADataSourceChangesNothing()
+        {
+            int id = Create(7115, "ledger-r", "SEDS_DATABASE", Prop("owner", "cleo"));
+            System.Func<string, string, string> asAuditor = (path, xml) => TestHost.Send(path, "QSDK tok-auditor-3", xml).Content.ReadAsStringAsync().Result;
+            Assert.Contains("<errorCode>9402</errorCode>", asAuditor("/DatasourceHandler/UpdateDSExternalProperty", "<DataSourcesRequest><datasourceId>" + id + "</datasourceId><properties>" + Prop("owner", "mallory") + "</properties></DataSourcesRequest>"));
+            Assert.Contains("<errorCode>9402</errorCode>", asAuditor("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><coreId>7115</coreId><dataSource><datasourceId>" + id
+                + "</datasourceId><datasourceName>renamed</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource><collectionReq><ciserver><cloudID>1</cloudID></ciserver></collectionReq></CreateDataSourceReq>"));
+            Assert.Contains("<errorCode>9402</errorCode>", asAuditor("/DatasourceHandler/DeleteCloudDataSource", "<DataSourcesRequest><cloudId>1</cloudId></DataSourcesRequest>"));
+            Assert.Contains("<datasourceName>ledger-r</datasourceName>", Ds("GetDataSources", "<datasourceId>" + id + "</datasourceId>"));
+            Assert.Equal("<string>cleo</string>", Ds("GetDataSourceProperty", "<datasourceId>" + id + "</datasourceId><propertyName>owner</propertyName>"));
         }
 
         [Fact]
@@ -108,6 +158,17 @@ namespace BackEnd.Tests
         }
     
         [Fact]
+        public void StatusSetForADataSourceIsWhatItsStatusReads()
+        {
+            int id = Create(7135, "ledger-st", "SEDS_DATABASE", Prop("owner", "dora"));
+            string ds = "<datasourceId>" + id + "</datasourceId>";
+            Assert.Contains("<errorCode>0</errorCode>", Job("SetStatus", ds + "<jsonData>{\"crawlState\":\"DS_PAUSED\",\"numAdded\":12}</jsonData>"));
+            string status = Job("GetStatus", ds);
+            Assert.Contains("<numAdded>12</numAdded>", status);
+            Assert.Contains("<state>DS_PAUSED</state>", status);
+        }
+
+        [Fact]
         public void ScheduleGoesToTheServletAndIsStored()
         {
             int id = Create(7141, "ledger-s", "SEDS_DATABASE", Prop("owner", "fay"));
@@ -132,6 +193,8 @@ namespace BackEnd.Tests
             Assert.Contains("\"numFound\":2", found);
             Assert.Contains("{\"id\":\"m2\"}", found);
             Assert.Contains("\"numDocs\":3", TestHost.Post("/DatasourceHandler/PerformLukeHandler", string.Format(q, id, "", "numTerms=0")));
+            core.Add(Newtonsoft.Json.Linq.JObject.Parse("{id:'o1',data_source:'99'}"));
+            Assert.Contains("<errLogMessage>3</errLogMessage><errorCode>0</errorCode>", TestHost.Post("/DatasourceHandler/GetPushCounter", string.Format(q, id, "", "")));
             Assert.Contains("Input query handler is empty", TestHost.Post("/DatasourceHandler/PerformSearch", string.Format(q, id, "", "q=*:*")));
             Assert.EndsWith(System.IO.Path.Combine("core_7151", id.ToString()) + "</uploadPath></SEGetUploadInfoResp>", TestHost.Post("/DatasourceHandler/GetUploadInfoPath", string.Format(q, id, "", "")));
             Assert.Contains("<errorCode>10061</errorCode>", TestHost.Post("/DatasourceHandler/GetUploadInfoPath", string.Format(q, 0, "", "")));
@@ -235,8 +298,8 @@ namespace BackEnd.Tests
         public void CrawlJobManagersSubmitTheCrawlTask()
         {
             int id = Create(7201, "ledger-c", "SEDS_DATABASE", Prop("subclientid", "11") + Prop("pseudoclientid", "4") + Prop("dcplanid", "5") + Prop("crawltype", "CrawlFull"));
-            const string c = "<DataSourcesCrawlRequest><datasourceId>{0}</datasourceId><subclientIdList><int>11</int></subclientIdList></DataSourcesCrawlRequest>";
-            string[] launched = new[] { "CloudAppDatasourceCrawlJobManager", "DBAnalyticsDatasourceCrawlJobManager", "BackedUpDatasourceCrawlJobManager" }
+            const string c = "<DataSourcesCrawlRequest><datasourceId>{0}</datasourceId><subclientIdList><int>11</int></subclientIdList><entityId>4</entityId><entityType>CLIENT</entityType></DataSourcesCrawlRequest>";
+            string[] launched = new[] { "CloudAppDatasourceCrawlJobManager", "DBAnalyticsDatasourceCrawlJobManager", "BackedUpDatasourceCrawlJobManager", "FileAnalyticsJobManager" }
                 .Select(m => Regex.Match(TestHost.Post("/" + m + "/LauchJob", string.Format(c, id)), "<jobIds><string>(\\d+)</string>").Groups[1].Value).ToArray();
             Assert.Equal(launched.OrderBy(j => j), WebDbStore.Select("job", "datasourceId", id).Select(j => j["job_id"]).OrderBy(j => j));
             Assert.Contains("DB_COLLECTION", WebDbStore.Value("task", "xml", "taskId", WebDbStore.Value("job", "taskId", "job_id", launched[1])));
