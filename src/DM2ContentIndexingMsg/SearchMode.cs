@@ -2,8 +2,8 @@ namespace DM2ContentIndexingMsg
 {
     public enum SearchMode
     {
-        ADMIN_MODE,
         DM2,
+        ADMIN_MODE,
         RawQuery
     }
 }
