@@ -89,10 +89,10 @@ namespace DM2WebDB
             return t;
         }
 
-        /// <summary>The index servers; unless asked for, only those serving search (role "Search" or none).</summary>
+        /// <summary>The legacy search engines (role "Search" or none); the index servers of a role are not of this table.</summary>
         public DataTable GetFastServers(bool includeNonAdminNodes = true, bool getAppType = true, bool isCIPage = false, string userGUID = null)
         {
-            return ServersTable(Servers().Where(s => includeNonAdminNodes || string.IsNullOrEmpty(WebDbStore.Str(s, "role")) || WebDbStore.Str(s, "role") == "Search"));
+            return ServersTable(Servers().Where(s => string.IsNullOrEmpty(WebDbStore.Str(s, "role")) || WebDbStore.Str(s, "role") == "Search"));
         }
 
         public DataTable GetAnalyticsEngineByType(string type, int userId)
@@ -162,11 +162,11 @@ namespace DM2WebDB
             return s == null ? null : ToCIServer(s);
         }
 
-        /// <summary>The index servers of the role (all roles when empty) in the subclient's cloud, or in the given cloud, with the subclient's core (its URL names the first).</summary>
+        /// <summary>The index servers of the role (all roles when empty) in the subclient's cloud, or in the given cloud, with the subclient's core (its URL names the first; a stored core name carries the role's prefix).</summary>
         public List<DM2ContentIndexingMsg.CIServer> getEngineInfoByRole(int subclientId, string role, string prefix, int cloudId, DM2ContentIndexingMsg.CIServers ciServers = null, int? includeSearchEngine = null)
         {
             int cloud = cloudId > 0 ? cloudId : getCloudIdForSubClient(subclientId);
-            List<string> cores = WebDbStore.Select("collection", "coreId", WebDbStore.IntValue("subclient", "coreId", "id", subclientId)).Select(c => prefix + WebDbStore.Str(c, "coreName")).ToList();
+            List<string> cores = WebDbStore.Select("collection", "coreId", WebDbStore.IntValue("subclient", "coreId", "id", subclientId)).Select(c => WebDbStore.Str(c, "coreName")).ToList();
             return Servers().Where(s => WebDbStore.Int(s, "cloudId") == cloud && (string.IsNullOrEmpty(role) || string.Equals(WebDbStore.Str(s, "role"), role, StringComparison.OrdinalIgnoreCase)
                 || (includeSearchEngine == 1 && WebDbStore.Str(s, "role") == "Search"))).Select(ToCIServer).Select(s => { if (cores.Count > 0) { s.collections = cores; s.cIServerURL += "/" + cores[0]; } return s; }).ToList();
         }

@@ -8,17 +8,17 @@ namespace Pelvevel.InfoRetrieval
         public static class CIEngineRole
         {
             public const string None = "";
-            public const string EdgeRole = "EdgeRole";
-            public const string FSRole = "FSRole";
-            public const string NFSRole = "NFSRole";
-            public const string ExchangeRole = "ExchangeRole";
-            public const string VirtualMachineRole = "VirtualMachineRole";
-            public const string SharePointRole = "SharePointRole";
-            public const string OneDriveRole = "OneDriveRole";
-            public const string TeamsRole = "TeamsRole";
-            public const string CloudPaaSRole = "CloudPaaSRole";
-            public const string ActiveDirectoryRole = "ActiveDirectoryRole";
-            public const string Dynamic365Role = "Dynamic365Role";
+            public const string EdgeRole = "EDGE Drive";
+            public const string FSRole = "FileSystem Index";
+            public const string NFSRole = "NFS Index";
+            public const string ExchangeRole = "Exchange Index";
+            public const string VirtualMachineRole = "Virtual Machine";
+            public const string SharePointRole = "SharePoint Index";
+            public const string OneDriveRole = "OneDrive Index";
+            public const string TeamsRole = "Teams Index";
+            public const string CloudPaaSRole = "Cloud PaaS Index";
+            public const string ActiveDirectoryRole = "ActiveDirectory Index";
+            public const string Dynamic365Role = "Dynamic365 Index";
         }
     }
 }
