@@ -6,12 +6,12 @@ namespace com.pelvevel.biz
     /// <summary>Users of the management server, as the search messages carry them.</summary>
     public class _Login
     {
-        /// <summary>The user by GUID, else by name; null when neither names a known user.</summary>
+        /// <summary>The user by GUID, else by name; for an unknown user only the name and GUID given (the callers' checks reject it).</summary>
         public static UserInfo GetUserInfoObject(string userName, string userGuid)
         {
             int userId = 0;
             if (!dmSecurity.GetUserInfo(ref userId, ref userGuid, ref userName))
-                return null;
+                return new UserInfo { userName = userName, userGuid = userGuid };
             return new UserInfo
             {
                 userName = userName,
