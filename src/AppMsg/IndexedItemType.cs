@@ -2,6 +2,6 @@ namespace AppMsg
 {
     public enum IndexedItemType
     {
-        ITEM_MESSAGE
+        ITEM_MESSAGE = 2
     }
 }
