@@ -26,10 +26,11 @@ namespace Pelvevel.InfoRetrieval
         }
 
         public bool EndOfStream { get; private set; }
-        public string LastErrorMsg { get; private set; }
+        private string lastErrorMsg;
+        public string LastErrorMsg { get { return lastErrorMsg ?? (EndOfStream ? "End of stream: all results were read" : null); } private set { lastErrorMsg = value; } }
 
         /// <summary>
-        /// The next batch; null at the end of the stream or when the index server fails (LastErrorMsg says why).
+        /// The next batch; null at the end of the stream or when the index server fails (LastErrorMsg says which).
         /// </summary>
         public CVSearchResp ReadNext()
         {
