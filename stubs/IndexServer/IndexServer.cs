@@ -40,7 +40,7 @@ namespace IndexServerStandIn
 
         public SolrCore GetCore(string name, bool create)
         {
-            return create ? cores.GetOrAdd(name, n => new SolrCore(n)) : cores.TryGetValue(name, out SolrCore core) ? core : null;
+            return create ? cores.GetOrAdd(name, n => new SolrCore(n, NewSchema(n))) : cores.TryGetValue(name, out SolrCore core) ? core : null;
         }
 
         public void Start()

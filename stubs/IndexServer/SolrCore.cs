@@ -11,13 +11,29 @@ namespace IndexServerStandIn
     public class SolrCore
     {
         public readonly string Name;
-        public string UniqueKey = "id";
+        private readonly JObject schema;
         private readonly List<JObject> docs = new List<JObject>();
         private readonly object docsLock = new object();
 
-        public SolrCore(string name)
+        public SolrCore(string name, JObject schema)
         {
             Name = name;
+            this.schema = schema;
+        }
+
+        /// <summary>The key field the core's schema names.</summary>
+        public string UniqueKey
+        {
+            get { lock (schema) return (string)schema["uniqueKey"]; }
+            set { lock (schema) schema["uniqueKey"] = value; }
+        }
+
+        /// <summary>Whether the core's schema (its fields and dynamic fields) makes the field multi-valued; others are single-valued.</summary>
+        private bool MultiValued(string field)
+        {
+            lock (schema)
+                return schema["schemaFields"].Concat(schema["dynSchemaFields"]).Any(f => (bool?)f["multiValued"] == true
+                    && Regex.IsMatch(field, "^" + Regex.Escape((string)f["fieldName"]).Replace(@"\*", ".*") + "$"));
         }
 
         public int Count
@@ -32,7 +48,7 @@ namespace IndexServerStandIn
 
         /// <summary>
         /// Adds a document, replacing the one with the same key; a field given as {"set"|"add"|"remove"|"inc": v}
-        /// updates that field of the stored document (an atomic update).
+        /// updates that field of the stored document (an atomic update; "add" to a single-valued field sets it).
         /// </summary>
         public void Add(JObject doc)
         {
@@ -69,6 +85,7 @@ namespace IndexServerStandIn
                             break;
                         case "add":
                         case "add-distinct":
+                            if (!MultiValued(p.Name)) { stored[p.Name] = op.Value.DeepClone(); break; }
                             JArray list = stored[p.Name] as JArray ?? (stored[p.Name] == null ? new JArray() : new JArray(stored[p.Name]));
                             foreach (JToken v in op.Value is JArray ? (JArray)op.Value : new JArray(op.Value))
                                 if (op.Name == "add" || !list.Any(x => JToken.DeepEquals(x, v))) list.Add(v.DeepClone());
