@@ -1,6 +1,7 @@
 // Stand-in for the index server (it can't be had here): the query syntax of its select handler,
 // parsed into a predicate over stored documents. field:value, "phrases", wildcards (*, ?), ranges
-// [a TO b] and {a TO b}, *:*, field:(a OR b), AND/OR/NOT/&&/||/!, +/- prefixes and groups.
+// [a TO b] and {a TO b}, *:*, field:(a OR b), AND/OR/NOT/&&/||/!, +/- prefixes and groups; and the legacy engine's
+// FQL forms the code sends (filter, and, or, any, andnot, not, field:any).
 using System;
 using System.Collections.Generic;
 using System.Globalization;
@@ -21,16 +22,46 @@ namespace IndexServerStandIn
             tokens = Tokenize(query ?? "*:*");
         }
 
-        /// <summary>Parses the query; a blank query matches every document.</summary>
+        /// <summary>Parses the query (the legacy engine's FQL forms are read as what they mean); a blank query matches every document.</summary>
         public static Func<JObject, bool> Parse(string query)
         {
             if (string.IsNullOrWhiteSpace(query))
                 return doc => true;
+            if (Regex.IsMatch(query, @"(?i)(^|[(,])\s*(filter|and|or|any|andnot|not)\(|:any\("))
+            {
+                List<string> fql = Regex.Split(query, @"([(),])").Select(t => t.Trim()).Where(t => t.Length > 0).ToList();
+                int at = 0;
+                query = Fql(fql, ref at);
+            }
             SolrQuery parser = new SolrQuery(query);
             Func<JObject, bool> result = parser.ParseOr(null);
             if (parser.pos < parser.tokens.Count)
                 throw new FormatException("Unexpected '" + parser.tokens[parser.pos] + "' in query: " + query);
             return result;
+        }
+
+        /// <summary>
+        /// One FQL term as a query of this syntax: (x), filter(x), and(x, ...), or|any(x, ...), andnot(x, y, ...), not(x),
+        /// field:any(a, ...), field:and(a, ...), field:(v) and plain terms.
+        /// </summary>
+        private static string Fql(List<string> t, ref int at)
+        {
+            string word = t[at++];
+            if (word != "(" && (at >= t.Count || t[at] != "("))
+                return word;
+            if (word != "(")
+                at++;
+            List<string> args = new List<string>();
+            while (at < t.Count && t[at] != ")")
+            {
+                args.Add(Fql(t, ref at));
+                if (at < t.Count && t[at] == ",") at++;
+            }
+            at++;
+            int colon = word.IndexOf(':');
+            string field = colon < 0 ? string.Empty : word.Substring(0, colon + 1), op = (colon < 0 ? word : word.Substring(colon + 1)).ToLowerInvariant();
+            string join = op == "and" ? " AND " : op == "andnot" ? " AND NOT " : " OR ";
+            return (op == "not" ? "NOT " : string.Empty) + field + "(" + string.Join(join, args) + ")";
         }
 
         private static List<string> Tokenize(string query)
