@@ -500,7 +500,7 @@ namespace Pelvevel.InfoRetrieval
 
         /// <summary>
         /// Requests named by an enum: facet counts come back as field value to count, download-center
-        /// searches as packages, suggestions and browses as the values of the field the prefix filters, else of the last facet (with counts when any match or a browse is asked), raw results as a stream, the rest as a search response.
+        /// searches as packages, suggestions and browses as the values of the field the prefix filters, else of the last facet (with counts when any match or a browse is asked), UI and JSON searches as the answer's text, raw results as a stream, the rest as a search response.
         /// </summary>
         public object Execute(Enum requestType, string query, ulong rows = 0, ulong offset = 0)
         {
@@ -534,6 +534,10 @@ namespace Pelvevel.InfoRetrieval
             if (name == "DOWNLOAD_CENTER")
             {
                 return ToDownloadCenterResponse(Select(query, rows, offset));
+            }
+            if (name == "UISEARCH" || name == "JSONSEARCH")
+            {
+                return SendText(HttpMethod.Post, Host().BaseUrl + "/select", SelectParameters(query, rows, offset));
             }
             if (name == "RAW_RESULT_STREAM")
             {
@@ -698,12 +702,17 @@ namespace Pelvevel.InfoRetrieval
         }
 
         /// <summary>
-        /// Copies the documents the query matches into this layer's index with the handler's parameters.
+        /// Copies the documents the query matches, with every stored field, into this layer's index: each keeps its
+        /// source APPID as INDEXCOPY_SRC_APPID, takes the properties the handler sets on all documents, and the
+        /// merge fields ({FIELD} formats) of the import parameters.
         /// </summary>
         public CVImportIndexResp ImportIndex(string query, Dictionary<string, string> handlerParams, Dictionary<ImportIndexParams, object> importParams)
         {
             IQueryLayer source = SourceQueryLayer ?? this;
+            source.Fields = null;
             CVSearchResp found = source.Execute(query, int.MaxValue, 0);
+            object merge = null;
+            importParams?.TryGetValue(ImportIndexParams.Merge, out merge);
             JArray docs = new JArray();
             foreach (GResultItem item in found?.searchResult?.resultItem ?? new List<GResultItem>())
             {
@@ -712,9 +721,14 @@ namespace Pelvevel.InfoRetrieval
                 {
                     doc[map.name] = map.value;
                 }
+                doc["INDEXCOPY_SRC_APPID"] = doc["APPID"];
+                foreach (KeyValuePair<string, string> property in (handlerParams ?? new Dictionary<string, string>()).Concat(merge as Dictionary<string, string> ?? new Dictionary<string, string>()))
+                {
+                    doc[property.Key] = System.Text.RegularExpressions.Regex.Replace(property.Value, @"\{(\w+)\}", f => (string)doc[f.Groups[1].Value]);
+                }
                 docs.Add(doc);
             }
-            PostUpdate(Host(), docs.ToString(Formatting.None), handlerParams);
+            PostUpdate(Host(), docs.ToString(Formatting.None), null);
             return new CVImportIndexResp();
         }
 
@@ -900,7 +914,7 @@ namespace Pelvevel.InfoRetrieval
 
         /// <summary>
         /// Grouping by a field, its groups ordered and limited as the grouping parameters say; the
-        /// answer comes back flat or as one simple document list.
+        /// answer comes back flat or as one simple document list, and the groups' counts as the field's facet.
         /// </summary>
         private void AddGrouping(Dictionary<string, string> parameters)
         {
@@ -911,6 +925,8 @@ namespace Pelvevel.InfoRetrieval
             }
             parameters["group"] = "true";
             parameters["group.field"] = field;
+            parameters["facet"] = "true";
+            parameters["facet.field#group"] = field;
             parameters["group.format"] = "simple";
             if (grouping.TryGetValue("SORT_GROUPS_BY", out string sort) && !String.IsNullOrEmpty(sort))
             {
@@ -1080,7 +1096,7 @@ namespace Pelvevel.InfoRetrieval
 
         private static string JoinWord(QueryOperator op)
         {
-            return op == QueryOperator.OR ? " OR " : op == QueryOperator.None ? " " : " AND ";
+            return op == QueryOperator.OR ? " OR " : " AND ";
         }
 
         private static string FormatValue(string value, bool isLiteral, bool isExact)
@@ -1088,6 +1104,10 @@ namespace Pelvevel.InfoRetrieval
             if (value == null || value == "*")
             {
                 return "*";
+            }
+            if (value.Length > 1 && value.StartsWith("\"") && value.EndsWith("\""))
+            {
+                return value;
             }
             if (isExact)
             {
@@ -1161,6 +1181,7 @@ namespace Pelvevel.InfoRetrieval
             }
             return new CVDownloadCenterResp
             {
+                facetResults = answer["facet_counts"]?["facet_fields"] is JObject facetFields ? new SearchFacetResults { facetResult = facetFields.Properties().Select(ToFacet).ToList() } : null,
                 proccessingInfo = new GProcessingInfo { totalHits = (int)((long?)result?["numFound"] ?? 0) },
                 searchResult = new GDownloadCenterResultItems { packages = packages }
             };
