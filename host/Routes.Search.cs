@@ -17,6 +17,8 @@ namespace com.pelvevel.biz.host
         private static Dictionary<string, Route> Search() => new Dictionary<string, Route>
         {
             { "/SearchImpl/Search", Route.Of<CVSearchReq>((c, r) => new SearchImpl().Search(r)) },
+            { "/SearchImpl/SearchEx", Route.Of<SearchExportRequest>((c, r) => new SearchImpl().SearchEx(r.searchReq, r.type)) },
+            { "/SearchImpl/SearchExObj", Route.Of<SearchExportRequest>((c, r) => new SearchImpl().SearchExObj(r.searchReq, r.type)) },
             { "/SearchImpl/GetNextSearchResults", Route.Of<SearchResultsIdRequest>((c, r) => new SearchImpl().GetNextSearchResults(r.id)) },
             { "/SearchImpl/EndReadSearchResults", Route.Of<SearchResultsIdRequest>((c, r) => new SearchImpl().EndReadSearchResults(r.id)) },
             { "/SearchImpl/ExportSearchResults", Route.Of<SearchExportRequest>((c, r) => Text(new SearchImpl().ExportSearchResults(r.searchReq, r.outType))) },
@@ -35,6 +37,7 @@ namespace com.pelvevel.biz.host
             { "/SearchImpl/FetchLatestBackupMetadata", Route.Of<SearchItemsRequest>((c, r) => new SearchImpl().FetchLatestBackupMetadata(r.appId, r.turboGuids, r.fields, r.cloudId, r.rowCount)) },
             { "/SearchImpl/GetCIResults", Route.Of<GetCIResultReq>((c, r) => new SearchImpl().Search(r)) },
             { "/SearchImpl/GetCIState", Route.Of<SearchSecurityRequest>((c, r) => SearchImpl.GetCIState(r.resultType, (SiteMode)r.siteMode)) },
+            { "/SearchImpl/GetEligbleJobIds", Route.Of<SearchSecurityRequest>((c, r) => new SearchImpl().GetEligbleJobIds(Newtonsoft.Json.JsonConvert.DeserializeObject<Dictionary<long, long>>(r.json), r.cloudId, r.commcellId)) },
             { "/SearchWrapper/GetDocumentCount", Route.Of<GetDocCountReq>((c, r) => new SearchWrapper().GetDocumentCount(r)) },
             { "/SearchWrapper/GetCIResults", Route.Of<GetCIResultReq>((c, r) => new SearchWrapper().GetCIResults(r)) },
             { "/SearchImpl/GetSecuredSearchQuery", Route.Of<SearchSecurityRequest>((c, r) => new SearchImpl().GetSecuredSearchQuery(r.siteMode, r.userName, r.appType, r.subClientId)) },

@@ -16,7 +16,7 @@ namespace BackEnd.Tests
         public SearchIndexJobsTests(ITestOutputHelper output) { this.output = output; }
 
         /// <summary>A subclient of its own cloud, whose file-system index server is a core of the index-server stand-in.</summary>
-        private static List<JObject> Subclient(int id, string role = "FSRole", int clientType = 21)
+        private static List<JObject> Subclient(int id, string role = "FileSystem Index", int clientType = 21)
         {
             WebDbStore.Insert("subclient", "id", id.ToString(), "clientId", "4", "name", "idx" + id, "appTypeId", "29", "cloudId", id.ToString(), "indexingClientType", clientType.ToString());
             WebDbStore.Insert("indexServer", "cloudId", id.ToString(), "clientId", "3", "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver",
@@ -70,7 +70,7 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/UpdateItems", Req(1601, Item(Map("oldProperties", "FileName", "a.txt"), "Tag", "hot"))));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>1</datatype>" + Map("oldProperties", "CONTENTID", "g-2")))));
             JObject a = Docs(1601).Single(d => (string)d["CONTENTID"] == "g-1"), b = Docs(1601).Single(d => (string)d["CONTENTID"] == "g-2");
-            Assert.Equal("hot", (string)a["Tag"].First);
+            Assert.Equal("hot", (string)a["Tag"]);
             Assert.Null(a["CISTATE"]);
             Assert.Null(b["Tag"]);
             Assert.NotNull(b["CISTATE"]);
@@ -114,7 +114,7 @@ namespace BackEnd.Tests
         [Fact]
         public void TeamsIndexRetentionHidesTheListedTeamsItemsDeletedBeforeTheDays()
         {
-            Subclient(1802, "FSRole", 30);
+            Subclient(1802, "FileSystem Index", 30);
             WebDbStore.Update("subclient", new object[] { "id", "1802" }, "appTypeId", "1004");
             string now = System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ");
             Seed(1802, new[] { "CONTENTID", "t-1", "TEAMS_GUID", "team-a", "DATE_DELETED", "2020-01-01T00:00:00Z", "CISTATE", "3334", "IS_VISIBLE", "true", "APPID", "1802" },
@@ -142,17 +142,20 @@ namespace BackEnd.Tests
         [Fact]
         public void BulkDeleteBySearchSoftDeletesTheFilesOfThePermittedSubclient()
         {
-            Subclient(2201, "ExchangeRole", 19);
-            Subclient(2202, "ExchangeRole", 19);
+            Subclient(2201, "Exchange Index", 19);
+            Subclient(2202, "Exchange Index", 19);
             WebDbStore.Insert("association", "entityType", "7", "userId", "1", "entityId", "2201", "permissions", "0;13");
             Seed(2201, new[] { "CONTENTID", "d-1", "APPID", "2201", "DATA_TYPE", "1" }, new[] { "CONTENTID", "d-2", "APPID", "2201", "DATA_TYPE", "5" });
-            const string req = "<CVIndexOperationReq><opType>DELETE</opType><searchReq><mode>ADMIN</mode><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>{0}</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq></CVIndexOperationReq>";
+            const string req = "<SearchIndexTokenRequest><token>del-{0}</token><operation><opType>DELETE</opType><searchReq><mode>ADMIN</mode><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>{0}</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq></operation></SearchIndexTokenRequest>";
+            const string status = "<SearchIndexTokenRequest><token>{0}</token></SearchIndexTokenRequest>";
             Assert.Contains("<updatedRows>1</updatedRows>", TestHost.Post("/IndexOperationDeleteImpl/PerformIndexOperation", string.Format(req, 2201)));
             Assert.Equal(new[] { "d-1 3334", "d-2 " }, Docs(2201).Select(d => d["CONTENTID"] + " " + d["CISTATE"]).OrderBy(x => x));
+            Assert.Contains("<status>ProcessDone</status>", TestHost.Post("/SearchImpl/GetIndexOperationStatus", string.Format(status, "del-2201")));
             Seed(2202, new[] { "CONTENTID", "d-3", "APPID", "2202", "DATA_TYPE", "1" });
             Assert.Contains("No associated clients", TestHost.Post("/IndexOperationDeleteImpl/PerformIndexOperation", string.Format(req, 2202)));
             Assert.Null(Docs(2202).Single()["CISTATE"]);
-            Assert.Contains("<status>NoRecordsFound</status>", TestHost.Post("/SearchImpl/GetIndexOperationStatus", "<SearchIndexTokenRequest><token>no-such-token</token></SearchIndexTokenRequest>"));
+            Assert.Contains("<status>ProcessFailed</status>", TestHost.Post("/SearchImpl/GetIndexOperationStatus", string.Format(status, "del-2202")));
+            Assert.Contains("<status>NoRecordsFound</status>", TestHost.Post("/SearchImpl/GetIndexOperationStatus", string.Format(status, "no-such-token")));
         }
 
         [Fact]
@@ -184,7 +187,7 @@ namespace BackEnd.Tests
         {
             Subclient(2301);
             Subclient(2302);
-            WebDbStore.Insert("roleMaster", "roleId", "2301", "roleName", "FSRole", "roleVersion", "FSRole 1.0", "hidden", "0");
+            WebDbStore.Insert("roleMaster", "roleId", "2301", "roleName", "FileSystem Index", "roleVersion", "FileSystem Index 1.0", "hidden", "0");
             foreach (string cloud in new[] { "2301", "2302" })
             {
                 WebDbStore.Insert("cloud", "cloudId", cloud, "name", "import" + cloud, "pseudoClientId", "3", "status", "e_OperationStatus_Success");
@@ -248,7 +251,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ExchangeRepairKeepsTheNewestOfDuplicateFolders()
         {
-            Subclient(1901, "ExchangeRole", 19);
+            Subclient(1901, "Exchange Index", 19);
             WebDbStore.Update("subclient", new object[] { "id", "1901" }, "appTypeId", "137");
             Seed(1901, new[] { "CONTENTID", "f-1", "APPID", "1901", "DATA_TYPE", "4", "CISTATE", "1", "IS_VISIBLE", "TRUE", "OWNER", "mbx-1", "LINKS", "{mbx-1}\\Inbox", "EMAIL_MODIFIED_TIME", "100" },
                 new[] { "CONTENTID", "f-2", "APPID", "1901", "DATA_TYPE", "4", "CISTATE", "1", "IS_VISIBLE", "TRUE", "OWNER", "mbx-1", "LINKS", "{mbx-1}\\Inbox", "EMAIL_MODIFIED_TIME", "200" },
@@ -262,8 +265,8 @@ namespace BackEnd.Tests
         [Fact]
         public void DroppingADeletedExchangeSubclientRemovesOnlyItsItems()
         {
-            Subclient(1803, "ExchangeRole", 19);
-            Subclient(1804, "ExchangeRole", 19);
+            Subclient(1803, "Exchange Index", 19);
+            Subclient(1804, "Exchange Index", 19);
             WebDbStore.Update("subclient", new object[] { "id", "1803" }, "deleted", "1");
             Seed(1803, new[] { "CONTENTID", "x-1", "APPID", "1803" }, new[] { "CONTENTID", "x-2", "APPID", "1803" }, new[] { "CONTENTID", "x-3", "APPID", "1804" });
             const string req = "<SubClientIdxServerInfo><appId><subclientId>{0}</subclientId></appId><indexServers><listOfCIServer><CIServer><cIServerURL>{1}</cIServerURL><version>11.36</version><cloudID>{0}</cloudID></CIServer></listOfCIServer></indexServers></SubClientIdxServerInfo>";
@@ -276,7 +279,7 @@ namespace BackEnd.Tests
         [Fact]
         public void PreviewRetentionClearsThePreviewsOfAgedExchangeItems()
         {
-            Subclient(1805, "FSRole", 19);
+            Subclient(1805, "FileSystem Index", 19);
             Seed(1805, new[] { "CONTENTID", "y-1", "APPID", "1805", "IS_VISIBLE", "TRUE", "PREVIEW_PATH", "/p/y1" }, new[] { "CONTENTID", "y-2", "APPID", "1805", "IS_VISIBLE", "FALSE", "PREVIEW_PATH", "/p/y2" },
                 new[] { "CONTENTID", "y-3", "APPID", "1805", "IS_VISIBLE", "FALSE" });
             Assert.Contains("<status>ProcessDone</status>", TestHost.Post("/SearchImpl/ProcessCIPreviewRetention", Req(1805, Item("", "CI_RETENTION_TYPE", "0"))));
@@ -289,7 +292,7 @@ namespace BackEnd.Tests
         {
             foreach (int id in new[] { 2001, 2002 })
             {
-                Subclient(id, "ExchangeRole", 19);
+                Subclient(id, "Exchange Index", 19);
                 WebDbStore.Update("subclient", new object[] { "id", id.ToString() }, "appTypeId", "137");
             }
             string[] Mail(string app, string size, string ci, string visible = "true") => new[] { "DATA_TYPE", "2", "APPID", app, "IS_VISIBLE", visible, "SIZEINKB", size, "CI_STATUS", ci };
@@ -306,7 +309,7 @@ namespace BackEnd.Tests
         [Fact]
         public void TeamsIndexStatisticsCountTheLatestVersionOfEachVisibleItem()
         {
-            Subclient(2003, "TeamsRole", 30);
+            Subclient(2003, "Teams Index", 30);
             WebDbStore.Update("subclient", new object[] { "id", "2003" }, "appTypeId", "1004");
             string[] Item(string guid, string time, string size, string ci, string visible = "true") => new[] { "CV_OBJECT_GUID", guid, "BACKUPTIME", time, "APPID", "2003", "IS_VISIBLE", visible, "CISTATE", "1", "SIZEINKB", size, "CI_STATUS", ci };
             Seed(2003, Item("o-1", "2024-01-01T00:00:00Z", "100", "0"), Item("o-1", "2024-02-01T00:00:00Z", "8", "1"), Item("o-2", "2024-01-01T00:00:00Z", "3", "0"), Item("o-3", "2024-01-01T00:00:00Z", "50", "1", "false"));
@@ -320,7 +323,7 @@ namespace BackEnd.Tests
         [Fact]
         public void SpaceReclamationRecordsTheItemsOfEachArchiveFileOfTheIndex()
         {
-            Subclient(2101, "ExchangeRole", 19);
+            Subclient(2101, "Exchange Index", 19);
             WebDbStore.Update("subclient", new object[] { "id", "2101" }, "appTypeId", "137");
             string[] Mail(string app, string afile, string offset, string visible, string job = "7") => new[] { "APPID", app, "BKPJOBID", job, "AFILEID", afile, "AFILEOFFSET", offset, "IS_VISIBLE", visible, "COMMCELLNO", "2" };
             Seed(2101, Mail("2101", "21011", "100", "true"), Mail("2101", "21011", "300", "false", "9"), Mail("2101", "21012", "50", "true"), Mail("2101", "21013", "10", "false"), Mail("2109", "21019", "5", "true"));

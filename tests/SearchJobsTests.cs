@@ -13,7 +13,7 @@ namespace BackEnd.Tests
         private static readonly HttpClient client = new HttpClient();
 
         /// <summary>An edge-role index server cloud with one core and a subclient indexed in it that the admin may browse.</summary>
-        private static int Subclient(string core, string role = "EdgeRole", int appType = 29, string multiNode = "0")
+        private static int Subclient(string core, string role = "EDGE Drive", int appType = 29, string multiNode = "0")
         {
             string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
             int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 100000;
@@ -49,9 +49,10 @@ namespace BackEnd.Tests
         public void SearchReturnsTheDocumentsOfTheSubclientsCore()
         {
             int sc = Subclient("s1core");
-            Seed("s1core", Doc("s1-a", "alpha.txt", sc, 3), Doc("s1-b", "beta.txt", sc, 5));
+            Seed("s1core", Doc("s1-a", "alpha.txt", sc, 3), Doc("s1-b", "beta.txt", sc, 5), Doc("s1-x", "foreign.txt", sc + 1, 1));
             string resp = TestHost.Post("/SearchImpl/Search", SearchReq(sc));
             Assert.Contains("<totalHits>2</totalHits>", resp);
+            Assert.DoesNotContain("foreign.txt", resp);
             Assert.Contains("<documentId>s1-a</documentId>", resp);
             Assert.Contains("<value>beta.txt</value>", resp);
             Assert.Contains("<errLogMessage>Search preparation failed.</errLogMessage>",
@@ -116,10 +117,11 @@ namespace BackEnd.Tests
         {
             string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
             WebDbStore.Upsert("indexServer", new object[] { "role", "Download Center" }, "cloudId", 90, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "url", url + "/dccore", "role", "Download Center", "version", "11.36");
-            Seed("dccore", "{\"id\":\"p1\",\"PKG_ID\":1,\"PKG_STATUS\":1,\"packageid\":1,\"packagename\":\"agent\",\"category\":\"Tools\",\"categoryid\":3,\"ITEM_PRICE_WEIGHTAGE\":1}",
-                "{\"id\":\"p2\",\"PKG_ID\":2,\"PKG_STATUS\":1,\"packageid\":2,\"packagename\":\"reports\",\"categoryid\":4,\"ITEM_PRICE_WEIGHTAGE\":2}",
-                "{\"id\":\"p3\",\"PKG_ID\":3,\"PKG_STATUS\":0,\"packageid\":3,\"packagename\":\"retired\",\"ITEM_PRICE_WEIGHTAGE\":1}",
-                "{\"id\":\"p4\",\"PKG_ID\":4,\"PKG_STATUS\":1,\"packageid\":4,\"packagename\":\"premium\",\"ITEM_PRICE_WEIGHTAGE\":5}");
+            const string visible = "\"VISIBLE_TO\":\"1C0D4B2A-5E6F-4A7B-9C8D-0E1F2A3B4C01\",\"VALID_FROM\":\"2020-01-01T00:00:00Z\",\"VALID_TO\":\"2099-01-01T00:00:00Z\",";
+            Seed("dccore", "{" + visible + "\"id\":\"p1\",\"PKG_ID\":1,\"PKG_STATUS\":1,\"packageid\":1,\"packagename\":\"agent\",\"category\":\"Tools\",\"categoryid\":3,\"ITEM_PRICE_WEIGHTAGE\":1}",
+                "{" + visible + "\"id\":\"p2\",\"PKG_ID\":2,\"PKG_STATUS\":1,\"packageid\":2,\"packagename\":\"reports\",\"categoryid\":4,\"ITEM_PRICE_WEIGHTAGE\":2}",
+                "{" + visible + "\"id\":\"p3\",\"PKG_ID\":3,\"PKG_STATUS\":0,\"packageid\":3,\"packagename\":\"retired\",\"ITEM_PRICE_WEIGHTAGE\":1}",
+                "{" + visible + "\"id\":\"p4\",\"PKG_ID\":4,\"PKG_STATUS\":1,\"packageid\":4,\"packagename\":\"premium\",\"ITEM_PRICE_WEIGHTAGE\":5}");
         }
 
         private const string PackageSearch = "<CVSearchReq><mode>ENDUSER</mode><userInformation><userName>admin</userName></userInformation>"
@@ -154,8 +156,9 @@ namespace BackEnd.Tests
         public void NotificationSearchRunsOnTheServersTheRequestNames()
         {
             string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr/s12notif";
-            Seed("s12notif", "{\"CONTENTID\":\"n1\",\"DATA_TYPE\":1,\"conv\":\"disk full\"}", "{\"CONTENTID\":\"n2\",\"DATA_TYPE\":2,\"conv\":\"job done\"}", "{\"CONTENTID\":\"n3\",\"DATA_TYPE\":9,\"conv\":\"other\"}");
-            string req = SearchReq(Subclient("s12notifsc"));
+            int sc = Subclient("s12notifsc");
+            Seed("s12notif", "{\"CONTENTID\":\"n1\",\"APPID\":" + sc + ",\"DATA_TYPE\":1,\"conv\":\"disk full\"}", "{\"CONTENTID\":\"n2\",\"APPID\":" + sc + ",\"DATA_TYPE\":2,\"conv\":\"job done\"}", "{\"CONTENTID\":\"n3\",\"APPID\":" + sc + ",\"DATA_TYPE\":9,\"conv\":\"other\"}");
+            string req = SearchReq(sc);
             string found = TestHost.Post("/SearchImplNotification/SearchExObj", req.Replace("<searchProcessingInfo>",
                 "<listOfCIServer><CIServer><cIServerURL>" + url + "</cIServerURL><cloudID>1</cloudID><version>11.36</version></CIServer></listOfCIServer><searchProcessingInfo>"));
             Assert.Contains("<totalHits>2</totalHits>", found);

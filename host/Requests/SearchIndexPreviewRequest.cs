@@ -1,6 +1,10 @@
+using System.Net;
+using com.pelvevel.biz.search;
+
 namespace com.pelvevel.biz.host
 {
-    /// <summary>The arguments of ViewSourceWrapper.GetDocPreview and GetThumbnail: the document, its index server's cloud, the site mode and a keyword to mark.</summary>
+    /// <summary>The arguments of ViewSourceWrapper.GetDocPreview, GetThumbnail and GetContentPreview: the document, its index server's cloud, the site mode and a keyword to mark;
+    /// of OnlinePreviewRequestProcessor.processOnlinePreviewRequest also the data source and the item's path, answered with its preview and error.</summary>
     public class SearchIndexPreviewRequest
     {
         public int mode;
@@ -9,5 +13,19 @@ namespace com.pelvevel.biz.host
         public long afid;
         public string keyword = "";
         public int returnType;
+        public int datasourceId;
+        public string itemPath;
+        public bool isMasked;
+        public string preview;
+        public HttpStatusCode errorCode;
+        public string errorString;
+
+        /// <summary>The preview request of the signed-in user these arguments name.</summary>
+        public PreviewRequest Preview(string userName)
+        {
+            PreviewRequest request = new PreviewRequest { userName = userName, siteMode = mode, documentId = docid, CloudId = cloudId, ArchiveFileId = (int)afid, DatasourceId = datasourceId, itemPath = itemPath };
+            request["keyword"] = keyword;
+            return request;
+        }
     }
 }

@@ -2,7 +2,7 @@ using DM2ContentIndexingMsg;
 
 namespace com.pelvevel.biz.host
 {
-    /// <summary>The arguments of the SearchImpl security and index-server selection helpers and the content-indexing state lookups.</summary>
+    /// <summary>The arguments of the SearchImpl security and index-server selection helpers and the content-indexing state lookups; GetEligbleJobIds takes its job map as JSON.</summary>
     public class SearchSecurityRequest
     {
         public int siteMode;
@@ -12,5 +12,7 @@ namespace com.pelvevel.biz.host
         public int cloudId;
         public CVSearchReq searchReq;
         public CIResultType resultType;
+        public string json;
+        public int commcellId;
     }
 }
