@@ -118,8 +118,8 @@ namespace BackEnd.Tests
             string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
             WebDbStore.Upsert("indexServer", new object[] { "role", "Download Center" }, "cloudId", 90, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "url", url + "/dccore", "role", "Download Center", "version", "11.36");
             const string visible = "\"VISIBLE_TO\":\"1C0D4B2A-5E6F-4A7B-9C8D-0E1F2A3B4C01\",\"VALID_FROM\":\"2020-01-01T00:00:00Z\",\"VALID_TO\":\"2099-01-01T00:00:00Z\",";
-            Seed("dccore", "{" + visible + "\"id\":\"p1\",\"PKG_ID\":1,\"PKG_STATUS\":1,\"packageid\":1,\"packagename\":\"agent\",\"category\":\"Tools\",\"categoryid\":3,\"ITEM_PRICE_WEIGHTAGE\":1}",
-                "{" + visible + "\"id\":\"p2\",\"PKG_ID\":2,\"PKG_STATUS\":1,\"packageid\":2,\"packagename\":\"reports\",\"categoryid\":4,\"ITEM_PRICE_WEIGHTAGE\":2}",
+            Seed("dccore", "{" + visible + "\"id\":\"p1\",\"PKG_ID\":1,\"PKG_STATUS\":1,\"packageid\":1,\"packagename\":\"agent\",\"category\":\"Tools\",\"CATEGORY_NAME\":\"Tools\",\"categoryid\":3,\"ITEM_PRICE_WEIGHTAGE\":1}",
+                "{" + visible + "\"id\":\"p2\",\"PKG_ID\":2,\"PKG_STATUS\":1,\"packageid\":2,\"packagename\":\"reports\",\"categoryid\":4,\"REPORT_GUID\":\"g-2\",\"reportguid\":\"g-2\",\"MIN_RELEASE_AND_SP\":11.2,\"MAX_RELEASE_AND_SP\":11.4,\"ITEM_PRICE_WEIGHTAGE\":2}",
                 "{" + visible + "\"id\":\"p3\",\"PKG_ID\":3,\"PKG_STATUS\":0,\"packageid\":3,\"packagename\":\"retired\",\"ITEM_PRICE_WEIGHTAGE\":1}",
                 "{" + visible + "\"id\":\"p4\",\"PKG_ID\":4,\"PKG_STATUS\":1,\"packageid\":4,\"packagename\":\"premium\",\"ITEM_PRICE_WEIGHTAGE\":5}");
         }
@@ -150,6 +150,10 @@ namespace BackEnd.Tests
             Assert.Contains("<name>agent</name>", found);
             Assert.DoesNotContain("premium", found);
             Assert.Contains("<errorCode>3008</errorCode>", TestHost.Post("/SearchImplSoftwareStore/SearchCategory", "<CVSearchReq />"));
+            Assert.Contains("<name>agent</name>", TestHost.Post("/SearchImplSoftwareStore/SoftwareStoreMultiLevelSearch", PackageSearch));
+            WebDbStore.Upsert("globalParam", new object[] { "name", "SWStoreInternalSystemUser" }, "name", "SWStoreInternalSystemUser", "value", "admin");
+            Assert.Contains("<id>g-2</id>", TestHost.Post("/SearchImplSoftwareStore/GetStoreRevisions",
+                "<StoreItemReq><version><releaseID>11</releaseID><servicePack>36</servicePack></version><items><StoreItem><id>g-2</id></StoreItem></items></StoreItemReq>"));
         }
 
         [Fact]

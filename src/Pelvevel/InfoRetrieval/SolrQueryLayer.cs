@@ -1153,7 +1153,7 @@ namespace Pelvevel.InfoRetrieval
 
         /// <summary>
         /// Download-center documents are one per package and platform; they become packages, each
-        /// with its platforms, in the order the packages first appear.
+        /// with its platforms and its version range (a report's with its guid and revision), in the order the packages first appear.
         /// </summary>
         private static CVDownloadCenterResp ToDownloadCenterResponse(JObject answer)
         {
@@ -1176,7 +1176,13 @@ namespace Pelvevel.InfoRetrieval
                         pkgPlatformMapId = (int)Number(p, "packageplatformmappingid"),
                         location = Text(p, "packagelocation"),
                         readMeLocation = Text(p, "readmelocation")
-                    }).ToList()
+                    }).ToList(),
+                    extraPropContainer = new AppMsg.DCPackageExtraProps { customScriptDescription = new AppMsg.CustomScriptDescription
+                    {
+                        guid = Text(doc, "reportguid"), revision = (int)Number(doc, "reportrevision"),
+                        minCommCellVersion = new AppMsg.CommCellVersion { releaseID = (int)Number(doc, "minrelease"), servicePack = (int)Number(doc, "minservicepack") },
+                        maxCommCellVersion = new AppMsg.CommCellVersion { releaseID = (int)Number(doc, "maxrelease"), servicePack = (int)Number(doc, "maxservicepack") }
+                    } }
                 });
             }
             return new CVDownloadCenterResp
