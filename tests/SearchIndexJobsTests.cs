@@ -129,6 +129,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ExchangeRetentionHidesTheMailsReceivedBeforeTheDays()
+        {
+            Subclient(1806, "Exchange Index", 19);
+            WebDbStore.Update("subclient", new object[] { "id", "1806" }, "appTypeId", "137");
+            Seed(1806, new[] { "CONTENTID", "m-1", "APPID", "1806", "DATA_TYPE", "2", "CISTATE", "1", "IS_VISIBLE", "TRUE", "EMAIL_RECEIVED_TIME", "2019-01-01T00:00:00Z" },
+                new[] { "CONTENTID", "m-2", "APPID", "1806", "DATA_TYPE", "2", "CISTATE", "1", "IS_VISIBLE", "TRUE", "EMAIL_RECEIVED_TIME", System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") });
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessExchangeIdxRetentionRules", "<CVExchangeIndexItemReq><appId><subclientId>1806</subclientId></appId><user><userGUID>mbx-a</userGUID></user><retentionOpType>0</retentionOpType><indexItems>"
+                + Item("", "IDX_RETENTION_DAYS", "90") + "</indexItems></CVExchangeIndexItemReq>"));
+            Assert.Equal(new[] { "m-1 FALSE", "m-2 TRUE" }, Docs(1806).Select(d => d["CONTENTID"] + " " + d["IS_VISIBLE"]).OrderBy(x => x));
+        }
+
+        [Fact]
         public void ThumbnailIsTheStoredImageOfTheDocument()
         {
             Seed(1401, new[] { "CONTENTID", "p-1", "content", "quarterly tax report", "thumbnailimage", System.Convert.ToBase64String(new byte[] { 1, 2, 3 }) },
@@ -202,7 +214,7 @@ namespace BackEnd.Tests
             Assert.Contains("Job Token is missing", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "")));
             Assert.Empty(Docs(2301));
             Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "<importJobToken>tok-2301</importJobToken>")));
-            Assert.Equal(new[] { "i-1 2302", "i-2 2302" }, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"]).OrderBy(x => x));
+            Assert.Equal(new[] { "i-1 2302 ann", "i-2 2302 bob" }, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"] + " " + d["Owner"]).OrderBy(x => x));
         }
 
         [Fact]
@@ -258,7 +270,7 @@ namespace BackEnd.Tests
                 new[] { "CONTENTID", "f-3", "APPID", "1901", "DATA_TYPE", "4", "CISTATE", "1", "IS_VISIBLE", "TRUE", "OWNER", "mbx-1", "LINKS", "{mbx-1}\\Sent", "EMAIL_MODIFIED_TIME", "100" });
             const string req = "<ExchangeIdxReparationReq><reparationType>0</reparationType>{0}</ExchangeIdxReparationReq>";
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessExchangeIdxReparation", string.Format(req, "<scInfo><ExchSubclientInfo><subclientId>1901</subclientId></ExchSubclientInfo></scInfo>")));
-            Assert.Equal(new[] { "f-1 FALSE 256", "f-2 TRUE ", "f-3 TRUE " }, Docs(1901).Select(d => d["CONTENTID"] + " " + d["IS_VISIBLE"] + " " + d["EXCH_IMPORT_STATUS"]).OrderBy(x => x));
+            Assert.Equal(new[] { "f-1 FALSE 256 ", "f-2 TRUE  ", "f-3 TRUE  " }, Docs(1901).Select(d => d["CONTENTID"] + " " + d["IS_VISIBLE"] + " " + d["EXCH_IMPORT_STATUS"] + " " + d["PARENT_GUID"]).OrderBy(x => x));
             Assert.Contains("SubclientId is missing", TestHost.Post("/SearchImpl/ProcessExchangeIdxReparation", string.Format(req, "")));
         }
 

@@ -53,6 +53,9 @@ namespace BackEnd.Tests
             string resp = TestHost.Post("/SearchImpl/Search", SearchReq(sc));
             Assert.Contains("<totalHits>2</totalHits>", resp);
             Assert.DoesNotContain("foreign.txt", resp);
+            string ex = TestHost.Post("/SearchImpl/SearchEx", "<SearchExportRequest>" + SearchReq(sc).Replace("CVSearchReq>", "searchReq>") + "<type>UiSearch</type></SearchExportRequest>");
+            Assert.Contains("s1-b", ex);
+            Assert.DoesNotContain("foreign.txt", ex);
             Assert.Contains("<documentId>s1-a</documentId>", resp);
             Assert.Contains("<value>beta.txt</value>", resp);
             Assert.Contains("<errLogMessage>Search preparation failed.</errLogMessage>",

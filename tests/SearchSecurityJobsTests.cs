@@ -53,6 +53,7 @@ namespace BackEnd.Tests
             string preview = TestHost.Post("/ViewSourceWrapper/GetDocPreview", string.Format(req, "w3p-1", cloudId));
             Assert.Contains("quarterly <b class=\"hl\">tax</b> report", System.Net.WebUtility.HtmlDecode(preview));
             Assert.Equal("", TestHost.Post("/ViewSourceWrapper/GetDocPreview", string.Format(req, "w3p-2", cloudId)));
+            Assert.Contains("quarterly <b class=\"hl\">tax</b> report", System.Net.WebUtility.HtmlDecode(TestHost.Post("/ViewSourceWrapper/GetContentPreview", string.Format(req, "w3p-1", cloudId))));
         }
 
         [Fact]
@@ -70,6 +71,7 @@ namespace BackEnd.Tests
             string found = TestHost.Post("/SearchWrapper/GetCIResults", string.Format(req, "<ccnJob><jobId>701</jobId></ccnJob>"));
             Assert.Contains("<errList />", found);
             Assert.Contains("<value>failed.txt</value>", found);
+            Assert.DoesNotContain("done.txt", found);
             Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/SearchWrapper/GetCIResults", string.Format(req, "")));
             Assert.Contains("<totalHits>3</totalHits>", TestHost.Post("/SearchWrapper/GetDocumentCount", "<GetDocCountReq><cloudid>" + cloudId + "</cloudid></GetDocCountReq>"));
             Assert.Contains("CIServer info is null", TestHost.Post("/SearchWrapper/GetDocumentCount", "<GetDocCountReq><cloudid>999999</cloudid></GetDocCountReq>"));
