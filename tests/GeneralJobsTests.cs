@@ -91,9 +91,9 @@ namespace BackEnd.Tests
         {
             JObject Doc(string id) => new JObject { ["id"] = id, ["CONTENTID"] = id, ["APPID"] = "6701", ["CISTATE"] = "1", ["AFILEID"] = "501", ["AFILEOFFSET"] = "0", ["FILE_NAME"] = id + ".txt",
                 ["COMMCELLNO"] = "1", ["CV_TURBO_GUID"] = "T-" + id, ["CI_STATUS"] = "0", ["DATA_TYPE"] = "1" };
-            Indexed(6701, "EdgeRole", 16, 29, Doc("e-1"), Doc("e-2"));
-            Indexed(6702, "EdgeRole", 16, 29);
-            const string req = "<IndexContentRequest><roleName>EdgeRole</roleName><request><appId><subclientId>{0}</subclientId></appId></request></IndexContentRequest>";
+            Indexed(6701, "EDGE Drive", 16, 29, Doc("e-1"), Doc("e-2"));
+            Indexed(6702, "EDGE Drive", 16, 29);
+            const string req = "<IndexContentRequest><roleName>EDGE Drive</roleName><request><appId><subclientId>{0}</subclientId></appId></request></IndexContentRequest>";
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6701)));
             Assert.Contains("No such core: gcore6702", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6702)));
         }
@@ -101,9 +101,9 @@ namespace BackEnd.Tests
         [Fact]
         public void ExchangeRetentionHidesOldMailOfTheMailboxesNotSkipped()
         {
-            JObject Mail(string id, string owner, string received) => new JObject { ["id"] = id, ["DATA_TYPE"] = "0", ["CISTATE"] = "1", ["IS_VISIBLE"] = "true", ["EMAIL_RECEIVED_TIME"] = received,
+            JObject Mail(string id, string owner, string received) => new JObject { ["id"] = id, ["DATA_TYPE"] = "2", ["CISTATE"] = "1", ["IS_VISIBLE"] = "true", ["EMAIL_RECEIVED_TIME"] = received,
                 ["CVOWNER"] = owner, ["APPID"] = "6703" };
-            IndexServerStandIn.SolrCore core = Indexed(6703, "ExchangeRole", 19, 137, Mail("m-1", "MBX-A", "2020-01-05T00:00:00Z"), Mail("m-2", "MBX-B", "2020-01-05T00:00:00Z"),
+            IndexServerStandIn.SolrCore core = Indexed(6703, "Exchange Index", 19, 137, Mail("m-1", "MBX-A", "2020-01-05T00:00:00Z"), Mail("m-2", "MBX-B", "2020-01-05T00:00:00Z"),
                 Mail("m-3", "MBX-B", System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ")));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessExchangeIdxRetentionRules", "<CVExchangeIndexItemReq><appId><subclientId>6703</subclientId></appId>"
                 + "<user><userGUID>MBX-A</userGUID></user><indexItems><CVCentralIndexItem><customProperties><nameValues><NameValueMap><name>IDX_RETENTION_DAYS</name><value>30</value></NameValueMap>"

@@ -19,7 +19,7 @@ namespace BackEnd.Tests
         {
             int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 200000;
             int coreId = WebDbStore.NewId("collection", "coreId") + 200000;
-            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", IndexUrl, "engineType", 1, "role", "EdgeRole", "version", "11.36");
+            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", IndexUrl, "engineType", 1, "role", "EDGE Drive", "version", "11.36");
             WebDbStore.Insert("cloud", "cloudId", cloudId, "name", core, "pseudoClientId", 3, "status", "e_OperationStatus_Success");
             WebDbStore.Insert("collection", "coreId", coreId, "cloudId", cloudId, "clientId", 3, "coreName", core);
             int subclientId = WebDbStore.Insert("subclient", "clientId", 4, "name", core, "appTypeId", 29, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);
@@ -53,6 +53,7 @@ namespace BackEnd.Tests
             string preview = TestHost.Post("/ViewSourceWrapper/GetDocPreview", string.Format(req, "w3p-1", cloudId));
             Assert.Contains("quarterly <b class=\"hl\">tax</b> report", System.Net.WebUtility.HtmlDecode(preview));
             Assert.Equal("", TestHost.Post("/ViewSourceWrapper/GetDocPreview", string.Format(req, "w3p-2", cloudId)));
+            Assert.Contains("quarterly <b class=\"hl\">tax</b> report", System.Net.WebUtility.HtmlDecode(TestHost.Post("/ViewSourceWrapper/GetContentPreview", string.Format(req, "w3p-1", cloudId))));
         }
 
         [Fact]
@@ -70,6 +71,7 @@ namespace BackEnd.Tests
             string found = TestHost.Post("/SearchWrapper/GetCIResults", string.Format(req, "<ccnJob><jobId>701</jobId></ccnJob>"));
             Assert.Contains("<errList />", found);
             Assert.Contains("<value>failed.txt</value>", found);
+            Assert.DoesNotContain("done.txt", found);
             Assert.Contains("<errorCode>1001</errorCode>", TestHost.Post("/SearchWrapper/GetCIResults", string.Format(req, "")));
             Assert.Contains("<totalHits>3</totalHits>", TestHost.Post("/SearchWrapper/GetDocumentCount", "<GetDocCountReq><cloudid>" + cloudId + "</cloudid></GetDocCountReq>"));
             Assert.Contains("CIServer info is null", TestHost.Post("/SearchWrapper/GetDocumentCount", "<GetDocCountReq><cloudid>999999</cloudid></GetDocCountReq>"));
