@@ -96,6 +96,12 @@ namespace BackEnd.Tests
             const string req = "<IndexContentRequest><roleName>EdgeRole</roleName><request><appId><subclientId>{0}</subclientId></appId></request></IndexContentRequest>";
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6701)));
             Assert.Contains("No such core: gcore6702", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6702)));
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "g11-" + System.Guid.NewGuid().ToString("N") + ".txt");
+            System.IO.File.WriteAllText(file, "Board minutes: approve the budget.");
+            string item = "<CVCentralIndexItem><guid>{0}</guid><itemPath>" + file + "</itemPath><indexingFlag>8</indexingFlag></CVCentralIndexItem>";
+            Assert.Contains("<ciSuccessItems>1</ciSuccessItems><ciFailedItems>1</ciFailedItems>", TestHost.Post("/IndexBasedCI/IndexContentFromFile",
+                "<IndexContentRequest><roleName>EdgeRole</roleName><request><appId><subclientId>6701</subclientId></appId><indexItems>" + string.Format(item, "e-3") + string.Format(item, "") + "</indexItems></request></IndexContentRequest>"));
+            Assert.Equal("Board minutes: approve the budget.", (string)Program.IndexServer.GetCore("gcore6701", false).Snapshot().Single(d => (string)d["CONTENTID"] == "e-3")["content"]);
         }
 
         [Fact]
@@ -232,6 +238,42 @@ namespace BackEnd.Tests
             Assert.Contains("successfully killed", killed);
             Assert.Equal("Killed", WebDbStore.Value("job", "status", "job_id", first));
             Assert.Contains("<errList><Error>", TestHost.Post("/JobStatus/getJobStatusList", "<JobStatusRequest><siteMode>CLASSIC</siteMode></JobStatusRequest>"));
+
+            WebDbStore.Insert("container", "containerId", 6801, "containerGuid", "G8-6801", "containerName", "g8-review", "entityType", 3, "userGuid", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
+            WebDbStore.Insert("container", "containerId", 6802, "containerGuid", "G8-6802", "containerName", "g8-download", "entityType", 4, "userGuid", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
+            string download = TestHost.Post("/ComplianceDownloadManager/Download", "<RestoreManagerRequest><request><complianceData><restoreType>2</restoreType><mode>COMPLIANCE</mode>"
+                + "<originatingContainer><containerId>6801</containerId><containerGuid>G8-6801</containerGuid></originatingContainer><destContainer><containerId>6802</containerId><containerGuid>G8-6802</containerGuid></destContainer>"
+                + "</complianceData><listOfItems><resultItem><GResultItem><aFileId>6801</aFileId><aFileOffset>0</aFileOffset><appId>11</appId><appType>33</appType><commcellNo>2</commcellNo><documentId>g8-a</documentId>"
+                + "<fileName>g8-a.txt</fileName></GResultItem></resultItem></listOfItems></request></RestoreManagerRequest>");
+            string items = string.Concat(WebDbStore.Select("resultSetItem", "containerGuid", "G8-6801").Select(i => "<string>" + WebDbStore.Str(i, "ID") + "</string>"));
+            Assert.Contains("<jobId>", download);
+            Assert.Contains("Total number of record retrieve : [1]", Synced(items));
+            Assert.Contains("Total number of record retrieve : [0]", Synced("<string>999999</string>"));
+        }
+
+        // What the job-status sync of the result-set items wrote to the log.
+        private static string Synced(string resultSetIds)
+        {
+            string log = com.pelvevel.biz.legacy.GlobalInitializer.getLogger().LogFilePath;
+            long from = new System.IO.FileInfo(log).Length;
+            TestHost.Post("/JobStatus/SyncDM2JobStatusOfResultSets", "<SyncJobStatusRequest><resultSetIds>" + resultSetIds + "</resultSetIds></SyncJobStatusRequest>");
+            using (System.IO.FileStream f = new System.IO.FileStream(log, System.IO.FileMode.Open, System.IO.FileAccess.Read, System.IO.FileShare.ReadWrite))
+            {
+                f.Seek(from, System.IO.SeekOrigin.Begin);
+                return new System.IO.StreamReader(f).ReadToEnd();
+            }
+        }
+
+        [Fact]
+        public void BrowseClientsListsTheContentsOfTheSubclientsTheUserMayBrowse()
+        {
+            WebDbStore.Insert("subclient", "id", 6631, "clientId", 5, "name", "g6-files", "guid", "G6-6631", "appTypeId", 33, "backupSetId", 21, "instanceId", 31, "content", "/srv/g6",
+                "ownerGuids", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
+            const string req = "<BrowseClientRequest><userId>{0}</userId><mode>{1}</mode><clientIds><int>5</int></clientIds><serviceType>1</serviceType></BrowseClientRequest>";
+            string clients = TestHost.Post("/BrowseImpl/getBrowseClientsContents", string.Format(req, "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11", "EndUser"));
+            Assert.Contains("<appTypeName>File</appTypeName><clients><CVBrowseClient><clientHostName>127.0.0.1</clientHostName><clientId>5</clientId>", clients);
+            Assert.Contains("<name>/srv/g6</name><subclientId>6631</subclientId></Contents></contentList><name>webserver</name>", clients);
+            Assert.DoesNotContain("/srv/g6", TestHost.Post("/BrowseImpl/getBrowseClientsContents", string.Format(req, "9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22", "EndUser")));
         }
 
         [Fact]

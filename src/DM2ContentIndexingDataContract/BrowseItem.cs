@@ -4,8 +4,5 @@ namespace DM2ContentIndexingDataContract
     {
         public string name;
         public string fullPath;
-        public ulong fileType;
-        public long fileSize;
-        public ulong utime;
     }
 }

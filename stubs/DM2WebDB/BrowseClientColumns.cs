@@ -8,6 +8,9 @@ namespace DM2WebDB
         backupsetId,
         subClientId,
         appTypeId,
-        contents
+        contents,
+        clientName,
+        clientHostName,
+        MB_NFS_Guid
     }
 }

@@ -546,16 +546,17 @@ namespace DM2WebDB
             return WebDbStore.Select("backupSetProp", "backupSetId", backupSetId).ToDictionary(p => WebDbStore.Str(p, "name"), p => WebDbStore.Str(p, "value"));
         }
 
-        /// <summary>The subclient (by id, else GUID) with its backup set, client, instance, app type and commcell, as one row of Columns; null when there is none.</summary>
+        /// <summary>The subclient (by id, else GUID) with its backup set, client, instance, app type, commcell, data type and cloud, as one row; null when there is none.</summary>
         public DataRow GetPreviewSecFieldsForSubClient(int subclientId, string subclientGuid, int cloudId)
         {
             Dictionary<string, string> sc = subclientId > 0 ? Subclient(subclientId) : WebDbStore.Find("subclient", "guid", subclientGuid);
             if (sc == null)
                 return null;
             DataTable t = WebDbStore.NewTable(Columns.BackupSetId.ToString(), typeof(int), Columns.ClientId.ToString(), typeof(int), Columns.Instance_Id.ToString(), typeof(int),
-                Columns.AppTypeId.ToString(), typeof(int), Columns.CommCellId.ToString(), typeof(int), Columns.CommCell_Number.ToString(), typeof(int), Columns.subclientGUID.ToString(), typeof(string));
+                Columns.AppTypeId.ToString(), typeof(int), Columns.CommCellId.ToString(), typeof(int), Columns.CommCell_Number.ToString(), typeof(int), Columns.subclientGUID.ToString(), typeof(string),
+                Columns_CloudSubClients.DataType.ToString(), typeof(int), Columns_CloudSubClients.CloudId.ToString(), typeof(int));
             int ccn = WebDbStore.Int(Client(WebDbStore.Int(sc, "clientId")), "commCellNumber");
-            t.Rows.Add(WebDbStore.Int(sc, "backupSetId"), WebDbStore.Int(sc, "clientId"), WebDbStore.Int(sc, "instanceId"), WebDbStore.Int(sc, "appTypeId"), ccn, ccn, WebDbStore.Str(sc, "guid"));
+            t.Rows.Add(WebDbStore.Int(sc, "backupSetId"), WebDbStore.Int(sc, "clientId"), WebDbStore.Int(sc, "instanceId"), WebDbStore.Int(sc, "appTypeId"), ccn, ccn, WebDbStore.Str(sc, "guid"), WebDbStore.Int(sc, "dataType"), WebDbStore.Int(sc, "cloudId"));
             return t.Rows[0];
         }
 

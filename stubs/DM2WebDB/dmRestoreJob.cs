@@ -22,17 +22,18 @@ namespace DM2WebDB
 
         private static readonly string[] StatusColumns = Enum.GetNames(typeof(Columns));
 
-        /// <summary>The jobs of the user (GUID; all when empty) started within the last hours (all when 0), optionally of the given result sets (ids separated by ',').</summary>
+        /// <summary>The jobs of the user (GUID; all when empty) started within the last hours (all when 0), optionally the jobs of the given result-set items (ids separated by ';').</summary>
         public DataTable GetStatus(string userGuid, string jobType, int jobId, int withinHours, string resultSetIds)
         {
             long since = withinHours > 0 ? DateTimeOffset.UtcNow.AddHours(-withinHours).ToUnixTimeSeconds() : 0;
-            HashSet<string> resultSets = new HashSet<string>((resultSetIds ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()));
+            HashSet<string> resultSets = new HashSet<string>((resultSetIds ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries)
+                .Select(s => WebDbStore.Value("resultSetItem", dmResultSet.Columns.JobId.ToString(), dmResultSet.Columns.ID.ToString(), s.Trim()) ?? string.Empty));
             return WebDbStore.EnumTable(typeof(Columns), WebDbStore.Select("job").Select(StatusNumber).Where(j =>
                 (string.IsNullOrEmpty(userGuid) || string.Equals(WebDbStore.Str(j, "userGuid"), userGuid, StringComparison.OrdinalIgnoreCase))
                 && (string.IsNullOrEmpty(jobType) || WebDbStore.Str(j, "job_type") == jobType)
                 && (jobId == 0 || WebDbStore.Int(j, "job_id") == jobId)
                 && WebDbStore.Int(j, "job_start_time") >= since
-                && (resultSets.Count == 0 || resultSets.Contains(WebDbStore.Str(j, "resultSetId") ?? string.Empty))),
+                && (resultSets.Count == 0 || resultSets.Contains(WebDbStore.Str(j, "job_id")))),
                 Columns.job_type, typeof(string), Columns.status, typeof(int), Columns.percent_complete, typeof(int), Columns.pending_reason, typeof(int), Columns.job_start_time, typeof(string), Columns.job_end_time, typeof(string));
         }
 

@@ -390,12 +390,14 @@ namespace DM2WebDB
         public DataTable getBrowseClientsContents(string userId, long fromTime, long toTime, int clientId, int serviceType, string mailboxOrNfsName, int needFiltering)
         {
             DataTable t = WebDbStore.NewTable(BrowseClientColumns.clientId.ToString(), typeof(int), BrowseClientColumns.instanceId.ToString(), typeof(int), BrowseClientColumns.backupsetId.ToString(), typeof(int),
-                BrowseClientColumns.subClientId.ToString(), typeof(int), BrowseClientColumns.appTypeId.ToString(), typeof(int), BrowseClientColumns.contents.ToString(), typeof(string));
+                BrowseClientColumns.subClientId.ToString(), typeof(int), BrowseClientColumns.appTypeId.ToString(), typeof(int), BrowseClientColumns.contents.ToString(), typeof(string),
+                BrowseClientColumns.clientName.ToString(), typeof(string), BrowseClientColumns.clientHostName.ToString(), typeof(string), BrowseClientColumns.MB_NFS_Guid.ToString(), typeof(string));
             string guid = UserByGuid(userId) != null ? userId : getUserGuid(userId);
             foreach (Dictionary<string, string> s in WebDbStore.Select("subclient").Where(s => (clientId == 0 || WebDbStore.Int(s, "clientId") == clientId)
                 && (toTime == 0 || WebDbStore.Int(s, "backupTime") <= toTime) && WebDbStore.Int(s, "backupTime") >= fromTime
                 && (needFiltering == 0 || WebDbStore.List(s, "ownerGuids").Contains(guid) || (!string.IsNullOrEmpty(mailboxOrNfsName) && WebDbStore.Str(s, "name") == mailboxOrNfsName))))
-                t.Rows.Add(WebDbStore.Int(s, "clientId"), WebDbStore.Int(s, "instanceId"), WebDbStore.Int(s, "backupSetId"), WebDbStore.Int(s, "id"), WebDbStore.Int(s, "appTypeId"), string.Join(";", WebDbStore.List(s, "content")));
+                t.Rows.Add(WebDbStore.Int(s, "clientId"), WebDbStore.Int(s, "instanceId"), WebDbStore.Int(s, "backupSetId"), WebDbStore.Int(s, "id"), WebDbStore.Int(s, "appTypeId"), string.Join(";", WebDbStore.List(s, "content")),
+                    WebDbStore.Value("client", "name", "id", WebDbStore.Str(s, "clientId")), WebDbStore.Value("client", "hostName", "id", WebDbStore.Str(s, "clientId")), WebDbStore.Str(s, "guid"));
             return t;
         }
 

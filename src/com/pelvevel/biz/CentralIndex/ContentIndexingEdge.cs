@@ -102,7 +102,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                         ItemGuid = resultItem.documentId,
                         VersionGuid = resultItem.turboGuid,
                         CustomProperties = ToIndexProperties(resultItem.customProperties),
-                        ExtractionType = CEOperationType.Text | CEOperationType.OP_PREVIEW,
+                        ExtractionType = CEOperationType.ceotExtractPreviewAndSearchText,
                         DataType = resultItem.dataType
                     });
                 }
