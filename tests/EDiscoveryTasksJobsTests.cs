@@ -217,6 +217,11 @@ namespace BackEnd.Tests
             Assert.Contains("/od/x.txt", deleted);
             Assert.Contains("/od/y.txt", deleted);
             Assert.Contains("Invalid request", Fails("/TaskManager/PerformEDiscoveryAction", TestHost.Admin, "<EDiscoveryActionReq><operation>DELETE</operation></EDiscoveryActionReq>"));
+            WebDbStore.Insert("searchView", "SearchViewId", 8509, "DataSourceId", 8504, "SearchViewName", "multi8501", "Status", (int)DM2WebDB.sea.dbSearchHandler.SESearchViewStatusTypes.MultiHandlerSearch,
+                "OwnerUserId", 1, "ViewInfo", "{\"searchViewIds\":[8502]}");
+            string bulk = TestHost.Post("/TaskManager/PerformEDiscoveryActionLaunchTask", "<EDiscoveryActionReq><operation>DELETE</operation><handlerId>8509</handlerId><isBulkOperation>true</isBulkOperation>"
+                + "<searchRequest>{\"searchParams\":[{\"key\":\"q\",\"value\":\"*:*\"}]}</searchRequest></EDiscoveryActionReq>");
+            Assert.Equal("FileOperationsBulk", WebDbStore.Value("job", "job_type", "job_id", Regex.Match(bulk, "<jobId>(\\d+)</jobId>").Groups[1].Value));
         }
 
         [Fact]

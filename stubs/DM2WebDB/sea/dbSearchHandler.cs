@@ -47,10 +47,13 @@ namespace DM2WebDB.sea
                 ESESearchView.CreatedOn, typeof(DateTime), ESESearchView.ModifiedOn, typeof(DateTime), ESESearchView.ModifiedByUser, typeof(int));
         }
 
+        // A managed search is a search, a multi-handler search a federated search, to every lookup but that of the view's own status type.
+        private static readonly Dictionary<string, string> Kinds = new Dictionary<string, string> { ["4"] = "1", ["5"] = "2" };
+
         private static IEnumerable<Dictionary<string, string>> Find(int userId, int datasourceId, int searchViewId, SESearchViewStatusTypes statusType, string searchViewIdValues, int permissionId)
         {
             HashSet<string> ids = new HashSet<string>((searchViewIdValues ?? string.Empty).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries).Select(s => s.Trim()));
-            return WebDbStore.Select("searchView").Where(v => (datasourceId == 0 || WebDbStore.Int(v, "DataSourceId") == datasourceId)
+            return WebDbStore.Select("searchView").Select(v => Kinds.TryGetValue(WebDbStore.Str(v, "Status") ?? "", out string kind) ? new Dictionary<string, string>(v, StringComparer.OrdinalIgnoreCase) { ["Status"] = kind } : v).Where(v => (datasourceId == 0 || WebDbStore.Int(v, "DataSourceId") == datasourceId)
                 && (searchViewId == 0 || WebDbStore.Int(v, "SearchViewId") == searchViewId) && (ids.Count == 0 || ids.Contains(WebDbStore.Str(v, "SearchViewId")))
                 && (statusType == SESearchViewStatusTypes.eNone || WebDbStore.Int(v, "Status") == (int)statusType)
                 && (userId <= 0 || permissionId == 0 || WebDbStore.Int(v, "OwnerUserId") == userId
