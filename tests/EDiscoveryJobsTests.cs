@@ -303,6 +303,15 @@ namespace BackEnd.Tests
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
         }
 
+        // The documents the inventory's crawl (started by its creation, in the background) posted to the asset's data source.
+        private static System.Collections.Generic.List<Newtonsoft.Json.Linq.JObject> Crawled(string asset)
+        {
+            IndexServerStandIn.SolrCore core;
+            for (int waited = 0; !((core = com.pelvevel.biz.host.Program.IndexServer.GetCore(WebDbStore.Value("datasource", "actual_core_name", "ci_name", asset) ?? "", false))?.Count > 0) && waited < 100; waited++)
+                System.Threading.Thread.Sleep(100);
+            return core.Snapshot();
+        }
+
         [Fact]
         public void CreatedInventoryIsListedDetailedAndDeleted()
         {
@@ -316,6 +325,8 @@ namespace BackEnd.Tests
             Assert.Contains("<name>eDiscoveryClient_invcreated9801</name>", details);
             Assert.Contains("<name>eDiscoveryUsers_invcreated9801</name>", details);
             Assert.Contains("<cloudId>9801</cloudId><cloudDisplayName>inventory9801</cloudDisplayName>", details);
+            Assert.Contains(Crawled("eDiscoveryClient_invcreated9801"), d => (string)d["Name"] == "fileserver1" && (string)d["ClientId"] == "4");
+            Assert.Contains(Crawled("eDiscoveryUsers_invcreated9801"), d => (string)d["LoginName"] == "admin" && (string)d["UserGroups"] == "master");
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/EditInventory", "<InventoryInfo><inventoryId>" + inv + "</inventoryId><inventoryName>inv-created-9801</inventoryName><followScheduleCrawl>true</followScheduleCrawl>"
                 + "<assets><InventoryAsset><name>host-9801</name><type>EntityType_DATASOURCE</type><propertyValues><nameValues><NameValueMap><name>dNSHostName</name><value>host-9801</value></NameValueMap></nameValues></propertyValues></InventoryAsset></assets></InventoryInfo>"));
             Assert.Contains("Inventory [inv-created-9801] already exists.", TestHost.Post("/EDiscoverySvc/CreateInventoryV2", "<InventoryInfo><inventoryName>inv-created-9801</inventoryName><noDefaultSchedule>true</noDefaultSchedule><analyticsEngineCloud><cloudId>9801</cloudId></analyticsEngineCloud></InventoryInfo>"));

@@ -13,9 +13,10 @@ namespace com.pelvevel.biz.Ediscovery
 
         public EDiscoveryClientsDataProvider()
         {
+            DataProviderType = global::com.pelvevel.biz.com.pelvevel.biz.sea.DataProviderTypeEnum.EdiscoveryClients;
         }
 
-        public EDiscoveryClientsDataProvider(int datasourceId, Dictionary<string, object> parameters)
+        public EDiscoveryClientsDataProvider(int datasourceId, Dictionary<string, object> parameters) : this()
         {
             DataSourceId = datasourceId;
             this.parameters = parameters;

@@ -13,9 +13,10 @@ namespace com.pelvevel.biz.Ediscovery
 
         public EDiscoveryUsersDataProvider()
         {
+            DataProviderType = global::com.pelvevel.biz.com.pelvevel.biz.sea.DataProviderTypeEnum.EdiscoveryUsers;
         }
 
-        public EDiscoveryUsersDataProvider(int datasourceId, Dictionary<string, object> parameters)
+        public EDiscoveryUsersDataProvider(int datasourceId, Dictionary<string, object> parameters) : this()
         {
             DataSourceId = datasourceId;
             this.parameters = parameters;
