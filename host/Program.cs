@@ -18,6 +18,9 @@ namespace com.pelvevel.biz.host
     {
         public static IndexServer IndexServer;
 
+        [System.Runtime.InteropServices.DllImport("libc")]
+        private static extern int setenv(string name, string value, int overwrite);
+
         public static WebServiceHost Start()
         {
             GlobalInitializer.Initialize("DM2Web", dmConf.GetSetting("InstanceName", "Instance001"), false);
@@ -35,6 +38,8 @@ namespace com.pelvevel.biz.host
             // The stand-ins of outside programs: the recall's archive folder, the host the zip program calls back and the zip program where the code starts it.
             Environment.SetEnvironmentVariable("ArchiveFolder", dmConf.GetFolderSetting("ArchiveFolder", Path.Combine(dataFolder, "archive")));
             Environment.SetEnvironmentVariable("WebServiceURL", "http://127.0.0.1:" + port);
+            if (!OperatingSystem.IsWindows())
+                setenv("ArchiveFolder", Environment.GetEnvironmentVariable("ArchiveFolder"), 1); // the native recall stand-in reads the process environment
             if (!OperatingSystem.IsWindows())
                 File.Copy(Path.Combine(AppContext.BaseDirectory, "Dm2ZipFiles.py"), Directory.CreateDirectory(dmConf.getGalaxyHomeDir() + "\\Base").FullName + "\\Dm2ZipFiles.exe", true);
             WebServiceHost host = new WebServiceHost(port, Routes.Table);

@@ -177,7 +177,7 @@ namespace DM2ContentIndexingMsg
         SHAREPOINT,
         SQL_ONLINE,
         UM_USERS_DATABASE,
-        undefined,
-        USER_WITH_SMTP_SCHEMA
+        undefined = SEDST_UNKNOWN,
+        USER_WITH_SMTP_SCHEMA = UM_USERS_DATABASE + 2
     }
 }

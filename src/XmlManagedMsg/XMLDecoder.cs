@@ -15,13 +15,14 @@ namespace XmlManagedMsg
     public static class XMLDecoder
     {
         private static readonly ConcurrentDictionary<string, Type> rootTypes = new ConcurrentDictionary<string, Type>();
+        private static readonly ConcurrentDictionary<(Type, string), XmlSerializer> renamedSerializers = new ConcurrentDictionary<(Type, string), XmlSerializer>();
 
         /// <summary>Fills target with what the XML holds (fields the XML lacks keep their values) and returns it; with no target, as ReadXml(xml).</summary>
         public static object ReadXml(string xml, object target)
         {
             if (target == null)
                 return ReadXml(xml);
-            object read = Decode(xml, target.GetType());
+            object read = Decode(xml, target.GetType(), getRootName(xml));
             foreach (FieldInfo field in target.GetType().GetFields(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
             {
                 object value = field.GetValue(read);
@@ -85,6 +86,17 @@ namespace XmlManagedMsg
         {
             using (StringReader reader = new StringReader(xml))
                 return XMLEncoder.GetSerializer(type).Deserialize(reader);
+        }
+
+        /// <summary>Into the type given, under the document's own root name where it is not the type's (a message converted into another).</summary>
+        private static object Decode(string xml, Type type, string rootName)
+        {
+            XmlRootAttribute root = type.GetCustomAttribute<XmlRootAttribute>();
+            if (rootName == (string.IsNullOrEmpty(root?.ElementName) ? type.Name : root.ElementName))
+                return Decode(xml, type);
+            XmlSerializer serializer = renamedSerializers.GetOrAdd((type, rootName), k => new XmlSerializer(k.Item1, new XmlRootAttribute(k.Item2) { Namespace = root?.Namespace }));
+            using (StringReader reader = new StringReader(xml))
+                return serializer.Deserialize(reader);
         }
 
         /// <summary>Returns the message the XML holds, or null where no message type has its root name.</summary>

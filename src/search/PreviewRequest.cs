@@ -490,7 +490,7 @@ namespace com.pelvevel.biz.search
 					SearchProviderSubType type = default(SearchProviderSubType);
 					// The cloud from the request is replaced by the subclient's cloud when it is
 					// an Exchange index server cloud or when it has no content indexing servers.
-					if (dmFastServer.IsExchangeIndexServerCloud(this.cloudId, out type) || cisVerList == null || cisVerList.Count == 0)
+					if (dmFastServer.IsExchangeIndexServerCloud(this.cloudId, ref type) || cisVerList == null || cisVerList.Count == 0)
                     {
 						int newcloudId = Convert.ToInt32(retrieved[dmClient.Columns_CloudSubClients.CloudId.ToString()]);
 						logger.DebugLvl("SecurePreviewFields::HasSufficientValuesForSecurity", 5, "Input cloud id [{0}] passed by client is either invalid or it is exchange cloud and hence cannot be used for preview. Instead using the cloudId [{1}] returned from DB for given subclient", cloudId, newcloudId);

@@ -135,6 +135,14 @@ namespace DM2WebDB
             return value != 0;
         }
 
+        /// <summary>The same, with the subtype passed by ref (generic only to stand beside the out form).</summary>
+        public static bool IsExchangeIndexServerCloud<T>(int cloudId, ref T subType)
+        {
+            bool exchange = IsExchangeIndexServerCloud(cloudId, out DM2WebLib.SearchProviderSubType value);
+            subType = (T)(object)value;
+            return exchange;
+        }
+
         public Dictionary<int, DM2WebLib.SearchProviderSubType> GetExchangeIndexServerClouds()
         {
             Dictionary<int, DM2WebLib.SearchProviderSubType> clouds = new Dictionary<int, DM2WebLib.SearchProviderSubType>();
