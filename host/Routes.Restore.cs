@@ -34,7 +34,7 @@ namespace com.pelvevel.biz.host
             { "/OnlineDataDownloadManager/TriggerDeleteOnlineData", Route.Of<RestoreManagerRequest>((c, r) => new OnlineDataDownloadManager().TriggerDeleteOnlineData(r.request.listOfItems, c.User.userId, c.User.userGuid, out int deleted)) },
             { "/EmailXMLDownloadManager/Download", Route.Of<RestoreManagerRequest>((c, r) => EmailXMLDownloadManagerFactory.getInstance().Download(r.request, c.User.userGuid)) },
             { "/PostProcessDownloadImpl/PostProcess", Route.Of<DM2ContentIndexingMsg.PostProcessDownloadReq>((c, r) => PostProcessDownloadImpl.PostProcess(r)) },
-            { "/GetCIFile/getDownloadFile", Route.Of<OpenFileReq>((c, r) => new GetCIFile().getDownloadFile(r)) },
+            { "/GetCIFile/getDownloadFile", Route.Of<OpenFileReq>((c, r) => new GetCIFile { userId = c.User.userId }.getDownloadFile(r)) },
             { "/GetCIFile/getFileStream", Route.Of<RestoreFileRequest>((c, r) => Bytes(new GetCIFile().getFileStream(r.id))) },
             { "/GetCIFile/viewEDRMXml", Route.Of<RestoreFileRequest>((c, r) => new GetCIFile().viewEDRMXml(r.downloadId, r.userInfo, r.pageSize, r.prefix)) },
             { "/SolrPackageImporterWebServer/executeSP", Route.Of<RestorePackageRequest>((c, r) => new SqlDataPipeline { UserId = c.User.userId }.DoCrawl(new SolrPackageImporterWebServer(new ExtendedHostInfo(r.host) { hostTimeZoneName = r.hostTimeZoneName })

@@ -120,8 +120,8 @@ namespace BackEnd.Tests
                 com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore5181", true).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "r3-" + id + doc, ["CONTAINER_ID"] = id, ["contid"] = id,
                     ["CONTENTID"] = "d-r3-" + id + doc, ["FILE_NAME"] = doc + ".txt", ["CI_URL"] = "/data/r3-" + doc + ".txt", ["AFILEID"] = "311", ["AFILEOFFSET"] = doc == "a" ? "0" : "64", ["COMMCELLNO"] = "2", ["APPID"] = "11" });
             }
-            Assert.Equal("<StartPowerRestoreResp><errList /></StartPowerRestoreResp>", TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request>" + set
-                + "<restoreType>1</restoreType><eContext>Review_Set</eContext><userInfo><userGuid>" + AdminGuid + "</userGuid></userInfo></request></RestoreBatchRequest>"));
+            Assert.Equal("<StartPowerRestoreResp><errList /></StartPowerRestoreResp>", TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request><container><containerGuid>" + Tag(set, "containerGuid")
+                + "</containerGuid></container><restoreType>1</restoreType><eContext>Export_Set</eContext><userInfo><userGuid>" + AdminGuid + "</userGuid></userInfo></request></RestoreBatchRequest>"));
             string items = WebDbStore.Select("task").Select(t => WebDbStore.Str(t, "itemsXml")).Last(x => x != null && x.Contains("d-r3-" + id + "a"));
             Assert.Contains("d-r3-" + id + "b", items);
             Assert.Contains("<errorCode>1006</errorCode>", TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request>" + set + "<userInfo /></request></RestoreBatchRequest>"));
@@ -263,12 +263,14 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void APreparedDownloadIsDeliveredInChunksOrAsAStreamOnce()
+        public void APreparedDownloadIsDeliveredInChunksOrAsAStreamOnceAndViewedAsEdrm()
         {
-            string downloadId = System.Guid.NewGuid().ToString(), file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-" + downloadId + ".xml");
+            string downloadId = Tag(TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request>" + NewContainer(4) + "<downLoadDesc>r10-report</downLoadDesc><restoreType>2</restoreType>"
+                + "<insertPoerRstReq><userguid>" + AdminGuid + "</userguid>" + Items("listOfItems", "r10-a.txt") + "</insertPoerRstReq></request></RestoreDownloadRequest>"), "downLoadId");
+            string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-" + downloadId + ".xml");
             System.IO.File.WriteAllText(file, "<export>r10</export>");
-            WebDbStore.Insert("download", "DownLoadID", downloadId, "Destpath", file, "DownloadName", "r10-report", "USERGUID", AdminGuid, "ContainerId", downloadId);
-            WebDbStore.Insert("downloadItem", "downloadId", downloadId, "status", (int)EDMDownloadStatus.DM_DOWNLOAD_COMPLETE, "filePath", file, "documentId", "r10-doc", "appId", 11);
+            // The zip program leaves the download's file at its destination.
+            WebDbStore.Update("download", new object[] { "DownLoadID", downloadId }, "DestinationPath", file);
             const string req = "<OpenFileReq><fileParams><CommonDataItem><id>8</id><name>PlainXMLDownload</name></CommonDataItem><CommonDataItem><id>3</id><name>{0}</name></CommonDataItem>{1}</fileParams></OpenFileReq>";
             string chunk = TestHost.Post("/GetCIFile/getDownloadFile", string.Format(req, downloadId, ""));
             Assert.True(chunk.Contains("<data>" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("<export>r10</export>")) + "</data>"), chunk);
@@ -282,7 +284,7 @@ namespace BackEnd.Tests
             Assert.EndsWith("/r10-report_0.xml</string>", TestHost.Post("/GetCIFile/viewEDRMXml", "<RestoreFileRequest><downloadId>" + downloadId + "</downloadId><userInfo><userGuid>" + AdminGuid
                 + "</userGuid><userName>admin</userName></userInfo><pageSize>10</pageSize><prefix>http://x/</prefix></RestoreFileRequest>"));
             string page = System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", AdminGuid), "r10-report_0.xml", System.IO.SearchOption.AllDirectories).Single();
-            Assert.Contains("<ExternalFile FilePath=\"" + file + "\"", System.IO.File.ReadAllText(page));
+            Assert.Contains("ArchiveFileIdentifier=\"700\"", System.IO.File.ReadAllText(page));
         }
 
         [Fact]
@@ -304,15 +306,17 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void ReadmePreviewNeedsAPackageWithAReadme()
+        public void APackageIsDownloadedByItsCallerAndItsReadmePreviewed()
         {
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-readme-" + System.Guid.NewGuid().ToString("N") + ".txt");
             System.IO.File.WriteAllText(file, "read me first");
             WebDbStore.Insert("dcRepository", "repositoryId", 8100, "clientId", 5, "serverType", 1, "networkPath", System.IO.Path.GetTempPath());
-            WebDbStore.Insert("dcPackage", "PackageId", 8101, "PlatformId", 1, "PkgPlatformMappingId", 81011, "readMeLocation", file, "readmeRepositoryId", 8100, "publishTime", 0);
+            WebDbStore.Insert("dcPackage", "PackageId", 8101, "PlatformId", 1, "PkgPlatformMappingId", 81011, "readMeLocation", file, "readmeRepositoryId", 8100, "publishTime", 0, "location", file, "repositoryId", 8100);
             WebDbStore.Insert("dcPackage", "PackageId", 8102, "PlatformId", 1, "PkgPlatformMappingId", 81021, "publishTime", 0);
             const string req = "<RestorePackageRequest><packageId>{0}</packageId><platformId>1</platformId></RestorePackageRequest>";
             Assert.Contains("read me first", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8101)));
+            Assert.Contains("<data>" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("read me first")) + "</data>", TestHost.Post("/GetCIFile/getDownloadFile", "<OpenFileReq><fileParams>"
+                + "<CommonDataItem><id>8</id><name>DownloadCenter</name></CommonDataItem><CommonDataItem><id>3</id><name>8101</name></CommonDataItem><CommonDataItem><id>12</id><name>1</name></CommonDataItem></fileParams></OpenFileReq>"));
             Assert.Contains("<errCode>11566</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8102)));
             Assert.Contains("<errCode>10082</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8199)));
         }

@@ -3,6 +3,8 @@ namespace DM2ContentIndexingDataContract
     public enum IRBooleanOperator
     {
         IR_BOOLEAN_OPERATOR_OR,
-        AND
+        AND,
+        // The review-set search request sends its "and" under this name.
+        OP_AND = AND
     }
 }

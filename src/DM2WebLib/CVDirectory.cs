@@ -52,6 +52,9 @@ namespace DM2WebLib
 
         public static List<string> GetDirectories(string path)
         {
+            // A share path \\host\share is the folder the share stand-in reads; its folders keep the share path.
+            if (path.StartsWith(@"\\"))
+                return Directory.GetDirectories(UnManagedWrappers.NetworkConnection.LocalFolder(path)).Select(d => path.TrimEnd('\\') + @"\" + Path.GetFileName(d)).ToList();
             return Directory.GetDirectories(path).ToList();
         }
     }

@@ -2,6 +2,7 @@ namespace com.pelvevel.biz.search
 {
     public enum roleType
     {
-        ROLE_ANALYTICS
+        // The review set's analytics role (CloudUtils.CreateLegacyCloudV2: role 8 is the review set's).
+        ROLE_ANALYTICS = 8
     }
 }

@@ -96,7 +96,8 @@ namespace DM2WebDB
             return WebDbStore.Update("download", new object[] { Columns.DownLoadID.ToString(), downloadId }, columnValuePairs) > 0;
         }
 
-        // The upper-case columns are other names of the download's id, status and description; dlsgId is its restore job, DownloadType its file type.
+        // The upper-case columns are other names of the download's id, status and description; dlsgId is its restore job, DownloadType its file type;
+        // DownloadName, Destpath and ContainerId (the id its items are read by) are its description, destination and id, ReviewSetGuid the container it came from.
         private static DataTable Table(IEnumerable<Dictionary<string, string>> rows)
         {
             rows = rows.Select(r => new Dictionary<string, string>(r, StringComparer.Ordinal)
@@ -105,7 +106,11 @@ namespace DM2WebDB
                 [Columns.DownloadType.ToString()] = WebDbStore.Str(r, Columns.FileType.ToString()) ?? "0",
                 [Columns.DOWNLOAD_ID.ToString()] = WebDbStore.Str(r, Columns.DownLoadID.ToString()),
                 [Columns.STATUS.ToString()] = WebDbStore.Str(r, Columns.Status.ToString()),
-                [Columns.CONTENT_NAME.ToString()] = WebDbStore.Str(r, Columns.Description.ToString())
+                [Columns.CONTENT_NAME.ToString()] = WebDbStore.Str(r, Columns.Description.ToString()),
+                [Columns.DownloadName.ToString()] = WebDbStore.Str(r, Columns.Description.ToString()),
+                [Columns.Destpath.ToString()] = WebDbStore.Str(r, Columns.DestinationPath.ToString()),
+                [Columns.ContainerId.ToString()] = WebDbStore.Str(r, Columns.DownLoadID.ToString()),
+                [Columns.ReviewSetGuid.ToString()] = WebDbStore.Str(r, Columns.containerGuid.ToString())
             });
             return WebDbStore.EnumTable(typeof(Columns), rows, Columns.DownLoadID, typeof(string), Columns.DOWNLOAD_ID, typeof(string), Columns.A_DOWNLOAD_ID, typeof(string),
                 Columns.USERGUID, typeof(string), Columns.DownLoadSetID, typeof(string), Columns.ContainerId, typeof(string), Columns.CreateTime, typeof(DateTime));

@@ -14,9 +14,15 @@ namespace DM2WebLib.UnManagedWrappers
 
         public NetworkConnection(string networkName, NetworkCredential credentials)
         {
-            string folder = networkName.TrimStart('\\').Replace('\\', '/');
+            string folder = LocalFolder(networkName);
             if (!Directory.Exists(folder) && !File.Exists(folder))
                 throw new Win32Exception(ERROR_BAD_NETPATH, "The network path was not found: " + networkName);
+        }
+
+        /// <summary>The folder of this machine a share path \\host\share\... names.</summary>
+        public static string LocalFolder(string networkName)
+        {
+            return networkName.TrimStart('\\').Replace('\\', '/');
         }
 
         public void Dispose()
