@@ -27,6 +27,8 @@ namespace DM2ContentIndexingDataContract
         Viewonly,
         WS,
         eDiscovery = COMPLIANCE,
-        global = WS + 2
+        global = WS + 2,
+        // The message's unset mode (Browse) converted into this one (utils.GenericConverter) is this one's unset mode.
+        Browse = NONE
     }
 }
