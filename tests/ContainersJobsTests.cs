@@ -321,9 +321,11 @@ namespace BackEnd.Tests
             Assert.Equal("", TestHost.Post("/BrowseManager/browseAkamaiLocation", string.Format(req, "packages/../..")));
             System.IO.Directory.Delete(root, true);
             string host = "r13host-" + System.Guid.NewGuid().ToString("N");
-            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(host, "legal"));
-            Assert.Contains("<name>legal</name>", TestHost.Post("/EDiscoverySvc/BrowseAsset", "<EDiscoveryBrowseReq><browseItem><clientID>0</clientID><path>\\\\" + host
-                + "</path><user><userName>svc</userName></user></browseItem><browseType>UNC</browseType><datasourceType>SE_CV_DS_TYPE_NTFS_FILE_SYSTEM</datasourceType></EDiscoveryBrowseReq>"));
+            System.IO.Directory.CreateDirectory(System.IO.Path.Combine(host, "legal", "cases"));
+            const string unc = "<EDiscoveryBrowseReq><browseItem><clientID>0</clientID><path>{0}</path><user><userName>svc</userName></user></browseItem><browseType>UNC</browseType>"
+                + "<datasourceType>SE_CV_DS_TYPE_NTFS_FILE_SYSTEM</datasourceType></EDiscoveryBrowseReq>";
+            Assert.Contains("<name>legal</name>", TestHost.Post("/EDiscoverySvc/BrowseAsset", string.Format(unc, "\\\\" + host)));
+            Assert.Contains("<name>cases</name>", TestHost.Post("/EDiscoverySvc/BrowseAsset", string.Format(unc, "\\\\" + host + "\\legal")));
             System.IO.Directory.Delete(host, true);
         }
 
