@@ -95,6 +95,12 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("note.txt", listed);
             Assert.Contains("Client is deleted", browse(99871));
             System.IO.Directory.Delete(root, true);
+            WebDbStore.Insert("instance", "id", 9831, "clientId", 4, "instanceType", 2, "proxyClientIds", "9832");
+            WebDbStore.Insert("cloudStorageItem", "clientId", 9832, "path", "/", "name", "contracts", "isFolder", 1, "size", 0);
+            string cloud(int instanceId) => TestHost.Post("/EDiscoverySvc/BrowseAsset", "<EDiscoveryBrowseReq><browseItem><clientID>4</clientID><path>/</path><apps><instanceId>" + instanceId
+                + "</instanceId><instanceType>2</instanceType></apps></browseItem><browseType>LOCAL</browseType><datasourceType>SE_CV_DS_TYPE_CLOUD_STORAGE</datasourceType></EDiscoveryBrowseReq>");
+            Assert.Matches("<instanceId>9831</instanceId>.*<name>contracts</name><fullPath>/contracts</fullPath><fileType>1</fileType>", cloud(9831));
+            Assert.Contains("No valid properties for instanceId: [9839]", cloud(9839));
         }
 
         [Fact]

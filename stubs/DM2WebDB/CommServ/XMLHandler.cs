@@ -15,7 +15,7 @@ namespace DM2WebDB.CommServ
         /// job id in state Running (or runs as the existing job its server options name); a task-detail request (of a task
         /// or of a job) answers that task as submitted; a Set request is stored (for a client that exists) and a Get
         /// request reads the stored ones back; a request of no other kind here is an error naming it. The reply goes back
-        /// in xmlRequest, xmlResponse is the error text (empty on success); returns 0, or the error code (1 for XML that does
+        /// in xmlRequest (the instance properties also in xmlResponse, where their caller reads them), else xmlResponse is the error text (or empty); returns 0, or the error code (1 for XML that does
         /// not parse, which is left in xmlRequest).
         /// </summary>
         public static int HandleXMLReq(uint userId, uint localeId, uint messageId, ref string xmlRequest, ref string xmlResponse)
@@ -66,7 +66,7 @@ namespace DM2WebDB.CommServ
             else
                 return Error("GenericResponse", root == "UpdateSubClientPropertiesRequest" ? "No subclient " + First(request, "subclientId") : "Unknown request " + root, ref xmlRequest, ref xmlResponse);
             xmlRequest = reply.ToString(SaveOptions.DisableFormatting);
-            xmlResponse = string.Empty;
+            xmlResponse = root == "GetInstancePropertiesRequest" ? xmlRequest : string.Empty;
             return 0;
         }
 
