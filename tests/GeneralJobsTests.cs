@@ -162,6 +162,11 @@ namespace BackEnd.Tests
             Assert.Contains(mails, m => System.IO.File.ReadAllText(m).Contains("To: a@example.com, b@example.com") && System.IO.File.ReadAllText(m).Contains("CLIENT: fileserver1"));
             Assert.Contains("<errorCode>1</errorCode>", TestHost.Post("/EmailUtil/SendEmail", "<SendEmailTemplateMailRequest><templateTypeId>7</templateTypeId></SendEmailTemplateMailRequest>"));
             Assert.Equal(before + 1, System.IO.Directory.GetFiles(folder).Length);
+            WebDbStore.Insert("globalParam", "name", "WebserverEmailMessageTemplate", "value", "<h1>$MESSAGE_TITLE</h1>$MESSAGE_CONTENT");
+            WebDbStore.Insert("globalParam", "name", "WebConsoleURL", "value", "http://console.lab/webconsole/clientDetails/4");
+            WebDbStore.Insert("globalParam", "name", "EVSMTPSender", "value", "admin@lab.example");
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/EmailUtil/NotifySyncBlackList", "<NotifySyncBlackListRequest><clientID>4</clientID><subclientId>11</subclientId></NotifySyncBlackListRequest>"));
+            Assert.Contains(System.IO.Directory.GetFiles(folder), m => System.IO.File.ReadAllText(m).Contains("To: admin@example.com") && System.IO.File.ReadAllText(m).Contains("syncedClientList.jsp?clientId=4"));
         }
 
         [Fact]
