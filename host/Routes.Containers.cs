@@ -40,7 +40,7 @@ namespace com.pelvevel.biz.host
             { "/LegalHoldImpl/isLegalHoldNameExist", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().isLegalHoldNameExist(r.name)) },
             { "/LegalHoldImpl/PopulateLegalHoldSummary", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().PopulateLegalHoldSummary(r.LHId)) },
             { "/LegalHoldImpl/PopulateLegalHoldDetail", Route.Of<ContainersLegalHoldRequest>((c, r) => new LegalHoldImpl().PopulateLegalHoldDetail(r.backupSetID)) },
-            { "/Scheduler/ScheduleWorkflow", Route.Of<ContainersScheduleRequest>((c, r) => new Scheduler().ScheduleWorkflow(r.workflowName, r.subtaskName, r.schOptions, r.workflowInput, ContainersUser(c), new HandleXMLReqInterface((uint)c.User.userId), ref r.taskId)) },
+            { "/Scheduler/ScheduleWorkflow", Route.Of<ContainersScheduleRequest>((c, r) => { r.result = new Scheduler().ScheduleWorkflow(r.workflowName, r.subtaskName, r.schOptions, r.workflowInput, ContainersUser(c), new HandleXMLReqInterface((uint)c.User.userId), ref r.taskId); return r; }) },
             { "/Scheduler/DeleteSchedules", Route.Of<ContainersScheduleRequest>((c, r) => new Scheduler().DeleteSchedules(r.taskIds, new HandleXMLReqInterface((uint)c.User.userId))) },
             { "/PreviewProcessor/processPreview", Route.Of<ContainersPreviewRequest>((c, r) => new PreviewProcessor(r.previewPath, r.fileToRead).processPreview(r.previewInputs)) },
             { "/BrowseManager/browseAkamaiLocation", Route.Of<ContainersBrowseRequest>((c, r) => BrowseManager.browseAkamaiLocation(r.browsePath, r.serverId)) },

@@ -225,11 +225,13 @@ namespace BackEnd.Tests
         {
             WebDbStore.Insert("workflow", "name", "r24-notify", "id", "9401", "clientId", "2");
             const string req = "<ContainersScheduleRequest><workflowName>{0}</workflowName><subtaskName>nightly</subtaskName><workflowInput>&lt;inputs&gt;&lt;Id&gt;{1}&lt;/Id&gt;&lt;/inputs&gt;</workflowInput></ContainersScheduleRequest>";
-            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/Scheduler/ScheduleWorkflow", string.Format(req, "r24-notify", "r24-first")));
+            string scheduled = TestHost.Post("/Scheduler/ScheduleWorkflow", string.Format(req, "r24-notify", "r24-first"));
+            Assert.Contains("<errorCode>0</errorCode>", scheduled);
             Assert.Contains("Failed to create workflow r24-none", TestHost.Post("/Scheduler/ScheduleWorkflow", string.Format(req, "r24-none", "r24-second")));
             System.Collections.Generic.Dictionary<string, string> task = WebDbStore.Select("task").Find(t => t["xml"]?.Contains("r24-") == true);
             Assert.Contains("<workflowJobOptions>&lt;inputs&gt;&lt;Id&gt;r24-first&lt;/Id&gt;&lt;/inputs&gt;</workflowJobOptions>", task["xml"]);
             Assert.Contains("<workflowId>9401</workflowId>", task["xml"]);
+            Assert.Contains("<taskId>" + task["taskId"] + "</taskId>", scheduled);
             Assert.DoesNotContain("r24-second", string.Concat(WebDbStore.Select("task").ConvertAll(t => t["xml"])));
             TestHost.Post("/Scheduler/DeleteSchedules", "<ContainersScheduleRequest><taskIds><int>" + task["taskId"] + "</int></taskIds></ContainersScheduleRequest>");
             Assert.Null(WebDbStore.Find("task", "taskId", task["taskId"]));

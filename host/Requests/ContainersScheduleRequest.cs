@@ -2,7 +2,7 @@ using System.Collections.Generic;
 
 namespace com.pelvevel.biz.host
 {
-    /// <summary>The arguments of the Scheduler calls: the workflow and its subtask, schedule and input, or the tasks to operate on.</summary>
+    /// <summary>The arguments of the Scheduler calls: the workflow and its subtask, schedule and input, or the tasks to operate on; a schedule's result and task id come back in it.</summary>
     public class ContainersScheduleRequest
     {
         public string workflowName;
@@ -11,5 +11,6 @@ namespace com.pelvevel.biz.host
         public string workflowInput;
         public int taskId;
         public List<int> taskIds;
+        public CVGuiMsg.GenericResp result;
     }
 }
