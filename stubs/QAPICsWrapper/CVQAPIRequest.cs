@@ -17,14 +17,25 @@ namespace QAPICsWrapper
             ADDCLIENT = 1
         }
 
-        /// <summary>Stores the request; an ADDCLIENT request of the client family adds the client it names and answers its entity.</summary>
+        /// <summary>Stores the request; of the client family's ADDCLIENT, a pseudo-client request adds the client it names and an instance request adds an
+        /// instance to the client it names (instance rows), each answering its entity; any other request is an error naming it.</summary>
         public static string ExecuteQAPIReqXMLResult(int userId, string token, int commCellId, string functionName, string request, string apiFamily, string actionType, uint wlevel, string cmdParams, string inputFile, bool isFileOutput, string outputFile)
         {
             DM2WebDB.WebDbStore.Insert("qapiRequest", "userId", userId, "family", apiFamily, "action", actionType, "xml", request);
             XElement req = XElement.Parse(request);
             string root = req.Name.LocalName.Replace("Request", "Response").Replace("Req", "Resp");
-            if (apiFamily != ((int)QCOMMANDS.m_CVAPI_CMD_CLIENT).ToString() || actionType != ((int)QAPI_OperationSubType.ADDCLIENT).ToString())
-                return Answer(root, 0, null, null);
+            bool addClient = apiFamily == ((int)QCOMMANDS.m_CVAPI_CMD_CLIENT).ToString() && actionType == ((int)QAPI_OperationSubType.ADDCLIENT).ToString();
+            if (addClient && req.Name.LocalName == "CreateInstanceRequest")
+            {
+                string client = DM2WebDB.CommServ.XMLHandler.First(req, "clientId");
+                if (DM2WebDB.WebDbStore.Find("client", "id", client) == null)
+                    return Answer(root, 2, "No client " + client, null);
+                int instanceId = DM2WebDB.WebDbStore.NewId("instance", "id");
+                DM2WebDB.WebDbStore.Insert("instance", "id", instanceId, "clientId", client, "name", DM2WebDB.CommServ.XMLHandler.First(req, "instanceName"), "applicationId", DM2WebDB.CommServ.XMLHandler.First(req, "applicationId"));
+                return Answer(root, 0, null, new XElement("entity", new XElement("instanceId", instanceId), new XElement("clientId", client)));
+            }
+            if (!addClient || req.Name.LocalName != "CreatePseudoClientRequest")
+                return Answer("GenericResponse", 2, "Unknown request " + req.Name.LocalName + " (family " + apiFamily + ", action " + actionType + ")", null);
             string name = req.Descendants().Select(e => (string)e.Attribute("clientName") ?? (e.Name.LocalName == "clientName" ? e.Value : null)).FirstOrDefault(n => !string.IsNullOrEmpty(n));
             if (name == null || DM2WebDB.WebDbStore.Find("client", "name", name) != null)
                 return Answer(root, 2, name == null ? "No client name" : "Client " + name + " exists", null);
