@@ -2,6 +2,10 @@ namespace com.pelvevel.biz.Ediscovery
 {
     public partial class CvRedaction
     {
+        public CvRedaction()
+        {
+        }
+
         /// <summary>
         /// Told the file a finished export download produced, before Process redacts its items
         /// (which it reads from the download's result set).

@@ -14,6 +14,7 @@ using DM2WebLib;
 using DM2WebLib.DM2Cache;
 using ICSharpCode.SharpZipLib.Zip;
 using DM2ContentIndexingMsg;
+using Redaction = com.pelvevel.biz.Ediscovery;
 
 namespace com.pelvevel.biz.Ediscovery
 {
@@ -346,7 +347,7 @@ namespace com.pelvevel.biz.Ediscovery
                 // until the download job ends.
                 Task<DM2ContentIndexingDataContract.EJobStatus> task = Task.Run(() =>
                 {
-                    return dmAgent.PollUntilCompleteToNewFileName(downloadId, Redaction.ReceivedExtractedResultEntryFilename);
+                    return dmAgent.PollUntilCompleteToNewFileName(downloadId, new Redaction.CvRedaction().ReceivedExtractedResultEntryFilename);
                 });
                 task.Wait();
                 var status = task.Result;
@@ -648,11 +649,11 @@ namespace com.pelvevel.biz.Ediscovery
             XmlElement inputNode = doc.CreateElement(WorkflowInput.inputs.ToString());
             doc.AppendChild(inputNode);
 
-            XmlElement typeNode = doc.CreateElement(WorkflowInput.INP_OPERATION_TYPE.ToString());
+            XmlElement typeNode = doc.CreateElement(WorkflowInput.INP_OPERATION_TYPE);
             typeNode.InnerText = taskType;
             inputNode.AppendChild(typeNode);
 
-            XmlElement taskIdNode = doc.CreateElement(WorkflowInput.INP_TASK_ID.ToString());
+            XmlElement taskIdNode = doc.CreateElement(WorkflowInput.INP_TASK_ID);
             taskIdNode.InnerText = string.Format("{0}", taskId);
             inputNode.AppendChild(taskIdNode);
 
@@ -669,7 +670,7 @@ namespace com.pelvevel.biz.Ediscovery
                         SecurityAPI.SecurityResp resp = Utility.ReadSecurityRespXml(sDoc);
                         if (resp != null && resp.users != null && resp.users.Count > 0 && !string.IsNullOrWhiteSpace(resp.users[0].userGUID))
                         {
-                            XmlElement item = doc.CreateElement(WorkflowInput.INP_APPROVER_USERS.ToString());
+                            XmlElement item = doc.CreateElement(WorkflowInput.INP_APPROVER_USERS);
                             item.InnerText = resp.users[0].userGUID;
                             inputNode.AppendChild(item);
                         }
@@ -678,7 +679,7 @@ namespace com.pelvevel.biz.Ediscovery
             });
             // The custodian email goes into the notify element, so notification goes to the
             // custodian rather than the approvers.
-            XmlElement teamAdmin = doc.CreateElement(WorkflowInput.INP_NOTIFY_USERS.ToString());
+            XmlElement teamAdmin = doc.CreateElement(WorkflowInput.INP_NOTIFY_USERS);
             teamAdmin.InnerText = custodianUserEmail;
             inputNode.AppendChild(teamAdmin);
 

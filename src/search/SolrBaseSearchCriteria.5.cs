@@ -874,7 +874,7 @@ namespace com.pelvevel.biz.search
                     string qOneFilter = null;
 
                     /* Explicitly handle the queries where the type is set to CVAnyGroupType.DEFAULT */
-                    if (groupType == GroupType.Default)
+                    if (groupType == GroupType.DEFAULT)
                     {
                         qOneFilter = BuildDefaultCriteria(eachFilter);
                     }

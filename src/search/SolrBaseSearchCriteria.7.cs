@@ -57,6 +57,7 @@ namespace com.pelvevel.biz.search
             GUID = 27,
             ValidAfidFilter = 28,
             IndexLookup = 29,
+            DEFAULT = Default,
             Normal = Default
 
         }
