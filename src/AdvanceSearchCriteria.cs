@@ -249,7 +249,7 @@ public class AdvanceSearchCriteria
                 // default values, marked with isMoniker so callers can tell them apart.
                 if (eachSearchFieldData.monikerType != MonikerType.None)
                 {
-                    Dictionary<string, string> itemListDic = new DM2WebDB.dmMoniker().GetMonikerNames((int)eachSearchFieldData.monikerType, 0);
+                    Dictionary<string, string> itemListDic = new DM2WebDB.dmMoniker().GetMonikerNames(eachSearchFieldData.monikerType, 0);
                     if(itemListDic != null)
                     {
                         List<CommonDataItem> monikerItemList = new List<CommonDataItem>();

@@ -322,7 +322,7 @@ namespace com.pelvevel.biz.BulkJobOption
                     {
                         // First() throws when an empty list comes back. The exception reaches the
                         // catch in the calling submit method, which then returns false.
-                        ciServer = CIServerImpl.getDefaultCIServers(Helper.getUserGuid(this.addItemsReq.userInfo), Enum.Parse<DM2ContentIndexingMsg.SiteMode>(this.searchReq.mode.ToString()), Enum.Parse<DM2ContentIndexingMsg.ComplianceSearchMode>(this.searchReq.GetComplianceSearchMode().ToString()))?.First();
+                        ciServer = CIServerImpl.getDefaultCIServers(Helper.getUserGuid(this.addItemsReq.userInfo), this.searchReq.mode, this.searchReq.GetComplianceSearchMode())?.First();
                         if (ciServer != null)
                         {
                             GlobalInitializer.getLogger().DebugLvl(modName, 2, "CIServer not passed in input. Default CI server: {0}", XMLEncoder.encode(ciServer));

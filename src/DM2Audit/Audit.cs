@@ -25,7 +25,7 @@ using Tag = DM2ContentIndexingDataContract.Tag;
 
 namespace com.pelvevel.biz.DM2Audit
 {
-    public class Audit
+    public partial class Audit
     {
         const string APPNAME = "WebServer";
         /// <summary>
@@ -250,7 +250,7 @@ namespace com.pelvevel.biz.DM2Audit
                 {
                     GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAudit", 1, "Invalid inputs. Could not procees further");
                     if (VERBOSE)
-                        GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAudit", 5, "Input : [{0}]", EncodeWrapper(req));
+                        GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAudit", 5, "Input : [{0}]", EncodeWrapper.Encode(req));
                     return;
                 }
 
@@ -258,7 +258,7 @@ namespace com.pelvevel.biz.DM2Audit
                 {
                     GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAudit", 1, "Invalid operationType to proceed. OperationType : [{0}]", operationType.ToString());
                     if (VERBOSE)
-                        GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAudit", 5, "Input : [{0}]", EncodeWrapper(req));
+                        GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAudit", 5, "Input : [{0}]", EncodeWrapper.Encode(req));
                     return;
                 }
 
@@ -272,7 +272,7 @@ namespace com.pelvevel.biz.DM2Audit
                 {
                     GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAudit", 1, "***Could not Fetch the user info details***");
                     if (VERBOSE)
-                        GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAudit", 5, "Input : [{0}]", EncodeWrapper(req));
+                        GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAudit", 5, "Input : [{0}]", EncodeWrapper.Encode(req));
                 }
 
                 // Counts only the items in the request. Callers pass skippedItems separately.
@@ -325,14 +325,14 @@ namespace com.pelvevel.biz.DM2Audit
                 {
                     GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAuditBulk", 1, "Invalid inputs. Could not procees further");
                     if (VERBOSE)
-                        GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAuditBulk", 5, "Input : [{0}]", EncodeWrapper(req));
+                        GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAuditBulk", 5, "Input : [{0}]", EncodeWrapper.Encode(req));
                     return;
                 }
                 if (operationType != ContainerItemOpType.Hold && operationType != ContainerItemOpType.Request)
                 {
                     GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAuditBulk", 1, "Invalid operationType to proceed. OperationType : [{0}]", operationType.ToString());
                     if (VERBOSE)
-                        GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAuditBulk", 5, "Input : [{0}]", EncodeWrapper(req));
+                        GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAuditBulk", 5, "Input : [{0}]", EncodeWrapper.Encode(req));
                     return;
                 }
 
@@ -345,7 +345,7 @@ namespace com.pelvevel.biz.DM2Audit
                 {
                     GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAuditBulk", 1, "***Could not Fetch the user info details***");
                     if (VERBOSE)
-                        GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAuditBulk", 5, "Input : [{0}]", EncodeWrapper(req));
+                        GlobalInitializer.getLogger().DebugLvl("Audit::performReviewSetAuditBulk", 5, "Input : [{0}]", EncodeWrapper.Encode(req));
                 }
 
                 DM2AuditOperation auditOperation = new DM2AuditOperation();

@@ -295,7 +295,7 @@ namespace com.pelvevel.biz.DM2Audit
             if (resetExistingDS)
             {
                 DM2WebLib.Utils.LogUtil.getLogger().DebugLvl(_methodName, 1, "Deleting DC Audit Report datasource {0} for user {1}", auditDataSourceId, auditOwnerUserId);
-                dsH.DeleteDatasource(auditOwnerUserId, auditDataSourceId, 0, true);
+                dsH.DeleteDatasource(auditOwnerUserId, auditDataSourceId);
                 DM2WebDB.dmGlobalParam.UpdateGlobalParam(gxGlobalDCAuditReport, "0", true);
             }
 

@@ -79,7 +79,7 @@ namespace com.pelvevel.biz.DM2Audit
                  };
 
                 //call auditing interface
-                SendAuditRequest((int)DM2Audit.Constants.AuditOperations.AUD_DM2_DELETE_OP, userId, 0, null, indexOpRequest, parameters);
+                SendAuditRequest((int)Audit.Constants.AuditOperations.AUD_DM2_DELETE_OP, userId, 0, null, indexOpRequest, parameters);
             }
             catch (Exception ex)
             {
@@ -115,7 +115,7 @@ namespace com.pelvevel.biz.DM2Audit
                 }
 
                 //call auditing interface
-                SendAuditRequest((int)DM2Audit.Constants.AuditOperations.AUD_DM2_COMPLIANCE_SEARCH_OP, userId, 0, null, searchReq, null);
+                SendAuditRequest((int)Audit.Constants.AuditOperations.AUD_DM2_COMPLIANCE_SEARCH_OP, userId, 0, null, searchReq, null);
             }
             catch (Exception ex)
             {
@@ -193,19 +193,19 @@ namespace com.pelvevel.biz.DM2Audit
             {
                 case IdaMsg.CMDefinitionOpType.CMS_CR:   //create a case
                     {
-                        caseOp = (int)DM2Audit.Constants.AuditOperations.AUD_DM2_CASE_CREATE;
+                        caseOp = (int)Audit.Constants.AuditOperations.AUD_DM2_CASE_CREATE;
                     }
                     break;
 
                 case IdaMsg.CMDefinitionOpType.CMS_MODN:    //modify existing case
                     {
-                        caseOp = (int)DM2Audit.Constants.AuditOperations.AUD_DM2_CASE_MODIFY;
+                        caseOp = (int)Audit.Constants.AuditOperations.AUD_DM2_CASE_MODIFY;
                     }
                     break;
 
                 case IdaMsg.CMDefinitionOpType.CMS_DEL:     //delete existing case
                     {
-                        caseOp = (int)DM2Audit.Constants.AuditOperations.AUD_DM2_CASE_DELETE;
+                        caseOp = (int)Audit.Constants.AuditOperations.AUD_DM2_CASE_DELETE;
                     }
                     break;
                 default:

@@ -857,7 +857,7 @@ namespace com.pelvevel.biz.Ediscovery
                     string url = SEACommonUtils.getRestBaseURL(SEACommonUtils.getSEAServer(dsInfo.cloudID, dsInfo.clientId).cIServerURL) + $"/datasource/{datasourceId}/ediscoveryproperty";
                     string jsonString = HttpUtil.JsonSerializeObject(ediscMetadata);
                     string errorResp = string.Empty;
-                    string resp = HttpUtil.Post(url, jsonString, token: global::com.pelvevel.biz.security.TokenHelper.GetCurrentToken(), respContentType: "application/json");
+                    string resp = HttpUtil.Post(url, jsonString, token:userSession, respContentType: "application/json");
 
                     var respObject = string.IsNullOrWhiteSpace(resp) ? null : resp.JsonDeserialize<UpdateEDiscoveryPropertyResponse>();
                     if (respObject == null || !string.IsNullOrWhiteSpace(errorResp))

@@ -26,7 +26,7 @@ namespace com.pelvevel.biz.Ediscovery
             DM2ContentIndexingMsg.SEDataSource datasource,
             int projectCloudId,
             bool isFileSystem,
-            bool isEmailDataSource = false, bool isDbDataSource = false)
+            bool isEmailDataSource, bool isDbDataSource)
         {
             const string methodName = "EdiscoveryHelper:GetCommonValidProperties";
             var ediscoveryProperties = new List<DM2ContentIndexingMsg.SEProperty>();

@@ -235,7 +235,7 @@ namespace com.pelvevel.biz.Ediscovery
                     WebReportMsg.CommcellProfileReq profileReq = new WebReportMsg.CommcellProfileReq
                     {
                         entity = WebReportMsg.ProfileEntity.TASK,
-                        operation = CommonMsg.OperationType.UPDATE,
+                        operation = OperationType.UPDATE,
                         tasks = new List<WebReportMsg.CommcellProfileTask>
                         {
                             new WebReportMsg.CommcellProfileTask
@@ -286,7 +286,7 @@ namespace com.pelvevel.biz.Ediscovery
                         new DM2Audit.EDiscoveryAudit().Audit(userId, auditParams, (int)WebReportMsg.ProfileTaskType.AUDIT_EDISCOVERY, taskId, auditOp);
                         // The task exists only to give the audit an id, so it is removed right
                         // after; failure to remove is only logged.
-                        var errorDetails = new DM2WebDB.WebReports.dmReportHandler().DeleteEDiscoveryTask(userId, taskId);
+                        DM2WebDataContract.dmErrorDetails errorDetails = new DM2WebDB.WebReports.dmReportHandler().DeleteEDiscoveryTask(userId, taskId);
                         if (errorDetails.errorCode != 0)
                         {
                             this.taskManager.logger.DebugLvl(this.function, DM2WebLib.EvDebugDM2Wrapper.EV_LEVEL_ERROR, String.Format("Unable to remove audit request: [{0}]", taskId));
@@ -398,7 +398,7 @@ namespace com.pelvevel.biz.Ediscovery
                     {
                         filters.ForEach(delegate(string v)
                         {
-                            retList.Add(TaskManager.RemoveLocalParams(v));
+                            retList.Add(TaskManager.aen(v));
                             return;
                         });
                     }
@@ -458,7 +458,7 @@ namespace com.pelvevel.biz.Ediscovery
                 {
                     if (name == "fq")
                     {
-                        this.retList.Add(TaskManager.RemoveLocalParams(value));
+                        this.retList.Add(TaskManager.aen(value));
                         return;
                     }
                     if (name == "q")
@@ -475,7 +475,7 @@ namespace com.pelvevel.biz.Ediscovery
 
             internal void AddFilter(string v)
             {
-                this.retList.Add(TaskManager.RemoveLocalParams(v));
+                this.retList.Add(TaskManager.aen(v));
             }
         }
         #endregion

@@ -396,7 +396,7 @@ namespace com.pelvevel.biz.Ediscovery
                 if (datasourceId > 0)
                 {
                     this.logger.DebugLvl("CVWebSvc::PostJsonDataToUpdateTask", 4, "Updating task information[{0}] for datasourceid[{1}]", jsonD, datasourceId);
-                    PostDataResp resp = new sea.PostDataHandler().PostJSONData(this.CurrentLoggedInUser.userId, datasourceId, jsonD, TaskManager.GetCommitParam());
+                    PostDataResp resp = new sea.PostDataHandler().PostJSONData(this.CurrentLoggedInUser.userId, datasourceId, jsonD, this.GetCommitParam());
                     if (resp.httpStatus == 200)
                     {
                         this.logger.DebugLvl("CVWebSvc::PostJsonDataToUpdateTask", 4, "Successfully updated datasourceid[{0}]", datasourceId);
@@ -555,7 +555,7 @@ namespace com.pelvevel.biz.Ediscovery
                 if (datasourceId > 0)
                 {
                     this.logger.DebugLvl("CVWebSvc::PostJsonDataToUpdateTask", 4, "Updating task information[{0}] for taskid[{1}] ownerid[{2}]", jsonD, strTaskId, taskOwnerId);
-                    PostDataResp resp = new sea.PostDataHandler().PostJSONData(taskOwnerId, datasourceId, jsonD, TaskManager.GetCommitParam());
+                    PostDataResp resp = new sea.PostDataHandler().PostJSONData(taskOwnerId, datasourceId, jsonD, this.GetCommitParam());
                     if (resp.httpStatus == 200)
                     {
                         this.logger.DebugLvl("CVWebSvc::PostJsonDataToUpdateTask", 4, "Successfully updated taskid[{0}]", strTaskId);

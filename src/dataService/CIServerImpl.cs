@@ -15,7 +15,7 @@ using com.pelvevel.biz.search;
 
 namespace com.pelvevel.biz.dataService
 {
-    public class CIServerImpl : IDataService
+    public partial class CIServerImpl : IDataService
     {
         // The index-server preference of the administrator preferences, which belong to no user.
         public const string ELEMENT_BACKUP_INDEX = "backupIndex";

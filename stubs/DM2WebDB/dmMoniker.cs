@@ -9,9 +9,9 @@ namespace DM2WebDB
     public class dmMoniker
     {
         // Monikers are moniker rows: type, name, value.
-        public Dictionary<string, string> GetMonikerNames(int monikerType, int parentId)
+        public Dictionary<string, string> GetMonikerNames(DM2ContentIndexingMsg.MonikerType monikerType, int parentId)
         {
-            return WebDbStore.Select("moniker", "type", monikerType).GroupBy(m => WebDbStore.Str(m, "name")).ToDictionary(g => g.Key, g => WebDbStore.Str(g.First(), "value"));
+            return WebDbStore.Select("moniker", "type", (int)monikerType).GroupBy(m => WebDbStore.Str(m, "name")).ToDictionary(g => g.Key, g => WebDbStore.Str(g.First(), "value"));
         }
 
         public string GetMonikerValue(string monikerName)
