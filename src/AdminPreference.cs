@@ -14,6 +14,7 @@ using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.common;
 using pelvevel.utils;
 
+using ILogger = com.pelvevel.biz.legacy.ILogger;
 using GlobalInitializer = com.pelvevel.biz.legacy.GlobalInitializer;
 using DM2WebLib.Utils;
 using static DM2ContentIndexingMsg.dataitemdetails;

@@ -10,7 +10,7 @@ namespace DM2WebLib
     /// and is appended to the application's log file. A line is written only when its level is at or
     /// below the current log level (1 is the most important, higher numbers are more verbose).
     /// </summary>
-    public class EvDebugDM2Wrapper
+    public class EvDebugDM2Wrapper : com.pelvevel.biz.legacy.ILogger
     {
         public const int DEBUG_LEVEL1 = 1;
         public const int DEBUG_LEVEL2 = 2;

@@ -32,6 +32,8 @@ using Object = System.Object;
 
 namespace com.pelvevel.biz.Ediscovery
 {
+    using EDiscoveryEmail = global::EDiscoveryEmail.EDiscoveryEmail;
+
     public partial class TaskManager
     {
         /// <summary>
@@ -664,7 +666,7 @@ namespace com.pelvevel.biz.Ediscovery
             try
             {
                 int userId = CurrentLoggedInUser.userId;
-                EDiscoveryEmail.EDiscoveryEmail EdEmail = new EDiscoveryEmail.EDiscoveryEmail();
+                EDiscoveryEmail EdEmail = new EDiscoveryEmail();
                 ApiMsg.GetProfileNotifierEmailReq req = EdEmail.BuildSendingEmailRequest(taskId, taskName, emailList);
 
                 if (req != null)

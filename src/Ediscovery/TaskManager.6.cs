@@ -593,7 +593,7 @@ namespace com.pelvevel.biz.Ediscovery
                 if (req.archiveProperties != null && req.archiveProperties.Count > 0)
                 {
                     string restoreFailback = "";
-                    req.archiveProperties.ToList().ForEach(e =>
+                    req.archiveProperties.ForEach(e =>
                     {
                         // An empty value for Restorable marks the restore as failback, which adds
                         // a failback property below.

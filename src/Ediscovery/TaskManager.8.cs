@@ -242,7 +242,7 @@ namespace com.pelvevel.biz.Ediscovery
                 if (!DM2InlineIndexManager.getInstance().BulkUpdateFolderInfoTags(actionRequest.operation, ds.Value, BuildIndexUpdateQuery(actionRequest.operation, actionRequest.ignoreConflictCategoryTag, actionRequest.folderAccessTime), logger, newmax))
                 {
                     // Make sure number items are split by gaps
-                    foreach (List<CVCentralIndexItem> batchList in ds.Value.Chunk(dmSolrMng.getNormalizedBatchSizeForDatasourceFolderTagging(ds.Key)).Select(c => c.ToList()))
+                    foreach (List<CVCentralIndexItem> batchList in ds.Value.Section(dmSolrMng.getNormalizedBatchSizeForDatasourceFolderTagging(ds.Key)))
                     {
                         CVCentralIndexItems folderItems = new CVCentralIndexItems
                         {

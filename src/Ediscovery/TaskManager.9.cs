@@ -293,7 +293,7 @@ namespace com.pelvevel.biz.Ediscovery
                 else
                 {
                     //build relation query string with empty time range
-                    string queryStr = querybuilder.BuildQuery(p.Key, p.Value, EdiscoverQueryFormType.Connect, false);
+                    string queryStr = querybuilder.BuildQuery(p.Key, p.Value, EdiscoverQueryFormType.Connect);
                     if (!string.IsNullOrEmpty(queryStr))
                     {
                         appendQueryList.Add(queryStr);
@@ -773,7 +773,7 @@ namespace com.pelvevel.biz.Ediscovery
             });
             // Builds one atomic update request that applies every field update to all documents
             // matching finalfq.
-            string queryStr = querybuilder.BuildAtomicUpdateQuery(updateStrLst, finalfq, false);
+            string queryStr = querybuilder.BuildAtomicUpdateQuery(updateStrLst, finalfq);
             logger.DebugLvl(function, 4, $"Updating task information[{queryStr}] for taskid[{intTaskId}] ownerid[{ownerId}]");
 
             //Post data

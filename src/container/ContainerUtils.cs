@@ -201,7 +201,7 @@ namespace com.pelvevel.biz.container
                     }
                 }
 
-                string containerGuuidList = utils.GetStringFromList(containerGuids, delimiter);
+                string containerGuuidList = containerGuids.GetStringFromList(delimiter);
                 GlobalInitializer.getLogger().DebugLvl(methodName, 5, "The List of Containers :[{0}]", containerGuuidList);
 
                 return containerGuuidList;
@@ -230,7 +230,7 @@ namespace com.pelvevel.biz.container
                     }
                 }
 
-                string tagGuuidList = utils.GetStringFromList(tagGuids, Constants.SEMICOLON_SEPARATOR);
+                string tagGuuidList = tagGuids.GetStringFromList(Constants.SEMICOLON_SEPARATOR);
                 GlobalInitializer.getLogger().DebugLvl(methodName, 5, "The List of Tags :[{0}]", tagGuuidList);
 
                 return tagGuuidList;

@@ -38,7 +38,7 @@ namespace com.pelvevel.biz.dataService
         private void PopulateEntities(ref DataServiceResp resp, int ccn, string userGUID)
         {
 
-            DM2WebLib.EvDebugDM2Wrapper logger = GlobalInitializer.getLogger();
+            ILogger logger = GlobalInitializer.getLogger();
             string moduleName = "ContentEntityList:PopulateEntities";
             try
             {

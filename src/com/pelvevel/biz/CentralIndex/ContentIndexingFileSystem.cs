@@ -51,7 +51,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                 //Deleting the original file downloaded from Backup             
                 try
                 {
-                    DM2WebLib.LongPath.LongPathFile.Delete(req.ItemPath);
+                    LongPath.LongPathFile.Delete(req.ItemPath);
                     IndexLogger.Logger.DebugLvl(methodName, IndexLogLevel.Debug, indexRequest.jobId, "Deleted file[{0}]", req.ItemPath);
                 }
                 catch (Exception ex)
