@@ -232,6 +232,9 @@ namespace BackEnd.Tests
             Assert.Contains("<workflowJobOptions>&lt;inputs&gt;&lt;Id&gt;r24-first&lt;/Id&gt;&lt;/inputs&gt;</workflowJobOptions>", task["xml"]);
             Assert.Contains("<workflowId>9401</workflowId>", task["xml"]);
             Assert.Contains("<taskId>" + task["taskId"] + "</taskId>", scheduled);
+            Assert.Contains("<taskId>" + task["taskId"] + "</taskId><taskIds /><result><errorCode>0</errorCode>", TestHost.Post("/Scheduler/ScheduleWorkflow",
+                string.Format(req, "r24-notify", "r24-third").Replace("</workflowInput>", "</workflowInput><taskId>" + task["taskId"] + "</taskId>")));
+            Assert.Contains("r24-third", WebDbStore.Value("task", "xml", "taskId", task["taskId"]));
             Assert.DoesNotContain("r24-second", string.Concat(WebDbStore.Select("task").ConvertAll(t => t["xml"])));
             TestHost.Post("/Scheduler/DeleteSchedules", "<ContainersScheduleRequest><taskIds><int>" + task["taskId"] + "</int></taskIds></ContainersScheduleRequest>");
             Assert.Null(WebDbStore.Find("task", "taskId", task["taskId"]));

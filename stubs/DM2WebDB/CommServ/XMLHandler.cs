@@ -12,7 +12,7 @@ namespace DM2WebDB.CommServ
     {
         /// <summary>
         /// Records the request; a task request (root *CreateTaskReq) gets the next task id and a job with the next
-        /// job id in state Running (or runs as the existing job its server options name); a task-detail request (of a task
+        /// job id in state Running (or runs as the existing job its server options name); a task modify request replaces the task; a task-detail request (of a task
         /// or of a job) answers that task as submitted; a Set request is stored (for a client that exists) and a Get
         /// request reads the stored ones back; a request of no other kind here is an error naming it. The reply goes back
         /// in xmlRequest (the instance properties also in xmlResponse, where their caller reads them), else xmlResponse is the error text (or empty); returns 0, or the error code (1 for XML that does
@@ -35,6 +35,12 @@ namespace DM2WebDB.CommServ
             XElement reply;
             if (root.EndsWith("CreateTaskReq", StringComparison.Ordinal))
                 reply = SubmitTask(userId, request);
+            else if (root.EndsWith("ModifyTaskReq", StringComparison.Ordinal))
+            {
+                if (WebDbStore.Update("task", new object[] { "taskId", First(request, "taskId") }, "xml", request.ToString(SaveOptions.DisableFormatting)) == 0)
+                    return Error("GenericResponse", "No task " + First(request, "taskId"), ref xmlRequest, ref xmlResponse);
+                reply = Reply("CreateTaskResp", "taskId", First(request, "taskId"));
+            }
             else if (root == "CreateUserRequest")
                 reply = CreateUsers(request);
             else if (root == "UpdateUserGroupPropertiesRequest")
