@@ -90,9 +90,10 @@ namespace BackEnd.Tests
         [Fact]
         public void AStandaloneCloudSpreadsTheShardsOfItsMultinodeDataSourceOverItsNode()
         {
-            TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><dataSource><datasourceName>fell7260</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource><collectionReq>"
+            string created = TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><dataSource><datasourceName>fell7260</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource><collectionReq>"
                 + "<collectionName>fell7260</collectionName><ciserver><cloudID>2</cloudID></ciserver><sourceType>SE_DSTYPE_FS_ONLY</sourceType><subsourceType>SE_DSTYPE_FS_INDEX</subsourceType></collectionReq></CreateDataSourceReq>");
             string multinode = Regex.Match(Ds("GetDataSourceId", "<datasourceName>fsindex_dataanalytics_multinode</datasourceName>"), "\\d+").Value;
+            Assert.Contains("<propertyName>multinodefederatedid</propertyName><propertyValue>" + multinode + "</propertyValue>", created);
             string urls = TestHost.Post("/DataSourceRoutesHandler/GetShardSolrUrls", "<DataSourcesEngineRoutesRequest><multinodeDsId>" + multinode + "</multinodeDsId></DataSourcesEngineRoutesRequest>");
             Assert.Equal(8, Regex.Matches(urls, "127.0.0.1:" + Program.IndexServer.Port + "/solr/fsindex_dataanalytics_shard_[0-7]<").Select(m => m.Value).Distinct().Count());
         }
@@ -151,8 +152,8 @@ namespace BackEnd.Tests
             string jobId = Regex.Match(started, "<jobId>(\\d+)</jobId>").Groups[1].Value;
             Assert.Contains("<jobId>" + jobId + "</jobId>", Job("GetStatus", ds));
             Assert.Contains("<jobId>" + jobId + "</jobId>", Job("GetDataSourceHistory", ds));
-            Assert.Contains("<state>KILLED</state>", Job("JobOperation", ds + "<stopJob>true</stopJob><jobId>" + jobId + "</jobId>"));
-            Assert.Contains("<state>KILLED</state>", Job("GetDataSourceJobInfo", ds + "<category>ALL</category>"));
+            Assert.Contains("<state>DS_STOPPED</state>", Job("JobOperation", ds + "<stopJob>true</stopJob><jobId>" + jobId + "</jobId>"));
+            Assert.Contains("<state>DS_STOPPED</state>", Job("GetDataSourceJobInfo", ds + "<category>ALL</category>"));
             Assert.Equal("Killed", WebDbStore.Value("job", "status", "job_id", jobId));
             Assert.Contains("User may not have permission on this datasource", Job("JobOperation", "<datasourceId>987656</datasourceId>"));
         }

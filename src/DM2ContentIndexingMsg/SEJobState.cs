@@ -14,7 +14,6 @@ namespace DM2ContentIndexingMsg
         HOLD,
         INVALID,
         KILL_PENDING,
-        KILLED,
         Pending,
         READY,
         RUNNING,
@@ -27,8 +26,9 @@ namespace DM2ContentIndexingMsg
         SE_JOB_STATE_STOPPING,
         SE_JOB_STATE_VERIFY_INDEX,
         SE_JOB_STATE_WAITING,
-        SUSPENDED,
         SUSPENDED_PENDING,
-        WAITING
+        WAITING,
+        KILLED = DS_STOPPED,
+        SUSPENDED = DS_PAUSED
     }
 }
