@@ -281,6 +281,24 @@ namespace BackEnd.Tests
             const string req = "<DataSourcesEngineLegacyCloudRequest><clientId>{0}</clientId><roleId>{1}</roleId><indexPath>/tmp/idx</indexPath></DataSourcesEngineLegacyCloudRequest>";
             Assert.Contains("<errorCode>12751</errorCode><errorMessage>Invalid RoleId [0]</errorMessage>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 4, 0)));
             Assert.Contains("<errorCode>12742</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 0, 1)));
+            WebDbStore.Insert("client", "id", 8801, "name", "node8801", "hostName", "127.0.0.1", "packages", "1306;1157");
+            Assert.DoesNotContain("Cloud Id not supplied", TestHost.Post("/CloudUtils/IndexServerConfigure", "<IndexServerInfo><indexServerClients><clientId>8801</clientId></indexServerClients><roleNames><string>Data Analytics</string></roleNames></IndexServerInfo>"));
+        }
+
+        [Fact]
+        public void RolesAreAddedToAnIndexServerAndRefusedByAPool()
+        {
+            foreach (int id in new[] { 8851, 8852 })
+            {
+                WebDbStore.Insert("cloud", "cloudId", id, "name", "rl" + id, "pseudoClientId", id, "serverType", id == 8851 ? 24 : 25, "status", "e_OperationStatus_Success", "dataDirectory", "/tmp/index" + id);
+                WebDbStore.Insert("indexServer", "cloudId", id, "clientId", id, "clientName", "rl" + id, "hostName", "127.0.0.1", "url", com.pelvevel.biz.host.Program.IndexServer.BaseUrl,
+                    "port", com.pelvevel.biz.host.Program.IndexServer.Port, "engineType", 1, "version", "11.36", "status", "e_OperationStatus_Success");
+            }
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
+            const string role = "<RoleOperation><cloudId>{0}</cloudId><roles><RoleBasedInfo><operationType>ADD</operationType><roleId>7</roleId></RoleBasedInfo></roles></RoleOperation>";
+            TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, 8851));
+            Assert.Contains(WebDbStore.Select("collection", "cloudId", "8851"), c => c["coreName"].Contains("edge_rl8851"));
+            Assert.Contains("not supported", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, 8852)));
         }
     
         [Fact]

@@ -298,12 +298,13 @@ namespace BackEnd.Tests
         [Fact]
         public void CrawlJobManagersSubmitTheCrawlTask()
         {
-            int id = Create(7201, "ledger-c", "SEDS_DATABASE", Prop("subclientid", "11") + Prop("pseudoclientid", "4") + Prop("dcplanid", "5") + Prop("crawltype", "CrawlFull"));
+            int id = Create(7201, "ledger-c", "SEDS_DATABASE", Prop("subclientid", "11") + Prop("pseudoclientid", "4") + Prop("dcplanid", "5") + Prop("crawltype", "CrawlFull") + Prop("backedupsubclientids", "12"));
             const string c = "<DataSourcesCrawlRequest><datasourceId>{0}</datasourceId><subclientIdList><int>11</int></subclientIdList><entityId>4</entityId><entityType>CLIENT</entityType></DataSourcesCrawlRequest>";
-            string[] launched = new[] { "CloudAppDatasourceCrawlJobManager", "DBAnalyticsDatasourceCrawlJobManager", "BackedUpDatasourceCrawlJobManager", "FileAnalyticsJobManager" }
+            string[] launched = new[] { "CloudAppDatasourceCrawlJobManager", "DBAnalyticsDatasourceCrawlJobManager", "BackedUpDatasourceCrawlJobManager", "FileAnalyticsJobManager", "ImportIndexExchangeJobManager" }
                 .Select(m => Regex.Match(TestHost.Post("/" + m + "/LauchJob", string.Format(c, id)), "<jobIds><string>(\\d+)</string>").Groups[1].Value).ToArray();
             Assert.Equal(launched.OrderBy(j => j), WebDbStore.Select("job", "datasourceId", id).Select(j => j["job_id"]).OrderBy(j => j));
             Assert.Contains("DB_COLLECTION", WebDbStore.Value("task", "xml", "taskId", WebDbStore.Value("job", "taskId", "job_id", launched[1])));
+            Assert.Contains("remoteSolrs", WebDbStore.Value("task", "xml", "taskId", WebDbStore.Value("job", "taskId", "job_id", launched[4])));
             string status = TestHost.Post("/DatasourceCrawlStatus/GetDSJobResponse", string.Format(c, id));
             Assert.Contains("<state>RUNNING</state>", status);
             Assert.Contains(launched, j => status.Contains("<jobId>" + j + "</jobId>"));

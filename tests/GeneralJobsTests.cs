@@ -280,6 +280,8 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("WA-1", sites);
             Assert.Contains("<siteData>{}</siteData>", TestHost.Post("/WebAnalytics/getSiteData", "<SitesRequest><siteGUID>WA-2</siteGUID></SitesRequest>"));
             Assert.Contains("<errorCode>12008</errorCode>", TestHost.Post("/WebAnalytics/addSite", string.Format(site, "", "WA-3")));
+            TestHost.Post("/WebAnalytics/configureAnalyticsRole", "<SitesRequest><clientID>6</clientID><roleType>5</roleType></SitesRequest>");
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/CloudAPI/PingCheck", "<DataSourcesEngineCollectionRequest><cloudId>2</cloudId></DataSourcesEngineCollectionRequest>"));
         }
 
         [Fact]

@@ -20,7 +20,6 @@ namespace DM2ContentIndexingMsg
         DATACUBE,
         DESKTOP,
         eCVCloud,
-        EDGE,
         EXCHANGE,
         EXCHANGE_LEGACY,
         FDV2,
@@ -49,6 +48,7 @@ namespace DM2ContentIndexingMsg
         SHAREPOINT,
         SHAREPOINT_DOCLIB,
         SQL,
-        VIRTUALMACHINE
+        VIRTUALMACHINE,
+        EDGE = File
     }
 }

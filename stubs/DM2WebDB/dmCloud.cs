@@ -102,7 +102,8 @@ namespace DM2WebDB
 
         public List<int> GetSolrCloudRoleInfos(int cloudId)
         {
-            return WebDbStore.Select("cloudRole", "cloudId", cloudId).Select(r => WebDbStore.Int(r, "roleId")).ToList();
+            // A role whose adding failed (sFailed) is not the cloud's.
+            return WebDbStore.Select("cloudRole", "cloudId", cloudId).Where(r => WebDbStore.Str(r, "status") != AppMsg.OperationStatus.sFailed.ToString()).Select(r => WebDbStore.Int(r, "roleId")).ToList();
         }
 
         public List<int> GetSolrCloudIdsForCloudPool(int poolCloudId)
@@ -200,7 +201,7 @@ namespace DM2WebDB
                 if (cloudInfo.opType != CommonMsg.OperationType.ADD && cloudInfo.opType != CommonMsg.OperationType.CREATE)
                     return new InternalCloudInfoResp { ErrorCode = 9301, ErrorStr = "No index server cloud " + entity.cloudName };
                 cloudId = WebDbStore.NewId("cloud", "cloudId");
-                WebDbStore.Insert("cloud", "cloudId", cloudId, "ownerId", userId, "status", AppMsg.OperationStatus.COMPLETED.ToString(), "serverType", (int)cloudInfo.type);
+                WebDbStore.Insert("cloud", "cloudId", cloudId, "ownerId", userId, "status", AppMsg.OperationStatus.e_OperationStatus_Success.ToString(), "serverType", (int)cloudInfo.type);
             }
             WebDbStore.Update("cloud", new object[] { "cloudId", cloudId }, "name", entity.cloudName ?? WebDbStore.Value("cloud", "name", "cloudId", cloudId),
                 "displayName", entity.cloudDisplayName ?? WebDbStore.Value("cloud", "displayName", "cloudId", cloudId),
@@ -218,7 +219,7 @@ namespace DM2WebDB
             return GetSolrCloudInfo(cloudId);
         }
 
-        /// <summary>Adds or removes the operation's nodes of the cloud.</summary>
+        /// <summary>Adds or removes the operation's nodes of the cloud; a node it is to (re)configure (sInProgress) it brings up and records configured.</summary>
         public AppMsg.GenericResp UpdateNodeOperation(int userId, AppMsg.NodeOperation nodeOperation)
         {
             if (Cloud(nodeOperation.cloudId) == null)
@@ -230,7 +231,7 @@ namespace DM2WebDB
                     WebDbStore.Delete("indexServer", "cloudId", nodeOperation.cloudId, "clientId", clientId);
                 else
                     WebDbStore.Upsert("indexServer", new object[] { "cloudId", nodeOperation.cloudId, "clientId", clientId }, "clientName", node.nodeClientEntity?.clientName,
-                        "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "engineName", WebDbStore.Value("cloud", "name", "cloudId", nodeOperation.cloudId), "status", node.status.ToString());
+                        "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "engineName", WebDbStore.Value("cloud", "name", "cloudId", nodeOperation.cloudId), "status", (node.status == AppMsg.OperationStatus.sInProgress ? AppMsg.OperationStatus.e_OperationStatus_Success : node.status).ToString());
             }
             return new AppMsg.GenericResp { errorCode = 0, errorMessage = string.Empty };
         }
@@ -328,12 +329,15 @@ namespace DM2WebDB
             return new DM2ContentIndexingMsg.Error { errorCode = 0, errLogMessage = string.Empty };
         }
 
-        /// <summary>The ZooKeeper cloud of the client's index-server cloud (its cloud row's zkCloudId): that cloud's pseudo client and state.</summary>
+        /// <summary>The ZooKeeper cloud of the client's index-server cloud (its cloud row's zkCloudId): that cloud's pseudo client and state, or not configured when there is none.</summary>
         public void GetZKCloudStatus(int clientId, ref int zkClientId, ref int zkCloudId, ref AppMsg.OperationStatus zkCloudStatus)
         {
             Dictionary<string, string> zk = Cloud(WebDbStore.Int(Cloud(WebDbStore.IntValue("indexServer", "cloudId", "clientId", clientId)), "zkCloudId"));
             if (zk == null)
+            {
+                zkCloudStatus = AppMsg.OperationStatus.CV_CLOUD_NOT_CONFIGURED;
                 return;
+            }
             zkCloudId = WebDbStore.Int(zk, "cloudId");
             zkClientId = WebDbStore.Int(zk, "pseudoClientId");
             zkCloudStatus = Parse<AppMsg.OperationStatus>(WebDbStore.Str(zk, "status"));
@@ -395,7 +399,7 @@ namespace DM2WebDB
                         indexServerClientId = WebDbStore.Int(cloud, "pseudoClientId"), internalCloudName = WebDbStore.Str(cloud, "name"), indexSrvPoolClientId = WebDbStore.Int(cloud, "poolClientId"),
                         cloudStatus = WebDbStore.Str(cloud, "status") == null ? AppMsg.OperationStatus.COMPLETED : Parse<AppMsg.OperationStatus>(WebDbStore.Str(cloud, "status")),
                         nodeStatus = WebDbStore.Str(n, "status") == null ? AppMsg.OperationStatus.COMPLETED : Parse<AppMsg.OperationStatus>(WebDbStore.Str(n, "status")),
-                        rolesInfo = WebDbStore.Select("cloudRole", "cloudId", id).Select(r => WebDbStore.Int(r, "roleId")).ToList(),
+                        rolesInfo = GetSolrCloudRoleInfos(id),
                         cIServerURL = WebDbStore.Str(n, "url"), clientId = WebDbStore.Int(n, "clientId"), clientName = WebDbStore.Str(n, "clientName"), basePort = WebDbStore.Int(n, "port"),
                         hostName = WebDbStore.Str(n, "hostName"), clientMangledName = WebDbStore.Str(n, "clientName")
                     };

@@ -1,3 +1,4 @@
+using System.Linq;
 using com.pelvevel.biz.common;
 
 namespace com.pelvevel.biz.cloud
@@ -17,12 +18,12 @@ namespace com.pelvevel.biz.cloud
             }
         }
 
-        // The roles of an existing cloud: a cloud in cloud mode is a pool, any other an index server.
+        // The roles of an existing cloud: a pool's (which takes none), any other cloud's as an index server's.
         public static ICloudConfiguration GetInstance(AppMsg.RoleOperation roleOperation)
         {
             return GetInstance(new AppMsg.CloudInfo
             {
-                type = AnalyticsEngineImpl.IsCloudMode(roleOperation.cloudId) ?
+                type = AnalyticsEngineImpl.GetServers(roleOperation.cloudId)?.Any(s => s.serverType == AppMsg.CloudServerType.e_SolrServerTypePoolManagedByFramework) == true ?
                     AppMsg.CloudServerType.CV_SERVERTYPE_ANALYTICS_INDEX_POOL : AppMsg.CloudServerType.CV_SERVERTYPE_ANALYTICS_INDEX_SERVER
             });
         }
