@@ -100,7 +100,7 @@ namespace BackEnd.Tests
             System.IO.File.WriteAllText(file, "Board minutes: approve the budget.");
             string item = "<CVCentralIndexItem><guid>{0}</guid><itemPath>" + file + "</itemPath><indexingFlag>8</indexingFlag></CVCentralIndexItem>";
             Assert.Contains("<ciSuccessItems>1</ciSuccessItems><ciFailedItems>1</ciFailedItems>", TestHost.Post("/IndexBasedCI/IndexContentFromFile",
-                "<IndexContentRequest><roleName>EdgeRole</roleName><request><appId><subclientId>6701</subclientId></appId><indexItems>" + string.Format(item, "e-3") + string.Format(item, "") + "</indexItems></request></IndexContentRequest>"));
+                "<IndexContentRequest><roleName>EDGE Drive</roleName><request><appId><subclientId>6701</subclientId></appId><indexItems>" + string.Format(item, "e-3") + string.Format(item, "") + "</indexItems></request></IndexContentRequest>"));
             Assert.Equal("Board minutes: approve the budget.", (string)Program.IndexServer.GetCore("gcore6701", false).Snapshot().Single(d => (string)d["CONTENTID"] == "e-3")["content"]);
         }
 
