@@ -54,6 +54,7 @@ namespace com.pelvevel.biz
             /// from input, a null input builds an empty GResultItem. If both are non-null, input is
             /// returned unchanged, and if both are null, null is returned after logging.
             /// </summary>
+            public object convert(DM2ContentIndexingDataContract.GResultItem input, object output) => convert(global::com.pelvevel.biz.common.utils.GenericConverter(input, typeof(GResultItem)), output);
             public object convert(object input, object output)
             {
                 string functionName = "GResultItemtoItemDataConverter:convert";

@@ -2,6 +2,8 @@ namespace com.pelvevel.biz.DM2Audit
 {
     public partial class Audit
     {
+        public void performRestoreAudit(string userGuid, long totalItems) => performRestoreAudit(userGuid, totalItems, 0);
+
         public static class Constants
         {
             // Operation codes of audit records.

@@ -414,6 +414,8 @@ namespace com.pelvevel.biz.common
             return exportSet;
         }
 
+        public static DM2ContentIndexingDataContract.Container GetDefaultExportSet(string userGuid) => GetDefaultExportSet(userGuid, -1);
+
         // Method to create an Review set, relevant fields are to be entered for each container type
         public static Container CreateReviewSet(string containerName, string comment, int commcellNo, string userGuid)
         {

@@ -70,8 +70,7 @@ namespace com.pelvevel.biz.export
         private string containerOrDownloadId;
         private string userId;
         private DM2ContentIndexingDataContract.DM2EntityType entity;
-        private long count;
-        private int numPage, currentPage;
+        private int count, numPage, currentPage;
         private PagingData pagingData;
         private IdmContainerItem containerItem;
         private IdmDownLoad idmDownLoad;
@@ -731,7 +730,7 @@ namespace com.pelvevel.biz.export
                     ReviewSetGuid = this.reviewSetGuid,
                     ReviewSetName = this.reviewSetName
                 };
-            return conv.convert(common.utils.GenericConverter(rItem, typeof(DM2ContentIndexingMsg.GResultItem)), item);
+            return conv.convert(rItem, item);
         }
 
         /// <summary>

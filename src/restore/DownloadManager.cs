@@ -22,6 +22,7 @@ using com.pelvevel.biz.legacy;
 using UICachedMsgs = CVGuiMsg;
 using com.pelvevel.biz.search;
 using ItemIndexSyncRequest = DM2ContentIndexingDataContract.ItemIndexSyncRequest;
+using Audit = com.pelvevel.biz.DM2Audit.Audit;
 namespace com.pelvevel.biz.restore
 {
     public abstract class DownloadManager
@@ -199,7 +200,7 @@ namespace com.pelvevel.biz.restore
         {
             if (containerDetails.downloadContainer == null || string.IsNullOrEmpty(containerDetails.downloadContainer.containerGuid))
             {
-                containerDetails.downloadContainer = pelvevel.biz.common.utils.GetDefaultExportSet(userguid, -1);
+                containerDetails.downloadContainer = pelvevel.biz.common.utils.GetDefaultExportSet(userguid);
             }
 
             if (containerDetails.resultSetContainer == null || string.IsNullOrEmpty(containerDetails.resultSetContainer.containerGuid))
@@ -404,6 +405,8 @@ namespace com.pelvevel.biz.restore
             return response;
         }
 
+        protected DM2ContentIndexingDataContract.DownloadResp PerformDownload(DM2ContentIndexingDataContract.DownloadRequest downloadReq, DM2ContentIndexingDataContract.SiteMode mode) => PerformDownload(downloadReq, mode, false);
+
         protected virtual void SetDownloadOptions(DM2ContentIndexingDataContract.DownloadRequest downloadReq)
         {
 
@@ -506,7 +509,7 @@ namespace com.pelvevel.biz.restore
         {
             if (prsItem.paths.Count > 0)
             {
-                new global::com.pelvevel.biz.DM2Audit.Audit().performRestoreAudit(this.UserGuid, prsItem.paths.Count, 0);
+                new Audit().performRestoreAudit(this.UserGuid, prsItem.paths.Count);
 
                 // Only items actually sent to the scheduler count as submitted. Already restored
                 // items are counted separately in PrepareRestoreItemsList.

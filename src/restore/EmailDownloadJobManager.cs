@@ -14,6 +14,7 @@ using com.pelvevel.biz.sea;
 using TMMsgMsg;
 using databrowseMsg;
 using static DM2WebDB.dmClient;
+using static com.pelvevel.biz.sea.DataSourceJobManager;
 
 namespace com.pelvevel.biz.restore
 {
@@ -100,7 +101,7 @@ namespace com.pelvevel.biz.restore
                 _logger.DebugLvl($"{nameof(EmailDownloadJobManager)}:{nameof(this.LauchJob)}", 10, $"Create task request: [" + xmlRequest + "]");
             }
             // Submitted as the requesting user, so the task's permissions follow userId.
-            return DataSourceJobManager.CreateTaskHelper(userId, 0, xmlRequest);
+            return CreateTaskHelper(userId, 0, xmlRequest);
         }
 
         protected override CreateTaskReq FormCIJobTaskRequest()

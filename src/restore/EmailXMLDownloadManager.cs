@@ -46,7 +46,7 @@ namespace com.pelvevel.biz.restore
                 // for this user id.
                 _userId = DM2WebDB.dmSecurity.getUserIdFromUserGuid(this.UserGuid);
 
-                response = PerformDownload(downloadReq, SiteMode.MAILBOXPAGE, false);
+                response = PerformDownload(downloadReq, SiteMode.MAILBOXPAGE);
             }
             catch (Exception ex)
             {

@@ -339,7 +339,7 @@ namespace com.pelvevel.biz.restore
 
                 //Step 2: Group by DatasourceId
                 Dictionary<int, DownloadInfo> reqItemList = (request.listOfItems.resultItem.GroupBy(t => t.dataSourceId)
-                    .Select(g => new DownloadInfo(g.Key, g.ToList()))).ToDictionary(g => g.dataSourceId);
+                    .Select(g => new DownloadInfo(g.Key, g.ToList()))).ToDictionary(g => g.Key);
 
                 //Step 3: Check file existence
                 string formatReport = string.Empty;
@@ -462,7 +462,7 @@ namespace com.pelvevel.biz.restore
             {
                 //Step 1: Group by DatasourceId
                 Dictionary<int, DownloadInfo> reqItemList = (listOfItems.resultItem.GroupBy(t => t.dataSourceId)
-                    .Select(g => new DownloadInfo(g.Key, g.ToList()))).ToDictionary(g => g.dataSourceId);
+                    .Select(g => new DownloadInfo(g.Key, g.ToList()))).ToDictionary(g => g.Key);
 
                 //Step 2: Check file existence
                 string formatReport = string.Empty;
@@ -1338,6 +1338,7 @@ namespace com.pelvevel.biz.restore
         protected class DownloadInfo
         {
             public int dataSourceId;
+            public int Key => dataSourceId;
             public string directory = string.Empty;
             public string uncUsername = string.Empty;
             public string uncPassword = string.Empty;

@@ -332,9 +332,9 @@ namespace DM2WebDB
             return WebDbStore.Select("downloadItem", "downloadId", downloadId, "status", status).Count;
         }
 
-        public long GetDownLoadItemsCount(string downloadId, dmResultSet.ERestoreStatus status)
+        public int GetDownLoadItemsCount(string downloadId, dmResultSet.ERestoreStatus status)
         {
-            return status == dmResultSet.ERestoreStatus.e_All_ItemStatus ? WebDbStore.Select("downloadItem", "downloadId", downloadId).Count : GetDownLoadItemsCount(downloadId, (int)status);
+            return status == dmResultSet.ERestoreStatus.e_All_ItemStatus ? WebDbStore.Select("downloadItem", "downloadId", downloadId).Count : (int)GetDownLoadItemsCount(downloadId, (int)status);
         }
 
         public List<DownloadSetUpdateInfo> GetDownloadItemsByStatus(string downloadId, int pageNum, int pageSize, int status, string orderBy, string filter)

@@ -16,7 +16,7 @@ namespace DM2WebDB
 
             long GetRestoreBinItemCount(string containerGuid, bool fetchEmails, bool fetchFiles);
 
-            long GetRestoreBinItemCount(string containerGuid, dmResultSet.ERestoreStatus status);
+            int GetRestoreBinItemCount(string containerGuid, dmResultSet.ERestoreStatus status);
 
             bool deleteResultSetItemsBulk(string resultItemIds, string containerGuid);
 
@@ -59,7 +59,7 @@ namespace DM2WebDB
 
             DataTable GetDownLoadItems(string downloadId, int pageNum, int pageSize, int numPages, string orderByClause);
 
-            long GetDownLoadItemsCount(string downloadId, dmResultSet.ERestoreStatus status);
+            int GetDownLoadItemsCount(string downloadId, dmResultSet.ERestoreStatus status);
 
             bool DeleteBulk(string batchXml);
         }

@@ -72,7 +72,7 @@ namespace DM2WebDB
             return Items(containerGuid, fetchEmails, fetchFiles).Count();
         }
 
-        public long GetRestoreBinItemCount(string containerGuid, dmResultSet.ERestoreStatus status)
+        public int GetRestoreBinItemCount(string containerGuid, dmResultSet.ERestoreStatus status)
         {
             return WebDbStore.Select("resultSetItem", "containerGuid", containerGuid)
                 .Count(i => status == dmResultSet.ERestoreStatus.e_All_ItemStatus || WebDbStore.Int(i, dmResultSet.Columns.RESTORE_STATUS.ToString()) == (int)status);

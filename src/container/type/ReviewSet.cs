@@ -24,6 +24,8 @@ namespace com.pelvevel.biz.container.type
         private long totalBulkItemsSuccessCount = 0;
         public const int PRE_11_MIGRATED_REVIEWSET_ATTRIBUTE = 0x0001;
         public const string CLIENT_REVIEWSETS_MIGRATION_STATE_PROPNAME = "ReviewSetMigrationStatus";
+        // The review-set store reads the mode as the message's SiteMode.
+        private new DM2ContentIndexingMsg.SiteMode CurrentSiteMode => (DM2ContentIndexingMsg.SiteMode)base.CurrentSiteMode;
 
         public ReviewSet()
         {
@@ -602,7 +604,7 @@ namespace com.pelvevel.biz.container.type
                 }
 
                 RSolr = new biz.search.ReviewSetIndexStore();
-                RSolr.CurrentSiteMode = (DM2ContentIndexingMsg.SiteMode)this.CurrentSiteMode;
+                RSolr.CurrentSiteMode = this.CurrentSiteMode;
                 bool haveAddedAllItemsAsPerSearchHits = false;
                 try
                 {
@@ -844,7 +846,7 @@ namespace com.pelvevel.biz.container.type
             if (insertToReviewStore)
             {
                 var rs = new biz.search.ReviewSetIndexStore();
-                rs.CurrentSiteMode = (DM2ContentIndexingMsg.SiteMode)CurrentSiteMode; // copy CurrentSite mode across
+                rs.CurrentSiteMode = CurrentSiteMode; // copy CurrentSite mode across
                 rs.CommitInline = !IsRunningAsBulkJob(req);
                 try
                 {
