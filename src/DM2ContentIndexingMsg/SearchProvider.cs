@@ -6,10 +6,8 @@ namespace DM2ContentIndexingMsg
         Analytics,
         CVEngine,
         CVIndex,
-        e_CV_IDXSearchProvider_Solr,
         EDGE,
         eSolr,
-        eSOLR,
         FAST,
         INDEX_CONTENT,
         Legacy,
@@ -23,6 +21,9 @@ namespace DM2ContentIndexingMsg
         SPP,
         UNKNOWN,
         UNKNOWNSEARCHPROVIDER,
-        V3
+        V3,
+        // The index server's names of one provider: AnalyticsEngineImpl and SearchImpl.GetSearchIndexServerList set them, SearchImpl checks SOLR.
+        e_CV_IDXSearchProvider_Solr = SOLR,
+        eSOLR = SOLR
     }
 }

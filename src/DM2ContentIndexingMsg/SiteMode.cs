@@ -27,8 +27,9 @@ namespace DM2ContentIndexingMsg
         DataSource,
         DEFAULT,
         DISCOVERY,
-        DM_COMMON,
-        eCIAPISITE,
+        // SearchImpl asks GetSearchCriteria for DM_COMMON (CI results, job counts), which builds the Solr criteria of COMPLIANCE.
+        DM_COMMON = COMPLIANCE,
+        eCIAPISITE = DISCOVERY + 2,
         eDiscovery,
         EDiscovery = eDiscovery,
         empty = eDiscovery + 2,
