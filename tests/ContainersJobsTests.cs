@@ -105,7 +105,7 @@ namespace BackEnd.Tests
             {
                 if (cloudSeeded) return;
                 WebDbStore.Insert("indexServer", "cloudId", "5181", "clientId", "5", "clientName", "webserver", "hostName", "127.0.0.1", "engineName", "reviewset5181",
-                    "url", com.pelvevel.biz.host.Program.IndexServer.BaseUrl + "/rscore5181", "version", "11.36", "port", com.pelvevel.biz.host.Program.IndexServer.Port.ToString(), "engineType", "1", "status", "e_OperationStatus_Success");
+                    "url", "http://127.0.0.1:" + com.pelvevel.biz.host.Program.IndexServer.Port, "version", "11.36", "port", com.pelvevel.biz.host.Program.IndexServer.Port.ToString(), "engineType", "1", "status", "e_OperationStatus_Success");
                 WebDbStore.Insert("cloud", "cloudId", "5181", "name", "reviewset5181", "pseudoClientId", "5", "status", "e_OperationStatus_Success");
                 WebDbStore.Insert("roleMaster", "roleId", "5181", "roleName", "Review Set", "roleVersion", "RSolr 1.0", "hidden", "0");
                 WebDbStore.Insert("cloudRole", "cloudId", "5181", "roleId", "5181");

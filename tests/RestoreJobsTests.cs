@@ -117,7 +117,7 @@ namespace BackEnd.Tests
             string set = NewContainer(3), id = Tag(set, "containerId");
             foreach (string doc in new[] { "a", "b" })
             {
-                com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore5181", true).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "r3-" + id + doc, ["CONTAINER_ID"] = id, ["contid"] = id,
+                com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore" + id, true).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "r3-" + id + doc, ["CONTAINER_ID"] = id, ["contid"] = id,
                     ["CONTENTID"] = "d-r3-" + id + doc, ["FILE_NAME"] = doc + ".txt", ["CI_URL"] = "/data/r3-" + doc + ".txt", ["AFILEID"] = "311", ["AFILEOFFSET"] = doc == "a" ? "0" : "64", ["COMMCELLNO"] = "2", ["APPID"] = "11" });
             }
             Assert.Equal("<StartPowerRestoreResp><errList /></StartPowerRestoreResp>", TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request>" + set

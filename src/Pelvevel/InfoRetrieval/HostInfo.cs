@@ -21,7 +21,7 @@ namespace Pelvevel.InfoRetrieval
         public List<KeyValuePair<string, string>> Params;
 
         /// <summary>
-        /// The core's base address: the server's URL when it has one, else host, port and context.
+        /// The core's base address: the server's URL (under its context where one is set) when it has one, else host, port and context.
         /// </summary>
         public string BaseUrl
         {
@@ -29,7 +29,7 @@ namespace Pelvevel.InfoRetrieval
             {
                 if (!String.IsNullOrEmpty(URL))
                 {
-                    return URL.TrimEnd('/');
+                    return String.IsNullOrEmpty(Context) ? URL.TrimEnd('/') : URL.TrimEnd('/') + "/" + Context.Trim('/');
                 }
                 string context = String.IsNullOrEmpty(Context) ? BaseContext ?? "solr" : Context.Trim('/');
                 return String.Format("http://{0}:{1}/{2}", Host, Port, context);
