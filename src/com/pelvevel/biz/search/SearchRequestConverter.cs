@@ -33,8 +33,8 @@ namespace com.pelvevel.biz.search
         }
 
         /// <summary>
-        /// The request's group of that name: e-mail and common groups among the e-mail and common
-        /// filters, every other among the file filters. A missing group is added to the request.
+        /// The request's group of that name: e-mail and file groups among the e-mail and file
+        /// filters, every other (named groups: report, client group) among the common filters. A missing group is added to the request.
         /// </summary>
         public CVSearchGroup getGroup(GroupName groupName)
         {
@@ -48,11 +48,11 @@ namespace com.pelvevel.biz.search
                 case GroupName.FILTER_EMAIL:
                     groups = request.advSearchGrp.emailFilter = request.advSearchGrp.emailFilter ?? new List<CVSearchGroup>();
                     break;
-                case GroupName.FILTER_COMMON:
-                    groups = request.advSearchGrp.commonFilter = request.advSearchGrp.commonFilter ?? new List<CVSearchGroup>();
+                case GroupName.FILTER_FILE:
+                    groups = request.advSearchGrp.fileFilter = request.advSearchGrp.fileFilter ?? new List<CVSearchGroup>();
                     break;
                 default:
-                    groups = request.advSearchGrp.fileFilter = request.advSearchGrp.fileFilter ?? new List<CVSearchGroup>();
+                    groups = request.advSearchGrp.commonFilter = request.advSearchGrp.commonFilter ?? new List<CVSearchGroup>();
                     break;
             }
             CVSearchGroup group = groups.Find(g => g != null && g.groupIdentifier == groupName);
