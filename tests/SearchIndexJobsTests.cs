@@ -206,15 +206,16 @@ namespace BackEnd.Tests
                 WebDbStore.Insert("cloudRole", "cloudId", cloud, "roleId", "2301");
                 WebDbStore.Update("indexServer", new object[] { "cloudId", cloud }, "status", "e_OperationStatus_Success", "collections", "core" + cloud);
             }
+            WebDbStore.Update("indexServer", new object[] { "cloudId", "2301" }, "serverType", "CVCloud_CEArchiver_e", "url", "http://127.0.0.1:" + Program.IndexServer.Port);
             WebDbStore.Insert("association", "entityType", "7", "userId", "1", "entityId", "2302", "permissions", "13");
-            Seed(2302, new[] { "CONTENTID", "i-1", "APPID", "2302", "DATA_TYPE", "1", "Owner", "ann" }, new[] { "CONTENTID", "i-2", "APPID", "2302", "DATA_TYPE", "1", "Owner", "bob" },
-                new[] { "CONTENTID", "i-3", "APPID", "2302", "DATA_TYPE", "5", "Owner", "bob" });
-            const string req = "<CVImportIndexReq><destinationAppId>2301</destinationAppId><destinationClientId>4</destinationClientId><importOpType>MERGE</importOpType>{0}"
-                + "<searchReq><mode>ADMIN</mode><userInformation><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid></userInformation><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>2302</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq></CVImportIndexReq>";
-            Assert.Contains("Job Token is missing", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "")));
+            Seed(2302, new[] { "CONTENTID", "i-1", "APPID", "2302", "DATA_TYPE", "1", "Owner", "ann", "CV_TURBO_GUID", "t1" }, new[] { "CONTENTID", "i-2", "APPID", "2302", "DATA_TYPE", "1", "Owner", "bob", "CV_TURBO_GUID", "t2" },
+                new[] { "CONTENTID", "i-3", "APPID", "2302", "DATA_TYPE", "5", "Owner", "bob", "CV_TURBO_GUID", "t3" });
+            const string req = "<CVImportIndexReq><destinationAppId>2301</destinationAppId><destinationClientId>4</destinationClientId><importOpType>MERGE</importOpType>{0}</CVImportIndexReq>";
+            const string source = "<searchReq><mode>ADMIN</mode><userInformation><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid></userInformation><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>2302</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq>";
+            Assert.Contains("Search request is invalid", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "")));
             Assert.Empty(Docs(2301));
-            Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "<importJobToken>tok-2301</importJobToken>")));
-            Assert.Equal(new[] { "i-1 2302 ann", "i-2 2302 bob" }, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"] + " " + d["Owner"]).OrderBy(x => x));
+            Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, source)));
+            Assert.Equal(new[] { "2302!t1_2301 2301 ann", "2302!t2_2301 2301 bob" }, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"] + " " + d["Owner"]).OrderBy(x => x));
         }
 
         [Fact]
@@ -240,7 +241,7 @@ namespace BackEnd.Tests
         {
             WebDbStore.Insert("container", "containerId", "1301", "containerGuid", "C0FFEE00-0000-4000-8000-000000001301", "containerName", "rs1301", "cloudId", "1301", "userGuid", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
             WebDbStore.Insert("indexServer", "cloudId", "1301", "clientId", "3", "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "reviewset1301",
-                "url", Program.IndexServer.BaseUrl + "/rscore1301", "version", "11.36", "port", Program.IndexServer.Port.ToString(), "engineType", "1", "status", "e_OperationStatus_Success");
+                "url", "http://127.0.0.1:" + Program.IndexServer.Port, "version", "11.36", "port", Program.IndexServer.Port.ToString(), "engineType", "1", "status", "e_OperationStatus_Success");
             WebDbStore.Insert("cloud", "cloudId", "1301", "name", "reviewset1301", "pseudoClientId", "3", "status", "e_OperationStatus_Success");
             WebDbStore.Insert("roleMaster", "roleId", "1301", "roleName", "Review Set", "roleVersion", "RSolr 1.0", "hidden", "0");
             WebDbStore.Insert("cloudRole", "cloudId", "1301", "roleId", "1301");

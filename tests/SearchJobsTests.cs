@@ -91,6 +91,16 @@ namespace BackEnd.Tests
             Assert.Equal("<ArrayOfString />", TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>EMAILITEM</resultType><siteMode>1</siteMode></SearchSecurityRequest>"));
             Assert.Contains("<errorCode>3001</errorCode>", TestHost.Post("/SearchImpl/GetCIResults",
                 "<GetCIResultReq><cloudId>99999</cloudId><eCIResultType>CI_RESULT_SKIP</eCIResultType><jobIdList><ccnJob><jobId>70</jobId></ccnJob></jobIdList><pagesize>10</pagesize></GetCIResultReq>"));
+            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr/s7ci";
+            WebDbStore.Insert("indexServer", "cloudId", 7007, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "s7ci", "url", url, "engineType", 1, "role", "FileSystem Index", "version", "11.36", "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("cloud", "cloudId", 7007, "name", "s7ci", "pseudoClientId", 3, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("roleMaster", "roleId", 7007, "roleName", "FileSystem Index", "roleVersion", "FileSystem Index 1.0", "hidden", "0");
+            WebDbStore.Insert("cloudRole", "cloudId", 7007, "roleId", 7007);
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
+            Seed("s7ci", "{\"CONTENTID\":\"fm-1\",\"JOBID\":880,\"FILE_NAME\":\"CV_COMMCELL_2\"}", "{\"CONTENTID\":\"fm-2\",\"JOBID\":880,\"FILE_NAME\":\"CV_COMMCELL_2\"}",
+                "{\"CONTENTID\":\"fm-3\",\"JOBID\":882,\"FILE_NAME\":\"CV_COMMCELL_2\"}", "{\"CONTENTID\":\"fm-4\",\"JOBID\":882,\"FILE_NAME\":\"CV_COMMCELL_3\"}");
+            Assert.Equal("<ArrayOfLong><long>880</long></ArrayOfLong>", TestHost.Post("/SearchImpl/GetEligbleJobIds",
+                "<SearchSecurityRequest><cloudId>7007</cloudId><commcellId>2</commcellId><json>{\"880\":2,\"882\":2}</json></SearchSecurityRequest>"));
         }
 
         [Fact]
@@ -115,14 +125,12 @@ namespace BackEnd.Tests
                 TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>2</siteMode></SearchSecurityRequest>"));
         }
 
-        /// <summary>The download center's index server (found once, then kept) and its packages; package 3 is withdrawn, package 4 above the store's price range.</summary>
+        /// <summary>The download center's packages in the core of the shipped download-center server; package 3 is withdrawn, package 4 above the store's price range.</summary>
         private static void Packages()
         {
-            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
-            WebDbStore.Upsert("indexServer", new object[] { "role", "Download Center" }, "cloudId", 90, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "url", url + "/dccore", "role", "Download Center", "version", "11.36");
-            const string visible = "\"VISIBLE_TO\":\"1C0D4B2A-5E6F-4A7B-9C8D-0E1F2A3B4C01\",\"VALID_FROM\":\"2020-01-01T00:00:00Z\",\"VALID_TO\":\"2099-01-01T00:00:00Z\",";
-            Seed("dccore", "{" + visible + "\"id\":\"p1\",\"PKG_ID\":1,\"PKG_STATUS\":1,\"packageid\":1,\"packagename\":\"agent\",\"category\":\"Tools\",\"CATEGORY_NAME\":\"Tools\",\"categoryid\":3,\"ITEM_PRICE_WEIGHTAGE\":1}",
-                "{" + visible + "\"id\":\"p2\",\"PKG_ID\":2,\"PKG_STATUS\":1,\"packageid\":2,\"packagename\":\"reports\",\"categoryid\":4,\"REPORT_GUID\":\"g-2\",\"reportguid\":\"g-2\",\"MIN_RELEASE_AND_SP\":11.2,\"MAX_RELEASE_AND_SP\":11.4,\"ITEM_PRICE_WEIGHTAGE\":2}",
+            const string visible = "\"VISIBLE_TO\":\"1C0D4B2A-5E6F-4A7B-9C8D-0E1F2A3B4C01\",\"VALID_FROM\":\"2020-01-01T00:00:00Z\",\"VALID_TO\":\"2099-01-01T00:00:00Z\",\"MIN_RELEASE_AND_SP\":11.2,\"MAX_RELEASE_AND_SP\":11.4,";
+            Seed("downloadcenter", "{" + visible + "\"id\":\"p1\",\"PKG_ID\":1,\"PKG_STATUS\":1,\"packageid\":1,\"packagename\":\"agent\",\"category\":\"Tools\",\"CATEGORY\":\"Tools\",\"CATEGORY_NAME\":\"Tools\",\"categoryid\":3,\"REPORT_GUID\":\"g-1\",\"reportguid\":\"g-1\",\"ITEM_PRICE_WEIGHTAGE\":1}",
+                "{" + visible + "\"id\":\"p2\",\"PKG_ID\":2,\"PKG_STATUS\":1,\"packageid\":2,\"packagename\":\"reports\",\"CATEGORY\":\"Reports\",\"CATEGORY_NAME\":\"Reports\",\"categoryid\":4,\"REPORT_GUID\":\"g-2\",\"reportguid\":\"g-2\",\"ITEM_PRICE_WEIGHTAGE\":2}",
                 "{" + visible + "\"id\":\"p3\",\"PKG_ID\":3,\"PKG_STATUS\":0,\"packageid\":3,\"packagename\":\"retired\",\"ITEM_PRICE_WEIGHTAGE\":1}",
                 "{" + visible + "\"id\":\"p4\",\"PKG_ID\":4,\"PKG_STATUS\":1,\"packageid\":4,\"packagename\":\"premium\",\"ITEM_PRICE_WEIGHTAGE\":5}");
         }
@@ -153,10 +161,14 @@ namespace BackEnd.Tests
             Assert.Contains("<name>agent</name>", found);
             Assert.DoesNotContain("premium", found);
             Assert.Contains("<errorCode>3008</errorCode>", TestHost.Post("/SearchImplSoftwareStore/SearchCategory", "<CVSearchReq />"));
-            Assert.Contains("<name>agent</name>", TestHost.Post("/SearchImplSoftwareStore/SoftwareStoreMultiLevelSearch", PackageSearch));
+            string perCategory = TestHost.Post("/SearchImplSoftwareStore/SoftwareStoreMultiLevelSearch", PackageSearch);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(perCategory, "<name>agent</name>"));
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(perCategory, "<name>reports</name>"));
             WebDbStore.Upsert("globalParam", new object[] { "name", "SWStoreInternalSystemUser" }, "name", "SWStoreInternalSystemUser", "value", "admin");
-            Assert.Contains("<id>g-2</id>", TestHost.Post("/SearchImplSoftwareStore/GetStoreRevisions",
-                "<StoreItemReq><version><releaseID>11</releaseID><servicePack>36</servicePack></version><items><StoreItem><id>g-2</id></StoreItem></items></StoreItemReq>"));
+            string revisions = TestHost.Post("/SearchImplSoftwareStore/GetStoreRevisions",
+                "<StoreItemReq><version><releaseID>11</releaseID><servicePack>36</servicePack></version><items><StoreItem><id>g-1</id></StoreItem><StoreItem><id>g-2</id></StoreItem></items></StoreItemReq>");
+            Assert.Contains("<id>g-1</id>", revisions);
+            Assert.Contains("<id>g-2</id>", revisions);
         }
 
         [Fact]

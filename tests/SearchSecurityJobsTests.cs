@@ -93,7 +93,10 @@ namespace BackEnd.Tests
         public void IndexServerLookupsAnswerFromTheEngineMap()
         {
             int exchange = IndexServerCloud("w3s9mail", "Exchange Index", 209001);
-            int files = IndexServerCloud("w3s9files", "FileSystem Index", 209002);
+            int files = IndexServerCloud("w3s9files", "FileSystem Index", 209002), fs = IndexServerCloud("w3s8fs", "FileSystem Index", 209003);
+            WebDbStore.Update("indexServer", new object[] { "cloudId", fs }, "url", "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", ""));
+            WebDbStore.Insert("collection", "coreId", fs, "cloudId", fs, "clientId", 3, "coreName", "w3s8fs", "sourceType", "FILE_SYSTEM", "subSourceType", "None", "datasourceId", fs);
+            WebDbStore.Insert("datasource", "ci_id", fs, "ci_name", "w3s8fs", "cloud_id", fs, "core_name", "w3s8fs");
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
             const string req = "<SearchSecurityRequest><siteMode>1</siteMode><cloudId>{0}</cloudId></SearchSecurityRequest>";
             Assert.Equal("<boolean>true</boolean>", TestHost.Post("/IndexServerImpl/IsIndexServer", string.Format(req, files)));
@@ -106,6 +109,9 @@ namespace BackEnd.Tests
             string search = TestHost.Post("/IndexServerImpl/GetIndexServersForSearch", string.Format(req, 0));
             Assert.Contains("<cloudID>" + exchange + "</cloudID>", search);
             Assert.DoesNotContain("<cloudID>" + files + "</cloudID>", search);
+            WebDbStore.Upsert("setting", new object[] { "name", "ComplianceSearchIndexServerRoles" }, "name", "ComplianceSearchIndexServerRoles", "value", "FileSystem Index");
+            Assert.Contains("<cIServerURL>" + IndexUrl + "/w3s8fs</cIServerURL>", TestHost.Post("/SearchImpl/GetSearchIndexServerList", "<SearchSecurityRequest><searchReq><mode>COMPLIANCE</mode><userInformation><userName>admin</userName><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid></userInformation>"
+                + "<advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>11</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq><cloudId>" + fs + "</cloudId></SearchSecurityRequest>"));
         }
 
         [Fact]
