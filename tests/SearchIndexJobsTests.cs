@@ -145,7 +145,7 @@ namespace BackEnd.Tests
         {
             Seed(1401, new[] { "CONTENTID", "p-1", "content", "quarterly tax report", "thumbnailimage", System.Convert.ToBase64String(new byte[] { 1, 2, 3 }) },
                 new[] { "CONTENTID", "p-2", "content", "minutes", "thumbnailimage", System.Convert.ToBase64String(new byte[] { 9, 8 }) });
-            const string req = "<SearchIndexPreviewRequest><mode>0</mode><docid>{0}</docid></SearchIndexPreviewRequest>";
+            const string req = "<SearchIndexPreviewRequest><mode>0</mode><docid>{0}</docid><cloudId>1</cloudId></SearchIndexPreviewRequest>";
             Assert.Equal("<base64Binary>AQID</base64Binary>", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-1")));
             Assert.Equal("<base64Binary>CQg=</base64Binary>", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-2")));
             Assert.Equal("", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-404")));
@@ -234,6 +234,13 @@ namespace BackEnd.Tests
             const string req = "<SearchIndexSensitiveEntitiesRequest><datasourceId>{0}</datasourceId><documentId>doc-1</documentId></SearchIndexSensitiveEntitiesRequest>";
             Assert.Equal("<ArrayOfString><string>123-45-6789</string><string>a%40b.com</string></ArrayOfString>", TestHost.Post("/OnlinePreviewRequestProcessor/ObtainSensitiveEntities", string.Format(req, 1501)));
             Assert.Contains("Failed to obtain sensitive entities", TestHost.Send("/OnlinePreviewRequestProcessor/ObtainSensitiveEntities", TestHost.Admin, string.Format(req, 1599)).Content.ReadAsStringAsync().GetAwaiter().GetResult());
+            string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "share1501-" + System.Guid.NewGuid().ToString("N"))).FullName;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "notes.txt"), "budget & notes");
+            WebDbStore.Insert("datasourceProp", "datasourceId", 1501, "name", "includedirectoriespath", "value", folder);
+            const string preview = "<SearchIndexPreviewRequest><docid>doc-1</docid><datasourceId>1501</datasourceId><itemPath>{0}</itemPath></SearchIndexPreviewRequest>";
+            string page = TestHost.Post("/OnlinePreviewRequestProcessor/processOnlinePreviewRequest", string.Format(preview, System.IO.Path.Combine(folder, "notes.txt")));
+            Assert.Contains("<preview>&lt;html&gt;&lt;head&gt;&lt;title&gt;notes.txt&lt;/title&gt;&lt;/head&gt;&lt;body&gt;&lt;pre&gt;budget &amp;amp; notes&lt;/pre&gt;", page);
+            Assert.Contains("<errorCode>NoContent</errorCode>", TestHost.Post("/OnlinePreviewRequestProcessor/processOnlinePreviewRequest", string.Format(preview, "/etc/hostname")));
         }
 
         [Fact]

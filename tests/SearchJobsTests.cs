@@ -110,6 +110,7 @@ namespace BackEnd.Tests
             string servers = TestHost.Post("/SearchImpl/GetCIServer", "<SearchSecurityRequest><subClientId>" + sc + "</subClientId></SearchSecurityRequest>");
             Assert.Contains("/solr/s8core</cIServerURL>", servers);
             Assert.Contains("<engineID>" + sc + "</engineID>", servers);
+            Assert.Contains("<engineID>11</engineID>", TestHost.Post("/SearchImpl/GetCIServer", "<SearchSecurityRequest><subClientId>11</subClientId></SearchSecurityRequest>"));
             Assert.Contains("<int>" + sc + "</int>", TestHost.Post("/SearchImpl/GetSubClientListForUser", "<SearchSecurityRequest><siteMode>1</siteMode><userName>admin</userName></SearchSecurityRequest>"));
             Assert.Contains("Could not find CI server association", TestHost.Send("/SearchImpl/GetCIServer", TestHost.Admin,
                 "<SearchSecurityRequest><subClientId>999999</subClientId></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);

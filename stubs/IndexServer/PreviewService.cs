@@ -28,12 +28,12 @@ namespace IndexServerStandIn
 
         /// <summary>
         /// The preview (an HTML page of the text) of the request's RestoredItemPath written into its OutputDir (made where missing), with the text as search
-        /// text for ExtractionMode 8 (preview and search text); 0 (not given) and 4 ask for the preview alone. Answers the paths.
+        /// text for ExtractionMode 8 (preview and search text); 64 (a new request's full preview) and 4 ask for the preview alone. Answers the paths.
         /// </summary>
         private static JObject GeneratePreview(JObject request)
         {
             int mode = (int)request["ExtractionMode"];
-            if (mode != 0 && mode != 4 && mode != 8)
+            if (mode != 64 && mode != 4 && mode != 8)
                 throw new ArgumentException("No preview extraction mode " + mode);
             string item = (string)request["RestoredItemPath"], text = File.ReadAllText(item), output = Path.Combine(Directory.CreateDirectory((string)request["OutputDir"]).FullName, Path.GetFileNameWithoutExtension(item));
             File.WriteAllText(output + "_preview.html", "<html><head><title>" + System.Net.WebUtility.HtmlEncode(Path.GetFileName(item)) + "</title></head><body><pre>"
