@@ -145,7 +145,7 @@ namespace BackEnd.Tests
         {
             Seed(1401, new[] { "CONTENTID", "p-1", "content", "quarterly tax report", "thumbnailimage", System.Convert.ToBase64String(new byte[] { 1, 2, 3 }) },
                 new[] { "CONTENTID", "p-2", "content", "minutes", "thumbnailimage", System.Convert.ToBase64String(new byte[] { 9, 8 }) });
-            const string req = "<SearchIndexPreviewRequest><mode>0</mode><docid>{0}</docid></SearchIndexPreviewRequest>";
+            const string req = "<SearchIndexPreviewRequest><mode>0</mode><docid>{0}</docid><cloudId>1</cloudId></SearchIndexPreviewRequest>";
             Assert.Equal("<base64Binary>AQID</base64Binary>", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-1")));
             Assert.Equal("<base64Binary>CQg=</base64Binary>", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-2")));
             Assert.Equal("", TestHost.Post("/ViewSourceWrapper/GetThumbnail", string.Format(req, "p-404")));
@@ -206,15 +206,16 @@ namespace BackEnd.Tests
                 WebDbStore.Insert("cloudRole", "cloudId", cloud, "roleId", "2301");
                 WebDbStore.Update("indexServer", new object[] { "cloudId", cloud }, "status", "e_OperationStatus_Success", "collections", "core" + cloud);
             }
+            WebDbStore.Update("indexServer", new object[] { "cloudId", "2301" }, "serverType", "CVCloud_CEArchiver_e", "url", "http://127.0.0.1:" + Program.IndexServer.Port);
             WebDbStore.Insert("association", "entityType", "7", "userId", "1", "entityId", "2302", "permissions", "13");
-            Seed(2302, new[] { "CONTENTID", "i-1", "APPID", "2302", "DATA_TYPE", "1", "Owner", "ann" }, new[] { "CONTENTID", "i-2", "APPID", "2302", "DATA_TYPE", "1", "Owner", "bob" },
-                new[] { "CONTENTID", "i-3", "APPID", "2302", "DATA_TYPE", "5", "Owner", "bob" });
-            const string req = "<CVImportIndexReq><destinationAppId>2301</destinationAppId><destinationClientId>4</destinationClientId><importOpType>MERGE</importOpType>{0}"
-                + "<searchReq><mode>ADMIN</mode><userInformation><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid></userInformation><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>2302</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq></CVImportIndexReq>";
-            Assert.Contains("Job Token is missing", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "")));
+            Seed(2302, new[] { "CONTENTID", "i-1", "APPID", "2302", "DATA_TYPE", "1", "Owner", "ann", "CV_TURBO_GUID", "t1" }, new[] { "CONTENTID", "i-2", "APPID", "2302", "DATA_TYPE", "1", "Owner", "bob", "CV_TURBO_GUID", "t2" },
+                new[] { "CONTENTID", "i-3", "APPID", "2302", "DATA_TYPE", "5", "Owner", "bob", "CV_TURBO_GUID", "t3" });
+            const string req = "<CVImportIndexReq><destinationAppId>2301</destinationAppId><destinationClientId>4</destinationClientId><importOpType>MERGE</importOpType>{0}</CVImportIndexReq>";
+            const string source = "<searchReq><mode>ADMIN</mode><userInformation><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid></userInformation><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>2302</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq>";
+            Assert.Contains("Search request is invalid", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "")));
             Assert.Empty(Docs(2301));
-            Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "<importJobToken>tok-2301</importJobToken>")));
-            Assert.Equal(new[] { "i-1 2302 ann", "i-2 2302 bob" }, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"] + " " + d["Owner"]).OrderBy(x => x));
+            Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, source)));
+            Assert.Equal(new[] { "2302!t1_2301 2301 ann", "2302!t2_2301 2301 bob" }, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"] + " " + d["Owner"]).OrderBy(x => x));
         }
 
         [Fact]
@@ -233,6 +234,13 @@ namespace BackEnd.Tests
             const string req = "<SearchIndexSensitiveEntitiesRequest><datasourceId>{0}</datasourceId><documentId>doc-1</documentId></SearchIndexSensitiveEntitiesRequest>";
             Assert.Equal("<ArrayOfString><string>123-45-6789</string><string>a%40b.com</string></ArrayOfString>", TestHost.Post("/OnlinePreviewRequestProcessor/ObtainSensitiveEntities", string.Format(req, 1501)));
             Assert.Contains("Failed to obtain sensitive entities", TestHost.Send("/OnlinePreviewRequestProcessor/ObtainSensitiveEntities", TestHost.Admin, string.Format(req, 1599)).Content.ReadAsStringAsync().GetAwaiter().GetResult());
+            string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "share1501-" + System.Guid.NewGuid().ToString("N"))).FullName;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "notes.txt"), "budget & notes");
+            WebDbStore.Insert("datasourceProp", "datasourceId", 1501, "name", "includedirectoriespath", "value", folder);
+            const string preview = "<SearchIndexPreviewRequest><docid>doc-1</docid><datasourceId>1501</datasourceId><itemPath>{0}</itemPath></SearchIndexPreviewRequest>";
+            string page = TestHost.Post("/OnlinePreviewRequestProcessor/processOnlinePreviewRequest", string.Format(preview, System.IO.Path.Combine(folder, "notes.txt")));
+            Assert.Contains("<preview>&lt;html&gt;&lt;head&gt;&lt;title&gt;notes.txt&lt;/title&gt;&lt;/head&gt;&lt;body&gt;&lt;pre&gt;budget &amp;amp; notes&lt;/pre&gt;", page);
+            Assert.Contains("<errorCode>NoContent</errorCode>", TestHost.Post("/OnlinePreviewRequestProcessor/processOnlinePreviewRequest", string.Format(preview, "/etc/hostname")));
         }
 
         [Fact]
@@ -240,7 +248,7 @@ namespace BackEnd.Tests
         {
             WebDbStore.Insert("container", "containerId", "1301", "containerGuid", "C0FFEE00-0000-4000-8000-000000001301", "containerName", "rs1301", "cloudId", "1301", "userGuid", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
             WebDbStore.Insert("indexServer", "cloudId", "1301", "clientId", "3", "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "reviewset1301",
-                "url", Program.IndexServer.BaseUrl + "/rscore1301", "version", "11.36", "port", Program.IndexServer.Port.ToString(), "engineType", "1", "status", "e_OperationStatus_Success");
+                "url", "http://127.0.0.1:" + Program.IndexServer.Port, "version", "11.36", "port", Program.IndexServer.Port.ToString(), "engineType", "1", "status", "e_OperationStatus_Success");
             WebDbStore.Insert("cloud", "cloudId", "1301", "name", "reviewset1301", "pseudoClientId", "3", "status", "e_OperationStatus_Success");
             WebDbStore.Insert("roleMaster", "roleId", "1301", "roleName", "Review Set", "roleVersion", "RSolr 1.0", "hidden", "0");
             WebDbStore.Insert("cloudRole", "cloudId", "1301", "roleId", "1301");
