@@ -74,7 +74,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ACloudModeCloudCreatesAFileSystemDataSourceAndRefusesADatabase()
         {
-            WebDbStore.Insert("cloud", "cloudId", 7250, "name", "cm7250", "pseudoClientId", 7250, "serverType", 25, "status", "e_OperationStatus_Success", "dataDirectory", "/tmp/index7250");
+            WebDbStore.Insert("cloud", "cloudId", 7250, "name", "cm7250", "pseudoClientId", 7250, "serverType", 8, "status", "e_OperationStatus_Success", "dataDirectory", "/tmp/index7250");
             WebDbStore.Insert("indexServer", "cloudId", 7250, "clientId", 7250, "clientName", "cm7250", "hostName", "127.0.0.1", "url", Program.IndexServer.BaseUrl, "port", Program.IndexServer.Port,
                 "engineType", 1, "role", "Data Analytics", "version", "11.36", "status", "e_OperationStatus_Success");
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
@@ -300,7 +300,7 @@ namespace BackEnd.Tests
         {
             int id = Create(7201, "ledger-c", "SEDS_DATABASE", Prop("subclientid", "11") + Prop("pseudoclientid", "4") + Prop("dcplanid", "5") + Prop("crawltype", "CrawlFull") + Prop("backedupsubclientids", "12"));
             const string c = "<DataSourcesCrawlRequest><datasourceId>{0}</datasourceId><subclientIdList><int>11</int></subclientIdList><entityId>4</entityId><entityType>CLIENT</entityType></DataSourcesCrawlRequest>";
-            string[] launched = new[] { "CloudAppDatasourceCrawlJobManager", "DBAnalyticsDatasourceCrawlJobManager", "BackedUpDatasourceCrawlJobManager", "FileAnalyticsJobManager", "ImportIndexExchangeJobManager" }
+            string[] launched = new[] { "CloudAppDatasourceCrawlJobManager", "DBAnalyticsDatasourceCrawlJobManager", "BackedUpDatasourceCrawlJobManager", "FileAnalyticsJobManager", "ImportIndexExchangeJobManager", "ImportIndexJobManager" }
                 .Select(m => Regex.Match(TestHost.Post("/" + m + "/LauchJob", string.Format(c, id)), "<jobIds><string>(\\d+)</string>").Groups[1].Value).ToArray();
             Assert.Equal(launched.OrderBy(j => j), WebDbStore.Select("job", "datasourceId", id).Select(j => j["job_id"]).OrderBy(j => j));
             Assert.Contains("DB_COLLECTION", WebDbStore.Value("task", "xml", "taskId", WebDbStore.Value("job", "taskId", "job_id", launched[1])));

@@ -25,12 +25,12 @@ namespace AppMsg
         Typer_Azure,
         Typerr_Aws,
         analyticsengine,
-        e_SolrServerRemote,
-        e_SolrServerTypeManagedByFrameworkIndexHosting,
-        e_SolrServerTypePoolManagedByFramework,
         e_SolrServerTypeRemoteIndexHosting,
         clientcomputer,
         Search,
-        eSolrCloud
+        eSolrCloud,
+        e_SolrServerRemote = EXTERNAL,
+        e_SolrServerTypeManagedByFrameworkIndexHosting = CV_SERVERTYPE_ANALYTICS_INDEX_SERVER,
+        e_SolrServerTypePoolManagedByFramework = CV_SERVERTYPE_ANALYTICS_INDEX_POOL
     }
 }

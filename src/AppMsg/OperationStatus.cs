@@ -3,20 +3,20 @@ namespace AppMsg
     public enum OperationStatus
     {
         NULL,
-        COMPLETED,
-        CONFIGURED,
-        CV_CLOUD_CONFIGURED,
+        e_OperationStatus_Success,
+        COMPLETED = e_OperationStatus_Success,
+        CONFIGURED = e_OperationStatus_Success,
+        CV_CLOUD_CONFIGURED = e_OperationStatus_Success,
+        OK = e_OperationStatus_Success,
+        SUCCESS = e_OperationStatus_Success,
+        sSuccess = e_OperationStatus_Success,
         CV_CLOUD_NOT_CONFIGURED,
         FAILED,
-        OK,
+        sFailed = FAILED,
         PARTIAL,
         PARTIALLY_COMMITTED,
         PENDING,
-        SUCCESS,
-        e_OperationStatus_Success,
-        e_OperationStatus_Unknown,
-        sFailed,
-        sInProgress,
-        sSuccess
+        sInProgress = PENDING,
+        e_OperationStatus_Unknown
     }
 }

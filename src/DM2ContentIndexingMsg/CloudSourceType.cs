@@ -20,11 +20,9 @@ namespace DM2ContentIndexingMsg
         DATACUBE,
         DESKTOP,
         eCVCloud,
-        EXCHANGE,
         EXCHANGE_LEGACY,
         FDV2,
         FILE_SYSTEM,
-        FS,
         GoogleCloudStorage,
         INFO,
         LOGSFILE,
@@ -48,7 +46,9 @@ namespace DM2ContentIndexingMsg
         SHAREPOINT,
         SHAREPOINT_DOCLIB,
         SQL,
-        VIRTUALMACHINE,
-        EDGE = File
+        EDGE = File,
+        EXCHANGE = Exchange,
+        FS = FSCrawl,
+        VIRTUALMACHINE = VirtualMachine
     }
 }

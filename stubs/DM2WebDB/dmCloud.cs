@@ -103,7 +103,7 @@ namespace DM2WebDB
         public List<int> GetSolrCloudRoleInfos(int cloudId)
         {
             // A role whose adding failed (sFailed) is not the cloud's.
-            return WebDbStore.Select("cloudRole", "cloudId", cloudId).Where(r => WebDbStore.Str(r, "status") != AppMsg.OperationStatus.sFailed.ToString()).Select(r => WebDbStore.Int(r, "roleId")).ToList();
+            return WebDbStore.Select("cloudRole", "cloudId", cloudId).Where(r => Parse<AppMsg.OperationStatus>(WebDbStore.Str(r, "status")) != AppMsg.OperationStatus.sFailed).Select(r => WebDbStore.Int(r, "roleId")).ToList();
         }
 
         public List<int> GetSolrCloudIdsForCloudPool(int poolCloudId)
