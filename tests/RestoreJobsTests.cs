@@ -310,13 +310,22 @@ namespace BackEnd.Tests
         {
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-readme-" + System.Guid.NewGuid().ToString("N") + ".txt");
             System.IO.File.WriteAllText(file, "read me first");
-            WebDbStore.Insert("dcRepository", "repositoryId", 8100, "clientId", 5, "serverType", 1, "networkPath", System.IO.Path.GetTempPath());
+            // The download center's index server as shipped (cloud 9; SearchJobsTests moves it to a cloud 90 of its own).
+            WebDbStore.Upsert("indexServer", new object[] { "role", "Download Center" }, "cloudId", 9, "url", "http://127.0.0.1:" + com.pelvevel.biz.host.Program.IndexServer.Port);
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
+            WebDbStore.Insert("dcRepository", "repositoryId", 8100, "clientId", 5, "serverType", 0, "networkPath", System.IO.Path.GetTempPath());
             WebDbStore.Insert("dcPackage", "PackageId", 8101, "PlatformId", 1, "PkgPlatformMappingId", 81011, "readMeLocation", file, "readmeRepositoryId", 8100, "publishTime", 0, "location", file, "repositoryId", 8100);
             WebDbStore.Insert("dcPackage", "PackageId", 8102, "PlatformId", 1, "PkgPlatformMappingId", 81021, "publishTime", 0);
             const string req = "<RestorePackageRequest><packageId>{0}</packageId><platformId>1</platformId></RestorePackageRequest>";
             Assert.Contains("read me first", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8101)));
             Assert.Contains("<data>" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("read me first")) + "</data>", TestHost.Post("/GetCIFile/getDownloadFile", "<OpenFileReq><fileParams>"
                 + "<CommonDataItem><id>8</id><name>DownloadCenter</name></CommonDataItem><CommonDataItem><id>3</id><name>8101</name></CommonDataItem><CommonDataItem><id>12</id><name>1</name></CommonDataItem></fileParams></OpenFileReq>"));
+            // G17: the download from the management server's repository is audited into the download center's audit data source.
+            string audit = "";
+            for (int i = 0; i < 100 && !audit.Contains("\"PackageId\":8101"); i++, System.Threading.Thread.Sleep(100))
+                audit = new System.Net.Http.HttpClient().GetStringAsync(com.pelvevel.biz.host.Program.IndexServer.BaseUrl + "/" + WebDbStore.Value("datasource", "actual_core_name", "ci_id",
+                    WebDbStore.Value("globalParam", "value", "name", "DownloadCenterAuditDatasourceId")) + "/select?q=PackageId:8101&wt=json").ContinueWith(t => t.IsFaulted ? "" : t.Result).Result;
+            Assert.Contains("\"LoggedInUser\":\"admin\"", audit);
             Assert.Contains("<errCode>11566</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8102)));
             Assert.Contains("<errCode>10082</errCode>", TestHost.Post("/PackageReadmePreview/GetReadmePreviewAndIndex", string.Format(req, 8199)));
         }

@@ -97,7 +97,10 @@ namespace DM2WebDB
 
         public DataTable GetAnalyticsEngineByType(string type, int userId)
         {
-            return ServersTable(Servers().Where(s => string.Equals(WebDbStore.Str(s, "role"), type, StringComparison.OrdinalIgnoreCase)));
+            // A node of the role, or a node of a cloud that holds the role (cloudRole rows).
+            string roleId = WebDbStore.Value("roleMaster", "roleId", "roleName", type);
+            return ServersTable(Servers().Where(s => string.Equals(WebDbStore.Str(s, "role"), type, StringComparison.OrdinalIgnoreCase)
+                || (roleId != null && WebDbStore.Find("cloudRole", "cloudId", WebDbStore.Str(s, "cloudId"), "roleId", roleId) != null)));
         }
 
         public DataTable GetPreferredClientsForCloudId(int cloudId, string type, DM2WebLib.DM2PreferredClientSortClause sortClause)
