@@ -211,7 +211,7 @@ namespace BackEnd.Tests
         public void IndexServerCloudIsCreatedWithItsPseudoClientAndDeleted()
         {
             string dataDir = System.IO.Path.Combine(TestSettings.Folder, "idx_8101");
-            WebDbStore.Insert("client", "id", 8105, "name", "node8105", "hostName", "127.0.0.1");
+            WebDbStore.Insert("client", "id", 8105, "name", "node8105", "hostName", "127.0.0.1", "port", com.pelvevel.biz.host.Program.IndexServer.Port);
             string created = TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo", "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>CREATE</opType>"
                 + "<cloudInfoEntity><cloudName>idx_8101</cloudName><cloudDisplayName>Index 8101</cloudDisplayName></cloudInfoEntity><cloudMetaInfos><NameValueMap><name>INDEXLOCATION</name><value>" + dataDir + "</value></NameValueMap></cloudMetaInfos>"
                 + "<cloudNodes><CloudNodeInfo><opType>CREATE</opType><nodeClientEntity><clientId>8105</clientId></nodeClientEntity></CloudNodeInfo></cloudNodes><solrCloudInfo><cloudPoolInfo><cloudId>3</cloudId></cloudPoolInfo></solrCloudInfo></CloudInfo>");
@@ -220,6 +220,8 @@ namespace BackEnd.Tests
             Assert.Equal(WebDbStore.Value("client", "id", "name", "Index 8101"), WebDbStore.Value("cloud", "pseudoClientId", "cloudId", cloudId));
             Assert.True(System.IO.Directory.Exists(dataDir));
             Assert.DoesNotContain("<errorCode>", created.Replace("<errorCode>0</errorCode>", ""));
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
+            Assert.Equal("<boolean>true</boolean>", TestHost.Post("/CloudAPI/PingCheck", "<DataSourcesEngineCollectionRequest><cloudId>" + cloudId + "</cloudId></DataSourcesEngineCollectionRequest>"));
             string deleted = TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo", "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>DELETE</opType>"
                 + "<cloudInfoEntity><cloudId>" + cloudId + "</cloudId><cloudName>idx_8101</cloudName></cloudInfoEntity></CloudInfo>");
             Assert.DoesNotContain("<errorCode>", deleted);
@@ -282,23 +284,30 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>12751</errorCode><errorMessage>Invalid RoleId [0]</errorMessage>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 4, 0)));
             Assert.Contains("<errorCode>12742</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 0, 1)));
             WebDbStore.Insert("client", "id", 8801, "name", "node8801", "hostName", "127.0.0.1", "packages", "1306;1157");
-            Assert.DoesNotContain("Cloud Id not supplied", TestHost.Post("/CloudUtils/IndexServerConfigure", "<IndexServerInfo><indexServerClients><clientId>8801</clientId></indexServerClients><roleNames><string>Data Analytics</string></roleNames></IndexServerInfo>"));
+            string configured = TestHost.Post("/CloudUtils/IndexServerConfigure", "<IndexServerInfo><indexServerClients><clientId>8801</clientId></indexServerClients><roleNames><string>Data Analytics</string></roleNames></IndexServerInfo>");
+            Assert.DoesNotContain("Cloud Id not supplied", configured);
+            Assert.DoesNotContain("SolrCloudPool information not provided", configured);
         }
 
         [Fact]
         public void RolesAreAddedToAnIndexServerAndRefusedByAPool()
         {
-            foreach (int id in new[] { 8851, 8852 })
+            foreach (int id in new[] { 8851, 8852, 8853 })
             {
-                WebDbStore.Insert("cloud", "cloudId", id, "name", "rl" + id, "pseudoClientId", id, "serverType", id == 8851 ? 24 : 25, "status", "e_OperationStatus_Success", "dataDirectory", "/tmp/index" + id);
+                WebDbStore.Insert("cloud", "cloudId", id, "name", "rl" + id, "pseudoClientId", id, "serverType", id == 8851 ? 9 : id == 8852 ? 8 : 13, "status", "e_OperationStatus_Success", "dataDirectory", "/tmp/index" + id);
                 WebDbStore.Insert("indexServer", "cloudId", id, "clientId", id, "clientName", "rl" + id, "hostName", "127.0.0.1", "url", com.pelvevel.biz.host.Program.IndexServer.BaseUrl,
                     "port", com.pelvevel.biz.host.Program.IndexServer.Port, "engineType", 1, "version", "11.36", "status", "e_OperationStatus_Success");
             }
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
-            const string role = "<RoleOperation><cloudId>{0}</cloudId><roles><RoleBasedInfo><operationType>ADD</operationType><roleId>7</roleId></RoleBasedInfo></roles></RoleOperation>";
-            TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, 8851));
+            const string role = "<RoleOperation><cloudId>{0}</cloudId><roles><RoleBasedInfo><operationType>ADD</operationType><roleId>{1}</roleId></RoleBasedInfo><RoleBasedInfo><operationType>ADD</operationType><roleId>10</roleId></RoleBasedInfo></roles></RoleOperation>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, 8851, 7)));
             Assert.Contains(WebDbStore.Select("collection", "cloudId", "8851"), c => c["coreName"].Contains("edge_rl8851"));
-            Assert.Contains("not supported", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, 8852)));
+            Assert.Contains(WebDbStore.Select("collection", "cloudId", "8851"), c => c["coreName"].Contains("fsindex_rl8851"));
+            Assert.NotNull(com.pelvevel.biz.host.Program.IndexServer.GetCore("datasourceinfo_rl8851", false));
+            // A standalone cloud: the data analytics role's collections are templates; the data source information collection is made.
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, 8853, 1).Replace("<roleId>10</roleId>", "<roleId>1</roleId>")));
+            Assert.NotNull(com.pelvevel.biz.host.Program.IndexServer.GetCore("datasourceinfo_rl8853", false));
+            Assert.Contains("not supported", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, 8852, 7)));
         }
     
         [Fact]

@@ -194,9 +194,10 @@ namespace DM2WebDB
             return clientIds.FirstOrDefault(id => WebDbStore.Int(Client(id), "ldapAccessNode") != 0);
         }
 
+        /// <summary>The clouds that index the client's data: those of its subclients.</summary>
         public List<int> GetLegacyCloudIds(int clientId)
         {
-            return WebDbStore.Select("indexServer", "clientId", clientId).Select(s => WebDbStore.Int(s, "cloudId")).Distinct().ToList();
+            return WebDbStore.Select("subclient", "clientId", clientId).Select(s => WebDbStore.Int(s, "cloudId")).Where(id => id > 0).Distinct().ToList();
         }
 
         public bool GetDm2CacheInfo(int clientId, out string folderName, out string netUsername, out string netPswd)

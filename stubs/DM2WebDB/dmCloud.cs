@@ -48,6 +48,13 @@ namespace DM2WebDB
             return WebDbStore.Find("cloud", "cloudId", cloudId);
         }
 
+        // The index server of a node: its client's host and the port the client's index server listens on (client rows' port), none without a port.
+        private static string NodeUrl(int clientId)
+        {
+            Dictionary<string, string> client = WebDbStore.Find("client", "id", clientId);
+            return WebDbStore.Str(client, "port") == null ? null : "http://" + WebDbStore.Str(client, "hostName") + ":" + WebDbStore.Str(client, "port") + "/solr";
+        }
+
         private static T Parse<T>(string value) where T : struct
         {
             T parsed;
@@ -166,7 +173,9 @@ namespace DM2WebDB
 
         public List<InternalZKInfoResp> GetZookeeperServersInfo(int userId, int zkCloudClientId, int cloudId)
         {
-            return WebDbStore.Select("zkServer", "cloudId", cloudId).Select(z => new InternalZKInfoResp { ZKNodeServerHostName = WebDbStore.Str(z, "hostName"), ZKNodeListenerPort = WebDbStore.Int(z, "port") }).ToList();
+            // The servers of the HAC cluster whose pseudo client is given, else of the cloud.
+            int zkCloudId = zkCloudClientId > 0 ? WebDbStore.IntValue("cloud", "cloudId", "pseudoClientId", zkCloudClientId) : cloudId;
+            return WebDbStore.Select("zkServer", "cloudId", zkCloudId).Select(z => new InternalZKInfoResp { ZKNodeServerHostName = WebDbStore.Str(z, "hostName"), ZKNodeListenerPort = WebDbStore.Int(z, "port") }).ToList();
         }
 
         /// <summary>The collections of the cloud (all clouds when 0) matching the non-empty source types, datasource and property.</summary>
@@ -213,8 +222,15 @@ namespace DM2WebDB
                 if (node.opType == CommonMsg.OperationType.DELETE || node.opType == CommonMsg.OperationType.REMOVE)
                     WebDbStore.Delete("indexServer", "cloudId", cloudId, "clientId", clientId);
                 else
+                {
+                    // A HAC cluster's node keeps its coordination ports (zkServer rows); its servers are reached at the listener port.
+                    string Meta(string name) => node.nodeMetaInfos?.FirstOrDefault(m => m.name == name)?.value;
+                    if (cloudInfo.type == AppMsg.CloudServerType.CV_SERVERTYPE_HAC_CLUSTER)
+                        WebDbStore.Upsert("zkServer", new object[] { "cloudId", cloudId, "clientId", clientId }, "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "port", Meta("zkListenerPort"),
+                            "zkDataPort", Meta("zkDataPort"), "zkElectionPort", Meta("zkElectionPort"), "zkListenerPort", Meta("zkListenerPort"));
                     WebDbStore.Upsert("indexServer", new object[] { "cloudId", cloudId, "clientId", clientId }, "clientName", node.nodeClientEntity?.clientName,
-                        "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "engineName", entity.cloudName, "status", node.status.ToString());
+                        "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "port", WebDbStore.Value("client", "port", "id", clientId), "url", NodeUrl(clientId), "engineName", entity.cloudName, "status", node.status.ToString());
+                }
             }
             return GetSolrCloudInfo(cloudId);
         }
@@ -231,7 +247,7 @@ namespace DM2WebDB
                     WebDbStore.Delete("indexServer", "cloudId", nodeOperation.cloudId, "clientId", clientId);
                 else
                     WebDbStore.Upsert("indexServer", new object[] { "cloudId", nodeOperation.cloudId, "clientId", clientId }, "clientName", node.nodeClientEntity?.clientName,
-                        "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "engineName", WebDbStore.Value("cloud", "name", "cloudId", nodeOperation.cloudId), "status", (node.status == AppMsg.OperationStatus.sInProgress ? AppMsg.OperationStatus.e_OperationStatus_Success : node.status).ToString());
+                        "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "port", WebDbStore.Value("client", "port", "id", clientId), "url", NodeUrl(clientId), "engineName", WebDbStore.Value("cloud", "name", "cloudId", nodeOperation.cloudId), "status", (node.status == AppMsg.OperationStatus.sInProgress ? AppMsg.OperationStatus.e_OperationStatus_Success : node.status).ToString());
             }
             return new AppMsg.GenericResp { errorCode = 0, errorMessage = string.Empty };
         }
@@ -266,7 +282,7 @@ namespace DM2WebDB
             return Result(Cloud(cloudId) == null ? "No index server cloud " + entity.cloudName : CheckUserPermissionOnCloud(userId, cloudId, 0, cloudInfo.opType).Item1 > 0 ? "No permission on index server " + entity.cloudName : null);
         }
 
-        /// <summary>Each node added must be a known client that is not a node of another cloud; the cloud must exist unless it is being created.</summary>
+        /// <summary>Each node added must be a known client that is not a node of another cloud (but its HAC cluster); the cloud must exist unless it is being created.</summary>
         public AppMsg.GenericResp ValidateIndexServerNode(int userId, AppMsg.NodeOperation nodeOperation, AppMsg.CloudServerType serverType, bool isCreate, int poolCloudId)
         {
             if (!isCreate && Cloud(nodeOperation.cloudId) == null)
@@ -276,7 +292,8 @@ namespace DM2WebDB
                 int clientId = node.nodeClientEntity == null ? 0 : node.nodeClientEntity.clientId;
                 if (WebDbStore.Find("client", "id", clientId) == null)
                     return Result("No client " + clientId);
-                if (WebDbStore.Select("indexServer", "clientId", clientId).Any(s => WebDbStore.Int(s, "cloudId") != nodeOperation.cloudId && WebDbStore.Int(s, "cloudId") != poolCloudId))
+                if (WebDbStore.Select("indexServer", "clientId", clientId).Any(s => WebDbStore.Int(s, "cloudId") != nodeOperation.cloudId && WebDbStore.Int(s, "cloudId") != poolCloudId
+                    && WebDbStore.IntValue("cloud", "serverType", "cloudId", WebDbStore.Int(s, "cloudId")) != (int)AppMsg.CloudServerType.CV_SERVERTYPE_HAC_CLUSTER))
                     return Result("Client " + clientId + " is a node of another index server");
             }
             return Result(null);

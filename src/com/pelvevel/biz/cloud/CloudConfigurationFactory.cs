@@ -3,7 +3,7 @@ using com.pelvevel.biz.common;
 
 namespace com.pelvevel.biz.cloud
 {
-    // Chooses the configuration class of a cloud: pools and high-availability clusters are coordinated clouds, every other cloud is an index server.
+    // Chooses the configuration class of a cloud: a pool, a high-availability cluster, or else an index server.
     public class CloudConfigurationFactory
     {
         public static ICloudConfiguration GetInstance(AppMsg.CloudInfo cloudInfo)
@@ -11,8 +11,9 @@ namespace com.pelvevel.biz.cloud
             switch (cloudInfo.type)
             {
                 case AppMsg.CloudServerType.CV_SERVERTYPE_ANALYTICS_INDEX_POOL:
-                case AppMsg.CloudServerType.CV_SERVERTYPE_HAC_CLUSTER:
                     return new SolrCloudConfiguration(cloudInfo.type);
+                case AppMsg.CloudServerType.CV_SERVERTYPE_HAC_CLUSTER:
+                    return new HACClusterConfiguration(cloudInfo.type);
                 default:
                     return new IndexServerCloudConfiguration(cloudInfo.type);
             }

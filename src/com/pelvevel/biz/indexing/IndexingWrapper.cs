@@ -36,6 +36,9 @@ namespace com.pelvevel.biz.indexing
         // Creates the data source of a role collection, and its collection, on the cloud of the request.
         public CollectionResp CreateIdxCollection(CollectionInternalReq req, int userId)
         {
+            // A role collection of a source type no data source is made of (INFO, LOGSFILE): the collection alone.
+            if (!IndexingUtil.IsValidSourceTypeInfo(req.sourceType, req.subSourceType))
+                return new CollectionResp { error = CreateCollection(req, userId) };
             return DataSourceConfigurationFactory.GetInstance(req.cloudId, req.indexServerClientId).CreateDataSource(new CollectionReq
             {
                 cloudId = req.cloudId,
