@@ -2,7 +2,7 @@ namespace com.pelvevel.biz
 {
     public enum WebFaultCode
     {
-        UNKOWN_ERROR,
+        UNKOWN_ERROR = 1,
         INPUT_DATA_VALIDATION_FAILED,
         UNABLE_TO_CREATE_DATASOURCE,
         CLOUD_NOT_FOUND,

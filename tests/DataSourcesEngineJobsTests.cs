@@ -284,7 +284,8 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>12751</errorCode><errorMessage>Invalid RoleId [0]</errorMessage>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 4, 0)));
             Assert.Contains("<errorCode>12742</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 0, 1)));
             WebDbStore.Insert("client", "id", 8801, "name", "node8801", "hostName", "127.0.0.1", "packages", "1306;1157");
-            string configured = TestHost.Post("/CloudUtils/IndexServerConfigure", "<IndexServerInfo><indexServerClients><clientId>8801</clientId></indexServerClients><roleNames><string>Data Analytics</string></roleNames></IndexServerInfo>");
+            WebDbStore.Insert("clientProp", "clientId", 8801, "name", "Galaxy Instance name", "value", "Instance" + (com.pelvevel.biz.host.Program.IndexServer.Port - 20000).ToString("000"));
+            string configured = TestHost.Post("/CloudUtils/IndexServerConfigure", "<IndexServerInfo><indexServerClients><clientId>8801</clientId></indexServerClients><roleNames><string>Data Analytics</string></roleNames><indexDirectory>/tmp/idx8801</indexDirectory></IndexServerInfo>");
             Assert.DoesNotContain("Cloud Id not supplied", configured);
             Assert.DoesNotContain("SolrCloudPool information not provided", configured);
         }
@@ -305,7 +306,7 @@ namespace BackEnd.Tests
             Assert.Contains(WebDbStore.Select("collection", "cloudId", "8851"), c => c["coreName"].Contains("fsindex_rl8851"));
             Assert.NotNull(com.pelvevel.biz.host.Program.IndexServer.GetCore("datasourceinfo_rl8851", false));
             // A standalone cloud: the data analytics role's collections are templates; the data source information collection is made.
-            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, 8853, 1).Replace("<roleId>10</roleId>", "<roleId>1</roleId>")));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, 8853, 1).Replace("<RoleBasedInfo><operationType>ADD</operationType><roleId>10</roleId></RoleBasedInfo>", "")));
             Assert.NotNull(com.pelvevel.biz.host.Program.IndexServer.GetCore("datasourceinfo_rl8853", false));
             Assert.Contains("not supported", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, 8852, 7)));
         }

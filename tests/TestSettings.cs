@@ -29,7 +29,7 @@ namespace BackEnd.Tests
                         File.WriteAllText(settings,
                             "<settings>" +
                             "<add key=\"WebServicePort\" value=\"" + FreePort() + "\" />" +
-                            "<add key=\"IndexServerPort\" value=\"" + FreePort() + "\" />" +
+                            "<add key=\"IndexServerPort\" value=\"" + FreeInstancePort() + "\" />" +
                             "<add key=\"LogFolder\" value=\"logs\" />" +
                             "<add key=\"DebugLevel\" value=\"5\" />" +
                             "<add key=\"ClientName\" value=\"webserver\" />" +
@@ -38,6 +38,24 @@ namespace BackEnd.Tests
                         dmConf.Load(settings);
                     }
                     return folder;
+                }
+            }
+        }
+
+        /// <summary>A free port 20002-20999: an index server of instance InstanceNNN (not the first, Instance001) listens on 20NNN (CloudUtils.IndexServerConfigure).</summary>
+        public static int FreeInstancePort()
+        {
+            for (int port = 20002; ; port++)
+            {
+                try
+                {
+                    TcpListener probe = new TcpListener(IPAddress.Loopback, port);
+                    probe.Start();
+                    probe.Stop();
+                    return port;
+                }
+                catch (SocketException)
+                {
                 }
             }
         }

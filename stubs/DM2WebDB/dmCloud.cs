@@ -118,9 +118,12 @@ namespace DM2WebDB
             return WebDbStore.Select("cloud", "poolCloudId", poolCloudId).Select(c => WebDbStore.Int(c, "cloudId")).ToList();
         }
 
+        /// <summary>The pool the client is a node of, or the pool of a cloud it is a node of.</summary>
         public int GetPoolCloudIdByClientId(int clientId)
         {
-            return WebDbStore.Int(Cloud(WebDbStore.IntValue("indexServer", "cloudId", "clientId", clientId)), "poolCloudId");
+            return WebDbStore.Select("indexServer", "clientId", clientId).Select(s => Cloud(WebDbStore.Int(s, "cloudId")))
+                .Select(c => WebDbStore.Int(c, "serverType") == (int)AppMsg.CloudServerType.CV_SERVERTYPE_ANALYTICS_INDEX_POOL ? WebDbStore.Int(c, "cloudId") : WebDbStore.Int(c, "poolCloudId"))
+                .FirstOrDefault(id => id > 0);
         }
 
         public int GetPoolPseudoClientIdByCloudId(int poolCloudId)
@@ -292,7 +295,9 @@ namespace DM2WebDB
                 int clientId = node.nodeClientEntity == null ? 0 : node.nodeClientEntity.clientId;
                 if (WebDbStore.Find("client", "id", clientId) == null)
                     return Result("No client " + clientId);
+                // the pool is named by its cloud or, as the index server's create names it, by its pseudo client
                 if (WebDbStore.Select("indexServer", "clientId", clientId).Any(s => WebDbStore.Int(s, "cloudId") != nodeOperation.cloudId && WebDbStore.Int(s, "cloudId") != poolCloudId
+                    && WebDbStore.IntValue("cloud", "pseudoClientId", "cloudId", WebDbStore.Int(s, "cloudId")) != poolCloudId
                     && WebDbStore.IntValue("cloud", "serverType", "cloudId", WebDbStore.Int(s, "cloudId")) != (int)AppMsg.CloudServerType.CV_SERVERTYPE_HAC_CLUSTER))
                     return Result("Client " + clientId + " is a node of another index server");
             }

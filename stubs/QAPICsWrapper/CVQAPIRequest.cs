@@ -36,7 +36,7 @@ namespace QAPICsWrapper
             }
             if (!addClient || req.Name.LocalName != "CreatePseudoClientRequest")
                 return Answer("GenericResponse", 2, "Unknown request " + req.Name.LocalName + " (family " + apiFamily + ", action " + actionType + ")", null);
-            string name = req.Descendants().Select(e => (string)e.Attribute("clientName") ?? (e.Name.LocalName == "clientName" ? e.Value : null)).FirstOrDefault(n => !string.IsNullOrEmpty(n));
+            string name = (string)req.Element("entity")?.Element("clientName") ?? req.Descendants().Select(e => (string)e.Attribute("clientName") ?? (e.Name.LocalName == "clientName" ? e.Value : null)).FirstOrDefault(n => !string.IsNullOrEmpty(n));
             if (name == null || DM2WebDB.WebDbStore.Find("client", "name", name) != null)
                 return Answer(root, 2, name == null ? "No client name" : "Client " + name + " exists", null);
             int clientId = DM2WebDB.WebDbStore.NewId("client", "id");

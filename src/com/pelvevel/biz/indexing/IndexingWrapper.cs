@@ -37,8 +37,13 @@ namespace com.pelvevel.biz.indexing
         public CollectionResp CreateIdxCollection(CollectionInternalReq req, int userId)
         {
             // A role collection of a source type no data source is made of (INFO, LOGSFILE): the collection alone.
+            // As CollectionHandler does, a collection that exists already is kept where the request asks to reuse it.
             if (!IndexingUtil.IsValidSourceTypeInfo(req.sourceType, req.subSourceType))
-                return new CollectionResp { error = CreateCollection(req, userId) };
+            {
+                ErrorInfo error = CreateCollection(req, userId);
+                bool reused = req.additionalFlags != null && req.additionalFlags.reuseIfCloudExists && error?.errorCode == (int)DMProductErrorCode.INFO_COLLECTION_ALREADY_EXISTS;
+                return new CollectionResp { error = reused ? null : error };
+            }
             return DataSourceConfigurationFactory.GetInstance(req.cloudId, req.indexServerClientId).CreateDataSource(new CollectionReq
             {
                 cloudId = req.cloudId,
