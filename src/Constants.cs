@@ -321,6 +321,7 @@ public class Constants
 	public const string COLUMN_EXCH_EXPIRED_TIME = "EXCH_EXPIRED_TIME";
 	public const string EX_IDX_RETENTION_DAYS = "IDX_RETENTION_DAYS";
 	public const string EX_IDX_MAILBOX_GUID = "IDX_RETENTION_GUID";
+	public const Pelvevel.InfoRetrieval.QueryOperator QUERY_OPERATOR_OR = Pelvevel.InfoRetrieval.QueryOperator.QUERY_OPERATOR_OR;
 	public static string ENABLE_EMAIL_END_USER_ERASE = "EnableEndUserErase";
 	public static string ENABLE_FILE_END_USER_ERASE = "EnableFSEndUserErase";
 	/// <summary>

@@ -75,7 +75,7 @@ namespace BackEnd.Tests
             Assert.Null(b["Tag"]);
             Assert.NotNull(b["CISTATE"]);
             Assert.NotNull(b["DATE_DELETED"]);
-            Assert.Contains("item path is missing", TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>0</datatype>"))));
+            Assert.Contains("item path is missing", TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>4</datatype>"))));
         }
 
         [Fact]

@@ -10,6 +10,7 @@ namespace AppMsg
         DT_FOLDER = 4,
         MAILBOX = 5,
         DT_SPSITE = 9,
+        DT_SPSite = DT_SPSITE,
         DT_SPITEM = 10
     }
 }

@@ -1,7 +1,8 @@
 namespace DM2ContentIndexingDataContract
 {
-    public enum ContainerType
+    // The container types a container's type (a DM2EntityType) is compared with.
+    public static class ContainerType
     {
-        CT_CASE
+        public const DM2EntityType CT_CASE = 0;
     }
 }

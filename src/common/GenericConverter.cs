@@ -17,7 +17,7 @@ namespace com.pelvevel.biz.common
     /// <summary>
     /// Wraps cvConverters conversion; the mapper setup is reset by timer through a cache entry.
     /// </summary>
-    public class GenericConverter
+    public partial class GenericConverter
     {
         private class MapClass
         {

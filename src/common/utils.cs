@@ -789,6 +789,13 @@ namespace com.pelvevel.biz.common
             return constructedSearchString;
         }
 
+        // The same, with the built request as an out argument.
+        public static string GetSearchQuery<T>(T searchRequest, uint limit, ulong offSet, string queryId, out CVSearchReq searchReq)
+        {
+            searchReq = null;
+            return GetSearchQuery(searchRequest as string, limit, offSet, queryId, ref searchReq);
+        }
+
 
 
         public static DM2ContentIndexingDataContract.CVSearchResp DoSearchWithQuery(string searchRequest, uint limit, ulong offSet, string queryId)

@@ -45,6 +45,8 @@ namespace com.pelvevel.biz.search
         private VMDetails vmDetails;
         private CommonMsg.VSVendor vsVendor;
         private const int IDX_JOB_LIVE_CRAWL = 4096;
+        // The queue of parsed requests holds a batch of index items and some to spare.
+        private int IDX_REQUEST_SIZE => IndexBatchSize;
         protected virtual bool ProcessAfileInfoCmd => true;
         protected virtual List<CIServer> GetCiServers()
         {
@@ -72,6 +74,8 @@ namespace com.pelvevel.biz.search
             dmClient obj = new dmClient();
             this.isCMSubclient = obj.IsCaseMgrSubclient(apid);
         }
+
+        public ActionLogFileParser(int apid, int clientId, string filepath) : this(apid, clientId, filepath, null) { }
 
         protected void AddNameValue(ref List<NameValueMap> nameValueMaps, string name, string value)
         {
@@ -981,7 +985,7 @@ namespace com.pelvevel.biz.search
             string fName = "ActionLogFileParser:Process";
             CollectOperation collectOp = CollectOperation.None;
             CollectOperation collectOpold = CollectOperation.None;
-            BlockingCollection<CVCentralIndexItem> idxObjs = new BlockingCollection<CVCentralIndexItem>(IndexBatchSize + 100);
+            BlockingCollection<CVCentralIndexItem> idxObjs = new BlockingCollection<CVCentralIndexItem>(IDX_REQUEST_SIZE + 100);
 
             CVCentralIndexItemReq req = null;
 

@@ -48,7 +48,7 @@ namespace com.pelvevel.biz.search
         /// <summary>
         /// factory method to create CollectFileParser, CollectFileParser is selected based on CollectType
         /// </summary>
-        public static BaseCollectFileParser Create(CollectType type, int apid, int clientId = 0, string filepath = null, string destinationPath = null, bool inMemoryParser = true, IndexingOptions indexingOptions = null)
+        public static BaseCollectFileParser Create(CollectType type, int apid, int clientId, string filepath, string destinationPath, bool inMemoryParser, IndexingOptions indexingOptions)
         {
             BaseCollectFileParser parserInstance = null;
             switch (type)
@@ -94,6 +94,8 @@ namespace com.pelvevel.biz.search
 
             return parserInstance;
         }
+
+        public static BaseCollectFileParser Create(CollectType type, int apid) => Create(type, apid, 0, null, null, true, null);
 
         /// <summary>
         /// A configured value of zero or less is ignored and the current IndexBatchSize is kept.
@@ -172,7 +174,7 @@ namespace com.pelvevel.biz.search
         /// OperationCanceledException; the ThrowIfCancellationRequested after it also stops a parse
         /// whose batch went in just before cancellation.
         /// </summary>
-        protected override void AddRequest(CVCentralIndexItemReq req, CollectOperation opName, String path = null, int requestID = 0)
+        protected override void AddRequest(CVCentralIndexItemReq req, CollectOperation opName, String path, int requestID)
         {
             RequestQueue.Add(new CollectReqParam() { OperationName = opName, RequestObject = req, RequestID = requestID }, cancelProcessing.Token);
             cancelProcessing.Token.ThrowIfCancellationRequested();
@@ -184,6 +186,8 @@ namespace com.pelvevel.biz.search
             }
             IndexBatchLogger.Logger.DebugLvl("InMemoryCollectFileParser:AddRequest", 3, "Parsed {0} items for {1}", this.parsedItemCount, this.filePath);
         }
+
+        protected void AddRequest(CVCentralIndexItemReq req, CollectOperation opName) => AddRequest(req, opName, null, 0);
 
         /// <summary>
         /// Marks the queue complete so that consumers enumerating it finish once it drains. Nothing

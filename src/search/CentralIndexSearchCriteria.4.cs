@@ -22,6 +22,7 @@ using System.Security.Cryptography;
 
 namespace com.pelvevel.biz.search
 {
+    using DataType = IndexingV2.DataType;
     public partial class CentralIndexSearchCriteria:SolrBaseSearchCriteria
     {
         public virtual void UpdateIndex(CVCentralIndexItemReq req, bool logQuery=true)
@@ -363,7 +364,7 @@ namespace com.pelvevel.biz.search
             childGuids.Add(folderGuid);
             // Query string to search all the items with a specific PARENT_GUID
             searchItemList.Add(QueryLayer.BuildQuery("PARENT_GUID", folderGuid, Pelvevel.InfoRetrieval.QueryOperator.AND, false, false));
-            searchItemList.Add(QueryLayer.BuildQuery("DATA_TYPE", ((int)IndexingV2.DataType.Folder).ToString(), Pelvevel.InfoRetrieval.QueryOperator.AND, false, false));
+            searchItemList.Add(QueryLayer.BuildQuery("DATA_TYPE", ((int)DataType.DOCUMENT_FOLDER).ToString(), Pelvevel.InfoRetrieval.QueryOperator.AND, false, false));
             // These settings change the shared QueryLayer and persist for later queries on the
             // same instance, including the Fields list.
             QueryLayer.EnableHighlighting = false;
@@ -424,6 +425,9 @@ namespace com.pelvevel.biz.search
                     req.indexingOptions.increaseTicks, (req.opType == IndexOperationType.CREATE_OR_UPDATE_ON_MISMATCH), logQuery, extraParams);
             }
         }
+
+        // The moved items of a path update keep their non-backup metadata.
+        public void InsertNewItems(CVCentralIndexItemReq req) => InsertNewItems(req, false);
 
         public virtual void SubmitTransaction(CVCentralIndexItemReq req)
         {
@@ -638,7 +642,7 @@ namespace com.pelvevel.biz.search
                                     string[] dateFormats = {"yyyy-M-dTH:m:sZ", "yyyy-MM-ddThh:mm:ssZ"};
                                     // The date is parsed strictly; a mtm in any other format
                                     // throws and stops the whole insert.
-                                    itemMTime = (int)Helpers.DateTimeToUnixTime(DateTime.ParseExact(mtm, dateFormats, provider, DateTimeStyles.None));
+                                    itemMTime = Helpers.DateTimeToUnixTime(DateTime.ParseExact(mtm, dateFormats, provider, DateTimeStyles.None));
                                  }
                             }
                             // The turbo guid is reproducible only when both size and mtime are

@@ -218,10 +218,12 @@ namespace com.pelvevel.biz.search {
             return path;
         }
 
-        protected void SubmitUpdateQuery(string updateString, bool commit, AppMsg.VersionFlags versionFlag, Constants.EdgeOperationName operation = Constants.EdgeOperationName.Unknown, bool logQuery = true, Dictionary<string, string> extraParams = null) {
+        protected void SubmitUpdateQuery(string updateString, bool commit, AppMsg.VersionFlags versionFlag, Constants.EdgeOperationName operation, bool logQuery = true, Dictionary<string, string> extraParams = null) {
             CommitOption commitOption = commit ? CommitOption.Disk : CommitOption.None;
             this.SubmitUpdateQuery(updateString, commitOption, versionFlag, operation, logQuery, extraParams);
         }
+
+        protected void SubmitUpdateQuery(string updateString, bool commit, AppMsg.VersionFlags versionFlag) => SubmitUpdateQuery(updateString, commit, versionFlag, Constants.EdgeOperationName.Unknown);
 
         /// <summary>
         /// Only RoutingKey is taken from extraParams, and it overrides the cloud routing key set by
@@ -405,7 +407,7 @@ namespace com.pelvevel.biz.search {
             }
         }
 
-        protected DM2ContentIndexingMsg.CVSearchResp SubmitDeleteQuery(string deleteQuery, bool commit = true, bool addVersion = false) {
+        protected DM2ContentIndexingMsg.CVSearchResp SubmitDeleteQuery(string deleteQuery, bool commit, bool addVersion) {
             var extendedParams = new Dictionary<string, string>
             {
                 { Constants.EdgeExtendedParams.Commit.ToString(), commit.ToString() },
@@ -420,6 +422,8 @@ namespace com.pelvevel.biz.search {
 
             return QueryLayer.DeleteDocuments(deleteQuery, extendedParams);
         }
+
+        protected DM2ContentIndexingMsg.CVSearchResp SubmitDeleteQuery(string deleteQuery, bool commit = true) => SubmitDeleteQuery(deleteQuery, commit, false);
 
         /// <summary>
         /// NoOfHits carries the version limit. Future holds an update that the service is asked to
@@ -627,7 +631,7 @@ namespace com.pelvevel.biz.search {
             queries.Add(QueryLayer.BuildQuery(folderFile, QueryOperator.And));
             List<string> folder = new List<string>();
             folder.Add(QueryLayer.BuildQuery("FILE_FOLDER_SORT", pathImpl.FormatPath(value), QueryOperator.Equal, false, false));
-            folder.Add(QueryLayer.BuildQuery("DATA_TYPE", ((int)IndexingV2.DataType.Folder).ToString(), QueryOperator.Equal, false, false));
+            folder.Add(QueryLayer.BuildQuery("DATA_TYPE", ((int)Constants.IndexingDataType.Folder).ToString(), QueryOperator.Equal, false, false));
             queries.Add(QueryLayer.BuildQuery(folder, QueryOperator.And));
             return QueryLayer.BuildQuery(queries, QueryOperator.Or);
         }

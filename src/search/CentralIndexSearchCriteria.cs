@@ -21,6 +21,7 @@ using AnalyticsEngineType = AppMsg.AnalyticsEngineType;
 
 namespace com.pelvevel.biz.search
 {
+    using DataType = IndexingV2.DataType;
     public partial class CentralIndexSearchCriteria : SolrBaseSearchCriteria
     {
         protected int apid;
@@ -355,7 +356,7 @@ namespace com.pelvevel.biz.search
                         if (!this.guidMap.ContainsKey(pathImpl.GetDirectoryName(eachParentGuid.Key)))
                         {
                             this.guidMap[pathImpl.GetDirectoryName(eachParentGuid.Key)] = new IndexItem(null,
-                                                                                                (int)IndexingV2.DataType.Folder,
+                                                                                                (int)DataType.Folder,
                                                                                                 true, false,
                                                                                                 eachParentGuid.Value.ParentGUID);
                         }
@@ -378,7 +379,7 @@ namespace com.pelvevel.biz.search
 
                     List<string> queries = new List<string>();
                     queries.Add(QueryLayer.BuildQuery("FILE_FOLDER_SORT", listItems, QueryOperator.OP_OR, false, false));
-                    queries.Add(QueryLayer.BuildQuery("DATA_TYPE", ((int)IndexingV2.DataType.Folder).ToString(), QueryOperator.OP_OR, false, false));
+                    queries.Add(QueryLayer.BuildQuery("DATA_TYPE", ((int)DataType.Folder).ToString(), QueryOperator.OP_OR, false, false));
                     collectiveQueries.Add(QueryLayer.BuildQuery(queries, QueryOperator.OP_AND));
                 }
                 // This is added even when childGuids is empty. The result then depends on how
@@ -568,7 +569,7 @@ namespace com.pelvevel.biz.search
                     // Overwrites any earlier guidMap entry for this path, so later lookups resolve
                     // to the live folder's guid.
                     this.guidMap[parentItem.folderPath] = new IndexItem(null,
-                                                                    (int)IndexingV2.DataType.Folder,
+                                                                    (int)DataType.Folder,
                                                                     true, false,
                                                                     newParent);
                 }

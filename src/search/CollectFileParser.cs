@@ -411,7 +411,7 @@ namespace com.pelvevel.biz.search
                                         customProperties.nameValues.Add(new AppMsg.NameValueMap() { name = "CACHING_TIME", value = value });
                                         break;
                                     case EDGE_SHOW_ITEM:
-                                        customProperties.nameValues.Add(new AppMsg.NameValueMap() { name = "IS_VISIBLE", value = CentralIndexSearchCriteria.TRUE_STRING });
+                                        customProperties.nameValues.Add(new AppMsg.NameValueMap() { name = "IS_VISIBLE", value = StructuredSearchNS.CentralIndexSearchCriteria.TRUE_STRING });
                                         break;
                                     case EDGE_CACHE_STATUS:
                                         customProperties.nameValues.Add(new AppMsg.NameValueMap() { name = "CACHE_STATUS", value = value });

@@ -4,7 +4,7 @@ namespace com.pelvevel.biz.search
     {
         public enum DataType
         {
-            DATA_TYPE_FOLDER
+            DATA_TYPE_FOLDER = 4
         }
 
         public enum CI_STATUS_JOB

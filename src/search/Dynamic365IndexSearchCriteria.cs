@@ -982,7 +982,7 @@ namespace com.pelvevel.biz.search
 
                         // Retention selects items deleted before the cutoff that are in the
                         // deleted state. An empty or invalid day count adds no date criteria.
-                        queries.Add(QueryLayer.BuildRangeQuery(CentralIndexConstants.DATE_DELETED_FIELD, string.Empty, GetFormattedTime(daysInUnixTime, false, false), false, false));
+                        queries.Add(QueryLayer.BuildRangeQuery(CentralIndexConstants.DATE_DELETED_FIELD, string.Empty, GetFormattedTime(daysInUnixTime, checkIsBackUpTime: false, checkIsBackUpTimeInSolrFormat: false), false, false));
                         queries.Add(QueryLayer.BuildQuery(CatalogConstants.CI_STATE_FIELD, Constants.CI_STATE_DELETED, QueryOperator.EQUALS, false, false));
                         criteriaStr.AppendFormat("DateDeleted retention with numDays [" + nv.value + "]");
                         break;
@@ -1000,5 +1000,8 @@ namespace com.pelvevel.biz.search
             }
             return queries;
         }
+
+        // The time formatted for the index; the retention times are no backup times, so neither check applies.
+        private string GetFormattedTime<T>(T time, bool checkIsBackUpTime, bool checkIsBackUpTimeInSolrFormat) => GetFormattedTime(time.ToString());
     }
 }

@@ -5,6 +5,7 @@ using DM2ContentIndexingMsg;
 using DM2WebDB;
 using Pelvevel.InfoRetrieval;
 using com.pelvevel.biz.legacy;
+using com.pelvevel.biz.search.utils;
 using IRBooleanOperator = DM2ContentIndexingMsg.IRBooleanOperator;
 
 namespace com.pelvevel.biz.search
@@ -275,7 +276,7 @@ namespace com.pelvevel.biz.search
 
             // The delegate criteria and the tag set are built for both branches. The tag set is
             // attached only when the list is non-empty.
-            IRFilterCriteriaGroup delegateCriteria = DelegateHelper.GetEmailDelegateCriteria(this.searchRequest);
+            CriteriaGroupBinder delegateCriteria = DelegateHelper.GetEmailDelegateCriteria(this.searchRequest);
             ValueOperatorSet tagIdOperatorSet = SearchUtils.BuildValuesOperatorSet(SearchUtils.BuildLiteralValueType(
                 ModifierType.MOD_TYPE_EXACTVALUE,
                 ModifierValue.MOD_XFORMASIS),                

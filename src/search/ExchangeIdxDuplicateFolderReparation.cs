@@ -40,7 +40,7 @@ namespace com.pelvevel.biz.search
         {
             public string entryGUID;
             public List<string> duplicateGUID;
-            public long msgModifiedTime;
+            public int msgModifiedTime;
         }
         
         public string getOwner(CvOwner owner)
@@ -251,7 +251,7 @@ namespace com.pelvevel.biz.search
             {
                 escLinksList.Add(QueryLayer.ProcessStringParameterPhrase(lnk));
             }
-            queryList.Add(QueryLayer.BuildQuery("LINKS", escLinksList, QueryOperator.QUERY_OPERATOR_OR));
+            queryList.Add(QueryLayer.BuildQuery("LINKS", escLinksList, Constants.QUERY_OPERATOR_OR));
             queryList.Add(QueryLayer.BuildQuery("APPID", apid.ToString(), 0));
             queryList.Add(QueryLayer.BuildQuery("DATA_TYPE", 4.ToString(), 0));
             queryList.Add(QueryLayer.BuildQuery("CISTATE", Constants.CI_STATE_SUCCESS_EXCHANGE, 0));
@@ -340,7 +340,7 @@ namespace com.pelvevel.biz.search
                     {
                         List<string> whereClause = new List<string>();
                         whereClause.Add(QueryLayer.BuildQuery("PARENT_GUID", duplicateGUID, 0));
-                        whereClause.Add(QueryLayer.BuildQuery("DATA_TYPE", docTypes.Select(dataType => dataType.ToString()).ToList(), QueryOperator.QUERY_OPERATOR_OR));
+                        whereClause.Add(QueryLayer.BuildQuery("DATA_TYPE", docTypes.Select(dataType => dataType.ToString()).ToList(), Constants.QUERY_OPERATOR_OR));
                         string escWhereClause = QueryLayer.BuildQuery(whereClause, 0);
 
                         subList.Add(QueryLayer.BuildAtomicUpdateQuery("PARENT_GUID", record.Value.entryGUID, string.Empty));
@@ -370,7 +370,7 @@ namespace com.pelvevel.biz.search
                     List<string> subList = new List<string>();
                     if (!string.IsNullOrEmpty(duplicateGUID) && !string.IsNullOrEmpty(record.Value.entryGUID))
                     {
-                        string whereClause = QueryLayer.BuildQuery("CONTENTID", duplicateGUID, QueryOperator.QUERY_OPERATOR_OR);
+                        string whereClause = QueryLayer.BuildQuery("CONTENTID", duplicateGUID, Constants.QUERY_OPERATOR_OR);
 
                         subList.Add(QueryLayer.BuildAtomicUpdateQuery("IS_VISIBLE", "FALSE", string.Empty));
                         // Marks hidden duplicate folders with import status 256 so they can be

@@ -37,7 +37,7 @@ namespace com.pelvevel.biz.search
                 4,
                 32
             };
-            return QueryLayer.BuildQuery("EXCH_IMPORT_STATUS", exchStatus.Select(v => v.ToString()).ToList(), QueryOperator.QUERY_OPERATOR_OR);
+            return QueryLayer.BuildQuery("EXCH_IMPORT_STATUS", exchStatus.Select(v => v.ToString()).ToList(), Constants.QUERY_OPERATOR_OR);
         }
 
         public override List<CvOwner> fetchMailboxes(bool before = true)

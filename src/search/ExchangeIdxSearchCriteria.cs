@@ -280,13 +280,15 @@ namespace com.pelvevel.biz.search
             get{ return "BKPJOBID"; }
         }
 
-        protected void SubmitUpdateQuery(string updateString, bool commit = false)
+        protected void SubmitUpdateQuery(string updateString, bool commit)
         {
             // Sends a single update call with no batching; the commit flag is passed through as
             // "True" or "False".
             var updateDocParams = new Dictionary<string, string>() { {IndexConstants.EdgeExtendedParams.COMMIT.ToString(), commit.ToString()}};
             QueryLayer.UpdateDocuments(updateString, updateDocParams);
         }
+
+        protected void SubmitUpdateQuery(string updateString) => SubmitUpdateQuery(updateString, false);
 
         protected long SubmitRetentionUpdateQuery(string updateString, bool commit)
         {
@@ -302,7 +304,7 @@ namespace com.pelvevel.biz.search
             return resp.proccessingInfo.updatedRows;
         }
 
-        protected long SubmitUpdateQueryInBatches(string updateString, bool commit = false)
+        protected long SubmitUpdateQueryInBatches(string updateString, bool commit)
         {
             const string funcName = "ExchIdxRetention:SubmitUpdateQueryInBatches";
             Int64 batchesTotalNoOfRecordsUpdated = 0;
@@ -329,6 +331,8 @@ namespace com.pelvevel.biz.search
 
             return batchesTotalNoOfRecordsUpdated;
         }
+
+        protected long SubmitUpdateQueryInBatches(string updateString) => SubmitUpdateQueryInBatches(updateString, false);
 
         protected void SubmitDeleteQuery(string deleteQuery, bool commit, bool addVersion, bool allCores)
         {
@@ -604,7 +608,7 @@ namespace com.pelvevel.biz.search
         {
             public string mailboxGUID;
             public string mailboxDisplayName;
-            public long modifiedTime;
+            public int modifiedTime;
         };
 
         public void GetMailboxDetails(List<MbxDocInfo> mbxInfoLst)

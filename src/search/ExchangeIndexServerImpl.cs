@@ -296,7 +296,7 @@ namespace com.pelvevel.biz.search
         }
         var mbUserDelegates = new global::com.pelvevel.biz.dataService.MBUserDelegateMapImpl();
         var dataServiceResult = new DataServiceResp();
-        mbUserDelegates.execute(ref dataServiceResult, 0, req.userInformation.userGuid, userAndGroupGUIDs);
+        mbUserDelegates.execute(ref dataServiceResult, serviceType: 0, req.userInformation.userGuid, userAndGroupGUIDs);
         if (dataServiceResult != null)
         {
           foreach (var delegateMap in dataServiceResult.listOfDelegates)

@@ -12,6 +12,7 @@ using DM2WebLib;
 namespace com.pelvevel.biz.search
 {
     using Constants = global::Pelvevel.InfoRetrieval.Constants;
+    using DataType = IndexingV2.DataType;
     /// <summary>
     /// File-system flavour of the central index criteria: overrides purge, hide, delete,
     /// folder-path filtering, routing keys and import field mapping.
@@ -173,7 +174,7 @@ namespace com.pelvevel.biz.search
             {
                 string finalQuery = string.Empty;
                 List<string> matchQueries = new List<string>();
-                if (item.datatype == (int)IndexingV2.DataType.Folder)
+                if (item.datatype == (int)DataType.FOLDER)
                 {
                     if (string.IsNullOrEmpty(item.itemPath))
                     {
@@ -310,7 +311,7 @@ namespace com.pelvevel.biz.search
                 List<string> folderOnlyQueries = new List<string>()
                 {
                     this.QueryLayer.BuildQuery("FILE_FOLDER_SORT", this.pathImpl.FormatPath(path), QueryOperator.OR),
-                    this.QueryLayer.BuildQuery("DATA_TYPE", ((int)IndexingV2.DataType.Folder).ToString(), QueryOperator.OR)
+                    this.QueryLayer.BuildQuery("DATA_TYPE", ((int)DataType.FOLDER).ToString(), QueryOperator.OR)
                 };
                 finalQuery.Add(this.QueryLayer.BuildQuery(this.QueryLayer.BuildQuery(folderOnlyQueries, QueryOperator.AND), QueryOperator.NOT));
             }

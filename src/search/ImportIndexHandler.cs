@@ -98,7 +98,7 @@ namespace com.pelvevel.biz.search
                 sourceAppId = importReq.searchReq.advSearchGrp.galaxyFilter[0].appIdList[0];
                 // The servers are looked up by the destination app, while sourceAppId comes from
                 // the search filter. The version read here describes the destination collection.
-                List<CIServer> cIServerList = SearchImpl.GetCIServer(importReq.destinationAppId, 0, null);
+                List<CIServer> cIServerList = SearchImpl.GetCIServer(appIdParam: importReq.destinationAppId, mode: 0, pServers: null, dataSourceId: 0);
                 if (cIServerList?.Count > 0)
                 {
                     if (cIServerList[0]?.dataSourceId > 0)

@@ -71,6 +71,13 @@ namespace com.pelvevel.biz.search
             supportMail = RoleInfo.SupportMails(cloudId);
         }
 
+        // The same, with the properties as out arguments.
+        public static void GetIndexSeverRoleProperty<T>(T cloudId, out bool supportFile, out bool supportMail)
+        {
+            supportFile = supportMail = false;
+            GetIndexSeverRoleProperty(Convert.ToInt32(cloudId), ref supportFile, ref supportMail);
+        }
+
         public static IndexServerImpl Create(string role)
         {
             switch (role)

@@ -295,7 +295,7 @@ namespace com.pelvevel.biz.search
                         // The logger job id is used only when it is below MAX_JOB_VALUE, otherwise
                         // 0 is used. The operation is CSDB_OFFSETS when sync was forced and
                         // INDEX_OFFSETS otherwise.
-                        itemReport.AddItemReport(logger.oJobId < SReportSearch.dmItemReportRange.MAX_JOB_VALUE ? (int)logger.oJobId : 0, EDMResultSetOperationStatus.Success, idxSyncReq.bForceSyncOffset ? EDMResultSetOperation.CSDB_OFFSETS : EDMResultSetOperation.INDEX_OFFSETS, Utilities.UnixTimeToDateTime((ulong)items1.modifiedTime), new DM2ContentIndexingMsg.GResultItem() { turboGuid = items1.turboGuid, documentId = items1.documentId }, items1.aFileId, items1.aFileOffset, itemDetails);
+                        itemReport.AddItemReport(logger.oJobId < SReportSearch.dmItemReportRange.MAX_JOB_VALUE ? (int)logger.oJobId : 0, EDMResultSetOperationStatus.Success, idxSyncReq.bForceSyncOffset ? EDMResultSetOperation.CSDB_OFFSETS : EDMResultSetOperation.INDEX_OFFSETS, Utilities.UnixTimeToDateTime((ulong)items1.modifiedTime), new GResultItem() { turboGuid = items1.turboGuid, documentId = items1.documentId }, items1.aFileId, items1.aFileOffset, itemDetails);
                     }
                 }
             }

@@ -21,7 +21,7 @@ namespace com.pelvevel.biz.search
         /// The client id is passed as zero and the file path as null, and subclientId is set from
         /// the same apId.
         /// </summary>
-        public LiveDataActionLogParser(int apId) : base(apId, 0, null, null) { subclientId = apId; }
+        public LiveDataActionLogParser(int apId) : base(apId, 0, null) { subclientId = apId; }
 
         protected override List<DM2ContentIndexingMsg.CIServer> GetCiServers()
         {

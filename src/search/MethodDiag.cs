@@ -159,7 +159,7 @@ namespace com.pelvevel.biz.search
 
                     if (!_dmClient.IsEdgeAuditNotificationFeaturedDisbled())
                     {
-                        global::com.pelvevel.biz.com.pelvevel.biz.EdgeAudit.EdgeAudit audit = new global::com.pelvevel.biz.com.pelvevel.biz.EdgeAudit.EdgeAudit();
+                        com.pelvevel.biz.EdgeAudit.EdgeAudit audit = new com.pelvevel.biz.EdgeAudit.EdgeAudit();
                         audit.Write(this.opType, this.req, this.resp);
                     }
 

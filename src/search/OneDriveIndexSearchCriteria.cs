@@ -27,6 +27,9 @@ namespace com.pelvevel.biz.search
     /// </summary>
     public class OneDriveIndexSearchCriteria : FSIndexSearchCriteria
     {
+        // The OneDrive index log, as the criteria write to it (this.OneDriveIndexLogger).
+        protected OneDriveIndexLog OneDriveIndexLogger = new OneDriveIndexLog();
+
         /// <summary>
         /// Set from the INCLUDE_PARENT_RECURSIVE search parameter. When true, InitiateSearch
         /// returns the parents and children of the requested GUIDs instead of running a plain
@@ -159,11 +162,11 @@ namespace com.pelvevel.biz.search
             // taken from the item properties. If items disagree, the last item processed wins.
             foreach (CVCentralIndexItem item in newItemsList)
             {
-                OneDriveIndexLogger.debug("OneDriveIndexSearchCriteria:UpdatePath", "Updating the item with object guid [{0}] with path [{1}]", new object[] { item.guid, item.itemPath });
+                this.OneDriveIndexLogger.debug("OneDriveIndexSearchCriteria:UpdatePath", "Updating the item with object guid [{0}] with path [{1}]", new object[] { item.guid, item.itemPath });
 
                 if (string.IsNullOrWhiteSpace(item.guid))
                 {
-                    OneDriveIndexLogger.error("OneDriveIndexSearchCriteria:UpdatePath", "Cannot update the item with no GUID specified");
+                    this.OneDriveIndexLogger.error("OneDriveIndexSearchCriteria:UpdatePath", "Cannot update the item with no GUID specified");
                     continue;
                 }
 
@@ -171,7 +174,7 @@ namespace com.pelvevel.biz.search
                 // are used.
                 if (guidsForRequest.Contains(item.guid))
                 {
-                    OneDriveIndexLogger.info("OneDriveIndexSearchCriteria:UpdatePath", "Ignoring this item [{0}] as same guid has already been added", new object[] { item.guid });
+                    this.OneDriveIndexLogger.info("OneDriveIndexSearchCriteria:UpdatePath", "Ignoring this item [{0}] as same guid has already been added", new object[] { item.guid });
                     continue;
                 }
                
@@ -425,7 +428,7 @@ namespace com.pelvevel.biz.search
                     // Process the delete query for item with modified or renamed parent path name 
                     CVCentralIndexItemReq deleteRequest = req;
                     deleteRequest.indexItems = deleteItemsList;
-                    OneDriveIndexLogger.debug("OneDriveIndexSearchCriteria:UpdatePath", "Delete items that were moved count[{0}]",
+                    this.OneDriveIndexLogger.debug("OneDriveIndexSearchCriteria:UpdatePath", "Delete items that were moved count[{0}]",
                                                                                     deleteRequest.indexItems.Count.ToString());
                     this.DeleteItems(deleteRequest);
                 }
@@ -433,7 +436,7 @@ namespace com.pelvevel.biz.search
                 // Process the insert qquery for item with modified or renamed parent path name 
 
                 req.indexItems = newItemsList;
-                OneDriveIndexLogger.debug("OneDriveIndexSearchCriteria:UpdatePath", "Insert items due to rename or move operation count[{0}]",
+                this.OneDriveIndexLogger.debug("OneDriveIndexSearchCriteria:UpdatePath", "Insert items due to rename or move operation count[{0}]",
                                                                                        req.indexItems.Count.ToString());
 
                 // The delete request marks moved folders with the request's job and its
@@ -455,7 +458,7 @@ namespace com.pelvevel.biz.search
             HashSet<string> queriesToSubmit = new HashSet<string>();
             foreach (var item in req.indexItems)
             {
-                OneDriveIndexLogger.info("OneDriveIndexSearchCriteria:DeleteItems", "Deleting the item with object guid [{0}]", new object[] { item.guid });
+                this.OneDriveIndexLogger.info("OneDriveIndexSearchCriteria:DeleteItems", "Deleting the item with object guid [{0}]", new object[] { item.guid });
                 string matchQuery = string.Empty;
                 // Items without a GUID must carry old properties to build a match query, or the
                 // whole call fails before anything is submitted.
@@ -511,7 +514,7 @@ namespace com.pelvevel.biz.search
                 }
                 else
                 {
-                    OneDriveIndexLogger.info("OneDriveIndexSearchCriteria:DeleteItems", "Ignoring this item [{0}] as same guid has already been added", new object[] { item.guid });
+                    this.OneDriveIndexLogger.info("OneDriveIndexSearchCriteria:DeleteItems", "Ignoring this item [{0}] as same guid has already been added", new object[] { item.guid });
                     continue;
                 }
 
@@ -569,7 +572,7 @@ namespace com.pelvevel.biz.search
             //  Recall index delete  
             if (req != null && req.opType == IndexOperationType.IndexOperationDataAgingOperation)
             {
-                OneDriveIndexLogger.error("OneDriveIndexSearchCriteria:ProcessRetentionRules", "Performing data aging on OneDrive");
+                this.OneDriveIndexLogger.error("OneDriveIndexSearchCriteria:ProcessRetentionRules", "Performing data aging on OneDrive");
                 this.PerformDataAgingOperation(req);
                 return;
             }
@@ -685,7 +688,7 @@ namespace com.pelvevel.biz.search
             }
 
             string query = this.QueryLayer.BuildFinalAtomicUpdateQuery(updateQueries.ToList());
-            OneDriveIndexLogger.error("OneDriveIndexSearchCriteria:ProcessRetentionRules", "Performing OneDrive retention update [{0}] for subclient Id [{1}]", query, this.apid.ToString());
+            this.OneDriveIndexLogger.error("OneDriveIndexSearchCriteria:ProcessRetentionRules", "Performing OneDrive retention update [{0}] for subclient Id [{1}]", query, this.apid.ToString());
             // The final update is submitted even when no item produced a query.
             this.SubmitRetentionUpdateQuery(query, false);
         }
@@ -762,7 +765,7 @@ namespace com.pelvevel.biz.search
             this.QueryLayer.CacheSolrFilters = false;
             CVSearchResp scaleOutStats = (CVSearchResp)this.QueryLayer.Execute(Pelvevel.InfoRetrieval.Constants.RequestType.ReqFacet,
                 this.QueryLayer.BuildQuery(searchTerms, Pelvevel.InfoRetrieval.QueryOperator.OP_BOOL_AND), 0, 0);
-            OneDriveIndexLogger.error("OneDriveIndexSearchCriteria::ProcessIdxSCStatsReq", scaleOutStats);
+            this.OneDriveIndexLogger.error("OneDriveIndexSearchCriteria::ProcessIdxSCStatsReq", scaleOutStats);
             scaleOutStats?.facetResults?.statsResult?.ForEach(statsResult =>
             {
                 switch (statsResult?.statsField)
@@ -835,7 +838,7 @@ namespace com.pelvevel.biz.search
             
             CVSearchResp mbxStats = (CVSearchResp)this.QueryLayer.Execute(Pelvevel.InfoRetrieval.Constants.RequestType.ReqFacet,
                 this.QueryLayer.BuildQuery(searchTerms, Pelvevel.InfoRetrieval.QueryOperator.OP_BOOL_AND), 0, 0);
-            OneDriveIndexLogger.info("OneDriveIndexSearchCriteria::ProcessIdxMailboxStatsReq", "ProcessIdxMailboxStatsReq query response: [{0}]", mbxStats.ToString());
+            this.OneDriveIndexLogger.info("OneDriveIndexSearchCriteria::ProcessIdxMailboxStatsReq", "ProcessIdxMailboxStatsReq query response: [{0}]", mbxStats.ToString());
             mbxStats?.facetResults?.statsResult?.ForEach(statsResult =>
             {
                 if (statsResult?.statsField == Pelvevel.InfoRetrieval.Constants.StatsField.sizeField)
@@ -909,7 +912,7 @@ namespace com.pelvevel.biz.search
                     foreach (GResultItem item in fileResp.searchResult.resultItem)
                     {
                         mailBoxGUIDs.Add(item.fileName);
-                        OneDriveIndexLogger.info(traceTag, "Mailbox GUID: {0}", new object[] { item.fileName });
+                        this.OneDriveIndexLogger.info(traceTag, "Mailbox GUID: {0}", new object[] { item.fileName });
                     }
 
             } while (itemsToBeFetched > 0);

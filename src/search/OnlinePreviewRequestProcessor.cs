@@ -17,6 +17,7 @@ using System.Linq;
 using System.Net;
 using System.Text;
 
+using static com.pelvevel.biz.search.ParsedQueryHelper;
 using static DM2WebLib.Constants;
 using pelvevel.utils;
 
@@ -224,7 +225,7 @@ namespace com.pelvevel.biz.search
                 {
                     throw new Exception($"Failed to get entities information due to failure of getting datasource info, datasource id: [{datasourceId}]");
                 }
-                var err = sea.PerformSearch(ownerId, datasourceId, Pelvevel.InfoRetrieval.Constants.RequestType.select.ToString(), queryStr, null, ref res);
+                var err = sea.PerformSearch(ownerId, datasourceId, RequestType.select.ToString(), queryStr, null, ref res);
 
                 if (err != null && err.errorCode != 0) // error occrered
                     throw new Exception("Failed to request sensitive information");

@@ -233,7 +233,7 @@ namespace com.pelvevel.biz.search
 
             dmContainer c = new dmContainer();
 
-            Container con = pelvevel.biz.common.GenericConverter.Convert(c.GetContainer(containerGuid), typeof(DM2ContentIndexingDataContract.Container), typeof(Container)) as Container;
+            Container con = c.GetContainer(containerGuid);
             if (con == null)
             {
                 EvDebugHelper.getLogger().DebugLvl("ReviewSetIndexStore:CopyItemsFromDb", 1, "Did not find any container with guid = [{0}]", containerGuid);
@@ -1136,7 +1136,7 @@ namespace com.pelvevel.biz.search
 
             List<CIServer> returnServers = null;
 
-            if (originatingContainer != null && (int)originatingContainer.containerType == (int)DM2ContentIndexingDataContract.ContainerType.CT_CASE && originatingContainer.containerId > 0)
+            if (originatingContainer != null && originatingContainer.containerType == DM2ContentIndexingDataContract.ContainerType.CT_CASE && originatingContainer.containerId > 0)
             {
                 //For Case
                 //First get a full list

@@ -312,7 +312,7 @@ namespace com.pelvevel.biz.search
         /// The role comes from the subclient, and the long-term core is always used. The overload
         /// below throws when no server is associated.
         /// </summary>
-        public static List<CIServer> GetCIServer(int subclientid, int cloudId = 0, CIServers ciServers = null, int? includeSearchEngine = null)
+        public static List<CIServer> GetCIServer(int subclientid, int cloudId, CIServers ciServers = null, int? includeSearchEngine = null)
         {
             string roleName = SearchUtils.GetRoleName(subclientid);
             return GetCIServer(subclientid, cloudId, roleName, AppMsg.IndexCoreType.INDEXCORE_LONGTERM, ciServers, includeSearchEngine);
@@ -787,7 +787,7 @@ namespace com.pelvevel.biz.search
 
         protected FieldValue CreateSearchCriteria(FilterType filterType, string fieldName,
             List<string> values,
-            ref CVSearchReq req, IRBooleanOperator interGroupOperator = IRBooleanOperator.AND, IRBooleanOperator intraFieldOperator = IRBooleanOperator.OR,
+            ref CVSearchReq req, IRBooleanOperator interGroupOperator, IRBooleanOperator intraFieldOperator,
             bool alwaysCreateNewGroup = true, bool alwaysCreateNewFilter = false, IRBooleanOperator interFieldOperator = IRBooleanOperator.OR)
         {
 

@@ -192,7 +192,7 @@ namespace com.pelvevel.biz.search
                 GlobalInitializer.getLogger().DebugLvl("SearchImpl::BrowseFolderDataWithDelegates", 1, "GetFolders with delagates failed for user:[{0}]", userName);
                 GlobalInitializer.getLogger().logException("SearchImpl::BrowseFolderDataWithDelegates", ex);
             }
-            GlobalInitializer.getLogger().DebugLvl("SearchImpl::BrowseFolderDataWithDelegates", 20, global::com.pelvevel.biz.common.utils.EncodeWrapper(browseData));
+            GlobalInitializer.getLogger().DebugLvl("SearchImpl::BrowseFolderDataWithDelegates", 20, GenericConverter.EncodeWrapper(browseData));
             return browseData;
         }
 
@@ -225,7 +225,7 @@ namespace com.pelvevel.biz.search
                 if (!string.IsNullOrEmpty(delegateName))
                 {
                     request = CreateSearchRequest(userName, siteMode, languages, true, delegateName,additionalInputParams);    
-                    GlobalInitializer.getLogger().DebugLvl(METHOD_NAME, 5, "GetFolders Request after processing delegate : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(request));
+                    GlobalInitializer.getLogger().DebugLvl(METHOD_NAME, 5, "GetFolders Request after processing delegate : [{0}]", GenericConverter.EncodeWrapper(request));
                 }
                 else
                 {
@@ -626,14 +626,14 @@ namespace com.pelvevel.biz.search
                 if (prepareForSearch(searchReq) == true)
                 {
                     if(VERBOSE)
-                        GlobalInitializer.getLogger().DebugLvl("SearchImpl::GetStatistics", 5, "Stats Request after processing : [{0}]", global::com.pelvevel.biz.common.utils.EncodeWrapper(searchReq));
+                        GlobalInitializer.getLogger().DebugLvl("SearchImpl::GetStatistics", 5, "Stats Request after processing : [{0}]", GenericConverter.EncodeWrapper(searchReq));
                     baseSearchCriteria = GetSearchCriteria(searchReq.mode);
                     baseSearchCriteria.init(searchReq);
                     cvSearchResponse = baseSearchCriteria.GetStatistics( searchReq );
                 }
                 else
                 {
-                    errorResponseList.Add(global::com.pelvevel.biz.common.utils.AddMsgError(3008, "Search preparation failed", "SearchImpl::GetStatistics"));
+                    errorResponseList.Add(GenericConverter.AddMsgError(3008, "Search preparation failed", "SearchImpl::GetStatistics"));
                 }
 
                 // A failed preparation returns an empty response that carries only error 3008.
@@ -667,7 +667,7 @@ namespace com.pelvevel.biz.search
             CVSearchReq req = new CVSearchReq();
             // Surrounding double quotes are removed before the DN is parsed into user information.
             userDN = userDN.Trim(new char[]{'"'});
-            req.userInformation = global::com.pelvevel.biz.common.utils.GetUserInfoFromDNName(userDN);
+            req.userInformation = GenericConverter.GetUserInfoFromDNName(userDN);
             req.mode = (DM2ContentIndexingMsg.SiteMode)mode;
             List<string> folders = new List<string>();
             folders.Add(folder);

@@ -750,18 +750,18 @@ namespace com.pelvevel.biz.search
             {
                 if (!MessageValidationUtil.isUserInfoSupplied(userInfo))
                 {
-                    GlobalInitializer.getLogger().DebugLvl(nameof(SearchImpl) + "::" + nameof(ExpandUserInfo),
+                    GlobalInitializer.getLogger().DebugLvl(nameof(SearchImpl) + "::" + nameof(ValidateAndExpandUserInfo),
                         DM2ContentIndexingMsg.LogLevel.AnalysisLvl2, "Complete User Information not supplied in search request.");
                     if (!string.IsNullOrEmpty(userInfo.userGuid))
                     {
-                        GlobalInitializer.getLogger().DebugLvl(nameof(SearchImpl) + "::" + nameof(ExpandUserInfo),
+                        GlobalInitializer.getLogger().DebugLvl(nameof(SearchImpl) + "::" + nameof(ValidateAndExpandUserInfo),
                             DM2ContentIndexingMsg.LogLevel.AnalysisLvl2, "User Guid given in search request: [{0}]", new[] { userInfo.userGuid });
                         userInfo.userName = DM2WebDB.dmSecurity.getUserName(userInfo.userGuid);
                     }
                 }
                 else if (string.IsNullOrEmpty(userInfo.userGuid))
                 {
-                    GlobalInitializer.getLogger().DebugLvl(nameof(SearchImpl) + "::" + nameof(ExpandUserInfo),
+                    GlobalInitializer.getLogger().DebugLvl(nameof(SearchImpl) + "::" + nameof(ValidateAndExpandUserInfo),
                         DM2ContentIndexingMsg.LogLevel.AnalysisLvl2, "UserGuid not provided. Trying to determine based on user name");
                     string userName = userInfo.userName;
                     if (userInfo.domain != null && !string.IsNullOrWhiteSpace(userInfo.domain.domainName))
@@ -774,14 +774,14 @@ namespace com.pelvevel.biz.search
                     {
                         userGuid = DM2WebDB.dmSecurity.getUserGuid(userName);
                     }
-                    GlobalInitializer.getLogger().DebugLvl(nameof(SearchImpl) + "::" + nameof(ExpandUserInfo),
+                    GlobalInitializer.getLogger().DebugLvl(nameof(SearchImpl) + "::" + nameof(ValidateAndExpandUserInfo),
                         DM2ContentIndexingMsg.LogLevel.AnalysisLvl2, "Fetched UserGuid[{0}] for the username [{1}]", new[] { userGuid, userName });
                     userInfo.userGuid = userGuid;
                 }
             }
             else
             {
-                GlobalInitializer.getLogger().DebugLvl(nameof(SearchImpl) + "::" + nameof(ExpandUserInfo),
+                GlobalInitializer.getLogger().DebugLvl(nameof(SearchImpl) + "::" + nameof(ValidateAndExpandUserInfo),
                         DM2ContentIndexingMsg.LogLevel.AnalysisLvl1, "No user information found in search request");
                 isPopulationSuccessful = false;
             }

@@ -51,10 +51,10 @@ namespace com.pelvevel.biz.search
                 {
                     int appId = req.advSearchGrp.galaxyFilter[0].appIdList[0];
                     solrRole = SearchUtils.GetRoleName(appId);
-                    if (solrRole == CIEngineRole.EdgeRole && (req.listOfCIServer[0].serverType == CloudServerType.Search))
+                    if (solrRole == InfoRetrieval.SearchEngineRequestHandlerV1 && (req.listOfCIServer[0].serverType == CloudServerType.Search))
                     {
                         int appType = new dmClient().GetAppTypeForSubClient(appId);
-                        solrRole = CIEngineRole.EdgeRole;
+                        solrRole = InfoRetrieval.SearchEngineRequestHandlerV1;
                         GlobalInitializer.getLogger().DebugLvl("SearchImpl:GetDiscoveryCriteriaQuery", 2, $"Subclient [{appId}] server is of type classic searchengine, Deciding the role as [{solrRole}] based on appType [{appType}]");
                         
                     }
@@ -179,7 +179,7 @@ namespace com.pelvevel.biz.search
                                 break;
                             }
 
-                            strJobId = DM2WebLib.Utils.StringUtil.ToCommaSepValue(
+                            strJobId = DM2WebLib.Utils.StringUtil.ToCommaSepValue<DataRow>(
                                 dataTable.Select(),
                                 drow =>
                                 {
@@ -579,7 +579,7 @@ namespace com.pelvevel.biz.search
                 value = true.ToString().ToLower()
             });
 
-            CVSimpleSearchResp oSearchResp = this.SearchEx(req, DM2ContentIndexingMsg.SearchType.UiSearch);
+            CVSimpleSearchResp oSearchResp = this.SearchEx(req);
             if (oSearchResp != null)
             {
                 resp = oSearchResp.searchResult;

@@ -698,7 +698,7 @@ namespace com.pelvevel.biz.search
         public List<int> GetSubClientListForUser(int siteMode, string username)
         {
             List<int> results = new List<int>();
-            CVSearchReq req = this.CreateSearchRequest(username, siteMode, null);
+            CVSearchReq req = this.CreateSearchRequest(username, siteMode);
             if (req.userInformation != null)
             {
                 // The subclient list comes from the appIdList filled in by CreateSearchRequest. An

@@ -26,6 +26,12 @@ namespace com.pelvevel.biz.search
         private static DM2ContentIndexingMsg.CIServer downloadCenterEngine = null;
         private static ExtendedHostInfo downloadCenterHostInfo = null;
 
+        // The request as XML for the log, as utils.EncodeWrapper writes it.
+        private static class EncodeWrapper
+        {
+            public static string ToXml(object obj) => global::com.pelvevel.biz.common.utils.EncodeWrapper(obj);
+        }
+
         /// <summary>
         /// Lazily fetches the engine and caches it. If the lookup returns null, the lookup is tried
         /// again on the next access.
@@ -96,7 +102,7 @@ namespace com.pelvevel.biz.search
 
                 if (GlobalInitializer.getLogger().IsLOG_10)
                 {
-                    GlobalInitializer.getLogger().DebugLvl("SearchImplDownloadCenter:SearchDownloadCentre", 10, "Download Center Search Request before processing : [{0}]", EncodeWrapper(req));
+                    GlobalInitializer.getLogger().DebugLvl("SearchImplDownloadCenter:SearchDownloadCentre", 10, "Download Center Search Request before processing : [{0}]", EncodeWrapper.ToXml(req));
                 }
 
                 // Preparation runs the overridable steps below, such as security, the CI server
@@ -109,7 +115,7 @@ namespace com.pelvevel.biz.search
 
                 if (VERBOSE)
                 {
-                    GlobalInitializer.getLogger().DebugLvl("SearchImplDownloadCenter:SearchDownloadCentre", 5, "Download Center Search Request after processing : [{0}]", EncodeWrapper(req));
+                    GlobalInitializer.getLogger().DebugLvl("SearchImplDownloadCenter:SearchDownloadCentre", 5, "Download Center Search Request after processing : [{0}]", EncodeWrapper.ToXml(req));
                 }
                 // GetSearchCriteria returns null for any mode that is not METRICS, ADMIN or
                 // ENDUSER, so init then throws and the general catch reports it as 3001.

@@ -179,7 +179,7 @@ namespace com.pelvevel.biz.search
                         searchPushData.QueryTimeInSeconds = timeTaken;
                     searchPushData.QueryUrl = processingInfo.queryString;
                     searchPushData.IsSearchReq = true;
-                    searchPushData.FromOffSet = (long)processingInfo.fromResultOffset;
+                    searchPushData.FromOffSet = processingInfo.fromResultOffset;
                     searchPushData.Rows = processingInfo.pageSize;
                     searchPushData.SearchRequestId = processingInfo.searchRequestId;
                 }

@@ -346,7 +346,7 @@ namespace com.pelvevel.biz.search
 
             subClientStatsCriteria.Add(QueryLayer.BuildQuery(DataColumns.APPID, this.apid.ToString())); //Must specify the application id
 
-            subClientStatsCriteria.Add(QueryLayer.BuildQuery(DataColumns.ObjectType, ((int)DataType.DT_SPSITE).ToString())); //Specify we only want to see site rows
+            subClientStatsCriteria.Add(QueryLayer.BuildQuery(DataColumns.ObjectType, ((int)DataType.DT_SPSite).ToString())); //Specify we only want to see site rows
 
             subClientStatsCriteria.Add(QueryLayer.BuildQuery(DataColumns.IS_VISIBLE, "TRUE")); //Specify we only want to see non-deleted rows
 
@@ -885,7 +885,7 @@ namespace com.pelvevel.biz.search
                 req.indexItems = updatedIndexItems;
                 getLogger().DebugLvl("SharePointIndexSearchCriteria:UpdatePath", 3,
                         "Insert items count [{0}]", updatedIndexItems.Count.ToString());
-                InsertNewItems(req, false);
+                InsertNewItems(req);
             }
         }
     }

@@ -355,7 +355,7 @@ namespace com.pelvevel.biz.search
         /// successful states only; supplied values are trimmed and use the caller's field and
         /// intra-field operator.
         /// </summary>
-        protected string BuildCIStateFilter(FieldValue field = null, QueryOperator interfieldOp = QueryOperator.ValueIsAND)
+        protected string BuildCIStateFilter(FieldValue field, QueryOperator interfieldOp = QueryOperator.ValueIsAND)
         {
             List<string> ciStates = new List<string>();
             string ciStateField = "CISTATE";
@@ -404,6 +404,8 @@ namespace com.pelvevel.biz.search
             }
             return qCIStateFilter;
         }
+
+        protected string BuildCIStateFilter() => BuildCIStateFilter(null);
 
         protected Dictionary<string, List<string>> GetSMTPToGuid(List<string> userSmtpList)
         {
@@ -652,7 +654,7 @@ namespace com.pelvevel.biz.search
             // init before building the query.
             this.initExport(type);
             string query = this.InitiateSearchQuery();
-            return this.QueryLayer.Export(query, this.searchRequest.searchProcessingInfo.pageSize, (ulong)this.searchRequest.searchProcessingInfo.resultOffset, exportInput);
+            return this.QueryLayer.Export(query, this.searchRequest.searchProcessingInfo.pageSize, this.searchRequest.searchProcessingInfo.resultOffset, exportInput);
         }
         #endregion
 
@@ -666,7 +668,7 @@ namespace com.pelvevel.biz.search
             // normal searches.
             buildTermQuery = true;
             string query = this.InitiateSearchQuery();
-            searchResponse = this.QueryLayer.Execute(query, this.searchRequest.searchProcessingInfo.pageSize, (ulong)this.searchRequest.searchProcessingInfo.resultOffset);
+            searchResponse = this.QueryLayer.Execute(query, this.searchRequest.searchProcessingInfo.pageSize, this.searchRequest.searchProcessingInfo.resultOffset);
 
             // check if the stream is complete with some status
             // release the stream reader so that cleanup of used files is done
@@ -709,7 +711,7 @@ namespace com.pelvevel.biz.search
             }
             this.cloudStreamMode = true;
             string query = this.InitiateSearchQuery();
-            return QueryLayer.Execute(SearchType.RAW_RESULT_STREAM, query, this.searchRequest.searchProcessingInfo.pageSize, (ulong)this.searchRequest.searchProcessingInfo.resultOffset) as CVStream;
+            return QueryLayer.Execute(SearchType.RAW_RESULT_STREAM, query, this.searchRequest.searchProcessingInfo.pageSize, this.searchRequest.searchProcessingInfo.resultOffset) as CVStream;
         }
 
         public virtual string GetQueryUrl()

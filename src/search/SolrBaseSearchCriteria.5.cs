@@ -698,7 +698,7 @@ namespace com.pelvevel.biz.search
         /// BuildGroupingParameters does nothing when no group field is given; otherwise it always
         /// adds GROUP_FLAT_RESULTS and adds the other keys only when they carry a value.
         /// </summary>
-        private void BuildGroupingParameters(string groupByField, string groupSort, string groupSortingOrder, int groupMinCount = 1, int groupLimit = 1, bool groupFacets = false, bool groupFlatResults = true)
+        private void BuildGroupingParameters(string groupByField, string groupSort, string groupSortingOrder, int groupMinCount, int groupLimit, bool groupFacets, bool groupFlatResults)
         {
             //
             //Handle the grouping request if present
@@ -734,6 +734,8 @@ namespace com.pelvevel.biz.search
                 QueryLayer.GroupingParameter.Add("GROUP_FLAT_RESULTS", groupFlatResults.ToString().ToLower());
             }
         }
+
+        private void BuildGroupingParameters(string groupByField, string groupSort, string groupSortingOrder) => BuildGroupingParameters(groupByField, groupSort, groupSortingOrder, 1, 1, false, true);
 
         /// <summary>
         /// BuildEntityExtractionParameters returns an empty string when there are no join servers;

@@ -58,8 +58,10 @@ namespace com.pelvevel.biz.search
             processResponse();
             // processResponse runs before saveSearchQuery, so any changes it makes to the packages
             // are already applied when the query is saved.
-            saveSearchQuery(true);
+            saveSearchQuery();
         }
+
+        protected void saveSearchQuery() => saveSearchQuery(true);
 
         protected override void AddResultFieldNames()
         {

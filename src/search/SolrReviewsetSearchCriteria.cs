@@ -316,7 +316,7 @@ namespace com.pelvevel.biz.search
 				parameters.Add(new KeyValuePair<string, string>("qp.exclude", "false"));
 				bool isMailIngestionSupported = false;
 				bool isFileIngestionSupported = false;
-				IndexServerImpl.GetIndexSeverRoleProperty(ciCloudId, ref isFileIngestionSupported, ref isMailIngestionSupported);
+				IndexServerImpl.GetIndexSeverRoleProperty(ciCloudId, out isFileIngestionSupported, out isMailIngestionSupported);
 
 				QueryLayer.SortFields = new Dictionary<string, int>();
 				// When a cloud has both roles, modified time is checked first, so it wins over
@@ -493,7 +493,7 @@ namespace com.pelvevel.biz.search
 			CVSearchReq searchRequest = null;
 			
 			// Prepare query string
-			string queryString = global::com.pelvevel.biz.common.utils.GetSearchQuery(req.searchRequest, (uint) limit, (ulong) offset, null, ref searchRequest);
+			string queryString = global::com.pelvevel.biz.common.utils.GetSearchQuery(req.searchRequest, (uint) limit, (ulong) offset, null, out searchRequest);
 
 			// Index server clouds take the server list from the request built by GetSearchQuery.
 			// Other clouds keep the list passed in by the caller.

@@ -527,7 +527,7 @@ namespace com.pelvevel.biz.search
 
             // As as Teams items which directly touch retention will remain in soft deleted state after pruning, hence we need 
             // to expire an item as well
-            retentionInfo.Add(QueryLayer.BuildAtomicUpdateQuery("EXPIRED_TIME", Helpers.DateTimeToUnixTimeAsString(DateTime.Now)));
+            retentionInfo.Add(QueryLayer.BuildAtomicUpdateQuery("EXPIRED_TIME", Utils.Helpers.DateTimeToUnixTimeAsString(DateTime.Now)));
             retentionInfo.Add(QueryLayer.BuildAtomicUpdateQuery("RETENTION_TYPE", 0.ToString()));
 
             return retentionInfo;

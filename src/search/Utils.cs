@@ -86,5 +86,11 @@ namespace com.pelvevel.biz.search
             }
             return null;
         }
+
+        /// <summary>The Unix-time helpers (Pelvevel.Utils.Helpers) as the Teams criteria reach them.</summary>
+        public static class Helpers
+        {
+            public static string DateTimeToUnixTimeAsString(DateTime time) => Pelvevel.Utils.Helpers.DateTimeToUnixTimeAsString(time);
+        }
     }
 }

@@ -24,6 +24,8 @@ using com.pelvevel.biz.security;
 
 namespace com.pelvevel.biz.search
 {
+    using Constants = Pelvevel.InfoRetrieval.Constants;
+
     public partial class CentralIndexSearchCriteria : SolrBaseSearchCriteria
     {
         /// <summary>
@@ -45,8 +47,8 @@ namespace com.pelvevel.biz.search
                 int appid = new dmClient().GetEdgeDriveSubClient(userInfo.userId);
 
                 List<string> sharePermissionFilters = new List<string>();
-                sharePermissionFilters.Add(QueryLayer.BuildQuery(Pelvevel.InfoRetrieval.Constants.Field.IS_PERMISSION_SET, TRUE_STRING, QueryOperator.NOT));
-                sharePermissionFilters.Add(QueryLayer.BuildQuery(Pelvevel.InfoRetrieval.Constants.Field.INHERIT_FROM_PARENT, TRUE_STRING, QueryOperator.OR));
+                sharePermissionFilters.Add(QueryLayer.BuildQuery(Constants.Field.IS_PERMISSION_SET, TRUE_STRING, QueryOperator.NOT));
+                sharePermissionFilters.Add(QueryLayer.BuildQuery(Constants.Field.INHERIT_FROM_PARENT, TRUE_STRING, QueryOperator.OR));
 
                 List<int> groupIds = new dmSecurity().GetGroupIdsOfUser(userInfo.userId);
 
@@ -101,7 +103,7 @@ namespace com.pelvevel.biz.search
                 }
 
                 List<string> permissionSetStack = new List<string>();
-                permissionSetStack.Add(QueryLayer.BuildQuery(Pelvevel.InfoRetrieval.Constants.Field.IS_PERMISSION_SET, TRUE_STRING, QueryOperator.OR));
+                permissionSetStack.Add(QueryLayer.BuildQuery(Constants.Field.IS_PERMISSION_SET, TRUE_STRING, QueryOperator.OR));
                 permissionSetStack.Add(QueryLayer.BuildQuery(deniedPermissionStack, QueryOperator.AND));
 
                 List<string> permissionFilter = new List<string>();
@@ -426,7 +428,7 @@ namespace com.pelvevel.biz.search
             }
             string matchQuery = QueryLayer.BuildQuery(GetDeletionMatchQueries(), QueryOperator.AND);
 
-            string graphSoftDeleteQuery = QueryLayer.BuildGraphQueryParameter(Pelvevel.InfoRetrieval.Constants.ContentField.PARENT_GUID, Pelvevel.InfoRetrieval.Constants.ContentField.CONTENTID,
+            string graphSoftDeleteQuery = QueryLayer.BuildGraphQueryParameter(Constants.ContentField.PARENT_GUID, Constants.ContentField.CONTENTID,
                 matchQuery, false, additionalQuery);
 
             return new List<string> { BuildDeletionUpdateQuery(graphSoftDeleteQuery, Constants.CI_STATE_RECURSIVE_SOFT_DELETED),

@@ -126,9 +126,10 @@ namespace DM2WebDB
             };
         }
 
-        public DM2ContentIndexingDataContract.Container GetContainer(string containerGuid)
+        /// <summary>The container of that GUID as the message the review-set index reads.</summary>
+        public DM2ContentIndexingMsg.Container GetContainer(string containerGuid)
         {
-            return ToContainer(ByGuid(containerGuid));
+            return com.pelvevel.biz.common.GenericConverter.Convert(ToContainer(ByGuid(containerGuid)), typeof(DM2ContentIndexingDataContract.Container), typeof(DM2ContentIndexingMsg.Container)) as DM2ContentIndexingMsg.Container;
         }
 
         public DM2ContentIndexingDataContract.Container GetContainer(int containerId, string containerGuid)

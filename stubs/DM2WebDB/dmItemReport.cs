@@ -10,7 +10,7 @@ namespace DM2WebDB
     {
         /// <summary>Records what a job did to an item (itemReport rows).</summary>
         public void AddItemReport(int jobId, com.pelvevel.biz.search.EDMResultSetOperationStatus status, com.pelvevel.biz.search.EDMResultSetOperation operation, DateTime modifiedTime,
-            DM2ContentIndexingMsg.GResultItem item, long aFileId, long aFileOffset, DM2ContentIndexingMsg.DMItemInfo details)
+            DM2ContentIndexingDataContract.GResultItem item, long aFileId, long aFileOffset, DM2ContentIndexingMsg.DMItemInfo details)
         {
             WebDbStore.Insert("itemReport", "jobId", jobId, "status", status.ToString(), "operation", operation.ToString(), "modifiedTime", modifiedTime.ToString("o"),
                 "turboGuid", item.turboGuid, "documentId", item.documentId, "aFileId", aFileId, "aFileOffset", aFileOffset, "details", WebDbStore.ToXml(details));

@@ -17,6 +17,8 @@ namespace DM2WebLib.Utils
             return JoinValues(",", items == null ? null : items.Select(selector));
         }
 
+        public static string ToCommaSepValue<T>(this IEnumerable<T> items, Func<T, string> selector) => ToCommaSepValue<T, string>(items, selector);
+
         public static string ReplaceFirstOccurance(string text, string search, string replacement)
         {
             int at = string.IsNullOrEmpty(text) || string.IsNullOrEmpty(search) ? -1 : text.IndexOf(search, StringComparison.Ordinal);

@@ -1,4 +1,5 @@
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Pelvevel.InfoRetrieval
 {
@@ -21,6 +22,11 @@ namespace Pelvevel.InfoRetrieval
         {
             GroupName = groupName;
         }
+
+        // A single criteria group stands for a binder of that one group, and a binder for its first group.
+        public static implicit operator CriteriaGroupBinder(IRFilterCriteriaGroup group) => group == null ? null : new CriteriaGroupBinder { Groups = { group } };
+
+        public static implicit operator IRFilterCriteriaGroup(CriteriaGroupBinder binder) => binder?.Groups.FirstOrDefault();
 
         public void AddSupplementaryCriteria(IRFilterCriteriaGroup criteria)
         {

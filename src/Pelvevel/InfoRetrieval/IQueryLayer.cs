@@ -84,7 +84,7 @@ namespace Pelvevel.InfoRetrieval
         CVSearchResp Execute(string query);
         CVSearchResp Execute(string query, ulong rows);
         CVSearchResp Execute(string query, ulong rows, ulong offset);
-        object Execute(Enum requestType, string query, ulong rows = 0, ulong offset = 0);
+        dynamic Execute(Enum requestType, string query, ulong rows = 0, ulong offset = 0);
         string GetSearchUrl(string query, ulong rows, ulong offset, bool cacheQueryBuilder = false, string cacheKey = "");
         CVSearchResp UpdateDocuments(string updateString, Dictionary<string, string> parameters);
         CVSearchResp InsertDocuments(string insertString, Dictionary<string, string> parameters, int retries = 0);

@@ -505,7 +505,7 @@ namespace Pelvevel.InfoRetrieval
         /// Requests named by an enum: facet counts come back as field value to count, download-center
         /// searches as packages, suggestions and browses as the values of the field the prefix filters, else of the last facet (with counts when any match or a browse is asked), UI and JSON searches as the answer's text, raw results as a stream, the rest as a search response.
         /// </summary>
-        public object Execute(Enum requestType, string query, ulong rows = 0, ulong offset = 0)
+        public dynamic Execute(Enum requestType, string query, ulong rows = 0, ulong offset = 0)
         {
             string name = requestType.ToString().ToUpperInvariant();
             if (name == "FACETS" || name == "FACET" || name == "EACH_JOB_CONTENTIDS")

@@ -16,9 +16,10 @@ namespace Pelvevel.Utils
             return Epoch;
         }
 
-        public static long DateTimeToUnixTime(DateTime time)
+        // An int, as the edge criteria keep an item's modified time.
+        public static int DateTimeToUnixTime(DateTime time)
         {
-            return (long)(time.ToUniversalTime() - Epoch).TotalSeconds;
+            return (int)(time.ToUniversalTime() - Epoch).TotalSeconds;
         }
 
         public static string DateTimeToUnixTimeAsString(DateTime time)

@@ -5,7 +5,7 @@ using Pelvevel.InfoRetrieval;
 using com.pelvevel.biz.search;
 using static Pelvevel.InfoRetrieval.Constants;
 
-namespace com.pelvevel.biz.search
+namespace com.pelvevel.biz.search.utils
 {
 	/// <summary>
 	/// Builds the email delegate filter group from the email supplementary filters of a search

@@ -8,5 +8,11 @@ namespace Pelvevel.InfoRetrieval
             VM_DATA_FOLDER,
             DataTypeDynamic365
         }
+
+        // DATA_TYPE of a folder, as the edge criteria name it.
+        public enum IndexingDataType
+        {
+            Folder = 4
+        }
     }
 }

@@ -224,7 +224,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
             custodiansInfo.count = 0;
             QueryLayer.AddFacet("CUSTODIAN", custodiansInfo);
 
-            var temp = (Dictionary<string, int>)QueryLayer.Execute(SearchType.FACET, QueryLayer.BuildQuery(finalQueryLst, Pelvevel.InfoRetrieval.QueryOperator.AND));
+            var temp = QueryLayer.Execute(SearchType.FACET, QueryLayer.BuildQuery(finalQueryLst, Pelvevel.InfoRetrieval.QueryOperator.AND));
             
             foreach (KeyValuePair<string, int> docCount in temp)
             {
@@ -323,7 +323,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
             facetFilter.count = -1;
             QueryLayer.AddFacet("IS_VISIBLE", facetFilter);
 
-            foreach (KeyValuePair<string, int> docCount in (Dictionary<string, int>)QueryLayer.Execute(SearchType.FACET, finalmbxGUIDOwnerQry))
+            foreach (KeyValuePair<string, int> docCount in QueryLayer.Execute(SearchType.FACET, finalmbxGUIDOwnerQry))
             {
                 if (docCount.Key.ToLower() == "true")
                 {
