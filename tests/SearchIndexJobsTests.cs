@@ -157,11 +157,11 @@ namespace BackEnd.Tests
             Subclient(2201, "Exchange Index", 19);
             Subclient(2202, "Exchange Index", 19);
             WebDbStore.Insert("association", "entityType", "7", "userId", "1", "entityId", "2201", "permissions", "0;13");
-            Seed(2201, new[] { "CONTENTID", "d-1", "APPID", "2201", "DATA_TYPE", "1" }, new[] { "CONTENTID", "d-2", "APPID", "2201", "DATA_TYPE", "5" });
+            Seed(2201, new[] { "CONTENTID", "d-1", "APPID", "2201", "DATA_TYPE", "1", "CISTATE", "1" }, new[] { "CONTENTID", "d-2", "APPID", "2201", "DATA_TYPE", "5", "CISTATE", "1" });
             const string req = "<SearchIndexTokenRequest><token>del-{0}</token><operation><opType>DELETE</opType><searchReq><mode>ADMIN</mode><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>{0}</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq></operation></SearchIndexTokenRequest>";
             const string status = "<SearchIndexTokenRequest><token>{0}</token></SearchIndexTokenRequest>";
             Assert.Contains("<updatedRows>1</updatedRows>", TestHost.Post("/IndexOperationDeleteImpl/PerformIndexOperation", string.Format(req, 2201)));
-            Assert.Equal(new[] { "d-1 3334", "d-2 " }, Docs(2201).Select(d => d["CONTENTID"] + " " + d["CISTATE"]).OrderBy(x => x));
+            Assert.Equal(new[] { "d-1 3334", "d-2 1" }, Docs(2201).Select(d => d["CONTENTID"] + " " + d["CISTATE"]).OrderBy(x => x));
             Assert.Contains("<status>ProcessDone</status>", TestHost.Post("/SearchImpl/GetIndexOperationStatus", string.Format(status, "del-2201")));
             Seed(2202, new[] { "CONTENTID", "d-3", "APPID", "2202", "DATA_TYPE", "1" });
             Assert.Contains("No associated clients", TestHost.Post("/IndexOperationDeleteImpl/PerformIndexOperation", string.Format(req, 2202)));
@@ -208,7 +208,7 @@ namespace BackEnd.Tests
             }
             WebDbStore.Update("indexServer", new object[] { "cloudId", "2301" }, "serverType", "CVCloud_CEArchiver_e", "url", "http://127.0.0.1:" + Program.IndexServer.Port);
             WebDbStore.Insert("association", "entityType", "7", "userId", "1", "entityId", "2302", "permissions", "13");
-            Seed(2302, new[] { "CONTENTID", "i-1", "APPID", "2302", "DATA_TYPE", "1", "Owner", "ann", "CV_TURBO_GUID", "t1" }, new[] { "CONTENTID", "i-2", "APPID", "2302", "DATA_TYPE", "1", "Owner", "bob", "CV_TURBO_GUID", "t2" },
+            Seed(2302, new[] { "CONTENTID", "i-1", "APPID", "2302", "DATA_TYPE", "1", "Owner", "ann", "CV_TURBO_GUID", "t1", "CISTATE", "1" }, new[] { "CONTENTID", "i-2", "APPID", "2302", "DATA_TYPE", "1", "Owner", "bob", "CV_TURBO_GUID", "t2", "CISTATE", "1" },
                 new[] { "CONTENTID", "i-3", "APPID", "2302", "DATA_TYPE", "5", "Owner", "bob", "CV_TURBO_GUID", "t3" });
             const string req = "<CVImportIndexReq><destinationAppId>2301</destinationAppId><destinationClientId>4</destinationClientId><importOpType>MERGE</importOpType>{0}</CVImportIndexReq>";
             const string source = "<searchReq><mode>ADMIN</mode><userInformation><userGuid>5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11</userGuid></userInformation><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>2302</int></appIdList></CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></searchReq>";

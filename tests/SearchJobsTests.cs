@@ -49,10 +49,11 @@ namespace BackEnd.Tests
         public void SearchReturnsTheDocumentsOfTheSubclientsCore()
         {
             int sc = Subclient("s1core");
-            Seed("s1core", Doc("s1-a", "alpha.txt", sc, 3), Doc("s1-b", "beta.txt", sc, 5), Doc("s1-x", "foreign.txt", sc + 1, 1));
+            Seed("s1core", Doc("s1-a", "alpha.txt", sc, 3), Doc("s1-b", "beta.txt", sc, 5), Doc("s1-x", "foreign.txt", sc + 1, 1), Doc("s1-f", "failed.txt", sc, 1).Replace("\"CISTATE\":1", "\"CISTATE\":2"));
             string resp = TestHost.Post("/SearchImpl/Search", SearchReq(sc));
             Assert.Contains("<totalHits>2</totalHits>", resp);
             Assert.DoesNotContain("foreign.txt", resp);
+            Assert.DoesNotContain("failed.txt", resp);
             string ex = TestHost.Post("/SearchImpl/SearchEx", "<SearchExportRequest>" + SearchReq(sc).Replace("CVSearchReq>", "searchReq>") + "<type>UiSearch</type></SearchExportRequest>");
             Assert.Contains("s1-b", ex);
             Assert.DoesNotContain("foreign.txt", ex);
@@ -177,7 +178,7 @@ namespace BackEnd.Tests
         {
             string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr/s12notif";
             int sc = Subclient("s12notifsc");
-            Seed("s12notif", "{\"CONTENTID\":\"n1\",\"APPID\":" + sc + ",\"DATA_TYPE\":1,\"conv\":\"disk full\"}", "{\"CONTENTID\":\"n2\",\"APPID\":" + sc + ",\"DATA_TYPE\":2,\"conv\":\"job done\"}", "{\"CONTENTID\":\"n3\",\"APPID\":" + sc + ",\"DATA_TYPE\":9,\"conv\":\"other\"}");
+            Seed("s12notif", "{\"CONTENTID\":\"n1\",\"APPID\":" + sc + ",\"DATA_TYPE\":1,\"CISTATE\":1,\"conv\":\"disk full\"}", "{\"CONTENTID\":\"n2\",\"APPID\":" + sc + ",\"DATA_TYPE\":2,\"CISTATE\":1,\"conv\":\"job done\"}", "{\"CONTENTID\":\"n3\",\"APPID\":" + sc + ",\"DATA_TYPE\":9,\"CISTATE\":1,\"conv\":\"other\"}");
             string req = SearchReq(sc);
             string found = TestHost.Post("/SearchImplNotification/SearchExObj", req.Replace("<searchProcessingInfo>",
                 "<listOfCIServer><CIServer><cIServerURL>" + url + "</cIServerURL><cloudID>1</cloudID><version>11.36</version></CIServer></listOfCIServer><searchProcessingInfo>"));
