@@ -310,9 +310,6 @@ namespace BackEnd.Tests
         {
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-readme-" + System.Guid.NewGuid().ToString("N") + ".txt");
             System.IO.File.WriteAllText(file, "read me first");
-            // The download center's index server as shipped (cloud 9; SearchJobsTests moves it to a cloud 90 of its own).
-            WebDbStore.Upsert("indexServer", new object[] { "role", "Download Center" }, "cloudId", 9, "url", "http://127.0.0.1:" + com.pelvevel.biz.host.Program.IndexServer.Port);
-            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
             WebDbStore.Insert("dcRepository", "repositoryId", 8100, "clientId", 5, "serverType", 0, "networkPath", System.IO.Path.GetTempPath());
             WebDbStore.Insert("dcPackage", "PackageId", 8101, "PlatformId", 1, "PkgPlatformMappingId", 81011, "readMeLocation", file, "readmeRepositoryId", 8100, "publishTime", 0, "location", file, "repositoryId", 8100);
             WebDbStore.Insert("dcPackage", "PackageId", 8102, "PlatformId", 1, "PkgPlatformMappingId", 81021, "publishTime", 0);
