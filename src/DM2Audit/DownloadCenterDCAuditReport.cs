@@ -12,6 +12,7 @@ using System.Text;
 using System.Threading.Tasks;
 using CIServer = DM2ContentIndexingMsg.CIServer;
 using SEDSType = DM2ContentIndexingMsg.SEDSType;
+using CommServ = DM2WebDB.CommServ;
 
 namespace com.pelvevel.biz.DM2Audit
 {
@@ -391,7 +392,7 @@ namespace com.pelvevel.biz.DM2Audit
                     string strErrMsg = String.Empty;
                     LogUtil.getLogger().DebugLvl(function, 2, "Request to updateSecurity: " + strXMLPayload);
                     // The return code is only logged. Callers cannot see a failed update.
-                    int rc = DM2WebDB.CommServ.XMLHandler.HandleXMLReq((uint)creatorUserId, 0, (uint)CvEntitiesMsg.QAPICommands.QCOMMAND_UPDATESECURITYASSOCIATON, ref strXMLPayload, ref strErrMsg);
+                    int rc = CommServ.XMLHandler.HandleXMLReq((uint)creatorUserId, 0, (uint)CvEntitiesMsg.QAPICommands.QCOMMAND_UPDATESECURITYASSOCIATON, ref strXMLPayload, ref strErrMsg);
                     LogUtil.getLogger().DebugLvl(function, 2, "Response [{0}], errorCode: [{1}], errorMsg [{2}] ", strXMLPayload, rc, strErrMsg);
                 }
             }

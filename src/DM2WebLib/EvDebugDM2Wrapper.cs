@@ -104,7 +104,7 @@ namespace DM2WebLib
             Write((int)level, source, format, args);
         }
 
-        /// <summary>The level given as one of the level enums (LogUtil.DebugLevel, LogUtil.DM2LogLevel, ...).</summary>
+        /// <summary>The level given as one of the level enums (LogUtil.DM2LogLevel, LogUtil.debugLevel, ...).</summary>
         public void DebugLvl(string source, Enum level, string format, params object[] args)
         {
             Write(Convert.ToInt32(level), source, format, args);

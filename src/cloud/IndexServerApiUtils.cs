@@ -148,7 +148,7 @@ namespace com.pelvevel.biz.cloud
         {
             String funcName = "CreateHACCluster";
             CVGuiMsg.GenericResp result = new CVGuiMsg.GenericResp();
-            using (new common.TimerLog(LogUtil.getLogger(), funcName, (int)LogUtil.DebugLevel.Level1, String.Format("PseudoClient creation for HAC cluster on client [{0}] ", clientName)))
+            using (new common.TimerLog(LogUtil.getLogger(), funcName, LogUtil.DebugLevel.Level1, String.Format("PseudoClient creation for HAC cluster on client [{0}] ", clientName)))
             {
                 try
                 {

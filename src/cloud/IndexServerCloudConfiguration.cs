@@ -39,9 +39,15 @@ namespace com.pelvevel.biz.cloud
             {
                 throw new CustomException((int)Error.WebErrorCode.CLOUD_INFO_NOT_PROVIDED, "Request doesnt have required index serve pool information");
             }
-            DoCustomNodeOperationValidation(inpCloudInfo.cloudInfoEntity.cloudId, inpCloudInfo.cloudNodes, inpCloudInfo.cloudMetaInfos?.Where(item => SolrCloudConfiguration.NodeProperty.GetClientName(SolrCloudConfiguration.NodeProperty.NodeName.DATA_DIRECTORY).Equals(item.name, StringComparison.InvariantCultureIgnoreCase))?.ToDictionary(item => item.name.ToLower(), item => (object)item.value));
+            DoCustomNodeOperationValidation(inpCloudInfo.cloudInfoEntity.cloudId, inpCloudInfo.cloudNodes, inpCloudInfo.cloudMetaInfos?.Where(item => SolrCloudConfiguration.NodeProperty.GetClientName(SolrCloudConfiguration.NodeProperty.NodeName.DATA_DIRECTORY).Equals(item.name, StringComparison.InvariantCultureIgnoreCase))?.ToDictionary(item => item.name.ToLower(), item => item.value));
             DoCustomRoleOperationValidation(inpCloudInfo.cloudInfoEntity.cloudId, inpCloudInfo.solrCloudInfo?.roles);
             return true;
+        }
+
+        // The cloud's metadata as read from its name-value pairs.
+        private bool DoCustomNodeOperationValidation(int cloudId, List<AppMsg.CloudNodeInfo> nodesInfo, Dictionary<string, string> metaProperties)
+        {
+            return DoCustomNodeOperationValidation(cloudId, nodesInfo, metaProperties?.ToDictionary(p => p.Key, p => (object)p.Value));
         }
 
         protected override bool DoCustomNodeOperationValidation(int cloudId, List<AppMsg.CloudNodeInfo> nodesInfo, Dictionary<string,object> metaProperties)

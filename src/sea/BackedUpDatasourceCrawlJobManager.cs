@@ -9,9 +9,7 @@ using System.Threading.Tasks;
 using CvEntityMgrMsg = CvEntitiesMsg;
 
 namespace com.pelvevel.biz.sea
-{
-    using DM2WebDB = global::DM2WebDB;
- /// <summary>
+{/// <summary>
  /// this is for backedUp datasource
  /// </summary>
     public class BackedUpDatasourceCrawlJobManager : BaseDatasourceCrawlJobManager
@@ -589,7 +587,7 @@ namespace com.pelvevel.biz.sea
         {
             return new CvEntitiesDataContract.GenericEntity()
             {
-                _type_ = CvEntitiesDataContract.EntityType.CLIENT,
+                _type_ = Pelvevel.Modules.Core.Management.Contracts.CommonObjects.EntityType.CLIENT,
                 clientId = _entityId
             };
         }

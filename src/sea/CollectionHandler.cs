@@ -1008,7 +1008,7 @@ namespace com.pelvevel.biz.sea
                         url = SEACommonUtils.getSolrBaseURL(msg.cloudId) + string.Format("/api/alert/{0}", corenameList);
                         // The timeout comes from the status timeout setting, so one slow engine
                         // holds its Parallel.ForEach slot for at most that long.
-                        HttpResp resp = HttpUtil.HttpGet(new HttpUtil.HttpReq { inputUrl = url, logReq = true, logResp = false, timeOut = DatasourceHandler.GetDCubeStatusTimeOut()});
+                        HttpResp resp = HttpUtil.HttpGet(new HttpUtil.HttpReq { inputUrl = url, logReq = true, logResp = false, timeOut = DatasourceHandler.GetDCubeStatusTimeOut(null)});
                         tcode = resp.statusCode;
                         responseString = resp.responseString;
                         // Any status other than 200 marks the whole cloud unreachable, so its data
@@ -1049,7 +1049,7 @@ namespace com.pelvevel.biz.sea
                         NameValueCollection nvc = new NameValueCollection { { "corename", msg.corenamestr } };
                         url = SEACommonUtils.getRestBaseURL(tCIServer.cIServerURL) + "/engineinfo";
                         HttpResp resp = HttpUtil.HttpPostCollection(new HttpUtil.HttpReq { inputUrl = url, urlParams = nvc, logReq = true,
-                            logResp = false, timeOut = DatasourceHandler.GetDCubeStatusTimeOut()  });
+                            logResp = false, timeOut = DatasourceHandler.GetDCubeStatusTimeOut(null)  });
                         tcode = resp.statusCode;
                         responseString = resp.responseString;
                         if (tcode != HttpStatusCode.OK)

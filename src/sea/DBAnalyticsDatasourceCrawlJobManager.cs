@@ -77,7 +77,7 @@ namespace com.pelvevel.biz.sea
                                     onlineCrawlJob = true,
                                     reanalyze = CrawlOperation == StartCrawlOption.FULL_START,
                                     fileAnalytics = false,
-                                    idaType = TMMsgMsg.DataType.DBA_BACKUP_DATA,
+                                    idaType = DataType.DBA_BACKUP_DATA,
                                     subClientBasedAnalytics = true,
                                     dbAnalytics = true,
                                     clients = new List<ClientEntity>()

@@ -130,7 +130,7 @@ namespace com.pelvevel.biz.sea
                 int.TryParse(jobId, out intJobId);
                 if (string.IsNullOrEmpty(jobId) || intJobId == 0)
                 {
-                    strResult = fetchDSStatus(server, new List<int>() { dsBasicInfo.dataSourceId }, out exception);
+                    strResult = fetchDSStatus(server, new List<int>() { dsBasicInfo.dataSourceId }, ref exception);
                 }
                 else
                 {

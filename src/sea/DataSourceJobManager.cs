@@ -234,7 +234,7 @@ namespace com.pelvevel.biz.sea
                                     onlineCrawlJob = true,
                                     reanalyze = !incremental,
                                     fileAnalytics = false,
-                                    idaType = TMMsgMsg.DataType.FILESYSTEM,
+                                    idaType = DataType.FILESYSTEM,
                                     subClientBasedAnalytics = subClientBasedAnalytics,
                                     indexServer = new  ClientEntity()
                                     {

@@ -156,7 +156,7 @@ namespace com.pelvevel.biz.sea
                         }
                         else
                         {
-                            resp = GetDataSources(userId, request.datasourceId, 0, 0, 0);
+                            resp = GetDataSources(userId, request.datasourceId);
                             LogUtil.getLogger().DebugLvl(funcName, 2, string.Format("Successfully updated the schedule information for datasourceid {0}", request.datasourceId));
                         }
                     }

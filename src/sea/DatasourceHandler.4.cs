@@ -662,7 +662,7 @@ namespace com.pelvevel.biz.sea
                     // datasourceId is already empty and we need to create collection together with
                     // its datasource information. This is the case happening in new UI where both
                     // collection and datasource is created togethe.r
-                    GetCollectionsResp coreResp = null;
+                    CollectionsResp coreResp = null;
 
                     // Only the cloud path gets collectionInternalReq. The server path creates the
                     // collection without it.

@@ -197,7 +197,7 @@ namespace com.pelvevel.biz.sea
                     // Every entry must carry an integer handlerId. A missing or non-numeric one
                     // throws, and the whole value then becomes empty.
                     int handlerId = Int32.Parse(webhookItem["handlerId"].ToString());
-                    searchManager.getSearchQuery(userId, handlerId, DCubeSearch.DCubeSearchType.Handler, null, ref columns, ref searchResponse);
+                    searchManager.getSearchQuery(userId, handlerId, DCubeSearch.DCubeSearchType.Handler, null, out columns, out searchResponse);
 
                     LogUtil.getLogger().DebugLvl(functionName, (int)eLogFilter.INFO, "Handler query is {0}", columns);
                     // The query text comes back through the columns out parameter; the search
@@ -465,7 +465,7 @@ namespace com.pelvevel.biz.sea
                                     string responseFromDSDetails = string.Empty;
                                     string responseExceptionString = string.Empty;
 
-                                    responseFromDSDetails = fetchDSStatusByDSNames(ciServer, lstDSNamesForStatus, ref responseExceptionString);
+                                    responseFromDSDetails = fetchDSStatusByDSNames(ciServer, lstDSNamesForStatus, out responseExceptionString);
 
                                     JObject dsDetailsObject = string.IsNullOrWhiteSpace(responseFromDSDetails) ? null : JObject.Parse(responseFromDSDetails);
                                     JObject response = (JObject)dsDetailsObject?[SeaConstants.SEARESTRespConsts.response.ToString()];

@@ -249,7 +249,7 @@ namespace com.pelvevel.biz.sea
           }
         }
 
-        close = GetDataSourceJobInfo(userId, dsBasicInfo.dataSourceId, JobListCategory.ALL, jobIdList);
+        close = GetDataSourceJobInfo(userId, dsBasicInfo.dataSourceId, jobIds: jobIdList);
 
         // If GetDataSourceJobInfo returns null, close is null here and setting close.status would
         // throw; the idle default only covers a response without status.

@@ -521,7 +521,9 @@ namespace com.pelvevel.biz.sea
             return outValue;
         }
 
-        public string BuildQuery(string fieldName, List<string> values, EdiscoverQueryFormType type, bool exactMatch = false)
+        public string BuildQuery(string fieldName, List<string> values, EdiscoverQueryFormType type) => BuildQuery(fieldName, values, type, false);
+
+        public string BuildQuery(string fieldName, List<string> values, EdiscoverQueryFormType type, bool exactMatch)
         {
             string function = "EdiscoveryQueryBuilder:BuildQuery";
             var query = string.Empty;

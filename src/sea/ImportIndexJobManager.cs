@@ -176,7 +176,7 @@ namespace com.pelvevel.biz.sea
                             {
                                 contentIndexingOption = new ContentIndexingOption()
                                 {
-                                    idaType = TMMsgMsg.DataType.DBA_BACKUP_DATA,
+                                    idaType = DataType.DBA_BACKUP_DATA,
                                     onlineCrawlJob = true,
                                     crawlType = CrawlType.CRAWL_JOB,
                                     indexServer = new ClientEntity() { clientId = indexServerId},

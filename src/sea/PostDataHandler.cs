@@ -34,11 +34,16 @@ namespace com.pelvevel.biz.sea
             return PostData(userId, datasourceId, postData, inputQueryParams);  
         }
 
+        // The posts with no query parameters.
+        public PostDataResp PostJSONData(int userId, int datasourceId, string jsonData) => PostJSONData(userId, datasourceId, jsonData, null);
+
+        public PostDataResp PostXMLData(int userId, int datasourceId, string xmlData) => PostXMLData(userId, datasourceId, xmlData, null);
+
         /// <summary>
         /// [POST] JSON data post to the datasource
         /// </summary>
         public PostDataResp PostJSONData(int userId, int datasourceId, string jsonData,
-            NameValueCollection inputQueryParams = null)
+            NameValueCollection inputQueryParams)
         {
             SEPostData postData = new SEPostData();
             postData.postType = SEPostType.postTypeJSONData;
@@ -51,7 +56,7 @@ namespace com.pelvevel.biz.sea
         /// [POST] XML data post to the datasource
         /// </summary>
         public PostDataResp PostXMLData(int userId, int datasourceId, string xmlData,
-            NameValueCollection inputQueryParams = null)
+            NameValueCollection inputQueryParams)
         {
             SEPostData postData = new SEPostData();
             postData.postType = SEPostType.postTypeXMLData;

@@ -17,7 +17,10 @@ namespace com.pelvevel.biz.sea
 {
     public class SchemaConfigHandler
     {
-        public DM2ContentIndexingMsg.GetCollectionsResp GetSchemaFieldForDataSource(int userId, int dataSourceId, bool retrieveDynamicField, bool retrieveInternalCopyField = false)
+        // The schema without the internal copy fields.
+        public DM2ContentIndexingMsg.GetCollectionsResp GetSchemaFieldForDataSource(int userId, int dataSourceId, bool retrieveDynamicField) => GetSchemaFieldForDataSource(userId, dataSourceId, retrieveDynamicField, false);
+
+        public DM2ContentIndexingMsg.GetCollectionsResp GetSchemaFieldForDataSource(int userId, int dataSourceId, bool retrieveDynamicField, bool retrieveInternalCopyField)
         {
             DM2ContentIndexingMsg.GetCollectionsResp resp = null;
             DM2ContentIndexingMsg.Error error = new DM2ContentIndexingMsg.Error();

@@ -37,7 +37,20 @@ namespace com.pelvevel.biz.sea
             }
         }
 
-            public enum DefaultParameters { q, wt, fl }
+        // The handler and report-view lists as the other callers ask them: those of the data source (or the one handler), from the start.
+        public SearchHandlerInfoResp GetHandlers(int userId, int datasourceId, int handlerId = 0) => GetHandlers(userId, datasourceId, handlerId, 0, 0);
+
+        public SESearchViewGenericResp GetReportsViews(int userId, int datasourceId) => GetReportsViews(userId, datasourceId, 0, 0, 0);
+
+        /// <summary>The query of a view, its text and view as out arguments (generic only to stand beside the ref form).</summary>
+        public Error getSearchQuery<T>(T userId, int handlerId, DCubeSearch.DCubeSearchType searchType, object dataObject,
+            out String queryString, out global::com.pelvevel.biz.sea.customobjects.CustomSearchViewGenericResp searchViewInfo)
+        {
+            queryString = string.Empty;
+            searchViewInfo = null;
+            return getSearchQuery(Convert.ToInt32(userId), handlerId, searchType, dataObject, ref queryString, ref searchViewInfo);
+        }
+
         /// <summary>
         /// This method will fetch the search views associated for a datasource
         /// </summary>
@@ -626,8 +639,8 @@ namespace com.pelvevel.biz.sea
         /// <param name="type">optional pass ds type</param>
         /// <param name="ignoreHandlerInfo">optional, default false. Used only to save memory</param>
         /// <returns></returns>
-        public SearchHandlerInfoResp GetHandlers(int userId, int datasourceId, int handlerId = 0, int startOffset = 0,
-            int batchCount = 0, int permissionId = 0, SEDSType type = SEDSType.SEDST_UNKNOWN, bool ignoreHandlerInfo = false)
+        public SearchHandlerInfoResp GetHandlers(int userId, int datasourceId, int handlerId, int startOffset,
+            int batchCount, int permissionId = 0, SEDSType type = SEDSType.SEDST_UNKNOWN, bool ignoreHandlerInfo = false)
         {
             #region Declare Variables
             string function = "SearchHandler:GetHandlers";
@@ -1870,8 +1883,8 @@ namespace com.pelvevel.biz.sea
         /// <param name="batchCount">Batch count</param>
         /// <param name="permissionId">Permission Ids</param>
         /// <returns>Report view generic response.</returns>
-        public SESearchViewGenericResp GetReportsViews(int userId, int datasourceId, int reportViewId = 0,
-         int startOffset = 0, int batchCount = 0, int permissionId = 0)
+        public SESearchViewGenericResp GetReportsViews(int userId, int datasourceId, int reportViewId,
+         int startOffset, int batchCount, int permissionId = 0)
 
         {
             return getData(userId, datasourceId, dbSearchHandler.SESearchViewStatusTypes.Report,

@@ -11,7 +11,8 @@ namespace DM2WebLib.Utils
     /// </summary>
     public static class LogUtil
     {
-        public enum DebugLevel { Level0 = 0, Level1 = 1, Level2 = 2, Level3 = 3, Level4 = 4, Level5 = 5 }
+        // Plain levels: the callers hand them to DebugLvl and TimerLog as numbers.
+        public static class DebugLevel { public const int Level0 = 0, Level1 = 1, Level2 = 2, Level3 = 3, Level4 = 4, Level5 = 5; }
         public enum debugLevel { debuglevel_1 = 1, debuglevel_5 = 5, debuglevel_10 = 10 }
         public enum DM2LogLevel { ERROR = 0, INFO = 1, DEBUG = 5, VERBOSE = 10 }
         public const int DL_1 = 1;

@@ -29,6 +29,7 @@ using SharePointContents = AppMsg.SharePointContents;
 using SubClientContents = AppMsg.SubClientContents;
 using SubClientInfo = AppMsg.SubClientInfo;
 using UpdateSubClientPropertiesRequest = AppMsg.UpdateSubClientPropertiesRequest;
+using DataCubeClientFactory = com.pelvevel.biz.com.pelvevel.biz.sea.DataCubeClientFactory;
 
 namespace com.pelvevel.biz.DataSource.util
 {
@@ -394,7 +395,7 @@ namespace com.pelvevel.biz.DataSource.util
 
         public void GetDataCubleClientInterface(string clientType)
         {
-            iDatCubeClient = com.pelvevel.biz.sea.DataCubeClientFactory.createAndReturnObj(clientType);
+            iDatCubeClient = DataCubeClientFactory.createAndReturnObj(clientType);
         }
         public void PostProcessDatasource(int userId, int datasourceId, SEDSType dsType, bool createMode, ref GetCollectionsResp collectionInformation)
         {

@@ -252,13 +252,13 @@ namespace com.pelvevel.biz.indexing.schema
         /// Chooses ADD, UPDATE or DELETE by checking whether a component with that name already
         /// exists for its kind.
         /// </summary>
-        protected ComponentRequestWrapper GetComponentRequestObject(BaseComponentObject componentObj, ConfigComponentName configComponent = ConfigComponentName.INIT_PARAMS, bool isDelete = false, uint status = 1)
+        protected ComponentRequestWrapper GetComponentRequestObject(BaseComponentObject componentObj, ConfigComponentName configComponent, bool isDelete = false, int status = 1)
         {
             ComponentRequestWrapper componentRequest = new ComponentRequestWrapper
             {
                 configComponent = configComponent,
                 componentInfo = componentObj,
-                status = (int)status
+                status = status
             };
 
             // Kinds that have no case here always count as not existing, so they become ADD, or
@@ -314,10 +314,21 @@ namespace com.pelvevel.biz.indexing.schema
             return componentRequest;
         }
 
+        // An init parameter (the component the one-argument callers pass); a status given as a ConfigStatus value.
+        protected ComponentRequestWrapper GetComponentRequestObject(BaseComponentObject componentObj)
+        {
+            return GetComponentRequestObject(componentObj, ConfigComponentName.INIT_PARAMS);
+        }
+
+        protected ComponentRequestWrapper GetComponentRequestObject(BaseComponentObject componentObj, ConfigComponentName configComponent, bool isDelete, uint status)
+        {
+            return GetComponentRequestObject(componentObj, configComponent, isDelete, (int)status);
+        }
+
         /// <summary>
         /// Never checks existing properties, so a non-delete request is always ADD.
         /// </summary>
-        protected PropertyRequestWrapper GetPropertyRequestObject(BasePropertyObject propertyObj, ConfigPropertyType propertyType = ConfigPropertyType.ROOT_PROPERTY, bool isDelete = false, int status = 1)
+        protected PropertyRequestWrapper GetPropertyRequestObject(BasePropertyObject propertyObj, ConfigPropertyType propertyType, bool isDelete = false, int status = 1)
         {
             var propertyRequest = new PropertyRequestWrapper
             {
@@ -328,6 +339,11 @@ namespace com.pelvevel.biz.indexing.schema
             };
 
             return propertyRequest;
+        }
+
+        protected PropertyRequestWrapper GetPropertyRequestObject(BasePropertyObject propertyObj)
+        {
+            return GetPropertyRequestObject(propertyObj, ConfigPropertyType.ROOT_PROPERTY);
         }
 
         private void PopulatePostConfigBase()

@@ -75,7 +75,7 @@ namespace com.pelvevel.biz.indexing.schema
             //Add CV Transaction handling
             this.AddToConfigRequest(GetComponentRequestObject(ContentStoreNFSLatestConfigAttribute.RequestHandler.GetCvTransactionRequestHandler(), ConfigComponentName.RequestHandler));
             //Add CVLatestIndexCorePrune
-            this.AddToConfigRequest(GetComponentRequestObject(ContentStoreNFSLatestConfigAttribute.RequestHandler.GetCvLatestCorePruneRequestHandler(this.versionColName, this.extentColName), ConfigComponentName.RequestHandler));            
+            this.AddToConfigRequest(GetComponentRequestObject(ContentStoreNFSLatestConfigAttribute.RequestHandler.GetCvLatestCorePruneRequestHandler(versionCollectionName: this.versionColName, extentCollectionName: this.extentColName), ConfigComponentName.RequestHandler));            
         }
 
         /// <summary>

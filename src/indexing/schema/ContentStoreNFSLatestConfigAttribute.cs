@@ -165,6 +165,12 @@ namespace com.pelvevel.biz.indexing.schema
 
         public class RequestHandler
         {
+            /// <summary>The same, with the collections named as the extent schema names them (generic only to stand beside it).</summary>
+            public static BaseComponentObject GetCvLatestCorePruneRequestHandler<T>(T versionCollectionName, String extentCollectionName)
+            {
+                return GetCvLatestCorePruneRequestHandler(versionCollectionName as String, extentCollectionName);
+            }
+
             /// <summary>
             /// Prunes the version and extent collections: VtimeSec is the ticks field, and extents
             /// are matched through ParentGUID, VersionTime and ExtentNumber.

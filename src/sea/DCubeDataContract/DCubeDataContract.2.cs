@@ -13,9 +13,9 @@ namespace com.pelvevel.biz.sea.DCubeDataContract
 
     public enum ReportType
     {
-        Default,
         IndexServerInfo,
         ComplianceAudit,
-        DownloadCenter
+        DownloadCenter,
+        Default
     }
 }

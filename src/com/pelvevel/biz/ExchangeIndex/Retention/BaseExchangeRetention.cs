@@ -14,6 +14,15 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
     /// </summary>
     public abstract class BaseExchangeRetention : ExchangeIdxSearchCriteria
     {
+        /// <summary>The retention types as the steps name them (BaseExchangeRetention.AdvacnedRetentionType): the namespace's values.</summary>
+        public enum AdvacnedRetentionType
+        {
+            NONE = Retention.AdvacnedRetentionType.NONE,
+            EXCHANGE_RETENTION_TAGS = Retention.AdvacnedRetentionType.EXCHANGE_RETENTION_TAGS,
+            FOLDER_BASED_RETENTION = Retention.AdvacnedRetentionType.FOLDER_BASED_RETENTION,
+            AIP_RETENTION_TAGS = Retention.AdvacnedRetentionType.AIP_RETENTION_TAGS
+        }
+
         protected BaseExchangeRetention successor;
 
         public abstract void ApplyRetention(AppMsg.CVExchangeIndexItemReq req);

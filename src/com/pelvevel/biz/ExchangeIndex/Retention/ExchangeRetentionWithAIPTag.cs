@@ -14,7 +14,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
         public ExchangeRetentionWithAIPTag(Int32 apid, List<DM2ContentIndexingMsg.CIServer> listOfCIServer) : base(apid, listOfCIServer) {
 
             /// default retentionType 
-            advancedRetentionType = AdvacnedRetentionType.AIP_RETENTION_TAGS;
+            advancedRetentionType = BaseExchangeRetention.AdvacnedRetentionType.AIP_RETENTION_TAGS;
             // This key is kept separate from the Exchange tag cache key so that each tag set is
             // cached on its own.
             cacheConst = "ExchangeRetentionAIPTags";

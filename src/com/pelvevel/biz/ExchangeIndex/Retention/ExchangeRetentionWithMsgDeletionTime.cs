@@ -16,7 +16,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
         public ExchangeRetentionWithMsgDeletionTime(Int32 apid, List<DM2ContentIndexingMsg.CIServer> listOfCIServer):base(apid, listOfCIServer) 
         {
             /// default retentionType 
-            advancedRetentionType = AdvacnedRetentionType.NONE;
+            advancedRetentionType = BaseExchangeRetention.AdvacnedRetentionType.NONE;
             retentionType = IdaMsg.ExchangeRetentionType.EXPIRED_TIME;
         }
 

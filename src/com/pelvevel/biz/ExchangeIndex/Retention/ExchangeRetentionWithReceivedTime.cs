@@ -12,7 +12,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
         public ExchangeRetentionWithReceivedTime(Int32 apid, List<DM2ContentIndexingMsg.CIServer> listOfCIServer) : base(apid, listOfCIServer)
         {
             /// default retentionType 
-            advancedRetentionType = AdvacnedRetentionType.NONE;
+            advancedRetentionType = BaseExchangeRetention.AdvacnedRetentionType.NONE;
             // Delivery-time retention sets DELIVERY_TIME as its retention type, with no advanced
             // type.
             retentionType = IdaMsg.ExchangeRetentionType.DELIVERY_TIME;

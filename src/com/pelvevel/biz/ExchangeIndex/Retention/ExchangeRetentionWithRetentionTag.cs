@@ -15,7 +15,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
         public ExchangeRetentionWithRetentionTag(Int32 apid, List<DM2ContentIndexingMsg.CIServer> listOfCIServer) : base(apid, listOfCIServer) {
 
             /// default retentionType 
-            advancedRetentionType = AdvacnedRetentionType.EXCHANGE_RETENTION_TAGS;
+            advancedRetentionType = BaseExchangeRetention.AdvacnedRetentionType.EXCHANGE_RETENTION_TAGS;
             // The cache key must differ from the AIP variant's, or the two tag sets would share
             // one cache entry.
             cacheConst = "ExchangeRetentionTags";

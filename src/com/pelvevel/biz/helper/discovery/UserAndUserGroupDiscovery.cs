@@ -89,7 +89,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.helper.discovery
                 DataRow[] rows = dbSecurity.GetProvider(domainName); // will get always AD one (for onr user single time);
                 if (rows != null && rows.Length != 0)
                 {
-                    DM2ContentIndexingMsg.DomainInfo item = (DM2ContentIndexingMsg.DomainInfo)WebUtilities.GetDomainInfo(rows[0], true); //include service password.
+                    DomainInfo item = (DomainInfo)WebUtilities.GetDomainInfo(rows[0], true); //include service password.
                     // Only service type 2 resolves groups. For type 3 the lookup is logged and
                     // skipped, and the groups from the request are kept.
                     if (item.serviceType == 3/*OU*/)
@@ -120,7 +120,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.helper.discovery
         /*
         * this function set the provider for User authentier and user groups
         */
-        private void initAD(DM2ContentIndexingMsg.DomainInfo item)
+        private void initAD(DomainInfo item)
         {
             security = new Authenticator();
             if (item != null)
