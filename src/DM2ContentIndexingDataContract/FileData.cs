@@ -1,5 +1,6 @@
 namespace DM2ContentIndexingDataContract
 {
+    [System.Serializable]
     public class FileData
     {
         public byte[] data;

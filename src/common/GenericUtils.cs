@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.Serialization.Formatters.Binary;
 using com.pelvevel.biz.legacy;
 
 namespace com.pelvevel.biz.common
@@ -22,8 +23,7 @@ namespace com.pelvevel.biz.common
             {
                 using (MemoryStream stream = new MemoryStream())
                 {
-                    // BinaryFormatter is gone from .NET; the messages clone through their XML form.
-                    System.Xml.Serialization.XmlSerializer formatter = new System.Xml.Serialization.XmlSerializer(a.GetType());
+                    BinaryFormatter formatter = new BinaryFormatter();
                     formatter.Serialize(stream, a);
                     stream.Position = 0;
                     return (T)formatter.Deserialize(stream);
