@@ -1,6 +1,5 @@
 namespace DM2ContentIndexingDataContract
 {
-    [System.Serializable]
     public class FileData
     {
         public byte[] data;

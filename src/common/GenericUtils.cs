@@ -1,6 +1,5 @@
 using System;
 using System.IO;
-using System.Runtime.Serialization.Formatters.Binary;
 using com.pelvevel.biz.legacy;
 
 namespace com.pelvevel.biz.common
@@ -23,7 +22,8 @@ namespace com.pelvevel.biz.common
             {
                 using (MemoryStream stream = new MemoryStream())
                 {
-                    BinaryFormatter formatter = new BinaryFormatter();
+                    // BinaryFormatter is gone from .NET; the messages clone through their XML form.
+                    System.Xml.Serialization.XmlSerializer formatter = new System.Xml.Serialization.XmlSerializer(a.GetType());
                     formatter.Serialize(stream, a);
                     stream.Position = 0;
                     return (T)formatter.Deserialize(stream);
