@@ -217,7 +217,7 @@ namespace com.pelvevel.biz.Ediscovery
 
                 string queryByFileIdStr = querybuilder.BuildQuery(
                     "CONTENTID",
-                    fileIdLst, false);
+                    fileIdLst, addQuote: false);
                 // Regular operations replace any inherited appendParams, so only the CONTENTID
                 // filter and the item state filter built below apply to the clone.
                 newHandler.handlerInfo.appendParams = new Dictionary<string, List<string>>();
@@ -764,7 +764,7 @@ namespace com.pelvevel.biz.Ediscovery
             // data_source:<id>. This keeps the update inside the task's own documents on that
             // datasource. If datasourceId was never supplied, it stays 0.
             string finalfq = querybuilder.BuildQuery(new List<string>{ filterQuery,filter, querybuilder.BuildQuery("data_source",
-                        new List<string> { datasourceId.ToString() }, false)} ,
+                        new List<string> { datasourceId.ToString() }, addQuote: false)} ,
                         EdiscoverQueryFormType.FilterAND);
             var updateStrLst = new List<string>();
             updateList.ForEach(u =>

@@ -94,6 +94,9 @@ namespace com.pelvevel.biz.sea
             return queryLayer.BuildQuery(queries, QueryOperator.OR);
         }
 
+        /// <summary>The values ORed on the field, quoted as literals or not (generic only to stand beside the contentSearch form).</summary>
+        public string BuildQuery<T>(string fieldName, List<string> value, T addQuote) => queryLayer.BuildQuery(fieldName, value, QueryOperator.OR, (bool)(object)addQuote);
+
         public string BuildQuery(List<string> subQueries, IRBooleanOperator op)
         {
             return queryLayer.BuildQuery(subQueries, GetQueryOperator(op));
