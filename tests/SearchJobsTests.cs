@@ -245,6 +245,7 @@ namespace BackEnd.Tests
             string xml = TestHost.Post("/SearchImpl/ExportSearchResults", string.Format(export, 2));
             Assert.Contains("\"numFound\":2", xml);
             Assert.Contains("two.txt", xml);
+            Assert.Contains("two.txt", TestHost.Post("/SearchImpl/ExportSearchResults", string.Format(export, 0)));
             Assert.Contains("two.txt", TestHost.Post("/SearchImpl/ExportRawSearchResults", req));
             Assert.Contains("Invalid ouput type [99]", TestHost.Send("/SearchImpl/ExportSearchResults", TestHost.Admin, string.Format(export, 99)).Content.ReadAsStringAsync().Result);
             int single = Subclient("s3single");

@@ -16,7 +16,6 @@ namespace com.pelvevel.biz.search
             SolrExportCriteria solrExportCriteria = null;
             switch (expInput.exportType)
             {
-                case CVExportSearchType.NORMAL:
                 case CVExportSearchType.VALIDATION:
 
                     // For VALIDATION, file type 13 selects review set export and any other selects

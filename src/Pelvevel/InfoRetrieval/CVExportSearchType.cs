@@ -3,9 +3,9 @@ namespace Pelvevel.InfoRetrieval
     public enum CVExportSearchType
     {
         NORMAL = 0,
+        VALIDATION = NORMAL,
         STATS = 1,
         STATISTICS = STATS,
-        CVExport_Statistics = STATS,
-        VALIDATION = 2
+        CVExport_Statistics = STATS
     }
 }
