@@ -27,7 +27,6 @@ namespace com.pelvevel.biz.host
         private static Dictionary<string, Route> EDiscoveryTasks() => new Dictionary<string, Route>
         {
             { "/TaskManager/ProcessTaskRequest", Route.Of<EDiscoveryTasksProcessRequest>((c, r) => Tasks(c).ProcessTaskRequest(r.request, r.type)) },
-            { "/TaskManager/LoadEntities", Route.Of<EDiscoveryTasksTaskIdRequest>((c, r) => Items(Tasks(c).LoadEntities(r.taskId))) },
             { "/TaskManager/CheckUserPermissionAgainstTask", Route.Of<EDiscoveryTasksTaskIdRequest>((c, r) => Tasks(c).CheckUserPermissionAgainstTask(r.userId, r.taskId)) },
             { "/TaskManager/GetTaskOwnerId", Route.Of<EDiscoveryTasksTaskIdRequest>((c, r) => Tasks(c).GetTaskOwnerId(r.taskId)) },
             { "/TaskManager/GetTaskFederatedSearch", Route.Of<EDiscoveryTasksTaskIdRequest>((c, r) => Items(Tasks(c).GetTaskFederatedSearch(r.taskId))) },

@@ -106,8 +106,6 @@ namespace BackEnd.Tests
                 + "<ProfileTaskProp><attrName>taskHandlerName</attrName><attrVal>fs7</attrVal></ProfileTaskProp><ProfileTaskProp><attrName>reviewSetId</attrName><attrVal>9</attrVal></ProfileTaskProp>"
                 + "</taskProps></CommcellProfileTask></tasks></taskReq></request><type>Update</type></EDiscoveryTasksProcessRequest>");
             string ids = "<EDiscoveryTasksTaskIdRequest><taskId>" + taskId + "</taskId><userId>{0}</userId></EDiscoveryTasksTaskIdRequest>";
-            Assert.Contains(">0</anyType>", TestHost.Post("/TaskManager/LoadEntities", string.Format(ids, 0)));
-            Assert.Contains("<attrName>EntityNameList</attrName><attrVal>Phone,IBAN</attrVal>", WebDbStore.Value("ediscoveryTask", "xml", "taskId", taskId));
             Assert.Equal("<int>1</int>", TestHost.Post("/TaskManager/GetTaskOwnerId", string.Format(ids, 0)));
             Assert.Matches(">7</anyType>.*>fs7</anyType>.*>9</anyType>", TestHost.Post("/TaskManager/GetTaskFederatedSearch", string.Format(ids, 0)));
             Assert.Contains("<Delete>true</Delete>", TestHost.Post("/TaskManager/CheckUserPermissionAgainstTask", string.Format(ids, 1)));
@@ -120,8 +118,11 @@ namespace BackEnd.Tests
             Assert.Contains("<Delete>false</Delete>", shared);
             Assert.Contains("<Create>false</Create>", shared);
             string unknown = ids.Replace("<taskId>" + taskId, "<taskId>987654");
-            Assert.Contains("Could not find task", TestHost.Post("/TaskManager/LoadEntities", string.Format(unknown, 0)));
             Assert.Contains("privilege", Fails("/TaskManager/GetTaskOwnerId", TestHost.Admin, string.Format(unknown, 0)));
+            // The configure flow loads the entities (the Update dropped their names) before it fails on the user's projects.
+            Assert.Contains("Failed to get projectlist", Fails("/TaskManager/ProcessTaskRequest", TestHost.Admin, "<EDiscoveryTasksProcessRequest><request><taskReq><tasks><CommcellProfileTask><taskInfo><taskId>" + taskId
+                + "</taskId></taskInfo><taskProps>" + Prop("Reviewers", "[{\"id\":2,\"name\":\"reviewer\"}]") + "</taskProps></CommcellProfileTask></tasks></taskReq></request><type>Configure</type></EDiscoveryTasksProcessRequest>"));
+            Assert.Contains("<attrName>EntityNameList</attrName><attrVal>Phone,IBAN</attrVal>", WebDbStore.Value("ediscoveryTask", "xml", "taskId", taskId));
         }
 
         [Fact]

@@ -589,7 +589,6 @@ namespace com.pelvevel.biz.Ediscovery
             string errorMessage = string.Empty;
             try
             {
-                _propDic ??= GetTask(CurrentLoggedInUser.userId, taskId).taskProps.ToDictionary(t => t.attrName, t => t.attrVal);
                 // A missing key and an empty value are handled the same way.
                 string entityNameList = _propDic.ContainsKey("EntityNameList") ? _propDic["EntityNameList"] : string.Empty;
                 if (string.IsNullOrEmpty(entityNameList))
