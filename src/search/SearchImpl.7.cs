@@ -198,7 +198,7 @@ namespace com.pelvevel.biz.search
                         oFieldValue.field = "JOBID";
                         oFieldValue.fieldValues.values.Clear();
                         oFieldValue.fieldValues.values.AddRange(strJobId.Split(",".ToCharArray()));
-                        oFieldValue.fieldValues.valtype = SearchUtils.getValueTypeForField(oFieldValue.field);
+                        oFieldValue.fieldValues.valtype = DM2WebLib.SearchUtils.getValueTypeForField(oFieldValue.field);
                         oFieldValue.intraFieldOp = IRBooleanOperator.IRBOOLEAN_OPERATOR_OR;
                     }
                     else

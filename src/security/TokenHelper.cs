@@ -164,7 +164,7 @@ namespace com.pelvevel.biz.security
 
             if (IsDM2TokenType(tokenPrefix))
             {
-                String sessionId = LogInInfo.GetSessionIdFromDM2Token(token);
+                String sessionId = DM2WebLib.Utils.LogInInfo.GetSessionIdFromDM2Token(token);
                 // The log branch runs only when the lookup fails but still returns a non-blank
                 // token; every other outcome goes through GetQSDKLoginToken.
                 if (!DM2WebDB.CommServ.QSDKSessionHelper.GetTokenForSession(sessionId, out qsdkToken) && !String.IsNullOrWhiteSpace(qsdkToken))
