@@ -1,18 +1,17 @@
-using System.Text;
-
+// Stand-in for the product's credential cipher (its key set up from the CommServe GUID), which cannot be
+// had here: init refuses every key, so no message is decrypted and an auto-login message is refused.
 namespace com.pelvevel.biz.common
 {
-    // Stand-in for the product's credential cipher: the message is taken as given (UTF-8), nothing is decrypted.
     public class CryptoHelper
     {
         public bool init(string key)
         {
-            return !string.IsNullOrEmpty(key);
+            return false;
         }
 
         public string DecryptStringFromBytes(byte[] data)
         {
-            return Encoding.UTF8.GetString(data);
+            throw new System.NotSupportedException("The credential cipher is not available.");
         }
     }
 }
