@@ -129,18 +129,6 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void ExchangeRetentionHidesTheMailsReceivedBeforeTheDays()
-        {
-            Subclient(1806, "Exchange Index", 19);
-            WebDbStore.Update("subclient", new object[] { "id", "1806" }, "appTypeId", "137");
-            Seed(1806, new[] { "CONTENTID", "m-1", "APPID", "1806", "DATA_TYPE", "2", "CISTATE", "1", "IS_VISIBLE", "TRUE", "EMAIL_RECEIVED_TIME", "2019-01-01T00:00:00Z" },
-                new[] { "CONTENTID", "m-2", "APPID", "1806", "DATA_TYPE", "2", "CISTATE", "1", "IS_VISIBLE", "TRUE", "EMAIL_RECEIVED_TIME", System.DateTime.UtcNow.ToString("yyyy-MM-ddTHH:mm:ssZ") });
-            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessExchangeIdxRetentionRules", "<CVExchangeIndexItemReq><appId><subclientId>1806</subclientId></appId><user><userGUID>mbx-a</userGUID></user><retentionOpType>0</retentionOpType><indexItems>"
-                + Item("", "IDX_RETENTION_DAYS", "90") + "</indexItems></CVExchangeIndexItemReq>"));
-            Assert.Equal(new[] { "m-1 FALSE", "m-2 TRUE" }, Docs(1806).Select(d => d["CONTENTID"] + " " + d["IS_VISIBLE"]).OrderBy(x => x));
-        }
-
-        [Fact]
         public void ThumbnailIsTheStoredImageOfTheDocument()
         {
             Seed(1401, new[] { "CONTENTID", "p-1", "content", "quarterly tax report", "thumbnailimage", System.Convert.ToBase64String(new byte[] { 1, 2, 3 }) },

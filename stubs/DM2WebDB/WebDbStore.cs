@@ -27,7 +27,8 @@ namespace DM2WebDB
                     {
                         if (!table.Columns.Contains(a.Name.LocalName))
                             table.Columns.Add(a.Name.LocalName, typeof(string));
-                        row[a.Name.LocalName] = a.Value.Replace("{IndexServerPort}", DM2WebLib.dmConf.GetSetting("IndexServerPort", "20000"));
+                        row[a.Name.LocalName] = a.Value.Replace("{IndexServerPort}", DM2WebLib.dmConf.GetSetting("IndexServerPort", "20000"))
+                            .Replace("{WebServicePort}", DM2WebLib.dmConf.GetSetting("WebServicePort", "8405"));
                     }
                     table.Rows.Add(row);
                 }
