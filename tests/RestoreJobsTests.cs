@@ -178,16 +178,14 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void LiveDataDownloadCopiesTheFilesUntilTheZipProgramAndDeleteRemovesThem()
+        public void LiveDataDownloadZipsTheFilesAndDeleteRemovesThem()
         {
             string a = "r6-" + System.Guid.NewGuid().ToString("N") + ".txt", b = "r6-" + System.Guid.NewGuid().ToString("N") + ".txt";
             string resp = TestHost.Post("/OnlineDataDownloadManager/Download", "<RestoreManagerRequest><request><userguid>" + AdminGuid + "</userguid>" + LiveItems(out string folder, a, b) + "</request></RestoreManagerRequest>");
             Assert.Contains("Restore to Zip started successfully", resp);
+            var zip = TestHost.Zip(AdminGuid, Tag(resp, "downloadId"));
             foreach (string name in new[] { a, b })
-            {
-                string copy = WebDbStore.Select("downloadItem").Select(i => WebDbStore.Str(i, "filePath")).Single(p => p != null && p.EndsWith(name));
-                Assert.Equal("content of " + name, System.IO.File.ReadAllText(copy));
-            }
+                Assert.Equal("content of " + name, zip[name]);
 
             string deleted = TestHost.Post("/OnlineDataDownloadManager/TriggerDeleteOnlineData", "<RestoreManagerRequest><request>" + LiveItems(out string other, "r6-x.txt", "r6-y.txt") + "</request></RestoreManagerRequest>");
             Assert.Contains(System.IO.Path.Combine(other, "sub", "r6-y.txt"), deleted);
@@ -266,7 +264,7 @@ namespace BackEnd.Tests
         public void APreparedDownloadIsDeliveredInChunksOrAsAStreamOnceAndViewedAsEdrm()
         {
             string downloadId = Tag(TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request>" + NewContainer(4) + "<downLoadDesc>r10-report</downLoadDesc><restoreType>2</restoreType>"
-                + "<insertPoerRstReq><userguid>" + AdminGuid + "</userguid>" + Items("listOfItems", "r10-a.txt") + "</insertPoerRstReq></request></RestoreDownloadRequest>"), "downLoadId");
+                + "<insertPoerRstReq><userguid>" + AdminGuid + "</userguid>" + Items("listOfItems", "r10-a.txt", "r10-b.txt") + "</insertPoerRstReq></request></RestoreDownloadRequest>"), "downLoadId");
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-" + downloadId + ".xml");
             System.IO.File.WriteAllText(file, "<export>r10</export>");
             // The zip program leaves the download's file at its destination.
@@ -284,7 +282,11 @@ namespace BackEnd.Tests
             Assert.EndsWith("/r10-report_0.xml</string>", TestHost.Post("/GetCIFile/viewEDRMXml", "<RestoreFileRequest><downloadId>" + downloadId + "</downloadId><userInfo><userGuid>" + AdminGuid
                 + "</userGuid><userName>admin</userName></userInfo><pageSize>10</pageSize><prefix>http://x/</prefix></RestoreFileRequest>"));
             string page = System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", AdminGuid), "r10-report_0.xml", System.IO.SearchOption.AllDirectories).Single();
-            Assert.Contains("ArchiveFileIdentifier=\"700\"", System.IO.File.ReadAllText(page));
+            string items = System.IO.File.ReadAllText(page);
+            Assert.Contains("ArchiveFileIdentifier=\"700\"", items);
+            Assert.Contains("ArchiveFileIdentifier=\"701\"", items);
+            Assert.Contains("<ExternalFile FilePath=\"/data/r10-a.txt\"", items);
+            Assert.Contains("<ExternalFile FilePath=\"/data/r10-b.txt\"", items);
         }
 
         [Fact]

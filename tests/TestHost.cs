@@ -1,4 +1,8 @@
 using System;
+using System.Collections.Generic;
+using System.IO;
+using System.IO.Compression;
+using System.Linq;
 using System.Net;
 using System.Net.Http;
 using System.Text;
@@ -38,6 +42,21 @@ namespace BackEnd.Tests
             string body = response.Content.ReadAsStringAsync().GetAwaiter().GetResult();
             Assert.True(response.StatusCode == HttpStatusCode.OK, body);
             return body;
+        }
+
+        /// <summary>The entries (name, text) of the zip the zip program writes for the user's download, once it is written.</summary>
+        public static Dictionary<string, string> Zip(string userGuid, string downloadId)
+        {
+            for (int i = 0; ; i++)
+                try
+                {
+                    using (ZipArchive zip = ZipFile.OpenRead(dmConf.getRestoreFolderPath() + "\\" + userGuid + "\\" + downloadId + ".zip"))
+                        return zip.Entries.ToDictionary(e => e.FullName, e => new StreamReader(e.Open()).ReadToEnd());
+                }
+                catch (Exception) when (i < 100)
+                {
+                    System.Threading.Thread.Sleep(100);
+                }
         }
 
         public void Dispose()

@@ -25,9 +25,11 @@ namespace DM2ContentIndexingDataContract
         SEARCH,
         UI,
         Viewonly,
-        WS,
+        // The online-data download passes WS (OnlineDataDownloadManager.Download) and the zip program's
+        // arguments are made for INDEXER (RestoreUtilities.StartRestoreToZIP): one mode. global keeps its value.
+        WS = INDEXER,
         eDiscovery = COMPLIANCE,
-        global = WS + 2,
+        global = Viewonly + 3,
         // The message's unset mode (Browse) converted into this one (utils.GenericConverter) is this one's unset mode.
         Browse = NONE
     }
