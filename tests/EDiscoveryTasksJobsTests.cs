@@ -225,12 +225,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void ExportingATaskGathersItsConsentedItemsUntilTheZipProgram()
+        public void ExportingATaskZipsItsConsentedItems()
         {
             const string file = "\"IsFile\":1,\"data_source\":\"8601\",\"ClientId\":4,\"AchiveFileId\":7,\"ApplicationId\":11,\"AppType\":29,\"CommcellNumber\":1";
-            int taskId = ReviewTask(8601, "[{\"contentid\":\"g1\",\"ConsentFor_8605_b\":true,\"Url\":\"/data/g1.txt\"," + file + "},{\"contentid\":\"g2\",\"Url\":\"/data/g2.txt\"," + file + "}]",
+            string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "edt-" + Guid.NewGuid().ToString("N"))).FullName;
+            foreach (string g in new[] { "g1", "g2" })
+                System.IO.File.WriteAllText(System.IO.Path.Combine(folder, g + ".txt"), "live file " + g);
+            Func<string, string> url = g => Newtonsoft.Json.JsonConvert.ToString(System.IO.Path.Combine(folder, g + ".txt"));
+            int taskId = ReviewTask(8601, "[{\"contentid\":\"g1\",\"ConsentFor_8605_b\":true,\"Url\":" + url("g1") + "," + file + "},{\"contentid\":\"g2\",\"Url\":" + url("g2") + "," + file + "}]",
                 Prop("taskUserId", "req@example.com"));
-            Assert.Contains("Restore to Zip started successfully", TestHost.Post("/TaskManager/ExportByTaskId", "<EDiscoveryTasksTaskRequest><taskId>" + taskId + "</taskId></EDiscoveryTasksTaskRequest>"));
+            string resp = TestHost.Post("/TaskManager/ExportByTaskId", "<EDiscoveryTasksTaskRequest><taskId>" + taskId + "</taskId></EDiscoveryTasksTaskRequest>");
+            Assert.Contains("Restore to Zip started successfully", resp);
+            Assert.Equal("live file g1", Assert.Single(TestHost.Zip("5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11", Regex.Match(resp, "<downloadId>([^<]*)</downloadId>").Groups[1].Value)).Value);
             Assert.StartsWith("Multi_File_Download_", WebDbStore.Value("download", "Description", "containerGuid", "rs-8601"));
             Assert.Contains("Could not find task", Fails("/TaskManager/ExportByTaskId", TestHost.Admin, "<EDiscoveryTasksTaskRequest><taskId>987655</taskId></EDiscoveryTasksTaskRequest>"));
         }

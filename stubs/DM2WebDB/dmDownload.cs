@@ -129,24 +129,35 @@ namespace DM2WebDB
             return true;
         }
 
-        /// <summary>Adds the result items of the XML (a run of ResultSet elements, one per item) to the download.</summary>
+        /// <summary>Adds the result items of the XML (a run of ResultSet elements, one per item) to the download, with their original path (fileName, else their result item's path).</summary>
         public bool AddDownloadResultBulk(string downloadId, string resultSetXml)
         {
-            System.Xml.Linq.XElement items = System.Xml.Linq.XElement.Parse("<ResultSets>" + resultSetXml + "</ResultSets>");
-            foreach (System.Xml.Linq.XElement item in items.Elements())
+            List<System.Xml.Linq.XElement> items = System.Xml.Linq.XElement.Parse("<ResultSets>" + resultSetXml + "</ResultSets>").Elements().ToList();
+            foreach (System.Xml.Linq.XElement item in items)
+            {
+                Dictionary<string, string> resultItem = ResultItemOf(item, items);
                 WebDbStore.Insert("downloadItem", "downloadId", downloadId, "resultItem", item.ToString(), "status", (int)EDMDownloadStatus.DM_DOWNLOAD_NOT_STARTED,
                     "documentId", (string)item.Attribute("documentId") ?? (string)item.Element("documentId"), "appId", (string)item.Attribute("appId") ?? (string)item.Element("appId"),
                     "ModifiedTime", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), dmResultSet.Columns.APP_TYPE.ToString(), (string)item.Attribute("AppType"), dmResultSet.Columns.AFILEID.ToString(), (string)item.Attribute("aFileID"),
-                    dmResultSet.Columns.AFILE_OFFSET.ToString(), (string)item.Attribute("aFileOffset"), dmResultSet.Columns.COMMCELL_ID.ToString(), (string)item.Attribute("CommCellNumber"), dmResultSet.Columns.TURBO_GUID.ToString(), (string)item.Attribute("turboGUID"), "resultItemId", ResultItemOf(item));
+                    dmResultSet.Columns.AFILE_OFFSET.ToString(), (string)item.Attribute("aFileOffset"), dmResultSet.Columns.COMMCELL_ID.ToString(), (string)item.Attribute("CommCellNumber"), dmResultSet.Columns.TURBO_GUID.ToString(), (string)item.Attribute("turboGUID"),
+                    "resultItemId", WebDbStore.Str(resultItem, dmResultSet.Columns.ResultItemID.ToString()), "fileName", string.IsNullOrEmpty((string)item.Attribute("fileName")) ? WebDbStore.Str(resultItem, "FilePath") : (string)item.Attribute("fileName"));
+            }
             Set(downloadId, Columns.TotalItemsInDownLoad.ToString(), WebDbStore.Select("downloadItem", "downloadId", downloadId).Count);
+            // The zip program reads the download's items from the database; its stand-in reads them here: <restore folder>/<downloadId>.items, an item's path a line.
+            System.IO.File.WriteAllLines(System.IO.Path.Combine(System.IO.Directory.CreateDirectory(DM2WebLib.dmConf.getRestoreFolderPath()).FullName, downloadId + ".items"),
+                WebDbStore.Select("downloadItem", "downloadId", downloadId).Select(i => WebDbStore.Str(i, "fileName")).Where(f => !string.IsNullOrEmpty(f)));
             return true;
         }
 
-        // The result-set row of the same archive file, offset and commcell (the latest one), as the download's item refers to it.
-        private static string ResultItemOf(System.Xml.Linq.XElement item)
+        // The result-set row of the same archive file, offset and commcell (the latest one), as the download's item refers to it;
+        // items of one XML with the same archive file, offset and commcell refer to the latest rows of it in their order.
+        private static Dictionary<string, string> ResultItemOf(System.Xml.Linq.XElement item, List<System.Xml.Linq.XElement> items)
         {
-            return WebDbStore.Select("resultSetItem", dmResultSet.Columns.AFileId.ToString(), (string)item.Attribute("aFileID"), dmResultSet.Columns.AFileOffset.ToString(), (string)item.Attribute("aFileOffset"),
-                dmResultSet.Columns.CommCellID.ToString(), (string)item.Attribute("CommCellNumber")).Select(r => WebDbStore.Str(r, dmResultSet.Columns.ResultItemID.ToString())).LastOrDefault();
+            Func<System.Xml.Linq.XElement, string> key = i => (string)i.Attribute("aFileID") + "/" + (string)i.Attribute("aFileOffset") + "/" + (string)i.Attribute("CommCellNumber");
+            List<System.Xml.Linq.XElement> same = items.Where(i => key(i) == key(item)).ToList();
+            List<Dictionary<string, string>> rows = WebDbStore.Select("resultSetItem", dmResultSet.Columns.AFileId.ToString(), (string)item.Attribute("aFileID"), dmResultSet.Columns.AFileOffset.ToString(), (string)item.Attribute("aFileOffset"),
+                dmResultSet.Columns.CommCellID.ToString(), (string)item.Attribute("CommCellNumber"));
+            return rows.ElementAtOrDefault(rows.Count - same.Count + same.IndexOf(item)) ?? rows.LastOrDefault();
         }
 
         public bool UpdateDownloadDescription(string downloadId, string description)
@@ -304,11 +315,12 @@ namespace DM2WebDB
             return Table(WebDbStore.Select("download").Where(d => ids.Contains(WebDbStore.Str(d, Columns.DownLoadID.ToString())) || sets.Contains(WebDbStore.Str(d, Columns.DownLoadSetID.ToString()) ?? string.Empty)));
         }
 
+        // An item's OREG_FILE_PATH is its restored path, its original path (fileName) until a restore gives one.
         private static DataTable ItemsTable(IEnumerable<Dictionary<string, string>> items)
         {
             return WebDbStore.Typed("downloadItem", new[] { "id", "downloadId", "resultItem", "status", "filePath", "newPath", "documentId", "appId", "modifiedTime", dmResultSet.Columns.APP_TYPE.ToString(),
                 dmResultSet.Columns.AFILEID.ToString(), dmResultSet.Columns.AFILE_OFFSET.ToString(), dmResultSet.Columns.COMMCELL_ID.ToString(), dmResultSet.Columns.DOCUMENT_ID.ToString(), dmResultSet.Columns.TURBO_GUID.ToString(), dmResultSet.Columns.OREG_FILE_PATH.ToString() },
-                items.Select(i => new Dictionary<string, string>(i) { [dmResultSet.Columns.DOCUMENT_ID.ToString()] = WebDbStore.Str(i, "documentId"), [dmResultSet.Columns.OREG_FILE_PATH.ToString()] = WebDbStore.Str(i, "filePath") }), false, dmResultSet.Columns.APP_TYPE, typeof(int),
+                items.Select(i => new Dictionary<string, string>(i) { [dmResultSet.Columns.DOCUMENT_ID.ToString()] = WebDbStore.Str(i, "documentId"), [dmResultSet.Columns.OREG_FILE_PATH.ToString()] = WebDbStore.Str(i, "filePath") ?? WebDbStore.Str(i, "fileName") }), false, dmResultSet.Columns.APP_TYPE, typeof(int),
                 dmResultSet.Columns.AFILEID, typeof(long), dmResultSet.Columns.AFILE_OFFSET, typeof(long), dmResultSet.Columns.COMMCELL_ID, typeof(int));
         }
 

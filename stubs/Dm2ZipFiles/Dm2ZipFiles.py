@@ -2,7 +2,8 @@
 # Stand-in for the zip program Dm2ZipFiles.exe (a Windows program), which the start places where the code starts it
 # (<GalaxyHome>\Base\Dm2ZipFiles.exe). It packs what its arguments name; paths are taken as given ('\' is part of a name here):
 #   <downloadId> "<restoreFolder>" -webJob [-compliance] -cn C -vm V [-eml N -hierarchy N -oncompletecallback N]
-#       the download's restored files (the folders named by the download id under the restore folder's root) into
+#       the download's restored files (the folders named by the download id under the restore folder's root), or else the
+#       files its items name (<root>/<downloadId>.items, which the database stand-in writes), into
 #       <restoreFolder>\<downloadId>.zip; with -oncompletecallback 1 it then makes the download's completion call
 #       (DownloadManager.OnDownloadJobComplete) to the host at WebServiceURL, as the user of WebServiceAuthtoken.
 #   -ZipEDRM "<txt>" ...              the files the list names into the list's name ending .zip
@@ -34,6 +35,9 @@ elif len(args) > 2 and args[2] == "-webJob":
             path = os.path.join(parent, name).replace("\\", "/")
             if path.startswith(root + "/") and "/" + download + "/" in path:
                 files.append((os.path.join(parent, name), path.split("/" + download + "/", 1)[1]))
+    items = os.path.join(root, download + ".items")
+    if not files and os.path.isfile(items):
+        files = [(f, os.path.basename(f)) for f in (l.strip() for l in open(items, encoding="utf-8")) if os.path.isfile(f)]
     if not files:
         fail("no restored files of download " + download + " under " + root)
     with zipfile.ZipFile(folder + "\\" + download + ".zip", "w", zipfile.ZIP_DEFLATED) as out:
