@@ -42,6 +42,14 @@ namespace com.pelvevel.biz.host
                 setenv("ArchiveFolder", Environment.GetEnvironmentVariable("ArchiveFolder"), 1); // the native recall stand-in reads the process environment
             if (!OperatingSystem.IsWindows())
                 File.Copy(Path.Combine(AppContext.BaseDirectory, "Dm2ZipFiles.py"), Directory.CreateDirectory(dmConf.getGalaxyHomeDir() + "\\Base").FullName + "\\Dm2ZipFiles.exe", true);
+            // Blank stand-ins of the product files the code copies from GalaxyHome (the crawler package's), laid out there from the data folder.
+            string galaxyHome = Path.Combine(dataFolder, "GalaxyHome");
+            foreach (string file in OperatingSystem.IsWindows() || !Directory.Exists(galaxyHome) ? new string[0] : Directory.GetFiles(galaxyHome, "*", SearchOption.AllDirectories))
+            {
+                string target = Path.Combine(dmConf.getGalaxyHomeDir(), Path.GetRelativePath(galaxyHome, file));
+                Directory.CreateDirectory(Path.GetDirectoryName(target));
+                File.Copy(file, target, true);
+            }
             WebServiceHost host = new WebServiceHost(port, Routes.Table);
             host.Start();
             GlobalInitializer.getLogger().DebugLvl("Program:Start", 1, "Serving {0} routes on 127.0.0.1:{1}", Routes.Table.Count, port);

@@ -71,6 +71,7 @@ namespace BackEnd.Tests
                 + "<ArrayOfNameValuePair><NameValuePair><key>format</key><value>yyyyMMdd</value></NameValuePair><NameValuePair><key>type</key><value>date</value></NameValuePair></ArrayOfNameValuePair>"
                 + "</nameValuePairsLst></fieldTypes></DataSourcesEngineSchemaRequest>"));
             Assert.Contains("<fieldTypes><string>yyyyMMdd</string></fieldTypes>", TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", string.Format(get, "")));
+            Assert.DoesNotContain("<errorCode>0</errorCode>", TestHost.Send("/SchemaConfigHandler/DeleteField", "QSDK tok-reviewer-2", string.Format(get, "owner")).Content.ReadAsStringAsync().Result);
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SchemaConfigHandler/DeleteField", string.Format(get, "owner")));
             schema = TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", string.Format(get, ""));
             Assert.DoesNotContain("<fieldName>owner</fieldName>", schema);
@@ -253,8 +254,13 @@ namespace BackEnd.Tests
             const string req = "<DataSourcesEngineDownloadRequest><type>File</type><datasourceId>{0}</datasourceId><webconsoleUrl>http://cs8301/webconsole/</webconsoleUrl></DataSourcesEngineDownloadRequest>";
             string packed = TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 8301));
             Assert.Matches("<errLogMessage>[0-9a-f-]{36}</errLogMessage><errorCode>0</errorCode>", packed);
-            Assert.Contains(System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "DataCubeFsCrawler"), "*config.ini", System.IO.SearchOption.AllDirectories),
-                f => System.IO.File.ReadAllText(f).Contains("WebconsoleUrl=http://cs8301/webconsole/"));
+            using (System.IO.Compression.ZipArchive zip = System.IO.Compression.ZipFile.OpenRead(System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "DataCubeFsCrawler"),
+                "CvFileCrawler-*.exe", System.IO.SearchOption.AllDirectories).Single()))
+            {
+                Assert.Contains("WebconsoleUrl=http://cs8301/webconsole/", new System.IO.StreamReader(zip.GetEntry("config.ini").Open()).ReadToEnd());
+                Assert.NotNull(zip.GetEntry("fscrawler.exe"));
+                Assert.NotNull(zip.GetEntry("setup.exe"));
+            }
             string unknown = TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 8399));
             Assert.Contains("Invalid datasource information provided", unknown);
             Assert.DoesNotContain("<errorCode>0</errorCode>", unknown);

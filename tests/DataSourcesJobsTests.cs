@@ -90,10 +90,14 @@ namespace BackEnd.Tests
         [Fact]
         public void AStandaloneCloudSpreadsTheShardsOfItsMultinodeDataSourceOverItsNode()
         {
-            string created = TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><dataSource><datasourceName>fell7260</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource><collectionReq>"
-                + "<collectionName>fell7260</collectionName><ciserver><cloudID>2</cloudID></ciserver><sourceType>SE_DSTYPE_FS_ONLY</sourceType><subsourceType>SE_DSTYPE_FS_INDEX</subsourceType></collectionReq></CreateDataSourceReq>");
+            const string req = "<CreateDataSourceReq><dataSource><datasourceName>{0}</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource><collectionReq>"
+                + "<collectionName>{0}</collectionName><ciserver><cloudID>2</cloudID></ciserver><sourceType>SE_DSTYPE_FS_ONLY</sourceType><subsourceType>SE_DSTYPE_FS_INDEX</subsourceType></collectionReq></CreateDataSourceReq>";
+            string created = TestHost.Post("/DatasourceHandler/CreateDatasource", string.Format(req, "fell7260"));
             string multinode = Regex.Match(Ds("GetDataSourceId", "<datasourceName>fsindex_dataanalytics_multinode</datasourceName>"), "\\d+").Value;
             Assert.Contains("<propertyName>multinodefederatedid</propertyName><propertyValue>" + multinode + "</propertyValue>", created);
+            string second = TestHost.Post("/DatasourceHandler/CreateDatasource", string.Format(req, "moor7260"));
+            Assert.Contains("<datasourceName>moor7260</datasourceName>", second);
+            Assert.Contains("<propertyName>multinodefederatedid</propertyName><propertyValue>" + multinode + "</propertyValue>", second);
             string urls = TestHost.Post("/DataSourceRoutesHandler/GetShardSolrUrls", "<DataSourcesEngineRoutesRequest><multinodeDsId>" + multinode + "</multinodeDsId></DataSourcesEngineRoutesRequest>");
             Assert.Equal(8, Regex.Matches(urls, "127.0.0.1:" + Program.IndexServer.Port + "/solr/fsindex_dataanalytics_shard_[0-7]<").Select(m => m.Value).Distinct().Count());
         }
@@ -177,6 +181,8 @@ namespace BackEnd.Tests
             Assert.Contains("<datasourceName>ledger-s</datasourceName>", TestHost.Post("/DatasourceHandler/UpdateSchedule", "<SEDataSource><datasourceId>" + id + "</datasourceId>" + schedule + "</SEDataSource>"));
             Assert.Equal("30", (string)Program.IndexServer.SeaDataSource(id)["schedule"]["minute"]);
             Assert.Equal("4", WebDbStore.Value("datasourceSchedule", "hour", "datasourceId", id));
+            int archived = Create(7142, "ledger-sa", "SEDS_DATABASE", Prop("createclient", "archiverClient") + Prop("hostname", "127.0.0.1"));
+            Assert.Contains("<datasourceName>ledger-sa</datasourceName>", TestHost.Post("/DatasourceHandler/UpdateSchedule", "<SEDataSource><datasourceId>" + archived + "</datasourceId>" + schedule + "</SEDataSource>"));
             Assert.Contains("Couldn't fetch coreId for datasource", TestHost.Post("/DatasourceHandler/UpdateSchedule", "<SEDataSource><datasourceId>987657</datasourceId>" + schedule + "</SEDataSource>"));
             Assert.Contains("Input request is empty", TestHost.Post("/DatasourceHandler/UpdateSchedule", "<SEDataSource><datasourceId>" + id + "</datasourceId></SEDataSource>"));
         }
@@ -233,6 +239,7 @@ namespace BackEnd.Tests
             TestHost.Post("/DatasourceHandler/UpdateEntityById", string.Format(e, "<entityId>7171</entityId><operationType>3</operationType>"));
             Assert.Equal("<EntityDetailsResp />", entity);
             Assert.Equal("", TestHost.Post("/DatasourceHandler/GetEntity", string.Format(e, "<entityId>7171</entityId>")));
+            Assert.Equal("", TestHost.Post("/DatasourceHandler/GetEntity", string.Format(e, "<entityId>" + Create(7176, "ledger-e", "SEDS_DATABASE", "") + "</entityId>")));
 
             WebDbStore.Insert("searchView", "SearchViewId", "7172", "ReferenceId", "7170", "SearchViewName", "r1");
             WebDbStore.Insert("searchView", "SearchViewId", "7173", "ReferenceId", "7170", "SearchViewName", "r2");
@@ -251,6 +258,11 @@ namespace BackEnd.Tests
             Assert.Contains("<connectionName>warehouse</connectionName><createUTCTime>", conn);
             Assert.Contains("<connectionName>warehouse2</connectionName>", read);
             Assert.Contains("<machineName>db8</machineName>", read);
+            TestHost.Post("/DatasourceHandler/UpdateConnection", "<SEConnectionProperty><connectionName>depot</connectionName><machineName>db9</machineName></SEConnectionProperty>");
+            string all = TestHost.Post("/DatasourceHandler/Getconnections", string.Format(e, "<connectionId>0</connectionId>"));
+            Assert.Contains("<connectionName>warehouse2</connectionName>", all);
+            Assert.Contains("<connectionName>depot</connectionName>", all);
+            Assert.Contains("<errorCode>10606</errorCode>", TestHost.Send("/DatasourceHandler/Getconnections", "QSDK tok-auditor-3", string.Format(e, "<connectionId>" + connId + "</connectionId>")).Content.ReadAsStringAsync().Result);
             Assert.Contains("Connection 987658 not found", TestHost.Post("/DatasourceHandler/UpdateConnection", "<SEConnectionProperty><connectionId>987658</connectionId></SEConnectionProperty>"));
         }
     

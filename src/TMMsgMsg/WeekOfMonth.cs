@@ -2,6 +2,7 @@ namespace TMMsgMsg
 {
     public enum WeekOfMonth
     {
+        None = 0,
         First = 1,
         Second = 2,
         Third = 3,

@@ -118,12 +118,12 @@ namespace com.pelvevel.biz.sea
 
             protected string GetBasePath()
             {
-                return String.Format("{0}\\Base\\", dmConf.getGalaxyHomeDir());
+                return Path.Combine(dmConf.getGalaxyHomeDir(), "Base");
             }
 
             protected string GetCvSearchServicePath()
             {
-                return String.Format("{0}\\CVSearchService\\Bin\\", dmConf.getGalaxyHomeDir());
+                return Path.Combine(dmConf.getGalaxyHomeDir(), "CVSearchService", "Bin");
             }
 
             protected string AddExportEntry(int userId, string token, string filePath)
@@ -223,14 +223,14 @@ namespace com.pelvevel.biz.sea
                             //Get configSection
                             url = String.Format("{0}{1}", restBaseURL, "/datasource/download/fsconfig?datasourceId={0}");
                             url = string.Format(url, datasourceId);
-                            downloadFile(url, string.Format("{0}\\{1}", exportPath, CONFIG_INI));
+                            downloadFile(url, Path.Combine(exportPath, CONFIG_INI));
 
                             //Get crawler
                             url = String.Format("{0}{1}", restBaseURL, "/datasource/download/fscrawler");
-                            downloadFile(url, string.Format("{0}\\{1}", exportPath, FSCRAWLER_EXE));
+                            downloadFile(url, Path.Combine(exportPath, FSCRAWLER_EXE));
 
                             //Update configSection
-                            PopulateConfigProperties(string.Format("{0}\\{1}", exportPath, CONFIG_INI),userId, webconsoleUrl);
+                            PopulateConfigProperties(Path.Combine(exportPath, CONFIG_INI),userId, webconsoleUrl);
                         
                             // Root is the GUID folder. The sfx and the packed output go there,
                             // outside exportPath, so deleting exportPath keeps the package.

@@ -8,7 +8,7 @@ namespace DM2WebDB
 {
     public class dbDataSourceRoutesHandler
     {
-        /// <summary>Keeps the routes of the federated datasource (dataSourceRoutes rows); answers errorCode and errorMsg (9402 when there is no such datasource).</summary>
+        /// <summary>Keeps the routes of the federated datasource (dataSourceRoutes rows) and marks it and its shards with its id (multinode_ds_id); answers errorCode and errorMsg (9402 when there is no such datasource).</summary>
         public DataTable CreateRoutes(DM2ContentIndexingMsg.SEDataSourceRoutesFDS routes)
         {
             DataTable t = WebDbStore.NewTable("errorCode", typeof(int), "errorMsg", typeof(string));
@@ -17,6 +17,8 @@ namespace DM2WebDB
             else
             {
                 WebDbStore.Upsert("dataSourceRoutes", new object[] { "federatedDataSourceId", routes.federatedDataSourceId }, "xml", WebDbStore.ToXml(routes));
+                foreach (int id in (routes.entries ?? new List<DM2ContentIndexingMsg.SEDataSourceRouteEntry>()).Select(e => e.datasourceId).Append(routes.federatedDataSourceId))
+                    WebDbStore.Update("datasource", new object[] { "ci_id", id }, "multinode_ds_id", routes.federatedDataSourceId);
                 t.Rows.Add(0, string.Empty);
             }
             return t;

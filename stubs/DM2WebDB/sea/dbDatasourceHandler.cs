@@ -77,9 +77,10 @@ namespace DM2WebDB.sea
             return WebDbStore.Int(Datasource(datasourceId), column);
         }
 
-        private static bool CanSee(int userId, Dictionary<string, string> ds)
+        // Permission 1 is view; a capability asked for (DCubeCapability: EDIT 202, DELETE 203) is its own permission id.
+        private static bool CanSee(int userId, Dictionary<string, string> ds, int permission = 1)
         {
-            return userId <= 0 || new dmSecurity().CheckPermissionOnEntity(userId, 1, 132, WebDbStore.Int(ds, "ci_id"));
+            return userId <= 0 || new dmSecurity().CheckPermissionOnEntity(userId, permission, 132, WebDbStore.Int(ds, "ci_id"));
         }
 
         private static DataTable Table(IEnumerable<Dictionary<string, string>> rows)
@@ -100,7 +101,7 @@ namespace DM2WebDB.sea
                 (datasourceId == 0 || WebDbStore.Int(ds, "ci_id") == datasourceId) && (coreId == 0 || WebDbStore.Int(ds, "CoreId") == coreId)
                 && (type == 0 || type == (int)DM2ContentIndexingMsg.SEDSType.FS || type == (int)DM2ContentIndexingMsg.SEDSType.SEDST_ANY_SERVER || WebDbStore.Int(ds, "dsTypeId") == type) && (cloudId == 0 || WebDbStore.Int(ds, "cloud_id") == cloudId)
                 && (!retrieveOnlyIfHandlerExists || WebDbStore.Find("searchView", "DataSourceId", WebDbStore.Int(ds, "ci_id")) != null)
-                && CanSee(userId, ds)));
+                && CanSee(userId, ds, permissionType > 0 ? permissionType : 1)));
         }
 
         /// <summary>The datasource's cloud id and core id.</summary>
@@ -231,9 +232,10 @@ namespace DM2WebDB.sea
                 ESEDataSourceJobInfo.END_TIME, typeof(long), ESEDataSourceJobInfo.NUM_ADDED, typeof(long), ESEDataSourceJobInfo.NUM_FAILED, typeof(long), ESEDataSourceJobInfo.ERROR_CODE, typeof(string), ESEDataSourceJobInfo.JOB_STATUS, typeof(string));
         }
 
+        /// <summary>The user's connection, or all of the user's connections for id 0.</summary>
         public DataTable GetConnectionProperties(int userId, int connectionId)
         {
-            return WebDbStore.EnumTable(typeof(ESEConnectionProperty), WebDbStore.Select("connection", "connectionId", connectionId), ESEConnectionProperty.createTime, typeof(DateTime), ESEConnectionProperty.modifiedTime, typeof(DateTime));
+            return WebDbStore.EnumTable(typeof(ESEConnectionProperty), WebDbStore.Select("connection", "ownerId", userId).Where(c => connectionId == 0 || WebDbStore.Int(c, "connectionId") == connectionId), ESEConnectionProperty.createTime, typeof(DateTime), ESEConnectionProperty.modifiedTime, typeof(DateTime));
         }
 
         /// <summary>The application credentials of the account type (applicationDetails rows: accountType, appId, appSecret).</summary>
@@ -281,7 +283,11 @@ namespace DM2WebDB.sea
             if (dataSource.datasourceType != DM2ContentIndexingMsg.SEDSType.DsTypeNone)
                 WebDbStore.Update("datasource", new object[] { "ci_id", id }, "subclient_type", dataSource.datasourceType.ToString(), "dsTypeId", (int)dataSource.datasourceType);
             foreach (DM2ContentIndexingMsg.SEProperty p in dataSource.properties ?? new List<DM2ContentIndexingMsg.SEProperty>())
+            {
                 WebDbStore.Upsert("datasourceProp", new object[] { "datasourceId", id, "name", p.propertyName }, "value", p.propertyValue);
+                if (string.Equals(p.propertyName, "multinodefederatedid", StringComparison.OrdinalIgnoreCase))
+                    WebDbStore.Update("datasource", new object[] { "ci_id", id }, "multinode_ds_id", p.propertyValue);
+            }
             errCode = 0;
             errMessage = string.Empty;
             return id;
@@ -372,13 +378,13 @@ namespace DM2WebDB.sea
             return WebDbStore.Select("datasourceTypeProperty", "type", datasourceType).Select(p => new DSPropertyInfo { PropertyName = WebDbStore.Str(p, "name") }).ToList();
         }
 
-        /// <summary>The federated multi-node datasource of the cloud for the source types (the datasource of the cloud's collection of those types), or 0.</summary>
+        /// <summary>The federated multi-node datasource of the cloud for the source types (the cloud's datasource marked with its own id, with those sourcetype and subsourcetype properties), or 0.</summary>
         public int GetMultinodeFederatedDataSourceId(int cloudId, DM2ContentIndexingMsg.CloudSourceType sourceType, DM2ContentIndexingMsg.CloudSubSourceType subSourceType, ref int err, ref string errMessage)
         {
             err = 0;
             errMessage = string.Empty;
-            return new dmCloud().GetCollectionInfoByProperties(cloudId, sourceType.ToString(), subSourceType.ToString()).Select(c => c.DataSourceId)
-                .FirstOrDefault(id => WebDbStore.Int(Datasource(id), "multinode_ds_id") == id);
+            return WebDbStore.Select("datasource", "cloud_id", cloudId).Select(ds => WebDbStore.Int(ds, "ci_id")).FirstOrDefault(id => DsInt(id, "multinode_ds_id") == id
+                && WebDbStore.Find("datasourceProp", "datasourceId", id, "name", "sourcetype", "value", sourceType) != null && WebDbStore.Find("datasourceProp", "datasourceId", id, "name", "subsourcetype", "value", subSourceType) != null);
         }
 
         /// <summary>Adds the connection (no id) or updates it (connection rows with the columns of ESEConnectionProperty); returns its id.</summary>
@@ -404,10 +410,10 @@ namespace DM2WebDB.sea
             return id;
         }
 
-        /// <summary>The entity (entity rows: entityId, entityType, enabled, xml), or null when there is none or it is disabled and not asked for.</summary>
+        /// <summary>The entity (entityDetails rows: entityId, entityType, enabled, xml; the entity rows are the creators of entities), or null when there is none or it is disabled and not asked for.</summary>
         public DM2ContentIndexingMsg.EntityDetailsResp GetEntity(int userId, int entityId, bool getDisabled, int entityType = 0)
         {
-            Dictionary<string, string> e = WebDbStore.Find("entity", "entityId", entityId);
+            Dictionary<string, string> e = WebDbStore.Find("entityDetails", "entityId", entityId);
             return e == null || (!getDisabled && WebDbStore.Int(e, "enabled") == 0) || (entityType != 0 && WebDbStore.Int(e, "entityType") != entityType) ? null : new DM2ContentIndexingMsg.EntityDetailsResp();
         }
 
@@ -417,8 +423,8 @@ namespace DM2WebDB.sea
             errorCode = 0;
             errorMsg = string.Empty;
             if (operationType == 3)
-                return WebDbStore.Delete("entity", "entityId", entityId);
-            return WebDbStore.Upsert("entity", new object[] { "entityId", entityId }, "enabled", 1, "modifiedBy", userId, "xml", WebDbStore.ToXml(entityDetails));
+                return WebDbStore.Delete("entityDetails", "entityId", entityId);
+            return WebDbStore.Upsert("entityDetails", new object[] { "entityId", entityId }, "enabled", 1, "modifiedBy", userId, "xml", WebDbStore.ToXml(entityDetails));
         }
 
         public DM2ContentIndexingMsg.EntitiesBySensitivity GetEntitiesBySensitivity()
