@@ -98,6 +98,25 @@ namespace BackEnd.Tests
         }
     
         [Fact]
+        public void FederatedSearchRunsOnTheCoresOfItsViews()
+        {
+            foreach (int id in new[] { 7321, 7322 })
+            {
+                WebDbStore.Insert("datasource", "ci_id", id, "ci_name", "DC_fed_" + id, "cloud_id", 2, "ClientId", 6, "actual_core_name", "DC_fed_" + id, "core_name", "DC_fed_" + id,
+                    "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "FS", "ownerId", 1);
+                WebDbStore.Insert("searchView", "SearchViewId", id + 10, "DataSourceId", id, "SearchViewName", "fed" + id, "Status", 1, "OwnerUserId", 1, "ViewInfo", "{\"inputHandler\":{},\"query\":\"fq=region:north\"}");
+            }
+            Index("DC_fed_7321", "[{\"id\":\"o1\",\"region\":\"north\"},{\"id\":\"o2\",\"region\":\"south\"}]");
+            Index("DC_fed_7322", "[{\"id\":\"r1\",\"region\":\"north\"}]");
+            string fed = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/SearchHandler/saveFederatedInfo", "<DataSourcesJsonRequest><json>{\"federateSearchName\":\"regions\",\"dataSourceId\":7321,"
+                + "\"handlerInfos\":[{\"handlerId\":7331},{\"handlerId\":7332}]}</json></DataSourcesJsonRequest>"), "federateSearchId\":(\\d+)").Groups[1].Value;
+            string found = TestHost.Post("/DCubeSearch/PerformSearch", "<DataSourcesEngineSearchRequest><type>Federated</type><handlerId>" + fed + "</handlerId><handlerName>regions</handlerName><query>q=*:*&amp;fl=id&amp;wt=json</query></DataSourcesEngineSearchRequest>");
+            Assert.Contains("\"numFound\":2", found);
+            Assert.Contains("{\"id\":\"o1\"}", found);
+            Assert.Contains("{\"id\":\"r1\"}", found);
+        }
+
+        [Fact]
         public void MetaInfoProbeDescribesTheDataSourceCollection()
         {
             DataSource(7601, "DC_meta_7601");
@@ -110,6 +129,7 @@ namespace BackEnd.Tests
             Assert.Contains("<rowsCnt>2</rowsCnt>", info);
             Assert.Contains("<string>north</string>", info);
             Assert.Contains("<errorCode>", TestHost.Post("/SEMetaInfoHandler/getInfo", string.Format(probe, 7699)));
+            Assert.Contains("Repository not reachable: jdbc:db://nowhere", TestHost.Post("/SEMetaInfoHandler/getInfo", "<SEGenericMetaInfo><cloudId>1</cloudId><url>jdbc:db://nowhere</url></SEGenericMetaInfo>"));
             Assert.Contains("<errorCode>10553</errorCode>", TestHost.Post("/SEMetaInfoHandler/getInfo", "<SEGenericMetaInfo><cloudId>9999</cloudId></SEGenericMetaInfo>"));
         }
 
@@ -270,7 +290,9 @@ namespace BackEnd.Tests
             Assert.Contains("<computedCoreName>coll_8401</computedCoreName>", created);
             TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><coreId>" + System.Text.RegularExpressions.Regex.Match(created, "<coreId>(\\d+)</coreId>").Groups[1].Value
                 + "</coreId><dataSource><datasourceName>stats8401</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource><collectionReq><ciserver><cloudID>2</cloudID></ciserver></collectionReq></CreateDataSourceReq>");
-            Assert.Contains("<active>1</active><inactive>0</inactive><totalDocs>1</totalDocs>", TestHost.Post("/CollectionHandler/GetEngineStatsInfo", "<DataSourcesEngineCollectionRequest><cloudId>2</cloudId><dsType>SEDS_DATABASE</dsType></DataSourcesEngineCollectionRequest>"));
+            Index("coll_8403", "[{\"id\":\"k2\"},{\"id\":\"k3\"}]");
+            WebDbStore.Insert("datasource", "ci_id", 8403, "ci_name", "stats8403", "cloud_id", 2, "ClientId", 6, "actual_core_name", "coll_8403", "core_name", "coll_8403", "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.SEDS_DATABASE, "ownerId", 1);
+            Assert.Contains("<active>2</active><inactive>0</inactive><totalDocs>3</totalDocs>", TestHost.Post("/CollectionHandler/GetEngineStatsInfo", "<DataSourcesEngineCollectionRequest><cloudId>2</cloudId><dsType>SEDS_DATABASE</dsType></DataSourcesEngineCollectionRequest>"));
             Assert.Contains("[coll_8402] for client [http://127.0.0.1:", TestHost.Post("/CollectionHandler/CreateCollection", string.Format(req, "coll_8402")));
             string listed = TestHost.Post("/CollectionHandler/GetCollections", "<DataSourcesEngineCollectionRequest />");
             Assert.Contains("<coreName>coll_8401</coreName>", listed);

@@ -159,6 +159,24 @@ namespace BackEnd.Tests
         }
     
         [Fact]
+        public void CrawlJobOfTheIndexServerIndexesTheFilesOfItsFoldersAndEnds()
+        {
+            string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "crawl-7132-" + System.Guid.NewGuid().ToString("N"), "sub")).Parent.FullName;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "notes.txt"), "quarterly payroll");
+            System.IO.File.WriteAllBytes(System.IO.Path.Combine(folder, "sub", "scan.bin"), new byte[300]);
+            string ds = "<datasourceId>" + Create(7132, "files-j", "SEDS_FILESYSTEM", Prop("includedirectoriespath", folder)) + "</datasourceId>";
+            Assert.Contains("<state>DS_RUNNING</state>", Job("JobOperation", ds));
+            string status = "";
+            for (int waited = 0; !status.Contains("<state>DS_IDLE</state>") && waited < 100; waited++, System.Threading.Thread.Sleep(50))
+                status = Job("GetStatus", ds);
+            Assert.Contains("<totalcount>2</totalcount>", status);
+            string found = TestHost.Post("/DatasourceHandler/PerformSearch", "<DataSourcesEngineQueryRequest>" + ds + "<handler>select</handler><query>q=content:payroll&amp;fl=FileName,Size</query></DataSourcesEngineQueryRequest>");
+            Assert.Contains("\"numFound\":1", found);
+            Assert.Contains("{\"FileName\":\"notes.txt\",\"Size\":17}", found);
+            Assert.Contains("<state>DS_RUNNING</state>", Job("JobOperation", ds));
+        }
+
+        [Fact]
         public void StatusSetForADataSourceIsWhatItsStatusReads()
         {
             int id = Create(7135, "ledger-st", "SEDS_DATABASE", Prop("owner", "dora"));

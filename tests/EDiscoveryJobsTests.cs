@@ -339,22 +339,30 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>", ask("DeleteInventory"));
             Assert.Null(WebDbStore.Find("datasource", "ci_id", inv));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/CreateInventory", "<InventoryInfo><inventoryName>inv-v1-9801</inventoryName><analyticsEngineCloud><cloudId>9801</cloudId></analyticsEngineCloud></InventoryInfo>"));
+            Assert.Contains(Crawled("eDiscoveryClient"), d => (string)d["Name"] == "fileserver1" && (string)d["ClientId"] == "4");
             Assert.Contains("\"handlerName\":\"GetFileServers\"", ask("GetSupportedServers"));
         }
 
         [Fact]
-        public void CrawlOfAFileSystemDataSourceStartsAndStopsItsJobAndKeepsItsHistory()
+        public void CrawlOfAFileSystemDataSourceIndexesItsFolderEndsAndKeepsItsHistory()
         {
-            foreach (int ds in new[] { 9811, 9812 })
-                WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "crawl-" + ds, "actual_core_name", "crawl-" + ds, "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
-            string ask(string verb, int ds, string operation) => TestHost.Post("/EDiscoverySvc/" + verb, "<EDiscoveryDatasourceRequest><type>1</type><datasourceId>" + ds + "</datasourceId>" + operation + "</EDiscoveryDatasourceRequest>");
-            Assert.Contains("<errorCode>0</errorCode>", ask("EDiscoveryCrawl", 9811, ""));
-            Assert.Contains("<state>DS_RUNNING</state>", ask("EDiscoveryStatus", 9811, ""));
-            Assert.Contains("<errorCode>0</errorCode>", ask("EDiscoveryCrawl", 9811, "<operation>STOP</operation>"));
-            ask("EDiscoveryCrawl", 9811, "");
-            ask("EDiscoveryCrawl", 9811, "<operation>STOP</operation>");
-            Assert.Contains("<state>DS_STOPPED</state>", ask("EDiscoveryStatus", 9811, ""));
-            Assert.Equal(2, Regex.Matches(ask("EDiscoveryCrawlHistory", 9811, ""), "<SEDSStatus>.*?<state>DS_STOPPED</state>").Count);
+            string folder = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "crawl-9811-" + System.Guid.NewGuid().ToString("N"))).FullName;
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "minutes.txt"), "board minutes");
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "budget.csv"), "year,total");
+            com.pelvevel.biz.host.Program.IndexServer.GetCore("crawl-9811", true);
+            WebDbStore.Insert("collection", "coreId", 9811, "coreName", "crawl-9811", "actualCoreName", "crawl-9811", "cloudId", "1", "clientId", "3");
+            string ds = Regex.Match(TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><coreId>9811</coreId><dataSource><datasourceName>crawl-9811</datasourceName><datasourceType>SE_CV_DS_TYPE_NTFS_FILE_SYSTEM</datasourceType><properties><SEProperty><propertyName>includedirectoriespath</propertyName><propertyValue>"
+                + folder + "</propertyValue></SEProperty></properties></dataSource><collectionReq><ciserver><cloudID>1</cloudID></ciserver></collectionReq></CreateDataSourceReq>"), "<datasourceId>(\\d+)</datasourceId>").Groups[1].Value;
+            WebDbStore.Insert("datasource", "ci_id", 9812, "ci_name", "crawl-9812", "actual_core_name", "crawl-9812", "ClientId", 3, "CoreId", 1, "cloud_id", 1, "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "SE_CV_DS_TYPE_NTFS_FILE_SYSTEM");
+            string ask(string verb, object id, string operation) => TestHost.Post("/EDiscoverySvc/" + verb, "<EDiscoveryDatasourceRequest><type>1</type><datasourceId>" + id + "</datasourceId>" + operation + "</EDiscoveryDatasourceRequest>");
+            string idle() { string status = ""; for (int waited = 0; !status.Contains("<state>DS_IDLE</state>") && waited < 100; waited++) { System.Threading.Thread.Sleep(50); status = ask("EDiscoveryStatus", ds, ""); } return status; }
+            Assert.Contains("<errorCode>0</errorCode>", ask("EDiscoveryCrawl", ds, ""));
+            Assert.Contains("<totalcount>2</totalcount>", idle());
+            Assert.Contains(com.pelvevel.biz.host.Program.IndexServer.GetCore("crawl-9811", false).Snapshot(), d => (string)d["FileName"] == "minutes.txt" && (string)d["content"] == "board minutes");
+            Assert.Contains("<errorCode>0</errorCode>", ask("EDiscoveryCrawl", ds, ""));
+            idle();
+            Assert.Contains("STOP of the crawl of data source [crawl-9811] failed", ask("EDiscoveryCrawl", ds, "<operation>STOP</operation>"));
+            Assert.Equal(2, Regex.Matches(ask("EDiscoveryCrawlHistory", ds, ""), "<SEDSStatus>.*?<state>DS_IDLE</state><totalcount>2</totalcount>").Count);
             Assert.Equal("<DataSourceHistoryResp />", ask("EDiscoveryCrawlHistory", 9812, ""));
             Assert.Contains("Failed to fetch status for datasourceId 9812", ask("EDiscoveryStatus", 9812, ""));
         }
@@ -371,14 +379,15 @@ namespace BackEnd.Tests
             WebDbStore.Insert("plan", "planId", 9821, "xml", WebDbStore.ToXml(new ApiMsg.PlanInfo { summary = new ApiMsg.PlanSummary { plan = new CvEntitiesMsg.PlanEntity { planId = 9821, planName = "dc-plan" } } }));
             string request = "<ClientDatasource><clientId>" + mu + "</clientId><cloudId>9822</cloudId><indexServerClientId>9822</indexServerClientId><datasourceId>" + mu + "</datasourceId><datasources><SEDataSource>{0}<datasourceName>hr docs</datasourceName><datasourceType>SE_CV_DS_TYPE_NTFS_FILE_SYSTEM</datasourceType>"
                 + "<properties><SEProperty><propertyName>includedirectoriespath</propertyName><propertyValue>{1}</propertyValue></SEProperty><SEProperty><propertyName>dcplanid</propertyName><propertyValue>{2}</propertyValue></SEProperty></properties></SEDataSource></datasources></ClientDatasource>";
-            string created = TestHost.Post("/EDiscoverySvc/CreateEDiscoveryDatasource", string.Format(request, "", "/tmp", "9821"));
+            string hr = System.IO.Directory.CreateDirectory(System.IO.Path.Combine(System.IO.Path.GetTempPath(), "hr-9821-" + System.Guid.NewGuid().ToString("N"))).FullName;
+            string created = TestHost.Post("/EDiscoverySvc/CreateEDiscoveryDatasource", string.Format(request, "", hr, "9821"));
             string ds = Regex.Match(created, "<datasourceId>(\\d+)</datasourceId>").Groups[1].Value;
             Assert.Contains("<errorCode>0</errorCode>", created);
             Assert.Equal("9822", WebDbStore.Value("datasource", "cloud_id", "ci_id", ds));
-            Assert.Equal("/tmp", WebDbStore.Value("datasourceProp", "value", "datasourceId", ds, "name", "includedirectoriespath"));
+            Assert.Equal(hr, WebDbStore.Value("datasourceProp", "value", "datasourceId", ds, "name", "includedirectoriespath"));
             Assert.Contains("<seaDataSourceId>" + ds + "</seaDataSourceId>", TestHost.Post("/EDiscoverySvc/GetEDiscoveryClientProperties", Client(mu)));
-            TestHost.Post("/EDiscoverySvc/EditEDiscoveryDatasource", string.Format(request, "<datasourceId>" + ds + "</datasourceId>", "/var", "9821"));
-            Assert.Equal("/var", WebDbStore.Value("datasourceProp", "value", "datasourceId", ds, "name", "includedirectoriespath"));
+            TestHost.Post("/EDiscoverySvc/EditEDiscoveryDatasource", string.Format(request, "<datasourceId>" + ds + "</datasourceId>", hr + "-hr", "9821"));
+            Assert.Equal(hr + "-hr", WebDbStore.Value("datasourceProp", "value", "datasourceId", ds, "name", "includedirectoriespath"));
             Assert.Contains("Invalid plan Id", TestHost.Post("/EDiscoverySvc/CreateEDiscoveryDatasource", string.Format(request, "", "/srv", "0")));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/DeleteEDiscoveryDatasource", "<EDiscoveryDatasourceRequest><clientId>" + mu + "</clientId><datasourceId>" + ds + "</datasourceId></EDiscoveryDatasourceRequest>"));
             Assert.Null(WebDbStore.Find("datasource", "ci_id", ds));

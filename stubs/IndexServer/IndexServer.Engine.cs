@@ -1,9 +1,9 @@
 // Stand-in for the index server's engine services (rest/, api/admin/): ping, schemas kept per core,
-// collections created and deleted in the core map, crawl jobs started and stopped per data source and
-// read back by status (a crawler may set it), the metadata probe of a data source's collection, each core's
-// schema and config APIs (what luke reports includes the schema's fields), node stats, engine statistics
-// by data-source type, the routes of multinode data sources, the CSV export service and the offline
-// crawler's download (config.ini and the crawler).
+// collections created and deleted in the core map, crawl jobs started (a start crawls the data source's folders
+// or SQL rows) and stopped per data source and read back by status (a crawler may set it), the metadata probe
+// of a data source's collection, each core's schema and config APIs (what luke reports includes the schema's
+// fields), node stats, engine statistics by data-source type, the routes of multinode data sources, the CSV
+// export service and the offline crawler's download (config.ini and the crawler).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -213,6 +213,14 @@ namespace IndexServerStandIn
                             return Failed(10618, "No field " + field + " in the schema of " + core);
                         known.Remove();
                         return Ok(new JObject { ["fields"] = fields.Count });
+                    case "updateSolrconfig":
+                        JArray processors = field == "addprocessors" && GetCore(core, false) != null ? JToken.Parse(content) as JArray : null;
+                        if (processors == null || processors.Count == 0 || processors.Any(p => string.IsNullOrEmpty((string)p["name"]) || string.IsNullOrEmpty((string)p["factory"])))
+                            return Failed(10617, "No processors to add to " + core);
+                        JObject kept = (JObject)(schema["processors"] ?? (schema["processors"] = new JObject()));
+                        foreach (JObject p in processors.OfType<JObject>())
+                            kept[(string)p["name"]] = p;
+                        return Ok(new JObject { ["processors"] = kept.Count });
                     case "addFieldType":
                         foreach (JProperty type in JObject.Parse(content).Properties())
                             if (!schema["fieldTypes"].Any(t => (string)t == type.Name))
@@ -242,7 +250,7 @@ namespace IndexServerStandIn
         private JObject MetaInfo(string content)
         {
             JObject probe = JObject.Parse(content);
-            string core = (string)probe["additionalInfos"]?["DSCoreName"];
+            string core = (string)(probe["additionalInfos"] as JObject)?["DSCoreName"];
             if (string.IsNullOrEmpty(core) || GetCore(core, false) == null)
                 return Failed(404, "Repository not reachable: " + ((string)probe["url"] ?? core));
             JObject schema = NewSchema(core);
@@ -369,7 +377,7 @@ namespace IndexServerStandIn
             return sorted.Count == 0 ? null : m.Groups[1].Value == "max" ? sorted.Last() : sorted.First();
         }
 
-        // Start gives the data source a new job in state DS_RUNNING unless one runs; stop ends the running one.
+        // Start gives the data source a new job in state DS_RUNNING unless one runs, and crawls it in the background; stop ends the running one.
         private JObject Job(string datasourceId, bool stop)
         {
             lock (jobs)
@@ -382,11 +390,57 @@ namespace IndexServerStandIn
                 {
                     jobs[datasourceId] = job = new JObject { ["jobId"] = (++lastJobId).ToString(), ["count"] = 0, ["numAdded"] = 0, ["crawlStartUTC"] = DateTime.UtcNow.ToString("o"), ["crawlStopUTC"] = "" };
                     histories.GetOrAdd(datasourceId, id => new JArray()).Add(job);
+                    JObject started = job;
+                    System.Threading.Tasks.Task.Run(() => Crawl(datasourceId, started));
                 }
                 job["crawlState"] = stop ? "DS_STOPPED" : "DS_RUNNING";
                 if (stop)
                     job["crawlStopUTC"] = DateTime.UtcNow.ToString("o");
                 return Ok(job.DeepClone());
+            }
+        }
+
+        // The crawler's work for a started job: the data source the servlet holds gives its core one document per file under its includedirectoriespath
+        // folders and one per row of its sql_select_statement (run by the SQL stand-in), in place of those it gave before; the job then ends idle with
+        // its counts, or with the error that stopped it (a job stopped meanwhile stays stopped).
+        private void Crawl(string datasourceId, JObject job)
+        {
+            List<JObject> docs = new List<JObject>();
+            string error = null;
+            try
+            {
+                seaDataSources.TryGetValue(datasourceId, out JObject ds);
+                SolrCore core = ds == null ? null : GetCore((string)ds["corename"] ?? string.Empty, false);
+                if (core == null)
+                    throw new InvalidOperationException("No data source " + datasourceId + " with a collection");
+                foreach (string folder in ((string)ds["includedirectoriespath"] ?? string.Empty).Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+                    foreach (System.IO.FileInfo file in new System.IO.DirectoryInfo(folder).EnumerateFiles("*", new System.IO.EnumerationOptions { RecurseSubdirectories = true, IgnoreInaccessible = true }))
+                        docs.Add(new JObject { [core.UniqueKey] = file.FullName, ["Url"] = file.FullName, ["FileName"] = file.Name, ["FileExtension"] = file.Extension.TrimStart('.'), ["Size"] = file.Length,
+                            ["ModifiedTime"] = file.LastWriteTimeUtc.ToString("yyyy-MM-dd'T'HH:mm:ss'Z'"), ["content"] = new[] { ".txt", ".csv", ".log", ".md" }.Contains(file.Extension.ToLowerInvariant()) ? System.IO.File.ReadAllText(file.FullName) : JValue.CreateNull() });
+                if (!string.IsNullOrWhiteSpace((string)ds["sql_select_statement"]))
+                    foreach (System.Data.DataRow row in DM2WebDB.sea.dbSql.Run((string)ds["sql_select_statement"], System.Data.CommandType.Text, null).Rows)
+                        docs.Add(new JObject(row.Table.Columns.Cast<System.Data.DataColumn>().Where(c => row[c] != DBNull.Value).Select(c => new JProperty(c.ColumnName, row[c].ToString()))));
+                core.DeleteByQuery("data_source:" + datasourceId);
+                foreach (JObject doc in docs)
+                {
+                    doc["data_source"] = datasourceId;
+                    core.Add(new JObject(doc.Properties().Where(p => p.Value.Type != JTokenType.Null)));
+                }
+            }
+            catch (Exception e)
+            {
+                error = new JObject { ["errorCode"] = 2, ["errorMessage"] = e.Message }.ToString(Formatting.None);
+            }
+            lock (jobs)
+            {
+                if ((string)job["crawlState"] != "DS_RUNNING")
+                    return;
+                job["crawlState"] = "DS_IDLE";
+                job["count"] = error == null ? docs.Count : 0;
+                job["numAdded"] = job["count"];
+                job["crawlStopUTC"] = DateTime.UtcNow.ToString("o");
+                if (error != null)
+                    job["error"] = error;
             }
         }
 
@@ -408,11 +462,12 @@ namespace IndexServerStandIn
                 : new JObject { ["httpCode"] = 200, ["errorCode"] = 0, ["response"] = "true" };
         }
 
-        // The named cores by the type the data-source servlet holds for them: documents, index size (of the documents' JSON), active (holding documents) and inactive (empty or missing) cores.
+        // The named cores by the type the data-source servlet holds for them (else their data-source rows give): documents, index size (of the documents' JSON), active (holding documents) and inactive (empty or missing) cores.
         private JObject EngineInfo(string coreNames)
         {
             List<string> named = (coreNames ?? string.Empty).Split(',').Distinct().ToList();
-            return Ok(new JArray(named.GroupBy(c => (string)seaDataSources.Values.FirstOrDefault(d => (string)d["corename"] == c)?["type"]).Where(g => g.Key != null)
+            return Ok(new JArray(named.GroupBy(c => (string)seaDataSources.Values.FirstOrDefault(d => (string)d["corename"] == c)?["type"]
+                ?? (DM2WebDB.WebDbStore.Find("datasource", "actual_core_name", c) is Dictionary<string, string> row ? ((DM2ContentIndexingMsg.SEDSType)DM2WebDB.WebDbStore.Int(row, "dsTypeId")).ToString() : null)).Where(g => g.Key != null)
                 .Select(g => new JObject { ["type"] = g.Key, ["totalDocs"] = g.Sum(GetCoreCount), ["totalSizeInBytes"] = g.Sum(c => GetCore(c, false)?.Snapshot().Sum(d => (long)d.ToString(Formatting.None).Length) ?? 0),
                     ["active"] = g.Count(c => GetCoreCount(c) > 0), ["inactive"] = g.Count(c => GetCoreCount(c) == 0) })));
         }

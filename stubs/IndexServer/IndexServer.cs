@@ -1,7 +1,8 @@
 // Stand-in for the index server (it can't be had here): a small HTTP server on 127.0.0.1 that keeps
 // documents per core in memory and answers the handlers the jobs call: select, query, cvshardsquery,
 // export, update (JSON or XML; add, delete by id and query, atomic updates, commit), admin ping, luke
-// and cores (STATUS, CREATE, UNLOAD), with the json, xml and csv writers and facet.field (with facet.prefix) / json.facet.
+// and cores (STATUS, CREATE, UNLOAD), with the json, xml and csv writers and facet.field (with facet.prefix) / json.facet;
+// a select that names shards runs over the cores they name (the federated search's cvbaseshards).
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;
@@ -185,6 +186,8 @@ namespace IndexServerStandIn
             }
             string handler = string.Join("/", segments.Skip(1));
             bool isUpdate = handler == "update" || handler.StartsWith("update/");
+            if (query["shards"] != null && new[] { "select", "query", "cvshardsquery", "cvbaseshards" }.Contains(handler))
+                return Select(Shards(query["shards"], ref status), query, header, false);
             SolrCore core = GetCore(segments[0], isUpdate);
             if (core == null)
             {
@@ -217,6 +220,24 @@ namespace IndexServerStandIn
             }
             status = 404;
             throw new InvalidOperationException("No handler /" + handler + " on core " + core.Name);
+        }
+
+        // The cores a distributed search names in shards (host:port/solr/core, ...) joined into one holding their documents, one per key as the engine merges them.
+        private SolrCore Shards(string shards, ref int status)
+        {
+            SolrCore joined = null;
+            foreach (string shard in shards.Split(',', StringSplitOptions.RemoveEmptyEntries | StringSplitOptions.TrimEntries))
+            {
+                SolrCore core = GetCore(shard.Substring(shard.LastIndexOf('/') + 1), false);
+                if (core == null)
+                {
+                    status = 404;
+                    throw new InvalidOperationException("No such core: " + shard);
+                }
+                joined = joined ?? new SolrCore("shards", NewSchema(core.Name));
+                core.Snapshot().ForEach(joined.Add);
+            }
+            return joined ?? throw new InvalidOperationException("No shards named");
         }
 
         private JObject Cores(NameValueCollection query, JObject header)
