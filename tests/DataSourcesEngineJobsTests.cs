@@ -222,10 +222,22 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("<errorCode>", created.Replace("<errorCode>0</errorCode>", ""));
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
             Assert.Equal("<boolean>true</boolean>", TestHost.Post("/CloudAPI/PingCheck", "<DataSourcesEngineCollectionRequest><cloudId>" + cloudId + "</cloudId></DataSourcesEngineCollectionRequest>"));
+            // The EDGE Drive role's collections go with the role, and again with the cloud.
+            WebDbStore.Upsert("globalParam", new object[] { "name", "HardDeleteIndexServerCollection" }, "value", "1");
+            string role = "<RoleOperation><cloudId>" + cloudId + "</cloudId><roles><RoleBasedInfo><operationType>{0}</operationType><roleId>7</roleId></RoleBasedInfo></roles></RoleOperation>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, "ADD")));
+            string edge = WebDbStore.Value("collection", "actualCoreName", "coreName", "edge_idx_8101");
+            Assert.NotNull(com.pelvevel.biz.host.Program.IndexServer.GetCore(edge, false));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, "DELETE")));
+            Assert.Null(com.pelvevel.biz.host.Program.IndexServer.GetCore(edge, false));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, "ADD")));
+            edge = WebDbStore.Value("collection", "actualCoreName", "coreName", "edge_idx_8101");
+            Assert.NotNull(com.pelvevel.biz.host.Program.IndexServer.GetCore(edge, false));
             string deleted = TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo", "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>DELETE</opType>"
                 + "<cloudInfoEntity><cloudId>" + cloudId + "</cloudId><cloudName>idx_8101</cloudName></cloudInfoEntity></CloudInfo>");
             Assert.DoesNotContain("<errorCode>", deleted);
             Assert.Null(WebDbStore.Find("cloud", "cloudId", cloudId));
+            Assert.Null(com.pelvevel.biz.host.Program.IndexServer.GetCore(edge, false));
             Assert.Contains("doesn't have any valid characters", TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo",
                 "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>CREATE</opType><cloudInfoEntity><cloudName>%%%</cloudName></cloudInfoEntity><solrCloudInfo><cloudPoolInfo><cloudId>3</cloudId></cloudPoolInfo></solrCloudInfo></CloudInfo>"));
             Assert.Contains("required index serve pool information", TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo",
@@ -284,10 +296,15 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>12751</errorCode><errorMessage>Invalid RoleId [0]</errorMessage>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 4, 0)));
             Assert.Contains("<errorCode>12742</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 0, 1)));
             WebDbStore.Insert("client", "id", 8801, "name", "node8801", "hostName", "127.0.0.1", "packages", "1306;1157");
+            WebDbStore.Insert("client", "id", 8802, "name", "node8802", "hostName", "127.0.0.1");
             WebDbStore.Insert("clientProp", "clientId", 8801, "name", "Galaxy Instance name", "value", "Instance" + (com.pelvevel.biz.host.Program.IndexServer.Port - 20000).ToString("000"));
             string configured = TestHost.Post("/CloudUtils/IndexServerConfigure", "<IndexServerInfo><indexServerClients><clientId>8801</clientId></indexServerClients><roleNames><string>Data Analytics</string></roleNames><indexDirectory>/tmp/idx8801</indexDirectory></IndexServerInfo>");
             Assert.DoesNotContain("Cloud Id not supplied", configured);
             Assert.DoesNotContain("SolrCloudPool information not provided", configured);
+            Assert.Contains("<errorCode>0</errorCode>", configured);
+            // A legacy analytics server on a client of no cloud: a cloud of its own, with no pool.
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 8802, 1).Replace("</clientId>", "</clientId><portNo>" + com.pelvevel.biz.host.Program.IndexServer.Port + "</portNo>")));
+            Assert.NotNull(WebDbStore.Find("cloud", "name", "node8802_AnalyticsServer"));
         }
 
         [Fact]

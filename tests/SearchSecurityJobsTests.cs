@@ -50,7 +50,7 @@ namespace BackEnd.Tests
                 "{\"CONTENTID\":\"w3p-2\",\"APPID\":" + hidden + ",\"content\":\"salary list\"}");
             int cloudId = WebDbStore.Int(WebDbStore.Select("subclient", "id", sc).Single(), "cloudId");
             WebDbStore.Update("indexServer", new object[] { "cloudId", cloudId }, "status", "e_OperationStatus_Success");
-            WebDbStore.Insert("cloudRole", "cloudId", cloudId, "roleId", 2);
+            WebDbStore.Insert("cloudRole", "cloudId", cloudId, "roleId", 7);
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
             const string req = "<SearchIndexPreviewRequest><mode>1</mode><docid>{0}</docid><cloudId>{1}</cloudId><keyword>tax</keyword></SearchIndexPreviewRequest>";
             string preview = TestHost.Post("/ViewSourceWrapper/GetDocPreview", string.Format(req, "w3p-1", cloudId));

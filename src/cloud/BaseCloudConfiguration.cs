@@ -240,7 +240,7 @@ namespace com.pelvevel.biz.cloud
                 nodeOpResp = AddMsgGenericResp(ErrorCode.UNKNOWN_EXCEPTION, exp.Message, functionName);
                 LogUtil.getLogger().logException(functionName, exp);
             }
-            LogUtil.getLogger().DebugLvl(functionName, 1, "Response returned for reconfigure cloud operation performed by user {0} is {1}", userId, nodeOpResp.EncodeWrapper());
+            LogUtil.getLogger().DebugLvl(functionName, 1, "Response returned for reconfigure cloud operation performed by user {0} is {1}", userId, nodeOpResp?.EncodeWrapper());
             return nodeOpResp;
         }
 

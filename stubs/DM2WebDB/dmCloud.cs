@@ -181,7 +181,7 @@ namespace DM2WebDB
             return WebDbStore.Select("zkServer", "cloudId", zkCloudId).Select(z => new InternalZKInfoResp { ZKNodeServerHostName = WebDbStore.Str(z, "hostName"), ZKNodeListenerPort = WebDbStore.Int(z, "port") }).ToList();
         }
 
-        /// <summary>The collections of the cloud (all clouds when 0) matching the non-empty source types, datasource and property.</summary>
+        /// <summary>The collections of the cloud (all clouds when 0) matching the non-empty source types, datasource and property of its data source, named as the engine holds them.</summary>
         public List<InternalCloudCollectionInfo> GetCollectionInfoByProperties(int cloudId, string sourceType = null, string subSourceType = null, int datasourceId = 0, string propertyName = null, string propertyValue = null,
             string dataSourceName = null, string collectionName = null, int includeDeleted = 0, int includeAll = 0)
         {
@@ -189,10 +189,10 @@ namespace DM2WebDB
                 && (sourceType == null || string.Equals(WebDbStore.Str(c, "sourceType"), sourceType, StringComparison.OrdinalIgnoreCase))
                 && (subSourceType == null || string.Equals(WebDbStore.Str(c, "subSourceType"), subSourceType, StringComparison.OrdinalIgnoreCase))
                 && (datasourceId == 0 || WebDbStore.Int(c, "datasourceId") == datasourceId) && (collectionName == null || WebDbStore.Str(c, "coreName") == collectionName)
-                && (propertyName == null || WebDbStore.Find("collectionProp", "coreId", WebDbStore.Str(c, "coreId"), "name", propertyName, "value", propertyValue) != null))
+                && (propertyName == null || WebDbStore.Find("datasourceProp", "datasourceId", WebDbStore.Str(c, "datasourceId"), "name", propertyName, "value", propertyValue) != null))
                 .Select(c => new InternalCloudCollectionInfo
                 {
-                    CloudId = WebDbStore.Int(c, "cloudId"), ClientId = WebDbStore.Int(c, "clientId"), DataSourceId = WebDbStore.Int(c, "datasourceId"), CollectionName = WebDbStore.Str(c, "coreName"),
+                    CloudId = WebDbStore.Int(c, "cloudId"), ClientId = WebDbStore.Int(c, "clientId"), DataSourceId = WebDbStore.Int(c, "datasourceId"), CollectionName = WebDbStore.Str(c, "actualCoreName") ?? WebDbStore.Str(c, "coreName"),
                     SourceType = Parse<DM2ContentIndexingMsg.CloudSourceType>(WebDbStore.Str(c, "sourceType")), SubsourceType = Parse<DM2ContentIndexingMsg.CloudSubSourceType>(WebDbStore.Str(c, "subSourceType"))
                 }).ToList();
         }
@@ -231,6 +231,9 @@ namespace DM2WebDB
                     if (cloudInfo.type == AppMsg.CloudServerType.CV_SERVERTYPE_HAC_CLUSTER)
                         WebDbStore.Upsert("zkServer", new object[] { "cloudId", cloudId, "clientId", clientId }, "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "port", Meta("zkListenerPort"),
                             "zkDataPort", Meta("zkDataPort"), "zkElectionPort", Meta("zkElectionPort"), "zkListenerPort", Meta("zkListenerPort"));
+                    // A node brought up at a port (PORTNO, sent to it as analyticsPort) listens there from now on.
+                    if (Meta("PORTNO") != null)
+                        WebDbStore.Update("client", new object[] { "id", clientId }, "port", Meta("PORTNO"));
                     WebDbStore.Upsert("indexServer", new object[] { "cloudId", cloudId, "clientId", clientId }, "clientName", node.nodeClientEntity?.clientName,
                         "hostName", WebDbStore.Value("client", "hostName", "id", clientId), "port", WebDbStore.Value("client", "port", "id", clientId), "url", NodeUrl(clientId), "engineName", entity.cloudName, "status", node.status.ToString());
                 }

@@ -163,7 +163,7 @@ namespace DM2WebDB.sea
             return ids.Distinct().ToDictionary(id => id, id => GetDatasourceProperty(id, names));
         }
 
-        /// <summary>Deletes the datasource with its properties, or with no datasource id the orphan collection of the core.</summary>
+        /// <summary>Deletes the datasource with its properties and collection, or with no datasource id the orphan collection of the core.</summary>
         public void DeleteDataSource(int userId, int datasourceId, int coreId, bool forceDelete, ref int errCode, ref string errMessage)
         {
             if (datasourceId <= 0 && coreId > 0 && WebDbStore.Delete("collection", "coreId", coreId) > 0)
@@ -181,6 +181,7 @@ namespace DM2WebDB.sea
             }
             WebDbStore.Delete("datasource", "ci_id", datasourceId);
             WebDbStore.Delete("datasourceProp", "datasourceId", datasourceId);
+            WebDbStore.Delete("collection", "datasourceId", datasourceId);
             errCode = 0;
             errMessage = string.Empty;
         }

@@ -3,7 +3,7 @@ using com.pelvevel.biz.common;
 
 namespace com.pelvevel.biz.cloud
 {
-    // Chooses the configuration class of a cloud: a pool, a high-availability cluster, or else an index server.
+    // Chooses the configuration class of a cloud: a pool, a high-availability cluster, a legacy analytics server, or else an index server.
     public class CloudConfigurationFactory
     {
         public static ICloudConfiguration GetInstance(AppMsg.CloudInfo cloudInfo)
@@ -14,6 +14,8 @@ namespace com.pelvevel.biz.cloud
                     return new SolrCloudConfiguration(cloudInfo.type);
                 case AppMsg.CloudServerType.CV_SERVERTYPE_HAC_CLUSTER:
                     return new HACClusterConfiguration(cloudInfo.type);
+                case AppMsg.CloudServerType.EXTERNAL:
+                    return new ExternalCloudConfiguration(cloudInfo.type);
                 default:
                     return new IndexServerCloudConfiguration(cloudInfo.type);
             }
