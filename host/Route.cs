@@ -1,4 +1,5 @@
 using System;
+using com.pelvevel.biz.http;
 using CV.WebServer.Services;
 
 namespace com.pelvevel.biz.host
@@ -11,6 +12,17 @@ namespace com.pelvevel.biz.host
     {
         public Type RequestType;
         public Func<WebRequestContext, object, object> Call;
+
+        /// <summary>The service object (HttpBaseModule) the call on this thread made; the host answers its status when not OK.</summary>
+        [ThreadStatic] public static HttpBaseModule Made;
+
+        /// <summary>Takes the call's service object as the web server does: status reset for the request, read after the call.</summary>
+        public static T Module<T>(T module) where T : HttpBaseModule
+        {
+            module.ResetStatus();
+            Made = module;
+            return module;
+        }
 
         public static Route Of<TRequest>(Func<WebRequestContext, TRequest, object> call)
         {

@@ -24,7 +24,7 @@ namespace com.pelvevel.biz.host
             svc.SharepointV2Browse += EDiscoveryEvents.SharepointV2Browse;
             svc.BrowseCloudStorage += EDiscoveryEvents.BrowseCloudStorage;
             svc.SubmitWorkQueue += EDiscoveryEvents.SubmitWorkQueue;
-            return svc;
+            return Route.Module(svc);
         }
 
         private static Dictionary<string, Route> EDiscovery() => new Dictionary<string, Route>

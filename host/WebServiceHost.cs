@@ -86,7 +86,10 @@ namespace com.pelvevel.biz.host
                             xml = reader.ReadToEnd();
                         CVAsyncConsts.HttpContextAsyncLocal.Value = context;
                         object request = XMLDecoder.Decode(xml, route.RequestType);
+                        Route.Made = null;
                         body = XMLEncoder.encode(route.Call(context, request));
+                        if (Route.Made != null && Route.Made.HttpStatusCode != HttpStatusCode.OK)
+                            status = (int)Route.Made.HttpStatusCode;
                     }
                 }
             }

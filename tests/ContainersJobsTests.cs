@@ -31,7 +31,9 @@ namespace BackEnd.Tests
         public void ContainerIsCreatedRenamedSharedListedAndDeleted()
         {
             const string mine = "<containerOwnerType>USER_CONTAINER</containerOwnerType>";
+            ReviewSetCloud();
             string a = Id(Op("ADD", "r17-alpha", mine)), b = Id(Op("ADD", "r17-beta", mine));
+            com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore" + a, true).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "r17-doc" });
             Assert.Contains("<errLogMessage>Container r17-alpha exists</errLogMessage>", Op("ADD", "r17-alpha", mine));
             Assert.Contains("<containerFullName>admin\\r17-gamma</containerFullName>", Op("UPDATE", "r17-gamma", "<containerId>" + b + "</containerId>" + mine));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/ContainerManagement/setSharedObjectsOnEntity", "<UpdateShareCapabilitiesOperationReq><entityId>" + b
@@ -55,6 +57,7 @@ namespace BackEnd.Tests
                 + "</containerId><containerName>r17-alpha</containerName></Container></containers><entityType>ENTITY_REVIEW</entityType><userInfo><userGuid>" + Admin + "</userGuid></userInfo></ContainerDeleteRequest>");
             string left = List(Admin);
             Assert.DoesNotContain("r17-alpha", left);
+            Assert.True(System.Threading.SpinWait.SpinUntil(() => com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore" + a, false) == null, 5000), "review set core kept");
             Assert.Contains("<containerFullName>admin\\r17-gamma</containerFullName>", left);
         }
 
@@ -236,8 +239,10 @@ namespace BackEnd.Tests
                 string.Format(req, "r24-notify", "r24-third").Replace("</workflowInput>", "</workflowInput><taskId>" + task["taskId"] + "</taskId>")));
             Assert.Contains("r24-third", WebDbStore.Value("task", "xml", "taskId", task["taskId"]));
             Assert.DoesNotContain("r24-second", string.Concat(WebDbStore.Select("task").ConvertAll(t => t["xml"])));
-            TestHost.Post("/Scheduler/DeleteSchedules", "<ContainersScheduleRequest><taskIds><int>" + task["taskId"] + "</int></taskIds></ContainersScheduleRequest>");
+            string delete = "<ContainersScheduleRequest><taskIds><int>" + task["taskId"] + "</int></taskIds></ContainersScheduleRequest>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/Scheduler/DeleteSchedules", delete));
             Assert.Null(WebDbStore.Find("task", "taskId", task["taskId"]));
+            Assert.Contains("<errorCode>2</errorCode><errorMessage>No task " + task["taskId"] + "</errorMessage>", TestHost.Post("/Scheduler/DeleteSchedules", delete));
         }
 
         [Fact]

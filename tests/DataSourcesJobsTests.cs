@@ -327,7 +327,9 @@ namespace BackEnd.Tests
             string views = TestHost.Post("/SearchHandler/GetFederatedSearchViewInfos", string.Format(v, 0, fedId, "ledgers", ""));
             Assert.Contains("\"dataSourceName\":\"ledger-fa\"", views);
             Assert.Contains("\"coreName\":\"core_7212\"", views);
-            Assert.Contains("Mismatch in input handler id and handler name", TestHost.Post("/SearchHandler/GetFederatedSearchViewInfos", string.Format(v, 0, fedId, "other", "")));
+            System.Net.Http.HttpResponseMessage mismatch = TestHost.Send("/SearchHandler/GetFederatedSearchViewInfos", TestHost.Admin, string.Format(v, 0, fedId, "other", ""));
+            Assert.Equal(System.Net.HttpStatusCode.BadRequest, mismatch.StatusCode);
+            Assert.Contains("Mismatch in input handler id and handler name", mismatch.Content.ReadAsStringAsync().Result);
             Assert.Contains("Handler info cannot be empty", TestHost.Post("/SearchHandler/saveFederatedInfo", "<DataSourcesJsonRequest><json>{\"federateSearchName\":\"x\",\"dataSourceId\":" + fed + "}</json></DataSourcesJsonRequest>"));
         }
     

@@ -79,6 +79,8 @@ namespace BackEnd.Tests
             Assert.Equal("<int>2</int>", TestHost.Post("/EDiscoverySvc/SaveDatasourcesToClient", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>99874"
                 + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><numberOfCustodians>3</numberOfCustodians></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>"));
             Assert.Contains("is null for the client:99874", TestHost.Send("/EDiscoverySvc/GetEDiscoveryClientProperties_wpr", TestHost.Admin, Client("99874")).Content.ReadAsStringAsync().Result);
+            Assert.Equal(System.Net.HttpStatusCode.InternalServerError, TestHost.Send("/EDiscoverySvc/SetEDiscoveryClientProperties", TestHost.Admin, "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp><eDiscoveryClient><clientId>99874"
+                + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><numberOfCustodians>3</numberOfCustodians></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>").StatusCode);
         }
 
         [Fact]

@@ -51,6 +51,8 @@ namespace BackEnd.Tests
             Assert.Equal(2, jobIds.Length);
             Assert.Equal(jobIds[0], jobIds[1]);
             Assert.Contains("<searchId>" + searchId + "</searchId>", WebDbStore.Value("task", "xml", "taskId", WebDbStore.Value("job", "taskId", "job_id", jobIds[0])));
+            Assert.Contains("<errorCode>2</errorCode><errorString>No search 97531 of the user</errorString>", TestHost.Post("/Restore/startRestoreProcess",
+                "<StartPowerRestoreReq><siteMode>SEARCH</siteMode><startPowerRestoreReqData>" + string.Format(data, 2).Replace(">" + searchId + "<", ">97531<") + "</startPowerRestoreReqData></StartPowerRestoreReq>"));
 
             Assert.Contains("<errorCode>1006</errorCode>", TestHost.Post("/Restore/addRestoreItems", "<RestoreItemsRequest><request><userguid></userguid>"
                 + Items("listOfItems", "r1-c.txt") + "</request></RestoreItemsRequest>"));
@@ -88,11 +90,15 @@ namespace BackEnd.Tests
         public void ASharedDownloadIsValidOnlyUnderItsToken()
         {
             string resp = TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request>" + NewContainer(4) + "<restoreType>10</restoreType><insertPoerRstReq><userguid>"
-                + AdminGuid + "</userguid><emailList><EmailItem><emailId>a@example.com</emailId></EmailItem><EmailItem><emailId>b@example.com</emailId></EmailItem></emailList><type>3</type>"
+                + AdminGuid + "</userguid><downloadURL>r2s/share.do</downloadURL><emailList><EmailItem><emailId>a@example.com</emailId></EmailItem><EmailItem><emailId>b@example.com</emailId></EmailItem></emailList><type>3</type>"
                 + Items("listOfItems", "r2s-a.txt", "r2s-b.txt") + "</insertPoerRstReq></request></RestoreDownloadRequest>");
             string downloadId = Tag(resp, "downLoadId");
             Assert.Equal("a@example.com;b@example.com", WebDbStore.Value("share", "emails", "downloadId", downloadId));
-            string token = WebDbStore.Value("share", "shareId", "downloadId", downloadId);
+            string jobId = Tag(TestHost.Post("/Restore/startRestoreProcess", "<StartPowerRestoreReq><siteMode>SEARCH</siteMode><startPowerRestoreReqData><StartPowerRestoreReqData><commCellNo>2</commCellNo><userGUID>"
+                + AdminGuid + "</userGUID><startPowerRequest><searchId>" + Tag(resp, "searchId") + "</searchId><appType>29</appType></startPowerRequest></StartPowerRestoreReqData></startPowerRestoreReqData></StartPowerRestoreReq>"), "jobId");
+            Assert.Equal("<GenericResp><errorCode>0</errorCode></GenericResp>", TestHost.Post("/DownloadManager/OnDownloadJobComplete", "<RestoreManagerRequest><callback><jobId>" + jobId + "</jobId></callback></RestoreManagerRequest>"));
+            string mail = System.IO.Directory.GetFiles(DM2WebLib.dmConf.GetFolderSetting("MailFolder", "Mail")).Select(System.IO.File.ReadAllText).Single(m => m.Contains("r2s/share.do?downloadId=" + downloadId));
+            string token = Regex.Match(mail, "&token=([^&]+)&mode=3").Groups[1].Value;
             const string req = "<RestoreDownloadRequest><downloadId>{0}</downloadId><token>{1}</token><mode>{2}</mode></RestoreDownloadRequest>";
             Assert.Equal("<boolean>true</boolean>", TestHost.Post("/DownLoad/isValidURL", string.Format(req, downloadId, token, 3)));
             Assert.Equal("<boolean>false</boolean>", TestHost.Post("/DownLoad/isValidURL", string.Format(req, downloadId, "not-the-token", 3)));

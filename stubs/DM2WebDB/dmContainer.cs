@@ -137,9 +137,10 @@ namespace DM2WebDB
             return ToContainer(containerId > 0 ? ById(containerId) : ByGuid(containerGuid));
         }
 
+        /// <summary>The container's cloud, also of a deleted container (its row is kept for the cleanup of its index core, which runs after the delete).</summary>
         public DM2ContentIndexingDataContract.Container GetCloudInfo(int containerId)
         {
-            return ToContainer(ById(containerId));
+            return ToContainer(ById(containerId) ?? WebDbStore.Find("deletedContainer", "containerId", containerId));
         }
 
         /// <summary>Creates the container of the request (a container of that name and type the user has already answers error 4508), or updates the one it names.</summary>
@@ -197,6 +198,7 @@ namespace DM2WebDB
                 }
                 WebDbStore.Delete("resultSetItem", "containerGuid", WebDbStore.Str(row, "containerGuid"));
                 WebDbStore.Delete("containerShare", "containerId", WebDbStore.Str(row, "containerId"));
+                WebDbStore.Insert("deletedContainer", row.SelectMany(p => new object[] { p.Key, p.Value }).ToArray());
                 WebDbStore.Delete("container", "containerId", WebDbStore.Str(row, "containerId"));
             }
             return new CVGuiDataContract.GenericResp { errorCode = refused.Count == 0 ? 0 : 9503, errorMessage = refused.Count == 0 ? string.Empty : "Not deleted: " + string.Join(",", refused) };

@@ -46,7 +46,12 @@ namespace DM2WebDB.CommServ
             else if (root == "UpdateUserGroupPropertiesRequest")
                 reply = AddUsersToGroups(request);
             else if (root.EndsWith("TaskOperationReq", StringComparison.Ordinal))
-                reply = OperateTasks(request);
+            {
+                string missing = OperateTasks(request);
+                if (missing.Length > 0)
+                    return Error("GenericResponse", "No task " + missing, ref xmlRequest, ref xmlResponse);
+                reply = Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
+            }
             else if (root.EndsWith("ByJobReq", StringComparison.Ordinal) || root == "GetTaskDetailReq")
                 reply = TaskDetail(request);
             else if (root == "JobListRequest")
@@ -157,18 +162,18 @@ namespace DM2WebDB.CommServ
             return XElement.Parse(WebDbStore.ToXml(response));
         }
 
-        /// <summary>Deletes, disables or enables the request's tasks (its taskEntities' taskId).</summary>
-        private static XElement OperateTasks(XElement request)
+        /// <summary>Deletes, disables or enables the request's tasks (its taskEntities' taskId); answers the ids of those that do not exist (empty when all do).</summary>
+        private static string OperateTasks(XElement request)
         {
             string op = First(request, "opType") ?? string.Empty;
+            List<string> missing = new List<string>();
             foreach (string taskId in request.Descendants("taskId").Select(e => e.Value).Distinct())
             {
-                if (op.EndsWith("DELETE", StringComparison.Ordinal))
-                    WebDbStore.Delete("task", "taskId", taskId);
-                else
-                    WebDbStore.Update("task", new object[] { "taskId", taskId }, "disabled", op.EndsWith("DISABLE", StringComparison.Ordinal) ? 1 : 0);
+                if ((op.EndsWith("DELETE", StringComparison.Ordinal) ? WebDbStore.Delete("task", "taskId", taskId)
+                    : WebDbStore.Update("task", new object[] { "taskId", taskId }, "disabled", op.EndsWith("DISABLE", StringComparison.Ordinal) ? 1 : 0)) == 0)
+                    missing.Add(taskId);
             }
-            return Reply("GenericResp", "errorCode", 0, "errorMessage", string.Empty);
+            return string.Join(", ", missing);
         }
 
         private static XElement TaskDetail(XElement request)
