@@ -62,10 +62,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ContentIndexingResultsOfALegacyEngineComeFromItsCloud()
         {
-            int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 200000, sc = 7001;
-            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "w3s7engine", "url", IndexUrl + "/w3s7core", "port", dmConf.GetSetting("IndexServerPort", ""), "role", "Search", "version", "5.3");
-            WebDbStore.Insert("cloud", "cloudId", cloudId, "name", "w3s7engine", "pseudoClientId", 3, "status", "e_OperationStatus_Success");
-            DM2WebLib.DM2Cache.CacheImpl.RemoveEntity(DM2WebLib.DM2Cache.CacheImpl.CacheEntity.CISERVER);
+            const int cloudId = 207001, sc = 7001; // the legacy engine's rows the host holds from its start (tests/data)
             WebDbStore.Upsert("globalParam", new object[] { "name", "CI_STATE_FAILED" }, "name", "CI_STATE_FAILED", "value", "2");
             Seed("w3s7core", "{\"CONTENTID\":\"w3c-1\",\"APPID\":" + sc + ",\"cijid\":701,\"cistate\":2,\"DATA_TYPE\":1,\"FILE_NAME\":\"failed.txt\"}",
                 "{\"CONTENTID\":\"w3c-2\",\"APPID\":" + sc + ",\"cijid\":701,\"cistate\":1,\"DATA_TYPE\":1,\"FILE_NAME\":\"done.txt\"}",
