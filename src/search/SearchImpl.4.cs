@@ -485,7 +485,7 @@ namespace com.pelvevel.biz.search
 
         public CVSearchResp Search(GetCIResultReq searchReq)
         {
-            CVSearchResp resp = null;
+            CVSearchResp resp = new CVSearchResp();
             try
             {
                 CVSearchReq req = new CVSearchReq();
