@@ -146,7 +146,7 @@ namespace BackEnd.Tests
         [Fact]
         public void SearchResultsAreExportedAsAStreamedCsv()
         {
-            string url = com.pelvevel.biz.host.Program.IndexServer.BaseUrl;
+            string url = "http://127.0.0.1:" + com.pelvevel.biz.host.Program.IndexServer.Port;
             int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 100000, coreId = WebDbStore.NewId("collection", "coreId") + 100000;
             WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", url, "engineType", 1, "role", "EDGE Drive", "multiNode", "0", "version", "11.36");
             WebDbStore.Insert("cloud", "cloudId", cloudId, "name", "r15core", "pseudoClientId", 3, "status", "e_OperationStatus_Success");

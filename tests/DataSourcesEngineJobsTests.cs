@@ -296,7 +296,7 @@ namespace BackEnd.Tests
             foreach (int id in new[] { 8851, 8852, 8853 })
             {
                 WebDbStore.Insert("cloud", "cloudId", id, "name", "rl" + id, "pseudoClientId", id, "serverType", id == 8851 ? 9 : id == 8852 ? 8 : 13, "status", "e_OperationStatus_Success", "dataDirectory", "/tmp/index" + id);
-                WebDbStore.Insert("indexServer", "cloudId", id, "clientId", id, "clientName", "rl" + id, "hostName", "127.0.0.1", "url", com.pelvevel.biz.host.Program.IndexServer.BaseUrl,
+                WebDbStore.Insert("indexServer", "cloudId", id, "clientId", id, "clientName", "rl" + id, "hostName", "127.0.0.1", "url", "http://127.0.0.1:" + com.pelvevel.biz.host.Program.IndexServer.Port,
                     "port", com.pelvevel.biz.host.Program.IndexServer.Port, "engineType", 1, "version", "11.36", "status", "e_OperationStatus_Success");
             }
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
@@ -316,7 +316,7 @@ namespace BackEnd.Tests
         {
             Index("stats_8501", "[{\"id\":\"a\"},{\"id\":\"b\"}]");
             WebDbStore.Insert("indexServer", "cloudId", 8500, "clientId", 8500, "clientName", "stats8500", "hostName", "127.0.0.1", "url", "http://127.0.0.1:" + com.pelvevel.biz.host.Program.IndexServer.Port,
-                "port", com.pelvevel.biz.host.Program.IndexServer.Port, "engineType", 1, "role", "Search", "version", "11.36", "status", "e_OperationStatus_Success");
+                "port", com.pelvevel.biz.host.Program.IndexServer.Port, "engineType", 1, "version", "11.36", "status", "e_OperationStatus_Success");
             WebDbStore.Insert("cloud", "cloudId", 8500, "name", "stats8500", "pseudoClientId", 8500, "status", "e_OperationStatus_Success");
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/IndexServerStatsSync/SyncIndexServerStats", "<DataSourcesEngineSyncRequest><indexServerClientId>8500</indexServerClientId></DataSourcesEngineSyncRequest>"));
@@ -328,7 +328,7 @@ namespace BackEnd.Tests
         public void CsvExportIsDownloadedIntoADownloadSet()
         {
             Index("exp_8601", "[{\"id\":\"e1\",\"city\":\"Oslo\"},{\"id\":\"e2\",\"city\":\"Rome\"},{\"id\":\"e3\",\"city\":\"Lima\"}]");
-            string solr = "http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("IndexServerPort", "") + "/solr";
+            string solr = "http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("IndexServerPort", "");
             const string export = "<DataSourcesEngineExportRequest><solrUrl>{0}</solrUrl><coreName>exp_8601</coreName><searchRequest><searchParams>{1}<NameValuePair><key>q</key><value>*:*</value></NameValuePair></searchParams></searchRequest></DataSourcesEngineExportRequest>";
             string started = TestHost.Post("/ExportHandler/exportCSV", string.Format(export, solr, "<NameValuePair><key>fl</key><value>id,city</value></NameValuePair>"));
             string token = System.Text.RegularExpressions.Regex.Match(started, "<name>(\\w+)</name><value>starting</value>").Groups[1].Value;

@@ -75,7 +75,7 @@ namespace BackEnd.Tests
         public void ACloudModeCloudCreatesAFileSystemDataSourceAndRefusesADatabase()
         {
             WebDbStore.Insert("cloud", "cloudId", 7250, "name", "cm7250", "pseudoClientId", 7250, "serverType", 8, "status", "e_OperationStatus_Success", "dataDirectory", "/tmp/index7250");
-            WebDbStore.Insert("indexServer", "cloudId", 7250, "clientId", 7250, "clientName", "cm7250", "hostName", "127.0.0.1", "url", Program.IndexServer.BaseUrl, "port", Program.IndexServer.Port,
+            WebDbStore.Insert("indexServer", "cloudId", 7250, "clientId", 7250, "clientName", "cm7250", "hostName", "127.0.0.1", "url", "http://127.0.0.1:" + Program.IndexServer.Port, "port", Program.IndexServer.Port,
                 "engineType", 1, "role", "Data Analytics", "version", "11.36", "status", "e_OperationStatus_Success");
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
             const string req = "<CreateDataSourceReq><dataSource><datasourceName>{0}</datasourceName><datasourceType>{1}</datasourceType></dataSource><collectionReq><collectionName>{0}</collectionName><ciserver><cloudID>7250</cloudID></ciserver></collectionReq></CreateDataSourceReq>";

@@ -14,7 +14,7 @@ namespace BackEnd.Tests
         private static IndexServerStandIn.SolrCore Indexed(int id, string role, int clientType, int appType, params JObject[] docs)
         {
             WebDbStore.Insert("subclient", "id", id, "clientId", 4, "name", "g" + id, "appTypeId", appType, "cloudId", id, "coreId", id, "indexingClientType", clientType);
-            WebDbStore.Insert("indexServer", "cloudId", id, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", Program.IndexServer.BaseUrl,
+            WebDbStore.Insert("indexServer", "cloudId", id, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", "http://127.0.0.1:" + Program.IndexServer.Port,
                 "engineType", 1, "role", role, "version", "11.36", "status", "e_OperationStatus_Success");
             WebDbStore.Insert("collection", "coreId", id, "cloudId", id, "clientId", 3, "coreName", "gcore" + id);
             IndexServerStandIn.SolrCore core = docs.Length > 0 ? Program.IndexServer.GetCore("gcore" + id, true) : null;
@@ -151,7 +151,7 @@ namespace BackEnd.Tests
             Assert.Equal("<int>901</int>", TestHost.Post("/DataSourceImpl/GetDataSourceIdForSubClient", string.Format(sub, 3901)));
             Assert.Equal("<string>contracts</string>", TestHost.Post("/DataSourceImpl/GetDataSourceNameForSubClient", string.Format(sub, 3901)));
             string servers = TestHost.Post("/DataSourceImpl/GetDataSourceBySubClient", string.Format(sub, 3901));
-            Assert.Contains("<cIServerURL>http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("IndexServerPort", "") + "/solr</cIServerURL>", servers);
+            Assert.Contains("<cIServerURL>http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("IndexServerPort", "") + "</cIServerURL>", servers);
             Assert.Equal("<int>0</int>", TestHost.Post("/DataSourceImpl/GetDataSourceIdForSubClient", string.Format(sub, 3999)));
         }
 

@@ -15,7 +15,7 @@ namespace BackEnd.Tests
         /// <summary>An edge-role index server cloud with one core and a subclient indexed in it that the admin may browse.</summary>
         private static int Subclient(string core, string role = "EDGE Drive", int appType = 29, string multiNode = "0")
         {
-            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr";
+            string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "");
             int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 100000;
             int coreId = WebDbStore.NewId("collection", "coreId") + 100000;
             WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", url, "engineType", 1, "role", role, "multiNode", multiNode, "version", "11.36");

@@ -19,7 +19,7 @@ namespace BackEnd.Tests
         {
             int cloudId = WebDbStore.NewId("indexServer", "cloudId") + 200000;
             int coreId = WebDbStore.NewId("collection", "coreId") + 200000;
-            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", IndexUrl, "engineType", 1, "role", "EDGE Drive", "version", "11.36");
+            WebDbStore.Insert("indexServer", "cloudId", cloudId, "clientId", 3, "clientName", "indexserver", "hostName", "127.0.0.1", "engineName", "indexserver", "url", "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", ""), "engineType", 1, "role", "EDGE Drive", "version", "11.36");
             WebDbStore.Insert("cloud", "cloudId", cloudId, "name", core, "pseudoClientId", 3, "status", "e_OperationStatus_Success");
             WebDbStore.Insert("collection", "coreId", coreId, "cloudId", cloudId, "clientId", 3, "coreName", core);
             int subclientId = WebDbStore.Insert("subclient", "clientId", 4, "name", core, "appTypeId", 29, "cloudId", cloudId, "coreId", coreId, "indexingClientType", 1);

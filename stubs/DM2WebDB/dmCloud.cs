@@ -52,7 +52,7 @@ namespace DM2WebDB
         private static string NodeUrl(int clientId)
         {
             Dictionary<string, string> client = WebDbStore.Find("client", "id", clientId);
-            return WebDbStore.Str(client, "port") == null ? null : "http://" + WebDbStore.Str(client, "hostName") + ":" + WebDbStore.Str(client, "port") + "/solr";
+            return WebDbStore.Str(client, "port") == null ? null : "http://" + WebDbStore.Str(client, "hostName") + ":" + WebDbStore.Str(client, "port");
         }
 
         private static T Parse<T>(string value) where T : struct

@@ -179,7 +179,7 @@ namespace DM2WebDB
             int cloud = cloudId > 0 ? cloudId : getCloudIdForSubClient(subclientId);
             List<string> cores = WebDbStore.Select("collection", "coreId", WebDbStore.IntValue("subclient", "coreId", "id", subclientId)).Select(c => WebDbStore.Str(c, "coreName")).ToList();
             return Servers().Where(s => WebDbStore.Int(s, "cloudId") == cloud && (string.IsNullOrEmpty(role) || string.Equals(WebDbStore.Str(s, "role"), role, StringComparison.OrdinalIgnoreCase)
-                || (includeSearchEngine == 1 && WebDbStore.Str(s, "role") == "Search"))).Select(ToCIServer).Select(s => { if (cores.Count > 0) { s.collections = cores; s.cIServerURL += "/" + cores[0]; } return s; }).ToList();
+                || (includeSearchEngine == 1 && WebDbStore.Str(s, "role") == "Search"))).Select(ToCIServer).Select(s => { if (cores.Count > 0) { s.collections = cores; s.cIServerURL += "/solr/" + cores[0]; } return s; }).ToList();
         }
 
         /// <summary>The index servers of the clouds that manage the Exchange virtual cloud (its cloud row lists them in managedBy).</summary>

@@ -28,8 +28,9 @@ namespace IndexServerStandIn
         // Answers the engine's services itself (their answers may be XML or files); false for the paths the core handlers answer.
         private bool Engine(HttpListenerContext http)
         {
-            List<string> segments = http.Request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString)
-                .SkipWhile(s => s.Equals("solr", StringComparison.OrdinalIgnoreCase)).ToList();
+            List<string> segments = http.Request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToList();
+            if (segments.Count > 0 && segments[0].Equals("solr", StringComparison.OrdinalIgnoreCase))
+                segments.RemoveAt(0);
             if (IsSeaPath(segments) || !(segments.Count > 0 && (segments[0] == "rest" || segments[0] == "api") || segments.Count == 2 && (segments[1] == "schema" || segments[1] == "config")))
                 return false;
             int status = 200;

@@ -81,7 +81,7 @@ namespace IndexServerStandIn
                     content = string.Empty;
                 }
                 List<string> segments = http.Request.Url.AbsolutePath.Split(new[] { '/' }, StringSplitOptions.RemoveEmptyEntries).Select(Uri.UnescapeDataString).ToList();
-                while (segments.Count > 0 && segments[0].Equals("solr", StringComparison.OrdinalIgnoreCase))
+                if (segments.Count > 0 && segments[0].Equals("solr", StringComparison.OrdinalIgnoreCase))
                     segments.RemoveAt(0);
                 if (ServePart(http, segments, query, content)) return;
                 if (segments.Count == 2 && segments[0] == "messagequeue")
