@@ -94,6 +94,8 @@ namespace BackEnd.Tests
             }
             Assert.Contains("<processed>2</processed>", poll);
             Assert.Equal(new[] { "/data/c1.txt ann c-1", "/data/c2.txt bob c-2" }, Docs(1701).Select(d => d["CI_URL"] + " " + d["Owner"] + " " + d["CONTENTID"]).OrderBy(x => x));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/DeleteItems", Req(1701, Item("<datatype>4</datatype><itemPath>\\data\\</itemPath>"))));
+            Assert.All(Docs(1701), d => Assert.NotNull(d["DATE_DELETED"]));
             Assert.Equal("<CVCentralIndexItemResp />", TestHost.Post("/SearchImpl/DeleteCollectResponse", string.Format(req, "<transactionID>" + tran + "</transactionID>")));
             Assert.False(System.IO.File.Exists(System.Text.RegularExpressions.Regex.Match(poll, "<modifiedCollectPath>(.*)</modifiedCollectPath>").Groups[1].Value));
             Assert.Contains("Collect file does not exist", TestHost.Post("/SearchImpl/ProcessCollect", string.Format(req, "<collectPath>" + file + ".missing</collectPath>")));
@@ -191,6 +193,8 @@ namespace BackEnd.Tests
             Assert.Contains("<state>COMPLETED</state>", TestHost.Post("/SearchImpl/EndAsyncTask", "<AsyncTaskReq><taskId>" + task + "</taskId></AsyncTaskReq>"));
             Assert.Contains("Invalid task id", TestHost.Post("/SearchImpl/PollAsyncTaskStatus", "<AsyncTaskReq><taskId>" + task + "</taskId></AsyncTaskReq>"));
             Assert.Equal("7,8", string.Join(",", Docs(2401).Single(d => (string)d["CONTENTID"] == "s-3")["TAGID"]));
+            TestHost.Post("/SearchImpl/DoSearchAndUpdate", "<SearchAndUpdateReq>" + string.Format(update, "q=CONTENTID:s-3").Replace("<int>7</int><int>8</int>", "<int>9</int>") + "</SearchAndUpdateReq>");
+            Assert.Equal("7,8,9", string.Join(",", Docs(2401).Single(d => (string)d["CONTENTID"] == "s-3")["TAGID"]));
             Assert.Contains("searchParams is not set", TestHost.Post("/SearchImpl/BeginAsyncTask", "<AsyncTaskReq><taskType>SEARCH_AND_UPDATE_FOR_USER</taskType><searchAndUpdateReq>" + string.Format(update, "") + "</searchAndUpdateReq></AsyncTaskReq>"));
         }
 

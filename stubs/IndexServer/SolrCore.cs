@@ -48,7 +48,7 @@ namespace IndexServerStandIn
 
         /// <summary>
         /// Adds a document, replacing the one with the same key; a field given as {"set"|"add"|"remove"|"inc": v}
-        /// updates that field of the stored document (an atomic update; "add" to a single-valued field sets it).
+        /// updates that field of the stored document (an atomic update; "add" to a single-valued field sets it unless it holds a list).
         /// </summary>
         public void Add(JObject doc)
         {
@@ -65,6 +65,7 @@ namespace IndexServerStandIn
                         fresh[p.Name] = IsModifier(p.Value) ? ((JObject)p.Value).Properties().First().Value.DeepClone() : p.Value.DeepClone();
                     if (key == null)
                         fresh[UniqueKey] = Guid.NewGuid().ToString();
+                    Levels(fresh);
                     docs.Add(fresh);
                     return;
                 }
@@ -85,7 +86,7 @@ namespace IndexServerStandIn
                             break;
                         case "add":
                         case "add-distinct":
-                            if (!MultiValued(p.Name)) { stored[p.Name] = op.Value.DeepClone(); break; }
+                            if (!MultiValued(p.Name) && !(stored[p.Name] is JArray)) { stored[p.Name] = op.Value.DeepClone(); break; }
                             JArray list = stored[p.Name] as JArray ?? (stored[p.Name] == null ? new JArray() : new JArray(stored[p.Name]));
                             foreach (JToken v in op.Value is JArray ? (JArray)op.Value : new JArray(op.Value))
                                 if (op.Name == "add" || !list.Any(x => JToken.DeepEquals(x, v))) list.Add(v.DeepClone());
@@ -101,7 +102,20 @@ namespace IndexServerStandIn
                             break;
                     }
                 }
+                Levels(stored);
             }
+        }
+
+        /// <summary>The levels the index server derives from an item's path: slevel_Url_0..n, one per folder or name of its CI_URL ("\a\b.txt" gives a, b.txt).</summary>
+        private static void Levels(JObject doc)
+        {
+            if (doc["CI_URL"] == null)
+                return;
+            foreach (JProperty level in doc.Properties().Where(p => p.Name.StartsWith("slevel_Url_")).ToList())
+                level.Remove();
+            string[] parts = SolrQuery.Text(doc["CI_URL"]).Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
+            for (int i = 0; i < parts.Length; i++)
+                doc["slevel_Url_" + i] = parts[i];
         }
 
         private static bool IsModifier(JToken value)
