@@ -78,18 +78,18 @@ namespace BackEnd.Tests
             WebDbStore.Insert("association", "userId", 51, "entityType", 7, "entityId", sc, "permissions", "13");
             Seed("s5core", "{\"CONTENTID\":\"s5-d\",\"FILE_NAME\":\"d.txt\",\"APPID\":" + sc + ",\"CLIENTID\":6,\"DATA_TYPE\":1,\"CISTATE\":1,\"KEYWORD\":\"d\"}");
             Assert.Equal("<ArrayOfString><string>4</string><string>6</string></ArrayOfString>",
-                TestHost.Post("/SearchImpl/BrowseClients", "<SearchBrowseRequest><type>filebrowser</type><userName>s5browser</userName><siteMode>1</siteMode></SearchBrowseRequest>"));
-            Assert.Equal("<ArrayOfString />", TestHost.Post("/SearchImpl/BrowseClients", "<SearchBrowseRequest><type>filebrowser</type><siteMode>1</siteMode></SearchBrowseRequest>"));
+                TestHost.Post("/SearchImpl/BrowseClients", "<SearchBrowseRequest><type>filebrowser</type><userName>s5browser</userName><siteMode>3</siteMode></SearchBrowseRequest>"));
+            Assert.Equal("<ArrayOfString />", TestHost.Post("/SearchImpl/BrowseClients", "<SearchBrowseRequest><type>filebrowser</type><siteMode>3</siteMode></SearchBrowseRequest>"));
         }
 
         [Fact]
         public void ContentIndexingStatesAreTheGlobalParametersOfTheResultType()
         {
             WebDbStore.Upsert("globalParam", new object[] { "name", "CI_STATE_SKIPPED" }, "name", "CI_STATE_SKIPPED", "value", "4,8");
-            string skip = TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>CI_RESULT_SKIP</resultType><siteMode>1</siteMode></SearchSecurityRequest>");
+            string skip = TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>CI_RESULT_SKIP</resultType><siteMode>3</siteMode></SearchSecurityRequest>");
             Assert.Equal("<ArrayOfString><string>4</string><string>8</string></ArrayOfString>", skip);
-            Assert.Contains("<string>8</string>", TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>CI_RESULT_ALL</resultType><siteMode>1</siteMode></SearchSecurityRequest>"));
-            Assert.Equal("<ArrayOfString />", TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>EMAILITEM</resultType><siteMode>1</siteMode></SearchSecurityRequest>"));
+            Assert.Contains("<string>8</string>", TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>CI_RESULT_ALL</resultType><siteMode>3</siteMode></SearchSecurityRequest>"));
+            Assert.Equal("<ArrayOfString />", TestHost.Post("/SearchImpl/GetCIState", "<SearchSecurityRequest><resultType>EMAILITEM</resultType><siteMode>3</siteMode></SearchSecurityRequest>"));
             Assert.Contains("<errorCode>3001</errorCode>", TestHost.Post("/SearchImpl/GetCIResults",
                 "<GetCIResultReq><cloudId>99999</cloudId><eCIResultType>CI_RESULT_SKIP</eCIResultType><jobIdList><ccnJob><jobId>70</jobId></ccnJob></jobIdList><pagesize>10</pagesize></GetCIResultReq>"));
             string url = "http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "") + "/solr/s7ci";
@@ -112,7 +112,7 @@ namespace BackEnd.Tests
             Assert.Contains("/solr/s8core</cIServerURL>", servers);
             Assert.Contains("<engineID>" + sc + "</engineID>", servers);
             Assert.Contains("<engineID>11</engineID>", TestHost.Post("/SearchImpl/GetCIServer", "<SearchSecurityRequest><subClientId>11</subClientId></SearchSecurityRequest>"));
-            Assert.Contains("<int>" + sc + "</int>", TestHost.Post("/SearchImpl/GetSubClientListForUser", "<SearchSecurityRequest><siteMode>1</siteMode><userName>admin</userName></SearchSecurityRequest>"));
+            Assert.Contains("<int>" + sc + "</int>", TestHost.Post("/SearchImpl/GetSubClientListForUser", "<SearchSecurityRequest><siteMode>3</siteMode><userName>admin</userName></SearchSecurityRequest>"));
             Assert.Contains("Could not find CI server association", TestHost.Send("/SearchImpl/GetCIServer", TestHost.Admin,
                 "<SearchSecurityRequest><subClientId>999999</subClientId></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);
         }
@@ -122,9 +122,9 @@ namespace BackEnd.Tests
         {
             WebDbStore.Upsert("setting", new object[] { "name", "ComplianceSearchIndexServerRoles" }, "name", "ComplianceSearchIndexServerRoles", "value", "File System Index,, Exchange Index");
             Assert.Equal("<ArrayOfString><string>File System Index</string><string>Exchange Index</string><string>OneDrive Index</string><string>SharePoint Index</string></ArrayOfString>",
-                TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>1</siteMode></SearchSecurityRequest>"));
+                TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>3</siteMode></SearchSecurityRequest>"));
             Assert.Equal("<ArrayOfString><string>Exchange Index</string></ArrayOfString>",
-                TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>2</siteMode></SearchSecurityRequest>"));
+                TestHost.Post("/IndexServerImpl/GetRolesApplicableForSearch", "<SearchSecurityRequest><siteMode>1</siteMode></SearchSecurityRequest>"));
         }
 
         /// <summary>The download center's packages in the core of the shipped download-center server; package 3 is withdrawn, package 4 above the store's price range.</summary>
@@ -298,10 +298,10 @@ namespace BackEnd.Tests
             WebDbStore.Insert("provider", "id", 70, "name", "s8dom", "serviceType", 2, "host", "127.0.0.1");
             WebDbStore.Insert("user", "userId", 52, "userName", "s8dom\\s8user", "userGuid", "0D5B7C1E-5A5B-4C5D-8E5F-000000000052", "providerId", 70);
             WebDbStore.Insert("association", "userId", 52, "entityType", 7, "entityId", sc, "permissions", "13");
-            string query = TestHost.Post("/SearchImpl/GetSecuredSearchQuery", "<SearchSecurityRequest><siteMode>1</siteMode><userName>s8dom\\s8user</userName><appType>29</appType><subClientId>" + sc + "</subClientId></SearchSecurityRequest>");
+            string query = TestHost.Post("/SearchImpl/GetSecuredSearchQuery", "<SearchSecurityRequest><siteMode>3</siteMode><userName>s8dom\\s8user</userName><appType>29</appType><subClientId>" + sc + "</subClientId></SearchSecurityRequest>");
             Assert.Equal("<string>(APPID:(\"" + sc + "\"))</string>", query);
             int other = Subclient("s8other");
-            Assert.StartsWith("Pelvevel.InfoRetrieval.NoAssociatedClientsException", TestHost.Send("/SearchImpl/GetSecuredSearchQuery", TestHost.Admin, "<SearchSecurityRequest><siteMode>1</siteMode><userName>s8dom\\s8user</userName><appType>29</appType><subClientId>" + other + "</subClientId></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);
+            Assert.StartsWith("Pelvevel.InfoRetrieval.NoAssociatedClientsException", TestHost.Send("/SearchImpl/GetSecuredSearchQuery", TestHost.Admin, "<SearchSecurityRequest><siteMode>3</siteMode><userName>s8dom\\s8user</userName><appType>29</appType><subClientId>" + other + "</subClientId></SearchSecurityRequest>").Content.ReadAsStringAsync().Result);
         }
     }
 }

@@ -37,7 +37,7 @@ namespace BackEnd.Tests
         public void SecuredSearchQueryOfALocalUserTakesTheManagementServersDomain()
         {
             int sc = Subclient("w3s8local");
-            string query = TestHost.Post("/SearchImpl/GetSecuredSearchQuery", "<SearchSecurityRequest><siteMode>1</siteMode><userName>admin</userName><appType>29</appType><subClientId>" + sc + "</subClientId></SearchSecurityRequest>");
+            string query = TestHost.Post("/SearchImpl/GetSecuredSearchQuery", "<SearchSecurityRequest><siteMode>3</siteMode><userName>admin</userName><appType>29</appType><subClientId>" + sc + "</subClientId></SearchSecurityRequest>");
             Assert.Equal("<string>(APPID:(\"" + sc + "\"))</string>", query);
         }
 
@@ -52,7 +52,7 @@ namespace BackEnd.Tests
             WebDbStore.Update("indexServer", new object[] { "cloudId", cloudId }, "status", "e_OperationStatus_Success");
             WebDbStore.Insert("cloudRole", "cloudId", cloudId, "roleId", 2);
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
-            const string req = "<SearchIndexPreviewRequest><mode>1</mode><docid>{0}</docid><cloudId>{1}</cloudId><keyword>tax</keyword></SearchIndexPreviewRequest>";
+            const string req = "<SearchIndexPreviewRequest><mode>3</mode><docid>{0}</docid><cloudId>{1}</cloudId><keyword>tax</keyword></SearchIndexPreviewRequest>";
             string preview = TestHost.Post("/ViewSourceWrapper/GetDocPreview", string.Format(req, "w3p-1", cloudId));
             Assert.Contains("quarterly <b class=\"hl\">tax</b> report", System.Net.WebUtility.HtmlDecode(preview));
             Assert.Equal("", TestHost.Post("/ViewSourceWrapper/GetDocPreview", string.Format(req, "w3p-2", cloudId)));
@@ -101,7 +101,7 @@ namespace BackEnd.Tests
             WebDbStore.Insert("collection", "coreId", fs, "cloudId", fs, "clientId", 3, "coreName", "w3s8fs", "sourceType", "FILE_SYSTEM", "subSourceType", "None", "datasourceId", fs);
             WebDbStore.Insert("datasource", "ci_id", fs, "ci_name", "w3s8fs", "cloud_id", fs, "core_name", "w3s8fs");
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
-            const string req = "<SearchSecurityRequest><siteMode>1</siteMode><cloudId>{0}</cloudId></SearchSecurityRequest>";
+            const string req = "<SearchSecurityRequest><siteMode>3</siteMode><cloudId>{0}</cloudId></SearchSecurityRequest>";
             Assert.Equal("<boolean>true</boolean>", TestHost.Post("/IndexServerImpl/IsIndexServer", string.Format(req, files)));
             Assert.Equal("<boolean>false</boolean>", TestHost.Post("/IndexServerImpl/IsIndexServer", string.Format(req, 999999)));
             Assert.Equal("<boolean>true</boolean>", TestHost.Post("/ExchangeIndexServerImpl/IsExchangeIndexServer", string.Format(req, exchange)));
@@ -126,7 +126,7 @@ namespace BackEnd.Tests
             Seed("w3s5fold", "{\"CONTENTID\":\"w3f-1\",\"APPID\":" + sc + ",\"CLIENTID\":4,\"DATA_TYPE\":1,\"CISTATE\":1,\"FILE_NAME\":\"a.txt\",\"FILE_FOLDER_PATH\":\"\\\\data\\\\reports\",\"filefolder_string\":\"\\\\data\\\\reports\"}",
                 "{\"CONTENTID\":\"w3f-2\",\"APPID\":" + sc + ",\"CLIENTID\":4,\"DATA_TYPE\":1,\"CISTATE\":1,\"FILE_NAME\":\"b.txt\",\"FILE_FOLDER_PATH\":\"\\\\data\\\\tax\\\\2025\",\"filefolder_string\":\"\\\\data\\\\tax\\\\2025\"}",
                 "{\"CONTENTID\":\"w3f-3\",\"APPID\":" + sc + ",\"CLIENTID\":4,\"DATA_TYPE\":1,\"CISTATE\":1,\"FILE_NAME\":\"c.txt\",\"FILE_FOLDER_PATH\":\"\\\\home\",\"filefolder_string\":\"\\\\home\"}");
-            const string req = "<SearchBrowseRequest><subClient>4</subClient><type>filebrowser</type><rootFolder>{0}</rootFolder><userName>w3s5browser</userName><siteMode>1</siteMode></SearchBrowseRequest>";
+            const string req = "<SearchBrowseRequest><subClient>4</subClient><type>filebrowser</type><rootFolder>{0}</rootFolder><userName>w3s5browser</userName><siteMode>3</siteMode></SearchBrowseRequest>";
             string folders = TestHost.Post("/SearchImpl/BrowseFolders", string.Format(req, "\\data"));
             Assert.Equal("<ArrayOfString><string>reports</string><string>tax</string></ArrayOfString>", folders);
             string tree = TestHost.Post("/SearchImpl/BrowseFolderData", string.Format(req, "\\data"));

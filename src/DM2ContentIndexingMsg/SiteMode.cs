@@ -3,15 +3,17 @@ namespace DM2ContentIndexingMsg
     public enum SiteMode
     {
         Browse,
-        COMPLIANCE,
         // The spellings of one mode are one value (compliance: IndexServerImpl.GetRolesApplicableForSearch checks Compliance,
         // requests name COMPLIANCE; end user: EndUserSitePreferenceImpl names ENDUSER, UserPreferences EndUser,
         // BaseSearchCriteria END_USER; e-discovery). The members after them keep their values.
+        // End user 1 and SearchAdmin 2: AdminPreference.initializeViewIds reads the end user view as 1 and the
+        // compliance view as 2, UserPreferences reads them as EndUser and SearchAdmin.
         ENDUSER,
         EndUser = ENDUSER,
-        NotSpecified = ENDUSER + 2,
         SearchAdmin,
-        WebConsole,
+        COMPLIANCE,
+        NotSpecified,
+        WebConsole = NotSpecified + 2,
         @default,
         @public,
         ADMIN,
@@ -20,6 +22,9 @@ namespace DM2ContentIndexingMsg
         Adv,
         Alerts,
         CLOUD,
+        // SearchImpl asks GetSearchCriteria for DM_COMMON (CI results, job counts), which builds the Solr criteria of COMPLIANCE.
+        // Declared here so that ToString still writes Compliance and EndUser (the runtime picks among equal values by their order).
+        DM_COMMON = COMPLIANCE,
         Compliance = COMPLIANCE,
         COMPLIANCESEARCH = CLOUD + 2,
         CS,
@@ -27,8 +32,6 @@ namespace DM2ContentIndexingMsg
         DataSource,
         DEFAULT,
         DISCOVERY,
-        // SearchImpl asks GetSearchCriteria for DM_COMMON (CI results, job counts), which builds the Solr criteria of COMPLIANCE.
-        DM_COMMON = COMPLIANCE,
         eCIAPISITE = DISCOVERY + 2,
         eDiscovery,
         EDiscovery = eDiscovery,
