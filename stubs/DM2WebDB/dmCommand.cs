@@ -20,7 +20,8 @@ namespace DM2WebDB
         private static string CommandXml(Dictionary<string, string> row)
         {
             System.Xml.Linq.XElement cmd = System.Xml.Linq.XElement.Parse(WebDbStore.Str(row, "xml"));
-            return new System.Xml.Linq.XElement("cmds", cmd.Attributes(), cmd.Elements()).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
+            return new System.Xml.Linq.XElement("cmds", cmd.Attributes(), cmd.Elements(), WebDbStore.Select("commandRun", "commandId", WebDbStore.Str(row, "id")).Select(r =>
+                new System.Xml.Linq.XElement("runs", new System.Xml.Linq.XElement("runid", WebDbStore.Str(r, "id")), new System.Xml.Linq.XElement("runtime", WebDbStore.Str(r, "modifiedTime"))))).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
         private static string CommandList(string root, string listName, IEnumerable<Dictionary<string, string>> rows, params object[] nameValuePairs)
@@ -90,10 +91,12 @@ namespace DM2WebDB
             return rows.Count == 0 ? null : CommServ.XMLHandler.Shape(list, typeof(DM2ContentIndexingMsg.DM2CmdViewResponse)).ToString(System.Xml.Linq.SaveOptions.DisableFormatting);
         }
 
-        /// <summary>The owner's commands for the client type modified after the time, as a command list XML.</summary>
+        /// <summary>The commands targeting the user or its groups (ownerGuid: their ';'-joined GUIDs) for the client type modified after the time, with their runs, as a command list XML.</summary>
         public string GetUserCommands(string ownerGuid, int clientType, long modifiedTimeUnixSeconds, ref int resultsTotal, ref int errorCode, ref string errorMessage)
         {
-            List<Dictionary<string, string>> rows = WebDbStore.Select("command", "ownerGuid", ownerGuid).Where(r => WebDbStore.Int(r, "modifiedTime") >= modifiedTimeUnixSeconds
+            HashSet<string> guids = new HashSet<string>((ownerGuid ?? string.Empty).Split(new[] { ';' }, StringSplitOptions.RemoveEmptyEntries), StringComparer.OrdinalIgnoreCase);
+            List<Dictionary<string, string>> rows = WebDbStore.Select("command").Where(r => System.Xml.Linq.XElement.Parse(WebDbStore.Str(r, "xml")).Descendants("entityId").Any(e => guids.Contains(e.Value))
+                && WebDbStore.Int(r, "modifiedTime") >= modifiedTimeUnixSeconds
                 && (WebDbStore.Str(r, "clientType") == null || WebDbStore.Int(r, "clientType") == clientType)).ToList();
             resultsTotal = rows.Count;
             errorCode = 0;

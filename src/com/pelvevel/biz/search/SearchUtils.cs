@@ -516,13 +516,16 @@ namespace com.pelvevel.biz.search
             return ValidateDomainInfo(domain) ? AuthenticateUser(domainUser.UserName, domain) : null;
         }
 
-        // The user's directory GUID and those of its groups, separated by semicolons; the user GUID alone when the directory cannot be read.
+        // The user's directory GUID and those of its groups, separated by semicolons; when the directory cannot be read, the user's
+        // GUID and its groups' GUIDs as the management server holds them (the GUID given when it holds no such user).
         public static string GetUserAndGroupGUIDS(string userName, string userGuid)
         {
             using (Authenticator security = AuthenticateDomainUser(string.IsNullOrEmpty(userName) ? dmSecurity.getUserName(userGuid) : userName))
             {
                 string guids = security?.ADUserAndGroupGUIDs;
-                return string.IsNullOrEmpty(guids) ? userGuid : guids;
+                string guid = string.IsNullOrEmpty(userGuid) ? dmSecurity.getUserGuid(userName) : userGuid;
+                return !string.IsNullOrEmpty(guids) ? guids : string.IsNullOrEmpty(guid) ? userGuid
+                    : string.Join(";", new[] { guid }.Concat(WebUtilities.GetUserGroups(guid).Split(new[] { ',' }, StringSplitOptions.RemoveEmptyEntries)));
             }
         }
 
