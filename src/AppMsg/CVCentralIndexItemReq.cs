@@ -19,7 +19,11 @@ namespace AppMsg
         public int entityExtractionPolicyId;
         public RecoveryPoint recoveryPoint;
         public IndexingOptions indexingOptions;
+        // Read and written as its array, so that an absent indexItems element reads as null (XmlSerializer hands an empty list).
+        [System.Xml.Serialization.XmlIgnore]
         public List<CVCentralIndexItem> indexItems;
+        [System.Xml.Serialization.XmlArray("indexItems"), Newtonsoft.Json.JsonIgnore]
+        public CVCentralIndexItem[] indexItemsArray { get { return indexItems?.ToArray(); } set { indexItems = value == null ? null : new List<CVCentralIndexItem>(value); } }
         public bool isrecoveryPointSet
         {
             get { return recoveryPoint != null; }

@@ -42,7 +42,7 @@ namespace Pelvevel.InfoRetrieval
         string BuildQuery(string query);
         string BuildQuery(string query, QueryOperator op);
         string BuildQuery(IEnumerable<string> queries, QueryOperator op = QueryOperator.AND);
-        string BuildQuery(string field, string value, QueryOperator op = QueryOperator.AND, bool isLiteral = true, bool isExact = false);
+        string BuildQuery(string field, string value, QueryOperator op = QueryOperator.DEFAULT, bool isLiteral = true, bool isExact = false);
         string BuildQuery(string field, IEnumerable<string> values, QueryOperator op = QueryOperator.OR, bool isLiteral = true, bool isExact = false, bool addParanthesis = true);
         string BuildRangeQuery(string field, string from, string to = "*", bool isLiteral = true, bool isExact = true);
         string BuildLocationQuery(string field, string latitude, string longitude, int radius, bool isGeoFilter);

@@ -152,10 +152,11 @@ namespace Pelvevel.InfoRetrieval
             return parts.Count == 1 ? parts[0] : "(" + String.Join(JoinWord(op), parts.Select(BuildQuery)) + ")";
         }
 
-        public string BuildQuery(string field, string value, QueryOperator op = QueryOperator.AND, bool isLiteral = true, bool isExact = false)
+        // A term given AND is required (+) wherever it is joined; one given OR, or no operator, is not.
+        public string BuildQuery(string field, string value, QueryOperator op = QueryOperator.DEFAULT, bool isLiteral = true, bool isExact = false)
         {
             string term = field + ":" + FormatValue(value, isLiteral, isExact);
-            return op == QueryOperator.NOT || op == QueryOperator.AND_NOT ? BuildQuery(term, QueryOperator.NOT) : term;
+            return op == QueryOperator.NOT || op == QueryOperator.AND_NOT ? BuildQuery(term, QueryOperator.NOT) : op == QueryOperator.AND ? "+" + term : term;
         }
 
         public string BuildQuery(string field, IEnumerable<string> values, QueryOperator op = QueryOperator.OR, bool isLiteral = true, bool isExact = false, bool addParanthesis = true)
@@ -1122,7 +1123,7 @@ namespace Pelvevel.InfoRetrieval
             {
                 return Quote(value);
             }
-            return isLiteral ? Escape(value) : value;
+            return isLiteral ? Escape(value) : "(" + value + ")";
         }
 
         private static string RangeBound(string value, bool isLiteral)

@@ -206,6 +206,9 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
             bool isErroneous = req.ErrNo != 0;
             try
             {
+                // An extraction error, or no text file where text is pushed, fails the item: it is not written as indexed.
+                if (isErroneous || (!PushMetaDataOnly && (string.IsNullOrEmpty(req.ItemPath) || !CVFile.Exists(req.ItemPath))))
+                    throw new Exception("No text was extracted for item " + req.ItemGuid);
                 NameValueMaps properties = new NameValueMaps { nameValues = new List<NameValueMap>() };
                 properties.nameValues.Add(new NameValueMap { name = GetIndexingKey(), value = req.ItemGuid });
                 if (!PushMetaDataOnly && !string.IsNullOrEmpty(req.ItemPath) && CVFile.Exists(req.ItemPath))
