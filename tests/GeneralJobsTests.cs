@@ -84,6 +84,12 @@ namespace BackEnd.Tests
             Assert.Contains("<prefValue>compact</prefValue>", prefs);
             Assert.Contains("<prefValue>roomy</prefValue>", prefs);
             Assert.DoesNotContain("g4Language", prefs);
+            WebDbStore.Insert("userPref", "UserName", "reviewer", "Name", "g4Pane", "Value", "end-user-pane", "Setting", "E1D2C3B4-A596-4877-8899-AABBCCDD0001", "UserGUID", "9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22");
+            WebDbStore.Insert("userPref", "UserName", "reviewer", "Name", "g4Pane", "Value", "compliance-pane", "Setting", "E1D2C3B4-A596-4877-8899-AABBCCDD0002", "UserGUID", "9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22");
+            prefs = TestHost.Post("/UserPreferences/getUserPreferences", "<GetUserPreferenceReq><userGUIDs><string>9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22</string></userGUIDs>"
+                + "<prefNames><string>g4Pane</string></prefNames><viewName>EndUser</viewName></GetUserPreferenceReq>");
+            Assert.Contains("<prefValue>end-user-pane</prefValue>", prefs);
+            Assert.DoesNotContain("compliance-pane", prefs);
         }
 
         [Fact]
@@ -94,13 +100,15 @@ namespace BackEnd.Tests
             Indexed(6701, "EDGE Drive", 16, 29, Doc("e-1"), Doc("e-2"));
             Indexed(6702, "EDGE Drive", 16, 29);
             const string req = "<IndexContentRequest><roleName>EDGE Drive</roleName><request><appId><subclientId>{0}</subclientId></appId></request></IndexContentRequest>";
-            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6701)));
+            Assert.Contains("<ciFailedItems>0</ciFailedItems>", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6701)));
             Assert.Contains("No such core: gcore6702", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6702)));
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "g11-" + System.Guid.NewGuid().ToString("N") + ".txt");
             System.IO.File.WriteAllText(file, "Board minutes: approve the budget.");
             string item = "<CVCentralIndexItem><guid>{0}</guid><itemPath>" + file + "</itemPath><indexingFlag>8</indexingFlag></CVCentralIndexItem>";
-            Assert.Contains("<ciSuccessItems>1</ciSuccessItems><ciFailedItems>1</ciFailedItems>", TestHost.Post("/IndexBasedCI/IndexContentFromFile",
-                "<IndexContentRequest><roleName>EDGE Drive</roleName><request><appId><subclientId>6701</subclientId></appId><indexItems>" + string.Format(item, "e-3") + string.Format(item, "") + "</indexItems></request></IndexContentRequest>"));
+            Assert.Contains("<ciSuccessItems>1</ciSuccessItems><ciFailedItems>2</ciFailedItems>", TestHost.Post("/IndexBasedCI/IndexContentFromFile",
+                "<IndexContentRequest><roleName>EDGE Drive</roleName><request><appId><subclientId>6701</subclientId></appId><indexItems>" + string.Format(item, "e-3") + string.Format(item, "")
+                + string.Format(item, "e-4").Replace(file, file + ".missing") + "</indexItems></request></IndexContentRequest>"));
+            Assert.DoesNotContain(Program.IndexServer.GetCore("gcore6701", false).Snapshot(), d => (string)d["CONTENTID"] == "e-4");
             Assert.Equal("Board minutes: approve the budget.", (string)Program.IndexServer.GetCore("gcore6701", false).Snapshot().Single(d => (string)d["CONTENTID"] == "e-3")["content"]);
         }
 
@@ -242,6 +250,9 @@ namespace BackEnd.Tests
                 + "</jobId><status>EJOB_STATUS_RUNNING</status></jobDetails>" + user + "</JobStatusRequest>");
             Assert.Contains("successfully killed", killed);
             Assert.Equal("Killed", WebDbStore.Value("job", "status", "job_id", first));
+            Assert.Contains("Kill Job Request Failed", TestHost.Post("/JobStatus/getJobStatusList", "<JobStatusRequest><isKillRequest>true</isKillRequest><jobDetails><jobId>" + second
+                + "</jobId><status>EJOB_STATUS_RUNNING</status></jobDetails><userInfo><userGuid>9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22</userGuid></userInfo></JobStatusRequest>"));
+            Assert.Equal("Running", WebDbStore.Value("job", "status", "job_id", second));
             Assert.Contains("<errList><Error>", TestHost.Post("/JobStatus/getJobStatusList", "<JobStatusRequest><siteMode>CLASSIC</siteMode></JobStatusRequest>"));
 
             WebDbStore.Insert("container", "containerId", 6801, "containerGuid", "G8-6801", "containerName", "g8-review", "entityType", 3, "userGuid", "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11");
@@ -344,6 +355,9 @@ namespace BackEnd.Tests
             string id = System.Text.RegularExpressions.Regex.Match(view, "<cmdid>(\\d+)</cmdid>((?!</DM2BasicCmdInfo>).)*<name>cmd-sync<").Groups[1].Value;
             const string cmd = "<CommandRequest><commandId>{0}</commandId></CommandRequest>";
             Assert.Contains("<entityInfo>reviewer</entityInfo>", TestHost.Post("/Commands/GetCommand", string.Format(cmd, id)));
+            TestHost.Post("/Commands/ExecuteCommand", string.Format(cmd, id));
+            Assert.Contains("<runid>", TestHost.Send("/Commands/GetCommands", "QSDK tok-reviewer-2", "<DM2CmdRequest />").Content.ReadAsStringAsync().Result);
+            Assert.DoesNotContain("<runid>", TestHost.Post("/Commands/GetCommands", "<DM2CmdRequest />"));
             TestHost.Post("/Commands/DeleteCommands", "<DM2CmdDeleteReq><commandIds><int>" + id + "</int></commandIds></DM2CmdDeleteReq>");
             view = TestHost.Post("/Commands/ViewCommands", "<DM2CmdViewReq><pagesize>100</pagesize></DM2CmdViewReq>");
             Assert.DoesNotContain("cmd-sync", view);
