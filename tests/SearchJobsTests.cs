@@ -98,8 +98,10 @@ namespace BackEnd.Tests
             WebDbStore.Insert("roleMaster", "roleId", 7007, "roleName", "FileSystem Index", "roleVersion", "FileSystem Index 1.0", "hidden", "0");
             WebDbStore.Insert("cloudRole", "cloudId", 7007, "roleId", 7007);
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
-            Assert.Contains("No roles applicable for current mode / cloud to search", TestHost.Post("/SearchImpl/GetCIResults",
-                "<GetCIResultReq><cloudId>7007</cloudId><eCIResultType>CI_RESULT_SKIP</eCIResultType><jobIdList><ccnJob><jobId>880</jobId></ccnJob></jobIdList><pagesize>10</pagesize></GetCIResultReq>"));
+            string noRoles = TestHost.Post("/SearchImpl/GetCIResults",
+                "<GetCIResultReq><cloudId>7007</cloudId><eCIResultType>CI_RESULT_SKIP</eCIResultType><jobIdList><ccnJob><jobId>880</jobId></ccnJob></jobIdList><pagesize>10</pagesize></GetCIResultReq>");
+            Assert.Contains("No roles applicable for current mode / cloud to search", noRoles);
+            Assert.Contains("<errorCode>1</errorCode>", noRoles);
             Seed("s7ci", "{\"CONTENTID\":\"fm-1\",\"JOBID\":880,\"FILE_NAME\":\"CV_COMMCELL_2\"}", "{\"CONTENTID\":\"fm-2\",\"JOBID\":880,\"FILE_NAME\":\"CV_COMMCELL_2\"}",
                 "{\"CONTENTID\":\"fm-3\",\"JOBID\":882,\"FILE_NAME\":\"CV_COMMCELL_2\"}", "{\"CONTENTID\":\"fm-4\",\"JOBID\":882,\"FILE_NAME\":\"CV_COMMCELL_3\"}");
             Assert.Equal("<ArrayOfLong><long>880</long></ArrayOfLong>", TestHost.Post("/SearchImpl/GetEligbleJobIds",
