@@ -382,7 +382,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void SubmittedJobsAreReportedOnlyWhenEveryAskedJobIsKnown()
+        public void SubmittedJobsAreReportedAlsoBesideUnknownIds()
         {
             const string task = "<CreateTaskReq><taskInfo><task><taskType>IMMEDIATE</taskType></task><associations><GenericEntity><clientId>4</clientId><subclientId>11</subclientId></GenericEntity></associations></taskInfo></CreateTaskReq>";
             string first = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/utils/SubmitJob", task), "<jobIds><string>(\\d+)</string>").Groups[1].Value;
@@ -392,7 +392,9 @@ namespace BackEnd.Tests
             string status = TestHost.Post("/JobStatus/GetStatusForJobs", "<JobIdsRequest><jobIds><int>" + first + "</int><int>" + second + "</int></jobIds></JobIdsRequest>");
             Assert.Contains("<jobId>" + second + "</jobId>", status);
             Assert.Contains("<status>Running</status>", status);
-            Assert.DoesNotContain("<jobId>", TestHost.Post("/JobStatus/GetStatusForJobs", "<JobIdsRequest><jobIds><int>" + first + "</int><int>999999</int></jobIds></JobIdsRequest>"));
+            string withUnknown = TestHost.Post("/JobStatus/GetStatusForJobs", "<JobIdsRequest><jobIds><int>" + second + "</int><int>999999</int></jobIds></JobIdsRequest>");
+            Assert.Contains("<jobId>" + second + "</jobId>", withUnknown);
+            Assert.Contains("<status>Running</status>", withUnknown);
         }
 
         [Fact]

@@ -45,7 +45,7 @@ namespace DM2WebDB
             return copy;
         }
 
-        /// <summary>Fills the status columns of the table's rows from the jobs table; ids it cannot find go to notFound. True when every row was found.</summary>
+        /// <summary>Fills the status columns of the table's rows from the jobs table; ids it cannot find go to notFound and keep no status. True when the table was read (JobStatus.GetjobStatus tells unknown ids by notFound).</summary>
         public bool GetStatus(DataTable jobTable, ref List<int> notFound)
         {
             notFound = notFound ?? new List<int>();
@@ -62,7 +62,7 @@ namespace DM2WebDB
                     row[c] = jobTable.Columns[c].DataType == typeof(int) ? NumberOf(WebDbStore.Str(job, c))
                         : Convert.ChangeType(WebDbStore.Str(job, c), jobTable.Columns[c].DataType, System.Globalization.CultureInfo.InvariantCulture);
             }
-            return notFound.Count == 0;
+            return true;
         }
 
         // A job's state is kept by name (Running, Killed, ...); a table typed int takes its number, an empty value 0.
