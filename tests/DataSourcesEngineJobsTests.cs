@@ -333,6 +333,10 @@ namespace BackEnd.Tests
             // A legacy analytics server on a client of no cloud: a cloud of its own, with no pool.
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 8802, 1).Replace("</clientId>", "</clientId><portNo>" + com.pelvevel.biz.host.Program.IndexServer.Port + "</portNo>")));
             Assert.NotNull(WebDbStore.Find("cloud", "name", "node8802_AnalyticsServer"));
+            // Role 8 is the review set's (CreateLegacyCloudV2, ReviewSetIndexStore.EnableCore): the new cloud serves review sets.
+            WebDbStore.Insert("client", "id", 8803, "name", "node8803", "hostName", "127.0.0.1");
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 8803, 8).Replace("</clientId>", "</clientId><portNo>" + com.pelvevel.biz.host.Program.IndexServer.Port + "</portNo>")));
+            Assert.NotNull(com.pelvevel.biz.common.AnalyticsEngineImpl.GetServers("Review Set", int.Parse(WebDbStore.Value("cloud", "cloudId", "name", "node8803_AnalyticsServer"))));
         }
 
         [Fact]

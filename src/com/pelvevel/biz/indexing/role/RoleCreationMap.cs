@@ -37,6 +37,7 @@ namespace com.pelvevel.biz.indexing.role
             }
         }
 
+        // As the first commit numbers them: 4 download center, 8 review set, 0x11 virtual machine (CloudUtils.CreateLegacyCloudV2);
         // 7: EDGE Drive (EdiscoveryHelper.AddEdgeRoleToIndexServer); 16: the role IndexServerCloudConfiguration adds to every cloud.
         public enum RoleInfo
         {
@@ -45,9 +46,9 @@ namespace com.pelvevel.biz.indexing.role
             [RoleInfoAttr(RoleConstants.RoleName.LOG_MONITORING, RoleConstants.RoleIndexDirectory.LOG_MONITORING)]
             LOG_MONITORING = 2,
             [RoleInfoAttr(RoleConstants.RoleName.DOWNLOAD_CENTER, RoleConstants.RoleIndexDirectory.DOWNLOAD_CENTER)]
-            DOWNLOAD_CENTER = 3,
+            DOWNLOAD_CENTER = 4,
             [RoleInfoAttr(RoleConstants.RoleName.REVIEW_SET, RoleConstants.RoleIndexDirectory.REVIEW_SET)]
-            REVIEW_SET = 4,
+            REVIEW_SET = 8,
             [RoleInfoAttr(RoleConstants.RoleName.WEB_ANALYTICS, RoleConstants.RoleIndexDirectory.WEB_ANALYTICS)]
             WEB_ANALYTICS = 5,
             [RoleInfoAttr(RoleConstants.RoleName.NAS_ARRAY_REPORTING, RoleConstants.RoleIndexDirectory.NAS_ARRAY_REPORTING)]
@@ -55,7 +56,7 @@ namespace com.pelvevel.biz.indexing.role
             [RoleInfoAttr(RoleConstants.RoleName.EDGE_DRIVE, RoleConstants.RoleIndexDirectory.EDGE_DRIVE)]
             EDGE_DRIVE = 7,
             [RoleInfoAttr(RoleConstants.RoleName.EXCHANGE_INDEX, RoleConstants.RoleIndexDirectory.EXCHANGE_INDEX)]
-            EXCHANGE_INDEX = 8,
+            EXCHANGE_INDEX = 3,
             [RoleInfoAttr(RoleConstants.RoleName.NFS_INDEX, RoleConstants.RoleIndexDirectory.NFS_INDEX)]
             NFS_INDEX = 9,
             [RoleInfoAttr(RoleConstants.RoleName.FILESYSTEM_INDEX, RoleConstants.RoleIndexDirectory.FILESYSTEM_INDEX)]
@@ -63,7 +64,7 @@ namespace com.pelvevel.biz.indexing.role
             [RoleInfoAttr(RoleConstants.RoleName.DEFAULT_INDEX, RoleConstants.RoleIndexDirectory.DEFAULT_INDEX)]
             DEFAULT_INDEX = 11,
             [RoleInfoAttr(RoleConstants.RoleName.VIRTUAL_MACHINE_INDEX, RoleConstants.RoleIndexDirectory.VIRTUAL_MACHINE_INDEX)]
-            VIRTUAL_MACHINE_INDEX = 12,
+            VIRTUAL_MACHINE_INDEX = 17,
             [RoleInfoAttr(RoleConstants.RoleName.CLOUD_PAAS_INDEX, RoleConstants.RoleIndexDirectory.CLOUD_PAAS_INDEX)]
             CLOUD_PAAS_INDEX = 13,
             [RoleInfoAttr(RoleConstants.RoleName.SHAREPOINT_INDEX, RoleConstants.RoleIndexDirectory.SHAREPOINT_INDEX)]
@@ -73,7 +74,7 @@ namespace com.pelvevel.biz.indexing.role
             [RoleInfoAttr(RoleConstants.RoleName.DATASOURCE_INFO_INDEX, RoleConstants.RoleIndexDirectory.DATASOURCE_INFO_INDEX)]
             DATASOURCE_INFO_INDEX = 16,
             [RoleInfoAttr(RoleConstants.RoleName.ONEDRIVE_INDEX, RoleConstants.RoleIndexDirectory.ONEDRIVE_INDEX)]
-            ONEDRIVE_INDEX = 17,
+            ONEDRIVE_INDEX = 12,
             [RoleInfoAttr(RoleConstants.RoleName.DYNAMIC365_INDEX, RoleConstants.RoleIndexDirectory.DYNAMIC365_INDEX)]
             DYNAMIC365_INDEX = 18,
             [RoleInfoAttr(RoleConstants.RoleName.TEAMS_INDEX, RoleConstants.RoleIndexDirectory.TEAMS_INDEX)]
