@@ -233,6 +233,9 @@ namespace BackEnd.Tests
             string page = TestHost.Post("/OnlinePreviewRequestProcessor/processOnlinePreviewRequest", string.Format(preview, System.IO.Path.Combine(folder, "notes.txt")));
             Assert.Contains("<preview>&lt;html&gt;&lt;head&gt;&lt;title&gt;notes.txt&lt;/title&gt;&lt;/head&gt;&lt;body&gt;&lt;pre&gt;budget &amp;amp; notes&lt;/pre&gt;", page);
             Assert.Contains("<errorCode>NoContent</errorCode>", TestHost.Post("/OnlinePreviewRequestProcessor/processOnlinePreviewRequest", string.Format(preview, "/etc/hostname")));
+            System.IO.File.WriteAllText(System.IO.Path.Combine(folder, "ssn.txt"), "ssn 123-45-6789 of ann");
+            page = TestHost.Post("/OnlinePreviewRequestProcessor/processOnlinePreviewRequest", string.Format(preview.Replace("</itemPath>", "</itemPath><isRedactionEnabled>true</isRedactionEnabled><entityKeys><string>entity_ssn</string></entityKeys><customRedactKeys><string>ann</string></customRedactKeys>"), System.IO.Path.Combine(folder, "ssn.txt")));
+            Assert.Contains("&lt;pre&gt;ssn [REDACTED] of [REDACTED]&lt;/pre&gt;", page);
         }
 
         [Fact]
