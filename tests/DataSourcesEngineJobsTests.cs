@@ -325,6 +325,7 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>12742</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 0, 1)));
             WebDbStore.Insert("client", "id", 8801, "name", "node8801", "hostName", "127.0.0.1", "packages", "1306;1157");
             WebDbStore.Insert("client", "id", 8802, "name", "node8802", "hostName", "127.0.0.1");
+            WebDbStore.Insert("client", "id", 8803, "name", "node8803", "hostName", "127.0.0.1");
             WebDbStore.Insert("clientProp", "clientId", 8801, "name", "Galaxy Instance name", "value", "Instance" + (com.pelvevel.biz.host.Program.IndexServer.Port - 20000).ToString("000"));
             string configured = TestHost.Post("/CloudUtils/IndexServerConfigure", "<IndexServerInfo><indexServerClients><clientId>8801</clientId></indexServerClients><roleNames><string>Data Analytics</string></roleNames><indexDirectory>/tmp/idx8801</indexDirectory></IndexServerInfo>");
             Assert.DoesNotContain("Cloud Id not supplied", configured);
@@ -334,9 +335,10 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 8802, 1).Replace("</clientId>", "</clientId><portNo>" + com.pelvevel.biz.host.Program.IndexServer.Port + "</portNo>")));
             Assert.NotNull(WebDbStore.Find("cloud", "name", "node8802_AnalyticsServer"));
             // Role 8 is the review set's (CreateLegacyCloudV2, ReviewSetIndexStore.EnableCore): the new cloud serves review sets.
-            WebDbStore.Insert("client", "id", 8803, "name", "node8803", "hostName", "127.0.0.1");
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 8803, 8).Replace("</clientId>", "</clientId><portNo>" + com.pelvevel.biz.host.Program.IndexServer.Port + "</portNo>")));
             Assert.NotNull(com.pelvevel.biz.common.AnalyticsEngineImpl.GetServers("Review Set", int.Parse(WebDbStore.Value("cloud", "cloudId", "name", "node8803_AnalyticsServer"))));
+            // Role 0x11 (virtual machine): its collections' source type is the one DataSourceConfigurationUtil checks.
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudUtils/CreateLegacyCloud", string.Format(req, 8802, 17).Replace("</clientId>", "</clientId><portNo>" + com.pelvevel.biz.host.Program.IndexServer.Port + "</portNo>")));
         }
 
         [Fact]

@@ -41,7 +41,6 @@ namespace DM2ContentIndexingMsg
         SE_DSTYPE_ONEDRIVE_ONLY,
         SE_DSTYPE_SPONLINE_ONLY,
         SE_DSTYPE_TEAMS_ONLY,
-        SE_DSTYPE_VIRT_VMACHINE,
         SharePoint,
         SHAREPOINT,
         SHAREPOINT_DOCLIB,
@@ -49,6 +48,7 @@ namespace DM2ContentIndexingMsg
         EDGE = File,
         EXCHANGE = Exchange,
         FS = FSCrawl,
-        VIRTUALMACHINE = VirtualMachine
+        VIRTUALMACHINE = VirtualMachine,
+        SE_DSTYPE_VIRT_VMACHINE = VirtualMachine
     }
 }

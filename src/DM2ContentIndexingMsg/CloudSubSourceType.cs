@@ -52,8 +52,8 @@ namespace DM2ContentIndexingMsg
         SMTPMAIL,
         STANDARD,
         USERMAIL,
-        VirtualMachineLatest,
-        VirtualMachineVersion,
-        Web
+        Web,
+        VirtualMachineLatest = SE_DSTYPE_VIRT_VMACHINE_CURRENT,
+        VirtualMachineVersion = SE_DSTYPE_VIRT_VMACHINE_VERSION
     }
 }
