@@ -220,9 +220,15 @@ namespace BackEnd.Tests
             Assert.Contains("Invalid request", Fails("/TaskManager/PerformEDiscoveryAction", TestHost.Admin, "<EDiscoveryActionReq><operation>DELETE</operation></EDiscoveryActionReq>"));
             WebDbStore.Insert("searchView", "SearchViewId", 8509, "DataSourceId", 8504, "SearchViewName", "multi8501", "Status", (int)DM2WebDB.sea.dbSearchHandler.SESearchViewStatusTypes.MultiHandlerSearch,
                 "OwnerUserId", 1, "ViewInfo", "{\"searchViewIds\":[8502]}");
-            string bulk = TestHost.Post("/TaskManager/PerformEDiscoveryActionLaunchTask", "<EDiscoveryActionReq><operation>DELETE</operation><handlerId>8509</handlerId><isBulkOperation>true</isBulkOperation>"
-                + "<searchRequest>{\"searchParams\":[{\"key\":\"q\",\"value\":\"*:*\"}]}</searchRequest></EDiscoveryActionReq>");
+            string bulkXml = "<EDiscoveryActionReq><operation>DELETE</operation><handlerId>{0}</handlerId><isBulkOperation>true</isBulkOperation>"
+                + "<searchRequest>{{\"searchParams\":[{{\"key\":\"q\",\"value\":\"*:*\"}}]}}</searchRequest></EDiscoveryActionReq>";
+            string bulk = TestHost.Post("/TaskManager/PerformEDiscoveryActionLaunchTask", string.Format(bulkXml, 8509));
             Assert.Equal("FileOperationsBulk", WebDbStore.Value("job", "job_type", "job_id", Regex.Match(bulk, "<jobId>(\\d+)</jobId>").Groups[1].Value));
+            WebDbStore.Insert("searchView", "SearchViewId", 8508, "DataSourceId", 8501, "SearchViewName", "managed8501", "Status", (int)DM2WebDB.sea.dbSearchHandler.SESearchViewStatusTypes.ManagedSearch,
+                "OwnerUserId", 1, "ViewInfo", "{\"query\":\"fq=*:*\"}");
+            bulk = TestHost.Post("/TaskManager/PerformEDiscoveryActionLaunchTask", string.Format(bulkXml, 8508));
+            Assert.Contains("<jobId>" + Regex.Match(bulk, "<jobId>(\\d+)</jobId>").Groups[1].Value + "</jobId>", TestHost.Post("/TaskManager/GetBulkJobOperationStatus",
+                "<EDiscoveryTasksDatasourceRequest><datasourceId>8501</datasourceId></EDiscoveryTasksDatasourceRequest>"));
         }
 
         [Fact]

@@ -142,13 +142,14 @@ namespace com.pelvevel.biz.Ediscovery
 
         /// <summary>
         /// The bulk submit's names for SubmitWorkFlow (generic only to stand beside the one of the same parameter types):
-        /// the root workflow is the bulk one, run at runAtClient as an execution, with no action task made first. userId,
+        /// the root workflow is the bulk one, run at runAtClient as an execution, tracked by the action task made first (its bulk
+        /// branch reads the search params only this path sets; GetBulkJobOperationStatus reads its dsid and WorkflowId). userId,
         /// exeProfileId and clientHostName have no counterpart there (the logged-in user, no profile, no host).
         /// </summary>
         private AppMsg.EDiscoveryActionResp SubmitWorkFlow<T>(T actionRequest, int userId, bool isExecutionWorkflow, int runAtClient, bool isRootWorkflow,
             int exeProfileId, string indexUpdateJson, string clientHostName) where T : AppMsg.EDiscoveryActionReq
         {
-            return SubmitWorkFlow(actionRequest, runAtClient, !isExecutionWorkflow, 0, isRootWorkflow, 0, indexUpdateJson);
+            return SubmitWorkFlow(actionRequest, runAtClient, isExecutionWorkflow, 0, isRootWorkflow, 0, indexUpdateJson);
         }
     }
 }
