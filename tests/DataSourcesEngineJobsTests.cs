@@ -249,6 +249,7 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, "ADD")));
             string edge = WebDbStore.Value("collection", "actualCoreName", "coreName", "edge_idx_8101");
             Assert.NotNull(com.pelvevel.biz.host.Program.IndexServer.GetCore(edge, false));
+            Assert.NotNull(com.pelvevel.biz.host.Program.IndexServer.GetCore("datasourceinfo_idx_8101", false));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, "DELETE")));
             Assert.Null(com.pelvevel.biz.host.Program.IndexServer.GetCore(edge, false));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, "ADD")));
@@ -259,6 +260,7 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("<errorCode>", deleted);
             Assert.Null(WebDbStore.Find("cloud", "cloudId", cloudId));
             Assert.Null(com.pelvevel.biz.host.Program.IndexServer.GetCore(edge, false));
+            Assert.Null(com.pelvevel.biz.host.Program.IndexServer.GetCore("datasourceinfo_idx_8101", false));
             Assert.Contains("doesn't have any valid characters", TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo",
                 "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>CREATE</opType><cloudInfoEntity><cloudName>%%%</cloudName></cloudInfoEntity><solrCloudInfo><cloudPoolInfo><cloudId>3</cloudId></cloudPoolInfo></solrCloudInfo></CloudInfo>"));
             Assert.Contains("required index serve pool information", TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo",

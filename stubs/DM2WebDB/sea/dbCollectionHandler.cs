@@ -27,9 +27,10 @@ namespace DM2WebDB.sea
         }
 
         // A collection (core) row: coreId, coreName, actualCoreName, clientId, cloudId, description, schemaType, attribute, dsType, ownerId, datasourceId.
+        // A name is taken once per cloud: each cloud's index servers hold their own collections (a role's fixed name, e.g. dc, on each).
         public int CreateCollection(string collectionName, int clientId, int cloudId, int userId, string description, string schemaType, int attribute, object dsType, ref int errorCode, ref string errorMsg)
         {
-            if (IsCollectionExists(collectionName))
+            if (WebDbStore.Find("collection", "coreName", collectionName, "cloudId", cloudId) != null)
             {
                 errorCode = 9409;
                 errorMsg = "Collection " + collectionName + " exists";

@@ -36,13 +36,17 @@ namespace com.pelvevel.biz.indexing
         // Creates the data source of a role collection, and its collection, on the cloud of the request.
         public CollectionResp CreateIdxCollection(CollectionInternalReq req, int userId)
         {
-            // A role collection of a source type no data source is made of (INFO, LOGSFILE): the collection alone.
-            // As CollectionHandler does, a collection that exists already is kept where the request asks to reuse it.
+            // A role collection of a source type no data source is made of (INFO, LOGSFILE): the collection alone, under its
+            // own name, recorded on the cloud as CollectionHandler records the collections of the role data sources (a
+            // collection that exists already, or is recorded on the cloud already, is kept where the request asks to reuse it),
+            // so the cloud delete finds it.
             if (!IndexingUtil.IsValidSourceTypeInfo(req.sourceType, req.subSourceType))
             {
-                ErrorInfo error = CreateCollection(req, userId);
-                bool reused = req.additionalFlags != null && req.additionalFlags.reuseIfCloudExists && error?.errorCode == (int)DMProductErrorCode.INFO_COLLECTION_ALREADY_EXISTS;
-                return new CollectionResp { error = reused ? null : error };
+                if (req.additionalFlags != null && req.additionalFlags.reuseIfCloudExists && CollectionHandler.GetCollectionInfo(0, req.collectionName, null, 0, 0, req.cloudId).Count > 0)
+                    return new CollectionResp();
+                DM2ContentIndexingMsg.Error error = new CollectionHandler().CreateCloudCollection(new CreateCollectionReq { collectionName = req.collectionName, sourceType = req.sourceType, subsourceType = req.subSourceType,
+                    attribute = (int)CollectionHandler.Attribute.IGN_SYSTEM_COLL_NAME_UPDATE, ciserver = new CIServer { cloudID = req.cloudId } }, req, userId, SEDSType.DsTypeNone).error;
+                return new CollectionResp { error = error == null || error.errorCode <= 0 ? null : new ErrorInfo { errorCode = error.errorCode, errorMsg = error.errLogMessage } };
             }
             return DataSourceConfigurationFactory.GetInstance(req.cloudId, req.indexServerClientId).CreateDataSource(new CollectionReq
             {
