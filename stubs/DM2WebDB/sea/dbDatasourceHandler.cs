@@ -448,7 +448,7 @@ namespace DM2WebDB.sea
             };
         }
 
-        /// <summary>The audit-log datasource of the request's client (else the commcell's), as a client datasource response with its core's URL; empty where there is none.</summary>
+        /// <summary>The audit-log datasource of the request's client (else the commcell's), as a client datasource response with its core's update URL (the node's base URL + /solr/core/update); empty where there is none.</summary>
         public string GetAuditCoreUrl(int userId, string requestXml)
         {
             string clientId = CommServ.XMLHandler.First(System.Xml.Linq.XElement.Parse(requestXml), "clientId");
@@ -461,7 +461,7 @@ namespace DM2WebDB.sea
             {
                 auditServerInfo = new DM2ContentIndexingMsg.AuditServerInfo
                 {
-                    auditCoreName = WebDbStore.Str(ds, "core_name"), auditURL = WebDbStore.Str(node, "url") + "/" + WebDbStore.Str(ds, "core_name"), cloudId = WebDbStore.Int(ds, "cloud_id"),
+                    auditCoreName = WebDbStore.Str(ds, "core_name"), auditURL = WebDbStore.Str(node, "url") + "/solr/" + (WebDbStore.Str(ds, "actual_core_name") ?? WebDbStore.Str(ds, "core_name")) + "/update", cloudId = WebDbStore.Int(ds, "cloud_id"),
                     client = new CvEntitiesMsg.ClientEntity { clientId = WebDbStore.Int(node, "clientId") }
                 }
             });
