@@ -95,12 +95,14 @@ namespace BackEnd.Tests
         [Fact]
         public void EdgeContentIndexingEndsAfterItsLastBatchAndOnAnIndexServerError()
         {
-            JObject Doc(string id) => new JObject { ["id"] = id, ["CONTENTID"] = id, ["APPID"] = "6701", ["CISTATE"] = "1", ["AFILEID"] = "501", ["AFILEOFFSET"] = "0", ["FILE_NAME"] = id + ".txt",
+            JObject Doc(string id) => new JObject { ["id"] = id, ["CONTENTID"] = id, ["APPID"] = "6701", ["CISTATE"] = "1", ["AFILEID"] = "6102", ["AFILEOFFSET"] = "0", ["FILE_NAME"] = id + ".txt",
                 ["COMMCELLNO"] = "1", ["CV_TURBO_GUID"] = "T-" + id, ["CI_STATUS"] = "0", ["DATA_TYPE"] = "1" };
-            Indexed(6701, "EDGE Drive", 16, 29, Doc("e-1"), Doc("e-2"));
+            JObject other = Doc("o-1");
+            other["APPID"] = "6799";
+            Indexed(6701, "EDGE Drive", 16, 29, Doc("e-1"), Doc("e-2"), other);
             Indexed(6702, "EDGE Drive", 16, 29);
             const string req = "<IndexContentRequest><roleName>EDGE Drive</roleName><request><appId><subclientId>{0}</subclientId></appId></request></IndexContentRequest>";
-            Assert.Contains("<ciFailedItems>0</ciFailedItems>", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6701)));
+            Assert.Contains("<ciSuccessItems>2</ciSuccessItems><ciFailedItems>0</ciFailedItems>", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6701)));
             Assert.Contains("No such core: gcore6702", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6702)));
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "g11-" + System.Guid.NewGuid().ToString("N") + ".txt");
             System.IO.File.WriteAllText(file, "Board minutes: approve the budget.");

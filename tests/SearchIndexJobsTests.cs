@@ -65,7 +65,7 @@ namespace BackEnd.Tests
         {
             Subclient(1601);
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/InsertNewItems",
-                Req(1601, Item("", "CONTENTID", "g-1", "FileName", "a.txt"), Item("", "CONTENTID", "g-2", "FileName", "b.txt"))));
+                Req(1601, Item("", "CONTENTID", "g-1", "FileName", "a.txt", "APPID", "1601"), Item("", "CONTENTID", "g-2", "FileName", "b.txt", "APPID", "1601"))));
             Assert.Equal(new[] { "a.txt", "b.txt" }, Docs(1601).Select(d => (string)d["FileName"]).OrderBy(n => n));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/UpdateItems", Req(1601, Item(Map("oldProperties", "FileName", "a.txt"), "Tag", "hot"))));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>1</datatype>" + Map("oldProperties", "CONTENTID", "g-2")))));

@@ -149,6 +149,8 @@ namespace Pelvevel.InfoRetrieval
             {
                 return BuildQuery(String.Join(" OR ", parts.Select(BuildQuery)), QueryOperator.NOT);
             }
+            // A join given OR that holds a term given AND is a list of conditions of one match (an item's app, state, status): each must hold.
+            op = op == QueryOperator.OR && parts.Any(p => p.StartsWith("+")) ? QueryOperator.AND : op;
             return parts.Count == 1 ? parts[0] : "(" + String.Join(JoinWord(op), parts.Select(BuildQuery)) + ")";
         }
 
