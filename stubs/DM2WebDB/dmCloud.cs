@@ -409,12 +409,12 @@ namespace DM2WebDB
             };
         }
 
-        /// <summary>One entry per node of the cloud (of every cloud when 0), with the cloud's and the node's details; the legacy engines (role "Search") are not analytics engines.</summary>
+        /// <summary>One entry per node of the cloud (of every cloud when 0), with the cloud's and the node's details; the legacy engines are not analytics engines.</summary>
         public AppMsg.AnalyticsNodesInfo GetAnalyticsEngineFlatNodeInfos(int cloudId)
         {
             return new AppMsg.AnalyticsNodesInfo
             {
-                nodesInfo = WebDbStore.Select("indexServer").Where(n => (cloudId == 0 || WebDbStore.Int(n, "cloudId") == cloudId) && WebDbStore.Str(n, "role") != "Search").Select(n =>
+                nodesInfo = WebDbStore.Select("indexServer").Where(n => (cloudId == 0 || WebDbStore.Int(n, "cloudId") == cloudId) && !dmFastServer.IsLegacy(n)).Select(n =>
                 {
                     int id = WebDbStore.Int(n, "cloudId");
                     Dictionary<string, string> cloud = Cloud(id);

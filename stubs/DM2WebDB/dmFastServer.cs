@@ -89,10 +89,16 @@ namespace DM2WebDB
             return t;
         }
 
-        /// <summary>The legacy search engines (role "Search" or none); the index servers of a role are not of this table.</summary>
+        /// <summary>The legacy search engines; the index servers of a role are not of this table.</summary>
         public DataTable GetFastServers(bool includeNonAdminNodes = true, bool getAppType = true, bool isCIPage = false, string userGUID = null)
         {
-            return ServersTable(Servers().Where(s => string.IsNullOrEmpty(WebDbStore.Str(s, "role")) || WebDbStore.Str(s, "role") == "Search"));
+            return ServersTable(Servers().Where(IsLegacy));
+        }
+
+        /// <summary>A legacy search engine: role "Search", or no role and no index-server cloud (a cloud's nodes get their roles from cloudRole).</summary>
+        internal static bool IsLegacy(Dictionary<string, string> s)
+        {
+            return WebDbStore.Str(s, "role") == "Search" || (string.IsNullOrEmpty(WebDbStore.Str(s, "role")) && WebDbStore.Find("cloud", "cloudId", WebDbStore.Int(s, "cloudId")) == null);
         }
 
         public DataTable GetAnalyticsEngineByType(string type, int userId)
