@@ -370,7 +370,7 @@ namespace BackEnd.Tests
             Index("stats_8501", "[{\"id\":\"a\"},{\"id\":\"b\"}]");
             WebDbStore.Insert("indexServer", "cloudId", 8500, "clientId", 8500, "clientName", "stats8500", "hostName", "127.0.0.1", "url", "http://127.0.0.1:" + com.pelvevel.biz.host.Program.IndexServer.Port,
                 "port", com.pelvevel.biz.host.Program.IndexServer.Port, "engineType", 1, "version", "11.36", "status", "e_OperationStatus_Success");
-            WebDbStore.Insert("cloud", "cloudId", 8500, "name", "stats8500", "pseudoClientId", 8500, "status", "e_OperationStatus_Success");
+            WebDbStore.Insert("cloud", "cloudId", 8500, "name", "stats8500", "pseudoClientId", 8500, "serverType", 13, "status", "e_OperationStatus_Success");
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.STANDALONE_CONFIGRATION);
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/IndexServerStatsSync/SyncIndexServerStats", "<DataSourcesEngineSyncRequest><indexServerClientId>8500</indexServerClientId></DataSourcesEngineSyncRequest>"));
             Assert.Contains(WebDbStore.Select("indexServerStats"), r => r["xml"].Contains("<coreName>stats_8501</coreName>") && r["xml"].Contains("<propertyValue>2</propertyValue>"));

@@ -95,10 +95,13 @@ namespace DM2WebDB
             return ServersTable(Servers().Where(IsLegacy));
         }
 
-        /// <summary>A legacy search engine: role "Search", or no role and no index-server cloud (a cloud's nodes get their roles from cloudRole).</summary>
+        /// <summary>A legacy search engine: role "Search", or no role of its own nor of its cloud, whose cloud is of no server type
+        /// (an index server's nodes get their roles from cloudRole; a cloud the code creates has its server type).</summary>
         internal static bool IsLegacy(Dictionary<string, string> s)
         {
-            return WebDbStore.Str(s, "role") == "Search" || (string.IsNullOrEmpty(WebDbStore.Str(s, "role")) && WebDbStore.Find("cloud", "cloudId", WebDbStore.Int(s, "cloudId")) == null);
+            int cloudId = WebDbStore.Int(s, "cloudId");
+            return WebDbStore.Str(s, "role") == "Search" || (string.IsNullOrEmpty(WebDbStore.Str(s, "role")) && !WebDbStore.Select("cloudRole", "cloudId", cloudId).Any()
+                && string.IsNullOrEmpty(WebDbStore.Value("cloud", "serverType", "cloudId", cloudId)));
         }
 
         public DataTable GetAnalyticsEngineByType(string type, int userId)
