@@ -1,8 +1,9 @@
 // Stand-in for the index server's data-source servlet (/seaservlet): the data sources it crawls (MANAGEDS
 // create, modify, delete), their crawl schedules (SCHEDULE), their cores (CREATECORE, DELETECORE) and the JDBC
 // drivers it holds (GETJDBCDRIVERS: the .jar files of the folder jdbc beside the program); and the REST paths
-// of a data source's jobs: ping, the deletion of a data source's documents, its push counter (the documents of
-// its core that are its own or no other's), its upload folder and its math-analytics jobs.
+// of a data source's jobs: ping, the deletion of a data source's documents (of a multi-node cloud's collection
+// by its core name), its push counter (the documents of its core that are its own or no other's), its upload
+// folder and its math-analytics jobs.
 using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -26,7 +27,7 @@ namespace IndexServerStandIn
         private static bool IsSeaPath(List<string> segments)
         {
             string path = string.Join("/", segments);
-            return path == "seaservlet" || path == "rest/ping" || path == "rest/datasource/getPushCounter" || segments.Count == 4 && segments[0] == "rest" && segments[1] == "datasource" && segments[3] == "deletedata"
+            return path == "seaservlet" || path == "rest/ping" || path == "rest/datasource/getPushCounter" || segments.Count == 4 && segments[0] == "rest" && segments[1] == "datasource" && (segments[3] == "deletedata" || segments[3] == "deleteCollectionData")
                 || segments.Count == 4 && path.StartsWith("rest/upload/getinfo/") || segments.Count == 4 && path.StartsWith("rest/mathanalytics/");
         }
 
@@ -44,7 +45,7 @@ namespace IndexServerStandIn
             if (segments[1] == "upload")
                 return !seaDataSources.TryGetValue(segments[3], out JObject uploaded) ? new JObject { ["httpCode"] = 404, ["errorCode"] = 2, ["errorMsg"] = "No data source " + segments[3] }
                     : new JObject { ["httpCode"] = 200, ["response"] = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "upload", (string)uploaded["corename"], query["parentFolder"] == "true" ? string.Empty : segments[3]) };
-            SolrCore core = seaDataSources.TryGetValue(segments[2], out JObject ds) ? GetCore((string)ds["corename"], false) : null;
+            SolrCore core = segments[3] == "deleteCollectionData" ? GetCore(segments[2], false) : seaDataSources.TryGetValue(segments[2], out JObject ds) ? GetCore((string)ds["corename"], false) : null;
             if (core == null)
                 return new JObject { ["httpCode"] = 404, ["errorCode"] = 2, ["errorMsg"] = "No data source " + segments[2] };
             string q = string.IsNullOrEmpty(query["q"]) ? "*:*" : query["q"];
