@@ -98,6 +98,10 @@ namespace BackEnd.Tests
             string second = TestHost.Post("/DatasourceHandler/CreateDatasource", string.Format(req, "moor7260"));
             Assert.Contains("<datasourceName>moor7260</datasourceName>", second);
             Assert.Contains("<propertyName>multinodefederatedid</propertyName><propertyValue>" + multinode + "</propertyValue>", second);
+            string handler = Regex.Match(TestHost.Post("/SearchHandler/GetDefaultHandler", "<DataSourcesViewRequest><datasourceId>"
+                + Regex.Match(second, "<datasourceId>(\\d+)</datasourceId><datasourceName>moor7260<").Groups[1].Value + "</datasourceId></DataSourcesViewRequest>"), "\"handlerId\":(\\d+)").Groups[1].Value;
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/DCubeSearch/PerformSearch", "<DataSourcesEngineSearchRequest><type>Handler</type><handlerId>" + handler
+                + "</handlerId><handlerName>default</handlerName><query>q=*:*&amp;wt=json</query></DataSourcesEngineSearchRequest>"));
             string urls = TestHost.Post("/DataSourceRoutesHandler/GetShardSolrUrls", "<DataSourcesEngineRoutesRequest><multinodeDsId>" + multinode + "</multinodeDsId></DataSourcesEngineRoutesRequest>");
             Assert.Equal(8, Regex.Matches(urls, "127.0.0.1:" + Program.IndexServer.Port + "/solr/fsindex_dataanalytics_shard_[0-7]<").Select(m => m.Value).Distinct().Count());
         }

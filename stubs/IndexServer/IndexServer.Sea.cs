@@ -1,5 +1,6 @@
 // Stand-in for the index server's data-source servlet (/seaservlet): the data sources it crawls (MANAGEDS
-// create, modify, delete), their crawl schedules (SCHEDULE), their cores (CREATECORE, DELETECORE) and the JDBC
+// create, modify, delete; a create makes the core it names if it is missing, as a shard collection kept in the
+// database only needs), their crawl schedules (SCHEDULE), their cores (CREATECORE, DELETECORE) and the JDBC
 // drivers it holds (GETJDBCDRIVERS: the .jar files of the folder jdbc beside the program); and the REST paths
 // of a data source's jobs: ping, the deletion of a data source's documents (of a multi-node cloud's collection
 // by its core name), its push counter (the documents of its core that are its own or no other's), its upload
@@ -103,6 +104,8 @@ namespace IndexServerStandIn
                         seaDataSources.TryRemove(id, out JObject removed);
                     else
                         seaDataSources[id] = obj;
+                    if (operation == "CREATE" && !string.IsNullOrEmpty((string)obj["corename"]))
+                        GetCore((string)obj["corename"], true);
                     return new JObject { ["datasourceId"] = int.Parse(id) };
                 case "SCHEDULE":
                     if (string.IsNullOrEmpty(id) || !seaDataSources.TryGetValue(id, out JObject scheduled))
