@@ -120,9 +120,11 @@ namespace DM2WebDB
             return t;
         }
 
+        // The index directory of the client's index server; a client with none gets the product's default folder (AnalyticsIndex under its home).
         public string GetDefaultAnalyticsIndexPath(int clientId, string subFolder = "")
         {
-            string dir = WebDbStore.Value("indexServer", "indexDirectory", "clientId", clientId);
+            string dir = WebDbStore.Value("indexServer", "indexDirectory", "clientId", clientId)
+                ?? (WebDbStore.Find("client", "id", clientId) == null ? null : System.IO.Path.Combine(DM2WebLib.dmConf.getGalaxyHomeDir(), "AnalyticsIndex"));
             return string.IsNullOrEmpty(subFolder) || dir == null ? dir : System.IO.Path.Combine(dir, subFolder);
         }
 
