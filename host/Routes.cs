@@ -113,7 +113,7 @@ namespace com.pelvevel.biz.host
             { "/UserAndUserGroupDiscovery/getDiscoveryComplianceUsersAndGroupsWrap", Route.Of<DM2ContentIndexingMsg.UserInfo>((c, r) => global::com.pelvevel.biz.com.pelvevel.biz.helper.discovery.UserAndUserGroupDiscovery.getDiscoveryComplianceUsersAndGroupsWrap(r)) },
             { "/utils/StartRestoreToZIP", Route.Of<RestoreToZipRequest>((c, r) => utils.StartRestoreToZIP(r.zipMode, r.downloadID, r.siteMode, r.txtFileLocation, r.cabFileLocation)) },
             { "/XMLAudit/ComplianceSearchAuditXML", Route.Of<DM2ContentIndexingMsg.CVSearchReq>((c, r) => { new XMLAudit().ComplianceSearchAuditXML(r); return null; }) },
-            { "/BrowseImpl/doWebService", Route.Of<DM2ContentIndexingDataContract.WebServiceReq>((c, r) => new global::com.pelvevel.biz.browse.BrowseImpl(r).doWebService()) },
+            { "/BrowseImpl/doWebService", Route.Of<DM2ContentIndexingDataContract.WebServiceReq>((c, r) => global::com.pelvevel.biz.browse.BrowseFactory.GetInstance(r).doWebService()) },
             { "/BrowseImpl/getBrowseClientsContents", Route.Of<DM2ContentIndexingDataContract.BrowseClientRequest>((c, r) => new global::com.pelvevel.biz.browse.BrowseImpl().getBrowseClientsContents(r)) },
             { "/IndexBasedCI/IndexContent", Route.Of<IndexContentRequest>((c, r) => new global::com.pelvevel.biz.com.pelvevel.biz.CentralIndex.IndexBasedCI(r.roleName).IndexContent(r.request)) },
             { "/IndexBasedCI/IndexContentFromFile", Route.Of<IndexContentRequest>((c, r) => new global::com.pelvevel.biz.com.pelvevel.biz.CentralIndex.IndexBasedCI(r.roleName).IndexContentFromFile(r.request)) },

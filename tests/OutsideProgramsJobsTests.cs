@@ -74,6 +74,11 @@ namespace BackEnd.Tests
             Assert.Equal(1, Regex.Matches(second, "<BrowseItem").Count);
             Assert.Contains("<requestedSrcPath>" + folder + "</requestedSrcPath>", second);
             Assert.Contains("<errorCode>9212</errorCode>", TestHost.Post("/BrowseImpl/doWebService", string.Format(req, folder + "-gone", 0)));
+            // An end user's browse takes the class of its app type: the mail class (137) asks no end-user check, the base class (29, of no family) refuses.
+            string endUser = req.Replace("<mode>Compliance", "<mode>EndUser");
+            string mail = TestHost.Post("/BrowseImpl/doWebService", string.Format(endUser.Replace(">29<", ">137<"), folder, 0));
+            Assert.Equal(2, Regex.Matches(mail, "<BrowseItem").Count);
+            Assert.Contains("<errorCode>9213</errorCode>", TestHost.Post("/BrowseImpl/doWebService", string.Format(endUser, folder, 0)));
         }
 
         [Fact]
