@@ -48,6 +48,7 @@ namespace com.pelvevel.biz.host
             { "/CloudConfigurationFactory/UpdateCloudInfo", Route.Of<AppMsg.CloudInfo>((c, r) => CloudConfigurationFactory.GetInstance(r).UpdateCloudInfo(c.User.userId, r, false)) },
             { "/CloudConfigurationFactory/ReconfigureCloud", Route.Of<AppMsg.CloudInfo>((c, r) => CloudConfigurationFactory.GetInstance(r).ReconfigureCloud(c.User.userId, r)) },
             { "/CloudConfigurationFactory/UpdateRoles", Route.Of<AppMsg.RoleOperation>((c, r) => CloudConfigurationFactory.GetInstance(r).UpdateRoles(c.User.userId, r)) },
+            { "/CloudConfigurationFactory/UpdateNodeOperation", Route.Of<AppMsg.NodeOperation>((c, r) => CloudConfigurationFactory.GetInstance(new AppMsg.RoleOperation { cloudId = r.cloudId }).UpdateNodeOperation(c.User.userId, r)) },
             { "/DatasourceStatusSync/StatusSync", Route.Of<DataSourcesEngineSyncRequest>((c, r) => new DatasourceStatusSync().StatusSync()) },
             { "/CvCloudDataMeteringSync/PerformSync", Route.Of<DataSourcesEngineSyncRequest>((c, r) => new CvCloudDataMeteringSync().PerformSync()) },
             { "/IndexServerStatsSync/SyncIndexServerStats", Route.Of<DataSourcesEngineSyncRequest>((c, r) => new IndexServerStatsSync().SyncIndexServerStats(r.indexServerClientId)) },

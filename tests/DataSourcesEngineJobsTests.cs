@@ -255,6 +255,10 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudConfigurationFactory/UpdateRoles", string.Format(role, "ADD")));
             edge = WebDbStore.Value("collection", "actualCoreName", "coreName", "edge_idx_8101");
             Assert.NotNull(com.pelvevel.biz.host.Program.IndexServer.GetCore(edge, false));
+            string node = "<NodeOperation><cloudId>" + cloudId + "</cloudId><nodes><CloudNodeInfo><opType>ADD</opType><nodeClientEntity><clientId>4</clientId>"
+                + "</nodeClientEntity></CloudNodeInfo></nodes></NodeOperation>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/CloudConfigurationFactory/UpdateNodeOperation", node));
+            Assert.NotNull(WebDbStore.Find("indexServer", "cloudId", cloudId, "clientId", 4));
             string deleted = TestHost.Post("/CloudConfigurationFactory/UpdateCloudInfo", "<CloudInfo><type>CV_SERVERTYPE_ANALYTICS_INDEX_SERVER</type><opType>DELETE</opType>"
                 + "<cloudInfoEntity><cloudId>" + cloudId + "</cloudId><cloudName>idx_8101</cloudName></cloudInfoEntity></CloudInfo>");
             Assert.DoesNotContain("<errorCode>", deleted);
