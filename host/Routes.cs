@@ -33,6 +33,10 @@ namespace com.pelvevel.biz.host
             return table;
         }
 
+        // The base URI of the commands service on this program (Program.Start sets WebServiceURL from WebServicePort): the scheduled HTTP callback of a
+        // command calls it with ApiName ExecuteCommand, that is the route /Commands/ExecuteCommand.
+        private static string BaseUri => System.Environment.GetEnvironmentVariable("WebServiceURL") + "/Commands";
+
         private static CvEntitiesMsg.UserEntity User(WebRequestContext context)
         {
             return new CvEntitiesMsg.UserEntity { userId = context.User.userId, userName = context.User.userName, userGUID = context.User.userGuid };
@@ -94,12 +98,12 @@ namespace com.pelvevel.biz.host
             { "/WebAnalytics/getSiteData", Route.Of<SitesRequest>((c, r) => new WebAnalytics().getSiteData(r.siteGUID)) },
             { "/WebAnalytics/getMediaAgents", Route.Of<SitesRequest>((c, r) => new WebAnalytics().getMediaAgents(c.User.userId)) },
             { "/WebAnalytics/configureAnalyticsRole", Route.Of<SitesRequest>((c, r) => new WebAnalytics().configureAnalyticsRole(r.clientID, r.indexPath, r.roleType, c.User.userGuid, c.User.userName, r.memory)) },
-            { "/Commands/UpdateOrAddCommand", Route.Of<CommandInsertRequest>((c, r) => new Commands().UpdateOrAddCommand(r.command, User(c), new HandleXMLReqInterface((uint)c.User.userId), r.operation, string.Empty)) },
+            { "/Commands/UpdateOrAddCommand", Route.Of<CommandInsertRequest>((c, r) => new Commands().UpdateOrAddCommand(r.command, User(c), new HandleXMLReqInterface((uint)c.User.userId), r.operation, BaseUri)) },
             { "/Commands/ViewCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdViewReq>((c, r) => new Commands().ViewCommands(r, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
             { "/Commands/ValidateAction", Route.Of<DM2ContentIndexingMsg.DM2CmdValidateActionReq>((c, r) => new Commands().ValidateAction(r, User(c))) },
             { "/Commands/DeleteCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdDeleteReq>((c, r) => new Commands().DeleteCommands(r, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
             { "/Commands/GetCommand", Route.Of<CommandRequest>((c, r) => new Commands().GetCommand(r.commandId, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },
-            { "/Commands/RunCommand", Route.Of<CommandRequest>((c, r) => new Commands().RunCommand(r.commandId, User(c), new HandleXMLReqInterface((uint)c.User.userId), string.Empty)) },
+            { "/Commands/RunCommand", Route.Of<CommandRequest>((c, r) => new Commands().RunCommand(r.commandId, User(c), new HandleXMLReqInterface((uint)c.User.userId), BaseUri)) },
             { "/Commands/ExecuteCommand", Route.Of<CommandRequest>((c, r) => new Commands().ExecuteCommand(r.commandId, r.jobId, r.loginToken)) },
             { "/Commands/GetCommands", Route.Of<DM2ContentIndexingMsg.DM2CmdRequest>((c, r) => new Commands().GetCommands(r, c.User.userName)) },
             { "/Commands/OnEditCommand", Route.Of<CommandRequest>((c, r) => new Commands().OnEditCommand(r.commandId, User(c), new HandleXMLReqInterface((uint)c.User.userId))) },

@@ -359,6 +359,9 @@ namespace BackEnd.Tests
             Assert.Contains("<entityInfo>reviewer</entityInfo>", TestHost.Post("/Commands/GetCommand", string.Format(cmd, id)));
             TestHost.Post("/Commands/ExecuteCommand", string.Format(cmd, id));
             Assert.Contains("<runid>", TestHost.Send("/Commands/GetCommands", "QSDK tok-reviewer-2", "<DM2CmdRequest />").Content.ReadAsStringAsync().Result);
+            string callback = "&lt;Url&gt;http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("WebServicePort", "")
+                + "/Commands&lt;/Url&gt;&lt;ApiName&gt;ExecuteCommand&lt;/ApiName&gt;&lt;Id&gt;" + id + "&lt;";
+            Assert.Contains(WebDbStore.Select("task"), t => t["xml"]?.Contains(callback) == true);
             Assert.DoesNotContain("<runid>", TestHost.Post("/Commands/GetCommands", "<DM2CmdRequest />"));
             TestHost.Post("/Commands/DeleteCommands", "<DM2CmdDeleteReq><commandIds><int>" + id + "</int></commandIds></DM2CmdDeleteReq>");
             view = TestHost.Post("/Commands/ViewCommands", "<DM2CmdViewReq><pagesize>100</pagesize></DM2CmdViewReq>");
