@@ -358,7 +358,8 @@ namespace BackEnd.Tests
             const string cmd = "<CommandRequest><commandId>{0}</commandId></CommandRequest>";
             Assert.Contains("<entityInfo>reviewer</entityInfo>", TestHost.Post("/Commands/GetCommand", string.Format(cmd, id)));
             TestHost.Post("/Commands/ExecuteCommand", string.Format(cmd, id));
-            Assert.Contains("<runid>", TestHost.Send("/Commands/GetCommands", "QSDK tok-reviewer-2", "<DM2CmdRequest />").Content.ReadAsStringAsync().Result);
+            Assert.Contains("<commandId>" + id + "</commandId>",
+                TestHost.Send("/Commands/GetCommands", "QSDK tok-reviewer-2", "<DM2CmdRequest />").Content.ReadAsStringAsync().Result);
             string callback = "&lt;Url&gt;http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("WebServicePort", "")
                 + "/Commands&lt;/Url&gt;&lt;ApiName&gt;ExecuteCommand&lt;/ApiName&gt;&lt;Id&gt;" + id + "&lt;";
             Assert.Contains(WebDbStore.Select("task"), t => t["xml"]?.Contains(callback) == true);

@@ -14,7 +14,8 @@ namespace DM2WebDB
             modified_time
         }
 
-        // A command row: id, ownerGuid, clientType, taskId, modifiedTime, xml (the command as added, with its id set); runs are commandRun rows.
+        // A command row: id, ownerGuid, clientType, taskId, modifiedTime, xml (the command as added, with its id set, also as each action's aid);
+        // runs are commandRun rows.
         private static readonly System.Xml.Linq.XName CmdId = "cmdid";
 
         private static string CommandXml(Dictionary<string, string> row)
@@ -57,6 +58,8 @@ namespace DM2WebDB
                 holder.SetAttributeValue(CmdId, id);
             else
                 holder.SetElementValue(CmdId, id);
+            foreach (System.Xml.Linq.XElement action in request.Elements("actions").SelectMany(a => a.Elements()))
+                action.SetElementValue("aid", id); // the id GetCommands hands a client as the commandId of the action's entry
             string taskId = (string)holder.Attribute("taskId") ?? (string)holder.Element("taskId");
             WebDbStore.Upsert("command", new object[] { "id", id }, "ownerGuid", userGuid, "clientType", (string)holder.Attribute("clientType") ?? (string)holder.Element("clientType"),
                 "taskId", taskId, "modifiedTime", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), "xml", request.ToString(System.Xml.Linq.SaveOptions.DisableFormatting));
