@@ -46,9 +46,9 @@ namespace com.pelvevel.biz.Ediscovery
         INP_NOTIFY_USERS,
         INP_OPERATION_TYPE,
         INP_APPROVER_USERS,
-        INP_SEARCH_KEYWORD = INP_HANDLERID,
-        INP_SELECTED_FILES = INP_FILES,
-        INP_SEARCH_REQUEST = INP_SEARCHREQUEST
+        INP_SEARCH_KEYWORD,
+        INP_SELECTED_FILES,
+        INP_SEARCH_REQUEST
     }
 
     public delegate void ShareFileEventHandler(object sender, ShareDataEventArgs args);
