@@ -6,18 +6,17 @@ namespace DM2ContentIndexingDataContract
         ADVANCED_SEARCH,
         Adv,
         CLASSIC,
-        // Compliance is one mode with its cloud (admin) and e-discovery names: the zip program gets
-        // "-compliance" for COMPLIANCE (RestoreUtilities.StartRestoreToZIP) and for EDISCOVERY
-        // (utils.StartRestoreToZIP); CLOUD and DM_ADMIN set the same restore option (Restore.fillPowerRestoreData,
-        // MultiItemDownload.getExtendedOption). The members after them keep their values.
-        COMPLIANCE = CLASSIC + 2,
-        CLOUD = COMPLIANCE,
+        // CLOUD, DM_ADMIN and EDISCOVERY are modes of their own (Audit.createLoginAudit skips the user lookup for CLOUD only;
+        // Restore.fillPowerRestoreData and the download types give CLOUD and DM_ADMIN their options); the first commit gives
+        // no numbers for them, so they take the unused 4, 9 and 10. The members after them keep their values.
+        CLOUD,
+        COMPLIANCE,
         CS,
         Compliance = COMPLIANCE,
         ComplianceSearch = CS + 2,
-        DM_ADMIN = COMPLIANCE,
-        EDISCOVERY = COMPLIANCE,
-        EndUser = ComplianceSearch + 3,
+        DM_ADMIN,
+        EDISCOVERY,
+        EndUser,
         HOME,
         INDEXER,
         Live,
@@ -28,6 +27,8 @@ namespace DM2ContentIndexingDataContract
         // The online-data download passes WS (OnlineDataDownloadManager.Download) and the zip program's
         // arguments are made for INDEXER (RestoreUtilities.StartRestoreToZIP): one mode. global keeps its value.
         WS = INDEXER,
+        // The e-discovery export (DM2DownloadManager.Download) passes eDiscovery, and its zip program's arguments are made
+        // for COMPLIANCE (RestoreUtilities.StartRestoreToZIP, where every item of a crawled data source is already restored).
         eDiscovery = COMPLIANCE,
         global = Viewonly + 3,
         // The message's unset mode (Browse) converted into this one (utils.GenericConverter) is this one's unset mode.
