@@ -23,7 +23,8 @@ namespace DM2ContentIndexingMsg
         Alerts,
         CLOUD,
         // SearchImpl asks GetSearchCriteria for DM_COMMON (CI results, job counts), which builds the Solr criteria of COMPLIANCE.
-        // Declared here so that ToString still writes Compliance and EndUser (the runtime picks among equal values by their order).
+        // Declared here because with this order ToString writes Compliance and EndUser on this runtime; .NET does not promise
+        // which name ToString writes for equal values, so another order or runtime may write another.
         DM_COMMON = COMPLIANCE,
         Compliance = COMPLIANCE,
         COMPLIANCESEARCH = CLOUD + 2,
