@@ -24,8 +24,10 @@ namespace com.pelvevel.biz.container.type
         private long totalBulkItemsSuccessCount = 0;
         public const int PRE_11_MIGRATED_REVIEWSET_ATTRIBUTE = 0x0001;
         public const string CLIENT_REVIEWSETS_MIGRATION_STATE_PROPNAME = "ReviewSetMigrationStatus";
-        // The review-set store reads the mode as the message's SiteMode.
-        private new DM2ContentIndexingMsg.SiteMode CurrentSiteMode => (DM2ContentIndexingMsg.SiteMode)base.CurrentSiteMode;
+        // The review-set store reads the mode as the message's SiteMode of the same name (the two enums number their modes
+        // differently); a name the message lacks reads as its unset mode.
+        private new DM2ContentIndexingMsg.SiteMode CurrentSiteMode =>
+            System.Enum.TryParse(base.CurrentSiteMode.ToString(), out DM2ContentIndexingMsg.SiteMode mode) ? mode : default;
 
         public ReviewSet()
         {
