@@ -13,15 +13,15 @@ using XmlManagedMsg;
 namespace DM2WebLib
 {
     /// <summary>
-    /// Password and string "decryption" helpers (decodePass, GetDecryptedPassword, DecryptInputString,
-    /// getEncryptedString, the CVEncrypt/CVPwd ones, ...) belong to the management server's credential
-    /// format, which this project cannot know: they take and give the value as stored, plainly (only
-    /// the Base64 steps their names state are done).
+    /// Password and string "decryption" helpers (DecryptInputString, the CVEncrypt/CVPwd ones, ...) belong
+    /// to the management server's credential format, which this project cannot know: they take and give the
+    /// value as stored, plainly (only the Base64 steps their names state are done). The credential cipher's
+    /// own calls (decodePass, getEncryptedString, ...) stand in stubs/DM2WebLib/dmConf.Cipher.cs.
     /// Settings of the web back end. They are read from the settings file that ships with the start
     /// (settings.xml beside the program, or the file named by Load); the registry and configuration
     /// names the code asks for are its keys. Relative folders are taken from the program's folder.
     /// </summary>
-    public static class dmConf
+    public static partial class dmConf
     {
         public const string SettingsFileName = "settings.xml";
 
@@ -287,12 +287,6 @@ namespace DM2WebLib
             Encoding encoding = encodingType == EncodingType.ASCII ? Encoding.ASCII : encodingType == EncodingType.Unicode ? Encoding.Unicode : Encoding.UTF8;
             return Convert.ToBase64String(encoding.GetBytes(value ?? string.Empty));
         }
-
-        public static string decodePass(string value) { return value; }
-        public static string encodePass(string value) { return value; }
-        public static string GetDecryptedPassword(string value) { return value; }
-        public static string getDecryptedString(string value) { return value; }
-        public static string getEncryptedString(string value) { return value; }
 
         public static string DecryptInputString(string value, ref int length)
         {
