@@ -6,11 +6,12 @@ namespace DM2ContentIndexingDataContract
         ADVANCED_SEARCH,
         Adv,
         CLASSIC,
-        // CLOUD, DM_ADMIN and EDISCOVERY are modes of their own (Audit.createLoginAudit skips the user lookup for CLOUD only;
-        // Restore.fillPowerRestoreData and the download types give CLOUD and DM_ADMIN their options); the first commit gives
-        // no numbers for them, so they take the unused 4, 9 and 10. The members after them keep their values.
-        CLOUD,
-        COMPLIANCE,
+        // CLOUD is COMPLIANCE: Restore.startRestoreProcess passes CLOUD for its zip to RestoreUtilities.StartRestoreToZIP, which
+        // makes the zip program's arguments for COMPLIANCE. DM_ADMIN and EDISCOVERY are modes of their own (the download types
+        // give DM_ADMIN its options; utils.StartRestoreToZIP adds -compliance for EDISCOVERY itself); the first commit gives no
+        // numbers for them, so they take the unused 9 and 10. The members after them keep their values.
+        COMPLIANCE = CLASSIC + 2,
+        CLOUD = COMPLIANCE,
         CS,
         Compliance = COMPLIANCE,
         ComplianceSearch = CS + 2,
