@@ -32,6 +32,12 @@ namespace BackEnd.Tests
             return Regex.Match(xml, "<" + tag + ">([^<]*)</" + tag + ">").Groups[1].Value;
         }
 
+        private static string Status(string downloadId)
+        {
+            return TestHost.Post("/DownLoad/GetAndUpdateDownloadStatus", "<RestoreDownloadRequest><downloadId>" + downloadId
+                + "</downloadId></RestoreDownloadRequest>");
+        }
+
         [Fact]
         public void AddRestoreItemsSubmitsAJobThatStartRestoreProcessStartsOnceForBothCommCells()
         {
@@ -158,6 +164,7 @@ namespace BackEnd.Tests
             Assert.Equal(jobId, WebDbStore.Value("download", "RestoreJobID", "DownLoadID", downloadId));
             Assert.Equal("<GenericResp><errorCode>0</errorCode></GenericResp>", TestHost.Post("/DownloadManager/OnDownloadJobComplete", "<RestoreManagerRequest><callback><jobId>" + jobId + "</jobId></callback></RestoreManagerRequest>"));
             Assert.Contains(System.IO.Directory.GetFiles(DM2WebLib.dmConf.GetFolderSetting("MailFolder", "Mail")), f => System.IO.File.ReadAllText(f).Contains("//dl/r5"));
+            Assert.Equal("<EJobStatus>Completed</EJobStatus>", Status(downloadId));
 
             string retried = TestHost.Post("/ComplianceDownloadManager/RetryDownload", "<RestoreManagerRequest><downloadId>" + downloadId + "</downloadId></RestoreManagerRequest>");
             Assert.True(int.Parse(Tag(retried, "jobId")) > int.Parse(jobId), retried);
@@ -189,9 +196,17 @@ namespace BackEnd.Tests
             string a = "r6-" + System.Guid.NewGuid().ToString("N") + ".txt", b = "r6-" + System.Guid.NewGuid().ToString("N") + ".txt";
             string resp = TestHost.Post("/OnlineDataDownloadManager/Download", "<RestoreManagerRequest><request><userguid>" + AdminGuid + "</userguid>" + LiveItems(out string folder, a, b) + "</request></RestoreManagerRequest>");
             Assert.Contains("Restore to Zip started successfully", resp);
-            var zip = TestHost.Zip(AdminGuid, Tag(resp, "downloadId"));
+            string downloadId = Tag(resp, "downloadId"), status = null;
+            var zip = TestHost.Zip(AdminGuid, downloadId);
             foreach (string name in new[] { a, b })
                 Assert.Equal("content of " + name, zip[name]);
+            for (int i = 0; i < 100 && status != "<EJobStatus>CV_JOB_STATUS_COMPLETED</EJobStatus>"; i++, System.Threading.Thread.Sleep(100))
+                status = Status(downloadId);
+            Assert.Equal("<EJobStatus>CV_JOB_STATUS_COMPLETED</EJobStatus>", status);
+            string fetched = TestHost.Post("/GetCIFile/getDownloadFile", "<OpenFileReq><fileParams><CommonDataItem><id>8</id><name>PlainXMLDownload</name>"
+                + "</CommonDataItem><CommonDataItem><id>3</id><name>" + downloadId + "</name></CommonDataItem></fileParams></OpenFileReq>");
+            byte[] bytes = System.IO.File.ReadAllBytes(DM2WebLib.dmConf.getRestoreFolderPath() + "\\" + AdminGuid + "\\" + downloadId + ".zip");
+            Assert.Contains("<data>" + System.Convert.ToBase64String(bytes) + "</data>", fetched);
 
             string deleted = TestHost.Post("/OnlineDataDownloadManager/TriggerDeleteOnlineData", "<RestoreManagerRequest><request>" + LiveItems(out string other, "r6-x.txt", "r6-y.txt") + "</request></RestoreManagerRequest>");
             Assert.Contains(System.IO.Path.Combine(other, "sub", "r6-y.txt"), deleted);

@@ -88,7 +88,19 @@ namespace DM2WebDB
 
         private static Dictionary<string, string> Download(string downloadId)
         {
-            return WebDbStore.Find("download", Columns.DownLoadID.ToString(), downloadId);
+            return Zipped(WebDbStore.Find("download", Columns.DownLoadID.ToString(), downloadId));
+        }
+
+        // The zip program ends by writing the zip's path and the completed status (100, as DownLoad.GetAndUpdateDownloadStatus reads it) to the row;
+        // its stand-in leaves the path in <restore folder>/<downloadId>.done, which reaches the row here.
+        private static Dictionary<string, string> Zipped(Dictionary<string, string> row)
+        {
+            string id = WebDbStore.Str(row, Columns.DownLoadID.ToString());
+            string done = System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), id + ".done");
+            if (row == null || !System.IO.File.Exists(done))
+                return row;
+            Set(id, Columns.Status.ToString(), 100, Columns.DestinationPath.ToString(), System.IO.File.ReadAllText(done));
+            return WebDbStore.Find("download", Columns.DownLoadID.ToString(), id);
         }
 
         private static bool Set(string downloadId, params object[] columnValuePairs)
@@ -100,7 +112,7 @@ namespace DM2WebDB
         // DownloadName, Destpath and ContainerId (the id its items are read by) are its description, destination and id, ReviewSetGuid the container it came from.
         private static DataTable Table(IEnumerable<Dictionary<string, string>> rows)
         {
-            rows = rows.Select(r => new Dictionary<string, string>(r, StringComparer.Ordinal)
+            rows = rows.Select(Zipped).Select(r => new Dictionary<string, string>(r, StringComparer.Ordinal)
             {
                 [Columns.dlsgId.ToString()] = WebDbStore.Str(r, Columns.RestoreJobID.ToString()) ?? "0",
                 [Columns.DownloadType.ToString()] = WebDbStore.Str(r, Columns.FileType.ToString()) ?? "0",
@@ -242,10 +254,13 @@ namespace DM2WebDB
             return Select(downloadId, null, null);
         }
 
-        /// <summary>The download the restore job made.</summary>
+        /// <summary>The download the restore job made; only the job's completion call (DownloadManager.OnDownloadJobComplete) asks, so it has ended.</summary>
         public DataTable Select(int jobId)
         {
-            return Table(WebDbStore.Select("download", Columns.RestoreJobID.ToString(), jobId));
+            DataTable download = Table(WebDbStore.Select("download", Columns.RestoreJobID.ToString(), jobId));
+            if (download.Rows.Count > 0)
+                dmJob.Complete(jobId);
+            return download;
         }
 
         public DataTable Select(string userGuid, string downloadId)

@@ -22,5 +22,12 @@ namespace DM2WebDB
                 "job_start_time", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), "job_end_time", 0);
             return jobId;
         }
+
+        /// <summary>Ends the job Completed, as the job manager does before it makes a download job's completion call.</summary>
+        public static void Complete(int jobId)
+        {
+            WebDbStore.Update("job", new object[] { "job_id", jobId }, "status", "Completed", "percent_complete", 100,
+                "job_end_time", DateTimeOffset.UtcNow.ToUnixTimeSeconds());
+        }
     }
 }

@@ -4,8 +4,9 @@
 #   <downloadId> "<restoreFolder>" -webJob [-compliance] -cn C -vm V [-eml N -hierarchy N -oncompletecallback N]
 #       the download's restored files (the folders named by the download id under the restore folder's root), or else the
 #       files its items name (<root>/<downloadId>.items, which the database stand-in writes), into
-#       <restoreFolder>\<downloadId>.zip; with -oncompletecallback 1 it then makes the download's completion call
-#       (DownloadManager.OnDownloadJobComplete) to the host at WebServiceURL, as the user of WebServiceAuthtoken.
+#       <restoreFolder>\<downloadId>.zip, and leaves the zip's path in <root>/<downloadId>.done for the download's row; with
+#       -oncompletecallback 1 it then makes the download's completion call (DownloadManager.OnDownloadJobComplete) to the host at
+#       WebServiceURL, as the user of WebServiceAuthtoken.
 #   -ZipEDRM "<txt>" ...              the files the list names into the list's name ending .zip
 #   -appendEdrm "<txt>" "<cab>" ...   the package's entries and the other files the list names into the list's name ending .zip
 # Anything else, or nothing to pack, is an error (exit 1).
@@ -43,6 +44,11 @@ elif len(args) > 2 and args[2] == "-webJob":
     with zipfile.ZipFile(folder + "\\" + download + ".zip", "w", zipfile.ZIP_DEFLATED) as out:
         for path, name in files:
             out.write(path, name)
+    # The real program then writes the zip's path and the completed status to the download's row; the stand-in leaves the path
+    # in <root>/<downloadId>.done (written whole, then renamed), which the database stand-in takes, as it hands the items the other way.
+    with open(items + ".part", "w", encoding="utf-8") as done:
+        done.write(folder + "\\" + download + ".zip")
+    os.replace(items + ".part", os.path.join(root, download + ".done"))
     if "-oncompletecallback 1" in " ".join(args):
         body = ("<RestoreManagerRequest><callback><jobId>0</jobId><param>" + download + "</param></callback></RestoreManagerRequest>").encode()
         urllib.request.urlopen(urllib.request.Request(os.environ["WebServiceURL"] + "/DownloadManager/OnDownloadJobComplete", body,
