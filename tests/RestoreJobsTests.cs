@@ -284,6 +284,11 @@ namespace BackEnd.Tests
         [Fact]
         public void APreparedDownloadIsDeliveredInChunksOrAsAStreamOnceAndViewedAsEdrm()
         {
+            string set = NewContainer(9).Replace("</container>", "<containerType>ENTITY_REVIEW</containerType></container>");
+            // The items are a review set's (ResultItemOf finds their rows), as when a user downloads items of a review set.
+            Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req>" + set
+                + "<operationType>ADDITEM</operationType>" + Items("resultItems", "r10-a.txt", "r10-b.txt") + "<userInfo><userGuid>" + AdminGuid
+                + "</userGuid></userInfo></req></ContainersItemOperationRequest>"));
             string downloadId = Tag(TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request>" + NewContainer(4) + "<downLoadDesc>r10-report</downLoadDesc><restoreType>2</restoreType>"
                 + "<insertPoerRstReq><userguid>" + AdminGuid + "</userguid>" + Items("listOfItems", "r10-a.txt", "r10-b.txt") + "</insertPoerRstReq></request></RestoreDownloadRequest>"), "downLoadId");
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-" + downloadId + ".xml");
@@ -304,6 +309,8 @@ namespace BackEnd.Tests
                 + "</userGuid><userName>admin</userName></userInfo><pageSize>10</pageSize><prefix>http://x/</prefix></RestoreFileRequest>"));
             string page = System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", AdminGuid), "r10-report_0.xml", System.IO.SearchOption.AllDirectories).Single();
             string items = System.IO.File.ReadAllText(page);
+            Assert.Contains("<Document DocID=\"r10-a.txt\"", items);
+            Assert.Contains("<Document DocID=\"r10-b.txt\"", items);
             Assert.Contains("ArchiveFileIdentifier=\"700\"", items);
             Assert.Contains("ArchiveFileIdentifier=\"701\"", items);
             Assert.Contains("<ExternalFile FilePath=\"/data/r10-a.txt\"", items);

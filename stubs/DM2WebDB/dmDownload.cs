@@ -149,7 +149,9 @@ namespace DM2WebDB
             {
                 Dictionary<string, string> resultItem = ResultItemOf(item, items);
                 WebDbStore.Insert("downloadItem", "downloadId", downloadId, "resultItem", item.ToString(), "status", (int)EDMDownloadStatus.DM_DOWNLOAD_NOT_STARTED,
-                    "documentId", (string)item.Attribute("documentId") ?? (string)item.Element("documentId"), "appId", (string)item.Attribute("appId") ?? (string)item.Element("appId"),
+                    "documentId", (string)item.Attribute("documentId") ?? (string)item.Element("documentId")
+                        ?? WebDbStore.Str(resultItem, dmResultSet.Columns.DocId.ToString()),
+                    "appId", (string)item.Attribute("appId") ?? (string)item.Element("appId"),
                     "ModifiedTime", DateTimeOffset.UtcNow.ToUnixTimeSeconds(), dmResultSet.Columns.APP_TYPE.ToString(), (string)item.Attribute("AppType"), dmResultSet.Columns.AFILEID.ToString(), (string)item.Attribute("aFileID"),
                     dmResultSet.Columns.AFILE_OFFSET.ToString(), (string)item.Attribute("aFileOffset"), dmResultSet.Columns.COMMCELL_ID.ToString(), (string)item.Attribute("CommCellNumber"), dmResultSet.Columns.TURBO_GUID.ToString(), (string)item.Attribute("turboGUID"),
                     "resultItemId", WebDbStore.Str(resultItem, dmResultSet.Columns.ResultItemID.ToString()), "fileName", string.IsNullOrEmpty((string)item.Attribute("fileName")) ? WebDbStore.Str(resultItem, "FilePath") : (string)item.Attribute("fileName"));
