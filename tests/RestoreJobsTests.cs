@@ -32,6 +32,12 @@ namespace BackEnd.Tests
             return Regex.Match(xml, "<" + tag + ">([^<]*)</" + tag + ">").Groups[1].Value;
         }
 
+        private static string Status(string downloadId)
+        {
+            return TestHost.Post("/DownLoad/GetAndUpdateDownloadStatus", "<RestoreDownloadRequest><downloadId>" + downloadId
+                + "</downloadId></RestoreDownloadRequest>");
+        }
+
         [Fact]
         public void AddRestoreItemsSubmitsAJobThatStartRestoreProcessStartsOnceForBothCommCells()
         {
@@ -158,6 +164,7 @@ namespace BackEnd.Tests
             Assert.Equal(jobId, WebDbStore.Value("download", "RestoreJobID", "DownLoadID", downloadId));
             Assert.Equal("<GenericResp><errorCode>0</errorCode></GenericResp>", TestHost.Post("/DownloadManager/OnDownloadJobComplete", "<RestoreManagerRequest><callback><jobId>" + jobId + "</jobId></callback></RestoreManagerRequest>"));
             Assert.Contains(System.IO.Directory.GetFiles(DM2WebLib.dmConf.GetFolderSetting("MailFolder", "Mail")), f => System.IO.File.ReadAllText(f).Contains("//dl/r5"));
+            Assert.Equal("<EJobStatus>Completed</EJobStatus>", Status(downloadId));
 
             string retried = TestHost.Post("/ComplianceDownloadManager/RetryDownload", "<RestoreManagerRequest><downloadId>" + downloadId + "</downloadId></RestoreManagerRequest>");
             Assert.True(int.Parse(Tag(retried, "jobId")) > int.Parse(jobId), retried);
@@ -189,9 +196,17 @@ namespace BackEnd.Tests
             string a = "r6-" + System.Guid.NewGuid().ToString("N") + ".txt", b = "r6-" + System.Guid.NewGuid().ToString("N") + ".txt";
             string resp = TestHost.Post("/OnlineDataDownloadManager/Download", "<RestoreManagerRequest><request><userguid>" + AdminGuid + "</userguid>" + LiveItems(out string folder, a, b) + "</request></RestoreManagerRequest>");
             Assert.Contains("Restore to Zip started successfully", resp);
-            var zip = TestHost.Zip(AdminGuid, Tag(resp, "downloadId"));
+            string downloadId = Tag(resp, "downloadId"), status = null;
+            var zip = TestHost.Zip(AdminGuid, downloadId);
             foreach (string name in new[] { a, b })
                 Assert.Equal("content of " + name, zip[name]);
+            for (int i = 0; i < 100 && status != "<EJobStatus>CV_JOB_STATUS_COMPLETED</EJobStatus>"; i++, System.Threading.Thread.Sleep(100))
+                status = Status(downloadId);
+            Assert.Equal("<EJobStatus>CV_JOB_STATUS_COMPLETED</EJobStatus>", status);
+            string fetched = TestHost.Post("/GetCIFile/getDownloadFile", "<OpenFileReq><fileParams><CommonDataItem><id>8</id><name>PlainXMLDownload</name>"
+                + "</CommonDataItem><CommonDataItem><id>3</id><name>" + downloadId + "</name></CommonDataItem></fileParams></OpenFileReq>");
+            byte[] bytes = System.IO.File.ReadAllBytes(DM2WebLib.dmConf.getRestoreFolderPath() + "\\" + AdminGuid + "\\" + downloadId + ".zip");
+            Assert.Contains("<data>" + System.Convert.ToBase64String(bytes) + "</data>", fetched);
 
             string deleted = TestHost.Post("/OnlineDataDownloadManager/TriggerDeleteOnlineData", "<RestoreManagerRequest><request>" + LiveItems(out string other, "r6-x.txt", "r6-y.txt") + "</request></RestoreManagerRequest>");
             Assert.Contains(System.IO.Path.Combine(other, "sub", "r6-y.txt"), deleted);
@@ -269,6 +284,11 @@ namespace BackEnd.Tests
         [Fact]
         public void APreparedDownloadIsDeliveredInChunksOrAsAStreamOnceAndViewedAsEdrm()
         {
+            string set = NewContainer(9).Replace("</container>", "<containerType>ENTITY_REVIEW</containerType></container>");
+            // The items are a review set's (ResultItemOf finds their rows), as when a user downloads items of a review set.
+            Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req>" + set
+                + "<operationType>ADDITEM</operationType>" + Items("resultItems", "r10-a.txt", "r10-b.txt") + "<userInfo><userGuid>" + AdminGuid
+                + "</userGuid></userInfo></req></ContainersItemOperationRequest>"));
             string downloadId = Tag(TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request>" + NewContainer(4) + "<downLoadDesc>r10-report</downLoadDesc><restoreType>2</restoreType>"
                 + "<insertPoerRstReq><userguid>" + AdminGuid + "</userguid>" + Items("listOfItems", "r10-a.txt", "r10-b.txt") + "</insertPoerRstReq></request></RestoreDownloadRequest>"), "downLoadId");
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-" + downloadId + ".xml");
@@ -289,6 +309,8 @@ namespace BackEnd.Tests
                 + "</userGuid><userName>admin</userName></userInfo><pageSize>10</pageSize><prefix>http://x/</prefix></RestoreFileRequest>"));
             string page = System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", AdminGuid), "r10-report_0.xml", System.IO.SearchOption.AllDirectories).Single();
             string items = System.IO.File.ReadAllText(page);
+            Assert.Contains("<Document DocID=\"r10-a.txt\"", items);
+            Assert.Contains("<Document DocID=\"r10-b.txt\"", items);
             Assert.Contains("ArchiveFileIdentifier=\"700\"", items);
             Assert.Contains("ArchiveFileIdentifier=\"701\"", items);
             Assert.Contains("<ExternalFile FilePath=\"/data/r10-a.txt\"", items);
