@@ -76,6 +76,12 @@ namespace BackEnd.Tests
             Assert.NotNull(b["CISTATE"]);
             Assert.NotNull(b["DATE_DELETED"]);
             Assert.Contains("item path is missing", TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>4</datatype>"))));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/RestoreDeletedItems", Req(1601, Item("<guid>g-2</guid><datatype>1</datatype>"))));
+            Assert.Equal("1", (string)Docs(1601).Single(d => (string)d["CONTENTID"] == "g-2")["CISTATE"]);
+            string[] path = { "APPID", "1601", "CISTATE", "1", "FILE_FOLDER_SORT", "docs", "FILE_NAME", "c.txt", "FILE_NAME_STRING", "c.txt" };
+            Seed(1601, path.Concat(new[] { "CONTENTID", "g-3" }).ToArray(), path.Concat(new[] { "CONTENTID", "g-4" }).ToArray());
+            TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>1</datatype>" + Map("oldProperties", "CONTENTID", "g-4"))));
+            Assert.Contains("existing item with this path", TestHost.Post("/SearchImpl/RestoreDeletedItems", Req(1601, Item("<guid>g-4</guid><datatype>1</datatype>"))));
         }
 
         [Fact]

@@ -149,9 +149,11 @@ namespace Pelvevel.InfoRetrieval
             {
                 return BuildQuery(String.Join(" OR ", parts.Select(BuildQuery)), QueryOperator.NOT);
             }
-            // A join given OR that holds a term given AND is a list of conditions of one match (an item's app, state, status): each must hold.
-            op = op == QueryOperator.OR && parts.Any(p => p.StartsWith("+")) ? QueryOperator.AND : op;
-            return parts.Count == 1 ? parts[0] : "(" + String.Join(JoinWord(op), parts.Select(BuildQuery)) + ")";
+            // A join given OR that holds a term given AND, or a group joined with AND beside other parts, is a list of conditions of one
+            // match (an item's app, state, status, path): each must hold; a join given OR of groups only stays a choice between them.
+            // This reading is reconstructed from the first commit's comments (CentralIndexSearchCriteria.3.cs:466-467, .2.cs:478-479), not known.
+            op = op == QueryOperator.OR && parts.Any(p => p.StartsWith("+")) && !parts.All(p => p.StartsWith("+(")) ? QueryOperator.AND : op;
+            return parts.Count == 1 ? parts[0] : (op == QueryOperator.AND ? "+(" : "(") + String.Join(JoinWord(op), parts.Select(BuildQuery)) + ")";
         }
 
         // A term given AND is required (+) wherever it is joined; one given OR, or no operator, is not.
