@@ -214,6 +214,8 @@ namespace BackEnd.Tests
             Assert.Empty(Docs(2301));
             Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, source)));
             Assert.Equal(new[] { "2302!t1_2301 2301 ann", "2302!t2_2301 2301 bob" }, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"] + " " + d["Owner"]).OrderBy(x => x));
+            Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, source)
+                .Replace("<importOpType>MERGE</importOpType>", "<importJobToken>t-2301</importJobToken><importOpType>RESUME</importOpType><resumeJobMark>m-1</resumeJobMark>")));
         }
 
         [Fact]

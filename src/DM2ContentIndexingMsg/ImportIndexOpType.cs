@@ -2,8 +2,8 @@ namespace DM2ContentIndexingMsg
 {
     public enum ImportIndexOpType
     {
-        // One operation under the names of one path: SearchImpl builds the source search for MERGE, the criteria need it
-        // for INITIATE and RESUME, the handler builds the merge for Start and Resume.
+        // Two operations, each under the names of the paths: SearchImpl builds the source search for MERGE and IMPORT_TO_DISK,
+        // the criteria need it for INITIATE and RESUME, the handler builds the merge for Start and Resume.
         MERGE,
         Start = MERGE,
         INITIATE = MERGE,
@@ -11,6 +11,6 @@ namespace DM2ContentIndexingMsg
         RESUME = Resume,
         Abort,
         End,
-        IMPORT_TO_DISK
+        IMPORT_TO_DISK = Resume
     }
 }
