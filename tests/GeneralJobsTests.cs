@@ -99,10 +99,11 @@ namespace BackEnd.Tests
                 ["COMMCELLNO"] = "1", ["CV_TURBO_GUID"] = "T-" + id, ["CI_STATUS"] = "0", ["DATA_TYPE"] = "1" };
             JObject other = Doc("o-1");
             other["APPID"] = "6799";
-            Indexed(6701, "EDGE Drive", 16, 29, Doc("e-1"), Doc("e-2"), other);
+            Indexed(6701, "EDGE Drive", 16, 29, Doc("e-1"), Doc("e-2"), other).UniqueKey = "CONTENTID";
             Indexed(6702, "EDGE Drive", 16, 29);
             const string req = "<IndexContentRequest><roleName>EDGE Drive</roleName><request><appId><subclientId>{0}</subclientId></appId></request></IndexContentRequest>";
             Assert.Contains("<ciSuccessItems>2</ciSuccessItems><ciFailedItems>0</ciFailedItems>", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6701)));
+            Assert.Contains("<ciSuccessItems>0</ciSuccessItems>", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6701)));
             Assert.Contains("No such core: gcore6702", TestHost.Post("/IndexBasedCI/IndexContent", string.Format(req, 6702)));
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "g11-" + System.Guid.NewGuid().ToString("N") + ".txt");
             System.IO.File.WriteAllText(file, "Board minutes: approve the budget.");

@@ -23,6 +23,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
         private const string CONTENT_FIELD = "content";
         private const string PREVIEW_PATH_FIELD = "PREVIEW_PATH";
         private int _findOffset = 0;
+        private int _indexedBeforeFind = 0;
         protected CentralIndexSearchCriteria Criteria;
         protected IndexServerLanguage CloudLanguage;
         protected bool storePreviewPathInIndex = false;
@@ -61,10 +62,13 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
         }
 
         /// <summary>
-        /// The next batch of items waiting for content indexing; the offset moves on by each batch.
+        /// The next batch of items waiting for content indexing; the offset passes over the items earlier batches left
+        /// waiting (failed ones), as the items they indexed no longer match.
         /// </summary>
         public override CVSearchResp FindItemsForCI()
         {
+            _findOffset -= SuccessItemCount - _indexedBeforeFind;
+            _indexedBeforeFind = SuccessItemCount;
             CVSearchResp resp = Criteria.FindItemsForCI(indexRequest, QueryBatchSize, _findOffset);
             _findOffset += resp?.searchResult?.resultItem?.Count ?? 0;
             return resp;
@@ -227,7 +231,9 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                         properties.nameValues.Add(new NameValueMap { name = PREVIEW_PATH_FIELD, value = previewPath });
                     }
                 }
-                properties.nameValues.Add(new NameValueMap { name = ContentIndexFields.CI_STATUS, value = ((int)CommonDefines.CI_STATUS_JOB.CONTENTINDEXING_SUCCESS).ToString() });
+                // Content indexed is CI_STATUS 1 (CentralIndexSearchCriteria.6.cs:529, ContentIndexingEmailDatasource.cs:153-155); FindItemsForCI selects
+                // CI_STATUS_JOB.CONTENTINDEXING_SUCCESS, 0 as a fresh insert's READY (CentralIndexSearchCriteria.4.cs:678): an indexed item is not taken again.
+                properties.nameValues.Add(new NameValueMap { name = ContentIndexFields.CI_STATUS, value = "1" });
                 if (req.CustomProperties?.nameValues != null)
                 {
                     properties.nameValues.AddRange(req.CustomProperties.nameValues);
