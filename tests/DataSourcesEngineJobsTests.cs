@@ -71,7 +71,11 @@ namespace BackEnd.Tests
                 + "<ArrayOfNameValuePair><NameValuePair><key>format</key><value>yyyyMMdd</value></NameValuePair><NameValuePair><key>type</key><value>date</value></NameValuePair></ArrayOfNameValuePair>"
                 + "</nameValuePairsLst></fieldTypes></DataSourcesEngineSchemaRequest>"));
             Assert.Contains("<fieldTypes><string>yyyyMMdd</string></fieldTypes>", TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", string.Format(get, "")));
-            Assert.DoesNotContain("<errorCode>0</errorCode>", TestHost.Send("/SchemaConfigHandler/DeleteField", "QSDK tok-reviewer-2", string.Format(get, "owner")).Content.ReadAsStringAsync().Result);
+            const string refused = "<errLogMessage>User may not have permission on this datasource</errLogMessage><errorCode>2</errorCode>";
+            string reviewer(string path, string xml) => TestHost.Send(path, "QSDK tok-reviewer-2", xml).Content.ReadAsStringAsync().Result;
+            Assert.Contains(refused, reviewer("/SchemaConfigHandler/DeleteField", string.Format(get, "owner")));
+            Assert.Contains(refused, reviewer("/SchemaConfigHandler/UpdateSchema", "<ManageSchemaReq><datasourceId>7401</datasourceId><schema><schemaFields>"
+                + string.Format(field, "owner", "plong") + "</schemaFields></schema></ManageSchemaReq>"));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SchemaConfigHandler/DeleteField", string.Format(get, "owner")));
             schema = TestHost.Post("/SchemaConfigHandler/GetSchemaFieldForDataSource", string.Format(get, ""));
             Assert.DoesNotContain("<fieldName>owner</fieldName>", schema);

@@ -354,12 +354,12 @@ namespace com.pelvevel.biz.sea
                 }
 
                 info = new DatasourceHandler().GetDataSourceInfo(userId, schReq.datasourceId, DCubeCapability.EDIT, schReq.coreId, ref error);
-                bool isCloudMode = AnalyticsEngineImpl.IsCloudMode(info.cloudID);
                 if (error != null && error.errorCode > 0)
                 {
                     Error = error;
                     return Error;
                 }
+                bool isCloudMode = AnalyticsEngineImpl.IsCloudMode(info.cloudID);
 
                 if (isCloudMode)
                 {
@@ -496,12 +496,12 @@ namespace com.pelvevel.biz.sea
                 }
 
                 info = new DatasourceHandler().GetDataSourceInfo(userId, datasourceId, DCubeCapability.EDIT,0, ref error);
-                bool isCloudMode = AnalyticsEngineImpl.IsCloudMode(info.cloudID);
                 if (error != null && error.errorCode > 0)
                 {
                     Error = error;
                     return Error;
                 }
+                bool isCloudMode = AnalyticsEngineImpl.IsCloudMode(info.cloudID);
 
                 if (isCloudMode)
                 {
