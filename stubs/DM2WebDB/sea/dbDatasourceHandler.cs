@@ -388,12 +388,12 @@ namespace DM2WebDB.sea
                 && WebDbStore.Find("datasourceProp", "datasourceId", id, "name", "sourcetype", "value", sourceType) != null && WebDbStore.Find("datasourceProp", "datasourceId", id, "name", "subsourcetype", "value", subSourceType) != null);
         }
 
-        /// <summary>Adds the connection (no id) or updates it (connection rows with the columns of ESEConnectionProperty); returns its id.</summary>
+        /// <summary>Adds the connection (no id) or updates the user's own (connection rows: ESEConnectionProperty columns, ownerId); returns its id.</summary>
         public int UpdateConnectionProperties(DM2ContentIndexingMsg.SEConnectionProperty connection, int userId, ref int errVal, ref string errMsg)
         {
             long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds();
             int id = connection.connectionId;
-            if (id > 0 && WebDbStore.Find("connection", "connectionId", id) == null)
+            if (id > 0 && WebDbStore.Find("connection", "connectionId", id, "ownerId", userId) == null)
             {
                 errVal = 9403;
                 errMsg = "Connection " + id + " not found";
