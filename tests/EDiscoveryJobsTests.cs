@@ -103,6 +103,11 @@ namespace BackEnd.Tests
                 + "</instanceId><instanceType>2</instanceType></apps></browseItem><browseType>LOCAL</browseType><datasourceType>SE_CV_DS_TYPE_CLOUD_STORAGE</datasourceType></EDiscoveryBrowseReq>");
             Assert.Matches("<instanceId>9831</instanceId>.*<name>contracts</name><fullPath>/contracts</fullPath><fileType>1</fileType>", cloud(9831));
             Assert.Contains("No valid properties for instanceId: [9839]", cloud(9839));
+            WebDbStore.Insert("subclient", "clientId", 4, "name", "sp-9836", "appTypeId", 78, "backupSetId", 9836, "backupSetName", "sp-set-9836",
+                "instanceId", 9837, "sharepointBackupSetType", "SHAREPOINT_BACKUPSET_EXCHANGEMESSAGES");
+            string sharepoint = TestHost.Post("/EDiscoverySvc/BrowseAsset", "<EDiscoveryBrowseReq><browseItem><clientID>4</clientID><path>/</path></browseItem>"
+                + "<browseType>LOCAL</browseType><datasourceType>SE_CV_DS_TYPE_SHAREPOINT</datasourceType></EDiscoveryBrowseReq>");
+            Assert.Contains("<backupsetId>9836</backupsetId><backupsetName>sp-set-9836</backupsetName>", sharepoint);
         }
 
         [Fact]

@@ -180,7 +180,8 @@ namespace DM2WebDB.sea
                 && new dmSecurity().CheckPermissionOnEntity(userId, 1, CvEntitiesMsg.EntityType.SUBCLIENT, WebDbStore.Int(s, "id"))).ToList();
         }
 
-        /// <summary>The backup sets of the association's client and application (of the instance unless -1), as a backup set properties response.</summary>
+        /// <summary>The backup sets of the association's client and application (of the instance unless -1), as a backup set properties response;
+        /// a SharePoint set answers the type its row holds (sharepointBackupSetType).</summary>
         public string GetAllBackupsets(AppMsg.Associations association, int userId, int localeId, int instanceId, int propertyLevel)
         {
             return WebDbStore.ToXml(new AppMsg.GetBackupsetPropertiesResponse
@@ -188,7 +189,9 @@ namespace DM2WebDB.sea
                 backupsetProperties = Subclients(association, userId).Where(s => instanceId < 0 || WebDbStore.Int(s, "instanceId") == instanceId).GroupBy(s => WebDbStore.Int(s, "backupSetId")).Select(g => new AppMsg.BackupSetInfo
                 {
                     backupSetEntity = new CvEntitiesMsg.BackupSetEntity { _type_ = CvEntitiesMsg.EntityType.BackupSet, backupsetId = g.Key, clientId = WebDbStore.Int(g.First(), "clientId"),
-                        applicationId = WebDbStore.Int(g.First(), "appTypeId"), instanceId = WebDbStore.Int(g.First(), "instanceId"), backupsetName = WebDbStore.Str(g.First(), "backupSetName") ?? "defaultBackupSet" }
+                        applicationId = WebDbStore.Int(g.First(), "appTypeId"), instanceId = WebDbStore.Int(g.First(), "instanceId"), backupsetName = WebDbStore.Str(g.First(), "backupSetName") ?? "defaultBackupSet" },
+                    sharepointBackupSet = WebDbStore.Str(g.First(), "sharepointBackupSetType") is string type ? new AppMsg.SharepointBackupSetProps
+                        { sharepointBackupSetType = (AppMsg.SharepointBackupSetType)Enum.Parse(typeof(AppMsg.SharepointBackupSetType), type, true) } : null
                 }).ToList()
             });
         }
