@@ -28,13 +28,20 @@ namespace com.pelvevel.biz.BulkJobOption
             return errList.Count > 0;
         }
 
-        // Runs the request through ServiceRequest, the runner of compliance director jobs; no job manager hands out an id here, so jobId stays 0.
+        // A bulk request is a job: the job manager hands out its id for a task of the request's user, and ServiceRequest, the runner of
+        // compliance director jobs, carries the request out under that id.
         protected bool doSubmission()
         {
+            uint userId = (uint)DM2WebDB.dmSecurity.getUserIdFromUserGuid(compDir.userId);
+            TMMsgMsg.CreateTaskReq task = new TMMsgMsg.CreateTaskReq
+            {
+                taskInfo = new TMMsgMsg.TaskInfo { task = new TMMsgMsg.Task { ownerId = userId, taskType = TMMsgMsg.TaskType.IMMEDIATE } }
+            };
+            jobId = int.Parse(utils.SubmitJob(userId, task, "CreateRequest:doSubmission").jobIds[0]);
             ServiceRequest service = new ServiceRequest();
             bool submitted = service.SubmitOperation(compDir, jobId);
-            errList.AddRange(service.Errors);
-            if (!submitted && service.Errors.Count == 0)
+            errList.AddRange(service.Errors ?? new List<Error>());
+            if (!submitted && (service.Errors?.Count ?? 0) == 0)
             {
                 errList.Add(utils.AddError(1003, string.IsNullOrEmpty(service.errorString) ? "Compliance operation failed" : service.errorString, "CreateRequest:doSubmission"));
             }
