@@ -384,7 +384,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void SubmittedJobsAreReportedAlsoBesideUnknownIds()
+        public void SubmittedJobsAreReportedAlsoBesideUnknownIdsAndABulkAddRunsAsItsOwnJob()
         {
             const string task = "<CreateTaskReq><taskInfo><task><taskType>IMMEDIATE</taskType></task><associations><GenericEntity><clientId>4</clientId><subclientId>11</subclientId></GenericEntity></associations></taskInfo></CreateTaskReq>";
             string first = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/utils/SubmitJob", task), "<jobIds><string>(\\d+)</string>").Groups[1].Value;
@@ -397,6 +397,34 @@ namespace BackEnd.Tests
             string withUnknown = TestHost.Post("/JobStatus/GetStatusForJobs", "<JobIdsRequest><jobIds><int>" + second + "</int><int>999999</int></jobIds></JobIdsRequest>");
             Assert.Contains("<jobId>" + second + "</jobId>", withUnknown);
             Assert.Contains("<status>Running</status>", withUnknown);
+            // A bulk add of a search's items to a review set (job id 0) gets a job of its user and adds them under it.
+            const string admin = "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11";
+            JObject Doc(string id, string app) => new JObject { ["id"] = id, ["CONTENTID"] = id, ["APPID"] = app, ["CISTATE"] = "1", ["DATA_TYPE"] = "1",
+                ["AFILEID"] = "71", ["AFILEOFFSET"] = "0", ["DATE_ADDED"] = "2020-01-01T00:00:00Z" };
+            Indexed(6704, "EDGE Drive", 16, 29, Doc("b-1", "6704"), Doc("b-2", "6704"), Doc("b-3", "6799"));
+            WebDbStore.Insert("cloudRole", "cloudId", 6704, "roleId", 7);
+            WebDbStore.Insert("association", "userId", 1, "entityType", 7, "entityId", 6704, "permissions", "13");
+            com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
+            ContainersJobsTests.ReviewSetCloud();
+            string set = TestHost.Post("/ContainerManagement/performContainerOperation", "<ContainerOperationReq><container><containerName>g9-bulk"
+                + "</containerName><containerOwnerType>USER_CONTAINER</containerOwnerType><containerType>REVIEWSET</containerType></container>"
+                + "<entityType>REVIEWSET</entityType><fromSite>COMPLIANCE</fromSite><operationType>ADD</operationType><userGuid>" + admin
+                + "</userGuid></ContainerOperationReq>");
+            string id = System.Text.RegularExpressions.Regex.Match(set, "<containerId>(\\d+)</containerId>").Groups[1].Value;
+            string guid = System.Text.RegularExpressions.Regex.Match(set, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
+            string search = System.Security.SecurityElement.Escape("<CVSearchReq><mode>COMPLIANCE</mode><userInformation><userName>admin</userName>"
+                + "</userInformation><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>6704</int></appIdList></CVGalaxySecurityGroup>"
+                + "</galaxyFilter></advSearchGrp><searchProcessingInfo><pageSize>50</pageSize></searchProcessingInfo><listOfCIServer><CIServer>"
+                + "<cloudID>6704</cloudID></CIServer></listOfCIServer></CVSearchReq>");
+            string added = TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req><container>"
+                + "<containerGuid>" + guid + "</containerGuid><containerId>" + id + "</containerId><containerName>g9-bulk</containerName>"
+                + "<containerType>REVIEWSET</containerType></container><operationType>ADDITEM</operationType><searchRequest>" + search + "</searchRequest>"
+                + "<userInfo><userGuid>" + admin + "</userGuid></userInfo></req><addToIndex>true</addToIndex></ContainersItemOperationRequest>");
+            string job = System.Text.RegularExpressions.Regex.Match(added, "<errLogMessage>9901CV0X12(\\d+)CV0X12g9-bulk</errLogMessage>").Groups[1].Value;
+            Assert.Equal("1", WebDbStore.Value("job", "userId", "job_id", job));
+            Assert.Equal(new[] { "b-1", "b-2" }, Program.IndexServer.GetCore("rscore" + id, false).Snapshot().Select(d => (string)d["CONTENTID"])
+                .OrderBy(c => c));
+            Assert.Equal(2, WebDbStore.Select("resultSetItem", "containerGuid", guid).Count);
         }
 
         [Fact]

@@ -9,6 +9,7 @@ namespace DM2ContentIndexingMsg
         BOOLEAN_OP_OR = OR,
         IR_OR = OR,
         IRBOOLEAN_OPERATOR_OR = OR,
+        IR_BOOLEAN_OPERATOR_OR = OR,
         OP_OR = OR,
         AND,
         and = AND,

@@ -553,8 +553,8 @@ namespace Pelvevel.InfoRetrieval
         }
 
         /// <summary>
-        /// The select URL of the query; when asked, a copy of this layer (the query builder) is kept
-        /// in the cache under the key.
+        /// The select parameters of the query (q=...&amp;start=...; its callers read them back as key=value pairs); when asked, a copy of
+        /// this layer (the query builder) is kept in the cache under the key.
         /// </summary>
         public string GetSearchUrl(string query, ulong rows, ulong offset, bool cacheQueryBuilder = false, string cacheKey = "")
         {
@@ -562,7 +562,7 @@ namespace Pelvevel.InfoRetrieval
             {
                 CacheImpl.Add(cacheKey, new SolrQueryLayer(this, ExportType.Paging), CacheImpl.CacheEntity.Query);
             }
-            return Host().BaseUrl + "/select?" + String.Join("&", Pairs(SelectParameters(query, rows, offset)).Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
+            return String.Join("&", Pairs(SelectParameters(query, rows, offset)).Select(p => p.Key + "=" + Uri.EscapeDataString(p.Value)));
         }
 
         /// <summary>The update's count of changed documents; a search-and-update also answers its hits and next cursor mark.</summary>
@@ -1033,6 +1033,7 @@ namespace Pelvevel.InfoRetrieval
             return (docs ?? new JArray()).OfType<JObject>().Select(d => d.Property("id") ?? d.Property(PrimaryKeys[0])).Where(k => k != null).Select(k => new JProperty(k.Name, k.Value)).ToList();
         }
 
+        // A value that holds further values of its name ("a&fq=b", as a caller's dictionary folds them) goes as one parameter each.
         private static string UpdateParameters(IEnumerable<KeyValuePair<string, string>> parameters)
         {
             StringBuilder query = new StringBuilder();
@@ -1040,7 +1041,8 @@ namespace Pelvevel.InfoRetrieval
             {
                 string name = parameter.Key.Equals("COMMIT", StringComparison.OrdinalIgnoreCase) ? "commit" : parameter.Key.Split('#')[0];
                 string value = name == "commit" ? parameter.Value?.ToLowerInvariant() : parameter.Value;
-                query.Append('&').Append(Uri.EscapeDataString(name)).Append('=').Append(Uri.EscapeDataString(value ?? String.Empty));
+                foreach (string part in (value ?? String.Empty).Split(new[] { "&" + name + "=" }, StringSplitOptions.None))
+                    query.Append('&').Append(Uri.EscapeDataString(name)).Append('=').Append(Uri.EscapeDataString(part));
             }
             return query.ToString();
         }
