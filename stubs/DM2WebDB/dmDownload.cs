@@ -99,7 +99,7 @@ namespace DM2WebDB
             string done = System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), id + ".done");
             if (row == null || !System.IO.File.Exists(done))
                 return row;
-            Set(id, Columns.Status.ToString(), 100, Columns.DestinationPath.ToString(), System.IO.File.ReadAllText(done));
+            Set(id, Columns.Status.ToString(), (int)EDMDownloadStatus.DM_DOWNLOAD_COMPLETE, Columns.DestinationPath.ToString(), System.IO.File.ReadAllText(done));
             return WebDbStore.Find("download", Columns.DownLoadID.ToString(), id);
         }
 
