@@ -67,9 +67,12 @@ namespace BackEnd.Tests
         [Fact]
         public void RestoreByGResultItemAddsAndStartsTheRestoreOfAReviewSet()
         {
-            string resp = TestHost.Post("/Restore/restoreByGResultItem", "<RestoreItemsRequest>" + Items("restoreItems", "r1g-a.txt", "r1g-b.txt") + NewContainer(3) + "</RestoreItemsRequest>");
+            string set = NewContainer(9).Replace("</container>", "<containerType>ENTITY_REVIEW</containerType></container>");
+            string resp = TestHost.Post("/Restore/restoreByGResultItem", "<RestoreItemsRequest>" + Items("restoreItems", "r1g-a.txt", "r1g-b.txt") + set + "</RestoreItemsRequest>");
             string jobId = Tag(resp, "jobId");
             Assert.True(int.Parse(jobId) > 0, resp);
+            // The items without a row of the review set are added to it first.
+            Assert.Equal(2, WebDbStore.Select("resultSetItem", "containerGuid", Tag(set, "containerGuid")).Count);
             Assert.Equal("Restore", WebDbStore.Value("job", "job_type", "job_id", jobId));
         }
 
@@ -284,11 +287,7 @@ namespace BackEnd.Tests
         [Fact]
         public void APreparedDownloadIsDeliveredInChunksOrAsAStreamOnceAndViewedAsEdrm()
         {
-            string set = NewContainer(9).Replace("</container>", "<containerType>ENTITY_REVIEW</containerType></container>");
-            // The items are a review set's (ResultItemOf finds their rows), as when a user downloads items of a review set.
-            Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req>" + set
-                + "<operationType>ADDITEM</operationType>" + Items("resultItems", "r10-a.txt", "r10-b.txt") + "<userInfo><userGuid>" + AdminGuid
-                + "</userGuid></userInfo></req></ContainersItemOperationRequest>"));
+            // The download's own add puts the items into the default review set (their rows give the EDRM documents their ids).
             string downloadId = Tag(TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request>" + NewContainer(4) + "<downLoadDesc>r10-report</downLoadDesc><restoreType>2</restoreType>"
                 + "<insertPoerRstReq><userguid>" + AdminGuid + "</userguid>" + Items("listOfItems", "r10-a.txt", "r10-b.txt") + "</insertPoerRstReq></request></RestoreDownloadRequest>"), "downLoadId");
             string file = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-" + downloadId + ".xml");

@@ -5,14 +5,15 @@ namespace DM2ContentIndexingDataContract
         UNKNOWN,
         ADDITEM,
         ADDTAG,
-        ADD_ITEM,
-        AddItem,
-        CONTAINER_ITEM_ADD,
         DELETEITEM,
         DELETETAG,
         Hold,
         PATCH,
         Request,
-        UPDATETAG
+        UPDATETAG,
+        // The add of items is one value under these names too (the restore's review-set add, the default-set add, the bulk job's add; read as ADDITEM).
+        ADD_ITEM = ADDITEM,
+        AddItem = ADDITEM,
+        CONTAINER_ITEM_ADD = ADDITEM
     }
 }
