@@ -13,10 +13,6 @@ using XmlManagedMsg;
 namespace DM2WebLib
 {
     /// <summary>
-    /// Password and string "decryption" helpers (DecryptInputString, the CVEncrypt/CVPwd ones, ...) belong
-    /// to the management server's credential format, which this project cannot know: they take and give the
-    /// value as stored, plainly (only the Base64 steps their names state are done). The credential cipher's
-    /// own calls (decodePass, getEncryptedString, ...) stand in stubs/DM2WebLib/dmConf.Cipher.cs.
     /// Settings of the web back end. They are read from the settings file that ships with the start
     /// (settings.xml beside the program, or the file named by Load); the registry and configuration
     /// names the code asks for are its keys. Relative folders are taken from the program's folder.
@@ -286,47 +282,6 @@ namespace DM2WebLib
         {
             Encoding encoding = encodingType == EncodingType.ASCII ? Encoding.ASCII : encodingType == EncodingType.Unicode ? Encoding.Unicode : Encoding.UTF8;
             return Convert.ToBase64String(encoding.GetBytes(value ?? string.Empty));
-        }
-
-        public static string DecryptInputString(string value, ref int length)
-        {
-            length = value == null ? 0 : value.Length;
-            return value;
-        }
-
-        public static string DecryptInputStringUTF16(string value, ref int length)
-        {
-            return DecryptInputString(value, ref length);
-        }
-
-        /// <summary>Base64 in, the stored form out; an undecodable value is kept as it is where tolerant.</summary>
-        public static string decodeBase64AndCVEncrypt(string value, bool tolerant = true)
-        {
-            try
-            {
-                return DecodeBase64(value);
-            }
-            catch (FormatException)
-            {
-                if (!tolerant)
-                    throw;
-                return value;
-            }
-        }
-
-        public static string decodeBase64AndCVEncryptChunks(string value, bool tolerant = true)
-        {
-            return decodeBase64AndCVEncrypt(value, tolerant);
-        }
-
-        public static string decodeCVPwdAndEncodeBase64(string value, bool skipEmpty = true)
-        {
-            return skipEmpty && string.IsNullOrEmpty(value) ? value : EncodeBase64(value);
-        }
-
-        public static string decodeCVPwdAndEncodeBase64Chunks(string value, bool skipEmpty = true)
-        {
-            return decodeCVPwdAndEncodeBase64(value, skipEmpty);
         }
 
         /// <summary>The management server's SQL access, stored as user:password.</summary>
