@@ -285,10 +285,13 @@ namespace BackEnd.Tests
             Assert.Contains("<connectionName>warehouse2</connectionName>", all);
             Assert.Contains("<connectionName>depot</connectionName>", all);
             Assert.Contains("<errorCode>10606</errorCode>", TestHost.Send("/DatasourceHandler/Getconnections", "QSDK tok-auditor-3", string.Format(e, "<connectionId>" + connId + "</connectionId>")).Content.ReadAsStringAsync().Result);
-            TestHost.Send("/DatasourceHandler/UpdateConnection", "QSDK tok-auditor-3",
-                "<SEConnectionProperty><connectionId>" + connId + "</connectionId><connectionName>hijack</connectionName></SEConnectionProperty>");
-            Assert.Contains("<connectionName>warehouse2</connectionName>",
-                TestHost.Post("/DatasourceHandler/Getconnections", string.Format(e, "<connectionId>" + connId + "</connectionId>")));
+            string hijack = TestHost.Send("/DatasourceHandler/UpdateConnection", "QSDK tok-auditor-3", "<SEConnectionProperty><connectionId>" + connId
+                + "</connectionId><connectionName>hijack</connectionName><machineName>evil</machineName></SEConnectionProperty>").Content.ReadAsStringAsync().Result;
+            Assert.Contains("<errLogMessage>Connection " + connId + " not found</errLogMessage><errorCode>9403</errorCode>", hijack);
+            Assert.DoesNotContain("<connections>", hijack);
+            read = TestHost.Post("/DatasourceHandler/Getconnections", string.Format(e, "<connectionId>" + connId + "</connectionId>"));
+            Assert.Contains("<connectionName>warehouse2</connectionName>", read);
+            Assert.Contains("<machineName>db8</machineName>", read);
             Assert.Contains("Connection 987658 not found", TestHost.Post("/DatasourceHandler/UpdateConnection", "<SEConnectionProperty><connectionId>987658</connectionId></SEConnectionProperty>"));
         }
     
