@@ -389,7 +389,7 @@ namespace BackEnd.Tests
         }
 
         [Fact]
-        public void SubmittedJobsAreReportedAlsoBesideUnknownIdsAndABulkAddRunsAsItsOwnJob()
+        public void SubmittedJobsAreReportedAlsoBesideUnknownIds()
         {
             const string task = "<CreateTaskReq><taskInfo><task><taskType>IMMEDIATE</taskType></task><associations><GenericEntity><clientId>4</clientId><subclientId>11</subclientId></GenericEntity></associations></taskInfo></CreateTaskReq>";
             string first = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/utils/SubmitJob", task), "<jobIds><string>(\\d+)</string>").Groups[1].Value;
@@ -402,7 +402,12 @@ namespace BackEnd.Tests
             string withUnknown = TestHost.Post("/JobStatus/GetStatusForJobs", "<JobIdsRequest><jobIds><int>" + second + "</int><int>999999</int></jobIds></JobIdsRequest>");
             Assert.Contains("<jobId>" + second + "</jobId>", withUnknown);
             Assert.Contains("<status>Running</status>", withUnknown);
-            // A bulk add of a search's items to a review set (job id 0) gets a job of its user and adds them under it.
+        }
+
+        [Fact]
+        public void ABulkAddLandsTheSearchItemsInTheReviewSetUnderAJobOfItsOwnThatEndsCompleted()
+        {
+            // A bulk add of a search's items to a review set (job id 0) gets a job of its user, adds them under it and ends the job.
             const string admin = "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11";
             JObject Doc(string id, string app) => new JObject { ["id"] = id, ["CONTENTID"] = id, ["APPID"] = app, ["CISTATE"] = "1", ["DATA_TYPE"] = "1",
                 ["AFILEID"] = "71", ["AFILEOFFSET"] = "0", ["DATE_ADDED"] = "2020-01-01T00:00:00Z" };
@@ -430,6 +435,8 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "b-1", "b-2" }, Program.IndexServer.GetCore("rscore" + id, false).Snapshot().Select(d => (string)d["CONTENTID"])
                 .OrderBy(c => c));
             Assert.Equal(2, WebDbStore.Select("resultSetItem", "containerGuid", guid).Count);
+            string ended = TestHost.Post("/JobStatus/GetStatusForJobs", "<JobIdsRequest><jobIds><int>" + job + "</int></jobIds></JobIdsRequest>");
+            Assert.Contains("<status>Completed</status>", ended);
         }
 
         [Fact]
