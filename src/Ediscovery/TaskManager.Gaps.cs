@@ -33,8 +33,12 @@ namespace com.pelvevel.biz.Ediscovery
         private void appendEntityInfo(Dictionary<string, string> propDic, int taskId)
         {
             _entityTaskId = taskId;
-            string nameList = string.Join(",", SplitEntityNames(propDic.ContainsKey("entities") ? propDic["entities"] : string.Empty));
-            propDic["EntityNameList"] = nameList;
+            string nameList;
+            lock (_lockTaskProp)
+            {
+                nameList = string.Join(",", SplitEntityNames(propDic.ContainsKey("entities") ? propDic["entities"] : string.Empty));
+                propDic["EntityNameList"] = nameList;
+            }
             appendEntityInfo(nameList);
         }
 
@@ -45,6 +49,11 @@ namespace com.pelvevel.biz.Ediscovery
 
         private CommcellProfileReq initTaskRequest(Dictionary<string, string> propDic)
         {
+            List<ProfileTaskProp> taskProps;
+            lock (_lockTaskProp)
+            {
+                taskProps = propDic.Select(t => new ProfileTaskProp() { attrName = t.Key, attrVal = t.Value }).ToList();
+            }
             return new CommcellProfileReq()
             {
                 entity = ProfileEntity.TASK,
@@ -53,7 +62,7 @@ namespace com.pelvevel.biz.Ediscovery
                     new CommcellProfileTask()
                     {
                         taskInfo = new ProfileTaskInfo() { taskId = _entityTaskId, taskType = ProfileTaskType.EDiscoveryTask },
-                        taskProps = propDic.Select(t => new ProfileTaskProp() { attrName = t.Key, attrVal = t.Value }).ToList()
+                        taskProps = taskProps
                     }
                 }
             };
