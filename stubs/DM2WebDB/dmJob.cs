@@ -23,10 +23,11 @@ namespace DM2WebDB
             return jobId;
         }
 
-        /// <summary>Ends the job Completed, as the job manager does before it makes a download job's completion call.</summary>
-        public static void Complete(int jobId)
+        /// <summary>Ends the job Completed (Failed where its operation answered errors), as the job manager does before it makes a download
+        /// job's completion call.</summary>
+        public static void Complete(int jobId, bool failed = false)
         {
-            WebDbStore.Update("job", new object[] { "job_id", jobId }, "status", "Completed", "percent_complete", 100,
+            WebDbStore.Update("job", new object[] { "job_id", jobId }, "status", failed ? "Failed" : "Completed", "percent_complete", 100,
                 "job_end_time", DateTimeOffset.UtcNow.ToUnixTimeSeconds());
         }
     }

@@ -45,10 +45,7 @@ namespace com.pelvevel.biz.BulkJobOption
             {
                 errList.Add(utils.AddError(1003, string.IsNullOrEmpty(service.errorString) ? "Compliance operation failed" : service.errorString, "CreateRequest:doSubmission"));
             }
-            if (submitted)
-            {
-                DM2WebDB.dmJob.Complete(jobId);
-            }
+            DM2WebDB.dmJob.Complete(jobId, isErrorListExists());
             return submitted;
         }
     }
