@@ -38,6 +38,7 @@ namespace com.pelvevel.biz.host
             // The stand-ins of outside programs: the recall's archive folder, the host the zip program calls back and the zip program where the code starts it.
             Environment.SetEnvironmentVariable("ArchiveFolder", dmConf.GetFolderSetting("ArchiveFolder", Path.Combine(dataFolder, "archive")));
             Environment.SetEnvironmentVariable("WebServiceURL", "http://127.0.0.1:" + port);
+            Environment.SetEnvironmentVariable("WebServiceAuthtoken", dmConf.GetSetting("WebServiceAuthtoken", ""));
             if (!OperatingSystem.IsWindows())
                 setenv("ArchiveFolder", Environment.GetEnvironmentVariable("ArchiveFolder"), 1); // the native recall stand-in reads the process environment
             if (!OperatingSystem.IsWindows())

@@ -173,6 +173,19 @@ namespace BackEnd.Tests
             Assert.True(int.Parse(Tag(retried, "jobId")) > int.Parse(jobId), retried);
             Assert.Equal(2, WebDbStore.Select("downloadItem", "downloadId", Tag(retried, "downloadId")).Count);
             Assert.Contains("Cannot find download id", TestHost.Post("/ComplianceDownloadManager/RetryDownload", "<RestoreManagerRequest><downloadId>no-such-download</downloadId></RestoreManagerRequest>"));
+
+            // Items of status 4 whose files exist are zipped at once; the zip program's own completion call mails the link with the admin's address.
+            string memo = System.IO.Path.GetTempFileName(), mail = null, mails = DM2WebLib.dmConf.GetFolderSetting("MailFolder", "Mail");
+            System.IO.File.WriteAllText(memo, "r5 memo");
+            string ready = Items("listOfItems", "r5-c.txt").Replace("/data/r5-c.txt</filePath>", memo
+                + "</filePath><restoreStatus>4</restoreStatus><metaData><destinationPath>" + memo + "</destinationPath></metaData>");
+            resp = TestHost.Post("/ComplianceDownloadManager/Download", "<RestoreManagerRequest><request>" + data.Replace("dl/r5", "dl/r5-ready") + ready
+                + "</request></RestoreManagerRequest>");
+            Assert.Equal("0", Tag(resp, "jobId"));
+            for (int i = 0; i < 100 && mail == null; i++, System.Threading.Thread.Sleep(100))
+                mail = System.IO.Directory.GetFiles(mails).Select(System.IO.File.ReadAllText).FirstOrDefault(m => m.Contains("//dl/r5-ready"));
+            Assert.Contains("Subject: Template 10", mail);
+            Assert.Contains("ADMINISTRATOR_EMAIL: admin@example.com", mail);
         }
 
         // Live files of a datasource whose included directory is a fresh folder.

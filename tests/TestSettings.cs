@@ -30,6 +30,7 @@ namespace BackEnd.Tests
                             "<settings>" +
                             "<add key=\"WebServicePort\" value=\"" + FreePort() + "\" />" +
                             "<add key=\"IndexServerPort\" value=\"" + FreeInstancePort() + "\" />" +
+                            "<add key=\"WebServiceAuthtoken\" value=\"QSDK tok-admin-1\" />" +
                             "<add key=\"LogFolder\" value=\"logs\" />" +
                             "<add key=\"DebugLevel\" value=\"5\" />" +
                             "<add key=\"ClientName\" value=\"webserver\" />" +

@@ -2,7 +2,7 @@ namespace DM2ContentIndexingDataContract
 {
     public enum eRestoreState
     {
-        ERSTATUS_COPIED,
-        ERSTCOMPLETED_OK
+        ERSTATUS_COPIED = 2,
+        ERSTCOMPLETED_OK = 4
     }
 }

@@ -61,7 +61,7 @@ namespace DM2WebDB
         public static Tuple<string, string, string> GetUserInfoFromUserId(int userId)
         {
             Dictionary<string, string> user = User(userId);
-            return user == null ? null : Tuple.Create(WebDbStore.Str(user, "userName"), WebDbStore.Str(user, "email"), WebDbStore.Str(user, "displayName"));
+            return user == null ? null : Tuple.Create(WebDbStore.Str(user, "userName"), WebDbStore.Str(user, "displayName"), WebDbStore.Str(user, "email"));
         }
 
         public static string getUserGuidFromUserId(int userId)
