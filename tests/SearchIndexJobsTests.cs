@@ -78,10 +78,15 @@ namespace BackEnd.Tests
             Assert.Contains("item path is missing", TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>4</datatype>"))));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/RestoreDeletedItems", Req(1601, Item("<guid>g-2</guid><datatype>1</datatype>"))));
             Assert.Equal("1", (string)Docs(1601).Single(d => (string)d["CONTENTID"] == "g-2")["CISTATE"]);
-            string[] path = { "APPID", "1601", "CISTATE", "1", "FILE_FOLDER_SORT", "docs", "FILE_NAME", "c.txt", "FILE_NAME_STRING", "c.txt" };
-            Seed(1601, path.Concat(new[] { "CONTENTID", "g-3" }).ToArray(), path.Concat(new[] { "CONTENTID", "g-4" }).ToArray());
-            TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>1</datatype>" + Map("oldProperties", "CONTENTID", "g-4"))));
+            string[] path = { "APPID", "1601", "CISTATE", "1", "FILE_FOLDER", "docs", "FILE_NAME", "c.txt" };
+            Seed(1601, path.Concat(new[] { "CONTENTID", "g-3" }).ToArray(), path.Concat(new[] { "CONTENTID", "g-4" }).ToArray(),
+                path.Concat(new[] { "CONTENTID", "g-5", "FILE_FOLDER", "old" }).ToArray());
+            TestHost.Post("/SearchImpl/DeleteItems", Req(1601, Item("<datatype>1</datatype>" + Map("oldProperties", "CONTENTID", "g-4")),
+                Item("<datatype>1</datatype>" + Map("oldProperties", "CONTENTID", "g-5"))));
             Assert.Contains("existing item with this path", TestHost.Post("/SearchImpl/RestoreDeletedItems", Req(1601, Item("<guid>g-4</guid><datatype>1</datatype>"))));
+            // A live c.txt in another folder does not hold the path of the deleted old\c.txt.
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/RestoreDeletedItems", Req(1601, Item("<guid>g-5</guid><datatype>1</datatype>"))));
+            Assert.Equal("1", (string)Docs(1601).Single(d => (string)d["CONTENTID"] == "g-5")["CISTATE"]);
         }
 
         [Fact]
@@ -214,8 +219,15 @@ namespace BackEnd.Tests
             Assert.Empty(Docs(2301));
             Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, source)));
             Assert.Equal(new[] { "2302!t1_2301 2301 ann", "2302!t2_2301 2301 bob" }, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"] + " " + d["Owner"]).OrderBy(x => x));
+            Seed(2302, new[] { "CONTENTID", "i-4", "APPID", "2302", "DATA_TYPE", "1", "Owner", "cat", "CV_TURBO_GUID", "t4", "CISTATE", "1" });
             Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, source)
                 .Replace("<importOpType>MERGE</importOpType>", "<importJobToken>t-2301</importJobToken><importOpType>RESUME</importOpType><resumeJobMark>m-1</resumeJobMark>")));
+            string[] copied = { "2302!t1_2301 2301 ann 2302", "2302!t2_2301 2301 bob 2302", "2302!t4_2301 2301 cat 2302" };
+            Assert.Equal(copied, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"] + " " + d["Owner"] + " " + d["INDEXCOPY_SRC_APPID"]).OrderBy(x => x));
+            // End copies nothing: the destination stays as the resume left it.
+            Assert.Equal("<CVImportIndexResp />", TestHost.Post("/SearchImpl/PerformImportIndexOperation", string.Format(req, "")
+                .Replace("<importOpType>MERGE</importOpType>", "<importJobToken>t-2301</importJobToken><importOpType>End</importOpType>")));
+            Assert.Equal(copied, Docs(2301).Select(d => d["CONTENTID"] + " " + d["APPID"] + " " + d["Owner"] + " " + d["INDEXCOPY_SRC_APPID"]).OrderBy(x => x));
         }
 
         [Fact]

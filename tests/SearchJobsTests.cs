@@ -61,6 +61,17 @@ namespace BackEnd.Tests
             Assert.Contains("<value>beta.txt</value>", resp);
             Assert.Contains("<errLogMessage>Search preparation failed.</errLogMessage>",
                 TestHost.Post("/SearchImpl/Search", "<CVSearchReq><mode>COMPLIANCE</mode></CVSearchReq>"));
+            // An OR of an AND group and a term finds the items of both: (alpha.txt AND /data) OR beta.txt.
+            Seed("s1core", Doc("s1-c", "alpha.txt", sc, 2).Replace("/data", "/other"), Doc("s1-d", "gamma.txt", sc, 2));
+            const string filter = "<FieldValue><field>{0}</field><fieldValues><values><string>{1}</string></values></fieldValues></FieldValue>";
+            const string group = "<CVSearchGroup><filter><filters>{0}</filters><interFilterOP>{1}</interFilterOP></filter>"
+                + "<interGroupOP>OR</interGroupOP></CVSearchGroup>";
+            string groups = "<fileFilter>" + string.Format(group, string.Format(filter, "FILE_NAME", "alpha.txt") + string.Format(filter, "FOLDER", "/data"), "AND")
+                + string.Format(group, string.Format(filter, "FILE_NAME", "beta.txt"), "OR") + "</fileFilter>";
+            string found = TestHost.Post("/SearchImpl/Search", SearchReq(sc).Replace("<advSearchGrp>", "<advSearchGrp>" + groups));
+            Assert.Contains("<totalHits>2</totalHits>", found);
+            Assert.Contains("<documentId>s1-a</documentId>", found);
+            Assert.Contains("<documentId>s1-b</documentId>", found);
         }
 
         [Fact]

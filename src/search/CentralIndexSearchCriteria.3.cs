@@ -620,7 +620,7 @@ namespace com.pelvevel.biz.search
             GResultItem result = null;
             // Only the first row is fetched. When several documents match, the engine's order
             // decides which one is returned.
-            CVSearchResp searchResp = QueryLayer.Execute(QueryLayer.BuildQuery(queries, QueryOperator.OR), 1, 0);
+            CVSearchResp searchResp = QueryLayer.Execute(QueryLayer.BuildQuery(queries, QueryOperator.AND), 1, 0);
             if (searchResp != null && searchResp.searchResult != null && searchResp.searchResult.resultItem != null && searchResp.searchResult.resultItem.Count > 0)
             {
                 result = searchResp.searchResult.resultItem[0];

@@ -106,9 +106,14 @@ namespace IndexServerStandIn
             }
         }
 
-        /// <summary>The levels the index server derives from an item's path: slevel_Url_0..n, one per folder or name of its CI_URL ("\a\b.txt" gives a, b.txt).</summary>
+        /// <summary>The levels the index server derives from an item's path: slevel_Url_0..n, one per folder or name of its CI_URL ("\a\b.txt" gives a, b.txt);
+        /// and, as the schema's copy fields, FILE_NAME_STRING from FILE_NAME and FILE_FOLDER_SORT from FILE_FOLDER (on every write, so a rename moves them).</summary>
         private static void Levels(JObject doc)
         {
+            if (doc["FILE_NAME"] != null)
+                doc["FILE_NAME_STRING"] = doc["FILE_NAME"].DeepClone();
+            if (doc["FILE_FOLDER"] != null)
+                doc["FILE_FOLDER_SORT"] = doc["FILE_FOLDER"].DeepClone();
             if (doc["CI_URL"] == null)
                 return;
             foreach (JProperty level in doc.Properties().Where(p => p.Name.StartsWith("slevel_Url_")).ToList())

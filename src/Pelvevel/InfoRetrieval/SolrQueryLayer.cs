@@ -149,11 +149,9 @@ namespace Pelvevel.InfoRetrieval
             {
                 return BuildQuery(String.Join(" OR ", parts.Select(BuildQuery)), QueryOperator.NOT);
             }
-            // A join given OR that holds a term given AND, or a group joined with AND beside other parts, is a list of conditions of one
-            // match (an item's app, state, status, path): each must hold; a join given OR of groups only stays a choice between them.
-            // This reading is reconstructed from the first commit's comments (CentralIndexSearchCriteria.3.cs:466-467, .2.cs:478-479), not known.
-            op = op == QueryOperator.OR && parts.Any(p => p.StartsWith("+")) && !parts.All(p => p.StartsWith("+(")) ? QueryOperator.AND : op;
-            return parts.Count == 1 ? parts[0] : (op == QueryOperator.AND ? "+(" : "(") + String.Join(JoinWord(op), parts.Select(BuildQuery)) + ")";
+            // A join given OR that holds a term given AND is a list of conditions of one match (an item's app, state, status): each must hold.
+            op = op == QueryOperator.OR && parts.Any(p => p.StartsWith("+")) ? QueryOperator.AND : op;
+            return parts.Count == 1 ? parts[0] : "(" + String.Join(JoinWord(op), parts.Select(BuildQuery)) + ")";
         }
 
         // A term given AND is required (+) wherever it is joined; one given OR, or no operator, is not.
@@ -713,11 +711,13 @@ namespace Pelvevel.InfoRetrieval
         /// <summary>
         /// Copies the documents the query matches, with every stored field, into this layer's index: each keeps its
         /// source APPID as INDEXCOPY_SRC_APPID, takes the properties the handler sets on all documents, and the
-        /// merge fields ({FIELD} formats) of the import parameters.
+        /// merge fields ({FIELD} formats) of the import parameters. With no source (End, Abort) nothing is copied.
         /// </summary>
         public CVImportIndexResp ImportIndex(string query, Dictionary<string, string> handlerParams, Dictionary<ImportIndexParams, object> importParams)
         {
-            IQueryLayer source = SourceQueryLayer ?? this;
+            IQueryLayer source = SourceQueryLayer;
+            if (source == null)
+                return new CVImportIndexResp();
             source.Fields = null;
             CVSearchResp found = source.Execute(query, int.MaxValue, 0);
             object merge = null;
@@ -1246,6 +1246,7 @@ namespace Pelvevel.InfoRetrieval
                 item.appId = (int)Number(doc, "APPID"); item.appType = (int)Number(doc, "APPTYPE"); item.clientId = (int)Number(doc, "CLIENTID"); item.commcellNo = (int)Number(doc, "COMMCELLNO");
                 item.dataType = (int)Number(doc, "DATA_TYPE"); item.jobId = Number(doc, "JOBID"); item.modifiedTime = Number(doc, "MODIFIEDTIME"); item.sizeKB = Number(doc, "SIZEINKB");
                 item.fileName = Text(doc, "FILE_NAME"); item.turboGuid = Text(doc, "CV_TURBO_GUID");
+                item.folderPath = Text(doc, "FILE_FOLDER");
                 if (doc["LINKS"] != null || doc["EMAIL_MODIFIED_TIME"] != null)
                 {
                     item.appSpecific = new DM2ContentIndexingDataContract.GAppSpecificResult { eMail = new DM2ContentIndexingDataContract.GEMailResult { links = (string)doc["LINKS"], msgModifiedTime = (int?)doc["EMAIL_MODIFIED_TIME"] ?? 0 } };
