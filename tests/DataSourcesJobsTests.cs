@@ -286,7 +286,8 @@ namespace BackEnd.Tests
             Assert.Contains("<connectionName>depot</connectionName>", all);
             Assert.Contains("<errorCode>10606</errorCode>", TestHost.Send("/DatasourceHandler/Getconnections", "QSDK tok-auditor-3", string.Format(e, "<connectionId>" + connId + "</connectionId>")).Content.ReadAsStringAsync().Result);
             string hijack = TestHost.Send("/DatasourceHandler/UpdateConnection", "QSDK tok-auditor-3", "<SEConnectionProperty><connectionId>" + connId
-                + "</connectionId><connectionName>hijack</connectionName><machineName>evil</machineName></SEConnectionProperty>").Content.ReadAsStringAsync().Result;
+                + "</connectionId><connectionName>hijack</connectionName><machineName>evil</machineName></SEConnectionProperty>")
+                .Content.ReadAsStringAsync().Result;
             Assert.Contains("<errLogMessage>Connection " + connId + " not found</errLogMessage><errorCode>9403</errorCode>", hijack);
             Assert.DoesNotContain("<connections>", hijack);
             read = TestHost.Post("/DatasourceHandler/Getconnections", string.Format(e, "<connectionId>" + connId + "</connectionId>"));

@@ -85,7 +85,8 @@ namespace BackEnd.Tests
                 Item("<datatype>1</datatype>" + Map("oldProperties", "CONTENTID", "g-5"))));
             Assert.Contains("existing item with this path", TestHost.Post("/SearchImpl/RestoreDeletedItems", Req(1601, Item("<guid>g-4</guid><datatype>1</datatype>"))));
             // A live c.txt in another folder does not hold the path of the deleted old\c.txt.
-            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/RestoreDeletedItems", Req(1601, Item("<guid>g-5</guid><datatype>1</datatype>"))));
+            Assert.Contains("<errorCode>0</errorCode>",
+                TestHost.Post("/SearchImpl/RestoreDeletedItems", Req(1601, Item("<guid>g-5</guid><datatype>1</datatype>"))));
             Assert.Equal("1", (string)Docs(1601).Single(d => (string)d["CONTENTID"] == "g-5")["CISTATE"]);
         }
 

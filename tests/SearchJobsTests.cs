@@ -66,7 +66,8 @@ namespace BackEnd.Tests
             const string filter = "<FieldValue><field>{0}</field><fieldValues><values><string>{1}</string></values></fieldValues></FieldValue>";
             const string group = "<CVSearchGroup><filter><filters>{0}</filters><interFilterOP>{1}</interFilterOP></filter>"
                 + "<interGroupOP>OR</interGroupOP></CVSearchGroup>";
-            string groups = "<fileFilter>" + string.Format(group, string.Format(filter, "FILE_NAME", "alpha.txt") + string.Format(filter, "FOLDER", "/data"), "AND")
+            string groups = "<fileFilter>"
+                + string.Format(group, string.Format(filter, "FILE_NAME", "alpha.txt") + string.Format(filter, "FOLDER", "/data"), "AND")
                 + string.Format(group, string.Format(filter, "FILE_NAME", "beta.txt"), "OR") + "</fileFilter>";
             string found = TestHost.Post("/SearchImpl/Search", SearchReq(sc).Replace("<advSearchGrp>", "<advSearchGrp>" + groups));
             Assert.Contains("<totalHits>2</totalHits>", found);

@@ -107,7 +107,8 @@ namespace IndexServerStandIn
         }
 
         /// <summary>The levels the index server derives from an item's path: slevel_Url_0..n, one per folder or name of its CI_URL ("\a\b.txt" gives a, b.txt);
-        /// and, as the schema's copy fields, FILE_NAME_STRING from FILE_NAME and FILE_FOLDER_SORT from FILE_FOLDER (on every write, so a rename moves them).</summary>
+        /// and, as the schema's copy fields, FILE_NAME_STRING from FILE_NAME and FILE_FOLDER_SORT from FILE_FOLDER
+        /// (on every write, so a rename moves them).</summary>
         private static void Levels(JObject doc)
         {
             if (doc["FILE_NAME"] != null)
