@@ -283,15 +283,5 @@ namespace DM2WebLib
             Encoding encoding = encodingType == EncodingType.ASCII ? Encoding.ASCII : encodingType == EncodingType.Unicode ? Encoding.Unicode : Encoding.UTF8;
             return Convert.ToBase64String(encoding.GetBytes(value ?? string.Empty));
         }
-
-        /// <summary>The management server's SQL access, stored as user:password.</summary>
-        public static DBInfo GetDecryptStringSqlAccessInfo(string sqlAccessInfo)
-        {
-            if (string.IsNullOrEmpty(sqlAccessInfo))
-                return null;
-            int colon = sqlAccessInfo.IndexOf(':');
-            return colon < 0 ? new DBInfo { sUser = sqlAccessInfo, sCred = string.Empty }
-                : new DBInfo { sUser = sqlAccessInfo.Substring(0, colon), sCred = sqlAccessInfo.Substring(colon + 1) };
-        }
     }
 }

@@ -3,7 +3,8 @@
 // input back as it is, so a password or string is stored and read in the form it was given. Likewise the
 // management server's credential format (DecryptInputString, DecryptInputStringUTF16,
 // decodeBase64AndCVEncrypt(Chunks), decodeCVPwdAndEncodeBase64(Chunks)): they take and give the value as
-// stored, plainly (only the Base64 steps their names state are done).
+// stored, plainly (only the Base64 steps their names state are done); GetDecryptStringSqlAccessInfo reads the
+// management server's SQL access as user:password.
 using System;
 
 namespace DM2WebLib
@@ -55,6 +56,16 @@ namespace DM2WebLib
         public static string decodeCVPwdAndEncodeBase64Chunks(string value, bool skipEmpty = true)
         {
             return decodeCVPwdAndEncodeBase64(value, skipEmpty);
+        }
+
+        /// <summary>The management server's SQL access, stored as user:password.</summary>
+        public static DBInfo GetDecryptStringSqlAccessInfo(string sqlAccessInfo)
+        {
+            if (string.IsNullOrEmpty(sqlAccessInfo))
+                return null;
+            int colon = sqlAccessInfo.IndexOf(':');
+            return colon < 0 ? new DBInfo { sUser = sqlAccessInfo, sCred = string.Empty }
+                : new DBInfo { sUser = sqlAccessInfo.Substring(0, colon), sCred = sqlAccessInfo.Substring(colon + 1) };
         }
     }
 }
