@@ -268,6 +268,13 @@ namespace BackEnd.Tests
             Assert.Contains("<jobId>", download);
             Assert.Contains("Total number of record retrieve : [1]", Synced(items));
             Assert.Contains("Total number of record retrieve : [0]", Synced("<string>999999</string>"));
+            // The download's job, ended by its completion call, is not killed again.
+            string ended = System.Text.RegularExpressions.Regex.Match(download, "<jobId>(\\d+)</jobId>").Groups[1].Value;
+            TestHost.Post("/DownloadManager/OnDownloadJobComplete", "<RestoreManagerRequest><callback><jobId>" + ended
+                + "</jobId></callback></RestoreManagerRequest>");
+            Assert.Contains("Kill Job Request Failed", TestHost.Post("/JobStatus/getJobStatusList", "<JobStatusRequest><isKillRequest>true</isKillRequest>"
+                + "<jobDetails><jobId>" + ended + "</jobId><status>EJOB_STATUS_RUNNING</status></jobDetails>" + user + "</JobStatusRequest>"));
+            Assert.Equal("Completed", WebDbStore.Value("job", "status", "job_id", ended));
         }
 
         // What the job-status sync of the result-set items wrote to the log.

@@ -6,11 +6,14 @@ namespace QSDKApiCsWrapper.QSDKApi
 {
     public static class QsdkApiWrapper
     {
-        /// <summary>Marks the job killed in the management-server stand-in; 0 when the job was found, else 2 (also for another user's job when the user is not master).</summary>
+        /// <summary>Marks the job killed in the management-server stand-in; 0 when the job was found Running or Waiting, else 2 and nothing changes
+        /// (also for another user's job when the user is not master, and for a job that has ended).</summary>
         public static uint CVJobControlGUIAPI_Kill(string webServerHost, string focus, string commServeName, long jobId, int userId)
         {
             DM2WebDB.dmSecurity security = new DM2WebDB.dmSecurity();
             if (DM2WebDB.WebDbStore.IntValue("job", "userId", "job_id", jobId) != userId && !security.GetGroupIdsOfUser(userId).Contains(security.GetMasterGroupID()))
+                return 2u;
+            if (Array.IndexOf(new[] { "Running", "Waiting" }, DM2WebDB.WebDbStore.Value("job", "status", "job_id", jobId)) < 0)
                 return 2u;
             DM2WebDB.WebDbStore.Insert("jobKill", "jobId", jobId, "userId", userId, "webServerHost", webServerHost, "commServe", commServeName);
             int killed = DM2WebDB.WebDbStore.Update("job", new object[] { "job_id", jobId }, "status", "Killed", "job_end_time", DateTimeOffset.UtcNow.ToUnixTimeSeconds());
