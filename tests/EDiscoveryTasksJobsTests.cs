@@ -95,6 +95,43 @@ namespace BackEnd.Tests
             Assert.Contains("<attrName>EntityNameList</attrName><attrVal>Email,SSN</attrVal>", stored);
             Assert.Contains("privilege", Fails("/TaskManager/ProcessTaskRequest", Reviewer, string.Format(configure, Prop("progress", "Completed"))));
             Assert.Contains("Failed to edit existing task", Fails("/TaskManager/ProcessTaskRequest", TestHost.Admin, string.Format(configure, Prop("EnableContentSearch", "true"))));
+
+            // With reviewers, on a project whose federated source 8053 holds one mailbox source 8051 (its handler view 8052): a handler on
+            // 8051 querying the task's entity values, the task's federated source over it, the task saved with both.
+            WebDbStore.Upsert("planProp", new object[] { "planId", 8055, "name", "Analytics Index Server Id" }, "value", "3");
+            string project = Regex.Match(TestHost.Post("/EDiscoverySvc/CreateEdiscoveryClient", "<CreatePseudoClientRequest><clientInfo><plan>"
+                + "<planId>8055</planId></plan><edgeDrivePseudoClientProperties><eDiscoveryInfo><numberOfCustodians>1</numberOfCustodians>"
+                + "</eDiscoveryInfo></edgeDrivePseudoClientProperties></clientInfo><entity><clientName>" + Unique("matter")
+                + "</clientName></entity></CreatePseudoClientRequest>"), "<clientId>(\\d+)</clientId>").Groups[1].Value;
+            WebDbStore.Insert("datasource", "ci_id", 8051, "ci_name", "mbx8051", "cloud_id", 1, "ClientId", 3, "actual_core_name", "DC_edtask_8051",
+                "core_name", "DC_edtask_8051", "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.USER_WITH_SMTP_SCHEMA,
+                "subclient_type", "USER_WITH_SMTP_SCHEMA");
+            WebDbStore.Insert("datasource", "ci_id", 8053, "ci_name", "fed8053", "cloud_id", 1, "actual_core_name", "fed8053", "ClientId", 3,
+                "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.FS, "subclient_type", "FS");
+            WebDbStore.Insert("searchView", "SearchViewId", 8052, "DataSourceId", 8051, "SearchViewName", "h8051", "Status", 1, "OwnerUserId", 1,
+                "ViewInfo", "{\"query\":\"fq=*:*\"}");
+            WebDbStore.Insert("searchView", "SearchViewId", 8054, "DataSourceId", 8053, "SearchViewName", "fed8053", "Status", 2, "OwnerUserId", 1,
+                "ViewInfo", "{\"searchViewIds\":[8052]}");
+            TestHost.Post("/EDiscoverySvc/SetEDiscoveryClientProperties", "<SetEDiscoveryClientPropertiesRequest><eDiscoveryClientProp>"
+                + "<eDiscoveryClient><clientId>" + project + "</clientId></eDiscoveryClient><eDiscoveryClientInfo><federatedDataSource>"
+                + "<seaDataSourceId>8053</seaDataSourceId></federatedDataSource><dataSources><SEADataSourceEntity><seaDataSourceId>8051</seaDataSourceId>"
+                + "</SEADataSourceEntity></dataSources></eDiscoveryClientInfo></eDiscoveryClientProp></SetEDiscoveryClientPropertiesRequest>");
+            string name = Unique("cfg"), values = Prop("Phone", "[\"+1 555 0100\",\"+1 555 0199\"]") + Prop("IBAN", "[\"DE89370400440532013000\"]");
+            string created = TestHost.Post("/TaskManager/ProcessTaskRequest",
+                CreateXml(name, "[\"Phone\",\"IBAN\"]", "req@example.com").Replace("</taskProps>", values + "</taskProps>"));
+            int reviewed = int.Parse(Regex.Match(created, "<taskId>(\\d+)</taskId>").Groups[1].Value);
+            TestHost.Post("/TaskManager/ProcessTaskRequest", string.Format(configure.Replace("taskId>" + taskId, "taskId>" + reviewed)
+                .Replace("<request>", "<request><clientId>" + project + "</clientId>"), Prop("Reviewers", "[{\"id\":2,\"name\":\"reviewer\"}]")));
+            string handler = WebDbStore.Value("searchView", "SearchViewId", "DataSourceId", 8051, "SearchViewName", "mbx8051_" + reviewed);
+            Assert.Contains(Uri.EscapeDataString("(Phone:(\"+1 555 0100\")) OR (Phone:(\"+1 555 0199\")) OR (IBAN:(\"DE89370400440532013000\"))"),
+                WebDbStore.Value("searchView", "ViewInfo", "SearchViewId", handler));
+            stored = WebDbStore.Value("ediscoveryTask", "xml", "taskId", reviewed);
+            string fedName = name.Replace("-", "") + "_" + reviewed + "_federated";
+            Assert.Contains("<attrName>taskHandlerName</attrName><attrVal>" + fedName + "</attrVal>", stored);
+            Assert.Contains("<attrName>clientId</attrName><attrVal>," + project + ",</attrVal>", stored);
+            string fedView = Regex.Match(stored, "<attrName>taskHandlerId</attrName><attrVal>(\\d+)<").Groups[1].Value;
+            Assert.Contains("[" + handler + "]", WebDbStore.Value("searchView", "ViewInfo", "SearchViewId", fedView,
+                "DataSourceId", WebDbStore.Value("datasource", "ci_id", "ci_name", fedName)));
         }
 
         [Fact]
@@ -119,10 +156,6 @@ namespace BackEnd.Tests
             Assert.Contains("<Create>false</Create>", shared);
             string unknown = ids.Replace("<taskId>" + taskId, "<taskId>987654");
             Assert.Contains("privilege", Fails("/TaskManager/GetTaskOwnerId", TestHost.Admin, string.Format(unknown, 0)));
-            // The configure flow loads the entities (the Update dropped their names) before it fails on the user's projects.
-            Assert.Contains("Failed to get projectlist", Fails("/TaskManager/ProcessTaskRequest", TestHost.Admin, "<EDiscoveryTasksProcessRequest><request><taskReq><tasks><CommcellProfileTask><taskInfo><taskId>" + taskId
-                + "</taskId></taskInfo><taskProps>" + Prop("Reviewers", "[{\"id\":2,\"name\":\"reviewer\"}]") + "</taskProps></CommcellProfileTask></tasks></taskReq></request><type>Configure</type></EDiscoveryTasksProcessRequest>"));
-            Assert.Contains("<attrName>EntityNameList</attrName><attrVal>Phone,IBAN</attrVal>", WebDbStore.Value("ediscoveryTask", "xml", "taskId", taskId));
         }
 
         [Fact]

@@ -42,8 +42,16 @@ namespace com.pelvevel.biz.Ediscovery
             appendEntityInfo(nameList);
         }
 
+        /// <summary>Each entity's stored values (the task property of its name, a list like the entities one) give dicOriginalEntity.</summary>
         private void appendEntityInfo(string entityNameList)
         {
+            lock (_lockTaskProp)
+            {
+                foreach (string name in SplitEntityNames(entityNameList).Where(t => _propDic.ContainsKey(t)))
+                {
+                    dicOriginalEntity[name] = SplitEntityNames(_propDic[name]);
+                }
+            }
             AuditTrailDic["entities"] = $"Set to [{entityNameList}]";
         }
 
