@@ -156,6 +156,11 @@ namespace BackEnd.Tests
             Assert.Contains("<Create>false</Create>", shared);
             string unknown = ids.Replace("<taskId>" + taskId, "<taskId>987654");
             Assert.Contains("privilege", Fails("/TaskManager/GetTaskOwnerId", TestHost.Admin, string.Format(unknown, 0)));
+            // The configure flow loads the entities (the Update dropped their names) and writes their names back before it fails (no values).
+            Fails("/TaskManager/ProcessTaskRequest", TestHost.Admin, "<EDiscoveryTasksProcessRequest><request><taskReq><tasks><CommcellProfileTask><taskInfo>"
+                + "<taskId>" + taskId + "</taskId></taskInfo><taskProps>" + Prop("Reviewers", "[{\"id\":2,\"name\":\"reviewer\"}]")
+                + "</taskProps></CommcellProfileTask></tasks></taskReq></request><type>Configure</type></EDiscoveryTasksProcessRequest>");
+            Assert.Contains("<attrName>EntityNameList</attrName><attrVal>Phone,IBAN</attrVal>", WebDbStore.Value("ediscoveryTask", "xml", "taskId", taskId));
         }
 
         [Fact]
