@@ -89,7 +89,7 @@ namespace CvEntitiesMsg
         FEDERATED_ENTITY = 188,
         EntityType_PLAN = 194,
         EMCustomer = 189,
-        ProfileTask = 9514,
+        ProfileTask = 9515,
         EDISCOVERY_TASK_ENTITY = 9515
     }
 }

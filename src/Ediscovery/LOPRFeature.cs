@@ -6,7 +6,7 @@ namespace com.pelvevel.biz.Ediscovery
         ManageAccess,
         EDiscoveryTaskCreate,
         EDiscoveryTaskEdit,
-        EDiscoveryTaskView,
+        EDiscoveryTaskView = 0xdf,
         EDiscoveryTaskDelete
     }
 }

@@ -2,8 +2,8 @@ namespace WebReportMsg
 {
     public enum ProfileTaskOperationType
     {
-        ePeek = 0,
-        EDiscoveryTaskView = 0,
+        ePeek = 0xdf,
+        EDiscoveryTaskView = 0xdf,
         eDelete = 1,
         EDiscoveryTaskEdit = 2
     }

@@ -31,8 +31,10 @@ namespace DM2WebDB.CommServ
                 info.plan = info.plan ?? req.clientInfo.plan;
                 if (!(info.userCapabilities?.Count > 0))
                     info.userCapabilities = req.clientInfo.edgeDrivePseudoClientProperties?.edgeDriveAssociations?.userCapabilities;
+                int creatorId = (sender as EdiscoveryHelper)?.UserId ?? 0;
                 if (info.clientOwners?.owners == null || info.clientOwners.owners.Count == 0)
-                    info.clientOwners = new AppMsg.ClientOwners { owners = new List<CvEntitiesMsg.GenericEntity> { new CvEntitiesMsg.GenericEntity { userId = (sender as EdiscoveryHelper)?.UserId ?? 0 } } };
+                    info.clientOwners = new AppMsg.ClientOwners { owners = new List<CvEntitiesMsg.GenericEntity> {
+                        new CvEntitiesMsg.GenericEntity { userId = creatorId, userName = dmSecurity.getUserNameFromUserId(creatorId) } } };
                 string set = WebDbStore.ToXml(new AppMsg.SetEDiscoveryClientPropertiesRequest { eDiscoveryClientProp = new AppMsg.EDiscoveryClientProperties
                 {
                     eDiscoveryClient = new CvEntitiesMsg.ClientEntity { clientId = clientId, clientName = name },

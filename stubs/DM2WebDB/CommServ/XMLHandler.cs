@@ -196,15 +196,21 @@ namespace DM2WebDB.CommServ
             return Reply("PerformMultiCellJobOpResp");
         }
 
-        /// <summary>Grants (add; replace clears first) or takes back (remove) the users' and groups' permissions and role on each entity (association rows).</summary>
+        /// <summary>Grants (add; replace clears first) or takes back (remove) the users' (by id, else by name) and groups' permissions and role on each entity
+        /// (association rows; an extended-class entity stands under its class).</summary>
         private static XElement Associate(XElement request)
         {
             AppMsg.UpdateSecurityAssociationRequest req = (AppMsg.UpdateSecurityAssociationRequest)new XmlSerializer(typeof(AppMsg.UpdateSecurityAssociationRequest)).Deserialize(request.CreateReader());
             string operation = (req.securityAssociations?.associationsOperationType ?? AppMsg.ListOperationType.eAssociationAdd).ToString().ToUpperInvariant();
             AppMsg.GenericResponse response = new AppMsg.GenericResponse { response = new List<AppMsg.GenericEntityResponse>() };
+            foreach (CvEntitiesMsg.GenericEntity who in (req.securityAssociations?.associations ?? new List<AppMsg.SecurityAssociationForEntity>())
+                .SelectMany(a => a.userOrGroup ?? new List<CvEntitiesMsg.GenericEntity>()).Where(w => w.userId <= 0 && !string.IsNullOrEmpty(w.userName)))
+                who.userId = dmSecurity.getUserIdFromUserName(who.userName);
             foreach (CvEntitiesMsg.GenericEntity entity in req.entityAssociated?.entity ?? new List<CvEntitiesMsg.GenericEntity>())
             {
-                int type = entity._type_ != 0 ? (int)entity._type_ : (int)entity.entityType, id = entity.seaDataSourceId > 0 ? entity.seaDataSourceId : entity.clientId > 0 ? entity.clientId : entity.entityId;
+                int type = entity._type_ != 0 && entity._type_ != CvEntitiesMsg.EntityType.ENTITY_EXTENDED_CLASS ? (int)entity._type_ : (int)entity.entityType,
+                    id = entity.seaDataSourceId > 0 ? entity.seaDataSourceId : entity.clientId > 0 ? entity.clientId
+                    : entity.reviewSetId > 0 ? entity.reviewSetId : entity.entityId;
                 if (operation.Contains("REPLACE"))
                     WebDbStore.Delete("association", "entityType", type, "entityId", id);
                 foreach (AppMsg.SecurityAssociationForEntity a in req.securityAssociations?.associations ?? new List<AppMsg.SecurityAssociationForEntity>())
