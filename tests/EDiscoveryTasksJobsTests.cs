@@ -96,13 +96,14 @@ namespace BackEnd.Tests
             Assert.Contains("privilege", Fails("/TaskManager/ProcessTaskRequest", Reviewer, string.Format(configure, Prop("progress", "Completed"))));
             Assert.Contains("Failed to edit existing task", Fails("/TaskManager/ProcessTaskRequest", TestHost.Admin, string.Format(configure, Prop("EnableContentSearch", "true"))));
 
-            // With reviewers, on a project whose federated source 8053 holds one mailbox source 8051 (its handler view 8052): a handler on
-            // 8051 querying the task's entity values, the task's federated source over it, the task saved with both.
+            // With reviewers, on a project (made by the auditor) whose federated source 8053 holds one mailbox source 8051 (its handler view 8052):
+            // a handler on 8051 querying the task's entity values, the task's federated source over it, the task saved with both and shared with
+            // the reviewer and the project's owner, who may view it (the reviewer change its progress).
             WebDbStore.Upsert("planProp", new object[] { "planId", 8055, "name", "Analytics Index Server Id" }, "value", "3");
-            string project = Regex.Match(TestHost.Post("/EDiscoverySvc/CreateEdiscoveryClient", "<CreatePseudoClientRequest><clientInfo><plan>"
-                + "<planId>8055</planId></plan><edgeDrivePseudoClientProperties><eDiscoveryInfo><numberOfCustodians>1</numberOfCustodians>"
+            string project = Regex.Match(TestHost.Send("/EDiscoverySvc/CreateEdiscoveryClient", "QSDK tok-auditor-3", "<CreatePseudoClientRequest><clientInfo>"
+                + "<plan><planId>8055</planId></plan><edgeDrivePseudoClientProperties><eDiscoveryInfo><numberOfCustodians>1</numberOfCustodians>"
                 + "</eDiscoveryInfo></edgeDrivePseudoClientProperties></clientInfo><entity><clientName>" + Unique("matter")
-                + "</clientName></entity></CreatePseudoClientRequest>"), "<clientId>(\\d+)</clientId>").Groups[1].Value;
+                + "</clientName></entity></CreatePseudoClientRequest>").Content.ReadAsStringAsync().Result, "<clientId>(\\d+)</clientId>").Groups[1].Value;
             WebDbStore.Insert("datasource", "ci_id", 8051, "ci_name", "mbx8051", "cloud_id", 1, "ClientId", 3, "actual_core_name", "DC_edtask_8051",
                 "core_name", "DC_edtask_8051", "dsTypeId", (int)DM2ContentIndexingMsg.SEDSType.USER_WITH_SMTP_SCHEMA,
                 "subclient_type", "USER_WITH_SMTP_SCHEMA");
@@ -132,6 +133,12 @@ namespace BackEnd.Tests
             string fedView = Regex.Match(stored, "<attrName>taskHandlerId</attrName><attrVal>(\\d+)<").Groups[1].Value;
             Assert.Contains("[" + handler + "]", WebDbStore.Value("searchView", "ViewInfo", "SearchViewId", fedView,
                 "DataSourceId", WebDbStore.Value("datasource", "ci_id", "ci_name", fedName)));
+            string ids = "<EDiscoveryTasksTaskIdRequest><taskId>" + reviewed + "</taskId><userId>{0}</userId></EDiscoveryTasksTaskIdRequest>";
+            Assert.Contains("<View>true</View>", TestHost.Post("/TaskManager/CheckUserPermissionAgainstTask", string.Format(ids, 2)));
+            Assert.Contains("<View>true</View>", TestHost.Post("/TaskManager/CheckUserPermissionAgainstTask", string.Format(ids, 3)));
+            string completed = string.Format(configure.Replace("taskId>" + taskId, "taskId>" + reviewed), Prop("progress", "Completed"));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Send("/TaskManager/ProcessTaskRequest", Reviewer, completed)
+                .Content.ReadAsStringAsync().Result);
         }
 
         [Fact]
