@@ -296,7 +296,7 @@ public class AdminPreference
                                 // The first default index server becomes the initial value. If
                                 // none is returned, the first listed server is used in the loop
                                 // below.
-                                CIServer defaultCIServer = CIServerImpl.getDefaultCIServers(user.userGUID, adminDefReq?.siteMode ?? SiteMode.@default, ComplianceSearchMode.Relaxed)?.First();
+                                CIServer defaultCIServer = CIServerImpl.getDefaultCIServers(user.userGUID, adminDefReq?.siteMode ?? SiteMode.@default, ComplianceSearchMode.Relaxed)?.FirstOrDefault();
                                 if (defaultCIServer != null)
                                 {
                                     adminDefValue.initialDefaultValue = new DataItemObject() { id = defaultCIServer.cloudID, name = defaultCIServer.engineName };
