@@ -54,8 +54,8 @@ namespace com.pelvevel.biz.BulkJobOption
                 else
                 {
                     errList.Add(utils.AddError(1001, " Expected object is RestoreAllReq but received different object", modName));
-                    // Jumps straight to the response log. The error added here is not copied into
-                    // resp.errList by the block below the catch.
+                    // Jumps straight to the block below the catch, which copies the error into
+                    // resp.errList.
                     goto exit;
                 }
 
@@ -89,8 +89,9 @@ namespace com.pelvevel.biz.BulkJobOption
                 GlobalInitializer.getLogger().logException(modName, e);
                 errList.Add(utils.AddError(1003, e.Message, modName));
             }
+            exit:
             // Collects errors from validation, submission and the catch into the response. This
-            // runs only on paths that do not jump to exit.
+            // runs on every path, including those that jump to exit.
             if (isErrorListExists())
             {
                 if (resp.errList == null)
@@ -99,7 +100,6 @@ namespace com.pelvevel.biz.BulkJobOption
                 }
                 resp.errList.AddRange(errList);
             }
-            exit:
             if (VERBOSE)
             {
                 GlobalInitializer.getLogger().DebugLvl(modName, 5, "Response : [{0}]", utils.EncodeWrapper(resp));
@@ -181,6 +181,7 @@ namespace com.pelvevel.biz.BulkJobOption
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException(modName, e);
+                errList.Add(utils.AddError(1003, e.Message, modName));
             }
             exit:
             GlobalInitializer.getLogger().DebugLvl(modName, 5, " Error happened in the middle");
@@ -240,6 +241,7 @@ namespace com.pelvevel.biz.BulkJobOption
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException(modName, e);
+                errList.Add(utils.AddError(1003, e.Message, modName));
             }
             exit:
             GlobalInitializer.getLogger().DebugLvl(modName, 5, " Error happened in the middle");
