@@ -457,7 +457,12 @@ namespace com.pelvevel.biz.BulkJobOption
                 req.userInfo = new DM2ContentIndexingDataContract.UserInfo();
                 req.userInfo.userGuid = compDir.userId;
                 resp = set.AddITems(req);
-                if (resp != null && resp.errList != null && resp.errList.Count > 0)
+                if (resp == null)
+                {
+                    GlobalInitializer.getLogger().DebugLvl(methodName, 1, (ulong)jobId, " Received response is null, expecting any error. Returning false");
+                    resp = new DM2ContentIndexingDataContract.GenericResp();
+                }
+                else if (resp.errList != null && resp.errList.Count > 0)
                 {
                     GlobalInitializer.getLogger().DebugLvl(methodName, 1, (ulong)jobId, " Received response with error. Response : [{0}] ", utils.EncodeWrapper(resp));
                     // When exactly one error is returned: code 4515 still counts as success, and
