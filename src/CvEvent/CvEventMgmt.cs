@@ -56,9 +56,10 @@ namespace com.pelvevel.biz.CvEvent
                                 else
                                 {
                                     // Other search types map values by position: values "10","20"
-                                    // give slots 10 and 20; a third value would throw because only
+                                    // give slots 10 and 20; a third value is ignored because only
                                     // two slots exist.
-                                    myTimeFilterValues[timeFilterArrayIndex] = temp;
+                                    if (timeFilterArrayIndex < myTimeFilterValues.Count)
+                                        myTimeFilterValues[timeFilterArrayIndex] = temp;
                                 }
                             }
                             // Advances even for non-numeric values, so "x","20" leaves slot 0
