@@ -54,6 +54,7 @@ namespace DM2WebDBObjects
         {
             userGUID = _userGUID;
             object tmp = null;
+            ulong parsed;
 
             // read all settings from database first
             tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.DisableBrowse.ToString());
@@ -89,20 +90,20 @@ namespace DM2WebDBObjects
                 switchReviewSetOnItemAdd = tmp.ToString();
 
             tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.MaxNumResultSets.ToString());
-            if (tmp != null)
-                ulong.TryParse(tmp.ToString(), out maxNumResultSets);
+            if (tmp != null && ulong.TryParse(tmp.ToString(), out parsed))
+                maxNumResultSets = parsed;
 
             tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.MaxNumQueries.ToString());
-            if (tmp != null)
-                ulong.TryParse(tmp.ToString(), out maxNumQueries);
+            if (tmp != null && ulong.TryParse(tmp.ToString(), out parsed))
+                maxNumQueries = parsed;
 
             tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.NumResultsPerPageInResSet.ToString());
-            if (tmp != null)
-                ulong.TryParse(tmp.ToString(), out numResultsPerPageInResultSet);
+            if (tmp != null && ulong.TryParse(tmp.ToString(), out parsed))
+                numResultsPerPageInResultSet = parsed;
 
             tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.NumResultsPerPageInSearchRes.ToString());
-            if (tmp != null)
-                ulong.TryParse(tmp.ToString(), out numResultsPerPageInSearchRes);
+            if (tmp != null && ulong.TryParse(tmp.ToString(), out parsed))
+                numResultsPerPageInSearchRes = parsed;
 
             tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.EmailExportToPST.ToString());
             if (tmp != null)
