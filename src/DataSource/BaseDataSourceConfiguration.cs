@@ -1085,8 +1085,11 @@ namespace com.pelvevel.biz.DataSource
                             // The core id is written back onto the request.
                             // ValidateAndCreateDataSource reads it to bind the data source to this
                             // collection.
+                            if (datasourceReq.coreId != coreId)
+                            {
+                                coreIdsList.Add(coreId);
+                            }
                             datasourceReq.coreId = coreId;
-                            coreIdsList.Add(coreId);
                         }
                     }
                     catch (CustomException custEx)
@@ -1103,7 +1106,7 @@ namespace com.pelvevel.biz.DataSource
                             datasourceReq?.dataSource?.datasourceName + "]");
                     }
                 });
-                // Only cores that got a positive id are collected, and in no particular order. On
+                // Only cores created here are collected, and in no particular order. On
                 // a partial failure this list holds just the cores that exist, which is what the
                 // rollback in CreateCollectionAndDataSource deletes.
                 coreIds = coreIdsList.ToList();
