@@ -274,11 +274,15 @@ namespace com.pelvevel.biz.DataSource
                                         var queryParts = from itm in backupsetGuids.Values.Distinct()
                                                          select "BackupSetGUID:" + itm.ToUpper();
 
-                                        query = string.Join(" OR ", queryParts.ToArray());
-                                        // The GUID query already selects the agent data, so the
-                                        // caller must not add the datasource id to it for
-                                        // multinode deletion.
-                                        addDataSOurceIdForMultiNodeDS = false;
+                                        var guidTerms = queryParts.ToArray();
+                                        if (guidTerms.Length > 0)
+                                        {
+                                            query = string.Join(" OR ", guidTerms);
+                                            // The GUID query already selects the agent data, so the
+                                            // caller must not add the datasource id to it for
+                                            // multinode deletion.
+                                            addDataSOurceIdForMultiNodeDS = false;
+                                        }
                                     }
                                 }
                             }
