@@ -447,14 +447,15 @@ namespace com.pelvevel.biz.DataSource.util
                             GetCollectionsResp CollResp = iDatCubeClient.updateClient(collectionInformation, createMode);
                             if (CollResp != null && CollResp.error.errorCode > 0)
                             {
-                                var exceptionCode = 0;
+                                var exceptionCode = CollResp.error.errorCode;
                                 if (CollResp.error.errorCode == 1002)
                                 {
                                     LogUtil.getLogger().DebugLvl(LOG_KEY_TAG, 5, "Pseudoclient creation failed!. Deleting orphan datasource.");
                                     exceptionCode = 10648;
                                 }
                                 // In edit mode the code is always 10649; in create mode it is
-                                // 10648 for response code 1002, and 0 for any other failure code.
+                                // 10648 for response code 1002, and the response's own code for
+                                // any other failure code.
                                 if (!createMode)
                                 {
                                     exceptionCode = 10649;
