@@ -60,11 +60,11 @@ namespace com.pelvevel.biz.DataSource.util
                 throw new CustomException(1001, $"Cannot accomodate the [{clientDistributionObj.ShardsCount}] shards since only [{totalFreeCoresAvailableInCloud}] slots are available");
             }
 
-            // Counts every client, including full ones, against MaxShardsPerClient. Example: 1
+            // Counts only clients with free slots against MaxShardsPerClient. Example: 1
             // client with a cap of 2 cannot take 8 shards.
-            if ((allAvailableClients.Count * clientDistributionObj.MaxShardsPerClient) < clientDistributionObj.ShardsCount)
+            if ((clientIdToShardCount.Count * clientDistributionObj.MaxShardsPerClient) < clientDistributionObj.ShardsCount)
             {
-                throw new CustomException(1001, $"Number of shards [{clientDistributionObj.ShardsCount}] is greater than the clients can accomodate [{allAvailableClients.Count * clientDistributionObj.MaxShardsPerClient}]");
+                throw new CustomException(1001, $"Number of shards [{clientDistributionObj.ShardsCount}] is greater than the clients can accomodate [{clientIdToShardCount.Count * clientDistributionObj.MaxShardsPerClient}]");
             }
 
             Dictionary<int, int> participatingClientIds = null;
