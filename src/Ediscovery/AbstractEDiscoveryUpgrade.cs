@@ -176,10 +176,10 @@ namespace com.pelvevel.biz.Ediscovery
                     }
                     else
                     {
-                        // A provider type other than clients or users leaves fieldlist null, and
-                        // the ForEach on it below then throws.
+                        // A provider type other than clients or users is skipped.
                         if (e.dsDataProviderType.Equals("EDiscovery_Clients")) { fieldlist = clientFields; }
                         else if (e.dsDataProviderType.Equals("EDiscovery_Users")) { fieldlist = usesFields; }
+                        else { continue; }
                     }
 
                     //Update the schema only for non-ldap datasoures as they are being directly getting indexed from the same inventory
@@ -301,7 +301,11 @@ namespace com.pelvevel.biz.Ediscovery
                     {
                         existingMetadata.inventoryVersion = "5.1";
                         LogUtil.getLogger().DebugLvl(func, 1, String.Format("Updating Inventory [{0}] to version {1}.", datasourceId, "5.1"));
-                        ediscoveryHelper.UpdateInventoryMetadata(datasourceId, existingMetadata);
+                        if (!ediscoveryHelper.UpdateInventoryMetadata(datasourceId, existingMetadata))
+                        {
+                            LogUtil.getLogger().DebugLvl(func, 1, String.Format("Failed to update Inventory [{0}] metadata.", datasourceId));
+                            return false;
+                        }
                         dmConf.SetInventoryHandlersUpdated(datasourceId, true);
                     }
 
@@ -459,7 +463,10 @@ namespace com.pelvevel.biz.Ediscovery
                             }
                             
                             LogUtil.getLogger().DebugLvl(func, 1, String.Format("Upgrading FS data source [{0}] to version {1}.", datasourceId, "1.0"));
-                            ediscoveryHelper.UpdateInventoryMetadata(datasourceId, existingMetadata);
+                            if (!ediscoveryHelper.UpdateInventoryMetadata(datasourceId, existingMetadata))
+                            {
+                                throw new Exception(String.Format("Failed to update data source [{0}] metadata.", datasourceId));
+                            }
                             dmConf.SetEdiscoveryDatasourceUpgraded(datasourceId, true);
                             retVal = true;
                         }
