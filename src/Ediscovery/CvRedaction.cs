@@ -125,7 +125,7 @@ namespace com.pelvevel.biz.Ediscovery
 
         /// <summary>
         /// Returns a comma-separated list of resolved entity values followed by custom keywords, or
-        /// null when there is nothing to redact or the lookup fails.
+        /// null when there is nothing to redact; a failed lookup throws.
         /// </summary>
         private string GetSensitiveEntities(int taskId, string documentId,int datasourceId, int reviewSetId)
         {
@@ -213,6 +213,7 @@ namespace com.pelvevel.biz.Ediscovery
             catch(Exception ex)
             {
                 logger.logException("CvRedaction::GetSensitiveEntities", ex);
+                throw;
             }
             return preEntityKeys;
         }
@@ -354,7 +355,7 @@ namespace com.pelvevel.biz.Ediscovery
                     string oldFilePath = downloadInfoTable.Rows[0][DM2WebDB.dmDownload.Columns.DestinationPath.ToString()].ToString();
                     // The old file is deleted even when the new path is missing, which then leaves
                     // the record pointing at a deleted file.
-                    if (CVFile.Exists(oldFilePath))
+                    if (CVFile.Exists(oldFilePath) && !string.Equals(oldFilePath, newPath, StringComparison.OrdinalIgnoreCase))
                         CVFile.TryDelete(oldFilePath);
                     if (CVFile.Exists(newPath))
                     {
