@@ -166,6 +166,7 @@ namespace com.pelvevel.biz.Ediscovery
                 {
                     // A jobId of 0 falls back to ciJobId so the export has a job to restore from.
                     dsItm.ToList().ForEach(t => t.jobId=t.jobId == 0 ? t.ciJobId : t.jobId);
+                    downloadReq.listOfItems.resultItem = dsItm.ToList();
                     OneDriveOnlineDataDownloadManager odOnlineDownloadManager = new OneDriveOnlineDataDownloadManager();
                     // Forwards the inner manager's event to this class's subscribers. With no
                     // subscriber here, the invoke does nothing.
@@ -560,11 +561,20 @@ namespace com.pelvevel.biz.Ediscovery
                 string restoreFolder = dmConf.getRestoreFolderPath();
                 string destinationPathRoot = restoreFolder + "\\" + userGuid + "\\Download\\" + downloadId;
                 // single datasource is restored in single go!
+                List<int> failedClients = new List<int>();
                 foreach (var clientItems in group)
                 {
                     // The per-client call returns false on failure instead of throwing, so one
                     // client's failure does not stop the others.
-                    ProcessLiveBrowseRequestForOneClient(clientItems.Value, clientItems.Key, userGuid, downloadId, destinationPathRoot);
+                    if (!ProcessLiveBrowseRequestForOneClient(clientItems.Value, clientItems.Key, userGuid, downloadId, destinationPathRoot))
+                    {
+                        failedClients.Add(clientItems.Key);
+                    }
+                }
+                if (failedClients.Count > 0)
+                {
+                    throw new Exception(string.Format("Failed to download live browse items from clients [{0}]",
+                        string.Join(",", failedClients)));
                 }
             }
             catch (Exception e)
@@ -617,7 +627,7 @@ namespace com.pelvevel.biz.Ediscovery
                 foreach (GResultItem item in items)
                 {
                     // Skip duplicated files with the same name
-                    if (fileNameToResultSetId.ContainsKey(item.fileName))
+                    if (!isSingleFileDownload && fileNameToResultSetId.ContainsKey(item.fileName))
                     {
                         defaultFileItems.Add(item);
                         continue;
@@ -626,7 +636,7 @@ namespace com.pelvevel.biz.Ediscovery
                     downLoadPath.localPath = item.filePath;
                     processDownloadReq.paths.Add(downLoadPath);
                     // Dictionary to store FileName => ResultSteId for updating dbs
-                    fileNameToResultSetId.Add(item.fileName, item.ResultItemID);
+                    fileNameToResultSetId[item.fileName] = item.ResultItemID;
                 }
 
                 if (isSingleFileDownload)
