@@ -441,7 +441,7 @@ namespace com.pelvevel.biz.Ediscovery
         {
             public bool Equals(EDiscoveryNode one, EDiscoveryNode two)
             {
-                return string.IsNullOrWhiteSpace(one.directoryPath) && string.IsNullOrWhiteSpace(two.directoryPath) && StringComparer.InvariantCultureIgnoreCase.Equals(one.directoryPath, two.directoryPath);
+                return StringComparer.InvariantCultureIgnoreCase.Equals(one.directoryPath, two.directoryPath);
             }
 
             public int GetHashCode(EDiscoveryNode item)
