@@ -464,6 +464,19 @@ namespace com.pelvevel.biz.Ediscovery
             {
                 PrepareBackedupSubclientIdList();
             }
+            else if (crawlType != DM2ContentIndexingMsg.DCubeCrawlType.LIVE_CRAWL)
+            {
+                // A client group still needs one of the browse or search rights on that group.
+                var groupPermsToCheck = new List<int>{
+                        (int)CvSecurity.PseudoClientAssociationSecurity.Browse,
+                        (int)CvSecurity.PseudoClientAssociationSecurity.ArchiverBrowse,
+                        (int)CvSecurity.PseudoClientAssociationSecurity.ArchiverSearch
+                };
+                if (!new dmSecurity().CheckPermissionOnEntity(this.currentLoggedInUser.userId, groupPermsToCheck, this._dataSourceEntityType, this._datasourceEntityId))
+                {
+                    throw new EDiscoveryCreationException(1006, "User does not have permission to browse this client/client group");
+                }
+            }
         }
 
         /// <summary>
