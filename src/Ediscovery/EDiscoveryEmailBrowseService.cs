@@ -96,7 +96,7 @@ namespace com.pelvevel.biz.Ediscovery
                             qualifingSubclients.ForEach(s =>
                             {
                                 // Every mailbox of the subclient must be in the 'ciedMailboxes' mailbox list
-                                if (!s.userMailBoxInfo.Any(u => !mailHashset.Contains(u.smtpAdrress)))
+                                if (s.userMailBoxInfo != null && !s.userMailBoxInfo.Any(u => !mailHashset.Contains(u.smtpAdrress)))
                                 {
                                     qualifiedSubclients.Add(s);
                                 }
