@@ -286,9 +286,11 @@ namespace com.pelvevel.biz.Ediscovery
                     }
                     else
                     {
-                        // A NAS error code is only logged here. The result still carries no error
-                        // and has a null item list.
+                        // A NAS error code is logged and passed on in the result error. The item
+                        // list stays null.
                         logger.DebugLvl(thisMethodName, 1, "Failed to render NAS browse content with errorCode: " + string.Format("[{0}], errorMessage: [{1}]", nasResp.errorCode, nasResp.errorMessage), new object[0]);
+                        err.errorCode = nasResp.errorCode;
+                        err.errLogMessage = nasResp.errorMessage;
                     }
                 }
                 else
@@ -317,7 +319,7 @@ namespace com.pelvevel.biz.Ediscovery
                         {
                             // This reads browseResp.path before the null-conditional, so a null
                             // path throws here on Windows clients.
-                            if (browseResp.path.Contains('\\') && browseResp.path?.Contains('/') != false)
+                            if (browseResp.path?.EndsWith("\\") == true || (browseResp.path.Contains('\\') && browseResp.path?.Contains('/') != false))
                                 folderPath = browseResp.path;
                             else
                                 folderPath = browseResp.path + "\\";
