@@ -2200,7 +2200,7 @@ namespace com.pelvevel.biz.Ediscovery
                                 List<int> datasourceIds = new List<int>();
                                 foreach (EdiscoveryDatasource dsId in prop.associatedDatasource)
                                 {
-                                    if (!ImportFSDatasource(DatasourceId, stopJob))
+                                    if (!ImportFSDatasource(dsId.datasourceId, stopJob))
                                     {
                                         datasourceIds.Add(dsId.datasourceId);
                                     }
