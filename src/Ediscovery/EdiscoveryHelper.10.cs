@@ -88,8 +88,8 @@ namespace com.pelvevel.biz.Ediscovery
         }
 
         /// <summary>
-        /// Returns UPDATE_DATASOURCE_FAILED only when an exception is thrown. A missing data source
-        /// or a returnCode above zero still returns 0.
+        /// Returns UPDATE_DATASOURCE_FAILED when an exception is thrown or returnCode is above zero.
+        /// A missing data source still returns 0.
         /// </summary>
         private int UpdateDSProperties(int datasourceId, List<SEProperty> properties)
         {
@@ -116,6 +116,7 @@ namespace com.pelvevel.biz.Ediscovery
                     handler.UpdateDataSource(ds, UserId, info.coreId, ref returnCode, ref err);
                     if (returnCode > 0)
                     {
+                        returncode = (int)EdiscoveryHandler.ERRORCODE.UPDATE_DATASOURCE_FAILED;
                         LogUtil.getLogger().DebugLvl(methodName, 1,
                             "Error while updating datasource properties, dsid[{0}], Error[{1}]", datasourceId, err);
                     }
@@ -438,9 +439,8 @@ namespace com.pelvevel.biz.Ediscovery
                             }};
                 int ret1 = UpdateDSProperties(inventoryId, propList);
 
-                // The result is true only when UpdateDSProperties returns NO_ERROR. An update that
-                // the handler rejects still counts as success, because that method only logs
-                // returnCode.
+                // The result is true only when UpdateDSProperties returns NO_ERROR, so an update
+                // that the handler rejects counts as failure.
                 if (ret1 != (int)EdiscoveryHandler.ERRORCODE.NO_ERROR)
                 {
                     LogUtil.getLogger().DebugLvl(methodName, 1, "Error while updating inventory properties inventoryId [{0}]", inventoryId);
@@ -506,11 +506,15 @@ namespace com.pelvevel.biz.Ediscovery
                         metadata.usedByClients = edmetadata.usedByClients;
                         metadata.inventoryVersion = edmetadata.inventoryVersion;
                     }
-                    UpdateInventoryMetadata(inventoryId, metadata);
+                    if (!UpdateInventoryMetadata(inventoryId, metadata))
+                    {
+                        ret = (int)EdiscoveryHandler.ERRORCODE.UPDATE_DATASOURCE_FAILED;
+                    }
                 }
             }
             catch (Exception e)
             {
+                ret = (int)EdiscoveryHandler.ERRORCODE.UPDATE_DATASOURCE_FAILED;
                 LogUtil.getLogger().logException(methodName, e);
             }
             return ret;
