@@ -142,15 +142,20 @@ namespace com.pelvevel.biz.Ediscovery
                                         ediscMetaData.usedByClients.Add(response.response.entity.clientId);
                                     }
 
-                                    // ediscMetaData is dereferenced here without a null check,
-                                    // unlike the lines above. If GetDataSourceEdiscoveryProperty
-                                    // returned null, this throws and the create call fails after
-                                    // the client already exists.
-                                    SetCloudId(ediscMetaData.cloudId);
+                                    // When GetDataSourceEdiscoveryProperty returned null, only the
+                                    // federated client entry is made; the cloud id and the metadata
+                                    // update are skipped.
+                                    if (ediscMetaData != null)
+                                    {
+                                        SetCloudId(ediscMetaData.cloudId);
+                                    }
                                     // The cloud id is set first so that the federated client entry
                                     // and the metadata update that follow are sent with it.
                                     CreateEmptyClientFederated(configRequest.entity.clientName, response.response.entity.clientId);
-                                    UpdateInventoryMetadata(seaInventoryDsId, ediscMetaData);
+                                    if (ediscMetaData != null)
+                                    {
+                                        UpdateInventoryMetadata(seaInventoryDsId, ediscMetaData);
+                                    }
                                 }
                             }
                             else
