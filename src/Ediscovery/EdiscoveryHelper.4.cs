@@ -372,7 +372,8 @@ namespace com.pelvevel.biz.Ediscovery
                         }
                     };
 
-                    // All users and groups are collected into this single association.
+                    // All users and groups are collected here to tell whether any non-creator
+                    // sharing exists.
                     AppMsg.SecurityAssociationForEntity associationForEntity = new AppMsg.SecurityAssociationForEntity()
                     {
                         userOrGroup = new List<CvEntitiesMsg.GenericEntity>()
@@ -389,11 +390,10 @@ namespace com.pelvevel.biz.Ediscovery
                                 associationForEntity.userOrGroup.Add(user);
                             }
 
-                            // Each matching entry overwrites properties, so the merged association
-                            // carries the properties of the last non-creator entry. For example,
-                            // with A on view and then B on edit, both A and B are sent with B's
-                            // properties.
-                            associationForEntity.properties = userOrUGrp.properties;
+                            // Each matching entry is sent as its own association, keeping its own
+                            // properties. For example, with A on view and then B on edit, A is
+                            // sent with view and B with edit.
+                            updateSecurityAssociationRequest.securityAssociations.associations.Add(new AppMsg.SecurityAssociationForEntity() { userOrGroup = userOrUGrp.userOrGroup, properties = userOrUGrp.properties });
                         }
                     }
 
@@ -401,7 +401,6 @@ namespace com.pelvevel.biz.Ediscovery
                     // null.
                     if (associationForEntity.userOrGroup.Count > 0)
                     {
-                        updateSecurityAssociationRequest.securityAssociations.associations.Add(associationForEntity);
                         // The target's handlers are appended to the request's entity list, so one
                         // sharing call grants the same permissions to the data source and to its
                         // handlers. This step must come before SharingDataSource, or the handlers
