@@ -509,7 +509,7 @@ namespace com.pelvevel.biz.Ediscovery
                 {
                     // Linked sources are deleted before the inventory itself; a null metadata
                     // means nothing is deleted at all.
-                    foreach (EdiscoveryDatasource ds in metadata.associatedDatasource)
+                    foreach (EdiscoveryDatasource ds in metadata.associatedDatasource ?? Enumerable.Empty<EdiscoveryDatasource>())
                     {
                         DeleteDatasource(ds.datasourceId);
                     }
