@@ -107,10 +107,10 @@ namespace com.pelvevel.biz.Ediscovery
                         if (!string.IsNullOrWhiteSpace(results) && results.StartsWith("{"))
                         {
                             JObject objTree = JObject.Parse(results);
-                            // The requested field is passed to facet.field, but the counts are
-                            // always read from the FIELD_APP_ID entry. A missing facet_counts or
+                            // The requested field is passed to facet.field, and the counts are
+                            // read from that field's entry. A missing facet_counts or
                             // facet_fields node throws here and the method returns null.
-                            JArray appFacet = objTree["facet_counts"]["facet_fields"][FIELD_APP_ID] as JArray;
+                            JArray appFacet = objTree["facet_counts"]["facet_fields"][field] as JArray;
                             if (appFacet != null)
                             {
                                 applicationFacet = new Dictionary<string, int>();
