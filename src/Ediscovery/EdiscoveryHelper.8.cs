@@ -215,6 +215,7 @@ namespace com.pelvevel.biz.Ediscovery
                 // catch instead.
                 if(ciServerList != null)
                 {
+                    bool hasServer = false;
                     foreach (var ciServer in ciServerList)
                     {
                         if (!string.IsNullOrWhiteSpace(ciServer.cIServerURL))
@@ -222,19 +223,27 @@ namespace com.pelvevel.biz.Ediscovery
                             LogUtil.getLogger().DebugLvl(method, 2, "CIServer for the client [{0}] is [{1}]"
                                 , clientId
                                 , ciServer.cIServerURL);
-                            sourceUrl.Append(string.Format("{0}/solr/collection1&commit=true&wt=xml&withcontent=true&allFields=true&start=0&q=clid:{1}&nosort=true&excludeFields= &sortField=contentid&extractZippedFieldsDocs=true&useBinDoc=true", ciServer.cIServerURL, clientId));
-                            // The default fields are rebuilt and appended after every server URL.
-                            // Each remote source therefore carries the target datasource id and
-                            // the caller's properties.
-                            var defaultsParams = GetDefaultFieldUrl(tgtDatasourceId, properties);
-                            sourceUrl.Append("&");
-                            sourceUrl.Append(defaultsParams);
+                            if (hasServer)
+                            {
+                                sourceUrl.Append(",");
+                            }
+                            sourceUrl.Append(string.Format("{0}/solr/collection1", ciServer.cIServerURL));
+                            hasServer = true;
                         }
                         else
                         {
                             LogUtil.getLogger().DebugLvl(method, 1, "cIServerURL is null for client [{0}]"
                                 , clientId);
                         }
+                    }
+                    if (hasServer)
+                    {
+                        sourceUrl.Append(string.Format("&commit=true&wt=xml&withcontent=true&allFields=true&start=0&q=clid:{0}&nosort=true&excludeFields= &sortField=contentid&extractZippedFieldsDocs=true&useBinDoc=true", clientId));
+                        // The default fields are built once and appended after the query string.
+                        // They carry the target datasource id and the caller's properties.
+                        var defaultsParams = GetDefaultFieldUrl(tgtDatasourceId, properties);
+                        sourceUrl.Append("&");
+                        sourceUrl.Append(defaultsParams);
                     }
                 }
                 else
@@ -254,9 +263,8 @@ namespace com.pelvevel.biz.Ediscovery
             LogUtil.getLogger().DebugLvl(method, 10, "cIServerURL for clientId [{0}] is [{1}]"
                                 , clientId, sourceUrl.ToString());
 
-            // Every non-empty server URL appends a new query string, and pieces are split on '&'
-            // with no separator between servers. Two servers give one name such as
-            // "...&extractZippedFieldsDocs=true&useBinDoc=true<nextServerUrl>/solr/collection1".
+            // Server URLs are joined with ',' in the remoteSolrs value, and the query string
+            // follows once. Pieces are split on '&'.
             // With no servers, the only pair is "remoteSolrs" with an empty value.
             string[] remote_solr_parameters = sourceUrl.ToString().Split('&');
 
