@@ -542,9 +542,9 @@ namespace com.pelvevel.biz.Ediscovery
                 
                 // Fetch security association information 
                 AppMsg.GetSecurityAssociationResponse saResp = GetSecurityAssociationResponse(EntityType.SEADataSourceInGRE, dsinfo.dataSourceId);
-                // This checks only the nested list. An empty outer securityAssociations list would
-                // throw here, and this method has no catch.
-                if (saResp?.securityAssociations[0].securityAssociations != null)
+                // A missing or empty outer securityAssociations list is treated like a missing
+                // nested list, since this method has no catch.
+                if (saResp?.securityAssociations?.FirstOrDefault()?.securityAssociations != null)
                 {
                     foreach (AppMsg.SecurityAssociationForEntity securityassociation in saResp.securityAssociations[0].securityAssociations?.associations)
                     {
