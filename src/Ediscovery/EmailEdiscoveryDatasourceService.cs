@@ -136,9 +136,9 @@ namespace com.pelvevel.biz.Ediscovery
                 if (createdDatasource?.datasourceId > 0 && existingDatasource != null)
                 {
                     var existingProp = existingDatasource.properties?.Find(t => t.propertyName == "additionalinfo" && !string.IsNullOrEmpty(t.propertyValue));
-                    // Existing mailboxes are keyed by SMTP address; duplicate addresses in the
-                    // stored property would make ToDictionary throw.
-                    var mailBoxInfos = existingProp?.propertyValue == null ? null : GetUserInfoList(existingProp.propertyValue)?.ToDictionary(t => t.smtpAdrress, t => t);
+                    // Existing mailboxes are keyed by SMTP address; for duplicate addresses in the
+                    // stored property the first entry is kept.
+                    var mailBoxInfos = existingProp?.propertyValue == null ? null : GetUserInfoList(existingProp.propertyValue)?.GroupBy(t => t.smtpAdrress).ToDictionary(g => g.Key, g => g.First());
                     mailBoxInfos = mailBoxInfos ?? new Dictionary<string, UserMailBoxInfo>();
                     userMailBoxInfos?.ForEach(u =>
                     {
