@@ -97,9 +97,9 @@ namespace com.pelvevel.biz.Ediscovery
             _actualClient = DatasourceEntityId;
             _actualInstance = instanceId;
 
-            // The cache key does not include the data source, so within one project and user the
-            // cached set is reused across data sources until it expires.
-            string bkpKey = $"UserSharepointBKS_{ProjectId}_{currentLoggedInUser.userId}";
+            // The cache key includes the data source, so a cached set is reused only for the same
+            // project, user and data source until it expires.
+            string bkpKey = $"UserSharepointBKS_{ProjectId}_{currentLoggedInUser.userId}_{DatasourceEntityId}";
 
             // The data source is treated as V2 only when its client property parses as an integer
             // greater than zero; a missing, empty, non-numeric or zero value keeps the V1 path.
