@@ -584,7 +584,7 @@ namespace com.pelvevel.biz.Ediscovery
                 }
 
 
-                if (!string.IsNullOrEmpty(req.targetDomainTenant))
+                if (!string.IsNullOrEmpty(req.targetDomainTenant) && wfInput.validationProps != null)
                 {
                     wfInput.validationProps.targetDomainTenant = req.targetDomainTenant;
                 }
