@@ -102,7 +102,7 @@ namespace com.pelvevel.biz.Ediscovery
                     logger.DebugLvl(funcName, DebugLevel.Verbose, "Submit workflow to run on this client: [{0}], file: [{1}]", apair.Key, actionRequest.files);
                     EDiscoveryActionResp newResp = SubmitWorkFlow(actionRequest, apair.Key, true, dsType);
 
-                    actionResp.errorCode = newResp.errorCode;
+                    actionResp.errorCode = actionResp.errorCode == 0 ? newResp.errorCode : actionResp.errorCode;
                     actionResp.errorMsg += newResp.errorMsg;
                 }
                 else
@@ -123,7 +123,7 @@ namespace com.pelvevel.biz.Ediscovery
                         logger.DebugLvl(funcName, DebugLevel.Verbose, "Submit workflow to run on this client: [{0}], file: [{1}]", idxClientId, actionRequest.files);
                         EDiscoveryActionResp newResp = SubmitWorkFlow(actionRequest, idxClientId, true, dsType);
 
-                        actionResp.errorCode = newResp.errorCode;
+                        actionResp.errorCode = actionResp.errorCode == 0 ? newResp.errorCode : actionResp.errorCode;
                         actionResp.errorMsg += newResp.errorMsg;
                     }
                 }
