@@ -235,6 +235,7 @@ namespace com.pelvevel.biz.Ediscovery
             // In the bulk path appendParams may still be null if the source handler had none and
             // FillUpHandlerInfo never ran (empty search params). AddToDic needs a non-null
             // dictionary here.
+            newHandler.handlerInfo.appendParams = newHandler.handlerInfo.appendParams ?? new Dictionary<string, List<string>>();
             AddToDic(newHandler.handlerInfo.appendParams,
                 querybuilder.GetSolrParamName(EdiscoveryMappedParams.FILTER_QUERY),
                 new List<string> { validFileStateQueryStr });
