@@ -251,6 +251,8 @@ namespace com.pelvevel.biz
 
                         // For a specific object in SP site - the days are the same - so set once per objectInfo
                         if (retentionPolicy != null &&
+                            retentionPolicy.type == IdaMsg.CloudAppsRetentionType.DELETE_FILES_OLDER_THAN_X_DAYS &&
+                            retentionPolicy.numOfDaysForMediaPruning > 0 &&
                             retentionInfo.spObjects != null)
                         {
                             // The days entry comes first and every GUID after it shares that
