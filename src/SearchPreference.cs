@@ -32,12 +32,12 @@ public class SearchPreference
         {
             if (this.req != null)
             {
-                // Each preferred value is saved separately, and only the result of the last save
-                // is reported; an empty list reports False. A null preferredValue throws and is
+                // Each preferred value is saved separately, and False is reported if any save
+                // fails; an empty list reports False. A null preferredValue throws and is
                 // caught below.
                 for (int i = 0; i < this.req.preferredValue.values.Count; i++)
                 {
-                    result = new dmSearchParamPreference().SaveParamPreference(this.req.paramName, this.req.userGuid, this.req.preferredValue.values[i]);
+                    result = new dmSearchParamPreference().SaveParamPreference(this.req.paramName, this.req.userGuid, this.req.preferredValue.values[i]) && (i == 0 || result);
                 }
                 response.values.Add(Convert.ToString(result));
                 this.resp = response;
