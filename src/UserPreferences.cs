@@ -594,13 +594,13 @@ public class UserPreferences
 		else if (IndexServerImpl.IsIndexServer(cloudId))
 		{
 			List<int> exchangeBackupSetTypes = new DM2WebDB.dmClient().GetExchangeBackupSetTypes(cloudId);
-			// All() is true for an empty list, so a cloud with no Exchange backup sets gets
-			// mailbox ownership and never reaches the "no exchange clients" log below.
-			if (exchangeBackupSetTypes != null && exchangeBackupSetTypes.All(t => t == 1))
+			// All() is true for an empty list, so an empty list is excluded here and a cloud with
+			// no Exchange backup sets reaches the "no exchange clients" log below.
+			if (exchangeBackupSetTypes != null && exchangeBackupSetTypes.Count > 0 && exchangeBackupSetTypes.All(t => t == 1))
 			{
 				security = MailboxOwnership;
 			}
-			else if (exchangeBackupSetTypes != null && exchangeBackupSetTypes.All(t => t == 2
+			else if (exchangeBackupSetTypes != null && exchangeBackupSetTypes.Count > 0 && exchangeBackupSetTypes.All(t => t == 2
 				|| t == 3))
 			{
 				security = BasedOnRecipients;
