@@ -54,11 +54,11 @@ namespace com.pelvevel.biz.browse
 
 						String strTokenStart = @"\MB";
 						String strTokenToReplace = tripleStart;
-						// The check ignores case but IndexOf is case-sensitive, so a lowercase
-						// "\mb" prefix gives -1 and the path is left unchanged.
+						// Both the check and IndexOf ignore case, so a lowercase "\mb" prefix
+						// is replaced as well.
 						if (triplet.StartsWith(strTokenStart, StringComparison.CurrentCultureIgnoreCase))
 						{
-							int nIndexOf = triplet.IndexOf(strTokenStart);
+							int nIndexOf = triplet.IndexOf(strTokenStart, StringComparison.CurrentCultureIgnoreCase);
 							if(nIndexOf > -1)
 								triplet = String.Concat(strTokenToReplace, triplet.Substring(nIndexOf + strTokenStart.Length));
 						}
@@ -183,7 +183,7 @@ namespace com.pelvevel.biz.browse
 
 							if (triplet.StartsWith(strTokenStart, StringComparison.CurrentCultureIgnoreCase))
 							{
-								int nIndexOf = triplet.IndexOf(strTokenStart);
+								int nIndexOf = triplet.IndexOf(strTokenStart, StringComparison.CurrentCultureIgnoreCase);
 								if (nIndexOf > -1)
 									triplet = String.Concat(strTokenToReplace, triplet.Substring(nIndexOf + strTokenStart.Length));
 							}
