@@ -121,10 +121,11 @@ namespace com.pelvevel.biz.cloud
                         }
                         else
                         {
-                            opResp = UpdateCloudInfoInternal(cloudInfo);
+                            AppMsg.CloudOperationResp internalResp = UpdateCloudInfoInternal(cloudInfo);
 
-                            if (opResp != null)
+                            if (internalResp != null)
                             {
+                                opResp = internalResp;
                                 UpdateCloudStatus(opResp.genericResp);
                             }
                         }
