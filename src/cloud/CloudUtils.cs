@@ -296,7 +296,7 @@ namespace com.pelvevel.biz.cloud
                         int.TryParse(portNo, out portNumber);
                     }
                     GlobalInitializer.getLogger().DebugLvl(cName, 1L, "Received inputs ClientId:[{0}], Client Name: [{1}], User Id:[{2}], roleName [{3}], port no [{4}]", new object[] { clientId, clientName, userId, roleName, portNo });
-                    if (indexServerArchGroupDetails.bEnableCvSolrCloud)
+                    if ((indexServerArchGroupDetails != null) && indexServerArchGroupDetails.bEnableCvSolrCloud)
                     {
                         return CreateLegacyCloudV2(userId, "", clientId, AnalyticsEngineImpl.TryGetRoleId(roleName), "", 0x1000, portNumber);
                     }
