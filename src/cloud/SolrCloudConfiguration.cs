@@ -455,21 +455,22 @@ namespace com.pelvevel.biz.cloud
         {
             if (izkServerInfos == null)
             {
-                izkServerInfos = dmCloudInstance.GetZookeeperServersInfo(t_userId, t_zkCloudClientId, t_cloudId);
-                if (izkServerInfos == null || izkServerInfos.Count == 0)
+                List<dmCloud.InternalZKInfoResp> serverInfos = dmCloudInstance.GetZookeeperServersInfo(t_userId, t_zkCloudClientId, t_cloudId);
+                if (serverInfos == null || serverInfos.Count == 0)
                 {
                     throw new CustomException(12815, "Zookeeper node information not provided.");
                 }
                 // Ports and host names are checked for every server before the list is used to
                 // build ZKServers, so no entry can produce an empty host or a bad port.
-                if (izkServerInfos.Exists(item => item.ZKNodeListenerPort <= 0))
+                if (serverInfos.Exists(item => item.ZKNodeListenerPort <= 0))
                 {
                     throw new CustomException(12816, "Zookeeper node port no is invalid.");
                 }
-                if (izkServerInfos.Exists(item => item.ZKNodeServerHostName == null || string.IsNullOrEmpty(item.ZKNodeServerHostName)))
+                if (serverInfos.Exists(item => item.ZKNodeServerHostName == null || string.IsNullOrEmpty(item.ZKNodeServerHostName)))
                 {
                     throw new CustomException(12817, "Zookeeper node server name is invalid.");
                 }
+                izkServerInfos = serverInfos;
             }
 
             return izkServerInfos;
