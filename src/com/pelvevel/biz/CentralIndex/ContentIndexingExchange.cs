@@ -129,8 +129,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                 else
                 {
                     IndexLogger.Logger.DebugLvl(function, 10, indexRequest.jobId, "Request is from mailbox one pass, setting {0} to true in the CEConfigParam.CEOpTypeAttrMap", "cimodepreview");
-                    // This list is local and is never attached to the returned request, so the
-                    // attribute does not reach the preview request.
+                    // This list is local and is added to the request's parameter map below.
                     reqParam.Add(new CEOpTypeAttrMap { attrKey = "cimodepreview", attrValue = "true" });
                 }
             }
@@ -138,6 +137,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
             // Creates the parameter map if the base request left it null, so the add below cannot
             // throw.
             previewReq.requestParamMap = previewReq.requestParamMap ?? new List<CEOpTypeAttrMap>();
+            previewReq.requestParamMap.AddRange(reqParam);
             // Sends the global original-attachment setting as a lowercase "true" or "false"
             // string.
             previewReq.requestParamMap.Add(new CEOpTypeAttrMap { attrKey = GENERATE_ORIG_ATTACH, attrValue = DM2WebDB.dmGlobalParam.GenerateOriginalAttachmentDuringCI.ToString().ToLower() });
