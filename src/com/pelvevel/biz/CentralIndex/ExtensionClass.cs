@@ -11,6 +11,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
         /// </summary>
         public static IEnumerable<List<T>> Partition<T>(this IList<T> source, int size)
         {
+            if (size <= 0) yield break;
             for (var i = 0; i < System.Math.Ceiling(source.Count / (double)size); i++)
             {
                 yield return new List<T>(source.Skip(size * i).Take(size));
