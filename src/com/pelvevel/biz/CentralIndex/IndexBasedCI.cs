@@ -112,14 +112,19 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                     }
                     catch (AggregateException ae)
                     {
-                        // Only ContentIndexingException sets the error code; every inner exception
-                        // is marked handled and the loop goes on.
+                        // A ContentIndexingException sets its own error code, any other exception 3001;
+                        // every inner exception is marked handled and the loop goes on.
                         ae.Flatten().Handle(x =>
                         {
                             if (x is search.ContentIndexingException)
                             {
                                 response.error.errorMessage = x.Message;
                                 response.error.errorCode = (x as search.ContentIndexingException).errorCode;
+                            }
+                            else if (response.error.errorCode == 0)
+                            {
+                                response.error.errorMessage = x.Message;
+                                response.error.errorCode = 3001;
                             }
 
                             IndexLogger.Logger.logException(function, ae);
@@ -289,6 +294,11 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                         {
                             response.error.errorMessage = x.Message;
                             response.error.errorCode = (x as search.ContentIndexingException).errorCode;
+                        }
+                        else if (response.error.errorCode == 0)
+                        {
+                            response.error.errorMessage = x.Message;
+                            response.error.errorCode = 3001;
                         }
 
                         IndexLogger.Logger.logException(function, ae);
