@@ -169,9 +169,10 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.IndexStats
                         if(statsGroup.groupName == "CVOWNER") {
                             statsGroup?.groupItem.ForEach(groupItem=> {
                                 IdxStats stat;
-                                // The result of TryGetValue is not checked, so a returned owner
-                                // that is not among the keys leaves stat null.
-                                mbxGUIDs.TryGetValue(groupItem.groupItemDisplayName, out stat);
+                                // A returned owner that is not among the keys is skipped.
+                                if(!mbxGUIDs.TryGetValue(groupItem.groupItemDisplayName, out stat) || stat == null) {
+                                    return;
+                                }
                                 stat.mailboxGUID = groupItem.groupItemDisplayName;
                                 stat.applicationSize = (long)groupItem?.statistics?.sum.Value;
                                 stat.noOfItemsIndexed = (long)groupItem?.statistics?.count.Value;
