@@ -39,6 +39,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.IndexStats
                     list.ToDictionary(key => key,
                         key => new IdxStats()
                         {
+                            clientId = (ulong)idxStatReq.clientId,
                             subclientId = (ulong)subclient.subclientId,
                             mailboxGUID = key
                         });
@@ -76,7 +77,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.IndexStats
             {
                 // Client and subclient are taken from the first record, which is valid only
                 // because every subclient is flushed before the next one starts. The clientId
-                // field is never set on these records.
+                // field is set from the request on these records.
                 var firstRecord = idxStatsList[0];
                 var statsReq = new SetExchangeMailboxIdxStats()
                 {
