@@ -118,10 +118,9 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
                         {
                             ExchangeRetentionWithReceivedTime retention = new ExchangeRetentionWithReceivedTime(req.appId.subclientId, ciServers);
                             retention.skipRetentionTags = inskipRetentionTags;
-                            // The basic step is attached to the head of the chain. When both tag
-                            // steps exist, this replaces the AIP step's successor, which was the
-                            // Exchange tag step.
-                            createdRetention.setSuccessor(retention);
+                            // The basic step is attached to the tail of the chain, after the
+                            // Exchange tag step when it exists.
+                            (retentionWithExchTag ?? createdRetention).setSuccessor(retention);
                         }
                         else
                         {
@@ -134,7 +133,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
                         {
                             ExchangeRetentionWithMsgDeletionTime retention = new ExchangeRetentionWithMsgDeletionTime(req.appId.subclientId, ciServers);
                             retention.skipRetentionTags = inskipRetentionTags;
-                            createdRetention.setSuccessor(retention);
+                            (retentionWithExchTag ?? createdRetention).setSuccessor(retention);
                         }
                         else
                         {
