@@ -66,7 +66,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
 
                 // Items whose data type is one of these values are excluded from deletion-time
                 // retention.
-                List<int> skipDataTypes = new List<int> { 2, 4, 5 };
+                List<int> skipDataTypes = new List<int> { 4, 5 };
                 List<string> possibleGUIDsForKO = new List<string>();
 
                 //Add item type check, CI state check, which are imperative to all queries
