@@ -90,9 +90,9 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
 
                             break;
                         default:
-                            // Other rule names are added as clauses with the NOT operator, unlike
+                            // Other rule names are added as clauses with the EQ operator, as in
                             // the deletion-time variant.
-                            queryList.Add(QueryLayer.BuildQuery(nameValue.name, nameValue.value, Pelvevel.InfoRetrieval.QueryOperator.NOT));
+                            queryList.Add(QueryLayer.BuildQuery(nameValue.name, nameValue.value, Pelvevel.InfoRetrieval.QueryOperator.EQ));
                             break;
                     }
                 }
