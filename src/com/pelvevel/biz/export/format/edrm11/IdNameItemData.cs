@@ -49,7 +49,10 @@ namespace com.pelvevel.biz.com.pelvevel.biz.export.format.edrm11
             {
                     // On a failed response clientItemMap stays null, so the caller leaves Name
                     // unset.
-                    global::com.pelvevel.biz.export.AppTypeMapping.printError(resp.errList, functionName);
+                    if (resp != null)
+                    {
+                        global::com.pelvevel.biz.export.AppTypeMapping.printError(resp.errList, functionName);
+                    }
                 return;
             }
             }
