@@ -175,10 +175,10 @@ namespace com.pelvevel.biz.com.pelvevel.biz.helper.discovery
                 // Throws NullReferenceException if initialize never ran; the catch below turns
                 // that into an UNEXPECTED_RESULT error.
                 res = dbSecurity.getDiscoveryComplianceUsersAndGroups(req);
-                if (res != null)
+                if (res != null && (resp == null || resp.errlist == null || resp.errlist.Count == 0))
                 {
-                    // Only non-null results are cached, so a null result is fetched again on the
-                    // next call.
+                    // Only non-null results are cached, and none built after a failed directory
+                    // lookup, so such results are fetched again on the next call.
                     CacheImpl.AddToCustomEntity("DISCOVERY_RESPONSE", res, req.user.userGuid);
                     GlobalInitializer.getLogger().DebugLvl("getDiscoveryComplianceUsersAndGroups", EvDebugLvl.INFO_LVL_2, $"Added discovery user and usergroup to cache for userguid [{req.user.userGuid}]");
                 }
