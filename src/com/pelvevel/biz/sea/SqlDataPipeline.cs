@@ -84,24 +84,21 @@ namespace com.pelvevel.biz.com.pelvevel.biz.sea
                             if (sdr == null)
                                 continue;
 
-                            // Get data from provider
-                            dataList.Add(sdr.dataRow);
-                            // Counts are checked exactly, so each full batch is posted as soon as
-                            // it reaches DataBatchSize. For example, 250 rows with size 100 give
+                            // Counts are checked exactly, so each full batch is posted once the
+                            // next row arrives. For example, 250 rows with size 100 give
                             // posts of 100, 100 and then 50 below.
-                            if (dataList.Count() == DataBatchSize)
+                            if (dataList.Count() > 0 && dataList.Count() == DataBatchSize)
                             {
                                 itemListCount += DataBatchSize;
 
                                 if (sqlDataProvider.DataProviderType == DataProviderType.Agent)
                                 {
-                                    // The last-post flag is read at the time of posting, so a full
-                                    // batch only counts as last if the producer has already
-                                    // finished.
+                                    // A full batch posted here always has a row after it, so it is
+                                    // never the last post.
                                     success &= sqlDataProvider.POSTDataString(
                                         JsonConvert.SerializeObject(dataList),
                                         "application/json",
-                                        sqlDataProvider.sqlDataRowQueue.IsCompleted);
+                                        false);
                                 }
                                 else
                                 {
@@ -113,6 +110,9 @@ namespace com.pelvevel.biz.com.pelvevel.biz.sea
                                 // Start a new set to POST
                                 dataList.Clear();
                             }
+
+                            // Get data from provider
+                            dataList.Add(sdr.dataRow);
                         }
 
                         // Post the rest
