@@ -8,6 +8,7 @@ using System.Collections.Generic;
 using System.ComponentModel;
 using System.IO;
 using System.Net;
+using System.Runtime.InteropServices;
 using System.Security.Cryptography;
 using System.Security.Cryptography.X509Certificates;
 using System.Text;
@@ -46,6 +47,64 @@ namespace com.pelvevel.biz.commands
             }
         }
 
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustFileInfo
+        {
+            public uint cbStruct;
+            public IntPtr pcwszFilePath;
+            public IntPtr hFile;
+            public IntPtr pgKnownSubject;
+        }
+
+        [StructLayout(LayoutKind.Sequential)]
+        private struct WinTrustData
+        {
+            public uint cbStruct;
+            public IntPtr pPolicyCallbackData;
+            public IntPtr pSIPClientData;
+            public uint dwUIChoice;
+            public uint fdwRevocationChecks;
+            public uint dwUnionChoice;
+            public IntPtr pFile;
+            public uint dwStateAction;
+            public IntPtr hWVTStateData;
+            public IntPtr pwszURLReference;
+            public uint dwProvFlags;
+            public uint dwUIContext;
+        }
+
+        [DllImport("wintrust.dll", ExactSpelling = true, CharSet = CharSet.Unicode)]
+        private static extern int WinVerifyTrust(IntPtr hwnd, [MarshalAs(UnmanagedType.LPStruct)] Guid pgActionID, ref WinTrustData pWVTData);
+
+        // Verifies the Authenticode signature of the file contents
+        private static bool IsFileSignatureValid(string path)
+        {
+            IntPtr pathPtr = Marshal.StringToHGlobalUni(path);
+            IntPtr fileInfoPtr = IntPtr.Zero;
+            try
+            {
+                WinTrustFileInfo fileInfo = new WinTrustFileInfo();
+                fileInfo.cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustFileInfo));
+                fileInfo.pcwszFilePath = pathPtr;
+                fileInfoPtr = Marshal.AllocHGlobal(Marshal.SizeOf(typeof(WinTrustFileInfo)));
+                Marshal.StructureToPtr(fileInfo, fileInfoPtr, false);
+
+                WinTrustData data = new WinTrustData();
+                data.cbStruct = (uint)Marshal.SizeOf(typeof(WinTrustData));
+                data.dwUIChoice = 2; // WTD_UI_NONE
+                data.dwUnionChoice = 1; // WTD_CHOICE_FILE
+                data.pFile = fileInfoPtr;
+                // WINTRUST_ACTION_GENERIC_VERIFY_V2
+                return WinVerifyTrust(IntPtr.Zero, new Guid("00AAC56B-CD44-11d0-8CC2-00C04FC295EE"), ref data) == 0;
+            }
+            finally
+            {
+                if (fileInfoPtr != IntPtr.Zero)
+                    Marshal.FreeHGlobal(fileInfoPtr);
+                Marshal.FreeHGlobal(pathPtr);
+            }
+        }
+
         private void IsValidInstaller(string path)
         {
             try
@@ -62,7 +121,7 @@ namespace com.pelvevel.biz.commands
 
                 // Validate the signing certificate of the file
                 var cert = new X509Certificate2(X509Certificate2.CreateFromSignedFile(path).Handle);
-                if (!cert.Verify())
+                if (!IsFileSignatureValid(path) || !cert.Verify())
                 {
                     throw new InvalidOperationException("Downloaded exe/msi is not from trusted source");
                 }
