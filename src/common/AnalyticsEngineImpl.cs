@@ -382,6 +382,10 @@ namespace com.pelvevel.biz.common
         public static CIServer GetLeaderNodeServer(List<CIServer> sourceServers)
         {
             CIServer leaderNode = GetLeaderNode(sourceServers[0].cloudID);
+            if (leaderNode == null)
+            {
+                return null;
+            }
             return sourceServers.Find(ciserver => ciserver.clientId == leaderNode.clientId);
         }
 
@@ -541,11 +545,11 @@ namespace com.pelvevel.biz.common
                 {
                     if (!_isStaticMapInitialized)
                     {
-                        _roleIdToRoleTypeMap = new Dictionary<int, string>();
-                        _roleTypeToRoleId = new Dictionary<string, int>();
-                        _roleIdToRoleVersionMap = new Dictionary<int, string>();
-                        _versionToRoleTypeMap = new Dictionary<string, string>();
-                        _roleTypeNameToVersionMap = new Dictionary<string, string>();
+                        Dictionary<int, string> roleIdToRoleTypeMap = new Dictionary<int, string>();
+                        Dictionary<string, int> roleTypeToRoleId = new Dictionary<string, int>();
+                        Dictionary<int, string> roleIdToRoleVersionMap = new Dictionary<int, string>();
+                        Dictionary<string, string> versionToRoleTypeMap = new Dictionary<string, string>();
+                        Dictionary<string, string> roleTypeNameToVersionMap = new Dictionary<string, string>();
 
                         AnalyticsRolesInfo rolesInfo = new DM2WebDB.dmCloud().GetRoleMasterInfo(false);
 
@@ -553,14 +557,19 @@ namespace com.pelvevel.biz.common
                         {
                             foreach (var info in rolesInfo.rolesInfo)
                             {
-                                _roleIdToRoleTypeMap[info.roleId] = info.roleName;
-                                _roleTypeToRoleId[info.roleName] = info.roleId;
-                                _roleIdToRoleVersionMap[info.roleId] = info.roleVersion;
-                                _roleTypeNameToVersionMap[info.roleName] = info.roleVersion;
-                                _versionToRoleTypeMap[info.roleVersion] = info.roleName;
+                                roleIdToRoleTypeMap[info.roleId] = info.roleName;
+                                roleTypeToRoleId[info.roleName] = info.roleId;
+                                roleIdToRoleVersionMap[info.roleId] = info.roleVersion;
+                                roleTypeNameToVersionMap[info.roleName] = info.roleVersion;
+                                versionToRoleTypeMap[info.roleVersion] = info.roleName;
                             }
                         }
 
+                        _roleIdToRoleTypeMap = roleIdToRoleTypeMap;
+                        _roleTypeToRoleId = roleTypeToRoleId;
+                        _roleIdToRoleVersionMap = roleIdToRoleVersionMap;
+                        _versionToRoleTypeMap = versionToRoleTypeMap;
+                        _roleTypeNameToVersionMap = roleTypeNameToVersionMap;
                         _isStaticMapInitialized = true;
                     }
                 }
