@@ -32,7 +32,7 @@ namespace com.pelvevel.biz.common
             catch (Exception ex)
             {
                 GlobalInitializer.getLogger().logException("DeepClone", ex);
-                return a;
+                throw;
             }
         }
         public static T GetDMSetting<T>(string setting, T defaultValue)
