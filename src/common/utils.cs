@@ -752,7 +752,7 @@ namespace com.pelvevel.biz.common
             }
             info.count = limit;
             info.offset = offset;
-            info.name = "AFILEID";
+            info.name = facetField;
             if (bAdd)
             {
                 if (input.facetRequest == null)
