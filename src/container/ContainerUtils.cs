@@ -480,7 +480,10 @@ namespace com.pelvevel.biz.container
                                 conditionBuilder.Append(" ) ");
                             }
                         }
-                        conditionList.Add(conditionBuilder.ToString());
+                        if (conditionBuilder.Length > 0)
+                        {
+                            conditionList.Add(conditionBuilder.ToString());
+                        }
                     }
                 }
             }
