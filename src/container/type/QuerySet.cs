@@ -87,6 +87,11 @@ namespace com.pelvevel.biz.container.type
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException(msgName, e);
+                if (deleteResp.errList == null)
+                {
+                    deleteResp.errList = new List<DM2ContentIndexingDataContract.Error>();
+                }
+                deleteResp.errList.Add(utils.AddError(4502, "Unable to process this request due to the following error :" + e.Message, msgName));
             }
             return deleteResp;
         }
@@ -263,6 +268,11 @@ namespace com.pelvevel.biz.container.type
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException(msgName, e);
+                if (deleteResp.errList == null)
+                {
+                    deleteResp.errList = new List<DM2ContentIndexingDataContract.Error>();
+                }
+                deleteResp.errList.Add(utils.AddError(4502, "Unable to process this request due to the following error :" + e.Message, msgName));
             }
             return deleteResp;
         }
@@ -296,7 +306,7 @@ namespace com.pelvevel.biz.container.type
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().DebugLvl(msgName, 1, "Unable to process this request due to the following error :" + e.Message);
-
+                return null;
             }
             addQueryResp.token = inputQuery.queryId;
             return addQueryResp;
@@ -322,6 +332,7 @@ namespace com.pelvevel.biz.container.type
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().DebugLvl(msgName, 1, "Unable to process this request due to the following error :" + e.Message);
+                return null;
             }
             response.token = req.queryId;
             return response;
