@@ -722,6 +722,7 @@ namespace com.pelvevel.biz.container.type
                             // Passing false skips a second index insert; RSolr.InsertItems above
                             // already indexed this page.
                             InsertItems(req, ref resp, false);
+                            offset = offset + searchReqCount;
                             // For each batch of items added to the Review set, the running job option is preserved so that if the web console quits for some reason
                             // then a resumption of the add items job will be possible
                             if (oldSavedJobData != null)
@@ -731,7 +732,7 @@ namespace com.pelvevel.biz.container.type
                                 // so a resumed job restarts at the next unread page. If a page
                                 // comes back short, the saved offset still moves forward by the
                                 // full page size.
-                                oldSavedJobData.LastOffset = offset = offset + searchReqCount;
+                                oldSavedJobData.LastOffset = offset;
                                 oldSavedJobData.totalInserted = insertCount;
                                 SaveBulkJob(oldSavedJobData);
                             }
@@ -1948,6 +1949,10 @@ namespace com.pelvevel.biz.container.type
                 {
                     resp.messageName = "RScript Executed succesfully";
                 }
+            }
+            else
+            {
+                resp.errList = errList;
             }
             return resp;
         }       
