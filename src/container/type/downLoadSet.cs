@@ -154,6 +154,13 @@ namespace com.pelvevel.biz.container.type
                     {
                         GlobalInitializer.getLogger().DebugLvl(logSectionName, 5, "Deletion successfully...");
                     }
+                    else if (errorList.Count() > 0) {//error list has been returned, need to add those as well.
+                        response.errList.AddRange(errorList);
+                    }
+                    else
+                    {
+                        response.errList.Add(utils.AddError(4510, "DeleteDownloadFiles() returned False...", logSectionName));
+                    }
                 } else if (DeleteDownloadFiles(deleteItemReq, null))
                 {
                     GlobalInitializer.getLogger().DebugLvl(logSectionName, 5, "Deletion successfully...");
@@ -839,7 +846,17 @@ namespace com.pelvevel.biz.container.type
                             foreach (GDownLoadItem eachDownloadItem in needDownloadStatusUpdate)
                             {
                                 Thread updateDownloadStatus = new Thread(() => {
-                                    idmDownloadForStatusUpdate.UpdateDownloadStatus(eachDownloadItem.downLoadID, eachDownloadItem.status);
+                                    try
+                                    {
+                                        lock (idmDownloadForStatusUpdate)
+                                        {
+                                            idmDownloadForStatusUpdate.UpdateDownloadStatus(eachDownloadItem.downLoadID, eachDownloadItem.status);
+                                        }
+                                    }
+                                    catch (Exception threadEx)
+                                    {
+                                        GlobalInitializer.getLogger().logException("DownLoadSet:GetDownloadItemsFromDataTable", threadEx);
+                                    }
                                 });
                                 updateDownloadStatus.Start();
                             }
