@@ -104,12 +104,20 @@ namespace com.pelvevel.biz.dataService
         {
         }
         /// <summary>
-        /// The type initializer fills the cache on first use of the class, so the static lookups
-        /// below always see a loaded cache.
+        /// The type initializer tries to fill the cache on first use of the class; if that load
+        /// fails, the flag stays false and a later Load tries again.
         /// </summary>
         static ClientItemImpl()
         {
-            Load();
+            try
+            {
+                Load();
+            }
+            catch (Exception ex)
+            {
+                DM2WebLib.Utils.LogUtil.getLogger().DebugLvl("ClientItemImpl::ClientItemImpl", 5,
+                    string.Format("Initial client load failed [{0}]", ex.Message));
+            }
         }
         public static void Load()
         {
