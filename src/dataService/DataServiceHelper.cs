@@ -61,7 +61,7 @@ namespace com.pelvevel.biz.dataService
                 resp = serviceImpl.GetData(req);
                 // Cached data is read only when the error list exists and is empty; a null error
                 // list also gives null.
-                if (resp.errList != null && resp.errList.Count == 0)
+                if (resp != null && resp.errList != null && resp.errList.Count == 0)
                 {
                     return getCachedData(name, parameters);
                 }
