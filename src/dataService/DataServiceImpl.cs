@@ -42,6 +42,7 @@ namespace com.pelvevel.biz.dataService
                 userGUID = req.userGuid;
                 dataToBePopulated = req.className;
             }
+            resp = null;
             processData(req);
             return resp;
         }
@@ -60,7 +61,7 @@ namespace com.pelvevel.biz.dataService
                     try
                     {
                         string implNameStr = implPrefix + name + "Impl";
-                        // The response is created once and kept, so later calls add to the same
+                        // The response is created once per call, so later names add to the same
                         // lists and errors.
                         if (resp == null)
                         {
