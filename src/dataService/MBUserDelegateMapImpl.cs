@@ -157,7 +157,7 @@ namespace com.pelvevel.biz.dataService
                             string delegateFolderPath = row[((dmDelegate.Column)(0)).ToString()].ToString();
                             // Folders are not added once the mailbox has been granted root access,
                             // so root access keeps the folder list empty.
-                            if (!string.IsNullOrEmpty(delegateFolderPath) && delegateFolderPath != "\\" && !delegateStructObj.FolderNames.Contains(delegateFolderPath) &&!delegatedMailboxList.Contains(delegateStructObj.delegatedMailboxName))
+                            if (!string.IsNullOrEmpty(delegateFolderPath) && delegateFolderPath != "\\" && !delegateStructObj.FolderNames.Contains(delegateFolderPath) &&!delegatedMailboxList.Contains(row[((dmDelegate.Column)(2)).ToString()].ToString()))
                             {
                                 delegateStructObj.FolderNames.Add(delegateFolderPath);
                             }
