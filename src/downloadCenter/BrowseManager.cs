@@ -204,6 +204,10 @@ namespace com.pelvevel.biz.downloadCenter
                 if (!String.IsNullOrEmpty(browsePath))
                 {
                     string repositoryPath = origNetPath;
+                    if (String.IsNullOrEmpty(repositoryPath))
+                    {
+                        throw new ArgumentException("Repository location is not available.");
+                    }
                     origNetPath = System.IO.Path.Combine(origNetPath, browsePath);
                     // This check rejects browse paths that climb out of the repository, for
                     // example "..\..\other".
