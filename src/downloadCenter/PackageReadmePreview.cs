@@ -880,9 +880,11 @@ namespace com.pelvevel.biz.downloadCenter
                         resp = new PackageMgmt().DCLoginContentStore(readmePlatform.readmeRepository.repositoryId);
                         string path = readmePlatform.readMeLocation;
                         // Everything after the "webconsole\\" marker is kept as the content-store
-                        // path to download. The added 11 is the length of that marker, so the path
-                        // starts just past it.
-                        path = path.Substring(path.IndexOf("webconsole\\\\") + 11);
+                        // path to download. The marker's full length is skipped, so the path
+                        // starts just past it. Without the marker the location is used as it is.
+                        string marker = "webconsole\\\\";
+                        int markerIndex = path.IndexOf(marker, StringComparison.Ordinal);
+                        if (markerIndex >= 0) path = path.Substring(markerIndex + marker.Length);
                         logger.DebugLvl("PackageReadmePreview::MakeReadMeCopyIfNeeded", 3,
                         "Readme Location {0}", path);
                         //push to cache location
