@@ -138,10 +138,13 @@ namespace com.pelvevel.biz.downloadCenter
 
             // ACL filter will not be applied as this is not doing a search
 
+            packageIds = packageIds.Where(x => !String.IsNullOrWhiteSpace(x)).ToList();
+            platformPackageIds = platformPackageIds.Where(x => !String.IsNullOrWhiteSpace(x)).ToList();
+
             if (packageIds.Count > 0)
             {
-                // IDs are placed into the Solr query as given, so a blank entry from splitting an
-                // empty string yields a term such as "packageid:".
+                // Blank entries, such as the one from splitting an empty string, are dropped above;
+                // the remaining IDs are placed into the Solr query as given.
                 packageIds = packageIds.Select(x => string.Format("{0}:{1}", "packageid", x)).ToList();
                 deletionQuery = String.Join(" OR ", packageIds);
             }
