@@ -48,6 +48,8 @@ namespace com.pelvevel.biz.downloadFile
 
         public static int CHUNK_SIZE;
 
+        private static readonly object downloadTableLock = new object();
+
         public int userId
         {
             get;
@@ -1501,6 +1503,8 @@ namespace com.pelvevel.biz.downloadFile
             Hashtable localOpenFileHT = null;
             try
             {
+                lock (downloadTableLock)
+                {
                 if (CacheImpl.Get("ID_FILE_PATH_FOR_DOWNLOAD", CacheImpl.CacheEntity.AppLevel) != null)
                 {
                     localOpenFileHT = (Hashtable)CacheImpl.Get("ID_FILE_PATH_FOR_DOWNLOAD", CacheImpl.CacheEntity.AppLevel);
@@ -1519,6 +1523,7 @@ namespace com.pelvevel.biz.downloadFile
                     GlobalInitializer.getLogger().DebugLvl(func,3, "Added Entry into Cache For key Id: [{0}] and value: [{1}]", id, destPath);
                     CacheImpl.Add("ID_FILE_PATH_FOR_DOWNLOAD", localOpenFileHT, CacheImpl.CacheEntity.AppLevel);
                 }
+                }
             }
             catch (System.Exception e)
             {
@@ -1533,6 +1538,8 @@ namespace com.pelvevel.biz.downloadFile
             Hashtable localOpenFileHT = null;
             try
             {
+                lock (downloadTableLock)
+                {
                 if (CacheImpl.Get("ID_FILE_PATH_FOR_DOWNLOAD", CacheImpl.CacheEntity.AppLevel) != null)
                 {
                     localOpenFileHT = (Hashtable)CacheImpl.Get("ID_FILE_PATH_FOR_DOWNLOAD", CacheImpl.CacheEntity.AppLevel);
@@ -1543,6 +1550,7 @@ namespace com.pelvevel.biz.downloadFile
 
                         CacheImpl.Add("ID_FILE_PATH_FOR_DOWNLOAD", localOpenFileHT, CacheImpl.CacheEntity.AppLevel);
                     }
+                }
                 }
             }
             catch (System.Exception e)
