@@ -106,8 +106,8 @@ namespace com.pelvevel.biz.export
                         // There are two date/month representation for the same Cvent; short term hack is as follows.
                         exportInput.convertFields["MODIFIED_TIME_ROUND"] = modifiedTimeConverter;
                         exportInput.convertFields["FILE_ACCESSEDTIME"] = modifiedTimeConverter;
-                        // summaryInfo is not created in this branch. It is null here unless a
-                        // keyword or the caller set it, and then this line throws.
+                        // summaryInfo is created here when neither a keyword nor the caller set it.
+                        this.exportInput.summaryInfo = this.exportInput.summaryInfo ?? new ExportSummaryInput();
                         this.exportInput.summaryInfo.timezoneId = param.value;
                     }
                     else if (param != null && string.Equals(param.param, "SKIP_UNIX_TIME_CONVERSION"))
@@ -142,9 +142,9 @@ namespace com.pelvevel.biz.export
                     List<string> fieldList = fieldValue.Split(',').ToList();
                     if (this.exportInput.excludeFieldsIndex != null)
                     {
-                        // Indexes are removed in list order, so each removal shifts later
-                        // positions. For example, excluding [1,2] from a,b,c,d leaves a,c.
-                        this.exportInput.excludeFieldsIndex.ForEach(n => fieldList.RemoveAt(n));
+                        // Indexes are removed from highest to lowest, so no removal shifts a
+                        // pending position. For example, excluding [1,2] from a,b,c,d leaves a,d.
+                        this.exportInput.excludeFieldsIndex.OrderByDescending(n => n).ToList().ForEach(n => fieldList.RemoveAt(n));
                     }
                     this.exportInput.displayFieldNames = fieldList.ToArray();
                 }
