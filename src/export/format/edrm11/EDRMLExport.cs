@@ -165,10 +165,9 @@ namespace com.pelvevel.biz.export.format.edrm11
                         documentVar[i].CustomDocumentInfo = data.ResultItemList[i];
                         documentVar[i].DocID = eachItem.documentIdField;
 
-                        // A null from getObject or a missing ApplicationType throws here, and the
-                        // outer catch then logs it and returns null for the whole batch, not just
-                        // for this item.
-                        documentVar[i].DocType = eachItem.appTypeField.name;
+                        // A null from getObject throws here, and the outer catch then logs it and
+                        // returns null for the whole batch, not just for this item.
+                        documentVar[i].DocType = eachItem.appTypeField != null ? eachItem.appTypeField.name : null;
                         documentVar[i].Files = this.populateDocumentFile(eachItem);
                         documentVar[i].MimeType = eachItem.MIMETypeField;
                         documentVar[i].Reviews = this.populateReviewType(eachItem);
@@ -185,6 +184,7 @@ namespace com.pelvevel.biz.export.format.edrm11
             catch (Exception ex)
             {
                 GlobalInitializer.getLogger().logException(METHODNAME, ex);
+                documentVar = null;
             }
 
             return documentVar;
