@@ -70,7 +70,7 @@ namespace com.pelvevel.biz.helper
                 throw new Exception("Preview path supplied is empty");
             }
             // verify that the requested file to read is accessible within supplied preview path. If not, break. 
-            if (!String.IsNullOrEmpty(fileToRead) && !Path.GetFullPath(Path.Combine(previewPath, fileToRead)).StartsWith(previewPath, StringComparison.OrdinalIgnoreCase))
+            if (!String.IsNullOrEmpty(fileToRead) && !IsPathInsideFolder(previewPath, Path.Combine(previewPath, fileToRead)))
             {
                 string msg = string.Format("Preview for the file is not accessible: {0}", fileToRead);
                 logger.DebugLvl(methodName, 1, msg);
@@ -620,8 +620,11 @@ namespace com.pelvevel.biz.helper
                         //      hence try discover the location of the file under base folder "GeneratedPreviews"
                         SearchUtils.TryGetPreviewPath(PreviewFolder, fileToRead, out previewPath);
                         // PreviewFolder is not updated, but previewPath is updated to the new preview location file 
-                        //      hence also call initialize so that the preview path is updated like fileName , PreviewFolder is not updated, hence it is ok
-                        Initialize(previewPath);
+                        //      hence also call initialize for the main preview read only, so that fileName and PreviewFolder are not replaced by an attachment location
+                        if (previewXMLDoc == null)
+                        {
+                            Initialize(previewPath);
+                        }
                         logger.DebugLvl("PreviewProcessor::ReadPreview", Constants.DEBUGLEVEL.DBGLEV_1, 
                                             "Retrying to read preview from path {0} since previous read failed", previewPath);
                         Thread.Sleep(nPreviewFailureRetryGap);
