@@ -144,6 +144,10 @@ namespace com.pelvevel.biz.helper.tag
                 DM2ContentIndexingMsg.Error error = new DM2ContentIndexingMsg.Error();
                 error.errLogMessage = string.Format("Error:[{0}], StackTrace:[{1}]", ex.Errors, ex.StackTrace);
                 error.errorCode = 9000;
+                if (resp.errList == null)
+                {
+                    resp.errList = new List<Error>();
+                }
                 resp.errList.Add(error);
                 GlobalInitializer.getLogger().logException("TagHelper:GetTags", ex);
             }
@@ -152,6 +156,10 @@ namespace com.pelvevel.biz.helper.tag
                 DM2ContentIndexingMsg.Error error = new DM2ContentIndexingMsg.Error();
                 error.errLogMessage = ex.StackTrace;
                 error.errorCode = 3500;
+                if (resp.errList == null)
+                {
+                    resp.errList = new List<Error>();
+                }
                 resp.errList.Add(error);
                 GlobalInitializer.getLogger().logException("TagHelper:GetTags", ex);
             }
@@ -360,8 +368,11 @@ namespace com.pelvevel.biz.helper.tag
             }
             if (errorList != null && errorList.Count > 0)
             {
-                // resp may come from GetTags with a null errList. In that case the AddRange here
-                // throws outside the try block.
+                // resp may come from GetTags with a null errList, so a list is created first.
+                if (resp.errList == null)
+                {
+                    resp.errList = new List<Error>();
+                }
                 resp.errList.AddRange(errorList);
             }
             if (VERBOSE)
