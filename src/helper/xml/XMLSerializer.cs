@@ -20,10 +20,10 @@ namespace com.pelvevel.biz.helper.xml
             try
             {
                 MemoryStream memoryStream = new MemoryStream();
-                // The serializer and writer are built on the first call and kept, so every later
-                // call reuses the first call's type and writes into the first call's stream.
-                if (xs == null)
-                    xs = new XmlSerializer(type);
+                // The serializer and writer are built on each call, so every call uses its own
+                // type and writes into its own stream.
+                xs = new XmlSerializer(type);
+                xmlTextWriter = null;
                 if (xmlTextWriter == null)
                 {
                     // The stylesheet instruction is written only with a new writer, so it appears
@@ -37,8 +37,8 @@ namespace com.pelvevel.biz.helper.xml
                     xmlTextWriter.WriteProcessingInstruction("xml-stylesheet", processingInstruction);
                 }
                 xs.Serialize(xmlTextWriter, pObject);
-                // Reads the writer's own stream, which after the first call is not the stream
-                // created at the top of this call.
+                // Reads the writer's own stream, which is the stream created at the top of
+                // this call.
                 memoryStream = (MemoryStream)xmlTextWriter.BaseStream;
                 return UTF8ByteArrayToString(memoryStream.ToArray());
             }
