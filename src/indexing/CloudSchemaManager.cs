@@ -347,10 +347,12 @@ namespace com.pelvevel.biz.indexing
             }
             catch (CustomException cusExe)
             {
+                schError = schError ?? new SchemaError();
                 schError.error = IndexingUtil.GetErrorObj(funcName, cusExe.ErrorCode, cusExe.Message);                    
             }
             catch (Exception exe)
             {
+                schError = schError ?? new SchemaError();
                 schError.error = IndexingUtil.GetErrorObj(funcName, 12605, "Exception occurred during create collection operation with message " + exe.Message);
                 LogUtil.getLogger().logException(funcName, exe);
             }
@@ -411,6 +413,7 @@ namespace com.pelvevel.biz.indexing
             }
             catch (Exception exe)
             {
+                ce = ce ?? new SchemaError();
                 ce.error = IndexingUtil.GetErrorObj(funcName, 12605, "Exception occurred during create collection operation with message " + exe.Message);
                 LogUtil.getLogger().logException(funcName, exe);
             }
