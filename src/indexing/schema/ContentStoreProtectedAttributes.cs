@@ -56,7 +56,7 @@ namespace com.pelvevel.biz.indexing.schema
             AddFieldObject("ApplicationGUID", SchemaDataType.String.ToString(), FeatureUtil.GetGuidType(), null, 1);
             AddFieldObject("SourceApplicationGUID", SchemaDataType.String.ToString(), FeatureUtil.GetGuidType(), null, 1);
             AddFieldObject("BackupSetGUID", SchemaDataType.String.ToString(), FeatureUtil.GetGuidType(), null, 1);
-            AddFieldObject("ArchiveFileGroup", SchemaDataType.Int.ToString(), FeatureUtil.GetGuidType(), null, 1);
+            AddFieldObject("ArchiveFileGroup", SchemaDataType.Int.ToString(), FeatureUtil.GetNumericDefault(), null, 1);
             AddFieldObject("BackupJobId", SchemaDataType.Long.ToString(), FeatureUtil.GetNumericDefault(), null, 1);
             // JobId is the only job-id field set up for in-place update; the backup,
             // content-indexing, retention and reclamation job ids use the plain numeric default.
