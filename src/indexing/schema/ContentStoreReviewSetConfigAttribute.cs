@@ -9,7 +9,7 @@ using System.Linq;
 namespace com.pelvevel.biz.indexing.schema
 {
     /// <summary>
-    /// Review-set config: email copy-field processors plus atomic and populate handlers. No commit
+    /// Review-set config: email copy-field and binary doc generator processors plus atomic and populate handlers. No commit
     /// properties are set.
     /// </summary>
     public class ContentStoreReviewSetConfigAttribute : ContentStoreBaseConfigAttribute
@@ -45,6 +45,7 @@ namespace com.pelvevel.biz.indexing.schema
             this.AddToConfigRequest(GetComponentRequestObject(ContentStoreUserMbxConfigAttribute.UpdateProcessor.GetEmailCopyField("recipientlist", "RecipientList",
                 new List<String>() { "FromDisplay", "FromSMTP", "ToDisplay", "ToSMTP",
                                      "BccDisplay", "BccSMTP", "CCDisplay", "CCSMTP" }), ConfigComponentName.UpdateProcessor));
+            this.AddToConfigRequest(GetComponentRequestObject(ContentStoreReviewSetConfigAttribute.UpdateProcessor.GetCVBinaryDocGenerate(), ConfigComponentName.UpdateProcessor));
             // Add atomic request handler             
             this.AddToConfigRequest(GetComponentRequestObject(ContentStoreReviewSetConfigAttribute.RequestHandler.GetAtomicHandler(), ConfigComponentName.RequestHandler));
             // Add populate request handler 
