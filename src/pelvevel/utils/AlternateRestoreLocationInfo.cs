@@ -245,10 +245,9 @@ namespace pelvevel.utils
                     logger.Error("AlternateRestoreLocationInfo:EnsureRestoreLocationConnection", error);
                     throw new com.pelvevel.biz.restore.InvalidDestinationPathException(error);
                 }
-                // Credential checks use the registered location's UNC flag even when an override
-                // path is supplied. A non-UNC registered location returns success without
-                // connecting to the override.
-                if (locationInfo.isUNC)
+                // Credential checks run when the registered location is UNC or an override path
+                // (already validated as UNC) is supplied.
+                if (locationInfo.isUNC || !String.IsNullOrEmpty(overridePath))
                 {
                     if (!String.IsNullOrEmpty(locationInfo.UserName) && !String.IsNullOrEmpty(locationInfo.EncryptedPassword))
                     {
