@@ -43,8 +43,8 @@ namespace com.pelvevel.biz.restore
 
 		/// <summary>
 		/// Items are indexed only when the request comes from the search page, meaning the
-		/// originating container has no guid. The return value carries expanded items, but
-		/// BeforeSubmitRestore drops it.
+		/// originating container has no guid. The return value carries expanded items, which
+		/// BeforeSubmitRestore passes on to the restore.
 		/// </summary>
 		protected virtual GResultItems AddItemsToRSOLR(GResultItems items, Container container)
         {
@@ -191,7 +191,7 @@ namespace com.pelvevel.biz.restore
             if (isSupportedType)
             {
                 //add to RSOLR
-                AddItemsToRSOLR(resultItemData.ResultItems, containerDetails.resultSetContainer);
+                resultItemData.ResultItems = AddItemsToRSOLR(resultItemData.ResultItems, containerDetails.resultSetContainer);
             }
             else
             {
