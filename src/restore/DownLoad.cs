@@ -136,11 +136,12 @@ namespace com.pelvevel.biz.restore
 
 				DownLoadSet downLoadObj = new DownLoadSet();
 
-				// Types 1, 2 and 3, and the custom-location types, need read/write access on the
-				// download set. The check runs before type 7 is remapped to 2, so a type 7 request
-				// is not checked here.
+				// Types 1, 2, 3 and 7, and the custom-location types, need read/write access on the
+				// download set. The check runs before type 7 is remapped to 2, so type 7 is listed
+				// here too.
 				if ((downLoadReq.restoreType == 1) 
 				    || (downLoadReq.restoreType == 2) 
+				    || (downLoadReq.restoreType == 7) 
 				    || (downLoadReq.restoreType == 3) 
 				    || RestoreUtilities.IsRestoreToCustomLocationCategory(downLoadReq.restoreType))
 				{
