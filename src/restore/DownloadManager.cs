@@ -521,12 +521,16 @@ namespace com.pelvevel.biz.restore
                 // paths is non-empty here, so index 0 exists.
                 int retJobId = pelvevel.biz.common.utils.GetDMSchedule(prsItem.paths[0].ccNumber).SubmitRestoreToScheduler(prsItem);
                 GlobalInitializer.getLogger().DebugLvl("DownloadManager:SubmitItemsToScheduler", 2, "The jobId returned after submit : {0}", retJobId);
-                // A return of -1 leaves response.jobId unset and skips the after-submit database
-                // update. No exception is raised for it here.
+                // A return of -1 leaves response.jobId unset, skips the after-submit database
+                // update and raises a DownloadException.
                 if (retJobId != -1)
                 {
                     response.jobId = retJobId;
                     this.AfterSubmitRestore(downloadId, this.UserGuid, retJobId, prsItem);
+                }
+                else
+                {
+                    throw new DownloadException((uint)ERRORCODE.RESTORE_COMSERVER_SUBMIT_FAILED, "Failed to submit items to scheduler");
                 }
             }
             else
