@@ -225,6 +225,8 @@ namespace com.pelvevel.biz.restore
                     waitForData.WaitOne();
                 }
 
+                try
+                {
                 if (!jobIDsToMonitor.IsEmpty)
                 {
                     // Keys returns a snapshot, so jobs added during the status call wait for the
@@ -257,7 +259,7 @@ namespace com.pelvevel.biz.restore
                         int downloadStatus = 0;
                         if (entry.Columns.Contains(DM2WebDB.dmDownload.Columns.DOWNLOAD_STATUS_ID.ToString()))
                         {
-                            downloadStatus = entry.Rows[0].Field<int>(DM2WebDB.dmDownload.Columns.DOWNLOAD_STATUS_ID.ToString());
+                            downloadStatus = entry.Rows[0].Field<int?>(DM2WebDB.dmDownload.Columns.DOWNLOAD_STATUS_ID.ToString()) ?? 0;
                         }
 
                         // Status 0 and 1 mean the download is still pending.
@@ -277,6 +279,12 @@ namespace com.pelvevel.biz.restore
                             }
                         }
                     }
+                }
+
+                }
+                catch (Exception ex)
+                {
+                    GlobalInitializer.getLogger().DebugLvl("DownloadMonitor:Monitor", 1, "Polling pass failed: {0}", ex.ToString());
                 }
 
                 GlobalInitializer.getLogger().DebugLvl("DownloadMonitor:Monitor", 5, "Sleeping for {0} ms", POLLING_INTERVAL);
