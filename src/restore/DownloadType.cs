@@ -118,7 +118,7 @@ namespace com.pelvevel.biz.restore
 
         /// <summary>
         /// Every failure here, including a bad client id or a missing cache folder, is logged and
-        /// swallowed. The caller may get a partly filled request with no destPath.
+        /// passed on to the caller. The caller does not get a partly filled request.
         /// </summary>
         public virtual DM2WebDB.StartPowerRstSearchReq fillPowerRestoreData(DownloadRequest downloadReq, SiteMode siteMode, String userGuid)
         {
@@ -187,6 +187,7 @@ namespace com.pelvevel.biz.restore
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException("DownloadType:fillPowerRestoreData", e);
+                throw;
             }
             return searchReq;
         }
