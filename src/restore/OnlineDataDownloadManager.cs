@@ -137,7 +137,11 @@ namespace com.pelvevel.biz.restore
         public static string GetMd5Hash(string input)
         {
             // Convert the input string to a byte array and compute the hash.
-            byte[] data = md5HashGenerator.ComputeHash(Encoding.UTF8.GetBytes(input));
+            byte[] data;
+            lock (md5HashGenerator)
+            {
+                data = md5HashGenerator.ComputeHash(Encoding.UTF8.GetBytes(input));
+            }
 
             // Create a new Stringbuilder to collect the bytes
             // and create a string.
