@@ -350,7 +350,7 @@ namespace com.pelvevel.biz.restore
                     {
                         if (CVFile.Exists(item.filePath))
                         {
-                            PreviewRequest previewRequest = CreatePreviewRequest(item.documentId, item.filePath, false);
+                            PreviewRequest previewRequest = CreatePreviewRequest(item.documentId, item.filePath, dmclient.IsJournalOrEml(item.appId));
 
                             // Returns null on failure; UpdateStatus then records the item as a
                             // system error.
