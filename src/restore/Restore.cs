@@ -692,9 +692,9 @@ namespace com.pelvevel.biz.restore
                                           restoreUtilities.createDownloadEntry(resItemList.userguid, restoredCommCellInfo.searchId, EDMDownloadFileType.restore_to_mbx);
                                       }
                                   }
-                                  // Returns after the first group handled this way. Later groups
-                                  // in the dictionary are not processed.
-                                  return LogAddRestoreItemsResponse(functionName, addItemResponse);
+                                  // Moves on to the next group once this group is handled this
+                                  // way.
+                                  continue;
                               }
                           }
                       }
@@ -798,8 +798,8 @@ namespace com.pelvevel.biz.restore
                   {
                       restoredCommCellInfo.allItemRestored = false;
                   }
-                  // One entry per group. restoreByGResultItem relies on the first entry's
-                  // searchId.
+                  // One entry per group. restoreByGResultItem relies on these entries'
+                  // searchIds.
                   addItemResponse.commCellInfo.Add(restoredCommCellInfo);
               }
 
@@ -1252,15 +1252,14 @@ namespace com.pelvevel.biz.restore
                                 isInputInvalid = true;
                                 break;
                             }
-                            // Only the first commcell entry's searchId decides whether batching
-                            // continues.
+                            // Batching continues when any commcell entry has a valid searchId.
                             if (itemsResp.commCellInfo != null
                                 && itemsResp.commCellInfo.Count > 0)
                             {
-                                if (itemsResp.commCellInfo[0].searchId > 0)
+                                if (itemsResp.commCellInfo.Any(c => c.searchId > 0))
                                 {
                                     global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl(functionName, 5,
-                                      "CommCellInfo has valid SearchId : [{0}]", itemsResp.commCellInfo[0].searchId);
+                                      "CommCellInfo has valid SearchId : [{0}]", itemsResp.commCellInfo.First(c => c.searchId > 0).searchId);
                                     // After a batch gets a searchId, the next batch carries the
                                     // commcell infos forward through commCellInfoList.
                                     // GetCommCellSetData then reuses the same searchId per
@@ -1486,6 +1485,7 @@ namespace com.pelvevel.biz.restore
                     else
                     {
                         AddErrorInfo(1002, "Datatable returned null ", functionName);
+                        isInsert = false;
                     }
               } while (startIndex < count && isInsert);
 
