@@ -367,9 +367,9 @@ namespace com.pelvevel.biz.restore
                             container = restoreAllRequest.container;
                         }
 
-                        // Compliance policy runs and bulk job runs skip the final start-restore
-                        // step, and only the zip trigger below may follow.
-                        if (!isCompliancepolicy && !isBulkJobOperation)
+                        // Compliance policy runs, bulk job runs and runs with a recorded batch error
+                        // skip the final start-restore step, and only the zip trigger below may follow.
+                        if (!isCompliancepolicy && !isBulkJobOperation && !isErrorListInfoExists())
                         {
                             if (dmConf.isNewDownloadSeq() ||
                                 restoreAllRequest.restoreType == (int)DM2WebDB.EDMRestoreType.RESTORE_TO_FOLDER)
@@ -446,6 +446,7 @@ namespace com.pelvevel.biz.restore
             catch (Exception ex)
             {
                 GlobalInitializer.getLogger().logException("RestoreAll::restoreAll", ex);
+                AddErrorListInfo(common.utils.AddErrorInfo((uint)ReturnErrorCode.REVIEW_SET_OUT_OF_WHACK, ex.Message, "RestoreAll::restoreAll"), null);
             }
         // Every early exit jumps here, so the response is always logged and returned. The response
         // can be null when there was no success response and the first batch returned null.
