@@ -361,7 +361,7 @@ namespace com.pelvevel.biz.restore
             if (process.Id > 0)
             {
                 GlobalInitializer.getLogger().DebugLvl(methodName, 2, "Started Zip Process successfully....with pid :[{0}]", process.Id.ToString());
-                return false;
+                return true;
             }
             else
             {
