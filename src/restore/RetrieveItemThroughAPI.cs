@@ -460,6 +460,7 @@ namespace com.pelvevel.biz.restore
             try
             {
                 int status;
+                DateTime pollDeadline = DateTime.UtcNow.AddMilliseconds(timeout);
                 while (true)
                 {
 
@@ -501,6 +502,10 @@ namespace com.pelvevel.biz.restore
                         status == (int)DM2WebDB.EDMResultSetItemStatus.eRESULTSET_ITEMSTATUS_RESTORE_STARTED
                         )
                     {
+                        if (timeout != Timeout.Infinite && DateTime.UtcNow >= pollDeadline)
+                        {
+                            throw new Exception("Timeout occurred");
+                        }
                         //Thread yields till another thread finishes
                         Thread.Sleep(pollInterval);
                         continue;
