@@ -106,14 +106,18 @@ namespace com.pelvevel.biz.reviewSet
                 else if (!string.IsNullOrEmpty(req.containerGuid))
                 {
                     // Earlier export files for the container are removed before a new export is
-                    // recorded. The export continues whether or not that cleanup succeeds.
-                    if (DeleteDestPathForContainer(req.containerGuid))
+                    // recorded, unless an export is still running. The export continues whether
+                    // or not that cleanup succeeds.
+                    if (getStatus(req.exportId, req.containerGuid) != eExportStatus.STARTED)
                     {
-                        GlobalInitializer.getLogger().DebugLvl("SaveReviewSetXml::exportReviewSet", 5, "DeleteDestPathForContainer returned true");
-                    }
-                    else
-                    {
-                        GlobalInitializer.getLogger().DebugLvl("SaveReviewSetXml::exportReviewSet", 5, "DeleteDestPathForContainer returned false");
+                        if (DeleteDestPathForContainer(req.containerGuid))
+                        {
+                            GlobalInitializer.getLogger().DebugLvl("SaveReviewSetXml::exportReviewSet", 5, "DeleteDestPathForContainer returned true");
+                        }
+                        else
+                        {
+                            GlobalInitializer.getLogger().DebugLvl("SaveReviewSetXml::exportReviewSet", 5, "DeleteDestPathForContainer returned false");
+                        }
                     }
 
                     saveOperation(req.exportId, req.containerGuid, ref resp); 
