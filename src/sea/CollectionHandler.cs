@@ -111,6 +111,7 @@ namespace com.pelvevel.biz.sea
                         LogUtil.getLogger().DebugLvl(function, 1, "Cloud creation failed with error [{0}], message [{1}], so cleaning up core {2}", error.errorCode, error.errorMsg, coreID);
                         retObj.error = utils.AddMsgError(error.errorCode, error.errorMsg, function);
                         dbHandler.DeleteCollectionInfo(coreID);
+                        errSet = false;
                     }
                 }
                 //populate response if no error in any step
@@ -231,6 +232,7 @@ namespace com.pelvevel.biz.sea
                     if(!ignoreCICloudCheck(collectionInfo.attribute) && !CollectionPingCheck(respCIServer, GetCollectionName(collectionInfo)))
                     {
                         retObj.error = utils.AddMsgError((int)ReturnCodes.COLLECTION_UNREACHABLE, "Ignore core creation enabled but collection [" + GetCollectionName(collectionInfo) + "] for client [" + respCIServer.cIServerURL + "] is not reachable", function);
+                        dbHandler.DeleteCollectionInfo(coreID);
                         return retObj;
                     }
 
