@@ -232,10 +232,10 @@ namespace com.pelvevel.biz.sea
             // then left out rather than stored as zero.
             if (!string.IsNullOrWhiteSpace(eeMaxTime))
             {
-                // DateTime.Parse gives local time for an ISO string ending in Z, so the
+                // The parsed token keeps the UTC kind of an ISO string ending in Z, so the
                 // DateTimeOffset keeps the right instant; for example, 1970-01-01T00:01:40Z
                 // becomes "100".
-                long eeMaxTimeSeconds = new DateTimeOffset(DateTime.Parse(eeMaxTime)).ToUnixTimeSeconds();
+                long eeMaxTimeSeconds = new DateTimeOffset(eeDocs.Value<DateTime>(CvCloudDataMeteringSyncConstants.MAX_TIME)).ToUnixTimeSeconds();
                 eeMaxTime = eeMaxTimeSeconds.ToString();
                 stats.Add(new SearchServerDataStat()
                 {
@@ -259,7 +259,7 @@ namespace com.pelvevel.biz.sea
             });
             if (!string.IsNullOrWhiteSpace(ciMaxTime))
             {
-                ciMaxTime = new DateTimeOffset(DateTime.Parse(ciMaxTime)).ToUnixTimeSeconds().ToString();
+                ciMaxTime = new DateTimeOffset(ciDocs.Value<DateTime>(CvCloudDataMeteringSyncConstants.MAX_TIME)).ToUnixTimeSeconds().ToString();
                 stats.Add(new SearchServerDataStat()
                 {
                     propertyName = "Last Content Indexed Document Time",
