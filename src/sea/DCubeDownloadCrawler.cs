@@ -99,20 +99,20 @@ namespace com.pelvevel.biz.sea
             protected void downloadFile(string url, string downloadFilePath)
             {
               string methodName = "BaseDownloadCrawler::downloadFile";
-              // Failures are only logged. A missing file shows up later as a failed copy, pack or
-              // INI write, not here.
+              // Failures are logged and then passed on to the caller.
               try {
                     string downloadedFileName = string.Empty;
                 using (var webClient = new WebClient())
                 {
                     // This call opens a separate request just to read headers, so the file is
                     // fetched from the server twice.
-                    webClient.OpenRead(url);
+                    webClient.OpenRead(url).Close();
                     var contentDisposition = webClient.ResponseHeaders["content-disposition"];
                     webClient.DownloadFile(new Uri(url), downloadFilePath);
                 }
               } catch(Exception e) {
                 LogUtil.getLogger().logException(methodName, e);
+                throw;
               }
             }
 
@@ -151,8 +151,7 @@ namespace com.pelvevel.biz.sea
                         LogUtil.getLogger().logException(methodName, e);
                     }
 
-                // Returned when the insert fails or throws; the caller passes this on as the
-                // success message text.
+                // Returned when the insert fails or throws; the caller then reports an error.
                 return null;
             }
         }
@@ -258,7 +257,10 @@ namespace com.pelvevel.biz.sea
                             var outputId = AddExportEntry(userId, outputFile, Path.Combine(rootDir, outputFile));
                             // On success the download id is returned as the message text of an
                             // ERROR_SUCCESS error.
-                            error = utils.AddMsgError((int)winError.ERROR_SUCCESS, outputId, functionName);
+                            if (String.IsNullOrEmpty(outputId))
+                                error = utils.AddMsgError((int)winError.ERROR_EXCEPTION_OCCURED, "Failed to add the download entry", functionName);
+                            else
+                                error = utils.AddMsgError((int)winError.ERROR_SUCCESS, outputId, functionName);
                         }
                     }
                 }
