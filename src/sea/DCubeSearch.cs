@@ -340,7 +340,7 @@ namespace com.pelvevel.biz.sea
                                     log.DebugLvl(_protFuncName, 10, "Value to be replaced: " + match.Value + " in search param with key: " + kvp.key + ". Translated to [" + replacedStr + "]");
                                     if (!fieldProcessed)
                                     {
-                                        processedFields[match.Value] = replacedStr;
+                                        processedFields[match.Value] = termString;
                                     }
                                     newCollection.Add(kvp.key, kvp.value.Replace(match.Value, replacedStr));
                                 }
