@@ -342,7 +342,7 @@ namespace com.pelvevel.biz.sea
                         entityAssociatedUserGroupList = secReq.securityAssociations.associations;
 
                     }
-                    if (null != entityAssociatedForHandlerList && entityAssociatedForHandlerList.Count > 0)
+                    if ((null != entityAssociatedForHandlerList && entityAssociatedForHandlerList.Count > 0) || (null != entityAssociatedForDSList && entityAssociatedForDSList.Count > 0))
                     {
 
 
@@ -361,7 +361,8 @@ namespace com.pelvevel.biz.sea
 
                         // The result is not checked here. Refusals appear only through the
                         // responses ShareEntities appends.
-                        ShareEntities(entityAssociatedForDS, secAssociationDS, genericEntityResponseList, loggedInUserId);
+                        if (entityAssociatedForHandlerList.Count > 0)
+                            ShareEntities(entityAssociatedForDS, secAssociationDS, genericEntityResponseList, loggedInUserId);
 
                         if ((ListOperationType.eAssociationReplace == operationType || ListOperationType.eAssociationAdd == operationType))
                         {
