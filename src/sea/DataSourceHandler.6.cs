@@ -172,8 +172,8 @@ namespace com.pelvevel.biz.sea
                         {
                             var status = data[dsBasicInfo.dataSourceId];
                             // When the server flags an error for this datasource, the error is
-                            // only logged. resp.status and resp.error both stay unset in that
-                            // case, so callers see an empty reply rather than a failure.
+                            // logged and reported in resp.error. resp.status stays unset in that
+                            // case.
                             if (status.ContainsKey(SeaConstants.GetDSStatusConsts.hasError.ToString())
                                 && (bool)status[SeaConstants.GetDSStatusConsts.hasError.ToString()])
                             {
@@ -183,6 +183,7 @@ namespace com.pelvevel.biz.sea
                                         2,
                                         "Error returned for dsId {0} with {1}", dsBasicInfo.dataSourceId, SEACommonUtils.GetUnformattedPrintString(status[SeaConstants.GetDSStatusConsts.error.ToString()].ToString()));
                                 }
+                                resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(10635, string.Format("Failed to fetch status for datasourceId {0}", dsBasicInfo.dataSourceId), "DataSourceHandler:GetStatusViaAnalytics");
                             }
                             else
                             {
