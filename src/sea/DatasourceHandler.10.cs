@@ -82,6 +82,7 @@ namespace com.pelvevel.biz.sea
                         else
                         {
                             LogUtil.getLogger().DebugLvl(funcName, 1, "Error while creating schedule for pseudo client {0}", pseudoclientid);
+                            resp.error = utils.AddMsgError((int)ErrorCode.DataSourceScheduleUpdateError, $"Error while creating schedule for pseudo client {pseudoclientid}", funcName);
                         }
                     }
                     else if (error != null && error.errorCode > 0)
