@@ -506,7 +506,7 @@ namespace com.pelvevel.biz.sea
                     string serverBaseUrl = SEACommonUtils.getRestBaseURL(ciServer.cIServerURL);
                     int jobPhase = (int)jobRequest.jobPhase;
                     string servlet_url = String.Format(String.Format("{0}{1}", serverBaseUrl,
-                                    "/mathanalytics/createJob/{0}?jobName={1}&jobPhase={2}"), id, name, jobPhase);
+                                    "/mathanalytics/createJob/{0}?jobName={1}&jobPhase={2}"), id, Uri.EscapeDataString(name ?? string.Empty), jobPhase);
 
                     int code = 0;
                     string errorResp = string.Empty;

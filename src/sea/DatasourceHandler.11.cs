@@ -353,7 +353,7 @@ namespace com.pelvevel.biz.sea
                         // Unlike the other job calls, the job is named here by jobName in the
                         // query string, not by jobId, and the full request object goes in the POST
                         // body.
-                        string uri = string.Format(baseRestUrl + "/mathanalytics/editJob/{0}?jobName={1}", datasourceId, jobName);
+                        string uri = string.Format(baseRestUrl + "/mathanalytics/editJob/{0}?jobName={1}", datasourceId, Uri.EscapeDataString(jobName));
 
                         string errorResp = string.Empty;
                         // solrURL is written onto the caller's jobReq before it is encoded, so it
