@@ -521,8 +521,9 @@ namespace com.pelvevel.biz.sea
             }
             catch (Exception ex)
             {
-                // The exception is only logged. The caller gets an Error with no error code, the
-                // same as success.
+                // The exception is logged and reported to the caller as an internal error.
+                deleteDSResp.errorCode = (int)IndexingErrorCodes.InternalErrorCode;
+                deleteDSResp.errLogMessage = ex.Message;
                 LogUtil.getLogger().logException(functionName, ex);
             }
             return deleteDSResp;
@@ -633,13 +634,13 @@ namespace com.pelvevel.biz.sea
 
                         // The query string always starts with "?". When no query is given, the URL
                         // ends in a bare "?". Otherwise it becomes "?&q=<query>". The query is
-                        // inserted without URL encoding.
+                        // URL encoded before it is inserted.
                         string queryStringFormatter = "?";
                         string deleteUrl = null;
                         bool isMultinodeDS = false;
                         if (!String.IsNullOrWhiteSpace(deleteQuery))
                         {
-                            queryStringFormatter = string.Format("{0}&q={1}", queryStringFormatter, deleteQuery);
+                            queryStringFormatter = string.Format("{0}&q={1}", queryStringFormatter, WebUtility.UrlEncode(deleteQuery));
                         }
 
                         // Convert.ToInt32 of a null property value returns 0. A missing
