@@ -613,7 +613,7 @@ namespace com.pelvevel.biz.sea
 
                             if (res != null && res.error.errorCode > 0)
 							{
-								int errorCode = 0;
+								int errorCode = res.error.errorCode;
 
 								// A pseudoclient creation failure deletes the collection just
 								// created, so no orphan is left behind.
@@ -734,9 +734,9 @@ namespace com.pelvevel.biz.sea
             }
             catch (Exception ex)
             {
-                // An exception is logged and the error returned is whatever was set before it,
-                // which may be null.
+                // An exception is logged and returned as error 1003.
                 LogUtil.getLogger().logException(functionName, ex);
+                error = utils.AddMsgError(1003, "Error in populating audit core details.  Error Msg: " + ex.Message, functionName);
                 LogUtil.getLogger().DebugLvl(functionName, 1, "Failed to get file monitoring info from audit core!");
             }
             return error;
