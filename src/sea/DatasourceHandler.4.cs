@@ -795,8 +795,8 @@ namespace com.pelvevel.biz.sea
                             break;
 
                         case "lookupparams":
-                            // Any exception from the lookup or webhook processing is logged, and
-                            // the original value is returned.
+                            // Any exception from the lookup processing is logged; a lookup not
+                            // yet filtered becomes an empty array.
                             propertyValue = getLookupProcessedValue(userId, propertyValue, dataSourceId, collectionName, schemaObj);
                             break;
                         
@@ -836,8 +836,7 @@ namespace com.pelvevel.biz.sea
                     {
                         string type = (string)(doc["type"] ?? string.Empty);
                         // A missing value is read as 0 and the entry is dropped. A value that is
-                        // not a number throws and sends the whole array back unchanged through the
-                        // catch.
+                        // not a number throws, and the catch returns an empty array.
                         int value = (int)(doc["value"] ?? 0);
 
                         // Only entries whose type is exactly "datasource", case-sensitive, with a
@@ -884,6 +883,10 @@ namespace com.pelvevel.biz.sea
             }
             catch (Exception ex)
             {
+                // An exception before the filtered array is taken gives an empty array; one in the
+                // schema update after it keeps the filtered array.
+                if (retValue == propertyValue)
+                    retValue = new JArray().ToString();
                 LogUtil.getLogger().logException(logTag, ex);
             }
 
