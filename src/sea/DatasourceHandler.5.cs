@@ -378,17 +378,26 @@ namespace com.pelvevel.biz.sea
                                 Dictionary<int, List<SEDSStatus>> iDataSourceJMJobResp = null;
                                 if (dsTypeTrackerForJMStatus.Any())
                                 {
-                                    // Only one type is asked about. When both file-system and
-                                    // toolkit sources are present, only the file-system jobs are
-                                    // fetched, and toolkit sources fall back to AwaitingCrawl
-                                    // below.
+                                    // Each type present is asked about, and the jobs of both
+                                    // types are merged into one dictionary.
                                     if (dsTypeTrackerForJMStatus.ContainsKey(SEDSType.FILE_SYSTEM))
                                     {
                                         iDataSourceJMJobResp = GetDataSourceOnlineCrawlJobInfo(dsTypeTrackerForJMStatus[SEDSType.FILE_SYSTEM], (int)SEDSState.Running, JobListCategory.Displayable);
                                     }
-                                    else if (dsTypeTrackerForJMStatus.ContainsKey(SEDSType.DA_TOOLKIT))
+                                    if (dsTypeTrackerForJMStatus.ContainsKey(SEDSType.DA_TOOLKIT))
                                     {
-                                        iDataSourceJMJobResp = GetDataSourceDAToolkitJobInfo(userId, dsTypeTrackerForJMStatus[SEDSType.DA_TOOLKIT], SEDSType.DA_TOOLKIT, (int)SEDSState.Running, JobListCategory.Displayable);
+                                        Dictionary<int, List<SEDSStatus>> toolkitJobResp = GetDataSourceDAToolkitJobInfo(userId, dsTypeTrackerForJMStatus[SEDSType.DA_TOOLKIT], SEDSType.DA_TOOLKIT, (int)SEDSState.Running, JobListCategory.Displayable);
+                                        if (iDataSourceJMJobResp == null)
+                                        {
+                                            iDataSourceJMJobResp = toolkitJobResp;
+                                        }
+                                        else if (toolkitJobResp != null)
+                                        {
+                                            foreach (var toolkitJob in toolkitJobResp)
+                                            {
+                                                iDataSourceJMJobResp[toolkitJob.Key] = toolkitJob.Value;
+                                            }
+                                        }
                                     }
                                 }
                                 foreach (var dataSourceItem in group.dataSourceList)
@@ -442,13 +451,13 @@ namespace com.pelvevel.biz.sea
                                         dataSourceItem.status.state = crawlState;
                                         // Times are changed to UTC first and then to Unix time for
                                         // the response.
-                                        string startTimeFromSolr = (datasourceStatus[SeaConstants.GetDSStatusConsts.crawlStartUTC.ToString()] ?? "").ToString();
+                                        string startTimeFromSolr = ((datasourceStatus.ContainsKey(SeaConstants.GetDSStatusConsts.crawlStartUTC.ToString()) ? datasourceStatus[SeaConstants.GetDSStatusConsts.crawlStartUTC.ToString()] : null) ?? "").ToString();
                                         if (!string.IsNullOrWhiteSpace(startTimeFromSolr))
                                         {
                                             DateTime modUTCTime = Convert.ToDateTime(startTimeFromSolr).ToUniversalTime();
                                             dataSourceItem.status.startUTCTime = Utilities.getUnixTimeFromDateTime(modUTCTime);
                                         }
-                                        string endTimeFromSolr = (datasourceStatus[SeaConstants.GetDSStatusConsts.crawlStopUTC.ToString()] ?? "").ToString();
+                                        string endTimeFromSolr = ((datasourceStatus.ContainsKey(SeaConstants.GetDSStatusConsts.crawlStopUTC.ToString()) ? datasourceStatus[SeaConstants.GetDSStatusConsts.crawlStopUTC.ToString()] : null) ?? "").ToString();
                                         if (!string.IsNullOrWhiteSpace(endTimeFromSolr))
                                         {
                                             DateTime modUTCTime = Convert.ToDateTime(endTimeFromSolr).ToUniversalTime();
