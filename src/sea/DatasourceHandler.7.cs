@@ -251,10 +251,10 @@ namespace com.pelvevel.biz.sea
 
         close = GetDataSourceJobInfo(userId, dsBasicInfo.dataSourceId, jobIds: jobIdList);
 
-        // If GetDataSourceJobInfo returns null, close is null here and setting close.status would
-        // throw; the idle default only covers a response without status.
+        // A null response or a response without status gets an idle default.
         if (close == null || close.status == null)
         {
+          close = close ?? new SEJobResp();
           close.status = new SEDSStatus();
           close.status.state = SEJobState.DS_IDLE;
         }
@@ -329,7 +329,8 @@ namespace com.pelvevel.biz.sea
                   "doincrementalscan",
                   "subclientid",
                   "accessnodeclientid",
-                  "jobids"
+                  "jobids",
+                  "crawltype"
                 };
               Dictionary<string, string> dsProps = GetDataSourceProperties(info.dataSourceId, props);
 
