@@ -113,11 +113,11 @@ namespace com.pelvevel.biz.sea
                     }
                     else if (jobStatus.Equals("Failed", StringComparison.OrdinalIgnoreCase) || jobStatus.Equals("Failed to start", StringComparison.OrdinalIgnoreCase))
                     {
-                        // Display-string "Failed" and "Failed to start" map to KILL_PENDING here,
-                        // while the enum names FAILED and FAILED_TO_START above map to FAILED;
+                        // Display-string "Failed" and "Failed to start" map to FAILED here,
+                        // as the enum names FAILED and FAILED_TO_START above also map to FAILED;
                         // which path applies depends only on whether Enum.TryParse accepts the
                         // text.
-                        retStatus = SEJobState.KILL_PENDING;
+                        retStatus = SEJobState.FAILED;
                     }
                 }
             }
