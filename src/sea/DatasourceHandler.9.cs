@@ -104,7 +104,7 @@ namespace com.pelvevel.biz.sea
                                         foreach (var jItem in jarray.Children())
                                         {
                                             var authproperty = ((JObject)jItem).Property("authProperties");
-                                            if (!SEACommonUtils.IsJTokenNullOrEmpty(authproperty.Value))
+                                            if (authproperty != null && !SEACommonUtils.IsJTokenNullOrEmpty(authproperty.Value))
                                             {
                                                 authproperty.Value = cvEncryptAuthConfig(authproperty.Value.ToString(), cvencryptRequiredAuthPropertiesForDB);
                                             }
@@ -184,7 +184,7 @@ namespace com.pelvevel.biz.sea
                                         foreach (var jItem in jarray.Children())
                                         {
                                             var authproperty = ((JObject)jItem).Property("authProperties");
-                                            if (!SEACommonUtils.IsJTokenNullOrEmpty(authproperty.Value))
+                                            if (authproperty != null && !SEACommonUtils.IsJTokenNullOrEmpty(authproperty.Value))
                                             {
                                                 authproperty.Value = cvDecryptAuthConfig(authproperty.Value.ToString(), cvencryptRequiredAuthPropertiesForDB);
                                             }
