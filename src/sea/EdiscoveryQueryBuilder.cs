@@ -215,10 +215,9 @@ namespace com.pelvevel.biz.sea
             Dictionary<string, bool> entityIdxFieldMap = null;
             try
             {
-                // The cache key depends only on the datasource type, not the id. The first
-                // datasource of a type to populate it defines the _idx map for every datasource of
-                // that type for 900 seconds.
-                string cacheKey = string.Format("EDiscoveryDatasourceIdxFieldList_{0}", (int)datasourceType);
+                // The cache key depends on the datasource type and id, so each datasource keeps
+                // its own _idx map for 900 seconds.
+                string cacheKey = string.Format("EDiscoveryDatasourceIdxFieldList_{0}_{1}", (int)datasourceType, datasourceId);
                 object cachedEntityIdxFieldList = Get(cacheKey, CacheEntity.EDiscoveryFieldInfo);
                 if (cachedEntityIdxFieldList != null)
                 {
@@ -808,15 +807,21 @@ namespace com.pelvevel.biz.sea
             Dictionary<string, List<string>> retDic = new Dictionary<string, List<string>>();
             if (!string.IsNullOrEmpty(rawQuery))
             {
-                // Only pairs with exactly one "=" are kept, so a value that itself contains "=" is
-                // dropped. A repeated key makes Dictionary.Add throw, and that exception is not
-                // caught here.
+                // Each pair is split at its first "=", so a value may itself contain "=". Pairs
+                // without "=" are dropped. Values of a repeated key are collected in one list.
                 rawQuery.Split("&".ToCharArray()).ToList().ForEach(s =>
                 {
-                    var sArgs = s.Split("=".ToCharArray());
+                    var sArgs = s.Split("=".ToCharArray(), 2);
                     if (sArgs.Length == 2)
                     {
-                        retDic.Add(sArgs[0], new List<string> { sArgs[1] });
+                        if (retDic.ContainsKey(sArgs[0]))
+                        {
+                            retDic[sArgs[0]].Add(sArgs[1]);
+                        }
+                        else
+                        {
+                            retDic.Add(sArgs[0], new List<string> { sArgs[1] });
+                        }
                     }
                     else
                     {
