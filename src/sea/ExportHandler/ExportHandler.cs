@@ -397,8 +397,8 @@ namespace com.pelvevel.biz.sea.ExportHandler
                 Boolean first = false;
 
                 // Polls every 10 seconds with no upper bound; the loop ends only on finished,
-                // Exception, an empty response or a thrown exception. Other statuses just keep it
-                // polling.
+                // Exception, failed, an empty response or a thrown exception. Other statuses just
+                // keep it polling.
                 while(true)
                 {
                     string jsonResultData = DM2WebLib.HttpUtil.Get(URLBase, ref errMsg, true, false);
@@ -426,7 +426,7 @@ namespace com.pelvevel.biz.sea.ExportHandler
                             CacheImpl.AddToCustomEntity(token, jsonResultData, ExportStatusHandler.EntityName);
                             ExportStatusHandler._instance.writeToFile(token, jsonResultData);
                         }
-                        else if(status.Equals(exportStatus.Exception.ToString()))
+                        else if(status.Equals(exportStatus.Exception.ToString()) || status.Equals(exportStatus.failed.ToString()))
                         {
                             CacheImpl.AddToCustomEntity(token, jsonResultData, ExportStatusHandler.EntityName);
                             ExportStatusHandler._instance.writeToFile(token, jsonResultData);
@@ -458,10 +458,9 @@ namespace com.pelvevel.biz.sea.ExportHandler
                     fileName = token;
                 }
                 LogUtil.getLogger().DebugLvl(fileComponent, 1, "Trying to download csv file for token " + token + " with file name " + fileName + " from " + restUrl);
-                // The same name goes to both fileName and saveAs, so the server is asked for
-                // "<name>.zip"; the name comes from the fileSaveAs request header, or from the
-                // token when that header is absent.
-                string URLBase = string.Format("{0}/DSExportData/exportCSV/downloadcsv?fileName={1}&saveAs={2}.zip", restUrl, fileName, fileName);
+                // The server file is addressed by token and saved as "<name>.zip"; the name comes
+                // from the fileSaveAs request header, or from the token when that header is absent.
+                string URLBase = string.Format("{0}/DSExportData/exportCSV/downloadcsv?fileName={1}&saveAs={2}.zip", restUrl, token, Uri.EscapeDataString(fileName));
                 URLBase = CvNetworkClient.GetUri(URLBase, (String)null, NetworkClientType.SEA);
 
 
