@@ -197,7 +197,7 @@ namespace com.pelvevel.biz.sea
                         // that are not UNC shares reuse the access node as the client, so the
                         // client id is taken from accessNode.
                         string requiredIncludeDirPath = "\\\\";
-                        if (!string.IsNullOrEmpty(includeDirPath) && !includeDirPath.StartsWith(requiredIncludeDirPath))
+                        if (!string.IsNullOrEmpty(includeDirPath) && !includeDirPath.StartsWith(requiredIncludeDirPath) && dataSourceProperties.accessNode != null)
                         {
                             // accessNode is set only when an "accessnodeclientid" property was
                             // present.
@@ -415,6 +415,8 @@ namespace com.pelvevel.biz.sea
                     LogUtil.getLogger().logException(functionName, ex);
                     // Error code 1003 marks an exception thrown during the call rather than a
                     // failure the handler reported.
+                    archivingDataSourceResponse = archivingDataSourceResponse ?? new ConfigureArchivingDataSourceResponse();
+                    archivingDataSourceResponse.errorResp = archivingDataSourceResponse.errorResp ?? new GenericResp();
                     archivingDataSourceResponse.errorResp.errorCode = 1003;
                     archivingDataSourceResponse.errorResp.errorMessage = ex.Message;
                 }
@@ -487,7 +489,7 @@ namespace com.pelvevel.biz.sea
                     });
 
                 //Crawl Type
-                var isOnlineCrawl = ((dsProperties?.ContainsKey("crawltype") == true && Enum.TryParse(dsProperties["crawltype"], out DCubeCrawlType crawlType) ? (int)crawlType : (int)DCubeCrawlType.FULL_CRAWL) == (int)DCubeCrawlType.FULL_CRAWL);
+                var isOnlineCrawl = ((dsProperties?.ContainsKey("crawltype") == true && Enum.TryParse(dsProperties["crawltype"], out DCubeCrawlType crawlType) ? (int)crawlType : (int)DCubeCrawlType.FULL_CRAWL) == (int)DCubeCrawlType.ONLINE_CRAWL);
                 //Pseudoclient Id
                 var pClientId = int.TryParse(pseudoClientId, out var clientId) && clientId > 0 ? clientId : 0;
                 //Subclient Id
