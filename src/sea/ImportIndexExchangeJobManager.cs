@@ -61,18 +61,18 @@ namespace com.pelvevel.biz.sea
         }
 
         /// <summary>
-        /// This constructor chains to the protected parameterless base constructor, so userId,
-        /// datasourceId and localeId are not passed to the base here. _subclientIds is set before
-        /// Initialize because the query and URL builders read it.
+        /// This constructor chains to the base constructor that takes userId, datasourceId, localeId
+        /// and the index server and does not initialize, so Initialize runs once, here. _subclientIds
+        /// is set before Initialize because the query and URL builders read it.
         /// </summary>
         public ImportIndexExchangeJobManager(int userId, int datasourceId,int localeId, int indexServerId, int subclientId) 
+            : base(userId, datasourceId, localeId, indexServerId)
         {
             if (indexServerId <= 0)
                 throw new CustomException((int)ErrorCode.SERVER_INVALID_PARAMS, string.Format("Invalid index server Id: [{0}]", indexServerId));
             if (subclientId <= 0)
                 throw new CustomException((int)ErrorCode.SERVER_INVALID_PARAMS, string.Format("Invalid subclient Id: [{0}]", subclientId));
 
-            this.indexServerId = indexServerId;
             _subclientIds = new List<int>() { subclientId };
             Initialize();
         }

@@ -114,6 +114,15 @@ namespace com.pelvevel.biz.sea
         {
         }
 
+        /// <summary>
+        /// Passes the ids to the base and takes the index server given; the subclass sets its own
+        /// fields and then calls Initialize itself.
+        /// </summary>
+        protected ImportIndexJobManager(int userId, int datasourceId, int localeId, int indexServerId) : base(userId, datasourceId, localeId)
+        {
+            this.indexServerId = indexServerId;
+        }
+
         public ImportIndexJobManager(int userId, int datasourceId, int localeId) : base(userId, datasourceId, localeId)
         {
             // The index server comes from the datasource here. The source client comes later,
