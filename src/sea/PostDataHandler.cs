@@ -142,8 +142,8 @@ namespace com.pelvevel.biz.sea
                             //Generate the URL with detailed url params
                             StringBuilder sbUrl = new StringBuilder(dsInfoWrap.datasource.solrUrl);
 
-                            // When the factory or validation fails, the error is set but respObj
-                            // is not, so it falls through with status 0 and a null error.
+                            // When the factory or validation fails, respObj takes that error with
+                            // a BadRequest status.
                             BasePostType instance = BasePostType.postTypeFactory(postData, inputQueryParams, dsInfoWrap.datasource, ref error);
                             if (instance != null && instance.validate(ref error))
                             {
@@ -183,6 +183,12 @@ namespace com.pelvevel.biz.sea
                                 respObj.error = new Error() { errorCode = 0 };
                                 LogUtil.getLogger().DebugLvl(location, 20, "Post successful. Response status code {0} and message {1}", httpResp.statusCode, httpResp.responseString);
                                 return respObj;
+                            }
+                            else
+                            {
+                                SetStatus(System.Net.HttpStatusCode.BadRequest);
+                                respObj.httpStatus = (int)System.Net.HttpStatusCode.BadRequest;
+                                respObj.error = error;
                             }
                         }
                         else
