@@ -20,7 +20,7 @@ namespace com.pelvevel.biz.sea
     {
         /// <summary>
         /// Filled both from the cache and by the two worker tasks per partition, which write to it
-        /// at the same time during GetWebconsoleUrl; it is kept per instance, so entries carry over
+        /// under a lock during GetWebconsoleUrl; it is kept per instance, so entries carry over
         /// between calls on the same handler.
         /// </summary>
         private Dictionary<int, string> commcellIdWebconsoleUrlMap = new Dictionary<int, string>();
@@ -283,7 +283,10 @@ namespace com.pelvevel.biz.sea
                                     int index = webconsoleUrl.IndexOf("webconsole/");
                                     index += 11;
                                     webconsoleUrl = webconsoleUrl.Substring(0, index);
-                                    commcellIdWebconsoleUrlMap[task.commcellId] = webconsoleUrl;
+                                    lock (commcellIdWebconsoleUrlMap)
+                                    {
+                                        commcellIdWebconsoleUrlMap[task.commcellId] = webconsoleUrl;
+                                    }
 
                                     // Populate cache with webconsole url information for quicker retrieval for future calls.
                                     CacheImpl.Add(string.Format("WEBCONSOLE_URL_COMMCELL_{0}", task.commcellId), webconsoleUrl);
