@@ -784,14 +784,14 @@ namespace com.pelvevel.biz.sea
 
                     // A failed lookup is never cached, so the next call queries the database
                     // again.
-                    if (temp!= null && temp is CustomSearchViewObj)
+                    if (permissionId == 0 && temp!= null && temp is CustomSearchViewObj)
                     {
                         cView = temp as CustomSearchViewObj;
                     }
                     else
                     {
-                        // A fresh read goes through permissionId. A cached hit skips it, so a hit
-                        // returns whatever this user loaded before.
+                        // A fresh read goes through permissionId. The cache is read only when no
+                        // permission id is given, so a permission filter always reaches the database.
                         cView = GetHandlersWithDataSourceInfo(userId, handlerId, ref error, permissionId);
 
                         // Only caching SESearchView and datasource object for cview
