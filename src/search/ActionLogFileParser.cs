@@ -845,6 +845,10 @@ namespace com.pelvevel.biz.search
             {
                 AddNameValue(ref oldNameValMap, "CV_OBJECT_GUID", fsItem.objectGuid);
             }
+            else if (this.isCMSubclient)
+            {
+                AddNameValue(ref oldNameValMap, "CV_OBJECT_GUID", fsItem.objectGuid);
+            }
             else
             {
                 AddNameValue(ref oldNameValMap, "CV_OBJECT_GUID", GetUniqueGUIDForObject(fsItem.objectGuid));
