@@ -795,11 +795,17 @@ namespace com.pelvevel.biz.search
                             // same ccn end up as one entry holding all their app ids and clients.
                             // The request's group objects are changed in place, so this is not
                             // idempotent: calling it twice on the same request duplicates ids.
-                            eachGroup.appIdList.AddRange(existingGroup.appIdList);
+                            if (eachGroup.appIdList == null)
+                                eachGroup.appIdList = existingGroup.appIdList;
+                            else
+                                eachGroup.appIdList.AddRange(existingGroup.appIdList);
                         }
                         if (existingGroup.clients != null)
                         {
-                            eachGroup.clients.AddRange(existingGroup.clients);
+                            if (eachGroup.clients == null)
+                                eachGroup.clients = existingGroup.clients;
+                            else
+                                eachGroup.clients.AddRange(existingGroup.clients);
                     }
                     }
                 }
