@@ -124,12 +124,18 @@ namespace com.pelvevel.biz.search
                             userName = parts[1]; //After backslash
                         }
                     }
-                    // This first check runs outside the lock, so it only spares the connection
-                    // attempt when the share is already cached.
-                    if (dictpreviewPath.ContainsKey(uncPath))
+                    // This first check only spares the connection attempt when the share is
+                    // already cached.
+                    CVPreviewPath cachedPath;
+                    bool isCached;
+                    lock (Locker)
+                    {
+                        isCached = dictpreviewPath.TryGetValue(uncPath, out cachedPath);
+                    }
+                    if (isCached)
                     {
                         logger.DebugLvl("CVPreviewPath::GetPreviewPathObject(previewPath)", 10, "uncpath[{0}] exists in dictionary cache.", uncPath);
-                        cVPreviewPath = dictpreviewPath[uncPath];
+                        cVPreviewPath = cachedPath;
                     }
                     else
                     {
@@ -325,7 +331,7 @@ namespace com.pelvevel.biz.search
 
         public bool IsFileExists(string path)
         {
-            if (uncCredObj != null)
+            if (uncCredObj != null && this.BasePreviewPath != null)
             {
                 // Leading backslashes are removed because Path.Combine ignores the base when the
                 // second part is rooted.
@@ -340,6 +346,10 @@ namespace com.pelvevel.biz.search
             var isDeleted = false;
             // Leading backslashes are removed so the result stays under the share, for the same
             // reason as in IsFileExists.
+            if (this.BasePreviewPath == null)
+            {
+                return false;
+            }
             var filePath = Path.Combine(this.BasePreviewPath, relativePreviewPath.TrimStart(new[] { '\\' }));
             lock (Locker)
             {
@@ -360,6 +370,10 @@ namespace com.pelvevel.biz.search
         public bool CopyFrom(string relativePreviewPath, string destinationPath)
         {
             var isCopied = false;
+            if (this.BasePreviewPath == null)
+            {
+                return false;
+            }
             var filePath = Path.Combine(this.BasePreviewPath, relativePreviewPath.TrimStart(new[] { '\\' }));
             lock (Locker)
             {
