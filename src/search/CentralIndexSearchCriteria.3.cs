@@ -115,7 +115,7 @@ namespace com.pelvevel.biz.search
                 // or under its new path. Those updates are sent right away so that the entries
                 // after it see the new paths.
                 bool isHierarchical = sortedDictionary.Keys.Any(l => l.OldPath.Contains(keyValuePair.Key.OldPath + pathImpl.PathSeparator)) ||
-                    (!string.IsNullOrEmpty(keyValuePair.Key.NewPath) && sortedDictionary.Keys.Any(l => l.NewPath.Contains(keyValuePair.Key.NewPath + pathImpl.PathSeparator)));
+                    (!string.IsNullOrEmpty(keyValuePair.Key.NewPath) && sortedDictionary.Keys.Any(l => !string.IsNullOrEmpty(l.NewPath) && l.NewPath.Contains(keyValuePair.Key.NewPath + pathImpl.PathSeparator)));
                 CVCentralIndexItem item = keyValuePair.Value;
                 bool inheritFromParent = false;                
                 // The new parent's metadata, and so its permissions, exists only if it came back
@@ -134,11 +134,14 @@ namespace com.pelvevel.biz.search
                 if (currentPaths.ContainsKey(item.guid))
                 {
                     // With no requested path, the item keeps its name and moves under the parent's
-                    // current path. For example, parent "/x/y" and item "/a/b/c.txt" give
-                    // "/x/y/c.txt".
+                    // current path, when a known parent is given. For example, parent "/x/y" and
+                    // item "/a/b/c.txt" give "/x/y/c.txt".
                     if (string.IsNullOrEmpty(item.itemPath))
                     {
-                        item.itemPath = pathImpl.CombinePath(new[] { currentPaths[item.parentGuid], pathImpl.GetFileName(currentPaths[item.guid]) });
+                        if (!string.IsNullOrEmpty(item.parentGuid) && currentPaths.ContainsKey(item.parentGuid))
+                        {
+                            item.itemPath = pathImpl.CombinePath(new[] { currentPaths[item.parentGuid], pathImpl.GetFileName(currentPaths[item.guid]) });
+                        }
                     }
                     else
                     {
@@ -230,7 +233,7 @@ namespace com.pelvevel.biz.search
 
                         if (!string.IsNullOrWhiteSpace(item.itemPath))
                         {
-                            string oldFolderPath = keyValuePair.Key.OldPath;
+                            string oldFolderPath = currentPaths[item.guid];
                             // Children get the new folder path together with the old folder path.
                             // This lets each child's stored folder and URL be rewritten from old
                             // to new.
