@@ -393,9 +393,9 @@ namespace com.pelvevel.biz.search
                     // Trailing separators are trimmed before "\*" is appended, so "C:\a\" and
                     // "C:\a" both yield the pattern for "C:\a\*".
                     string specialPath = FormatSpecialPath(path.TrimEnd(pathImpl.PathSeparator.ToCharArray()) + @"\*").Trim('"');
-                    // The level is counted on the untrimmed path. "C:\a" splits into 2 parts, but
-                    // "C:\a\" splits into 3 because of the empty last segment.
-                    int level = path.Split(pathImpl.PathSeparator.ToCharArray()).Length;
+                    // The level is counted on the same trimmed path as the pattern, one below the
+                    // pattern's depth, so "C:\a" and "C:\a\" both give 3.
+                    int level = (path.TrimEnd(pathImpl.PathSeparator.ToCharArray()) + @"\*").Split(pathImpl.PathSeparator.ToCharArray()).Length;
                     notChild.Add(QueryLayer.BuildQuery("FILE_FOLDER_PATH_DATATYPE", specialPath));
                     // Entries under the path are kept only if their FILE_FOLDER_PATH_DATATYPE does
                     // not begin with that level prefix.
@@ -404,7 +404,9 @@ namespace com.pelvevel.biz.search
                     browseCrits.Add(QueryLayer.BuildQuery(notChild, QueryOperator.AND));
 
                     List<string> specialFolder = new List<string>();
-                    specialFolder.Add(QueryLayer.BuildQuery("FILE_FOLDER_SORT", pathImpl.FormatPath(path)));
+                    // A trailing separator is dropped here too, except from a root path such as "/".
+                    string folderPath = path.Length > 1 ? path.TrimEnd(pathImpl.PathSeparator.ToCharArray()) : path;
+                    specialFolder.Add(QueryLayer.BuildQuery("FILE_FOLDER_SORT", pathImpl.FormatPath(folderPath)));
                     // The second branch ORs in entries whose FILE_FOLDER_SORT equals the path
                     // itself and whose DATA_TYPE is not 4.
                     specialFolder.Add(QueryLayer.BuildQuery("DATA_TYPE", 4.ToString(), QueryOperator.NOT));
