@@ -112,7 +112,7 @@ namespace com.pelvevel.biz.search
     public class  PermissionHelper
     {
         /// <summary>
-        /// Any failure in the lookup is logged and treated as permissions disabled, so callers
+        /// Any failure in the lookup is logged and treated as permissions enabled, so callers
         /// never see the exception.
         /// </summary>
         public static bool IsPermissionsEnabled(int apid)
@@ -126,7 +126,7 @@ namespace com.pelvevel.biz.search
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().logException("PermissionHelper::IsPermissionsEnabled", e);
-                enablecheck = false;
+                enablecheck = true;
             }
             return enablecheck;
         }
