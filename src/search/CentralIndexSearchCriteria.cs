@@ -452,6 +452,10 @@ namespace com.pelvevel.biz.search
             {
                 throw;
             }
+            catch (ParentNotFolderException)
+            {
+                throw;
+            }
             catch (Exception ex)
             {
                 Logger.Error(logTag, "Failed to to find the GUID for:{0}, error:{1}", guidLogString, ex);
@@ -510,7 +514,7 @@ namespace com.pelvevel.biz.search
             }
             catch (InvalidOperationException)
             {
-                throw new Exception("Specified Parent GUID is not a folder");
+                throw new ParentNotFolderException("Specified Parent GUID is not a folder");
             }
             catch (Exception ex)
             {
@@ -660,6 +664,13 @@ namespace com.pelvevel.biz.search
             queries.Add(QueryLayer.BuildQuery("CISTATE", Constants.CI_STATE_SOFT_DELETED, QueryOperator.OP_OR, false, false));
             queries.Add(QueryLayer.BuildQuery("CISTATE", Constants.CI_STATE_RECURSIVE_SOFT_DELETED, QueryOperator.OP_OR, false, false));
             return QueryLayer.BuildQuery(queries, QueryOperator.OP_OR);
+        }
+
+        private class ParentNotFolderException : Exception
+        {
+            public ParentNotFolderException(string message) : base(message)
+            {
+            }
         }
 
         /// <summary>
