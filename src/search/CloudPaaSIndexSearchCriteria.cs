@@ -61,8 +61,8 @@ namespace com.pelvevel.biz.search
                 QueryLayer.Fields.Add("AFILEID");
                 QueryLayer.Fields.Add("JOBID");
                 QueryLayer.Fields.Add("SIZE_ON_DISK");
-                // The parser writes metadata under IdxMetaData, so this name does not match it.
-                QueryLayer.Fields.Add("METADATA");
+                // The parser writes metadata under IdxMetaData, so this name must match it.
+                QueryLayer.Fields.Add("IdxMetaData");
                 QueryLayer.Fields.Add("BackupStartTime");
                 QueryLayer.Fields.Add("BackupEndTime");
                 QueryLayer.Fields.Add("IdxFlags");
