@@ -60,7 +60,7 @@ namespace com.pelvevel.biz.search
             // The old-properties key depends on the object type. Instances and entities are
             // matched on their own id field, and everything else, fields included, is matched on
             // CV_OBJECT_GUID.
-            switch (item.metaData?.d365Data.type)
+            switch (item.metaData?.d365Data?.type)
             {
                 case IdxMetadataMsg.D365ObjectType.Instance:
                     cvObjNameValue = "D365_INSTANCE_ID";
