@@ -84,9 +84,9 @@ namespace com.pelvevel.biz.search
 				{
 					UpdateStatus(ProcessingStatus.Processing, 0L, 0L, statusMsg);
 				}
-				// Waiting rethrows a consumer failure as AggregateException, which the general
+				// Waiting rethrows a consumer failure as its own exception type, which the matching
 				// catch handles.
-				System.Threading.Tasks.Task.WaitAll(list.ToArray());
+				System.Threading.Tasks.Task.WhenAll(list).GetAwaiter().GetResult();
 				stopwatch.Stop();
 				IndexBatchLogger.Logger.Error(text, "Finished processing, time taken:{0}, TransactionID:{1}, File path:{2}", new object[]
 				{
