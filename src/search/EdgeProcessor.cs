@@ -328,6 +328,10 @@ namespace com.pelvevel.biz.search
 					Process();
 				}
 			}
+			catch (CustomException ex) when (ex.ErrorCode == 3039)
+			{
+				throw;
+			}
 			catch
 			{
 				UpdateStatus(ProcessingStatus.ProcessFailed, 0L, 0L, null);
@@ -419,7 +423,7 @@ namespace com.pelvevel.biz.search
 				break;
 			}
 			// For the browse index the update is sent twice, once to the browse core and once to
-			// the search core; only the second response is returned.
+			// the search core; a browse core failure is returned without the search core update.
 			case CollectOperation.UpdateSpecificVersion:
 			{
 				if (req.indexingOptions.coreType == IndexCoreType.IC_BROWSE_INDEX)
@@ -427,6 +431,10 @@ namespace com.pelvevel.biz.search
 					req.indexingOptions.coreType = IndexCoreType.IC_BROWSE_INDEX;
 					req.indexingOptions.versionFlag = VersionFlags.UPDATE_DEL_FLAGS;
 					result = searchImpl.UpdateMetadata(req);
+					if (result != null && result.errorCode > 0 && result.errorCode != 3020)
+					{
+						break;
+					}
 					req.indexingOptions.coreType = IndexCoreType.IC_SEARCH_INDEX;
 					req.indexingOptions.versionFlag = VersionFlags.UPDATE_DEL_FLAGS;
 					result = searchImpl.UpdateMetadata(req);
