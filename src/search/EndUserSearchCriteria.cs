@@ -173,8 +173,8 @@ namespace com.pelvevel.biz.search
 			if ((this.searchRequest.userInformation != null && this.searchRequest.userInformation.domain.serviceType == (int)eSearchServiceType.EMAIL)
 					|| (this.searchRequest.dominoUserInformation != null && this.searchRequest.dominoUserInformation.domain.serviceType == (int)eSearchServiceType.EMAIL))
 			{
-				string canonicalName = dmSecurity.GetCanonicalName(this.searchRequest.userInformation.userGuid);
-				GlobalInitializer.getLogger().DebugLvl(methodName, 5, "Building criteria for user :[{0}], canonicalName:[{1}]", this.searchRequest.dominoUserInformation.userName, canonicalName);
+				string canonicalName = dmSecurity.GetCanonicalName(this.searchRequest.userInformation != null ? this.searchRequest.userInformation.userGuid : this.searchRequest.dominoUserInformation.userGuid);
+				GlobalInitializer.getLogger().DebugLvl(methodName, 5, "Building criteria for user :[{0}], canonicalName:[{1}]", this.searchRequest.dominoUserInformation?.userName ?? this.searchRequest.userInformation?.userName, canonicalName);
 				// Without a canonical name, no owner criteria can be built. An error is recorded,
 				// and the binder is returned without this group.
 				if (!string.IsNullOrEmpty(canonicalName))
