@@ -239,10 +239,19 @@ namespace com.pelvevel.biz.search
             QueryLayer.Fields = new List<string>() { "CONTENTID", "AFILEID", "AFILEOFFSET", "EXCH_DATA_GUID" };
             var query = QueryLayer.BuildQuery(queryChunks);
 
-            // At most one batch of rows is read. Each data id can match more than one record, so
-            // some matches may fall outside this page.
-            var searchResp = QueryLayer.Execute(query, (uint)m_QueryBatchCnt, 0);
-            populateDataGUIDMap(searchResp);
+            // Rows are read one batch at a time until a short page. Each data id can match more
+            // than one record, so the matches may span several pages.
+            int fetchIndex = 0;
+            while (true)
+            {
+                var searchResp = QueryLayer.Execute(query, (uint)m_QueryBatchCnt, (ulong)fetchIndex);
+                populateDataGUIDMap(searchResp);
+                if (searchResp == null || searchResp.searchResult == null || searchResp.searchResult.resultItem == null || searchResp.searchResult.resultItem.Count <= 0 || searchResp.searchResult.resultItem.Count < m_QueryBatchCnt)
+                {
+                    break;
+                }
+                fetchIndex += m_QueryBatchCnt;
+            }
             return true;
         }
 
