@@ -101,15 +101,21 @@ namespace com.pelvevel.biz.search
                     //Decide which needs to included and which needs to excluded.
                     if (mailboxInfo.newMbx.modifiedTime > docInfo.modifiedTime)
                     {
-                        mailboxInfo.duplicateMbx.mailboxGUID = docInfo.mailboxGUID;
-                        mailboxInfo.duplicateMbx.modifiedTime = docInfo.modifiedTime;
-                        mailboxInfo.duplicateMbx.mailboxDisplayName = docInfo.mailboxDisplayName;
+                        if (mailboxInfo.newMbx.mailboxGUID != docInfo.mailboxGUID)
+                        {
+                            mailboxInfo.duplicateMbx.mailboxGUID = docInfo.mailboxGUID;
+                            mailboxInfo.duplicateMbx.modifiedTime = docInfo.modifiedTime;
+                            mailboxInfo.duplicateMbx.mailboxDisplayName = docInfo.mailboxDisplayName;
+                        }
                     }
                     else
                     {
-                        mailboxInfo.duplicateMbx.mailboxGUID = mailboxInfo.newMbx.mailboxGUID;
-                        mailboxInfo.duplicateMbx.modifiedTime = mailboxInfo.newMbx.modifiedTime;
-                        mailboxInfo.duplicateMbx.mailboxDisplayName = mailboxInfo.newMbx.mailboxDisplayName;
+                        if (mailboxInfo.newMbx.mailboxGUID != docInfo.mailboxGUID)
+                        {
+                            mailboxInfo.duplicateMbx.mailboxGUID = mailboxInfo.newMbx.mailboxGUID;
+                            mailboxInfo.duplicateMbx.modifiedTime = mailboxInfo.newMbx.modifiedTime;
+                            mailboxInfo.duplicateMbx.mailboxDisplayName = mailboxInfo.newMbx.mailboxDisplayName;
+                        }
                         
                         mailboxInfo.newMbx.mailboxGUID = docInfo.mailboxGUID;
                         mailboxInfo.newMbx.modifiedTime = docInfo.modifiedTime;
