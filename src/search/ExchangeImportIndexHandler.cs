@@ -51,7 +51,7 @@ namespace com.pelvevel.biz.search
                     skipMergeFields = new List<string>{ "PARENT_GUID", "EXCH_DATA_GUID" } }
             },
             {GetMergeReqInfo(CloudServerType.EXCHANGE_AZURE_USERMAILBOX, false, SchemaVersionConsts.SchemaVersion_V2, AppCollectionVersion.AppCollectionVersion_V2),
-                new ImportIndexHandler.MergeDetailsInfo{ customMergeFields = new Dictionary<string, string> { { "CONTENTID", GetContentIdMergeFormat(false) } },
+                new ImportIndexHandler.MergeDetailsInfo{ customMergeFields = new Dictionary<string, string> { { "CONTENTID", GetStandardContentIdMergeFormat() } },
                     skipMergeFields = new List<string>{ "PARENT_GUID", "EXCH_DATA_GUID" } }
             },
             {GetMergeReqInfo(CloudServerType.APPAWARE_EXCHANGE, true, SchemaVersionConsts.SchemaVersion_V2, AppCollectionVersion.AppCollectionVersion_V2),
