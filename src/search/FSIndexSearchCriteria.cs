@@ -204,9 +204,8 @@ namespace com.pelvevel.biz.search
                     throw new System.Exception("Matching query is missing");
                 }
 
-                // Reads indexingOptions without a null check here, although the routing-key check
-                // below allows it to be null.
-                if (req.indexingOptions.checkPermission)
+                // indexingOptions may be null, as the routing-key check below also allows.
+                if (req.indexingOptions != null && req.indexingOptions.checkPermission)
                 {
                     CentralIndexSearchCriteria.PermissionInput permCheck = new CentralIndexSearchCriteria.PermissionInput();
                     permCheck.query = finalQuery;
@@ -236,7 +235,7 @@ namespace com.pelvevel.biz.search
                 extendedParams = new Dictionary<string, string>();
                 extendedParams[Pelvevel.InfoRetrieval.Constants.EdgeExtendedParams.ROUTING_KEY.ToString()] = req.indexingOptions.routingKey;
             }
-            SubmitUpdateQuery(systemAtomicUpdateQuery, !req.noCommit, req.indexingOptions.versionFlag, Pelvevel.InfoRetrieval.Constants.EdgeOperationName.UPDATE, true, extendedParams);
+            SubmitUpdateQuery(systemAtomicUpdateQuery, !req.noCommit, req.indexingOptions != null ? req.indexingOptions.versionFlag : default, Pelvevel.InfoRetrieval.Constants.EdgeOperationName.UPDATE, true, extendedParams);
         }
 
         protected override bool ShouldAdjustCustomPropertiesForInsert(AppMsg.CVCentralIndexItemReq req)
@@ -321,8 +320,7 @@ namespace com.pelvevel.biz.search
 
         /// <summary>
         /// Each value becomes a level query, and the values are combined with the field's own
-        /// intra-field operator. field is dereferenced at the end even when the guard saw it as
-        /// null.
+        /// intra-field operator. A null field gives an empty query.
         /// </summary>
         protected override string BuildRecursivePathQuery(FieldValue field, QueryOperator interFieldOp)
         {
@@ -337,7 +335,7 @@ namespace com.pelvevel.biz.search
                 }
             }
 
-            return QueryLayer.BuildQuery(queries, ConvertIROperatorToQueryOperator(field.intraFieldOp));
+            return field == null ? string.Empty : QueryLayer.BuildQuery(queries, ConvertIROperatorToQueryOperator(field.intraFieldOp));
         }
 
         /// <summary>
