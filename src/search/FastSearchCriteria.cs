@@ -1284,7 +1284,7 @@ namespace com.pelvevel.biz.search
                                 }
 
                                 GlobalInitializer.getLogger().DebugLvl("FastSearchCriteria:InitiateSearch", 5, "Search returned..{0} results", 
-                                    resultCollection.IndividualResponse.resultItems!=null ? resultCollection.IndividualResponse.resultItems.resultItem.Count : 0);
+                                    (resultCollection != null && resultCollection.IndividualResponse != null && resultCollection.IndividualResponse.resultItems != null && resultCollection.IndividualResponse.resultItems.resultItem != null) ? resultCollection.IndividualResponse.resultItems.resultItem.Count : 0);
                             }
                             else
                             {
