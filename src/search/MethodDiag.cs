@@ -199,6 +199,12 @@ namespace com.pelvevel.biz.search
 
                 GlobalInitializer.getLogger().DebugLvl(function, (int)dmDEBUGLvl.dmDEBUGLvl_TRACE, string.Format("Mutex {0} found : {1}", this._mutexName, foundMutex), "");
             }
+            catch (AbandonedMutexException ex)
+            {
+                // The previous holder ended without releasing; the wait still gave ownership to this thread.
+                foundMutex = true;
+                GlobalInitializer.getLogger().DebugLvl(function, (int)dmDEBUGLvl.dmDEBUGLvl_CRITICAL, "Mutex " + this._mutexName + " was abandoned and is now acquired [" + ex.Message + "]", "");
+            }
             catch (Exception ex)
             {
                 GlobalInitializer.getLogger().DebugLvl(function, (int)dmDEBUGLvl.dmDEBUGLvl_TRACE, "Failed to open mutex " + this._mutexName + " with error [" + ex.Message + "]", "");
