@@ -130,6 +130,7 @@ namespace com.pelvevel.biz.search {
                             var itemList = cacheGUIDQueryMap[result.parentGuid][itemValue];
                             foreach (var eachItem in itemList)
                                 eachItem.ObjectGuid = result.documentId;
+                            itemList.Clear();
                         }
                     }
                     else
