@@ -66,7 +66,7 @@ namespace com.pelvevel.biz.search
                 // Paths take the form "\OneDrive\<drive ID>\...", so the leading separator gives
                 // an empty token 0 and the drive ID is token 2.
                 String[] tokens = path.Split('\\');
-                if (tokens.Length > 2)
+                if (tokens.Length > 2 && path.StartsWith(ONEDRIVEROOTFILEPATHPREFIX, StringComparison.Ordinal))
                 {
                     output = tokens[2];
                 }
@@ -226,7 +226,7 @@ namespace com.pelvevel.biz.search
                 // separator after the drive ID segment. A directory with no separator beyond the
                 // prefix, or one shorter than 11 characters, is reported as the root "\" instead
                 // of throwing.
-                if (directoryName.IndexOf('\\', 1) == -1 || directoryName.IndexOf('\\', 10) == -1)
+                if (directoryName.Length < 11 || directoryName.IndexOf('\\', 1) == -1 || directoryName.IndexOf('\\', 10) == -1)
                 {
                     directoryName = "\\";
                 }
