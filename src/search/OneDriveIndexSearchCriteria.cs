@@ -978,12 +978,11 @@ namespace com.pelvevel.biz.search
                 if (backwardRadiusResp.searchResult.resultItem.Count == this.SearchRequest.searchProcessingInfo.pageSize)
                 {
                     this.SearchRequest.searchProcessingInfo.pageSize = 0;
-                    return;
                 }
                 //if backward radius query doesnt return any result.
                 //offset is subtracted with total doc count as search was skiping some result
                 //i.e when total result of radius query >= offset
-                if (backwardRadiusResp.searchResult.resultItem.Count == 0)
+                else if (backwardRadiusResp.searchResult.resultItem.Count == 0)
                 {
                     // An empty parent page means its hits lie wholly before the offset. Example:
                     // offset 120 with 20 parent hits leaves offset 100 for the children.
@@ -1012,12 +1011,11 @@ namespace com.pelvevel.biz.search
                     if (folderResp.searchResult.resultItem.Count == this.SearchRequest.searchProcessingInfo.pageSize)
                     {
                         this.SearchRequest.searchProcessingInfo.pageSize = 0;
-                        return;
                     }
                     //if backward radius query doesnt return any result.
                     //offset is subtracted with total doc count as search was skiping some result
                     //i.e when total result of radius query >= offset
-                    if (folderResp.searchResult.resultItem.Count == 0)
+                    else if (folderResp.searchResult.resultItem.Count == 0)
                     {
                         this.SearchRequest.searchProcessingInfo.resultOffset = this.SearchRequest.searchProcessingInfo.resultOffset - folderResp.proccessingInfo.totalHits;
                     }
