@@ -5,6 +5,6 @@ namespace com.pelvevel.biz.host
     {
         public int datasourceId;
         public string documentId;
-        public string redactionEntities = "entity_ *";
+        public string redactionEntities = "entity_*";
     }
 }

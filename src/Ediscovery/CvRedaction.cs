@@ -142,7 +142,7 @@ namespace com.pelvevel.biz.Ediscovery
                             // Asks the index for the redaction fields specific to this review set;
                             // for id 7 the fields are RedactFor_7 and RedactMode_7_b.
                             key = "q",
-                            value = "contentid:" + documentId
+                            value = "contentid:\"" + documentId.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\""
                         },
                         new NameValuePair
                         {

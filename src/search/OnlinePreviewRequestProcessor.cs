@@ -210,14 +210,15 @@ namespace com.pelvevel.biz.search
         }
 
         public List<string> ObtainSensitiveEntities(int datasourceId, string documentId, int userId, 
-            string redactionEntites = @"entity_ *")
+            string redactionEntites = @"entity_*")
         {
             var sensitiveInfo = new List<string>();
             var method = "OnlinePreviewRequestProcessor:ObtainSensitiveEntities";
             
             try
             {
-                var queryStr = $"q=CVTurboGUID:{documentId} OR contentid:{documentId}&fl={redactionEntites}&wt=json";
+                var escapedId = Uri.EscapeDataString("\"" + documentId.Replace("\\", "\\\\").Replace("\"", "\\\"") + "\"");
+                var queryStr = $"q=CVTurboGUID:{escapedId} OR contentid:{escapedId}&fl={Uri.EscapeDataString(redactionEntites ?? string.Empty)}&wt=json";
                 var sea = new DatasourceHandler();
                 string res = string.Empty;
                 int ownerId = new dbDatasourceHandler().GetDataSourceOwnerInfo(datasourceId);
