@@ -10,8 +10,8 @@ using System.Threading;
 namespace com.pelvevel.biz.search
 {
     /// <summary>
-    /// Holds named counters for one category. It uses an unlocked Dictionary, so calls from several
-    /// threads are not synchronised.
+    /// Holds named counters for one category. It locks its Dictionary when a counter is created and
+    /// when the average string is built.
     /// </summary>
     public class PerfCounterCollection
     {
@@ -24,6 +24,7 @@ namespace com.pelvevel.biz.search
             PerfCounter counter = null;
 
             // Look for the counter, if it doesnt exist, create a new counter and add to the collection
+            lock (counters)
             if (!counters.ContainsKey(counterName))
             {
                 counter = new PerfCounter(counterName);
@@ -58,6 +59,7 @@ namespace com.pelvevel.biz.search
             get
             {
                 string ret = string.Empty;
+                lock (counters)
                 foreach (KeyValuePair<string, PerfCounter> kvp in counters)
                 {
                     ret += string.Format(format, kvp.Key, kvp.Value.AverageValue);
