@@ -105,9 +105,10 @@ namespace com.pelvevel.biz.search
             if (preferenceName != null && !string.IsNullOrEmpty(userGuid))
             {
                 var preferenceValue = new UserPreferences().getPreference(userGuid, searchReq.mode.ToString(), preferenceName.ToString());
-                // A missing or non-numeric preference leaves the count at 0, not 4, because
-                // TryParse writes 0 on failure.
-                int.TryParse(preferenceValue, out facetCount);
+                // A missing or non-numeric preference leaves the count at 4.
+                int parsedCount;
+                if (int.TryParse(preferenceValue, out parsedCount))
+                    facetCount = parsedCount;
             }
             return facetCount;
         }
