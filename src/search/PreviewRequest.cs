@@ -517,7 +517,7 @@ namespace com.pelvevel.biz.search
 		public static PreviewRequest getPreviewRequest(CVSearchFilter searchFilter)
 		{
 			EvDebugDM2Wrapper logger = GlobalInitializer.getLogger();
-			PreviewRequest previewReq = null;
+			PreviewRequest previewReq = new PreviewRequest();
 			string field = string.Empty;
 			string val = string.Empty;
 
