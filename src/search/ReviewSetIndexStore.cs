@@ -223,7 +223,7 @@ namespace com.pelvevel.biz.search
         /// <returns>-1 in case of any errors. 0 if container does not have any migratable results exist. 1..n the total number of records inserted on success.</returns>
         public int CopyItemsFromDb(int userId, string containerGuid, string lastResultSetId, int dbBatchSize, int solrBatchSize)
         {
-            EvDebugHelper.getLogger().DebugLvl("ReviewSetIndexStore:CopyItemsFromDb", 2, "containerGuid: [{0}], lastResultSetId: [{1}], dbBatchSize: {{2}], solrBatchSize: [{3}]", containerGuid == null ? "null" : containerGuid, lastResultSetId == null ? "null" : lastResultSetId, dbBatchSize, solrBatchSize);
+            EvDebugHelper.getLogger().DebugLvl("ReviewSetIndexStore:CopyItemsFromDb", 2, "containerGuid: [{0}], lastResultSetId: [{1}], dbBatchSize: [{2}], solrBatchSize: [{3}]", containerGuid == null ? "null" : containerGuid, lastResultSetId == null ? "null" : lastResultSetId, dbBatchSize, solrBatchSize);
 
             if (string.IsNullOrEmpty(containerGuid))
             {
@@ -1171,7 +1171,7 @@ namespace com.pelvevel.biz.search
                 subclientIds = items.Select(i => i.appId).Distinct().ToList();
 
                 //Build searchreq=> userInfo, SearchMode
-                UserInfo userInformation = pelvevel.biz.common.GenericConverter.Convert(userInfo, userInfo.GetType(), typeof(UserInfo)) as UserInfo;
+                UserInfo userInformation = userInfo == null ? null : pelvevel.biz.common.GenericConverter.Convert(userInfo, userInfo.GetType(), typeof(UserInfo)) as UserInfo;
                 var request = new CVSearchReq()
                 {
                     mode = (CurrentSiteMode == SiteMode.INVALID) ? SiteMode.PRIMARY : CurrentSiteMode,
@@ -1397,11 +1397,11 @@ namespace com.pelvevel.biz.search
             {                
                 if (dm2SearchReq.listOfCIServer == null || dm2SearchReq.listOfCIServer.Count == 0)
                 {
-                    EvDebugHelper.getLogger().DebugLvl("SendInsertRequest", 2, "CIServers is null or zero for Search. Will use default server for user [{0}]", req.userInfo.userGuid);
-                    dm2SearchReq.listOfCIServer = CIServerImpl.getDefaultCIServers(req.userInfo.userGuid, dm2SearchReq.mode, ComplianceSearchMode.INDEX); //First try non-compliance servers
+                    EvDebugHelper.getLogger().DebugLvl("SendInsertRequest", 2, "CIServers is null or zero for Search. Will use default server for user [{0}]", req.userInfo?.userGuid);
+                    dm2SearchReq.listOfCIServer = CIServerImpl.getDefaultCIServers(req.userInfo?.userGuid, dm2SearchReq.mode, ComplianceSearchMode.INDEX); //First try non-compliance servers
                     if (dm2SearchReq.listOfCIServer == null || dm2SearchReq.listOfCIServer.Count == 0)
                     {
-                        EvDebugHelper.getLogger().DebugLvl("SendInsertRequest", 2, "Could not find a default server for user [{0}]", req.userInfo.userGuid);
+                        EvDebugHelper.getLogger().DebugLvl("SendInsertRequest", 2, "Could not find a default server for user [{0}]", req.userInfo?.userGuid);
                     }
 
                     allServers = EnsureFullCIServerUrl(dm2SearchReq.listOfCIServer);
