@@ -199,7 +199,8 @@ namespace com.pelvevel.biz.search
 
         public static void PreProcessSearchRequest(CVSearchReq request)
         {
-            if (request == null || request.advSearchGrp.galaxyFilter == null || request.advSearchGrp.galaxyFilter.Count == 0)
+            if (request == null || request.advSearchGrp == null || request.advSearchGrp.galaxyFilter == null || request.advSearchGrp.galaxyFilter.Count == 0 ||
+                request.advSearchGrp.commonFilter == null || request.advSearchGrp.commonFilter.Count == 0)
                 return;
 
             if (request.advSearchGrp.galaxyFilter[0].applicationType == CVSearchType.MAILARCHIVE)
@@ -664,7 +665,11 @@ namespace com.pelvevel.biz.search
         {
             ContainerInfo info = null;
 
-            if (!g_reviewsetToServer.ContainsKey(containerId))
+            bool cached;
+            lock (g_reviewSetServerLock)
+                cached = g_reviewsetToServer.ContainsKey(containerId);
+
+            if (!cached)
             {
                 lock (g_reviewSetServerLock)
                 {
@@ -703,7 +708,8 @@ namespace com.pelvevel.biz.search
                 }
             }
             else
-                info = g_reviewsetToServer[containerId];
+                lock (g_reviewSetServerLock)
+                    info = g_reviewsetToServer[containerId];
 
             return info;
         }
