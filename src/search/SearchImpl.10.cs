@@ -67,6 +67,8 @@ namespace com.pelvevel.biz.search
             { throw new CustomException(WebServiceErrorCode.IA_SOLR_SERVER_INIT_FAILED, "Failed to reach server " + string.Join( "," , e1.GetFailedSolrHostnames())); }
             catch(System.NotSupportedException le1)
             { throw new CustomException(WebServiceErrorCode.IA_NOT_SUPPORTED, "Current search not supported"); } 
+            catch(CustomException)
+            { throw; }
             catch(System.Exception e1)
             { throw new CustomException(3001, e1.Message); }        
             return iaSearchCriteria;
