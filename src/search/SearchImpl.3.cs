@@ -167,7 +167,7 @@ namespace com.pelvevel.biz.search
                 // does not fall back to the path route.
                 if (!string.IsNullOrEmpty(item.parentGuid) && parentMap.ContainsKey(item.parentGuid))
                 {
-                    if (fixPath)
+                    if (fixPath && parentMap[item.parentGuid] != null)
                     {
                         // The item keeps its file name but moves under the parent's current
                         // folder. For example, with "/" as the delimiter, parent "/new/dir" and
