@@ -536,6 +536,7 @@ namespace com.pelvevel.biz.search
                 else
                 {
                     global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl("SearchImpl:Search", 2, "BaseCriteria returned with error..");
+                    searchResp.errList = baseSearchCriteria.SearchResponse.errList;
                 }
 
                 return;

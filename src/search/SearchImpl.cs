@@ -567,8 +567,8 @@ namespace com.pelvevel.biz.search
                 GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 2, $"Initializing Base Search Criteria..");
 
                 baseSearchCriteria.init(req);
-                // A criteria error found by init stops the search. Those errors stay on
-                // baseSearchCriteria.SearchResponse and are not copied into the returned response.
+                // A criteria error found by init stops the search. Those errors are copied from
+                // baseSearchCriteria.SearchResponse into the returned response.
                 if (baseSearchCriteria.SearchResponse.errList == null || baseSearchCriteria.SearchResponse.errList.Count == 0)
                 {
                     GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 5, $"Initializing Base Search Criteria completed..");
@@ -606,6 +606,7 @@ namespace com.pelvevel.biz.search
                 else
                 {
                     GlobalInitializer.getLogger().DebugLvl("SearchImpl:SearchEx", 2, $"BaseCriteria returned with error..");
+                    response.errList = baseSearchCriteria.SearchResponse.errList;
                 }
             }
             catch (SolrServerInitializationFailedException ssife)
