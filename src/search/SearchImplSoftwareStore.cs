@@ -635,8 +635,8 @@ namespace com.pelvevel.biz.search
 
         /// <summary>
         /// Keeps one package per name: the one whose minimum version, computed as release plus
-        /// SP/100, is highest. Ties keep the first in result order. Any missing version data makes
-        /// the whole call return an empty list.
+        /// SP/100, is highest. Ties keep the first in result order. Any missing version data is
+        /// logged and the exception is passed on to the caller.
         /// </summary>
         private List<DCPackage> GetFilteredPackages(List<DCPackage> dcPackages)
         {
@@ -652,6 +652,7 @@ namespace com.pelvevel.biz.search
                 catch (Exception ex)
                 {
                     GlobalInitializer.getLogger().logException("SearchImplSoftwareStore:GetFilteredPackages", ex);
+                    throw;
                 }
             }
             return new List<DCPackage>();
