@@ -164,13 +164,13 @@ namespace com.pelvevel.biz.search
                                         }
 
                                         // When shouldCache is false the set is cached for 1200
-                                        // seconds (20 minutes); when true it is cached without
-                                        // expiry only for job status searches.
-                                        if (!shouldCache)
+                                        // seconds (20 minutes) outside cloud mode; when true it is
+                                        // cached without expiry.
+                                        if (!shouldCache && !isCloudMode)
                                         {
                                             CacheImpl.AddWithExpiry(cacheKey, allapps, CacheImpl.CacheEntity.DMCacheEntity, 1200);
                                         }
-                                        else if (isJobStatusSearch)
+                                        else if (shouldCache)
                                         {
                                             CacheImpl.AddWithNoExpiration(cacheKey, allapps);
                                         }
