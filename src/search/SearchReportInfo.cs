@@ -4,6 +4,8 @@ using System.Data;
 using System.Linq;
 using System.Threading;
 using System.Threading.Tasks;
+using System.IO;
+using System.Xml.Serialization;
 
 using com.pelvevel.biz.DM2Audit;
 using com.pelvevel.biz.security;
@@ -86,6 +88,17 @@ namespace com.pelvevel.biz.search
             catch (Exception exc)
             {
                 DM2WebLib.Utils.LogUtil.getLogger().logException("SearchReportInfo:Add", exc);
+            }
+        }
+
+        private static T CloneForEncoding<T>(T source)
+        {
+            var serializer = new XmlSerializer(source.GetType());
+            using (var stream = new MemoryStream())
+            {
+                serializer.Serialize(stream, source);
+                stream.Position = 0;
+                return (T)serializer.Deserialize(stream);
             }
         }
 
@@ -341,9 +354,11 @@ namespace com.pelvevel.biz.search
                     string dominoUserInfoDomainServicePassword = string.Empty;
 
 
-                    // Passwords are blanked in place on the shared request before it is encoded,
+                    // Passwords are blanked on a private copy of the request before it is encoded,
                     // so they never reach the saved XML. The originals are kept in locals so they
                     // can be put back afterwards.
+                    var originalSearchReq = searchReq;
+                    searchReq = CloneForEncoding(searchReq);
                     if (searchReq.userInformation != null)
                     {
                         if (!string.IsNullOrEmpty(searchReq.userInformation.password))
@@ -422,6 +437,7 @@ namespace com.pelvevel.biz.search
                             }
                         }
                     }
+                    searchReq = originalSearchReq;
                     //--------- End of clean up & restore of passwords
                 }
 
