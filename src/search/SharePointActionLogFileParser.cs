@@ -300,9 +300,10 @@ namespace com.pelvevel.biz.search
             }
             // the update metadata is not set into the qindex today, so metadata does not contain objectUrl. Let us update it.
 
-            if (!string.IsNullOrEmpty(objectURL) && (idxItem?.metaData?.sharePointIdxMetaData.isobjectUrlSet == true))
+            if (!string.IsNullOrEmpty(objectURL) && (idxItem?.metaData?.sharePointIdxMetaData != null))
             {
                 idxItem.metaData.sharePointIdxMetaData.objectUrl = objectURL;
+                idxItem.metaData.sharePointIdxMetaData.isobjectUrlSet = true;
             }
 
             idxItem.fsItem.path = item.filePath;
