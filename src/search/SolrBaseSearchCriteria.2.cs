@@ -538,15 +538,16 @@ namespace com.pelvevel.biz.search
 
                 foreach (var ciServer in ciServers)
                 {
-                    // A plain server is only flagged as mixed in if it comes after a multi-node
-                    // one in list order.
+                    // A plain server is flagged as mixed in when any multi-node one is present,
+                    // whatever the list order.
                     if (ciServer.isMultiNodeDataSource && ciServer.multiNodeDataSourceId > 0)
                     {
                         multiNodeDataSourceIds.Add(ciServer.multiNodeDataSourceId);
                     }
-                    else if (multiNodeDataSourceIds.Count > 0)
+                    else
                         nonShardServerPresent = true;
                 }
+                nonShardServerPresent = nonShardServerPresent && multiNodeDataSourceIds.Count > 0;
 
                 // Shards are expanded when sources are mixed, several multi-node sources are
                 // present, or expansion is forced; each shard is then queried like a separate
