@@ -148,9 +148,9 @@ namespace com.pelvevel.biz.search
                     //
                     if (searchParam.param == "SORT_STYLE")
                     {
-                        // Only "acs" or "Ascending", in any case, map to ascending; every other
-                        // value, including "asc", gives descending.
-                        oldSortStyle = (string.Compare(searchParam.value, "acs", true) == 0 || string.Compare(searchParam.value, "Ascending", true) == 0) ? ((int)DM2ContentIndexingMsg.SortDir.ASC) : ((int)DM2ContentIndexingMsg.SortDir.DESC);
+                        // Only "asc", "acs" or "Ascending", in any case, map to ascending; every
+                        // other value gives descending.
+                        oldSortStyle = (string.Compare(searchParam.value, "asc", true) == 0 || string.Compare(searchParam.value, "acs", true) == 0 || string.Compare(searchParam.value, "Ascending", true) == 0) ? ((int)DM2ContentIndexingMsg.SortDir.ASC) : ((int)DM2ContentIndexingMsg.SortDir.DESC);
                     }
                     else if (searchParam.param == "SORTFIELD")
                     {
