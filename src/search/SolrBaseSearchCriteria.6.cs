@@ -122,6 +122,10 @@ namespace com.pelvevel.biz.search
             if (EntityExtractionFacetRequest && !string.Equals(qKeywordQuery, defaultQuery))
             {
                 joinQueryFilters.Add(qKeywordQuery);
+                if (queryCollection.Remove(qKeywordQuery))
+                {
+                    queryCollection.Add(defaultQuery);
+                }
                 qKeywordQuery = defaultQuery;
                 this.QueryLayer.BuildQueryFilter(string.Format("{0}{1}", this.BuildEntityExtractionParameters(), this.QueryLayer.BuildQuery(joinQueryFilters, QueryOperator.OpAnd)));
             }
