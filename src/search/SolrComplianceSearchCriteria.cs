@@ -338,8 +338,8 @@ namespace com.pelvevel.biz.search
                 GlobalInitializer.getLogger().logException(mn, e);
             }
             // When no SID was resolved, the escaped input itself is matched.
-            // EscapeSpecialCharacters turns special characters into a backslash, so "a-b" becomes
-            // "a\b".
+            // EscapeSpecialCharacters puts a backslash before special characters, so "a-b" becomes
+            // "a\-b".
             if (listSIDs.Count == 0)
             {
                 listSIDs.Add(EscapeSpecialCharacters(userSearchValue.Trim()));
@@ -751,7 +751,7 @@ namespace com.pelvevel.biz.search
             DomainUser output = SearchUtils.GetDomainUser(searchValue);
             if (output != null && output.DownLevelName && SearchUtils.ValidateDomainUserCombo(output))
             {
-                cacheKey = SearchUtils.GetDomainUser(searchValue).DomainName;
+                cacheKey = output.DomainName + "\\" + output.UserName;
             }
             cachedNameServerObj = DM2WebLib.DM2Cache.CacheImpl.Get(cacheKey, DM2WebLib.DM2Cache.CacheImpl.CacheEntity.ADObject);
 
@@ -877,19 +877,18 @@ namespace com.pelvevel.biz.search
             
             try
             {
-                // Secure LDAP is always off here, whatever the domain setting, unlike the check in
-                // the mail path.
-                authenticator = new DominoDirAuthenticator(qualifyingDominoDir.hostName, qualifyingDominoDir.serviceUserName, qualifyingDominoDir.servicePassword, qualifyingDominoDir.port, false);
+                // Secure LDAP follows the domain setting, as in the check in the mail path.
+                authenticator = new DominoDirAuthenticator(qualifyingDominoDir.hostName, qualifyingDominoDir.serviceUserName, qualifyingDominoDir.servicePassword, qualifyingDominoDir.port, qualifyingDominoDir.secureLDAP);
                 foundSearchValueInDomain = authenticator.IsUserPresentInDirectory(threadInfo.SearchValue);
                 if (foundSearchValueInDomain.HasValue && foundSearchValueInDomain.Value)
                 {
                     threadInfo.FoundSearchValue = true;
                     threadInfo.DominoAuthenticator = authenticator;
                 }
-                else
+                else if (!foundSearchValueInDomain.HasValue)
                 {
-                    // A directory that answers but lacks the user is also marked unreachable, so
-                    // it is skipped for later searches too.
+                    // A directory whose lookup gives no conclusive answer is marked unreachable,
+                    // so it is skipped for later searches too.
                     HashSet<int> nameServerHash = unreachableNameServers;
                     lock (nameServerHash)
                     {
@@ -976,10 +975,9 @@ namespace com.pelvevel.biz.search
             if (!string.IsNullOrEmpty(inputText))
             {
                 char[] charactersToEscape = new char[] { '+', '-', '&', '|', '!', '(', ')', '{', '}', '[', ']', '^', '"', '~', '*', '?', ':', '\\' };
-                // Split on any listed character and rejoin with a backslash, so each special
-                // character is replaced by a backslash, not escaped. For example "a:b" becomes
-                // "a\b". Input consisting only of such characters becomes only backslashes.
-                retText = String.Join("\\", inputText.Split(charactersToEscape));
+                // Each listed character is prefixed with a backslash, so it is escaped. For
+                // example "a:b" becomes "a\:b".
+                retText = string.Concat(inputText.Select(c => charactersToEscape.Contains(c) ? "\\" + c : c.ToString()));
             }
             return retText;
         }
