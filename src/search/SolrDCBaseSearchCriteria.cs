@@ -81,6 +81,7 @@ namespace com.pelvevel.biz.search
                     //all fields are already there..
                     return;
                 }
+                return;
             }
             // A full request replaces any earlier field list instead of merging with it.
             if (QueryLayer.Fields == null)
