@@ -169,6 +169,10 @@ namespace BackEnd.Tests
             Assert.Equal(3, report.Trim().Split('\n').Length);
             Assert.Contains(",4," + sc + ",3,", report);
             Assert.Contains("r15-two.txt", report);
+            string zone = "<pageSize>10</pageSize><queryParams><SearchParameters><param>JAVA_CLIENT_TIMEZONE_ID</param><value>UTC</value></SearchParameters>"
+                + "<SearchParameters><param>RESPONSE_FIELD_LIST</param><value>CONTENTID,FILE_NAME</value></SearchParameters></queryParams>";
+            string zoned = TestHost.Post("/SearchImpl/ExportSearchResults", string.Format(export, 0).Replace("<pageSize>10</pageSize>", zone));
+            Assert.Contains("\"numFound\":2", zoned);
             Assert.Contains("Export Search request supplied is NULL", TestHost.Send("/SearchImpl/ExportSearchResults", TestHost.Admin, "<SearchExportRequest><outType>0</outType></SearchExportRequest>").Content.ReadAsStringAsync().Result);
         }
 

@@ -294,12 +294,25 @@ namespace BackEnd.Tests
         {
             DataSource(8301, "DC_crawl_8301");
             const string req = "<DataSourcesEngineDownloadRequest><type>File</type><datasourceId>{0}</datasourceId><webconsoleUrl>http://cs8301/webconsole/</webconsoleUrl></DataSourcesEngineDownloadRequest>";
-            string packed = TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 8301));
+            // A data source the index server does not hold: its config.ini can't be fetched, so no package is made.
+            string rowOnly = TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, 8301));
+            Assert.Contains("(404)", rowOnly);
+            Assert.DoesNotContain("<errorCode>0</errorCode>", rowOnly);
+            com.pelvevel.biz.host.Program.IndexServer.GetCore("DC_crawl_8302", true);
+            WebDbStore.Insert("collection", "coreId", 8302, "coreName", "DC_crawl_8302", "actualCoreName", "DC_crawl_8302", "cloudId", "1",
+                "clientId", "3");
+            string created = TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><coreId>8302</coreId><dataSource>"
+                + "<datasourceName>crawl8302</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource>"
+                + "<collectionReq><ciserver><cloudID>1</cloudID></ciserver></collectionReq></CreateDataSourceReq>");
+            string id = System.Text.RegularExpressions.Regex.Match(created, "<datasourceId>(\\d+)</datasourceId>").Groups[1].Value;
+            string packed = TestHost.Post("/DCubeDownloadCrawler/DoDownload", string.Format(req, id));
             Assert.Matches("<errLogMessage>[0-9a-f-]{36}</errLogMessage><errorCode>0</errorCode>", packed);
             using (System.IO.Compression.ZipArchive zip = System.IO.Compression.ZipFile.OpenRead(System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "DataCubeFsCrawler"),
                 "CvFileCrawler-*.exe", System.IO.SearchOption.AllDirectories).Single()))
             {
-                Assert.Contains("WebconsoleUrl=http://cs8301/webconsole/", new System.IO.StreamReader(zip.GetEntry("config.ini").Open()).ReadToEnd());
+                string config = new System.IO.StreamReader(zip.GetEntry("config.ini").Open()).ReadToEnd();
+                Assert.Contains("WebconsoleUrl=http://cs8301/webconsole/", config);
+                Assert.Contains("datasourceId=" + id, config);
                 Assert.NotNull(zip.GetEntry("fscrawler.exe"));
                 Assert.NotNull(zip.GetEntry("setup.exe"));
             }

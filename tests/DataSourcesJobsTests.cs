@@ -143,6 +143,10 @@ namespace BackEnd.Tests
                 core.Add(Newtonsoft.Json.Linq.JObject.Parse(doc));
             Assert.Contains("<errorCode>0</errorCode>", Ds("DeleteDatasourceData", "<datasourceId>" + id + "</datasourceId><deleteQuery>kind:memo</deleteQuery><deleteOnlyDataSourceData>true</deleteOnlyDataSourceData>"));
             Assert.Equal(new[] { "b", "c" }, core.Snapshot().Select(d => (string)d["id"]).OrderBy(s => s));
+            core.Add(Newtonsoft.Json.Linq.JObject.Parse("{id:'e',data_source:'" + id + "',kind:'R&D'}"));
+            string rd = Ds("DeleteDatasourceData", "<datasourceId>" + id + "</datasourceId><deleteQuery>kind:\"R&amp;D\"</deleteQuery>");
+            Assert.Contains("<errorCode>0</errorCode>", rd);
+            Assert.Equal(new[] { "b", "c" }, core.Snapshot().Select(d => (string)d["id"]).OrderBy(s => s));
             Assert.Contains("Invalid datasource id", Ds("DeleteDatasourceData", "<datasourceId>0</datasourceId>"));
         }
             private static string Job(string path, string fields)
@@ -245,6 +249,9 @@ namespace BackEnd.Tests
             Assert.Contains("<msg>RUNNING</msg>", TestHost.Post("/DatasourceHandler/GetMathAnalyticsJobStatus", string.Format(job, jobId)));
             Assert.Contains("<msg>CREATED</msg>", TestHost.Post("/DatasourceHandler/GetMathAnalyticsJobStatus", string.Format(job, other)));
             Assert.Contains("<msg>Job forecast updated</msg>", TestHost.Post("/DatasourceHandler/EditMathAnalyticsJob", string.Format(create, "DATA_CREATION", "forecast")));
+            TestHost.Post("/DatasourceHandler/CreateMathAnalyticsJob", string.Format(create, "TRAINING", "R&amp;D plan"));
+            string edited = TestHost.Post("/DatasourceHandler/EditMathAnalyticsJob", string.Format(create, "TRAINING", "R&amp;D plan"));
+            Assert.Contains("<msg>Job R&amp;D plan updated</msg>", edited);
             Assert.Contains("DATA_CREATION&lt;/jobPhase&gt;", TestHost.Post("/DatasourceHandler/GetMathAnalyticsJobConfig", string.Format(job, jobId)));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/DatasourceHandler/DeleteMathAnalyticsJob", string.Format(job, jobId)));
             Assert.DoesNotContain("forecast", TestHost.Post("/DatasourceHandler/GetMathAnalyticsJobDetails", string.Format(job, "")));
@@ -308,6 +315,12 @@ namespace BackEnd.Tests
             TestHost.Post("/DatasourceHandler/SharingDataSource", string.Format(share, "eAssociationReplace", 1));
             Assert.Null(WebDbStore.Find("association", "entityType", 132, "entityId", id, "userId", 2));
             Assert.NotNull(WebDbStore.Find("association", "entityType", 132, "entityId", id, "userId", 1));
+            string handler = WebDbStore.Value("searchView", "SearchViewId", "DataSourceId", id);
+            string handlerOnly = "<UpdateSecurityAssociationRequest><entityAssociated><entity><GenericEntity><entityType>1</entityType><entityId>" + handler
+                + "</entityId></GenericEntity></entity></entityAssociated>" + share.Substring(share.IndexOf("<securityAssociations>"));
+            string shared = TestHost.Post("/DatasourceHandler/SharingDataSource", string.Format(handlerOnly, "eAssociationAdd", 2));
+            Assert.Contains("<entityId>" + handler + "</entityId>", shared);
+            Assert.Equal("1;31", WebDbStore.Value("association", "permissions", "entityType", 157, "entityId", handler, "userId", 2));
             Assert.Equal("<ArrayOfGenericEntityResponse />", TestHost.Post("/DatasourceHandler/SharingDataSource", "<UpdateSecurityAssociationRequest />"));
         }
     

@@ -45,6 +45,13 @@ namespace BackEnd.Tests
             Assert.Contains("Error while creating client", Create("case-alpha", 901));
             Assert.Contains("AnalyticsIndexServerClientId is invalid for the planId 0", Create("case-gamma", 0));
             Assert.Null(WebDbStore.Find("client", "name", "case-gamma"));
+            Inventory(9703, "inv-bare", null);
+            string omicron = Id(TestHost.Post("/EDiscoverySvc/CreateEdiscoveryClient", "<CreatePseudoClientRequest><clientInfo><plan><planId>901</planId>"
+                + "</plan><edgeDrivePseudoClientProperties><eDiscoveryInfo><inventoryDataSource><seaDataSourceId>9703</seaDataSourceId></inventoryDataSource>"
+                + "</eDiscoveryInfo></edgeDrivePseudoClientProperties></clientInfo><entity><clientName>case-omicron</clientName></entity>"
+                + "</CreatePseudoClientRequest>"));
+            string omicronProps = TestHost.Post("/EDiscoverySvc/GetEDiscoveryClientProperties", Client(omicron));
+            Assert.Matches("<federatedDataSource>.*<seaDataSourceId>\\d+</seaDataSourceId>", omicronProps);
         }
 
         [Fact]
@@ -234,6 +241,9 @@ namespace BackEnd.Tests
             Assert.NotNull(WebDbStore.Find("datasource", "ci_id", 9752));
             Assert.Contains("<errorCode>0</errorCode>", inventory("DeleteInventory", 9751));
             Assert.Null(WebDbStore.Find("datasource", "ci_id", 9751));
+            Inventory(9755, "inv-no-assets", "{\"cloudId\":1}");
+            Assert.Contains("<errorCode>0</errorCode>", inventory("DeleteInventory", 9755));
+            Assert.Null(WebDbStore.Find("datasource", "ci_id", 9755));
         }
 
         [Fact]
@@ -398,6 +408,11 @@ namespace BackEnd.Tests
             Assert.Contains("Invalid plan Id", TestHost.Post("/EDiscoverySvc/CreateEDiscoveryDatasource", string.Format(request, "", "/srv", "0")));
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/DeleteEDiscoveryDatasource", "<EDiscoveryDatasourceRequest><clientId>" + mu + "</clientId><datasourceId>" + ds + "</datasourceId></EDiscoveryDatasourceRequest>"));
             Assert.Null(WebDbStore.Find("datasource", "ci_id", ds));
+            string group = "<SEProperty><propertyName>crawltype</propertyName><propertyValue>2</propertyValue></SEProperty>"
+                + "<SEProperty><propertyName>ClientGroupId</propertyName><propertyValue>77</propertyValue></SEProperty></properties>";
+            HttpResponseMessage byReviewer = TestHost.Send("/EDiscoverySvc/CreateEDiscoveryDatasource", "QSDK tok-reviewer-2",
+                string.Format(request, "", hr, "9821").Replace("</properties>", group));
+            Assert.Contains("User does not have permission to browse this client/client group", byReviewer.Content.ReadAsStringAsync().Result);
         }
     }
 }

@@ -126,6 +126,24 @@ namespace BackEnd.Tests
                 + "<user><userGUID>MBX-A</userGUID></user><indexItems><CVCentralIndexItem><customProperties><nameValues><NameValueMap><name>IDX_RETENTION_DAYS</name><value>30</value></NameValueMap>"
                 + "<NameValueMap><name>IDX_RETENTION_GUID</name><value>MBX-A</value></NameValueMap></nameValues></customProperties></CVCentralIndexItem></indexItems></CVExchangeIndexItemReq>"));
             Assert.Equal(new[] { "m-1 true", "m-2 FALSE", "m-3 true" }, core.Snapshot().Select(d => d["id"] + " " + d["IS_VISIBLE"]).OrderBy(x => x));
+            // A further rule criterion selects the mail it names; deletion-time retention (type 1) hides old deleted mail (data type 2).
+            JObject inbox = Mail("m-4", "MBX-C", "2020-01-05T00:00:00Z"), sent = Mail("m-5", "MBX-C", "2020-01-05T00:00:00Z");
+            JObject deleted = Mail("d-1", "MBX-C", "2020-01-05T00:00:00Z");
+            inbox["FOLDER"] = "Inbox";
+            sent["FOLDER"] = "Sent";
+            deleted["CISTATE"] = "3333";
+            deleted["DATE_DELETED"] = "2020-02-05T00:00:00Z";
+            foreach (JObject doc in new[] { inbox, sent, deleted })
+                core.Add(doc);
+            const string rule = "<CVExchangeIndexItemReq><appId><subclientId>6703</subclientId></appId><retentionOpType>{0}</retentionOpType>"
+                + "<user><userGUID>MBX-A</userGUID></user><indexItems><CVCentralIndexItem><customProperties><nameValues>"
+                + "<NameValueMap><name>IDX_RETENTION_DAYS</name><value>30</value></NameValueMap><NameValueMap><name>IDX_RETENTION_GUID</name>"
+                + "<value>MBX-A</value></NameValueMap>{1}</nameValues></customProperties></CVCentralIndexItem></indexItems></CVExchangeIndexItemReq>";
+            string folder = "<NameValueMap><name>FOLDER</name><value>Inbox</value></NameValueMap>";
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessExchangeIdxRetentionRules", string.Format(rule, 0, folder)));
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/ProcessExchangeIdxRetentionRules", string.Format(rule, 1, "")));
+            Assert.Equal(new[] { "d-1 FALSE", "m-4 FALSE", "m-5 true" }, core.Snapshot().Where(d => (string)d["CVOWNER"] == "MBX-C")
+                .Select(d => d["id"] + " " + d["IS_VISIBLE"]).OrderBy(x => x));
         }
 
         [Fact]
@@ -444,6 +462,12 @@ namespace BackEnd.Tests
             Assert.Equal(2, WebDbStore.Select("resultSetItem", "containerGuid", guid).Count);
             string ended = TestHost.Post("/JobStatus/GetStatusForJobs", "<JobIdsRequest><jobIds><int>" + job + "</int></jobIds></JobIdsRequest>");
             Assert.Contains("<status>Completed</status>", ended);
+            // A search that names no index server, of a user without a default one, is not submitted, and the answer says so.
+            string none = System.Security.SecurityElement.Escape("<CVSearchReq><mode>COMPLIANCE</mode></CVSearchReq>");
+            Assert.Contains("<errorCode>1003</errorCode>", TestHost.Post("/ContainerManagement/PerformContainerItemOperation",
+                "<ContainersItemOperationRequest><req><container><containerGuid>" + guid + "</containerGuid><containerId>" + id + "</containerId>"
+                + "<containerType>REVIEWSET</containerType></container><operationType>ADDITEM</operationType><searchRequest>" + none + "</searchRequest>"
+                + "<userInfo><userGuid>" + admin + "</userGuid></userInfo></req></ContainersItemOperationRequest>"));
         }
 
         [Fact]

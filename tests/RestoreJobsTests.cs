@@ -93,6 +93,9 @@ namespace BackEnd.Tests
             Assert.Equal("", TestHost.Post("/DownLoad/downLoadFile", "<RestoreDownloadRequest><path>" + file + ".missing</path></RestoreDownloadRequest>"));
             Assert.Contains("<errorCode>9509</errorCode>", TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request>" + set
                 + "<restoreType>2</restoreType><insertPoerRstReq><userguid>" + AdminGuid + "</userguid></insertPoerRstReq></request></RestoreDownloadRequest>"));
+            Assert.Contains("<errorCode>4003</errorCode>", TestHost.Post("/DownLoad/addDownLoadItems", "<RestoreDownloadRequest><request>" + set
+                + "<restoreType>7</restoreType><insertPoerRstReq><userguid>9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22</userguid>" + Items("listOfItems", "r2-c.txt")
+                + "</insertPoerRstReq></request></RestoreDownloadRequest>"));
         }
 
         [Fact]

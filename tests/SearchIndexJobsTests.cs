@@ -88,6 +88,10 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>",
                 TestHost.Post("/SearchImpl/RestoreDeletedItems", Req(1601, Item("<guid>g-5</guid><datatype>1</datatype>"))));
             Assert.Equal("1", (string)Docs(1601).Single(d => (string)d["CONTENTID"] == "g-5")["CISTATE"]);
+            // A move of an item named by its guid alone, with no path and no parent, writes only its custom properties.
+            Seed(1601, new[] { "CONTENTID", "g-6", "APPID", "1601", "CISTATE", "1", "CI_URL", "\\docs\\d.txt" });
+            Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/SearchImpl/UpdatePath", Req(1601, Item("<guid>g-6</guid>", "Stage", "final"))));
+            Assert.Equal("final \\docs\\d.txt", Docs(1601).Select(d => d["Stage"] + " " + d["CI_URL"]).Single(x => x.StartsWith("final")));
         }
 
         [Fact]
@@ -282,6 +286,9 @@ namespace BackEnd.Tests
             Assert.Equal("<boolean>true</boolean>", TestHost.Post("/ReviewSetIndexStore/Commit", container));
             Assert.Equal(new[] { "v-2" }, Program.IndexServer.GetCore("rscore1301", false).Snapshot().Select(d => (string)d["CONTENTID"]));
             Assert.Contains("Search request does not contain common-filter", TestHost.Post("/ReviewSetSearchImpl/Search", "<CVSearchReq><advSearchGrp /></CVSearchReq>"));
+            Assert.Contains("Search request does not contain common-filter", TestHost.Post("/ReviewSetSearchImpl/Search",
+                "<CVSearchReq><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><applicationType>FSARCHIVE</applicationType>"
+                + "</CVGalaxySecurityGroup></galaxyFilter></advSearchGrp></CVSearchReq>"));
         }
 
         [Fact]

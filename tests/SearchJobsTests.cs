@@ -1,5 +1,7 @@
+using System.Linq;
 using System.Net.Http;
 using System.Text;
+using System.Text.RegularExpressions;
 using DM2WebDB;
 using DM2WebLib;
 using Xunit;
@@ -54,6 +56,10 @@ namespace BackEnd.Tests
             Assert.Contains("<totalHits>2</totalHits>", resp);
             Assert.DoesNotContain("foreign.txt", resp);
             Assert.DoesNotContain("failed.txt", resp);
+            // SORT_STYLE "asc" sorts ascending: alpha.txt (3 KB) before beta.txt (5 KB).
+            string sorted = TestHost.Post("/SearchImpl/Search", SearchReq(sc, "<queryParams><SearchParameters><param>SORTFIELD</param><value>SIZEINKB</value>"
+                + "</SearchParameters><SearchParameters><param>SORT_STYLE</param><value>asc</value></SearchParameters></queryParams>"));
+            Assert.True(sorted.IndexOf("<documentId>s1-a</documentId>") < sorted.IndexOf("<documentId>s1-b</documentId>"), sorted);
             string ex = TestHost.Post("/SearchImpl/SearchEx", "<SearchExportRequest>" + SearchReq(sc).Replace("CVSearchReq>", "searchReq>") + "<type>UiSearch</type></SearchExportRequest>");
             Assert.Contains("s1-b", ex);
             Assert.DoesNotContain("foreign.txt", ex);
@@ -73,6 +79,25 @@ namespace BackEnd.Tests
             Assert.Contains("<totalHits>2</totalHits>", found);
             Assert.Contains("<documentId>s1-a</documentId>", found);
             Assert.Contains("<documentId>s1-b</documentId>", found);
+            // A browse of "/a/" (trailing separator) lists what "/a" lists: folder x and file f.txt, not x's subfolder y.
+            int ub = Subclient("s1browse");
+            WebDbStore.Update("subclient", new object[] { "id", ub }, "delimiter", "/");
+            string Entry(string id, string folder, int type, string levels) => "{\"CONTENTID\":\"" + id + "\",\"APPID\":" + ub + ",\"DATA_TYPE\":" + type
+                + ",\"CISTATE\":1,\"FILE_FOLDER\":\"" + folder + "\",\"FILE_FOLDER_PATH_DATATYPE\":[" + levels + "]}";
+            Seed("s1browse", Entry("x", "/a/x", 4, "\"0/a\",\"1/a/x\""), Entry("y", "/a/x/y", 4, "\"0/a\",\"1/a/x\",\"2/a/x/y\""),
+                Entry("f", "/a", 1, ""), Entry("g", "/a/x", 1, ""));
+            string browse = TestHost.Post("/SearchImpl/Search", SearchReq(ub).Replace("<advSearchGrp>",
+                "<advSearchGrp><fileFilter>" + string.Format(group, string.Format(filter, "BROWSE_PATH", "/a/"), "OR") + "</fileFilter>"));
+            Assert.Equal(new[] { "f", "x" }, Regex.Matches(browse, "<documentId>(.*?)</documentId>").Select(m => m.Groups[1].Value).OrderBy(d => d));
+            // An NFS browse of "/n/b" and "/n/c" lists the children of b and of c, though both paths start with the folder n.
+            int nb = Subclient("s1nfs", "NFS Index");
+            WebDbStore.Update("subclient", new object[] { "id", nb }, "delimiter", "/", "indexingClientType", 22);
+            string Node(string id, string parent) => "{\"CONTENTID\":\"" + id + "\",\"APPID\":" + nb + ",\"PARENT_GUID\":\"" + parent
+                + "\",\"FILE_NAME\":\"" + id + "\",\"CISTATE\":1}";
+            Seed("s1nfs", Node("n", "5"), Node("b", "n"), Node("c", "n"), Node("nf", "n"), Node("bf", "b"), Node("cf", "c"));
+            browse = TestHost.Post("/SearchImpl/Search", SearchReq(nb).Replace("<advSearchGrp>", "<advSearchGrp><fileFilter>"
+                + string.Format(group, string.Format(filter, "BROWSE_PATH", "/n/b</string><string>/n/c"), "OR") + "</fileFilter>"));
+            Assert.Equal(new[] { "bf", "cf" }, Regex.Matches(browse, "<documentId>(.*?)</documentId>").Select(m => m.Groups[1].Value).OrderBy(d => d));
         }
 
         [Fact]
