@@ -366,7 +366,7 @@ namespace com.pelvevel.biz.search
                 }
             }
 
-            var emailSupplementaryCriteria = BuildCriteriaForGroups(searchRequest.advSearchGrp.emailSupplementaryGroup);
+            var emailSupplementaryCriteria = BuildCriteriaForGroups(searchRequest.advSearchGrp?.emailSupplementaryGroup);
             if (!string.IsNullOrEmpty(emailSupplementaryCriteria))
             {
                 if (enableAllDelegateSearch && removeOwnerInDelegateSearch)
@@ -502,7 +502,9 @@ namespace com.pelvevel.biz.search
                                 List<string> qSMTP = new List<string>();
                                 var userGuidWithX = string.Format("\"{0}\"", SearchUtils.StringReplace(thisUserGuid, '-', 'X').Trim());
                                 qSMTP.Add(QueryLayer.BuildQuery(field.field, userGuidWithX, QueryOperator.Or, false));
-                                qSMTP.Add(QueryLayer.BuildQuery(ENUMFields.CVOWNER.ToString(), this.GetAllSMTPAddressesForUser(thisUserGuid), QueryOperator.Or, false));
+                                var smtpList = string.Equals(thisUserGuid, searchRequest.userInformation?.userGuid, StringComparison.OrdinalIgnoreCase)
+                                    ? this.GetAllSMTPAddressesForUser(thisUserGuid) : new DM2WebDB.dmSecurity().getPrimarySMTPAddresses(thisUserGuid);
+                                qSMTP.Add(QueryLayer.BuildQuery(ENUMFields.CVOWNER.ToString(), smtpList, QueryOperator.Or, false));
                                 ownerQueryList.Add(QueryLayer.BuildQuery(qSMTP, QueryOperator.Or));
                             }
                         }
