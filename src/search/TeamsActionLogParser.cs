@@ -319,8 +319,8 @@ namespace com.pelvevel.biz.search
                     AddNameValue(ref nameValues, "TEAMS_FILE_MIME_TYPE", teamsData.fileData.teamsFileMimeType);
                 }
                 // itemName is set only when the item name flag is set; file data without a name
-                // would make this call throw on null.
-                int itemNameIndexOf = itemName.LastIndexOf('.');
+                // adds no EXT_NAME.
+                int itemNameIndexOf = itemName?.LastIndexOf('.') ?? -1;
                 // The extension is the text after the last dot, so "report.final.docx" gives
                 // "docx"; a name with no dot adds no EXT_NAME.
                 if (itemNameIndexOf != -1)
@@ -361,9 +361,9 @@ namespace com.pelvevel.biz.search
                     {
                         if (nameValue.name == "SIZE_ON_DISK")
                         {
-                            // SIZE_ON_DISK is parsed as an int and then cast to uint, so a value
+                            // SIZE_ON_DISK is parsed as a long, the type of mediaSize, so a value
                             // that is not a number throws.
-                            idxitem.fsItem.mediaSize = (uint)int.Parse(nameValue.value);
+                            idxitem.fsItem.mediaSize = long.Parse(nameValue.value);
                         }
                     }
                 }
