@@ -307,7 +307,7 @@ namespace com.pelvevel.biz.search
                         { EdgeExtendedParams.CACHE_UPDATE.ToString(), bool.FalseString.ToLower() }
                     };
                     SetRoutingKeyInExtendedParam(extendedParams);
-                    opResp = queryLayer.UpdateDocuments(updateString, extendedParams);
+                    opResp = queryLayer.UpdateDocuments(updateString, extendedParams) ?? new CVSearchResp();
                     if (opResp?.proccessingInfo != null)
                     {
                         LogUtil.getLogger().DebugLvl("CentralIndexSearchCriteria:SubmitUpdateQuery", 2, jobId, $"Successfully updated [{opResp.proccessingInfo.updatedRows}] out of [{opResp.proccessingInfo.totalHits}] in [{opResp.proccessingInfo.timeTakenSeconds}] secs");
