@@ -27,8 +27,8 @@ namespace com.pelvevel.biz.search.federation
             public ARResultsMixer()
             {
 		results = new IRResultAggregate();
-                results.AggregateResponse.engineid = new System.Guid().ToString();
                 results.AggregateResponse = new CVSearchResp();
+                results.AggregateResponse.engineid = new System.Guid().ToString();
                 results.AggregateResponse.searchResult = new GResultItems();
                 results.AggregateResponse.proccessingInfo = new GProcessingInfo();
                 results.AggregateResponse.searchResult.resultItem = 
