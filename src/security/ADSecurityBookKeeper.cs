@@ -239,9 +239,10 @@ namespace com.pelvevel.biz.security
                     if(securityMap.ContainsKey(strSearchKeyName)) {
                         currentAuth = securityMap[strSearchKeyName];
                     } else {
-                        // The using block disposes the authenticator when the block exits, even
-                        // though that same object is stored in the cache and returned.
-                        using(currentAuth = new Authenticator()) {
+                        // The authenticator is stored in the cache and returned, so it is only
+                        // disposed when the login fails or throws.
+                        currentAuth = new Authenticator();
+                        try {
                             currentAuth.ADServerName = item.hostName;
                             if (currentAuth.AuthenticateAgainstAD(item.serviceUserName, DM2WebLib.dmConf.GetDecryptedPassword(item.servicePassword), item.domainName, item.secureLDAP, 0, string.Empty)) {
 						        currentAuth.SearchUserName = userName;
@@ -249,8 +250,12 @@ namespace com.pelvevel.biz.security
                             } else {
                                 // A failed login caches nothing, so the next request for the same
                                 // user tries the directory again.
+                                currentAuth.Dispose();
                                 return null;
                             }
+                        } catch {
+                            currentAuth.Dispose();
+                            throw;
                         }
                     }
 			    }
