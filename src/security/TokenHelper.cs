@@ -165,12 +165,13 @@ namespace com.pelvevel.biz.security
             if (IsDM2TokenType(tokenPrefix))
             {
                 String sessionId = DM2WebLib.Utils.LogInInfo.GetSessionIdFromDM2Token(token);
-                // The log branch runs only when the lookup fails but still returns a non-blank
-                // token; every other outcome goes through GetQSDKLoginToken.
-                if (!DM2WebDB.CommServ.QSDKSessionHelper.GetTokenForSession(sessionId, out qsdkToken) && !String.IsNullOrWhiteSpace(qsdkToken))
+                // The log branch runs when the lookup fails or returns a blank token and yields an
+                // empty token; a successful lookup goes through GetQSDKLoginToken.
+                if (!DM2WebDB.CommServ.QSDKSessionHelper.GetTokenForSession(sessionId, out qsdkToken) || String.IsNullOrWhiteSpace(qsdkToken))
                 {
                     // This is not a critical error and can happen due to collate failures/ gateway switches.
                     DM2WebLib.Utils.LogUtil.getLogger().DebugLvl(funcName, 1, "Couldnot fetch token for sessionId [{0}]", sessionId);
+                    qsdkToken = String.Empty;
                 }
                 else
                 {
