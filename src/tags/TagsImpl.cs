@@ -272,8 +272,8 @@ namespace com.pelvevel.biz.tags
             {
                 bool stat = false;
                 bool hasFilter = false;
-                // Throws if request.tags is null; the outer catch then logs it and returns an
-                // empty response with no error.
+                // Throws if request.tags is null; the outer catch then logs it and returns a
+                // response with error 1003.
                 ArrayList tags = getListOfTags(request.tags);
                 bool forceSync = request.forceSync;
                 var tagitf= global::DM2WebDB.dmTagging.instance();
@@ -396,6 +396,7 @@ namespace com.pelvevel.biz.tags
             catch (Exception ex)
             {
                 GlobalInitializer.getLogger().logException(source, ex);
+                resp.errList = new List<Error> { AddError(1003, ex.Message, source) };
             }
             return resp;
         }
@@ -507,6 +508,7 @@ namespace com.pelvevel.biz.tags
             catch (Exception ex)
             {
                 GlobalInitializer.getLogger().logException(source, ex);
+                resp.errList = new List<Error> { AddError(1003, ex.Message, source) };
             }
             return resp;
         }
