@@ -324,7 +324,7 @@ namespace com.pelvevel.biz.webanalytics
                 if (!string.IsNullOrWhiteSpace(userDataXML = XMLHelper.encode(data)) && !string.IsNullOrWhiteSpace(data.siteGUID))
                 {
                     DataTable dt = serverHandle.addViewOnlyUser(data.siteGUID, userDataXML, userID);
-                    if (dt != null)
+                    if (dt != null && dt.Rows != null && dt.Rows.Count > 0)
                     {
                         errorObject = new Error();
                         errorObject.errorCode = Convert.ToInt32(dt.Rows[0][0]);
