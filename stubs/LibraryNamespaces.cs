@@ -186,10 +186,6 @@ namespace SearchMgmt { }
 namespace SecondarySolr { }
 namespace ServerCommonDef { }
 namespace SevenZip { }
-namespace SharpXml.Xsl { }
-namespace SmartThreadPoolLib { }
-namespace SmartThreadPoolModel { }
-namespace SmartThreadPoolNetCore { }
 namespace SolrSearch { }
 namespace StructuredSearchNS { }
 namespace VelviVio { }

@@ -7,7 +7,7 @@ using DM2WebDB;
 using DM2WebLib;
 using DM2WebLib.CustomGen;
 using DM2WebLib.Utils;
-using SharpXml.Xsl;
+using System.Xml.Xsl;
 using System;
 using System.Collections.Generic;
 using System.Linq;

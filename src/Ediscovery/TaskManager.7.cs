@@ -9,7 +9,7 @@ using DM2WebLib.Utils;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using PluginManager;
-using SmartThreadPoolModel;
+using Amib.Threading;
 using System;
 using System.Collections.Concurrent;
 using System.Collections.Generic;

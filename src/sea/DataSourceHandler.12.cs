@@ -12,7 +12,7 @@ using System.Linq;
 using DM2WebDB;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
-using SmartThreadPoolNetCore;
+using Amib.Threading;
 using ServerCommonDef;
 using DM2WebLib.Utils;
 using QAPI.Constants;

@@ -12,7 +12,7 @@ using DM2WebLib.Utils;
 using System.Security.Cryptography;
 using Newtonsoft.Json.Schema;
 using ICSharpCode.SharpZipLib.Zip;
-using SmartThreadPoolNetCore;
+using Amib.Threading;
 using com.pelvevel.biz.sea.QAPIInt.DataProtection;
 using com.pelvevel.biz.common;
 using DM2GenericResp = DM2ContentIndexingMsg.DM2GenericResp;

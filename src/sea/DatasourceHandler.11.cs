@@ -1,6 +1,6 @@
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json.Linq;
-using SmartThreadPoolLib;
+using Amib.Threading;
 using System;
 using System.Collections.Generic ;
 using System.Collections.Concurrent;
