@@ -2,7 +2,7 @@ global using SearchUtils = com.pelvevel.biz.search.SearchUtils;
 
 namespace DM2WebLib
 {
-    // The first commit names the search helpers also as DM2WebLib.SearchUtils (SearchImpl.7.cs); the unqualified name stays the search one.
+    // The first commit names the search helpers also as DM2WebLib.SearchUtils (SearchImpl.DiscoveryAndPreview.cs); the unqualified name stays the search one.
     public class SearchUtils : com.pelvevel.biz.search.SearchUtils
     {
     }
