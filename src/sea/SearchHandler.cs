@@ -2489,7 +2489,7 @@ namespace com.pelvevel.biz.sea
                         errMsg = "Failed to perform update of search view";
                     }
 
-                    resp.error = utils.AddMsgError((int)errCode, errMsg, function);
+                    resp.error = utils.AddMsgError(errCode, errMsg, function);
                     return resp;
                 }
 
