@@ -653,14 +653,12 @@ namespace com.pelvevel.biz.dataService
 
         internal static List<CIServer> getAllFLAServers(List<int> clientIdList)
         {
-            List<CIServer> listOfServerInfo = GetServerInfoFromDT(new dmSecurity().getAllFLAServersList(clientIdList), "", "");
-            return listOfServerInfo;
+            return GetServerInfoFromDT(new dmSecurity().getAllFLAServersList(clientIdList), "", "");
         }
 
         internal static List<CIServer> getAllMathAnalyticsServers(List<int> idList, SearchReqType reqType)
         {
-            List<CIServer> listOfServerInfo = GetServerInfoFromDT(new dmSecurity().getAllMathAnalyticsServersList(idList, reqType), "", "");
-            return listOfServerInfo;
+            return GetServerInfoFromDT(new dmSecurity().getAllMathAnalyticsServersList(idList, reqType), "", "");
         }
 
         internal static List<CIServer> getCIServers(SiteMode mode = SiteMode.UNKNOWN, bool returnAllIndexServers = false, bool includeNonAdminNodes = false, bool returnValueForUI = false, string userGUID = null)

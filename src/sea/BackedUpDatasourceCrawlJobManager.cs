@@ -553,8 +553,7 @@ namespace com.pelvevel.biz.sea
 
             if (crawljobIdList?.Count > 0)
             {
-                var temp = new List<int>(){ crawljobIdList[0] };
-                return temp;
+                return new List<int>(){ crawljobIdList[0] };
             }
             return null;
         }

@@ -61,8 +61,7 @@ namespace com.pelvevel.biz.sea
                 urlParams.Add("dsId", dsId.ToString());
             }
             var url = string.Concat(SEACommonUtils.getRestBaseURL(ciserver.cIServerURL), string.Format("/dsstatus/{0}", jobId));
-            var response = HttpUtil.Get(url, urlParams, ref exception);
-            return response;
+            return HttpUtil.Get(url, urlParams, ref exception);
         }
 
         private bool IsSkipJsonParse(string propertyName)
