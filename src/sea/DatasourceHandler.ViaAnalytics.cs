@@ -116,7 +116,7 @@ namespace com.pelvevel.biz.sea
             var server = SEACommonUtils.getSEAServer(dsBasicInfo.cloudID, dsBasicInfo.clientId);
             if (server == null || server.cloudID <= 0)
             {
-                resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(10555
+                resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(SeaErrorCodeUtil.CI_SERVER_NOT_FOUND_FOR_CLOUD_ID_ERROR_CODE
                     , string.Format("CIServer not found for cloudid " + dsBasicInfo.cloudID.ToString()), "DataSourceHandler:GetStatusViaAnalytics");
             }
             else
@@ -278,7 +278,7 @@ namespace com.pelvevel.biz.sea
             var server = SEACommonUtils.getSEAServer(info.cloudID, info.clientId);
             if (server == null || server.cloudID <= 0)
             {
-                resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(10555
+                resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(SeaErrorCodeUtil.CI_SERVER_NOT_FOUND_FOR_CLOUD_ID_ERROR_CODE
                     , string.Format("CIServer not found for cloudid " + info.cloudID.ToString()), "DataSourceHandler:JobOperationViaAnalytics");
             }
             else
@@ -405,7 +405,7 @@ namespace com.pelvevel.biz.sea
             var server = SEACommonUtils.getSEAServer(info.cloudID, info.clientId);
             if (server == null || server.cloudID <= 0)
             {
-                resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(10555
+                resp.error = global::com.pelvevel.biz.common.utils.AddMsgError(SeaErrorCodeUtil.CI_SERVER_NOT_FOUND_FOR_CLOUD_ID_ERROR_CODE
                     , string.Format("CIServer not found for cloudid " + info.cloudID.ToString()), "DataSourceHandler:GetDataSourceHistoryViaAnalytics");
             }
             else
