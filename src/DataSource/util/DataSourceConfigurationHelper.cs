@@ -448,7 +448,7 @@ namespace com.pelvevel.biz.DataSource.util
                             if (CollResp != null && CollResp.error.errorCode > 0)
                             {
                                 var exceptionCode = CollResp.error.errorCode;
-                                if (CollResp.error.errorCode == 1002)
+                                if (CollResp.error.errorCode == DatasourceHandler.PseudoClientCreationFailed)
                                 {
                                     LogUtil.getLogger().DebugLvl(LOG_KEY_TAG, 5, "Pseudoclient creation failed!. Deleting orphan datasource.");
                                     exceptionCode = 10648;
