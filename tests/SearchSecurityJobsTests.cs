@@ -7,7 +7,7 @@ using Xunit;
 
 namespace BackEnd.Tests
 {
-    /// <summary>The search security, content-indexing, folder-browse and index-server lookup jobs (S5, S7, S8, S9, S14 in shared/jobs.md) left open by the first join.</summary>
+    /// <summary>The search security, content-indexing, folder-browse and index-server lookup jobs (S5, S7, S8, S9, S14 in shared/jobs.md).</summary>
     [Collection("host")]
     public class SearchSecurityJobsTests
     {
