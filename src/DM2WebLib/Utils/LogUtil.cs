@@ -53,12 +53,12 @@ namespace DM2WebLib.Utils
 
         public static void LogXMLObject(string source, string message, object obj)
         {
-            LogXMLObject(source, message, obj, 0UL, (int)DebugLevel.Level5);
+            LogXMLObject(source, message, obj, 0UL, DebugLevel.Level5);
         }
 
         public static void LogXMLObject(string source, string message, object obj, ulong jobId)
         {
-            LogXMLObject(source, message, obj, jobId, (int)DebugLevel.Level5);
+            LogXMLObject(source, message, obj, jobId, DebugLevel.Level5);
         }
 
         /// <summary>
