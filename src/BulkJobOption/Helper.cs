@@ -167,7 +167,7 @@ namespace com.pelvevel.biz.BulkJobOption
         {
             // Flag 0 (None) is outside the range, so a legal-hold job counts as having no valid
             // restore flag.
-            return (restoreFlag >= (int)RestoreFlag.OnlyAddItemsToRS
+            return (restoreFlag >= RestoreFlag.OnlyAddItemsToRS
                 && restoreFlag <= RestoreFlag.EXPORT_PAGE_PDF);
         }
 

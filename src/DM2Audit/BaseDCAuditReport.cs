@@ -149,7 +149,7 @@ namespace com.pelvevel.biz.DM2Audit
             {
                 // The index endpoint expects an array, so the single record object is wrapped as
                 // "[{...}]".
-                string jsonData = string.Format("[{0}]", ((Newtonsoft.Json.Linq.JObject)data.GetJsonData()).ToString());
+                string jsonData = string.Format("[{0}]", data.GetJsonData().ToString());
 
                 DM2WebLib.HttpUtil.HttpResp resp = DM2WebLib.HttpUtil.HttpPostString(
                                                       new DM2WebLib.HttpUtil.HttpReq()
@@ -184,7 +184,7 @@ namespace com.pelvevel.biz.DM2Audit
             string _methodName = "BaseDCAuditReport:PostData";
             try
             {
-                string jsonData = string.Format("[{0}]", ((Newtonsoft.Json.Linq.JObject)data.GetJsonData()).ToString());
+                string jsonData = string.Format("[{0}]", data.GetJsonData().ToString());
                 DM2WebLib.Utils.LogUtil.getLogger().DebugLvl(_methodName, 20, "Data {0}", jsonData);
 
                 PostDataResp resp = new global::com.pelvevel.biz.sea.PostDataHandler().PostJSONData(0, AuditDataSourceId, jsonData);

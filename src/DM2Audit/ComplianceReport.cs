@@ -347,7 +347,7 @@ namespace com.pelvevel.biz.DM2Audit
                                 {
                                 new GenericEntity
                                 {
-                                    groupId = (int)masterGroupId,
+                                    groupId = masterGroupId,
                                     _type_ = EntityType.userGroup
                                 }
                                 },

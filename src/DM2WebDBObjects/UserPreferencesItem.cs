@@ -57,59 +57,59 @@ namespace DM2WebDBObjects
             ulong parsed;
 
             // read all settings from database first
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.DisableBrowse.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.DisableBrowse.ToString());
             if (tmp != null)
                 disableBrowse = tmp.ToString();
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.DisableMyContents.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.DisableMyContents.ToString());
             if (tmp != null)
                 disableMycontents = tmp.ToString();
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.DisableSearch.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.DisableSearch.ToString());
             if (tmp != null)
                 disableSearch = tmp.ToString();
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.EndUserBasedSecurity.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.EndUserBasedSecurity.ToString());
             if (tmp != null)
                 endUserBasedSecurity = tmp.ToString();
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.HideFileAdvanceTab.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.HideFileAdvanceTab.ToString());
             if (tmp != null)
                 hideFileAdvanceTab = tmp.ToString();
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.HideEmailAdvanceTab.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.HideEmailAdvanceTab.ToString());
             if (tmp != null)
                 hideEmailAdvanceTab = tmp.ToString();
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.DefaultSearchTabToShow.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.DefaultSearchTabToShow.ToString());
             if (tmp != null)
                 defaultSearchTabToShow = tmp.ToString();
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.SwitchReviewSetOnItemAdd.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.SwitchReviewSetOnItemAdd.ToString());
             if (tmp != null)
                 switchReviewSetOnItemAdd = tmp.ToString();
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.MaxNumResultSets.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.MaxNumResultSets.ToString());
             if (tmp != null && ulong.TryParse(tmp.ToString(), out parsed))
                 maxNumResultSets = parsed;
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.MaxNumQueries.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.MaxNumQueries.ToString());
             if (tmp != null && ulong.TryParse(tmp.ToString(), out parsed))
                 maxNumQueries = parsed;
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.NumResultsPerPageInResSet.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.NumResultsPerPageInResSet.ToString());
             if (tmp != null && ulong.TryParse(tmp.ToString(), out parsed))
                 numResultsPerPageInResultSet = parsed;
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.NumResultsPerPageInSearchRes.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.NumResultsPerPageInSearchRes.ToString());
             if (tmp != null && ulong.TryParse(tmp.ToString(), out parsed))
                 numResultsPerPageInSearchRes = parsed;
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.EmailExportToPST.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.EmailExportToPST.ToString());
             if (tmp != null)
                 emailExportToPST = tmp.ToString();
 
-            tmp = ((dmSetting)new dmSetting()).GetSetting(EDMSetting.EnableDocHighlight.ToString());
+            tmp = new dmSetting().GetSetting(EDMSetting.EnableDocHighlight.ToString());
             if (tmp != null)
                 enableDocHighlight = tmp.ToString();
         }

@@ -1469,7 +1469,7 @@ namespace com.pelvevel.biz.downloadFile
                     {
                         devFileStream = CVFile.Open(path, FileMode.Open, FileAccess.Read, FileShare.Read);
                         blockReader = new BinaryReader(devFileStream);
-                        blockReader.BaseStream.Position = (long)(tempOffset * blockSize);
+                        blockReader.BaseStream.Position = tempOffset * blockSize;
                         fileData = blockReader.ReadBytes(GetCIFile.CHUNK_SIZE);
                     }
 

@@ -105,7 +105,7 @@ namespace com.pelvevel.biz.indexing
                         // false is still cached below.
                         if (sourceInfo == null || requests.Exists(item => !sourceInfo.ContainsKey(item)) ||
                             !Enum.TryParse(sourceInfo["sourcetype"], true, out sourceType) ||
-                            (CloudSourceType)sourceType == CloudSourceType.NONE  ||
+                            sourceType == CloudSourceType.NONE  ||
                             !Enum.TryParse(sourceInfo["subsourcetype"], true, out subSourceType))
                         {
                             error = IndexingUtil.GetErrorObj(funcName, 10640, "Failed to fetch source and subsourcetype for input datasourceId [" + datasourceId + "]");

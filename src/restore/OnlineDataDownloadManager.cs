@@ -944,7 +944,7 @@ namespace com.pelvevel.biz.restore
             try
             {
                 dmDownload dmd = new dmDownload();
-                dmd.Update(downloadGUID, 0, filePath, CVFile.GetFileLength(filePath), string.Format("DataCubeExport"), (EDMDownload)EDMDownload.DataCubeExport, 0);
+                dmd.Update(downloadGUID, 0, filePath, CVFile.GetFileLength(filePath), string.Format("DataCubeExport"), EDMDownload.DataCubeExport, 0);
                 dmd.UpdateDownloadStatus(downloadGUID, (int)(DM2WebLib.Utils.Utilities.WebActionsStatus.Completed));
             }
             catch (Exception ex)

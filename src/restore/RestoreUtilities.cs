@@ -879,7 +879,7 @@ namespace com.pelvevel.biz.restore
             string netPswd = string.Empty;
             bool result = dmClientObj.GetDm2CacheInfo(clientId, out folderName, out netUsername, out netPswd);
 
-            int ss = (int)netPswd.Length;
+            int ss = netPswd.Length;
             netPassword = DM2WebLib.dmConf.DecryptInputString(netPswd, ref ss);
             return result;
         }

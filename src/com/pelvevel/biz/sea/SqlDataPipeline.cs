@@ -150,7 +150,7 @@ namespace com.pelvevel.biz.com.pelvevel.biz.sea
             if (success == true)
             {
                 // Integer division truncates, so 1999 ms is logged as 1 second.
-                long elapsedTimeInSeconds = (long)(stopwatch.ElapsedMilliseconds / 1000);
+                long elapsedTimeInSeconds = stopwatch.ElapsedMilliseconds / 1000;
                 LogUtil.getLogger().Error("SqlDataPipeline::doCrawl", "Total time taken to perform crawl operation : {0} Number of items imported : {1}", elapsedTimeInSeconds, itemListCount);
             }
 

@@ -335,11 +335,11 @@ namespace com.pelvevel.biz.com.pelvevel.biz.ExchangeIndex.Retention
             {
                 if (docCount.Key.ToLower() == "true")
                 {
-                    mbxMail.validCount = (int)docCount.Value;
+                    mbxMail.validCount = docCount.Value;
                 }
                 else if (docCount.Key.ToLower() == "false")
                 {
-                    mbxMail.agedCount = (int)docCount.Value;
+                    mbxMail.agedCount = docCount.Value;
                 }
             }
 
