@@ -2300,8 +2300,7 @@ namespace com.pelvevel.biz.common
                     {
                         // A non-numeric userGroupId throws here, and the catch below turns it into
                         // -1.
-                        int userGroupId = int.Parse(nameValuePair.value);
-                        return userGroupId;
+                        return int.Parse(nameValuePair.value);
                     }
                 }
             }
