@@ -118,8 +118,8 @@ namespace com.pelvevel.biz.DM2Audit
                     // Param order is the user name, then the remote IP taken from the session.
                     paramDetails.paramDatas.Add(username);
                     paramDetails.paramDatas.Add(remoteIP);
-                    auditOperation.operationMsgId = 4;
-                    paramDetails.paramMsgId = 1646;
+                    auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_DM2_LOGOUT;
+                    paramDetails.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_LOGOUT;
                     auditOperation.paramList.Add(paramDetails);
                     this.dataBaseAuditResponse(auditOperation);
                 }
@@ -205,16 +205,16 @@ namespace com.pelvevel.biz.DM2Audit
             switch (operationType)
             {
                 case OperationType.ADD:
-                    operationMsgId = 486;
-                    paraMsgId = 1424;
+                    operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_DM2_COMMAND_ADD;
+                    paraMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_COMMAND_ADDED;
                     break;
                 case OperationType.DELETE:
-                    operationMsgId = 487;
-                    paraMsgId = 1425;
+                    operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_DM2_COMMAND_DELETE;
+                    paraMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_COMMAND_DELETED;
                     break;
                 case OperationType.VIEW:
-                    operationMsgId = 488;
-                    paraMsgId = 1426;
+                    operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_DM2_COMMAND_UPDATE;
+                    paraMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_COMMAND_UPDATED;
                     break;
             }
 
@@ -280,7 +280,7 @@ namespace com.pelvevel.biz.DM2Audit
                     numOfItems = req.resultItems.resultItem.Count;
 
                 DM2AuditOperation auditOperation = new DM2AuditOperation();
-                auditOperation.operationMsgId = 306; // ReviewSetOperation
+                auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_DM2_REVIEW_SET_OPERATION; // ReviewSetOperation
                 auditOperation.userId = userId;
                 auditOperation.paramList = new List<AuditParamDetails>();
 
@@ -349,7 +349,7 @@ namespace com.pelvevel.biz.DM2Audit
                 }
 
                 DM2AuditOperation auditOperation = new DM2AuditOperation();
-                auditOperation.operationMsgId = 306; // ReviewSetOperation
+                auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_DM2_REVIEW_SET_OPERATION; // ReviewSetOperation
                 auditOperation.userId = userId;
                 auditOperation.paramList = new List<AuditParamDetails>();
 
@@ -399,7 +399,7 @@ namespace com.pelvevel.biz.DM2Audit
                 }
 
                 DM2AuditOperation auditOperation = new DM2AuditOperation();
-                auditOperation.operationMsgId = 307; //Restore
+                auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_DM2_RESTORE_PROCESS; //Restore
                 auditOperation.userId = userId;
                 auditOperation.paramList = new List<AuditParamDetails>();
                 AuditParamDetails paramDetail = new AuditParamDetails();
@@ -479,12 +479,12 @@ namespace com.pelvevel.biz.DM2Audit
                 }
 
                 DM2AuditOperation auditOperation = new DM2AuditOperation();
-                auditOperation.operationMsgId = 308; //Submit-to-ERM
+                auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_DM2_ERM_SUBMIT; //Submit-to-ERM
                 auditOperation.userId = userId;
                 auditOperation.paramList = new List<AuditParamDetails>();
                 AuditParamDetails paramDetail = new AuditParamDetails();
                 paramDetail.paramDatas = new List<string>();
-                paramDetail.paramMsgId = 657; //PARAM_MSGID_SUBMIT_TO_ERM
+                paramDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_ERM_SUBMIT; //PARAM_MSGID_SUBMIT_TO_ERM
                 paramDetail.paramDatas.Add(username);
                 paramDetail.paramDatas.Add(totalItems.ToString());
                 paramDetail.paramDatas.Add(connectorName);
@@ -527,7 +527,7 @@ namespace com.pelvevel.biz.DM2Audit
                 }
 
                 DM2AuditOperation auditOperation = new DM2AuditOperation();
-                auditOperation.operationMsgId = 309; //Download
+                auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_DM2_DOWNLOAD_ITEM; //Download
                 auditOperation.userId = userId;
                 auditOperation.paramList = new List<AuditParamDetails>();
                 AuditParamDetails paramDetail = new AuditParamDetails();
@@ -608,12 +608,12 @@ namespace com.pelvevel.biz.DM2Audit
                 }
 
                 DM2AuditOperation auditOperation = new DM2AuditOperation();
-                auditOperation.operationMsgId = 310; //Annotation
+                auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_DM2_ANNOTATION; //Annotation
                 auditOperation.userId = userId;
                 auditOperation.paramList = new List<AuditParamDetails>();
                 AuditParamDetails paramDetail = new AuditParamDetails();
                 paramDetail.paramDatas = new List<string>();
-                paramDetail.paramMsgId = 661; //PARAM_MSGID_ANNOTATION
+                paramDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_ANNOTATION; //PARAM_MSGID_ANNOTATION
                 paramDetail.paramDatas.Add(userName);
                 paramDetail.paramDatas.Add(resultItemId);
                 paramDetail.paramDatas.Add(containerName);
@@ -656,12 +656,12 @@ namespace com.pelvevel.biz.DM2Audit
                 }
 
                 DM2AuditOperation auditOperation = new DM2AuditOperation();
-                auditOperation.operationMsgId = 311; //Legal Hold
+                auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_DM2_LEGALHOLD_ITEM; //Legal Hold
                 auditOperation.userId = userId;
                 auditOperation.paramList = new List<AuditParamDetails>();
                 AuditParamDetails paramDetail = new AuditParamDetails();
                 paramDetail.paramDatas = new List<string>();
-                paramDetail.paramMsgId = 662; //PARAM_MSGID_LEGAL_HOLD
+                paramDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_LEGALHOLD; //PARAM_MSGID_LEGAL_HOLD
                 // The job id is the only param recorded for a hold.
                 paramDetail.paramDatas.Add(jobId.ToString());
                 auditOperation.paramList.Add(paramDetail);
@@ -713,7 +713,7 @@ namespace com.pelvevel.biz.DM2Audit
                 }
 
                 DM2AuditOperation auditOperation = new DM2AuditOperation();
-                auditOperation.operationMsgId = 312;
+                auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_DM2_TAGGING;
                 auditOperation.userId = userId;
                 auditOperation.paramList = new List<AuditParamDetails>();
                 AuditParamDetails paramDetail = new AuditParamDetails();
@@ -724,7 +724,7 @@ namespace com.pelvevel.biz.DM2Audit
                 // does not cover everything selected.
                 if (isSelectAll)
                 {
-                    paramDetail.paramMsgId = 664;
+                    paramDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_TAGGING_ON_CONTAINER;
                     string contName = (request.container != null && !string.IsNullOrEmpty(request.container.containerName)) ? request.container.containerName : "" ;
                     paramDetail.paramDatas.Add(contName);
                 }
@@ -735,7 +735,7 @@ namespace com.pelvevel.biz.DM2Audit
                     {
                         count = request.items.resultItem.Count;
                     }
-                    paramDetail.paramMsgId = 663;
+                    paramDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_TAGGING_ITEM_OPERATION;
                     paramDetail.paramDatas.Add(Convert.ToString(count));
                 }
                 auditOperation.paramList.Add(paramDetail);
@@ -767,12 +767,12 @@ namespace com.pelvevel.biz.DM2Audit
                 }
 
                 DM2AuditOperation auditOperation = new DM2AuditOperation();
-                auditOperation.operationMsgId = 379; //DOWNLOAD
+                auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_WEB_DOWNLOAD_OPERATION; //DOWNLOAD
                 auditOperation.userId = userId;
                 auditOperation.paramList = new List<AuditParamDetails>();
                 AuditParamDetails paramDetail = new AuditParamDetails();
                 paramDetail.paramDatas = new List<string>();                
-                paramDetail.paramMsgId = 1035; //PARAM_MSGID_DOWNLOAD                                                              
+                paramDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DOWNLOAD_OPERATION; //PARAM_MSGID_DOWNLOAD                                                              
                 paramDetail.paramDatas.Add(filePath);
                 paramDetail.paramDatas.Add(source);
                 paramDetail.paramDatas.Add(destination);
@@ -931,14 +931,14 @@ namespace com.pelvevel.biz.DM2Audit
                 }
 
                 DM2AuditOperation auditOperation = new DM2AuditOperation();
-                auditOperation.operationMsgId = 622;
+                auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_COMPLIANCE_USER_DELETED_EMAILS;
                 auditOperation.userId = userId;
 
                 auditOperation.paramList = new List<AuditParamDetails>();
                 AuditParamDetails paramDetail = new AuditParamDetails();
                 paramDetail.paramDatas = new List<string>();
 
-                paramDetail.paramMsgId = 1686;
+                paramDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_COMPLIANCE_ADMINUSER_DELETED_EMAILS;
                 // This can add a null entry when the request has no user information.
                 paramDetail.paramDatas.Add(searchRequest?.userInformation?.userName);
                 paramDetail.paramDatas.Add(deletedItemCount.ToString());
@@ -986,20 +986,20 @@ namespace com.pelvevel.biz.DM2Audit
                 {
                     case 1:
                         {
-                            auditOperation.operationMsgId = 647;
-                            paramDetail.paramMsgId = 1742;
+                            auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_V2_CASE_DEFN_CREATE;
+                            paramDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_V2_CASE_DEFN_CREATED;
                             break;
                         }
                     case 2:
                         {
-                            auditOperation.operationMsgId = 649;
-                            paramDetail.paramMsgId = 1744;
+                            auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_V2_CASE_DEFN_UPDATE;
+                            paramDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_V2_CASE_DEFN_UPDATED;
                             break;
                         }
                     case 3:
                         {
-                           auditOperation.operationMsgId = 648;
-                           paramDetail.paramMsgId = 1743;
+                           auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_V2_CASE_DEFN_DELETE;
+                           paramDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_V2_CASE_DEFN_DELETED;
                            break;
                         }                                                                              
                 }
@@ -1066,12 +1066,12 @@ namespace com.pelvevel.biz.DM2Audit
                     printStatus = printStatus + " Failed";
                 }
                 DM2AuditOperation auditOperation = new DM2AuditOperation();
-                auditOperation.operationMsgId = 388; //print
+                auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_DM2_PRINTING; //print
                 auditOperation.userId = userId;
                 auditOperation.paramList = new List<AuditParamDetails>();
                 AuditParamDetails paramDetail = new AuditParamDetails();
                 paramDetail.paramDatas = new List<string>();
-                paramDetail.paramMsgId = 1074; //  PARAM_MSGID_PRINT 
+                paramDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_PRINTING; //  PARAM_MSGID_PRINT 
                 paramDetail.paramDatas.Add(userName);
                 paramDetail.paramDatas.Add(printStatus);
                 paramDetail.paramDatas.Add(fileName);
@@ -1098,14 +1098,14 @@ namespace com.pelvevel.biz.DM2Audit
             try
             {
                 DM2AuditOperation auditOperation = new DM2AuditOperation();
-                auditOperation.operationMsgId = 622;
+                auditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_COMPLIANCE_USER_DELETED_EMAILS;
                 // There is no null check, so a null loggedInUser throws and is logged by the catch
                 // below.
                 auditOperation.userId = loggedInUser.userId;
                 auditOperation.paramList = new List<AuditParamDetails>();
                 AuditParamDetails paramDetail = new AuditParamDetails();
                 paramDetail.paramDatas = new List<string>();
-                paramDetail.paramMsgId = 1146;
+                paramDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_COMPLIANCE_EMAILS_DELETED;
                 paramDetail.paramDatas.Add(selectedItemCount.ToString());
                 paramDetail.paramDatas.Add(deletedItemCount.ToString());
                 paramDetail.paramDatas.Add(clientNames);
@@ -1134,22 +1134,22 @@ namespace com.pelvevel.biz.DM2Audit
             switch (operationType)
             {
                 case OperationType.ADD:
-                    operationMsgId = 401;
-                    paraMsgId = 1104;
+                    operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_DM2_CASE_CREATE;
+                    paraMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_CASE_CREATED;
                     break;
                 case OperationType.EDIT:
-                    operationMsgId = 402;
-                    paraMsgId = 1105;
+                    operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_DM2_CASE_UPDATE;
+                    paraMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_CASE_UPDATED;
 
                     //Create additional record in db if name of case is changed
                     if (!string.Equals(caseName, previousCaseName, StringComparison.OrdinalIgnoreCase))
                     {
                         DM2AuditOperation renameAuditOperation = new DM2AuditOperation();
-                        renameAuditOperation.operationMsgId = 405;
+                        renameAuditOperation.operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_DM2_CASE_NAME_CHANGE;
                         renameAuditOperation.userId = loggedInUser.userId;
                         renameAuditOperation.paramList = new List<AuditParamDetails>();
                         AuditParamDetails renameParamDetail = new AuditParamDetails();
-                        renameParamDetail.paramMsgId = 1108;
+                        renameParamDetail.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_CASE_RENAMED;
                         renameParamDetail.paramDatas = new List<string>();
                         renameParamDetail.paramDatas.Add(previousCaseName);
                         renameParamDetail.paramDatas.Add(caseName);
@@ -1159,12 +1159,12 @@ namespace com.pelvevel.biz.DM2Audit
                     }                    
                     break;
                 case OperationType.CHANGE_DEFAULT:
-                    operationMsgId = 403;
-                    paraMsgId = 1106;
+                    operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_DM2_CASE_CLOSE;
+                    paraMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_CASE_CLOSED;
                     break;
                 case OperationType.DELETE:
-                    operationMsgId = 404;
-                    paraMsgId = 1107;
+                    operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_DM2_CASE_DELETE;
+                    paraMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_CASE_DELETED;
                     break;
                 // VIEW leaves both ids at 0, and the record below is still written.
                 case OperationType.VIEW:
@@ -1181,7 +1181,7 @@ namespace com.pelvevel.biz.DM2Audit
             paramDetail.paramDatas.Add(loggedInUser.userName);
             // Add records carry only the case name and user. Every other operation also gets the
             // HTML-encoded comments.
-            if (paraMsgId != 1104)
+            if (paraMsgId != AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_CASE_CREATED)
             {
                 paramDetail.paramDatas.Add(replaceHtmlTags(comments));
             }
@@ -1228,14 +1228,14 @@ namespace com.pelvevel.biz.DM2Audit
                 switch (operationType)
                 {
                     case OperationType.ADD:
-                        operationMsgId = 538;
+                        operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_DM2_SEARCHADMIN_ADD_PREF;
                         break;
                     case OperationType.VIEW:
                     case OperationType.EDIT:
-                        operationMsgId = 540;
+                        operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_DM2_SEARCHADMIN_MODIFY_PREF;
                         break;
                     case OperationType.DELETE:
-                        operationMsgId = 539;
+                        operationMsgId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_DM2_SEARCHADMIN_DELETE_PREF;
                         break;
                 }
 
@@ -1259,18 +1259,18 @@ namespace com.pelvevel.biz.DM2Audit
 
                     // Commonly used params for all operations
                     AuditParamDetails userPrefParam = new AuditParamDetails();
-                    userPrefParam.paramMsgId = 1499;
+                    userPrefParam.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_SEARCHADMIN_PREF_NAME;
                     userPrefParam.paramDatas = new List<string>();
                     userPrefParam.paramDatas.Add(adminPreference.userPrefName);
 
                     // Message id for preference value which is common to read, update and insert
                     AuditParamDetails userPrefValueParam = new AuditParamDetails();
-                    userPrefValueParam.paramMsgId = 1500;
+                    userPrefValueParam.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_SEARCHADMIN_PREF_VALUE;
                     userPrefValueParam.paramDatas = new List<string>();
                     userPrefValueParam.paramDatas.Add(adminPreference.userPrefValue);
 
                     AuditParamDetails usersIdorNameParam = new AuditParamDetails();
-                    usersIdorNameParam.paramMsgId = 1501;
+                    usersIdorNameParam.paramMsgId = AuditConstants.AUDIT_OPERATION_PARAM_ID.GUIAUDIT_PARAMS_DM2_SEARCHADMIN_PREF_TARGET;
                     usersIdorNameParam.paramDatas = new List<string>();
 
                     if (adminPreference.userInfoList != null && adminPreference.userInfoList.Count > 0)

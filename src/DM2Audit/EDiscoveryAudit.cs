@@ -41,10 +41,10 @@ namespace com.pelvevel.biz.DM2Audit
             {
                 // Each operation has a fixed audit message id. Create maps to 594 and Configure to
                 // 593.
-                case EDiscoveryOperationType.Create: AuditMessageId = 594; break;
-                case EDiscoveryOperationType.Configure: AuditMessageId = 593; break;
-                case EDiscoveryOperationType.Update: AuditMessageId = 596; break;
-                case EDiscoveryOperationType.Delete: AuditMessageId = 595; break;
+                case EDiscoveryOperationType.Create: AuditMessageId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_EDISCOVERY_CREATE; break;
+                case EDiscoveryOperationType.Configure: AuditMessageId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_EDISCOVERY_CONFIGURE; break;
+                case EDiscoveryOperationType.Update: AuditMessageId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_EDISCOVERY_UPDATE; break;
+                case EDiscoveryOperationType.Delete: AuditMessageId = AuditConstants.AUDIT_OPERATION_MESSAGE_ID.GUIAUDIT_OPS_EDISCOVERY_DELETE; break;
                 // An out-of-range cast value leaves the id at 0, so nothing is audited.
                 default:
                     LogUtil.getLogger().DebugLvl(function, 10, "Undefined EDiscoveryOperationType received : [{0}]. No audit will be executed", type.ToString());
