@@ -10,9 +10,7 @@ public class DM2Session
 
     public static string CreateSession()
     {
-        string guid = Guid.NewGuid().ToString();
-
-        return guid;
+        return Guid.NewGuid().ToString();
     }
 
     /// <summary>
@@ -20,9 +18,7 @@ public class DM2Session
     /// </summary>
     public static bool UpdateSession(string key)
     {
-        bool retVal = dmUserSession.isSessionValid(key);
-        
-      	return retVal;
+        return dmUserSession.isSessionValid(key);
     }
 
     private static TimeSpan getSessionTimeOut()

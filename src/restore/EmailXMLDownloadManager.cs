@@ -99,9 +99,7 @@ namespace com.pelvevel.biz.restore
                 return null;
 
             // Removes every occurrence of the prefix, not only a leading one.
-            string output = input.Replace("emailxml-", String.Empty);
-
-            return output;
+            return input.Replace("emailxml-", String.Empty);
         }
 
         /// <summary>
@@ -119,9 +117,7 @@ namespace com.pelvevel.biz.restore
                 return null;
 
             // Adds the prefix only when missing, so applying it twice gives the same id.
-            string output = (!input.StartsWith(prefix)) ? prefix + input : input;
-
-            return output;
+            return (!input.StartsWith(prefix)) ? prefix + input : input;
         }
 
         protected override void ValidateDownloadReq(DownloadRequest downloadReq)

@@ -462,9 +462,7 @@ namespace com.pelvevel.biz.restore
                 seedFileName = seedFileName.Substring(0, index);
             }
 
-            string fileName = pathImpl.CombinePath(directory, seedFileName + this.FileExtension);
-
-            return fileName;
+            return pathImpl.CombinePath(directory, seedFileName + this.FileExtension);
         }
 
         /// <summary>
