@@ -385,7 +385,7 @@ namespace com.pelvevel.biz.Ediscovery
 
             /// <summary>
             /// Empty, whitespace and match-all "*:*" filters are removed from the passed list
-            /// itself, so the caller's list is changed. "fq" values go through aen; "q" values are
+            /// itself, so the caller's list is changed. "fq" values go through RemoveLocalParams; "q" values are
             /// returned as given.
             /// </summary>
             internal List<string> GetFilters(string key, List<string> filters)
@@ -398,7 +398,7 @@ namespace com.pelvevel.biz.Ediscovery
                     {
                         filters.ForEach(delegate(string v)
                         {
-                            retList.Add(TaskManager.aen(v));
+                            retList.Add(TaskManager.RemoveLocalParams(v));
                             return;
                         });
                     }
@@ -458,7 +458,7 @@ namespace com.pelvevel.biz.Ediscovery
                 {
                     if (name == "fq")
                     {
-                        this.retList.Add(TaskManager.aen(value));
+                        this.retList.Add(TaskManager.RemoveLocalParams(value));
                         return;
                     }
                     if (name == "q")
@@ -475,7 +475,7 @@ namespace com.pelvevel.biz.Ediscovery
 
             internal void AddFilter(string v)
             {
-                this.retList.Add(TaskManager.aen(v));
+                this.retList.Add(TaskManager.RemoveLocalParams(v));
             }
         }
         #endregion

@@ -5,15 +5,6 @@ using System.Xml;
 
 namespace com.pelvevel.biz.Ediscovery
 {
-    public partial class TaskManager
-    {
-        /// <summary>The filter query without its local-parameter block (RemoveLocalParams).</summary>
-        internal static string aen(string fqFilter)
-        {
-            return RemoveLocalParams(fqFilter);
-        }
-    }
-
     internal static class TaskManagerCalls
     {
         /// <summary>An element named after the workflow input.</summary>
