@@ -752,7 +752,7 @@ namespace com.pelvevel.biz.Ediscovery
             {
                 eDiscovery ediscoverycs = new eDiscovery();
                 GetEDiscoveryClientPropertiesRequest request = ediscoverycs.getEDiscoveryClientRequest(
-                    (ListPropertyLevels)ListPropertyLevels.DETAIL, LocaleId, UserId, clientId);
+                    ListPropertyLevels.DETAIL, LocaleId, UserId, clientId);
                 string clientPropsRequest = ediscoverycs.getEDiscoveryClient(request, LocaleId, UserId);
                 _logger.DebugLvl("EDiscoveryHelper:GetEDiscoveryClientProperties", 10, "Client Properties from database {0}", clientPropsRequest);
                 XMLHelper.ReadXml(clientPropsRequest, res);

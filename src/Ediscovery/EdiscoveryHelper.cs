@@ -547,7 +547,7 @@ namespace com.pelvevel.biz.Ediscovery
                 // Int32.Parse throws on a null, empty or non-numeric value, and that exception
                 // reaches the catch below and is rethrown with the "Unable to add edge role"
                 // prefix.
-                var isClientId = new DM2WebDB.dmClient().GetAttributeValueFromAPP_PlanProp((int)planId, "Analytics Index Server Id");
+                var isClientId = new DM2WebDB.dmClient().GetAttributeValueFromAPP_PlanProp(planId, "Analytics Index Server Id");
                 LogUtil.getLogger().DebugLvl(FN, 10, "Analytics Index Server Id[{0}] for planId[{1}].", isClientId, planId);
                 var isIntClientId = Int32.Parse(isClientId);
                 // A client id of zero or less is treated as "no index server set for the plan",

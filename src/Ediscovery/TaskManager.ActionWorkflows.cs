@@ -659,7 +659,7 @@ namespace com.pelvevel.biz.Ediscovery
                 // For Search data sources, MOVEAWAY and DELETE use a ping-back variant when live
                 // browse is on; the other listed operations and the not-live-browse cases use a
                 // binder query variant.
-                if ((int)dsType == (int)DM2ContentIndexingDataContract.EDSType.Search
+                if (dsType == (int)DM2ContentIndexingDataContract.EDSType.Search
                     && (req.operation == AppMsg.EDiscoveryOperation.MOVEAWAY
                         || req.operation == AppMsg.EDiscoveryOperation.DELETE
                         || req.operation == AppMsg.EDiscoveryOperation.ARCHIVEPOLICY
@@ -677,7 +677,7 @@ namespace com.pelvevel.biz.Ediscovery
                         finalOperation = $"{req.operation.ToString()}_BinderQuery";
                     }
                 }
-                else if ((int)dsType == (int)DM2ContentIndexingDataContract.EDSType.Search
+                else if (dsType == (int)DM2ContentIndexingDataContract.EDSType.Search
                          && (req.operation == AppMsg.EDiscoveryOperation.MOVE_TO_LIBRARY))
                 {
                     finalOperation = $"{req.operation.ToString()}_UserBinderQuery";

@@ -58,7 +58,7 @@ namespace com.pelvevel.biz.Ediscovery
                 task.taskInfo = new WebReportMsg.ProfileTaskInfo()
                 {
                     summary = string.Format("Action_{0}_{1}_{2}", eDiscoveryReq.operation.ToString(), CurrentLoggedInUser.userName.Replace('\\', '_'), DM2WebLib.Utilities.DateTimeToUnixTime(DateTime.Now)),
-                    taskType = (WebReportMsg.ProfileTaskType)WebReportMsg.ProfileTaskType.DATA_PROCESS,
+                    taskType = WebReportMsg.ProfileTaskType.DATA_PROCESS,
                 };
 
                 #endregion

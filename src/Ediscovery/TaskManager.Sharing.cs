@@ -61,7 +61,7 @@ namespace com.pelvevel.biz.Ediscovery
                             // The earlier data source is looked up by the stored name, not by the
                             // stored id; the id is only used for logging and for the
                             // deletion-completed marker.
-                            int dataSourceId = this.helper.CheckIfExists(_propDic["taskHandlerName"], (SEDSType)SEDSType.EXTENDED_CLASS_EDiscoveryFederatedDataSource, ref searchViewStatus);
+                            int dataSourceId = this.helper.CheckIfExists(_propDic["taskHandlerName"], SEDSType.EXTENDED_CLASS_EDiscoveryFederatedDataSource, ref searchViewStatus);
                             if (dataSourceId > 0)
                             {
                                 logger.DebugLvl("TaskManager::HandleFederatedSearchInfo", 10, $"Datasource Id retrieved: {dataSourceId} for Federated Search Id", lastFederatedSearchId);
