@@ -231,8 +231,9 @@ namespace com.pelvevel.biz.com.pelvevel.biz.CentralIndex
                         properties.nameValues.Add(new NameValueMap { name = PREVIEW_PATH_FIELD, value = previewPath });
                     }
                 }
-                // Content indexed is CI_STATUS 1 (CentralIndexSearchCriteria.6.cs:529, ContentIndexingEmailDatasource.cs:153-155); FindItemsForCI selects
-                // CI_STATUS_JOB.CONTENTINDEXING_SUCCESS, 0 as a fresh insert's READY (CentralIndexSearchCriteria.4.cs:678): an indexed item is not taken again.
+                // Content indexed is CI_STATUS 1 (CentralIndexSearchCriteria.QueryCriteria.cs:529, ContentIndexingEmailDatasource.cs:153-155);
+                // FindItemsForCI selects CI_STATUS_JOB.CONTENTINDEXING_SUCCESS, 0 as a fresh insert's READY
+                // (CentralIndexSearchCriteria.IndexUpdates.cs:684-689): an indexed item is not taken again.
                 properties.nameValues.Add(new NameValueMap { name = ContentIndexFields.CI_STATUS, value = "1" });
                 if (req.CustomProperties?.nameValues != null)
                 {
