@@ -8,7 +8,6 @@ namespace AuthUtility { }
 namespace BKServices { }
 namespace CIQueryLib { }
 namespace ContentIndexing { }
-namespace ContentStoreCVMsgUtils { }
 namespace CPManager { }
 namespace CR.RevisedDM2WebLibCore { }
 namespace CV.Web.Misc { }
@@ -47,7 +46,6 @@ namespace CVRecall.Base.SOLR { }
 namespace CVRecall.Clients.RecallServiceClient { }
 namespace CVRecall.Common.EncryptionUtils { }
 namespace CVRecall.DataProviders.SOLR.Search { }
-namespace CVRecall.Message.RecallServiceMsg { }
 namespace CVRecall.Messaging { }
 namespace CVRecall.Messaging.RecallServiceCore.Constants { }
 namespace CVSEViewMaker { }
@@ -133,7 +131,6 @@ namespace DM2WebCore { }
 namespace DM2WebCorrelateLib { }
 namespace DM2WebService { }
 namespace DMAppSchema { }
-namespace DMCVMsgMgmt { }
 namespace DMGeneric { }
 namespace DMIndexReqRespStrings { }
 namespace DMSubclientManagement { }
