@@ -45,6 +45,11 @@ namespace BackEnd.Tests
             Assert.Equal("<boolean>true</boolean>", TestHost.Post("/ContainerManagement/CheckContainerAccess", string.Format(access, "VIEW", b)));
             Assert.Equal("<boolean>false</boolean>", TestHost.Post("/ContainerManagement/CheckContainerAccess", string.Format(access, "EDIT", b)));
             Assert.Equal("<boolean>false</boolean>", TestHost.Post("/ContainerManagement/CheckContainerAccess", string.Format(access, "VIEW", a)));
+            string rename = "<ContainerOperationReq><container><containerId>" + b + "</containerId><containerName>r17-taken</containerName>"
+                + "<containerType>ENTITY_REVIEW</containerType></container><entityType>ENTITY_REVIEW</entityType><fromSite>COMPLIANCE</fromSite>"
+                + "<operationType>UPDATE</operationType><userGuid>" + Reviewer + "</userGuid></ContainerOperationReq>";
+            string refused = TestHost.Post("/ContainerManagement/performContainerOperation", rename);
+            Assert.Contains("User does not have edit access to the r17-taken container.", refused);
             string shared = List(Reviewer);
             Assert.Contains("<containerName>r17-gamma</containerName>", shared);
             Assert.DoesNotContain("r17-alpha", shared);
@@ -95,6 +100,8 @@ namespace BackEnd.Tests
             Assert.Equal(new[] { "/data/a.txt", "/data/b.txt" }, rows.ConvertAll(r => r["FilePath"]));
             Assert.Contains("<documentId>d-r18-2</documentId>", rows[1]["INFO"]);
             Assert.Contains("User does not have Edit access to the container", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", string.Format(req, Reviewer)));
+            string patch = string.Format(req, Reviewer).Replace("ADDITEM", "PATCH");
+            Assert.Contains("User does not have Edit access to the container", TestHost.Post("/ContainerManagement/PerformContainerItemOperation", patch));
             Assert.Equal(2, WebDbStore.Select("resultSetItem", "containerGuid", guid).Count);
         }
 
@@ -143,6 +150,7 @@ namespace BackEnd.Tests
             string after = TestHost.Post("/ContainerManagement/GetItems", get);
             Assert.Contains("<totalHits>1</totalHits>", after);
             Assert.DoesNotContain("d-r18-x", after);
+            Assert.Contains("User does not have view access to the container", TestHost.Post("/ContainerManagement/GetItems", get.Replace(Admin, Reviewer)));
             Assert.Contains("User does not have view access to the container", TestHost.Post("/ContainerManagement/GetItems", get.Replace(Admin, Reviewer).Replace("</containerType>", "</containerType><containerOwnerType>USER_CONTAINER</containerOwnerType>")));
         }
 

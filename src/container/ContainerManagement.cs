@@ -589,7 +589,7 @@ namespace com.pelvevel.biz.container
             try
             {
                 IContainerOperation container = ContainerFactory.getContainer(updateRequest.entityType);
-                if (updateRequest.container.containerOwnerType != DM2OwnerType.GLOBAL && !container.checkContainerAcces(updateRequest.userGuid, updateRequest.container.containerId, (int)updateRequest.entityType, DM2WebDB.dmContainer.Container_Access.EDIT))
+                if (StoredOwnerType(updateRequest.container) != DM2OwnerType.GLOBAL && !container.checkContainerAcces(updateRequest.userGuid, updateRequest.container.containerId, (int)updateRequest.entityType, DM2WebDB.dmContainer.Container_Access.EDIT))
                 {
                     if (response.errList == null) { response.errList = new List<DM2ContentIndexingDataContract.Error>();}
                     response.errList.Add(utils.AddError(4003, "User does not have edit access to the " + updateRequest.container.containerName + " container.", "ContainerManagement:updateContainers"));
@@ -812,7 +812,7 @@ namespace com.pelvevel.biz.container
                 IContainerOperation container = ContainerFactory.getContainer(containerReq.containerOpReq.container.containerType);
 
 
-                if (containerReq.containerOpReq.container.containerOwnerType == DM2OwnerType.GLOBAL || container.checkContainerAcces(containerReq.containerOpReq.userGuid, containerReq.containerOpReq.container.containerId, (int)containerReq.containerOpReq.container.containerType, DM2WebDB.dmContainer.Container_Access.VIEW))
+                if (StoredOwnerType(containerReq.containerOpReq.container) == DM2OwnerType.GLOBAL || container.checkContainerAcces(containerReq.containerOpReq.userGuid, containerReq.containerOpReq.container.containerId, (int)containerReq.containerOpReq.container.containerType, DM2WebDB.dmContainer.Container_Access.VIEW))
                 {
 
                     if (containerReq.operateOnEntityType == DM2ContentIndexingDataContract.DM2EntityType.ENTITY)
@@ -853,7 +853,7 @@ namespace com.pelvevel.biz.container
 
             IContainerOperation container = ContainerFactory.getContainer(updateItemReq.container.containerType);
 
-            if (updateItemReq.container.containerOwnerType == DM2OwnerType.GLOBAL || container.checkContainerAcces(updateItemReq.userInfo.userGuid, updateItemReq.container.containerId, (int)updateItemReq.container.containerType, DM2WebDB.dmContainer.Container_Access.EDIT))
+            if (StoredOwnerType(updateItemReq.container) == DM2OwnerType.GLOBAL || container.checkContainerAcces(updateItemReq.userInfo.userGuid, updateItemReq.container.containerId, (int)updateItemReq.container.containerType, DM2WebDB.dmContainer.Container_Access.EDIT))
             {
                 resp = container.UpdateItem(updateItemReq);
             }
@@ -865,6 +865,12 @@ namespace com.pelvevel.biz.container
             }           
 
             return resp;
+        }
+
+        /// <summary>The owner type the container is stored with, not the one the request claims; null when none is stored under its id or GUID.</summary>
+        private static DM2OwnerType? StoredOwnerType(DM2ContentIndexingDataContract.Container container)
+        {
+            return new DM2WebDB.dmContainer().GetContainer(container.containerId, container.containerGuid)?.containerOwnerType;
         }
 
         public GetUserAndGroupListForSharingResp getSharedObjectsOnEntity(GetUserAndGroupListForSharingReq req)
