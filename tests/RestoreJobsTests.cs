@@ -320,6 +320,16 @@ namespace BackEnd.Tests
             Assert.Equal("<base64Binary>" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("<export>r10</export>")) + "</base64Binary>", TestHost.Post("/GetCIFile/getFileStream", string.Format(stream, requestId)));
             Assert.DoesNotContain("base64Binary>PGV4", TestHost.Post("/GetCIFile/getFileStream", string.Format(stream, requestId)));
             Assert.Contains("Database has no values", TestHost.Post("/GetCIFile/getDownloadFile", string.Format(req, "no-such-download", "")));
+            // A stream download reads a file of the restore folder only.
+            const string streamed = "<OpenFileReq><fileParams><CommonDataItem><id>8</id><name>StreamDownload</name></CommonDataItem>"
+                + "<CommonDataItem><id>16</id><name>{0}</name></CommonDataItem></fileParams></OpenFileReq>";
+            string prepared = System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "rj-" + downloadId + ".xml");
+            System.IO.File.Copy(file, prepared);
+            string inside = TestHost.Post("/GetCIFile/getDownloadFile", string.Format(streamed, prepared));
+            Assert.Contains("<data>" + System.Convert.ToBase64String(System.Text.Encoding.UTF8.GetBytes("<export>r10</export>")) + "</data>", inside);
+            string outside = TestHost.Post("/GetCIFile/getDownloadFile", string.Format(streamed, file));
+            Assert.Contains("Invalid sourcePath", outside);
+            Assert.DoesNotContain("<data>", outside);
             Assert.EndsWith("/r10-report_0.xml</string>", TestHost.Post("/GetCIFile/viewEDRMXml", "<RestoreFileRequest><downloadId>" + downloadId + "</downloadId><userInfo><userGuid>" + AdminGuid
                 + "</userGuid><userName>admin</userName></userInfo><pageSize>10</pageSize><prefix>http://x/</prefix></RestoreFileRequest>"));
             string page = System.IO.Directory.GetFiles(System.IO.Path.Combine(DM2WebLib.dmConf.getRestoreFolderPath(), "WebServerFiles", AdminGuid), "r10-report_0.xml", System.IO.SearchOption.AllDirectories).Single();

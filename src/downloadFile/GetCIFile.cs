@@ -389,9 +389,22 @@ namespace com.pelvevel.biz.downloadFile
                         }
                         else if (this.downloadType == eDownloadType.StreamDownload && !string.IsNullOrEmpty(sourcePath))
                         {
-                            string sSourcepathId = Guid.NewGuid().ToString();
-                            addEntryToDM2Session(sSourcepathId, sourcePath);
-                            fileResponse.fileContent = this.getFileContent(sSourcepathId);
+                            // The requested path must stay within the restore folder, where downloads are prepared.
+                            string restoreFolderPath = Path.GetFullPath(dmConf.getRestoreFolderPath());
+                            string sanitizedSourcePath = Path.GetFullPath(Path.Combine(restoreFolderPath, sourcePath));
+                            string restoreRoot = restoreFolderPath.TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
+
+                            if (sanitizedSourcePath.StartsWith(restoreRoot))
+                            {
+                                string sSourcepathId = Guid.NewGuid().ToString();
+                                addEntryToDM2Session(sSourcepathId, sanitizedSourcePath);
+                                fileResponse.fileContent = this.getFileContent(sSourcepathId);
+                            }
+                            else
+                            {
+                                objErr = new Error() { errorCode = 1001, errLogMessage = string.Format("Invalid sourcePath [{0}]", sourcePath) };
+                                errList.Add(objErr);
+                            }
                         }
                         else if (this.downloadType == eDownloadType.Native)
                         {
