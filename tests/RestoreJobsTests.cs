@@ -268,6 +268,20 @@ namespace BackEnd.Tests
             Assert.Equal(HttpStatusCode.InternalServerError, TestHost.Send("/RetrieveItemFromNFSStore/StartRetrieve", TestHost.Admin, string.Format(nfs, file + ".gone")).StatusCode);
         }
 
+        [Fact]
+        public void RecallThroughTheApiKeepsTheFileInItsFolder()
+        {
+            string folder = System.IO.Path.Combine(System.IO.Path.GetTempPath(), "rj-recall-" + System.Guid.NewGuid().ToString("N"));
+            var req = new com.pelvevel.biz.search.RetrieveReq { ArchiveFileID = 6102, ArchiveFileOffset = 0, CommcellNumber = 1,
+                UserGuid = AdminGuid, DestinationPath = System.IO.Path.Combine(folder, "r8-doc"), FileName = "r8-recalled.txt" };
+            string recalled = com.pelvevel.biz.restore.RetrieveItemThroughAPI.Retrieve(req).DownloadPath;
+            Assert.Equal(System.IO.Path.Combine(folder, "r8-doc", "r8-recalled.txt"), recalled);
+            Assert.True(System.IO.File.Exists(recalled));
+            req.FileName = "../r8-escaped.txt";
+            Assert.Throws<System.InvalidOperationException>(() => com.pelvevel.biz.restore.RetrieveItemThroughAPI.Retrieve(req));
+            Assert.False(System.IO.File.Exists(System.IO.Path.Combine(folder, "r8-escaped.txt")));
+        }
+
         // A job of a task whose restore options ask for PDF conversion or not, as the task manager keeps it.
         private static string TaskJob(bool convertToPDF)
         {

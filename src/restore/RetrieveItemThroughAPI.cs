@@ -894,7 +894,13 @@ namespace com.pelvevel.biz.restore
 
             if (!string.IsNullOrEmpty(req.FileName))
             {
+                // As in InitializeComponent, the file name must not take the file out of its folder.
+                string destinationFolder = System.IO.Path.GetFullPath(destinationPath).TrimEnd(Path.DirectorySeparatorChar) + Path.DirectorySeparatorChar;
                 destinationPath = System.IO.Path.Combine(destinationPath, req.FileName);
+                if (!System.IO.Path.GetFullPath(destinationPath).StartsWith(destinationFolder))
+                {
+                    throw new InvalidOperationException("Invalid input params");
+                }
             }
 
             string EvmgrCClient = Environment.MachineName + "~" + Pelvevel.Messaging.RecallService.Utils.GetEvmgrCPortNumber().ToString();
