@@ -203,7 +203,8 @@ namespace com.pelvevel.biz.container.type
             catch (Exception e)
             {
                 GlobalInitializer.getLogger().DebugLvl(msgName, 1, "Unable to process this request due to the following error :" + e.Message);
-
+                getQuerySetResp.errList = new List<DM2ContentIndexingDataContract.Error>();
+                getQuerySetResp.errList.Add(utils.AddError(4502, "Unable to process this request due to the following error :" + e.Message, msgName));
             }
 
             return getQuerySetResp;
@@ -243,6 +244,11 @@ namespace com.pelvevel.biz.container.type
                                 if (response.searchQueries != null)
                                 {
                                     deleteResp = DeleteQueries(response.searchQueries);
+                                }
+                                else if (response.errList != null)
+                                {
+                                    if (deleteResp.errList == null) deleteResp.errList = new List<DM2ContentIndexingDataContract.Error>();
+                                    deleteResp.errList.AddRange(response.errList);
                                 }
                             }
 
