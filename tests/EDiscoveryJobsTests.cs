@@ -358,6 +358,7 @@ namespace BackEnd.Tests
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/EDiscoverySvc/CreateInventory", "<InventoryInfo><inventoryName>inv-v1-9801</inventoryName><analyticsEngineCloud><cloudId>9801</cloudId></analyticsEngineCloud></InventoryInfo>"));
             Assert.Contains(Crawled("eDiscoveryClient"), d => (string)d["Name"] == "fileserver1" && (string)d["ClientId"] == "4");
             Assert.Contains("\"handlerName\":\"GetFileServers\"", ask("GetSupportedServers"));
+            Assert.Contains("\"fq\":[\"((contentid:* NOT r_appTypeIds:*) OR r_appTypeIds:((11) OR (42)", ask("GetSupportedServers"));
         }
 
         [Fact]

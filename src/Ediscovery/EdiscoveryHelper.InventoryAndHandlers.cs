@@ -542,10 +542,13 @@ namespace com.pelvevel.biz.Ediscovery
                     supportedServersHandlers = new DCubeDataContract.SearchHandlerInfoResp();
                     supportedServersHandlers.handlerInfos = new List<DCubeDataContract.SearchHandlerInfo>();
                     // Add parent handler
-                    supportedServersHandlers.handlerInfos.Add(GetSupportedServer(EdiscoveryHelper.GET_FILESERVERS, FileServerHandlerFieldList(), EdiscoveryHelper.FILESERVERS_HANDLERFILTER));
+                    // The file server filter template takes the same app type ids as in CreateHandlers.
+                    string fileServerAppTypes = new EdiscoveryQueryBuilder().BuildQuery(EdiscoveryHelper.FIELD_R_APP_TYPE_IDS, new List<string>{
+                        "11", "42", "43", "33", "13", "106", "17", "18", "19", "20", "21", "29", "74", "64", "63", "36" }, false);
+                    supportedServersHandlers.handlerInfos.Add(GetSupportedServer(EdiscoveryHelper.GET_FILESERVERS, FileServerHandlerFieldList(),
+                        string.Format(EdiscoveryHelper.FILESERVERS_HANDLERFILTER, fileServerAppTypes)));
 
-                    // Unlike CreateHandlers, the cached SQL entry filters only on app type 81, and
-                    // the file server entry passes the raw template without app type ids.
+                    // Unlike CreateHandlers, the cached SQL entry filters only on app type 81.
                     string filterValue = string.Format(EdiscoveryHelper.HANDLERFILTER, EdiscoveryHelper.FIELD_R_APP_TYPE_IDS, 81);
                     supportedServersHandlers.handlerInfos.Add(GetSupportedServer(EdiscoveryHelper.GET_SQL_SERVERS, CommonServerHandlerFieldList(), filterValue));
 
