@@ -91,7 +91,7 @@ namespace com.pelvevel.biz.Ediscovery
 
         private void InitializeEdiscoveryHelper()
         {
-            _ediscoveryHelper.GetWebServerRoleName = GetWebServerRoleName;
+            _ediscoveryHelper.GetWebServerRoleName = () => GetWebServerRoleName?.Invoke();
             // Each handler reads this instance's event when it fires, so subscribers added after
             // construction still receive the forwarded events.
             _ediscoveryHelper.ConfigureEdge += (object s, EdgeDriveEventArgs a) => { ConfigureEdge?.Invoke(s,a); };
