@@ -399,6 +399,31 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void EditOfACommandOffersTheStoredIndexOfAnEnumParameter()
+        {
+            const string view = "OutlookContentStoreCommands", guid = "F0000000-0000-0000-0000-00000000B861";
+            WebDbStore.Insert("advSearchGroup", "viewName", view, "GroupID", "86", "GroupName", "DISPLAY", "MaxCount", "1");
+            WebDbStore.Insert("advSearchField", "viewName", view, "groupId", "86", "FieldGuid", guid, "FieldName", "displayOptions", "FieldLabel", "Show",
+                "DataType", "string", "MonikerType", "0", "UIControlType", "combo", "DefaultValues", "0-Summary,1-Preview,2-Full");
+            // The view's groups were cached before this group was added: read them again.
+            DM2WebLib.DM2Cache.CacheImpl.Remove("OutlookCommands", DM2WebLib.DM2Cache.CacheImpl.CacheEntity.DM2CmdActions);
+            TestHost.Post("/Commands/UpdateOrAddCommand", "<CommandInsertRequest><command><actions><DM2CmdAction><actionId>86</actionId>"
+                + "<actionName>DISPLAY</actionName><paramValues><DM2CmdParameter><paramGuid>" + guid + "</paramGuid>"
+                + "<valueMap><name>displayOptions</name><value>1</value></valueMap></DM2CmdParameter></paramValues></DM2CmdAction></actions>"
+                + "<basicInfo><name>cmd-display</name><retentionPeriod>-1</retentionPeriod></basicInfo><users><DM2CmdTarget>"
+                + "<entityId>9B2E1D3F-8C4A-4F7B-8D2C-3E9A5B7F1C22</entityId></DM2CmdTarget></users></command><operation>OPERATION_ADD</operation>"
+                + "</CommandInsertRequest>");
+            string listed = TestHost.Post("/Commands/ViewCommands", "<DM2CmdViewReq><pagesize>100</pagesize></DM2CmdViewReq>");
+            string id = System.Text.RegularExpressions.Regex.Match(listed,
+                "<cmdid>(\\d+)</cmdid>((?!</DM2BasicCmdInfo>).)*<name>cmd-display<").Groups[1].Value;
+            const string cmd = "<CommandRequest><commandId>{0}</commandId></CommandRequest>";
+            // The summary shows the option's text; the edit form starts on the stored index, one of its selectable values.
+            Assert.Contains("<name>displayOptions</name><value>Preview</value>", TestHost.Post("/Commands/GetCommand", string.Format(cmd, id)));
+            Assert.Matches("<fieldName>displayOptions</fieldName>((?!</AdvanceSearchFieldData>).)*<initialDefaultValue>((?!</initialDefaultValue>).)*"
+                + "<name>1</name>", TestHost.Post("/Commands/OnEditCommand", string.Format(cmd, id)));
+        }
+
+        [Fact]
         public void CreatedUsersGetTheirDomainNameAndJoinAGroup()
         {
             string created = TestHost.Post("/utils/CreateUser", "<NewUserRequest><emailId>erin@corp.example</emailId><domainName>CORP</domainName><domainId>4</domainId></NewUserRequest>");

@@ -243,9 +243,10 @@ namespace com.pelvevel.biz.commands
         /// <summary>
         /// Full view of one command for the UI. Checks rights, adds schedule details, resolves the
         /// names of targets, creator and modifier, changes the copy-option naming, and converts
-        /// enum parameters into display text.
+        /// enum parameters into display text unless enumAsText is false (the edit form keeps the stored index).
         /// </summary>
-        public DM2ContentIndexingMsg.DM2CmdInfo GetCommand(Int32 commandId, CvEntitiesMsg.UserEntity userInfo, HandleXMLReqInterface appMgrItf)
+        public DM2ContentIndexingMsg.DM2CmdInfo GetCommand(Int32 commandId, CvEntitiesMsg.UserEntity userInfo, HandleXMLReqInterface appMgrItf,
+            bool enumAsText = true)
         {
             DM2ContentIndexingMsg.DM2CmdInfo cmdInfo = new DM2ContentIndexingMsg.DM2CmdInfo();
             appMgrInterface = appMgrItf;
@@ -335,7 +336,8 @@ namespace com.pelvevel.biz.commands
 
                 // Must run last. It rewrites parameter values, which the checks above compare as
                 // raw stored strings.
-                HandleSpecialEnumParams(userInfo, cmdInfo);
+                if (enumAsText)
+                    HandleSpecialEnumParams(userInfo, cmdInfo);
             }
             catch (System.Data.SqlClient.SqlException sqlEx)
             {
@@ -972,7 +974,7 @@ namespace com.pelvevel.biz.commands
                     throw new CommandException(editResp.actions.err.errorCode, editResp.actions.err.errLogMessage);
 
                 //get the command to be edited.
-                DM2ContentIndexingMsg.DM2CmdInfo cmdInfo = GetCommand(commandId, userInfo, appMgrItf);
+                DM2ContentIndexingMsg.DM2CmdInfo cmdInfo = GetCommand(commandId, userInfo, appMgrItf, false);
                 if(cmdInfo == null)
                     throw new CommandException(1003, "Failed to get command from DB");
 
