@@ -101,6 +101,25 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ArchiveSearchesFindTheirOwnKindOfItemAndShownFoldersComeWithTheItems()
+        {
+            // Only DATA_TYPE holds 1 or 2 in these items: the index-server stand-in reads a tagged filter ({!tag=cv}DATA_TYPE:(...))
+            // as a match on any field.
+            int sc = Subclient("s1kinds");
+            string Item(string id, int dataType, int ciState, int sizeKb) => Doc(id, id + ".dat", sc, sizeKb)
+                .Replace("\"DATA_TYPE\":1,\"CISTATE\":1", "\"DATA_TYPE\":" + dataType + ",\"CISTATE\":" + ciState);
+            Seed("s1kinds", Item("s1k-f", 1, 3333, 5), Item("s1k-e", 2, 3333, 6), Item("s1k-d", 4, 17, 7));
+            string Found(string type, string extra = "") => string.Join(",", Regex.Matches(TestHost.Post("/SearchImpl/Search",
+                SearchReq(sc, extra).Replace("</appIdList>", "</appIdList>" + type)), "<documentId>(.*?)</documentId>").Select(m => m.Groups[1].Value)
+                .OrderBy(d => d));
+            Assert.Equal("s1k-e,s1k-f", Found(""));
+            Assert.Equal("s1k-e", Found("<applicationType>SEARCH_EML</applicationType>"));
+            Assert.Equal("s1k-f", Found("<applicationType>SEARCH_FSAR</applicationType>"));
+            string showFolders = "<queryParams><SearchParameters><param>SHOW_FOLDERS</param><value>true</value></SearchParameters></queryParams>";
+            Assert.Equal("s1k-d,s1k-e,s1k-f", Found("", showFolders));
+        }
+
+        [Fact]
         public void SuggestionsAndStatisticsComeFromTheSubclientsCore()
         {
             int sc = Subclient("s5core");

@@ -466,17 +466,16 @@ namespace com.pelvevel.biz.search
 
                 switch (applicationType)
                 {
-                    // SEARCH_EML adds the FILE data type but sets showEmailsOnly, and SEARCH_FSAR
-                    // adds the email types but sets showFilesOnly. This pairing follows
-                    // SearchDataType as it is defined.
+                    // SEARCH_EML adds the email types and sets showEmailsOnly, and SEARCH_FSAR
+                    // adds the FILE data type and sets showFilesOnly.
                     case CVSearchType.SEARCH_EML:
-                        dataTypes.Add(((int)SearchDataType.FILE).ToString());
+                        dataTypes.Add(((int)SearchDataType.EMAIL).ToString());
+                        dataTypes.Add(((int)SearchDataType.EMAIL_STUB).ToString());
                         showEmailsOnly = true;
                         break;
 
                     case CVSearchType.SEARCH_FSAR:
-                        dataTypes.Add(((int)SearchDataType.EMAIL).ToString());
-                        dataTypes.Add(((int)SearchDataType.EMAIL_STUB).ToString());
+                        dataTypes.Add(((int)SearchDataType.FILE).ToString());
                         showFilesOnly = true;
                         break;
 
