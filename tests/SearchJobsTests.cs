@@ -120,6 +120,21 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void ASearchOverTwoSecurityGroupsFindsTheItemsOfBoth()
+        {
+            int sc = Subclient("s1groups"), other = Subclient("s1groups2");
+            Seed("s1groups", Doc("s1g-a", "a.txt", sc, 1), Doc("s1g-b", "b.txt", other, 1));
+            string otherGroup = "<CVGalaxySecurityGroup><appIdList><int>" + other + "</int></appIdList><ccn>2</ccn></CVGalaxySecurityGroup>";
+            string found = TestHost.Post("/SearchImpl/Search", SearchReq(sc).Replace("</galaxyFilter>", otherGroup + "</galaxyFilter>")
+                .Replace("<searchProcessingInfo>", "<listOfCIServer><CIServer><cIServerURL>http://127.0.0.1:" + dmConf.GetSetting("IndexServerPort", "")
+                + "/solr/s1groups</cIServerURL><collections><string>s1groups</string></collections><version>11.36</version></CIServer></listOfCIServer>"
+                + "<searchProcessingInfo>"));
+            Assert.Contains("<totalHits>2</totalHits>", found);
+            Assert.Contains("<documentId>s1g-a</documentId>", found);
+            Assert.Contains("<documentId>s1g-b</documentId>", found);
+        }
+
+        [Fact]
         public void SuggestionsAndStatisticsComeFromTheSubclientsCore()
         {
             int sc = Subclient("s5core");

@@ -383,7 +383,7 @@ namespace com.pelvevel.biz.search
 
                 if (isGroup)
                 {
-                    queries = GetAppIdList(group);
+                    queries.AddRange(GetAppIdList(group));
                 }
 
                 // Conditional-write requests also match documents by client id together with
@@ -410,9 +410,8 @@ namespace com.pelvevel.biz.search
                 }
             }
 
-            // queries holds the list from the last group that had an appIdList, plus any
-            // conditional-write client filters added since then. Earlier groups' app id queries
-            // are replaced rather than merged, because GetAppIdList reassigns the list.
+            // queries holds the app id queries of every group that had an appIdList, plus any
+            // conditional-write client filters, all ORed together.
             qGalaxyCriteria = QueryLayer.BuildQuery(queries, QueryOperator.OR);
         }
 
