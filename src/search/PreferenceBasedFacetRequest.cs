@@ -76,11 +76,11 @@ namespace com.pelvevel.biz.search
             facetInfoDictionary.Add("MODIFIEDTIME", FetchFacetCount(EDMUserPreference.FACET_DATE));
             facetInfoDictionary.Add("SIZEINKB", FetchFacetCount(EDMUserPreference.FACET_SIZE));
             facetInfoDictionary.Add("CLIENTID", FetchFacetCount(EDMUserPreference.FACET_CLIENT));
-            // Email facets are left out for MAIL_SYSTEM, extensions for notification searches, and
+            // Email facets are left out for FILE_SYSTEM, extensions for notification searches, and
             // DATA_TYPE is added only for file system searches.
             if (cvSearchType != CVSearchType.NOTIFICATION_SEARCH)
                 facetInfoDictionary.Add("EXT_NAME", FetchFacetCount(EDMUserPreference.FACET_FILTER));
-            if (cvSearchType != CVSearchType.MAIL_SYSTEM)
+            if (cvSearchType != CVSearchType.FILE_SYSTEM)
             { 
                  facetInfoDictionary.Add("EMAIL_FROM_STRING", FetchFacetCount(EDMUserPreference.FACET_SENDER));
                  facetInfoDictionary.Add("CUSTODIAN", FetchFacetCount(EDMUserPreference.FACET_CUSTODIANS));
