@@ -106,6 +106,8 @@ namespace com.pelvevel.biz.search.federation
 		    }
 		    first = false;
 		}
+		// The map is emptied once mixed, so a later search on the same federator mixes only its own result sets.
+		resultMap.Clear();
 		long rollingResltsSize = rollingResults.Count;
 		// One round can add several items, so the list can overshoot. For example, a page size of
 		// 3 with two full engines gives 4 items after round two; the extra ones are trimmed.
