@@ -300,6 +300,18 @@ namespace BackEnd.Tests
         }
 
         [Fact]
+        public void MailSearchFallsBackWithTheRequestedIdsWhenTheCloudSearchFails()
+        {
+            int sc = Subclient("s6rest");
+            Seed("s6rest", Doc("s6a", "a.txt", sc, 1), Doc("s6c", "c.txt", sc, 3));
+            // The cloud server's core holds no documents, so the cloud search fails and the other server is searched.
+            int cloud = Subclient("s6azure");
+            WebDbStore.Update("indexServer", new object[] { "cloudId", WebDbStore.IntValue("subclient", "cloudId", "id", cloud) }, "serverType", "Typer_Azure");
+            string found = TestHost.Post("/SearchImpl/SearchMailByServerType", string.Format(ItemsReq, "<int>" + cloud + "</int><int>" + sc + "</int>", sc));
+            Assert.Contains("<totalHits>2</totalHits>", found);
+        }
+
+        [Fact]
         public void LatestBackupMetadataOfAMailboxComesFromItsExchangeIndex()
         {
             int sc = Subclient("s6mail", "Exchange Index", 137);

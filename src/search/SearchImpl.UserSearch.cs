@@ -170,14 +170,15 @@ namespace com.pelvevel.biz.search
             bool rethrowException = false)
         {
             DM2ContentIndexingMsg.CVSearchResp results = null;
+            List<string> contentId = null;
+            bool contentIdUpdated = false;
             try
             {
                 //  Group by Index pool
                 List<List<DM2ContentIndexingMsg.CIServer>> groups = cloudServers?.GroupBy(s => AnalyticsEngineImpl.GetIndexServerPoolClientIdByCloudId(s.cloudID))?.Select(g => g.ToList())?.ToList();
                 // This holds a reference to the request's own list, not a copy. SetContentId below
                 // swaps in a new list and later puts this one back.
-                List<string> contentId = ReadContentId(req);
-                bool contentIdUpdated = false;
+                contentId = ReadContentId(req);
                 // On cloud indexes, content ids are stored with the user guid as a prefix. Ids
                 // that already contain "!" are kept as they are. Bare ids become "<userguid>!<id>"
                 // in lower case. For example, "AbC" with guid "G1" becomes "g1!abc".
@@ -218,8 +219,7 @@ namespace com.pelvevel.biz.search
                     }
                 }
                 // Restores the caller's original ids so the fallback search and the caller see the
-                // request unchanged. This is skipped when an exception occurs, so the request
-                // keeps the prefixed ids in that case.
+                // request unchanged. The catch below restores them too when an exception occurs.
                 if (contentIdUpdated)
                 {
                     SetContentId(req, contentId);
@@ -228,6 +228,10 @@ namespace com.pelvevel.biz.search
             catch (Exception ex)
             {
                 GlobalInitializer.getLogger().logException(nameof(SearchImpl) + ":" + nameof(SearchMailOnCloudServers), ex);
+                if (contentIdUpdated)
+                {
+                    SetContentId(req, contentId);
+                }
                 if (rethrowException)
                 {
                     throw;
