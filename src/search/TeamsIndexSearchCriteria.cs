@@ -131,7 +131,8 @@ namespace com.pelvevel.biz.search
                 {
                     ids.Add(item.guid);
 
-                    previousData[item.guid] = new List<string>();
+                    // Index 0 holds the request's BACKUPTIME, null when the item has none.
+                    previousData[item.guid] = new List<string> { null };
                     foreach (var nameVal in item.customProperties.nameValues)
                     {
                         switch (nameVal.name)
@@ -151,7 +152,7 @@ namespace com.pelvevel.biz.search
                                 instanceName = nameVal.value;
                                 break;
                             case "BACKUPTIME":
-                                previousData[item.guid].Add(nameVal.value);
+                                previousData[item.guid][0] = nameVal.value;
                                 break;
                         }
                     }
@@ -233,12 +234,12 @@ namespace com.pelvevel.biz.search
                         // 2: BACKUPTIME, then new request path, then the indexed CI_URL, from the
                         // order of adds). A match swaps that old prefix for the new path and
                         // stamps the request's backup time. Example: old "/T/ch1", new "/T/ch9",
-                        // indexed "/T/ch1/msg" becomes "/T/ch9/msg". An item with no BACKUPTIME
-                        // property shifts these positions.
-                        if (resItem.filePath.Contains(previousData[guidNeedUpdate][2]))
+                        // indexed "/T/ch1/msg" becomes "/T/ch9/msg". A guid not yet in the index has
+                        // no old path and matches nothing; an item with no BACKUPTIME keeps its own.
+                        if (previousData[guidNeedUpdate].Count > 2 && resItem.filePath.Contains(previousData[guidNeedUpdate][2]))
                         {
                             resItem.filePath = resItem.filePath.Replace(previousData[guidNeedUpdate][2], previousData[guidNeedUpdate][1]);
-                            resItem.backupTime = int.Parse(previousData[guidNeedUpdate][0]);
+                            resItem.backupTime = previousData[guidNeedUpdate][0] != null ? int.Parse(previousData[guidNeedUpdate][0]) : resItem.backupTime;
                         }
                     }
 

@@ -1241,6 +1241,7 @@ namespace Pelvevel.InfoRetrieval
                 }
                 item.documentId = (string)doc["CONTENTID"];
                 item.parentGuid = (string)doc["PARENT_GUID"];
+                item.cvObjectGuid = Text(doc, "CV_OBJECT_GUID");
                 item.filePath = (string)doc["CI_URL"];
                 item.aFileId = Number(doc, "AFILEID"); item.aFileOffset = Number(doc, "AFILEOFFSET"); item.aFileLength = Number(doc, "AFILELENGTH");
                 item.appId = (int)Number(doc, "APPID"); item.appType = (int)Number(doc, "APPTYPE"); item.clientId = (int)Number(doc, "CLIENTID"); item.commcellNo = (int)Number(doc, "COMMCELLNO");
