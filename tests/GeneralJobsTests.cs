@@ -182,6 +182,11 @@ namespace BackEnd.Tests
             string servers = TestHost.Post("/DataSourceImpl/GetDataSourceBySubClient", string.Format(sub, 3901));
             Assert.Contains("<cIServerURL>http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("IndexServerPort", "") + "</cIServerURL>", servers);
             Assert.Equal("<int>0</int>", TestHost.Post("/DataSourceImpl/GetDataSourceIdForSubClient", string.Format(sub, 3999)));
+            // Asked at once with unknown subclients, whose misses reload the map, the known one is still found every time.
+            string[] ids = new string[1600];
+            System.Threading.Tasks.Parallel.For(0, ids.Length, new System.Threading.Tasks.ParallelOptions { MaxDegreeOfParallelism = 8 },
+                i => ids[i] = TestHost.Post("/DataSourceImpl/GetDataSourceIdForSubClient", string.Format(sub, i % 2 == 0 ? 3999 : 3901)));
+            Assert.All(ids.Where((id, i) => i % 2 == 1), id => Assert.Equal("<int>901</int>", id));
         }
 
         [Fact]

@@ -52,8 +52,8 @@ namespace com.pelvevel.biz.common
         }
 
         /// <summary>
-        /// Double-checked lazy build: the flag is read outside the lock, then re-read inside it so
-        /// only one thread does the database load.
+        /// Lazy build under the lock, so only one thread does the database load. Callers hold _lock
+        /// while they use the map, so a DeInitialize cannot clear it between this read and their lookup.
         /// </summary>
         private static FlattenDataSourceDetailsInfo GlobalEngineMap
         {
@@ -108,7 +108,7 @@ namespace com.pelvevel.biz.common
 
             try
             {
-                dataSrcInfo = GlobalEngineMap.GetDataSourceDetailsForSubClientId(subClientId);
+                lock (_lock) dataSrcInfo = GlobalEngineMap.GetDataSourceDetailsForSubClientId(subClientId);
 
                 if (dataSrcInfo == null)
                 {
@@ -116,7 +116,7 @@ namespace com.pelvevel.biz.common
                     // lookup below rebuilds it from the database.
                     CacheImpl.Remove("SubClientDataSources");
 
-                    dataSrcInfo = GlobalEngineMap.GetDataSourceDetailsForSubClientId(subClientId);
+                    lock (_lock) dataSrcInfo = GlobalEngineMap.GetDataSourceDetailsForSubClientId(subClientId);
                 }
             }
             catch (Exception ex)
@@ -435,7 +435,7 @@ namespace com.pelvevel.biz.common
         /// </summary>
         public static DataSourceDetailsInfoList GetAllDataSources()
         {
-            return GlobalEngineMap.DsList;
+            lock (_lock) return GlobalEngineMap.DsList;
         }
 
     }
