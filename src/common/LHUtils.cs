@@ -38,12 +38,10 @@ namespace com.pelvevel.biz.common
             }
             else
             {
-                // errList is created here, but the error is passed to utils.AddError, not added to
-                // this list.
                 retValue.errList = new List<Error>();
-                utils.AddError(5001, 
+                retValue.errList.Add(utils.AddError(5001, 
                     "No Legal Hold policy exists.", 
-                    "LHUtils:GetLegalHoldSPList");
+                    "LHUtils:GetLegalHoldSPList"));
             }
             return retValue;
         }
