@@ -27,6 +27,7 @@ namespace com.pelvevel.biz.dataService
             resp = new DataServiceResp();
             serviceImpl = new DataServiceImpl(DM2WebLib.Utils.XmlUtil.GetDataContractAssemblyName());
             classNames = new List<string>();
+            req.className = classNames;
         }
 
         /// <summary>
@@ -58,6 +59,7 @@ namespace com.pelvevel.biz.dataService
             // resp is set in init, so this check fails only once a GetData call has returned null.
             if (resp != null)
             {
+                classNames.Add(name);
                 resp = serviceImpl.GetData(req);
                 // Cached data is read only when the error list exists and is empty; a null error
                 // list also gives null.
