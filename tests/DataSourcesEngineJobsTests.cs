@@ -211,6 +211,16 @@ namespace BackEnd.Tests
             Assert.Contains("<fieldName>DocumentType</fieldName>", schema);
             Assert.Contains("\"Size\":", TestHost.Post("/CloudSchemaManager/GetSchema", "<DataSourcesEngineSchemaRequest><datasourceId>7951</datasourceId></DataSourcesEngineSchemaRequest>"));
             Assert.Contains("<errorCode>10640</errorCode>", TestHost.Post("/CloudSchemaManager/SyncSchemaInfo", "<DataSourcesEngineSchemaRequest><datasourceId>7952</datasourceId></DataSourcesEngineSchemaRequest>"));
+            // A file-system cube keeps its component id the string that the component GUIDs are.
+            DataSource(7953, "DC_sync_7953");
+            WebDbStore.Update("datasource", new object[] { "ci_id", 7953 }, "ownerId", 1);
+            WebDbStore.Insert("datasourceProp", "datasourceId", 7953, "name", "sourcetype", "value", "DATACUBE");
+            WebDbStore.Insert("datasourceProp", "datasourceId", 7953, "name", "subsourcetype", "value", "DataCubeFSDefaultImpl");
+            TestHost.Post("/CloudAPI/CreateCollection",
+                "<DataSourcesEngineCollectionRequest><cloudId>1</cloudId><collectionName>DC_sync_7953</collectionName></DataSourcesEngineCollectionRequest>");
+            const string cube = "<DataSourcesEngineSchemaRequest><datasourceId>7953</datasourceId><forceSync>true</forceSync></DataSourcesEngineSchemaRequest>";
+            Assert.Equal("<ErrorInfo><errorCode>0</errorCode></ErrorInfo>", TestHost.Post("/CloudSchemaManager/SyncSchemaInfo", cube));
+            Assert.Contains("\"Name\":\"IdxComponentId\",\"Type\":\"string\"", TestHost.Post("/CloudSchemaManager/GetSchema", cube));
         }
     
         [Fact]

@@ -31,9 +31,6 @@ namespace com.pelvevel.biz.indexing.schema
             AddFieldObject("IdxViewId", SchemaDataType.String.ToString(), FeatureUtil.GetGuidType());
             AddFieldObject("IdxFlags", SchemaDataType.Int.ToString(), FeatureUtil.GetNumericDefault());
             AddFieldObject("IdxComponentId", SchemaDataType.String.ToString(), FeatureUtil.GetGuidType());
-            // IdxComponentId is added a second time here, as a Boolean after the string definition
-            // on the line above, so two entries with this name are added to the schema.
-            AddFieldObject("IdxComponentId", SchemaDataType.Boolean.ToString(), FeatureUtil.GetNumericWithFacetAndStored());
             AddFieldObject("IdxIsPseudo", SchemaDataType.Boolean.ToString(), FeatureUtil.GetNumericWithFacetAndStored());
             AddFieldObject("IdxInfoType", SchemaDataType.String.ToString(), FeatureUtil.GetGuidType());
             AddFieldObject("IdxJobType", SchemaDataType.Int.ToString(), FeatureUtil.GetNumericDefault());
