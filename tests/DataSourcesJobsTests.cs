@@ -59,6 +59,15 @@ namespace BackEnd.Tests
             string noType = TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><coreId>1</coreId><dataSource><datasourceName>x</datasourceName><datasourceType>DS_NULL</datasourceType></dataSource></CreateDataSourceReq>");
             Assert.Contains("is not valid", noType);
             Assert.Contains("No rows retrieved for for input datasourceid 987654", TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><dataSource><datasourceId>987654</datasourceId><datasourceName>x</datasourceName><datasourceType>SEDS_DATABASE</datasourceType></dataSource></CreateDataSourceReq>"));
+            // A webhook config whose authProperties is no JSON object is refused, not stored with the later password left unconverted.
+            Program.IndexServer.GetCore("core_7104", true);
+            WebDbStore.Insert("collection", "coreId", 7104, "coreName", "core_7104", "actualCoreName", "core_7104", "cloudId", "1", "clientId", "3");
+            string hook = TestHost.Post("/DatasourceHandler/CreateDatasource", "<CreateDataSourceReq><coreId>7104</coreId><dataSource>"
+                + "<datasourceName>hook-7104</datasourceName><datasourceType>SEDS_DATABASE</datasourceType><properties>"
+                + Prop("dswebhookconfig", "[{\"url\":\"http://127.0.0.1:9/hook\",\"authProperties\":\"not json\"}]") + Prop("password", "c2Vjb25k")
+                + "</properties></dataSource><collectionReq><ciserver><cloudID>1</cloudID></ciserver></collectionReq></CreateDataSourceReq>");
+            Assert.DoesNotContain("<datasourceId>", hook);
+            Assert.Equal("<int>0</int>", Ds("GetDataSourceId", "<datasourceName>hook-7104</datasourceName>"));
         }
         [Fact]
         public void CreateDataSourceWrapAnswersTheCreatedDataSource()

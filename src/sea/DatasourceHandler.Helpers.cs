@@ -121,10 +121,10 @@ namespace com.pelvevel.biz.sea
             }
             catch (Exception ex)
             {
-                // Failures are logged and swallowed, never rethrown. Properties converted before
-                // the failing one keep their new values, so a datasource can be left partly
-                // converted.
+                // Failures are logged and rethrown, so the caller stores no partly converted
+                // datasource.
                 LogUtil.getLogger().logException("MassageSEPRoperty", ex);
+                throw;
             }
         }
 
