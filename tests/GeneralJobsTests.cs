@@ -388,7 +388,16 @@ namespace BackEnd.Tests
             string id = System.Text.RegularExpressions.Regex.Match(view, "<cmdid>(\\d+)</cmdid>((?!</DM2BasicCmdInfo>).)*<name>cmd-sync<").Groups[1].Value;
             const string cmd = "<CommandRequest><commandId>{0}</commandId></CommandRequest>";
             Assert.Contains("<entityInfo>reviewer</entityInfo>", TestHost.Post("/Commands/GetCommand", string.Format(cmd, id)));
+            // A run that ended holding the command lock left it abandoned: the next run takes it over and frees it.
+            var holder = new System.Threading.Thread(() => new System.Threading.Mutex(false, "Command_Execution_Lock").WaitOne());
+            holder.Start();
+            holder.Join();
             TestHost.Post("/Commands/ExecuteCommand", string.Format(cmd, id));
+            using (var lockAfter = new System.Threading.Mutex(false, "Command_Execution_Lock"))
+            {
+                Assert.True(lockAfter.WaitOne(0));
+                lockAfter.ReleaseMutex();
+            }
             Assert.Contains("<commandId>" + id + "</commandId>",
                 TestHost.Send("/Commands/GetCommands", "QSDK tok-reviewer-2", "<DM2CmdRequest />").Content.ReadAsStringAsync().Result);
             string callback = "&lt;Url&gt;http://127.0.0.1:" + DM2WebLib.dmConf.GetSetting("WebServicePort", "")

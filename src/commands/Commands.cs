@@ -677,8 +677,16 @@ namespace com.pelvevel.biz.commands
             {
                 // WaitOne has no timeout, so a run that hangs blocks every later run on the
                 // machine.
-                if (cmdExecutionLock.WaitOne())
+                try
+                {
+                    if (cmdExecutionLock.WaitOne())
+                        mutexAcquired = true;
+                }
+                catch (AbandonedMutexException)
+                {
+                    // A previous holder ended without releasing the mutex; this thread owns it now.
                     mutexAcquired = true;
+                }
 
                 GlobalInitializer.getLogger().DebugLvl("ExecuteCommand", 2, "ExecuteCommand called for command {0} ", commandId);
                 dmCommand dmCom = new dmCommand();
