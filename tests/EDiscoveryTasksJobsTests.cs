@@ -252,9 +252,12 @@ namespace BackEnd.Tests
         {
             ReviewTask(8501, "[{\"contentid\":\"f1\"}]");
             Assert.Contains("<errorCode>0</errorCode>", TestHost.Post("/TaskManager/PerformEDiscoveryActionLaunchTask",
-                "<EDiscoveryActionReq><operation>MOVEAWAY</operation><handlerId>8502</handlerId><files>" + Files(5, "/data/move-8501.txt") + "</files></EDiscoveryActionReq>"));
-            var job = WebDbStore.Select("job", "job_type", "FileOperations").Where(j => WebDbStore.Str(j, "workflowInput").Contains("<reqCmd>MOVEAWAY</reqCmd>")).Single(j => Encoding.UTF8.GetString(
-                Convert.FromBase64String(Regex.Match(WebDbStore.Str(j, "workflowInput"), "<files[^>]*><!\\[CDATA\\[([^\\]]*)\\]").Groups[1].Value)).Contains("/data/move-8501.txt"));
+                "<EDiscoveryActionReq><operation>MOVEAWAY</operation><handlerId>8502</handlerId><files>"
+                + Files(5, "/data/move-8501.txt", "/data/Größe-8501.txt") + "</files></EDiscoveryActionReq>"));
+            var job = WebDbStore.Select("job", "job_type", "FileOperations")
+                .Where(j => WebDbStore.Str(j, "workflowInput").Contains("<reqCmd>MOVEAWAY</reqCmd>"))
+                .Single(j => new[] { "/data/move-8501.txt", "/data/Größe-8501.txt" }.All(Encoding.UTF8.GetString(
+                Convert.FromBase64String(Regex.Match(WebDbStore.Str(j, "workflowInput"), "<files[^>]*><!\\[CDATA\\[([^\\]]*)\\]").Groups[1].Value)).Contains));
             string status = TestHost.Post("/TaskManager/GetBulkJobOperationStatus", "<EDiscoveryTasksDatasourceRequest><datasourceId>8501</datasourceId></EDiscoveryTasksDatasourceRequest>");
             Assert.Contains("<jobId>" + WebDbStore.Str(job, "job_id") + "</jobId>", status);
             Assert.Contains("<jobType>FileOperations</jobType>", status);

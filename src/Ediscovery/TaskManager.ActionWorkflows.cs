@@ -686,9 +686,9 @@ namespace com.pelvevel.biz.Ediscovery
                 if (!isBulkOperation)
                 {
                     operation = GetOpEnumValue(finalOperation);
-                    // The files JSON is Base64 encoded as ASCII before going into CDATA, so
-                    // characters outside ASCII do not survive.
-                    var fInput = dmConf.GetBase64String(filesJson, dmConf.EncodingType.ASCII);
+                    // The files JSON is Base64 encoded as UTF-8 before going into CDATA, so
+                    // characters outside ASCII survive.
+                    var fInput = dmConf.GetBase64String(filesJson, dmConf.EncodingType.UTF8);
 
                     finalXML = string.Format(FILE_BASED_WF_INPUT_XML,
 
