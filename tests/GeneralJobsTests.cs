@@ -475,7 +475,7 @@ namespace BackEnd.Tests
             const string admin = "5A1F0C2E-7B3D-4E6A-9C1B-2D8F4A6E0B11";
             JObject Doc(string id, string app) => new JObject { ["id"] = id, ["CONTENTID"] = id, ["APPID"] = app, ["CISTATE"] = "1", ["DATA_TYPE"] = "1",
                 ["AFILEID"] = "71", ["AFILEOFFSET"] = "0", ["DATE_ADDED"] = "2020-01-01T00:00:00Z" };
-            Indexed(6704, "EDGE Drive", 16, 29, Doc("b-1", "6704"), Doc("b-2", "6704"), Doc("b-3", "6799"));
+            Indexed(6704, "EDGE Drive", 16, 29, Doc("b-1", "6704"), Doc("b-2", "6704"), Doc("b-3", "6799"), Doc("b-4", "6704"));
             WebDbStore.Insert("cloudRole", "cloudId", 6704, "roleId", 7);
             WebDbStore.Insert("association", "userId", 1, "entityType", 7, "entityId", 6704, "permissions", "13");
             com.pelvevel.biz.common.AnalyticsEngineImpl.RefreshEngineInfo(com.pelvevel.biz.common.AnalyticsEngineImpl.EAnalyticsRemoveCaller.REVIEWSET);
@@ -487,7 +487,9 @@ namespace BackEnd.Tests
             string id = System.Text.RegularExpressions.Regex.Match(set, "<containerId>(\\d+)</containerId>").Groups[1].Value;
             string guid = System.Text.RegularExpressions.Regex.Match(set, "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
             string search = System.Security.SecurityElement.Escape("<CVSearchReq><mode>COMPLIANCE</mode><userInformation><userName>admin</userName>"
-                + "</userInformation><advSearchGrp><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>6704</int></appIdList></CVGalaxySecurityGroup>"
+                + "</userInformation><advSearchGrp><commonFilter><CVSearchGroup><filter><filters><FieldValue><field>CONTENTID</field><fieldValues><values>"
+                + "<string>b-1</string><string>b-2</string></values></fieldValues></FieldValue></filters></filter><interGroupOP>AND</interGroupOP>"
+                + "</CVSearchGroup></commonFilter><galaxyFilter><CVGalaxySecurityGroup><appIdList><int>6704</int></appIdList></CVGalaxySecurityGroup>"
                 + "</galaxyFilter></advSearchGrp><searchProcessingInfo><pageSize>50</pageSize></searchProcessingInfo><listOfCIServer><CIServer>"
                 + "<cloudID>6704</cloudID></CIServer></listOfCIServer></CVSearchReq>");
             string added = TestHost.Post("/ContainerManagement/PerformContainerItemOperation", "<ContainersItemOperationRequest><req><container>"

@@ -381,9 +381,8 @@ namespace com.pelvevel.biz.BulkJobOption
                         this.searchReq.advSearchGrp = this.searchReq.advSearchGrp ?? new CvAdvancedSearchGroup();
                         this.searchReq.advSearchGrp.commonFilter = this.searchReq.advSearchGrp.commonFilter ?? new List<CVSearchGroup>();
                         this.searchReq.advSearchGrp.commonFilter.Add(timeGroup);
-                        // Sets OR on the first group in the list. That is the time group only when
-                        // the list was empty before the Add.
-                        this.searchReq.advSearchGrp.commonFilter[0].interGroupOP = IRBooleanOperator.IR_BOOLEAN_OPERATOR_OR;
+                        // Sets OR on the added time group only; the caller's groups keep their operators.
+                        timeGroup.interGroupOP = IRBooleanOperator.IR_BOOLEAN_OPERATOR_OR;
                         GlobalInitializer.getLogger().DebugLvl(modName, 2, "Added time limit facet to search request");
                     }
 
