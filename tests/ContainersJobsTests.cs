@@ -32,7 +32,12 @@ namespace BackEnd.Tests
         {
             const string mine = "<containerOwnerType>USER_CONTAINER</containerOwnerType>";
             ReviewSetCloud();
-            string a = Id(Op("ADD", "r17-alpha", mine)), b = Id(Op("ADD", "r17-beta", mine));
+            string a = Id(Op("ADD", "r17-alpha", mine)), b = Id(Op("ADD", "r17-beta", mine)), client = DM2WebLib.dmConf.getClientName();
+            // A web server without a review-set cloud (a client name that names no client) answers the error and makes no set.
+            DM2WebLib.dmConf.SetSetting("ClientName", "r17-no-such-client");
+            try { Assert.Contains("No valid RSolr cloud present", Op("ADD", "r17-nocloud", mine)); }
+            finally { DM2WebLib.dmConf.SetSetting("ClientName", client); }
+            Assert.DoesNotContain("r17-nocloud", List(Admin));
             com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore" + a, true).Add(new Newtonsoft.Json.Linq.JObject { ["id"] = "r17-doc" });
             Assert.Contains("<errLogMessage>Container r17-alpha exists</errLogMessage>", Op("ADD", "r17-alpha", mine));
             Assert.Contains("<containerFullName>admin\\r17-gamma</containerFullName>", Op("UPDATE", "r17-gamma", "<containerId>" + b + "</containerId>" + mine));
@@ -89,6 +94,7 @@ namespace BackEnd.Tests
         [Fact]
         public void ItemsAreAddedToAReviewSetTheUserMayEdit()
         {
+            ReviewSetCloud();
             string guid = System.Text.RegularExpressions.Regex.Match(Op("ADD", "r18-set", "<containerOwnerType>USER_CONTAINER</containerOwnerType>"), "<containerGuid>([^<]+)</containerGuid>").Groups[1].Value;
             string req = "<ContainersItemOperationRequest><req><container><containerGuid>" + guid + "</containerGuid><containerId>" + WebDbStore.Value("container", "containerId", "containerGuid", guid)
                 + "</containerId><containerType>ENTITY_REVIEW</containerType></container><operationType>ADDITEM</operationType><resultItems><resultItem>"

@@ -71,7 +71,10 @@ namespace com.pelvevel.biz.container
                         GlobalInitializer.getLogger().DebugLvl(funcName, 5, "RSolr not enabled. Assigning invalid cloudId to reviewset [{0}]", containerOpReq.container.containerId);
                     }
 
-                    response = getContainerFullName(createContainer(containerOpReq), containerOpReq.fromSite);
+                    if (response.errList.Count == 0)
+                    {
+                        response = getContainerFullName(createContainer(containerOpReq), containerOpReq.fromSite);
+                    }
 
                 }
              
