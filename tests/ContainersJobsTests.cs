@@ -69,6 +69,17 @@ namespace BackEnd.Tests
             Assert.DoesNotContain("r17-alpha", left);
             Assert.True(System.Threading.SpinWait.SpinUntil(() => com.pelvevel.biz.host.Program.IndexServer.GetCore("rscore" + a, false) == null, 5000), "review set core kept");
             Assert.Contains("<containerFullName>admin\\r17-gamma</containerFullName>", left);
+            // Review sets deleted together take each one's data source with them.
+            string c = Id(Op("ADD", "r17-ds-one", mine)), d = Id(Op("ADD", "r17-ds-two", mine));
+            foreach (int ds in new[] { 9175, 9176 })
+                WebDbStore.Insert("datasource", "ci_id", ds, "ci_name", "r17-ds-" + ds, "actual_core_name", "r17-ds-" + ds, "ClientId", 4, "CoreId", 1,
+                    "cloud_id", 1);
+            const string rs = "<Container><containerId>{0}</containerId><containerName>r17-ds-{1}</containerName><dataSourceId>{2}</dataSourceId></Container>";
+            Assert.Contains("<errList />", TestHost.Post("/ContainerManagement/deleteContainers", "<ContainerDeleteRequest><containers>"
+                + string.Format(rs, c, "one", 9175) + string.Format(rs, d, "two", 9176) + "</containers><entityType>ENTITY_REVIEW</entityType>"
+                + "<userInfo><userGuid>" + Admin + "</userGuid></userInfo></ContainerDeleteRequest>"));
+            Assert.Null(WebDbStore.Find("datasource", "ci_id", 9175));
+            Assert.Null(WebDbStore.Find("datasource", "ci_id", 9176));
         }
 
         private static string Comment(string body)

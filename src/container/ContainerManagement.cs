@@ -529,15 +529,15 @@ namespace com.pelvevel.biz.container
                                             foreach (var dsr in deletionRequest.containers)
                                             {
                                                 dsId = dsr.dataSourceId;
-                                            }
 
-                                            if (dsId > 0)
-                                            {
-                                                DatasourceHandler dh = new DatasourceHandler();
-                                                DM2ContentIndexingMsg.Error err = dh.DeleteDatasource(userId, dsId, 0, true);
-                                                if (err.errorCode != 0)
+                                                if (dsId > 0)
                                                 {
-                                                    errList.Add(utils.AddError(4519, err.errLogMessage, "ContainerManagement.deleteContainers()"));
+                                                    DatasourceHandler dh = new DatasourceHandler();
+                                                    DM2ContentIndexingMsg.Error err = dh.DeleteDatasource(userId, dsId, 0, true);
+                                                    if (err.errorCode != 0)
+                                                    {
+                                                        errList.Add(utils.AddError(4519, err.errLogMessage, "ContainerManagement.deleteContainers()"));
+                                                    }
                                                 }
                                             }
 
