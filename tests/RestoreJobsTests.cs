@@ -125,6 +125,12 @@ namespace BackEnd.Tests
             Assert.Equal("r3-zip", WebDbStore.Value("download", "Description", "DownLoadID", downloadId));
             Assert.Equal(2, WebDbStore.Select("downloadItem", "downloadId", downloadId).Count);
             Assert.Equal(Tag(resp, "searchId"), WebDbStore.Value("download", "RestoreJobID", "DownLoadID", downloadId));
+            // A search's items without a review set go to the user's default one (not indexed there) and get a search.
+            WebDbStore.Upsert("setting", new object[] { "name", "DisableAddToIndexForPowerRestores" }, "value", "true");
+            string search = "<RestoreBatchRequest>" + Items("restoreItems", "r3-c.txt") + "<eContext>Search</eContext></RestoreBatchRequest>";
+            try { resp = TestHost.Post("/RestoreAll/BatchSubmission", search); }
+            finally { WebDbStore.Upsert("setting", new object[] { "name", "DisableAddToIndexForPowerRestores" }, "value", "false"); }
+            Assert.Matches("<searchId>[1-9]", resp);
             Assert.Contains("User Details is not provided", TestHost.Post("/RestoreAll/restoreAll", "<RestoreBatchRequest><request><eContext>Review_Set</eContext><userInfo /></request></RestoreBatchRequest>"));
         }
 

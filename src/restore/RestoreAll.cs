@@ -740,7 +740,7 @@ namespace com.pelvevel.biz.restore
                 }
 
                 req.listOfItems = restoreItems;
-                req.reviewSetId = container.containerGuid;
+                req.reviewSetId = container?.containerGuid;
                 req.userguid = userGuid;
 
                 req.container = container;
