@@ -74,6 +74,13 @@ namespace BackEnd.Tests
             // The items without a row of the review set are added to it first.
             Assert.Equal(2, WebDbStore.Select("resultSetItem", "containerGuid", Tag(set, "containerGuid")).Count);
             Assert.Equal("Restore", WebDbStore.Value("job", "job_type", "job_id", jobId));
+            // In batches of 2, commcell 3 of the first batch only is started as well as commcell 2 of the last.
+            string limit = DM2WebLib.dmConf.GetSetting("BatchLimit", null), items = Items("restoreItems", "r1g-c.txt", "r1g-d.txt", "r1g-e.txt");
+            DM2WebLib.dmConf.SetSetting("BatchLimit", "2");
+            items = items.Replace("2</commcellNo><documentId>r1g-c", "3</commcellNo><documentId>r1g-c");
+            try { resp = TestHost.Post("/Restore/restoreByGResultItem", "<RestoreItemsRequest>" + items + set + "</RestoreItemsRequest>"); }
+            finally { DM2WebLib.dmConf.SetSetting("BatchLimit", limit); }
+            Assert.Matches("<commCellNo>3</commCellNo><jobId>[1-9]", resp);
         }
 
         [Fact]

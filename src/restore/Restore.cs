@@ -1206,6 +1206,8 @@ namespace com.pelvevel.biz.restore
                 AddRetrieveItemsReq itemsReq = new AddRetrieveItemsReq();
                 // Stays null until the first batch is flushed.
                 AddRetrieveItemsResp itemsResp = null;
+                // The commcell entries of all batches, each commcell, application kind and searchId once.
+                List<InsertPowerRstCommCellInfo> commCellInfos = new List<InsertPowerRstCommCellInfo>();
 
                 GResultItems itemList = new GResultItems();
                 itemList.resultItem = new List<GResultItem>();
@@ -1256,6 +1258,8 @@ namespace com.pelvevel.biz.restore
                             if (itemsResp.commCellInfo != null
                                 && itemsResp.commCellInfo.Count > 0)
                             {
+                                commCellInfos.AddRange(itemsResp.commCellInfo.Where(c => !commCellInfos.Exists(k => k.commcellNo == c.commcellNo
+                                    && k.restoreAppType == c.restoreAppType && k.searchId == c.searchId)).ToList());
                                 if (itemsResp.commCellInfo.Any(c => c.searchId > 0))
                                 {
                                     global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl(functionName, 5,
@@ -1283,8 +1287,8 @@ namespace com.pelvevel.biz.restore
                                 }
                                 global::com.pelvevel.biz.legacy.GlobalInitializer.getLogger().DebugLvl(functionName, 5, "SearchId is 0");
                                 // A batch that returns commcell info but no searchId ends the loop
-                                // with itemList set to null. The code after the loop then works
-                                // from the last itemsResp.
+                                // with itemList set to null. The code after the loop then checks
+                                // the last itemsResp's errors and starts the entries of all batches.
                                 itemList = null;
                                 break;
                             }
@@ -1313,10 +1317,9 @@ namespace com.pelvevel.biz.restore
                         StartPowerRestoreReq req = new StartPowerRestoreReq();
                         List<StartPowerRestoreReqData> data = new List<StartPowerRestoreReqData>();
 
-                        // Only the commcell infos from the last batch are sent to
-                        // startRestoreProcess. Earlier batches share the same searchIds through
-                        // commCellInfoList, so their items sit under the same search entries.
-                        foreach (InsertPowerRstCommCellInfo item in itemsResp.commCellInfo)
+                        // The commcell infos of all batches are sent to startRestoreProcess, so a
+                        // commcell that only earlier batches held is started too.
+                        foreach (InsertPowerRstCommCellInfo item in commCellInfos)
                         {
                             StartPowerRestoreReqData srr = new StartPowerRestoreReqData();
                             srr.userGUID = userGuid;
