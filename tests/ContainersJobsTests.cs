@@ -392,6 +392,9 @@ namespace BackEnd.Tests
             WebDbStore.Insert("container", "containerId", "9141", "containerGuid", guid, "containerName", "r14-set", "entityType", "9", "userGuid", Admin);
             foreach (string doc in new[] { "r14-a", "r14-b", "r14-c" })
                 WebDbStore.Insert("resultSetItem", "containerGuid", guid, "ID", doc, "RESTORE_STATUS", "0", "INFO", "<GResultItem><documentId>" + doc + "</documentId><fileName>" + doc + ".txt</fileName><filePath>/data/" + doc + ".txt</filePath><sizeKB>2</sizeKB></GResultItem>");
+            // A control character in the path makes this item's XML unreadable; it alone is left out of its page.
+            WebDbStore.Insert("resultSetItem", "containerGuid", guid, "ID", "r14-d", "RESTORE_STATUS", "0", "OREG_FILE_PATH", "/data/r14-\u0001d.txt",
+                "INFO", "<GResultItem><documentId>r14-d</documentId></GResultItem>");
             string req = "<ContainersEdrmRequest><generationReq><containerId>" + guid + "</containerId><entity>ReviewSet</entity><name>r14-export</name><userInfo><userGuid>" + Admin
                 + "</userGuid><userName>admin</userName></userInfo><zipMode>VIEW_EDRM</zipMode></generationReq><zipmode>VIEW_EDRM</zipmode><customPageSize>2</customPageSize></ContainersEdrmRequest>";
             string first = System.Text.RegularExpressions.Regex.Match(TestHost.Post("/ExportHandler/exportToEdrmXML", req), "^<string>/edrmXmlView/" + Admin + "/Xmls/(\\d+)/r14-export_0.xml</string>$").Groups[1].Value;
@@ -399,6 +402,7 @@ namespace BackEnd.Tests
             string[] pages = { System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "r14-export_0.xml")), System.IO.File.ReadAllText(System.IO.Path.Combine(folder, "r14-export_1.xml")) };
             Assert.Equal(new[] { "r14-a", "r14-b" }, System.Text.RegularExpressions.Regex.Matches(pages[0], "<Document DocID=\"([^\"]+)\"").Select(m => m.Groups[1].Value));
             Assert.Contains("<ExternalFile FilePath=\"/data/r14-c.txt\" FileName=\"r14-c.txt\" FileSize=\"2\" Hash=\"r14-c\" />", pages[1]);
+            Assert.Single(System.Text.RegularExpressions.Regex.Matches(pages[1], "<Document DocID="));
             Assert.Contains("PreviousPageLink=\"/edrmXmlView/" + Admin + "/Xmls/" + first + "/r14-export_0.xml\"", pages[1]);
             Assert.Contains("Value cannot be null. (Parameter 'name')", TestHost.Send("/ExportHandler/exportToEdrmXML", TestHost.Admin, req.Replace("<name>r14-export</name>", "")).Content.ReadAsStringAsync().Result);
         }

@@ -161,12 +161,16 @@ namespace com.pelvevel.biz.export.format.edrm11
                         // Each list entry is an ItemData XML string, deserialized here; the same
                         // raw string is also kept as CustomDocumentInfo below.
                         ItemData eachItem = getObject(data.ResultItemList[i]);
+                        // An entry that does not parse is left out: its slot stays null, which the
+                        // Documents array does not write, and the other documents are kept.
+                        if (eachItem == null)
+                        {
+                            continue;
+                        }
                         documentVar[i] = new DocumentType();
                         documentVar[i].CustomDocumentInfo = data.ResultItemList[i];
                         documentVar[i].DocID = eachItem.documentIdField;
 
-                        // A null from getObject throws here, and the outer catch then logs it and
-                        // returns null for the whole batch, not just for this item.
                         documentVar[i].DocType = eachItem.appTypeField != null ? eachItem.appTypeField.name : null;
                         documentVar[i].Files = this.populateDocumentFile(eachItem);
                         documentVar[i].MimeType = eachItem.MIMETypeField;
