@@ -1471,7 +1471,7 @@ namespace com.pelvevel.biz.downloadFile
                         IntPtr ptr = gch.AddrOfPinnedObject();
 
                         CVManaged.CVFileEncryptionManaged decrypt_obj = new CVManaged.CVFileEncryptionManaged();
-                        int bytesRead = decrypt_obj.decryptFile(path, this.encKey, ptr, (int)(tempOffset * blockSize), CHUNK_SIZE);
+                        int bytesRead = decrypt_obj.decryptFile(path, this.encKey, ptr, tempOffset * blockSize, CHUNK_SIZE);
 
                         gch.Free();
 

@@ -671,7 +671,7 @@ namespace com.pelvevel.biz.restore
                     //decrypt cache file,
                     CVManaged.CVFileEncryptionManaged encryptedFileManagedObj = new CVManaged.CVFileEncryptionManaged();
 
-                    int tMsgBodyLen = encryptedFileManagedObj.decryptFile(destinationPath, appId, pointer, (int)(intOffset * chunkSize), GetCIFile.CHUNK_SIZE);
+                    int tMsgBodyLen = encryptedFileManagedObj.decryptFile(destinationPath, appId, pointer, intOffset * chunkSize, GetCIFile.CHUNK_SIZE);
                     pinnedArray.Free();
 
                     retVal = new byte[tMsgBodyLen];
