@@ -1692,9 +1692,9 @@ namespace com.pelvevel.biz.common
 
         public static string ModifiedBase64UtlEncode(string input)
         {
-            // After Base64 encoding, both '+' and '/' become '-' and the trailing '=' padding is
-            // removed. For example "ab+/==" becomes "ab--".
-            return Base64Encode(input).Replace("+", "-").Replace("/", "-").TrimEnd('=');
+            // After Base64 encoding, '+' becomes '-', '/' becomes '_' and the trailing '=' padding is
+            // removed. For example "ab+/==" becomes "ab-_".
+            return Base64Encode(input).Replace("+", "-").Replace("/", "_").TrimEnd('=');
         }
 
         public static string getStubInfo(global::com.pelvevel.biz.search.PreviewRequest previewInputs)
