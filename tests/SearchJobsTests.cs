@@ -242,8 +242,13 @@ namespace BackEnd.Tests
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(perCategory, "<name>agent</name>"));
             Assert.Single(System.Text.RegularExpressions.Regex.Matches(perCategory, "<name>reports</name>"));
             WebDbStore.Upsert("globalParam", new object[] { "name", "SWStoreInternalSystemUser" }, "name", "SWStoreInternalSystemUser", "value", "admin");
+            // A second revision of g-1, ranked first, takes a row of the page of two; g-2 must still come back.
+            Seed("downloadcenter", "{\"VISIBLE_TO\":\"1C0D4B2A-5E6F-4A7B-9C8D-0E1F2A3B4C01\",\"VALID_FROM\":\"2020-01-01T00:00:00Z\","
+                + "\"VALID_TO\":\"2099-01-01T00:00:00Z\",\"MIN_RELEASE_AND_SP\":11.3,\"MAX_RELEASE_AND_SP\":11.4,\"id\":\"p5\",\"PKG_ID\":5,\"PKG_STATUS\":1,"
+                + "\"packageid\":5,\"packagename\":\"agent\",\"REPORT_GUID\":\"g-1\",\"reportguid\":\"g-1\",\"ITEM_PRICE_WEIGHTAGE\":1,\"ITEM_RANK\":1}");
             string revisions = TestHost.Post("/SearchImplSoftwareStore/GetStoreRevisions",
                 "<StoreItemReq><version><releaseID>11</releaseID><servicePack>36</servicePack></version><items><StoreItem><id>g-1</id></StoreItem><StoreItem><id>g-2</id></StoreItem></items></StoreItemReq>");
+            Seed("downloadcenter", "{\"id\":\"p5\",\"PKG_STATUS\":0}");
             Assert.Contains("<id>g-1</id>", revisions);
             Assert.Contains("<id>g-2</id>", revisions);
         }

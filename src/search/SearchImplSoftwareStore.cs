@@ -442,10 +442,10 @@ namespace com.pelvevel.biz.search
                             {
                                 new SearchParameters()
                                 {
-                                    // The page size equals the number of requested GUIDs, with
-                                    // results sorted by ITEM_RANK ascending. Extra matches for one
-                                    // GUID can push out other GUIDs before the per-name filtering
-                                    // runs.
+                                    // The first page holds as many results as GUIDs were
+                                    // requested, sorted by ITEM_RANK ascending; when more
+                                    // revisions match, the search below is run again with a page
+                                    // that holds them all before the per-name filtering runs.
                                     param = "ENABLE_DOWNLOADCENTER",
                                     value = bool.TrueString.ToLower()
                                 },
@@ -474,6 +474,12 @@ namespace com.pelvevel.biz.search
                     };
 
                     CVDownloadCenterResp response = Search(request);
+                    // A GUID can have several revisions valid for the version, so one page per GUID may not hold every match.
+                    if (response != null && response.proccessingInfo != null && response.proccessingInfo.totalHits > request.searchProcessingInfo.pageSize)
+                    {
+                        request.searchProcessingInfo.pageSize = (uint)response.proccessingInfo.totalHits;
+                        response = Search(request);
+                    }
 
                     if (response != null && response.searchResult != null && response.searchResult.packages != null)
                     {
