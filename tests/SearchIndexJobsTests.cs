@@ -115,6 +115,21 @@ namespace BackEnd.Tests
             Assert.Equal("<CVCentralIndexItemResp />", TestHost.Post("/SearchImpl/DeleteCollectResponse", string.Format(req, "<transactionID>" + tran + "</transactionID>")));
             Assert.False(System.IO.File.Exists(System.Text.RegularExpressions.Regex.Match(poll, "<modifiedCollectPath>(.*)</modifiedCollectPath>").Groups[1].Value));
             Assert.Contains("Collect file does not exist", TestHost.Post("/SearchImpl/ProcessCollect", string.Format(req, "<collectPath>" + file + ".missing</collectPath>")));
+            // A live-crawl action log (length-prefixed message XML records): the file's PARENT_GUID is its folder's raw CV_OBJECT_GUID.
+            Subclient(1702, "EDGE Drive", 34);
+            string Fs(string path, string obj, string parent, int flags) => "<IdxCommand><cmdType>EIdxAddCommand</cmdType><item><fsItem><path>" + path
+                + "</path><versionGuid>v-" + obj + "</versionGuid><objectGuid>" + obj + "</objectGuid><parentGuid>" + parent + "</parentGuid><flags>" + flags
+                + "</flags></fsItem><isfsItemSet>true</isfsItemSet></item></IdxCommand>";
+            string[] records = { "<LogHeader><streamInfo><bkpType>4096</bkpType><backupSetGUID>bs-1702</backupSetGUID><dbInfo /></streamInfo></LogHeader>",
+                "<IdxCommandList><commands>" + Fs("/live", "o-dir", "o-root", 1) + Fs("/live/f.txt", "o-file", "o-dir", 0) + "</commands></IdxCommandList>" };
+            string log = System.IO.Path.Combine(TestSettings.Folder, "live1702.al");
+            System.IO.File.WriteAllBytes(log, records.Select(System.Text.Encoding.UTF8.GetBytes)
+                .SelectMany(b => System.BitConverter.GetBytes(System.Net.IPAddress.HostToNetworkOrder(b.Length)).Concat(b)).ToArray());
+            string live = "<collectPath>" + log + "</collectPath><collectType>Type2</collectType>";
+            TestHost.Post("/SearchImpl/ProcessCollect", string.Format(req.Replace("1701", "1702"), live));
+            for (int i = 0; i < 100 && Docs(1702).Count < 2; i++)
+                System.Threading.Thread.Sleep(50);
+            Assert.Equal("o-dir", (string)Docs(1702).Single(d => (string)d["CV_OBJECT_GUID"] == "o-file")["PARENT_GUID"]);
         }
 
         [Fact]

@@ -580,13 +580,13 @@ namespace com.pelvevel.biz.search
             FSItem fsItem = idxItem.fsItem;
             AddNameValue(ref nameValueMaps, "CV_TURBO_GUID", fsItem.versionGuid);
 
-            // Live-crawl jobs use raw object GUIDs, and their parent GUID is made unique per
-            // backupset. Case-manager subclients send raw GUIDs with a content id of
+            // Live-crawl jobs use raw object and parent GUIDs, so a child's PARENT_GUID is its
+            // folder's CV_OBJECT_GUID. Case-manager subclients send raw GUIDs with a content id of
             // object!version_subclient. All other jobs hash the GUIDs with the backupset GUID.
             if ((this.jobtype & IDX_JOB_LIVE_CRAWL) != 0)
             {
                 AddNameValue(ref nameValueMaps, "CV_OBJECT_GUID", fsItem.objectGuid);
-                AddNameValue(ref nameValueMaps, "PARENT_GUID", GetUniqueGUIDForObject(fsItem.parentGuid));
+                AddNameValue(ref nameValueMaps, "PARENT_GUID", fsItem.parentGuid);
 
                 AddNameValue(ref nameValueMaps, "CONTENTID", criteria.FormatGuid(fsItem.objectGuid, true, null));
 
