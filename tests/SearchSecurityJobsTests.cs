@@ -135,6 +135,17 @@ namespace BackEnd.Tests
             string mail = TestHost.Post("/SearchImpl/GetFolders", string.Format(req, "\\Inbox"));
             Assert.Contains("<folderName>work</folderName><fullPath>Inbox\\work</fullPath>", mail);
             Assert.Contains("<folderName>home</folderName><fullPath>Inbox\\home</fullPath>", mail);
+            // The mail browse keeps its emails-only query parameter (hidden mail left out) when languages are given too.
+            const string flagged = "{{\"CONTENTID\":\"{0}\",\"APPID\":{1},\"CLIENTID\":4,\"DATA_TYPE\":2,\"CISTATE\":1,\"IS_VISIBLE\":\"{2}\","
+                + "\"FOLDER_PATH\":\"\\\\Inbox\\\\{3}\"}}";
+            Seed("w3s5fold", string.Format(flagged, "w3m-3", sc, "false", "secret"), string.Format(flagged, "w3m-4", sc, "true", "open"));
+            // A user of its own, so that the request is built afresh and not taken from this user's cache.
+            WebDbStore.Insert("user", "userId", 205002, "userName", "w3s5mail", "userGuid", "0D5B7C1E-5A5B-4C5D-8E5F-000000205002", "dnName", "CN=w3s5mail");
+            WebDbStore.Insert("association", "userId", 205002, "entityType", 7, "entityId", sc, "permissions", "13");
+            string withLanguage = TestHost.Post("/SearchImpl/BrowseFolderData", string.Format(req, "\\Inbox").Replace("filebrowser", "emailbrowser")
+                .Replace("w3s5browser", "w3s5mail").Replace("</siteMode>", "</siteMode><languages><string>en</string></languages>"));
+            Assert.Contains("<folderName>open</folderName>", withLanguage);
+            Assert.DoesNotContain("secret", withLanguage);
             string data = TestHost.Post("/SearchImpl/GetDataForFolder", string.Format(req, "\\Inbox\\work").Replace("w3s5browser", "CN=w3s5browser,DC=local").Replace("</siteMode>", "</siteMode><start>0</start><rows>10</rows>"));
             Assert.Contains("<totalHits>1</totalHits>", data);
             Assert.Contains("<value>hello.msg</value>", data);

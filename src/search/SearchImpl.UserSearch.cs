@@ -415,13 +415,12 @@ namespace com.pelvevel.biz.search
 
 
 
-            // This replaces searchProcessingInfo as a whole, which drops any earlier query params,
-            // including those from queryParams, ENABLE_MIXEDVIEWSEARCH or a cached request,
-            // whenever languages are given.
+            // The LANGUAGE params are added to the query params already on the request, those from
+            // queryParams, ENABLE_MIXEDVIEWSEARCH or a cached request.
             if (languages != null && languages.Count > 0)
             {
-                req.searchProcessingInfo = new DM2ContentIndexingMsg.SearchProcessingInfo();
-                req.searchProcessingInfo.queryParams = new List<DM2ContentIndexingMsg.SearchParameters>();
+                req.searchProcessingInfo = req.searchProcessingInfo ?? new DM2ContentIndexingMsg.SearchProcessingInfo();
+                req.searchProcessingInfo.queryParams = req.searchProcessingInfo.queryParams ?? new List<DM2ContentIndexingMsg.SearchParameters>();
                 foreach (string language in languages)
                 {
                     DM2ContentIndexingMsg.SearchParameters paramenter = new DM2ContentIndexingMsg.SearchParameters();
